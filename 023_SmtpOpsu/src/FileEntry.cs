@@ -11,20 +11,20 @@ namespace SmtpOpsu
 		private FileNotFoundException notFoundError = null;
 		internal FileEntry(string path)
 		{
-			this.state.v = path;
+			this.state.Path = path;
 			if (path.Equals(""))
 			{
-				this.state.X = null;
+				this.state.Info = null;
 			}
 			else
 			{
 				try
 				{
-					this.state.X = new FileInfo(path);
+					this.state.Info = new FileInfo(path);
 				}
 				catch (Exception)
 				{
-					this.state.X = null;
+					this.state.Info = null;
 				}
 			}
 			this.notFoundError = new FileNotFoundException("File " + path + " not found.");
@@ -48,19 +48,19 @@ namespace SmtpOpsu
 		internal string GetPath()
 		{
 			object result;
-			if (this.state.X == null)
+			if (this.state.Info == null)
 			{
 				result = "";
 			}
 			else
 			{
-				result = DecryptTransformBase.GetFileName<FileSystemInfo>(this.state.X, 'χ', 1002);
+				result = DecryptTransformBase.GetFileName<FileSystemInfo>(this.state.Info, 'χ', 1002);
 			}
 			return result as string;
 		}
 		internal bool Exists()
 		{
-			return this.state.X != null && (this.state.X.Exists || this.IsDirectory());
+			return this.state.Info != null && (this.state.Info.Exists || this.IsDirectory());
 		}
 		internal bool TryCreate()
 		{
@@ -69,11 +69,11 @@ namespace SmtpOpsu
 			{
 				if (this.IsDirectory())
 				{
-					DirectoryEntry.DeleteDirectory(this.state.X.FullName, 454, 474);
+					DirectoryEntry.DeleteDirectory(this.state.Info.FullName, 454, 474);
 				}
 				else
 				{
-					this.state.X.Delete();
+					this.state.Info.Delete();
 				}
 				result = true;
 			}
@@ -88,7 +88,7 @@ namespace SmtpOpsu
 			long result;
 			try
 			{
-				result = this.state.X.Length;
+				result = this.state.Info.Length;
 			}
 			catch (Exception)
 			{
@@ -98,7 +98,7 @@ namespace SmtpOpsu
 		}
 		internal long LastWriteUnixMillis()
 		{
-			return UnixTimeConverter.ToUnixMillis(this.state.X.LastWriteTime.Ticks);
+			return UnixTimeConverter.ToUnixMillis(this.state.Info.LastWriteTime.Ticks);
 		}
 		internal static FileEntry FromDirectory(string directory)
 		{
@@ -122,7 +122,7 @@ namespace SmtpOpsu
 			bool result;
 			try
 			{
-				File.Move(this.state.X.FullName, target.GetParentPath());
+				File.Move(this.state.Info.FullName, target.GetParentPath());
 			}
 			catch (Exception)
 			{
@@ -134,28 +134,28 @@ namespace SmtpOpsu
 		}
 		internal string GetParentPath()
 		{
-			if (this.state.X == null)
+			if (this.state.Info == null)
 			{
 				throw this.notFoundError;
 			}
-			return this.state.X.FullName;
+			return this.state.Info.FullName;
 		}
 		internal string GetDisplayName()
 		{
 			object result;
-			if (this.state.X != null)
+			if (this.state.Info != null)
 			{
-				result = this.state.X.FullName;
+				result = this.state.Info.FullName;
 			}
 			else
 			{
-				result = this.state.v;
+				result = this.state.Path;
 			}
 			return result as string;
 		}
 		internal bool IsDirectory()
 		{
-			return this.state.X != null && Directory.Exists(this.state.X.FullName);
+			return this.state.Info != null && Directory.Exists(this.state.Info.FullName);
 		}
 		internal bool TryCreateDirectory()
 		{
@@ -166,7 +166,7 @@ namespace SmtpOpsu
 			bool result;
 			try
 			{
-				string fullName = this.state.X.FullName;
+				string fullName = this.state.Info.FullName;
 				if (wholePath || !Path.HasExtension(fullName))
 				{
 					Directory.CreateDirectory(Path.GetFullPath(fullName));
@@ -188,7 +188,7 @@ namespace SmtpOpsu
 		{
 			try
 			{
-				string[] entries = DirectoryListing.GetDirectoryEntries(this.state.X.FullName, 130, 'É') as string[];
+				string[] entries = DirectoryListing.GetDirectoryEntries(this.state.Info.FullName, 130, 'É') as string[];
 				ArrayList matches = new ArrayList();
 				for (int index = 0; index < entries.Length; index++)
 				{

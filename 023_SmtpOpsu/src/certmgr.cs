@@ -11,7 +11,7 @@ namespace SmtpOpsu {
     /// </summary>
     internal sealed class RegistryStoreHandler : CodecBase, ICertificateStore {
 
-    internal struct FileState { internal string v; internal System.IO.FileInfo X; }
+    internal struct FileState { internal string Path; internal System.IO.FileInfo Info; }
 
     private static class ValueHolder { internal struct m { internal string T; internal MessageData D; } }
 
