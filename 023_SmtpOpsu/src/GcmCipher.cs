@@ -140,7 +140,7 @@ namespace SmtpOpsu
 
                 internal Thread Worker;
 
-                internal us Context;
+                internal ILogTarget Context;
 
                 internal bool IsRunning;
             }
