@@ -387,10 +387,10 @@ namespace zalvodor
 		private bool initialized;
 		private SecHandle credentialsHandle;
 		private object syncRoot;
-		private SecurityBase.b info;
+		private SecurityBase.CredentialsCacheEntry info;
 		public ContextEntry(string a, string c, string d, SecHandle g)
 		{
-			this.info = new SecurityBase.b();
+			this.info = new SecurityBase.CredentialsCacheEntry();
 			this.syncRoot = new object();
 			System.DateTime i;
 			string j = ContextEntry.BuildKey(a, c, d);

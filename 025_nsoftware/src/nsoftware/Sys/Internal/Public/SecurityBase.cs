@@ -24,7 +24,7 @@ namespace nsoftware.Sys.Internal.Public
 		/// <summary>
 		/// A cached credentials entry: its key (d), its expiry (x) and how many holders use it (j).
 		/// </summary>
-		internal sealed class b
+		internal sealed class CredentialsCacheEntry
 		{
 			internal string d;
 			internal DateTime x;
