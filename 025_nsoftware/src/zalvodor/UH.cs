@@ -394,7 +394,7 @@ namespace zalvodor
 			this.syncRoot = new object();
 			System.DateTime i;
 			string j = ContextEntry.BuildKey(a, c, d);
-			this.info.d = j;
+			this.info.Key = j;
 			this.credentialsHandle = g;
 			this.initialized = false;
 			i = CAPIBlob.GetCurrentTime('ϋ', 'ϟ');
@@ -402,11 +402,11 @@ namespace zalvodor
 			// seconds, an entry made at 10:00:00 expires at 11:00:00. Later changes to the
 			// lifetime do not affect existing entries.
 			System.DateTime l = CIPHLPDLL.AddSecondsToDate(ref i, SspiAuthContext.GetCacheLifetime(), '\u0383', 'Ρ');
-			this.info.x = l;
+			this.info.Expiry = l;
 		}
 		public string GetName()
 		{
-			object a = this.info.d;
+			object a = this.info.Key;
 			return a as string;
 		}
 		public SecHandle GetCredentialsHandle()
@@ -419,8 +419,8 @@ namespace zalvodor
 			lock (this.syncRoot) {
 				ContextEntry d = this;
 				int c;
-				c = this.info.j = (this.info.j + 1);
-				d.info.j = c;
+				c = this.info.RefCount = (this.info.RefCount + 1);
+				d.info.RefCount = c;
 				return c;
 			}
 		}
@@ -429,20 +429,20 @@ namespace zalvodor
 			lock (this.syncRoot) {
 				ContextEntry g = this;
 				int c;
-				c = (g.info.j - 1);
-				g.info.j = c;
+				c = (g.info.RefCount - 1);
+				g.info.RefCount = c;
 			}
 		}
 		public bool IsInUse()
 		{
 			lock (this.syncRoot) {
-				return (this.info.j > 0);
+				return (this.info.RefCount > 0);
 			}
 		}
 		public bool IsValid()
 		{
 			lock (this.syncRoot) {
-				return this.initialized && SMIMECryptProv.e(this.info.x, CAPIBlob.GetCurrentTime('ʭ', 'ʹ'), 261, 'đ');
+				return this.initialized && SMIMECryptProv.e(this.info.Expiry, CAPIBlob.GetCurrentTime('ʭ', 'ʹ'), 261, 'đ');
 			}
 		}
 		public void SetInitialized(bool a)

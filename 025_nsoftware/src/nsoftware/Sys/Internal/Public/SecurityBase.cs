@@ -22,13 +22,13 @@ namespace nsoftware.Sys.Internal.Public
 		internal const uint DS_RETURN_DNS_NAME = 1073741824U;
 
 		/// <summary>
-		/// A cached credentials entry: its key (d), its expiry (x) and how many holders use it (j).
+		/// A cached credentials entry: its Key, its Expiry and how many holders use it (RefCount).
 		/// </summary>
 		internal sealed class CredentialsCacheEntry
 		{
-			internal string d;
-			internal DateTime x;
-			internal int j;
+			internal string Key;
+			internal DateTime Expiry;
+			internal int RefCount;
 		}
 
 		[DllImport("secur32.dll")]
