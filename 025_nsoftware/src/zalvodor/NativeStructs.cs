@@ -83,7 +83,7 @@ namespace zalvodor
 	/// SecPkgContext_NativeNames: the client (B) and server (N) names of a Kerberos context.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential), EditorBrowsable(EditorBrowsableState.Never)]
-	internal struct UJ
+	internal struct SecPkgContext_NativeNames
 	{
 		public IntPtr B;
 		public IntPtr N;

@@ -260,11 +260,11 @@ namespace zalvodor
 			
 		}
 		// Helper function
-		private unsafe int QueryNativeNames(SecHandle a, uint i, ref UJ j)
+		private unsafe int QueryNativeNames(SecHandle a, uint i, ref SecPkgContext_NativeNames j)
 		{
 			// The structure is pinned so its address stays fixed while the native call writes into
 			// it.
-			fixed (UJ* j_ptr = &j) {
+			fixed (SecPkgContext_NativeNames* j_ptr = &j) {
 				return SecurityBase.QueryContextAttributes(a, i, (void*)j_ptr);
 			}
 		}
@@ -282,7 +282,7 @@ namespace zalvodor
 		// Private helper functions
 		private unsafe string GetNativeUserName()
 		{
-			UJ mUJ = new UJ();
+			SecPkgContext_NativeNames mUJ = new SecPkgContext_NativeNames();
 			int num = QueryNativeNames(d, 13U, ref mUJ);
 			if (num != 0) {
 				string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for authenticated user name ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage(num), 890, 854) as string;
