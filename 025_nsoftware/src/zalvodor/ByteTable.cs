@@ -292,7 +292,7 @@ namespace zalvodor
 		/// </summary>
 		internal static unsafe string QueryContextAttributeNames(SecHandle context)
 		{
-			Ub names = new Ub();
+			SecPkgContext_Names names = new SecPkgContext_Names();
 			int status = QueryContextAttributes(context, SECPKG_ATTR_NAMES, &names);
 			return TakeName(status, names.E);
 		}
@@ -302,7 +302,7 @@ namespace zalvodor
 		/// </summary>
 		internal static unsafe string QueryCredentialsAttributeNames(SecHandle credentials)
 		{
-			Ub names = new Ub();
+			SecPkgContext_Names names = new SecPkgContext_Names();
 			int status = QueryCredentialsAttributes(credentials, 1, &names);
 			return TakeName(status, names.E);
 		}

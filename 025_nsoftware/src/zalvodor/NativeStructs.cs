@@ -93,7 +93,7 @@ namespace zalvodor
 	/// SecPkgContext_Names: the user name (E) of a context.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential), EditorBrowsable(EditorBrowsableState.Never)]
-	internal struct Ub
+	internal struct SecPkgContext_Names
 	{
 		public IntPtr E;
 	}

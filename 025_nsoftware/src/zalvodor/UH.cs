@@ -271,9 +271,9 @@ namespace zalvodor
 		
 		
 		// Helper function
-		private unsafe int QueryNames(SecHandle a, uint i, ref Ub j)
+		private unsafe int QueryNames(SecHandle a, uint i, ref SecPkgContext_Names j)
 		{
-			fixed (Ub* j_ptr = &j) {
+			fixed (SecPkgContext_Names* j_ptr = &j) {
 				return SecurityBase.QueryContextAttributes(a, i, (void*)j_ptr);
 			}
 		}
@@ -311,7 +311,7 @@ namespace zalvodor
 		
 		private unsafe string GetContextUserName()
 		{
-			Ub mUb = new Ub();
+			SecPkgContext_Names mUb = new SecPkgContext_Names();
 			int num = QueryNames(d, 1U, ref mUb);
 			if (num != 0) {
 				string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for authenticated user name ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage(num), 98, 78) as string;
