@@ -103,7 +103,7 @@ namespace zalvodor
 	/// forest name (U) are the fields read.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode), EditorBrowsable(EditorBrowsableState.Never)]
-	internal struct bz
+	internal struct DOMAIN_CONTROLLER_INFO
 	{
 		public string T;
 		public string DomainControllerAddress;

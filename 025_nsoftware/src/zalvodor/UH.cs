@@ -62,7 +62,7 @@ namespace zalvodor
 					string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for the Domain Controller information ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage((int) num), 828, 784) as string;
 					throw new SystemException(sOutArg);
 				}
-				bz mbz = (bz) Marshal.PtrToStructure(ptr, typeof(bz));
+				DOMAIN_CONTROLLER_INFO mbz = (DOMAIN_CONTROLLER_INFO) Marshal.PtrToStructure(ptr, typeof(DOMAIN_CONTROLLER_INFO));
 				// The optional array is an out slot: when it has at least one element, element 0
 				// receives the field U with backslashes trimmed, and a null or empty array is left
 				// alone.
@@ -250,7 +250,7 @@ namespace zalvodor
 					string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for the Domain Controller information ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage((int) num), 582, 618) as string;
 					throw new SystemException(sOutArg);
 				}
-				bz mbz = (bz) Marshal.PtrToStructure(hdomainControllerInfo, typeof(bz));
+				DOMAIN_CONTROLLER_INFO mbz = (DOMAIN_CONTROLLER_INFO) Marshal.PtrToStructure(hdomainControllerInfo, typeof(DOMAIN_CONTROLLER_INFO));
 				return mbz.T;
 			} finally {
 				if (SystemNTLM.CompareHandles(hdomainControllerInfo, System.IntPtr.Zero, 'ʉ', 759)) {
