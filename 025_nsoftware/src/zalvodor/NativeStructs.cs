@@ -80,13 +80,13 @@ namespace zalvodor
 	}
 
 	/// <summary>
-	/// SecPkgContext_NativeNames: the client (B) and server (N) names of a Kerberos context.
+	/// SecPkgContext_NativeNames: the client (sClientName) and server (sServerName) names of a Kerberos context.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential), EditorBrowsable(EditorBrowsableState.Never)]
 	internal struct SecPkgContext_NativeNames
 	{
-		public IntPtr B;
-		public IntPtr N;
+		public IntPtr sClientName;
+		public IntPtr sServerName;
 	}
 
 	/// <summary>

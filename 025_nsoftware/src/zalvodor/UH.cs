@@ -290,18 +290,18 @@ namespace zalvodor
 			}
 			object result;
 			try {
-				if (SystemNTLM.CompareHandles(mUJ.B, System.IntPtr.Zero, 'ó', 141))
+				if (SystemNTLM.CompareHandles(mUJ.sClientName, System.IntPtr.Zero, 'ó', 141))
 				{
-					return SystemIPHlpAPI.PtrToAnsiString(mUJ.B, 630, 528) as string;
+					return SystemIPHlpAPI.PtrToAnsiString(mUJ.sClientName, 630, 528) as string;
 				}
 			} finally {
-				if (SystemNTLM.CompareHandles(mUJ.B, System.IntPtr.Zero, '\u0006', 120))
+				if (SystemNTLM.CompareHandles(mUJ.sClientName, System.IntPtr.Zero, '\u0006', 120))
 				{
-					SecurityBase.FreeContextBuffer(CSystemException.ToVoidPointer(ref mUJ.B, 109, 81));
+					SecurityBase.FreeContextBuffer(CSystemException.ToVoidPointer(ref mUJ.sClientName, 109, 81));
 				}
-				if (SystemNTLM.CompareHandles(mUJ.N, System.IntPtr.Zero, 'ƥ', 475))
+				if (SystemNTLM.CompareHandles(mUJ.sServerName, System.IntPtr.Zero, 'ƥ', 475))
 				{
-					SecurityBase.FreeContextBuffer(mUJ.N.ToPointer());
+					SecurityBase.FreeContextBuffer(mUJ.sServerName.ToPointer());
 				}
 			}
 			// Reached only when the query succeeded but returned no name buffer.
