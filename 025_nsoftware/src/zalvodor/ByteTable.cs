@@ -294,7 +294,7 @@ namespace zalvodor
 		{
 			SecPkgContext_Names names = new SecPkgContext_Names();
 			int status = QueryContextAttributes(context, SECPKG_ATTR_NAMES, &names);
-			return TakeName(status, names.E);
+			return TakeName(status, names.sUserName);
 		}
 
 		/// <summary>
@@ -304,7 +304,7 @@ namespace zalvodor
 		{
 			SecPkgContext_Names names = new SecPkgContext_Names();
 			int status = QueryCredentialsAttributes(credentials, 1, &names);
-			return TakeName(status, names.E);
+			return TakeName(status, names.sUserName);
 		}
 
 		private static unsafe string TakeName(int status, IntPtr name)

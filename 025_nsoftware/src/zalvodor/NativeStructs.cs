@@ -90,12 +90,12 @@ namespace zalvodor
 	}
 
 	/// <summary>
-	/// SecPkgContext_Names: the user name (E) of a context.
+	/// SecPkgContext_Names: the user name (sUserName) of a context.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential), EditorBrowsable(EditorBrowsableState.Never)]
 	internal struct SecPkgContext_Names
 	{
-		public IntPtr E;
+		public IntPtr sUserName;
 	}
 
 	/// <summary>

@@ -319,14 +319,14 @@ namespace zalvodor
 			}
 			object result;
 			try {
-				if (SystemNTLM.CompareHandles(mUb.E, System.IntPtr.Zero, '(', 86))
+				if (SystemNTLM.CompareHandles(mUb.sUserName, System.IntPtr.Zero, '(', 86))
 				{
-					return SystemIPHlpAPI.PtrToAnsiString(mUb.E, 110, 8) as string;
+					return SystemIPHlpAPI.PtrToAnsiString(mUb.sUserName, 110, 8) as string;
 				}
 			} finally {
-				if (SystemNTLM.CompareHandles(mUb.E, System.IntPtr.Zero, 'ɟ', 545))
+				if (SystemNTLM.CompareHandles(mUb.sUserName, System.IntPtr.Zero, 'ɟ', 545))
 				{
-					SecurityBase.FreeContextBuffer(CSystemException.ToVoidPointer(ref mUb.E, 161, 157));
+					SecurityBase.FreeContextBuffer(CSystemException.ToVoidPointer(ref mUb.sUserName, 161, 157));
 				}
 			}
 			result = "";
