@@ -99,18 +99,18 @@ namespace zalvodor
 	}
 
 	/// <summary>
-	/// DOMAIN_CONTROLLER_INFO as DsGetDcName returns it: the controller name (T) and the DNS
-	/// forest name (U) are the fields read.
+	/// DOMAIN_CONTROLLER_INFO as DsGetDcName returns it: the controller name (DomainControllerName)
+	/// and the DNS forest name (DnsForestName) are the fields read.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode), EditorBrowsable(EditorBrowsableState.Never)]
 	internal struct DOMAIN_CONTROLLER_INFO
 	{
-		public string T;
+		public string DomainControllerName;
 		public string DomainControllerAddress;
 		public int DomainControllerAddressType;
 		public Guid DomainGuid;
 		public string DomainName;
-		public string U;
+		public string DnsForestName;
 		public int Flags;
 		public string DcSiteName;
 		public string ClientSiteName;

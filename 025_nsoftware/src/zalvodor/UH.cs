@@ -64,13 +64,13 @@ namespace zalvodor
 				}
 				DOMAIN_CONTROLLER_INFO mbz = (DOMAIN_CONTROLLER_INFO) Marshal.PtrToStructure(ptr, typeof(DOMAIN_CONTROLLER_INFO));
 				// The optional array is an out slot: when it has at least one element, element 0
-				// receives the field U with backslashes trimmed, and a null or empty array is left
+				// receives the field DnsForestName with backslashes trimmed, and a null or empty array is left
 				// alone.
 				if ((a != null) && (a.Length > 0))
 				{
-					a[0] = CSystemCrypto.TrimText(mbz.U, new char[] { '\\' }, 865, 869);
+					a[0] = CSystemCrypto.TrimText(mbz.DnsForestName, new char[] { '\\' }, 865, 869);
 				}
-				return mbz.T;
+				return mbz.DomainControllerName;
 			} finally {
 				if (SystemNTLM.CompareHandles(ptr, System.IntPtr.Zero, 'ɯ', 529))
 				{
@@ -251,7 +251,7 @@ namespace zalvodor
 					throw new SystemException(sOutArg);
 				}
 				DOMAIN_CONTROLLER_INFO mbz = (DOMAIN_CONTROLLER_INFO) Marshal.PtrToStructure(hdomainControllerInfo, typeof(DOMAIN_CONTROLLER_INFO));
-				return mbz.T;
+				return mbz.DomainControllerName;
 			} finally {
 				if (SystemNTLM.CompareHandles(hdomainControllerInfo, System.IntPtr.Zero, 'ʉ', 759)) {
 					NetApiBufferFree(hdomainControllerInfo);
