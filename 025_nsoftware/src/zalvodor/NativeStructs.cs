@@ -161,7 +161,7 @@ namespace zalvodor
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	internal sealed class CFLib
 	{
-		internal sealed class H
+		internal sealed class PackageInfo
 		{
 			internal string m;
 		}

@@ -16,7 +16,7 @@ namespace zalvodor
 		[DllImport("Netapi32.dll", CharSet=CharSet.Unicode)]
 		private static extern int NetApiBufferFree(IntPtr handle);
 		
-		private CFLib.H packageInfo;
+		private CFLib.PackageInfo packageInfo;
 		private static bool cachingEnabled = false;
 		private static ContextRegistry contextRegistry = new ContextRegistry();
 		/// <summary>
@@ -85,7 +85,7 @@ namespace zalvodor
 		/// </summary>
 		public SspiAuthContext()
 		{
-			this.packageInfo = new CFLib.H();
+			this.packageInfo = new CFLib.PackageInfo();
 			base.h = null;
 			this.d = null;
 			this.di = null;
