@@ -156,14 +156,14 @@ namespace zalvodor
 	}
 
 	/// <summary>
-	/// The security package a context negotiates with (m).
+	/// The security package a context negotiates with (Name).
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	internal sealed class CFLib
 	{
 		internal sealed class PackageInfo
 		{
-			internal string m;
+			internal string Name;
 		}
 
 		/// <summary>

@@ -25,11 +25,11 @@ namespace zalvodor
 		private static int cacheLifetime = 3600;
 		public bool UsesKerberos()
 		{
-			return SystemNTLM.StringsEqual(this.packageInfo.m, KERBEROS, 976, 'ξ');
+			return SystemNTLM.StringsEqual(this.packageInfo.Name, KERBEROS, 976, 'ξ');
 		}
 		public void SetPackageName(string a)
 		{
-			this.packageInfo.m = a;
+			this.packageInfo.Name = a;
 		}
 		public static void SetCachingEnabled(bool a)
 		{
@@ -93,7 +93,7 @@ namespace zalvodor
 			this.u = null;
 			this.dj = null;
 			this.dk = null;
-			this.packageInfo.m = KERBEROS;
+			this.packageInfo.Name = KERBEROS;
 		}
 		// Clean up mess
 		public override void Dispose()
@@ -164,7 +164,7 @@ namespace zalvodor
 			}
 			// Runs when there is no cached hit, or when only one of the two handles exists.
 			if (base.h == null || this.d == null) {
-				ByteTable.m(a, this.packageInfo.m, this.o, this.dj, this.u, i, ref base.h, ref this.d);
+				ByteTable.m(a, this.packageInfo.Name, this.o, this.dj, this.u, i, ref base.h, ref this.d);
 			}
 		}
 		// Get authenticated client username
@@ -222,7 +222,7 @@ namespace zalvodor
 				this.InitializeContext(a, j);
 			}
 			// Returns the result of the token exchange step; w is null until that step assigns it.
-			return n(this.packageInfo.m, a, i, l, j, ref base.h, ref this.d, out w);
+			return n(this.packageInfo.Name, a, i, l, j, ref base.h, ref this.d, out w);
 		}
 		public byte[] WrapMessage(byte[] a)
 		{
