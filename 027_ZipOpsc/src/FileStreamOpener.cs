@@ -28,7 +28,7 @@ namespace ZipOpsc
 
         internal sealed class StreamHolder
         {
-            internal qT stream;
+            internal BZip2EntryReader stream;
 
             internal StreamHolder()
             {

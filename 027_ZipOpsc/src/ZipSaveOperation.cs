@@ -279,7 +279,7 @@ namespace ZipOpsc
 				{
 					if (InputStream != null)
 					{
-						holder.stream = new qT(InputStream);
+						holder.stream = new BZip2EntryReader(InputStream);
 						holder.stream.j(CloseStreamAfterExtract);
 					}
 					else
@@ -287,7 +287,7 @@ namespace ZipOpsc
 						if (Bzip2Decoder.l(base.ArchivePath, 905, 986) > 0)
 						{
 							FileEntry file = new FileEntry(base.ArchivePath);
-							holder.stream = new qT(new FileStreamOpener(base.ArchivePath), file.GetSize());
+							holder.stream = new BZip2EntryReader(new FileStreamOpener(base.ArchivePath), file.GetSize());
 						}
 					}
 				}

@@ -10,7 +10,7 @@ namespace ZipOpsc
 	/// its end; X(true) reads all following streams as one; B is the size of the input; j(bool)
 	/// whether r, which ends the reader, closes the input.
 	/// </summary>
-	internal sealed class qT : ReadStream
+	internal sealed class BZip2EntryReader : ReadStream
 	{
 		private readonly long length;
 		private bool closeInput = true;
@@ -18,11 +18,11 @@ namespace ZipOpsc
 		private bool started;
 		private Stream current;
 
-		public qT(FenreNix.ByteSink input) : this(input, 0L)
+		public BZip2EntryReader(FenreNix.ByteSink input) : this(input, 0L)
 		{
 		}
 
-		public qT(FenreNix.ByteSink input, long length) : base((Stream)input)
+		public BZip2EntryReader(FenreNix.ByteSink input, long length) : base((Stream)input)
 		{
 			this.length = length;
 		}
