@@ -5,9 +5,9 @@ namespace ZipOpsc
 {
 	/// <summary>
 	/// The reader of ZipSaveOperation: the bzip2 streams that follow each other in its input, one
-	/// entry each, decoded by SharpCompress's bzip2 coder (as 017's ListOps). i tells whether another
-	/// stream follows (on a stream that cannot seek, only the first), j() starts it, the reads end at
-	/// its end; X(true) reads all following streams as one; B is the size of the input; j(bool)
+	/// entry each, decoded by SharpCompress's bzip2 coder (as 017's ListOps). HasNextStream tells whether another
+	/// stream follows (on a stream that cannot seek, only the first), StartStream starts it, the reads end at
+	/// its end; SetConcatenated(true) reads all following streams as one; GetInputLength is the size of the input; SetCloseInput
 	/// whether r, which ends the reader, closes the input.
 	/// </summary>
 	internal sealed class BZip2EntryReader : ReadStream
@@ -27,27 +27,27 @@ namespace ZipOpsc
 			this.length = length;
 		}
 
-		public void j(bool close)
+		public void SetCloseInput(bool close)
 		{
 			closeInput = close;
 		}
 
-		public void X(bool all)
+		public void SetConcatenated(bool all)
 		{
 			concatenated = all;
 		}
 
-		public long B()
+		public long GetInputLength()
 		{
 			return length > 0 || !N.CanSeek ? length : N.Length;
 		}
 
-		public bool i()
+		public bool HasNextStream()
 		{
 			return N.CanSeek ? N.Position < N.Length : !started;
 		}
 
-		public void j()
+		public void StartStream()
 		{
 			started = true;
 			current = new SharpCompress.Compressors.BZip2.BZip2Stream(SharpCompress.IO.NonDisposingStream.Create(N), CompressionMode.Decompress, concatenated);
@@ -62,7 +62,7 @@ namespace ZipOpsc
 		{
 			if (current == null)
 			{
-				j();
+				StartStream();
 			}
 			return current.ReadByte();
 		}
@@ -71,7 +71,7 @@ namespace ZipOpsc
 		{
 			if (current == null)
 			{
-				j();
+				StartStream();
 			}
 			int read = current.Read(buffer, offset, count);
 			return read == 0 ? -1 : read;

@@ -138,7 +138,7 @@ namespace ZipOpsc
 			catch (ZipException)
 			{
 			}
-			return holder.stream != null ? holder.stream.i() : false;
+			return holder.stream != null ? holder.stream.HasNextStream() : false;
 		}
 
 		public void EnsureOpen()
@@ -161,7 +161,7 @@ namespace ZipOpsc
 				OpenReader();
 				if (IsFinished())
 				{
-					holder.stream.j();
+					holder.stream.StartStream();
 				}
 				Pending = true;
 			}
@@ -201,10 +201,10 @@ namespace ZipOpsc
 			{
 				BytesProcessed = 0;
 				OpenReader();
-				base.TotalBytes = holder.stream.B();
+				base.TotalBytes = holder.stream.GetInputLength();
 				if (IsFinished())
 				{
-					holder.stream.X(false);
+					holder.stream.SetConcatenated(false);
 				}
 				State = 3;
 				bool[] skip = new bool[1];
@@ -280,7 +280,7 @@ namespace ZipOpsc
 					if (InputStream != null)
 					{
 						holder.stream = new BZip2EntryReader(InputStream);
-						holder.stream.j(CloseStreamAfterExtract);
+						holder.stream.SetCloseInput(CloseStreamAfterExtract);
 					}
 					else
 					{
