@@ -8,7 +8,7 @@ namespace ZipOpsc
 	/// out and goes on where it stopped on the next call; once it returns true, k and X give the
 	/// two codes.
 	/// </summary>
-	internal sealed class hM
+	internal sealed class DynamicHeaderReader
 	{
 		private static readonly int[] CodeLengthOrder = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
 
