@@ -4,8 +4,8 @@ namespace ZipOpsc
 {
 	/// <summary>
 	/// Reads the header of a dynamic Deflate block: the counts, the code length code, then the
-	/// code lengths of the literal/length and distance codes. S returns false when the input runs
-	/// out and goes on where it stopped on the next call; once it returns true, k and X give the
+	/// code lengths of the literal/length and distance codes. TryRead returns false when the input runs
+	/// out and goes on where it stopped on the next call; once it returns true, GetLiteralCode and GetDistanceCode give the
 	/// two codes.
 	/// </summary>
 	internal sealed class DynamicHeaderReader
@@ -24,7 +24,7 @@ namespace ZipOpsc
 		private CipherContext literals;
 		private CipherContext distances;
 
-		public bool S(ConstantTableI input)
+		public bool TryRead(ConstantTableI input)
 		{
 			while (true)
 			{
@@ -105,12 +105,12 @@ namespace ZipOpsc
 			}
 		}
 
-		public CipherContext k()
+		public CipherContext GetLiteralCode()
 		{
 			return literals;
 		}
 
-		public CipherContext X()
+		public CipherContext GetDistanceCode()
 		{
 			return distances;
 		}
