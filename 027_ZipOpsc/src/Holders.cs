@@ -50,7 +50,7 @@ namespace ZipOpsc
 
 		internal sealed class ac
 		{
-			internal qD A;
+			internal JarArchiveWorker A;
 		}
 	}
 

@@ -454,7 +454,7 @@ internal class ArchiveFacade :
     // A ZipException thrown during setup is swallowed, just as in ArchiveWrapper.
     try {
       ArchiveFacade self = this;
-      qD worker = new qD(this,this);
+      JarArchiveWorker worker = new JarArchiveWorker(this,this);
 
       self.context.A = worker;
 

@@ -8,9 +8,9 @@ namespace ZipOpsc
 	/// zip worker under the names the facade calls. Its entries are the engine's ZipEntryOptions,
 	/// read through JarEntryNames.
 	/// </summary>
-	internal sealed class qD : ZipArchive
+	internal sealed class JarArchiveWorker : ZipArchive
 	{
-		public qD(object callback, object owner) : base(callback, owner)
+		public JarArchiveWorker(object callback, object owner) : base(callback, owner)
 		{
 		}
 
