@@ -35,7 +35,7 @@ namespace ZipOpsc
 	/// <summary>
 	/// The base of the block decryptors (DesDecryptor, IdeaDecryptor, TeaDecryptor, XteaDecryptor,
 	/// BlowfishFeedbackTransform): ModeTransformBase, whose ProcessRounds they override; also the
-	/// host of the worker holder ac of ArchiveFacade (the JAR worker A).
+	/// host of the worker holder JarWorkerHolder of ArchiveFacade (the JAR worker A).
 	/// </summary>
 	internal abstract class AssemblyLoader : ModeTransformBase
 	{
@@ -48,7 +48,7 @@ namespace ZipOpsc
 			return algorithm.BlockSize;
 		}
 
-		internal sealed class ac
+		internal sealed class JarWorkerHolder
 		{
 			internal JarArchiveWorker A;
 		}

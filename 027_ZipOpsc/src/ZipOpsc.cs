@@ -437,14 +437,14 @@ namespace ZipOpsc {
 internal class ArchiveFacade :
 	IWriteSink, IExtractCallbacks, System.IDisposable {
   private IArchiveNotifier notifier;
-  private AssemblyLoader.ac context;
+  private AssemblyLoader.JarWorkerHolder context;
 
   public ArchiveFacade ()
       : this((IArchiveNotifier)null) {}
 
   public ArchiveFacade (IArchiveNotifier notifier)
       : base () {
-    this.context = new AssemblyLoader.ac();
+    this.context = new AssemblyLoader.JarWorkerHolder();
 
     this.context.A = null;
     this.notifier = null;
