@@ -35,7 +35,7 @@ namespace ZipOpsc
 	/// <summary>
 	/// The base of the block decryptors (DesDecryptor, IdeaDecryptor, TeaDecryptor, XteaDecryptor,
 	/// BlowfishFeedbackTransform): ModeTransformBase, whose ProcessRounds they override; also the
-	/// host of the worker holder JarWorkerHolder of ArchiveFacade (the JAR worker A).
+	/// host of the worker holder JarWorkerHolder of ArchiveFacade (its Worker is the JAR worker).
 	/// </summary>
 	internal abstract class AssemblyLoader : ModeTransformBase
 	{
@@ -50,7 +50,7 @@ namespace ZipOpsc
 
 		internal sealed class JarWorkerHolder
 		{
-			internal JarArchiveWorker A;
+			internal JarArchiveWorker Worker;
 		}
 	}
 

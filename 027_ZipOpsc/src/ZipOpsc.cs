@@ -446,7 +446,7 @@ internal class ArchiveFacade :
       : base () {
     this.context = new AssemblyLoader.JarWorkerHolder();
 
-    this.context.A = null;
+    this.context.Worker = null;
     this.notifier = null;
 
     this.notifier = notifier;
@@ -456,15 +456,15 @@ internal class ArchiveFacade :
       ArchiveFacade self = this;
       JarArchiveWorker worker = new JarArchiveWorker(this,this);
 
-      self.context.A = worker;
+      self.context.Worker = worker;
 
-      this.context.A.Z ("");
-      ((ArchiveCompressor)this.context.A).j (4);
-      this.context.A.k ("");
-      this.context.A.F ("");
-      this.context.A.v ("");
-      this.context.A.e (true);
-      this.context.A.X (true);
+      this.context.Worker.Z ("");
+      ((ArchiveCompressor)this.context.Worker).j (4);
+      this.context.Worker.k ("");
+      this.context.Worker.F ("");
+      this.context.Worker.v ("");
+      this.context.Worker.e (true);
+      this.context.Worker.X (true);
 
     } catch (ZipException) {}
 
@@ -472,23 +472,23 @@ internal class ArchiveFacade :
   }
 
   public void Dispose () {
-    bool disposed = this.context.A == null;
+    bool disposed = this.context.Worker == null;
     if (!disposed) {
-	this.context.A.Dispose ();
+	this.context.Worker.Dispose ();
 	ArchiveFacade self = this;
 
-	self.context.A = null;
+	self.context.Worker = null;
     }
   }
 
   public void AddEntry (string name,System.IO.Stream stream) {
       // The stream is cast to ReadStream, so a plain Stream of another type throws
       // InvalidCastException here.
-      ArchiveWrapper.AddToList<object,System.Collections.ArrayList>(this.context.A.i (),new ZipEntryOptions (name,(ReadStream)stream),'Ǒ','ǃ');
+      ArchiveWrapper.AddToList<object,System.Collections.ArrayList>(this.context.Worker.i (),new ZipEntryOptions (name,(ReadStream)stream),'Ǒ','ǃ');
   }
 
   public int GetCount () {
-      int count = TeaCore2.GetListCount<System.Collections.ArrayList>(this.context.A.i (),'Ɯ',429);
+      int count = TeaCore2.GetListCount<System.Collections.ArrayList>(this.context.Worker.i (),'Ɯ',429);
 
       return count;
   }
@@ -496,26 +496,26 @@ internal class ArchiveFacade :
   public long GetSize (int index) {
       // The index is passed straight through to the worker's list. An out-of-range index is not
       // checked in this class.
-      long size = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,2,84)).A ();
+      long size = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,2,84)).A ();
 
       return size;
   }
 
   public long GetOffset (int index) {
-      long offset = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,385,471)).R ();
+      long offset = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,385,471)).R ();
 
       return offset;
   }
 
   public string GetName (int index) {
-      System.Collections.IEnumerable name = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,282,332)).C ();
+      System.Collections.IEnumerable name = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,282,332)).C ();
 
       return name as string;
   }
 
   public void SetName (int index,string name) {
     try {
-      ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,576,534)).R (name);
+      ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,576,534)).R (name);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -523,14 +523,14 @@ internal class ArchiveFacade :
   }
 
   public long GetCrc (int index) {
-      long crc = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,998,944)).B ();
+      long crc = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,998,944)).B ();
 
       return crc;
   }
 
   public void SetComment (string comment) {
     try {
-      this.context.A.v (comment);
+      this.context.Worker.v (comment);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -539,7 +539,7 @@ internal class ArchiveFacade :
 
   public void Finish () {
     try {
-      this.context.A.pK ();
+      this.context.Worker.pK ();
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -550,7 +550,7 @@ internal class ArchiveFacade :
     System.ICloneable value;
 
     try {
-      value = this.context.A.y (name);
+      value = this.context.Worker.y (name);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -561,7 +561,7 @@ internal class ArchiveFacade :
 
   public void RunFilter (string filter) {
     try {
-      this.context.A.C (filter);
+      this.context.Worker.C (filter);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -570,7 +570,7 @@ internal class ArchiveFacade :
 
   public void Flush () {
     try {
-      this.context.A.pJ ();
+      this.context.Worker.pJ ();
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -579,7 +579,7 @@ internal class ArchiveFacade :
 
   public void LoadFrom (System.IO.Stream stream) {
     try {
-      this.context.A.w ((ReadStream)stream);
+      this.context.Worker.w ((ReadStream)stream);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -588,7 +588,7 @@ internal class ArchiveFacade :
 
   public void SaveTo (System.IO.Stream stream) {
     try {
-      this.context.A.R ((ReadStream)stream);
+      this.context.Worker.R ((ReadStream)stream);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
