@@ -1,7 +1,7 @@
 namespace ZipOpsc
 {
 	/// <summary>The worker holder of ArchiveWrapper (the GZIP worker l).</summary>
-	internal sealed class A
+	internal sealed class ArchiveWrapperHolders
 	{
 		internal sealed class Y
 		{

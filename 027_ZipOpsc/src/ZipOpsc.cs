@@ -244,14 +244,14 @@ internal class ArchiveException :
 internal class ArchiveWrapper :
 		IWriteSink, IExtractCallbacks, System.IDisposable {
   private IArchiveEvents events;
-  private A.Y context;
+  private ArchiveWrapperHolders.Y context;
 
   public ArchiveWrapper ()
       : this((IArchiveEvents)null) {}
 
   public ArchiveWrapper (IArchiveEvents events)
       : base () {
-    this.context = new A.Y();
+    this.context = new ArchiveWrapperHolders.Y();
 
     this.context.l = null;
     this.events = null;
