@@ -3,7 +3,7 @@ namespace ZipOpsc
 	/// <summary>The worker holder of ArchiveWrapper (the GZIP worker l).</summary>
 	internal sealed class ArchiveWrapperHolders
 	{
-		internal sealed class Y
+		internal sealed class GzipWorkerHolder
 		{
 			internal ZipArchiveWorker l;
 		}

@@ -244,14 +244,14 @@ internal class ArchiveException :
 internal class ArchiveWrapper :
 		IWriteSink, IExtractCallbacks, System.IDisposable {
   private IArchiveEvents events;
-  private ArchiveWrapperHolders.Y context;
+  private ArchiveWrapperHolders.GzipWorkerHolder context;
 
   public ArchiveWrapper ()
       : this((IArchiveEvents)null) {}
 
   public ArchiveWrapper (IArchiveEvents events)
       : base () {
-    this.context = new ArchiveWrapperHolders.Y();
+    this.context = new ArchiveWrapperHolders.GzipWorkerHolder();
 
     this.context.l = null;
     this.events = null;
