@@ -1,11 +1,11 @@
 namespace ZipOpsc
 {
-	/// <summary>The worker holder of ArchiveWrapper (the GZIP worker l).</summary>
+	/// <summary>The worker holder of ArchiveWrapper (its Worker is the GZIP worker).</summary>
 	internal sealed class ArchiveWrapperHolders
 	{
 		internal sealed class GzipWorkerHolder
 		{
-			internal ZipArchiveWorker l;
+			internal ZipArchiveWorker Worker;
 		}
 	}
 

@@ -253,26 +253,26 @@ internal class ArchiveWrapper :
       : base () {
     this.context = new ArchiveWrapperHolders.GzipWorkerHolder();
 
-    this.context.l = null;
+    this.context.Worker = null;
     this.events = null;
 
     this.events = events;
 
     // A ZipException thrown during setup is swallowed. The wrapper then stays usable with whatever
-    // worker state was reached, and context.l may already be set.
+    // worker state was reached, and context.Worker may already be set.
     try {
       ArchiveWrapper self = this;
       ZipArchiveWorker worker = new ZipArchiveWorker(this,this);
 
-      self.context.l = worker;
+      self.context.Worker = worker;
 
       // The worker starts from empty names and paths and is set to mode 0.
-      this.context.l.ResetArchive ("");
-      this.context.l.j (4);
-      this.context.l.SetMode (0);
-      this.context.l.SetOutputPath ("");
-      this.context.l.SetTempPath ("");
-      this.context.l.SetFileName ("");
+      this.context.Worker.ResetArchive ("");
+      this.context.Worker.j (4);
+      this.context.Worker.SetMode (0);
+      this.context.Worker.SetOutputPath ("");
+      this.context.Worker.SetTempPath ("");
+      this.context.Worker.SetFileName ("");
 
     } catch (ZipException) {}
 
@@ -282,19 +282,19 @@ internal class ArchiveWrapper :
   public void Dispose () {
     // Dispose clears the worker reference, so a second call does nothing. Any other member called
     // after Dispose fails on the null worker.
-    bool disposed = this.context.l == null;
+    bool disposed = this.context.Worker == null;
     if (!disposed) {
-        this.context.l.Dispose ();
+        this.context.Worker.Dispose ();
 	ArchiveWrapper self = this;
 
-	self.context.l = null;
+	self.context.Worker = null;
     }
   }
 
   public long GetLength () {
       // Unlike most other members, this call is not wrapped, so a ZipException from the worker
       // reaches the caller unconverted.
-      long length = this.context.l.GetCompressedSize ();
+      long length = this.context.Worker.GetCompressedSize ();
 
       return length;
   }
@@ -305,21 +305,21 @@ internal class ArchiveWrapper :
   /// </summary>
   public void SetArchiveName (string name) {
     try {
-      this.context.l.SetTempPath (name);
+      this.context.Worker.SetTempPath (name);
     } catch (ZipException error) {
       throw new ArchiveException(error);
     }
   }
 
   public string GetComment () {
-      System.ICloneable comment = this.context.l.GetFileName ();
+      System.ICloneable comment = this.context.Worker.GetFileName ();
 
       return comment as string;
   }
 
   public void Commit () {
     try {
-      this.context.l.Compress ();
+      this.context.Worker.Compress ();
     } catch (ZipException error) {
       throw new ArchiveException(error);
     }
@@ -329,7 +329,7 @@ internal class ArchiveWrapper :
     System.ICloneable value;
 
     try {
-      value = this.context.l.y (name);
+      value = this.context.Worker.y (name);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -340,7 +340,7 @@ internal class ArchiveWrapper :
 
   public void Close () {
     try {
-      this.context.l.Extract ();
+      this.context.Worker.Extract ();
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -349,7 +349,7 @@ internal class ArchiveWrapper :
 
   public void Open () {
     try {
-      this.context.l.PrepareFiles ();
+      this.context.Worker.PrepareFiles ();
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -358,7 +358,7 @@ internal class ArchiveWrapper :
 
   public void LoadFrom (System.IO.Stream stream) {
     try {
-      this.context.l.SetInputStream ((ReadStream)stream);
+      this.context.Worker.SetInputStream ((ReadStream)stream);
     } catch (ZipException error) {
       throw new ArchiveException(error);
     }
@@ -366,7 +366,7 @@ internal class ArchiveWrapper :
 
   public void SaveTo (System.IO.Stream stream) {
     try {
-      this.context.l.SetOutputStream ((ReadStream)stream);
+      this.context.Worker.SetOutputStream ((ReadStream)stream);
     } catch (ZipException error) {
       throw new ArchiveException(error);
     }
@@ -374,7 +374,7 @@ internal class ArchiveWrapper :
 
   public void WriteTo (System.IO.Stream stream) {
     try {
-      this.context.l.SetStreamHandle ((ReadStream)stream);
+      this.context.Worker.SetStreamHandle ((ReadStream)stream);
     } catch (ZipException error) {
       throw new ArchiveException(error);
     }
