@@ -6,7 +6,7 @@ namespace ZipOpsc
 	/// </summary>
 	internal sealed class ThreadHelpers
 	{
-		internal sealed class x
+		internal sealed class FlagHolder
 		{
 			internal bool A;
 		}
