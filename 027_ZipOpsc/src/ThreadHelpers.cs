@@ -8,7 +8,7 @@ namespace ZipOpsc
 	{
 		internal sealed class FlagHolder
 		{
-			internal bool A;
+			internal bool Value;
 		}
 
 		internal sealed class DisposeState
