@@ -10,7 +10,7 @@ namespace ZipOpsc
 	}
 
 	/// <summary>The round-count holder of the TEA algorithm and transforms (A).</summary>
-	internal sealed class iu
+	internal sealed class TeaStateHolders
 	{
 		internal sealed class StateHolder
 		{

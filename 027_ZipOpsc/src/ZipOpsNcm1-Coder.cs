@@ -11,11 +11,11 @@ namespace ZipOpsc
     {
         private int variant;
 
-        private iu.StateHolder rounds;
+        private TeaStateHolders.StateHolder rounds;
 
         public TeaAlgorithm2()
         {
-            this.rounds = new iu.StateHolder();
+            this.rounds = new TeaStateHolders.StateHolder();
             base.LegalKeySizesValue = new KeySizes[] { new KeySizes(128, 128, 0) };
             base.LegalBlockSizesValue = new KeySizes[] { new KeySizes(64, 64, 0) };
             this.rounds.A = 64;
@@ -61,11 +61,11 @@ namespace ZipOpsc
 
         private int rounds;
 
-        private iu.StateHolder variant;
+        private TeaStateHolders.StateHolder variant;
 
         internal TeaEncryptor(byte[] strKey, byte[] initVec, CipherMode mode, PaddingMode padding, int uiRounds, int uiBlocksize) : base(initVec, 8, 8, mode, padding)
         {
-            variant = new iu.StateHolder();
+            variant = new TeaStateHolders.StateHolder();
             this.l = new uint[4];
             rounds = 32;
             variant.A = 0;
@@ -88,11 +88,11 @@ namespace ZipOpsc
 
         private int variant;
 
-        private iu.StateHolder rounds;
+        private TeaStateHolders.StateHolder rounds;
 
         internal TeaDecryptor(byte[] strKey, byte[] initVec, CipherMode mode, PaddingMode padding, int uiRounds, int uiBlocksize) : base(initVec, 8, 8, mode, padding)
         {
-            rounds = new iu.StateHolder();
+            rounds = new TeaStateHolders.StateHolder();
             key = new uint[4];
             rounds.A = 32;
             variant = 0;
