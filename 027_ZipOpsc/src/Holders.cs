@@ -9,12 +9,12 @@ namespace ZipOpsc
 		}
 	}
 
-	/// <summary>The round-count holder of the TEA algorithm and transforms (A).</summary>
+	/// <summary>The round-count holder of the TEA algorithm and transforms (Value).</summary>
 	internal sealed class TeaStateHolders
 	{
 		internal sealed class StateHolder
 		{
-			internal int A;
+			internal int Value;
 		}
 	}
 

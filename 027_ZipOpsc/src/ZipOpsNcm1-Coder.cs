@@ -18,7 +18,7 @@ namespace ZipOpsc
             this.rounds = new TeaStateHolders.StateHolder();
             base.LegalKeySizesValue = new KeySizes[] { new KeySizes(128, 128, 0) };
             base.LegalBlockSizesValue = new KeySizes[] { new KeySizes(64, 64, 0) };
-            this.rounds.A = 64;
+            this.rounds.Value = 64;
             base.BlockSizeValue = 64;
             base.FeedbackSizeValue = 64;
             base.KeySizeValue = 128;
@@ -38,12 +38,12 @@ namespace ZipOpsc
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
         {
-            return new TeaDecryptor(rgbKey, rgbIV, base.ModeValue, base.PaddingValue, this.rounds.A, variant);
+            return new TeaDecryptor(rgbKey, rgbIV, base.ModeValue, base.PaddingValue, this.rounds.Value, variant);
         }
 
         public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
         {
-            return new TeaEncryptor(rgbKey, rgbIV, base.ModeValue, base.PaddingValue, this.rounds.A, variant);
+            return new TeaEncryptor(rgbKey, rgbIV, base.ModeValue, base.PaddingValue, this.rounds.Value, variant);
         }
     }
 
@@ -68,17 +68,17 @@ namespace ZipOpsc
             variant = new TeaStateHolders.StateHolder();
             this.l = new uint[4];
             rounds = 32;
-            variant.A = 0;
+            variant.Value = 0;
             TeaCore2.LoadKey(strKey, this.l);
             rounds = uiRounds;
-            variant.A = uiBlocksize;
+            variant.Value = uiBlocksize;
             this.N = true;
             base.ca = true;
         }
 
         protected override void ProcessBlock()
         {
-            TeaCore2.EncryptBlock(base.cd, this.l, rounds, variant.A);
+            TeaCore2.EncryptBlock(base.cd, this.l, rounds, variant.Value);
         }
     }
 
@@ -94,10 +94,10 @@ namespace ZipOpsc
         {
             rounds = new TeaStateHolders.StateHolder();
             key = new uint[4];
-            rounds.A = 32;
+            rounds.Value = 32;
             variant = 0;
             TeaCore2.LoadKey(strKey, key);
-            rounds.A = uiRounds;
+            rounds.Value = uiRounds;
             variant = uiBlocksize;
             this.N = true;
             base.ca = true;
@@ -107,10 +107,10 @@ namespace ZipOpsc
         {
             if (base.cf == CipherMode.CFB || base.cf == CipherMode.OFB)
             {
-                TeaCore2.EncryptBlock(base.cd, key, rounds.A, variant);
+                TeaCore2.EncryptBlock(base.cd, key, rounds.Value, variant);
                 return;
             }
-            TeaCore2.DecryptBlock(base.cd, key, rounds.A, variant);
+            TeaCore2.DecryptBlock(base.cd, key, rounds.Value, variant);
         }
 
         internal sealed class Record
