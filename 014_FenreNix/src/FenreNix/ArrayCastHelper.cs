@@ -58,12 +58,12 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// The fields of a ByteBuffer: L whether it is read-only, y the capacity asked for (-1: none).
+		/// The fields of a ByteBuffer: ReadOnly whether it is read-only, Capacity the capacity asked for (-1: none).
 		/// </summary>
 		internal struct BufferState
 		{
-			internal bool L;
-			internal int y;
+			internal bool ReadOnly;
+			internal int Capacity;
 		}
 	}
 

@@ -14,16 +14,16 @@ namespace FenreNix
 
         public void SetReadOnly(bool value)
         {
-            this.state.L = value;
+            this.state.ReadOnly = value;
         }
 
         internal ByteBuffer()
         {
             this.encodingName = RegexMatcher.R<Encoding>(PemConverter.GetDefaultEncoding(), 962, 'ΰ');
-            this.state.L = false;
+            this.state.ReadOnly = false;
             this.buffer = new byte[256];
             // -1 here makes Reset keep whatever array is current.
-            this.state.y = -1;
+            this.state.Capacity = -1;
         }
 
         internal ByteBuffer(string text) : this(PemConverter.EncodeDefault(text))
@@ -37,18 +37,18 @@ namespace FenreNix
         internal ByteBuffer(byte[] data, int offset, int count)
         {
             this.encodingName = RegexMatcher.R<Encoding>(PemConverter.GetDefaultEncoding(), 72, ':');
-            this.state.L = false;
-            this.state.y = -1;
+            this.state.ReadOnly = false;
+            this.state.Capacity = -1;
             this.Assign(data, offset, count);
         }
 
         internal ByteBuffer(int capacity)
         {
             this.encodingName = RegexMatcher.R<Encoding>(PemConverter.GetDefaultEncoding(), 460, 'ƾ');
-            this.state.L = false;
+            this.state.ReadOnly = false;
             this.buffer = new byte[capacity];
             // Recording the capacity lets Reset bring the array back to this size after growth.
-            this.state.y = capacity;
+            this.state.Capacity = capacity;
         }
 
         internal ByteBuffer SetEncodingName(string name)
@@ -60,12 +60,12 @@ namespace FenreNix
         internal void Reset()
         {
             this.length = 0;
-            // Reset keeps the current array unless y holds a capacity other than -1 that differs
+            // Reset keeps the current array unless Capacity holds a capacity other than -1 that differs
             // from the array's size; only then is a fresh array of that size made. The length is
             // cleared either way, but the old bytes stay in place.
-            if (this.state.y != -1 && this.buffer.Length != this.state.y)
+            if (this.state.Capacity != -1 && this.buffer.Length != this.state.Capacity)
             {
-                this.buffer = new byte[this.state.y];
+                this.buffer = new byte[this.state.Capacity];
             }
         }
 
@@ -238,7 +238,7 @@ namespace FenreNix
                 this.buffer = array;
                 // The call below only runs after a reallocation and only when SetReadOnly last
                 // passed true.
-                if (this.state.L)
+                if (this.state.ReadOnly)
                 {
                     CompressionEncoder.CollectMemory(774, 816);
                 }
