@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>
-	/// Home of the state record of DsaSigner (QuadeRix.3.cs).
+	/// Home of the state record of DsaSigner (DsaSigner.cs).
 	/// </summary>
 	internal sealed class StateHolder
 	{
