@@ -3,7 +3,7 @@ using System;
 namespace QuadeRix
 {
 	/// <summary>
-	/// The bit input of the inflaters (DecoderBase in SolviTia160.cs): bytes handed in by
+	/// The bit input of the inflaters (DecoderBase in CompressionStreams.cs): bytes handed in by
 	/// q(bytes, offset, length), read as bits from the lowest bit up. q(n) looks at the next n
 	/// bits (-1 while fewer are there), U(n) drops them, D(n) takes them (error 130, more input
 	/// needed, while fewer are there); j() drops the bits up to the next byte; E() counts the

@@ -2,7 +2,7 @@ namespace QuadeRix
 {
 	/// <summary>
 	/// The header of a dynamic Huffman block of a deflate stream (RFC 1951, 3.2.7), as the inflater
-	/// (DecoderBase in SolviTia160.cs) keeps it between calls: H reads it from the inflater's bit
+	/// (DecoderBase in CompressionStreams.cs) keeps it between calls: H reads it from the inflater's bit
 	/// input, b and q build the literal/length and distance codes it describes. H throws error 130
 	/// (more input needed) while the input holds too few bits, and goes on where it stopped when
 	/// called again.

@@ -213,7 +213,7 @@ namespace QuadeRix {
             }
         }
     
-        // The decoding side, for the inflater (DecoderBase in SolviTia160.cs): a tree built from
+        // The decoding side, for the inflater (DecoderBase in CompressionStreams.cs): a tree built from
         // the code lengths of its symbols; w reads the next symbol (-1 while too few bits are
         // there); b() and F() give the fixed literal/length and distance codes of RFC 1951.
         private static readonly HuffmanTree FixedLiterals = FixedTree(288);

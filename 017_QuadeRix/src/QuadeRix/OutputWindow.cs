@@ -3,7 +3,7 @@ using System;
 namespace QuadeRix
 {
 	/// <summary>
-	/// The output window of the inflaters (DecoderBase in SolviTia160.cs): S writes a literal,
+	/// The output window of the inflaters (DecoderBase in CompressionStreams.cs): S writes a literal,
 	/// H(length, distance) repeats a match from distance bytes back, y(input, length) copies a
 	/// stored block; H() is the free space, q() the bytes not yet read out, and q(output, offset,
 	/// length) reads them out in order.
