@@ -11,7 +11,7 @@ using MelmeTro;
 using MelmeTro.ExcelportOps;
 
 namespace QuadeRix {
-	/// <summary>The Glacier vault component over GlacierVaultClient; it stood under the name SolviTiaion2, which the RFC_READ_TABLE command in SolviTiaion2.2.cs also bears.</summary>
+	/// <summary>The Glacier vault component over GlacierVaultClient; it stood under the name SolviTiaion2, which the RFC_READ_TABLE command in SolviTiaion2.cs also bears.</summary>
 	internal class GlacierVaultComponent : IDataWriter2, System.IDisposable {
 		private GlacierVaultClient client = null;
 		private IJobWriter listener = null;
