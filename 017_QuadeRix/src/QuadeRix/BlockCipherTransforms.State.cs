@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 
 namespace QuadeRix {
-    /// <summary>The state and the steps that dll.cs and dll.2.cs use and do not declare.</summary>
+    /// <summary>The state and the steps that BlockCipherTransform.cs and CipherModeTransforms.cs use and do not declare.</summary>
     internal abstract partial class BlockCipherTransform
     {
         /// <summary>TokenReader's holder of the character under test (G).</summary>
