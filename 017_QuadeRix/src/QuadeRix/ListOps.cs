@@ -4,7 +4,7 @@ using SharpCompress.Compressors;
 namespace QuadeRix
 {
 	/// <summary>
-	/// The reader of ArchiveCompressor (ElriRio.cs): the bzip2 streams that follow each other in
+	/// The reader of ArchiveCompressor (ArchiveCompressor.cs): the bzip2 streams that follow each other in
 	/// its input, one entry each, decoded by SharpCompress's bzip2 coder (over a stream it may not
 	/// close, since it closes its input at the end of a stream). H tells whether another
 	/// stream follows (on a stream that cannot seek, only the first), b starts it, the reads end
