@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>
-	/// What CommentsPart (TK.cs) keeps while it parses: the author names (p), the 'extLst' element
+	/// What CommentsPart (CommentsPart.cs) keeps while it parses: the author names (p), the 'extLst' element
 	/// (G) and the text run being parsed (i).
 	/// </summary>
 	internal sealed class LegacyStore
