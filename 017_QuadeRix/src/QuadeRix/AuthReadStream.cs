@@ -16,17 +16,17 @@ namespace QuadeRix
 
         private Pkcs7VerifyStream.SignerHolder holder;
 
-        public AuthReadStream(FenreNix.BitInput input, NWK inflater)
+        public AuthReadStream(FenreNix.BitInput input, Bzip2InputStream inflater)
         {
 			this.holder = new Pkcs7VerifyStream.SignerHolder();
             source = null;
             object empty = null;
 
-            this.holder.Payload = empty as NWK;
+            this.holder.Payload = empty as Bzip2InputStream;
             source = input;
             InflateStream stream = inflater;
 
-            this.holder.Payload = (NWK)(object)stream;
+            this.holder.Payload = (Bzip2InputStream)(object)stream;
         }
 
         public override int ReadByte()

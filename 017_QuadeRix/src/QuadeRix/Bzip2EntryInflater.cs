@@ -5,8 +5,8 @@ using Org.BouncyCastle.Utilities.Bzip2;
 namespace QuadeRix
 {
 	/// <summary>
-	/// The bzip2 inflater of NWK: once input is there it builds BouncyCastle's bzip2 decoder over
-	/// an AuthReadStream of its input (which asks NWK for more when the input is used up) and
+	/// The bzip2 inflater of Bzip2InputStream: once input is there it builds BouncyCastle's bzip2 decoder over
+	/// an AuthReadStream of its input (which asks Bzip2InputStream for more when the input is used up) and
 	/// copies the decoded bytes into the output window.
 	/// </summary>
 	internal sealed class Bzip2EntryInflater : FenreNix.Inflater
@@ -14,7 +14,7 @@ namespace QuadeRix
 		private const int StateStarting = 1;
 		private const int StateFinished = 14;
 
-		private NWK callback;
+		private Bzip2InputStream callback;
 		private CBZip2InputStream decoder;
 
 		protected internal override bool DecodeBlock()
@@ -69,7 +69,7 @@ namespace QuadeRix
 			State = StateFinished;
 		}
 
-		public void SetCallback(NWK value)
+		public void SetCallback(Bzip2InputStream value)
 		{
 			callback = value;
 		}

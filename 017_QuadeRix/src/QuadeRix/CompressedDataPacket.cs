@@ -94,7 +94,7 @@ namespace QuadeRix
             input = new ZlibInflateStream(input);
             break;
           case 3:
-            input = new NWK(input, new Bzip2EntryInflater(), 4096, 0, false);
+            input = new Bzip2InputStream(input, new Bzip2EntryInflater(), 4096, 0, false);
             break;
         }
 
@@ -175,7 +175,7 @@ namespace QuadeRix
               Reader2 = new ZlibInflateStream(input);
               break;
             case 3:
-              Reader2 = new NWK(input, new Bzip2EntryInflater(), 4096, 0, false);
+              Reader2 = new Bzip2InputStream(input, new Bzip2EntryInflater(), 4096, 0, false);
               break;
             default:
               throw new ConnectionException(132, "Not supported compression algorithm.");

@@ -1036,7 +1036,7 @@ namespace QuadeRix
 
 		internal sealed class SignerHolder
 		{
-			internal NWK Payload;
+			internal Bzip2InputStream Payload;
 
 			internal SignerHolder()
 			{

@@ -1156,7 +1156,7 @@ namespace QuadeRix {
 				}
 			case 12:
 				{
-					zis = new NWK(zis, new Bzip2EntryInflater(), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
+					zis = new Bzip2InputStream(zis, new Bzip2EntryInflater(), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
 					break;
 				}
 

@@ -5,9 +5,9 @@ namespace QuadeRix
 	/// that the decoder pulls the next chunk of compressed data (NN) whenever it has used what it
 	/// was given.
 	/// </summary>
-	internal sealed class NWK : InflateStream
+	internal sealed class Bzip2InputStream : InflateStream
 	{
-		public NWK(StreamWrapper m, Bzip2EntryInflater r, int v, int z, bool aa) : base(m, r, v, z, aa)
+		public Bzip2InputStream(StreamWrapper m, Bzip2EntryInflater r, int v, int z, bool aa) : base(m, r, v, z, aa)
 		{
 			r.SetCallback(this);
 		}
