@@ -12,7 +12,7 @@ using MelmeTro.PortOps;
 
 namespace QuadeRix
 {
-	internal class NntpComponent : NdS, ITransactionSink, IClientSession, IDisposable
+	internal class NntpComponent : NntpComponentBase, ITransactionSink, IClientSession, IDisposable
 	{
 		/// <summary>
 		/// These values match the cases in GetFirewallTypeAsString and SetFirewallTypeAsString;

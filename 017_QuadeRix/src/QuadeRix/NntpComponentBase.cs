@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>The base of the wrapper NntpComponent (its engine reports through ITransactionSink and IClientSession); it holds nothing of its own.</summary>
-	internal abstract class NdS
+	internal abstract class NntpComponentBase
 	{
 	}
 }
