@@ -11,7 +11,7 @@ namespace QuadeRix {
   internal sealed class MatchElement : ISyntaxVisitor, INodeVisitor {
     private FormatParser value;
     private XPathNode node;
-    private PasswordDeriver.S state;
+    private PasswordDeriver.MatchState state;
     private const int MatchExact = 0;
     private const int MatchGlob = 1;
     private const int MatchRegex = 2;
@@ -19,7 +19,7 @@ namespace QuadeRix {
     // Constructor
     public MatchElement (XPathNode element) {
       // The match type defaults to exact, and no else branch is attached yet.
-      state = new PasswordDeriver.S();
+      state = new PasswordDeriver.MatchState();
         state.H = MatchExact;
 
       node = element;
@@ -143,7 +143,7 @@ namespace QuadeRix {
     }
     //Data Holder
     public MatchElement (string attribName, int matchType, string match) {
-      state = new PasswordDeriver.S();
+      state = new PasswordDeriver.MatchState();
       state.H = MatchExact;
 
       if (attribName != null) {

@@ -4,7 +4,7 @@ namespace QuadeRix
 	internal sealed class PasswordDeriver
 	{
 		/// <summary>The match type (H), the pattern (q), the compiled regex (aul) and the body to run (D).</summary>
-		internal sealed class S
+		internal sealed class MatchState
 		{
 			internal int H;
 			internal FormatParser q;
