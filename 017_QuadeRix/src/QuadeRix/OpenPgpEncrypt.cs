@@ -1248,10 +1248,10 @@ namespace QuadeRix
 	}
 	internal sealed class PgpClearSignProcessor : FileStreamProcessorBase, ProcessEventSink
 	{
-		private ProgressInputSource.afy signer;
+		private ProgressInputSource.ClearSignState signer;
 		public PgpClearSignProcessor(System.Object owner, System.Object context) : base(owner, context)
 		{
-			ProgressInputSource.afy _tmp914 = new ProgressInputSource.afy();
+			ProgressInputSource.ClearSignState _tmp914 = new ProgressInputSource.ClearSignState();
 			signer = _tmp914;
 			TextBuffer2 _tmp918 = new TextBuffer2();
 			Message = _tmp918;

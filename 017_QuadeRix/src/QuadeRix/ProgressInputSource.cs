@@ -39,7 +39,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>The PgpProcessor and the clear-signature flag of a PgpClearSignProcessor.</summary>
-		internal sealed class afy
+		internal sealed class ClearSignState
 		{
 			internal PgpProcessor I;
 			internal bool q;
