@@ -40,7 +40,7 @@ namespace QuadeRix
         private bool inheritPermissions;
         private int compressionMethod, maxModelOrder, blockSize, streamState;
         internal IAuthCredentialSink Updater;
-        private Rx.ScanState options = new Rx.ScanState();
+        private ZipArchiverOptions.ScanState options = new ZipArchiverOptions.ScanState();
         internal bool Dirty;
         internal bool Aborted;
         internal bool Cancelled;
