@@ -55,7 +55,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     private IFileSession store;
 
 
-    private WJM.StoreState edh;
+    private CertificateRecordState.StoreState edh;
 
     String[] IListReader.GetNames() {
         {
@@ -85,7 +85,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public CertificateRecord ()
         : base() {
         {
-            this.edh = new WJM.StoreState();
+            this.edh = new CertificateRecordState.StoreState();
             this.certData = EdiConstants2.EmptyBytes;
             Byte[] storeName = EncodingHelper.EncodeDefault("MY");
             this.edh.h = (Byte[])storeName;
@@ -116,7 +116,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public CertificateRecord (ConnectionSettings14 accessKey)
         : base() {
         {
-            this.edh = new WJM.StoreState();
+            this.edh = new CertificateRecordState.StoreState();
             this.certData = EdiConstants2.EmptyBytes;
             Object storeName = EncodingHelper.EncodeDefault("MY");
             this.edh.h = (Byte[])storeName;

@@ -4,7 +4,7 @@ namespace QuadeRix
 	/// The class SqliteCommand names as its transaction; here it holds the store state that
 	/// CertificateRecord keeps its certificate store in.
 	/// </summary>
-	internal class WJM
+	internal class CertificateRecordState
 	{
 		/// <summary>
 		/// A certificate's store: its name (h), key kind (y, -1 none), settings (C), extensions
