@@ -14,7 +14,7 @@ namespace QuadeRix
     public GlacierVaultClient(Object owner, Object context) : base(owner, context)
     {
       // Create collection objects
-      this.requestState = new WN.RequestState();
+      this.requestState = new GlacierVaultState.RequestState();
       this.jobs = new ElementList();
       this.uploads = new ElementList();
       this.ParameterList = new ElementList();
@@ -2820,7 +2820,7 @@ namespace QuadeRix
       return (String)result;
     }
 
-    private WN.RequestState requestState;
+    private GlacierVaultState.RequestState requestState;
     private ElementList jobs;
     private ElementList uploads;
     private CountedValue notification;

@@ -3,7 +3,7 @@ using System;
 namespace QuadeRix
 {
 	/// <summary>The state GlacierVaultClient keeps across its requests.</summary>
-	internal sealed class WN
+	internal sealed class GlacierVaultState
 	{
 		internal sealed class RequestState
 		{
