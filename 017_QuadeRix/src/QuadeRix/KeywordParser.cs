@@ -296,7 +296,7 @@ namespace QuadeRix
 	}
 	internal sealed class OperationRunner : ITransferHandler
 	{
-		private XmlPathReader.q target;
+		private XmlPathReader.OperationTarget target;
 
 		private string uri = "";
 
