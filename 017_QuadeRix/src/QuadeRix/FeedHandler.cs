@@ -12,10 +12,10 @@ namespace QuadeRix
         private bool started;
         private MelmeTro.RSBException pendingError;
         private UntypedList items;
-        private ahi writers;
+        private FeedWriterState writers;
         public FeedHandler(MelmeTro.RSBCallback callback)
         {
-            this.writers = new ahi();
+            this.writers = new FeedWriterState();
             this.callback = null;
             this.started = false;
             this.pendingError = null;

@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>The writer a feed handler renders its items with (N) and the operation it describes (W).</summary>
-	internal sealed class ahi
+	internal sealed class FeedWriterState
 	{
 		internal IProgressHandler N;
 
