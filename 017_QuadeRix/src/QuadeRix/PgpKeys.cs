@@ -280,14 +280,14 @@ namespace QuadeRix
     {
         private PgpVerifierKey signature;
         private TextBuffer2 trustLevels;
-        private akb state;
+        private UserIdState state;
         /// <summary>
         /// Starts with an empty self-signature and status 1, so the getters return their defaults
         /// until SetSignature or SignUserId is called.
         /// </summary>
         public PgpKey2()
         {
-            this.state = new akb();
+            this.state = new UserIdState();
             KeyInfo2 userId = new KeyMaterial();
             this.state.a = (KeyMaterial)userId;
             this.signature = new PgpVerifierKey();

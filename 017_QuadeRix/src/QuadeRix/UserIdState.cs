@@ -6,7 +6,7 @@ namespace lCP {
     /// their texts (Y), the buffer their key ids are written to (L) and the self-signature's
     /// status (o).
     /// </summary>
-    internal sealed class akb {
+    internal sealed class UserIdState {
         internal KeyMaterial a;
         internal ElementList h;
         internal StringList Y;
