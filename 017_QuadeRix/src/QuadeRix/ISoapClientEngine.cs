@@ -14,7 +14,7 @@ namespace QuadeRix
 	{
 		// The state the components keep on their base (set and read through base.X).
 		protected internal EventSourceBase Logger;
-		protected internal bS Handler;
+		protected internal IHttpEventSink Handler;
 		protected internal int Port;
 		protected internal long LastActivityTicks;
 		protected internal bool AutoReconnect;

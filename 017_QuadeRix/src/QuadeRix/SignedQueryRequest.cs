@@ -117,9 +117,9 @@ namespace QuadeRix
 			state.ParameterNames = new StringList();
 			queryValues = new StringList();
 			state.ValueBuffer = new TextBuffer2();
-			if (handler is bS)
+			if (handler is IHttpEventSink)
 			{
-				base.Handler = (bS)handler;
+				base.Handler = (IHttpEventSink)handler;
 			}
 			cache = new XmlParser(null, this);
 			base.Transport = new JsonParser2(null, this);

@@ -4,7 +4,7 @@ namespace QuadeRix
 	/// The event sink of the HTTP components (ISoapClientEngine.Handler): the owner a component
 	/// is made with, when it takes the events (SignedQueryRequest).
 	/// </summary>
-	internal interface bS
+	internal interface IHttpEventSink
 	{
 	}
 }
