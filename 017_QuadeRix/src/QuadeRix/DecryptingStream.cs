@@ -9,7 +9,7 @@ namespace QuadeRix
 		private int readPos;
 		private int remainder;
 		private bool finished;
-		private dJV.l cryptoState;
+		private DecryptingStreamState.TransformState cryptoState;
 		public DecryptingStream(StreamWrapper source, ICryptoTransform transform)
 		{
 			this.source = null;
