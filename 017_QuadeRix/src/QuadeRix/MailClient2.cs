@@ -73,7 +73,7 @@ namespace QuadeRix {
 
         public const int ImportanceNonUrgent = 3;
 
-        private dKY.SessionHolder session;
+        private MailClientState.SessionHolder session;
 
         /// <summary>
         /// Creates a new instance of MailClient2.

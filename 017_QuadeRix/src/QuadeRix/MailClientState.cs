@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>Holder of the mail session MailClient2 wraps.</summary>
-	internal sealed class dKY
+	internal sealed class MailClientState
 	{
 		internal struct SessionHolder
 		{
