@@ -36,7 +36,7 @@ namespace QuadeRix
         private ByteBuffer5 responseBuffer;
         private int serverResponseWindow;
         private bool preserveFileTime;
-        private dUK.afx scpState;
+        private ScpFileTransferState.ScpSettings scpState;
         private int t;
         private StreamWrapper f;
         private StreamWrapper gew;
@@ -47,7 +47,7 @@ namespace QuadeRix
 
         public ScpFileTransfer(object aa, object ac) : base (aa, ac)
         {
-            scpState = new dUK.afx();
+            scpState = new ScpFileTransferState.ScpSettings();
             t = ActionIdle;
             base.I = null;
             downloadStream = null;
