@@ -200,7 +200,7 @@ namespace QuadeRix {
                 this.headers = PathAndCryptoSupport.JoinPaths<string, string>(this.headers, "Content-Disposition: attachment; filename=smime.p7z\r\n", 322, 357);
                 this.headers = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(this.headers, "Content-Transfer-Encoding: ", (flag ? "base64" : "binary"), "\r\n\r\n", 'θ', 924);
                 if (flag) {
-                    stream = new dxM(stream as StreamWrapper);
+                    stream = new Base64LineStream(stream as StreamWrapper);
                 }
                 if (this.IsDeliveryMode()) {
                     stream = new EncodingStream(stream as StreamWrapper, this.state.Context, CompressSuffix, this.headers);
@@ -240,7 +240,7 @@ namespace QuadeRix {
                     }
                     this.headers = PathAndCryptoSupport.JoinPaths<string, string>(this.headers, "Content-Disposition: attachment; filename=\"smime.p7m\"\r\n\r\n", 436, 403);
                     if (flag) {
-                        stream = new dxM(stream as StreamWrapper);
+                        stream = new Base64LineStream(stream as StreamWrapper);
                     }
                 }
                 if (this.IsDeliveryMode()) {
@@ -257,7 +257,7 @@ namespace QuadeRix {
                 this.headers = PathAndCryptoSupport.JoinPaths<string, string>(this.headers, "Content-Disposition: attachment; filename=smime.p7z\r\n", 589, 618);
                 this.headers = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(this.headers, "Content-Transfer-Encoding: ", (flag ? "base64" : "binary"), "\r\n\r\n", 'ȡ', 517);
                 if (flag) {
-                    stream = new dxM(stream as StreamWrapper);
+                    stream = new Base64LineStream(stream as StreamWrapper);
                 }
                 if (this.IsDeliveryMode()) {
                     stream = new EncodingStream(stream as StreamWrapper, this.state.Context, CompressSuffix, this.headers);
@@ -279,7 +279,7 @@ namespace QuadeRix {
                 }
                 this.headers = PathAndCryptoSupport.JoinPaths<string, string>(this.headers, "Content-Disposition: attachment; filename=\"smime.p7m\"\r\n\r\n", 387, 420);
                 if (encode) {
-                    stream = new dxM(stream as StreamWrapper);
+                    stream = new Base64LineStream(stream as StreamWrapper);
                 }
                 if (this.IsDeliveryMode()) {
                     stream = new EncodingStream(stream as StreamWrapper, this.state.Context, ".encrypt", this.headers);

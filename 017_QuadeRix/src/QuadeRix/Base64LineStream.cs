@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// Reads another stream as base64 text in lines of 76 characters ending in CRLF, the
 	/// Content-Transfer-Encoding of an S/MIME layer that is not sent binary.
 	/// </summary>
-	internal sealed class dxM : StreamWrapper
+	internal sealed class Base64LineStream : StreamWrapper
 	{
 		private const int ChunkSize = 57 * 64;
 		private readonly StreamWrapper source;
@@ -14,7 +14,7 @@ namespace QuadeRix
 		private int position;
 		private bool ended;
 
-		internal dxM(StreamWrapper source)
+		internal Base64LineStream(StreamWrapper source)
 		{
 			this.source = source;
 		}
