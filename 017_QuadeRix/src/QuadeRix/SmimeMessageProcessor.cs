@@ -232,7 +232,7 @@ namespace QuadeRix {
                     this.headers = MelmeTro.ScpportOps.DownloadFile.JoinStrings(sArray, 885, 842);
                 }
                 else {
-                    stream = new dzd(this.output, this.includeCerts, this.state.HasValue, this.detached, hashAlgorithm, this.state.Owner, this.signingCertificate);
+                    stream = new SmimeOpaqueSigningStream(this.output, this.includeCerts, this.state.HasValue, this.detached, hashAlgorithm, this.state.Owner, this.signingCertificate);
                     this.headers = "Mime-Version: 1.0\r\n";
                     this.headers = PathAndCryptoSupport.JoinPaths<string, string>(this.headers, "Content-Type: application/pkcs7-mime; smime-type=signed-data; name=\"smime.p7m\"\r\n", 589, 618);
                     if (flag) {

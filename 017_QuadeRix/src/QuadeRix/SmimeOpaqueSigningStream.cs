@@ -5,9 +5,9 @@ namespace QuadeRix
 	/// whole of the inner layer is read, and the PKCS#7 signed data carrying it and the signature
 	/// over its digest is what this stream gives.
 	/// </summary>
-	internal sealed class dzd : StreamWrapper
+	internal sealed class SmimeOpaqueSigningStream : StreamWrapper
 	{
-		internal dzd(ListClearer source, bool signedAttributes, bool includeCertificates, bool includeChain, int hashAlgorithm, CertificateRecord signer, CertificateRecord secondSigner)
+		internal SmimeOpaqueSigningStream(ListClearer source, bool signedAttributes, bool includeCertificates, bool includeChain, int hashAlgorithm, CertificateRecord signer, CertificateRecord secondSigner)
 			: base(new System.IO.MemoryStream(Sign(source, signedAttributes, includeCertificates, includeChain, hashAlgorithm, signer, secondSigner)))
 		{
 		}
