@@ -265,13 +265,13 @@ namespace QuadeRix {
             }
             // Encryption is always the last layer, so encode is used directly here. Each recipient
             // contributes its certificate bytes. An empty recipient list passes a count of zero to
-            // dxA.
+            // SmimeEnvelopingStream.
             if (encrypt) {
                 byte[][] recipients = new byte[this.state.Source.GetCount()][];
                 for (int i = 0; i < this.state.Source.GetCount(); i++) {
                     recipients[i] = ((CertificateRecord)this.state.Source.GetAt(i)).GetCertBytes();
                 }
-                stream = new dxA(stream as StreamWrapper, this.headers, recipients, this.state.Source.GetCount(), this.state.Text, this.state.Index);
+                stream = new SmimeEnvelopingStream(stream as StreamWrapper, this.headers, recipients, this.state.Source.GetCount(), this.state.Text, this.state.Index);
                 this.headers = "Mime-Version: 1.0\r\n";
                 this.headers = PathAndCryptoSupport.JoinPaths<string, string>(this.headers, "Content-Type: application/pkcs7-mime; smime-type=enveloped-data; name=\"smime.p7m\"\r\n", 326, 353);
                 if (encode) {

@@ -8,9 +8,9 @@ namespace QuadeRix
 	/// and the whole inner layer, enveloped for each recipient certificate with the content
 	/// encryption algorithm given by its OID (and key size in bits, 0 for the algorithm's own).
 	/// </summary>
-	internal sealed class dxA : StreamWrapper
+	internal sealed class SmimeEnvelopingStream : StreamWrapper
 	{
-		internal dxA(StreamWrapper source, string headers, byte[][] recipients, int count, string algorithmOid, int keySize)
+		internal SmimeEnvelopingStream(StreamWrapper source, string headers, byte[][] recipients, int count, string algorithmOid, int keySize)
 			: base(new System.IO.MemoryStream(Envelope(new ListClearer(source, headers, 0), recipients, count, algorithmOid, keySize)))
 		{
 		}
