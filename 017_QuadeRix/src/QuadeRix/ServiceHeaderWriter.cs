@@ -27,13 +27,13 @@ namespace QuadeRix
 		private bool knownPartner;
 		private RnifRequestHandler handler;
 		private TextBuffer2 toPartnerId;
-		private dxV.HeaderState state;
+		private ServiceHeaderWriterState.HeaderState state;
 		public ServiceHeaderWriter(object owner) : base(owner, "Service")
 		{
 			// The state object holds fields shared with the parse logic. Every buffer must be
 			// created here before WriteHeader runs, because WriteHeader writes into each of them
 			// through its setter.
-			this.state = new dxV.HeaderState();
+			this.state = new ServiceHeaderWriterState.HeaderState();
 			this.state.A = new TextBuffer2();
 			this.activityId = new TextBuffer2();
 			this.state.x = new TextBuffer2();

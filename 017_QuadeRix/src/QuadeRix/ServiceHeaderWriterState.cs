@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>Holder of the header fields ServiceHeaderWriter shares with its parse logic.</summary>
-	internal sealed class dxV
+	internal sealed class ServiceHeaderWriterState
 	{
 		internal sealed class HeaderState
 		{
