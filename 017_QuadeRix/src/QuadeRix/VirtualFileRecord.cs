@@ -16,7 +16,7 @@ namespace QuadeRix
         private string fileId;
         private string originator;
         private string creator;
-        private lCN.FileRecordData record;
+        private VirtualFileRecordState.FileRecordData record;
 
         public VirtualFileRecord()
         {

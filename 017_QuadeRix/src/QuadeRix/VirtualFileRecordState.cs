@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-    internal class lCN
+    internal class VirtualFileRecordState
     {
         /// <summary>
         /// The fields of a virtual file start or response record: date (h) and time (y), file name
