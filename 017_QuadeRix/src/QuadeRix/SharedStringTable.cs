@@ -124,7 +124,7 @@ namespace QuadeRix
             internal InputStream styleInfo;
             internal bool isOpen;
             internal ByteBuffer6 formula;
-            internal lHM formulaInfo;
+            internal FormulaDetails formulaInfo;
             internal int rowIndex;
             internal int columnIndex;
             internal bool hasFormula;
