@@ -184,7 +184,7 @@ namespace QuadeRix
     internal sealed class DecodeState
     {
       internal int index;
-      internal lJq table;
+      internal DecodeTable table;
       internal int flags;
       internal char[] chars;
       internal int[] values;
