@@ -28,7 +28,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>A magnitude with a sign (-1, 0, 1).</summary>
-		internal BigIntegerValue(lKx magnitude, int signum) : this(signum < 0 ? -magnitude.Magnitude : magnitude.Magnitude)
+		internal BigIntegerValue(MutableMagnitude magnitude, int signum) : this(signum < 0 ? -magnitude.Magnitude : magnitude.Magnitude)
 		{
 		}
 

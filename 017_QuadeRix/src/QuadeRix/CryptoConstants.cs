@@ -176,7 +176,7 @@ namespace QuadeRix
 		}
 	}
 	
-	internal sealed class Multiplier : lKx
+	internal sealed class Multiplier : MutableMagnitude
 	{
 		internal int factor = 1;
 		
@@ -192,7 +192,7 @@ namespace QuadeRix
 			
 		}
 		
-		internal Multiplier(lKx f)
+		internal Multiplier(MutableMagnitude f)
 			: base(f)
 		{
 			
@@ -212,7 +212,7 @@ namespace QuadeRix
 			}
 		}
 		
-		internal void MultiplyByKey(lKx f)
+		internal void MultiplyByKey(MutableMagnitude f)
 		{
 			bool Z11 = !(factor == 1);
 			
@@ -243,7 +243,7 @@ namespace QuadeRix
 		/// <summary>
 		/// After multiplying, factor goes back to 1 when G is 0.
 		/// </summary>
-		internal void MultiplyAndReset(lKx f)
+		internal void MultiplyAndReset(MutableMagnitude f)
 		{
 			bool Z13 = !(factor == 1);
 			

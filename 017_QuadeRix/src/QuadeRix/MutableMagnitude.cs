@@ -5,7 +5,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Mutable non-negative magnitude of the big-integer arithmetic; Multiplier adds a sign to it.
 	/// </summary>
-	internal class lKx
+	internal class MutableMagnitude
 	{
 		internal Numeric Magnitude;
 
@@ -15,23 +15,23 @@ namespace QuadeRix
 			get { return Magnitude.IsZero ? 0 : 1; }
 		}
 
-		internal lKx()
+		internal MutableMagnitude()
 		{
 			Magnitude = Numeric.Zero;
 		}
 
-		internal lKx(int value)
+		internal MutableMagnitude(int value)
 		{
 			Magnitude = Numeric.Abs(new Numeric(value));
 		}
 
-		internal lKx(lKx value)
+		internal MutableMagnitude(MutableMagnitude value)
 		{
 			Magnitude = value.Magnitude;
 		}
 
 		/// <summary>Adds the magnitude of f.</summary>
-		internal void P(lKx f)
+		internal void P(MutableMagnitude f)
 		{
 			Magnitude += f.Magnitude;
 		}
@@ -39,7 +39,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Keeps the distance to f's magnitude and returns the sign of this less f (1, 0 or -1).
 		/// </summary>
-		internal int k(lKx f)
+		internal int k(MutableMagnitude f)
 		{
 			int sign = Magnitude.CompareTo(f.Magnitude);
 			Magnitude = Numeric.Abs(Magnitude - f.Magnitude);
