@@ -17,7 +17,7 @@ namespace SmtpOpsu
 			else
 				transform = null;
 
-			SymmetricAlgorithm algorithm = new QuadeRix.lWN();
+			SymmetricAlgorithm algorithm = new QuadeRix.Rc2Managed();
 			algorithm.KeySize = keySize;
 			algorithm.Padding = PaddingMode.PKCS7;
 			transform = (IDisposable)algorithm.CreateEncryptor(key, iv);

@@ -9,9 +9,9 @@ namespace QuadeRix {
         private int[] keySchedule;
         internal DecryptorTransform(byte[] key, byte[] iv, CipherMode cipherMode, PaddingMode padding) : base(iv, 8, 8, cipherMode, padding) {
             if (mode != CipherMode.CFB && mode != CipherMode.OFB)
-                this.keySchedule = lWN.q(key);
+                this.keySchedule = Rc2Managed.q(key);
             else {
-                this.keySchedule = lWN.q(key);
+                this.keySchedule = Rc2Managed.q(key);
             }
             // The transform can be reused and can process several blocks in one call.
             reusable = true;
@@ -19,9 +19,9 @@ namespace QuadeRix {
         }
         protected override void DecryptBlock() {
             if (mode != CipherMode.CFB && mode != CipherMode.OFB)
-                lWN.A(registerBlock, this.keySchedule);
+                Rc2Managed.A(registerBlock, this.keySchedule);
             else
-                lWN.b(registerBlock, this.keySchedule);
+                Rc2Managed.b(registerBlock, this.keySchedule);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace QuadeRix
             {
                 throw new System.Security.Cryptography.CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");                                
             }            
-            System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new lWN();
+            System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new Rc2Managed();
             MelmeTro.AppOps.SetAPIRequestLogs.ConfigureCipher<SymmetricAlgorithm>(dynamicRef_, keySize, 'Ȥ', 627);
             AddressUtil.ApplyPadding<SymmetricAlgorithm>(dynamicRef_, System.Security.Cryptography.PaddingMode.PKCS7, 'ą', 355);            
             encContent = BlockDigest128.CreateTransform<SymmetricAlgorithm>(dynamicRef_, key, iv, 'ͼ', 878);
@@ -29,7 +29,7 @@ namespace QuadeRix
             {
                 throw new System.Security.Cryptography.CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");                                
             }            
-			System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new lWN();
+			System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new Rc2Managed();
             MelmeTro.AppOps.SetAPIRequestLogs.ConfigureCipher<SymmetricAlgorithm>(dynamicRef_, keySize, '÷', 160);
             AddressUtil.ApplyPadding<SymmetricAlgorithm>(dynamicRef_, System.Security.Cryptography.PaddingMode.PKCS7, '͵', 787);            
             encContent = CipherRunner.x<SymmetricAlgorithm>(dynamicRef_, key, iv, 'Θ', 982);
@@ -45,7 +45,7 @@ namespace QuadeRix
             {
                 throw new System.Security.Cryptography.CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");                                
             }
-			System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new lWN(); 
+			System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new Rc2Managed(); 
             byte[] inBuffer, outBuffer;
             MelmeTro.AppOps.SetAPIRequestLogs.ConfigureCipher<SymmetricAlgorithm>(dynamicRef_, keySize, '˃', 660);
             AddressUtil.ApplyPadding<SymmetricAlgorithm>(dynamicRef_, System.Security.Cryptography.PaddingMode.PKCS7, 'ϧ', 897);            
@@ -103,7 +103,7 @@ namespace QuadeRix
                 throw new System.Security.Cryptography.CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");                                
             }
 
-            System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new lWN();  
+            System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new Rc2Managed();  
             byte[] inBuffer = null;
             MelmeTro.AppOps.SetAPIRequestLogs.ConfigureCipher<SymmetricAlgorithm>(dynamicRef_, keySize, 'ɂ', 533);
             AddressUtil.ApplyPadding<SymmetricAlgorithm>(dynamicRef_, System.Security.Cryptography.PaddingMode.PKCS7, 'ë', 141);
@@ -136,7 +136,7 @@ namespace QuadeRix
             {
                 throw new System.Security.Cryptography.CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");                                
             }            
-            System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new lWN();            
+            System.Security.Cryptography.SymmetricAlgorithm dynamicRef_ = new Rc2Managed();            
             MelmeTro.AppOps.SetAPIRequestLogs.ConfigureCipher<SymmetricAlgorithm>(dynamicRef_, keySize, 'Ķ', 353);
             AddressUtil.ApplyPadding<SymmetricAlgorithm>(dynamicRef_, System.Security.Cryptography.PaddingMode.PKCS7, 'ˎ', 680);
             encKind = BlockDigest128.CreateTransform<SymmetricAlgorithm>(dynamicRef_, key, iv, 'Ȍ', 542);

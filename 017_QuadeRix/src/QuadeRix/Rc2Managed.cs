@@ -7,7 +7,7 @@ namespace QuadeRix
 	/// key's own length. It defaults to a 128-bit key, CBC mode and PKCS7 padding. q expands a key,
 	/// b encrypts and A decrypts one 8-byte block in place.
 	/// </summary>
-	internal sealed class lWN : CipherBase
+	internal sealed class Rc2Managed : CipherBase
 	{
 		private static readonly byte[] PiTable = new byte[]
 		{
@@ -29,7 +29,7 @@ namespace QuadeRix
 			0xc5, 0xf3, 0xdb, 0x47, 0xe5, 0xa5, 0x9c, 0x77, 0x0a, 0xa6, 0x20, 0x68, 0xfe, 0x7f, 0xc1, 0xad
 		};
 
-		public lWN()
+		public Rc2Managed()
 		{
 			this.LegalKeySizesValue = new KeySizes[]
 			{
