@@ -318,7 +318,7 @@ namespace QuadeRix {
 		private llC CreateMac() {
 			switch (macAlgorithm) {
 			case 1:
-				return new llA();
+				return new HmacMd5Context();
 			case 2:
 				return new HmacContext();
 			default:

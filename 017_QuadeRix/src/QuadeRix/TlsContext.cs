@@ -278,7 +278,7 @@ namespace QuadeRix
 				destinationIndex: 0,
 				length: m);
 
-			object t = new llA((byte[])r!);
+			object t = new HmacMd5Context((byte[])r!);
 			object u = new HmacContext((byte[])s!);
 			object z = PHash((llC)t!, c, d);
 			Array aa = PHash((u as llC)!, c, d);

@@ -4,7 +4,7 @@ namespace QuadeRix
 {
 	/// <summary>
 	/// The keyed hash of a TLS cipher suite's record MAC and of the TLS 1.0 PRF halves: the
-	/// framework's HMAC over MD5 (llA) or SHA-1 (HmacContext).
+	/// framework's HMAC over MD5 (HmacMd5Context) or SHA-1 (HmacContext).
 	/// </summary>
 	internal abstract class llC : KeyedHashAlgorithm
 	{
@@ -40,11 +40,11 @@ namespace QuadeRix
 	}
 
 	/// <summary>HMAC-MD5.</summary>
-	internal sealed class llA : llC
+	internal sealed class HmacMd5Context : llC
 	{
-		public llA() : base(new HMACMD5()) { }
+		public HmacMd5Context() : base(new HMACMD5()) { }
 
-		public llA(byte[] key) : base(new HMACMD5(key)) { }
+		public HmacMd5Context(byte[] key) : base(new HMACMD5(key)) { }
 	}
 
 	/// <summary>HMAC-SHA1.</summary>
