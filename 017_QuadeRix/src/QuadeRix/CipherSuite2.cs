@@ -315,7 +315,7 @@ namespace QuadeRix {
 			return obj;
 		}
 
-		private llC CreateMac() {
+		private TlsHmac CreateMac() {
 			switch (macAlgorithm) {
 			case 1:
 				return new HmacMd5Context();

@@ -196,7 +196,7 @@ namespace QuadeRix
 		{
 			internal string keyText;
 
-			internal llC keyInfo;
+			internal TlsHmac keyInfo;
 
 			internal byte[] salt;
 

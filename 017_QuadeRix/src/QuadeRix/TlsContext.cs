@@ -280,8 +280,8 @@ namespace QuadeRix
 
 			object t = new HmacMd5Context((byte[])r!);
 			object u = new HmacContext((byte[])s!);
-			object z = PHash((llC)t!, c, d);
-			Array aa = PHash((u as llC)!, c, d);
+			object z = PHash((TlsHmac)t!, c, d);
+			Array aa = PHash((u as TlsHmac)!, c, d);
 			Array ac = new byte[((byte[])z!).Length];
 			int ad = 0;
 			while (ad < ((byte[])(object)ac!).Length)
@@ -342,7 +342,7 @@ namespace QuadeRix
 			return (byte[])af!;
 		}
 
-		public byte[] PHash(llC a, byte[] c, int d)
+		public byte[] PHash(TlsHmac a, byte[] c, int d)
 		{
 			object f = new byte[d];
 			Array m = c;

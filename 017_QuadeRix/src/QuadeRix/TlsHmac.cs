@@ -6,11 +6,11 @@ namespace QuadeRix
 	/// The keyed hash of a TLS cipher suite's record MAC and of the TLS 1.0 PRF halves: the
 	/// framework's HMAC over MD5 (HmacMd5Context) or SHA-1 (HmacContext).
 	/// </summary>
-	internal abstract class llC : KeyedHashAlgorithm
+	internal abstract class TlsHmac : KeyedHashAlgorithm
 	{
 		private readonly HMAC mac;
 
-		protected llC(HMAC mac)
+		protected TlsHmac(HMAC mac)
 		{
 			this.mac = mac;
 			HashSizeValue = mac.HashSize;
@@ -40,7 +40,7 @@ namespace QuadeRix
 	}
 
 	/// <summary>HMAC-MD5.</summary>
-	internal sealed class HmacMd5Context : llC
+	internal sealed class HmacMd5Context : TlsHmac
 	{
 		public HmacMd5Context() : base(new HMACMD5()) { }
 
@@ -48,7 +48,7 @@ namespace QuadeRix
 	}
 
 	/// <summary>HMAC-SHA1.</summary>
-	internal sealed class HmacContext : llC
+	internal sealed class HmacContext : TlsHmac
 	{
 		public HmacContext() : base(new HMACSHA1()) { }
 
