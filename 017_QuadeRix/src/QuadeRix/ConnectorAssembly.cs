@@ -20,9 +20,9 @@ namespace QuadeRix
 
 		private readonly Assembly assembly;
 
-		private readonly lxo registry;
+		private readonly AssemblyRegistry registry;
 
-		public ConnectorAssembly(Assembly assembly, lxo registry)
+		public ConnectorAssembly(Assembly assembly, AssemblyRegistry registry)
 		{
 			this.assembly = assembly;
 			this.registry = registry;

@@ -35,7 +35,7 @@ namespace QuadeRix {
 
         public AssemblyCatalog(string path, Logger lis) {
             this.lis = lis;
-            this.holder.context = new lxo(lis);
+            this.holder.context = new AssemblyRegistry(lis);
             Initialize(path);
         }
 		

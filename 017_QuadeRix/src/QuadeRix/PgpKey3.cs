@@ -1844,7 +1844,7 @@ namespace QuadeRix
         #endregion
         internal sealed class KeyHolder
         {
-            internal lxo context;
+            internal AssemblyRegistry context;
 
             internal KeyHolder()
             {

@@ -8,13 +8,13 @@ namespace QuadeRix
 	/// The assemblies the engine has loaded, each once, in the order they were added: an assembly
 	/// is found by its simple or full name, a type by searching them in that order.
 	/// </summary>
-	internal sealed class lxo
+	internal sealed class AssemblyRegistry
 	{
 		private readonly Logger logger;
 
 		private readonly List<ConnectorAssembly> assemblies = new List<ConnectorAssembly>();
 
-		public lxo(Logger logger)
+		public AssemblyRegistry(Logger logger)
 		{
 			this.logger = logger;
 		}
