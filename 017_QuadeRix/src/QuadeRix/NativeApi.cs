@@ -22,7 +22,7 @@ namespace QuadeRix
 		internal static extern bool E(IntPtr handle);
 
 		/// <summary>Error group of the NetWeaver library.</summary>
-		internal enum va
+		internal enum NetErrorGroup
 		{
 			/// <summary>A failure outside the SAP system, on this side.</summary>
 			A = 5
@@ -47,7 +47,7 @@ namespace QuadeRix
 		internal struct ErrorInfo
 		{
 			internal SapRfcNative.RfcReturnCode j;
-			internal va dfj;
+			internal NetErrorGroup dfj;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
 			internal char[] l;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 512)]

@@ -2375,7 +2375,7 @@ namespace QuadeRix {
         /// </summary>
         private void SetNullHandlerError(ref NativeApi.ErrorInfo error){
             error.j = RfcReturnCode.UnknownError;
-            error.dfj = NativeApi.va.A;
+            error.dfj = NativeApi.NetErrorGroup.A;
             // Message text that callers and logs see when the entry point is missing.
             error.P = ConfigKeys5.ConvertToChars<string>("Null function handler", 144, 253);
             error.l = new char[1];
