@@ -29,7 +29,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Error group of the classic library.</summary>
-		internal enum vv
+		internal enum ClassicErrorGroup
 		{
 			/// <summary>A failure outside the SAP system, on this side.</summary>
 			k = 5
@@ -72,7 +72,7 @@ namespace QuadeRix
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
 		internal struct ClassicErrorInfo
 		{
-			internal vv H;
+			internal ClassicErrorGroup H;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 33)]
 			internal string i;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 513)]

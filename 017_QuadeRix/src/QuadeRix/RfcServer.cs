@@ -287,7 +287,7 @@ namespace QuadeRix
                 errorInfo = new NativeApi.ClassicErrorInfo();
                 errorInfo.i = null;
                 errorInfo.u = null;
-                errorInfo.H = NativeApi.vv.k;
+                errorInfo.H = NativeApi.ClassicErrorGroup.k;
 
                 // Each pass checks for an interrupt, a lost handle, and then a failed wait before
                 // dispatching. Each of these cases clears IsListening before throwing, so a later
@@ -1014,7 +1014,7 @@ namespace QuadeRix
             errorInfo = new NativeApi.ClassicErrorInfo();
             errorInfo.i = null;
             errorInfo.u = null;
-            errorInfo.H = NativeApi.vv.k;
+            errorInfo.H = NativeApi.ClassicErrorGroup.k;
 
             while (IsListening)
             {
