@@ -91,7 +91,7 @@ namespace QuadeRix
 
 		/// <summary>An incoming call of the classic library: function, transaction id and call kind.</summary>
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-		internal struct vg
+		internal struct ClassicCallInfo
 		{
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 31)]
 			internal char[] i;

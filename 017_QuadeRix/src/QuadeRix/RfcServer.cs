@@ -1643,7 +1643,7 @@ namespace QuadeRix
         private void HandleClassicCall(IntPtr functionHandle)
         {
             string functionName;
-            NativeApi.vg callInfo;
+            NativeApi.ClassicCallInfo callInfo;
             SapRfcNative.RfcResultCode result;
             string transactionId;
             string callKind;
@@ -1652,7 +1652,7 @@ namespace QuadeRix
             ExportParamList = new ElementList();
             ImportParamList = new ElementList();
 
-            callInfo = new NativeApi.vg();
+            callInfo = new NativeApi.ClassicCallInfo();
             // The kind field is pre-set before GetCallInfo fills the structure. callKind is later derived
             // from whatever value GetCallInfo leaves in it.
             callInfo.h = 'T';

@@ -84,14 +84,14 @@ namespace QuadeRix
 			error = FromBytes<NativeApi.ClassicErrorInfo>(bytes, 0);
 		}
 
-		public static byte[] CallInfoToBytes(NativeApi.vg callInfo, bool unicode)
+		public static byte[] CallInfoToBytes(NativeApi.ClassicCallInfo callInfo, bool unicode)
 		{
 			return ToBytes(callInfo);
 		}
 
-		public static void CallInfoFromBytes(byte[] bytes, ref NativeApi.vg callInfo, bool unicode)
+		public static void CallInfoFromBytes(byte[] bytes, ref NativeApi.ClassicCallInfo callInfo, bool unicode)
 		{
-			callInfo = FromBytes<NativeApi.vg>(bytes, 0);
+			callInfo = FromBytes<NativeApi.ClassicCallInfo>(bytes, 0);
 		}
 
 		public static byte[] AttributesToBytes(NativeApi.ClassicAttributes attributes, bool unicode)

@@ -1351,7 +1351,7 @@ namespace QuadeRix {
             return function(table, buffer, lineLength);
         }
 
-        protected RfcResultCode GetCallInfo(IntPtr handle, ref NativeApi.vg callInfo){
+        protected RfcResultCode GetCallInfo(IntPtr handle, ref NativeApi.ClassicCallInfo callInfo){
             GetCallInfoDelegate function = isUnicodeMode ? getCallInfoUnicode : getCallInfoAnsi;
             if (function == null){
                 return RfcResultCode.SystemException;
