@@ -20,10 +20,10 @@ namespace QuadeRix {
     public MatchElement (XPathNode element) {
       // The match type defaults to exact, and no else branch is attached yet.
       state = new PasswordDeriver.MatchState();
-        state.H = MatchExact;
+        state.MatchType = MatchExact;
 
       node = element;
-      state.D = null;
+      state.Body = null;
 
       string type;
       ListCursor attrs = node.Namespaces.GetIterator();type = "exact";
@@ -32,7 +32,7 @@ namespace QuadeRix {
         string attrName = attr.GetKey();string attrValue = attr.GetExtra();
 
         if (TextCodec.EqualsIgnoreCase(attrName, "pattern")) {
-          state.q = new FormatParser(attrValue, node);
+          state.Pattern = new FormatParser(attrValue, node);
         } else if (TextCodec.EqualsIgnoreCase(attrName, "type")) {
           type = attrValue;
         } else if (TextCodec.EqualsIgnoreCase(attrName, "value")) {
@@ -43,18 +43,18 @@ namespace QuadeRix {
       }
 
       // Both value and pattern are required. The type attribute is optional.
-      if (value == null || state.q == null) {
+      if (value == null || state.Pattern == null) {
         throw new RsbScriptException("rsb:match", "The attribute 'value' & 'pattern' must be specified for a rsb:match.", node);
       }
 
       // Type names are compared without regard to case. Any other name is rejected when the script
       // is parsed.
       if (TextCodec.EqualsIgnoreCase(type, "exact")) {
-        state.H = MatchExact;
+        state.MatchType = MatchExact;
       } else if (TextCodec.EqualsIgnoreCase(type, "glob")) {
-        state.H = MatchGlob;
+        state.MatchType = MatchGlob;
       } else if (TextCodec.EqualsIgnoreCase(type, "regex")) {
-        state.H = MatchRegex;
+        state.MatchType = MatchRegex;
       } else {
         throw new RsbScriptException("rsb:match", "The attribute 'type' can only be 'exact', 'glob' or 'regex'.", node);
       }
@@ -80,8 +80,8 @@ namespace QuadeRix {
             run.WriteTo(ctx);
           }
         }
-      } else if (this.state.D != null) {
-        this.state.D.WriteTo(ctx);
+      } else if (this.state.Body != null) {
+        this.state.Body.WriteTo(ctx);
       }
     }
     /// <summary>
@@ -93,9 +93,9 @@ namespace QuadeRix {
       bool bMatch = false;
 
       string testMe = me.value.EvaluateRequired(ctx);
-      string pattern = (string) me.state.q.EvaluateRequired(ctx);
+      string pattern = (string) me.state.Pattern.EvaluateRequired(ctx);
 
-      int matchType = me.state.H;
+      int matchType = me.state.MatchType;
 
       switch (matchType) {
         // The cases use the numeric values of MatchExact, MatchGlob and MatchRegex. An unknown
@@ -114,13 +114,13 @@ namespace QuadeRix {
         case 2:
         // The compiled regex is cached and only rebuilt when the pattern has formatters, since it
         // can then differ between runs.
-        if (me.state.aul == null || me.state.q.HasFormatters()) {
-          me.state.aul = new Regex(pattern);
+        if (me.state.Regex == null || me.state.Pattern.HasFormatters()) {
+          me.state.Regex = new Regex(pattern);
         }
         
         // Match succeeds on any substring, so the pattern is not anchored unless it says so
         // itself.
-        Match m = me.state.aul.Match(testMe);
+        Match m = me.state.Regex.Match(testMe);
         if (m.Success) {
           bMatch = true;
         }
@@ -138,19 +138,19 @@ namespace QuadeRix {
       // fails.
       if (item.pendingValue is ElseElement) {
         node.RemoveChild(item);
-        state.D = (ISyntaxVisitor)item.pendingValue;
+        state.Body = (ISyntaxVisitor)item.pendingValue;
       }
     }
     //Data Holder
     public MatchElement (string attribName, int matchType, string match) {
       state = new PasswordDeriver.MatchState();
-      state.H = MatchExact;
+      state.MatchType = MatchExact;
 
       if (attribName != null) {
-        state.q = new FormatParser(attribName, (XPathNode)null);
+        state.Pattern = new FormatParser(attribName, (XPathNode)null);
       }
       // This overwrites the default, so matchType must be one of 0, 1 or 2.
-      state.H = matchType;
+      state.MatchType = matchType;
       if (match != null) {
         this.value = new FormatParser(match, (XPathNode) null);
       }
@@ -163,7 +163,7 @@ namespace QuadeRix {
       
 		  // The generated code mirrors WriteTo: children go inside the if block and the else
 		  // branch goes in an else block.
-		  cg.Write("if (RSBMatchKeyWord.Exec(").q("RSBMatchKeyWord", new object[] { state.q, state.H, this.value }).Write(", ").S().Write(")) {").NewLine().Indent();
+		  cg.Write("if (RSBMatchKeyWord.Exec(").q("RSBMatchKeyWord", new object[] { state.Pattern, state.MatchType, this.value }).Write(", ").S().Write(")) {").NewLine().Indent();
 		  
       // Unlike the script-node path, this dereferences node without a null check.
       object kids = node.CollectNodes();
@@ -176,9 +176,9 @@ namespace QuadeRix {
         }
       }
 
-      if (state.D != null) {
+      if (state.Body != null) {
         cg.Outdent().Write("} else {").NewLine().Indent();
-        state.D.Compile(cg);
+        state.Body.Compile(cg);
       }
 
 	    cg.Outdent().Write("}").NewLine();
