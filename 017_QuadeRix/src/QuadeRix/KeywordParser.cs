@@ -315,15 +315,15 @@ namespace QuadeRix
 			uri = a;
 			string[] array = new string[1];
 			RsbUtilities.ParseQueryParameters(a, inputs, array);
-			target.o = array[0];
-			target.a = target.o;
+			target.Name = array[0];
+			target.ClassName = target.Name;
 		}
 
 		public OperationRunner(RSBOperation rsb_oper)
 		{
-			target.h = rsb_oper;
-			target.o = RsbUtilities.GetOperationName(rsb_oper);
-			target.a = "RSBOperation";
+			target.Operation = rsb_oper;
+			target.Name = RsbUtilities.GetOperationName(rsb_oper);
+			target.ClassName = "RSBOperation";
 		}
 
 		/// <summary>
@@ -332,14 +332,14 @@ namespace QuadeRix
 		/// </summary>
 		public OperationInfo GetInfo(ScriptContext a)
 		{
-			if (target.h == null)
+			if (target.Operation == null)
 			{
-				target.h = (RSBOperation)a.GetOperation(target.o);
+				target.Operation = (RSBOperation)a.GetOperation(target.Name);
 			}
 			if (info == null)
 			{
-				info = new OperationInfo(target.a);
-				var text = target.h.Info();
+				info = new OperationInfo(target.ClassName);
+				var text = target.Operation.Info();
 				if (text != null)
 				{
 					info.Connect(text);
@@ -360,15 +360,15 @@ namespace QuadeRix
 		public void ReadFile(ScriptContext a, bool suppress)
 		{
 			inputs = new ChannelInfo();
-			if (target.h == null)
+			if (target.Operation == null)
 			{
-				target.h = (RSBOperation)a.GetOperation(target.o);
+				target.Operation = (RSBOperation)a.GetOperation(target.Name);
 			}
 			if (!RsbUtilities.IsNullOrEmpty(uri))
 			{
 				RsbUtilities.ParseQueryParameters(PathAndCryptoSupport.JoinPaths<string, string>(uri, extraQuery, 266, 301), inputs, null);
 			}
-			Execute(target.h, a);
+			Execute(target.Operation, a);
 		}
 
 		private void RunOperation(RSBOperation rsbOper, OperationContext a)
@@ -400,7 +400,7 @@ namespace QuadeRix
 		{
 			if (info == null)
 			{
-				info = new OperationInfo(target.a);
+				info = new OperationInfo(target.ClassName);
 				var text = rsbOper.Info();
 				if (text != null)
 				{
@@ -457,13 +457,13 @@ namespace QuadeRix
 					{
 						if ((ex as RSBException).GetDetails() == null || (ex as RSBException).GetDetails().Length == 0)
 						{
-							throw new RSBException(RsbUtilities.ToEntityName(target.o), (ex as RSBException).Message, (ex as RSBException).GetDetails());
+							throw new RSBException(RsbUtilities.ToEntityName(target.Name), (ex as RSBException).Message, (ex as RSBException).GetDetails());
 						}
 						throw (RSBException)ex;
 					}
 					else
 					{
-						throw new RSBException(RsbUtilities.ToEntityName(target.o), (ex as Exception).Message, (ex as Exception).StackTrace);
+						throw new RSBException(RsbUtilities.ToEntityName(target.Name), (ex as Exception).Message, (ex as Exception).StackTrace);
 					}
 				}
 			}

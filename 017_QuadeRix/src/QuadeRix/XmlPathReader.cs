@@ -2,12 +2,12 @@ namespace QuadeRix
 {
 	internal partial class XmlPathReader
 	{
-		/// <summary>The operation an operation runner calls: its name (o), its class name (a) and the operation (h).</summary>
+		/// <summary>The operation an operation runner calls: its name, its class name and the operation.</summary>
 		internal struct OperationTarget
 		{
-			internal string o;
-			internal string a;
-			internal MelmeTro.RSBOperation h;
+			internal string Name;
+			internal string ClassName;
+			internal MelmeTro.RSBOperation Operation;
 		}
 	}
 }
