@@ -19,9 +19,9 @@ namespace QuadeRix
             this.callback = null;
             this.started = false;
             this.pendingError = null;
-            this.writers.N = null;
+            this.writers.Writer = null;
             this.items = null;
-            this.writers.W = null;
+            this.writers.Operation = null;
             this.callback = callback;
         }
 
@@ -48,16 +48,16 @@ namespace QuadeRix
                 string opName = top.uOC("_opname", false);
                 if (opName != null)
                 {
-                    this.writers.W = (OperationInfo)context.Format.Operations.Get(opName);
+                    this.writers.Operation = (OperationInfo)context.Format.Operations.Get(opName);
                 }
-                if (!(this.writers.W == null))
+                if (!(this.writers.Operation == null))
                 {
-                    this.writers.W.WriteInfo(top);
+                    this.writers.Operation.WriteInfo(top);
                 }
-                if (!(this.writers.N == null))
+                if (!(this.writers.Writer == null))
                 {
                     this.started = true;
-                    this.writers.N.ReadExNonRssFlag(context);
+                    this.writers.Writer.ReadExNonRssFlag(context);
                 }
             }
             ChannelInfo copy = null;
@@ -95,9 +95,9 @@ namespace QuadeRix
             }
             else
             {
-                if (!(this.writers.N == null))
+                if (!(this.writers.Writer == null))
                 {
-                    this.writers.N.AddItem(context, item);
+                    this.writers.Writer.AddItem(context, item);
                 }
             }
         }
@@ -109,175 +109,175 @@ namespace QuadeRix
                 {
                     this.CreateWriter(context);
                 }
-                if (!(this.writers.N == null))
+                if (!(this.writers.Writer == null))
                 {
                     this.started = true;
-                    this.writers.N.ReadExNonRssFlag(context);
+                    this.writers.Writer.ReadExNonRssFlag(context);
                 }
             }
-            if (!(this.pendingError == null || this.writers.N == null))
+            if (!(this.pendingError == null || this.writers.Writer == null))
             {
                 WriteError(context, this.pendingError);
             }
-            if (!(this.writers.N == null))
+            if (!(this.writers.Writer == null))
             {
-                this.writers.N.WriteEnd(context);
+                this.writers.Writer.WriteEnd(context);
             }
         }
         private void CreateWriter(ScriptContext context)
         {
-            if (this.writers.N == null && context.configSource != null)
+            if (this.writers.Writer == null && context.configSource != null)
             {
                 string format = context.Format.p as string;
                 if (format != null && !TextHelper2.Matches<string, string>(format, "", 881, 838))
                 {
                     if (TextHelper2.Matches<string, string>(format, "html", 324, 371))
                     {
-                        this.writers.N = new HtmlResponseWriter();
+                        this.writers.Writer = new HtmlResponseWriter();
                     }
                     else
                     {
                         if (TextHelper2.Matches<string, string>(format, "json", 827, 780))
                         {
-                            this.writers.N = new JsonResponseWriter();
+                            this.writers.Writer = new JsonResponseWriter();
                         }
                         else
                         {
                             if (TextHelper2.Matches<string, string>(format, "jsonp", 903, 944))
                             {
-                                this.writers.N = new JsonpResponseWriter();
+                                this.writers.Writer = new JsonpResponseWriter();
                             }
                             else
                             {
                                 if (TextHelper2.Matches<string, string>(format, "atom", 129, 182))
                                 {
-                                    this.writers.N = new AtomFeedWriter();
+                                    this.writers.Writer = new AtomFeedWriter();
                                 }
                                 else
                                 {
                                     if (TextHelper2.Matches<string, string>(format, "rss", 762, 717))
                                     {
-                                        this.writers.N = (IProgressHandler)new RssFeedWriter();
+                                        this.writers.Writer = (IProgressHandler)new RssFeedWriter();
                                     }
                                     else
                                     {
                                         if (TextHelper2.Matches<string, string>(format, "iqy", 439, 384))
                                         {
-                                            this.writers.N = (IProgressHandler)new ResponseWriter();
+                                            this.writers.Writer = (IProgressHandler)new ResponseWriter();
                                         }
                                         else
                                         {
                                             if (TextHelper2.Matches<string, string>(format, "infoxml", 216, 239) || TextHelper2.Matches<string, string>(format, "infocon", 216, 239))
                                             {
-                                                this.writers.N = (IProgressHandler)new ResponseWriter();
+                                                this.writers.Writer = (IProgressHandler)new ResponseWriter();
                                             }
                                             else
                                             {
                                                 if (TextHelper2.Matches<string, string>(format, "info-j", 156, 171))
                                                 {
-                                                    this.writers.N = new ResponseWriter();
+                                                    this.writers.Writer = new ResponseWriter();
                                                 }
                                                 else
                                                 {
                                                     if (TextHelper2.Matches<string, string>(format, "raw_response_bytes", 527, 568))
                                                     {
-                                                        this.writers.N = new ResponseWriter();
+                                                        this.writers.Writer = new ResponseWriter();
                                                     }
                                                     else
                                                     {
                                                         if (TextHelper2.Matches<string, string>(format, "console", 707, 756))
                                                         {
-                                                            this.writers.N = (IProgressHandler)new FeedRenderer();
+                                                            this.writers.Writer = (IProgressHandler)new FeedRenderer();
                                                         }
                                                         else
                                                         {
                                                             if (TextHelper2.Matches<string, string>(format, "dsmetadata", 1019, 972))
                                                             {
-                                                                this.writers.N = (IProgressHandler)new EdmxMetadataWriter();
+                                                                this.writers.Writer = (IProgressHandler)new EdmxMetadataWriter();
                                                             }
                                                             else
                                                             {
                                                                 if (TextHelper2.Matches<string, string>(format, "wsdl", 846, 889))
                                                                 {
-                                                                    this.writers.N = (IProgressHandler)new ResponseWriter();
+                                                                    this.writers.Writer = (IProgressHandler)new ResponseWriter();
                                                                 }
                                                                 else
                                                                 {
                                                                     if (TextHelper2.Matches<string, string>(format, "googlegadgetinfo", 428, 411))
                                                                     {
-                                                                        this.writers.N = (IProgressHandler)new ResponseWriter();
+                                                                        this.writers.Writer = (IProgressHandler)new ResponseWriter();
                                                                     }
                                                                     else
                                                                     {
                                                                         if (TextHelper2.Matches<string, string>(format, "csv", 315, 268) || TextHelper2.Matches<string, string>(format, "tsv", 415, 424))
                                                                         {
-                                                                            this.writers.N = (IProgressHandler)new CsvWriter();
+                                                                            this.writers.Writer = (IProgressHandler)new CsvWriter();
                                                                         }
                                                                         else
                                                                         {
                                                                             if (TextHelper2.Matches<string, string>(format, "soap", 849, 870))
                                                                             {
-                                                                                this.writers.N = new SoapResponseWriter();
+                                                                                this.writers.Writer = new SoapResponseWriter();
                                                                             }
                                                                             else
                                                                             {
                                                                                 if (TextHelper2.Matches<string, string>(format, "odata", 456, 511))
                                                                                 {
-                                                                                    this.writers.N = (IProgressHandler)new ODataFeedWriter();
+                                                                                    this.writers.Writer = (IProgressHandler)new ODataFeedWriter();
                                                                                 }
                                                                                 else
                                                                                 {
                                                                                     if (TextHelper2.Matches<string, string>(format, "odata_json", 631, 576))
                                                                                     {
-                                                                                        this.writers.N = (IProgressHandler)new JsonFeedWriter();
+                                                                                        this.writers.Writer = (IProgressHandler)new JsonFeedWriter();
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         if (TextHelper2.Matches<string, string>(format, "dsdefault", 111, 88))
                                                                                         {
-                                                                                            this.writers.N = (IProgressHandler)new ServiceDocumentWriter();
+                                                                                            this.writers.Writer = (IProgressHandler)new ServiceDocumentWriter();
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             if (TextHelper2.Matches<string, string>(format, "dsdefault_json", 380, 331))
                                                                                             {
-                                                                                                this.writers.N = (IProgressHandler)new JsonServiceDocumentWriter();
+                                                                                                this.writers.Writer = (IProgressHandler)new JsonServiceDocumentWriter();
                                                                                             }
                                                                                             else
                                                                                             {
                                                                                                 if (TextHelper2.Matches<string, string>(format, "odata_action", 827, 780))
                                                                                                 {
-                                                                                                    this.writers.N = (IProgressHandler)new AtomResponseWriter();
+                                                                                                    this.writers.Writer = (IProgressHandler)new AtomResponseWriter();
                                                                                                 }
                                                                                                 else
                                                                                                 {
                                                                                                     if (TextHelper2.Matches<string, string>(format, "odata_action_json", 61, 10))
                                                                                                     {
-                                                                                                        this.writers.N = new CollectionWriter();
+                                                                                                        this.writers.Writer = new CollectionWriter();
                                                                                                     }
                                                                                                     else
                                                                                                     {
                                                                                                         if (TextHelper2.Matches<string, string>(format, "phone", 9, 62))
                                                                                                         {
-                                                                                                            this.writers.N = (IProgressHandler)new PhoneFeedWriter();
+                                                                                                            this.writers.Writer = (IProgressHandler)new PhoneFeedWriter();
                                                                                                         }
                                                                                                         else
                                                                                                         {
                                                                                                             if (TextHelper2.Matches<string, string>(format, "phoneinfo", 222, 233) || TextHelper2.Matches<string, string>(format, "null", 475, 492))
                                                                                                             {
-                                                                                                                this.writers.N = (IProgressHandler)new ResponseWriter();
+                                                                                                                this.writers.Writer = (IProgressHandler)new ResponseWriter();
                                                                                                             }
                                                                                                             else
                                                                                                             {
                                                                                                                 if (TextHelper2.Matches<string, string>(format, "sharepoint", 138, 189))
                                                                                                                 {
-                                                                                                                    this.writers.N = (IProgressHandler)new SharePointSchemaWriter();
+                                                                                                                    this.writers.Writer = (IProgressHandler)new SharePointSchemaWriter();
                                                                                                                 }
                                                                                                                 else
                                                                                                                 {
                                                                                                                     if (TextHelper2.Matches<string, string>(format, "swagger", 532, 547))
                                                                                                                     {
-                                                                                                                        this.writers.N = new SwaggerGenerator();
+                                                                                                                        this.writers.Writer = new SwaggerGenerator();
                                                                                                                     }
                                                                                                                     else
                                                                                                                     {
@@ -291,7 +291,7 @@ namespace QuadeRix
                                                                                                                         }
                                                                                                                         if (!((MelmeTro.GalveMexFormatter)formatter == null))
                                                                                                                         {
-                                                                                                                            this.writers.N = (IProgressHandler)new FeedFormatterWriter((MelmeTro.GalveMexFormatter)formatter);
+                                                                                                                            this.writers.Writer = (IProgressHandler)new FeedFormatterWriter((MelmeTro.GalveMexFormatter)formatter);
                                                                                                                         }
                                                                                                                         else
                                                                                                                         {
@@ -324,9 +324,9 @@ namespace QuadeRix
                     }
                 }
 
-                if (this.writers.N == null)
+                if (this.writers.Writer == null)
                 {
-                    this.writers.N = (IProgressHandler)new RssFeedWriter();
+                    this.writers.Writer = (IProgressHandler)new RssFeedWriter();
                     context.Format.p = "rss";
                 }
 
@@ -341,15 +341,15 @@ namespace QuadeRix
                 {
                     this.CreateWriter(context);
                 }
-                if (!(this.writers.N == null))
+                if (!(this.writers.Writer == null))
                 {
                     this.started = true;
-                    this.writers.N.ReadExNonRssFlag(context);
+                    this.writers.Writer.ReadExNonRssFlag(context);
                 }
             }
-            if (!(this.writers.N == null))
+            if (!(this.writers.Writer == null))
             {
-                this.writers.N.WriteError(context, error);
+                this.writers.Writer.WriteError(context, error);
             }
             else
             {

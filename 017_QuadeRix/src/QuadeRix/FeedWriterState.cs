@@ -1,10 +1,10 @@
 namespace QuadeRix
 {
-	/// <summary>The writer a feed handler renders its items with (N) and the operation it describes (W).</summary>
+	/// <summary>The writer a feed handler renders its items with and the operation it describes.</summary>
 	internal sealed class FeedWriterState
 	{
-		internal IProgressHandler N;
+		internal IProgressHandler Writer;
 
-		internal OperationInfo W;
+		internal OperationInfo Operation;
 	}
 }
