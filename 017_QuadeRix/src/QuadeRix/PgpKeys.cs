@@ -272,8 +272,8 @@ namespace QuadeRix
     /// <summary>
     /// One user ID of a key. It holds the user ID packet, its self-signature (signature), and
     /// third-party certifications. Certifications are kept in three parallel lists: packets in
-    /// state.h, trust bytes in trustLevels, and texts in state.Y. An index is valid only while all
-    /// three stay the same length. state.o is a verification status: 1 is unchecked, 2 is verified
+    /// state.Certifications, trust bytes in trustLevels, and texts in state.CertificationTexts. An index is valid only while all
+    /// three stay the same length. state.Status is a verification status: 1 is unchecked, 2 is verified
     /// or newly signed, and 4 means there was no self-signature to check.
     /// </summary>
     internal sealed class PgpKey2 : EdiNodeBase, ICloneable
@@ -289,13 +289,13 @@ namespace QuadeRix
         {
             this.state = new UserIdState();
             KeyInfo2 userId = new KeyMaterial();
-            this.state.a = (KeyMaterial)userId;
+            this.state.Packet = (KeyMaterial)userId;
             this.signature = new PgpVerifierKey();
-            this.state.h = new ElementList();
+            this.state.Certifications = new ElementList();
             this.trustLevels = new TextBuffer2();
-            this.state.Y = new StringList();
-            this.state.L = new TextBuffer2();
-            this.state.o = 1;
+            this.state.CertificationTexts = new StringList();
+            this.state.KeyIdBuffer = new TextBuffer2();
+            this.state.Status = 1;
             this.signature.Reset();
         }
 
@@ -306,19 +306,19 @@ namespace QuadeRix
         /// </summary>
         public void SetUserIdPacket(KeyMaterial packet)
         {
-            this.state.a.Feed(packet.ToByteArray(), packet.GetLength());
-            this.state.o = 1;
+            this.state.Packet.Feed(packet.ToByteArray(), packet.GetLength());
+            this.state.Status = 1;
         }
 
         public KeyMaterial GetFrameworkLabel()
         {
-            KeyInfo2 packet = this.state.a;
+            KeyInfo2 packet = this.state.Packet;
             return packet as KeyMaterial;
         }
 
         public string GetUserId()
         {
-            IComparable value = this.state.a.b();
+            IComparable value = this.state.Packet.b();
             return value as string;
         }
 
@@ -401,7 +401,7 @@ namespace QuadeRix
         /// </summary>
         public void SetSignature(PgpVerifierKey source, int status)
         {
-            this.state.o = status;
+            this.state.Status = status;
             this.signature.Feed(source.ToByteArray(), source.GetLength());
         }
 
@@ -413,9 +413,9 @@ namespace QuadeRix
         {
             PgpVerifierKey copy = new PgpVerifierKey();
             copy.Feed(source.ToByteArray(), source.GetLength());
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(this.state.h, copy, 570, 607);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(this.state.Certifications, copy, 570, 607);
             this.trustLevels.@do((byte)(trust & 255));
-            this.state.Y.q("");
+            this.state.CertificationTexts.q("");
         }
 
         /// <summary>
@@ -454,9 +454,9 @@ namespace QuadeRix
             {
                 SessionHandler.CollectState<System.Collections.ArrayList, object>(list, this.signature, 50, 87);
             }
-            for (int i = 0; i < this.state.h.GetCount(); i++)
+            for (int i = 0; i < this.state.Certifications.GetCount(); i++)
             {
-                PgpPacket certification = (PgpPacket)this.state.h.GetItem(i);
+                PgpPacket certification = (PgpPacket)this.state.Certifications.GetItem(i);
                 SessionHandler.CollectState<System.Collections.ArrayList, object>(list, certification, 446, 475);
             }
         }
@@ -476,10 +476,10 @@ namespace QuadeRix
                 this.signature.y(19);
                 this.signature.A(15);
                 this.signature.F(PgpConstants2.PreferredHashAlgorithms[0]);
-                this.state.o = 2;
+                this.state.Status = 2;
             }
             this.signature.j(flags);
-            this.signature.q(secretKey, passphrase, this.state.a);
+            this.signature.q(secretKey, passphrase, this.state.Packet);
         }
 
         public bool HasSignature()
@@ -510,7 +510,7 @@ namespace QuadeRix
 
         public int GetLookupText()
         {
-            int value = this.state.h.GetCount();
+            int value = this.state.Certifications.GetCount();
             return value;
         }
 
@@ -518,12 +518,12 @@ namespace QuadeRix
         {
             // Each index check tests only its own list. The three lists therefore have to be kept
             // the same length by AddCertification alone.
-            bool flag = index < 0 || index >= this.state.h.GetCount();
+            bool flag = index < 0 || index >= this.state.Certifications.GetCount();
             if (flag)
             {
                 throw new ConnectionException(508, "Invalid index, should not happen!");
             }
-            PgpPacket certification = (PgpVerifierKey)this.state.h.GetItem(index);
+            PgpPacket certification = (PgpVerifierKey)this.state.Certifications.GetItem(index);
             return certification as PgpVerifierKey;
         }
 
@@ -550,36 +550,36 @@ namespace QuadeRix
 
         /// <summary>
         /// Formats the issuer ID as 8 bytes, matching KeyIdLength. The result is built in the
-        /// shared state.L buffer, which is cleared first.
+        /// shared state.KeyIdBuffer buffer, which is cleared first.
         /// </summary>
         public string GetCertificationKeyId(int index)
         {
-            this.state.L.L();
+            this.state.KeyIdBuffer.L();
             PgpVerifierKey certification = this.GetCertification(index);
-            PgpUtil.Xs(certification.yh(), 8, this.state.L);
-            IEnumerable<char> enumerable = this.state.L.y();
+            PgpUtil.Xs(certification.yh(), 8, this.state.KeyIdBuffer);
+            IEnumerable<char> enumerable = this.state.KeyIdBuffer.y();
             return enumerable as string;
         }
 
         public string GetCertificationText(int index)
         {
-            bool flag = index < 0 || index >= this.state.Y.S();
+            bool flag = index < 0 || index >= this.state.CertificationTexts.S();
             if (flag)
             {
                 throw new ConnectionException(508, "Invalid index, should not happen!");
             }
-            IComparable comparable = this.state.Y.G(index);
+            IComparable comparable = this.state.CertificationTexts.G(index);
             return comparable as string;
         }
 
         public void SetCertificationText(int index, string text)
         {
-            bool flag = index < 0 || index >= this.state.Y.S();
+            bool flag = index < 0 || index >= this.state.CertificationTexts.S();
             if (flag)
             {
                 throw new ConnectionException(508, "Invalid index, should not happen!");
             }
-            this.state.Y.H(index, text);
+            this.state.CertificationTexts.H(index, text);
         }
 
         public long GetCertificationTime(int index)
@@ -616,22 +616,22 @@ namespace QuadeRix
         /// </summary>
         public void VerifySignature(KeyPacketBase key)
         {
-            bool flag = this.state.o == 2 || this.state.o == 4;
+            bool flag = this.state.Status == 2 || this.state.Status == 4;
             if (!flag)
             {
                 flag = KeyRingIo.H(this.signature);
                 if (flag)
                 {
-                    this.state.o = 4;
+                    this.state.Status = 4;
                 }
                 else
                 {
-                    flag = !this.signature.m(key, this.state.a);
+                    flag = !this.signature.m(key, this.state.Packet);
                     if (flag)
                     {
                         throw new ConnectionException(119, "UserId signature is not valid!");
                     }
-                    this.state.o = 2;
+                    this.state.Status = 2;
                 }
             }
         }
@@ -673,21 +673,21 @@ namespace QuadeRix
         public override object Clone()
         {
             EdiNodeBase clone = new PgpKey2();
-            (clone as PgpKey2).SetUserIdPacket(this.state.a);
-            (clone as PgpKey2).SetSignature(this.signature, this.state.o);
-            for (int i = 0; i < this.state.h.GetCount(); i++)
+            (clone as PgpKey2).SetUserIdPacket(this.state.Packet);
+            (clone as PgpKey2).SetSignature(this.signature, this.state.Status);
+            for (int i = 0; i < this.state.Certifications.GetCount(); i++)
             {
                 PgpVerifierKey copy = new PgpVerifierKey();
-                PgpVerifierKey source = (PgpVerifierKey)this.state.h.GetItem(i);
+                PgpVerifierKey source = (PgpVerifierKey)this.state.Certifications.GetItem(i);
                 copy.Feed(source.ToByteArray(), source.GetLength());
-                SessionHandler.CollectState<System.Collections.ArrayList, object>((clone as PgpKey2).state.h, copy, 1003, 910);
+                SessionHandler.CollectState<System.Collections.ArrayList, object>((clone as PgpKey2).state.Certifications, copy, 1003, 910);
             }
             (clone as PgpKey2).trustLevels.S(this.trustLevels.A(), this.trustLevels.j());
-            for (int i = 0; i < this.state.Y.S(); i++)
+            for (int i = 0; i < this.state.CertificationTexts.S(); i++)
             {
-                (clone as PgpKey2).state.Y.o(this.state.Y.G(i), this.state.Y.T(i));
+                (clone as PgpKey2).state.CertificationTexts.o(this.state.CertificationTexts.G(i), this.state.CertificationTexts.T(i));
             }
-            (clone as PgpKey2).state.L.S(this.state.L.A(), this.state.L.j());
+            (clone as PgpKey2).state.KeyIdBuffer.S(this.state.KeyIdBuffer.A(), this.state.KeyIdBuffer.j());
             object result = clone as PgpKey2;
             return result;
         }

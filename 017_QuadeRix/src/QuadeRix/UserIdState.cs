@@ -2,15 +2,15 @@ namespace lCP {
     using QuadeRix;
 
     /// <summary>
-    /// A user id's state in PgpKey2: its packet (a), the certifications by other keys (h) with
-    /// their texts (Y), the buffer their key ids are written to (L) and the self-signature's
-    /// status (o).
+    /// A user id's state in PgpKey2: its packet, the certifications by other keys with
+    /// their texts, the buffer their key ids are written to and the self-signature's
+    /// status.
     /// </summary>
     internal sealed class UserIdState {
-        internal KeyMaterial a;
-        internal ElementList h;
-        internal StringList Y;
-        internal TextBuffer2 L;
-        internal int o;
+        internal KeyMaterial Packet;
+        internal ElementList Certifications;
+        internal StringList CertificationTexts;
+        internal TextBuffer2 KeyIdBuffer;
+        internal int Status;
     }
 }
