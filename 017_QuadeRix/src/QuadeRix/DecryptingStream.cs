@@ -13,10 +13,10 @@ namespace QuadeRix
 		public DecryptingStream(StreamWrapper source, ICryptoTransform transform)
 		{
 			this.source = null;
-			cryptoState.P = null;
-			cryptoState.H = null;
+			cryptoState.Transform = null;
+			cryptoState.Buffer = null;
 			readPos = 0;
-			cryptoState.T = 0;
+			cryptoState.Count = 0;
 			remainder = 0;
 			this.step = -1;
 			flag = 0;
@@ -24,12 +24,12 @@ namespace QuadeRix
 			
 			this.source = source;
 			
-			cryptoState.P = ((ICryptoTransform)transform);
+			cryptoState.Transform = ((ICryptoTransform)transform);
 			
 			flag = CryptoHelper.GetInputBlockSize(transform);
 			// The working buffer holds 10000 input blocks, so every read from the source asks for
 			// a whole number of blocks.
-			cryptoState.H = new byte[CryptoHelper.GetInputBlockSize(transform) * 10000];
+			cryptoState.Buffer = new byte[CryptoHelper.GetInputBlockSize(transform) * 10000];
 		}
 	
 		public void ToArray()
@@ -38,8 +38,8 @@ namespace QuadeRix
 			{
 				// Finalizes the held-back bytes at offset step and replaces the working buffer
 				// with the result. After this, FillBuffer reports -1 on every later call.
-				cryptoState.H = cryptoState.P.TransformFinalBlock(cryptoState.H, this.step, remainder);
-				cryptoState.T = cryptoState.H.Length;
+				cryptoState.Buffer = cryptoState.Transform.TransformFinalBlock(cryptoState.Buffer, this.step, remainder);
+				cryptoState.Count = cryptoState.Buffer.Length;
 				finished = true;
 			}
 			catch(Exception)
@@ -57,9 +57,9 @@ namespace QuadeRix
 		private void FillBuffer()
 		{
 			byte[] block; 
-			cryptoState.T = readPos = 0;
+			cryptoState.Count = readPos = 0;
 			if((finished == true))
-				cryptoState.T = -1;
+				cryptoState.Count = -1;
 			else
 			{
 				if((this.step > -1))
@@ -67,51 +67,51 @@ namespace QuadeRix
 					// Moves the held-back tail to the front so the next read appends after it. For
 					// example, with a 16-byte block, 40 bytes read gives remainder 8 and step 32,
 					// so bytes 32..39 move to 0..7.
-					Array.Copy(cryptoState.H, this.step, cryptoState.H, 0, remainder);
-					cryptoState.T = this.source.ReadBlock(cryptoState.H, remainder, cryptoState.H.Length - remainder);
-					if((cryptoState.T < 0))
-						cryptoState.T = 0;
+					Array.Copy(cryptoState.Buffer, this.step, cryptoState.Buffer, 0, remainder);
+					cryptoState.Count = this.source.ReadBlock(cryptoState.Buffer, remainder, cryptoState.Buffer.Length - remainder);
+					if((cryptoState.Count < 0))
+						cryptoState.Count = 0;
 					
-					cryptoState.T += remainder;
+					cryptoState.Count += remainder;
 					// A remainder of 0 is turned into one full block, so a final block is always
 					// held back. With a 16-byte block, 48 bytes read gives remainder 16 and step
 					// 32.
-					remainder = cryptoState.T%flag;
+					remainder = cryptoState.Count%flag;
 					if((remainder == 0))
 						remainder = flag;
 					
 					// When nothing came back and nothing was held, step is 0. This makes the
 					// branch below call ToArray and finish the stream.
-					this.step = (cryptoState.T == 0 ? 0 : cryptoState.T - remainder);
+					this.step = (cryptoState.Count == 0 ? 0 : cryptoState.Count - remainder);
 				}
 				else
 				{
-					cryptoState.T = this.source.ReadBlock(cryptoState.H, 0, cryptoState.H.Length);
-					remainder = cryptoState.T%flag;
+					cryptoState.Count = this.source.ReadBlock(cryptoState.Buffer, 0, cryptoState.Buffer.Length);
+					remainder = cryptoState.Count%flag;
 					if((remainder == 0))
 						remainder = flag;
 					
-					this.step = cryptoState.T - remainder;
+					this.step = cryptoState.Count - remainder;
 				}
 			
 				// Nothing ready for TransformBlock means the source ended, so the held-back tail
 				// is finalized instead.
-				if((cryptoState.T > 0 && this.step > 0))
+				if((cryptoState.Count > 0 && this.step > 0))
 				{
 					block = new byte[this.step];
 					try
 					{
-						cryptoState.T = cryptoState.P.TransformBlock(cryptoState.H, 0, this.step, block, 0);
+						cryptoState.Count = cryptoState.Transform.TransformBlock(cryptoState.Buffer, 0, this.step, block, 0);
 					}
 					catch(Exception ex)
 					{
 						throw new ConnectionException(2801, "Unknown crypto error: " + ConnectionException.GetExceptionText(ex));
 					}	
-					Array.Copy(block, 0, cryptoState.H, 0, block.Length);
+					Array.Copy(block, 0, cryptoState.Buffer, 0, block.Length);
 					
 					// A transform may buffer input and emit nothing yet. Refilling again keeps
 					// ReadByte from reporting end of stream early.
-					if((cryptoState.T == 0))
+					if((cryptoState.Count == 0))
 						this.FillBuffer();
 				}
 				else
@@ -124,17 +124,17 @@ namespace QuadeRix
 			int result;
 			// The buffer is refilled only once every decrypted byte has been handed out. A count
 			// of zero or less after the refill means end of stream.
-			if((readPos >= cryptoState.T))
+			if((readPos >= cryptoState.Count))
 			{
 				this.FillBuffer();
-				if((cryptoState.T <= 0))
+				if((cryptoState.Count <= 0))
 				{
 					result = -1;
 					return result;
 				}
 			}
 			
-			result = cryptoState.H[readPos++];
+			result = cryptoState.Buffer[readPos++];
 			return result; 
 		}
 		
@@ -145,14 +145,14 @@ namespace QuadeRix
 			while((copied < maxCount))
 			{
 				int chunk;
-				if((readPos >= cryptoState.T))
+				if((readPos >= cryptoState.Count))
 					this.FillBuffer();
 						
-				if((cryptoState.T <= 0))
+				if((cryptoState.Count <= 0))
 					break;
 						
-				chunk = MathHelper.ComputeMinimum(maxCount - copied, cryptoState.T - readPos, 1011, 1013);
-				Array.Copy(cryptoState.H, readPos, destination, destOffset + copied, chunk);
+				chunk = MathHelper.ComputeMinimum(maxCount - copied, cryptoState.Count - readPos, 1011, 1013);
+				Array.Copy(cryptoState.Buffer, readPos, destination, destOffset + copied, chunk);
 				copied += chunk;
 				readPos += chunk;
 			}
@@ -167,13 +167,13 @@ namespace QuadeRix
 			// Estimates the decrypted bytes still to come: buffered plaintext plus source bytes,
 			// rounded up to the next block. When the sum is already a multiple of the block size,
 			// one extra block is still added.
-			int available = (cryptoState.T - readPos) + this.source.GetAvailable();
-			int rest = available%CryptoHelper.GetInputBlockSize(cryptoState.P);
+			int available = (cryptoState.Count - readPos) + this.source.GetAvailable();
+			int rest = available%CryptoHelper.GetInputBlockSize(cryptoState.Transform);
 			int result;
 			if((rest > 0))
-				available = available - rest + CryptoHelper.GetInputBlockSize(cryptoState.P);
+				available = available - rest + CryptoHelper.GetInputBlockSize(cryptoState.Transform);
 			else
-				available += CryptoHelper.GetInputBlockSize(cryptoState.P);
+				available += CryptoHelper.GetInputBlockSize(cryptoState.Transform);
 
 			result = (available > 0 ? available : 0);
 			return result;

@@ -5,12 +5,12 @@ namespace QuadeRix
 	/// <summary>Holds the state DecryptingStream keeps in its cryptoState field.</summary>
 	internal sealed class DecryptingStreamState
 	{
-		/// <summary>The transform (P), the work buffer (H) and the bytes ready in it (T).</summary>
+		/// <summary>The transform, the work buffer and the bytes ready in it.</summary>
 		internal sealed class TransformState
 		{
-			internal ICryptoTransform P;
-			internal byte[] H;
-			internal int T;
+			internal ICryptoTransform Transform;
+			internal byte[] Buffer;
+			internal int Count;
 		}
 	}
 }
