@@ -56,24 +56,24 @@ namespace QuadeRix
             sink = null;
             R = "";
             this.remoteFile = "";
-            scpState.o = "";
+            scpState.LocalFile = "";
             interrupted = false;
             gex = -1L;
-            scpState.d = ("");
+            scpState.LocalPath = ("");
             currentFileName = "";
             currentRemotePath = "";
             bytesReceived = 0L;
             gey = "0600";
-            scpState.b = ("0700");
-            scpState.R = false;
-            scpState.n = false;
+            scpState.Permissions = ("0700");
+            scpState.Overwrite = false;
+            scpState.ReceivingData = false;
             responseBuffer = new ByteBuffer5();
-            scpState.v = false;
-            scpState.y = false;
+            scpState.Recursive = false;
+            scpState.ChannelOpen = false;
             gez = true;
             serverResponseWindow = 20;
             base.P = 0;
-            scpState.u = 0;
+            scpState.AccessTime = 0;
             preserveFileTime = false;
             
             if (aa is IDocumentSink) {
@@ -117,12 +117,12 @@ namespace QuadeRix
 
         public void GetConfigValue(String aa)
         {
-            scpState.o = aa;
+            scpState.LocalFile = aa;
         }
 
         public String GenerateKeyParameters()
         {
-            String aa =  scpState.o;
+            String aa =  scpState.LocalFile;
             return aa;
         }
 
@@ -150,13 +150,13 @@ namespace QuadeRix
 
         public bool GetDefaultHost()
         {
-            bool aa = scpState.R;
+            bool aa = scpState.Overwrite;
             return aa;
         }
 
         public void SetReady(bool aa)
         {
-            scpState.R = aa;
+            scpState.Overwrite = aa;
         }
 
         public String GetSigningCertificate2()
@@ -213,16 +213,16 @@ namespace QuadeRix
         {
             if (aa.H("RecursiveMode")) {
                 if (aa.D()) {
-                    return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", scpState.v, 604, 593);
+                    return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", scpState.Recursive, 604, 593);
                 }
-                scpState.v = aa.o();
+                scpState.Recursive = aa.o();
                 return "";
             }
             if (aa.H("DirectoryPermissions")) {
                 if (aa.D()) {
-                    return scpState.b;
+                    return scpState.Permissions;
                 }
-                scpState.b = aa.w();
+                scpState.Permissions = aa.w();
                 return "";
             }
             if (aa.H("IgnoreWarning")) {
@@ -243,7 +243,7 @@ namespace QuadeRix
                 return FormatTime(base.P);
             }
             if (aa.H("LastAccessedTime") && aa.D()) {
-                return FormatTime(scpState.u);
+                return FormatTime(scpState.AccessTime);
             }
             if (aa.H("PreserveFileTime")) {
                 if (aa.D()) {
@@ -375,7 +375,7 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Any earlier channel is closed first, so only one exec channel exists; scpState.y marks
+        /// Any earlier channel is closed first, so only one exec channel exists; scpState.ChannelOpen marks
         /// the channel as live until end of data or close.
         /// </summary>
         private void StartScpCommand(String aa)
@@ -386,7 +386,7 @@ namespace QuadeRix
             String ac = "scp " + aa;
             LogMessage("SCP command: "+ac);
             StartChannelService(base.I, "exec", ac);
-            scpState.y = true;
+            scpState.ChannelOpen = true;
             return;
         }
 
@@ -432,9 +432,9 @@ namespace QuadeRix
                     if (ap.IsDirectory()) {
                         // Subdirectories are only sent in recursive mode; a D line opens the
                         // remote directory and the matching E line closes it after its contents.
-                        if (scpState.v) {
+                        if (scpState.Recursive) {
                             string[] aq = new string[1];
-                            aq[0] = scpState.b;
+                            aq[0] = scpState.Permissions;
                             // Listeners may change the permission string through aq before it goes
                             // into the D line; the default comes from DirectoryPermissions.
                             ForwardPaths(0, an, "", ao, aq);
@@ -503,7 +503,7 @@ namespace QuadeRix
                 // Times are whole seconds with zero microseconds, e.g. "T1700000000 0 1700000000
                 // 0\n".
                 string aj = "T" + base.P + " 0 " +
-                    scpState.u + " 0" + "\n";
+                    scpState.AccessTime + " 0" + "\n";
                 c(base.I, EncodingHelper.EncodePlatformText(aj));
 
                 String ak = NextResponse();
@@ -589,7 +589,7 @@ namespace QuadeRix
 					throw new ConnectionException(ErrorPathNotSet, "You must set RemoteFile or RemotePath before attempting a download or upload.");
                 }
 
-				if (f == null && IsEmpty(scpState.o)) {
+				if (f == null && IsEmpty(scpState.LocalFile)) {
 					throw new ConnectionException(ErrorPathNotSet, "You must set LocalFile or UploadStream before attempting to upload.");
 				}
 
@@ -600,7 +600,7 @@ namespace QuadeRix
                 // Builds sink-mode flags; e.g. with both time preservation and recursion on this
                 // gives "-tpr ".
                 String ae = "-t" + ((preserveFileTime) ? "p" : "") +
-                    ((scpState.v) ? "r " : " ");
+                    ((scpState.Recursive) ? "r " : " ");
 
                 try {
                     if (f != null) {
@@ -630,15 +630,15 @@ namespace QuadeRix
                         String al = "*";
 
                         // Check for local directory
-                        if (HasWildcard(scpState.o)) {
+                        if (HasWildcard(scpState.LocalFile)) {
                             ad = true;
-                            ak = DirectoryOf(scpState.o);
-                            al = FileNameOf(scpState.o);
+                            ak = DirectoryOf(scpState.LocalFile);
+                            al = FileNameOf(scpState.LocalFile);
                         } else {
-                            FileWrapper ai = new FileWrapper(scpState.o);
+                            FileWrapper ai = new FileWrapper(scpState.LocalFile);
                             if (ai.IsDirectory()) {
                                 ad = true;
-                                ak = scpState.o;
+                                ak = scpState.LocalFile;
                             }
                         }
 
@@ -650,7 +650,7 @@ namespace QuadeRix
 							UploadDirectory(al, ak, ac);
 						} else {
 							StartScpCommand(ae + QuoteIfNeeded(ac));
-							UploadFile(scpState.o, ac);
+							UploadFile(scpState.LocalFile, ac);
 						}
 					}
                 } finally {
@@ -662,7 +662,7 @@ namespace QuadeRix
         private void Download()
         {
             lock (((SessionBase) this).syncObject) {
-                if (downloadStream == null && IsEmpty(scpState.o)) {
+                if (downloadStream == null && IsEmpty(scpState.LocalFile)) {
 					throw new ConnectionException(ErrorPathNotSet, "You must set LocalFile or DownloadStream before attempting to download.");
 				}
 
@@ -674,10 +674,10 @@ namespace QuadeRix
                 String ac = AppendSeparator(R, PathSeparator) + this.remoteFile;
                 // Source-mode flags: -f asks the server to send; p adds T lines and r allows D and
                 // E lines.
-                string ad = "-f" + ((preserveFileTime) ? "p" : "") + ((scpState.v) ? "r " : " ");
+                string ad = "-f" + ((preserveFileTime) ? "p" : "") + ((scpState.Recursive) ? "r " : " ");
                 // Recursion or a wildcard can yield many files, so local paths are built per file
                 // and some errors become events rather than ending the run.
-                bool ae = scpState.v || HasWildcard(ac);
+                bool ae = scpState.Recursive || HasWildcard(ac);
 
                 StartScpCommand(ad + QuoteIfNeeded(ac));
                 // Raises any error left by opening the channel before the protocol starts.
@@ -691,17 +691,17 @@ namespace QuadeRix
 
                     // Each pass handles one header: T, E, D or C, or an error reply; state from
                     // the last file is cleared at the top.
-                    while (TH() && scpState.y) {
-                        scpState.d = "";
+                    while (TH() && scpState.ChannelOpen) {
+                        scpState.LocalPath = "";
                         currentFileName = "";
                         currentRemotePath = "";
                         gex = -1L;
-                        scpState.n = false;
+                        scpState.ReceivingData = false;
                         bytesReceived = 0;
                         ((SessionBase) this).lastError = null;
 
                         String i = "";
-                        while (IsEmpty(i) && scpState.y) {
+                        while (IsEmpty(i) && scpState.ChannelOpen) {
                             try {
                                 i = NextResponse();
                             } catch (ConnectionException aj) {
@@ -714,7 +714,7 @@ namespace QuadeRix
 
                         // When the channel ended while waiting, a last reply is read from what is
                         // buffered and the loop ends.
-                        if (!scpState.y)
+                        if (!scpState.ChannelOpen)
                         {
                             try {
                                 ReadResponse(true);
@@ -733,7 +733,7 @@ namespace QuadeRix
                         {
                             StringTokenizer2 an = new StringTokenizer2(EncodingHelper.SubstringFrom(i, 1), " ", false);
                             base.P = 0;
-                            scpState.u = 0;
+                            scpState.AccessTime = 0;
                             while (an.HasMoreTokens())
                             {
                                 string ao = an.NextToken();
@@ -744,8 +744,8 @@ namespace QuadeRix
                                 try {
                                     if (base.P == 0) {
                                         base.P = NumberParser.ParseIntValue(ao, 721, 640);
-                                    } else if (scpState.u == 0){
-                                        scpState.u = NumberParser.ParseIntValue(ao, 19, 66);
+                                    } else if (scpState.AccessTime == 0){
+                                        scpState.AccessTime = NumberParser.ParseIntValue(ao, 19, 66);
                                     } else {
                                         break;
                                     }
@@ -761,8 +761,8 @@ namespace QuadeRix
                         if (TextHelper2.Contains2(i, "E", 916, 940))
                         {
                             currentRemotePath = JoinDirectories(DirectoryOf(ac), af, PathSeparator);
-                            scpState.d = JoinDirectories(scpState.o, af, localSeparator);
-                            ForwardOperation(1, scpState.d, "", currentRemotePath);
+                            scpState.LocalPath = JoinDirectories(scpState.LocalFile, af, localSeparator);
+                            ForwardOperation(1, scpState.LocalPath, "", currentRemotePath);
                             af.RemoveAtIndex(af.GetCount() - 1);
                             c(base.I, nullByte);
                             continue;
@@ -796,12 +796,12 @@ namespace QuadeRix
                         {
                             SessionHandler.AddToList<ArrayList, object>(af, ax, 932, 961);
                             currentRemotePath = JoinDirectories(DirectoryOf(ac), af, PathSeparator);
-                            scpState.d = JoinDirectories(scpState.o, af, localSeparator);
+                            scpState.LocalPath = JoinDirectories(scpState.LocalFile, af, localSeparator);
 
-                            scpState.b = au;
-                            ForwardPaths(1, scpState.d, "", currentRemotePath, new string[] { au });
+                            scpState.Permissions = au;
+                            ForwardPaths(1, scpState.LocalPath, "", currentRemotePath, new string[] { au });
 							
-							FileWrapper ay = new FileWrapper(scpState.d);        // Create its subdirectory
+							FileWrapper ay = new FileWrapper(scpState.LocalPath);        // Create its subdirectory
                             ay.TryCreateDirectory();
 							c(base.I, nullByte);
                             continue;
@@ -825,16 +825,16 @@ namespace QuadeRix
                         // directory, in which case the remote name is appended.
                         if (!ae)
                         {
-                            scpState.d = scpState.o;
-                            bb = new FileWrapper(scpState.d).IsDirectory();
+                            scpState.LocalPath = scpState.LocalFile;
+                            bb = new FileWrapper(scpState.LocalPath).IsDirectory();
                         }
 
                         if (ae || bb)
                         {
-                            scpState.d = JoinDirectories(scpState.o, af, localSeparator) + currentFileName;
+                            scpState.LocalPath = JoinDirectories(scpState.LocalFile, af, localSeparator) + currentFileName;
                         }
 
-                        ForwardPaths(1, scpState.d, currentFileName, currentRemotePath, new string[] { au });
+                        ForwardPaths(1, scpState.LocalPath, currentFileName, currentRemotePath, new string[] { au });
                         gex = aw;
                         gey = au;
 
@@ -847,20 +847,20 @@ namespace QuadeRix
 
                         if (gew == null)
                         {
-                            FileWrapper bg = new FileWrapper(scpState.d);
+                            FileWrapper bg = new FileWrapper(scpState.LocalPath);
                             // Without Overwrite, an existing file is skipped with a warning reply
                             // rather than replaced.
-                            if (bg.Exists() && !scpState.R)
+                            if (bg.Exists() && !scpState.Overwrite)
                             {
                                 // Local file exists and we don't want to overwrite it.
                                 String bh = "Cannot download file: LocalFile exists and Overwrite is set to false.";
-                                ReportOrThrow(new ConnectionException(ErrorNoOverwrite, bh), scpState.d, currentFileName, currentRemotePath, ae);
+                                ReportOrThrow(new ConnectionException(ErrorNoOverwrite, bh), scpState.LocalPath, currentFileName, currentRemotePath, ae);
                                 SendWarning(bh);
                                 continue;
                             }
 
                             try {
-                                gew = new FileWriteStream(scpState.d, !scpState.R);
+                                gew = new FileWriteStream(scpState.LocalPath, !scpState.Overwrite);
                             } catch (IOException kv) {
                                 String kx = "Cannot create file: "+ConnectionException.GetExceptionText(kv);
                                 ReportOrThrow(new ConnectionException(306, kx), "", "", "", ae);
@@ -874,12 +874,12 @@ namespace QuadeRix
                             try {
                                 // Marks the body as expected before the go-ahead byte, so
                                 // OnChannelData routes the very first data chunk to the file.
-                                scpState.n = true;
+                                scpState.ReceivingData = true;
                                 c(base.I, nullByte);
 
                                 // Waits until OnChannelData has counted the declared size or an
                                 // error is recorded.
-                                while(scpState.n && ((SessionBase) this).lastError == null)
+                                while(scpState.ReceivingData && ((SessionBase) this).lastError == null)
                                 {
                                     WaitRemaining();
 
@@ -890,7 +890,7 @@ namespace QuadeRix
 
                                     CheckInterrupted();
 
-                                    if (ReportOrThrow(((SessionBase) this).lastError, scpState.d, currentFileName, currentRemotePath, ae)) {
+                                    if (ReportOrThrow(((SessionBase) this).lastError, scpState.LocalPath, currentFileName, currentRemotePath, ae)) {
                                         break;
                                     }
                                 }
@@ -898,7 +898,7 @@ namespace QuadeRix
                                 // Acknowledges the file body, so the server goes on to the next
                                 // header.
                                 c(base.I, nullByte);
-                                ForwardOperation(1, scpState.d, currentFileName, currentRemotePath);
+                                ForwardOperation(1, scpState.LocalPath, currentFileName, currentRemotePath);
                             } catch (ConnectionException kt) {
                                 ((SessionBase) this).lastError = kt;
                             }
@@ -906,7 +906,7 @@ namespace QuadeRix
                         finally {
                             // The output is flushed in every case; only streams opened here are
                             // closed, and ignored IO errors do not stop the loop.
-                            scpState.n = false;
+                            scpState.ReceivingData = false;
                             if (gew != null) {
                                 try {
                                     gew.Flush();
@@ -925,7 +925,7 @@ namespace QuadeRix
 
                         // Applies the times from the last T line to the written file when
                         // PreserveFileTime is set.
-                        UpdateFileTimes(scpState.d, false);
+                        UpdateFileTimes(scpState.LocalPath, false);
 
                         // Do we fail?
                         if (((SessionBase) this).lastError != null && (!ae || ((SessionBase) this).lastError.ReadErrorCode() == 201)) {
@@ -985,7 +985,7 @@ namespace QuadeRix
 			String cab = "";
 			// With caa set the loop runs even after the channel has ended and returns after one
 			// pass, so leftover buffered replies are consumed without waiting on a closed channel.
-			while (scpState.y || caa) {
+			while (scpState.ChannelOpen || caa) {
 				lock (((SessionBase) this).syncObject) {
 					WaitRemaining();
 
@@ -1111,17 +1111,17 @@ namespace QuadeRix
         private void UpdateFileTimes(String aa, bool ac)
         {
             if (ac) {
-                scpState.u = 0;
+                scpState.AccessTime = 0;
                 base.P = 0;
 
                 if (preserveFileTime) {
 					if (new FileWrapper(aa).Exists()) {
                         FileWrapper ad = new FileWrapper(aa);
                         base.P = (int) (ad.LastModifiedMillis() / 1000L);
-                        scpState.u = base.P;
+                        scpState.AccessTime = base.P;
                     } else {
                         base.P = (int) (new DateTimeHelper().GetUnixMilliseconds()/1000L);
-                        scpState.u = base.P;
+                        scpState.AccessTime = base.P;
                     }
                 }
 				return;
@@ -1142,10 +1142,10 @@ namespace QuadeRix
         {
             byte[] ad = ac.ReadFrame();
 
-            // Only while scpState.n is true are incoming bytes treated as file content; it is set
+            // Only while scpState.ReceivingData is true are incoming bytes treated as file content; it is set
             // just before the go-ahead byte is sent for a C header and cleared once gex bytes have
             // arrived or a write fails.
-            if (t == ActionDownload && scpState.n) {
+            if (t == ActionDownload && scpState.ReceivingData) {
                 try{
 					// Clamp each chunk to the bytes still owed for this file, so trailing status
 					// bytes sent after the data in the same packet are never written into the
@@ -1164,18 +1164,18 @@ namespace QuadeRix
 					ad = EncodingHelper.SliceBytes(ad, 0, ae);
 
 					int af = gex != 0 ? (int) ((double) bytesReceived / (double) gex * 100) : -1;
-					ForwardProgress(1, scpState.d, currentFileName, currentRemotePath, bytesReceived, af, ad);
+					ForwardProgress(1, scpState.LocalPath, currentFileName, currentRemotePath, bytesReceived, af, ad);
 
 					// Stream complete?
 					if (bytesReceived >= gex) {
-                        scpState.n = false;
+                        scpState.ReceivingData = false;
 					}
                 }catch (IOException ag) {
 					// A write failure is stored in lastError rather than thrown, because this runs
 					// on the channel data path; the wait loop in Download picks it up.
 					String ai = "Cannot write LocalFile: "+ConnectionException.GetExceptionText(ag);
 					((SessionBase) this).lastError = new ConnectionException(304, ai);
-					scpState.n = false;
+					scpState.ReceivingData = false;
 				}
 			} else {
 				// Outside a running download body, every byte from the server is queued for
@@ -1289,14 +1289,14 @@ namespace QuadeRix
 
         protected internal override void OnChannelEof(SshChannel aa)
         {
-			// End of data or channel close ends the wait loops that test scpState.y.
-			scpState.y = false;
+			// End of data or channel close ends the wait loops that test scpState.ChannelOpen.
+			scpState.ChannelOpen = false;
 			return;
         }
 
         protected internal override void OnChannelClosed(SshChannel aa)
         {
-			scpState.y = false;
+			scpState.ChannelOpen = false;
 			return;
         }
 

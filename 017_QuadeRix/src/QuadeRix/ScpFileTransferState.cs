@@ -4,19 +4,20 @@ namespace QuadeRix
 	internal sealed class ScpFileTransferState
 	{
 		/// <summary>
-		/// The remote path (o), d, the permissions of uploaded files (b), R, n, the recursive flag (v),
-		/// whether an exec channel is open (y) and the access time sent with a file (u).
+		/// The local file, the local path of the file being received, the permissions of uploaded files,
+		/// whether existing files are overwritten, whether file data is being received, the recursive flag,
+		/// whether an exec channel is open and the access time sent with a file.
 		/// </summary>
 		internal sealed class ScpSettings
 		{
-			internal string o;
-			internal string d;
-			internal string b;
-			internal bool R;
-			internal bool n;
-			internal bool v;
-			internal bool y;
-			internal int u;
+			internal string LocalFile;
+			internal string LocalPath;
+			internal string Permissions;
+			internal bool Overwrite;
+			internal bool ReceivingData;
+			internal bool Recursive;
+			internal bool ChannelOpen;
+			internal int AccessTime;
 		}
 	}
 }
