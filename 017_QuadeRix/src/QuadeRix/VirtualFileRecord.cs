@@ -26,17 +26,17 @@ namespace QuadeRix
         private void Clear()
         {
             virtualFileName = "";
-            record.h = "";
-            record.y = "";
+            record.Date = "";
+            record.Time = "";
             fileId = "";
-            record.C = "";
+            record.Destination = "";
             originator = "";
-            record.x = new byte[0];
-            record.b = new byte[0];
+            record.UserData = new byte[0];
+            record.ExtendedData = new byte[0];
             creator = "";
-            record.q = "";
-            record.J = 0;
-            record.L = true;
+            record.ReasonText = "";
+            record.ReasonCode = 0;
+            record.Compressed = true;
         }
 
         public string GetVirtualFileName()
@@ -46,7 +46,7 @@ namespace QuadeRix
 
         public string BuildFileLabel(string format)
         {
-            return VirtualFileHeader.FormatTimestamp(record.h, record.y, format);
+            return VirtualFileHeader.FormatTimestamp(record.Date, record.Time, format);
         }
 
         public string GetFileId()
@@ -56,7 +56,7 @@ namespace QuadeRix
 
         public string GetDestination()
         {
-            return record.C;
+            return record.Destination;
         }
 
         public string GetOriginator()
@@ -66,38 +66,38 @@ namespace QuadeRix
 
         public byte[] GetPayloadBytes()
         {
-            return record.x;
+            return record.UserData;
         }
 
         public string GetPayloadText()
         {
             string text;
-            if (record.x.Length == 0)
+            if (record.UserData.Length == 0)
             {
                 text = "";
             }
             else
             {
-                text = EncodingHelper.BytesToText(record.x);
+                text = EncodingHelper.BytesToText(record.UserData);
             }
             return text;
         }
 
         public byte[] GetSecondaryPayload()
         {
-            return record.b;
+            return record.ExtendedData;
         }
 
         public string GetSecondaryText()
         {
             string text;
-            if (record.b.Length == 0)
+            if (record.ExtendedData.Length == 0)
             {
                 text = "";
             }
             else
             {
-                text = EncodingHelper.BytesToText(record.b);
+                text = EncodingHelper.BytesToText(record.ExtendedData);
             }
             return text;
         }
@@ -109,17 +109,17 @@ namespace QuadeRix
 
         public string GetReasonText()
         {
-            return record.q;
+            return record.ReasonText;
         }
 
         public int GetReasonCode()
         {
-            return record.J;
+            return record.ReasonCode;
         }
 
         public bool GetCompressFlag()
         {
-            return record.L;
+            return record.Compressed;
         }
 
         public void SetVirtualFileName(string value)
@@ -136,13 +136,13 @@ namespace QuadeRix
             string timestamp = VirtualFileHeader.ParseTimestampPart(value, level);
             if (level < 2)
             {
-                record.h = EncodingHelper.Substring(timestamp, 0, 6);
-                record.y = EncodingHelper.SubstringFrom(timestamp, 6);
+                record.Date = EncodingHelper.Substring(timestamp, 0, 6);
+                record.Time = EncodingHelper.SubstringFrom(timestamp, 6);
             }
             else
             {
-                record.h = EncodingHelper.Substring(timestamp, 0, 8);
-                record.y = EncodingHelper.SubstringFrom(timestamp, 8);
+                record.Date = EncodingHelper.Substring(timestamp, 0, 8);
+                record.Time = EncodingHelper.SubstringFrom(timestamp, 8);
             }
         }
 
@@ -153,7 +153,7 @@ namespace QuadeRix
 
         public void SetDestination(string value)
         {
-            record.C = value;
+            record.Destination = value;
         }
 
         public void SetOriginator(string value)
@@ -163,7 +163,7 @@ namespace QuadeRix
 
         public void SetPayload(byte[] value)
         {
-            record.x = value;
+            record.UserData = value;
         }
 
         public void SetPayloadFromText(string value)
@@ -171,14 +171,14 @@ namespace QuadeRix
             bool hasText = value != null && EncodeStream.GetStringLength<string>(value, 315, 268) != 0;
             if (!hasText)
             {
-                record.x = new byte[0];
+                record.UserData = new byte[0];
             }
-            record.x = EncodingHelper.DecodeBase64ToBytes(value);
+            record.UserData = EncodingHelper.DecodeBase64ToBytes(value);
         }
 
         public void SetSecondaryPayload(byte[] value)
         {
-            record.b = value;
+            record.ExtendedData = value;
         }
 
         public void SetSecondaryFromText(string value)
@@ -186,9 +186,9 @@ namespace QuadeRix
             bool hasText = value != null && EncodeStream.GetStringLength<string>(value, 14, 57) != 0;
             if (!hasText)
             {
-                record.b = new byte[0];
+                record.ExtendedData = new byte[0];
             }
-            record.b = EncodingHelper.DecodeBase64ToBytes(value);
+            record.ExtendedData = EncodingHelper.DecodeBase64ToBytes(value);
         }
 
         public void SetCreator(string value)
@@ -201,10 +201,10 @@ namespace QuadeRix
         /// </summary>
         public void SetReasonText(string value)
         {
-            bool hasReason = record.q != null && EncodeStream.GetStringLength<string>(record.q, 586, 637) != 0;
+            bool hasReason = record.ReasonText != null && EncodeStream.GetStringLength<string>(record.ReasonText, 586, 637) != 0;
             if (!hasReason)
             {
-                record.q = value;
+                record.ReasonText = value;
             }
         }
 
@@ -213,15 +213,15 @@ namespace QuadeRix
         /// </summary>
         public void SetReasonCode(int value)
         {
-            if (record.J == 0)
+            if (record.ReasonCode == 0)
             {
-                record.J = value;
+                record.ReasonCode = value;
             }
         }
 
         public void SetCompressFlag(bool value)
         {
-            record.L = value;
+            record.Compressed = value;
         }
 
         /// <summary>
@@ -235,21 +235,21 @@ namespace QuadeRix
             header.WriteBoundedString(virtualFileName, 26, "Virtual File Name");
             if (level < 2)
             {
-                header.WriteBoundedString(record.h, 6, "Virtual File Date");
-                header.WriteBoundedString(record.y, 6, "Virtual File Time");
+                header.WriteBoundedString(record.Date, 6, "Virtual File Date");
+                header.WriteBoundedString(record.Time, 6, "Virtual File Time");
             }
             else
             {
-                header.WriteBoundedString(record.h, 8, "Virtual File Date");
-                header.WriteBoundedString(record.y, 10, "Virtual File Time");
+                header.WriteBoundedString(record.Date, 8, "Virtual File Date");
+                header.WriteBoundedString(record.Time, 10, "Virtual File Time");
             }
-            header.WriteBoundedString(record.C, 25, "Destination");
+            header.WriteBoundedString(record.Destination, 25, "Destination");
             header.WriteBoundedString(originator, 25, "Originator");
-            if (record.J != 0 && record.L)
+            if (record.ReasonCode != 0 && record.Compressed)
             {
                 header.WriteBoundedString(creator, 25, "Creator");
             }
-            header.WriteBytes(record.x);
+            header.WriteBytes(record.UserData);
             return header.GetBytes();
         }
 
@@ -263,16 +263,16 @@ namespace QuadeRix
             virtualFileName = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 1, 26), 892, 886);
             if (level < 2)
             {
-                record.h = EncodingHelper.DecodePlatformRange(data, offset + 36, 6);
-                record.y = EncodingHelper.DecodePlatformRange(data, offset + 42, 6);
+                record.Date = EncodingHelper.DecodePlatformRange(data, offset + 36, 6);
+                record.Time = EncodingHelper.DecodePlatformRange(data, offset + 42, 6);
             }
             else
             {
-                record.h = EncodingHelper.DecodePlatformRange(data, offset + 30, 8);
-                record.y = EncodingHelper.DecodePlatformRange(data, offset + 38, 10);
+                record.Date = EncodingHelper.DecodePlatformRange(data, offset + 30, 8);
+                record.Time = EncodingHelper.DecodePlatformRange(data, offset + 38, 10);
             }
             fileId = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 48, 8), 202, 192);
-            record.C = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 56, 25), 955, 945);
+            record.Destination = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 56, 25), 955, 945);
             originator = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 81, 25), 952, 946);
             // Level 3 may carry a two-byte big-endian length, payload, then the same for a
             // signature. Any length running past the buffer leaves them empty instead of
@@ -282,14 +282,14 @@ namespace QuadeRix
                 int payloadLength = PacketBuffer.ToInt16Big(data[offset + 106], data[offset + 107]);
                 if (HasRange(data, offset + 108, payloadLength))
                 {
-                    record.x = EncodingHelper.SliceBytes(data, offset + 108, payloadLength);
+                    record.UserData = EncodingHelper.SliceBytes(data, offset + 108, payloadLength);
                     int position = offset + 108 + payloadLength;
                     if (HasRange(data, position, 2))
                     {
                         int secondaryLength = PacketBuffer.ToInt16Big(data[position], data[position + 1]);
                         if (HasRange(data, position + 2, secondaryLength))
                         {
-                            record.b = EncodingHelper.SliceBytes(data, position + 2, secondaryLength);
+                            record.ExtendedData = EncodingHelper.SliceBytes(data, position + 2, secondaryLength);
                         }
                     }
                 }
@@ -309,12 +309,12 @@ namespace QuadeRix
         {
             this.Clear();
             virtualFileName = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 1, 26), 695, 701);
-            record.h = EncodingHelper.DecodePlatformRange(data, offset + 33, 8);
-            record.y = EncodingHelper.DecodePlatformRange(data, offset + 41, 10);
-            record.C = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 51, 25), 165, 175);
+            record.Date = EncodingHelper.DecodePlatformRange(data, offset + 33, 8);
+            record.Time = EncodingHelper.DecodePlatformRange(data, offset + 41, 10);
+            record.Destination = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 51, 25), 165, 175);
             originator = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 76, 25), 370, 376);
             creator = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 101, 25), 116, 126);
-            record.J = NumberParser.ParseIntValue<string>(EncodingHelper.DecodePlatformRange(data, offset + 126, 2), 113, 32);
+            record.ReasonCode = NumberParser.ParseIntValue<string>(EncodingHelper.DecodePlatformRange(data, offset + 126, 2), 113, 32);
             // A reason length larger than the data left is clamped to what remains, so a short
             // buffer gives a truncated reason rather than an exception.
             int reasonLength = NumberParser.ParseIntValue<string>(EncodingHelper.DecodePlatformRange(data, offset + 128, 3), 790, 839);
@@ -322,7 +322,7 @@ namespace QuadeRix
             {
                 reasonLength = System.Math.Max(0, System.Math.Min(reasonLength, data.Length - (offset + 131)));
             }
-            record.q = EncodingHelper.DecodePlatformRange(data, offset + 131, reasonLength);
+            record.ReasonText = EncodingHelper.DecodePlatformRange(data, offset + 131, reasonLength);
             // Optional blocks follow the reason text; their position moves with reasonLength, e.g.
             // a 10-byte reason puts the payload length at offset+141.
             if (level == 3 && HasRange(data, offset + 131 + reasonLength, 2))
@@ -331,14 +331,14 @@ namespace QuadeRix
                 int payloadLength = PacketBuffer.ToInt16Big(data[position], data[position + 1]);
                 if (HasRange(data, position + 2, payloadLength))
                 {
-                    record.x = EncodingHelper.SliceBytes(data, position + 2, payloadLength);
+                    record.UserData = EncodingHelper.SliceBytes(data, position + 2, payloadLength);
                     position += 2 + payloadLength;
                     if (HasRange(data, position, 2))
                     {
                         int secondaryLength = PacketBuffer.ToInt16Big(data[position], data[position + 1]);
                         if (HasRange(data, position + 2, secondaryLength))
                         {
-                            record.b = EncodingHelper.SliceBytes(data, position + 2, secondaryLength);
+                            record.ExtendedData = EncodingHelper.SliceBytes(data, position + 2, secondaryLength);
                         }
                     }
                 }
@@ -352,12 +352,12 @@ namespace QuadeRix
         public void ReadFromReader(VirtualFileHeader header)
         {
             virtualFileName = header.GetVirtualFileName();
-            record.h = header.GetFileDate();
-            record.y = header.GetFileTime();
+            record.Date = header.GetFileDate();
+            record.Time = header.GetFileTime();
             fileId = header.GetUserData();
-            record.C = header.GetOriginator();
+            record.Destination = header.GetOriginator();
             originator = header.GetDestination();
-            record.x = header.GetRecordBytes();
+            record.UserData = header.GetRecordBytes();
         }
 
         public void WriteVirtualFile(PacketBuffer packet, int level, CertificateRecord certificate, object owner, bool useStoredSignature)
@@ -367,17 +367,17 @@ namespace QuadeRix
             if (level < 2)
             {
                 packet.WriteBoundedString("", 9, "Reserved");
-                packet.WriteBoundedString(record.h, 6, "Virtual File Date");
-                packet.WriteBoundedString(record.y, 6, "Virtual File Time");
+                packet.WriteBoundedString(record.Date, 6, "Virtual File Date");
+                packet.WriteBoundedString(record.Time, 6, "Virtual File Time");
             }
             else
             {
                 packet.WriteBoundedString("", 3, "Reserved");
-                packet.WriteBoundedString(record.h, 8, "Virtual File Date");
-                packet.WriteBoundedString(record.y, 10, "Virtual File Time");
+                packet.WriteBoundedString(record.Date, 8, "Virtual File Date");
+                packet.WriteBoundedString(record.Time, 10, "Virtual File Time");
             }
             packet.WriteBoundedString("", 8, "User Data");
-            packet.WriteBoundedString(record.C, 25, "Destination");
+            packet.WriteBoundedString(record.Destination, 25, "Destination");
             packet.WriteBoundedString(originator, 25, "Originator");
             // At level 3, two length-prefixed blocks follow: payload then signature, each with a
             // two-byte big-endian length. Lengths above 65535 lose their high bits.
@@ -385,8 +385,8 @@ namespace QuadeRix
             {
                 if (useStoredSignature)
                 {
-                    byte[] payload = record.x;
-                    byte[] signature = record.b;
+                    byte[] payload = record.UserData;
+                    byte[] signature = record.ExtendedData;
                     packet.WriteByteValue(payload.Length >> 8 & 255);
                     packet.WriteByteValue(payload.Length & 255);
                     packet.WriteBytes(payload);
@@ -396,9 +396,9 @@ namespace QuadeRix
                 }
                 else if (certificate != null)
                 {
-                    byte[] payload = record.x;
+                    byte[] payload = record.UserData;
                     // Signs the BuildHeaderBytes output without base64, headers or chain; the
-                    // detached result is kept in record.b so a later resend can reuse it.
+                    // detached result is kept in record.ExtendedData so a later resend can reuse it.
                     SmimeMessage smime = new SmimeMessage(null, owner);
                     smime.SetApplyBase64(false);
                     smime.GetConfigValue("IncludeHeaders=false");
@@ -414,21 +414,21 @@ namespace QuadeRix
                     packet.WriteByteValue(signature.Length >> 8 & 255);
                     packet.WriteByteValue(signature.Length & 255);
                     packet.WriteBytes(signature);
-                    record.b = signature;
+                    record.ExtendedData = signature;
                 }
                 else
                 {
                     // Without a certificate, four zero bytes mean two empty blocks, and both
                     // stored buffers are cleared to match.
                     packet.WriteBytes(new byte[4]);
-                    record.x = new byte[0];
-                    record.b = new byte[0];
+                    record.UserData = new byte[0];
+                    record.ExtendedData = new byte[0];
                 }
             }
             else
             {
-                record.x = new byte[0];
-                record.b = new byte[0];
+                record.UserData = new byte[0];
+                record.ExtendedData = new byte[0];
             }
         }
 
@@ -440,29 +440,29 @@ namespace QuadeRix
             {
                 creator = originator;
             }
-            if (EncodeStream.GetStringLength<string>(record.q, 761, 718) == 0)
+            if (EncodeStream.GetStringLength<string>(record.ReasonText, 761, 718) == 0)
             {
-                record.q = OdetteFtpHelper.GetSessionAbortText(record.J);
+                record.ReasonText = OdetteFtpHelper.GetSessionAbortText(record.ReasonCode);
             }
-            byte[] reasonBytes = EncodingHelper.EncodeAsciiText(record.q);
+            byte[] reasonBytes = EncodingHelper.EncodeAsciiText(record.ReasonText);
             packet.WriteText("N");
             packet.WriteBoundedString(virtualFileName, 26, "Virtual File Name");
             if (level < 2)
             {
                 packet.WriteBoundedString("", 9, "Reserved");
-                packet.WriteBoundedString(record.h, 6, "Virtual File Date");
-                packet.WriteBoundedString(record.y, 6, "Virtual File Time");
+                packet.WriteBoundedString(record.Date, 6, "Virtual File Date");
+                packet.WriteBoundedString(record.Time, 6, "Virtual File Time");
             }
             else
             {
                 packet.WriteBoundedString("", 6, "Reserved");
-                packet.WriteBoundedString(record.h, 8, "Virtual File Date");
-                packet.WriteBoundedString(record.y, 10, "Virtual File Time");
+                packet.WriteBoundedString(record.Date, 8, "Virtual File Date");
+                packet.WriteBoundedString(record.Time, 10, "Virtual File Time");
             }
-            packet.WriteBoundedString(record.C, 25, "Destination");
+            packet.WriteBoundedString(record.Destination, 25, "Destination");
             packet.WriteBoundedString(originator, 25, "Originator");
             packet.WriteBoundedString(creator, 25, "Creator");
-            packet.WriteNumericText((long)record.J, 2, "Reason code");
+            packet.WriteNumericText((long)record.ReasonCode, 2, "Reason code");
             // The three-digit length counts ASCII-encoded bytes of the reason, not characters.
             packet.WriteNumericText((long)reasonBytes.Length, 3, "Reason text length");
             packet.WriteBytes(reasonBytes);
@@ -470,8 +470,8 @@ namespace QuadeRix
             {
                 if (useStoredSignature)
                 {
-                    byte[] payload = record.x;
-                    byte[] signature = record.b;
+                    byte[] payload = record.UserData;
+                    byte[] signature = record.ExtendedData;
                     packet.WriteByteValue(payload.Length >> 8 & 255);
                     packet.WriteByteValue(payload.Length & 255);
                     packet.WriteBytes(payload);
@@ -481,7 +481,7 @@ namespace QuadeRix
                 }
                 else if (certificate != null)
                 {
-                    byte[] payload = record.x;
+                    byte[] payload = record.UserData;
                     SmimeMessage smime = new SmimeMessage(null, owner);
                     smime.SetApplyBase64(false);
                     smime.GetConfigValue("IncludeHeaders=false");
@@ -497,19 +497,19 @@ namespace QuadeRix
                     packet.WriteByteValue(signature.Length >> 8 & 255);
                     packet.WriteByteValue(signature.Length & 255);
                     packet.WriteBytes(signature);
-                    record.b = signature;
+                    record.ExtendedData = signature;
                 }
                 else
                 {
                     packet.WriteBytes(new byte[4]);
-                    record.x = new byte[0];
-                    record.b = new byte[0];
+                    record.UserData = new byte[0];
+                    record.ExtendedData = new byte[0];
                 }
             }
             else
             {
-                record.x = new byte[0];
-                record.b = new byte[0];
+                record.UserData = new byte[0];
+                record.ExtendedData = new byte[0];
             }
         }
     }
