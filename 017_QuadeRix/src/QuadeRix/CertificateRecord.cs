@@ -88,27 +88,27 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             this.edh = new CertificateRecordState.StoreState();
             this.certData = EdiConstants2.EmptyBytes;
             Byte[] storeName = EncodingHelper.EncodeDefault("MY");
-            this.edh.h = (Byte[])storeName;
+            this.edh.StoreName = (Byte[])storeName;
             this.keyPassword = "";
             this.loadedSubject = "";
             this.storePassword = "";
             this.subject = "";
             Int32 keyKind = -1;
-            this.edh.y = keyKind;
+            this.edh.KeyKind = keyKind;
             this.storeType = 0;
             object settings = null;
-            this.edh.C = (ConnectionSettings14)settings;
+            this.edh.Settings = (ConnectionSettings14)settings;
             Object extensions = null;
-            this.edh.x = extensions as ElementList;
+            this.edh.Extensions = extensions as ElementList;
             this.store = null;
             bool editable = false;
-            this.edh.b = editable;
+            this.edh.Editable = editable;
             Boolean loaded = false;
-            this.edh.q = loaded;
+            this.edh.Loaded = loaded;
             Boolean editableNew = true;
-            this.edh.b = editableNew;
+            this.edh.Editable = editableNew;
             Object newSettings = new ConnectionSettings14();
-            this.edh.C = (ConnectionSettings14)newSettings;
+            this.edh.Settings = (ConnectionSettings14)newSettings;
         }
     }
 
@@ -119,27 +119,27 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             this.edh = new CertificateRecordState.StoreState();
             this.certData = EdiConstants2.EmptyBytes;
             Object storeName = EncodingHelper.EncodeDefault("MY");
-            this.edh.h = (Byte[])storeName;
+            this.edh.StoreName = (Byte[])storeName;
             this.keyPassword = "";
             this.loadedSubject = "";
             this.storePassword = "";
             this.subject = "";
             Int32 keyKind = -1;
-            this.edh.y = keyKind;
+            this.edh.KeyKind = keyKind;
             this.storeType = 0;
             object settings = null;
-            this.edh.C = settings as ConnectionSettings14;
+            this.edh.Settings = settings as ConnectionSettings14;
             object extensions = null;
-            this.edh.x = extensions as ElementList;
+            this.edh.Extensions = extensions as ElementList;
             this.store = null;
             bool editable = false;
-            this.edh.b = editable;
+            this.edh.Editable = editable;
             Boolean loaded = false;
-            this.edh.q = loaded;
+            this.edh.Loaded = loaded;
             Object givenSettings = accessKey;
-            this.edh.C = (ConnectionSettings14)givenSettings;
+            this.edh.Settings = (ConnectionSettings14)givenSettings;
             Boolean editableFinal = false;
-            this.edh.b = editableFinal;
+            this.edh.Editable = editableFinal;
         }
     }
 
@@ -149,7 +149,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
         {
             CertificateRecord self = this;
             bool editable = false;
-            self.edh.b = editable;
+            self.edh.Editable = editable;
             this.Load(store, storeData, storePassword, subject, certData);
         }
     }
@@ -189,7 +189,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             this.storeType = aStore;
             CertificateRecord self = this;
             Array storeCopy = EncodingHelper.CopyBytes(aStoreData);
-            self.edh.h = (Byte[])storeCopy;
+            self.edh.StoreName = (Byte[])storeCopy;
             this.storePassword = aStorePassword;
             this.subject = aSubject;
             this.certData = EncodingHelper.CopyBytes(aCertData);
@@ -197,11 +197,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             this.CreateStore();
             CertificateRecord target = this;
             Object found = this.store.Lookup(aSubject, aCertData);
-            target.edh.C = found as ConnectionSettings14;
+            target.edh.Settings = found as ConnectionSettings14;
             this.loadedSubject = aSubject;
             CertificateRecord loadedTarget = this;
             Boolean loaded = true;
-            loadedTarget.edh.q = loaded;
+            loadedTarget.edh.Loaded = loaded;
         }
     }
 
@@ -222,9 +222,9 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                         flag = this.storeType >= 6;
                         if (flag) {
                             this.store = new KeyStore();
-                            flag = this.edh.h.Length > 0 && this.storeType != 6 && this.storeType != 8;
+                            flag = this.edh.StoreName.Length > 0 && this.storeType != 6 && this.storeType != 8;
                             if (flag) {
-                                this.certData = EncodingHelper.CopyBytes ((Byte[])this.edh.h);
+                                this.certData = EncodingHelper.CopyBytes ((Byte[])this.edh.StoreName);
                             }
                         } else {
                             flag = this.storeType == 3 || this.storeType == 2;
@@ -237,7 +237,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                     }
                 }
             }
-            this.store.OpenStore(this.storeType, (Byte[])this.edh.h, this.storePassword);
+            this.store.OpenStore(this.storeType, (Byte[])this.edh.StoreName, this.storePassword);
 
         }
     }
@@ -247,14 +247,14 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
         {
             CertificateRecord self = this;
             Object found = this.store.Lookup(privateKeyPassword, certPassword);
-            self.edh.C = found as ConnectionSettings14;
+            self.edh.Settings = found as ConnectionSettings14;
         }
     }
 
 
     public ConnectionSettings14 GetCertificate() {
         {
-            object settings = this.edh.C;
+            object settings = this.edh.Settings;
             return (settings as ConnectionSettings14);
         }
     }
@@ -262,9 +262,9 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SaveCertificate () {
         {
-            bool flag = this.edh.C != null;
+            bool flag = this.edh.Settings != null;
             if (flag) {
-                this.store.RemoveCertificate(this.edh.C.GetOwner());
+                this.store.RemoveCertificate(this.edh.Settings.GetOwner());
             }
         }
     }
@@ -280,7 +280,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public Boolean IsReadOnly() {
         {
-            bool editable = this.edh.b;
+            bool editable = this.edh.Editable;
             return editable;
         }
     }
@@ -290,14 +290,14 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
         {
             CertificateRecord self = this;
             Boolean editable = value;
-            self.edh.b = editable;
+            self.edh.Editable = editable;
         }
     }
 
 
     public Byte[] GetStoreBytes() {
         {
-            object storeData = this.edh.h;
+            object storeData = this.edh.StoreName;
             return (storeData as Byte[]);
         }
     }
@@ -321,7 +321,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SetStoreType (Int32 value) {
         {
-            bool flag = this.edh.q;
+            bool flag = this.edh.Loaded;
             if (flag) {
                 throw new ConnectionException(290, "This field cannot be set if a certificate is already loaded.");
             }
@@ -332,33 +332,33 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SetStoreData (Byte[] value) {
         {
-            bool flag = this.edh.q;
+            bool flag = this.edh.Loaded;
             if (flag) {
                 throw new ConnectionException(290, "This field cannot be set if a certificate is already loaded.");
             }
             CertificateRecord self = this;
             object storeCopy = EncodingHelper.CopyBytes(value);
-            self.edh.h = (Byte[])storeCopy;
+            self.edh.StoreName = (Byte[])storeCopy;
         }
     }
 
 
     public void SetStoreDataRange (Byte[] value, Int32 offset, Int32 count) {
         {
-            bool flag = this.edh.q;
+            bool flag = this.edh.Loaded;
             if (flag) {
                 throw new ConnectionException(290, "This field cannot be set if a certificate is already loaded.");
             }
             CertificateRecord self = this;
             object storeSlice = EncodingHelper.SliceBytes(value, offset, count);
-            self.edh.h = (Byte[])storeSlice;
+            self.edh.StoreName = (Byte[])storeSlice;
         }
     }
 
 
     public void SetStorePath (String value) {
         {
-            bool flag = this.edh.q;
+            bool flag = this.edh.Loaded;
             if (flag) {
                 throw new ConnectionException(290, "This field cannot be set if a certificate is already loaded.");
             }
@@ -371,7 +371,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void LoadBySubject (String value) {
         {
-            bool flag = this.edh.q;
+            bool flag = this.edh.Loaded;
             if (flag) {
                 throw new ConnectionException(290, "This field cannot be set if a certificate is already loaded.");
             }
@@ -382,44 +382,44 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             }
             CertificateRecord target = this;
             object found = this.store.Lookup(value, this.certData);
-            target.edh.C = found as ConnectionSettings14;
+            target.edh.Settings = found as ConnectionSettings14;
             CertificateRecord loadedTarget = this;
             Boolean loaded = true;
-            loadedTarget.edh.q = loaded;
+            loadedTarget.edh.Loaded = loaded;
         }
     }
 
 
     public void LoadFromData (Byte[] value) {
         {
-            bool flag = this.edh.q;
+            bool flag = this.edh.Loaded;
             if (flag) {
                 throw new ConnectionException(290, "This field cannot be set if a certificate is already loaded.");
             }
             this.certData = EncodingHelper.CopyBytes(value);
             CertificateRecord target = this;
             object found = this.store.Lookup(this.subject, value);
-            target.edh.C = (ConnectionSettings14)found;
+            target.edh.Settings = (ConnectionSettings14)found;
             CertificateRecord loadedTarget = this;
             Boolean loaded = true;
-            loadedTarget.edh.q = loaded;
+            loadedTarget.edh.Loaded = loaded;
         }
     }
 
 
     public void LoadFromDataRange (Byte[] value, Int32 offset, Int32 count) {
         {
-            bool flag = this.edh.q;
+            bool flag = this.edh.Loaded;
             if (flag) {
                 throw new ConnectionException(290, "This field cannot be set if a certificate is already loaded.");
             }
             this.certData = EncodingHelper.SliceBytes(value, offset, count);
             CertificateRecord target = this;
             object found = this.store.Lookup(this.subject, this.certData);
-            target.edh.C = found as ConnectionSettings14;
+            target.edh.Settings = found as ConnectionSettings14;
             CertificateRecord loadedTarget = this;
             Boolean loaded = true;
-            loadedTarget.edh.q = loaded;
+            loadedTarget.edh.Loaded = loaded;
         }
     }
 
@@ -432,7 +432,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                 chain = null;
             } else {
                 try {
-                    chain = this.store.FindCertificates(this.edh.C.GetOwner());
+                    chain = this.store.FindCertificates(this.edh.Settings.GetOwner());
                 }
                 catch (Exception ex) {
                     Object error = ex;
@@ -521,13 +521,13 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public Byte[] BuildXmlBytes (Boolean newline) {
         {
             Object result;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 result = EdiConstants2.EmptyBytes;
             } else {
                 Object certBytes = this.GetCertBytes();
                 Object text = "";
-                flag = this.edh.C.IsEnabled() || certBytes == null || (certBytes as Byte[]).Length <= 0;
+                flag = this.edh.Settings.IsEnabled() || certBytes == null || (certBytes as Byte[]).Length <= 0;
                 if (flag) {
                     flag = newline;
                     if (flag) {
@@ -552,11 +552,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public Byte[] GetCertBytes () {
         {
             Object certBytes;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 certBytes = EdiConstants2.EmptyBytes;
             } else {
-                certBytes = this.edh.C.GetData();
+                certBytes = this.edh.Settings.GetData();
             }
             return (Byte[])certBytes;
         }
@@ -616,15 +616,15 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public Byte[] GetExtension (String oid) {
         {
             Object data = EdiConstants2.EmptyBytes;
-            bool flag = this.edh.x == null;
+            bool flag = this.edh.Extensions == null;
             if (flag) {
                 this.EnsureExtensions();
             }
-            flag = this.edh.x != null;
+            flag = this.edh.Extensions != null;
             if (flag) {
                 Int32 i = 0;
-                while (i < this.edh.x.GetCount()) {
-                    Object item = (BinaryPayload)this.edh.x.GetAt(i);
+                while (i < this.edh.Extensions.GetCount()) {
+                    Object item = (BinaryPayload)this.edh.Extensions.GetAt(i);
                     flag = oid == (item as BinaryPayload).GetName();
                     if (flag) {
                         data = (item as BinaryPayload).GetData();
@@ -641,19 +641,19 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SetExtension (String oid, Byte[] value) {
         {
-            bool flag = this.edh.b;
+            bool flag = this.edh.Editable;
             if (!flag) {
                 throw new ConnectionException(202, "This property may not be set when a certificate is loaded.");
             }
-            flag = this.edh.x == null;
+            flag = this.edh.Extensions == null;
             if (flag) {
                 this.EnsureExtensions();
             }
-            flag = this.edh.x != null;
+            flag = this.edh.Extensions != null;
             if (flag) {
                 Int32 i = 0;
-                while (i < this.edh.x.GetCount()) {
-                    Object item = (BinaryPayload)this.edh.x.GetAt(i);
+                while (i < this.edh.Extensions.GetCount()) {
+                    Object item = (BinaryPayload)this.edh.Extensions.GetAt(i);
                     flag = oid == (item as BinaryPayload).GetName();
                     if (flag) {
                         (item as BinaryPayload).SetData(value);
@@ -661,7 +661,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                     }
                     i++;
                 }
-                this.edh.x.Add(new BinaryPayload(oid, EncodingHelper.CopyBytes(value), false));
+                this.edh.Extensions.Add(new BinaryPayload(oid, EncodingHelper.CopyBytes(value), false));
             }
         }
     }
@@ -669,13 +669,13 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public ElementList EnsureExtensions () {
         {
-            bool flag = this.edh.x == null && this.edh.C != null;
+            bool flag = this.edh.Extensions == null && this.edh.Settings != null;
             if (flag) {
                 CertificateRecord self = this;
-                Object items = this.edh.C.GetItems();
-                self.edh.x = items as ElementList;
+                Object items = this.edh.Settings.GetItems();
+                self.edh.Extensions = items as ElementList;
             }
-            Object extensions = this.edh.x;
+            Object extensions = this.edh.Extensions;
             return (ElementList)extensions;
         }
     }
@@ -705,7 +705,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SetEnhancedKeyUsage (String eku) {
         {
-            bool flag = this.edh.b;
+            bool flag = this.edh.Editable;
             if (!flag) {
                 throw new ConnectionException(202, "This property may not be set when a certificate is loaded.");
             }
@@ -726,11 +726,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetDetailText () {
         {
             Object text;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 text = "";
             } else {
-                text = this.edh.C.GetKey();
+                text = this.edh.Settings.GetKey();
             }
             return (text as String);
         }
@@ -740,11 +740,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetValidFromText () {
         {
             Object text;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 text = "";
             } else {
-                text = this.edh.C.GetLabel();
+                text = this.edh.Settings.GetLabel();
             }
             return (text as String);
         }
@@ -754,11 +754,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetValidToText () {
         {
             Object text;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 text = "";
             } else {
-                text = this.edh.C.GetUserName();
+                text = this.edh.Settings.GetUserName();
             }
             return text as String;
         }
@@ -790,11 +790,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetSubjectName () {
         {
             Object name;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 name = this.subject;
             } else {
-                name = this.edh.C.GetUser();
+                name = this.edh.Settings.GetUser();
             }
             return name as String;
         }
@@ -812,11 +812,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetSerialNumber () {
         {
             Object serial;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 serial = "";
             } else {
-                serial = this.edh.C.GetTitle();
+                serial = this.edh.Settings.GetTitle();
             }
             return (serial as String);
         }
@@ -830,7 +830,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             if (flag) {
                 container = "";
             } else {
-                container = this.store.GetKeyContainerName(this.edh.C.GetOwner());
+                container = this.store.GetKeyContainerName(this.edh.Settings.GetOwner());
             }
             return (container as String);
         }
@@ -844,7 +844,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             if (flag) {
                 hasKey = false;
             } else {
-                hasKey = this.store.HasPrivateKey(this.edh.C.GetOwner());
+                hasKey = this.store.HasPrivateKey(this.edh.Settings.GetOwner());
             }
             return hasKey;
         }
@@ -884,7 +884,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             if (flag) {
                 pem = "";
             } else {
-                pem = this.store.ExportPrivateKeyPem(this.edh.C.GetOwner(), this.keyPassword);
+                pem = this.store.ExportPrivateKeyPem(this.edh.Settings.GetOwner(), this.keyPassword);
             }
             return pem as String;
         }
@@ -941,41 +941,41 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             if (flag) {
                 result = 0;
             } else {
-                flag = this.edh.y == -1;
+                flag = this.edh.KeyKind == -1;
                 if (flag) {
                     CertificateRecord self = this;
                     Int32 position = this.store.GetPosition();
-                    self.edh.y = position;
-                    flag = this.edh.y == -1;
+                    self.edh.KeyKind = position;
+                    flag = this.edh.KeyKind == -1;
                     if (flag) {
                         algorithm = this.GetKeyAlgorithmName();
                         flag = !(algorithm is String) || (algorithm as String).Length == 0;
                         if (flag) {
                             CertificateRecord unknownTarget = this;
                             Int32 unknownKind = 0;
-                            unknownTarget.edh.y = unknownKind;
+                            unknownTarget.edh.KeyKind = unknownKind;
                         } else {
                             flag = (algorithm as String).ToUpper() == RsaAlgorithmName;
                             if (flag) {
                                 CertificateRecord rsaTarget = this;
                                 Int32 rsaKind = 1;
-                                rsaTarget.edh.y = rsaKind;
+                                rsaTarget.edh.KeyKind = rsaKind;
                             } else {
                                 flag = (algorithm as String).ToUpper() == DsaAlgorithmName;
                                 if (flag) {
                                     CertificateRecord dsaTarget = this;
                                     Int32 dsaKind = 2;
-                                    dsaTarget.edh.y = dsaKind;
+                                    dsaTarget.edh.KeyKind = dsaKind;
                                 } else {
                                     CertificateRecord otherTarget = this;
                                     Int32 otherKind = 255;
-                                    otherTarget.edh.y = otherKind;
+                                    otherTarget.edh.KeyKind = otherKind;
                                 }
                             }
                         }
                     }
                 }
-                result = this.edh.y;
+                result = this.edh.KeyKind;
             }
             return result;
         }
@@ -985,11 +985,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetKeyAlgorithmName () {
         {
             Object name;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 name = "";
             } else {
-                name = this.edh.C.GetNote();
+                name = this.edh.Settings.GetNote();
             }
             return (name as String);
         }
@@ -998,13 +998,13 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SetKeyAlgorithm (String value) {
         {
-            bool flag = this.edh.b;
+            bool flag = this.edh.Editable;
             if (!flag) {
                 throw new ConnectionException(202, "This property may not be set when a certificate is loaded.");
             }
-            flag = this.edh.C != null;
+            flag = this.edh.Settings != null;
             if (flag) {
-                this.edh.C.SetNote(value);
+                this.edh.Settings.SetNote(value);
             }
         }
     }
@@ -1013,11 +1013,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public Int32 GetVersion () {
         {
             Int32 version;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 version = 0;
             } else {
-                version = this.edh.C.GetSequence();
+                version = this.edh.Settings.GetSequence();
             }
             return version;
         }
@@ -1027,11 +1027,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetFriendlyName () {
         {
             Object name;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 name = "";
             } else {
-                name = this.edh.C.GetHost();
+                name = this.edh.Settings.GetHost();
             }
             return name as String;
         }
@@ -1041,11 +1041,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetSubjectSummary () {
         {
             Object summary;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 summary = "";
             } else {
-                summary = this.edh.C.GetPath();
+                summary = this.edh.Settings.GetPath();
             }
             return (summary as String);
         }
@@ -1054,7 +1054,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public String GetThumbprintText () {
         {
-            Object text = this.edh.C.GetPassword();
+            Object text = this.edh.Settings.GetPassword();
             return text as String;
         }
     }
@@ -1062,7 +1062,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public String GetIssuerText () {
         {
-            Object text = this.edh.C.GetDomain();
+            Object text = this.edh.Settings.GetDomain();
             return text as String;
         }
     }
@@ -1070,7 +1070,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public String GetOidText () {
         {
-            Object text = this.edh.C.GetHint();
+            Object text = this.edh.Settings.GetHint();
             return text as String;
         }
     }
@@ -1111,7 +1111,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SetKeyUsageText (String value) {
         {
-            bool flag = this.edh.b;
+            bool flag = this.edh.Editable;
             if (!flag) {
                 throw new ConnectionException(202, "This property may not be set when a certificate is loaded.");
             }
@@ -1156,7 +1156,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public void SetKeyUsageFlags (Int32 value) {
         {
-            bool flag = this.edh.b;
+            bool flag = this.edh.Editable;
             if (!flag) {
                 throw new ConnectionException(202, "This property may not be set when a certificate is loaded.");
             }
@@ -1166,18 +1166,18 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                 (bits as BitString).content = EncodingHelper.EncodeIntBytes(value, 2);
                 this.SetExtension("2.5.29.15", (bits as BitString).Encode());
             } else {
-                flag = this.edh.x == null;
+                flag = this.edh.Extensions == null;
                 if (flag) {
                     this.EnsureExtensions();
                 }
-                flag = this.edh.x != null;
+                flag = this.edh.Extensions != null;
                 if (flag) {
                     Int32 i = 0;
-                    while (i < this.edh.x.GetCount()) {
-                        Object item = (BinaryPayload)this.edh.x.GetAt(i);
+                    while (i < this.edh.Extensions.GetCount()) {
+                        Object item = (BinaryPayload)this.edh.Extensions.GetAt(i);
                         flag = "2.5.29.15" == (item as BinaryPayload).GetName();
                         if (flag) {
-                            this.edh.x.RemoveAtIndex(i);
+                            this.edh.Extensions.RemoveAtIndex(i);
                             break;
                         }
                         i++;
@@ -1191,11 +1191,11 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     public String GetPrivateKeyName () {
         {
             Object name;
-            bool flag = this.edh.C == null;
+            bool flag = this.edh.Settings == null;
             if (flag) {
                 name = "";
             } else {
-                name = this.edh.C.GetTag();
+                name = this.edh.Settings.GetTag();
             }
             return (name as String);
         }
@@ -1209,7 +1209,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
             if (flag) {
                 key = null;
             } else {
-                key = this.store.GetPrivateKey(this.edh.C.GetOwner(), this.keyPassword);
+                key = this.store.GetPrivateKey(this.edh.Settings.GetOwner(), this.keyPassword);
             }
             return key as AsymmetricKey;
         }
@@ -1350,7 +1350,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public Boolean IsLinked () {
         {
-            Boolean linked = this.edh.C != null && this.edh.C.IsEnabled();
+            Boolean linked = this.edh.Settings != null && this.edh.Settings.IsEnabled();
             return linked;
         }
     }

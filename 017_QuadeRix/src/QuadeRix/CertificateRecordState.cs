@@ -7,17 +7,17 @@ namespace QuadeRix
 	internal class CertificateRecordState
 	{
 		/// <summary>
-		/// A certificate's store: its name (h), key kind (y, -1 none), settings (C), extensions
-		/// (x), whether the record may still be edited (b) and whether it was loaded (q).
+		/// A certificate's store: its name, key kind (-1 none), settings, extensions,
+		/// whether the record may still be edited and whether it was loaded.
 		/// </summary>
 		internal sealed class StoreState
 		{
-			internal byte[] h;
-			internal int y;
-			internal ConnectionSettings14 C;
-			internal ElementList x;
-			internal bool b;
-			internal bool q;
+			internal byte[] StoreName;
+			internal int KeyKind;
+			internal ConnectionSettings14 Settings;
+			internal ElementList Extensions;
+			internal bool Editable;
+			internal bool Loaded;
 		}
 	}
 }
