@@ -87,33 +87,33 @@ namespace QuadeRix {
         /// </summary>
         public MailClient2(ISessionStatusSink events) {
             // Cleared first so the field reads null if the session object below is never created.
-            this.session.o = null;
+            this.session.Session = null;
             this._events = events;
             try {
                 // The component passes itself twice, so the session reports back through the event
                 // methods at the end of this class.
-                this.session.o = new FileStreamProcessorBase(this, this);
+                this.session.Session = new FileStreamProcessorBase(this, this);
                 // Starting defaults follow. A ConnectionException from any of them is swallowed
                 // below, so construction still finishes with whatever defaults were applied before
                 // the failure.
-                this.session.o.SetPhase(0);
-                this.session.o.SetBccAddress("");
-                this.session.o.SetCcAddress("");
-                this.session.o.SetReturnReceipt("");
-                this.session.o.SetFrom("");
-                this.session.o.SetImportance(0);
-                this.session.o.SetHeaderTextChecked("");
-                this.session.o.SetBodyText("");
-                this.session.o.SetPriority(0);
-                this.session.o.SetDispositionTo("");
-                this.session.o.SetReplyTo("");
-                this.session.o.SetReturnPath("");
-                this.session.o.SetToAddress("");
-                this.session.o.SetSensitivity(0);
-                ((ProxyClient)this.session.o).GetRecipient(0);
-                this.session.o.SetSubject("");
+                this.session.Session.SetPhase(0);
+                this.session.Session.SetBccAddress("");
+                this.session.Session.SetCcAddress("");
+                this.session.Session.SetReturnReceipt("");
+                this.session.Session.SetFrom("");
+                this.session.Session.SetImportance(0);
+                this.session.Session.SetHeaderTextChecked("");
+                this.session.Session.SetBodyText("");
+                this.session.Session.SetPriority(0);
+                this.session.Session.SetDispositionTo("");
+                this.session.Session.SetReplyTo("");
+                this.session.Session.SetReturnPath("");
+                this.session.Session.SetToAddress("");
+                this.session.Session.SetSensitivity(0);
+                ((ProxyClient)this.session.Session).GetRecipient(0);
+                this.session.Session.SetSubject("");
                 // The default timeout is 60.
-                this.session.o.SetTimeout(60);
+                this.session.Session.SetTimeout(60);
             }
             catch (ConnectionException) {
             }
@@ -126,9 +126,9 @@ namespace QuadeRix {
         public void Dispose() {
             // Disposing clears the field, so a second Dispose call does nothing. Any other member
             // used afterwards will dereference null.
-            if ((this.session.o != null)) {
-                this.session.o.Dispose();
-                this.session.o = null;
+            if ((this.session.Session != null)) {
+                this.session.Session.Dispose();
+                this.session.Session = null;
             }
 
         }
@@ -143,13 +143,13 @@ namespace QuadeRix {
         }
 
         public bool IsTlsEnabled() {
-            bool result = this.session.o.GetUseEhlo();
+            bool result = this.session.Session.GetUseEhlo();
             return result;
         }
 
         public void SetTlsEnabled(bool value) {
             try {
-                this.session.o.SetUseEhlo(value);
+                this.session.Session.SetUseEhlo(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -165,7 +165,7 @@ namespace QuadeRix {
         public int GetAuthSchemeCode() {
             // The stored code is one of 0, 1, 2, 4, 6 or 7, matching the Auth constants. The
             // values 3 and 5 are unused.
-            int result = this.session.o.GetAttachments();
+            int result = this.session.Session.GetAttachments();
             return result;
         }
 
@@ -211,7 +211,7 @@ namespace QuadeRix {
             try {
                 // The value is passed through as given and is not checked against the Auth
                 // constants here.
-                this.session.o.SetPhase(value);
+                this.session.Session.SetPhase(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -308,13 +308,13 @@ namespace QuadeRix {
         public string GetHost() {
             // A result that is not a string makes this cast throw InvalidCastException. Getters
             // are not wrapped in MelmeTroException.
-            IComparable result = this.session.o.GetBccAddress();
+            IComparable result = this.session.Session.GetBccAddress();
             return ((string)(result));
         }
 
         public void SetHost(string value) {
             try {
-                this.session.o.SetBccAddress(value);
+                this.session.Session.SetBccAddress(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -325,13 +325,13 @@ namespace QuadeRix {
         }
 
         public string GetUserName() {
-            object result = this.session.o.GetCcAddress();
+            object result = this.session.Session.GetCcAddress();
             return ((string)(result));
         }
 
         public void SetUserName(string value) {
             try {
-                this.session.o.SetCcAddress(value);
+                this.session.Session.SetCcAddress(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -343,7 +343,7 @@ namespace QuadeRix {
 
         public void SetDomain(string value) {
             try {
-                this.session.o.SetHostName(value);
+                this.session.Session.SetHostName(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -354,13 +354,13 @@ namespace QuadeRix {
         }
 
         public bool GetRequireAuth() {
-            bool result = this.session.o.TH();
+            bool result = this.session.Session.TH();
             return result;
         }
 
         public void SetRequireAuth(bool value) {
             try {
-                this.session.o.Uj(value);
+                this.session.Session.Uj(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -371,13 +371,13 @@ namespace QuadeRix {
         }
 
         public string GetPassword() {
-            ICloneable result = this.session.o.GetReturnReceipt();
+            ICloneable result = this.session.Session.GetReturnReceipt();
             return ((string)(result));
         }
 
         public void SetPassword(string value) {
             try {
-                this.session.o.SetReturnReceipt(value);
+                this.session.Session.SetReturnReceipt(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -394,7 +394,7 @@ namespace QuadeRix {
             try {
                 // This replaces the whole firewall settings object with a fresh default one, so
                 // host, port, user and type set earlier are lost.
-                this.session.o.Us(new FirewallSettings());
+                this.session.Session.Us(new FirewallSettings());
             }
             catch (ConnectionException ex) {
                 {
@@ -407,13 +407,13 @@ namespace QuadeRix {
         public bool IsProxyEnabled() {
             // Every proxy accessor goes through the object returned by HK(), so the proxy settings
             // live on that object and not on this component.
-            bool result = this.session.o.HK().GetFrameworkLabel();
+            bool result = this.session.Session.HK().GetFrameworkLabel();
             return result;
         }
 
         public void SetProxyEnabled(bool value) {
             try {
-                this.session.o.HK().SetAutoDetect(value);
+                this.session.Session.HK().SetAutoDetect(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -427,7 +427,7 @@ namespace QuadeRix {
         /// Returns the firewall type code.
         /// </summary>
         public int GetProxyCode() {
-            int result = this.session.o.HK().GetFirewallType();
+            int result = this.session.Session.HK().GetFirewallType();
             return result;
         }
 
@@ -467,7 +467,7 @@ namespace QuadeRix {
         /// </summary>
         public void SetProxyCode(int value) {
             try {
-                this.session.o.HK().SetFirewallType(value);
+                this.session.Session.HK().SetFirewallType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -520,13 +520,13 @@ namespace QuadeRix {
         /// The host name or IP address of the firewall.
         /// </summary>
         public string GetProxyHost() {
-            IEquatable<string> result = this.session.o.HK().GetHost();
+            IEquatable<string> result = this.session.Session.HK().GetHost();
             return ((string)(result));
         }
 
         public void SetProxyHost(string value) {
             try {
-                this.session.o.HK().SetHost(value);
+                this.session.Session.HK().SetHost(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -540,13 +540,13 @@ namespace QuadeRix {
         /// The password used to log into the firewall.
         /// </summary>
         public string GetProxyExtra() {
-            IEnumerable result = this.session.o.HK().GetPassword();
+            IEnumerable result = this.session.Session.HK().GetPassword();
             return ((string)(result));
         }
 
         public void SetProxyExtra(string value) {
             try {
-                this.session.o.HK().SetPassword(value);
+                this.session.Session.HK().SetPassword(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -560,13 +560,13 @@ namespace QuadeRix {
         /// The TCP port for the firewall.
         /// </summary>
         public int GetProxyPort() {
-            int result = this.session.o.HK().GetPort();
+            int result = this.session.Session.HK().GetPort();
             return result;
         }
 
         public void SetProxyPort(int value) {
             try {
-                this.session.o.HK().SetPort(value);
+                this.session.Session.HK().SetPort(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -580,13 +580,13 @@ namespace QuadeRix {
         /// The user ID for the firewall.
         /// </summary>
         public string GetProxyUser() {
-            IEquatable<string> result = this.session.o.HK().GetUser();
+            IEquatable<string> result = this.session.Session.HK().GetUser();
             return ((string)(result));
         }
 
         public void SetProxyUser(string value) {
             try {
-                this.session.o.HK().SetUser(value);
+                this.session.Session.HK().SetUser(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -597,13 +597,13 @@ namespace QuadeRix {
         }
 
         public string GetDescription() {
-            IEquatable<string> result = this.session.o.GetFrom();
+            IEquatable<string> result = this.session.Session.GetFrom();
             return ((string)(result));
         }
 
         public void SetDescription(string value) {
             try {
-                this.session.o.SetFrom(value);
+                this.session.Session.SetFrom(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -614,7 +614,7 @@ namespace QuadeRix {
         }
 
         public bool IsFlagged() {
-            bool result = this.session.o.IsIdle();
+            bool result = this.session.Session.IsIdle();
             return result;
         }
 
@@ -631,7 +631,7 @@ namespace QuadeRix {
         public int GetPriorityCode() {
             // The priority code is read from the session's importance slot. The setter below
             // writes the same slot, so the two stay consistent.
-            int result = this.session.o.GetImportance();
+            int result = this.session.Session.GetImportance();
             return result;
         }
 
@@ -666,7 +666,7 @@ namespace QuadeRix {
 
         public void SetPriorityCode(int value) {
             try {
-                this.session.o.SetImportance(value);
+                this.session.Session.SetImportance(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -724,18 +724,18 @@ namespace QuadeRix {
         }
 
         public string GetLabel() {
-            object result = this.session.o.GetResponseText();
+            object result = this.session.Session.GetResponseText();
             return ((string)(result));
         }
 
         public string GetBody() {
-            IEnumerable<char> result = this.session.o.GetLocalHost();
+            IEnumerable<char> result = this.session.Session.GetLocalHost();
             return ((string)(result));
         }
 
         public void SetBody(string value) {
             try {
-                this.session.o.SetLocalHost(value);
+                this.session.Session.SetLocalHost(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -746,13 +746,13 @@ namespace QuadeRix {
         }
 
         public int GetPartCount() {
-            int result = this.session.o.GetConnectionState();
+            int result = this.session.Session.GetConnectionState();
             return result;
         }
 
         public void SetPartIndex(int value) {
             try {
-                this.session.o.SetTimeout5(value);
+                this.session.Session.SetTimeout5(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -763,13 +763,13 @@ namespace QuadeRix {
         }
 
         public string GetMessageId() {
-            IComparable result = this.session.o.GetHostName();
+            IComparable result = this.session.Session.GetHostName();
             return ((string)(result));
         }
 
         public void SetMessageId(string value) {
             try {
-                this.session.o.SetHeaderTextChecked(value);
+                this.session.Session.SetHeaderTextChecked(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -783,7 +783,7 @@ namespace QuadeRix {
         /// Returns the message body as a byte array.
         /// </summary>
         public byte[] GetData() {
-            object result = this.session.o.GetBodyBytes();
+            object result = this.session.Session.GetBodyBytes();
             return ((byte[])(result));
         }
 
@@ -792,7 +792,7 @@ namespace QuadeRix {
         /// </summary>
         public void SetData(byte[] value) {
             try {
-                this.session.o.SetBodyBytes(value);
+                this.session.Session.SetBodyBytes(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -809,7 +809,7 @@ namespace QuadeRix {
             try {
                 // The slice is taken before it is handed to the session. Offset and count are
                 // checked by SliceBytes, and any ConnectionException from that check is wrapped.
-                this.session.o.SetBodyBytes(EncodingHelper.SliceBytes(data, offset, count));
+                this.session.Session.SetBodyBytes(EncodingHelper.SliceBytes(data, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -825,7 +825,7 @@ namespace QuadeRix {
         public void SetDataText(string value) {
             try {
                 // The string is encoded with EncodeDefault before it is stored as body bytes.
-                this.session.o.SetBodyBytes(EncodingHelper.EncodeDefault(value));
+                this.session.Session.SetBodyBytes(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -836,13 +836,13 @@ namespace QuadeRix {
         }
 
         public string GetCharset() {
-            ICloneable result = this.session.o.GetDate();
+            ICloneable result = this.session.Session.GetDate();
             return ((string)(result));
         }
 
         public void SetCharset(string value) {
             try {
-                this.session.o.SetDate(value);
+                this.session.Session.SetDate(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -855,20 +855,20 @@ namespace QuadeRix {
         public int GetEntryCount() {
             // Entries are items of GetRecipients(). Records are items of GetRecipientList(). These
             // are two separate lists.
-            int result = Pop3Connection.CountItems<ArrayList>(this.session.o.GetRecipients(), 833, '\u030D');
+            int result = Pop3Connection.CountItems<ArrayList>(this.session.Session.GetRecipients(), 833, '\u030D');
             return result;
         }
 
         public string GetEntryName(int itemIndex) {
             // The item is cast to TextAccumulator2, so GetRecipients() must hold only that type or
             // the cast throws.
-            IConvertible result = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '\u0126', 279)).GetFrameworkLabel();
+            IConvertible result = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipients(), itemIndex, '\u0126', 279)).GetFrameworkLabel();
             return ((string)(result));
         }
 
         public void SetEntryName(int itemIndex, string value) {
             try {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '\u009D', 172)).SetText(value);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipients(), itemIndex, '\u009D', 172)).SetText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -879,13 +879,13 @@ namespace QuadeRix {
         }
 
         public string GetEntryValue(int itemIndex) {
-            ICloneable result = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '\u0228', 537)).GetBuffer();
+            ICloneable result = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipients(), itemIndex, '\u0228', 537)).GetBuffer();
             return ((string)(result));
         }
 
         public void SetEntryValue(int itemIndex, string value) {
             try {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '5', 4)).SetBuffer(value);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipients(), itemIndex, '5', 4)).SetBuffer(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -896,18 +896,18 @@ namespace QuadeRix {
         }
 
         public string GetSender() {
-            IEnumerable result = this.session.o.GetHeaders();
+            IEnumerable result = this.session.Session.GetHeaders();
             return ((string)(result));
         }
 
         public string GetReplyTo() {
-            IEnumerable result = this.session.o.GetMessageId();
+            IEnumerable result = this.session.Session.GetMessageId();
             return ((string)(result));
         }
 
         public void SetReplyTo(string value) {
             try {
-                this.session.o.SetMessageId(value);
+                this.session.Session.SetMessageId(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -920,42 +920,42 @@ namespace QuadeRix {
         public void RemoveRecordAt(int itemIndex) {
             // Removal, clearing and adding are not wrapped, so a failure surfaces with its
             // original exception type.
-            BusException.RemoveItemAt<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u00F3', '\u00B5');
+            BusException.RemoveItemAt<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u00F3', '\u00B5');
         }
 
         public void ClearRecords() {
-            ListClearer.ClearList<ArrayList>(this.session.o.GetRecipientList(), '\u0100', '\u0153');
+            ListClearer.ClearList<ArrayList>(this.session.Session.GetRecipientList(), '\u0100', '\u0153');
         }
 
         public void AddRecord() {
             // A blank DisplayText is appended, and its fields are filled later by index through
             // the SetRecord* methods.
-            SessionHandler.AddToList<ArrayList, object>(this.session.o.GetRecipientList(), new DisplayText(), 232, 141);
+            SessionHandler.AddToList<ArrayList, object>(this.session.Session.GetRecipientList(), new DisplayText(), 232, 141);
         }
 
         public void AddNamedRecord(string value) {
-            SessionHandler.AddToList<ArrayList, object>(this.session.o.GetRecipientList(), new DisplayText(value), 1021, 920);
+            SessionHandler.AddToList<ArrayList, object>(this.session.Session.GetRecipientList(), new DisplayText(value), 1021, 920);
         }
 
         public void AddIndexedRecord(string value, int length) {
-            SessionHandler.AddToList<ArrayList, object>(this.session.o.GetRecipientList(), new DisplayText(value, length), 630, 531);
+            SessionHandler.AddToList<ArrayList, object>(this.session.Session.GetRecipientList(), new DisplayText(value, length), 630, 531);
         }
 
         public int GetRecordCount() {
-            int result = Pop3Connection.CountItems<ArrayList>(this.session.o.GetRecipientList(), 840, '\u0304');
+            int result = Pop3Connection.CountItems<ArrayList>(this.session.Session.GetRecipientList(), 840, '\u0304');
             return result;
         }
 
         public string GetRecordName(int itemIndex) {
             // Items in GetRecipientList() are cast to DisplayText. Every add method above only
             // ever inserts that type.
-            object result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u013F', 270)).GetFragment();
+            object result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u013F', 270)).GetFragment();
             return ((string)(result));
         }
 
         public void SetRecordName(int itemIndex, string value) {
             try {
-                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u0266', 599)).SetFragment(value);
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u0266', 599)).SetFragment(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -966,13 +966,13 @@ namespace QuadeRix {
         }
 
         public string GetRecordValue(int itemIndex) {
-            IEnumerable result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u031E', 815)).GetValue();
+            IEnumerable result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u031E', 815)).GetValue();
             return ((string)(result));
         }
 
         public void SetRecordValue(int itemIndex, string value) {
             try {
-                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, ';', 10)).SetValue(value);
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, ';', 10)).SetValue(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -983,13 +983,13 @@ namespace QuadeRix {
         }
 
         public string GetRecordLabel(int itemIndex) {
-            object result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u012A', 283)).GetSeparator();
+            object result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u012A', 283)).GetSeparator();
             return ((string)(result));
         }
 
         public void SetRecordLabel(int itemIndex, string value) {
             try {
-                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u02C4', 757)).SetSeparator(value);
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u02C4', 757)).SetSeparator(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1000,13 +1000,13 @@ namespace QuadeRix {
         }
 
         public int GetRecordFlag(int itemIndex) {
-            int result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u02D3', 738)).GetCount();
+            int result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u02D3', 738)).GetCount();
             return result;
         }
 
         public void SetRecordFlag(int itemIndex, int value) {
             try {
-                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u02B1', 640)).SetCount(value);
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.Session.GetRecipientList(), itemIndex, '\u02B1', 640)).SetCount(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1017,13 +1017,13 @@ namespace QuadeRix {
         }
 
         public string GetTag() {
-            IComparable result = this.session.o.GetBodyText();
+            IComparable result = this.session.Session.GetBodyText();
             return ((string)(result));
         }
 
         public void SetTag(string value) {
             try {
-                this.session.o.SetBodyText(value);
+                this.session.Session.SetBodyText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1034,13 +1034,13 @@ namespace QuadeRix {
         }
 
         public string GetComments() {
-            IEnumerable result = this.session.o.GetMessageText();
+            IEnumerable result = this.session.Session.GetMessageText();
             return ((string)(result));
         }
 
         public void SetComments(string value) {
             try {
-                this.session.o.SetOtherHeaders(value);
+                this.session.Session.SetOtherHeaders(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1051,13 +1051,13 @@ namespace QuadeRix {
         }
 
         public string GetReference() {
-            IEnumerable<char> result = this.session.o.GetPassword();
+            IEnumerable<char> result = this.session.Session.GetPassword();
             return ((string)(result));
         }
 
         public void SetReference(string value) {
             try {
-                this.session.o.SetPassword(value);
+                this.session.Session.SetPassword(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1080,7 +1080,7 @@ namespace QuadeRix {
         public int GetImportanceCode() {
             // Importance is read from the session's priority slot, the mirror of the priority
             // accessors above.
-            int result = this.session.o.GetPriority();
+            int result = this.session.Session.GetPriority();
             return result;
         }
 
@@ -1115,7 +1115,7 @@ namespace QuadeRix {
 
         public void SetImportanceCode(int value) {
             try {
-                this.session.o.SetPriority(value);
+                this.session.Session.SetPriority(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1173,13 +1173,13 @@ namespace QuadeRix {
         }
 
         public string GetLanguage() {
-            IConvertible result = this.session.o.GetDispositionTo();
+            IConvertible result = this.session.Session.GetDispositionTo();
             return ((string)(result));
         }
 
         public void SetLanguage(string value) {
             try {
-                this.session.o.SetDispositionTo(value);
+                this.session.Session.SetDispositionTo(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1190,13 +1190,13 @@ namespace QuadeRix {
         }
 
         public string GetCulture() {
-            IConvertible result = this.session.o.GetReplyTo();
+            IConvertible result = this.session.Session.GetReplyTo();
             return ((string)(result));
         }
 
         public void SetCulture(string value) {
             try {
-                this.session.o.SetReplyTo(value);
+                this.session.Session.SetReplyTo(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1207,13 +1207,13 @@ namespace QuadeRix {
         }
 
         public string GetLocale() {
-            ICloneable result = this.session.o.GetReturnPath();
+            ICloneable result = this.session.Session.GetReturnPath();
             return ((string)(result));
         }
 
         public void SetLocale(string value) {
             try {
-                this.session.o.SetReturnPath(value);
+                this.session.Session.SetReturnPath(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1224,13 +1224,13 @@ namespace QuadeRix {
         }
 
         public string GetCategory() {
-            ICloneable result = this.session.o.GetToAddress();
+            ICloneable result = this.session.Session.GetToAddress();
             return ((string)(result));
         }
 
         public void SetCategory(string value) {
             try {
-                this.session.o.SetToAddress(value);
+                this.session.Session.SetToAddress(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1252,7 +1252,7 @@ namespace QuadeRix {
         /// </summary>
         public int GetSensitivityCode() {
             // Codes 0 to 3 match the Sensitivity constants.
-            int result = this.session.o.GetSensitivity();
+            int result = this.session.Session.GetSensitivity();
             return result;
         }
 
@@ -1287,7 +1287,7 @@ namespace QuadeRix {
 
         public void SetSensitivityCode(int value) {
             try {
-                this.session.o.SetSensitivity(value);
+                this.session.Session.SetSensitivity(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1346,7 +1346,7 @@ namespace QuadeRix {
             try {
                 // Each SetFile overload replaces the certificate passed to Uf with a newly built
                 // CertificateRecord.
-                this.session.o.Uf(new CertificateRecord());
+                this.session.Session.Uf(new CertificateRecord());
             }
             catch (ConnectionException ex) {
                 {
@@ -1358,7 +1358,7 @@ namespace QuadeRix {
 
         public void SetFileName(string value) {
             try {
-                this.session.o.Uf(new CertificateRecord(value));
+                this.session.Session.Uf(new CertificateRecord(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1372,7 +1372,7 @@ namespace QuadeRix {
             try {
                 // A null array is passed on as null. Any other array goes through CloneObject, so
                 // the record is not built from the caller's array reference.
-                this.session.o.Uf(new CertificateRecord(((byte[])(value != null
+                this.session.Session.Uf(new CertificateRecord(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 965, 'ψ')))
                                     : null))));
             }
@@ -1386,7 +1386,7 @@ namespace QuadeRix {
 
         public void SetFileFull(int storeType, string store, string password, string subject) {
             try {
-                this.session.o.Uf(new CertificateRecord(storeType, store, password, subject));
+                this.session.Session.Uf(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex) {
                 {
@@ -1400,7 +1400,7 @@ namespace QuadeRix {
             try {
                 // Only the byte arrays go through CloneObject. The strings and the store type are
                 // passed as given.
-                this.session.o.Uf(new CertificateRecord(storeType, store, password, ((byte[])(data != null
+                this.session.Session.Uf(new CertificateRecord(storeType, store, password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 24, '\u0015')))
                                     : null))));
             }
@@ -1414,7 +1414,7 @@ namespace QuadeRix {
 
         public void SetFileMixedA(int storeType, byte[] store, string password, string subject) {
             try {
-                this.session.o.Uf(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.Uf(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 633, 'ɴ')))
                                     : null)), password, subject));
             }
@@ -1428,7 +1428,7 @@ namespace QuadeRix {
 
         public void SetFileMixedB(int storeType, byte[] store, string password, byte[] data) {
             try {
-                this.session.o.Uf(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.Uf(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 446, 'Ƴ')))
                                     : null)), password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 545, 'Ȭ')))
@@ -1445,19 +1445,19 @@ namespace QuadeRix {
         public string GetAttachmentName() {
             // All Attachment accessors act on the certificate object returned by HM(). Setting a
             // field there changes that object directly.
-            IConvertible result = this.session.o.HM().GetValidFromText();
+            IConvertible result = this.session.Session.HM().GetValidFromText();
             return ((string)(result));
         }
 
         public byte[] GetAttachmentBytes() {
-            Array result = this.session.o.HM().GetExportData();
+            Array result = this.session.Session.HM().GetExportData();
             return ((byte[])(result));
         }
 
         public void SetAttachmentBytes(byte[] buf) {
             try {
                 // Data loaded this way goes through CloneObject. A null buffer is passed as null.
-                this.session.o.HM().LoadFromData(((byte[])(buf != null
+                this.session.Session.HM().LoadFromData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 150, '\u009B')))
                                     : null)));
             }
@@ -1471,7 +1471,7 @@ namespace QuadeRix {
 
         public void SetAttachmentSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.o.HM().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.HM().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -1483,7 +1483,7 @@ namespace QuadeRix {
 
         public void SetAttachmentText(string value) {
             try {
-                this.session.o.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1494,18 +1494,18 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentKey() {
-            IComparable result = this.session.o.HM().GetValidToText();
+            IComparable result = this.session.Session.HM().GetValidToText();
             return ((string)(result));
         }
 
         public string GetAttachmentMime() {
-            IComparable result = this.session.o.HM().GetEnhancedKeyUsage();
+            IComparable result = this.session.Session.HM().GetEnhancedKeyUsage();
             return ((string)(result));
         }
 
         public void SetAttachmentPath(string value) {
             try {
-                this.session.o.HM().SetEnhancedKeyUsage(value);
+                this.session.Session.HM().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1516,43 +1516,43 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentSource() {
-            object result = this.session.o.HM().GetSshPublicKey();
+            object result = this.session.Session.HM().GetSshPublicKey();
             return ((string)(result));
         }
 
         public string GetAttachmentOwner() {
-            IEquatable<string> result = this.session.o.HM().GetSerialNumber();
+            IEquatable<string> result = this.session.Session.HM().GetSerialNumber();
             return ((string)(result));
         }
 
         public string GetAttachmentLabel() {
-            IComparable result = this.session.o.HM().GetTextData();
+            IComparable result = this.session.Session.HM().GetTextData();
             return ((string)(result));
         }
 
         public bool IsAttachmentInline() {
-            bool result = this.session.o.HM().HasPrivateKey();
+            bool result = this.session.Session.HM().HasPrivateKey();
             return result;
         }
 
         public string GetAttachmentDescription() {
-            IEnumerable<char> result = this.session.o.HM().GetKeyContainer();
+            IEnumerable<char> result = this.session.Session.HM().GetKeyContainer();
             return ((string)(result));
         }
 
         public string GetAttachmentTitle() {
-            IComparable result = this.session.o.HM().GetCharData();
+            IComparable result = this.session.Session.HM().GetCharData();
             return ((string)(result));
         }
 
         public string GetAttachmentRef() {
-            object result = this.session.o.HM().GetKeyAlgorithmName();
+            object result = this.session.Session.HM().GetKeyAlgorithmName();
             return ((string)(result));
         }
 
         public void SetAttachmentRef(string value) {
             try {
-                this.session.o.HM().SetKeyAlgorithm(value);
+                this.session.Session.HM().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1563,28 +1563,28 @@ namespace QuadeRix {
         }
 
         public int GetAttachmentCount() {
-            int result = this.session.o.HM().GetVersion();
+            int result = this.session.Session.HM().GetVersion();
             return result;
         }
 
         public string GetAttachmentTag() {
-            object result = this.session.o.HM().GetFriendlyName();
+            object result = this.session.Session.HM().GetFriendlyName();
             return ((string)(result));
         }
 
         public string GetAttachmentCode() {
-            IComparable result = this.session.o.HM().GetSubjectSummary();
+            IComparable result = this.session.Session.HM().GetSubjectSummary();
             return ((string)(result));
         }
 
         public byte[] GetAttachmentRaw() {
-            object result = this.session.o.HM().GetStoreBytes();
+            object result = this.session.Session.HM().GetStoreBytes();
             return ((byte[])(result));
         }
 
         public void SetAttachmentRaw(byte[] buf) {
             try {
-                this.session.o.HM().SetStoreData(((byte[])(buf != null
+                this.session.Session.HM().SetStoreData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 407, 'ƚ')))
                                     : null)));
             }
@@ -1598,7 +1598,7 @@ namespace QuadeRix {
 
         public void SetAttachmentRawSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.o.HM().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.HM().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -1610,7 +1610,7 @@ namespace QuadeRix {
 
         public void SetAttachmentRawText(string value) {
             try {
-                this.session.o.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1621,13 +1621,13 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentLink() {
-            IConvertible result = this.session.o.HM().GetDotNetLabelText();
+            IConvertible result = this.session.Session.HM().GetDotNetLabelText();
             return ((string)(result));
         }
 
         public void SetAttachmentLink(string value) {
             try {
-                this.session.o.HM().SetStorePath(value);
+                this.session.Session.HM().SetStorePath(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1641,7 +1641,7 @@ namespace QuadeRix {
         /// The certificate store type code.
         /// </summary>
         public int GetAttachmentKind() {
-            int result = this.session.o.HM().GetStoreType();
+            int result = this.session.Session.HM().GetStoreType();
             return result;
         }
 
@@ -1706,7 +1706,7 @@ namespace QuadeRix {
 
         public void SetAttachmentKind(int value) {
             try {
-                this.session.o.HM().SetStoreType(value);
+                this.session.Session.HM().SetStoreType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1822,7 +1822,7 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentNote() {
-            IEnumerable result = this.session.o.HM().GetSubjectName();
+            IEnumerable result = this.session.Session.HM().GetSubjectName();
             return ((string)(result));
         }
 
@@ -1830,7 +1830,7 @@ namespace QuadeRix {
             try {
                 // The certificate is loaded by subject rather than by storing the value as a
                 // field.
-                this.session.o.HM().LoadBySubject(value);
+                this.session.Session.HM().LoadBySubject(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1841,28 +1841,28 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentTag2() {
-            IEquatable<string> result = this.session.o.HM().GetSubjectAltNameText();
+            IEquatable<string> result = this.session.Session.HM().GetSubjectAltNameText();
             return ((string)(result));
         }
 
         public string GetAttachmentSpan() {
-            object result = this.session.o.HM().GetThumbprintText();
+            object result = this.session.Session.HM().GetThumbprintText();
             return ((string)(result));
         }
 
         public string GetAttachmentUnit() {
-            IEquatable<string> result = this.session.o.HM().GetIssuerText();
+            IEquatable<string> result = this.session.Session.HM().GetIssuerText();
             return ((string)(result));
         }
 
         public string GetAttachmentOffset() {
-            object result = this.session.o.HM().GetKeyUsageText();
+            object result = this.session.Session.HM().GetKeyUsageText();
             return ((string)(result));
         }
 
         public void SetAttachmentOffset(string value) {
             try {
-                this.session.o.HM().SetKeyUsageText(value);
+                this.session.Session.HM().SetKeyUsageText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1873,13 +1873,13 @@ namespace QuadeRix {
         }
 
         public int GetAttachmentSize() {
-            int result = this.session.o.HM().GetKeyUsageFlags();
+            int result = this.session.Session.HM().GetKeyUsageFlags();
             return result;
         }
 
         public void SetAttachmentSize(int value) {
             try {
-                this.session.o.HM().SetKeyUsageFlags(value);
+                this.session.Session.HM().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1890,14 +1890,14 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentFormat() {
-            IEnumerable result = this.session.o.HM().GetPrivateKeyName();
+            IEnumerable result = this.session.Session.HM().GetPrivateKeyName();
             return ((string)(result));
         }
 
         public void AddEmptyAttachment() {
             try {
                 // The uC overloads add a certificate record, while Uf above replaces one.
-                this.session.o.uC(new CertificateRecord());
+                this.session.Session.uC(new CertificateRecord());
             }
             catch (ConnectionException ex) {
                 {
@@ -1909,7 +1909,7 @@ namespace QuadeRix {
 
         public void AddNamedAttachment(string value) {
             try {
-                this.session.o.uC(new CertificateRecord(value));
+                this.session.Session.uC(new CertificateRecord(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1921,7 +1921,7 @@ namespace QuadeRix {
 
         public void AddBytesAttachment(byte[] value) {
             try {
-                this.session.o.uC(new CertificateRecord(((byte[])(value != null
+                this.session.Session.uC(new CertificateRecord(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 346, 'ŗ')))
                                     : null))));
             }
@@ -1935,7 +1935,7 @@ namespace QuadeRix {
 
         public void AddFullAttachment(int storeType, string store, string password, string subject) {
             try {
-                this.session.o.uC(new CertificateRecord(storeType, store, password, subject));
+                this.session.Session.uC(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex) {
                 {
@@ -1947,7 +1947,7 @@ namespace QuadeRix {
 
         public void AddFullAttachmentBytes(int storeType, string store, string password, byte[] data) {
             try {
-                this.session.o.uC(new CertificateRecord(storeType, store, password, ((byte[])(data != null
+                this.session.Session.uC(new CertificateRecord(storeType, store, password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 268, 'ā')))
                                     : null))));
             }
@@ -1961,7 +1961,7 @@ namespace QuadeRix {
 
         public void AddMixedAttachment(int storeType, byte[] store, string password, string subject) {
             try {
-                this.session.o.uC(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.uC(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 632, 'ɵ')))
                                     : null)), password, subject));
             }
@@ -1975,7 +1975,7 @@ namespace QuadeRix {
 
         public void AddMixedAttachmentBytes(int storeType, byte[] store, string password, byte[] data) {
             try {
-                this.session.o.uC(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.uC(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 408, 'ƕ')))
                                     : null)), password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 933, 'Ψ')))
@@ -1992,18 +1992,18 @@ namespace QuadeRix {
         public string GetSpanName() {
             // Span accessors act on the object returned by ug(), following the same pattern as the
             // Attachment ones.
-            IEnumerable<char> result = this.session.o.ug().GetValidFromText();
+            IEnumerable<char> result = this.session.Session.ug().GetValidFromText();
             return ((string)(result));
         }
 
         public byte[] GetSpanBytes() {
-            Array result = this.session.o.ug().GetExportData();
+            Array result = this.session.Session.ug().GetExportData();
             return ((byte[])(result));
         }
 
         public void SetSpanBytes(byte[] value) {
             try {
-                this.session.o.ug().LoadFromData(((byte[])(value != null
+                this.session.Session.ug().LoadFromData(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 303, 'Ģ')))
                                     : null)));
             }
@@ -2017,7 +2017,7 @@ namespace QuadeRix {
 
         public void SetSpanSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.o.ug().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.ug().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2029,7 +2029,7 @@ namespace QuadeRix {
 
         public void SetSpanText(string value) {
             try {
-                this.session.o.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2040,18 +2040,18 @@ namespace QuadeRix {
         }
 
         public string GetSpanKey() {
-            object result = this.session.o.ug().GetValidToText();
+            object result = this.session.Session.ug().GetValidToText();
             return ((string)(result));
         }
 
         public string GetSpanMime() {
-            IEquatable<string> result = this.session.o.ug().GetEnhancedKeyUsage();
+            IEquatable<string> result = this.session.Session.ug().GetEnhancedKeyUsage();
             return ((string)(result));
         }
 
         public void SetSpanPath(string value) {
             try {
-                this.session.o.ug().SetEnhancedKeyUsage(value);
+                this.session.Session.ug().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2062,43 +2062,43 @@ namespace QuadeRix {
         }
 
         public string GetSpanSource() {
-            IEquatable<string> result = this.session.o.ug().GetSshPublicKey();
+            IEquatable<string> result = this.session.Session.ug().GetSshPublicKey();
             return ((string)(result));
         }
 
         public string GetSpanOwner() {
-            IEnumerable result = this.session.o.ug().GetSerialNumber();
+            IEnumerable result = this.session.Session.ug().GetSerialNumber();
             return ((string)(result));
         }
 
         public string GetSpanLabel() {
-            object result = this.session.o.ug().GetTextData();
+            object result = this.session.Session.ug().GetTextData();
             return ((string)(result));
         }
 
         public bool IsSpanInline() {
-            bool result = this.session.o.ug().HasPrivateKey();
+            bool result = this.session.Session.ug().HasPrivateKey();
             return result;
         }
 
         public string GetSpanDescription() {
-            IEquatable<string> result = this.session.o.ug().GetKeyContainer();
+            IEquatable<string> result = this.session.Session.ug().GetKeyContainer();
             return ((string)(result));
         }
 
         public string GetSpanTitle() {
-            IEnumerable<char> result = this.session.o.ug().GetCharData();
+            IEnumerable<char> result = this.session.Session.ug().GetCharData();
             return ((string)(result));
         }
 
         public string GetSpanRef() {
-            IComparable<string> result = this.session.o.ug().GetKeyAlgorithmName();
+            IComparable<string> result = this.session.Session.ug().GetKeyAlgorithmName();
             return ((string)(result));
         }
 
         public void SetSpanRef(string value) {
             try {
-                this.session.o.ug().SetKeyAlgorithm(value);
+                this.session.Session.ug().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2109,28 +2109,28 @@ namespace QuadeRix {
         }
 
         public int GetSpanCount() {
-            int result = this.session.o.ug().GetVersion();
+            int result = this.session.Session.ug().GetVersion();
             return result;
         }
 
         public string GetSpanTag() {
-            ICloneable result = this.session.o.ug().GetFriendlyName();
+            ICloneable result = this.session.Session.ug().GetFriendlyName();
             return ((string)(result));
         }
 
         public string GetSpanCode() {
-            IEquatable<string> result = this.session.o.ug().GetSubjectSummary();
+            IEquatable<string> result = this.session.Session.ug().GetSubjectSummary();
             return ((string)(result));
         }
 
         public byte[] GetSpanRaw() {
-            Array result = this.session.o.ug().GetStoreBytes();
+            Array result = this.session.Session.ug().GetStoreBytes();
             return ((byte[])(result));
         }
 
         public void SetSpanRaw(byte[] buf) {
             try {
-                this.session.o.ug().SetStoreData(((byte[])(buf != null
+                this.session.Session.ug().SetStoreData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 516, 'ȉ')))
                                     : null)));
             }
@@ -2144,7 +2144,7 @@ namespace QuadeRix {
 
         public void SetSpanRawSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.o.ug().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.ug().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2156,7 +2156,7 @@ namespace QuadeRix {
 
         public void SetSpanRawText(string value) {
             try {
-                this.session.o.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2167,13 +2167,13 @@ namespace QuadeRix {
         }
 
         public string GetSpanLink() {
-            IEnumerable result = this.session.o.ug().GetDotNetLabelText();
+            IEnumerable result = this.session.Session.ug().GetDotNetLabelText();
             return ((string)(result));
         }
 
         public void SetSpanLink(string value) {
             try {
-                this.session.o.ug().SetStorePath(value);
+                this.session.Session.ug().SetStorePath(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2184,7 +2184,7 @@ namespace QuadeRix {
         }
 
         public int GetSpanKind() {
-            int result = this.session.o.ug().GetStoreType();
+            int result = this.session.Session.ug().GetStoreType();
             return result;
         }
 
@@ -2244,7 +2244,7 @@ namespace QuadeRix {
 
         public void SetSpanKind(int value) {
             try {
-                this.session.o.ug().SetStoreType(value);
+                this.session.Session.ug().SetStoreType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2355,13 +2355,13 @@ namespace QuadeRix {
         }
 
         public string GetSpanNote() {
-            IComparable result = this.session.o.ug().GetSubjectName();
+            IComparable result = this.session.Session.ug().GetSubjectName();
             return ((string)(result));
         }
 
         public void SetSpanNote(string value) {
             try {
-                this.session.o.ug().LoadBySubject(value);
+                this.session.Session.ug().LoadBySubject(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2372,28 +2372,28 @@ namespace QuadeRix {
         }
 
         public string GetSpanTag2() {
-            IComparable<string> result = this.session.o.ug().GetSubjectAltNameText();
+            IComparable<string> result = this.session.Session.ug().GetSubjectAltNameText();
             return ((string)(result));
         }
 
         public string GetSpanSpan() {
-            IComparable result = this.session.o.ug().GetThumbprintText();
+            IComparable result = this.session.Session.ug().GetThumbprintText();
             return ((string)(result));
         }
 
         public string GetSpanUnit() {
-            object result = this.session.o.ug().GetIssuerText();
+            object result = this.session.Session.ug().GetIssuerText();
             return ((string)(result));
         }
 
         public string GetSpanOffset() {
-            IEnumerable result = this.session.o.ug().GetKeyUsageText();
+            IEnumerable result = this.session.Session.ug().GetKeyUsageText();
             return ((string)(result));
         }
 
         public void SetSpanOffset(string value) {
             try {
-                this.session.o.ug().SetKeyUsageText(value);
+                this.session.Session.ug().SetKeyUsageText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2404,13 +2404,13 @@ namespace QuadeRix {
         }
 
         public int GetSpanSize() {
-            int result = this.session.o.ug().GetKeyUsageFlags();
+            int result = this.session.Session.ug().GetKeyUsageFlags();
             return result;
         }
 
         public void SetSpanSize(int value) {
             try {
-                this.session.o.ug().SetKeyUsageFlags(value);
+                this.session.Session.ug().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2421,24 +2421,24 @@ namespace QuadeRix {
         }
 
         public string GetSpanFormat() {
-            IComparable result = this.session.o.ug().GetPrivateKeyName();
+            IComparable result = this.session.Session.ug().GetPrivateKeyName();
             return ((string)(result));
         }
 
         public string GetSignatureName() {
             // Signature accessors act on the object returned by Hw(), following the same pattern.
-            object result = this.session.o.Hw().GetValidFromText();
+            object result = this.session.Session.Hw().GetValidFromText();
             return ((string)(result));
         }
 
         public byte[] GetSignatureBytes() {
-            object result = this.session.o.Hw().GetExportData();
+            object result = this.session.Session.Hw().GetExportData();
             return ((byte[])(result));
         }
 
         public void SetSignatureBytes(byte[] value) {
             try {
-                this.session.o.Hw().LoadFromData(((byte[])(value != null
+                this.session.Session.Hw().LoadFromData(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 115, '~')))
                                     : null)));
             }
@@ -2452,7 +2452,7 @@ namespace QuadeRix {
 
         public void SetSignatureSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.o.Hw().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.Hw().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2464,7 +2464,7 @@ namespace QuadeRix {
 
         public void SetSignatureText(string value) {
             try {
-                this.session.o.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2475,18 +2475,18 @@ namespace QuadeRix {
         }
 
         public string GetSignatureKey() {
-            IComparable result = this.session.o.Hw().GetValidToText();
+            IComparable result = this.session.Session.Hw().GetValidToText();
             return ((string)(result));
         }
 
         public string GetSignatureMime() {
-            IEnumerable<char> result = this.session.o.Hw().GetEnhancedKeyUsage();
+            IEnumerable<char> result = this.session.Session.Hw().GetEnhancedKeyUsage();
             return ((string)(result));
         }
 
         public void SetSignaturePath(string value) {
             try {
-                this.session.o.Hw().SetEnhancedKeyUsage(value);
+                this.session.Session.Hw().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2497,43 +2497,43 @@ namespace QuadeRix {
         }
 
         public string GetSignatureSource() {
-            object result = this.session.o.Hw().GetSshPublicKey();
+            object result = this.session.Session.Hw().GetSshPublicKey();
             return ((string)(result));
         }
 
         public string GetSignatureOwner() {
-            IComparable result = this.session.o.Hw().GetSerialNumber();
+            IComparable result = this.session.Session.Hw().GetSerialNumber();
             return ((string)(result));
         }
 
         public string GetSignatureLabel() {
-            IConvertible result = this.session.o.Hw().GetTextData();
+            IConvertible result = this.session.Session.Hw().GetTextData();
             return ((string)(result));
         }
 
         public bool IsSignatureInline() {
-            bool result = this.session.o.Hw().HasPrivateKey();
+            bool result = this.session.Session.Hw().HasPrivateKey();
             return result;
         }
 
         public string GetSignatureDescription() {
-            IComparable<string> result = this.session.o.Hw().GetKeyContainer();
+            IComparable<string> result = this.session.Session.Hw().GetKeyContainer();
             return ((string)(result));
         }
 
         public string GetSignatureTitle() {
-            IEnumerable result = this.session.o.Hw().GetCharData();
+            IEnumerable result = this.session.Session.Hw().GetCharData();
             return ((string)(result));
         }
 
         public string GetSignatureRef() {
-            IComparable result = this.session.o.Hw().GetKeyAlgorithmName();
+            IComparable result = this.session.Session.Hw().GetKeyAlgorithmName();
             return ((string)(result));
         }
 
         public void SetSignatureRef(string value) {
             try {
-                this.session.o.Hw().SetKeyAlgorithm(value);
+                this.session.Session.Hw().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2544,28 +2544,28 @@ namespace QuadeRix {
         }
 
         public int GetSignatureCount() {
-            int result = this.session.o.Hw().GetVersion();
+            int result = this.session.Session.Hw().GetVersion();
             return result;
         }
 
         public string GetSignatureTag() {
-            IComparable<string> result = this.session.o.Hw().GetFriendlyName();
+            IComparable<string> result = this.session.Session.Hw().GetFriendlyName();
             return ((string)(result));
         }
 
         public string GetSignatureCode() {
-            object result = this.session.o.Hw().GetSubjectSummary();
+            object result = this.session.Session.Hw().GetSubjectSummary();
             return ((string)(result));
         }
 
         public byte[] GetSignatureRaw() {
-            object result = this.session.o.Hw().GetStoreBytes();
+            object result = this.session.Session.Hw().GetStoreBytes();
             return ((byte[])(result));
         }
 
         public void SetSignatureRaw(byte[] buf) {
             try {
-                this.session.o.Hw().SetStoreData(((byte[])(buf != null
+                this.session.Session.Hw().SetStoreData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 400, 'Ɲ')))
                                     : null)));
             }
@@ -2579,7 +2579,7 @@ namespace QuadeRix {
 
         public void SetSignatureRawSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.o.Hw().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.Hw().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2591,7 +2591,7 @@ namespace QuadeRix {
 
         public void SetSignatureRawText(string value) {
             try {
-                this.session.o.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2602,13 +2602,13 @@ namespace QuadeRix {
         }
 
         public string GetSignatureLink() {
-            IEquatable<string> result = this.session.o.Hw().GetDotNetLabelText();
+            IEquatable<string> result = this.session.Session.Hw().GetDotNetLabelText();
             return ((string)(result));
         }
 
         public void SetSignatureLink(string value) {
             try {
-                this.session.o.Hw().SetStorePath(value);
+                this.session.Session.Hw().SetStorePath(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2619,7 +2619,7 @@ namespace QuadeRix {
         }
 
         public int GetSignatureKind() {
-            int result = this.session.o.Hw().GetStoreType();
+            int result = this.session.Session.Hw().GetStoreType();
             return result;
         }
 
@@ -2679,7 +2679,7 @@ namespace QuadeRix {
 
         public void SetSignatureKind(int value) {
             try {
-                this.session.o.Hw().SetStoreType(value);
+                this.session.Session.Hw().SetStoreType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2790,13 +2790,13 @@ namespace QuadeRix {
         }
 
         public string GetSignatureNote() {
-            IEnumerable result = this.session.o.Hw().GetSubjectName();
+            IEnumerable result = this.session.Session.Hw().GetSubjectName();
             return ((string)(result));
         }
 
         public void SetSignatureNote(string value) {
             try {
-                this.session.o.Hw().LoadBySubject(value);
+                this.session.Session.Hw().LoadBySubject(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2807,28 +2807,28 @@ namespace QuadeRix {
         }
 
         public string GetSignatureTag2() {
-            object result = this.session.o.Hw().GetSubjectAltNameText();
+            object result = this.session.Session.Hw().GetSubjectAltNameText();
             return ((string)(result));
         }
 
         public string GetSignatureSpan() {
-            object result = this.session.o.Hw().GetThumbprintText();
+            object result = this.session.Session.Hw().GetThumbprintText();
             return ((string)(result));
         }
 
         public string GetSignatureUnit() {
-            IConvertible result = this.session.o.Hw().GetIssuerText();
+            IConvertible result = this.session.Session.Hw().GetIssuerText();
             return ((string)(result));
         }
 
         public string GetSignatureOffset() {
-            IComparable<string> result = this.session.o.Hw().GetKeyUsageText();
+            IComparable<string> result = this.session.Session.Hw().GetKeyUsageText();
             return ((string)(result));
         }
 
         public void SetSignatureOffset(string value) {
             try {
-                this.session.o.Hw().SetKeyUsageText(value);
+                this.session.Session.Hw().SetKeyUsageText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2839,13 +2839,13 @@ namespace QuadeRix {
         }
 
         public int GetSignatureSize() {
-            int result = this.session.o.Hw().GetKeyUsageFlags();
+            int result = this.session.Session.Hw().GetKeyUsageFlags();
             return result;
         }
 
         public void SetSignatureSize(int value) {
             try {
-                this.session.o.Hw().SetKeyUsageFlags(value);
+                this.session.Session.Hw().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2856,7 +2856,7 @@ namespace QuadeRix {
         }
 
         public string GetSignatureFormat() {
-            IComparable<string> result = this.session.o.Hw().GetPrivateKeyName();
+            IComparable<string> result = this.session.Session.Hw().GetPrivateKeyName();
             return ((string)(result));
         }
 
@@ -2873,7 +2873,7 @@ namespace QuadeRix {
         public int GetSslModeCode() {
             // Codes 0 to 3 follow the list above. The constructor writes 0 through
             // SetSslModeCode's path.
-            int result = this.session.o.HN();
+            int result = this.session.Session.HN();
             return result;
         }
 
@@ -2908,7 +2908,7 @@ namespace QuadeRix {
 
         public void SetSslModeCode(int value) {
             try {
-                ((ProxyClient)this.session.o).GetRecipient(value);
+                ((ProxyClient)this.session.Session).GetRecipient(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2965,13 +2965,13 @@ namespace QuadeRix {
         }
 
         public string GetFirewallPolicy() {
-            IComparable result = this.session.o.GetSubject();
+            IComparable result = this.session.Session.GetSubject();
             return ((string)(result));
         }
 
         public void SetCommand(string value) {
             try {
-                this.session.o.SetSubject(value);
+                this.session.Session.SetSubject(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2982,13 +2982,13 @@ namespace QuadeRix {
         }
 
         public int GetSessionFlags() {
-            int result = this.session.o.GetTimeoutSeconds();
+            int result = this.session.Session.GetTimeoutSeconds();
             return result;
         }
 
         public void SetTimeout(int value) {
             try {
-                this.session.o.SetTimeout(value);
+                this.session.Session.SetTimeout(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2999,13 +2999,13 @@ namespace QuadeRix {
         }
 
         public string GetSessionLabel() {
-            IComparable result = this.session.o.GetAuthUser();
+            IComparable result = this.session.Session.GetAuthUser();
             return ((string)(result));
         }
 
         public void SetSessionLabel(string value) {
             try {
-                this.session.o.SetAuthUser(value);
+                this.session.Session.SetAuthUser(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -3019,7 +3019,7 @@ namespace QuadeRix {
             try {
                 // A ConnectionException from the lookup is wrapped. A non-string result makes the
                 // cast throw, and that is not wrapped.
-                object result = this.session.o.GetConfigValue(path);
+                object result = this.session.Session.GetConfigValue(path);
                 return ((string)(result));
             }
             catch (ConnectionException ex) {
@@ -3037,7 +3037,7 @@ namespace QuadeRix {
             try {
                 // Errors from connect, disconnect, quit and send all reach callers only as
                 // MelmeTroException.
-                this.session.o.Connect();
+                this.session.Session.Connect();
             }
             catch (ConnectionException ex) {
                 {
@@ -3052,7 +3052,7 @@ namespace QuadeRix {
         /// </summary>
         public void ClearSession() {
             try {
-                this.session.o.Disconnect();
+                this.session.Session.Disconnect();
             }
             catch (ConnectionException ex) {
                 {
@@ -3064,7 +3064,7 @@ namespace QuadeRix {
 
         public void CommitSession() {
             try {
-                this.session.o.WaitShort();
+                this.session.Session.WaitShort();
             }
             catch (ConnectionException ex) {
                 {
@@ -3076,7 +3076,7 @@ namespace QuadeRix {
 
         public void SetSessionKey(string value) {
             try {
-                this.session.o.AddSignedElementId(value);
+                this.session.Session.AddSignedElementId(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -3088,7 +3088,7 @@ namespace QuadeRix {
 
         public void RefreshSession() {
             try {
-                this.session.o.Abort();
+                this.session.Session.Abort();
             }
             catch (ConnectionException ex) {
                 {
@@ -3100,7 +3100,7 @@ namespace QuadeRix {
 
         public void SetSessionPath(string value) {
             try {
-                this.session.o.SendQueuedFiles(value);
+                this.session.Session.SendQueuedFiles(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -3112,7 +3112,7 @@ namespace QuadeRix {
 
         public string GetSessionPath(string value) {
             try {
-                ICloneable result = this.session.o.SetLocalFilePath(value);
+                ICloneable result = this.session.Session.SetLocalFilePath(value);
                 return ((string)(result));
             }
             catch (ConnectionException ex) {
@@ -3125,7 +3125,7 @@ namespace QuadeRix {
 
         public void CloseSession() {
             try {
-                this.session.o.ResetSession();
+                this.session.Session.ResetSession();
             }
             catch (ConnectionException ex) {
                 {
@@ -3140,7 +3140,7 @@ namespace QuadeRix {
         /// </summary>
         public void FlushSession() {
             try {
-                this.session.o.Quit();
+                this.session.Session.Quit();
             }
             catch (ConnectionException ex) {
                 {
@@ -3152,7 +3152,7 @@ namespace QuadeRix {
 
         public void StopSession() {
             try {
-                this.session.o.SendSaml();
+                this.session.Session.SendSaml();
             }
             catch (ConnectionException ex) {
                 {
@@ -3167,7 +3167,7 @@ namespace QuadeRix {
         /// </summary>
         public void PauseSession() {
             try {
-                this.session.o.SendSend();
+                this.session.Session.SendSend();
             }
             catch (ConnectionException ex) {
                 {
@@ -3179,7 +3179,7 @@ namespace QuadeRix {
 
         public void DisposeSession() {
             try {
-                this.session.o.SendSoml();
+                this.session.Session.SendSoml();
             }
             catch (ConnectionException ex) {
                 {
@@ -3196,7 +3196,7 @@ namespace QuadeRix {
             try {
                 // The stream must be a StreamWrapper, or this cast throws InvalidCastException.
                 // That exception is not caught by the ConnectionException handler.
-                this.session.o.SetBodyStream((StreamWrapper)value);
+                this.session.Session.SetBodyStream((StreamWrapper)value);
             }
             catch (ConnectionException ex) {
                 {
@@ -3208,7 +3208,7 @@ namespace QuadeRix {
 
         public void SetStreamName(string value) {
             try {
-                this.session.o.AddVerifyRecipient(value);
+                this.session.Session.AddVerifyRecipient(value);
             }
             catch (ConnectionException ex) {
                 {

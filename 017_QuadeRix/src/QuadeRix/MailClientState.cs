@@ -5,7 +5,7 @@ namespace QuadeRix
 	{
 		internal struct SessionHolder
 		{
-			internal FileStreamProcessorBase o;
+			internal FileStreamProcessorBase Session;
 		}
 	}
 }
