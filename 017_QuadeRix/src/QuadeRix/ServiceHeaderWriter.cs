@@ -34,13 +34,13 @@ namespace QuadeRix
 			// created here before WriteHeader runs, because WriteHeader writes into each of them
 			// through its setter.
 			this.state = new ServiceHeaderWriterState.HeaderState();
-			this.state.A = new TextBuffer2();
+			this.state.HeaderInstanceId = new TextBuffer2();
 			this.activityId = new TextBuffer2();
-			this.state.x = new TextBuffer2();
+			this.state.FreeFormText = new TextBuffer2();
 			this.fromRole = new TextBuffer2();
 			this.fromService = new TextBuffer2();
 			this.flagValue = false;
-			this.state.K = new TextBuffer2();
+			this.state.ResponseActionCode = new TextBuffer2();
 			this.responseMessageStandard = new TextBuffer2();
 			this.responseVersion = new TextBuffer2();
 			this.trackingId = new TextBuffer2();
@@ -49,15 +49,15 @@ namespace QuadeRix
 			this.itemList = new ElementList();
 			this.attachmentCount = 0;
 			this.actionEnabled = false;
-			this.state.p = new TextBuffer2();
-			this.state.T = new TextBuffer2();
+			this.state.ActionCode = new TextBuffer2();
+			this.state.ActionMessageStandard = new TextBuffer2();
 			this.actionVersion = new TextBuffer2();
-			this.state.Y = false;
+			this.state.Signal = false;
 			base.headerStore = new TextBuffer2();
 			this.signalVersion = new TextBuffer2();
 			this.itemIndex = 0;
-			this.state.H = new TextBuffer2();
-			this.state.i = new TextBuffer2();
+			this.state.PartnerDefinedPayloadId = new TextBuffer2();
+			this.state.PipCode = new TextBuffer2();
 			this.pipInstanceId = new TextBuffer2();
 			this.footerStore = new TextBuffer2();
 			this.processCode = new TextBuffer2();
@@ -67,15 +67,15 @@ namespace QuadeRix
 			this.signatureStore = new TextBuffer2();
 			this.knownPartner = true;
 			this.handler = null;
-			this.state.N = 0;
-			this.state.Q = "";
+			this.state.AttachmentIndex = 0;
+			this.state.AttachmentFileName = "";
 			base.hasSignature = true;
-			this.state.B = new TextBuffer2();
+			this.state.UniformResourceLocator = new TextBuffer2();
 			this.correlationStore = new TextBuffer2();
 			this.certificateStore = new TextBuffer2();
 			this.toPartnerId = new TextBuffer2();
 			this.keyStore = new TextBuffer2();
-			this.state.w = new TextBuffer2();
+			this.state.GlobalTransactionCode = new TextBuffer2();
 			this.digestStore = new TextBuffer2();
 			// Resets every field to its default so a fresh writer starts from an empty header with
 			// partner domain "DUNS" and a known partner.
@@ -163,8 +163,8 @@ namespace QuadeRix
 		public void SetContext(RnifRequestHandler requestHandler, int partOffset, string fileName)
 		{
 			this.handler = requestHandler;
-			this.state.N = partOffset;
-			this.state.Q = fileName;
+			this.state.AttachmentIndex = partOffset;
+			this.state.AttachmentFileName = fileName;
 		}
 		protected internal override string BuildContent()
 		{
@@ -215,7 +215,7 @@ namespace QuadeRix
 			int depth = 2;
 			this.WriteStartElement(root, "ProcessIdentity", depth++, true);
 			this.WriteElement(root, "GlobalProcessCode", this.processCode, depth);
-			this.WriteElement(root, "GlobalProcessIndicatorCode", this.state.i, depth);
+			this.WriteElement(root, "GlobalProcessIndicatorCode", this.state.PipCode, depth);
 			this.WriteNestedElement(root, "initiatingPartner", "GlobalBusinessIdentifier", this.partnerIdentifier, depth);
 			this.WriteElement(root, "InstanceIdentifier", this.pipInstanceId, depth);
 			this.WriteElement(root, "VersionIdentifier", this.footerStore, depth);
@@ -240,7 +240,7 @@ namespace QuadeRix
 			this.WriteEndTagIndented(root, "toRole", depth = depth - 1);
 			this.WriteEndTagIndented(root, "PartnerRoleRoute", depth = depth - 1);
 			this.WriteStartElement(root, "TransactionIdentity", depth++, true);
-			this.WriteElement(root, "GlobalTransactionCode", this.state.w, depth);
+			this.WriteElement(root, "GlobalTransactionCode", this.state.GlobalTransactionCode, depth);
 			this.WriteElement(root, "InstanceIdentifier", this.digestStore, depth);
 			this.WriteEndTagIndented(root, "TransactionIdentity", depth = depth - 1);
 			// ActionControl, or SignalControl when no action is set, is opened here but closed
@@ -251,8 +251,8 @@ namespace QuadeRix
 			{
 				this.WriteStartElement(root, "ActionControl", depth++, true);
 				this.WriteStartElement(root, "ActionIdentity", depth++, true);
-				this.WriteElement(root, "GlobalBusinessActionCode", this.state.p, depth);
-				this.WriteElement(root, "InstanceIdentifier", this.state.A, depth);
+				this.WriteElement(root, "GlobalBusinessActionCode", this.state.ActionCode, depth);
+				this.WriteElement(root, "InstanceIdentifier", this.state.HeaderInstanceId, depth);
 				asd = this.actionVersion.j() <= 0;
 				if (!asd)
 				{
@@ -265,7 +265,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				asd = !this.state.Y;
+				asd = !this.state.Signal;
 				if (!asd)
 				{
 					this.WriteStartElement(root, "SignalControl", depth++, true);
@@ -276,7 +276,7 @@ namespace QuadeRix
 			{
 				this.WriteStartElement(root, "inResponseTo", depth++, true);
 				this.WriteStartElement(root, "ActionIdentity", depth++, true);
-				this.WriteElement(root, "GlobalBusinessActionCode", this.state.K, depth);
+				this.WriteElement(root, "GlobalBusinessActionCode", this.state.ResponseActionCode, depth);
 				this.WriteElement(root, "InstanceIdentifier", this.trackingId, depth);
 				asd = this.responseVersion.j() <= 0;
 				if (!asd)
@@ -288,10 +288,10 @@ namespace QuadeRix
 			}
 			// For a signal, the action instance identifier is written directly inside
 			// SignalControl. Reading takes it from there via "../InstanceIdentifier".
-			asd = !this.state.Y;
+			asd = !this.state.Signal;
 			if (!asd)
 			{
-				this.WriteElement(root, "InstanceIdentifier", this.state.A, depth);
+				this.WriteElement(root, "InstanceIdentifier", this.state.HeaderInstanceId, depth);
 			}
 			this.WriteStartElement(root, "PartnerRoute", depth++, true);
 			this.WriteStartElement(root, "fromPartner", depth++, true);
@@ -316,7 +316,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				asd = !this.state.Y;
+				asd = !this.state.Signal;
 				if (!asd)
 				{
 					this.WriteStartElement(root, "SignalIdentity", depth++, true);
@@ -347,11 +347,11 @@ namespace QuadeRix
 				this.WriteStartElement(messageRoot, "inReplyTo", 4, true);
 				this.WriteStartElement(messageRoot, "ActionControl", 5, true);
 				this.WriteStartElement(messageRoot, "ActionIdentity", 6, true);
-				this.WriteElement(messageRoot, "GlobalBusinessActionCode", this.state.K, 7);
+				this.WriteElement(messageRoot, "GlobalBusinessActionCode", this.state.ResponseActionCode, 7);
 				asd = this.responseMessageStandard.j() <= 0;
 				if (!asd)
 				{
-					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.x.y(), this.responseMessageStandard, 7);
+					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.FreeFormText.y(), this.responseMessageStandard, 7);
 				}
 				asd = this.responseVersion.j() <= 0;
 				if (!asd)
@@ -374,7 +374,7 @@ namespace QuadeRix
 				asd = subElement.j() <= 0;
 				if (!asd)
 				{
-					this.WriteNestedBlock(messageRoot, "description", "FreeFormText", this.state.x.y(), subElement, 6);
+					this.WriteNestedBlock(messageRoot, "description", "FreeFormText", this.state.FreeFormText.y(), subElement, 6);
 				}
 				subElement.L(attachment.GetContentName());
 				this.WriteElement(messageRoot, "GlobalMimeTypeQualifierCode", subElement, 6);
@@ -404,11 +404,11 @@ namespace QuadeRix
 			if (!asd)
 			{
 				this.WriteStartElement(messageRoot, "ActionIdentity", 6, true);
-				this.WriteElement(messageRoot, "GlobalBusinessActionCode", this.state.p, 7);
-				asd = this.state.T.j() <= 0;
+				this.WriteElement(messageRoot, "GlobalBusinessActionCode", this.state.ActionCode, 7);
+				asd = this.state.ActionMessageStandard.j() <= 0;
 				if (!asd)
 				{
-					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.x.y(), this.state.T, 7);
+					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.FreeFormText.y(), this.state.ActionMessageStandard, 7);
 				}
 				asd = this.actionVersion.j() <= 0;
 				if (!asd)
@@ -419,7 +419,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				asd = !this.state.Y;
+				asd = !this.state.Signal;
 				if (!asd)
 				{
 					this.WriteStartElement(messageRoot, "SignalIdentity", 6, true);
@@ -445,12 +445,12 @@ namespace QuadeRix
 					this.WriteElementValue(messageRoot, "GlobalUsageCode", "Production", 2);
 					break;
 			}
-			asd = this.state.H.j() <= 0;
+			asd = this.state.PartnerDefinedPayloadId.j() <= 0;
 			if (!asd)
 			{
-				this.WriteNestedElement(messageRoot, "partnerDefinedPIPPayloadBindingId", "ProprietaryReferenceIdentifier", this.state.H, 2);
+				this.WriteNestedElement(messageRoot, "partnerDefinedPIPPayloadBindingId", "ProprietaryReferenceIdentifier", this.state.PartnerDefinedPayloadId, 2);
 			}
-			this.WriteNestedElement(messageRoot, "pipCode", "GlobalProcessIndicatorCode", this.state.i, 2);
+			this.WriteNestedElement(messageRoot, "pipCode", "GlobalProcessIndicatorCode", this.state.PipCode, 2);
 			this.WriteNestedElement(messageRoot, "pipInstanceId", "InstanceIdentifier", this.pipInstanceId, 2);
 			this.WriteNestedElement(messageRoot, "pipVersion", "VersionIdentifier", this.footerStore, 2);
 			bool noQuality = this.qualityElements.GetCount() <= 0;
@@ -474,7 +474,7 @@ namespace QuadeRix
 			asd = this.commentStore.j() <= 0;
 			if (!asd)
 			{
-				this.WriteNestedBlock(messageRoot, "domain", "FreeFormText", this.state.x.y(), this.commentStore, 4);
+				this.WriteNestedBlock(messageRoot, "domain", "FreeFormText", this.state.FreeFormText.y(), this.commentStore, 4);
 			}
 			this.WriteElement(messageRoot, "GlobalBusinessIdentifier", this.partnerIdentifier, 4);
 			asd = this.signatureStore.j() <= 0;
@@ -486,7 +486,7 @@ namespace QuadeRix
 			// case in which reading takes it.
 			if (!this.knownPartner)
 			{
-				this.WriteElement(messageRoot, "UniformResourceLocator", this.state.B, 4);
+				this.WriteElement(messageRoot, "UniformResourceLocator", this.state.UniformResourceLocator, 4);
 			}
 			this.WriteEndTagIndented(messageRoot, "PartnerIdentification", 3);
 			this.WriteEndTagIndented(messageRoot, this.knownPartner ? "KnownInitiatingPartner" : "UnknownInitiatingPartner", 2);
@@ -520,7 +520,7 @@ namespace QuadeRix
 		{
 			this.RequireField("/ServiceHeader/ProcessControl/ProcessIdentity", true);
 			this.SetRequiredField(this.processCode, "GlobalProcessCode", "..", true);
-			this.SetRequiredField(this.state.i, "GlobalProcessIndicatorCode", "..", true);
+			this.SetRequiredField(this.state.PipCode, "GlobalProcessIndicatorCode", "..", true);
 			this.SetRequiredField(this.pipInstanceId, "InstanceIdentifier", "..", true);
 			this.SetRequiredField(this.footerStore, "VersionIdentifier", "..", true);
 			this.SetRequiredField(this.partnerIdentifier, "initiatingPartner/GlobalBusinessIdentifier", "../..", true);
@@ -531,7 +531,7 @@ namespace QuadeRix
 			this.SetRequiredField(this.fromRole, "fromRole/PartnerRoleDescription/GlobalPartnerRoleClassificationCode", "../../..", true);
 			this.SetRequiredField(this.extraStore, "toRole/PartnerRoleDescription/GlobalPartnerRoleClassificationCode", "../../..", true);
 			this.RequireField("../TransactionIdentity", true);
-			this.SetRequiredField(this.state.w, "GlobalTransactionCode", "..", true);
+			this.SetRequiredField(this.state.GlobalTransactionCode, "GlobalTransactionCode", "..", true);
 			this.SetRequiredField(this.digestStore, "InstanceIdentifier", "..", true);
 			this.RequireField("..", true);
 			bool found;
@@ -542,8 +542,8 @@ namespace QuadeRix
 			if (!asd)
 			{
 				this.RequireField("ActionIdentity", true);
-				this.SetRequiredField(this.state.p, "GlobalBusinessActionCode", "..", true);
-				this.SetRequiredField(this.state.A, "InstanceIdentifier", "..", true);
+				this.SetRequiredField(this.state.ActionCode, "GlobalBusinessActionCode", "..", true);
+				this.SetRequiredField(this.state.HeaderInstanceId, "InstanceIdentifier", "..", true);
 				asd = !this.ExistsNode("VersionIdentifier");
 				if (!asd)
 				{
@@ -551,7 +551,7 @@ namespace QuadeRix
 				}
 				this.RequireField("../..", true);
 			}
-			this.state.Y = found = this.RequireField("SignalControl", !this.actionEnabled);
+			this.state.Signal = found = this.RequireField("SignalControl", !this.actionEnabled);
 			asd = !found;
 			if (!asd)
 			{
@@ -560,11 +560,11 @@ namespace QuadeRix
 				this.SetRequiredField(this.signalVersion, "VersionIdentifier", "..", true);
 				// For a signal, the instance identifier is read from SignalControl into the same
 				// buffer as the action instance identifier.
-				this.SetRequiredField(this.state.A, "../InstanceIdentifier", "..", true);
+				this.SetRequiredField(this.state.HeaderInstanceId, "../InstanceIdentifier", "..", true);
 				this.RequireField("..", true);
 			}
 			// A header carrying both an action and a signal is rejected.
-			asd = !this.actionEnabled || !this.state.Y;
+			asd = !this.actionEnabled || !this.state.Signal;
 			if (!asd)
 			{
 				throw new ConnectionException(3008, "Cannot specify both a signal and an action.");
@@ -578,7 +578,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				asd = !this.state.Y;
+				asd = !this.state.Signal;
 				if (!asd)
 				{
 					this.RequireField("SignalControl", true);
@@ -591,11 +591,11 @@ namespace QuadeRix
 			this.SetRequiredField(this.keyStore, "toPartner/PartnerDescription/GlobalPartnerClassificationCode", "../../..", true);
 			// inResponseTo is required for a signal and optional for an action, and finding it
 			// sets the response flag.
-			this.flagValue = found = this.RequireField("../inResponseTo/ActionIdentity", this.state.Y);
+			this.flagValue = found = this.RequireField("../inResponseTo/ActionIdentity", this.state.Signal);
 			asd = !found;
 			if (!asd)
 			{
-				this.SetRequiredField(this.state.K, "GlobalBusinessActionCode", "..", true);
+				this.SetRequiredField(this.state.ResponseActionCode, "GlobalBusinessActionCode", "..", true);
 				this.SetRequiredField(this.trackingId, "InstanceIdentifier", "..", true);
 			}
 		}
@@ -619,7 +619,7 @@ namespace QuadeRix
 				asd = !this.RequireField("ActionIdentity", false);
 				if (!asd)
 				{
-					this.SetRequiredField(this.state.K, "GlobalBusinessActionCode", "..", true);
+					this.SetRequiredField(this.state.ResponseActionCode, "GlobalBusinessActionCode", "..", true);
 					asd = !this.RequireField("messageStandard", false);
 					if (!asd)
 					{
@@ -657,7 +657,7 @@ namespace QuadeRix
 				{
 					ElementList parts = (ElementList)this.handler.GetParts();
 					bool matched = false;
-					int index = this.state.N;
+					int index = this.state.AttachmentIndex;
 					while (index < parts.GetCount() && !matched)
 					{
 						attachment = (AttachmentMessage)parts.GetAt(index);
@@ -682,7 +682,7 @@ namespace QuadeRix
 					{
 						throw new ConnectionException(3006, "Cannot find attachment with matching content id.");
 					}
-					attachment.SetFileName2(this.state.Q);
+					attachment.SetFileName2(this.state.AttachmentFileName);
 				}
 				else
 				{
@@ -707,11 +707,11 @@ namespace QuadeRix
 				asd = !found;
 				if (!asd)
 				{
-					this.SetRequiredField(this.state.p, "GlobalBusinessActionCode", "..", true);
+					this.SetRequiredField(this.state.ActionCode, "GlobalBusinessActionCode", "..", true);
 					asd = !this.RequireField("messageStandard", false);
 					if (!asd)
 					{
-						this.SetRequiredField(this.state.T, "FreeFormText", "../..", true);
+						this.SetRequiredField(this.state.ActionMessageStandard, "FreeFormText", "../..", true);
 					}
 					asd = !this.RequireField("standardVersion", false);
 					if (!asd)
@@ -720,7 +720,7 @@ namespace QuadeRix
 					}
 					this.RequireField("..", true);
 				}
-				this.state.Y = found = this.RequireField("SignalIdentity", !this.actionEnabled);
+				this.state.Signal = found = this.RequireField("SignalIdentity", !this.actionEnabled);
 				asd = !found;
 				if (!asd)
 				{
@@ -728,7 +728,7 @@ namespace QuadeRix
 					this.SetRequiredField(this.signalVersion, "VersionIdentifier", "../..", true);
 				}
 				// As in the older layout, an action and a signal may not both be present.
-				asd = !this.actionEnabled || !this.state.Y;
+				asd = !this.actionEnabled || !this.state.Signal;
 				if (!asd)
 				{
 					throw new ConnectionException(3008, "Cannot specify both a signal and an action.");
@@ -759,9 +759,9 @@ namespace QuadeRix
 				asd = !this.RequireField("partnerDefinedPIPPayloadBindingId", false);
 				if (!asd)
 				{
-					this.SetRequiredField(this.state.H, "ProprietaryReferenceIdentifier", "../..", true);
+					this.SetRequiredField(this.state.PartnerDefinedPayloadId, "ProprietaryReferenceIdentifier", "../..", true);
 				}
-				this.SetFieldValue(this.state.i, "pipCode/GlobalProcessIndicatorCode", true);
+				this.SetFieldValue(this.state.PipCode, "pipCode/GlobalProcessIndicatorCode", true);
 				this.SetFieldValue(this.pipInstanceId, "../../pipInstanceId/InstanceIdentifier", true);
 				this.SetRequiredField(this.footerStore, "../../pipVersion/VersionIdentifier", "../..", true);
 				asd = !this.RequireField("QualityOfServiceSpecification", false);
@@ -830,7 +830,7 @@ namespace QuadeRix
 				{
 					// For an unknown partner only the URL is read. The domain, identifier and
 					// location keep whatever values they held before.
-					this.SetFieldValue(this.state.B, "UniformResourceLocator", true);
+					this.SetFieldValue(this.state.UniformResourceLocator, "UniformResourceLocator", true);
 				}
 				this.RequireField("..", true);
 			}
@@ -841,7 +841,7 @@ namespace QuadeRix
 		}
 		public string GetHeaderInstanceId()
 		{
-			object value = this.state.A.y();
+			object value = this.state.HeaderInstanceId.y();
 			return value as string;
 		}
 		public string GetActivityIdentifier()
@@ -851,7 +851,7 @@ namespace QuadeRix
 		}
 		public string GetFreeFormText()
 		{
-			object value = this.state.x.y();
+			object value = this.state.FreeFormText.y();
 			return (string)value;
 		}
 		public string GetSignatureAlgorithm()
@@ -876,7 +876,7 @@ namespace QuadeRix
 		}
 		public string GetResponseActionCode()
 		{
-			object value = this.state.K.y();
+			object value = this.state.ResponseActionCode.y();
 			return value as string;
 		}
 		public string GetMessageStandardText()
@@ -911,12 +911,12 @@ namespace QuadeRix
 		}
 		public string GetActionCode()
 		{
-			object value = this.state.p.y();
+			object value = this.state.ActionCode.y();
 			return (string)value;
 		}
 		public string GetActionMessageStandard()
 		{
-			object value = this.state.T.y();
+			object value = this.state.ActionMessageStandard.y();
 			return value as string;
 		}
 		public string GetActionVersion()
@@ -926,7 +926,7 @@ namespace QuadeRix
 		}
 		public bool HasSignal()
 		{
-			bool value = this.state.Y;
+			bool value = this.state.Signal;
 			return value;
 		}
 		public string GetSignalCode()
@@ -946,12 +946,12 @@ namespace QuadeRix
 		}
 		public string GetPartnerDefinedPayloadId()
 		{
-			object value = this.state.H.y();
+			object value = this.state.PartnerDefinedPayloadId.y();
 			return value as string;
 		}
 		public string GetPipCode()
 		{
-			object value = this.state.i.y();
+			object value = this.state.PipCode.y();
 			return value as string;
 		}
 		public string GetPipInstanceId()
@@ -996,7 +996,7 @@ namespace QuadeRix
 		}
 		public string GetUniformResourceLocator()
 		{
-			object value = this.state.B.y();
+			object value = this.state.UniformResourceLocator.y();
 			return value as string;
 		}
 		public ElementList GetAttachments()
@@ -1026,7 +1026,7 @@ namespace QuadeRix
 		}
 		public string GetGlobalTransactionCode()
 		{
-			object value = this.state.w.y();
+			object value = this.state.GlobalTransactionCode.y();
 			return value as string;
 		}
 		public string GetTransactionInstanceId()
@@ -1036,7 +1036,7 @@ namespace QuadeRix
 		}
 		public void GetAttributeValueByName(string value)
 		{
-			this.WriteString(this.state.A, value);
+			this.WriteString(this.state.HeaderInstanceId, value);
 		}
 		public void SetActivityIdentifier(string value)
 		{
@@ -1044,7 +1044,7 @@ namespace QuadeRix
 		}
 		public void AddNamespace(string value)
 		{
-			this.WriteString(this.state.x, value);
+			this.WriteString(this.state.FreeFormText, value);
 		}
 		public void SetPartnerRole(string value)
 		{
@@ -1060,7 +1060,7 @@ namespace QuadeRix
 		}
 		public void SetResponseAction(string value)
 		{
-			this.WriteString(this.state.K, value);
+			this.WriteString(this.state.ResponseActionCode, value);
 		}
 		public void StringToString(string value)
 		{
@@ -1094,16 +1094,16 @@ namespace QuadeRix
 		{
 			bool disabled;
 			bool signal = disabled = !enabled;
-			this.state.Y = disabled;
+			this.state.Signal = disabled;
 			this.actionEnabled = !signal;
 		}
 		public void SetActionCode(string value)
 		{
-			this.WriteString(this.state.p, value);
+			this.WriteString(this.state.ActionCode, value);
 		}
 		public void SetActionMessageStandard(string value)
 		{
-			this.WriteString(this.state.T, value);
+			this.WriteString(this.state.ActionMessageStandard, value);
 		}
 		public void SetActionVersion(string value)
 		{
@@ -1118,7 +1118,7 @@ namespace QuadeRix
 			bool disabled;
 			this.actionEnabled = disabled = !enabled;
 			bool signal = !disabled;
-			this.state.Y = signal;
+			this.state.Signal = signal;
 		}
 		public void SetSignalCode(string value)
 		{
@@ -1139,11 +1139,11 @@ namespace QuadeRix
 		}
 		public void SetPartnerDefinedPayloadId(string value)
 		{
-			this.WriteString(this.state.H, value);
+			this.WriteString(this.state.PartnerDefinedPayloadId, value);
 		}
 		public void SetPipCode(string value)
 		{
-			this.WriteString(this.state.i, value);
+			this.WriteString(this.state.PipCode, value);
 		}
 		public void SetPipInstanceId(string value)
 		{
@@ -1175,7 +1175,7 @@ namespace QuadeRix
 		}
 		public void SetUniformResourceLocator(string value)
 		{
-			this.WriteString(this.state.B, value);
+			this.WriteString(this.state.UniformResourceLocator, value);
 		}
 		/// <summary>
 		/// Stores the given list itself, so the builder writes whatever the caller puts in it
@@ -1207,7 +1207,7 @@ namespace QuadeRix
 		}
 		public void SetGlobalTransactionCode(string value)
 		{
-			this.WriteString(this.state.w, value);
+			this.WriteString(this.state.GlobalTransactionCode, value);
 		}
 		public void SetTransactionInstanceId(string value)
 		{

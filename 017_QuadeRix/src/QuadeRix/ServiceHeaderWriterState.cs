@@ -5,12 +5,12 @@ namespace QuadeRix
 	{
 		internal sealed class HeaderState
 		{
-			internal TextBuffer2 A, x, K, p, T, H, i, B, w;
-			internal bool Y;
+			internal TextBuffer2 HeaderInstanceId, FreeFormText, ResponseActionCode, ActionCode, ActionMessageStandard, PartnerDefinedPayloadId, PipCode, UniformResourceLocator, GlobalTransactionCode;
+			internal bool Signal;
 			/// <summary>Index of the attachment part.</summary>
-			internal int N;
+			internal int AttachmentIndex;
 			/// <summary>File name of the attachment part.</summary>
-			internal string Q;
+			internal string AttachmentFileName;
 		}
 	}
 }
