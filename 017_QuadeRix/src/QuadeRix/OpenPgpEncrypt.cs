@@ -1258,51 +1258,51 @@ namespace QuadeRix
 			IRemoteTransfer _tmp919 = null;
 			Callbacks = _tmp919;
 			PgpKeyBase _tmp920 = new PgpProcessor(this, context);
-			signer.I = (PgpProcessor)_tmp920;
+			signer.Processor = (PgpProcessor)_tmp920;
 			if (owner is IRemoteTransfer)
 			{
 				Callbacks = (IRemoteTransfer)owner;
 			}
-			signer.I.j(true);
+			signer.Processor.j(true);
 			bool _tmp922 = true;
-			signer.q = _tmp922;
+			signer.ClearSignature = _tmp922;
 			Message.L();
 		}
 		public System.String ListenLoop()
 		{
-			System.Object _tmp906 = signer.I.GetDefaultAlgorithm();
+			System.Object _tmp906 = signer.Processor.GetDefaultAlgorithm();
 			return (System.String)_tmp906;
 		}
 		public void SetPassphrase(System.String value)
 		{
-			signer.I.v(value);
+			signer.Processor.v(value);
 		}
 		public System.String GetResponseText()
 		{
-			System.Object _tmp907 = signer.I.GetDefaultCompression();
+			System.Object _tmp907 = signer.Processor.GetDefaultCompression();
 			return (System.String)_tmp907;
 		}
 		public void SendCommand(System.String value)
 		{
-			signer.I.E(value);
+			signer.Processor.E(value);
 		}
 		public System.String GetState()
 		{
-			System.Object _tmp908 = signer.I.GetPassphraseHash();
+			System.Object _tmp908 = signer.Processor.GetPassphraseHash();
 			return _tmp908 as System.String;
 		}
 		public void SetCulture(System.String value)
 		{
-			signer.I.c(value);
+			signer.Processor.c(value);
 		}
 		public ElementList GetDefaultHost()
 		{
-			System.Object _tmp909 = signer.I.GetSignatureAlgorithm();
+			System.Object _tmp909 = signer.Processor.GetSignatureAlgorithm();
 			return (ElementList)_tmp909;
 		}
 		public ElementList CloseStreams()
 		{
-			System.Object _tmp910 = signer.I.GetRecipientList();
+			System.Object _tmp910 = signer.Processor.GetRecipientList();
 			return (ElementList)_tmp910;
 		}
 		public void Sign()
@@ -1335,18 +1335,18 @@ namespace QuadeRix
 				{
 					if (option.D())
 					{
-						result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)signer.q, 946, 959);
+						result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)signer.ClearSignature, 946, 959);
 						return result as System.String;
 					}
 					PgpClearSignProcessor _tmp911 = this;
 					System.Boolean _tmp912 = option.o();
-					_tmp911.signer.q = _tmp912;
+					_tmp911.signer.ClearSignature = _tmp912;
 				}
 				else
 				{
 					if (option.H("CompressionLevel") || option.H("EncryptionAlgorithm") || option.H("LogLevel") || option.H("VersionHeader") || option.H("AutoSelectDSASignatureHashAlgorithm"))
 					{
-						result = signer.I.wg(option);
+						result = signer.Processor.wg(option);
 						return result as System.String;
 					}
 					result = base.ApplyConfigProperty(option);
@@ -1360,13 +1360,13 @@ namespace QuadeRix
 		{
 			System.Object obj = new TextBuffer2();
 			System.Object obj2 = null;
-			signer.I.j(true);
-			PgpMessageTools.SetHeaders(signer.I, Message.y(), ((SessionBase)this).GetSigningCertificate());
-			signer.I.wu((StreamWrapper)null);
+			signer.Processor.j(true);
+			PgpMessageTools.SetHeaders(signer.Processor, Message.y(), ((SessionBase)this).GetSigningCertificate());
+			signer.Processor.wu((StreamWrapper)null);
 			obj2 = GetBodyBytes();
-			signer.I.I((System.String)null);
-			signer.I.F(obj2 as System.Byte[]);
-			PgpMessageTools.ApplyOutputMode(signer.I, mode, signer.q, (obj as TextBuffer2));
+			signer.Processor.I((System.String)null);
+			signer.Processor.F(obj2 as System.Byte[]);
+			PgpMessageTools.ApplyOutputMode(signer.Processor, mode, signer.ClearSignature, (obj as TextBuffer2));
 			SetBodyBytes((obj as TextBuffer2).A());
 		}
 		// The processor's events, under the names PgpProcessor raises them by.

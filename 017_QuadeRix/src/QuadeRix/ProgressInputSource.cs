@@ -41,8 +41,8 @@ namespace QuadeRix
 		/// <summary>The PgpProcessor and the clear-signature flag of a PgpClearSignProcessor.</summary>
 		internal sealed class ClearSignState
 		{
-			internal PgpProcessor I;
-			internal bool q;
+			internal PgpProcessor Processor;
+			internal bool ClearSignature;
 		}
 	}
 }
