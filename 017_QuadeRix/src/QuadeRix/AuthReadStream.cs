@@ -2,7 +2,7 @@ namespace QuadeRix
 {
     /// <summary>
     /// Reads bytes one at a time from the source. When the source reports N() (all input used), the inflater
-    /// is first told via NN().
+    /// is first told via ReadNextChunk().
     /// </summary>
     internal sealed class AuthReadStream : StreamWrapper
     {
@@ -35,7 +35,7 @@ namespace QuadeRix
 
             if (source.N())
             {
-                this.holder.Payload.NN();
+                this.holder.Payload.ReadNextChunk();
             }
             result = source.F(8);
 
