@@ -204,11 +204,11 @@ namespace QuadeRix
 			
 			if (!Z10)
 			{
-				P(f);
+				Add(f);
 			}
 			else
 			{
-				factor *= k(f);
+				factor *= SubtractAndCompare(f);
 			}
 		}
 		
@@ -218,11 +218,11 @@ namespace QuadeRix
 			
 			if (!Z11)
 			{
-				P(f);
+				Add(f);
 			}
 			else
 			{
-				factor *= k(f);
+				factor *= SubtractAndCompare(f);
 			}
 		}
 		
@@ -232,16 +232,16 @@ namespace QuadeRix
 			
 			if (!Z12)
 			{
-				factor *= k(f);
+				factor *= SubtractAndCompare(f);
 			}
 			else
 			{
-				P(f);
+				Add(f);
 			}
 		}
 		
 		/// <summary>
-		/// After multiplying, factor goes back to 1 when G is 0.
+		/// After multiplying, factor goes back to 1 when Sign is 0.
 		/// </summary>
 		internal void MultiplyAndReset(MutableMagnitude f)
 		{
@@ -249,14 +249,14 @@ namespace QuadeRix
 			
 			if (!Z13)
 			{
-				factor *= k(f);
+				factor *= SubtractAndCompare(f);
 			}
 			else
 			{
-				P(f);
+				Add(f);
 			}
 			
-			Z13 = !(G == 0);
+			Z13 = !(Sign == 0);
 			
 			if (!Z13)
 			{

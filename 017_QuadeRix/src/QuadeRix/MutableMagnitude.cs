@@ -10,7 +10,7 @@ namespace QuadeRix
 		internal Numeric Magnitude;
 
 		/// <summary>Zero when the magnitude is zero, else not zero.</summary>
-		internal int G
+		internal int Sign
 		{
 			get { return Magnitude.IsZero ? 0 : 1; }
 		}
@@ -31,7 +31,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Adds the magnitude of f.</summary>
-		internal void P(MutableMagnitude f)
+		internal void Add(MutableMagnitude f)
 		{
 			Magnitude += f.Magnitude;
 		}
@@ -39,7 +39,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Keeps the distance to f's magnitude and returns the sign of this less f (1, 0 or -1).
 		/// </summary>
-		internal int k(MutableMagnitude f)
+		internal int SubtractAndCompare(MutableMagnitude f)
 		{
 			int sign = Magnitude.CompareTo(f.Magnitude);
 			Magnitude = Numeric.Abs(Magnitude - f.Magnitude);
