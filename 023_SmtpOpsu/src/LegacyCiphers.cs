@@ -14,14 +14,14 @@ namespace SmtpOpsu
 		internal WordKeyTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
 			: base(iv, 8, 8, mode, padding)
 		{
-			this.roundKeys = QuadeRix.Rc2Managed.q(key);
+			this.roundKeys = QuadeRix.Rc2Managed.ExpandKey(key);
 			Reusable = true;
 			MultipleBlocks = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			QuadeRix.Rc2Managed.b(InputBuffer, this.roundKeys);
+			QuadeRix.Rc2Managed.EncryptBlock(InputBuffer, this.roundKeys);
 		}
 	}
 	internal sealed class StateTransform : DecryptTransformBase
@@ -37,11 +37,11 @@ namespace SmtpOpsu
 			switch (this.Mode)
 			{
 			default:
-				this.state.Items = (object)QuadeRix.Rc2Managed.q(key) as int[];
+				this.state.Items = (object)QuadeRix.Rc2Managed.ExpandKey(key) as int[];
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				this.state.Items = QuadeRix.Rc2Managed.q(key) as int[];
+				this.state.Items = QuadeRix.Rc2Managed.ExpandKey(key) as int[];
 				break;
 			}
 			Reusable = true;
@@ -53,11 +53,11 @@ namespace SmtpOpsu
 			switch (this.Mode)
 			{
 			default:
-				QuadeRix.Rc2Managed.A(InputBuffer, state.Items);
+				QuadeRix.Rc2Managed.DecryptBlock(InputBuffer, state.Items);
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				QuadeRix.Rc2Managed.b(InputBuffer, state.Items);
+				QuadeRix.Rc2Managed.EncryptBlock(InputBuffer, state.Items);
 				break;
 			}
 		}

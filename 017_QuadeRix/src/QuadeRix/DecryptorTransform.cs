@@ -9,9 +9,9 @@ namespace QuadeRix {
         private int[] keySchedule;
         internal DecryptorTransform(byte[] key, byte[] iv, CipherMode cipherMode, PaddingMode padding) : base(iv, 8, 8, cipherMode, padding) {
             if (mode != CipherMode.CFB && mode != CipherMode.OFB)
-                this.keySchedule = Rc2Managed.q(key);
+                this.keySchedule = Rc2Managed.ExpandKey(key);
             else {
-                this.keySchedule = Rc2Managed.q(key);
+                this.keySchedule = Rc2Managed.ExpandKey(key);
             }
             // The transform can be reused and can process several blocks in one call.
             reusable = true;
@@ -19,9 +19,9 @@ namespace QuadeRix {
         }
         protected override void DecryptBlock() {
             if (mode != CipherMode.CFB && mode != CipherMode.OFB)
-                Rc2Managed.A(registerBlock, this.keySchedule);
+                Rc2Managed.DecryptBlock(registerBlock, this.keySchedule);
             else
-                Rc2Managed.b(registerBlock, this.keySchedule);
+                Rc2Managed.EncryptBlock(registerBlock, this.keySchedule);
         }
     }
 }

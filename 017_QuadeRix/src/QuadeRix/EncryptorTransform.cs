@@ -8,13 +8,13 @@ namespace QuadeRix {
     internal sealed class EncryptorTransform : WordBlockTransform {
         private int[] keySchedule;
         internal EncryptorTransform(byte[] key, byte[] iv, CipherMode cipherMode, PaddingMode padding) : base(iv, 8, 8, cipherMode, padding) {
-            this.keySchedule = Rc2Managed.q(key);
+            this.keySchedule = Rc2Managed.ExpandKey(key);
             // The transform can be reused across calls and takes several blocks at a time.
             reusable = true;
             multiBlock = true;
         }
         protected override void EncryptBlock() {
-            Rc2Managed.b(registerBlock, this.keySchedule);
+            Rc2Managed.EncryptBlock(registerBlock, this.keySchedule);
         }
         internal sealed class ParameterHolder {
             internal PgpProcessor Owner;

@@ -4,8 +4,8 @@ namespace QuadeRix
 
 	/// <summary>
 	/// RC2 (RFC 2268): 64-bit blocks and keys of 1 to 128 bytes, whose effective key length is the
-	/// key's own length. It defaults to a 128-bit key, CBC mode and PKCS7 padding. q expands a key,
-	/// b encrypts and A decrypts one 8-byte block in place.
+	/// key's own length. It defaults to a 128-bit key, CBC mode and PKCS7 padding. ExpandKey expands a key,
+	/// EncryptBlock encrypts and DecryptBlock decrypts one 8-byte block in place.
 	/// </summary>
 	internal sealed class Rc2Managed : CipherBase
 	{
@@ -67,7 +67,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>The 64 16-bit words of the expanded key.</summary>
-		internal static int[] q(byte[] key)
+		internal static int[] ExpandKey(byte[] key)
 		{
 			int length = key.Length;
 			int effectiveBits = length * 8;
@@ -93,7 +93,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Encrypts the 8-byte block in place.</summary>
-		internal static void b(byte[] block, int[] schedule)
+		internal static void EncryptBlock(byte[] block, int[] schedule)
 		{
 			int[] r = ReadWords(block);
 			int j = 0;
@@ -117,7 +117,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Decrypts the 8-byte block in place.</summary>
-		internal static void A(byte[] block, int[] schedule)
+		internal static void DecryptBlock(byte[] block, int[] schedule)
 		{
 			int[] r = ReadWords(block);
 			int j = 63;
