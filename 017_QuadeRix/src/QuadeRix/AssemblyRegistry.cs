@@ -22,7 +22,7 @@ namespace QuadeRix
 		/// <summary>
 		/// The loaded assembly of that simple or full name, or null.
 		/// </summary>
-		public object b(string name)
+		public object FindAssembly(string name)
 		{
 			lock (assemblies)
 			{
@@ -41,9 +41,9 @@ namespace QuadeRix
 		/// <summary>
 		/// The first type of that name and kind in the loaded assemblies, or null.
 		/// </summary>
-		public object y(string name, int kind)
+		public object FindType(string name, int kind)
 		{
-			foreach (ConnectorAssembly entry in q())
+			foreach (ConnectorAssembly entry in GetAssemblies())
 			{
 				TypeHandle handle = null;
 				try
@@ -68,7 +68,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Adds the assembly unless it is there already; either way its entry is returned.
 		/// </summary>
-		public object o(Assembly assembly)
+		public object Add(Assembly assembly)
 		{
 			lock (assemblies)
 			{
@@ -88,7 +88,7 @@ namespace QuadeRix
 		/// <summary>
 		/// The loaded assemblies, as a copy that later loads do not change.
 		/// </summary>
-		public IEnumerable<ConnectorAssembly> q()
+		public IEnumerable<ConnectorAssembly> GetAssemblies()
 		{
 			lock (assemblies)
 			{

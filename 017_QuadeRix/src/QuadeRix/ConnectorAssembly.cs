@@ -38,7 +38,7 @@ namespace QuadeRix
 		/// </summary>
 		public IFolderNavigator LoadModule(string name)
 		{
-			return registry.b(name) as IFolderNavigator;
+			return registry.FindAssembly(name) as IFolderNavigator;
 		}
 
 		/// <summary>

@@ -42,7 +42,7 @@ namespace QuadeRix {
 		public IFolderNavigator LoadModule(string name) {
 			object result;
 			try {
-				result = holder.context.b(name);
+				result = holder.context.FindAssembly(name);
 				if ((result as IFolderNavigator) == null) {
 					Assembly assembly = AssemblyLookup.LoadAssembly(new AssemblyName(name), 828, '\u0338');
 					result = GenericAssembly(assembly);
@@ -64,7 +64,7 @@ namespace QuadeRix {
 		}
 		
 		public TypeHandle FindFormatter(string name, int ver) {
-			TypeHandle result = (TypeHandle)holder.context.y(name, ver);
+			TypeHandle result = (TypeHandle)holder.context.FindType(name, ver);
 			if (result == null) {
 			    object type = AssemblyLookup.ResolveType(name, false, true, 324, 334);
 				if ((type as Type) != null) {
@@ -153,7 +153,7 @@ namespace QuadeRix {
 		
 		private IFolderNavigator GenericAssembly(Assembly a) {
 			try {
-                return(holder.context.o(a) as IFolderNavigator);
+                return(holder.context.Add(a) as IFolderNavigator);
 			}
 			catch (Exception e) {
                 if (lis != null && a != null) {
@@ -164,12 +164,12 @@ namespace QuadeRix {
 		}
 			
 		public IEnumerable<ConnectorAssembly> EnumerateAssemblies() {
-			foreach (ConnectorAssembly asm in holder.context.q()) {
+			foreach (ConnectorAssembly asm in holder.context.GetAssemblies()) {
                 if (lis != null) {
                     lis.WriteMessage("verbose", "Reporting assembly " + GetAssemblyFullName(asm.Assembly, 797, 822));
                 }
 			}
-			return (holder.context.q());
+			return (holder.context.GetAssemblies());
 		}
 		
 		public ConnectorAssembly LoadAssembly(string name) {
