@@ -620,9 +620,9 @@ namespace QuadeRix
 				for (int i = 0; i < values.S(); i++)
 				{
 					string value = values.G(i);
-					if (gI.y(value))
+					if (gI.IsCodeRange(value))
 					{
-						gI.b(value, cache.Buffer);
+						gI.AddCodeRange(value, cache.Buffer);
 					}
 					else
 					{
@@ -840,7 +840,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// With expand set, entries that gI.y accepts are expanded into target by gI.b; all other
+		/// With expand set, entries that gI.IsCodeRange accepts are expanded into target by gI.AddCodeRange; all other
 		/// entries are copied as they are.
 		/// </summary>
 		private void AppendValues(StringList target, StringList source, bool expand)
@@ -851,9 +851,9 @@ namespace QuadeRix
 				for (i = 0; i < source.S(); i++)
 				{
 					string text = source.G(i);
-					if (gI.y(text))
+					if (gI.IsCodeRange(text))
 					{
-						gI.b(text, target);
+						gI.AddCodeRange(text, target);
 					}
 					else
 					{

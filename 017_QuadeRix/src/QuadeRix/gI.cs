@@ -16,7 +16,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Whether a code list entry is a range "low:high" (the SEF parser joins the two ends with ':').
 		/// </summary>
-		internal static bool y(string value)
+		internal static bool IsCodeRange(string value)
 		{
 			int colon = value == null ? -1 : value.IndexOf(':');
 			return colon > 0 && colon < value.Length - 1;
@@ -27,7 +27,7 @@ namespace QuadeRix
 		/// both ends have the same width); other ends of one length count up per character, digits,
 		/// upper and lower case letters each in their own run; else only the two ends are added.
 		/// </summary>
-		internal static void b(string value, StringList target)
+		internal static void AddCodeRange(string value, StringList target)
 		{
 			int colon = value.IndexOf(':');
 			string low = value.Substring(0, colon).Trim();
