@@ -19,13 +19,13 @@ namespace QuadeRix
             initialized = false;
             inheritPermissions = false;
             comment = "";
-            options.position = 0;
+            options.DictionarySize = 0;
             totalSize = 0L;
             compressionMethod = 0;
-            options.length = 64;
+            options.SubAllocatorSize = 64;
             maxModelOrder = 16;
             blockSize = 9;
-            options.found = true;
+            options.CloseArchiveAfterCompress = true;
             streamState = ZipArchiver.StreamIdle;
             Updater = null;
             if (aa is IListSink)
@@ -83,11 +83,11 @@ namespace QuadeRix
         }
         public bool GetCloseArchiveAfterCompress()
         {
-            return options.found;
+            return options.CloseArchiveAfterCompress;
         }
         public void SetCloseArchiveAfterCompress(bool aa)
         {
-            this.options.found = aa;
+            this.options.CloseArchiveAfterCompress = aa;
         }
         public int ThrowPendingErrors()
         {
@@ -99,11 +99,11 @@ namespace QuadeRix
         }
         public int GetAttachments()
         {
-            return options.length;
+            return options.SubAllocatorSize;
         }
         public void SetSubAllocSize(int aa)
         {
-            this.options.length = aa;
+            this.options.SubAllocatorSize = aa;
         }
         public int GetRecursive()
         {
@@ -115,11 +115,11 @@ namespace QuadeRix
         }
         public int IsStreamingEnabled()
         {
-            return options.position;
+            return options.DictionarySize;
         }
         public void SetDictionarySize(int aa)
         {
-            this.options.position = aa;
+            this.options.DictionarySize = aa;
         }
         public string GetSigningCertificate2()
         {
@@ -455,7 +455,7 @@ namespace QuadeRix
                     entry.SetModified(true);
                     entry.SetDataDescriptor(comment == "" ? al : this.GenerateUniqueAesKeys);
                     entry.SetPasswordHash(ao);
-                    ai = ((comment == "") ? ai : options.position);
+                    ai = ((comment == "") ? ai : options.DictionarySize);
                     if (ai == 0)
                     {
                         if (!initialized)

@@ -3,12 +3,12 @@ namespace QuadeRix
 	/// <summary>Holds settings ZipArchiver keeps in its options field.</summary>
 	internal sealed class ZipArchiverOptions
 	{
-		/// <summary>The dictionary size (position), the sub-allocator size (length) and whether the archive closes after compressing (found).</summary>
+		/// <summary>The dictionary size, the sub-allocator size and whether the archive closes after compressing.</summary>
 		internal sealed class ScanState
 		{
-			internal int position;
-			internal int length;
-			internal bool found;
+			internal int DictionarySize;
+			internal int SubAllocatorSize;
+			internal bool CloseArchiveAfterCompress;
 		}
 	}
 }
