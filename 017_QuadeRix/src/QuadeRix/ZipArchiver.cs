@@ -40,7 +40,7 @@ namespace QuadeRix
         private bool inheritPermissions;
         private int compressionMethod, maxModelOrder, blockSize, streamState;
         internal IAuthCredentialSink Updater;
-        private ZipArchiverOptions.ScanState options = new ZipArchiverOptions.ScanState();
+        private ZipArchiverOptions.CompressSettings options = new ZipArchiverOptions.CompressSettings();
         internal bool Dirty;
         internal bool Aborted;
         internal bool Cancelled;

@@ -4,7 +4,7 @@ namespace QuadeRix
 	internal sealed class ZipArchiverOptions
 	{
 		/// <summary>The dictionary size, the sub-allocator size and whether the archive closes after compressing.</summary>
-		internal sealed class ScanState
+		internal sealed class CompressSettings
 		{
 			internal int DictionarySize;
 			internal int SubAllocatorSize;
