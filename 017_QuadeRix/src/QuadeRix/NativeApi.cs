@@ -46,12 +46,12 @@ namespace QuadeRix
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		internal struct ErrorInfo
 		{
-			internal SapRfcNative.RfcReturnCode j;
-			internal NetErrorGroup dfj;
+			internal SapRfcNative.RfcReturnCode Code;
+			internal NetErrorGroup Group;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
-			internal char[] l;
+			internal char[] Key;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 512)]
-			internal char[] P;
+			internal char[] Message;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 21)]
 			internal char[] abapMsgClass;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]

@@ -308,8 +308,8 @@ namespace QuadeRix
 
 		public ConnectionException CreateNetWeaverError(int code, string message, ref NativeApi.ErrorInfo error)
 		{
-			string key = error.l == null ? "" : new string(error.l).TrimEnd('\0');
-			string text = error.P == null ? "" : new string(error.P).TrimEnd('\0');
+			string key = error.Key == null ? "" : new string(error.Key).TrimEnd('\0');
+			string text = error.Message == null ? "" : new string(error.Message).TrimEnd('\0');
 			return NewError(code, message + ": " + key + " " + text);
 		}
 
@@ -339,7 +339,7 @@ namespace QuadeRix
 				NativeApi.ErrorInfo error = new NativeApi.ErrorInfo();
 				NativeApi.ConnectParam[] parameters = BuildConnectParams();
 				ConnectionHandle = OpenConnectionEx(ref parameters, (uint)parameters.Length, ref error);
-				if (ConnectionHandle == ZeroHandle || error.j != RfcReturnCode.Ok)
+				if (ConnectionHandle == ZeroHandle || error.Code != RfcReturnCode.Ok)
 				{
 					ConnectionHandle = ZeroHandle;
 					throw CreateNetWeaverError(ErrorOperationFailed, "Unable to connect to SAP system", ref error);
@@ -504,7 +504,7 @@ namespace QuadeRix
 			{
 				NativeApi.ErrorInfo error = new NativeApi.ErrorInfo();
 				IntPtr description = GetFunctionDesc(ConnectionHandle, name, ref error);
-				if (description == ZeroHandle || error.j != RfcReturnCode.Ok)
+				if (description == ZeroHandle || error.Code != RfcReturnCode.Ok)
 				{
 					throw CreateNetWeaverError(ErrorFunctionCall, "Error getting function description", ref error);
 				}
@@ -568,7 +568,7 @@ namespace QuadeRix
 		{
 			NativeApi.ErrorInfo error = new NativeApi.ErrorInfo();
 			IntPtr description = GetFunctionDesc(ConnectionHandle, name, ref error);
-			if (description == ZeroHandle || error.j != RfcReturnCode.Ok)
+			if (description == ZeroHandle || error.Code != RfcReturnCode.Ok)
 			{
 				throw CreateNetWeaverError(ErrorFunctionCall, "Error getting function description", ref error);
 			}

@@ -602,7 +602,7 @@ namespace QuadeRix
 
             // Either a zero handle or a non-Ok error code counts as failure. The SDK can return a
             // handle and still report an error.
-            if ((WhoisClient2.IsSameHandle(serverHandle, IntPtr.Zero, 593, 588)) || (error.j != SapRfcNative.RfcReturnCode.Ok))
+            if ((WhoisClient2.IsSameHandle(serverHandle, IntPtr.Zero, 593, 588)) || (error.Code != SapRfcNative.RfcReturnCode.Ok))
             {
                 throw CreateNetWeaverError(RfcConnection.ErrorOperationFailed, "Unable to connect to SAP system", ref error);
             }
@@ -771,14 +771,14 @@ namespace QuadeRix
 
             description = GetFunctionDesc(ConnectionHandle, function.ToText(), ref error);
 
-            if ((WhoisClient2.IsSameHandle(description, IntPtr.Zero, 88, 69)) || (error.j != SapRfcNative.RfcReturnCode.Ok))
+            if ((WhoisClient2.IsSameHandle(description, IntPtr.Zero, 88, 69)) || (error.Code != SapRfcNative.RfcReturnCode.Ok))
             {
                 throw new ConnectionException(RfcConnection.ErrorOperationFailed, "Can't get the meta data of the function " + function.ToText() + ".");
             }
 
             result = InstallServerFunction(description, SapRfcNative.ServerFunctionHandler, ref error);
 
-            if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.j != SapRfcNative.RfcReturnCode.Ok))
+            if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.Code != SapRfcNative.RfcReturnCode.Ok))
             {
                 throw new ConnectionException(RfcConnection.ErrorOperationFailed, "Could not install function " + function.ToText() + ".");
             }
@@ -1175,7 +1175,7 @@ namespace QuadeRix
 
 				result = InstallTransactionHandlers(SapRfcNative.CheckTransactionHandler, SapRfcNative.CommitTransactionHandler, SapRfcNative.RollbackTransactionHandler, SapRfcNative.ConfirmTransactionHandler, ref error);
 
-				if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.j != SapRfcNative.RfcReturnCode.Ok))
+				if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.Code != SapRfcNative.RfcReturnCode.Ok))
 				{
 					throw new ConnectionException(RfcConnection.ErrorOperationFailed, "Error during install transaction callback when using tRFC in SapServer.");
 				}
@@ -1803,14 +1803,14 @@ namespace QuadeRix
             string functionName;
             SapRfcNative.RfcReturnCode result;
 
-            if (error.j != SapRfcNative.RfcReturnCode.Ok)
+            if (error.Code != SapRfcNative.RfcReturnCode.Ok)
             {
-                return error.j;
+                return error.Code;
             }
 
             description = DescribeFunction(function, ref error);
 
-            if ((WhoisClient2.IsSameHandle(description, IntPtr.Zero, 68, 89)) || (error.j != SapRfcNative.RfcReturnCode.Ok))
+            if ((WhoisClient2.IsSameHandle(description, IntPtr.Zero, 68, 89)) || (error.Code != SapRfcNative.RfcReturnCode.Ok))
             {
                 throw CreateNetWeaverError(RfcConnection.ErrorOperationFailed, "Error getting function description", ref error);
             }
@@ -1818,7 +1818,7 @@ namespace QuadeRix
             functionName = "";
             result = GetFunctionName(description, ref functionName, ref error);
 
-            if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.j != SapRfcNative.RfcReturnCode.Ok))
+            if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.Code != SapRfcNative.RfcReturnCode.Ok))
             {
                 throw CreateNetWeaverError(RfcConnection.ErrorOperationFailed, "Error getting function name", ref error);
             }

@@ -1692,7 +1692,7 @@ namespace QuadeRix {
 
         /// <summary>
         /// The native call returns a row handle rather than a code, so success is judged only by
-        /// error.j.
+        /// error.Code.
         /// </summary>
         public IntPtr AppendNewRow(string source, string container, IntPtr table, ref NativeApi.ErrorInfo error){
             if (appendNewRow == null){
@@ -1702,7 +1702,7 @@ namespace QuadeRix {
             IntPtr row = appendNewRow(table, ref error);
             // Raw logging happens only after a successful append, so the log never records a row
             // that was not created.
-            if (isRawDataLogged && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcAppendNewRow", container, "", "Append New Row.");
             }
             return row;
@@ -1738,9 +1738,9 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = deleteAllRows(table, ref error);
-            // Get-style wrappers log only when both the return code and error.j report Ok, so
+            // Get-style wrappers log only when both the return code and error.Code report Ok, so
             // failed calls leave no raw value in the log.
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcDeleteAllRows", container, "", "Delete all Rows.");
             }
             return result;
@@ -1752,7 +1752,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = moveToFirstRow(table, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcMoveToFirstRow", container, "", "Move to First Row.");
             }
             return result;
@@ -1772,7 +1772,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getRowCount(table, ref rowCount, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetRowCount", container, container, rowCount.ToString());
             }
             return result;
@@ -1784,7 +1784,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getChars(handle, name, value, length, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 // The logged text covers exactly `length` characters of the buffer. The buffer
                 // must therefore hold at least that many, or the string constructor throws.
                 this.LogRawData(source, "RfcGetChars", container, name, new string(value, 0, (int)length));
@@ -1798,7 +1798,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getNum(handle, name, value, length, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetNum", container, name, new string(value, 0, (int)length));
             }
             return result;
@@ -1810,7 +1810,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getDate(handle, name, value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetDate", container, name, value);
             }
             return result;
@@ -1822,7 +1822,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getTime(handle, name, value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetTime", container, name, value);
             }
             return result;
@@ -1834,7 +1834,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getString(handle, name, value, length, ref resultLength, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 // Only the first resultLength characters, the part the native side filled, are
                 // logged.
                 this.LogRawData(source, "RfcGetString", container, name, MonthNameProvider.SubstringOf<string>(value, 0, (int)resultLength, 937, 1023));
@@ -1848,7 +1848,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getBytes(handle, name, value, length, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 TextBuffer2 text = new TextBuffer2();
                 // Each byte is written as a number followed by a space, giving a readable dump of
                 // `length` bytes.
@@ -1867,7 +1867,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getXString(handle, name, value, length, ref resultLength, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 TextBuffer2 text = new TextBuffer2();
                 // The dump stops at resultLength, the byte count actually returned, not at the
                 // buffer size.
@@ -1886,7 +1886,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getInt(handle, name, ref value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetInt", container, name, value.ToString());
             }
             return result;
@@ -1898,7 +1898,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getInt1(handle, name, ref value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetInt1", container, name, value.ToString());
             }
             return result;
@@ -1910,7 +1910,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getInt2(handle, name, ref value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetInt2", container, name, value.ToString());
             }
             return result;
@@ -1922,7 +1922,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getFloat(handle, name, ref value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetFloat", container, name, value.ToString());
             }
             return result;
@@ -1934,7 +1934,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getDecF16(handle, name, value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 TextBuffer2 text = new TextBuffer2();
                 for (int index = 0; index < value.Length; index++){
                     text.y((int)value[index]);
@@ -1951,7 +1951,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getDecF34(handle, name, value, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 TextBuffer2 text = new TextBuffer2();
                 for (int index = 0; index < value.Length; index++){
                     text.y((int)value[index]);
@@ -1968,7 +1968,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getStructure(handle, name, ref structure, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetStructure", container, name, PathAndCryptoSupport.JoinPaths<string, string>("structureName: ", structureName, 537, 574));
             }
             return result;
@@ -1980,7 +1980,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getTable(handle, name, ref table, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetTable", container, name, PathAndCryptoSupport.JoinPaths<string, string>("tableName: ", tableName, 635, 604));
             }
             return result;
@@ -2256,8 +2256,8 @@ namespace QuadeRix {
                 return IntPtr.Zero;
             }
             IntPtr typeDesc = getTypeDesc(handle, typeName, ref error);
-            // The call returns a handle, so the log condition rests on error.j alone.
-            if (isRawDataLogged && error.j == RfcReturnCode.Ok){
+            // The call returns a handle, so the log condition rests on error.Code alone.
+            if (isRawDataLogged && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcGetTypeDesc", "", "", PathAndCryptoSupport.JoinPaths<string, string>("typeName: ", typeName, 1003, 972));
             }
             return typeDesc;
@@ -2269,7 +2269,7 @@ namespace QuadeRix {
                 return IntPtr.Zero;
             }
             IntPtr typeDesc = describeType(handle, ref error);
-            if (isRawDataLogged && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && error.Code == RfcReturnCode.Ok){
                 this.LogRawData(source, "RfcDescribeType", container, "", "Describe Type.");
             }
             return typeDesc;
@@ -2289,7 +2289,7 @@ namespace QuadeRix {
                 return RfcReturnCode.UnknownError;
             }
             RfcReturnCode result = getTypeLength(typeDesc, ref byteLength, ref unicodeLength, ref error);
-            if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
+            if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 // Only the byte length is logged; the Unicode length is not included.
                 this.LogRawData(source, "RfcGetTypeLength", container, "", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)byteLength, 310, 315));
             }
@@ -2370,15 +2370,15 @@ namespace QuadeRix {
 
         /// <summary>
         /// Every NetWeaver wrapper calls this when its entry point was never bound. The caller then
-        /// gets UnknownError both in the return value and in error.j, with a readable message,
+        /// gets UnknownError both in the return value and in error.Code, with a readable message,
         /// instead of a NullReferenceException.
         /// </summary>
         private void SetNullHandlerError(ref NativeApi.ErrorInfo error){
-            error.j = RfcReturnCode.UnknownError;
-            error.dfj = NativeApi.NetErrorGroup.A;
+            error.Code = RfcReturnCode.UnknownError;
+            error.Group = NativeApi.NetErrorGroup.A;
             // Message text that callers and logs see when the entry point is missing.
-            error.P = ConfigKeys5.ConvertToChars<string>("Null function handler", 144, 253);
-            error.l = new char[1];
+            error.Message = ConfigKeys5.ConvertToChars<string>("Null function handler", 144, 253);
+            error.Key = new char[1];
         }
 
         /// <summary>
