@@ -72,11 +72,11 @@ namespace QuadeRix
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
 		internal struct ClassicErrorInfo
 		{
-			internal ClassicErrorGroup H;
+			internal ClassicErrorGroup Group;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 33)]
-			internal string i;
+			internal string Key;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 513)]
-			internal string u;
+			internal string Message;
 		}
 
 		/// <summary>One name and value of a connection or server registration.</summary>

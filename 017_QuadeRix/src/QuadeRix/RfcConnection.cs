@@ -303,7 +303,7 @@ namespace QuadeRix
 		public ConnectionException CreateClassicError(int code, string message, ref NativeApi.ClassicErrorInfo error)
 		{
 			LastErrorEx(ref error);
-			return NewError(code, message + error.i + ": " + error.u);
+			return NewError(code, message + error.Key + ": " + error.Message);
 		}
 
 		public ConnectionException CreateNetWeaverError(int code, string message, ref NativeApi.ErrorInfo error)

@@ -285,9 +285,9 @@ namespace QuadeRix
             else 
             {
                 errorInfo = new NativeApi.ClassicErrorInfo();
-                errorInfo.i = null;
-                errorInfo.u = null;
-                errorInfo.H = NativeApi.ClassicErrorGroup.k;
+                errorInfo.Key = null;
+                errorInfo.Message = null;
+                errorInfo.Group = NativeApi.ClassicErrorGroup.k;
 
                 // Each pass checks for an interrupt, a lost handle, and then a failed wait before
                 // dispatching. Each of these cases clears IsListening before throwing, so a later
@@ -1012,9 +1012,9 @@ namespace QuadeRix
             NativeApi.ClassicErrorInfo errorInfo;
 
             errorInfo = new NativeApi.ClassicErrorInfo();
-            errorInfo.i = null;
-            errorInfo.u = null;
-            errorInfo.H = NativeApi.ClassicErrorGroup.k;
+            errorInfo.Key = null;
+            errorInfo.Message = null;
+            errorInfo.Group = NativeApi.ClassicErrorGroup.k;
 
             while (IsListening)
             {
