@@ -84,9 +84,9 @@ namespace QuadeRix
 		internal struct ConnectParam
 		{
 			[MarshalAs(UnmanagedType.LPWStr)]
-			internal string h;
+			internal string Name;
 			[MarshalAs(UnmanagedType.LPWStr)]
-			internal string y;
+			internal string Value;
 		}
 
 		/// <summary>An incoming call of the classic library: function, transaction id and call kind.</summary>

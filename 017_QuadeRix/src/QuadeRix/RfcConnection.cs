@@ -364,8 +364,8 @@ namespace QuadeRix
 				if (!string.IsNullOrEmpty(pairs[i + 1]))
 				{
 					NativeApi.ConnectParam parameter = new NativeApi.ConnectParam();
-					parameter.h = pairs[i];
-					parameter.y = pairs[i + 1];
+					parameter.Name = pairs[i];
+					parameter.Value = pairs[i + 1];
 					list.Add(parameter);
 				}
 			}

@@ -589,12 +589,12 @@ namespace QuadeRix
             }
 
             parameters = new NativeApi.ConnectParam[3];
-            parameters[0].h = "program_id";
-            parameters[0].y = programId;
-            parameters[1].h = "gwhost";
-            parameters[1].y = gatewayHost;
-            parameters[2].h = "gwserv";
-            parameters[2].y = gatewayService;
+            parameters[0].Name = "program_id";
+            parameters[0].Value = programId;
+            parameters[1].Name = "gwhost";
+            parameters[1].Value = gatewayHost;
+            parameters[2].Name = "gwserv";
+            parameters[2].Value = gatewayService;
 
             error = new NativeApi.ErrorInfo();
 
