@@ -94,10 +94,10 @@ namespace QuadeRix
 		internal struct ClassicCallInfo
 		{
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 31)]
-			internal char[] i;
+			internal char[] Function;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 25)]
-			internal char[] Q;
-			internal char h;
+			internal char[] TransactionId;
+			internal char CallKind;
 		}
 			/// <summary>A parameter of a classic call: name, its length, type, length and buffer (l).</summary>
 		[StructLayout(LayoutKind.Sequential)]

@@ -1655,7 +1655,7 @@ namespace QuadeRix
             callInfo = new NativeApi.ClassicCallInfo();
             // The kind field is pre-set before GetCallInfo fills the structure. callKind is later derived
             // from whatever value GetCallInfo leaves in it.
-            callInfo.h = 'T';
+            callInfo.CallKind = 'T';
 
             result = GetCallInfo(functionHandle, ref callInfo);
             if (result != SapRfcNative.RfcResultCode.Success)
@@ -1664,9 +1664,9 @@ namespace QuadeRix
                 return;
             }
 
-            functionName = Association.BuildSignature<string>(new string(callInfo.i), new char[1], 'l', 97) as string;
-            transactionId = Association.BuildSignature<string>(new string(callInfo.Q), new char[1], 'ˆ', 715) as string;
-            callKind = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)callInfo.h, 600, 597) as string;
+            functionName = Association.BuildSignature<string>(new string(callInfo.Function), new char[1], 'l', 97) as string;
+            transactionId = Association.BuildSignature<string>(new string(callInfo.TransactionId), new char[1], 'ˆ', 715) as string;
+            callKind = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)callInfo.CallKind, 600, 597) as string;
 
             try
             {
