@@ -99,7 +99,7 @@ namespace QuadeRix
 			internal char[] TransactionId;
 			internal char CallKind;
 		}
-			/// <summary>A parameter of a classic call: name, its length, type, length and buffer (l).</summary>
+			/// <summary>A parameter of a classic call: name, its length, type, length and buffer.</summary>
 		[StructLayout(LayoutKind.Sequential)]
 		internal struct ParamDesc
 		{
@@ -107,7 +107,7 @@ namespace QuadeRix
 			internal uint nameLength;
 			internal uint type;
 			internal uint length;
-			internal IntPtr l;
+			internal IntPtr Buffer;
 		}
 
 		/// <summary>A table of a classic call: name (H), its length (i), type (j), row length (Q), table handle (q), mode (b), new-table flag (u).</summary>

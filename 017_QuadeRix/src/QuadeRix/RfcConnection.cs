@@ -696,8 +696,8 @@ namespace QuadeRix
 				descriptors[i].nameLength = (uint)parameter.GetLabel().Length;
 				descriptors[i].type = (uint)parameter.GetKind();
 				descriptors[i].length = (uint)length;
-				descriptors[i].l = Marshal.AllocHGlobal(Math.Max(length, 1));
-				Marshal.Copy(buffer, 0, descriptors[i].l, length);
+				descriptors[i].Buffer = Marshal.AllocHGlobal(Math.Max(length, 1));
+				Marshal.Copy(buffer, 0, descriptors[i].Buffer, length);
 			}
 			descriptors[parameters.GetCount()].name = ZeroHandle;
 		}
@@ -728,12 +728,12 @@ namespace QuadeRix
 		{
 			for (int i = 0; i < ExportParamList.GetCount(); i++)
 			{
-				if (ExportParamDescs[i].l == ZeroHandle)
+				if (ExportParamDescs[i].Buffer == ZeroHandle)
 				{
 					continue;
 				}
 				byte[] buffer = new byte[ExportParamDescs[i].length];
-				Marshal.Copy(ExportParamDescs[i].l, buffer, 0, buffer.Length);
+				Marshal.Copy(ExportParamDescs[i].Buffer, buffer, 0, buffer.Length);
 				((BusMessage)ExportParamList[i]).SetName(EndianConverter.TrimString(EndianConverter.DecodeString(buffer, 0, buffer.Length, isUnicodeMode)));
 			}
 		}
@@ -773,9 +773,9 @@ namespace QuadeRix
 		{
 			for (int i = 0; i < descriptors.Length; i++)
 			{
-				if (descriptors[i].l != ZeroHandle)
+				if (descriptors[i].Buffer != ZeroHandle)
 				{
-					Marshal.FreeHGlobal(descriptors[i].l);
+					Marshal.FreeHGlobal(descriptors[i].Buffer);
 				}
 				if (descriptors[i].name != ZeroHandle)
 				{

@@ -1231,7 +1231,7 @@ namespace QuadeRix
 
             if (LookupEntry.IsDifferent(TableDescs[index].H, RfcConnection.ZeroHandle, 'Ϣ', 1011))
             {
-                KeyValueEntry.FreeNative(ImportParamDescs[index].l, 687, 680);
+                KeyValueEntry.FreeNative(ImportParamDescs[index].Buffer, 687, 680);
             }
 
             for (position = index; position < RfcConnection.MaxParameterCount; position++)
@@ -1524,8 +1524,8 @@ namespace QuadeRix
                     break;
                 }
 
-                KeyValueEntry.FreeNative(ImportParamDescs[index].l, 774, 769);
-                ImportParamDescs[index].l = RfcConnection.ZeroHandle;
+                KeyValueEntry.FreeNative(ImportParamDescs[index].Buffer, 774, 769);
+                ImportParamDescs[index].Buffer = RfcConnection.ZeroHandle;
             }
         }
 
