@@ -110,17 +110,17 @@ namespace QuadeRix
 			internal IntPtr Buffer;
 		}
 
-		/// <summary>A table of a classic call: name (H), its length (i), type (j), row length (Q), table handle (q), mode (b), new-table flag (u).</summary>
+		/// <summary>A table of a classic call: name, its length, type, row length, table handle, mode, new-table flag.</summary>
 		[StructLayout(LayoutKind.Sequential)]
 		internal struct TableDesc
 		{
-			internal IntPtr H;
-			internal uint i;
-			internal uint j;
-			internal uint Q;
-			internal IntPtr q;
-			internal ParamDirection b;
-			internal int u;
+			internal IntPtr Name;
+			internal uint NameLength;
+			internal uint Type;
+			internal uint RowLength;
+			internal IntPtr Handle;
+			internal ParamDirection Mode;
+			internal int NewTable;
 		}
 
 		/// <summary>A field description that the NetWeaver library fills in; the code reads none of it.</summary>

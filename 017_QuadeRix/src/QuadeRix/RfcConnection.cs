@@ -713,14 +713,14 @@ namespace QuadeRix
 			for (int i = 0; i < count; i++)
 			{
 				ResultTable table = (ResultTable)TableList[i];
-				TableDescs[i].H = EndianConverter.StringToHandle(table.y(), isUnicodeMode);
-				TableDescs[i].i = (uint)table.y().Length;
-				TableDescs[i].Q = (uint)table.GetRowLength();
-				TableDescs[i].q = ZeroHandle;
-				TableDescs[i].j = 0;
-				TableDescs[i].u = 0;
+				TableDescs[i].Name = EndianConverter.StringToHandle(table.y(), isUnicodeMode);
+				TableDescs[i].NameLength = (uint)table.y().Length;
+				TableDescs[i].RowLength = (uint)table.GetRowLength();
+				TableDescs[i].Handle = ZeroHandle;
+				TableDescs[i].Type = 0;
+				TableDescs[i].NewTable = 0;
 			}
-			TableDescs[count].H = ZeroHandle;
+			TableDescs[count].Name = ZeroHandle;
 		}
 
 		/// <summary>Copies the received export buffers back into the export parameters.</summary>
@@ -743,21 +743,21 @@ namespace QuadeRix
 		{
 			for (int i = 0; i < TableList.GetCount() && i < MaxParameterCount; i++)
 			{
-				if (TableDescs[i].H == ZeroHandle)
+				if (TableDescs[i].Name == ZeroHandle)
 				{
 					break;
 				}
-				if (TableDescs[i].q == ZeroHandle)
+				if (TableDescs[i].Handle == ZeroHandle)
 				{
 					continue;
 				}
 				ResultTable table = (ResultTable)TableList[i];
-				int rowLength = GetLengthRow(TableDescs[i].q);
+				int rowLength = GetLengthRow(TableDescs[i].Handle);
 				table.F(rowLength);
 				table.KK(0);
 				for (uint row = 1; true; row++)
 				{
-					IntPtr line = GetLine(TableDescs[i].q, row);
+					IntPtr line = GetLine(TableDescs[i].Handle, row);
 					if (line == ZeroHandle)
 					{
 						break;

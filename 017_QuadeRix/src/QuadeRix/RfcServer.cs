@@ -1206,17 +1206,17 @@ namespace QuadeRix
 
                 // The name length is computed in characters. Field count, direction, and the zero
                 // handle in q are set up so that the native receive can fill in the table handle.
-                TableDescs[index].H = EndianConverter.StringToHandle(GetCurrentTableName(), isUnicodeMode);
-                TableDescs[index].i = (uint)EncodeStream.GetStringLength<string>(GetCurrentTableName(), 142, 185);
-                TableDescs[index].Q = (uint)GetCurrentTableFieldCount();
-                TableDescs[index].q = RfcConnection.ZeroHandle;
-                TableDescs[index].b = NativeApi.ParamDirection.i;
-                TableDescs[index].j = 0;
-                TableDescs[index].u = 0;
+                TableDescs[index].Name = EndianConverter.StringToHandle(GetCurrentTableName(), isUnicodeMode);
+                TableDescs[index].NameLength = (uint)EncodeStream.GetStringLength<string>(GetCurrentTableName(), 142, 185);
+                TableDescs[index].RowLength = (uint)GetCurrentTableFieldCount();
+                TableDescs[index].Handle = RfcConnection.ZeroHandle;
+                TableDescs[index].Mode = NativeApi.ParamDirection.i;
+                TableDescs[index].Type = 0;
+                TableDescs[index].NewTable = 0;
 
                 // A zero name marks the end of the descriptor array. Later entries are overwritten
                 // on the next pass, so only the last one written stays as the terminator.
-                TableDescs[index + 1].H = RfcConnection.ZeroHandle;
+                TableDescs[index + 1].Name = RfcConnection.ZeroHandle;
             }
         }
 
@@ -1229,25 +1229,25 @@ namespace QuadeRix
         {
             int position;
 
-            if (LookupEntry.IsDifferent(TableDescs[index].H, RfcConnection.ZeroHandle, 'Ϣ', 1011))
+            if (LookupEntry.IsDifferent(TableDescs[index].Name, RfcConnection.ZeroHandle, 'Ϣ', 1011))
             {
                 KeyValueEntry.FreeNative(ImportParamDescs[index].Buffer, 687, 680);
             }
 
             for (position = index; position < RfcConnection.MaxParameterCount; position++)
             {
-                if ((position > index) && WhoisClient2.IsSameHandle(TableDescs[position].H, RfcConnection.ZeroHandle, 546, 575))
+                if ((position > index) && WhoisClient2.IsSameHandle(TableDescs[position].Name, RfcConnection.ZeroHandle, 546, 575))
                 {
                     break;
                 }
 
-                TableDescs[position].H = TableDescs[position + 1].H;
-                TableDescs[position].i = TableDescs[position + 1].i;
-                TableDescs[position].Q = TableDescs[position + 1].Q;
-                TableDescs[position].q = TableDescs[position + 1].q;
-                TableDescs[position].b = TableDescs[position + 1].b;
-                TableDescs[position].j = TableDescs[position + 1].j;
-                TableDescs[position].u = TableDescs[position + 1].u;
+                TableDescs[position].Name = TableDescs[position + 1].Name;
+                TableDescs[position].NameLength = TableDescs[position + 1].NameLength;
+                TableDescs[position].RowLength = TableDescs[position + 1].RowLength;
+                TableDescs[position].Handle = TableDescs[position + 1].Handle;
+                TableDescs[position].Mode = TableDescs[position + 1].Mode;
+                TableDescs[position].Type = TableDescs[position + 1].Type;
+                TableDescs[position].NewTable = TableDescs[position + 1].NewTable;
             }
 
             TableList.RemoveAtIndex(index);
@@ -1267,14 +1267,14 @@ namespace QuadeRix
 
             for (index = 0; index < RfcConnection.MaxParameterCount; index++)
             {
-                if (WhoisClient2.IsSameHandle(TableDescs[index].H, RfcConnection.ZeroHandle, 477, 448))
+                if (WhoisClient2.IsSameHandle(TableDescs[index].Name, RfcConnection.ZeroHandle, 477, 448))
                 {
                     break;
                 }
 
                 // A zero handle means the caller did not send this table. It is skipped here and
                 // removed in the second loop.
-                if (WhoisClient2.IsSameHandle(TableDescs[index].q, RfcConnection.ZeroHandle, 692, 681))
+                if (WhoisClient2.IsSameHandle(TableDescs[index].Handle, RfcConnection.ZeroHandle, 692, 681))
                 {
                     continue;
                 }
@@ -1286,7 +1286,7 @@ namespace QuadeRix
                     break;
                 }
 
-                string tableName = EndianConverter.ReadPointerString(TableDescs[index].H, (int)TableDescs[index].i, isUnicodeMode);
+                string tableName = EndianConverter.ReadPointerString(TableDescs[index].Name, (int)TableDescs[index].NameLength, isUnicodeMode);
 
                 if (!table.y().Equals(tableName))
                 {
@@ -1295,8 +1295,8 @@ namespace QuadeRix
 
                 // The row width comes from the native table rather than from metadata. It is
                 // written back into Q so that the reply path uses the same width.
-                rowLength = GetLengthRow(TableDescs[index].q);
-                TableDescs[index].Q = (uint)rowLength;
+                rowLength = GetLengthRow(TableDescs[index].Handle);
+                TableDescs[index].RowLength = (uint)rowLength;
 
                 table.F(rowLength);
                 table.KK(0);
@@ -1304,7 +1304,7 @@ namespace QuadeRix
                 // Native row indexes start at 1. A zero row pointer marks the end of the table.
                 for (row = 1; true; ++row)
                 {
-                    rowPointer = (IntPtr)GetLine(TableDescs[index].q, row);
+                    rowPointer = (IntPtr)GetLine(TableDescs[index].Handle, row);
 
                     if (WhoisClient2.IsSameHandle(rowPointer, RfcConnection.ZeroHandle, 461, 464))
                     {
@@ -1322,7 +1322,7 @@ namespace QuadeRix
             // next entry into the current slot.
             for (index = 0; index < base.GetTableCount(); )
             {
-                if (WhoisClient2.IsSameHandle(TableDescs[index].q, RfcConnection.ZeroHandle, 197, 216))
+                if (WhoisClient2.IsSameHandle(TableDescs[index].Handle, RfcConnection.ZeroHandle, 197, 216))
                 {
                     RemoveTable(index);
                 }
@@ -1376,12 +1376,12 @@ namespace QuadeRix
                     continue;
                 }
 
-                if (WhoisClient2.IsSameHandle(TableDescs[index].H, RfcConnection.ZeroHandle, 393, 404))
+                if (WhoisClient2.IsSameHandle(TableDescs[index].Name, RfcConnection.ZeroHandle, 393, 404))
                 {
                     break;
                 }
 
-                tableName = EndianConverter.ReadPointerString(TableDescs[index].H, (int)TableDescs[index].i, isUnicodeMode);
+                tableName = EndianConverter.ReadPointerString(TableDescs[index].Name, (int)TableDescs[index].NameLength, isUnicodeMode);
 
                 // Descriptors with an empty name or no native handle have nothing to write to, so
                 // they are skipped without an error.
@@ -1390,7 +1390,7 @@ namespace QuadeRix
                     continue;
                 }
 
-                if (WhoisClient2.IsSameHandle(TableDescs[index].q, RfcConnection.ZeroHandle, 164, 185))
+                if (WhoisClient2.IsSameHandle(TableDescs[index].Handle, RfcConnection.ZeroHandle, 164, 185))
                 {
                     continue;
                 }
@@ -1400,8 +1400,8 @@ namespace QuadeRix
                     throw new ConnectionException(508, "Table indexing error.");
                 }
 
-                tableHandle = TableDescs[index].q;
-                rowLength = TableDescs[index].Q;
+                tableHandle = TableDescs[index].Handle;
+                rowLength = TableDescs[index].RowLength;
 
                 rowCount = GetTableLength(tableHandle);
                 status = 0;
@@ -1509,12 +1509,12 @@ namespace QuadeRix
 
             for (index = 0; index < RfcConnection.MaxParameterCount; ++index)
             {
-                if (WhoisClient2.IsSameHandle(TableDescs[index].H, RfcConnection.ZeroHandle, 918, 907))
+                if (WhoisClient2.IsSameHandle(TableDescs[index].Name, RfcConnection.ZeroHandle, 918, 907))
                 {
                     break;
                 }
 
-                if (WhoisClient2.IsSameHandle(TableDescs[index].q, RfcConnection.ZeroHandle, 475, 454))
+                if (WhoisClient2.IsSameHandle(TableDescs[index].Handle, RfcConnection.ZeroHandle, 475, 454))
                 {
                     continue;
                 }
