@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>
-	/// The input stream of a bzip2 entry: an InflateStream over an Bzip2EntryInflater, which it hands itself to, so
+	/// The input stream of a bzip2 entry: an InflateStream over a Bzip2EntryInflater, which it hands itself to, so
 	/// that the decoder pulls the next chunk of compressed data (ReadNextChunk) whenever it has used what it
 	/// was given.
 	/// </summary>
