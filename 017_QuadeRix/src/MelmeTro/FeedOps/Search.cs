@@ -35,13 +35,13 @@ namespace MelmeTro.FeedOps
 			usexml = ReadOnlyItemException.ParseBool(ctx.GetInput("removexml"), 696, 736);
 			string scheme = ctx.GetInput("scheme");
 			if (scheme.Equals("CASE-INSENSITIVE"))
-			  flags = 0;
-			else if (scheme.Equals((string)"CASE-SENSITIVE"))
-			  flags = 1;
-			else if (scheme.Equals((string)"GLOB"))
-			  flags = 3;
-			else if (scheme.Equals((string)"REGEX"))
-			  flags = 2;
+			  flags = Criterion.SchemeCaseInsensitive;
+			else if (scheme.Equals("CASE-SENSITIVE"))
+			  flags = Criterion.SchemeCaseSensitive;
+			else if (scheme.Equals("GLOB"))
+			  flags = Criterion.SchemeGlob;
+			else if (scheme.Equals("REGEX"))
+			  flags = Criterion.SchemeRegex;
 			if ("true".Equals(ctx.GetInput("nolocal")))
 			{
 			  ValidateRemoteFeeds(args);
@@ -182,19 +182,19 @@ namespace MelmeTro.FeedOps
 			  Criterion qu = (Criterion)queryList.GetItem(i);
 			  switch (qu.Scheme)
 			  {
-				case 2: // REGEX
+				case Criterion.SchemeRegex:
 				  if (RsbUtilities.MatchesPattern(qu.Keyword, atrVal))
 				  {
 					qu.matches.Add(atrKey);
 				  }
 				  break;
-				case 1: // CASE-SENSITIVE
+				case Criterion.SchemeCaseSensitive:
 				  if (atrVal.IndexOf(qu.Keyword) != -1)
 				  {
 					qu.matches.Add(atrKey);
 				  }
 				  break;
-				case 3: // GLOB
+				case Criterion.SchemeGlob:
 				  if (RsbUtilities.EqualsExact(atrVal, qu.Keyword))
 				  {
 					qu.matches.Add(atrKey);
