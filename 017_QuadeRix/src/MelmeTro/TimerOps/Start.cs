@@ -29,17 +29,17 @@ namespace MelmeTro.TimerOps
 			object logfile = ctx.GetInput("logfile");
 			try
 			{
-				int interval = TimerHelper.MinutesToMilliseconds(TimerHelper.ParseDoubleOrDefault(ctx.GetInput("interval"), (double)1));
-				int timeout = TimerHelper.ParseIntOrDefault(ctx.GetInput("timeout"), (int)60);
+				int interval = TimerHelper.MinutesToMilliseconds(TimerHelper.ParseDoubleOrDefault(ctx.GetInput("interval"), 1.0));
+				int timeout = TimerHelper.ParseIntOrDefault(ctx.GetInput("timeout"), 60);
 				string sslacceptcert = TimerHelper.TextOrDefault(ctx.GetInput("sslacceptcert"), "*");
-				int runcount = TimerHelper.ParseIntOrDefault(ctx.GetInput("runcount"), (int)-1);
+				int runcount = TimerHelper.ParseIntOrDefault(ctx.GetInput("runcount"), -1);
 				TimerHelper.SetTimer((string)url, interval, timeout, sslacceptcert, runcount, (string)logfile, ((OperationContext)ctx).GetServerContext().Runtime.AppRootDir, ((OperationContext)ctx).GetServerContext().Runtime.AppBinPath);
 				result = true;
 			}
 			finally
 			{
 				ctx.SetOutput("result", TimerHelper.BoolToText(result));
-				ctx.PushItem("Start Timer", "Gets " + ((string)url) + " each " + TimerHelper.ParseDoubleOrDefault(ctx.GetInput("interval"), (double)1) + " minutes.");
+				ctx.PushItem("Start Timer", "Gets " + ((string)url) + " each " + TimerHelper.ParseDoubleOrDefault(ctx.GetInput("interval"), 1.0) + " minutes.");
 			}
 		}
 
