@@ -33,9 +33,7 @@ namespace MelmeTro.IdocportOps
 	{
 		public string Info()
 		{
-			object info = "";
-			info = "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
-			return (string)info;
+			return "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
 		}
 
 		/// <summary>The matches of a pattern in a text from a start position; the last two arguments are not used.</summary>
@@ -52,10 +50,10 @@ namespace MelmeTro.IdocportOps
 				QuadeRix.PortRegistry.StopAll();
 
 				// get all port settings
-				object portRecordset = QuadeRix.DbHelper.ReadDataPath(context);
+				string portRecordset = QuadeRix.DbHelper.ReadDataPath(context);
 
 				// select all port for searching
-				object portSettings = QuadeRix.Port2.ListPorts((string)portRecordset, "IDOC");
+				object portSettings = QuadeRix.Port2.ListPorts(portRecordset, "IDOC");
 				
 				IEnumerator enumPorts = ((TypedList<QuadeRix.Port2>)portSettings).GetEnumerator();
 
@@ -64,9 +62,9 @@ namespace MelmeTro.IdocportOps
 					// start a server for each enabled port that does not use SOAP.
 					while(enumPorts.MoveNext() == true)
 					{
-						QuadeRix.Port2 rowPortInfo = (System.Object)enumPorts.Current as QuadeRix.Port2;
+						QuadeRix.Port2 rowPortInfo = enumPorts.Current as QuadeRix.Port2;
 						
-						if(QuadeRix.FileUtils.ParseBool(rowPortInfo.GetValue("receiverenabled"), (bool)false) && !string.Equals(((QuadeRix.IdocConnection)rowPortInfo).GetConnectionType(), "SOAP", StringComparison.OrdinalIgnoreCase))
+						if(QuadeRix.FileUtils.ParseBool(rowPortInfo.GetValue("receiverenabled"), false) && !string.Equals(((QuadeRix.IdocConnection)rowPortInfo).GetConnectionType(), "SOAP", StringComparison.OrdinalIgnoreCase))
 						{
 							RSBItem item = context.CreateItem();
 							item.SetAttr("portId", rowPortInfo.GetPortId());
