@@ -27,9 +27,7 @@ namespace MelmeTro.IdocportOps
 
 		public string Info()
 		{
-			object info = "";
-			info =  "<rsb:info desc='Send an IDoc file from the MelmeTro server to the target SAP server.'><input name=portid desc='Port ID' required=true /><input  name='file'   desc='The file name.' /><input  name='isauto' desc='Is automation.' def='false' /><output name='messageid'   desc='The message id for the transfer.' /><output name='result'      desc='The result for the transfer.' /></rsb:info>";
-			return (string)info;
+			return "<rsb:info desc='Send an IDoc file from the MelmeTro server to the target SAP server.'><input name=portid desc='Port ID' required=true /><input  name='file'   desc='The file name.' /><input  name='isauto' desc='Is automation.' def='false' /><output name='messageid'   desc='The message id for the transfer.' /><output name='result'      desc='The result for the transfer.' /></rsb:info>";
 		}
 
 
@@ -89,9 +87,9 @@ namespace MelmeTro.IdocportOps
 
 				try
 				{
-					for(int f = (int)0; f < (dataFileImpl as QuadeRix.TypedList<QuadeRix.MimeMessage3>).CountItems(); f++)
+					for(int f = 0; f < (dataFileImpl as QuadeRix.TypedList<QuadeRix.MimeMessage3>).CountItems(); f++)
 					{
-						int tran_result = (int)0;
+						int tran_result = 0;
 						object err_msg = "";
 
 						this.dataFile = ((QuadeRix.TypedList<QuadeRix.MimeMessage3>)dataFileImpl).PeekAt(f);
