@@ -16,7 +16,7 @@ namespace MelmeTro
 			eng.SetTemplateStream(this.Context.Response.OutputStream);
 			eng.SetInput(this.Context.Request);
 
-			QuadeRix.ScriptContext la = ((QuadeRix.OperationContext)((object)eng.context)).GetServerContext();
+			QuadeRix.ScriptContext la = ((QuadeRix.OperationContext)eng.context).GetServerContext();
 
 			if(string.Equals(la.Format.SerialNumber, "info"))
 			{
@@ -32,9 +32,9 @@ namespace MelmeTro
 
 				if(System.IO.File.Exists(mda))
 				{
-					QuadeRix.ChannelInfo mdc = la.GetOrCreateItem((string)"_master");
+					QuadeRix.ChannelInfo mdc = la.GetOrCreateItem("_master");
 					la.Format.A.Add("_master");
-					mdc.uOe((string)"content",System.IO.Path.GetFileName(invoke));
+					mdc.uOe("content",System.IO.Path.GetFileName(invoke));
 					eng.Call(mda);
     		}
     		else
@@ -114,8 +114,7 @@ namespace MelmeTro
 
 		public bool IsReusable {
 			get {
-				bool temp = false;
-				return temp;
+				return false;
 			}
 		}
 	}
