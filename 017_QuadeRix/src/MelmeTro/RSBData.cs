@@ -23,7 +23,7 @@ namespace MelmeTro {
       eng.SetInput(this.Context.Request);
       eng.SetOdataInput(this.Context.Request);
 
-    	string op = QuadeRix.RsbUtilities.ResolveFullPath(((QuadeRix.OperationContext)((object)eng.context)).GetServerContext(), filePath);
+    	string op = QuadeRix.RsbUtilities.ResolveFullPath(((QuadeRix.OperationContext)eng.context).GetServerContext(), filePath);
       if(System.IO.File.Exists(op))
 			{
 				eng.Call(op);
@@ -33,7 +33,7 @@ namespace MelmeTro {
 				string jg = this.Context.Request.FilePath.Replace ("~/","");
 				string ig = QuadeRix.CodeWriter.ToClassNameFromFile(jg);
 
-				if (((QuadeRix.OperationContext)((object)eng.context)).GetServerContext().GetProcessor().ResolveType(QuadeRix.CodeWriter.ToClassNameSimple(jg) + "." + ig,5) != null)
+				if (((QuadeRix.OperationContext)eng.context).GetServerContext().GetProcessor().ResolveType(QuadeRix.CodeWriter.ToClassNameSimple(jg) + "." + ig,5) != null)
 				{
 					eng.Call("compiled://" + jg);
 				}
@@ -85,8 +85,7 @@ namespace MelmeTro {
 
 		public bool IsReusable {
 			get {
-				bool temp = false;
-				return temp;
+				return false;
 			}
 		}
 	}
