@@ -84,7 +84,7 @@ public class RSBEngine : IDisposable {
   }
 
   private ScriptContext GetServerContext() {
-    return ((OperationContext)(object)context).GetServerContext();
+    return ((OperationContext)context).GetServerContext();
   }
 
   public RSBItem CreateItem() {
