@@ -13,7 +13,7 @@ namespace MelmeTro.BeldeVio
 
 		public void Exec(RSBContext cxt)
 		{
-			ScriptContext fSvrCon = (ScriptContext)((OperationContext)(object)cxt).GetServerContext();
+			ScriptContext fSvrCon = ((OperationContext)cxt).GetServerContext();
 			ChannelInfo trace = (ChannelInfo)fSvrCon.CreateBlankItem();
 			trace.uOe("status", "FAILED");
 
@@ -488,7 +488,7 @@ namespace MelmeTro.BeldeVio
 			{
 				rqcontext.SetOutput("odata:type", "singleton");
 				rqcontext.SetOutput("odata:kind", "Singleton");
-				RsbUtilities.AppendIndentedLine("FormatAsEntry", ((OperationContext)(object)rqcontext).GetServerContext().Format);
+				RsbUtilities.AppendIndentedLine("FormatAsEntry", ((OperationContext)rqcontext).GetServerContext().Format);
 			}
 			else
 			{
