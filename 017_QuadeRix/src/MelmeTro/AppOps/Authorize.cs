@@ -200,7 +200,7 @@ return web;		}
             {
                 try
                 {
-                    ScriptContext impl = (ScriptContext) ((OperationContext) (object) ctx).GetServerContext();
+                    ScriptContext impl = ((OperationContext) ctx).GetServerContext();
                     RSBEngine inst = new RSBEngine(impl.GetFormatting().D,
                         impl.GetFormatting().l);
 
@@ -233,7 +233,7 @@ return web;		}
                             // into.
                             if (file.Address.EndsWith(".rsb") || file.Address.EndsWith(".rst") || file.Address.EndsWith(".rsd") || file.Address.EndsWith(".torratia"))
                             {
-                                ScriptContext contextimpl = (ScriptContext) ((OperationContext) (object) eng.GetContext()).GetServerContext();
+                                ScriptContext contextimpl = ((OperationContext) eng.GetContext()).GetServerContext();
                                 // The output name replaces dots and dashes with underscores. For
                                 // example, "a-b.rsb" becomes "a_b_rsb.java". Two sources can
                                 // therefore map to one name, which the existence check rejects.
