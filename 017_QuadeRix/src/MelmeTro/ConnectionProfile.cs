@@ -205,14 +205,12 @@ namespace QuadeRix
 		// 公共属性和方法
 		public int GetHeartbeatInterval()
 		{
-			int i = FileUtils.ParseIntOrDefault(GetValue("heartbeatinterval"), 1);
-			return i;
+			return FileUtils.ParseIntOrDefault(GetValue("heartbeatinterval"), 1);
 		}
 
 		public bool NotifyByEmail()
 		{
-			bool b = FileUtils.ParseBool(GetValue("notifyemail"), false);
-			return b;
+			return FileUtils.ParseBool(GetValue("notifyemail"), false);
 		}
 
 		public string SmtpServer()
@@ -222,8 +220,7 @@ namespace QuadeRix
 
 		public int SmtpPort()
 		{
-			int i = FileUtils.ParseIntOrDefault(GetValue("smtpport"), 25);
-			return i;
+			return FileUtils.ParseIntOrDefault(GetValue("smtpport"), 25);
 		}
 
 		public string SmtpUser()
@@ -258,8 +255,7 @@ namespace QuadeRix
 
 		public bool NotifyWindowsEvents()
 		{
-			bool b = FileUtils.ParseBool(GetValue("notifywindowsevent"), false);
-			return b;
+			return FileUtils.ParseBool(GetValue("notifywindowsevent"), false);
 		}
 
 		public string ProxyType()
@@ -274,8 +270,7 @@ namespace QuadeRix
 
 		public int ProxyPort(int defPort)
 		{
-			int i = FileUtils.ParseIntOrDefault(GetValue("proxyport"), defPort);
-			return i;
+			return FileUtils.ParseIntOrDefault(GetValue("proxyport"), defPort);
 		}
 
 		public string ProxyUser()
@@ -295,8 +290,7 @@ namespace QuadeRix
 
 		public bool AllowNonFipsAlgorithms()
 		{
-			bool b = FileUtils.ParseBool(GetValue("allownonfipscompliantalgorithms"), true);
-			return b;
+			return FileUtils.ParseBool(GetValue("allownonfipscompliantalgorithms"), true);
 		}
 
 		public string LocalHost()
@@ -311,8 +305,7 @@ namespace QuadeRix
 
 		public int AutoTaskInterval()
 		{
-			int i = FileUtils.ParseIntOrDefault(GetValue("autotaskinterval"), 0);
-			return i;
+			return FileUtils.ParseIntOrDefault(GetValue("autotaskinterval"), 0);
 		}
 
 		public string[] AutoTaskTimes()
@@ -341,8 +334,7 @@ namespace QuadeRix
 
 		public bool UseManagedSecurityApi()
 		{
-			bool b = FileUtils.ParseBool(GetValue("usemanagedsecurityapi"), false);
-			return b;
+			return FileUtils.ParseBool(GetValue("usemanagedsecurityapi"), false);
 		}
 
 		// 保护属性和方法
@@ -696,26 +688,22 @@ namespace QuadeRix
 
 		public bool IsThreadSafe()
 		{
-			bool b = FileUtils.ParseBool(GetValue("ThreadSafty"), true);
-			return b;
+			return FileUtils.ParseBool(GetValue("ThreadSafty"), true);
 		}
 
 		public int GetMaxConcurrentThreads()
 		{
-			int i = FileUtils.ParseIntOrDefault(GetValue("maxconcurrentthreads"), 1);
-			return i;
+			return FileUtils.ParseIntOrDefault(GetValue("maxconcurrentthreads"), 1);
 		}
 
 		public int GetMaxFilesPerPartnerPerThread()
 		{
-			int i = FileUtils.ParseIntOrDefault(GetValue("maxfilesperpartnerperthread"), 5);
-			return i;
+			return FileUtils.ParseIntOrDefault(GetValue("maxfilesperpartnerperthread"), 5);
 		}
 
 		public bool IsPublicProfileEnabled()
 		{
-			bool b = true;
-			return b;
+			return true;
 		}
 		#endregion
 
