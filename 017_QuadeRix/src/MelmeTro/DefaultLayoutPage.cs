@@ -60,8 +60,7 @@ QuadeRix.TemplateRenderer.RenderTemplate(new QuadeRix.TemplateRenderer("[_master
 		/// </summary>
 		public QuadeRix.HelpPageBase GetRootKeyWord()
 		{
-			QuadeRix.HelpPageBase rsk = this;
-			return rsk;
+			return this;
 		}
 
 		public void ExecRSB(QuadeRix.ScriptContext ctxi)
