@@ -157,20 +157,17 @@ namespace MelmeTro.SellanexOps
 
 		private string GetValidationKey(QuadeRix.MimeMessage3 message)
 		{
-			string obj = "validationKey";
-			return obj;
+			return "validationKey";
 		}
 
 		private string GetLoadCode(QuadeRix.MimeMessage3 message, string validationKey)
 		{
-			string text = "loadCode";
-			return text;
+			return "loadCode";
 		}
 
 		private string GetStatus(string loadCode)
 		{
-			string result = ElaborationStatus.FetchStatus(LogWriter, loadCode, "GLOBAL");
-			return result;
+			return ElaborationStatus.FetchStatus(LogWriter, loadCode, "GLOBAL");
 		}
 	}
 }
