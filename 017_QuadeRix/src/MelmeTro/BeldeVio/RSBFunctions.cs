@@ -23,8 +23,7 @@ namespace MelmeTro.BeldeVio
         /// <returns>defText</returns>
         public static string i18n(string token, string defText)
 		{
-			string res = defText;
-			return res;
+			return defText;
 		}
 	}
 }
