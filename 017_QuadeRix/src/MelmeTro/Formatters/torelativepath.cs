@@ -16,8 +16,7 @@ namespace MelmeTro.Formatters
 
 		public override string Format(string aval, string[] param)
 		{
-			string result = ContextFactory.CreateWrapper().CreateRequest().IsUserInRole(param[0]) ? "true" : "false";
-			return result;
+			return ContextFactory.CreateWrapper().CreateRequest().IsUserInRole(param[0]) ? "true" : "false";
 		}
 	}
 }
