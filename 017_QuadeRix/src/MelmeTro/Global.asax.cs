@@ -20,8 +20,7 @@ namespace MelmeTro
       string path = Uri.UnescapeDataString(uri.Path);
       System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(System.IO.Path.GetDirectoryName(path));
       System.IO.DirectoryInfo parent = dir.Parent;
-      RSBEngine engine = new RSBEngine(parent.FullName, dir.FullName);
-      return engine;
+      return new RSBEngine(parent.FullName, dir.FullName);
     }
     private static void CallEvent(string eventName, Hashtable args) {
       CallEvent(GetEngine(), eventName, args);
