@@ -9,8 +9,7 @@ namespace MelmeTro.PdfportOps
 
         public string Info()
         {
-            string text = "<rsb:info desc='Called when the Web application is ended.'></rsb:info>";
-            return text;
+            return "<rsb:info desc='Called when the Web application is ended.'></rsb:info>";
         }
     }
 }
@@ -25,8 +24,7 @@ namespace MelmeTro.PdfportOps
 
         public string Info()
         {
-            string text = "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
-            return text;
+            return "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
         }
         internal static string GetPhoneNumber<T0>(T0 parameters, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return ((nsoftware.Sys.Internal.Public.RASDIALPARAMS)(object)parameters).szPhoneNumber; }
     }
