@@ -114,8 +114,7 @@ namespace MelmeTro.PortOps
         
         public static string ResolveMessagePath(Port2 port, string messageId, string direction)
         {
-            string fullFilename = GetMessageInfo.ResolveFilePath(port, messageId, null, direction);
-            return fullFilename;
+            return GetMessageInfo.ResolveFilePath(port, messageId, null, direction);
         }
         
         public static string ResolveFilePath(Port2 port, string messageId, string fileName, string direction)
