@@ -80,8 +80,7 @@ namespace MelmeTro.DatabaseOps
         internal static IntPtr OpenPfxStore(byte[] data, string password)
         {
             //to load a .pfx file
-            IntPtr result = CertLib.OpenPFXStore(data, password);
-            return result;
+            return CertLib.OpenPFXStore(data, password);
         }
 
         internal static string FormatValue(ref ushort value, string format)
