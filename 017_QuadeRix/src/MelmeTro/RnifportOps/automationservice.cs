@@ -41,8 +41,7 @@ namespace MelmeTro.RnifportOps
 
         public string Info()
         {
-            string text = "<rsb:info desc='Automatically transfer files.'></rsb:info>";
-            return text;
+            return "<rsb:info desc='Automatically transfer files.'></rsb:info>";
         }
     }
 }
