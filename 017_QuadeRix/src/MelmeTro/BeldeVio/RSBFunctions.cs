@@ -10,8 +10,7 @@ namespace MelmeTro.BeldeVio
 		/// <returns></returns>
 		public static string SaveChanges()
 		{
-            string text = "<div class='form-result alert alert-dismissible fade in hidden fade-out col-sm-5'>  <button type='button' class='close' onclick='$(this).parent().hide();'><span aria-hidden='true'>&times;</span></button>  <content></content></div><div class='pull-right save-btn'>  <button name='settingsbtn' type='submit' class='btn btn-primary' data-spy='affix' data-offset-top='120' data-loading-text='Saving...'><i class='fa fa-save'></i> Save Changes</button></div>";
-            return text;
+            return "<div class='form-result alert alert-dismissible fade in hidden fade-out col-sm-5'>  <button type='button' class='close' onclick='$(this).parent().hide();'><span aria-hidden='true'>&times;</span></button>  <content></content></div><div class='pull-right save-btn'>  <button name='settingsbtn' type='submit' class='btn btn-primary' data-spy='affix' data-offset-top='120' data-loading-text='Saving...'><i class='fa fa-save'></i> Save Changes</button></div>";
 		}
 
 		
