@@ -15,8 +15,7 @@ namespace MelmeTro.PortOps
 	{
 		public string Info ()
 		{
-			string Result = @"<rsb:info title='Create Port' desc='Create a new port.'>  <input name='portid' desc='The id of port.' required='true'/>  <input name='porttype' desc='The type of port.' required='true' />  <input name='*' desc='All properties need to be set.'/>  <output name='*' desc='All properties were saved.'/></rsb:info>";
-			return Result;
+			return @"<rsb:info title='Create Port' desc='Create a new port.'>  <input name='portid' desc='The id of port.' required='true'/>  <input name='porttype' desc='The type of port.' required='true' />  <input name='*' desc='All properties need to be set.'/>  <output name='*' desc='All properties were saved.'/></rsb:info>";
 		} // Info
 		
 		public void Exec(RSBContext pContext)
