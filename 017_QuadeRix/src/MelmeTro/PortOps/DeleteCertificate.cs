@@ -17,8 +17,7 @@ namespace MelmeTro.PortOps
 	{
 		public string Info ()
 		{
-			string Result = @"<rsb:info title='Certificates' description='List certificates.'>  <input name='name' desc='The name of the certificate file.' required='true' /></rsb:info>";
-			return Result;
+			return @"<rsb:info title='Certificates' description='List certificates.'>  <input name='name' desc='The name of the certificate file.' required='true' /></rsb:info>";
 		} // Info
 		
 		public void Exec(RSBContext pContext)
