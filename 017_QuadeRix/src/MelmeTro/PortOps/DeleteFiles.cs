@@ -13,8 +13,7 @@ namespace MelmeTro.PortOps
 	{	
 		public string Info ()
 		{
-			string Result = @"<rsb:info desc='Delete unsent files.'><input name='portid'   description='The id of the port.' required='true'/><input name='folder'   description='The folder of the file.' values='Send,Receive'/><input name='filename' description='The name of the file.'/><input name='messageid' description='The id of the file.'/></rsb:info>";
-			return Result;
+			return @"<rsb:info desc='Delete unsent files.'><input name='portid'   description='The id of the port.' required='true'/><input name='folder'   description='The folder of the file.' values='Send,Receive'/><input name='filename' description='The name of the file.'/><input name='messageid' description='The id of the file.'/></rsb:info>";
 		} // Info
 		
 		public void Exec(RSBContext pContext)
