@@ -16,8 +16,7 @@ namespace MelmeTro.PortOps
 	{
 		public string Info ()
 		{
-			string Result = @"<rsb:info title='DeletePort' desc='Delete a port'>  <input name='portid' desc='The id for port.' required='true' /></rsb:info>";
-			return Result;
+			return @"<rsb:info title='DeletePort' desc='Delete a port'>  <input name='portid' desc='The id for port.' required='true' /></rsb:info>";
 		} // Info
 		
 		public void Exec(RSBContext pContext)
