@@ -19,8 +19,7 @@ namespace MelmeTro.PortOps
         public string Info()
         {
 
-            String op_Information = @"<rsb:info desc='Delete transaction log.'><input name='portid' description='The id of the port.' required='true'/><input name='messageid' description='The message Id.' required='true'/><input name='direction' description='The direction of the file transaction.' values='Send,Receive' required='true'/></rsb:info>";
-            return op_Information;
+            return @"<rsb:info desc='Delete transaction log.'><input name='portid' description='The id of the port.' required='true'/><input name='messageid' description='The message Id.' required='true'/><input name='direction' description='The direction of the file transaction.' values='Send,Receive' required='true'/></rsb:info>";
         }
 
         public void Exec(RSBContext context)
