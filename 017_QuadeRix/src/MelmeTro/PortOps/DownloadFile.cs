@@ -7,8 +7,7 @@ namespace MelmeTro.PortOps
   {
 		public string Info()
     	{
-		    string op_Information = @"<rsb:info title='DownloadFile' description='Download files for this port.'>    <input  name='portid'           desc='The id of the port.' required='true'/>    <output name='result'           desc='The result for the transaction.' />    <output name='messageid'        desc='The message Id.'/>  </rsb:info>";
-		    return op_Information;
+		    return @"<rsb:info title='DownloadFile' description='Download files for this port.'>    <input  name='portid'           desc='The id of the port.' required='true'/>    <output name='result'           desc='The result for the transaction.' />    <output name='messageid'        desc='The message Id.'/>  </rsb:info>";
     	}
 
 		public void Exec(RSBContext context)
