@@ -10,8 +10,7 @@ namespace MelmeTro.PortOps
 	{
 		public string Info()
     	{
-			String op_Information="<rsb:info title='Certificates' description='List certificates.'>  <input name='name'        desc='The name of the certificate file.' />  <input name='password'    desc='The certificate password.' />  <input name='category'    desc='List specific certificates.' values='All, Private, Public' def='All'/>  <output name='name'       desc='The name of the certificate file.' />  <output name='data'       desc='The base-64 encoded contents of the certificate file.' />  <output name='subject'    desc='The certificate subject.' />  <output name='password'   desc='The certificate password.' />  <output name='storetype'  desc='The store type.' />  <output name='expirationdate'    desc='The expiration date of the certificate.' />  <output name='expirationdays'    desc='The days to expiration date of the certificate.' /></rsb:info>";
-			return op_Information;
+			return "<rsb:info title='Certificates' description='List certificates.'>  <input name='name'        desc='The name of the certificate file.' />  <input name='password'    desc='The certificate password.' />  <input name='category'    desc='List specific certificates.' values='All, Private, Public' def='All'/>  <output name='name'       desc='The name of the certificate file.' />  <output name='data'       desc='The base-64 encoded contents of the certificate file.' />  <output name='subject'    desc='The certificate subject.' />  <output name='password'   desc='The certificate password.' />  <output name='storetype'  desc='The store type.' />  <output name='expirationdate'    desc='The expiration date of the certificate.' />  <output name='expirationdays'    desc='The days to expiration date of the certificate.' /></rsb:info>";
     	}
 
 		public void Exec(RSBContext context)
