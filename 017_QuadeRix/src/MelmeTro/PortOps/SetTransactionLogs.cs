@@ -12,8 +12,7 @@ namespace MelmeTro.PortOps
 		/// </summary>
 		public string Info()
 		{
-			const string info = "<rsb:info desc='Sets the transaction log.'><input name='portid' description='The id of the partner.' required='true'/><input name='messageid' description='The message Id.' required='true'/><input name='direction' description='The direction of the file transaction.' values='Send,Receive' required='true'/><input name='status' description='The transaction status.' required='true'/><input name='filename' description='The file name.' required='true'/><input name='filepath' description='The file path.' required='true' def=''/><input name='filesize' description='The file size.' required='true'/><input name='timestamp' description='The timestamp.' required='true'/><input name='etag' description='The ETag.' def=''/></rsb:info>";
-			return info;
+			return "<rsb:info desc='Sets the transaction log.'><input name='portid' description='The id of the partner.' required='true'/><input name='messageid' description='The message Id.' required='true'/><input name='direction' description='The direction of the file transaction.' values='Send,Receive' required='true'/><input name='status' description='The transaction status.' required='true'/><input name='filename' description='The file name.' required='true'/><input name='filepath' description='The file path.' required='true' def=''/><input name='filesize' description='The file size.' required='true'/><input name='timestamp' description='The timestamp.' required='true'/><input name='etag' description='The ETag.' def=''/></rsb:info>";
 		}
 
 		/// <summary>
