@@ -10,8 +10,7 @@ namespace MelmeTro.PortOps
         ///  "<rsb:info desc='Statistics the transaction log.'><output name='Result' description='The statistics result of the transaction logs.'/><output name='Count'  description='The number of records.'/></rsb:info>"
         /// </summary>
         public string Info() {
-			const string info = ("<rsb:info desc='Statistics the transaction log.'><output name='Result' description='The statistics result of the transaction logs.'/><output name='Count'  description='The number of records.'/></rsb:info>");
-			return info;
+			return "<rsb:info desc='Statistics the transaction log.'><output name='Result' description='The statistics result of the transaction logs.'/><output name='Count'  description='The number of records.'/></rsb:info>";
 		}
 
         /// <summary>
