@@ -10,8 +10,7 @@ namespace MelmeTro.PortOps
         ///  "<rsb:info desc='Test the connection to the server/partner.'><input name='portid' description='The id of the partner/port.' required='true'/><output name='ErrorMessage' description='If an error occurred, this will contain the error message.'/></rsb:info>"
         /// </summary>
         public string Info() {
-            const string info = ("<rsb:info desc='Test the connection to the server/partner.'><input name='portid' description='The id of the partner/port.' required='true'/><output name='ErrorMessage' description='If an error occurred, this will contain the error message.'/></rsb:info>");
-            return info;
+            return "<rsb:info desc='Test the connection to the server/partner.'><input name='portid' description='The id of the partner/port.' required='true'/><output name='ErrorMessage' description='If an error occurred, this will contain the error message.'/></rsb:info>";
         }
 
         /// <summary>
