@@ -9,8 +9,7 @@ namespace MelmeTro.PortOps
         ///  "<rsb:info desc='Called when the Web application is ended.'></rsb:info>"
         /// </summary>
         public string Info() {
-            const string info = ("<rsb:info desc='Called when the Web application is ended.'></rsb:info>");
-            return info;
+            return "<rsb:info desc='Called when the Web application is ended.'></rsb:info>";
         }
 
         /// <summary>
