@@ -10,8 +10,7 @@ namespace MelmeTro.PortOps
         ///  "<rsb:info desc='Called when the Web application is started.'></rsb:info>"
         /// </summary>
         public string Info() {
-			const string info = ("<rsb:info desc='Called when the Web application is started.'></rsb:info>");
-            return info;
+            return "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
         }
         /// <summary>
         ///  \brief
