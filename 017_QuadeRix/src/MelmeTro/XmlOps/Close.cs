@@ -10,8 +10,7 @@ namespace MelmeTro.XmlOps
         ///  Info
         /// </summary>
         public string Info() {
-            const string info = "<rsb:info desc='End read or write an XML document. '> <input name='handle' desc='The handle of the specified XML reader.' required='true' /></rsb:info>";
-            return info;
+            return "<rsb:info desc='End read or write an XML document. '> <input name='handle' desc='The handle of the specified XML reader.' required='true' /></rsb:info>";
         }
 
         /// <summary>
