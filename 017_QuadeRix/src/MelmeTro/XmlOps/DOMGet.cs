@@ -9,8 +9,7 @@ namespace MelmeTro.XmlOps
     public class DOMGet : RSBOperation
     {
         public string Info() {
-            const string info = ("<rsb:info desc='Get values from an XML document.'><input name='uri' desc='An XML file URI. ' /><input name='handle' desc='The handle of the specified XML reader.' /><input name='map:*' desc='This set of inputs contains one or more mappings of an attribute name and an XPath that specifies the value or values to retrieve from the XML document. For example, the attribute name map:item that has a value of /rss/channel/item will push an attribute named item with the value or values of the items returned from the XPath.' required='true'/><input name='repeatelement#' desc='The XPath to an element that is repeated in the document (for example, /rss/channel/item).'/><input name='repeatmode' desc='The push mode.' values='ITEM,ARRAY' def='ITEM'/><output name='*' desc='The elements and the attributes found within each item element.' /></rsb:info>");
-            return info;
+            return "<rsb:info desc='Get values from an XML document.'><input name='uri' desc='An XML file URI. ' /><input name='handle' desc='The handle of the specified XML reader.' /><input name='map:*' desc='This set of inputs contains one or more mappings of an attribute name and an XPath that specifies the value or values to retrieve from the XML document. For example, the attribute name map:item that has a value of /rss/channel/item will push an attribute named item with the value or values of the items returned from the XPath.' required='true'/><input name='repeatelement#' desc='The XPath to an element that is repeated in the document (for example, /rss/channel/item).'/><input name='repeatmode' desc='The push mode.' values='ITEM,ARRAY' def='ITEM'/><output name='*' desc='The elements and the attributes found within each item element.' /></rsb:info>";
         }
 
         /// <summary>
