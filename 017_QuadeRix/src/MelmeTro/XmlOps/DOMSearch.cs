@@ -11,8 +11,7 @@ namespace MelmeTro.XmlOps
         /// </summary>
         public string Info()
         {
-            const string info = ("<rsb:info desc='Loop from an XML document.'><input name='uri' desc='An XML file URI. ' /><input name='handle' desc='The handle of the specified XML reader.' /><input name='xpath' desc='The XPath of the specified segment.' required='true'/><output name='xpath' desc='The XPaths that match the specified input.' /></rsb:info>");
-            return info;
+            return "<rsb:info desc='Loop from an XML document.'><input name='uri' desc='An XML file URI. ' /><input name='handle' desc='The handle of the specified XML reader.' /><input name='xpath' desc='The XPath of the specified segment.' required='true'/><output name='xpath' desc='The XPaths that match the specified input.' /></rsb:info>";
         }
 
         /// <summary>
