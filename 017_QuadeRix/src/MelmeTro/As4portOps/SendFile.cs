@@ -40,7 +40,7 @@ namespace MelmeTro.As4portOps {
                         }
                         else
                         {
-                            Sender.AddEdiData((object)attachment as string, As2Connector.GetMimeType(attachment, null));
+                            Sender.AddEdiData(attachment, As2Connector.GetMimeType(attachment, null));
                         }
                     }
                 }
@@ -210,15 +210,15 @@ namespace MelmeTro.As4portOps {
                 if(pendingDirectory.Exists() && pendingDirectory.IsDirectory())
                     {
                     bool anyResent=false;
-                    TypedList<MimeMessage3> pending=(TypedList<MimeMessage3>)(object)MimeMessage3.ListMessages(PartnerSettings.GetPortId(), PartnerSettings.GetPendingFolder());
+                    TypedList<MimeMessage3> pending=MimeMessage3.ListMessages(PartnerSettings.GetPortId(), PartnerSettings.GetPendingFolder());
                     for (int i=0; i<pending.CountItems(); i++)
                     {
                         bool expired=false;
-                        MimeMessage3 pendingMessage=(MimeMessage3)(object)pending.PeekAt(i);
-                        string lastResult=(string)(object)pendingMessage.GetLastProcessResult();
+                        MimeMessage3 pendingMessage=pending.PeekAt(i);
+                        string lastResult=pendingMessage.GetLastProcessResult();
                         if(MimeMessage3.ParseProcessResultType(lastResult)==2)
                             {
-                            string[] parts=(string[])(object)FileUtils.SplitByString(lastResult, false, ";");
+                            string[] parts=FileUtils.SplitByString(lastResult, false, ";");
                             if((parts.Length>2))
                                 {
                                 FlexibleDateTime deadline=FlexibleDateTime.TryParse(parts[2]);
@@ -289,7 +289,7 @@ namespace MelmeTro.As4portOps {
                 Object last=(processed as TypedList<string>).Pop();
                 if(MimeMessage3.ParseProcessResultType(last as string)==1)
                     {
-                    string[] parts=(string[])(object)FileUtils.SplitByString(last as string, false, ";");
+                    string[] parts=FileUtils.SplitByString(last as string, false, ";");
                     if((parts.Length>2))
                         {
                         FlexibleDateTime retryAt=FlexibleDateTime.TryParse(parts[2]);
