@@ -72,7 +72,7 @@ namespace MelmeTro.BeldeVio
 
         public void Exec(RSBContext context)
         {
-            ScriptContext connection = (ScriptContext)((OperationContext)context).GetServerContext();
+            ScriptContext connection = ((OperationContext)context).GetServerContext();
             string mask = context.GetInput("mask");
             string connectorName = context.GetInput("connector");
             string searchAssemblyName = context.GetInput("assembly");
@@ -151,7 +151,7 @@ namespace MelmeTro.BeldeVio
                     <output name=mirorel:info desc='Info of the operation.'/>
 				</mirorel:info>";
 
-            return (string)info;
+            return info;
         }
     }
 }
