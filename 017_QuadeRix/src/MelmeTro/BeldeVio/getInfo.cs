@@ -24,7 +24,7 @@ namespace MelmeTro.BeldeVio
 		public void Exec(RSBContext context)
 		{
 
-			ScriptContext connection = (ScriptContext)((OperationContext)context).GetServerContext();
+			ScriptContext connection = ((OperationContext)context).GetServerContext();
 			int detailsFor = OperationInfo.ModeSummary;
 			ConnectorInfo opInfo = null;
 
@@ -271,7 +271,7 @@ namespace MelmeTro.BeldeVio
                     <output name=ns desc='The namespace the output attribute belongs to.'/>
 				</mirorel:info>";
 
-			return (string)info;
+			return info;
 		}
 		#endregion
 	}// class
