@@ -20,7 +20,7 @@ namespace MelmeTro.FeedOps
 
 		public string Info()
 		{
-			object info = "<rsb:info desc='Joins the items of the feeds.'>" +
+			string info = "<rsb:info desc='Joins the items of the feeds.'>" +
 						"<ns prefix='feed' name='http://www.feedhub.example/ns?BeldeVio/v2/'/>" +
 						JOIN_TYPES +
 						"<input name=proxy_user desc='The proxy user requesting authentication.'/>" +
@@ -41,7 +41,7 @@ namespace MelmeTro.FeedOps
 						"<input name='detail:attr#' desc='The attribute name of the detail feed used in the join condition.' />" +
 						"<output name='*:*' desc='Attributes from the feeds specified. If an attribute exists in both the master and the detail feed, the attribue from the detail feed will use appear with _detail suffix appended to the attribute name.'/>" +
 					"</rsb:info>";
-			return (string)info;
+			return info;
 		}
 
 		public void Exec(RSBContext ctx)
