@@ -560,7 +560,7 @@ namespace QuadeRix
 		{
 			// The code is prefixed with "ftp:", so "upload" becomes "ftp:upload".
 			System.Exception ex = new MelmeTro.RSBException(PathAndCryptoSupport.JoinPaths<System.String, string>("ftp:", code, 355, 324), message);
-			return (MelmeTro.RSBException)(Object)ex;
+			return (MelmeTro.RSBException)ex;
 		}
 		/// <summary>
 		/// Only explicit (2) and implicit (1) are recognised. Any other value, empty included,
@@ -573,17 +573,17 @@ namespace QuadeRix
 			int mode;
 			if (TextHelper2.Matches<string, string>(ExplicitSecurity, EnumParser.TrimText<string>((System.String)sslType, 539, 530), 60, 11))
 			{
-				mode = 2;
+				mode = SecurityModeExplicit;
 			}
 			else
 			{
 				if (TextHelper2.Matches<string, string>(ImplicitSecurity, EnumParser.TrimText<string>((System.String)sslType, 426, 419), 625, 582))
 				{
-					mode = 1;
+					mode = SecurityModeImplicit;
 				}
 				else
 				{
-					mode = 3;
+					mode = SecurityModeAutomatic;
 				}
 			}
 			return mode;
