@@ -42,7 +42,7 @@ namespace MelmeTro.AppOps
                 (CreateItemTemp as RSBItem).SetAttr("smtpserver", ((RSBItem)(c as RSBItem)).GetAttr("smtpserver"));
                 (CreateItemTemp as RSBItem).SetAttr("smtpport", ((RSBItem)c).GetAttr("smtpport"));
                 (CreateItemTemp as RSBItem).SetAttr("from", ((RSBItem)c).GetAttr("notifyemailfrom"));
-                (CreateItemTemp as RSBItem).SetAttr("to", FileUtils.DefaultIfEmpty((string)(context.GetInput("To")), ((RSBItem)c).GetAttr("notifyemailto") as string) as string);
+                (CreateItemTemp as RSBItem).SetAttr("to", FileUtils.DefaultIfEmpty(context.GetInput("To"), ((RSBItem)c).GetAttr("notifyemailto") as string) as string);
 
                 object subject = (c as RSBItem).GetAttr("notifyemailsubject");
                 if (FileUtils.IsNullOrEmpty(context.GetInput("subject") as string) == false)
