@@ -123,7 +123,7 @@ namespace MelmeTro.As2portOps
             if (errorCount < asyncEvents)
                 noErrors = true;
 
-            Port2 inPort = Port2.GetPort(DbHelper.ReadDataPath(context), (string)context.GetInput("portid"));
+            Port2 inPort = Port2.GetPort(DbHelper.ReadDataPath(context), context.GetInput("portid"));
 
             // A pending-info file named after the message id marks a synchronous send still
             // waiting for its MDN.
