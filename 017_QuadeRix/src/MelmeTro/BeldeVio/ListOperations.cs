@@ -42,7 +42,7 @@ namespace MelmeTro.BeldeVio
                 context.SetOutput("mirorel:connector", connName);
                 context.SetOutput("mirorel:library", opInfo.Key);
 
-                if ((string)context.GetInput("listinfo") == "true")
+                if (context.GetInput("listinfo") == "true")
                 {
                     object info = ProfileHelper.GetInfoXml(op);
                     context.SetOutput("mirorel:info", info as string);
