@@ -27,7 +27,7 @@ namespace MelmeTro.BeldeVio
 			ScriptContext engine = ((OperationContext)ctx).GetServerContext() as ScriptContext;
 
 			string file = RfcConnection2.BuildPath(ctx.GetInput("file"), '\u0187', 425);
-			string output = ((string)ctx.GetInput("output"));
+			string output = ctx.GetInput("output");
 			object saveto = ctx.GetInput("saveto");
 			string result = "OK";
 			Stream m = new MemoryStream();
