@@ -8,12 +8,12 @@ namespace MelmeTro.BeldeVio {
         }
 
         public void Exec(RSBContext context) {
-            string file = (string)context.GetInput("file");
+            string file = context.GetInput("file");
             if (RsbUtilities.IsNullOrEmpty(file)) {
                 throw new RSBException("mirorel:read", "The file name cannot be null.");
             }
             // A file that already exists is rejected only when overwrite parses as false.
-            bool overwrite = ReadOnlyItemException.ParseBool<string>((string)context.GetInput("overwrite"), 360, 304);
+            bool overwrite = ReadOnlyItemException.ParseBool<string>(context.GetInput("overwrite"), 360, 304);
             FileInfoWrapper info = new FileInfoWrapper(file);
             if (info.Re() && !overwrite) {
                 throw new RSBException("mirorel:write", "File exists and overwrite is set to false.");
