@@ -26,19 +26,19 @@ namespace MelmeTro.FileOps {
             this.sourceIsFile = false;
             // force serves two purposes here: it creates missing destination directories and it
             // allows existing destination files to be overwritten.
-            this.overwrite = ReadOnlyItemException.ParseBool<string>((string)a.GetInput("force"), 323, 283);
-            this.recurse = ReadOnlyItemException.ParseBool<string>((string)a.GetInput("recurse"), 945, 1001);
+            this.overwrite = ReadOnlyItemException.ParseBool<string>(a.GetInput("force"), 323, 283);
+            this.recurse = ReadOnlyItemException.ParseBool<string>(a.GetInput("recurse"), 945, 1001);
             string source;
             string destination;
             try {
                 // Both paths go through an encode/decode round trip in UTF-8. Failures in mapping
                 // or decoding are reported under file:copy.
-                source = FileHelper.ReadFileText(a.MapPath((string)a.GetInput("source")), "utf-8");
-                destination = FileHelper.ReadFileText(a.MapPath((string)a.GetInput("destination")), "utf-8");
+                source = FileHelper.ReadFileText(a.MapPath(a.GetInput("source")), "utf-8");
+                destination = FileHelper.ReadFileText(a.MapPath(a.GetInput("destination")), "utf-8");
             } catch (Exception e) {
                 throw new RSBException("file:copy", FileHelper.GetErrorMessage(e));
             }
-            this.mask = (string)a.GetInput("mask");
+            this.mask = a.GetInput("mask");
             IFileService service = (RoutingFileService)a.GetService("file.service");
             this.fileSystem = service;
             // Copying a path onto itself is refused before the file system is touched.
