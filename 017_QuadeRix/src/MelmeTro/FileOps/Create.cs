@@ -13,7 +13,7 @@ namespace MelmeTro.FileOps {
         public void Exec(RSBContext a) {
             string path;
             try {
-                path = FileHelper.ReadFileText(a.MapPath((string)a.GetInput("file")), "utf-8");
+                path = FileHelper.ReadFileText(a.MapPath(a.GetInput("file")), "utf-8");
             } catch (Exception e) {
                 throw new RSBException("file:create", FileHelper.GetErrorMessage(e));
             }
@@ -26,16 +26,16 @@ namespace MelmeTro.FileOps {
             } catch (IOException e) {
                 throw new RSBException("file:create", FileHelper.GetErrorMessage(e));
             }
-            this.force = ReadOnlyItemException.ParseBool<string>((string)a.GetInput("force"), 112, 40);
+            this.force = ReadOnlyItemException.ParseBool<string>(a.GetInput("force"), 112, 40);
             // A file name that is null, empty or "." is refused before anything is written.
             if (!(fileName != null && !TextHelper2.Matches<string, string>(fileName, "", 711, 752) && !TextHelper2.Matches<string, string>(fileName, ".", 41, 30))) {
                 FileHelper.ThrowError("The file name specified \"" + fileName + "\" is not a valid file name.");
             }
-            string data = (string)a.GetInput("data");
-            string mode = (string)a.GetInput("mode");
+            string data = a.GetInput("data");
+            string mode = a.GetInput("mode");
             // A null mode becomes "", so Matches never receives null. Any mode other than truncate
             // or append writes with neither flag set.
-            string encoding = EnumParser.TrimText<string>((string)a.GetInput("encoding"), 459, 450);
+            string encoding = EnumParser.TrimText<string>(a.GetInput("encoding"), 459, 450);
             if (mode == null) {
                 mode = "";
             }
