@@ -79,7 +79,7 @@ public class SendFile :RSBOperation, IQueueReader {
    }
    private void TranslateFiles() {
       string item = settings.GetSendFolder();      //source file mask
-      string source =(string) context.GetInput("file");
+      string source =context.GetInput("file");
       if (!(FileUtils.IsNullOrEmpty(source) || source.EndsWith("*"))) {
          if (!IsRelativeToFolder(source)) {
             throw new RSBException("SendFile", "The file [" + source + "] is not located in the send folder.");
