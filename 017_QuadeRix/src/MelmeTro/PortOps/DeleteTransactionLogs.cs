@@ -30,9 +30,9 @@ namespace MelmeTro.PortOps
                 {
                     Initialize(context);
 
-                    String portId = (String)context.GetInput("portid");
+                    String portId = context.GetInput("portid");
                     Object directionValue = context.GetInput("direction");
-                    String messageId = (String)context.GetInput("messageid");
+                    String messageId = context.GetInput("messageid");
                     // The result is discarded; the call only runs the port type lookup for the
                     // given port id.
                     Port2.GetPortTypeOf(DbHelper.ReadDataPath(context), portId);
