@@ -14,7 +14,7 @@ namespace MelmeTro.PortOps
 		{
 			// Looks up the port from the caller's data path and the "portid" input so the request
 			// can be routed by port type.
-			Port2 port = Port2.GetPort(DbHelper.ReadDataPath(context), (string)(context.GetInput("portid")));
+			Port2 port = Port2.GetPort(DbHelper.ReadDataPath(context), context.GetInput("portid"));
 			if(port is RssConnector)
 			{
 				context.Call(new global::MelmeTro.DatabaseOps.DownloadFile());
