@@ -16,9 +16,9 @@ namespace MelmeTro.PortOps
 		public void Exec(RSBContext context)
 		{
 			string userId = DbHelper.ReadDataPath(context);
-			string inputCertificate = (string)context.GetInput("name");
-			string password = (string)context.GetInput("password");
-			string inputCategory = (string)context.GetInput("category");
+			string inputCertificate = context.GetInput("name");
+			string password = context.GetInput("password");
+			string inputCategory = context.GetInput("category");
 			try
 			{
 				// Without a name, every certificate file in the category is listed; with a name,
