@@ -271,7 +271,7 @@ namespace MelmeTro.PortOps
 
 		public void Exec(RSBContext context)
 		{
-		 	string profileDirectory = (string)context.GetInput("DataDirectory");
+		 	string profileDirectory = context.GetInput("DataDirectory");
 
 		 	if (FileUtils.IsNullOrEmpty(profileDirectory) || !FileUtils.FileExists(profileDirectory))
 		 		throw new BusException("The profile directory to import does not exist.");
