@@ -27,13 +27,13 @@ namespace MelmeTro.PortOps
 
 		public virtual void  Exec(RSBContext ec)
 		{
-			var port = Port2.GetPort(DbHelper.ReadDataPath(ec), (string) ec.GetInput("portid"));
+			var port = Port2.GetPort(DbHelper.ReadDataPath(ec), ec.GetInput("portid"));
 
             if (port is AS2Port){
                 // AS2 ports are handed to the type-specific operation, whose name is the
                 // lowercased port type plus "portRefreshTransactions", so the generic rebuild
                 // below never runs for them.
-                ec.Call(Port2.GetPortTypeOf(DbHelper.ReadDataPath(ec), (string) ec.GetInput("portid")).ToLower() + "portRefreshTransactions");
+                ec.Call(Port2.GetPortTypeOf(DbHelper.ReadDataPath(ec), ec.GetInput("portid")).ToLower() + "portRefreshTransactions");
                 return;
             }
 
@@ -58,7 +58,7 @@ namespace MelmeTro.PortOps
 		protected internal virtual void  ReloadTransactions(RSBContext ec, Port2 port)
 		{
             if (port == null)
-			    port = Port2.GetPort(DbHelper.ReadDataPath(ec), (string) ec.GetInput("portid"));
+			    port = Port2.GetPort(DbHelper.ReadDataPath(ec), ec.GetInput("portid"));
 
             bool successful = false;
 
