@@ -24,7 +24,7 @@ namespace MelmeTro.TimerOps
 
 		public void Exec(RSBContext ctx)
 		{
-			string url = (string)ctx.GetInput("url");
+			string url = ctx.GetInput("url");
 
 			if ( ! TimerHelper.IsNullOrEmptyText(url) )
 			{
