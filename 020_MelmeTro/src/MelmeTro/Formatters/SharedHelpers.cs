@@ -4,9 +4,8 @@ using System.Text;
 namespace MelmeTro.Formatters
 {
 	// The helpers that the Formattersu classes call on formatters whose other members stand in
-	// 009_FormulaEngine (Ded1.cs, utcnow.cs, urldecode.cs) and 006_App (fileexists.cs), files that
-	// are not in the build yet. Each class is partial, so those files join it with "partial" when
-	// they come in.
+	// 009_FormulaEngine (stringformatters.cs, utcnow.cs, urldecode.cs) and 006_App (fileexists.cs).
+	// Each class is partial: those files hold its other part.
 
 	public partial class tofiletime
 	{
