@@ -67,7 +67,7 @@ namespace MelmeTro.BeldeVio
 		public void Exec (RSBContext context)
 		{
 			
-			ScriptContext server = (ScriptContext) ((OperationContext) context).GetServerContext();
+			ScriptContext server = ((OperationContext) context).GetServerContext();
 
 			
 			//Get the request inputs
