@@ -167,7 +167,7 @@ namespace MelmeTro.EdifactportOps
 			object obj;
 			string version = (obj = original) as string;
 			// A missing version falls back to "4.1" for CONTRL and "D97A" for everything else.
-			if (FileUtils.IsNullOrEmpty((object)obj as string))
+			if (FileUtils.IsNullOrEmpty(obj as string))
 			{
 				obj = (flag ? "4.1" : "D97A");
 				Log("Unknown EDI Standard Version, loading default: " + (obj as string));
