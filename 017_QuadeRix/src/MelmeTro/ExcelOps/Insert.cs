@@ -65,7 +65,7 @@ namespace MelmeTro.ExcelOps
                 {
                     // RowId is 1-based on input and 0-based internally, so "1" becomes 0 and "0"
                     // or a negative value fails the check below.
-                    irow = FileUtils.ParseIntOrThrow((object)rowid as string) - 1;
+                    irow = FileUtils.ParseIntOrThrow(rowid as string) - 1;
                     if (irow < 0)
                     {
                         throw ErrorMessages2.CreateException("AppendException", "The RowId [{0}] is invalid.", new[] { (string)rowid });
