@@ -67,17 +67,17 @@ namespace MelmeTro.IdocportOps
 		{
 			object validFileNameFilter = ((QuadeRix.Port2)connection).GetSendFolder();
 			object fileName = context.GetInput("file");
-			if(!FileUtils.IsNullOrEmpty((object)fileName as string) && !"*".Equals((object)fileName as string))
+			if(!FileUtils.IsNullOrEmpty(fileName as string) && !"*".Equals(fileName as string))
 			{
 				if(!IsWithinSendFolder((string)fileName))
 				{
 					throw QuadeRix.PortRegistry.CreateError("SendFile", "Invalid file name [" + (string)fileName + "].");
 				}
-				validFileNameFilter = QuadeRix.FileUtils.CombineRelativePath((object)validFileNameFilter as string, (string)fileName);
+				validFileNameFilter = QuadeRix.FileUtils.CombineRelativePath(validFileNameFilter as string, (string)fileName);
 			}
 
 			// get file list
-			object dataFileImpl = QuadeRix.As2Connector.GetFilesReadyToSend(portId, (object)validFileNameFilter as string, connection.GetExcludedExtensions(), licensed);
+			object dataFileImpl = QuadeRix.As2Connector.GetFilesReadyToSend(portId, validFileNameFilter as string, connection.GetExcludedExtensions(), licensed);
 			if( (QuadeRix.TypedList<QuadeRix.MimeMessage3>)dataFileImpl != null && (((QuadeRix.TypedList<QuadeRix.MimeMessage3>)dataFileImpl).CountItems() > 0) )
 			{
 				WriteLogFile("Starting to send IDOC file(s).");
@@ -104,7 +104,7 @@ namespace MelmeTro.IdocportOps
 							continue;
 
 						// Take the "sending" marker and skip if someone else holds it
-						object clstr_sendMarker = QuadeRix.FileLockHelper.ReadLockedFile(context, connection.GetLockFolder(), (object)dataFileName as string);
+						object clstr_sendMarker = QuadeRix.FileLockHelper.ReadLockedFile(context, connection.GetLockFolder(), dataFileName as string);
 						if (FileUtils.IsNullOrEmpty((string)clstr_sendMarker))
 						{
 							WriteLogFile("[" + (string)dataFileName + "] is sending already, so skip.");
@@ -149,7 +149,7 @@ namespace MelmeTro.IdocportOps
 
 							As2Connector.ApplySendStatus(connection, this.dataFile, tran_result, null);
 
-							LogFileTransfer(((QuadeRix.Port2)connection).GetSentSubfolder(), this.dataFile, (object)dataFileName as string, tran_result);
+							LogFileTransfer(((QuadeRix.Port2)connection).GetSentSubfolder(), this.dataFile, dataFileName as string, tran_result);
 	
 							WriteLogFile(As2Connector.RunAfterSend(context, (QuadeRix.Port2)connection, this.dataFile, (string)err_msg));
 
@@ -451,13 +451,13 @@ namespace MelmeTro.IdocportOps
 
 			try{
 				object idoctype = this.idocSender.GetProxyUser();
-				if(QuadeRix.FileUtils.IsNullOrEmpty((object)idoctype as string))
+				if(QuadeRix.FileUtils.IsNullOrEmpty(idoctype as string))
 				{
 					idoctype = QuadeRix.FileUtils.ReadIDocType(context, dataFile.GetFileName());
 				}
-				WriteLogFile("IDoc doc type is : " + (object)idoctype as string + ".");
+				WriteLogFile("IDoc doc type is : " + idoctype as string + ".");
 
-				if (!QuadeRix.FileUtils.IsNullOrEmpty((object)idoctype as string))
+				if (!QuadeRix.FileUtils.IsNullOrEmpty(idoctype as string))
 				{
 					object schemaFileName = QuadeRix.FileUtils.CombineRelativePath(this.connection.GetSentSubfolder(), (string)idoctype + ".xsd");
 					WriteLogFile("Try load schema from file: " + (string)schemaFileName + ".");
@@ -466,14 +466,14 @@ namespace MelmeTro.IdocportOps
 					{
 						// Import schema from file.
 						WriteLogFile("Importing schema from file.");
-						this.idocSender.RemoveItem((object)schemaFileName as string);
+						this.idocSender.RemoveItem(schemaFileName as string);
 					}
 					else
 					{
 						// Import schema from SAP.
 						WriteLogFile("Schema file is not exist. Try import from SAP.");
 						this.TransferTransactionToSAP();
-						this.idocSender.SetPair((object)idoctype as string, this.idocSender.GetUserName());
+						this.idocSender.SetPair(idoctype as string, this.idocSender.GetUserName());
 						WriteLogFile("Import schema from SAP successfully.  Export schema to file.");
 						this.idocSender.SetCommand((string)schemaFileName);
 						WriteLogFile("Export schema to file successfully.");
