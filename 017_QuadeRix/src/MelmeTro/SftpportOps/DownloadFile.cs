@@ -241,12 +241,12 @@ namespace MelmeTro.SftpportOps {
 
         String remoteFilePath = t2.Value;
         MimeMessage3 message = new MimeMessage3((string)text);
-        message.SetFileName((object)remoteFilePath as string);
+        message.SetFileName(remoteFilePath);
         // The counter goes up before the transfer, so failed downloads also keep the "no matching
         // files" warning from showing.
         this.downloadCount++;
-        this.MacroValues.b("SOURCEFILENAME", (object)remoteFilePath as string);
-        this.MacroValues.b("SOURCEFILENAMENOEXT", FileUtils.GetFileNameWithoutExtension(Context, (string)remoteFilePath));
+        this.MacroValues.b("SOURCEFILENAME", remoteFilePath);
+        this.MacroValues.b("SOURCEFILENAMENOEXT", FileUtils.GetFileNameWithoutExtension(Context, remoteFilePath));
         this.SetDateMacros(MacroValues, ((CacheRecord)t2).Label);
         var localFile = As2Connector.SanitizeFileName((string)remoteFilePath);
 
