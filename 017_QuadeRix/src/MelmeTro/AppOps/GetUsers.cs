@@ -88,7 +88,7 @@ namespace MelmeTro.AppOps
 				}
 				finally
 				{
-					object obj10 = (object)((obj8 as IEnumerator) as IDisposable);
+					object obj10 = (obj8 as IEnumerator) as IDisposable;
 					if (obj10 as IDisposable != null)
 					{
 						(obj10 as IDisposable).Dispose();
