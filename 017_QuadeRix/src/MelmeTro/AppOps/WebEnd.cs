@@ -12,8 +12,7 @@ namespace MelmeTro.AppOps
 	{
 		public string Info()
 		{
-			object anon10 = "<rsb:info desc='Called when the Web application is shut down.'><ns prefix='app' name='http://www.vendor.example/ns?AppOps/v1/'/></rsb:info>";
-			return (string)anon10;
+			return "<rsb:info desc='Called when the Web application is shut down.'><ns prefix='app' name='http://www.vendor.example/ns?AppOps/v1/'/></rsb:info>";
 		}
 
 		/// <summary>
