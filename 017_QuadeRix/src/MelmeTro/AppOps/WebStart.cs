@@ -12,8 +12,7 @@ namespace MelmeTro.AppOps
 	{
 		public string Info()
 		{
-			object output = "<rsb:info desc='Called when the Web application is started.'><ns prefix='app' name='http://www.vendor.example/ns?AppOps/v1/'/></rsb:info>";
-			return (string)output;
+			return "<rsb:info desc='Called when the Web application is started.'><ns prefix='app' name='http://www.vendor.example/ns?AppOps/v1/'/></rsb:info>";
 		}
 
 		/// <summary>
