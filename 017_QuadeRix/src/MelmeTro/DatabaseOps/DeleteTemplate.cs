@@ -27,8 +27,7 @@ namespace MelmeTro.DatabaseOps
 		
 		public string Info()
 		{
-			object info = "<rsb:info desc='Delete template'><input name='PortId'        desc='Port ID' required='true'/><input name='Direction'     desc='The direction of the transportation.' values='Send,Receive' required='true'/><input name='TemplateName'  desc='Template name.' required='true'/></rsb:info>";
-			return info as string;
+			return "<rsb:info desc='Delete template'><input name='PortId'        desc='Port ID' required='true'/><input name='Direction'     desc='The direction of the transportation.' values='Send,Receive' required='true'/><input name='TemplateName'  desc='Template name.' required='true'/></rsb:info>";
 		}
 		// y: stops a timer for good (disposes it), as MockSocket's flush timer is stopped.
 		internal static void y<T0>(T0 timer, char keyA, int keyB) where T0 : IDisposable { timer.Dispose(); }
