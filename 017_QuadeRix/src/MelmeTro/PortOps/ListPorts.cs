@@ -9,8 +9,7 @@ namespace MelmeTro.PortOps
 	{
 		public string Info()
 		{
-			object retVal = "<rsb:info title='ListPorts' desc='List ports.'>" + "  <output name='PortId' desc='The id for port.'/>" + "  <output name='PortType' desc='The type for port.'/>" + "</rsb:info>";
-			return (string) retVal;
+			return "<rsb:info title='ListPorts' desc='List ports.'>" + "  <output name='PortId' desc='The id for port.'/>" + "  <output name='PortType' desc='The type for port.'/>" + "</rsb:info>";
 		}
 
 		public void Exec(RSBContext context)
