@@ -14,8 +14,7 @@ namespace MelmeTro.PortOps
 
 		public virtual string Info()
 		{
-			object info = "<rsb:info title='ReceiveFile' description='Receives files for this port.'>    <input  name='portid'           desc='The id of the port.' required='true'/><input name='isauto' desc='Is automation.' def='false'/>    <output name='result'           desc='The result for the transaction.' />    <output name='messageid'        desc='The message Id.'/>  </rsb:info>";
-			return info as string;
+			return "<rsb:info title='ReceiveFile' description='Receives files for this port.'>    <input  name='portid'           desc='The id of the port.' required='true'/><input name='isauto' desc='Is automation.' def='false'/>    <output name='result'           desc='The result for the transaction.' />    <output name='messageid'        desc='The message Id.'/>  </rsb:info>";
 		}
 
 		public virtual void Exec(RSBContext context)
