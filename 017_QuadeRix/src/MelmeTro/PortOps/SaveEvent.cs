@@ -17,13 +17,13 @@ namespace MelmeTro.PortOps
 		/// <returns></returns>
 		public string Info()
 		{
-			object results = "<rsb:info desc='Saves the event.'>" +
+			string results = "<rsb:info desc='Saves the event.'>" +
 				"  <input name='portid' desc='The port name.' required='true'/>" +
 				"  <input name='name' desc='The event name.' required='true'/>" +
 				"  <input name='data' desc='The event data.' required='true'/>" +
 				"</rsb:info>";
 
-			return results as string;
+			return results;
 		}
 
 		/// <summary>
