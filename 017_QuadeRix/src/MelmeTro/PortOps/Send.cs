@@ -18,7 +18,7 @@ namespace MelmeTro.PortOps
 		/// <returns></returns>
 		public override string Info()
 		{
-			object info = "<rsb:info title='Send' description='Get all files for this port.'>" +
+			string info = "<rsb:info title='Send' description='Get all files for this port.'>" +
 					"    <input  name='portid'           desc='The id of the port.' required='true'/>" +
 					"    <input  name='file'             desc='The file name that want to send.'/>" +
 					"    <input  name='isauto'           desc='Is automation.' def='false' />" +
@@ -32,7 +32,7 @@ namespace MelmeTro.PortOps
 					"    <output name='logfolder'        desc='The log folder.'/>" +
 					"  </rsb:info>";
 
-			return info as string;
+			return info;
 		}
 
 		/// <summary>
