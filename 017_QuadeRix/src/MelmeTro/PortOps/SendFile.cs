@@ -17,7 +17,7 @@ namespace MelmeTro.PortOps
 		/// <returns></returns>
 		public string Info()
 		{
-			object result = "<rsb:info title='SendFile' description='Sends a file for this port.'>" +
+			string result = "<rsb:info title='SendFile' description='Sends a file for this port.'>" +
 					"    <input  name='portid'           desc='The id of the port.' required='true'/>" +
 					"    <input  name='file'             desc='The file name.'          required='true'/>" +
 					"    <input  name='isauto'            desc='Is automation.' def='false' />" +
@@ -26,7 +26,7 @@ namespace MelmeTro.PortOps
 					"    <output name='messageid'        desc='The message Id.'/>" +
 					"  </rsb:info>";
 
-			return result as string;
+			return result;
 		}
 
 		/// <summary>
