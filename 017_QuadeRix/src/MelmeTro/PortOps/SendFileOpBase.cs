@@ -19,8 +19,7 @@ namespace MelmeTro.PortOps
 
 		public virtual string Info()
 		{
-			object nN = "<rsb:info title='SendFile' description='Sends a file for this port.'>    <input  name='portid'           desc='The id of the port.' required='true'/>    <input  name='file'             desc='The file name.'          required='true'/><input name='isauto' desc='Is automation.' def='false'/>    <input  name='attachment#'      desc='The attachment file.'/>    <output name='result'           desc='The result for the transaction.' />    <output name='messageid'        desc='The message Id.'/>  </rsb:info>";
-			return nN as string;
+			return "<rsb:info title='SendFile' description='Sends a file for this port.'>    <input  name='portid'           desc='The id of the port.' required='true'/>    <input  name='file'             desc='The file name.'          required='true'/><input name='isauto' desc='Is automation.' def='false'/>    <input  name='attachment#'      desc='The attachment file.'/>    <output name='result'           desc='The result for the transaction.' />    <output name='messageid'        desc='The message Id.'/>  </rsb:info>";
 		}
 
 		public virtual void Exec(RSBContext context)
