@@ -112,11 +112,11 @@ namespace MelmeTro.AppOps
 				for ( int index=0 ; index < ((string[])arr).Length ; index++ )
 				{
 					object obj3 = null;
-					if (TextHelper2.Matches<string, string>((string)old, ((string[])arr)[index], 895, 840))
+					if (TextHelper2.Matches<string, string>(old, ((string[])arr)[index], 895, 840))
 					{
 						obj3 = address;
 					}
-					else if (!TextHelper2.Matches<string, string>(((string)address), ((string[])arr)[index], 27, 44))
+					else if (!TextHelper2.Matches<string, string>(address, ((string[])arr)[index], 27, 44))
 					{
 						obj3 = ((string[])arr)[index];
 					}
