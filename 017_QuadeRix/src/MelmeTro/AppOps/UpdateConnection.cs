@@ -31,7 +31,7 @@ namespace MelmeTro.AppOps
 				((ListWrapper<ScriptParameter>)obj2).Add(new ScriptParameter("value", FileUtils.JoinWithSeparator("+", (string[])values, false)));
 				((ListWrapper<ScriptParameter>)obj2).Add(new ScriptParameter("name", ctx.GetInput("name")));
 
-				((IJobScheduler)obj1).ScheduleTask( ((string)sql), ((ListWrapper<ScriptParameter>)obj2));
+				((IJobScheduler)obj1).ScheduleTask( sql, ((ListWrapper<ScriptParameter>)obj2));
 
 				ctx.SetOutput("name", ctx.GetInput("name"));
 				ctx.SetOutput("providername", ctx.GetInput("providerName"));
