@@ -63,9 +63,9 @@ namespace MelmeTro.AppOps
 			{
 				string privilege = ctx.GetInput("privileges", value);				
 				// Each privilege is echoed only up to and including a "*" entry.
-				ctx.SetOutput("privileges", ((string)privilege), value);
+				ctx.SetOutput("privileges", privilege, value);
 				
-				if (TextHelper2.Matches<string, string>( ((string)privilege), "*", 519, 560 ))
+				if (TextHelper2.Matches<string, string>( privilege, "*", 519, 560 ))
 				{
 					result = "*";
 					break;
