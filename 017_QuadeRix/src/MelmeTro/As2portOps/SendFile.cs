@@ -132,9 +132,9 @@ namespace MelmeTro.As2portOps
 					}
 
 					if(profile.NotifyByEmail())
-						As2Connector.NotifyAdministrator(context, profile, "AS2 Failure: Send Failure.", (string)err);
+						As2Connector.NotifyAdministrator(context, profile, "AS2 Failure: Send Failure.", err);
 
-					throw new RSBException("as2:sendfile", "SendFile operation failed.", (string)err);
+					throw new RSBException("as2:sendfile", "SendFile operation failed.", err);
 				}
 			}
 		}
