@@ -87,9 +87,9 @@ namespace MelmeTro.BeldeVio
 			{
 				GetProfile.ProfileEntry item = new GetProfile.ProfileEntry();
 				string key = (string) ((UntypedList)config_items).PeekAt(i);
-				item.Name = (string) key;
-				item.Value = profile.GetValue((string)key);
-				refreshTransactions_rsb.AddSortedEntry<object, object, SortedList>(h_items, (string)key, item, 144, 151);
+				item.Name = key;
+				item.Value = profile.GetValue(key);
+				refreshTransactions_rsb.AddSortedEntry<object, object, SortedList>(h_items, key, item, 144, 151);
 			}
 			
 			//Get the operations
@@ -109,7 +109,7 @@ namespace MelmeTro.BeldeVio
 				while(  items.MoveNext()  )
 				{
 					string name = (string) items.Current;
-					if(  RsbUtilities.EqualsInvariant(name, (string)mask)  )
+					if(  RsbUtilities.EqualsInvariant(name, mask)  )
 					{
 						
 						GetProfile.ProfileEntry item = (GetProfile.ProfileEntry) RssOperationIterator.LookupValue<object, SortedList>(h_items, name, '˭', 686);
