@@ -82,7 +82,7 @@ namespace MelmeTro.BeldeVio
 
         private void  processDirectory (string directory)
         {
-            System.IO.FileSystemInfo dir= new DirectoryInfo((String)directory);
+            System.IO.FileSystemInfo dir= new DirectoryInfo(directory);
             Object files  =  (dir as DirectoryInfo).GetFiles ("*.rsb");
             for (int i=0;i<(files as FileInfo[]).Length;i++)
             {
