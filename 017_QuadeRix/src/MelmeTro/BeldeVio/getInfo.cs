@@ -61,7 +61,7 @@ namespace MelmeTro.BeldeVio
                     object obj = Assembly.GetExecutingAssembly();
                     StreamReader reader;
                     Stream str;
-                    str = ((Assembly)obj).GetManifestResourceStream((string)opName);
+                    str = ((Assembly)obj).GetManifestResourceStream(opName);
 					if(str as Stream == null)
                         throw new RSBException("getinfo:invalid_resource", "The resource '" + opName + "' was not found or it has syntactical errors.");
                     
@@ -70,7 +70,7 @@ namespace MelmeTro.BeldeVio
                     reader.Close();
                     RsbScript script = new RsbScript((string)null);
  
-					script.Parse(null, (string)opName, rssText, null, null);
+					script.Parse(null, opName, rssText, null, null);
 
 					//Modify it to account the mask.
 					OperationInfo info = script.RootKeyWordNode.GetOperationInfo();
