@@ -110,7 +110,7 @@ namespace MelmeTro.PdfportOps
                     {
                         object _item = this.context.CreateItem();
                         (_item as RSBItem).SetAttr(PortIdName, partner.GetPortId());
-                        (_item as RSBItem).SetAttr("messageId", (string)messageId);
+                        (_item as RSBItem).SetAttr("messageId", messageId);
                         (_item as RSBItem).SetAttr("direction", "Receive");
                         (_item as RSBItem).SetAttr("filename", rawData.GetFileName());
                         (_item as RSBItem).SetAttr("filepath", rawData.GetSourcePath());
