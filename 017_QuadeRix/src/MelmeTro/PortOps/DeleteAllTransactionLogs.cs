@@ -115,7 +115,7 @@ namespace MelmeTro.PortOps
 							Database.AddTypedParameter("timestamp", timestamp.GetDateTime(), 5);
 							Database.AddInputParameter("direction", (string)direction);
 
-							var ds = Database.Query((string)sql_list);
+							var ds = Database.Query(sql_list);
 							var count = 0;
 							try
 							{
