@@ -202,7 +202,7 @@ namespace MelmeTro.ScriptportOps
 				{
 					object log = context.CreateItem();
 					(log as RSBItem).SetAttr("portid",    ((Port2)portObj).GetPortId());
-					(log as RSBItem).SetAttr("messageId", (string)datafile);
+					(log as RSBItem).SetAttr("messageId", datafile);
 					(log as RSBItem).SetAttr("direction", "Send");
 					(log as RSBItem).SetAttr("filename",  linfo.GetFileName());
 					(log as RSBItem).SetAttr("filepath",  linfo.GetSourcePath());
