@@ -208,7 +208,7 @@ namespace MelmeTro.SftpportOps {
           for (int i = 0; i < ((UntypedList)metadata).CountItems(); i++) {
             CacheRecord t1 = (CacheRecord)((UntypedList)metadata).PeekAt(i);
             if (!((CacheRecord)t1).IsDirty) {
-              if (TextHelper2.Matches<string, string>((String)a2, ((CacheRecord)t1).Value, 125, 74)) {
+              if (TextHelper2.Matches<string, string>(a2, ((CacheRecord)t1).Value, 125, 74)) {
                 // Items that should be retained
                 flag = false;
                 if (!this.CheckTimeCondition(obj as string, t1.Label, FileUtils.LongToString(t1.Timestamp), true, this.TimeDiffTicks)) {
@@ -240,7 +240,7 @@ namespace MelmeTro.SftpportOps {
         }
 
         String remoteFilePath = t2.Value;
-        MimeMessage3 message = new MimeMessage3((string)text);
+        MimeMessage3 message = new MimeMessage3(text);
         message.SetFileName(remoteFilePath);
         // The counter goes up before the transfer, so failed downloads also keep the "no matching
         // files" warning from showing.
@@ -248,7 +248,7 @@ namespace MelmeTro.SftpportOps {
         this.MacroValues.b("SOURCEFILENAME", remoteFilePath);
         this.MacroValues.b("SOURCEFILENAMENOEXT", FileUtils.GetFileNameWithoutExtension(Context, remoteFilePath));
         this.SetDateMacros(MacroValues, ((CacheRecord)t2).Label);
-        var localFile = As2Connector.SanitizeFileName((string)remoteFilePath);
+        var localFile = As2Connector.SanitizeFileName(remoteFilePath);
 
         int status = 0;
         Object t1 = null;
@@ -258,11 +258,11 @@ namespace MelmeTro.SftpportOps {
             this.RunSftpCommands(Options.CmdBeforeGet(), "BeforeGet");
 
             if (!FileUtils.IsNullOrEmpty(this.Options.LocalFileScheme())) {
-              localFile = As2Connector.ExpandFileTemplate(this.Options.LocalFileScheme(), (String)remoteFilePath, (Port2)this.Options);
+              localFile = As2Connector.ExpandFileTemplate(this.Options.LocalFileScheme(), remoteFilePath, (Port2)this.Options);
             }
           }
 
-          this.LogMessage("Downloading " + remoteFilePath + " to " + (String)dp + "...");
+          this.LogMessage("Downloading " + remoteFilePath + " to " + dp + "...");
 
           // In sync mode existing local files are overwritten regardless of the OverwriteLocal
           // setting, because the sync check has already decided they need refreshing.
@@ -285,7 +285,7 @@ namespace MelmeTro.SftpportOps {
           // this line is never reached and the file stays on the server.
           if (this.deleteAfterDownload) {
             this.LogMessage("Deleting " + remoteFilePath + "...");
-            this.Client.DeleteRemote((string)remoteFilePath);
+            this.Client.DeleteRemote(remoteFilePath);
             this.LogMessage(remoteFilePath + " was deleted successfully.");
           }
 
@@ -318,7 +318,7 @@ namespace MelmeTro.SftpportOps {
           if (status == 2) {
             TransferResults.b(message.GetSourcePath(), "");
           }
-          this.WriteTransactionLog((string)text, this.Options.GetReceivedSubfolder(), message, 2, status);
+          this.WriteTransactionLog(text, this.Options.GetReceivedSubfolder(), message, 2, status);
           this.LogMessage(As2Connector.RunAfterReceive(this.Context, this.Options, message, errorMessage as string));
         }
       }
@@ -352,7 +352,7 @@ namespace MelmeTro.SftpportOps {
           Object t1 = (CacheRecord)list.PeekAt(i);
           if (((CacheRecord)t1).IsDirty) {
             String src = FileUtils.CombineRelativePath(dp, ((CacheRecord)t1).Value);
-            DownloadPath(((CacheRecord)t1).Value, (String)src);
+            DownloadPath(((CacheRecord)t1).Value, src);
             Client.SetWorkingPath("..");
           }
         }
