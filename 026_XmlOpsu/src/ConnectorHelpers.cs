@@ -41,9 +41,9 @@ public class ConnectorHelpers {
       } catch (Exception ex) {
         throw new RsbConnectorException(ex);
       } finally {
-        // Flush errors are swallowed, so they can't hide the exception being thrown.
+        // Close errors are swallowed, so they can't hide the exception being thrown.
         try {
-          while(stream!=null){stream.Flush();break;}
+          while(stream!=null){stream.Close();break;}
         } catch (Exception) {}
       }
     }

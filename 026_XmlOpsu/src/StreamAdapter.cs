@@ -98,8 +98,8 @@ namespace XmlOpsu {
             return result;
         }
 
-        public void Flush() {
-            // Flush is skipped when there is no base stream, whereas Close passes the stream on
+        public void Close() {
+            // Close is skipped when there is no base stream, whereas Flush passes the stream on
             // unchecked.
             bool missing = this.BaseStream == null;
             if (!missing) {
@@ -107,7 +107,7 @@ namespace XmlOpsu {
             }
         }
 
-        public void Close() {
+        public void Flush() {
             IdeaEncryptor.FlushStream(this.BaseStream, 800, 776);
         }
 
