@@ -18,8 +18,8 @@ namespace SmtpOpsu
                 if (k.P != null && k.P.Length > 0) { Prime = new BigNum(1, k.P); }
                 if (k.Q != null && k.Q.Length > 0) { SubPrime = new BigNum(1, k.Q); }
                 if (k.G != null && k.G.Length > 0) { Generator = new BigNum(1, k.G); }
-                if (k.Y != null && k.Y.Length > 0) { PrivateValue = new BigNum(1, k.Y); }
-                if (k.X != null && k.X.Length > 0) { PublicValue = new BigNum(1, k.X); }
+                if (k.Y != null && k.Y.Length > 0) { PublicValue = new BigNum(1, k.Y); }
+                if (k.X != null && k.X.Length > 0) { PrivateValue = new BigNum(1, k.X); }
             }
             catch (Exception e)
             {

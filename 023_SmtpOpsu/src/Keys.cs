@@ -462,7 +462,7 @@ namespace SmtpOpsu
 	#region DsaKeyBase
 	internal abstract class DsaKeyBase : KeyBase
 	{
-		protected internal BigNum PublicValue = null;
+		protected internal BigNum PrivateValue = null;
 
 		protected internal BigNum Prime = null;
 
@@ -470,7 +470,7 @@ namespace SmtpOpsu
 
 		protected internal BigNum Generator = null;
 
-		protected internal BigNum PrivateValue = null;
+		protected internal BigNum PublicValue = null;
 
 		protected internal DsaKeyBase()
 		{
@@ -486,29 +486,29 @@ namespace SmtpOpsu
 				throw new SmtpException(280, error);
 			}
 
-			if (PrivateValue == null && PublicValue == null)
+			if (PublicValue == null && PrivateValue == null)
 			{
 				String error = "DSA key data contained no public or private values.";
 				throw new SmtpException(280, error);
 			}
 
-			if (PrivateValue == null)
+			if (PublicValue == null)
 			{
-				PrivateValue = Generator.ModPow(PublicValue, Prime);
+				PublicValue = Generator.ModPow(PrivateValue, Prime);
 			}
 
 			try
 			{
 				PrivateKey ctx = CreateProvider("DSA", provider);
 
-				if (PrivateValue != null)
-				{
-					KeyData = ctx.CreatePublicKey(new DsaKeySpec(PrivateValue, Prime, SubPrime, Generator));
-				}
-
 				if (PublicValue != null)
 				{
-					KeyObject = ctx.CreatePrivateKey(new EcKeySpec(PublicValue, Prime, SubPrime, Generator));
+					KeyData = ctx.CreatePublicKey(new DsaKeySpec(PublicValue, Prime, SubPrime, Generator));
+				}
+
+				if (PrivateValue != null)
+				{
+					KeyObject = ctx.CreatePrivateKey(new EcKeySpec(PrivateValue, Prime, SubPrime, Generator));
 				}
 			}
 			catch (Exception ex)
@@ -593,12 +593,12 @@ namespace SmtpOpsu
 					throw new SmtpException(280, error);
 				}
 
-				// If another element follows, the current INTEGER is stored as PrivateValue and
-				// the next one becomes PublicValue. With a single INTEGER, only PublicValue is
+				// If another element follows, the current INTEGER is stored as PublicValue and
+				// the next one becomes PrivateValue. With a single INTEGER, only PrivateValue is
 				// set.
 				if (dinp.HasMoreElements())
 				{
-					PrivateValue = new BigNum(1, obj);
+					PublicValue = new BigNum(1, obj);
 					obj = dinp.ReadBytes();
 
 					if ((dinp.GetTag() & 2) != 2)
@@ -608,7 +608,7 @@ namespace SmtpOpsu
 					}
 
 				}
-				PublicValue = new BigNum(1, obj);
+				PrivateValue = new BigNum(1, obj);
 			}
 			catch (Exception ex)
 			{
@@ -696,7 +696,7 @@ namespace SmtpOpsu
 					throw new SmtpException(280, error);
 				}
 
-				PrivateValue = new BigNum(1, data);
+				PublicValue = new BigNum(1, data);
 			}
 			catch (Exception ex)
 			{
@@ -742,8 +742,8 @@ namespace SmtpOpsu
 				Prime = new BigNum(1, input.ReadBitField());
 				Generator = new BigNum(1, input.ReadBitField());
 				SubPrime = new BigNum(1, input.ReadBitField());
-				PrivateValue = new BigNum(1, input.ReadBitField());
 				PublicValue = new BigNum(1, input.ReadBitField());
+				PrivateValue = new BigNum(1, input.ReadBitField());
 			}
 			catch (Exception ex)
 			{
@@ -765,11 +765,11 @@ namespace SmtpOpsu
 		{
 			try
 			{
-				// Only p, q, g and one key value are read. PublicValue stays null.
+				// Only p, q, g and one key value are read. PrivateValue stays null.
 				Prime = new BigNum(1, key.ReadLengthPrefixedBytes());
 				SubPrime = new BigNum(1, key.ReadLengthPrefixedBytes());
 				Generator = new BigNum(1, key.ReadLengthPrefixedBytes());
-				PrivateValue = new BigNum(1, key.ReadLengthPrefixedBytes());
+				PublicValue = new BigNum(1, key.ReadLengthPrefixedBytes());
 			}
 			catch (Exception ex)
 			{
@@ -793,8 +793,8 @@ namespace SmtpOpsu
 				Prime = new BigNum(1, input.ReadLengthPrefixedBytes());
 				SubPrime = new BigNum(1, input.ReadLengthPrefixedBytes());
 				Generator = new BigNum(1, input.ReadLengthPrefixedBytes());
-				PrivateValue = new BigNum(1, input.ReadLengthPrefixedBytes());
-				PublicValue = new BigNum(1, key.ReadLengthPrefixedBytes());
+				PublicValue = new BigNum(1, input.ReadLengthPrefixedBytes());
+				PrivateValue = new BigNum(1, key.ReadLengthPrefixedBytes());
 			}
 			catch (Exception ex)
 			{
