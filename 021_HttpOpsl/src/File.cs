@@ -74,7 +74,7 @@ namespace HttpOpsl
         /// needs it empty, otherwise the file. Any failure, including a null _fInfo, returns false.
         /// FileInfo.Delete does not throw for a missing file, so that case returns true.
         /// </summary>
-        internal bool TryTouch()
+        internal bool TryDelete()
         {
             try
             {

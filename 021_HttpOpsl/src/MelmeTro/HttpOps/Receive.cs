@@ -276,11 +276,11 @@ namespace MelmeTro.HttpOps
             }
             finally
             {
-                // Runs even when parsing or a check throws, so the spooled body is always handed
-                // off.
+                // Runs even when parsing or a check throws, so the spooled body is always
+                // deleted.
                 if (memFile != null)
                 {
-                    memFile.TryTouch();
+                    memFile.TryDelete();
                 }
             }
         }
