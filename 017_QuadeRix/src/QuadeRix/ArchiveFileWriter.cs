@@ -80,7 +80,7 @@ namespace QuadeRix
 			}
 			this.Writer.PutEntry(entry);
 		}
-		public void ReadByte()
+		public void RollbackRestore()
 		{
 			this.Writer.RollbackRestore();
 		}

@@ -725,7 +725,7 @@ namespace QuadeRix
                         }
                         if (HasFailed)
                         {
-                            ((ArchiveFileWriter)this.Reader).ReadByte();
+                            ((ArchiveFileWriter)this.Reader).RollbackRestore();
                         }
                         else
                         {
