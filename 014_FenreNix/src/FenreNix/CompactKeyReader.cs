@@ -21,7 +21,7 @@ namespace FenreNix
 				Prime = new BigIntegerWrapper(1, rsa.ReadLengthPrefixedBytes());
 				Generator = new BigIntegerWrapper(1, rsa.ReadLengthPrefixedBytes());
 				Subprime = new BigIntegerWrapper(1, rsa.ReadLengthPrefixedBytes());
-				PrivateValue = new BigIntegerWrapper(1, rsa.ReadLengthPrefixedBytes());
+				PublicValue = new BigIntegerWrapper(1, rsa.ReadLengthPrefixedBytes());
 			}
 			catch (Exception)
 			{

@@ -52,18 +52,18 @@ namespace FenreNix
 				{
 					throw new CodecException(280, "Unknown ASN.1 format for DSA key.");
 				}
-				// If a second integer follows, the first goes to PrivateValue and the second to
-				// PublicValue; with only one, it goes to PublicValue.
+				// If a second integer follows, the first goes to PublicValue and the second to
+				// PrivateValue; with only one, it goes to PrivateValue.
 				if (reader.HasMoreData())
 				{
-					PrivateValue = new BigIntegerWrapper(1, contents);
+					PublicValue = new BigIntegerWrapper(1, contents);
 					contents = reader.ReadContentBytes();
 					if ((reader.GetTag() & 2) != 2)
 					{
 						throw new CodecException(280, "Unknown ASN.1 format for DSA key.");
 					}
 				}
-				PublicValue = new BigIntegerWrapper(1, contents);
+				PrivateValue = new BigIntegerWrapper(1, contents);
 			}
 			catch (System.Exception)
 			{

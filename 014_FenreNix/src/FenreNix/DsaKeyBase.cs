@@ -4,11 +4,11 @@ namespace FenreNix
 {
 	internal abstract class DsaKeyBase : AsymmetricKeyBase
 	{
-		protected internal BigIntegerWrapper PublicValue = null;
+		protected internal BigIntegerWrapper PrivateValue = null;
 		protected internal BigIntegerWrapper Prime = null;
 		protected internal BigIntegerWrapper Generator = null;
 		protected internal BigIntegerWrapper Subprime = null;
-		protected internal BigIntegerWrapper PrivateValue = null;
+		protected internal BigIntegerWrapper PublicValue = null;
 		protected internal DsaKeyBase()
 		{
 			KeyType = 2;
@@ -24,29 +24,29 @@ namespace FenreNix
 			{
 				throw new CodecException(280, "DSA key data is missing one or more parameters.");
 			}
-			if (((PrivateValue == null) && (PublicValue == null)))
+			if (((PublicValue == null) && (PrivateValue == null)))
 			{
 				throw new CodecException(280, "DSA key data contained no public or private values.");
 			}
 			// With only one value present, the other is computed from the subprime, that value and
 			// the prime.
-			if ((PrivateValue == null))
+			if ((PublicValue == null))
 			{
-				PrivateValue = Subprime.z(PublicValue, Prime);
+				PublicValue = Subprime.z(PrivateValue, Prime);
 			}
 			try
 			{
 				KeyAlgorithm factory = AsymmetricKeyBase.CreateProvider("DSA", provider);
-				// The value stored in PrivateValue goes into the public key spec and PublicValue
+				// The value stored in PublicValue goes into the public key spec and PrivateValue
 				// into the private key spec; these pairings must stay in step with how DsaKey
 				// fills the two fields.
-				if ((PrivateValue != null))
-				{
-					KeyContext = factory.CreatePublicKey(new DsaPublicKeySpec(PrivateValue, Prime, Generator, Subprime));
-				}
 				if ((PublicValue != null))
 				{
-					KeyHandle = factory.CreatePrivateKey(new DsaPrivateKeySpec(PublicValue, Prime, Generator, Subprime));
+					KeyContext = factory.CreatePublicKey(new DsaPublicKeySpec(PublicValue, Prime, Generator, Subprime));
+				}
+				if ((PrivateValue != null))
+				{
+					KeyHandle = factory.CreatePrivateKey(new DsaPrivateKeySpec(PrivateValue, Prime, Generator, Subprime));
 				}
 			}
 			catch (System.Exception)

@@ -5,8 +5,8 @@ using System.Security.Cryptography;
 namespace FenreNix
 {
 	/// <summary>
-	/// Reads a DSA private key from a BER-encoded structure into Prime, Generator, Subprime and
-	/// PrivateValue, then hands p to InitializeDsaKey.
+	/// Reads a DSA public key from a BER-encoded structure into Prime, Generator, Subprime and
+	/// PublicValue, then hands p to InitializeDsaKey.
 	/// </summary>
 	internal sealed class DsaKeyDecoder : DsaKeyBase
 	{
@@ -49,7 +49,7 @@ namespace FenreNix
 				Generator = new BigIntegerWrapper(1, wrap.ReadContentBytes());
 				Subprime = new BigIntegerWrapper(1, wrap.ReadContentBytes());
 				data = outer.ReadContentBytes();
-				// With tag bit 3 set, the private value is wrapped in a bit string; its first byte
+				// With tag bit 3 set, the public value is wrapped in a bit string; its first byte
 				// is dropped before the inner element is parsed.
 				if ((outer.GetTag() & 3) == 3)
 				{
@@ -63,7 +63,7 @@ namespace FenreNix
 					throw new CodecException(280, "Unknown ASN.1 format for DSA key.");
 				}
 
-				PrivateValue = new BigIntegerWrapper(1, data);
+				PublicValue = new BigIntegerWrapper(1, data);
 			}
 			catch (Exception)
 			{

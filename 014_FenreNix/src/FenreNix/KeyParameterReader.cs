@@ -25,8 +25,8 @@ namespace FenreNix
 				Prime = new BigIntegerWrapper(1, wrap.ReadBitFieldBytes());
 				Subprime = new BigIntegerWrapper(1, wrap.ReadBitFieldBytes());
 				Generator = new BigIntegerWrapper(1, wrap.ReadBitFieldBytes());
-				PrivateValue = new BigIntegerWrapper(1, wrap.ReadBitFieldBytes());
 				PublicValue = new BigIntegerWrapper(1, wrap.ReadBitFieldBytes());
+				PrivateValue = new BigIntegerWrapper(1, wrap.ReadBitFieldBytes());
 			}
 			catch (Exception)
 			{
