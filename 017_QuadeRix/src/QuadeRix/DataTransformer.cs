@@ -37,9 +37,9 @@ this.closeOptions.enabled = value;
 }
 
 /// <summary>
-/// Despite its name, this returns the current Mode.
+/// Returns the current Mode.
 /// </summary>
-public int GetLastError(){
+public int GetMode(){
 return this.Mode;
 }
 
