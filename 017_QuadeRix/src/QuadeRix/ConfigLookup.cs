@@ -66,9 +66,9 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Returns the number of results despite its name.
+        /// Returns the number of results.
         /// </summary>
-        public int GetFrameworkLabel()
+        public int GetResultCount()
         {
             int num = this.results.GetCount();
             return num;
