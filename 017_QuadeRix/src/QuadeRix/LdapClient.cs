@@ -169,10 +169,10 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Despite the name, this returns the number of entries in the request list and is the
+        /// Returns the number of entries in the request list, which is the
         /// upper bound for the index of the At accessors.
         /// </summary>
-        public int GetResultCode()
+        public int GetRequestCount()
         {
             return Pop3Connection.CountItems<ArrayList>(connection.GetSignatureAlgorithm(), 521, '\u0245');
         }
