@@ -169,9 +169,9 @@ public ZipArchive(IQueueReader eventTarget) {
   }
  }
  /// <summary>
- /// Despite its name this removes the entry at index from the key list.
+ /// Removes the entry at index from the key list.
  /// </summary>
- public void InsertItemAt(int index) {
+ public void RemoveKeyAt(int index) {
   BusException.RemoveItemAt<System.Collections.ArrayList> (this.processor.GetSignatureAlgorithm(), index, 'α', 'Ϸ');
  }
  public void ClearItems() {
