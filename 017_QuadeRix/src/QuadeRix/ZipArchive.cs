@@ -441,9 +441,9 @@ public ZipArchive(IQueueReader eventTarget) {
   BusException.RemoveItemAt<System.Collections.ArrayList> (this.processor.GetRecipientList(), index, '͜', '̚');
  }
  /// <summary>
- /// Despite its name this clears the recipient list.
+ /// Clears the recipient list.
  /// </summary>
- public void ClearTextItems() {
+ public void ClearRecipients() {
   ListClearer.ClearList<System.Collections.ArrayList> (this.processor.GetRecipientList(), '˞', 'ʍ');
  }
  public void AddStringItem(string keyText) {
