@@ -751,10 +751,9 @@ public ZipArchive(IQueueReader eventTarget) {
   }
  }
  /// <summary>
- /// Despite its name this starts decoding and does not act as a finalizer; it runs only when
- /// called.
+ /// Starts decoding on the processor.
  /// </summary>
- public void Finalize() {
+ public void SetModeDecodeStart() {
   try {
    processor.SetModeDecodeStart();
   } catch (ConnectionException ve) {
