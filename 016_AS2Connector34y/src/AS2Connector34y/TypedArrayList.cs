@@ -56,9 +56,9 @@ namespace AS2Connector34y
 		}
 
 		/// <summary>
-		/// Despite its name, this removes the first equal element and returns whether it was found.
+		/// Removes the first equal element and returns whether it was found.
 		/// </summary>
-		internal virtual Boolean ContainsValue(T item)
+		internal virtual Boolean RemoveValue(T item)
 		{
 			Int32 index = base.IndexOf(item);
 			Boolean found = !(index == -1);
