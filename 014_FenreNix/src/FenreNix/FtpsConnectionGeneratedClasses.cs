@@ -307,9 +307,9 @@ namespace FenreNix
         }
 
         /// <summary>
-        /// Despite its name, this returns the number of entries.
+        /// Returns the number of entries.
         /// </summary>
-        public int IsDefiniteLength()
+        public int GetItemCount()
         {
             int b = Items.CountItems();
             return b;
