@@ -1359,9 +1359,9 @@ namespace HttpOpsl
 		}
 
 		/// <summary>
-		/// Despite its name, this copies nothing. It clears target to the word length of size.
+		/// Clears target to the word length of size.
 		/// </summary>
-		public static void CopyFrom(ref LargeInteger target, LargeInteger size)
+		public static void SetZeroFrom(ref LargeInteger target, LargeInteger size)
 		{
 			SetZero(ref target, size);
 		}
@@ -1472,7 +1472,7 @@ namespace HttpOpsl
 		/// </summary>
 		public static void ProcessSquareStep(LargeInteger left, LargeInteger right, LargeInteger modulus, int code, ref LargeInteger shifted, ref LargeInteger result)
 		{
-			CopyFrom(ref result, modulus);
+			SetZeroFrom(ref result, modulus);
 			// The product needs up to 2n words, plus one more because shifted grows by up to 31
 			// bits.
 			result.WordCount = (left.WordCount << 1) + 1;
@@ -1551,7 +1551,7 @@ namespace HttpOpsl
 			LargeInteger.CopyFrom(ref second, modulus);
 			LargeInteger.CopyFrom(ref firstFactor, numerator);
 			firstFactor.WordCount = modulus.WordCount;
-			CopyFrom(ref secondFactor, modulus);
+			SetZeroFrom(ref secondFactor, modulus);
 			while (!IsUnitElement(first, modulus) && !IsUnitElement(second, modulus))
 			{
 				while ((first.Digits[0] & 1) == 0)
@@ -1596,7 +1596,7 @@ namespace HttpOpsl
 			LargeInteger.CopyFrom(ref first, value);
 			LargeInteger.CopyFrom(ref second, modulus);
 			SetOneFrom(ref firstFactor, modulus);
-			CopyFrom(ref secondFactor, modulus);
+			SetZeroFrom(ref secondFactor, modulus);
 			while (!IsUnitElement(first, modulus) && !IsUnitElement(second, modulus))
 			{
 				while ((first.Digits[0] & 1) == 0)
@@ -1875,7 +1875,7 @@ namespace HttpOpsl
 			if (resultX.WordCount == 0 || IsZeroUpTo(resultZ, modulus))
 			{
 				outX.WordCount = 0;
-				CopyFrom(ref outY, modulus);
+				SetZeroFrom(ref outY, modulus);
 			}
 			else
 			{
