@@ -314,10 +314,9 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Despite the name, this returns the result of calling Stop on the session, so it is not a
-        /// side-effect-free query.
+        /// Calls Stop on the session and returns its result.
         /// </summary>
-        public bool IsEndOfData() {
+        public bool Stop() {
             return slot.session.Stop();
         }
 
