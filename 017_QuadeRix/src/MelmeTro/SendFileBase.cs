@@ -222,7 +222,7 @@ namespace MelmeTro
 		{
 			string tag = GetFormatCode() == 1 ? "GS06" : "UNG5";
 			controlNumber = X12Interchange.ReadInterchangeMeta(document).Get(GetFormatCode() == 1 ? "ISA13" : "UNB5");
-			for (int i = 1; part == null && document.TrySetValue("/Interchange/FunctionalGroup[" + i + "]/"); i++)
+			for (int i = 1; part == null && document.PathExists("/Interchange/FunctionalGroup[" + i + "]/"); i++)
 			{
 				groupList.Add(NewGroup(ReadValue(document, "/Interchange/FunctionalGroup[" + i + "]/Meta/" + tag), "1"));
 			}
@@ -230,7 +230,7 @@ namespace MelmeTro
 			{
 				return;
 			}
-			string id = document.TrySetValue("/Interchange/FunctionalGroup/") ? ReadValue(document, "/Interchange/FunctionalGroup/Meta/" + tag) : "1";
+			string id = document.PathExists("/Interchange/FunctionalGroup/") ? ReadValue(document, "/Interchange/FunctionalGroup/Meta/" + tag) : "1";
 			int count = 1;
 			foreach (GroupInfo group in groupList)
 			{

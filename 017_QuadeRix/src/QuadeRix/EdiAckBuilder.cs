@@ -39,13 +39,13 @@ namespace QuadeRix
 
 		public static bool HasControlUci(SolviTiaion4 navigator)
 		{
-			bool result = navigator.TrySetValue("/Interchange/TransactionSet/TX-4.1-CONTRL/UCI");
+			bool result = navigator.PathExists("/Interchange/TransactionSet/TX-4.1-CONTRL/UCI");
 			return result;
 		}
 
 		public static bool LacksNoSchemaUci(SolviTiaion4 navigator)
 		{
-			bool result = !navigator.TrySetValue("/Interchange/TransactionSet/TX-NoSchema/UCI");
+			bool result = !navigator.PathExists("/Interchange/TransactionSet/TX-NoSchema/UCI");
 			return result;
 		}
 
@@ -76,12 +76,12 @@ namespace QuadeRix
 		{
 			TypedList<string> results = new TypedList<string>();
 			string path = "/Interchange/TransactionSet/TX-4.1-CONTRL/UCI/[1]";
-			if (navigator.TrySetValue(path))
+			if (navigator.PathExists(path))
 			{
 				navigator.SetTarget(path);
 				results.Add(navigator.GetRemark());
 				path = "/Interchange/TransactionSet/TX-4.1-CONTRL/UCI/[4]";
-				if (navigator.TrySetValue(path))
+				if (navigator.PathExists(path))
 				{
 					navigator.SetTarget(path);
 					string code = "0";
@@ -90,7 +90,7 @@ namespace QuadeRix
 					if (navigator.GetRemark().Equals("4"))
 					{
 						path = "/Interchange/TransactionSet/TX-4.1-CONTRL/UCI/[5]";
-						if (navigator.TrySetValue(path))
+						if (navigator.PathExists(path))
 						{
 							navigator.SetTarget(path);
 							code = navigator.GetRemark();
@@ -116,7 +116,7 @@ namespace QuadeRix
 		{
 			TypedList<string> results = new TypedList<string>();
 			string path = "/Interchange/TransactionSet/TX-4.1-CONTRL/UCI/[1]";
-			if (navigator.TrySetValue(path))
+			if (navigator.PathExists(path))
 			{
 				navigator.SetTarget(path);
 				results.Add(navigator.GetRemark());
@@ -126,7 +126,7 @@ namespace QuadeRix
 				bool hasGroups = false;
 				path = "/Interchange/TransactionSet/TX-4.1-CONTRL/UCFLoop1[1]/";
 				int index;
-				for (index = 2; navigator.TrySetValue(path); ++index)
+				for (index = 2; navigator.PathExists(path); ++index)
 				{
 					groupPaths.Add(path);
 					hasGroups = true;
@@ -143,13 +143,13 @@ namespace QuadeRix
 				foreach (string groupPath in groupPaths)
 				{
 					path = groupPath + "UCF/[4]";
-					if (navigator.TrySetValue(path))
+					if (navigator.PathExists(path))
 					{
 						navigator.SetTarget(path);
 						if (navigator.GetRemark().Equals("4"))
 						{
 							path = groupPath + "UCF/[5]";
-							if (navigator.TrySetValue(path))
+							if (navigator.PathExists(path))
 							{
 								navigator.SetTarget(path);
 								code = navigator.GetRemark();
@@ -166,10 +166,10 @@ namespace QuadeRix
 					{
 						string loopPath = groupPath + ((hasGroups) ? "UCMLoop2" : "UCMLoop1");
 						string messagePath = loopPath + "[1]/";
-						for (index = 2; code.Equals("0") && navigator.TrySetValue(messagePath); ++index)
+						for (index = 2; code.Equals("0") && navigator.PathExists(messagePath); ++index)
 						{
 							path = messagePath + "UCM/[3]";
-							if (navigator.TrySetValue(path))
+							if (navigator.PathExists(path))
 							{
 								navigator.SetTarget(path);
 								if (navigator.GetRemark().Equals("4"))
@@ -177,7 +177,7 @@ namespace QuadeRix
 									// The reason is taken from UCM04, then from the first UCS02,
 									// then from the first UCD01, falling back to "18".
 									path = messagePath + "UCM/[4]";
-									if (navigator.TrySetValue(path))
+									if (navigator.PathExists(path))
 									{
 										navigator.SetTarget(path);
 										code = navigator.GetRemark();
@@ -185,7 +185,7 @@ namespace QuadeRix
 									else
 									{
 										path = string.Concat(messagePath, ucsLoop, "/UCS/[2]");
-										if (navigator.TrySetValue(path))
+										if (navigator.PathExists(path))
 										{
 											navigator.SetTarget(path);
 											code = navigator.GetRemark();
@@ -193,7 +193,7 @@ namespace QuadeRix
 										else
 										{
 											path = string.Concat(messagePath, ucsLoop, "/UCD/[1]");
-											if (navigator.TrySetValue(path))
+											if (navigator.PathExists(path))
 											{
 												navigator.SetTarget(path);
 												code = navigator.GetRemark();
@@ -231,7 +231,7 @@ namespace QuadeRix
 		public static TypedList<MimeMessage3> BuildGroupedMessages(MimeMessage3 message, SolviTiaion4 navigator)
 		{
 			TypedList<MimeMessage3> messages = new TypedList<MimeMessage3>();
-			if (!navigator.TrySetValue("/Interchange/FunctionalGroup[2]/") && !navigator.TrySetValue("/Interchange/FunctionalGroup[1]/TransactionSet[2]/") && !navigator.TrySetValue("/Interchange/TransactionSet[2]/"))
+			if (!navigator.PathExists("/Interchange/FunctionalGroup[2]/") && !navigator.PathExists("/Interchange/FunctionalGroup[1]/TransactionSet[2]/") && !navigator.PathExists("/Interchange/TransactionSet[2]/"))
 			{
 				messages.Add(message);
 				return messages;
@@ -255,7 +255,7 @@ namespace QuadeRix
 				// at. Both advance together, so the n-th path always matches the n-th tag.
 				if (groupStart > 0)
 				{
-					for (int index = 2; navigator.TrySetValue(groupPath); ++index)
+					for (int index = 2; navigator.PathExists(groupPath); ++index)
 					{
 						groupHeader = FileUtils.GetUtf8Bytes(TextCodec.Substring(content, groupStart, content.IndexOf(metaEnd, groupStart) + metaEnd.Length) + FileUtils.ValueSeparator);
 						navigator.SetTarget(groupPath + "Meta/UNG5");
@@ -265,7 +265,7 @@ namespace QuadeRix
 						groupStart = content.IndexOf("<FunctionalGroup>", groupStart + 1);
 					}
 				}
-				else if (navigator.TrySetValue("/Interchange/TransactionSet"))
+				else if (navigator.PathExists("/Interchange/TransactionSet"))
 				{
 					groupPath = "/Interchange/";
 					// Ungrouped messages use "1" as the group part of their file names, and their
@@ -351,7 +351,7 @@ namespace QuadeRix
 			builder.Append(EdiAckBuilder.BuildUnhMeta("1"));
 			builder.Append(EdiAckBuilder.BuildUciSegment(values.Get("UNB2.1"), values.Get("UNB2.2"), values.Get("UNB3.1"), values.Get("UNB3.2"), values.Get("UNB5"), null));
 			string groupPath = "/Interchange/FunctionalGroup[1]/";
-			for (int index = 2; code.Equals("0") && navigator.TrySetValue(groupPath); ++index)
+			for (int index = 2; code.Equals("0") && navigator.PathExists(groupPath); ++index)
 			{
 				builder.Append("<UCFLoop1 type=\"Loop\">").Append(FileUtils.ValueSeparator);
 				// Group meta is read two levels deep, so composite parts come back under keys such
@@ -382,7 +382,7 @@ namespace QuadeRix
 			}
 			// Messages sitting directly under the interchange, outside any group, are acknowledged
 			// after the groups, and only if every group passed.
-			if (code.Equals("0") && navigator.TrySetValue("/Interchange/TransactionSet"))
+			if (code.Equals("0") && navigator.PathExists("/Interchange/TransactionSet"))
 			{
 				groupPath = "/Interchange/";
 				string[] loopResult = EdiAckBuilder.WriteMessageLoops(navigator, groupPath, messageCount, false, builder);
@@ -411,7 +411,7 @@ namespace QuadeRix
 			string setPath = groupPath + "TransactionSet[1]/";
 			// setStart follows the n-th TransactionSet tag in step with the n-th navigator path,
 			// so the text slices line up with the navigated messages.
-			for (int index = 2; navigator.TrySetValue(setPath); setPath = string.Concat(groupPath, "TransactionSet[", index, "]/"), setStart = content.IndexOf("<TransactionSet>", setStart + 1), ++index)
+			for (int index = 2; navigator.PathExists(setPath); setPath = string.Concat(groupPath, "TransactionSet[", index, "]/"), setStart = content.IndexOf("<TransactionSet>", setStart + 1), ++index)
 			{
 				navigator.SetTarget(setPath);
 				int position = setStart;
@@ -458,7 +458,7 @@ namespace QuadeRix
 			// interchange, the level-1 names apply.
 			string ucmLoop = inGroup ? "UCMLoop2" : "UCMLoop1";
 			string ucsLoop = inGroup ? "UCSLoop2" : "UCSLoop1";
-			for (int index = 2; code.Equals("0") && navigator.TrySetValue(setPath); setPath = string.Concat(groupPath, "TransactionSet[", index, "]/"), ++index)
+			for (int index = 2; code.Equals("0") && navigator.PathExists(setPath); setPath = string.Concat(groupPath, "TransactionSet[", index, "]/"), ++index)
 			{
 				navigator.SetTarget(setPath);
 				int count = navigator.GetRowCount();
@@ -661,7 +661,7 @@ namespace QuadeRix
 			{
 				navigator = new SolviTiaion4();
 				navigator.RemoveItem(TextCodec.Substring(content, position, content.IndexOf(setEnd, position) + setEnd.Length));
-				if (navigator.TrySetValue(setPath))
+				if (navigator.PathExists(setPath))
 				{
 					navigator.SetTarget(setPath);
 					count = navigator.GetRowCount();
@@ -752,7 +752,7 @@ namespace QuadeRix
 		private static bool CollectValues(SolviTiaion4 navigator, string path, int depth, TypedTable<string, string> values)
 		{
 			int count = 0;
-			if (depth > 0 && navigator.TrySetValue(path))
+			if (depth > 0 && navigator.PathExists(path))
 			{
 				navigator.SetTarget(path);
 				count = navigator.GetRowCount();

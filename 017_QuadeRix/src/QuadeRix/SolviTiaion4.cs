@@ -512,9 +512,9 @@ namespace QuadeRix
 
 
         /// <summary>
-        /// Despite its name, this only asks whether the attribute exists and does not set anything.
+        /// Only asks the parser whether the path exists; it sets nothing.
         /// </summary>
-        public bool TrySetValue(string name)
+        public bool PathExists(string name)
         {
             object error;
             try

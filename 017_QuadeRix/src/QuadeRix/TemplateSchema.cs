@@ -50,7 +50,7 @@ namespace QuadeRix
                 // Child positions start at 1, so the first child of "/[1]/" is "/[1]/[1]".
                 string TSTable = path + @"[" + (I + 1) + @"]";
 
-                bool isTable = parser.TrySetValue(TSTable + @"/[1]");
+                bool isTable = parser.PathExists(TSTable + @"/[1]");
                 if (!isTable)
                 {
                     //Is a column.

@@ -64,7 +64,7 @@ namespace QuadeRix
         /// <summary>Checks whether the interchange holds a TA101 element.</summary>
         public static bool HasTa101(SolviTiaion4 input)
         {
-            return input.TrySetValue("/Interchange/TA1/TA101");
+            return input.PathExists("/Interchange/TA1/TA101");
         }
 
         /// <summary>Checks whether the functional group code (GS01) is FA.</summary>
@@ -81,27 +81,27 @@ namespace QuadeRix
             TypedList<string> result = new TypedList<string>();
             string selector = "/Interchange";
 
-            if (!input.TrySetValue(selector))
+            if (!input.PathExists(selector))
                 return result;
 
             // Elements are read in order and the method stops at the first missing one. The list
             // therefore holds zero to four entries: TA101, TA104, TA105, then TA105's description.
             string path = selector + "/TA1/[1]";
-            if (!input.TrySetValue(path))
+            if (!input.PathExists(path))
                 return result;
 
             input.SetTarget(path);
             result.Add(input.GetRemark());
 
             path = selector + "/TA1/[4]";
-            if (!input.TrySetValue(path))
+            if (!input.PathExists(path))
                 return result;
 
             input.SetTarget(path);
             result.Add(input.GetRemark());
 
             path = selector + "/TA1/[5]";
-            if (!input.TrySetValue(path))
+            if (!input.PathExists(path))
                 return result;
 
             input.SetTarget(path);
@@ -129,7 +129,7 @@ namespace QuadeRix
 
             // Stops at the first transaction set whose AK901 is not "A". That status and its AK905
             // are then the ones reported.
-            while (input.TrySetValue(selector) && TextHelper2.Matches<string, string>(status, "A", 466, 485))
+            while (input.PathExists(selector) && TextHelper2.Matches<string, string>(status, "A", 466, 485))
             {
                 input.SetTarget(selector);
 
@@ -143,7 +143,7 @@ namespace QuadeRix
                     if (0 == subIndex)
                     {
                         path = cp0 + "/AK1/[2]";
-                        if (!input.TrySetValue(path))
+                        if (!input.PathExists(path))
                             return ms;
 
                         input.SetTarget(path);
@@ -152,7 +152,7 @@ namespace QuadeRix
                     }
 
                     path = cp0 + "/AK9/[1]";
-                    if (!input.TrySetValue(path))
+                    if (!input.PathExists(path))
                         return ms;
 
                     input.SetTarget(path);
@@ -177,7 +177,7 @@ namespace QuadeRix
             {
                 // cp0 still points at the last set read, which is the one that failed.
                 cp0 = cp0 + "/AK9/[5]";
-                if (input.TrySetValue(cp0))
+                if (input.PathExists(cp0))
                 {
                     input.SetTarget(cp0);
                     string note = input.GetRemark();
@@ -215,7 +215,7 @@ namespace QuadeRix
         {
             TypedList<MimeMessage3> documents = new TypedList<MimeMessage3>();
 
-            if (!(input.TrySetValue("/Interchange/FunctionalGroup[2]/") || input.TrySetValue("/Interchange/FunctionalGroup[1]/TransactionSet[2]/")))
+            if (!(input.PathExists("/Interchange/FunctionalGroup[2]/") || input.PathExists("/Interchange/FunctionalGroup[1]/TransactionSet[2]/")))
             {
                 documents.Add(message);
                 return documents;
@@ -252,7 +252,7 @@ namespace QuadeRix
                 // found by IndexOf.
                 int groupStart = content.IndexOf("<FunctionalGroup>");
 
-                for (int groupIndex = 2; input.TrySetValue(groupSelector); ++groupIndex)
+                for (int groupIndex = 2; input.PathExists(groupSelector); ++groupIndex)
                 {
                     // The group header runs from this group's opening tag to its first "</Meta>".
                     // It is rebuilt on each pass so a document carries its own group's GS values.
@@ -264,7 +264,7 @@ namespace QuadeRix
                     int setStart = content.IndexOf("<TransactionSet>", groupStart);
                     string setSelector = groupSelector + "TransactionSet[1]/";
 
-                    for (int setIndex = 2; input.TrySetValue(setSelector); ++setIndex)
+                    for (int setIndex = 2; input.PathExists(setSelector); ++setIndex)
                     {
                         input.SetTarget(setSelector);
                         // Each child is searched from one past the previous hit, so repeated child
@@ -905,7 +905,7 @@ namespace QuadeRix
                 helper = new SolviTiaion4();
                 helper.RemoveItem(TextCodec.Substring(input, index, input.IndexOf(endTag, index) + endTag.Length));
 
-                if (helper.TrySetValue(selector))
+                if (helper.PathExists(selector))
                 {
                     helper.SetTarget(selector);
                     int count = helper.GetRowCount();
@@ -927,7 +927,7 @@ namespace QuadeRix
             // Uses the helper from the last set parsed. If no set was found the helper parsed an
             // empty slice and the path test fails.
             string metaPath = TransferPump.ReplaceText<string, string, string>(selector, transactionCode, "/Meta/[1]/", '\u028F', '\u0284');
-            if (helper.TrySetValue(metaPath))
+            if (helper.PathExists(metaPath))
             {
                 helper.SetTarget(metaPath);
                 return LookupTransactionSetCode(helper.GetRemark());
@@ -991,7 +991,7 @@ namespace QuadeRix
             TypedTable<string, string> result = new TypedTable<string, string>();
             // A missing path gives an empty table; Get on it then yields whatever the table
             // returns for absent keys.
-            if (input.TrySetValue(path))
+            if (input.PathExists(path))
             {
                 input.SetTarget(path);
 

@@ -174,7 +174,7 @@ namespace MelmeTro.DatabaseOps
 
                 WriteLog(PathAndCryptoSupport.JoinPaths<string, string>("Begin parsing file: ", fileInXml.GetFileName(), 514, 549));
 
-                if (npc.TrySetValue("/[1]"))
+                if (npc.PathExists("/[1]"))
                 {
                     npc.SetTarget("/[1]");
 
@@ -300,7 +300,7 @@ namespace MelmeTro.DatabaseOps
 
 			    // An element with a first child is a nested table, queued in keyNames and loaded
 			    // after the parent row.
-			    if (npc.TrySetValue(PathAndCryptoSupport.JoinPaths<string, string>(elementPath, "[1]", 105, 78)))
+			    if (npc.PathExists(PathAndCryptoSupport.JoinPaths<string, string>(elementPath, "[1]", 105, 78)))
 			    {
 					if (manu.FindTable(keyPath) != null)
 					{

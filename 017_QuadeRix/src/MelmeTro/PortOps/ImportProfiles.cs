@@ -686,7 +686,7 @@ namespace MelmeTro.PortOps
 				SolviTiaion4 profile = new SolviTiaion4();
 				profile.Register(filePath);
 
-				if (!profile.TrySetValue(profilePath))
+				if (!profile.PathExists(profilePath))
 					return;
 
 				profile.SetTarget(profilePath);

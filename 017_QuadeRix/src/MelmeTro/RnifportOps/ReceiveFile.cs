@@ -480,7 +480,7 @@ namespace MelmeTro.RnifportOps
 
 					// Only a receipt acknowledgment root completes the matching; other signals are
 					// just saved under the sent folder.
-					if (httpTransport.TrySetValue("/ReceiptAcknowledgment"))
+					if (httpTransport.PathExists("/ReceiptAcknowledgment"))
 					{
 						string waitingFolder = FileLockHelper.ReadLockedFile(this.context, portSettings.GetLockFolder(), transactionId);
 
