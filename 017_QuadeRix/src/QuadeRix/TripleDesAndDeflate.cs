@@ -270,26 +270,25 @@ namespace QuadeRix {
     }
 
     /// <summary>
-    /// In this class IsOpen is true once the stream is closed, even though the name suggests
-    /// otherwise. Write and Flush throw when it is true.
+    /// IsClosed is true once the stream is closed. Write and Flush throw when it is true.
     /// </summary>
     internal class DeflateOutputStream : InputStream {
         internal Crc32Calculator sink;
         protected internal ZipWriterCore Writer = null;
         protected internal IReadBuffer Engine = null;
         protected internal bool HeaderWritten = false;
-        internal bool IsOpen = true;
+        internal bool IsClosed = true;
         public DeflateOutputStream() {
             Engine = null;
             Writer = null;
-            this.IsOpen = false;
+            this.IsClosed = false;
         }
         public DeflateOutputStream(InputStream a) {
             Engine = new BufferedWriter(a, null);
             Writer = new ZipWriterCore(Engine);
             HeaderWritten = false;
             // A newly constructed stream counts as not closed.
-            this.IsOpen = false;
+            this.IsClosed = false;
         }
         internal void SetFlushMode(bool a) {
             if (Engine != null) {
@@ -312,7 +311,7 @@ namespace QuadeRix {
             this.Write(a, 0, a.Length);
         }
         public override void Write(byte[] l, int r, int z) {
-            if (this.IsOpen) {
+            if (this.IsClosed) {
                 throw new System.IO.IOException("Output stream was already closed.");
             }
 
@@ -333,7 +332,7 @@ namespace QuadeRix {
         /// stream still gets a header and a trailer.
         /// </summary>
         public override void Close() {
-            if (!this.IsOpen) {
+            if (!this.IsClosed) {
                 if (!HeaderWritten) {
                     this.WriteHeader();
                 }
@@ -343,11 +342,11 @@ namespace QuadeRix {
                 // Compressed data is finished before the trailer, and the engine flushes last.
                 Engine.FinishOutput();
                 Engine.FlushInner();
-                this.IsOpen = true;
+                this.IsClosed = true;
             }
         }
         public override void Flush() {
-            if (this.IsOpen) {
+            if (this.IsClosed) {
                 throw new System.IO.IOException("Output stream was already closed.");
             }
 
