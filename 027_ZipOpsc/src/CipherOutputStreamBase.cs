@@ -22,13 +22,13 @@ namespace ZipOpsc
 		protected internal IBufferStream Flusher = null;
 		protected internal DeflaterEngine Writer = null;
 		protected internal bool HeaderWritten = false;
-		internal bool IsOpen = true; // closed flag
+		internal bool IsClosed = true; // closed flag
 
 		public CipherOutputStreamBase ()
 		{
 			Flusher = null;
 			Writer = null;
-			IsOpen = false;
+			IsClosed = false;
 		}
 
 
@@ -70,9 +70,9 @@ namespace ZipOpsc
 
 		public override void Write (byte[] data, int offset, int count)
 		{
-			// IsOpen being true means the stream has been closed, despite its name; the
+			// IsClosed being true means the stream has been closed; the
 			// constructor sets it to false for an open stream.
-			if ( IsOpen )
+			if ( IsClosed )
 				throw new IOException ( "Output stream was already closed." );
 			// Both the offset and the end of the range must lie within the array.
 			if ( !(offset >= 0 && !((offset+count)>data.Length)) )
@@ -93,7 +93,7 @@ namespace ZipOpsc
 		/// </summary>
 		public override void Finish()
 		{
-			if ( IsOpen == true )
+			if ( IsClosed == true )
 				return;
 
 			if ( !HeaderWritten )
@@ -106,12 +106,12 @@ namespace ZipOpsc
 			Flusher.Start();
 			Flusher.Stop();
 
-			IsOpen = true;
+			IsClosed = true;
 		}
 
 		public override void Flush()
 		{
-			if ( IsOpen == true )
+			if ( IsClosed == true )
 				throw new IOException ( "Output stream was already closed." );
 
 			Writer.Flush();
