@@ -101,10 +101,10 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Despite the name, this reads no file. It encodes the text and decodes it again with the
+        /// Reads no file: it encodes the text and decodes it again with the
         /// same encoding, so characters the encoding cannot hold are replaced.
         /// </summary>
-        public static string ReadFileText(string text, string encoding) {
+        public static string ReencodeText(string text, string encoding) {
             Encoding textEncoding = MelmeTro.FeedOps.Sql.GetTextEncoding<string>(encoding, 'ϐ', 919);
             byte[] bytes = textEncoding.GetBytes(text);
             string result = FileHelper.DecodeBytes(bytes, encoding);

@@ -33,8 +33,8 @@ namespace MelmeTro.FileOps {
             try {
                 // Both paths go through an encode/decode round trip in UTF-8. Failures in mapping
                 // or decoding are reported under file:copy.
-                source = FileHelper.ReadFileText(a.MapPath(a.GetInput("source")), "utf-8");
-                destination = FileHelper.ReadFileText(a.MapPath(a.GetInput("destination")), "utf-8");
+                source = FileHelper.ReencodeText(a.MapPath(a.GetInput("source")), "utf-8");
+                destination = FileHelper.ReencodeText(a.MapPath(a.GetInput("destination")), "utf-8");
             } catch (Exception e) {
                 throw new RSBException("file:copy", FileHelper.GetErrorMessage(e));
             }

@@ -13,7 +13,7 @@ namespace MelmeTro.FileOps {
         public void Exec(RSBContext a) {
             string path;
             try {
-                path = FileHelper.ReadFileText(a.MapPath(a.GetInput("file")), "utf-8");
+                path = FileHelper.ReencodeText(a.MapPath(a.GetInput("file")), "utf-8");
             } catch (Exception e) {
                 throw new RSBException("file:create", FileHelper.GetErrorMessage(e));
             }

@@ -15,7 +15,7 @@ namespace MelmeTro.FileOps {
             IFileService service = (RoutingFileService)a.GetService("file.service");
             string path;
             try {
-                path = FileHelper.ReadFileText(a.MapPath(a.GetInput("file")), "utf-8");
+                path = FileHelper.ReencodeText(a.MapPath(a.GetInput("file")), "utf-8");
             } catch (Exception e) {
                 throw new RSBException("file:delete", FileHelper.GetErrorMessage(e));
             }

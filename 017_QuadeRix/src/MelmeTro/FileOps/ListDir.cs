@@ -41,7 +41,7 @@ namespace MelmeTro.FileOps
 			string filterDir;
 			try
 			{
-				filterDir = FileHelper.ReadFileText(context.MapPath(context.GetInput("path")), "utf-8");
+				filterDir = FileHelper.ReencodeText(context.MapPath(context.GetInput("path")), "utf-8");
 			}
 			catch(Exception wse)
 			{

@@ -28,7 +28,7 @@ namespace MelmeTro.FileOps
 			string path;
 			try 
 			{
-				path = FileHelper.ReadFileText(context.MapPath(context.GetInput("path")), "utf-8");
+				path = FileHelper.ReencodeText(context.MapPath(context.GetInput("path")), "utf-8");
 			}
 			catch(Exception wse)
 			{

@@ -40,8 +40,8 @@ namespace MelmeTro.FileOps
 			object destination;
 			try 
 			{
-				source = FileHelper.ReadFileText(context.MapPath(context.GetInput("source")), "utf-8");
-				destination = FileHelper.ReadFileText(context.MapPath(context.GetInput("destination")), "utf-8");
+				source = FileHelper.ReencodeText(context.MapPath(context.GetInput("source")), "utf-8");
+				destination = FileHelper.ReencodeText(context.MapPath(context.GetInput("destination")), "utf-8");
 			}
 			catch(Exception wse)
 			{

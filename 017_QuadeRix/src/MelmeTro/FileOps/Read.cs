@@ -30,7 +30,7 @@ namespace MelmeTro.FileOps
 			string path;
 			try 
 			{
-				path = FileHelper.ReadFileText(context.MapPath(context.GetInput("file")), "utf-8");
+				path = FileHelper.ReencodeText(context.MapPath(context.GetInput("file")), "utf-8");
 			}
 			catch(Exception wse)
 			{

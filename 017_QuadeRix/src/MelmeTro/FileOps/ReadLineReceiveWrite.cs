@@ -19,7 +19,7 @@ namespace MelmeTro.FileOps
 			string fullPath;
 			try
 			{
-				fullPath = FileHelper.ReadFileText(context.MapPath(context.GetInput("file")), "utf-8");
+				fullPath = FileHelper.ReencodeText(context.MapPath(context.GetInput("file")), "utf-8");
 			}
 			catch (Exception value)
 			{
@@ -219,7 +219,7 @@ namespace MelmeTro.FileOps
 			string fullPath;
 			try
 			{
-				fullPath = FileHelper.ReadFileText(context.MapPath(context.GetInput("file")), "utf-8");
+				fullPath = FileHelper.ReencodeText(context.MapPath(context.GetInput("file")), "utf-8");
 			}
 			catch (Exception value)
 			{
