@@ -50,9 +50,9 @@ namespace QuadeRix
         public string GetUserName() { return this.info.Name; }
         public int GetRetryCount() { return retryCount; }
         /// <summary>
-        /// Despite its name, this returns the integer lookup id held in info.Id.
+        /// Returns the integer lookup id held in info.Id.
         /// </summary>
-        public int GetLookupText() { return this.info.Id; }
+        public int GetLookupId() { return this.info.Id; }
         public string GetLabel() { return label; }
         public override object Clone()
         {

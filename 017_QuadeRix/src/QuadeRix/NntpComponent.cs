@@ -165,7 +165,7 @@ namespace QuadeRix
 		{
 			// Each list item is cast to ConnectionInfo4. An item of another type throws
 			// InvalidCastException, which the wrapper does not catch.
-			int p = ((ConnectionInfo4)ListItemGetter.x<ArrayList>(data.Owner.GetArticleInfos(), index, 'Œ', 355)).GetLookupText();
+			int p = ((ConnectionInfo4)ListItemGetter.x<ArrayList>(data.Owner.GetArticleInfos(), index, 'Œ', 355)).GetLookupId();
 			return p;
 		}
 		
