@@ -837,9 +837,9 @@ namespace QuadeRix
             return value;
         }
         /// <summary>
-        /// Despite the name, this sets the key usage flags of the signer record.
+        /// Sets the key usage flags of the signer record.
         /// </summary>
-        public void SetProtocolRetryCount(int value)
+        public void SetSignerKeyUsageFlags(int value)
         {
             try
             {
