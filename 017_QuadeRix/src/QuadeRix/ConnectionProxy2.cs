@@ -1244,9 +1244,9 @@ namespace QuadeRix {
 		}
 		
 		/// <summary>
-		/// Despite its name, SetSessionTag aborts the current call with the given text.
+		/// Aborts the current call with the given text.
 		/// </summary>
-		public void SetSessionTag(string a) {
+		public void AbortCall(string a) {
 			try {
 				server.AbortCall(a);
 			}
