@@ -77,10 +77,10 @@ namespace QuadeRix
     }
 
     /// <summary>
-    /// Despite its name, this expands the stored compressed bytes into output by algorithm. An
+    /// Expands the stored compressed bytes into output by algorithm. An
     /// unknown algorithm copies the bytes through unchanged.
     /// </summary>
-    public void Compress(TextBuffer2 output)
+    public void Decompress(TextBuffer2 output)
     {
       StreamWrapper input = new ByteArrayStream(HasSink());
       try

@@ -1818,7 +1818,7 @@ namespace QuadeRix
                             ElementList decompressed = new ElementList();
                             TextBuffer2 data = new TextBuffer2();
                             LogInfo("Starting to decompress message");
-                            ((CompressedDataPacket)packet).Compress(data);
+                            ((CompressedDataPacket)packet).Decompress(data);
                             KeyRingIo.c(decompressed, data.A(), data.j());
                             message.L("Decompressed packets: count = ");
                             message.v(decompressed.GetCount());
