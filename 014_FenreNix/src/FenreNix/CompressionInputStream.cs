@@ -27,9 +27,9 @@ namespace FenreNix {
         internal int ExpectedCrc;
 
         /// <summary>
-        /// Despite the name, true makes Close also close Source.
+        /// True makes Close also close Source.
         /// </summary>
-        protected internal bool LeaveOpen;
+        protected internal bool CloseSource;
 
         protected internal ByteSink Source;
 
@@ -42,7 +42,7 @@ namespace FenreNix {
         internal static bool ClassifyChars(char c, char key1, int key2) { return char.IsUpper(c); }
 
         public void SetLeaveOpen(bool b) {
-            LeaveOpen = b;
+            CloseSource = b;
         }
 
         public CompressionInputStream(ByteSink b) {
@@ -51,7 +51,7 @@ namespace FenreNix {
             Checksum = null;
             ExpectedCrc = 0;
             x = new byte[1];
-            LeaveOpen = false;
+            CloseSource = false;
             digest.IsSet = false;
             Source = b;
             Window = new Inflater();
@@ -67,7 +67,7 @@ namespace FenreNix {
             Checksum = null;
             ExpectedCrc = 0;
             x = new byte[1];
-            LeaveOpen = false;
+            CloseSource = false;
             digest.IsSet = false;
             Source = b;
             Window = d;
@@ -83,7 +83,7 @@ namespace FenreNix {
             Checksum = null;
             ExpectedCrc = 0;
             x = new byte[1];
-            LeaveOpen = false;
+            CloseSource = false;
             digest.IsSet = false;
             Source = b;
             Window = d;
@@ -135,7 +135,7 @@ namespace FenreNix {
                 if (Window.IsFinished()) {
                     VerifyFooter();
                 }
-                if (LeaveOpen) {
+                if (CloseSource) {
                     Source.Close();
                 }
                 IsClosed = true;

@@ -162,7 +162,7 @@ namespace FenreNix {
                         throw new CodecException(127, "The CRC checksum is incorrect.");
                     }
                 }
-                if (LeaveOpen) {
+                if (CloseSource) {
                     base.Source.Close();
                 }
                 IsClosed = true;
