@@ -228,7 +228,7 @@ using MelmeTro.core;
                 // The leave-open flag applies only when input is a CompressionInputStream.
                 if (input as CompressionInputStream != null)
                 {
-                    (input as CompressionInputStream).SetLeaveOpen(this.autoFlush.IsSet);
+                    (input as CompressionInputStream).SetCloseSource(this.autoFlush.IsSet);
                 }
                 object reader = new CodecStreamReader(input as CompressionInputStream);
                 return (Stream)reader;

@@ -41,7 +41,7 @@ namespace FenreNix {
 
         internal static bool ClassifyChars(char c, char key1, int key2) { return char.IsUpper(c); }
 
-        public void SetLeaveOpen(bool b) {
+        public void SetCloseSource(bool b) {
             CloseSource = b;
         }
 
