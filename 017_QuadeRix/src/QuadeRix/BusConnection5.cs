@@ -2165,10 +2165,10 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Despite its name, this sets the store type of the first certificate. It parses the same
+        /// Sets the store type of the first certificate. It parses the same
         /// names that GetFirstCertStoreTypeName returns.
         /// </summary>
-        public void SetCertificateStoreName(string value)
+        public void SetFirstCertStoreTypeName(string value)
         {
             try
             {
