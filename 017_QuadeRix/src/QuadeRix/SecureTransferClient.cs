@@ -730,10 +730,10 @@ namespace QuadeRix {
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
-		/// Despite its name, this method sets the server-certificate store type through
+		/// Sets the server-certificate store type through
 		/// SetServerCertStoreType, not the accepted-certificate slot.
 		/// </summary>
-		public void SetKeyStoreTypeFromStringAlt(string value) { 
+		public void SetServerCertStoreTypeFromString(string value) { 
 			try { 
 				if(value == null) 
 						throw new ConnectionException("The Enum string value can't be null.");
