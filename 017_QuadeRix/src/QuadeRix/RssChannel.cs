@@ -42,8 +42,7 @@ namespace QuadeRix
 			this.Reset();
 			this.Modified = true;
 			this.SetTitle(title);
-			// Despite its name, this overload sets the description path.
-			this.GetAttribute(description);
+			this.SetDescription(description);
 		}
 
 		public override void Reset()
@@ -240,7 +239,7 @@ namespace QuadeRix
 			this.SetPathValue(CopyrightTag, value);
 		}
 
-		public void GetAttribute(string value)
+		public void SetDescription(string value)
 		{
 			this.SetPathValue(DescriptionTag, value);
 		}

@@ -326,7 +326,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.GetChannel().GetAttribute(value);
+                this.adapter.GetChannel().SetDescription(value);
             }
             catch (ConnectionException ex)
             {
