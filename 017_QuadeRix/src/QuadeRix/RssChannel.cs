@@ -223,7 +223,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Sets category.
 		/// </summary>
-		public void CountNamedChildren(string value)
+		public void SetCategory(string value)
 		{
 			this.SetPathValue(CategoryTag, value);
 		}

@@ -269,7 +269,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.GetChannel().CountNamedChildren(value);
+                this.adapter.GetChannel().SetCategory(value);
             }
             catch (ConnectionException ex)
             {
