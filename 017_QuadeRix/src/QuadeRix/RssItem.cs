@@ -241,7 +241,7 @@ namespace QuadeRix
 		/// Sets the guid. An empty guid clears isPermaLink, while a non-empty one writes the
 		/// current flag as "true" or "false".
 		/// </summary>
-		public void CountNamedChildren(string value)
+		public void SetGuid(string value)
 		{
 			this.SetPathValue(GuidTag, value);
 			if((value.Length == 0))

@@ -1291,7 +1291,7 @@ namespace QuadeRix
         {
             try
             {
-                ((RssItem)(ListItemGetter.x<ArrayList>(this.adapter.GetItems(), index, 'ʷ', 646))).CountNamedChildren(value);
+                ((RssItem)(ListItemGetter.x<ArrayList>(this.adapter.GetItems(), index, 'ʷ', 646))).SetGuid(value);
             }
             catch (ConnectionException ex)
             {
