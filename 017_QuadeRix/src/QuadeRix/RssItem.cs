@@ -41,7 +41,7 @@ namespace QuadeRix
 			this.Modified = true;
 			this.SetTitle(title);
 			this.SetDescription(description);
-			this.GetAttribute(link);			
+			this.SetLink(link);			
 		}
 
 		internal RssItem(XmlParser parser, XmlNode node, bool deep) : base(parser, node, deep)
@@ -261,7 +261,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Sets the link.
 		/// </summary>
-		public void GetAttribute(string value)
+		public void SetLink(string value)
 		{
 			this.SetPathValue(LinkTag, value);
 		}

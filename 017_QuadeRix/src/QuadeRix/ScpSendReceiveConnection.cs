@@ -1348,7 +1348,7 @@ namespace QuadeRix
         {
             try
             {
-                ((RssItem)(ListItemGetter.x<ArrayList>(this.adapter.GetItems(), index, 'ϛ', 1002))).GetAttribute(value);
+                ((RssItem)(ListItemGetter.x<ArrayList>(this.adapter.GetItems(), index, 'ϛ', 1002))).SetLink(value);
             }
             catch (ConnectionException ex)
             {
