@@ -36,7 +36,7 @@ namespace Formattersu
 				}
 				else
 				{
-					return this.EvaluateText((IsNumber(vo) ? FormatterUtil.N(ToDouble(vo)) : vo.ToString()), (IsNumber(vx) ? FormatterUtil.N(ToDouble(vx)) : vx.ToString()));
+					return this.EvaluateText((IsNumber(vo) ? FormatterUtil.FormatDouble(ToDouble(vo)) : vo.ToString()), (IsNumber(vx) ? FormatterUtil.FormatDouble(ToDouble(vx)) : vx.ToString()));
 				}
 			}
 			else
@@ -75,20 +75,20 @@ namespace Formattersu
 				case 101:
 					try
 					{
-						return FormatterUtil.B(soV, false) && FormatterUtil.B(sox, false) ? 1 : 0;
+						return FormatterUtil.ParseBool(soV, false) && FormatterUtil.ParseBool(sox, false) ? 1 : 0;
 					}
 					catch (Exception e)
 					{
-						return FormatterUtil.X(soV) || FormatterUtil.X(sox) ? 0 : 1;
+						return FormatterUtil.IsNullOrEmpty(soV) || FormatterUtil.IsNullOrEmpty(sox) ? 0 : 1;
 					}
 				case 111:
 					try
 					{
-						return FormatterUtil.B(soV, false) || FormatterUtil.B(sox, false) ? 1 : 0;
+						return FormatterUtil.ParseBool(soV, false) || FormatterUtil.ParseBool(sox, false) ? 1 : 0;
 					}
 					catch (Exception e)
 					{
-						return FormatterUtil.X(soV) && FormatterUtil.X(sox) ? 0 : 1;
+						return FormatterUtil.IsNullOrEmpty(soV) && FormatterUtil.IsNullOrEmpty(sox) ? 0 : 1;
 					}
 			}
 

@@ -36,7 +36,7 @@ namespace Formattersu {
         /// </summary>
         public static ExpressionNode ParseAt(string b, int c) {
             ExpressionNode result;
-            if (FormatterUtil.X(b)) {
+            if (FormatterUtil.IsNullOrEmpty(b)) {
                 result = null;
             }
             else {
@@ -50,7 +50,7 @@ namespace Formattersu {
                 int previous = -1;
                 try {
                     string token;
-                    while (!FormatterUtil.X(token = parser.Tokenize())) {
+                    while (!FormatterUtil.IsNullOrEmpty(token = parser.Tokenize())) {
                         switch (parser.CurrentState()) {
                         // Parser state 2 is a numeric literal and 3 is a constant. Both become
                         // operands; only state 1 is treated as an operator.
@@ -115,7 +115,7 @@ namespace Formattersu {
                     }
                     throw ex;
                 } catch (Exception ex) {
-                    throw new ExpressionException(parser.CurrentPosition(), FormatterUtil.OX(ex));
+                    throw new ExpressionException(parser.CurrentPosition(), FormatterUtil.ExceptionMessage(ex));
                 }
                 // A well-formed expression leaves exactly one tree. Extra or missing operands end
                 // up here.
@@ -152,7 +152,7 @@ namespace Formattersu {
                     text = (number > 0 ? "true" : "false");
                 }
                 else {
-                    text = FormatterUtil.N(number);
+                    text = FormatterUtil.FormatDouble(number);
                 }
             }
             return text as string;

@@ -24,7 +24,7 @@ namespace Formattersu
 			// right after a backslash.
 			int inStringChar = 0;
 
-			if(FormatterUtil.X(this.state.Text))
+			if(FormatterUtil.IsNullOrEmpty(this.state.Text))
 			{
 				return this.state.Text;
 			}

@@ -11,7 +11,7 @@ namespace Formattersu
 		/// </summary>
 		public static string ResolvePath(string path) 
 		{
-			if ( FormatterUtil.X(path) )
+			if ( FormatterUtil.IsNullOrEmpty(path) )
 			{
 				return path;
             }
@@ -49,7 +49,7 @@ namespace Formattersu
                         object folderPath = MelmeTro.Formatters.xmldecode.Y(entry.Folder, 583, 'Ⱥ');
                         // If the special folder cannot be resolved, the placeholder is left in
                         // place rather than producing a rooted relative path.
-                        if ( FormatterUtil.X((string)folderPath) )
+                        if ( FormatterUtil.IsNullOrEmpty((string)folderPath) )
                         {
                             return path;
                         }

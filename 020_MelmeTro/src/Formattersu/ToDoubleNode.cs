@@ -27,11 +27,11 @@ namespace Formattersu
 
 					// The digits after the "@p" prefix are a 1-based index into aval, so "@p2"
 					// reads aval[1]; a missing or unparsable index leaves i at -2 or below.
-					int i = FormatterUtil.c(e as string, -1) - 1;
+					int i = FormatterUtil.ParseInt(e as string, -1) - 1;
 
 					if (aval != null && aval.Length > 0 && i > -1)
 					{
-						o = FormatterUtil.s(aval[i], 0);
+						o = FormatterUtil.ParseDouble(aval[i], 0);
 					}
 					else
 					{
@@ -40,7 +40,7 @@ namespace Formattersu
 				}
 				else
 				{
-					o = FormatterUtil.s(text, 0);
+					o = FormatterUtil.ParseDouble(text, 0);
 				}
 			}
 			catch (Exception e)

@@ -21,7 +21,7 @@ namespace MelmeTro.Formatters
 				informat = param[0];
 			}
 			core.RSBDateTime date = FormatterUtil.GetDate(aval, core.RSBDateTime.Now(), informat);
-			return FormatterUtil.n(date.GetDay());
+			return FormatterUtil.FormatInt(date.GetDay());
 		}
 	}
 }

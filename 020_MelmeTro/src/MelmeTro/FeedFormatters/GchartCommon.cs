@@ -136,44 +136,44 @@ namespace MelmeTro.FeedFormatters
 				_yAttr.Add(metaItem.GetAttr(PARAM_YATTR, i));
 			_labelAttr = metaItem.GetAttr(PARAM_LABELATTR);
 			// Convert.ToInt32 throws on text that is not a number.
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_WIDTH)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_WIDTH)))
 				_width = Convert.ToInt32(metaItem.GetAttr(PARAM_WIDTH));
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_HEIGHT)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_HEIGHT)))
 				_height = Convert.ToInt32(metaItem.GetAttr(PARAM_HEIGHT));
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_CHARTTITLE)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_CHARTTITLE)))
 				_chartTitle = metaItem.GetAttr(PARAM_CHARTTITLE);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_CHARTTITLECOLOR)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_CHARTTITLECOLOR)))
 				_chartTitleColor = metaItem.GetAttr(PARAM_CHARTTITLECOLOR);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_CHARTTITLESIZE)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_CHARTTITLESIZE)))
 				_chartTitleSize = metaItem.GetAttr(PARAM_CHARTTITLESIZE);
 			// 3d is turned on by any value starting with lowercase "yes", or by exactly "1".
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_3DENABLE)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_3DENABLE)))
 				_3dEnable = metaItem.GetAttr(PARAM_3DENABLE).StartsWith("yes") || metaItem.GetAttr(PARAM_3DENABLE) == "1";
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_ORIENTATION)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_ORIENTATION)))
 				_orientation = metaItem.GetAttr(PARAM_ORIENTATION);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_BARTYPE)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_BARTYPE)))
 				_barType = metaItem.GetAttr(PARAM_BARTYPE);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_DATALABELS)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_DATALABELS)))
 				dataLabels = metaItem.GetAttr(PARAM_DATALABELS);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_YINTERVAL)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_YINTERVAL)))
 				yInterval = metaItem.GetAttr(PARAM_YINTERVAL);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_SCALEMIN)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_SCALEMIN)))
 				scalemin = metaItem.GetAttr(PARAM_SCALEMIN);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_SCALEMAX)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_SCALEMAX)))
 				scalemax = metaItem.GetAttr(PARAM_SCALEMAX);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_LEGENDORIENTATION)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_LEGENDORIENTATION)))
 				_legendOrientation = metaItem.GetAttr(PARAM_LEGENDORIENTATION);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_LEGENDPOSITION)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_LEGENDPOSITION)))
 				_legendPosition = metaItem.GetAttr(PARAM_LEGENDPOSITION);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_FILL)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_FILL)))
 				_fill = metaItem.GetAttr(PARAM_FILL);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_MARKERSTYLE)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_MARKERSTYLE)))
 				_markerStyle = metaItem.GetAttr(PARAM_MARKERSTYLE);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_MARKERCOLOR)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_MARKERCOLOR)))
 				_markerColor = metaItem.GetAttr(PARAM_MARKERCOLOR);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_MARKERSHAPE)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_MARKERSHAPE)))
 				_markerShape = metaItem.GetAttr(PARAM_MARKERSHAPE);
-			if(!FormatterUtil.X(metaItem.GetAttr(PARAM_MARKERSIZE)))
+			if(!FormatterUtil.IsNullOrEmpty(metaItem.GetAttr(PARAM_MARKERSIZE)))
 				_markerSize = metaItem.GetAttr(PARAM_MARKERSIZE);
 			// List options take every repeat of the attribute, in index order, and append to
 			// existing entries rather than replacing them.
@@ -279,7 +279,7 @@ namespace MelmeTro.FeedFormatters
                     // Each data value is parsed again as a number for the range. The 0 passed to
                     // FormatterUtil.s is used as the fallback, so unparsable text counts toward
                     // the range but is still sent as raw text.
-                    double val = FormatterUtil.s(GetDataPoint(i, j), 0);
+                    double val = FormatterUtil.ParseDouble(GetDataPoint(i, j), 0);
                     if (val > max[i]) max[i] = val;
                     if (val < min[i]) min[i] = val;
                 }
@@ -371,7 +371,7 @@ namespace MelmeTro.FeedFormatters
                     chartUrl += (label[x] ?? "");
                 }
             }
-            if (!FormatterUtil.X(dataLabels))
+            if (!FormatterUtil.IsNullOrEmpty(dataLabels))
             {
                 chartUrl += ("&chm=" + dataLabels);
             }
@@ -394,15 +394,15 @@ namespace MelmeTro.FeedFormatters
                 chartUrl += ("&chtt=" + title);
                 // The title style is added only when a title exists and a colour or size is set.
                 // An empty part leaves its slot empty around the comma.
-                if (!(FormatterUtil.X(_chartTitleColor) && FormatterUtil.X(_chartTitleSize)))
+                if (!(FormatterUtil.IsNullOrEmpty(_chartTitleColor) && FormatterUtil.IsNullOrEmpty(_chartTitleSize)))
                 {
                     chartUrl += "&chts=";
-                    if (!FormatterUtil.X(_chartTitleColor))
+                    if (!FormatterUtil.IsNullOrEmpty(_chartTitleColor))
                     {
                         chartUrl += _chartTitleColor;
                     }
                     chartUrl += ",";
-                    if (!FormatterUtil.X(_chartTitleSize))
+                    if (!FormatterUtil.IsNullOrEmpty(_chartTitleSize))
                     {
                         chartUrl += _chartTitleSize;
                     }
@@ -410,36 +410,36 @@ namespace MelmeTro.FeedFormatters
             }
             // A second style block comes from the public titleColor and titleSize, and is added
             // whether or not there is a title.
-            if (!(FormatterUtil.X(titleColor) && FormatterUtil.X(titleSize)))
+            if (!(FormatterUtil.IsNullOrEmpty(titleColor) && FormatterUtil.IsNullOrEmpty(titleSize)))
             {
                 chartUrl += "&chts=";
-                if (!FormatterUtil.X(titleColor))
+                if (!FormatterUtil.IsNullOrEmpty(titleColor))
                 {
                     chartUrl += titleColor;
                 }
                 chartUrl += ",";
-                if (!FormatterUtil.X(titleSize))
+                if (!FormatterUtil.IsNullOrEmpty(titleSize))
                 {
                     chartUrl += titleSize;
                 }
             }
 
             // background color
-            if (!FormatterUtil.X(_fill))
+            if (!FormatterUtil.IsNullOrEmpty(_fill))
             {
                 chartUrl += "&chf=" + _fill;
             }
-            if (!FormatterUtil.X(_markerStyle))
+            if (!FormatterUtil.IsNullOrEmpty(_markerStyle))
             {
                 chartUrl += "&chm=" + _markerStyle;
             }
             // Builds one marker from shape, colour and size, defaulting to colour 66CCCC and size
             // 8. A shape that is not in the list becomes a circle. Data labels, marker style and
             // this marker each add their own chm parameter.
-            if (!(FormatterUtil.X(_markerShape) && FormatterUtil.X(_markerSize) && FormatterUtil.X(_markerColor)))
+            if (!(FormatterUtil.IsNullOrEmpty(_markerShape) && FormatterUtil.IsNullOrEmpty(_markerSize) && FormatterUtil.IsNullOrEmpty(_markerColor)))
             {
                 chartUrl += "&chm=";
-                if (!FormatterUtil.X(_markerShape))
+                if (!FormatterUtil.IsNullOrEmpty(_markerShape))
                 {
                     _markerShape = _markerShape.ToLower();
                     if (_markerShape.Equals("arrow"))
@@ -471,7 +471,7 @@ namespace MelmeTro.FeedFormatters
                         chartUrl += "o";
                     }
                 }
-                if (!FormatterUtil.X(_markerColor))
+                if (!FormatterUtil.IsNullOrEmpty(_markerColor))
                 {
                     chartUrl += "," + _markerColor;
                 }
@@ -482,7 +482,7 @@ namespace MelmeTro.FeedFormatters
                 // If no shape is set the marker string starts with a comma, because the shape
                 // letter comes first.
                 chartUrl += ",1,1.0,";
-                if (!FormatterUtil.X(_markerSize))
+                if (!FormatterUtil.IsNullOrEmpty(_markerSize))
                 {
                     chartUrl += _markerSize;
                 }
@@ -544,7 +544,7 @@ namespace MelmeTro.FeedFormatters
             }
 
             // scaling
-            if (!(FormatterUtil.X(scalemin) || FormatterUtil.X(scalemax)))
+            if (!(FormatterUtil.IsNullOrEmpty(scalemin) || FormatterUtil.IsNullOrEmpty(scalemax)))
             {
                 if (!ChartType.Equals(CHART_SCAT))
                 {
@@ -558,15 +558,15 @@ namespace MelmeTro.FeedFormatters
                 {
                     // For scatter charts the first pair scales series 0 by its own observed min
                     // and max, and the second pair uses the caller's scalemin and scalemax.
-                    chartUrl += ("&chds=" + FormatterUtil.N(min[0]) + "," + FormatterUtil.N(max[0]) + "," + scalemin + "," + scalemax);
+                    chartUrl += ("&chds=" + FormatterUtil.FormatDouble(min[0]) + "," + FormatterUtil.FormatDouble(max[0]) + "," + scalemin + "," + scalemax);
                 }
-                if (FormatterUtil.X(yInterval))
+                if (FormatterUtil.IsNullOrEmpty(yInterval))
                 {
                     // With no interval given, the axis is split into ten ticks of the caller's
                     // range. Example: 0 to 50 gives a step of 5.
-                    yInterval = FormatterUtil.N((FormatterUtil.s(scalemax, 0) - FormatterUtil.s(scalemin, 0)) / 10);
+                    yInterval = FormatterUtil.FormatDouble((FormatterUtil.ParseDouble(scalemax, 0) - FormatterUtil.ParseDouble(scalemin, 0)) / 10);
                 }
-                if (!FormatterUtil.X(yInterval))
+                if (!FormatterUtil.IsNullOrEmpty(yInterval))
                 {
                     // chds records the axis letters already in use, so that IndexOf gives each
                     // axis's position in the chxt list. A letter is appended only when it is
@@ -658,15 +658,15 @@ namespace MelmeTro.FeedFormatters
                 {
                     double fMax = Math.Max(maxAll, maxAllY);
                     double fMin = Math.Min(minAll, minAllY);
-                    if (FormatterUtil.X(yInterval))
+                    if (FormatterUtil.IsNullOrEmpty(yInterval))
                     {
                         // Rounds the tick step up to a multiple of 10 after dividing the span into
                         // ten parts. Example: fMin 3, fMax 187 gives 184 / 10 / 10 = 1.84, ceiling
                         // 2, so the step is 20.
-                        yInterval = FormatterUtil.N(Math.Ceiling((fMax - fMin) / 10 / 10) * 10);
+                        yInterval = FormatterUtil.FormatDouble(Math.Ceiling((fMax - fMin) / 10 / 10) * 10);
                     }
 
-                    double interval = FormatterUtil.s(yInterval, 0);
+                    double interval = FormatterUtil.ParseDouble(yInterval, 0);
                     // Snaps the lower bound down to a whole step, or drops one full step when it
                     // is already on one. With step 20, a minimum of 3 becomes 0 and a minimum of
                     // 40 becomes 20. A zero step makes the modulo NaN, so the subtraction branch
@@ -683,9 +683,9 @@ namespace MelmeTro.FeedFormatters
                     // headroom. With step 20, 187 becomes 200 and 200 becomes 220.
                     fMax = fMax + interval - fMax % interval;
 
-                    chartUrl += ("&chds=" + FormatterUtil.N(fMin) + "," + FormatterUtil.N(fMax));
+                    chartUrl += ("&chds=" + FormatterUtil.FormatDouble(fMin) + "," + FormatterUtil.FormatDouble(fMax));
 
-                    if (!FormatterUtil.X(yInterval))
+                    if (!FormatterUtil.IsNullOrEmpty(yInterval))
                     {
                         if (_orientation.Equals("HORIZONTAL"))
                         {
@@ -695,7 +695,7 @@ namespace MelmeTro.FeedFormatters
                                 chds += "x";
                                 i2 = chds.IndexOf("x");
                             }
-                            chartUrl += ("&chxt=x&chxr=" + i2 + "," + FormatterUtil.N(fMin) + "," + FormatterUtil.N(fMax) + "," + yInterval);
+                            chartUrl += ("&chxt=x&chxr=" + i2 + "," + FormatterUtil.FormatDouble(fMin) + "," + FormatterUtil.FormatDouble(fMax) + "," + yInterval);
                         }
                         else
                         {
@@ -705,18 +705,18 @@ namespace MelmeTro.FeedFormatters
                                 chds += "y";
                                 i2 = chds.IndexOf("y");
                             }
-                            chartUrl += ("&chxr=0," + FormatterUtil.N(fMin) + "," + FormatterUtil.N(fMax) + "," + yInterval);
+                            chartUrl += ("&chxr=0," + FormatterUtil.FormatDouble(fMin) + "," + FormatterUtil.FormatDouble(fMax) + "," + yInterval);
                         }
                     }
                 }
                 else if (ChartType.Equals(CHART_LINE) || ChartType.Equals(CHART_SCAT))
                 {
-                    if (FormatterUtil.X(yInterval))
+                    if (FormatterUtil.IsNullOrEmpty(yInterval))
                     {
-                        yInterval = FormatterUtil.N(Math.Ceiling((maxAllY - minAllY) / 10 / 10) * 10);
+                        yInterval = FormatterUtil.FormatDouble(Math.Ceiling((maxAllY - minAllY) / 10 / 10) * 10);
                     }
 
-                    double interval = FormatterUtil.s(yInterval, 0);
+                    double interval = FormatterUtil.ParseDouble(yInterval, 0);
                     // Same snapping as the bar branch, but only the odd-series range gets padded.
                     // The even-series range is written unchanged.
                     if ((minAllY % interval) > 0)
@@ -729,7 +729,7 @@ namespace MelmeTro.FeedFormatters
                     }
                     maxAllY = maxAllY + interval - maxAllY % interval;
 
-                    chartUrl += ("&chds=" + FormatterUtil.N(minAll) + "," + FormatterUtil.N(maxAll));
+                    chartUrl += ("&chds=" + FormatterUtil.FormatDouble(minAll) + "," + FormatterUtil.FormatDouble(maxAll));
                     // Repeats one min,max pair per series after the first, alternating the
                     // odd-series range and the even-series range to match the pairing above.
                     // Example: three series give x-range, y-range, x-range.
@@ -737,12 +737,12 @@ namespace MelmeTro.FeedFormatters
                     {
                         switch (k % 2)
                         {
-                            case 1: chartUrl += ("," + FormatterUtil.N(minAllY) + "," + FormatterUtil.N(maxAllY)); break;
-                            case 0: chartUrl += ("," + FormatterUtil.N(minAll) + "," + FormatterUtil.N(maxAll)); break;
+                            case 1: chartUrl += ("," + FormatterUtil.FormatDouble(minAllY) + "," + FormatterUtil.FormatDouble(maxAllY)); break;
+                            case 0: chartUrl += ("," + FormatterUtil.FormatDouble(minAll) + "," + FormatterUtil.FormatDouble(maxAll)); break;
                             default: break;
                         }
                     }
-                    if (!FormatterUtil.X(yInterval))
+                    if (!FormatterUtil.IsNullOrEmpty(yInterval))
                     {
                         int i2 = chds.IndexOf("y");
                         if (i2 < 0)
@@ -750,7 +750,7 @@ namespace MelmeTro.FeedFormatters
                             chds += "y";
                             i2 = chds.IndexOf("y");
                         }
-                        chartUrl += ("&chxr=" + i2 + "," + FormatterUtil.N(minAllY) + "," + FormatterUtil.N(maxAllY) + "," + yInterval);
+                        chartUrl += ("&chxr=" + i2 + "," + FormatterUtil.FormatDouble(minAllY) + "," + FormatterUtil.FormatDouble(maxAllY) + "," + yInterval);
                     }
                 }
                 if (chds.Length > 0)

@@ -65,8 +65,8 @@ namespace MelmeTro.FeedFormatters
 
 			// Width and height are converted once here and reused when the chart is built at feed
 			// end.
-			width = FormatterUtil.I( _width );
-			height = FormatterUtil.I( _height );
+			width = FormatterUtil.IntToText( _width );
+			height = FormatterUtil.IntToText( _height );
 			title = _chartTitle;
 
 			// Output is produced only by FeedEnd; start and item calls add nothing to the stream.

@@ -17,7 +17,7 @@ namespace MelmeTro.FeedFormatters
             sb.AppendString("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
             sb.AppendString("<kml xmlns=\"http://earth.google.com/kml/2.1\">\r\n");
             sb.AppendString("<Document>\r\n");
-            sb.AppendString("<name>" + Formattersu.FormatterUtil.L(ToString(metaItem.GetAttr( "rss:title", 1)))
+            sb.AppendString("<name>" + Formattersu.FormatterUtil.HtmlAttributeEncode(ToString(metaItem.GetAttr( "rss:title", 1)))
                 + "</name>\r\n");
             sb.AppendString("<description><![CDATA[" +  ToString(metaItem.GetAttr( "rss:description", 1))
                 + "]]></description>\r\n");
@@ -41,7 +41,7 @@ namespace MelmeTro.FeedFormatters
 
             string lat = item.GetAttr("geo:lat");
             string lon = item.GetAttr("geo:long");
-            if (Formattersu.FormatterUtil.X(lat) || Formattersu.FormatterUtil.X(lon)) {
+            if (Formattersu.FormatterUtil.IsNullOrEmpty(lat) || Formattersu.FormatterUtil.IsNullOrEmpty(lon)) {
                 return "";
             }
             
@@ -50,7 +50,7 @@ namespace MelmeTro.FeedFormatters
 
             sb.AppendString("<LookAt><longitude>" + lon + "</longitude><latitude>" + lat + "</latitude></LookAt>\r\n");
             
-            string title = Formattersu.FormatterUtil.L(ToString( item.GetAttr("rss:title")));
+            string title = Formattersu.FormatterUtil.HtmlAttributeEncode(ToString( item.GetAttr("rss:title")));
             sb.AppendString("<name>" + title + "</name>\r\n");
             sb.AppendString("<description><![CDATA[" + ToString(item.GetAttr("rss:description"))
                 + "]]></description>\r\n");

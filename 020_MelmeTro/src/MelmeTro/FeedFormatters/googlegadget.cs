@@ -43,26 +43,26 @@ namespace MelmeTro.FeedFormatters
             String attrs = metaItem.GetAttr("gwg:attrs");
             String labels = metaItem.GetAttr("gwg:labels");
  
-            if (!Formattersu.FormatterUtil.X(title)) {
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(title)) {
                 this.gadgetTitle = title;
             }
-            if (!Formattersu.FormatterUtil.X(autoHeight) && "false".Equals(autoHeight, StringComparison.CurrentCultureIgnoreCase))
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(autoHeight) && "false".Equals(autoHeight, StringComparison.CurrentCultureIgnoreCase))
             {
                 this.isAutoFitHeight = false;
             }
-            if (!Formattersu.FormatterUtil.X(height))
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(height))
             {
-                this.height = Formattersu.FormatterUtil.c(height, 0);
+                this.height = Formattersu.FormatterUtil.ParseInt(height, 0);
             }
-            if (!Formattersu.FormatterUtil.X(scrolling) && "false".Equals(scrolling, StringComparison.CurrentCultureIgnoreCase))
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(scrolling) && "false".Equals(scrolling, StringComparison.CurrentCultureIgnoreCase))
             {
                 this.scrolling = false;
             }
 
-            if (!Formattersu.FormatterUtil.X(attrs)) {
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(attrs)) {
                 desiredAttrs = attrs.Split(new char[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             }
-            if (!Formattersu.FormatterUtil.X(labels)) {
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(labels)) {
                 desiredLabels = labels.Split(new char[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             }
 
@@ -71,8 +71,8 @@ namespace MelmeTro.FeedFormatters
             rowIndex = 0;
 
             return "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>"
-                        + "<Module><ModulePrefs title=\"" + Formattersu.FormatterUtil.L(gadgetTitle) + "\"" 
-                            + (Formattersu.FormatterUtil.X(height) ? "" : (" height=\"" + this.height + "\""))
+                        + "<Module><ModulePrefs title=\"" + Formattersu.FormatterUtil.HtmlAttributeEncode(gadgetTitle) + "\"" 
+                            + (Formattersu.FormatterUtil.IsNullOrEmpty(height) ? "" : (" height=\"" + this.height + "\""))
                             + (this.scrolling ? " scrolling=\"true\"" : "")
                             + ">"
                         + (isAutoFitHeight ? "<Require feature=\"dynamic-height\" />" : "")
@@ -96,7 +96,7 @@ namespace MelmeTro.FeedFormatters
                     labels = desiredLabels;
                 }
                 for (int i = 0; i < labels.Length; i++) {
-                    s += "<option value=\"" + i + "\">" + Formattersu.FormatterUtil.L(labels[i]) + "</option>";
+                    s += "<option value=\"" + i + "\">" + Formattersu.FormatterUtil.HtmlAttributeEncode(labels[i]) + "</option>";
                 }
                 s +=  "</select><input type=\"text\" id=\"keyword\" /><input type=\"submit\" value=\"Submit\" /><input type=\"reset\" value=\"Clear\"" + (isAutoFitHeight ? "onclick=\"setTimeout(function(){gadgets.window.adjustHeight();},0);\"" : "") + " /></form></div>"
                     + "<table id=\"" + tableId + "\" cellpadding=\"0\" cellpadding=\"0\">";
@@ -148,7 +148,7 @@ namespace MelmeTro.FeedFormatters
                     Boolean isNumber = false;
                     try
                     {
-                        Formattersu.FormatterUtil.s(val, 0d);
+                        Formattersu.FormatterUtil.ParseDouble(val, 0d);
                         isNumber = true;
                     }
                     catch (Exception)
@@ -157,7 +157,7 @@ namespace MelmeTro.FeedFormatters
                     }
 
                     s += (isTH ? ("<th axis=\"" + (isNumber ? "number" : "string") + "\">") : "<td>");
-                    s += isTH ? Formattersu.FormatterUtil.L(attrNames[j]) : Formattersu.FormatterUtil.L(val ?? "");
+                    s += isTH ? Formattersu.FormatterUtil.HtmlAttributeEncode(attrNames[j]) : Formattersu.FormatterUtil.HtmlAttributeEncode(val ?? "");
                     s += isTH ? "</th>" : "</td>";
                 }
                 catch (Exception)

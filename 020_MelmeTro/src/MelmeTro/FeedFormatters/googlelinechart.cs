@@ -68,8 +68,8 @@ namespace MelmeTro.FeedFormatters
 				VALUES_LEGENDPOSITION,
 				OP_NAME);
 
-			width = FormatterUtil.I( _width );
-			height = FormatterUtil.I( _height );
+			width = FormatterUtil.IntToText( _width );
+			height = FormatterUtil.IntToText( _height );
 			title = _chartTitle;
 
 			return "";
@@ -101,7 +101,7 @@ namespace MelmeTro.FeedFormatters
 			}
 
 			// When no label attribute is given, the X value doubles as the axis label.
-			if(FormatterUtil.X( _labelAttr ))
+			if(FormatterUtil.IsNullOrEmpty( _labelAttr ))
 				label.Add(item.GetAttr( _xAttr.ReadItem(0) as string ));
 			else
 				label.Add(item.GetAttr(_labelAttr));

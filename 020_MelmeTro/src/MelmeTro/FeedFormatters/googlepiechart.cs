@@ -39,7 +39,7 @@ namespace MelmeTro.FeedFormatters
                 throw new RSBException("googlepiechart formatter", "dataAttr is required.");
             }
 
-            if (Formattersu.FormatterUtil.X(_labelAttr))
+            if (Formattersu.FormatterUtil.IsNullOrEmpty(_labelAttr))
                 throw new RSBException("googlepiechart formatter", "labelAttr is required.");
 
             CheckValues(PARAM_LEGENDORIENTATION, _legendOrientation, "VERTICAL,HORIZONTAL", OP_NAME);
@@ -47,8 +47,8 @@ namespace MelmeTro.FeedFormatters
             CheckValues(PARAM_ORIENTATION, _legendOrientation, "VERTICAL,HORIZONTAL", OP_NAME);
             try
             {
-                width = Formattersu.FormatterUtil.I(_width);
-                height = Formattersu.FormatterUtil.I(_height);
+                width = Formattersu.FormatterUtil.IntToText(_width);
+                height = Formattersu.FormatterUtil.IntToText(_height);
                 title = _chartTitle;
             }
             catch (Exception)

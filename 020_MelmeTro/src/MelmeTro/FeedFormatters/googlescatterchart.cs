@@ -47,15 +47,15 @@ namespace MelmeTro.FeedFormatters
                 throw new RSBException("googlescatterchart formatter", "yattr is required.");
             }
 
-            if (!Formattersu.FormatterUtil.X(_legendOrientation))
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(_legendOrientation))
                 CheckValues(PARAM_LEGENDORIENTATION, _legendOrientation, "VERTICAL,HORIZONTAL", OP_NAME);
-            if (!Formattersu.FormatterUtil.X(_legendPosition))
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(_legendPosition))
                 CheckValues(PARAM_LEGENDPOSITION, _legendPosition, VALUES_LEGENDPOSITION, OP_NAME);
-            if (!Formattersu.FormatterUtil.X(_markerShape))
+            if (!Formattersu.FormatterUtil.IsNullOrEmpty(_markerShape))
                 CheckValues(PARAM_MARKERSHAPE, _markerShape, VALUES_MARKERSHAPE, OP_NAME);
 
-            width = Formattersu.FormatterUtil.I(_width);
-            height = Formattersu.FormatterUtil.I(_height);
+            width = Formattersu.FormatterUtil.IntToText(_width);
+            height = Formattersu.FormatterUtil.IntToText(_height);
             title = _chartTitle;
 
             dataPoints.Add(new Formattersu.JsonArrayList());

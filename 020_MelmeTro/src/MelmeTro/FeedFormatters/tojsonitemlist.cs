@@ -13,7 +13,7 @@ namespace MelmeTro.FeedFormatters
 		public string Info()
 		{
 
-			string info = "<rsb:info title='[" + Formattersu.FormatterUtil.OT(this) + @"]' desc='Converts a feed into a JSON array of items where each item is an array of attribute values.'>" +
+			string info = "<rsb:info title='[" + Formattersu.FormatterUtil.FormatterTypeName(this) + @"]' desc='Converts a feed into a JSON array of items where each item is an array of attribute values.'>" +
 								"<ns prefix='JSON' " +
 								"            name='http://www.melmetro.com/formatters/json' />" +
 								"<input name='attrs' desc='Space separated list of attributes that should be included for each item.' def='All attributes in the item'/>" +

@@ -21,7 +21,7 @@ namespace MelmeTro.FeedFormatters
 
 		public string Info() 
 		{
-			return "<rsb:info title='[" + FormatterUtil.OT(this) + "]' desc='Converts a feed into a YUI datatable. Several overrides are available that allow you to format the data as you would like.'>" +
+			return "<rsb:info title='[" + FormatterUtil.FormatterTypeName(this) + "]' desc='Converts a feed into a YUI datatable. Several overrides are available that allow you to format the data as you would like.'>" +
 						"<ns prefix='Feed' name='http://www.melmetro.com/ns?FeedFormatter/v1'/>" +
 						"<input name='YUIDivName' desc='ID of the div to be updated. This name is also used as a prefix to derive other names.' def='The name of the operation being formatted.'/>" +
 						"<input name='YUITableAttrs' desc='Comma separated list of item attributes that should be rendered in the YUI table. If YUIDataColDefs is used to explicitly define fields, this is ignored.' def='A default definition containing all attributes is created.'/>" +
@@ -47,13 +47,13 @@ namespace MelmeTro.FeedFormatters
 						nm += c;
 					else break;
 				}
-				nm = nm + "_" + FormatterUtil.R().Ticks;
+				nm = nm + "_" + FormatterUtil.CurrentTime().Ticks;
 				Name = nm;
 			}
 
 			dcoldefs = metaItem.GetAttr("YUIDataColDefs");
 			dfields = metaItem.GetAttr("YUIDataFields");
-			removeEmptyRows = FormatterUtil.B(metaItem.GetAttr("YUIRemoveEmptyRows"), false);
+			removeEmptyRows = FormatterUtil.ParseBool(metaItem.GetAttr("YUIRemoveEmptyRows"), false);
 
 			string tAttrs = metaItem.GetAttr("YUITableAttrs");
 			string tLabels = metaItem.GetAttr("YUITableLabels");
@@ -71,7 +71,7 @@ namespace MelmeTro.FeedFormatters
 					dattrs = new JsonArrayList();
 					dlabels = new JsonArrayList();
 
-					FormatterUtil.m(colDefs, dlabels, dattrs);
+					FormatterUtil.ReadColumnDefinitions(colDefs, dlabels, dattrs);
 					for(int i = 0; i < dattrs.CountItems(); i++)
 					{
 						object o = dattrs.ReadItem(i);
@@ -126,7 +126,7 @@ namespace MelmeTro.FeedFormatters
 						} 
 					}
 
-					dattrs = FormatterUtil.w(dattrs, props);
+					dattrs = FormatterUtil.SortByOrdinals(dattrs, props);
 				}
 			}
 			#endregion
@@ -135,7 +135,7 @@ namespace MelmeTro.FeedFormatters
 			itemCount ++;
 
 			String[] props1 = item.ListAttrs("*");
-			props1 = FormatterUtil.OI(props1);
+			props1 = FormatterUtil.SortNames(props1);
 
 
 			if (itemCount == 1)
@@ -317,7 +317,7 @@ namespace MelmeTro.FeedFormatters
 		private static JsonArrayList ReadList(string str, string sep, bool ToLower)
 		{
 			if(str == null || str.Length <= 0) return null;
-			string[] arr = FormatterUtil.g(str, true, sep);
+			string[] arr = FormatterUtil.SplitValue(str, true, sep);
 			JsonArrayList list = new JsonArrayList();
 			for(int i = 0; i < arr.Length; i++)
 				list.Add(ToLower ? Trim(arr[i]).ToLower() : Trim(arr[i]));

@@ -20,11 +20,11 @@ namespace MelmeTro.Formatters
 			{
 				if (aval.Length > 1)
 				{
-					throw new RSBException(Formattersu.FormatterUtil.OT(this), "This formatter accepts only single valued attributes.");
+					throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), "This formatter accepts only single valued attributes.");
 				}
 				else if (aval.Length < 1 || aval[0] == null)
 				{
-					throw new RSBException(Formattersu.FormatterUtil.OT(this), "The attribute does not exist. This formatter cannot be called with nonexistent attributes.");
+					throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), "The attribute does not exist. This formatter cannot be called with nonexistent attributes.");
 				}
 				else
 				{
@@ -33,7 +33,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception e)
 			{
-				throw new RSBException(Formattersu.FormatterUtil.OT(this), Formattersu.FormatterUtil.OX(e));
+				throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), Formattersu.FormatterUtil.ExceptionMessage(e));
 			}
 		}
 
@@ -48,11 +48,11 @@ namespace MelmeTro.Formatters
 		}
 
 		protected static string GetParamString(string value, string defaultValue) { return FormatterUtil.ConvertToString(value, defaultValue); }
-		protected static int GetParamInt32(string value, int defaultValue) { return FormatterUtil.c(value, defaultValue); }
-		protected static int Int32Val(string value, int defaultValue) { return FormatterUtil.c(value, defaultValue); }
-		protected static double GetParamDouble(string value, double defaultValue) { return FormatterUtil.s(value, defaultValue); }
-		protected static bool BooleanVal(string value, bool defaultValue) { return FormatterUtil.B(value, defaultValue); }
-		protected static string GetStringVal(int value) { return FormatterUtil.n(value); }
+		protected static int GetParamInt32(string value, int defaultValue) { return FormatterUtil.ParseInt(value, defaultValue); }
+		protected static int Int32Val(string value, int defaultValue) { return FormatterUtil.ParseInt(value, defaultValue); }
+		protected static double GetParamDouble(string value, double defaultValue) { return FormatterUtil.ParseDouble(value, defaultValue); }
+		protected static bool BooleanVal(string value, bool defaultValue) { return FormatterUtil.ParseBool(value, defaultValue); }
+		protected static string GetStringVal(int value) { return FormatterUtil.FormatInt(value); }
 		protected static string Unwrap(Exception e) { return FormatterUtil.GetInnerException(e); }
 		protected static string Base64Encode(string value) { return MelmeTro.core.Utilities.BASE64Encode(value); }
 

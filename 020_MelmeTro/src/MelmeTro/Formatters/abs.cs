@@ -13,7 +13,7 @@ namespace MelmeTro.Formatters
 		// rss:attr tag info
 		public string Info()
 		{
-			return "<mirorel:info title='[rss:attr | " + Formattersu.FormatterUtil.OT(this) + "()]' desc='Returns the absolute value of the numeric attribute value.'>" +
+			return "<mirorel:info title='[rss:attr | " + Formattersu.FormatterUtil.FormatterTypeName(this) + "()]' desc='Returns the absolute value of the numeric attribute value.'>" +
 				"<ns prefix=Math             name=http://www.formatkit.example/formatters/math /><" +
 				"output desc='The absolute value of the specified attribute value.'/>" +
 				"</mirorel:info>";
@@ -24,7 +24,7 @@ namespace MelmeTro.Formatters
 		{
 			// A value that does not parse is read as 0 before the math operation, so text input
 			// yields the result for 0.
-			string resultValue = Formattersu.FormatterUtil.N(platform.ApplyMathOperation(Formattersu.FormatterUtil.s(aval, 0), 701, 686));
+			string resultValue = Formattersu.FormatterUtil.FormatDouble(platform.ApplyMathOperation(Formattersu.FormatterUtil.ParseDouble(aval, 0), 701, 686));
 			return resultValue;
 		}
 

@@ -11,7 +11,7 @@ namespace MelmeTro.Formatters
 		// rss:attr tag info
 		public string Info()
 		{
-			return "<mirorel:info title='[rss:attr | " + Formattersu.FormatterUtil.OT(this) + "(style)]' desc='Adds style to the string represented by the attribute value.'>" +
+			return "<mirorel:info title='[rss:attr | " + Formattersu.FormatterUtil.FormatterTypeName(this) + "(style)]' desc='Adds style to the string represented by the attribute value.'>" +
 				"<ns prefix=HTML             name=http://www.formatkit.example/formatters/html /><" +
 				"input  name='style' desc='The style to apply to the string represented by the attribute value.' required='true' />" +
 				"<output desc='The string after the style was added.' />" +
@@ -27,7 +27,7 @@ namespace MelmeTro.Formatters
 			// base Format.
 			if(param.Length < 1)
 			{
-				throw new RSBException(Formattersu.FormatterUtil.OT(this), "You must set one parameter.");
+				throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), "You must set one parameter.");
 			}
 
 			// The style is attribute-encoded and the value HTML-encoded so neither can close the

@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 				{
 					informat = param[0];
 				}
-				return FormatterUtil.n(FormatterUtil.GetDate(aval, core.RSBDateTime.Now(), informat).GetDayOfYear());
+				return FormatterUtil.FormatInt(FormatterUtil.GetDate(aval, core.RSBDateTime.Now(), informat).GetDayOfYear());
 			}
 			catch(Exception e)
 			{

@@ -8,7 +8,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "()]' desc='Returns the largest integer less than or equal to the numeric attribute value.'><ns prefix=Math             name=" + "http://www.melmetro.com/formatters/math" + " /><output desc='The largest integer greater than" + " or equal to the specified attribute value.'/></mirorel:info>";
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this) + "()]' desc='Returns the largest integer less than or equal to the numeric attribute value.'><ns prefix=Math             name=" + "http://www.melmetro.com/formatters/math" + " /><output desc='The largest integer greater than" + " or equal to the specified attribute value.'/></mirorel:info>";
 			return x;
 		}
 
@@ -16,7 +16,7 @@ namespace MelmeTro.Formatters
 		{
 			// Input that s cannot read as a number falls back to 0, so the result is then 0 rather
 			// than an error.
-			string y = FormatterUtil.N(Math.Floor(FormatterUtil.s(aval, 0d)));
+			string y = FormatterUtil.FormatDouble(Math.Floor(FormatterUtil.ParseDouble(aval, 0d)));
 			return y;
 		}
 	}

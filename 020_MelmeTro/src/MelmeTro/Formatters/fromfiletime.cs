@@ -19,7 +19,7 @@ namespace MelmeTro.Formatters
 			{
 				// Input that E cannot turn into a date falls back to the default date instead of
 				// failing here.
-				core.RSBDateTime v = FormatterUtil.E(aval, core.RSBDateTime.Now());
+				core.RSBDateTime v = FormatterUtil.ParseDate(aval, core.RSBDateTime.Now());
 				// With no parameter, null is passed and ToString chooses its own default
 				// format.
 				string x = v.ToString((param != null && param.Length > 0) ? param[0] : null);
@@ -28,7 +28,7 @@ namespace MelmeTro.Formatters
 			catch (Exception ex)
 			{
 				// Any conversion or formatting failure is reported under this formatter's name.
-				throw new RSBException(FormatterUtil.OT(this), FormatterUtil.OX(ex));
+				throw new RSBException(FormatterUtil.FormatterTypeName(this), FormatterUtil.ExceptionMessage(ex));
 			}
 		}
 

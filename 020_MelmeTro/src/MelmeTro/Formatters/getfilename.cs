@@ -10,7 +10,7 @@ namespace MelmeTro.Formatters
         public string Info()
         {
             return
-                "<rsb:info title='[rss:attr | " + FormatterUtil.OT(this) +
+                "<rsb:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this) +
                 "()]' desc='Returns the file name from the path represented by the attribute value.'>" +
                 "<ns prefix='Path'           name='http://formatters.example/formatters/path' />" +
                 "<output desc='The name of the file including the file extension.'/>" +
@@ -21,7 +21,7 @@ namespace MelmeTro.Formatters
         {
                 // Returns an empty string rather than null when either FormatUtil check matches
                 // the value.
-                return FormatterUtil.X(aval) || FormatterUtil.K(aval) ? "" : islower.ExtractPathPart(aval, 633, 566);
+                return FormatterUtil.IsNullOrEmpty(aval) || FormatterUtil.EndsWithSeparator(aval) ? "" : islower.ExtractPathPart(aval, 633, 566);
             
         }
 

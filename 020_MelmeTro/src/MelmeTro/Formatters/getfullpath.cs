@@ -10,7 +10,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "()]' desc='Returns the absolute path for the specified path string.'><ns prefix='Path'           name='http://www.melmetro.com/formatters/path' /><output desc='The fully qualified location path.'/></mirorel:info>";
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this) + "()]' desc='Returns the absolute path for the specified path string.'><ns prefix='Path'           name='http://www.melmetro.com/formatters/path' /><output desc='The fully qualified location path.'/></mirorel:info>";
 			return x;
 		}
 
@@ -19,9 +19,9 @@ namespace MelmeTro.Formatters
 			string rv;
 
 			// Empty input yields an empty string rather than being resolved.
-			if (!FormatterUtil.X(aval))
+			if (!FormatterUtil.IsNullOrEmpty(aval))
 			{
-				rv = FormatterUtil.s(PathResolver.ResolvePath(aval));
+				rv = FormatterUtil.FullPath(PathResolver.ResolvePath(aval));
 			}
 			else
 			{
@@ -74,7 +74,7 @@ namespace MelmeTro.Formatters
 			{
 				// Only IOException is wrapped; other exceptions from reading the directory
 				// propagate unchanged.
-				throw new RSBException(FormatterUtil.OT(this), "Could not get current directory: " + FormatterUtil.OX(ex));
+				throw new RSBException(FormatterUtil.FormatterTypeName(this), "Could not get current directory: " + FormatterUtil.ExceptionMessage(ex));
 			}
 		}
 	}
@@ -93,7 +93,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string aval, string[] param)
 		{
 			// Empty input is reported as length 0 instead of dereferencing the value.
-			return FormatterUtil.X(aval) ? FormatterUtil.I(0) : FormatterUtil.I(aval.Length);
+			return FormatterUtil.IsNullOrEmpty(aval) ? FormatterUtil.IntToText(0) : FormatterUtil.IntToText(aval.Length);
 		}
 
 		internal static void o<T0>(T0 builder, char[] chars, int key, char check)
@@ -106,14 +106,14 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "()]' " + "desc='Returns the root directory for the specified path string.'><ns prefix='Path' " + "          name='http://www.melmetro.com/formatters/path' /><output desc='The root directory path.'" + "/></mirorel:info>";
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this) + "()]' " + "desc='Returns the root directory for the specified path string.'><ns prefix='Path' " + "          name='http://www.melmetro.com/formatters/path' /><output desc='The root directory path.'" + "/></mirorel:info>";
 			return x;
 		}
 
 		public override string Format(string aval, string[] param)
 		{
 			// Empty input yields an empty string rather than being passed to b.
-			return FormatterUtil.X(aval) ? "" : FormatterUtil.b(aval);
+			return FormatterUtil.IsNullOrEmpty(aval) ? "" : FormatterUtil.PathRoot(aval);
 		}
 	}
 

@@ -31,7 +31,7 @@ namespace MelmeTro.Formatters
 			// list leaves it off.
 			if(param!=null && param.Length>0 && "true"==param[0].ToLower())
 				padWithQuotes=true;
-			return Formattersu.FormatterUtil.T(aval, padWithQuotes);
+			return Formattersu.FormatterUtil.JavaScriptEncode(aval, padWithQuotes);
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace MelmeTro.Formatters
 		/// </summary>
 		public override string Format(string aval, string[] param) 
 		{
-			return Formattersu.FormatterUtil.w(aval); 
+			return Formattersu.FormatterUtil.JsonEscape(aval); 
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string sInfo="<rsb:info title='[rss:attr | "+Formattersu.FormatterUtil.OT(this)+"(integer_width[, character])]'";
+			string sInfo="<rsb:info title='[rss:attr | "+Formattersu.FormatterUtil.FormatterTypeName(this)+"(integer_width[, character])]'";
 			sInfo+=" desc='Returns the attribute value left-justified in a string of length specified";
 			sInfo+=" by the first parameter. Padding is done using the fillchar specified by the second";
 			sInfo+=" parameter.'>";
@@ -35,13 +35,13 @@ namespace MelmeTro.Formatters
 		public override string Format(string aval, string[] param) 
 		{
 			if(param.Length<1)
-				throw new RSBException(Formattersu.FormatterUtil.OT(this), "You must set at least one parameter.");
+				throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), "You must set at least one parameter.");
 			char c=' ';
 			if(param.Length>1)
 				c=System.Convert.ToChar(param[1]);
 			// The width falls back to 0 when the parameter does not parse, which yields no
 			// padding.
-			int width=Formattersu.FormatterUtil.c(param[0], 0);
+			int width=Formattersu.FormatterUtil.ParseInt(param[0], 0);
 			int size=Formattersu.ExpressionNode.MixValues(width, 769, 868);
 			int len=aval.Length;
 			if(len<size)

@@ -17,7 +17,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string sInfo="<rsb:info title='[rss:attr | "+Formattersu.FormatterUtil.OT(this)+"(delimiter, integer_index)]'";
+			string sInfo="<rsb:info title='[rss:attr | "+Formattersu.FormatterUtil.FormatterTypeName(this)+"(delimiter, integer_index)]'";
 			sInfo+=" desc='Splits the string represented by the attribute value into tokens delimited";
 			sInfo+=" by the first parameter and returns the token at the index specified by the second";
 			sInfo+=" parameter; counts from the left.'>";
@@ -36,21 +36,21 @@ namespace MelmeTro.Formatters
 		public override string Format(string aval, string[] param) 
 		{
 			if(param.Length<2)
-				throw new RSBException(Formattersu.FormatterUtil.OT(this), "You must set two parameters.");
+				throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), "You must set two parameters.");
 			// An index that does not parse defaults to 1, the first token.
-			int index=Formattersu.FormatterUtil.c(param[1], 1);
+			int index=Formattersu.FormatterUtil.ParseInt(param[1], 1);
 			string sVal;
 			// Index 0 is never a valid position, so it and an empty value both yield an empty
 			// string.
-			if(index==0||Formattersu.FormatterUtil.X(aval))
+			if(index==0||Formattersu.FormatterUtil.IsNullOrEmpty(aval))
 			{
 				sVal="";
 			}
 			else
 			{
 				// An empty delimiter falls back to a single space.
-				string delimiter=(Formattersu.FormatterUtil.X(param[0])?" ":param[0]);
-				string[] s=Formattersu.FormatterUtil.g(aval, false, delimiter);
+				string delimiter=(Formattersu.FormatterUtil.IsNullOrEmpty(param[0])?" ":param[0]);
+				string[] s=Formattersu.FormatterUtil.SplitValue(aval, false, delimiter);
 				int cnt=s.Length;
 				// With tokens "a,b,c": index 2 gives "b" (shifted to 1), index -1 gives "c" (3 +
 				// -1 = 2).

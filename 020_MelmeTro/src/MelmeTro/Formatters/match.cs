@@ -18,7 +18,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string sInfo="<rsb:info title='[rss:attr | "+Formattersu.FormatterUtil.OT(this)+"(pattern[, index][, option])]'";
+			string sInfo="<rsb:info title='[rss:attr | "+Formattersu.FormatterUtil.FormatterTypeName(this)+"(pattern[, index][, option])]'";
 			sInfo+=" desc='Searches the string represented by the attribute value for an occurrence of the";
 			sInfo+=" regular expression supplied in the pattern parameter.'>";
 			sInfo+="<ns prefix=String         name=http://www.vendor.example/formatters/string />";
@@ -37,17 +37,17 @@ namespace MelmeTro.Formatters
 		public override string Format(string aval, string[] param) 
 		{
 			if(param.Length<1)
-				throw new RSBException(Formattersu.FormatterUtil.OT(this), "You must set at least one parameter.");
+				throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), "You must set at least one parameter.");
 			// An empty value is returned as is, without running the pattern.
-			if(Formattersu.FormatterUtil.X(aval))
+			if(Formattersu.FormatterUtil.IsNullOrEmpty(aval))
 				return aval;
-			if(Formattersu.FormatterUtil.X(param[0]))
+			if(Formattersu.FormatterUtil.IsNullOrEmpty(param[0]))
 				return "";
 			// -1 marks "no index given" so the cheaper single Regex.Match path is used; an index
 			// that fails to parse becomes 0, the first match.
 			int iIndex=-1;
 			if(param.Length>1)
-				iIndex=Formattersu.FormatterUtil.c(param[1], 0);
+				iIndex=Formattersu.FormatterUtil.ParseInt(param[1], 0);
 
 			RegexOptions ro=RegexOptions.None;
 			if(param.Length>2)

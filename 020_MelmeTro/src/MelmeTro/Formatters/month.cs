@@ -25,7 +25,7 @@ namespace MelmeTro.Formatters
 				// The default date built here is passed to GetDate along with the value and
 				// format.
 				core.RSBDateTime date = FormatterUtil.GetDate(aval, core.RSBDateTime.Now(), informat);
-				return FormatterUtil.n(date.GetMonth());
+				return FormatterUtil.FormatInt(date.GetMonth());
 			}
 			catch(Exception e)
 			{

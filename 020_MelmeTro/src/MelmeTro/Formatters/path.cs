@@ -21,7 +21,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "()]' desc='Returns the file size from the path represented by the attribute value.'><ns prefix='Path'           name='http://www.melmetro.com/formatters/path' /><output desc='The size of the file.'/></mirorel:info>";
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this) + "()]' desc='Returns the file size from the path represented by the attribute value.'><ns prefix='Path'           name='http://www.melmetro.com/formatters/path' /><output desc='The size of the file.'/></mirorel:info>";
 			return x;
 		}
 		public override string Format(string aval, string[] param)
@@ -62,7 +62,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this).ToLower() + "()]' desc='Returns the date and time for the current system file time.'><ns prefix='Date'           name=" + "http://www.melmetro.com/formatters/date" + " /><output desc='Current system file time expressed as a date and time.'/></mirorel:info>";
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this).ToLower() + "()]' desc='Returns the date and time for the current system file time.'><ns prefix='Date'           name=" + "http://www.melmetro.com/formatters/date" + " /><output desc='Current system file time expressed as a date and time.'/></mirorel:info>";
 			return x;
 		}
 		/// <summary>
@@ -80,7 +80,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "(substring[, integer_startindex]) ]' desc='Returns the lowest zero-based index at which the" + " substring is found in the attribute value.'><ns prefix=String         name=" + "http://www.melmetro.com/formatters/string" + " /><input name='substring' desc='The string to search for in the attribute value.' required='true' /><input name='startindex' desc='The optional index at which to start the search.' default='0' /><output desc='The index at which the" + " substring is found.  If the substring is not found, -1 is returned.'/></mirorel:info>";
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this) + "(substring[, integer_startindex]) ]' desc='Returns the lowest zero-based index at which the" + " substring is found in the attribute value.'><ns prefix=String         name=" + "http://www.melmetro.com/formatters/string" + " /><input name='substring' desc='The string to search for in the attribute value.' required='true' /><input name='startindex' desc='The optional index at which to start the search.' default='0' /><output desc='The index at which the" + " substring is found.  If the substring is not found, -1 is returned.'/></mirorel:info>";
 			return x;
 		}
 		public override string Format(string aval, string[] param)
@@ -91,9 +91,9 @@ namespace MelmeTro.Formatters
 			// The substring to search for is required, so an empty parameter list is rejected
 			// before any indexing.
 			if (param.Length < 1)
-				throw new RSBException(FormatterUtil.OT(this), "You must set at least one parameter.");
+				throw new RSBException(FormatterUtil.FormatterTypeName(this), "You must set at least one parameter.");
 
-			startIndex = (param.Length > 1) ? FormatterUtil.c(param[1], 0) : 0;
+			startIndex = (param.Length > 1) ? FormatterUtil.ParseInt(param[1], 0) : 0;
 
 			// Clamps the start index so IndexOf never gets an index past the end; with a
 			// 5-character value a start of 9 becomes 4.
@@ -105,7 +105,7 @@ namespace MelmeTro.Formatters
 
 			// IndexOf returns -1 when the substring is absent, which is passed through as the
 			// result.
-			response = FormatterUtil.I(aval.IndexOf(param[0], startIndex));
+			response = FormatterUtil.IntToText(aval.IndexOf(param[0], startIndex));
 
 			return response;
 		}
@@ -131,7 +131,7 @@ namespace MelmeTro.Formatters
 
 		public string Info()
 		{
-			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "" + "(xpath[, separator])]' desc='Uses the XPath to flatten an XML string. A comma is used to separate the outputs by default," + " but this can be changed by specifying the third parameter.'><input name='xpath' desc='The XPath used to select the nodes. The value of the nodes selected is " + "output in a token-separated list.' required='true'/><input name='separator' desc='The optional token used to separate the items in the flattened response. " + "Default is a comma (,).' default=','/><output desc='Result of adding the specified parameter value to the attribute value.'/></mirorel:info>";
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.FormatterTypeName(this) + "" + "(xpath[, separator])]' desc='Uses the XPath to flatten an XML string. A comma is used to separate the outputs by default," + " but this can be changed by specifying the third parameter.'><input name='xpath' desc='The XPath used to select the nodes. The value of the nodes selected is " + "output in a token-separated list.' required='true'/><input name='separator' desc='The optional token used to separate the items in the flattened response. " + "Default is a comma (,).' default=','/><output desc='Result of adding the specified parameter value to the attribute value.'/></mirorel:info>";
 			return x;
 		}
 
@@ -143,7 +143,7 @@ namespace MelmeTro.Formatters
 
 			// Without input or an XPath the column stays empty and an empty list is still
 			// formatted below.
-			if (FormatterUtil.X(xmlinput) == false && param.Length > 0)
+			if (FormatterUtil.IsNullOrEmpty(xmlinput) == false && param.Length > 0)
 			{
 				if (param.Length > 1) seperator = param[1];
 
@@ -173,7 +173,7 @@ namespace MelmeTro.Formatters
 				{
 					// Parse and XPath errors are rethrown with the failing XPath attached to the
 					// message.
-					throw new FormatterException(FormatterUtil.OX(ex) + " For xpath = " + param[0]);
+					throw new FormatterException(FormatterUtil.ExceptionMessage(ex) + " For xpath = " + param[0]);
 				}
 			}
 
@@ -183,7 +183,7 @@ namespace MelmeTro.Formatters
 			// lists.
 			retval.Add(column);
 
-			string f = FormatterUtil.f(retval, seperator, false);
+			string f = FormatterUtil.JoinRows(retval, seperator, false);
 
 			return f;
 		}

@@ -46,7 +46,7 @@ namespace MelmeTro.Formatters
             {
                 next = rand.Next(0, maxnum);
             }
-            string returnVal = FormatterUtil.n(next);
+            string returnVal = FormatterUtil.FormatInt(next);
 
             return returnVal;
         }

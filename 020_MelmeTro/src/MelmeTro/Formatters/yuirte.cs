@@ -83,7 +83,7 @@ namespace MelmeTro.Formatters
 			}
 			if (param.Length > 6 && !Formattersu.FormatterUtil.IsEmpty(param[6]))
 			{
-			    title = Formattersu.FormatterUtil.T((string)param[6], false);
+			    title = Formattersu.FormatterUtil.JavaScriptEncode((string)param[6], false);
 			}
             if (param.Length > 7)
             {

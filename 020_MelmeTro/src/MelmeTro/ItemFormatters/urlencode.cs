@@ -23,7 +23,7 @@ namespace MelmeTro.ItemFormatters
 
         
             string[] fieldNames = item.ListAttrs("*");
-            fieldNames = Formattersu.FormatterUtil.OI(fieldNames);
+            fieldNames = Formattersu.FormatterUtil.SortNames(fieldNames);
             bool firstField = true;
 
 
@@ -49,7 +49,7 @@ namespace MelmeTro.ItemFormatters
                     else                    
                         qs += "&";                 
                     
-                    qs += field + "=" + Formattersu.FormatterUtil.M(Formattersu.FormatterUtil.V(value, ""));
+                    qs += field + "=" + Formattersu.FormatterUtil.UrlEscape(Formattersu.FormatterUtil.ValueOrDefault(value, ""));
                 }//for j
             }//for i
 

@@ -30,7 +30,7 @@ namespace MelmeTro.ItemFormatters
 
             // Input validation
             if (param.Length < 1)
-                throw new RSBException(Formattersu.FormatterUtil.OT(this), "YuiSplitButton Formatter requires an id parameter.");
+                throw new RSBException(Formattersu.FormatterUtil.FormatterTypeName(this), "YuiSplitButton Formatter requires an id parameter.");
 
             // The length check above guarantees at least one parameter, so this branch always
             // runs.
