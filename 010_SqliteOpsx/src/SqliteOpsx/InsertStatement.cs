@@ -45,16 +45,16 @@ namespace SqliteOpsx
 
                 // Each inserted column must pair with exactly one selected column, so a (a, b)
                 // list fed by SELECT x fails here.
-                if (selectStatement.Columns.W() != Columns.W())
+                if (selectStatement.Columns.Count() != Columns.Count())
                 {
                     throw parser.CreateSyntaxError(ErrorFactory.a("SQL column count does not match."));
                 }
 
                 // Position i of the insert list is matched to position i of the select list, and a
                 // wildcard on either side would break that pairing.
-                for (int index = 0; index < Columns.W(); index++)
+                for (int index = 0; index < Columns.Count(); index++)
 
-                    if (Columns.v(index).a.EndsWith("*") || selectStatement.Columns.v(index).a.EndsWith("*"))
+                    if (Columns.Get(index).a.EndsWith("*") || selectStatement.Columns.Get(index).a.EndsWith("*"))
                     {
                         throw ErrorFactory.P("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.");
                     }
@@ -62,7 +62,7 @@ namespace SqliteOpsx
                     {
                         // The selected column takes the insert column's name, so that the rendered
                         // SELECT lines up with the target column by name.
-                        selectStatement.Columns.v(index).G = Columns.v(index).a;
+                        selectStatement.Columns.Get(index).G = Columns.Get(index).a;
                     }
             }
             else
@@ -95,14 +95,14 @@ namespace SqliteOpsx
             builder.v(" INTO ");
             builder.v(formatter.FormatParameter(RawText));
 
-            if (Columns.W() > 0)
+            if (Columns.Count() > 0)
             {
                 builder.v(" (");
 
-                for (int index = 0; index < Columns.W(); index++)
+                for (int index = 0; index < Columns.Count(); index++)
                 {
                     if (index > 0) builder.v(", ");
-                    builder.v(formatter.FormatParameter(Columns.v(index).a));
+                    builder.v(formatter.FormatParameter(Columns.Get(index).a));
                 }
 
                 builder.v(")");
@@ -121,22 +121,22 @@ namespace SqliteOpsx
             {
                 // Each value is stored on its column, so the VALUES list is rendered from the
                 // column list in the same order.
-                if (Columns.W() > 0)
+                if (Columns.Count() > 0)
                 {
                     builder.v(" VALUES (");
 
-                    for (int index = 0; index < Columns.W(); index++)
+                    for (int index = 0; index < Columns.Count(); index++)
                     {
                         if (index > 0) builder.v(", ");
                         // Names and parameters render through the token itself, while literals go
                         // through the parser's token rendering.
-                        if (Columns.v(index).nm.IsNameOrParameter())
+                        if (Columns.Get(index).nm.IsNameOrParameter())
                         {
-                            builder.v(Columns.v(index).nm.ToSql(formatter));
+                            builder.v(Columns.Get(index).nm.ToSql(formatter));
                         }
                         else
                         {
-                            builder.v(SqlParser.RenderToken(Columns.v(index).nm, formatter));
+                            builder.v(SqlParser.RenderToken(Columns.Get(index).nm, formatter));
                         }
                     }
 
@@ -208,7 +208,7 @@ namespace SqliteOpsx
 
                 // This check runs before storing each value, so a fourth value against three
                 // columns fails before it overwrites anything.
-                if (n >= Columns.W())
+                if (n >= Columns.Count())
                 {
                     throw parser.CreateSyntaxError(ErrorFactory.a("VALUE clause has more values than the column list."));
                 }
@@ -220,7 +220,7 @@ namespace SqliteOpsx
                     token = new Token("@" + (NextParameterIndex++), TokenKind.Identifier);
                 }
 
-                Columns.v(n).nm = token;
+                Columns.Get(n).nm = token;
                 n++;
 
                 token = parser.NextToken();
@@ -245,7 +245,7 @@ namespace SqliteOpsx
 
             // Fewer values than columns also ends here, and the message given is the same as for
             // too many values.
-            if (n < Columns.W())
+            if (n < Columns.Count())
             {
                 throw parser.CreateSyntaxError(ErrorFactory.a("VALUE clause has more values than the column list."));
             }

@@ -5,8 +5,8 @@ namespace SqliteOpsx
 {
     /// <summary>
     /// An ordered list of statement parts (columns, tables, tokens, joins). The statements count it
-    /// with W, Count, Size or GetCount, read an item with v, Get, GetItem or ItemAt, and walk it
-    /// with P.
+    /// with Count, Size or GetCount, read an item with Get, GetItem or ItemAt, and walk it with
+    /// CreateEnumerator.
     /// </summary>
     public class ItemList<T> : IEnumerable<T>
     {
@@ -20,11 +20,6 @@ namespace SqliteOpsx
         public bool Contains(T item)
         {
             return items.Contains(item);
-        }
-
-        public int W()
-        {
-            return items.Count;
         }
 
         public int Count()
@@ -42,11 +37,6 @@ namespace SqliteOpsx
             return items.Count;
         }
 
-        public T v(int index)
-        {
-            return items[index];
-        }
-
         public T Get(int index)
         {
             return items[index];
@@ -62,7 +52,7 @@ namespace SqliteOpsx
             return items[index];
         }
 
-        public ItemEnumerator<T> P()
+        public ItemEnumerator<T> CreateEnumerator()
         {
             return new ItemEnumerator<T>(items.GetEnumerator());
         }

@@ -185,7 +185,7 @@ namespace SqliteOpsx
 			}
 			if (statement.Options != null)
 			{
-				ItemEnumerator<CommandCache> options = statement.Options.P();
+				ItemEnumerator<CommandCache> options = statement.Options.CreateEnumerator();
 				try
 				{
 					while (options.MoveNext())
@@ -205,7 +205,7 @@ namespace SqliteOpsx
 					}
 				}
 			}
-			ItemEnumerator<ColumnAssignment> columns = statement.Columns.P();
+			ItemEnumerator<ColumnAssignment> columns = statement.Columns.CreateEnumerator();
 			try
 			{
 				while (columns.MoveNext())
@@ -223,7 +223,7 @@ namespace SqliteOpsx
 			}
 			if (statement.Tokens != null)
 			{
-				ItemEnumerator<Token> tokens = statement.Tokens.P();
+				ItemEnumerator<Token> tokens = statement.Tokens.CreateEnumerator();
 				try
 				{
 					while (tokens.MoveNext())
@@ -242,7 +242,7 @@ namespace SqliteOpsx
 			}
 			if (statement.Fragments != null)
 			{
-				ItemEnumerator<TableReference> fragments = statement.Fragments.P();
+				ItemEnumerator<TableReference> fragments = statement.Fragments.CreateEnumerator();
 				try
 				{
 					while (fragments.MoveNext())
@@ -316,7 +316,7 @@ namespace SqliteOpsx
 		{
 			if (column is FunctionCall)
 			{
-				ItemEnumerator<ColumnAssignment> operands = ((FunctionCall)column).GetOperands().P();
+				ItemEnumerator<ColumnAssignment> operands = ((FunctionCall)column).GetOperands().CreateEnumerator();
 				try
 				{
 					while (operands.MoveNext())
@@ -385,7 +385,7 @@ namespace SqliteOpsx
 								table
 							});
 						}
-						if ((statement.Options != null) && (statement.Options.W() > 0) && (NameSanitizer.ResolveTableAlias(parts[parts.Length - 2], statement) != null))
+						if ((statement.Options != null) && (statement.Options.Count() > 0) && (NameSanitizer.ResolveTableAlias(parts[parts.Length - 2], statement) != null))
 							qualified = MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(parts[parts.Length - 2], ".", 773, 882);
 					}
 					qualified += parts[parts.Length - 1];
@@ -432,7 +432,7 @@ namespace SqliteOpsx
 					// Unlike QualifyToken, the table part is kept whenever the statement has
 					// options. Name receives the resolved table, which is null when nothing
 					// matched.
-					if ((statement.Options != null) && (statement.Options.W() > 0))
+					if ((statement.Options != null) && (statement.Options.Count() > 0))
 					{
 						tableName = NameSanitizer.ResolveTableAlias(parts[parts.Length - 2], statement);
 						column.Name = MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(parts[parts.Length - 2], ".", 755, 644);
@@ -457,7 +457,7 @@ namespace SqliteOpsx
 			}
 			else
 			{
-				ItemEnumerator<CommandCache> options = statement.Options.P();
+				ItemEnumerator<CommandCache> options = statement.Options.CreateEnumerator();
 				try
 				{
 					while (options.MoveNext())

@@ -114,28 +114,28 @@ namespace SqliteOpsx
 			}
 			if (this.Options != null)
 			{
-				for (int i = 0; i < this.Options.W(); i++)
+				for (int i = 0; i < this.Options.Count(); i++)
 				{
 					// A NATURAL entry marks a source that was listed after a comma, so it is
 					// rendered as ", source" and not as a JOIN.
-					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Options.v(i).TableName, "NATURAL", 450, 424))
+					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Options.Get(i).TableName, "NATURAL", 450, 424))
 					{
 						sqlBuilder.v(", ");
 					}
 					else
 					{
-						sqlBuilder.v(SqliteUtilityException.Concatenate(" ", this.Options.v(i).TableName, " JOIN ", 22, 32));
+						sqlBuilder.v(SqliteUtilityException.Concatenate(" ", this.Options.Get(i).TableName, " JOIN ", 22, 32));
 					}
-					sqlBuilder.v(v.FormatParameter(this.Options.v(i).Alias));
-					if (base.ColumnAliases.v(this.Options.v(i).Alias) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.v(this.Options.v(i).Alias), "", 962, 936))
+					sqlBuilder.v(v.FormatParameter(this.Options.Get(i).Alias));
+					if (base.ColumnAliases.v(this.Options.Get(i).Alias) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.v(this.Options.Get(i).Alias), "", 962, 936))
 					{
-						sqlBuilder.v(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.Options.v(i).Alias)), 543, 616));
+						sqlBuilder.v(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.Options.Get(i).Alias)), 543, 616));
 					}
 					// Only a single binary ON condition is rendered; an Owner of another
 					// expression type produces a join with no ON text.
-					if (this.Options.v(i).Owner != null && this.Options.v(i).Owner is BinaryExpression)
+					if (this.Options.Get(i).Owner != null && this.Options.Get(i).Owner is BinaryExpression)
 					{
-						BinaryExpression ol = (BinaryExpression)this.Options.v(i).Owner;
+						BinaryExpression ol = (BinaryExpression)this.Options.Get(i).Owner;
 						sqlBuilder.v(MelmeTro.SqliteOps.ListColumns.ConcatLines(new string[] { " ON ", v.FormatParameter(ol.leftToken.Text), " ", ol.operatorText, " ", v.FormatParameter(ol.rightToken.Text) }, 118, 28));
 					}
 				}
@@ -145,28 +145,28 @@ namespace SqliteOpsx
 				sqlBuilder.v(" WHERE ");
 				this.WriteWhereClause(sqlBuilder, v);
 			}
-			if (this.Tokens.W() > 0)
+			if (this.Tokens.Count() > 0)
 			{
 				sqlBuilder.v(" GROUP BY ");
-				for (int j = 0; j < this.Tokens.W(); j++)
+				for (int j = 0; j < this.Tokens.Count(); j++)
 				{
 					if (j > 0)
 					{
 						sqlBuilder.v(", ");
 					}
-					sqlBuilder.v(v.FormatParameter(this.Tokens.v(j).Text));
+					sqlBuilder.v(v.FormatParameter(this.Tokens.Get(j).Text));
 				}
 			}
-			if (this.Fragments.W() > 0)
+			if (this.Fragments.Count() > 0)
 			{
 				sqlBuilder.v(" ORDER BY ");
-				for (int k = 0; k < this.Fragments.W(); k++)
+				for (int k = 0; k < this.Fragments.Count(); k++)
 				{
 					if (k > 0)
 					{
 						sqlBuilder.v(", ");
 					}
-					sqlBuilder.v(v.FormatParameter(this.Fragments.v(k).TableName)).v(" ").v(this.GetDirectionText(this.Fragments.v(k).Scope));
+					sqlBuilder.v(v.FormatParameter(this.Fragments.Get(k).TableName)).v(" ").v(this.GetDirectionText(this.Fragments.Get(k).Scope));
 				}
 			}
 			if (nc && v.IsNamed())

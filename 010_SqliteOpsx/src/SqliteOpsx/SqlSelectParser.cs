@@ -64,7 +64,7 @@ namespace SqliteOpsx
         protected internal void WriteColumns(SqlBuilder sql, SqlParameterFormatter flags)
         {
             bool bFirst = false;
-            ItemEnumerator<ColumnAssignment> oEnumerator = Columns.P();
+            ItemEnumerator<ColumnAssignment> oEnumerator = Columns.CreateEnumerator();
             try
             {
                 while (oEnumerator.MoveNext())
@@ -294,7 +294,7 @@ namespace SqliteOpsx
             }
             else if (oToken.Kind != TokenKind.Identifier)
             {
-                oParam.nl = new Token(DeleteRow.ConcatValues("Column", Columns.W(), 884, 814), TokenKind.Identifier);
+                oParam.nl = new Token(DeleteRow.ConcatValues("Column", Columns.Count(), 884, 814), TokenKind.Identifier);
                 oParam.a = oParam.G = oParam.nl.Text;
                 oParam.nm = oToken;
                 oParam.v = ColumnKind.Expression;

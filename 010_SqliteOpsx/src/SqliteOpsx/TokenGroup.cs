@@ -26,9 +26,9 @@ namespace SqliteOpsx
 		{
 			SqlBuilder builder = new SqlBuilder();
 			builder.v("(");
-			for (int i = 0; i < this.tokens.W(); i++)
+			for (int i = 0; i < this.tokens.Count(); i++)
 			{
-				Token token = this.tokens.v(i);
+				Token token = this.tokens.Get(i);
 				if (i > 0)
 				{
 					builder.v(",");

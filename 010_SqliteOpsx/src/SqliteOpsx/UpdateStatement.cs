@@ -30,18 +30,18 @@ namespace SqliteOpsx
 				this.select = new SelectStatement(parser);
 				// Columns are paired by index, so the counts must match. '*' is rejected because
 				// it could not be paired with a single target.
-				if (this.select.Columns.W() != this.Columns.W())
+				if (this.select.Columns.Count() != this.Columns.Count())
 				{
 					throw parser.CreateSyntaxError(ErrorFactory.a("SQL column count does not match.", new object[0]));
 				}
-				for (int i = 0; i < this.Columns.W(); i++)
+				for (int i = 0; i < this.Columns.Count(); i++)
 				{
-					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Columns.v(i).a, "*", 847, 805) || MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.select.Columns.v(i).a, "*", 57, 83))
+					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Columns.Get(i).a, "*", 847, 805) || MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.select.Columns.Get(i).a, "*", 57, 83))
 					{
 						throw ErrorFactory.P("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
 					}
 					// The target column name is copied onto the matching SELECT column.
-					this.select.Columns.v(i).G = this.Columns.v(i).a;
+					this.select.Columns.Get(i).G = this.Columns.Get(i).a;
 				}
 			}
 			else
@@ -65,33 +65,33 @@ namespace SqliteOpsx
 			if (this.select != null)
 			{
 				builder.v("(");
-				for (int i = 0; i < this.Columns.W(); i++)
+				for (int i = 0; i < this.Columns.Count(); i++)
 				{
 					if (i > 0)
 					{
 						builder.v(",");
 					}
-					builder.v(formatter.FormatParameter(this.Columns.v(i).a));
+					builder.v(formatter.FormatParameter(this.Columns.Get(i).a));
 				}
 				builder.v(") ").v(this.select.RenderPrefix(formatter));
 			}
 			else
 			{
 				builder.v(" SET ");
-				for (int i = 0; i < this.Columns.W(); i++)
+				for (int i = 0; i < this.Columns.Count(); i++)
 				{
 					if (i > 0)
 					{
 						builder.v(", ");
 					}
-					builder.v(formatter.FormatParameter(this.Columns.v(i).a)).v(" = ");
-					if (this.Columns.v(i).nm.IsNameOrParameter())
+					builder.v(formatter.FormatParameter(this.Columns.Get(i).a)).v(" = ");
+					if (this.Columns.Get(i).nm.IsNameOrParameter())
 					{
-						builder.v(this.Columns.v(i).nm.ToSql(formatter));
+						builder.v(this.Columns.Get(i).nm.ToSql(formatter));
 					}
 					else
 					{
-						builder.v(SqlParser.RenderToken(this.Columns.v(i).nm, formatter));
+						builder.v(SqlParser.RenderToken(this.Columns.Get(i).nm, formatter));
 					}
 				}
 				if (this.WhereClause != null)
