@@ -10,14 +10,6 @@ namespace SqliteOpsx {
 		public ColumnKind Kind = ColumnKind.Column;
 		public Token DefaultToken = Token.Empty;
 
-		// The parser reads and writes these fields under the names below.
-		public string nk { get { return TableName; } set { TableName = value; } }
-		public string a { get { return Name; } set { Name = value; } }
-		public string G { get { return Alias; } set { Alias = value; } }
-		public Token nm { get { return Value; } set { Value = value; } }
-		public Token nl { get { return DefaultToken; } set { DefaultToken = value; } }
-		public ColumnKind v { get { return Kind; } set { Kind = value; } }
-
 		public ColumnAssignment(string qualifier) : this(qualifier, "") {}
 
 		public ColumnAssignment(string qualifier, string label) : this(qualifier, label, Token.Empty) {}

@@ -54,7 +54,7 @@ namespace SqliteOpsx
                 // wildcard on either side would break that pairing.
                 for (int index = 0; index < Columns.Count(); index++)
 
-                    if (Columns.Get(index).a.EndsWith("*") || selectStatement.Columns.Get(index).a.EndsWith("*"))
+                    if (Columns.Get(index).Name.EndsWith("*") || selectStatement.Columns.Get(index).Name.EndsWith("*"))
                     {
                         throw ErrorFactory.P("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.");
                     }
@@ -62,7 +62,7 @@ namespace SqliteOpsx
                     {
                         // The selected column takes the insert column's name, so that the rendered
                         // SELECT lines up with the target column by name.
-                        selectStatement.Columns.Get(index).G = Columns.Get(index).a;
+                        selectStatement.Columns.Get(index).Alias = Columns.Get(index).Name;
                     }
             }
             else
@@ -102,7 +102,7 @@ namespace SqliteOpsx
                 for (int index = 0; index < Columns.Count(); index++)
                 {
                     if (index > 0) builder.v(", ");
-                    builder.v(formatter.FormatParameter(Columns.Get(index).a));
+                    builder.v(formatter.FormatParameter(Columns.Get(index).Name));
                 }
 
                 builder.v(")");
@@ -130,13 +130,13 @@ namespace SqliteOpsx
                         if (index > 0) builder.v(", ");
                         // Names and parameters render through the token itself, while literals go
                         // through the parser's token rendering.
-                        if (Columns.Get(index).nm.IsNameOrParameter())
+                        if (Columns.Get(index).Value.IsNameOrParameter())
                         {
-                            builder.v(Columns.Get(index).nm.ToSql(formatter));
+                            builder.v(Columns.Get(index).Value.ToSql(formatter));
                         }
                         else
                         {
-                            builder.v(SqlParser.RenderToken(Columns.Get(index).nm, formatter));
+                            builder.v(SqlParser.RenderToken(Columns.Get(index).Value, formatter));
                         }
                     }
 
@@ -220,7 +220,7 @@ namespace SqliteOpsx
                     token = new Token("@" + (NextParameterIndex++), TokenKind.Identifier);
                 }
 
-                Columns.Get(n).nm = token;
+                Columns.Get(n).Value = token;
                 n++;
 
                 token = parser.NextToken();

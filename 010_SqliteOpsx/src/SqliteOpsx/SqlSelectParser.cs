@@ -73,36 +73,36 @@ namespace SqliteOpsx
                     // A separator is written before every column except the first.
                     if (bFirst) sql.v(", ");
 
-                    if (oColumn.v == ColumnKind.Column)
+                    if (oColumn.Kind == ColumnKind.Column)
                     {
                         // Names ending in "*" are written unformatted so that wildcards stay
                         // wildcards; other names go through the formatter.
-                        if (ListColumns.MatchesEnding(oColumn.a, "*", 614, 524))
+                        if (ListColumns.MatchesEnding(oColumn.Name, "*", 614, 524))
                         {
-                            sql.v(oColumn.a);
+                            sql.v(oColumn.Name);
                         }
                         else
                         {
-                            sql.v(flags.FormatParameter(oColumn.a));
+                            sql.v(flags.FormatParameter(oColumn.Name));
                         }
 
                         // AS is written only when the alias is non-empty and differs from the
                         // column name, which avoids output such as "x AS x".
-                        if (oColumn.G != null && !ListColumns.MatchesEnding(oColumn.G, "", 350, 308) && !ListColumns.MatchesEnding(oColumn.G, oColumn.a, 20, 126))
-                            sql.v(" AS ").v(flags.FormatParameter(oColumn.G));
+                        if (oColumn.Alias != null && !ListColumns.MatchesEnding(oColumn.Alias, "", 350, 308) && !ListColumns.MatchesEnding(oColumn.Alias, oColumn.Name, 20, 126))
+                            sql.v(" AS ").v(flags.FormatParameter(oColumn.Alias));
                     }
-                    else if (oColumn.v == ColumnKind.Function)
+                    else if (oColumn.Kind == ColumnKind.Function)
                     {
                         sql.v(((FunctionCall)oColumn).ToSql());
 
-                        if (oColumn.G != null && !ListColumns.MatchesEnding(oColumn.G, "", 217, 179))
-                            sql.v(" AS ").v(flags.FormatParameter(oColumn.G));
+                        if (oColumn.Alias != null && !ListColumns.MatchesEnding(oColumn.Alias, "", 217, 179))
+                            sql.v(" AS ").v(flags.FormatParameter(oColumn.Alias));
                     }
-                    else if (oColumn.v == ColumnKind.Expression)
+                    else if (oColumn.Kind == ColumnKind.Expression)
                     {
                         // Expression columns always carry a generated alias, so AS is written for
                         // them without a check.
-                        sql.v(SqlParser.RenderToken(oColumn.nm, flags)).v(" AS ").v(flags.FormatParameter(oColumn.G));
+                        sql.v(SqlParser.RenderToken(oColumn.Value, flags)).v(" AS ").v(flags.FormatParameter(oColumn.Alias));
                     }
 
                     bFirst = true;
@@ -166,13 +166,13 @@ namespace SqliteOpsx
         /// </summary>
         private void AssignUniqueAlias(ColumnAliasSet oAliases, ColumnAssignment oColumn)
         {
-            if (oColumn.G != null && !ListColumns.MatchesEnding(oColumn.G, "", 315, 337))
+            if (oColumn.Alias != null && !ListColumns.MatchesEnding(oColumn.Alias, "", 315, 337))
             {
-                oColumn.G = MakeUniqueAlias(oAliases, oColumn.G, false);
+                oColumn.Alias = MakeUniqueAlias(oAliases, oColumn.Alias, false);
             }
             else
             {
-                oColumn.G = MakeUniqueAlias(oAliases, oColumn.a, oColumn.nl.IsQuoted);
+                oColumn.Alias = MakeUniqueAlias(oAliases, oColumn.Name, oColumn.DefaultToken.IsQuoted);
             }
         }
 
@@ -224,7 +224,7 @@ namespace SqliteOpsx
         {
             ColumnAssignment[] oParam = new ColumnAssignment[1];
             Token oValue = ParseColumnExpression(parser, true, m_oUpdateAlias, oParam);
-            oParam[0].nk = m_oUpdateAlias;
+            oParam[0].TableName = m_oUpdateAlias;
 
             Token oToken = parser.NextToken();
             // An alias is read only when the next token is an identifier that is neither ',' nor
@@ -236,7 +236,7 @@ namespace SqliteOpsx
                     oToken = parser.NextToken();
                 }
 
-                oParam[0].G = oToken.Text;
+                oParam[0].Alias = oToken.Text;
                 // Moves past the alias so that the current token is again the delimiter checked by
                 // ParseResultColumns.
                 parser.NextToken();
@@ -287,22 +287,22 @@ namespace SqliteOpsx
             {
                 // A function without a usable alias gets a key name built from the call, so it can
                 // still be given a unique alias later.
-                if (oParam.G == null || Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.a(oParam.G, 414, 417) <= 0)
+                if (oParam.Alias == null || Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.a(oParam.Alias, 414, 417) <= 0)
                 {
-                    oParam.G = FunctionCall.BuildKeyName((FunctionCall)oParam);
+                    oParam.Alias = FunctionCall.BuildKeyName((FunctionCall)oParam);
                 }
             }
             else if (oToken.Kind != TokenKind.Identifier)
             {
-                oParam.nl = new Token(DeleteRow.ConcatValues("Column", Columns.Count(), 884, 814), TokenKind.Identifier);
-                oParam.a = oParam.G = oParam.nl.Text;
-                oParam.nm = oToken;
-                oParam.v = ColumnKind.Expression;
+                oParam.DefaultToken = new Token(DeleteRow.ConcatValues("Column", Columns.Count(), 884, 814), TokenKind.Identifier);
+                oParam.Name = oParam.Alias = oParam.DefaultToken.Text;
+                oParam.Value = oToken;
+                oParam.Kind = ColumnKind.Expression;
             }
             else
             {
-                oParam.nl = oToken;
-                oParam.a = oToken.Text;
+                oParam.DefaultToken = oToken;
+                oParam.Name = oToken.Text;
             }
 
             
@@ -800,8 +800,8 @@ namespace SqliteOpsx
         private FunctionCall ParseFunctionCall(SqlParser parser, string tableAlias, ColumnAssignment[] refParams)
         {
             FunctionCall oFunction = new FunctionCall("");
-            oFunction.nl = parser.GetCurrentToken();
-            oFunction.a = oFunction.nl.Text;
+            oFunction.DefaultToken = parser.GetCurrentToken();
+            oFunction.Name = oFunction.DefaultToken.Text;
 
             bool valueEaten = false;
             // Skips the '(' after the function name; next is the first token inside it.
@@ -811,9 +811,9 @@ namespace SqliteOpsx
             bool has_distinct = false;
             // Foo(DISTINCT Bar) is renamed Foo_DISTINCT. With Foo(DISTINCT(Bar)) the inner '(' is
             // skipped here and its ')' is skipped after the argument.
-            if (oFunction.a != null && DriverDescriptor.EqualsWithMask(next, "DISTINCT", 132, 130))
+            if (oFunction.Name != null && DriverDescriptor.EqualsWithMask(next, "DISTINCT", 132, 130))
             {
-                oFunction.a = SqliteNativeIxsaRenCommand.ConcatStrings(oFunction.a, "_DISTINCT", 68, 51);
+                oFunction.Name = SqliteNativeIxsaRenCommand.ConcatStrings(oFunction.Name, "_DISTINCT", 68, 51);
                 if (DriverDescriptor.EqualsWithMask(parser.PeekToken(), "(", 629, 627))
                 {
                     // This is a function like Foo(DISTINCT(Bar))
@@ -854,7 +854,7 @@ namespace SqliteOpsx
                     valueEaten = false;
 
                     // Look and do some hacky syntax checks:
-                    if (ListColumns.MatchesEnding(ColumnAliasSet.j(oFunction.a, 568, 524), "CAST", 348, 310))
+                    if (ListColumns.MatchesEnding(ColumnAliasSet.j(oFunction.Name, 568, 524), "CAST", 348, 310))
                     {
                         parser.ExpectToken("AS");
 

@@ -36,12 +36,12 @@ namespace SqliteOpsx
 				}
 				for (int i = 0; i < this.Columns.Count(); i++)
 				{
-					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Columns.Get(i).a, "*", 847, 805) || MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.select.Columns.Get(i).a, "*", 57, 83))
+					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Columns.Get(i).Name, "*", 847, 805) || MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.select.Columns.Get(i).Name, "*", 57, 83))
 					{
 						throw ErrorFactory.P("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
 					}
 					// The target column name is copied onto the matching SELECT column.
-					this.select.Columns.Get(i).G = this.Columns.Get(i).a;
+					this.select.Columns.Get(i).Alias = this.Columns.Get(i).Name;
 				}
 			}
 			else
@@ -71,7 +71,7 @@ namespace SqliteOpsx
 					{
 						builder.v(",");
 					}
-					builder.v(formatter.FormatParameter(this.Columns.Get(i).a));
+					builder.v(formatter.FormatParameter(this.Columns.Get(i).Name));
 				}
 				builder.v(") ").v(this.select.RenderPrefix(formatter));
 			}
@@ -84,14 +84,14 @@ namespace SqliteOpsx
 					{
 						builder.v(", ");
 					}
-					builder.v(formatter.FormatParameter(this.Columns.Get(i).a)).v(" = ");
-					if (this.Columns.Get(i).nm.IsNameOrParameter())
+					builder.v(formatter.FormatParameter(this.Columns.Get(i).Name)).v(" = ");
+					if (this.Columns.Get(i).Value.IsNameOrParameter())
 					{
-						builder.v(this.Columns.Get(i).nm.ToSql(formatter));
+						builder.v(this.Columns.Get(i).Value.ToSql(formatter));
 					}
 					else
 					{
-						builder.v(SqlParser.RenderToken(this.Columns.Get(i).nm, formatter));
+						builder.v(SqlParser.RenderToken(this.Columns.Get(i).Value, formatter));
 					}
 				}
 				if (this.WhereClause != null)
