@@ -7,7 +7,7 @@ namespace SqliteOpsx
     /// </summary>
     internal static class KeywordComparer
     {
-        public static bool G(object first, string second)
+        public static bool EqualsIgnoreCase(object first, string second)
         {
             return first != null && string.Equals(first.ToString(), second, StringComparison.OrdinalIgnoreCase);
         }
@@ -17,12 +17,12 @@ namespace SqliteOpsx
             return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static string a(string text, int startIndex)
+        public static string Substring(string text, int startIndex)
         {
             return text.Substring(startIndex);
         }
 
-        public static string a(string text, int startIndex, int endIndex)
+        public static string Substring(string text, int startIndex, int endIndex)
         {
             return text.Substring(startIndex, endIndex - startIndex);
         }

@@ -346,7 +346,7 @@ namespace SqliteOpsx
 			int index;
 			if ((index = TokenGroup.LastIndexOfChar(name, '.', 478, 489)) != -1)
 			{
-				name = KeywordComparer.a(name, index + 1);
+				name = KeywordComparer.Substring(name, index + 1);
 			}
 			return name;
 		}
@@ -484,7 +484,7 @@ namespace SqliteOpsx
 				{
 					string key = (string)cursor.v();
 					string alias = statement.ColumnAliases.v(key);
-					if (KeywordComparer.G(name, alias))
+					if (KeywordComparer.EqualsIgnoreCase(name, alias))
 					{
 						result = key;
 						char[] separators = {

@@ -482,11 +482,11 @@ namespace SqliteOpsx
 						return;
 					}
 					string str = listColumn.Text;
-					if (KeywordComparer.G(str, ","))
+					if (KeywordComparer.EqualsIgnoreCase(str, ","))
 					{
 						v.NextToken();
 					}
-					else if ((!KeywordComparer.G(str, "GROUP") || listColumn.IsQuoted) && (!KeywordComparer.G(str, "LIMIT") || listColumn.IsQuoted) && listColumn.Kind != TokenKind.Delimiter)
+					else if ((!KeywordComparer.EqualsIgnoreCase(str, "GROUP") || listColumn.IsQuoted) && (!KeywordComparer.EqualsIgnoreCase(str, "LIMIT") || listColumn.IsQuoted) && listColumn.Kind != TokenKind.Delimiter)
 					{
 						throw v.CreateSyntaxError(ErrorFactory.a("Expected a column name or ','. Found '{0}' instead.", new object[] { listColumn }));
 					}

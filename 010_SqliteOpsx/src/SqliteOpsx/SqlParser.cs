@@ -63,7 +63,7 @@ namespace SqliteOpsx
 			{
 				num--;
 			}
-			string text = KeywordComparer.a(sql, segmentStart, num);
+			string text = KeywordComparer.Substring(sql, segmentStart, num);
 			text = text.Trim(new char[]
 			{
 				' ',
@@ -422,13 +422,13 @@ namespace SqliteOpsx
 								token = Token.Empty;
 							}
 							string text = builder.ToString();
-							if (KeywordComparer.G(text, "null"))
+							if (KeywordComparer.EqualsIgnoreCase(text, "null"))
 							{
 								token = Token.Null;
 							}
 							else
 							{
-								if (KeywordComparer.G(text, "true") || KeywordComparer.G(text, "false"))
+								if (KeywordComparer.EqualsIgnoreCase(text, "true") || KeywordComparer.EqualsIgnoreCase(text, "false"))
 								{
 									token = new Token(Community.CsharpSqlite.SQLiteClient.SqliteCommand.f(text, 931, 907), TokenKind.Boolean);
 								}

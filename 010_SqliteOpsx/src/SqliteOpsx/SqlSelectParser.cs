@@ -567,15 +567,15 @@ namespace SqliteOpsx
         protected internal CriteriaOperator GetOperatorKind(string oTok)
         {
             CriteriaOperator oResult;
-            if (KeywordComparer.G(oTok, "and"))
+            if (KeywordComparer.EqualsIgnoreCase(oTok, "and"))
             {
                 oResult = CriteriaOperator.And;
             }
-            else if (KeywordComparer.G(oTok, "not"))
+            else if (KeywordComparer.EqualsIgnoreCase(oTok, "not"))
             {
                 oResult = CriteriaOperator.Not;
             }
-            else if (KeywordComparer.G(oTok, "or"))
+            else if (KeywordComparer.EqualsIgnoreCase(oTok, "or"))
             {
                 oResult = CriteriaOperator.Or;
             }
@@ -793,7 +793,7 @@ namespace SqliteOpsx
 
         private static bool KeywordEquals(string sKeyword, string rhs)
         {
-            bool ret = KeywordComparer.G(sKeyword, rhs);
+            bool ret = KeywordComparer.EqualsIgnoreCase(sKeyword, rhs);
             return ret;
         }
 

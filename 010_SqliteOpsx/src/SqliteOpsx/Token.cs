@@ -66,7 +66,7 @@ namespace SqliteOpsx
 			}
 			else
 			{
-				return KeywordComparer.G(this.Text, v);
+				return KeywordComparer.EqualsIgnoreCase(this.Text, v);
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace SqliteOpsx
 			}
 			else
 			{
-				return KeywordComparer.G(this.Text, v);
+				return KeywordComparer.EqualsIgnoreCase(this.Text, v);
 			}
 		}
 
@@ -103,13 +103,13 @@ namespace SqliteOpsx
 				else
 				{
 					str = (string)v;
-					flag = KeywordComparer.G(this.Text, str);
+					flag = KeywordComparer.EqualsIgnoreCase(this.Text, str);
 				}
 			}
 			else
 			{
 				Token listColumn = (Token)v;
-				flag = KeywordComparer.G(this.Text, listColumn.Text) & listColumn.Kind == this.Kind;
+				flag = KeywordComparer.EqualsIgnoreCase(this.Text, listColumn.Text) & listColumn.Kind == this.Kind;
 			}
 			return flag;
 		}

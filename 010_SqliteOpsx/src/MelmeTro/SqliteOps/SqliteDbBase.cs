@@ -28,16 +28,16 @@ namespace MelmeTro.SqliteOps {
 		/// Integer, Double or Blob throws instead of falling back.
 		/// </summary>
 		protected internal override int ConvertParamType (int dbType, string typeName) {
-			if (SqliteOpsx.KeywordComparer.G(typeName, "String")) {
+			if (SqliteOpsx.KeywordComparer.EqualsIgnoreCase(typeName, "String")) {
 				return 1;
 			}
-			if (SqliteOpsx.KeywordComparer.G(typeName, "Integer")) {
+			if (SqliteOpsx.KeywordComparer.EqualsIgnoreCase(typeName, "Integer")) {
 				return 2;
 			}
-			if (SqliteOpsx.KeywordComparer.G(typeName, "Double")) {
+			if (SqliteOpsx.KeywordComparer.EqualsIgnoreCase(typeName, "Double")) {
 				return 3;
 			}
-			if (SqliteOpsx.KeywordComparer.G(typeName, "Blob")) {
+			if (SqliteOpsx.KeywordComparer.EqualsIgnoreCase(typeName, "Blob")) {
 				return 7;
 			}
 			else{
