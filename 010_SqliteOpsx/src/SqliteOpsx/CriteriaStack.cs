@@ -3,29 +3,29 @@ using System.Collections.Generic;
 namespace SqliteOpsx
 {
     /// <summary>
-    /// The operand and operator stacks of the WHERE parser: v pushes, G pops, W peeks and P
-    /// counts.
+    /// The operand and operator stacks of the WHERE parser: Push, Pop, Peek and
+    /// Count.
     /// </summary>
     public class CriteriaStack<T>
     {
         private Stack<T> items = new Stack<T>();
 
-        public void v(T item)
+        public void Push(T item)
         {
             items.Push(item);
         }
 
-        public T G()
+        public T Pop()
         {
             return items.Pop();
         }
 
-        public T W()
+        public T Peek()
         {
             return items.Peek();
         }
 
-        public int P()
+        public int Count()
         {
             return items.Count;
         }

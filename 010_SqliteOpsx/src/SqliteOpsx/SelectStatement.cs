@@ -261,7 +261,7 @@ namespace SqliteOpsx
 				w.TableName = empty;
 				// The join's source is the latest token pushed by ParseTableSource, or Token.Empty
 				// when nothing was pushed, which leaves Alias empty.
-				w.DefaultToken = (a.P() > 0 ? a.G() : Token.Empty);
+				w.DefaultToken = (a.Count() > 0 ? a.Pop() : Token.Empty);
 				w.Alias = (w.DefaultToken.Equals(Token.Empty) ? "" : w.DefaultToken.Text);
 				// Every join needs an ON clause; its parsed condition is stored as Owner and
 				// rendered by RenderPrefix.
@@ -279,9 +279,9 @@ namespace SqliteOpsx
 			}
 			CriteriaStack<Token> listColumns = new CriteriaStack<Token>();
 			this.ParseTableSource(v, listColumns, new bool[] { false });
-			if (listColumns.P() > 0)
+			if (listColumns.Count() > 0)
 			{
-				this.LastToken = listColumns.G();
+				this.LastToken = listColumns.Pop();
 				this.RawText = this.LastToken.Text;
 			}
 			// The result of CreateSyntaxError is not thrown here, so a FROM with no registered
@@ -328,7 +328,7 @@ namespace SqliteOpsx
 				{
 					CommandCache dMl31 = new CommandCache();
 					dMl31.TableName = "NATURAL";
-					dMl31.DefaultToken = (a.P() > 0 ? a.G() : Token.Empty);
+					dMl31.DefaultToken = (a.Count() > 0 ? a.Pop() : Token.Empty);
 					dMl31.Alias = (DriverDescriptor.EqualsWithMask(dMl31.DefaultToken, Token.Empty, 658, 660) ? "" : dMl31.DefaultToken.Text);
 					this.Options.Add(dMl31);
 				}
@@ -431,7 +431,7 @@ namespace SqliteOpsx
 						// none was given; a repeated source name uses the same key.
 						base.ColumnAliases.v(dMl27.Text, dMl271);
 						this.ColumnTypes.v(dMl27.Text, dMl27);
-						a.v(dMl27);
+						a.Push(dMl27);
 						return true;
 					}
 				}

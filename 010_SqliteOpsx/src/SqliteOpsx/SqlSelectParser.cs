@@ -372,7 +372,7 @@ namespace SqliteOpsx
                     if (bUnaryEaten)
                         break;
 
-                    oQ.v(ParseCriterionTerm(parser, oStack, paren));
+                    oQ.Push(ParseCriterionTerm(parser, oStack, paren));
                     bUnaryEaten = true;
                     continue;
                 }
@@ -383,13 +383,13 @@ namespace SqliteOpsx
                 if (priority == CriteriaOperator.OpenParen)
                 {
                     paren[0] += 1;
-                    oStack.v(priority);
+                    oStack.Push(priority);
                     continue;
                 }
 
                 if (priority == CriteriaOperator.Not)
                 {
-                    oStack.v(priority);
+                    oStack.Push(priority);
                     continue;
                 }
 
@@ -397,9 +397,9 @@ namespace SqliteOpsx
                 {
                     paren[0] -= 1;
                     bool end_paren = false;
-                    while (oStack.P() > 0)
+                    while (oStack.Count() > 0)
                     {
-                        CriteriaOperator oPop = oStack.G();
+                        CriteriaOperator oPop = oStack.Pop();
                         if (oPop == CriteriaOperator.OpenParen)
                         {
                             end_paren = true;
@@ -428,10 +428,10 @@ namespace SqliteOpsx
                     // expression.
                     if (paren[0] == 0)
                     {
-                        if (oStack.P() > 0 && oStack.W() == CriteriaOperator.Not)
+                        if (oStack.Count() > 0 && oStack.Peek() == CriteriaOperator.Not)
                         {
-                            oStack.G();       // Get rid of the unary not.
-                            NegateCriteria(oQ.W());
+                            oStack.Pop();       // Get rid of the unary not.
+                            NegateCriteria(oQ.Peek());
                         }
 
                         oTok = parser.PeekToken();
@@ -443,27 +443,27 @@ namespace SqliteOpsx
                 }
                 else
                 {
-                    while (oStack.P() > 0)         // Resolve eveything on the stack until
+                    while (oStack.Count() > 0)         // Resolve eveything on the stack until
                     {
-                        CriteriaOperator op_on_top = oStack.W();    // you find an operator of lower precedence than
+                        CriteriaOperator op_on_top = oStack.Peek();    // you find an operator of lower precedence than
                         // Operators are ranked by their enum value, so a strictly higher rank
                         // stops the unwinding; an equal rank pops first, which makes AND and OR
                         // chains group from the left.
                         if ((int)priority > (int)op_on_top) break;    // the one you just read.
-                        oStack.G();
+                        oStack.Pop();
 
                         ApplyOperator(oQ, op_on_top);
                     }
 
-                    oStack.v(priority);
+                    oStack.Push(priority);
                 }
             }
 
             // Whatever is left on the stack is applied in stack order; a leftover parenthesis
             // means an unclosed '('.
-            while (oStack.P() > 0)
+            while (oStack.Count() > 0)
             {
-                CriteriaOperator oPop = oStack.G();
+                CriteriaOperator oPop = oStack.Pop();
                 if (oPop == CriteriaOperator.CloseParen || oPop == CriteriaOperator.OpenParen)
                 {
                     throw parser.CreateSyntaxError(ErrorFactory.a("Found '(' with no matching ')'.", new object[0]));
@@ -474,7 +474,7 @@ namespace SqliteOpsx
 
             // The queue should hold exactly one combined criterion here; it is the root of the
             // WHERE tree.
-            Criteria oResult = oQ.G();
+            Criteria oResult = oQ.Pop();
             return oResult;
         }
 
@@ -550,17 +550,17 @@ namespace SqliteOpsx
             {
                 // NOT rewrites the criterion on top of the queue in place instead of wrapping it,
                 // so the text that is written back never holds a NOT keyword.
-                NegateCriteria(oQ.W());
+                NegateCriteria(oQ.Peek());
             }
             else
             {
-                Criteria oValue1 = oQ.G();
-                Criteria oValue2 = oQ.G();
+                Criteria oValue1 = oQ.Pop();
+                Criteria oValue2 = oQ.Pop();
 
                 // The first value popped is the later operand, so it goes on the right; swapping
                 // the two would reverse the written order of the operands.
                 CompoundCriteria oBinaryExpr = new CompoundCriteria(oOp, oValue2, oValue1);
-                oQ.v(oBinaryExpr);
+                oQ.Push(oBinaryExpr);
             }
         }
 
@@ -612,9 +612,9 @@ namespace SqliteOpsx
 
             // A ')' right after the term closes a '(' that holds only this term, as in (a = 1). It
             // is consumed here so that the main loop does not treat the group as empty.
-            if (DriverDescriptor.EqualsWithMask(oLogicalOp, ")", 693, 691) && paren[0] > 0 && oStack.P() > 0 && oStack.W() == CriteriaOperator.OpenParen)
+            if (DriverDescriptor.EqualsWithMask(oLogicalOp, ")", 693, 691) && paren[0] > 0 && oStack.Count() > 0 && oStack.Peek() == CriteriaOperator.OpenParen)
             {
-                oStack.G();
+                oStack.Pop();
                 paren[0]--;
                 parser.NextToken();
                 oLogicalOp = parser.PeekToken();
