@@ -91,31 +91,31 @@ namespace SqliteOpsx
         {
             SqlBuilder builder = new SqlBuilder();
 
-            builder.v(Keyword);
-            builder.v(" INTO ");
-            builder.v(formatter.FormatParameter(RawText));
+            builder.Append(Keyword);
+            builder.Append(" INTO ");
+            builder.Append(formatter.FormatParameter(RawText));
 
             if (Columns.Count() > 0)
             {
-                builder.v(" (");
+                builder.Append(" (");
 
                 for (int index = 0; index < Columns.Count(); index++)
                 {
-                    if (index > 0) builder.v(", ");
-                    builder.v(formatter.FormatParameter(Columns.Get(index).Name));
+                    if (index > 0) builder.Append(", ");
+                    builder.Append(formatter.FormatParameter(Columns.Get(index).Name));
                 }
 
-                builder.v(")");
+                builder.Append(")");
             }
 
             if (selectStatement != null)
             {
-                builder.v(" ");
-                builder.v(selectStatement.RenderPrefix(formatter));
+                builder.Append(" ");
+                builder.Append(selectStatement.RenderPrefix(formatter));
             }
             else if (ContainsWildcard)
             {
-                builder.v(" DEFAULT VALUES");
+                builder.Append(" DEFAULT VALUES");
             }
             else
             {
@@ -123,24 +123,24 @@ namespace SqliteOpsx
                 // column list in the same order.
                 if (Columns.Count() > 0)
                 {
-                    builder.v(" VALUES (");
+                    builder.Append(" VALUES (");
 
                     for (int index = 0; index < Columns.Count(); index++)
                     {
-                        if (index > 0) builder.v(", ");
+                        if (index > 0) builder.Append(", ");
                         // Names and parameters render through the token itself, while literals go
                         // through the parser's token rendering.
                         if (Columns.Get(index).Value.IsNameOrParameter())
                         {
-                            builder.v(Columns.Get(index).Value.ToSql(formatter));
+                            builder.Append(Columns.Get(index).Value.ToSql(formatter));
                         }
                         else
                         {
-                            builder.v(SqlParser.RenderToken(Columns.Get(index).Value, formatter));
+                            builder.Append(SqlParser.RenderToken(Columns.Get(index).Value, formatter));
                         }
                     }
 
-                    builder.v(")");
+                    builder.Append(")");
                 }
             }
 

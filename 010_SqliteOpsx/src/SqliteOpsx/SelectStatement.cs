@@ -81,14 +81,14 @@ namespace SqliteOpsx
 		public override string RenderPrefix(SqlParameterFormatter v)
 		{
 			SqlBuilder sqlBuilder = new SqlBuilder();
-			sqlBuilder.v("SELECT ");
+			sqlBuilder.Append("SELECT ");
 			if (this.IsNested)
 			{
-				sqlBuilder.v("_LAST_ ");
+				sqlBuilder.Append("_LAST_ ");
 			}
 			if (this.Distinct)
 			{
-				sqlBuilder.v("DISTINCT ");
+				sqlBuilder.Append("DISTINCT ");
 			}
 			// FirstColumnIndex holds the row count from TOP or LIMIT; it is negative when neither
 			// was given.
@@ -97,7 +97,7 @@ namespace SqliteOpsx
 			// LIMIT is never also appended at the end.
 			if (nc && v.IsTrimmed())
 			{
-				sqlBuilder.v(" TOP ").v((object)this.FirstColumnIndex).v(" ");
+				sqlBuilder.Append(" TOP ").Append((object)this.FirstColumnIndex).Append(" ");
 				nc = false;
 			}
 			this.WriteColumns(sqlBuilder, v);
@@ -107,10 +107,10 @@ namespace SqliteOpsx
 			{
 				return MelmeTro.SqliteOps.DeleteRow.ToText(sqlBuilder, 493, 439);
 			}
-			sqlBuilder.v(" FROM ").v(v.FormatParameter(this.RawText));
+			sqlBuilder.Append(" FROM ").Append(v.FormatParameter(this.RawText));
 			if (base.ColumnAliases.v(this.RawText) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.v(this.RawText), "", 202, 160))
 			{
-				sqlBuilder.v(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.RawText)), 474, 429));
+				sqlBuilder.Append(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.RawText)), 474, 429));
 			}
 			if (this.Options != null)
 			{
@@ -120,65 +120,65 @@ namespace SqliteOpsx
 					// rendered as ", source" and not as a JOIN.
 					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Options.Get(i).TableName, "NATURAL", 450, 424))
 					{
-						sqlBuilder.v(", ");
+						sqlBuilder.Append(", ");
 					}
 					else
 					{
-						sqlBuilder.v(SqliteUtilityException.Concatenate(" ", this.Options.Get(i).TableName, " JOIN ", 22, 32));
+						sqlBuilder.Append(SqliteUtilityException.Concatenate(" ", this.Options.Get(i).TableName, " JOIN ", 22, 32));
 					}
-					sqlBuilder.v(v.FormatParameter(this.Options.Get(i).Alias));
+					sqlBuilder.Append(v.FormatParameter(this.Options.Get(i).Alias));
 					if (base.ColumnAliases.v(this.Options.Get(i).Alias) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.v(this.Options.Get(i).Alias), "", 962, 936))
 					{
-						sqlBuilder.v(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.Options.Get(i).Alias)), 543, 616));
+						sqlBuilder.Append(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.Options.Get(i).Alias)), 543, 616));
 					}
 					// Only a single binary ON condition is rendered; an Owner of another
 					// expression type produces a join with no ON text.
 					if (this.Options.Get(i).Owner != null && this.Options.Get(i).Owner is BinaryExpression)
 					{
 						BinaryExpression ol = (BinaryExpression)this.Options.Get(i).Owner;
-						sqlBuilder.v(MelmeTro.SqliteOps.ListColumns.ConcatLines(new string[] { " ON ", v.FormatParameter(ol.leftToken.Text), " ", ol.operatorText, " ", v.FormatParameter(ol.rightToken.Text) }, 118, 28));
+						sqlBuilder.Append(MelmeTro.SqliteOps.ListColumns.ConcatLines(new string[] { " ON ", v.FormatParameter(ol.leftToken.Text), " ", ol.operatorText, " ", v.FormatParameter(ol.rightToken.Text) }, 118, 28));
 					}
 				}
 			}
 			if (this.WhereClause != null)
 			{
-				sqlBuilder.v(" WHERE ");
+				sqlBuilder.Append(" WHERE ");
 				this.WriteWhereClause(sqlBuilder, v);
 			}
 			if (this.Tokens.Count() > 0)
 			{
-				sqlBuilder.v(" GROUP BY ");
+				sqlBuilder.Append(" GROUP BY ");
 				for (int j = 0; j < this.Tokens.Count(); j++)
 				{
 					if (j > 0)
 					{
-						sqlBuilder.v(", ");
+						sqlBuilder.Append(", ");
 					}
-					sqlBuilder.v(v.FormatParameter(this.Tokens.Get(j).Text));
+					sqlBuilder.Append(v.FormatParameter(this.Tokens.Get(j).Text));
 				}
 			}
 			if (this.Fragments.Count() > 0)
 			{
-				sqlBuilder.v(" ORDER BY ");
+				sqlBuilder.Append(" ORDER BY ");
 				for (int k = 0; k < this.Fragments.Count(); k++)
 				{
 					if (k > 0)
 					{
-						sqlBuilder.v(", ");
+						sqlBuilder.Append(", ");
 					}
-					sqlBuilder.v(v.FormatParameter(this.Fragments.Get(k).TableName)).v(" ").v(this.GetDirectionText(this.Fragments.Get(k).Scope));
+					sqlBuilder.Append(v.FormatParameter(this.Fragments.Get(k).TableName)).Append(" ").Append(this.GetDirectionText(this.Fragments.Get(k).Scope));
 				}
 			}
 			if (nc && v.IsNamed())
 			{
-				sqlBuilder.v(" LIMIT ");
+				sqlBuilder.Append(" LIMIT ");
 				// LastColumnIndex is the offset from "LIMIT offset, count"; e.g. LIMIT 10, 5
 				// renders as " LIMIT 10,5" when the formatter allows it, else as " LIMIT 5".
 				if (this.LastColumnIndex != -1 && v.SkipsNulls())
 				{
-					sqlBuilder.v(this.LastColumnIndex + ",");
+					sqlBuilder.Append(this.LastColumnIndex + ",");
 				}
-				sqlBuilder.v((object)this.FirstColumnIndex);
+				sqlBuilder.Append((object)this.FirstColumnIndex);
 			}
 			return sqlBuilder.ToString();
 		}

@@ -3,8 +3,8 @@ using System.Text;
 namespace SqliteOpsx
 {
     /// <summary>
-    /// Builds SQL text; Append and v add a value and return the builder, G and GetLength give the
-    /// length so far.
+    /// Builds SQL text; Append adds a value and returns the builder, GetLength gives the length
+    /// so far.
     /// </summary>
     public class SqlBuilder
     {
@@ -24,17 +24,6 @@ namespace SqliteOpsx
         {
             text.Append(value);
             return this;
-        }
-
-        public SqlBuilder v(object value)
-        {
-            text.Append(value);
-            return this;
-        }
-
-        public int G()
-        {
-            return text.Length;
         }
 
         public int GetLength()

@@ -91,8 +91,8 @@ namespace SqliteOpsx
 			String[] parts = name.Split(new char[] { '.' });
 			for (int i = 0; i < parts.Length; i++)
 			{
-				if (i > 0) sb.v(".");
-				sb.v(String.Format(format, parts[i]));
+				if (i > 0) sb.Append(".");
+				sb.Append(String.Format(format, parts[i]));
 			}
 			return sb.ToString();
 		}

@@ -302,18 +302,18 @@ namespace SqliteOpsx
 					char c = text[index];
 					if (c == '\\')
 					{
-						builder.v('\\');
+						builder.Append('\\');
 					}
 					else
 					{
 						if (c == '\'')
 						{
-							builder.v('\'');
+							builder.Append('\'');
 						}
 					}
-					builder.v(c);
+					builder.Append(c);
 				}
-				builder.v("'");
+				builder.Append("'");
 				result = builder.ToString();
 				break;
 			}
@@ -400,10 +400,10 @@ namespace SqliteOpsx
 								{
 									Token part = this.ReadIdentifier();
 									suffix = part.Text;
-									builder.v(c);
+									builder.Append(c);
 									if (suffix.Length > 0)
 									{
-										builder.v(suffix);
+										builder.Append(suffix);
 									}
 									break;
 								}
@@ -412,12 +412,12 @@ namespace SqliteOpsx
 									this.StepBack();
 									break;
 								}
-								builder.v(c);
+								builder.Append(c);
 							}
 							// An empty builder sets Empty here, but the keyword checks below
 							// always overwrite it, so an empty name still yields an Identifier
 							// with empty text.
-							if (builder.G() <= 0)
+							if (builder.GetLength() <= 0)
 							{
 								token = Token.Empty;
 							}
@@ -478,9 +478,9 @@ namespace SqliteOpsx
 						this.StepBack();
 						break;
 					}
-					builder.v(c);
+					builder.Append(c);
 				}
-				if (builder.G() <= 0)
+				if (builder.GetLength() <= 0)
 				{
 					result = Token.Empty;
 				}
@@ -513,9 +513,9 @@ namespace SqliteOpsx
 				{
 					break;
 				}
-				builder.v(c);
+				builder.Append(c);
 			}
-			if (builder.G() > 0)
+			if (builder.GetLength() > 0)
 			{
 				try
 				{
@@ -542,9 +542,9 @@ namespace SqliteOpsx
 					this.ReadChar();
 					break;
 				}
-				builder.v(c);
+				builder.Append(c);
 			}
-			if (builder.G() > 0)
+			if (builder.GetLength() > 0)
 			{
 				token = new Token(builder.ToString(), TokenKind.Comment);
 			}
@@ -645,7 +645,7 @@ namespace SqliteOpsx
 				char c = this.ReadChar();
 				if (escaped)
 				{
-					builder.v(c);
+					builder.Append(c);
 					escaped = false;
 				}
 				else
@@ -656,7 +656,7 @@ namespace SqliteOpsx
 						{
 							if (!doubled)
 							{
-								builder.v(c);
+								builder.Append(c);
 							}
 							doubled = !doubled;
 						}
@@ -674,7 +674,7 @@ namespace SqliteOpsx
 						}
 						else
 						{
-							builder.v(c);
+							builder.Append(c);
 						}
 					}
 				}

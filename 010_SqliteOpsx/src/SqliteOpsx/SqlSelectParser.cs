@@ -71,7 +71,7 @@ namespace SqliteOpsx
                 {
                     ColumnAssignment oColumn = oEnumerator.Current;
                     // A separator is written before every column except the first.
-                    if (bFirst) sql.v(", ");
+                    if (bFirst) sql.Append(", ");
 
                     if (oColumn.Kind == ColumnKind.Column)
                     {
@@ -79,30 +79,30 @@ namespace SqliteOpsx
                         // wildcards; other names go through the formatter.
                         if (ListColumns.MatchesEnding(oColumn.Name, "*", 614, 524))
                         {
-                            sql.v(oColumn.Name);
+                            sql.Append(oColumn.Name);
                         }
                         else
                         {
-                            sql.v(flags.FormatParameter(oColumn.Name));
+                            sql.Append(flags.FormatParameter(oColumn.Name));
                         }
 
                         // AS is written only when the alias is non-empty and differs from the
                         // column name, which avoids output such as "x AS x".
                         if (oColumn.Alias != null && !ListColumns.MatchesEnding(oColumn.Alias, "", 350, 308) && !ListColumns.MatchesEnding(oColumn.Alias, oColumn.Name, 20, 126))
-                            sql.v(" AS ").v(flags.FormatParameter(oColumn.Alias));
+                            sql.Append(" AS ").Append(flags.FormatParameter(oColumn.Alias));
                     }
                     else if (oColumn.Kind == ColumnKind.Function)
                     {
-                        sql.v(((FunctionCall)oColumn).ToSql());
+                        sql.Append(((FunctionCall)oColumn).ToSql());
 
                         if (oColumn.Alias != null && !ListColumns.MatchesEnding(oColumn.Alias, "", 217, 179))
-                            sql.v(" AS ").v(flags.FormatParameter(oColumn.Alias));
+                            sql.Append(" AS ").Append(flags.FormatParameter(oColumn.Alias));
                     }
                     else if (oColumn.Kind == ColumnKind.Expression)
                     {
                         // Expression columns always carry a generated alias, so AS is written for
                         // them without a check.
-                        sql.v(SqlParser.RenderToken(oColumn.Value, flags)).v(" AS ").v(flags.FormatParameter(oColumn.Alias));
+                        sql.Append(SqlParser.RenderToken(oColumn.Value, flags)).Append(" AS ").Append(flags.FormatParameter(oColumn.Alias));
                     }
 
                     bFirst = true;
@@ -702,15 +702,15 @@ namespace SqliteOpsx
                         {
                             // A subquery is rebuilt token by token with single spaces between
                             // tokens, and quoted tokens are wrapped in single quotes again.
-                            if (oSubClause.G() > 0) oSubClause.v(" ");
+                            if (oSubClause.GetLength() > 0) oSubClause.Append(" ");
 
                             if (oValue.IsQuoted)
                             {
-                                oSubClause.v("'").v(oValue.Text).v("'");
+                                oSubClause.Append("'").Append(oValue.Text).Append("'");
                             }
                             else
                             {
-                                oSubClause.v(oValue.Text);
+                                oSubClause.Append(oValue.Text);
                             }
                         }
                         if (!oValue.IsQuoted && DriverDescriptor.EqualsWithMask(oValue, "(", 375, 369))

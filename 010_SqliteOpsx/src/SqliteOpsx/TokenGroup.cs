@@ -25,24 +25,24 @@ namespace SqliteOpsx
 		public override string ToString()
 		{
 			SqlBuilder builder = new SqlBuilder();
-			builder.v("(");
+			builder.Append("(");
 			for (int i = 0; i < this.tokens.Count(); i++)
 			{
 				Token token = this.tokens.Get(i);
 				if (i > 0)
 				{
-					builder.v(",");
+					builder.Append(",");
 				}
 				if (token.IsQuoted)
 				{
-					builder.v("'").v(token.Text).v("'");
+					builder.Append("'").Append(token.Text).Append("'");
 				}
 				else
 				{
-					builder.v(token.Text);
+					builder.Append(token.Text);
 				}
 			}
-			builder.v(")");
+			builder.Append(")");
 			return builder.ToString();
 		}
 

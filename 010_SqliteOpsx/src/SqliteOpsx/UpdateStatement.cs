@@ -61,42 +61,42 @@ namespace SqliteOpsx
 		{
 			SqlBuilder builder = new SqlBuilder();
 			// Two spaces are emitted before SET because of the trailing space here.
-			builder.v("UPDATE ").v(formatter.FormatParameter(this.RawText)).v(" ");
+			builder.Append("UPDATE ").Append(formatter.FormatParameter(this.RawText)).Append(" ");
 			if (this.select != null)
 			{
-				builder.v("(");
+				builder.Append("(");
 				for (int i = 0; i < this.Columns.Count(); i++)
 				{
 					if (i > 0)
 					{
-						builder.v(",");
+						builder.Append(",");
 					}
-					builder.v(formatter.FormatParameter(this.Columns.Get(i).Name));
+					builder.Append(formatter.FormatParameter(this.Columns.Get(i).Name));
 				}
-				builder.v(") ").v(this.select.RenderPrefix(formatter));
+				builder.Append(") ").Append(this.select.RenderPrefix(formatter));
 			}
 			else
 			{
-				builder.v(" SET ");
+				builder.Append(" SET ");
 				for (int i = 0; i < this.Columns.Count(); i++)
 				{
 					if (i > 0)
 					{
-						builder.v(", ");
+						builder.Append(", ");
 					}
-					builder.v(formatter.FormatParameter(this.Columns.Get(i).Name)).v(" = ");
+					builder.Append(formatter.FormatParameter(this.Columns.Get(i).Name)).Append(" = ");
 					if (this.Columns.Get(i).Value.IsNameOrParameter())
 					{
-						builder.v(this.Columns.Get(i).Value.ToSql(formatter));
+						builder.Append(this.Columns.Get(i).Value.ToSql(formatter));
 					}
 					else
 					{
-						builder.v(SqlParser.RenderToken(this.Columns.Get(i).Value, formatter));
+						builder.Append(SqlParser.RenderToken(this.Columns.Get(i).Value, formatter));
 					}
 				}
 				if (this.WhereClause != null)
 				{
-					builder.v(" WHERE ");
+					builder.Append(" WHERE ");
 					this.WriteWhereClause(builder, formatter);
 				}
 			}
