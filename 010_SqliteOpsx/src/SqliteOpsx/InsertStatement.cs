@@ -47,7 +47,7 @@ namespace SqliteOpsx
                 // list fed by SELECT x fails here.
                 if (selectStatement.Columns.Count() != Columns.Count())
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("SQL column count does not match."));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("SQL column count does not match."));
                 }
 
                 // Position i of the insert list is matched to position i of the select list, and a
@@ -56,7 +56,7 @@ namespace SqliteOpsx
 
                     if (Columns.Get(index).Name.EndsWith("*") || selectStatement.Columns.Get(index).Name.EndsWith("*"))
                     {
-                        throw ErrorFactory.P("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.");
+                        throw ErrorFactory.Create("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.");
                     }
                     else
                     {
@@ -154,7 +154,7 @@ namespace SqliteOpsx
 
             if (token.IsEmpty())
             {
-                throw parser.CreateSyntaxError(ErrorFactory.a("Expected table name but statement ended prematurely."));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("Expected table name but statement ended prematurely."));
             }
 
             // The table token stays the raw table reference, and RenderPrefix formats it again
@@ -182,7 +182,7 @@ namespace SqliteOpsx
         public void ParseColumnList(SqlParser parser)
         {
             if (!parser.NextToken().Equals("("))
-                throw parser.CreateSyntaxError(ErrorFactory.a("Expected '('. Found: {0}", parser.GetCurrentToken()));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("Expected '('. Found: {0}", parser.GetCurrentToken()));
 
             ParseResultColumns(parser, ")");
         }
@@ -190,10 +190,10 @@ namespace SqliteOpsx
         public void ParseValues(SqlParser parser)
         {
             if (!parser.NextToken().Equals("VALUES"))
-                throw parser.CreateSyntaxError(ErrorFactory.a("Expected 'VALUES'. Found: {0}", parser.GetCurrentToken()));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("Expected 'VALUES'. Found: {0}", parser.GetCurrentToken()));
 
             if (!parser.NextToken().Equals("("))
-                throw parser.CreateSyntaxError(ErrorFactory.a("Expected '('. Found: {0}", parser.GetCurrentToken()));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("Expected '('. Found: {0}", parser.GetCurrentToken()));
 
             int n = 0;
 
@@ -203,14 +203,14 @@ namespace SqliteOpsx
 
                 if (token.IsEmpty())
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected value but statement ended prematurely."));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected value but statement ended prematurely."));
                 }
 
                 // This check runs before storing each value, so a fourth value against three
                 // columns fails before it overwrites anything.
                 if (n >= Columns.Count())
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("VALUE clause has more values than the column list."));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("VALUE clause has more values than the column list."));
                 }
 
                 // Each placeholder becomes a numbered parameter in order, so with the counter at 0
@@ -229,7 +229,7 @@ namespace SqliteOpsx
                 // IsEmpty.
                 if (token == null)
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected ')' but statement ended prematurely."));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected ')' but statement ended prematurely."));
                 }
 
                 if (token.Equals(")"))
@@ -239,7 +239,7 @@ namespace SqliteOpsx
 
                 if (!token.Equals(","))
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected ',', found '{0}'", token));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected ',', found '{0}'", token));
                 }
             }
 
@@ -247,7 +247,7 @@ namespace SqliteOpsx
             // too many values.
             if (n < Columns.Count())
             {
-                throw parser.CreateSyntaxError(ErrorFactory.a("VALUE clause has more values than the column list."));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("VALUE clause has more values than the column list."));
             }
         }
 

@@ -39,7 +39,7 @@ namespace SqliteOpsx
 				// becomes a syntax error here.
 				if (result == null)
 				{
-					throw parser.CreateSyntaxError(ErrorFactory.a("Empty statement.", new object[0]));
+					throw parser.CreateSyntaxError(ErrorFactory.Format("Empty statement.", new object[0]));
 				}
 				return result;
 			}
@@ -135,7 +135,7 @@ namespace SqliteOpsx
 			{
 				if (!DriverDescriptor.EqualsWithMask(keyword, "COMMIT", 651, 653))
 				{
-					throw parser.CreateSyntaxError(ErrorFactory.a("Unrecognized keyword: {0}", new object[] {
+					throw parser.CreateSyntaxError(ErrorFactory.Format("Unrecognized keyword: {0}", new object[] {
 						keyword.Text
 					}));
 				}
@@ -381,7 +381,7 @@ namespace SqliteOpsx
 						if (((table = parts[parts.Length - 2]) != null) && (Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.GetStringLength(table, 79, 112) > 0) 
 						    && !tables.Contains(Community.CsharpSqlite.SQLiteClient.SqliteCommand.f(table, 658, 698)))
 						{
-							throw ErrorFactory.P("Parser", "No such table [{0}].", new object[] {
+							throw ErrorFactory.Create("Parser", "No such table [{0}].", new object[] {
 								table
 							});
 						}
@@ -425,7 +425,7 @@ namespace SqliteOpsx
 					    (Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.GetStringLength(table, 170, 149) > 0)
 					    && !tables.Contains(Community.CsharpSqlite.SQLiteClient.SqliteCommand.f(table, 1023, 983)))
 					{
-						throw ErrorFactory.P("Parser", "No such table [{0}].", new object[] {
+						throw ErrorFactory.Create("Parser", "No such table [{0}].", new object[] {
 							table
 						});
 					}

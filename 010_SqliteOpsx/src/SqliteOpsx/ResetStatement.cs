@@ -39,7 +39,7 @@ namespace SqliteOpsx
 			}
 			if (!DriverDescriptor.EqualsWithMask(token, "MAX", 448, 454))
 			{
-				throw parser.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]", new object[] {
+				throw parser.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]", new object[] {
 					token.Text
 				}));
 			}
@@ -53,7 +53,7 @@ namespace SqliteOpsx
 			}
 			catch (Exception)
 			{
-				throw parser.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]. Expected an integer value.", new object[] {
+				throw parser.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]. Expected an integer value.", new object[] {
 					token.Text
 				}));
 			}

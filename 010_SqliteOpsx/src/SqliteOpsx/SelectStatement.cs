@@ -275,7 +275,7 @@ namespace SqliteOpsx
 		{
 			if (!DriverDescriptor.EqualsWithMask(v.GetCurrentToken(), "FROM", 443, 445))
 			{
-				throw v.CreateSyntaxError(ErrorFactory.a("Expected FROM. Found: {0}", new object[] { v.GetCurrentToken() }));
+				throw v.CreateSyntaxError(ErrorFactory.Format("Expected FROM. Found: {0}", new object[] { v.GetCurrentToken() }));
 			}
 			CriteriaStack<Token> listColumns = new CriteriaStack<Token>();
 			this.ParseTableSource(v, listColumns, new bool[] { false });
@@ -288,7 +288,7 @@ namespace SqliteOpsx
 			// source does not stop parsing.
 			if (base.ColumnAliases.G() <= 0)
 			{
-				v.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]", new object[] { v.GetCurrentToken() }));
+				v.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]", new object[] { v.GetCurrentToken() }));
 			}
 		}
 
@@ -348,7 +348,7 @@ namespace SqliteOpsx
 				// closing parenthesis.
 				if (listColumn.IsEmpty() || !DriverDescriptor.EqualsWithMask(listColumn, ")", 773, 771))
 				{
-					throw v.CreateSyntaxError(ErrorFactory.a("Missing closing parenthesis.", new object[0]));
+					throw v.CreateSyntaxError(ErrorFactory.Format("Missing closing parenthesis.", new object[0]));
 				}
 				else if (DriverDescriptor.EqualsWithMask(listColumn, ")", 773, 771))
 				{
@@ -376,7 +376,7 @@ namespace SqliteOpsx
 				// keyword.
 				if (listColumn.IsEmpty() || this.IsClauseEnd(listColumn))
 				{
-					throw v.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]", new object[] { listColumn }));
+					throw v.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]", new object[] { listColumn }));
 				}
 			}
 			if (this.IsClauseEnd(listColumn))
@@ -405,7 +405,7 @@ namespace SqliteOpsx
 				{
 					if (!this.IsAliasToken(listColumn))
 					{
-						throw v.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]", new object[] { v.GetCurrentToken() }));
+						throw v.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]", new object[] { v.GetCurrentToken() }));
 					}
 					else
 					{
@@ -416,14 +416,14 @@ namespace SqliteOpsx
 				// Rejects a second AS, e.g. "t AS AS x".
 				if (DriverDescriptor.EqualsWithMask(v.GetCurrentToken(), "AS", 880, 886))
 				{
-					throw v.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]", new object[] { v.GetCurrentToken() }));
+					throw v.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]", new object[] { v.GetCurrentToken() }));
 				}
 				else
 				{
 					listColumn = v.PeekToken();
 					if (!DriverDescriptor.EqualsWithMask(listColumn, ",", 8, 14) && !this.IsClauseEnd(listColumn) && !this.IsJoinKeyword(listColumn))
 					{
-						throw v.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]", new object[] { listColumn }));
+						throw v.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]", new object[] { listColumn }));
 					}
 					else
 					{
@@ -464,7 +464,7 @@ namespace SqliteOpsx
 			}
 			else if (!DriverDescriptor.EqualsWithMask(listColumn, "ORDER", 942, 936))
 			{
-				throw v.CreateSyntaxError(ErrorFactory.a("Expected ORDER. Found: {0}", new object[] { listColumn }));
+				throw v.CreateSyntaxError(ErrorFactory.Format("Expected ORDER. Found: {0}", new object[] { listColumn }));
 			}
 			else
 			{
@@ -488,7 +488,7 @@ namespace SqliteOpsx
 					}
 					else if ((!KeywordComparer.EqualsIgnoreCase(str, "GROUP") || listColumn.IsQuoted) && (!KeywordComparer.EqualsIgnoreCase(str, "LIMIT") || listColumn.IsQuoted) && listColumn.Kind != TokenKind.Delimiter)
 					{
-						throw v.CreateSyntaxError(ErrorFactory.a("Expected a column name or ','. Found '{0}' instead.", new object[] { listColumn }));
+						throw v.CreateSyntaxError(ErrorFactory.Format("Expected a column name or ','. Found '{0}' instead.", new object[] { listColumn }));
 					}
 					else
 					{
@@ -536,7 +536,7 @@ namespace SqliteOpsx
 			}
 			else if (!DriverDescriptor.EqualsWithMask(listColumn, a, 719, 713))
 			{
-				throw v.CreateSyntaxError(ErrorFactory.a("Expected {0}. Found: {1}", new object[] { a, listColumn.Text }));
+				throw v.CreateSyntaxError(ErrorFactory.Format("Expected {0}. Found: {1}", new object[] { a, listColumn.Text }));
 			}
 			else
 			{
@@ -559,7 +559,7 @@ namespace SqliteOpsx
 						num1 = this.TryParseNumber(dMl13, flag);
 						if (!flag[0])
 						{
-							throw v.CreateSyntaxError(ErrorFactory.a("Expected a number or ','. Found '{0}' instead.", new object[] { dMl13.Text }));
+							throw v.CreateSyntaxError(ErrorFactory.Format("Expected a number or ','. Found '{0}' instead.", new object[] { dMl13.Text }));
 						}
 						this.LastColumnIndex = num;
 					}
@@ -568,7 +568,7 @@ namespace SqliteOpsx
 				}
 				else
 				{
-					throw v.CreateSyntaxError(ErrorFactory.a("Expected a number or ','. Found '{0}' instead.", new object[] { dMl13.Text }));
+					throw v.CreateSyntaxError(ErrorFactory.Format("Expected a number or ','. Found '{0}' instead.", new object[] { dMl13.Text }));
 				}
 			}
 		}
@@ -598,7 +598,7 @@ namespace SqliteOpsx
 			Token listColumn = v.GetCurrentToken();
 			if (!DriverDescriptor.EqualsWithMask(listColumn, "HAVING", 375, 369))
 			{
-				throw ErrorFactory.P("QueryException", "Expected HAVING. Found: {0}", new object[] { listColumn });
+				throw ErrorFactory.Create("QueryException", "Expected HAVING. Found: {0}", new object[] { listColumn });
 			}
 			else
 			{
@@ -617,7 +617,7 @@ namespace SqliteOpsx
 			}
 			else if (!DriverDescriptor.EqualsWithMask(listColumn, "GROUP", 165, 163))
 			{
-				throw v.CreateSyntaxError(ErrorFactory.a("Expected GROUP. Found: {0}", new object[] { listColumn }));
+				throw v.CreateSyntaxError(ErrorFactory.Format("Expected GROUP. Found: {0}", new object[] { listColumn }));
 			}
 			else
 			{
@@ -639,7 +639,7 @@ namespace SqliteOpsx
 					}
 					else if ((!DriverDescriptor.EqualsWithMask(dMl13, "LIMIT", 598, 592) && !DriverDescriptor.EqualsWithMask(dMl13, "HAVING", 447, 441) && !DriverDescriptor.EqualsWithMask(dMl13, "ORDER", 918, 912) || dMl13.IsQuoted) && dMl13.Kind != TokenKind.Delimiter)
 					{
-						throw v.CreateSyntaxError(ErrorFactory.a("Expected a column name or ','. Found '{0}' instead.", new object[] { dMl13 }));
+						throw v.CreateSyntaxError(ErrorFactory.Format("Expected a column name or ','. Found '{0}' instead.", new object[] { dMl13 }));
 					}
 					else
 					{

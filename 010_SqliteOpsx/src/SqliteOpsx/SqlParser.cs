@@ -100,7 +100,7 @@ namespace SqliteOpsx
 			}
 			else
 			{
-				throw CreateSyntaxError(ErrorFactory.a("Expected identifier but found {0} with value {1} instead.", new object[]
+				throw CreateSyntaxError(ErrorFactory.Format("Expected identifier but found {0} with value {1} instead.", new object[]
 				{
 					token.Kind,
 					token.Text
@@ -114,14 +114,14 @@ namespace SqliteOpsx
 			Token token = NextToken();
 			if (token.IsEmpty())
 			{
-				throw CreateSyntaxError(ErrorFactory.a("Expected {0} but statement ended prematurely.", new object[]
+				throw CreateSyntaxError(ErrorFactory.Format("Expected {0} but statement ended prematurely.", new object[]
 				{
 					keyword
 				}));
 			}
 			if (!token.IsKeyword(keyword))
 			{
-				throw CreateSyntaxError(ErrorFactory.a("Expected identifier but found {0} with value {1} instead.", new object[]
+				throw CreateSyntaxError(ErrorFactory.Format("Expected identifier but found {0} with value {1} instead.", new object[]
 				{
 					token.Kind,
 					token.Text
@@ -134,14 +134,14 @@ namespace SqliteOpsx
 			Token token = NextToken();
 			if (token.IsEmpty())
 			{
-				throw CreateSyntaxError(ErrorFactory.a("Expected {0} but statement ended prematurely.", new object[]
+				throw CreateSyntaxError(ErrorFactory.Format("Expected {0} but statement ended prematurely.", new object[]
 				{
 					expected
 				}));
 			}
 			if (!DriverDescriptor.EqualsWithMask(token, expected, 474, 476))
 			{
-				throw CreateSyntaxError(ErrorFactory.a("Expected token {0} but found {1} with value {2} instead.", new object[]
+				throw CreateSyntaxError(ErrorFactory.Format("Expected token {0} but found {1} with value {2} instead.", new object[]
 				{
 					expected,
 					token.Kind,
@@ -242,7 +242,7 @@ namespace SqliteOpsx
 												}
 												else
 												{
-													throw CreateSyntaxError(ErrorFactory.a("Unknown token {0} encountered during parsing at position {1}", new object[]
+													throw CreateSyntaxError(ErrorFactory.Format("Unknown token {0} encountered during parsing at position {1}", new object[]
 													{
 														valueChar,
 														position
@@ -681,7 +681,7 @@ namespace SqliteOpsx
 			}
 			if (!closed)
 			{
-				throw CreateSyntaxError(ErrorFactory.a("Could not find expected closing quote character {0} matching the one found at position {1}", new object[]
+				throw CreateSyntaxError(ErrorFactory.Format("Could not find expected closing quote character {0} matching the one found at position {1}", new object[]
 				{
 					quote,
 					start
@@ -806,7 +806,7 @@ namespace SqliteOpsx
 		{
 			if (this.IsAtEnd())
 			{
-				throw CreateSyntaxError(ErrorFactory.a("End of input text was reached.", new object[0]));
+				throw CreateSyntaxError(ErrorFactory.Format("End of input text was reached.", new object[0]));
 			}
 			return Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.j(this.sql, this.position++, 726, 658);
 		}
@@ -827,7 +827,7 @@ namespace SqliteOpsx
 		/// </summary>
 		public Exception CreateSyntaxError(string message)
 		{
-			throw ErrorFactory.P("SqlException", "Malformed SQL Statement: {0}\r\nStatement:{1}", new object[]
+			throw ErrorFactory.Create("SqlException", "Malformed SQL Statement: {0}\r\nStatement:{1}", new object[]
 			{
 				message,
 				this.sql

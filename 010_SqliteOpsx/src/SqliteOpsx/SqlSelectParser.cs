@@ -156,7 +156,7 @@ namespace SqliteOpsx
                 else if (DriverDescriptor.EqualsWithMask(oLastToken, ",", 400, 406))
                     parser.NextToken();
                 else
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected column name, ',', or '{0}'. Found '{1}'.", new object[] { delimiter, oLastToken }));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected column name, ',', or '{0}'. Found '{1}'.", new object[] { delimiter, oLastToken }));
             } while (true);
         }
 
@@ -260,7 +260,7 @@ namespace SqliteOpsx
 
             if (oToken.IsEmpty())
             {
-                throw parser.CreateSyntaxError(ErrorFactory.a("Unexpected end of statement while parsing column name.", new object[0]));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("Unexpected end of statement while parsing column name.", new object[0]));
             }
 
             Token oNext = parser.PeekToken();
@@ -272,7 +272,7 @@ namespace SqliteOpsx
                 oToken = parser.NextToken();
                 if (oToken.IsEmpty())
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected column name after table name, but statement ended prematurely.", new object[0]));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected column name after table name, but statement ended prematurely.", new object[0]));
                 }
             }
             else if (DriverDescriptor.EqualsWithMask(oNext, "(", 279, 273))
@@ -326,7 +326,7 @@ namespace SqliteOpsx
             else if (!DriverDescriptor.EqualsWithMask(oNext, "WHERE", 284, 282))
             {
                 if (bRequireWhere)
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected WHERE. Found {0}", new object[] { parser.GetCurrentToken() }));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected WHERE. Found {0}", new object[] { parser.GetCurrentToken() }));
             }
             else
             {
@@ -348,7 +348,7 @@ namespace SqliteOpsx
             Token oToken = parser.PeekToken();
             if (oToken.IsEmpty())
             {
-                throw parser.CreateSyntaxError(ErrorFactory.a("Expected criteria after 'WHERE', but statement ended prematurely.", new object[0]));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("Expected criteria after 'WHERE', but statement ended prematurely.", new object[0]));
             }
 
             CriteriaStack<Criteria> oQ = new CriteriaStack<Criteria>();
@@ -420,7 +420,7 @@ namespace SqliteOpsx
                             break;
                         }
                         else
-                            throw parser.CreateSyntaxError(ErrorFactory.a("Found ')' with no matching '('.", new object[0]));
+                            throw parser.CreateSyntaxError(ErrorFactory.Format("Found ')' with no matching '('.", new object[0]));
                     }
 
                     // Back at the outermost level, a pending NOT applies to the whole group just
@@ -466,7 +466,7 @@ namespace SqliteOpsx
                 CriteriaOperator oPop = oStack.Pop();
                 if (oPop == CriteriaOperator.CloseParen || oPop == CriteriaOperator.OpenParen)
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Found '(' with no matching ')'.", new object[0]));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Found '(' with no matching ')'.", new object[0]));
                 }
 
                 ApplyOperator(oQ, oPop);
@@ -539,7 +539,7 @@ namespace SqliteOpsx
                 }
                 else
                 {
-                    throw ErrorFactory.P("SqlException", "Unable to negate the operator {0}", new object[] { oCriteriaExpr.operatorText });
+                    throw ErrorFactory.Create("SqlException", "Unable to negate the operator {0}", new object[] { oCriteriaExpr.operatorText });
                 }
             }
         }
@@ -735,7 +735,7 @@ namespace SqliteOpsx
                 }
                 else
                 {
-                    throw ErrorFactory.P("SqlException", "The [{0}] must be followed by a list of items enclosed in a parenthesis.", new object[] { oLogicalOp.Text });
+                    throw ErrorFactory.Create("SqlException", "The [{0}] must be followed by a list of items enclosed in a parenthesis.", new object[] { oLogicalOp.Text });
                 }
             }
             
@@ -744,7 +744,7 @@ namespace SqliteOpsx
             if ((oToken.IsEmpty() || oLogicalOp.IsEmpty() || oValue.IsEmpty()) &&
                     !(bUnary))
             {
-                throw parser.CreateSyntaxError(ErrorFactory.a("Unexpected end of statement while parsing criteria.", new object[0]));
+                throw parser.CreateSyntaxError(ErrorFactory.Format("Unexpected end of statement while parsing criteria.", new object[0]));
             }
 
             // A single placeholder value takes the next number from the same counter as IN lists,
@@ -831,14 +831,14 @@ namespace SqliteOpsx
                 if (next.IsEmpty())
                 {
                     if (valueEaten)
-                        throw parser.CreateSyntaxError(ErrorFactory.a("Unexpected end of statement. Expected a parameter.", new object[0]));
+                        throw parser.CreateSyntaxError(ErrorFactory.Format("Unexpected end of statement. Expected a parameter.", new object[0]));
 
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Unexpected end of statement. Expected end parenthesis.", new object[0]));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Unexpected end of statement. Expected end parenthesis.", new object[0]));
                 }
 
                 if (next.IsKeyword("FROM"))
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected end parenthesis. Found {0}.", new object[] { next.Text }));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected end parenthesis. Found {0}.", new object[] { next.Text }));
                 }
 
                 // Identifiers that are not names or parameters are parsed as nested columns or
@@ -861,7 +861,7 @@ namespace SqliteOpsx
                         Token rhs = parser.NextToken();
                         if (rhs.Kind != TokenKind.Identifier)
                         {
-                            throw parser.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]. Expected datatype.", new object[] { rhs }));
+                            throw parser.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]. Expected datatype.", new object[] { rhs }));
                         }
 
                         Token length = new Token("-1", TokenKind.Number), scale = new Token("-1", TokenKind.Number);
@@ -874,7 +874,7 @@ namespace SqliteOpsx
 
                             if (length.Kind != TokenKind.Number)
                             {
-                                throw parser.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]. Expected length.", new object[] { length }));
+                                throw parser.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]. Expected length.", new object[] { length }));
                             }
 
                             if (DriverDescriptor.EqualsWithMask(parser.PeekToken(), ",", 847, 841))
@@ -886,7 +886,7 @@ namespace SqliteOpsx
 
                                 if (scale.Kind != TokenKind.Number)
                                 {
-                                    throw parser.CreateSyntaxError(ErrorFactory.a("Syntax error near [{0}]. Expected scale.", new object[] { scale }));
+                                    throw parser.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]. Expected scale.", new object[] { scale }));
                                 }
                             }
 
@@ -902,14 +902,14 @@ namespace SqliteOpsx
                 {
                     if (oFunction.Arguments.v() == 0 || valueEaten)
                     {
-                        throw parser.CreateSyntaxError(ErrorFactory.a("Unexpected delimiter '{0}'.", new object[] { next.Text }));
+                        throw parser.CreateSyntaxError(ErrorFactory.Format("Unexpected delimiter '{0}'.", new object[] { next.Text }));
                     }
 
                     valueEaten = true;
                 }
                 else if (oFunction.Arguments.v() > 0 && !valueEaten)
                 {
-                    throw parser.CreateSyntaxError(ErrorFactory.a("Expected ',', found '{0}'", new object[] { next.Text }));
+                    throw parser.CreateSyntaxError(ErrorFactory.Format("Expected ',', found '{0}'", new object[] { next.Text }));
                 }
                 else
                 {

@@ -96,21 +96,11 @@ namespace SqliteOpsx
 		/// </summary>
 		private static String LANG = DefaultLanguage;
 
-		// The statements call these with no strings resolver: a and Format give the message,
-		// P and Create the exception.
-		public static String a( String res, params Object[] args )
-		{
-			return FormatMessage( (DbOperations.INameResolver)null, res, args );
-		}
-
+		// The statements call these with no strings resolver: Format gives the message, Create the
+		// exception.
 		public static String Format( String res, params Object[] args )
 		{
 			return FormatMessage( (DbOperations.INameResolver)null, res, args );
-		}
-
-		public static RSBException P( String errCode, String res, params Object[] args )
-		{
-			return CreateException( null, errCode, res, args );
 		}
 
 		public static RSBException Create( String errCode, String res, params Object[] args )

@@ -32,13 +32,13 @@ namespace SqliteOpsx
 				// it could not be paired with a single target.
 				if (this.select.Columns.Count() != this.Columns.Count())
 				{
-					throw parser.CreateSyntaxError(ErrorFactory.a("SQL column count does not match.", new object[0]));
+					throw parser.CreateSyntaxError(ErrorFactory.Format("SQL column count does not match.", new object[0]));
 				}
 				for (int i = 0; i < this.Columns.Count(); i++)
 				{
 					if (MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.Columns.Get(i).Name, "*", 847, 805) || MelmeTro.SqliteOps.ListColumns.MatchesEnding(this.select.Columns.Get(i).Name, "*", 57, 83))
 					{
-						throw ErrorFactory.P("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
+						throw ErrorFactory.Create("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
 					}
 					// The target column name is copied onto the matching SELECT column.
 					this.select.Columns.Get(i).Alias = this.Columns.Get(i).Name;
@@ -109,7 +109,7 @@ namespace SqliteOpsx
 			Token token = parser.NextToken();
 			if (token.IsEmpty())
 			{
-				throw parser.CreateSyntaxError(ErrorFactory.a("Expected table name but statement ended prematurely.", new object[0]));
+				throw parser.CreateSyntaxError(ErrorFactory.Format("Expected table name but statement ended prematurely.", new object[0]));
 			}
 			this.LastToken = token;
 			this.RawText = token.Text;
@@ -125,7 +125,7 @@ namespace SqliteOpsx
 				Token value = parser.NextToken();
 				if (column.IsEmpty() || assign.IsEmpty() || value.IsEmpty())
 				{
-					throw parser.CreateSyntaxError(ErrorFactory.a("Expected column=value expression but statement ended prematurely.", new object[0]));
+					throw parser.CreateSyntaxError(ErrorFactory.Format("Expected column=value expression but statement ended prematurely.", new object[0]));
 				}
 				if (DriverDescriptor.EqualsWithMask(value, Token.Placeholder, 739, 741))
 				{
@@ -142,7 +142,7 @@ namespace SqliteOpsx
 				}
 				if (!DriverDescriptor.EqualsWithMask(next, ",", 529, 535))
 				{
-					throw parser.CreateSyntaxError(ErrorFactory.a("Expected ',', found '{0}'", new object[]
+					throw parser.CreateSyntaxError(ErrorFactory.Format("Expected ',', found '{0}'", new object[]
 					{
 						next
 					}));
