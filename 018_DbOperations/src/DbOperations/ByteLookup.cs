@@ -13,14 +13,6 @@ namespace DbOperations
 		public Token NameToken = Token.Empty;
 		public ExpressionKind Kind = ExpressionKind.Column;
 
-		// The statements read and write these fields under the names below.
-		public string x { get { return TableName; } set { TableName = value; } }
-		public string o { get { return Name; } set { Name = value; } }
-		public string t { get { return Alias; } set { Alias = value; } }
-		public Token Y { get { return Value; } set { Value = value; } }
-		public Token C { get { return NameToken; } set { NameToken = value; } }
-		public ExpressionKind q { get { return Kind; } set { Kind = value; } }
-
 		public ByteLookup(string name) : this(name, "", Token.Empty)
 		{
 		}

@@ -114,15 +114,15 @@ namespace DbOperations {
 					sql.Append(", "); //SP params are separated by comma
 				}
 				
-				sql.Append(providers.QuoteIdentifier(this.Columns.p(i).o));
+				sql.Append(providers.QuoteIdentifier(this.Columns.p(i).Name));
 				sql.Append(" = ");
 				
 				// Variable values are resolved through the quote style; other values are rendered
 				// as SQL text.
-				if (this.Columns.p(i).Y.IsVariable()) {
-					sql.Append(this.Columns.p(i).Y.Resolve(providers));
+				if (this.Columns.p(i).Value.IsVariable()) {
+					sql.Append(this.Columns.p(i).Value.Resolve(providers));
 				} else {
-					sql.Append(SqlParser.Render(this.Columns.p(i).Y, providers));
+					sql.Append(SqlParser.Render(this.Columns.p(i).Value, providers));
 				}
 			}
 			

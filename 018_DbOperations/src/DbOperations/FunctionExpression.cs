@@ -17,7 +17,7 @@ namespace DbOperations {
 		public FunctionExpression(string name) : base(name) {
 			Arguments = new StringifiableArrayList();
 			u = new TextBuffer();
-			q = ExpressionKind.Function;
+			Kind = ExpressionKind.Function;
 		}
 
 		public override ByteLookup CloneExpression() {
@@ -25,12 +25,12 @@ namespace DbOperations {
 
 			clone = new FunctionExpression("");
 
-			clone.x = base.x;
-			clone.o = o;
-			clone.t = t;
-			clone.Y = Y;
+			clone.TableName = base.TableName;
+			clone.Name = Name;
+			clone.Alias = Alias;
+			clone.Value = Value;
 			clone.Arguments = new StringifiableArrayList((ICollection)Arguments);
-			clone.q = ExpressionKind.Function;
+			clone.Kind = ExpressionKind.Function;
 
 			return clone;
 		}
@@ -41,17 +41,17 @@ namespace DbOperations {
 		/// </summary>
 		public string ByteTableThree(QuoteStyle providers) {
 			u.ResetLength(0);
-			u.Append(o);
+			u.Append(Name);
 			u.Append("(");
 
 			// CAST expects three arguments: operand, target type and length; a length of "-1"
 			// omits the parentheses, e.g. CAST(col AS VARCHAR(20)) against CAST(col AS INT).
-			if (NameMatcher.M(o, "CAST")) {
+			if (NameMatcher.M(Name, "CAST")) {
 				ByteLookup operand = (ByteLookup)Arguments.GetItemAt(0);
 				if (operand is FunctionExpression) {
 					u.Append(((FunctionExpression)operand).ByteTableThree(providers));
 				} else {
-					u.Append(providers.QuoteIdentifier(operand.o));
+					u.Append(providers.QuoteIdentifier(operand.Name));
 				}
 				u.Append(" AS ").Append(Arguments.GetItemAt(1));
 				if (!DateFormat.q<object, object>(Arguments.GetItemAt(2), "-1", 1007, 909)) {
@@ -67,7 +67,7 @@ namespace DbOperations {
 					if (argument is FunctionExpression) {
 						u.Append(((FunctionExpression)argument).ByteTableThree(providers));
 					} else if (argument is ByteLookup) {
-						u.Append(providers.QuoteIdentifier(((ByteLookup)argument).o));
+						u.Append(providers.QuoteIdentifier(((ByteLookup)argument).Name));
 					} else {
 						// Non-expression arguments are tokens: strings get single quotes, numbers
 						// are written as is, and quoted tokens get double quotes.
@@ -110,14 +110,14 @@ namespace DbOperations {
 		/// </summary>
 		public static string BuildName(FunctionExpression function) {
 			TextBuffer name = new TextBuffer();
-			name.Append(function.o);
+			name.Append(function.Name);
 
 			for (int i = 0; i < function.Arguments.Size(); i++) {
 				object argument = function.Arguments.GetItemAt(i);
 				if (argument is FunctionExpression) {
 					name.Append("_" + BuildName((FunctionExpression)argument));
 				} else if (argument is ByteLookup) {
-					name.Append("_" + ((ByteLookup)argument).o);
+					name.Append("_" + ((ByteLookup)argument).Name);
 				}
 			}
 

@@ -33,13 +33,13 @@ namespace DbOperations
 				}
 				for (int index = 0; index < Columns.p(); index++)
 				{
-					if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Columns.p(index).o, "*", 572, 'ɺ') || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Dialect.Columns.p(index).o, "*", 673, '˧'))
+					if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Columns.p(index).Name, "*", 572, 'ɺ') || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Dialect.Columns.p(index).Name, "*", 673, '˧'))
 					{
 						throw Messages.q("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.", new object[0]);
 					}
 					// Each selected column takes its target column's name, pairing them by
 					// position.
-					Dialect.Columns.p(index).t = Columns.p(index).o;
+					Dialect.Columns.p(index).Alias = Columns.p(index).Name;
 				}
 			}
 			else
@@ -69,7 +69,7 @@ namespace DbOperations
 					{
 						buffer.Append(", ");
 					}
-					buffer.Append(style.QuoteIdentifier(Columns.p(index).o));
+					buffer.Append(style.QuoteIdentifier(Columns.p(index).Name));
 				}
 				buffer.Append(")");
 			}
@@ -94,13 +94,13 @@ namespace DbOperations
 					}
 					// Variables such as numbered parameters are written resolved rather than
 					// rendered as literal tokens.
-					if (Columns.p(index).Y.IsVariable())
+					if (Columns.p(index).Value.IsVariable())
 					{
-						buffer.Append(Columns.p(index).Y.Resolve(style));
+						buffer.Append(Columns.p(index).Value.Resolve(style));
 					}
 					else
 					{
-						buffer.Append(SqlParser.Render(Columns.p(index).Y, style));
+						buffer.Append(SqlParser.Render(Columns.p(index).Value, style));
 					}
 				}
 				buffer.Append(")");
@@ -180,7 +180,7 @@ namespace DbOperations
 					token = parser.NextToken();
 					parser.ExpectToken(")");
 				}
-				Columns.p(index).Y = token;
+				Columns.p(index).Value = token;
 				index++;
 				token = parser.NextToken();
 				if (token == null)

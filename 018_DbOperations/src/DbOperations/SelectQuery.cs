@@ -455,17 +455,17 @@ namespace DbOperations {
 			if(fromSubQuery) {
 				ByteLookup inner=FindColumn(token.Text,SubQuery.Columns);
 				if(inner!=null) {
-					return new Token(inner.o, token.Kind);
+					return new Token(inner.Name, token.Kind);
 				}
 			} else {
 				ByteLookup outer=FindColumn(token.Text,Columns);
 				if(outer!=null) {
-					ByteLookup inner=FindColumn(outer.o,SubQuery.Columns);
+					ByteLookup inner=FindColumn(outer.Name,SubQuery.Columns);
 					if(inner!=null) {
 						// When the inner column is a computed expression, the outer alias is kept
 						// instead of the inner text. This avoids emitting an expression where a
 						// column name is expected.
-						string name=inner.q==ExpressionKind.Expression?outer.t:inner.o;
+						string name=inner.Kind==ExpressionKind.Expression?outer.Alias:inner.Name;
 						return new Token(name, token.Kind);
 					}
 				}
@@ -476,7 +476,7 @@ namespace DbOperations {
 			if(column==null){
 				return column;
 			}
-			if(column.q==ExpressionKind.Function && column is FunctionExpression) {
+			if(column.Kind==ExpressionKind.Function && column is FunctionExpression) {
 				FunctionExpression function=(FunctionExpression)column;
 				if(function.Arguments!=null) {
 					StringifiableArrayList arguments=new StringifiableArrayList();
@@ -492,29 +492,29 @@ namespace DbOperations {
 					function.Arguments=arguments;
 					return function;
 				}
-			} else if(column.q==ExpressionKind.Column) {  
+			} else if(column.Kind==ExpressionKind.Column) {  
 				if(fromSubQuery) {
-					ByteLookup inner=FindColumn(column.o,SubQuery.Columns);
+					ByteLookup inner=FindColumn(column.Name,SubQuery.Columns);
 					if(inner!=null) {
-						ByteLookup target=FindColumn(inner.t,SubQuery.Columns);
+						ByteLookup target=FindColumn(inner.Alias,SubQuery.Columns);
 						if(target!=null) {
-							string alias= InputHelper.i(column.t)?"":target.t;
-							return new ByteLookup(target.x,inner.o, alias,inner.Y);
+							string alias= InputHelper.i(column.Alias)?"":target.Alias;
+							return new ByteLookup(target.TableName,inner.Name, alias,inner.Value);
 						}
 					}
 				}else {
-					string source=column.x;
-					string name=column.o;
+					string source=column.TableName;
+					string name=column.Name;
 					ByteLookup outer=FindColumn(name,Columns);
 					if(outer!=null) {
-						source=outer.x;
-						name=outer.o;
+						source=outer.TableName;
+						name=outer.Name;
 					}
 					ByteLookup inner=FindColumn(name,SubQuery.Columns);
 					if(inner!=null) {
-						string alias= InputHelper.i(column.t)?"": outer.t;
-						ByteLookup result=new ByteLookup(source,inner.o,alias,inner.Y);
-						result.q=inner.q;
+						string alias= InputHelper.i(column.Alias)?"": outer.Alias;
+						ByteLookup result=new ByteLookup(source,inner.Name,alias,inner.Value);
+						result.Kind=inner.Kind;
 						return result;
 					}
 				}
@@ -526,7 +526,7 @@ namespace DbOperations {
 		/// </summary>
 		private static ByteLookup FindColumn(string name, ColumnList<ByteLookup> columns) {
 			foreach(ByteLookup column in columns) {
-				if(name!=null && (name.Equals(column.o) || name.Equals(column.t))) {
+				if(name!=null && (name.Equals(column.Name) || name.Equals(column.Alias))) {
 					return column;
 				}
 			}
@@ -534,7 +534,7 @@ namespace DbOperations {
 		}
 		public bool SelectsAllColumns() {
 			foreach(ByteLookup column in Columns){
-				if(column.o!=null && column.o.Contains("*")){
+				if(column.Name!=null && column.Name.Contains("*")){
 					return true;
 				}
 			}
@@ -552,7 +552,7 @@ namespace DbOperations {
 			if(next.IsWord()) {throw parser.CreateError(Messages.c("Expected identifier but found {0} with value {1} instead.",new object[]{next.Kind,next.Text}));}
 			bool selectsAll=false;
 			foreach(ByteLookup column in Columns){
-				if(column.o!=null && column.o.Equals("*")) {
+				if(column.Name!=null && column.Name.Equals("*")) {
 					selectsAll=true; break;
 				}
 			}
@@ -569,7 +569,7 @@ namespace DbOperations {
 					}
 					if(index>0 && index <=Columns.p()) {
 						ByteLookup column=Columns.p(index-1);
-						item.SourceName=column.o;
+						item.SourceName=column.Name;
 					} else {
 						throw parser.CreateError(Messages.c("Index out of range: The index must be between 1 and {0}.",new object[]{Columns.p()}));
 					}

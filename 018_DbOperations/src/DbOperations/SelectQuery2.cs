@@ -131,22 +131,22 @@ namespace DbOperations {
                     if (written) {
                         buffer.Append(", ");
                     }
-                    if (column.q == ExpressionKind.Column) {
-                        if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.o, "*", 814, 'ͨ')) {
-                            buffer.Append(column.o);
+                    if (column.Kind == ExpressionKind.Column) {
+                        if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.Name, "*", 814, 'ͨ')) {
+                            buffer.Append(column.Name);
                         } else {
-                            buffer.Append(style.QuoteIdentifier(column.o));
+                            buffer.Append(style.QuoteIdentifier(column.Name));
                         }
-                        if (!(column.t == null || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.t, "", 667, '˝') || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.t, column.o, 247, '±'))) {
-                            buffer.Append(" AS ").Append(style.QuoteIdentifier(column.t));
+                        if (!(column.Alias == null || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.Alias, "", 667, '˝') || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.Alias, column.Name, 247, '±'))) {
+                            buffer.Append(" AS ").Append(style.QuoteIdentifier(column.Alias));
                         }
-                    } else if (column.q == ExpressionKind.Function) {
+                    } else if (column.Kind == ExpressionKind.Function) {
                         buffer.Append(((FunctionExpression)column).ByteTableThree(style));
-                        if (!(column.t == null || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.t, "", 706, 'ʄ'))) {
-                            buffer.Append(" AS ").Append(style.QuoteIdentifier(column.t));
+                        if (!(column.Alias == null || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.Alias, "", 706, 'ʄ'))) {
+                            buffer.Append(" AS ").Append(style.QuoteIdentifier(column.Alias));
                         }
-                    } else if (column.q == ExpressionKind.Literal) {
-                        buffer.Append(SqlParser.Render(column.Y, style)).Append(" AS ").Append(style.QuoteIdentifier(column.t));
+                    } else if (column.Kind == ExpressionKind.Literal) {
+                        buffer.Append(SqlParser.Render(column.Value, style)).Append(" AS ").Append(style.QuoteIdentifier(column.Alias));
                     }
                     written = true;
                 }
@@ -202,10 +202,10 @@ namespace DbOperations {
         /// unless it was quoted. An explicit alias is made unique in the same way.
         /// </summary>
         private void AssignUniqueAlias(IndexTable names, ByteLookup column) {
-            if (column.t == null || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.t, "", 251, '½')) {
-                column.t = MakeUniqueName(names, column.o, column.C.IsQuoted);
+            if (column.Alias == null || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(column.Alias, "", 251, '½')) {
+                column.Alias = MakeUniqueName(names, column.Name, column.NameToken.IsQuoted);
             } else {
-                column.t = MakeUniqueName(names, column.t, false);
+                column.Alias = MakeUniqueName(names, column.Alias, false);
             }
         }
 
@@ -244,13 +244,13 @@ namespace DbOperations {
             ByteLookup[] column = new ByteLookup[1];
             ParseColumnName(parser, true, sourceTable, column);
             ByteLookup result = column[0];
-            result.x = sourceTable;
+            result.TableName = sourceTable;
             Token next = parser.NextToken();
             if (!DateFormat.q<object, object>(next, ",", 952, 986) && !DateFormat.q<object, object>(next, "FROM", 476, 446) && !next.IsWord() && next.Kind == TokenKind.Identifier) {
                 if (DateFormat.q<object, object>(next, "as", 755, 657)) {
                     next = parser.NextToken();
                 }
-                result.t = next.Text;
+                result.Alias = next.Text;
                 parser.NextToken();
             }
             return result;
@@ -286,19 +286,19 @@ namespace DbOperations {
             if (result is FunctionExpression) {
                 // A function with no alias gets one built from the function, so every function
                 // column has a name.
-                if (!(result.t != null && CreateTableStatement.GetTextLength<string>(result.t, 715, '˪') > 0)) {
-                    result.t = FunctionExpression.BuildName((FunctionExpression)result);
+                if (!(result.Alias != null && CreateTableStatement.GetTextLength<string>(result.Alias, 715, '˪') > 0)) {
+                    result.Alias = FunctionExpression.BuildName((FunctionExpression)result);
                 }
             } else if (token.Kind != TokenKind.Identifier) {
-                result.C = new Token(MelmeTro.DbOps.ListViews.ConcatToString<object, object>("Column", (object)Columns.p(), 'ȵ', 'ɴ'), TokenKind.Identifier);
-                string name = result.C.Text;
-                result.t = name;
-                result.o = name;
-                result.Y = token;
-                result.q = ExpressionKind.Literal;
+                result.NameToken = new Token(MelmeTro.DbOps.ListViews.ConcatToString<object, object>("Column", (object)Columns.p(), 'ȵ', 'ɴ'), TokenKind.Identifier);
+                string name = result.NameToken.Text;
+                result.Alias = name;
+                result.Name = name;
+                result.Value = token;
+                result.Kind = ExpressionKind.Literal;
             } else {
-                result.C = token;
-                result.o = token.Text;
+                result.NameToken = token;
+                result.Name = token.Text;
             }
             return token;
         }
@@ -666,14 +666,14 @@ namespace DbOperations {
                     name = new Token(NameMatcher.u(text, dot + 1, CreateTableStatement.GetTextLength<string>(text, 584, 'ɩ')), TokenKind.Identifier);
                 }
             }
-            ((ByteLookup)function).C = name;
-            function.o = ((ByteLookup)function).C.Text;
+            ((ByteLookup)function).NameToken = name;
+            function.Name = ((ByteLookup)function).NameToken.Text;
             bool expectArgument = false;
             parser.NextToken();
             Token token = parser.NextToken();
             bool distinctParenthesis = false;
-            if (function.o != null && !token.IsQuoted && DateFormat.q<object, object>(token, "DISTINCT", 8, 106)) {
-                function.o = CreateTableStatement.JoinText<string, string>(function.o, "_DISTINCT", 957, 952);
+            if (function.Name != null && !token.IsQuoted && DateFormat.q<object, object>(token, "DISTINCT", 8, 106)) {
+                function.Name = CreateTableStatement.JoinText<string, string>(function.Name, "_DISTINCT", 957, 952);
                 if (DateFormat.q<object, object>(parser.PeekToken(), "(", 896, 994)) {
                     distinctParenthesis = true;
                     parser.NextToken();
@@ -707,7 +707,7 @@ namespace DbOperations {
                     // The CAST argument is followed by AS type and an optional (length[, scale]).
                     // These go in as three extra arguments, and -1 marks a length or scale that
                     // was not given.
-                    if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(AccessTypeMapper.FormatUpperName<string>(function.o, 725, 'ʞ'), "CAST", 779, '͍')) {
+                    if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(AccessTypeMapper.FormatUpperName<string>(function.Name, 725, 'ʞ'), "CAST", 779, '͍')) {
                         parser.ExpectToken("AS");
                         Token dataType = parser.NextToken();
                         if (dataType.Kind != TokenKind.Identifier) {

@@ -34,12 +34,12 @@ namespace DbOperations {
 				for (int i = 0; i < Columns.p(); i++) {
 					// "*" has no fixed position, so it cannot be paired one to one with a target
 					// column.
-					if (Columns.p(i).o.Equals("*") || selectQuery.Columns.p(i).o.Equals("*")) {
+					if (Columns.p(i).Name.Equals("*") || selectQuery.Columns.p(i).Name.Equals("*")) {
 						throw Messages.q("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
 					}
 					// Labels each select column with its target column name so the pairing is
 					// carried into the rendered sub-select.
-					selectQuery.Columns.p(i).t = Columns.p(i).o;
+					selectQuery.Columns.p(i).Alias = Columns.p(i).Name;
 				}
 			} else {
 				ParseAssignments(aTokenizer);
@@ -69,7 +69,7 @@ namespace DbOperations {
 					if (i > 0) {
 						buf.Append(",");
 					}
-					buf.Append(aDialect.QuoteIdentifier(this.Columns.p(i).o));
+					buf.Append(aDialect.QuoteIdentifier(this.Columns.p(i).Name));
 				}
 				buf.Append(") ").Append(this.selectQuery.Render(aDialect));
 			} else {
@@ -78,13 +78,13 @@ namespace DbOperations {
 					if (i > 0) {
 						buf.Append(", ");
 					}
-					buf.Append(aDialect.QuoteIdentifier(this.Columns.p(i).o)).Append(" = ");
+					buf.Append(aDialect.QuoteIdentifier(this.Columns.p(i).Name)).Append(" = ");
 					// Variable values are resolved through the dialect instead of being rendered
 					// as a literal expression.
-					if (this.Columns.p(i).Y.IsVariable()) {
-						buf.Append(this.Columns.p(i).Y.Resolve(aDialect));
+					if (this.Columns.p(i).Value.IsVariable()) {
+						buf.Append(this.Columns.p(i).Value.Resolve(aDialect));
 					} else {
-						buf.Append(SqlParser.Render(this.Columns.p(i).Y, aDialect));
+						buf.Append(SqlParser.Render(this.Columns.p(i).Value, aDialect));
 					}
 				}
 				// Only the SET form writes WHERE; the sub-select form carries its own filtering in
