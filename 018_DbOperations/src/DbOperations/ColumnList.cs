@@ -5,7 +5,7 @@ namespace DbOperations
 {
 	/// <summary>
 	/// An ordered list of statement parts (columns, joins, sort entries). The statements count it
-	/// with p(), Count() or GetCount(), read an item with p(i) or GetAt(i), and walk it with V().
+	/// with Count() or GetCount(), read an item with GetAt(i), and walk it with CreateEnumerator().
 	/// </summary>
 	public class ColumnList<T> : IEnumerable<T>
 	{
@@ -14,11 +14,6 @@ namespace DbOperations
 		public void Add(T item)
 		{
 			items.Add(item);
-		}
-
-		public int p()
-		{
-			return items.Count;
 		}
 
 		public int Count()
@@ -31,17 +26,12 @@ namespace DbOperations
 			return items.Count;
 		}
 
-		public T p(int index)
-		{
-			return items[index];
-		}
-
 		public T GetAt(int index)
 		{
 			return items[index];
 		}
 
-		public object V()
+		public object CreateEnumerator()
 		{
 			return new ColumnEnumerator<T>(items.GetEnumerator());
 		}

@@ -109,20 +109,20 @@ namespace DbOperations {
 			
 			// Each parameter is written as "name = value", joined by ", ", e.g. "EXEC proc @a = 1,
 			// @b = @x".
-			for (i=0; i < this.Columns.p(); i++) {
+			for (i=0; i < this.Columns.Count(); i++) {
 				if (i > 0) {
 					sql.Append(", "); //SP params are separated by comma
 				}
 				
-				sql.Append(providers.QuoteIdentifier(this.Columns.p(i).Name));
+				sql.Append(providers.QuoteIdentifier(this.Columns.GetAt(i).Name));
 				sql.Append(" = ");
 				
 				// Variable values are resolved through the quote style; other values are rendered
 				// as SQL text.
-				if (this.Columns.p(i).Value.IsVariable()) {
-					sql.Append(this.Columns.p(i).Value.Resolve(providers));
+				if (this.Columns.GetAt(i).Value.IsVariable()) {
+					sql.Append(this.Columns.GetAt(i).Value.Resolve(providers));
 				} else {
-					sql.Append(SqlParser.Render(this.Columns.p(i).Value, providers));
+					sql.Append(SqlParser.Render(this.Columns.GetAt(i).Value, providers));
 				}
 			}
 			

@@ -34,8 +34,8 @@ namespace DbOperations {
 			var args = new TextBuffer();
 			args.Append("(");
 			// Commas go only between items, so one item gives "(a)" and an empty list gives "()".
-			for (var xi = 0; xi < items.p(); xi++) {
-				var arg = items.p(xi);
+			for (var xi = 0; xi < items.Count(); xi++) {
+				var arg = items.GetAt(xi);
 				if (xi > 0) {
 					args.Append(",");
 				}

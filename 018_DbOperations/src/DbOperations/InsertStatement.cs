@@ -27,19 +27,19 @@ namespace DbOperations
 				Dialect = new SelectQuery(parser);
 				// INSERT-SELECT needs one selected column per target column; a mismatch is
 				// rejected before any column is paired.
-				if (Dialect.Columns.p() != Columns.p())
+				if (Dialect.Columns.Count() != Columns.Count())
 				{
 					throw parser.CreateError(Messages.c("SQL column count does not match.", new object[0]));
 				}
-				for (int index = 0; index < Columns.p(); index++)
+				for (int index = 0; index < Columns.Count(); index++)
 				{
-					if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Columns.p(index).Name, "*", 572, 'ɺ') || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Dialect.Columns.p(index).Name, "*", 673, '˧'))
+					if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Columns.GetAt(index).Name, "*", 572, 'ɺ') || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Dialect.Columns.GetAt(index).Name, "*", 673, '˧'))
 					{
 						throw Messages.q("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.", new object[0]);
 					}
 					// Each selected column takes its target column's name, pairing them by
 					// position.
-					Dialect.Columns.p(index).Alias = Columns.p(index).Name;
+					Dialect.Columns.GetAt(index).Alias = Columns.GetAt(index).Name;
 				}
 			}
 			else
@@ -60,16 +60,16 @@ namespace DbOperations
 		{
 			TextBuffer buffer = new TextBuffer();
 			buffer.Append(InsertKeyword).Append(" INTO ").Append(style.QuoteIdentifier(TableName));
-			if (Columns.p() > 0)
+			if (Columns.Count() > 0)
 			{
 				buffer.Append(" (");
-				for (int index = 0; index < Columns.p(); index++)
+				for (int index = 0; index < Columns.Count(); index++)
 				{
 					if (index > 0)
 					{
 						buffer.Append(", ");
 					}
-					buffer.Append(style.QuoteIdentifier(Columns.p(index).Name));
+					buffer.Append(style.QuoteIdentifier(Columns.GetAt(index).Name));
 				}
 				buffer.Append(")");
 			}
@@ -83,10 +83,10 @@ namespace DbOperations
 			{
 				buffer.Append(" DEFAULT VALUES");
 			}
-			else if (Columns.p() > 0)
+			else if (Columns.Count() > 0)
 			{
 				buffer.Append(" VALUES (");
-				for (int index = 0; index < Columns.p(); index++)
+				for (int index = 0; index < Columns.Count(); index++)
 				{
 					if (index > 0)
 					{
@@ -94,13 +94,13 @@ namespace DbOperations
 					}
 					// Variables such as numbered parameters are written resolved rather than
 					// rendered as literal tokens.
-					if (Columns.p(index).Value.IsVariable())
+					if (Columns.GetAt(index).Value.IsVariable())
 					{
-						buffer.Append(Columns.p(index).Value.Resolve(style));
+						buffer.Append(Columns.GetAt(index).Value.Resolve(style));
 					}
 					else
 					{
-						buffer.Append(SqlParser.Render(Columns.p(index).Value, style));
+						buffer.Append(SqlParser.Render(Columns.GetAt(index).Value, style));
 					}
 				}
 				buffer.Append(")");
@@ -163,7 +163,7 @@ namespace DbOperations
 				{
 					throw parser.CreateError(Messages.c("Expected value but statement ended prematurely.", new object[0]));
 				}
-				if (index >= Columns.p())
+				if (index >= Columns.Count())
 				{
 					throw parser.CreateError(Messages.c("VALUE clause has more values than the column list.", new object[0]));
 				}
@@ -180,7 +180,7 @@ namespace DbOperations
 					token = parser.NextToken();
 					parser.ExpectToken(")");
 				}
-				Columns.p(index).Value = token;
+				Columns.GetAt(index).Value = token;
 				index++;
 				token = parser.NextToken();
 				if (token == null)
@@ -197,7 +197,7 @@ namespace DbOperations
 				}
 			}
 			// Too few values are rejected here as well; the message is the same as for too many.
-			if (index < Columns.p())
+			if (index < Columns.Count())
 			{
 				throw parser.CreateError(Messages.c("VALUE clause has more values than the column list.", new object[0]));
 			}

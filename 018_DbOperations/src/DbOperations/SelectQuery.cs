@@ -74,19 +74,19 @@ namespace DbOperations {
 				sql.Append(" FROM ").Append(style.QuoteIdentifier(TableName));
 				if(Suffix!=null && !Suffix.Equals("")) sql.Append(" AS "+style.QuoteIdentifier(Suffix)) ;
 				if(Joins!=null) {
-					for(int i=0; i<Joins.p();i++) {
+					for(int i=0; i<Joins.Count();i++) {
 						// NATURAL entries come from comma-separated table lists, so they are
 						// written back as ", table" rather than as a JOIN keyword.
-						if(Joins.p(i).Prefix.Equals("NATURAL")){sql.Append(", ") ;} else {
-							sql.Append(" "+Joins.p(i).Prefix+" JOIN ");
+						if(Joins.GetAt(i).Prefix.Equals("NATURAL")){sql.Append(", ") ;} else {
+							sql.Append(" "+Joins.GetAt(i).Prefix+" JOIN ");
 						}
-					 sql.Append(style.QuoteIdentifier(Joins.p(i).Suffix));
-						if(Joins.p(i).CharTable!=null && !Joins.p(i).CharTable.Equals("")){ sql.Append(" AS "+style.QuoteIdentifier(Joins.p(i).CharTable)); }	
+					 sql.Append(style.QuoteIdentifier(Joins.GetAt(i).Suffix));
+						if(Joins.GetAt(i).CharTable!=null && !Joins.GetAt(i).CharTable.Equals("")){ sql.Append(" AS "+style.QuoteIdentifier(Joins.GetAt(i).CharTable)); }	
 						// Only a single comparison is written back as the ON clause. Other
 						// condition shapes leave the join without ON.
-						if(Joins.p(i).Condition!=null) {
-							if(Joins.p(i).Condition is ComparisonCondition){
-								ComparisonCondition on=(ComparisonCondition)Joins.p(i).Condition;
+						if(Joins.GetAt(i).Condition!=null) {
+							if(Joins.GetAt(i).Condition is ComparisonCondition){
+								ComparisonCondition on=(ComparisonCondition)Joins.GetAt(i).Condition;
 								sql.Append(" ON " +style.QuoteIdentifier(on.LeftToken.Text)+" "+on.Operator +" "+ style.QuoteIdentifier(on.RightToken.Text)  ) ;
 							}
 						}
@@ -96,22 +96,22 @@ namespace DbOperations {
 					sql.Append(" WHERE ");
 					WriteWhere(sql, style);
 				}
-				if(GroupBy.p()>0) {
+				if(GroupBy.Count()>0) {
 					sql.Append(" GROUP BY ");
-					for(int i=0; i< GroupBy.p();i++) {
+					for(int i=0; i< GroupBy.Count();i++) {
 						if(i>0) {
 							sql.Append(", ");
 						}
-						sql.Append(style.QuoteIdentifier(GroupBy.p(i).Text));
+						sql.Append(style.QuoteIdentifier(GroupBy.GetAt(i).Text));
 					}
 				}
-				if(OrderBy.p()>0) {
+				if(OrderBy.Count()>0) {
 					sql.Append(" ORDER BY ");
-					for(int i=0; i<OrderBy.p();i++) {
+					for(int i=0; i<OrderBy.Count();i++) {
 						if(i>0) {
 							sql.Append(", "); 
 						}
-						sql.Append(style.QuoteIdentifier(OrderBy.p(i).SourceName)).Append(" ").Append(GetDirectionText(OrderBy.p(i).Listener));
+						sql.Append(style.QuoteIdentifier(OrderBy.GetAt(i).SourceName)).Append(" ").Append(GetDirectionText(OrderBy.GetAt(i).Listener));
 					}
 				}
 				if(useLimit && style.IsWrappedValue()) {
@@ -567,11 +567,11 @@ namespace DbOperations {
 					if(!parsed[0]) {
 						throw parser.CreateError(Messages.c("Expected a number or ','. Found '{0}' instead.",new object[]{item.Source.Text}));
 					}
-					if(index>0 && index <=Columns.p()) {
-						ByteLookup column=Columns.p(index-1);
+					if(index>0 && index <=Columns.Count()) {
+						ByteLookup column=Columns.GetAt(index-1);
 						item.SourceName=column.Name;
 					} else {
-						throw parser.CreateError(Messages.c("Index out of range: The index must be between 1 and {0}.",new object[]{Columns.p()}));
+						throw parser.CreateError(Messages.c("Index out of range: The index must be between 1 and {0}.",new object[]{Columns.Count()}));
 					}
 				}
 				OrderBy.Add(item);

@@ -37,7 +37,7 @@ namespace DbOperations {
         public SelectQuery2 Clone() {
             SelectQuery2 copy = this.CreateInstance();
             copy.Columns = new ColumnList<ByteLookup>();
-            ColumnEnumerator<ByteLookup> columns = (ColumnEnumerator<ByteLookup>)Columns.V();
+            ColumnEnumerator<ByteLookup> columns = (ColumnEnumerator<ByteLookup>)Columns.CreateEnumerator();
             try {
                 while (columns.MoveNext()) {
                     copy.Columns.Add(columns.Current.CloneExpression());
@@ -55,7 +55,7 @@ namespace DbOperations {
                 copy.Having = Having.CloneNode();
             }
             copy.OrderBy = new ColumnList<DomainContext>();
-            ColumnEnumerator<DomainContext> orderBy = (ColumnEnumerator<DomainContext>)OrderBy.V();
+            ColumnEnumerator<DomainContext> orderBy = (ColumnEnumerator<DomainContext>)OrderBy.CreateEnumerator();
             try {
                 while (orderBy.MoveNext()) {
                     DomainContext item = orderBy.Current;
@@ -66,7 +66,7 @@ namespace DbOperations {
                     ((IDisposable)orderBy).Dispose();
                 }
             }
-            ColumnEnumerator<Token> groupBy = (ColumnEnumerator<Token>)GroupBy.V();
+            ColumnEnumerator<Token> groupBy = (ColumnEnumerator<Token>)GroupBy.CreateEnumerator();
             try {
                 while (groupBy.MoveNext()) {
                     copy.GroupBy.Add(groupBy.Current);
@@ -76,7 +76,7 @@ namespace DbOperations {
                     ((IDisposable)groupBy).Dispose();
                 }
             }
-            ColumnEnumerator<SqlParameterHelper> joins = (ColumnEnumerator<SqlParameterHelper>)Joins.V();
+            ColumnEnumerator<SqlParameterHelper> joins = (ColumnEnumerator<SqlParameterHelper>)Joins.CreateEnumerator();
             try {
                 while (joins.MoveNext()) {
                     copy.Joins.Add(joins.Current);
@@ -124,7 +124,7 @@ namespace DbOperations {
         /// </summary>
         protected internal void WriteColumns(TextBuffer buffer, QuoteStyle style) {
             bool written = false;
-            ColumnEnumerator<ByteLookup> columns = (ColumnEnumerator<ByteLookup>)Columns.V();
+            ColumnEnumerator<ByteLookup> columns = (ColumnEnumerator<ByteLookup>)Columns.CreateEnumerator();
             try {
                 while (columns.MoveNext()) {
                     ByteLookup column = columns.Current;
@@ -290,7 +290,7 @@ namespace DbOperations {
                     result.Alias = FunctionExpression.BuildName((FunctionExpression)result);
                 }
             } else if (token.Kind != TokenKind.Identifier) {
-                result.NameToken = new Token(MelmeTro.DbOps.ListViews.ConcatToString<object, object>("Column", (object)Columns.p(), 'ȵ', 'ɴ'), TokenKind.Identifier);
+                result.NameToken = new Token(MelmeTro.DbOps.ListViews.ConcatToString<object, object>("Column", (object)Columns.Count(), 'ȵ', 'ɴ'), TokenKind.Identifier);
                 string name = result.NameToken.Text;
                 result.Alias = name;
                 result.Name = name;

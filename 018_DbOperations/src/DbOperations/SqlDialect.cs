@@ -545,10 +545,10 @@ namespace DbOperations {
 			}
 			// Paging by nested TOP needs a sort column, so a paged query without ORDER BY throws
 			// instead of producing an unordered page.
-			if (statement.GetSelect().OrderBy.p() <= 0) { 
+			if (statement.GetSelect().OrderBy.Count() <= 0) { 
 				throw DbErrors.Create(403); 
 			}
-			DomainContext order = (DomainContext)select.OrderBy.p(0);
+			DomainContext order = (DomainContext)select.OrderBy.GetAt(0);
 			string column = style.QuoteIdentifier(order.SourceName);
 			// The first ORDER BY column decides direction. The middle query sorts it the opposite
 			// way and the outer query sorts it back, so the last rows of the inner set come out in

@@ -36,7 +36,7 @@ namespace DbOperations
 				if(((Token)token).IsWord())
 					throw parser.CreateError(Messages.c("Statement ended prematurely before ')'.", new object[0]));
 				// An empty list, "name()", is a call without arguments.
-				if(DateFormat.q<object, object>((Token)token, ")", 613, 519) && this.Columns.p() == 0)
+				if(DateFormat.q<object, object>((Token)token, ")", 613, 519) && this.Columns.Count() == 0)
 					break;
 				// Each "?" is renamed to "@" plus the current ParameterIndex, which then advances,
 				// so with the index at 0 three placeholders become @0, @1 and @2 in order.
@@ -74,7 +74,7 @@ namespace DbOperations
 			int i = 0;
 			// One positional "?" is written per collected column, so the named parameters map back
 			// by position.
-			while(i < this.Columns.p())
+			while(i < this.Columns.Count())
 			{
 				if(i > 0) sql.Append(", ");
 				sql.Append("?");

@@ -28,18 +28,18 @@ namespace DbOperations {
 				selectQuery = new SelectQuery(aTokenizer);
 				// Each listed column takes the select column at the same position, so both counts
 				// must match exactly.
-				if (selectQuery.Columns.p() != this.Columns.p()) {
+				if (selectQuery.Columns.Count() != this.Columns.Count()) {
 					throw aTokenizer.CreateError(Messages.c("SQL column count does not match.", new object[0]));
 				}
-				for (int i = 0; i < Columns.p(); i++) {
+				for (int i = 0; i < Columns.Count(); i++) {
 					// "*" has no fixed position, so it cannot be paired one to one with a target
 					// column.
-					if (Columns.p(i).Name.Equals("*") || selectQuery.Columns.p(i).Name.Equals("*")) {
+					if (Columns.GetAt(i).Name.Equals("*") || selectQuery.Columns.GetAt(i).Name.Equals("*")) {
 						throw Messages.q("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
 					}
 					// Labels each select column with its target column name so the pairing is
 					// carried into the rendered sub-select.
-					selectQuery.Columns.p(i).Alias = Columns.p(i).Name;
+					selectQuery.Columns.GetAt(i).Alias = Columns.GetAt(i).Name;
 				}
 			} else {
 				ParseAssignments(aTokenizer);
@@ -65,26 +65,26 @@ namespace DbOperations {
 			buf.Append("UPDATE ").Append(aDialect.QuoteIdentifier(this.TableName)).Append(" ");
 			if (this.selectQuery != null) {
 				buf.Append("(");
-				for (int i = 0; i < this.Columns.p(); i++) {
+				for (int i = 0; i < this.Columns.Count(); i++) {
 					if (i > 0) {
 						buf.Append(",");
 					}
-					buf.Append(aDialect.QuoteIdentifier(this.Columns.p(i).Name));
+					buf.Append(aDialect.QuoteIdentifier(this.Columns.GetAt(i).Name));
 				}
 				buf.Append(") ").Append(this.selectQuery.Render(aDialect));
 			} else {
 				buf.Append(" SET ");
-				for (var i = 0; i < Columns.p(); i++) {
+				for (var i = 0; i < Columns.Count(); i++) {
 					if (i > 0) {
 						buf.Append(", ");
 					}
-					buf.Append(aDialect.QuoteIdentifier(this.Columns.p(i).Name)).Append(" = ");
+					buf.Append(aDialect.QuoteIdentifier(this.Columns.GetAt(i).Name)).Append(" = ");
 					// Variable values are resolved through the dialect instead of being rendered
 					// as a literal expression.
-					if (this.Columns.p(i).Value.IsVariable()) {
-						buf.Append(this.Columns.p(i).Value.Resolve(aDialect));
+					if (this.Columns.GetAt(i).Value.IsVariable()) {
+						buf.Append(this.Columns.GetAt(i).Value.Resolve(aDialect));
 					} else {
-						buf.Append(SqlParser.Render(this.Columns.p(i).Value, aDialect));
+						buf.Append(SqlParser.Render(this.Columns.GetAt(i).Value, aDialect));
 					}
 				}
 				// Only the SET form writes WHERE; the sub-select form carries its own filtering in
