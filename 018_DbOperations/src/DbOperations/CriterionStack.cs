@@ -3,28 +3,28 @@ using System.Collections.Generic;
 namespace DbOperations
 {
 	/// <summary>
-	/// The operand and connector stacks of the WHERE parser: B pushes, P pops, L peeks and j counts.
+	/// The operand and connector stacks of the WHERE parser: Push, Pop, Peek and Count.
 	/// </summary>
 	public class CriterionStack<T>
 	{
 		private Stack<T> items = new Stack<T>();
 
-		public void B(T item)
+		public void Push(T item)
 		{
 			items.Push(item);
 		}
 
-		public T P()
+		public T Pop()
 		{
 			return items.Pop();
 		}
 
-		public T L()
+		public T Peek()
 		{
 			return items.Peek();
 		}
 
-		public int j()
+		public int Count()
 		{
 			return items.Count;
 		}

@@ -175,9 +175,9 @@ namespace DbOperations {
 				join.Prefix=joinType;
 				// The join target is whichever table and alias ParseTableSource pushed last. It
 				// falls back to empty when nothing was pushed.
-				join.Terminator=tables.j()>0? tables.P():Token.Empty;
+				join.Terminator=tables.Count()>0? tables.Pop():Token.Empty;
 				join.Suffix=join.Terminator.Equals(Token.Empty) ? "" : join.Terminator.Text;
-				join.CharTable=aliases.j()>0?aliases.P():"";
+				join.CharTable=aliases.Count()>0?aliases.Pop():"";
 				if(parser.PeekToken().Equals("ON")) {
 					parser.ExpectKeyword("ON");
 					join.Condition=ParseCriteria(parser);
@@ -190,10 +190,10 @@ namespace DbOperations {
 			CriterionStack<Token> tables=new CriterionStack<Token>();
 			CriterionStack<string> aliases=new CriterionStack<string>();
 			ParseTableSource(parser,tables,aliases, new bool[]{false});
-			if(tables.j()>0) {
-				EmptyToken=tables.P();
+			if(tables.Count()>0) {
+				EmptyToken=tables.Pop();
 				TableName= EmptyToken.Text;
-				Suffix= aliases.j()>0?aliases.P() : "";
+				Suffix= aliases.Count()>0?aliases.Pop() : "";
 			}
 			if(ColumnAliases.p()<=0) {
 				parser.CreateError(Messages.c("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
@@ -229,9 +229,9 @@ namespace DbOperations {
 				if(natural[0]){
 					SqlParameterHelper join=new SqlParameterHelper();
 					join.Prefix="NATURAL";
-					join.Terminator=tables.j()>0? tables.P():Token.Empty;
+					join.Terminator=tables.Count()>0? tables.Pop():Token.Empty;
 					join.Suffix=join.Terminator.Equals(Token.Empty) ? "" : join.Terminator.Text;
-					join.CharTable=aliases.j()>0?aliases.P():"";
+					join.CharTable=aliases.Count()>0?aliases.Pop():"";
 					Joins.Add(join);
 				}
 				natural[0]=false;
@@ -306,8 +306,8 @@ namespace DbOperations {
 				if (alias != null && !alias.Equals("")){
 					TableAliases.L(alias,table.Text);
 				}
-				aliases.B(alias);
-				tables.B(table);
+				aliases.Push(alias);
+				tables.Push(table);
 				return true;
 			}
 		}

@@ -352,7 +352,7 @@ namespace DbOperations {
                     if (afterCriterion) {
                         break;
                     }
-                    criteria.B(ParseComparison(parser, operators, openCount));
+                    criteria.Push(ParseComparison(parser, operators, openCount));
                     afterCriterion = true;
                     continue;
                 }
@@ -360,14 +360,14 @@ namespace DbOperations {
                 parser.NextToken();
                 if (op == ConditionOperator.OpenParen) {
                     openCount[0]++;
-                    operators.B(op);
+                    operators.Push(op);
                 } else if (op == ConditionOperator.Not) {
-                    operators.B(op);
+                    operators.Push(op);
                 } else if (op == ConditionOperator.CloseParen) {
                     openCount[0]--;
                     bool matched = false;
-                    while (operators.j() > 0) {
-                        ConditionOperator top = operators.P();
+                    while (operators.Count() > 0) {
+                        ConditionOperator top = operators.Pop();
                         if (top == ConditionOperator.OpenParen) {
                             matched = true;
                             break;
@@ -389,9 +389,9 @@ namespace DbOperations {
                     // to the whole group; the clause ends there unless AND, OR or an operator
                     // follows.
                     if (openCount[0] == 0) {
-                        if (operators.j() > 0 && operators.L() == ConditionOperator.Not) {
-                            operators.P();
-                            this.NegateCriterion(criteria.L());
+                        if (operators.Count() > 0 && operators.Peek() == ConditionOperator.Not) {
+                            operators.Pop();
+                            this.NegateCriterion(criteria.Peek());
                         }
                         Token next = parser.PeekToken();
                         if (!(DateFormat.q<object, object>(next, "AND", 803, 833) || DateFormat.q<object, object>(next, "OR", 730, 696) || next.Kind == TokenKind.Operator)) {
@@ -399,8 +399,8 @@ namespace DbOperations {
                         }
                     }
                 } else {
-                    while (operators.j() > 0) {
-                        ConditionOperator top = operators.L();
+                    while (operators.Count() > 0) {
+                        ConditionOperator top = operators.Peek();
                         // Operators are compared by enum order: reduction stops at the first
                         // stacked operator that is not lower than the incoming one, so the enum
                         // order of ConditionOperator sets precedence and a change to it changes
@@ -408,22 +408,22 @@ namespace DbOperations {
                         if (op <= top) {
                             break;
                         }
-                        operators.P();
+                        operators.Pop();
                         ReduceCriteria(criteria, top);
                     }
-                    operators.B(op);
+                    operators.Push(op);
                 }
             }
             // Any '(' still stacked at the end has no closing ')'. An empty clause or a dangling
             // connector leaves the criteria stack short, and the pops fail there.
-            while (operators.j() > 0) {
-                ConditionOperator top = operators.P();
+            while (operators.Count() > 0) {
+                ConditionOperator top = operators.Pop();
                 if (top == ConditionOperator.CloseParen || top == ConditionOperator.OpenParen) {
                     throw parser.CreateError(Messages.c("Found '(' with no matching ')'.", new object[0]));
                 }
                 ReduceCriteria(criteria, top);
             }
-            return criteria.P();
+            return criteria.Pop();
         }
 
         /// <summary>
@@ -482,11 +482,11 @@ namespace DbOperations {
         /// </summary>
         protected internal void ReduceCriteria(CriterionStack<Condition> criteria, ConditionOperator op) {
             if (op == ConditionOperator.Not) {
-                this.NegateCriterion(criteria.L());
+                this.NegateCriterion(criteria.Peek());
             } else {
-                Condition right = criteria.P();
-                Condition left = criteria.P();
-                criteria.B(new BinaryCondition(op, left, right));
+                Condition right = criteria.Pop();
+                Condition left = criteria.Pop();
+                criteria.Push(new BinaryCondition(op, left, right));
             }
         }
 
@@ -522,8 +522,8 @@ namespace DbOperations {
             // Handles "(func(x))": a ')' straight after the left side closes the '(' that was
             // pushed just before it, so the operator and the count are removed here and not by the
             // main loop.
-            if (DateFormat.q<object, object>(op, ")", 1015, 917) && openCount[0] > 0 && operators.j() > 0 && operators.L() == ConditionOperator.OpenParen) {
-                operators.P();
+            if (DateFormat.q<object, object>(op, ")", 1015, 917) && openCount[0] > 0 && operators.Count() > 0 && operators.Peek() == ConditionOperator.OpenParen) {
+                operators.Pop();
                 openCount[0]--;
                 parser.NextToken();
                 op = parser.PeekToken();
