@@ -81,7 +81,7 @@ namespace DbOperations
 				}
 				else
 				{
-					throw Messages.q("SQLException", "Value [{0}] does not fall within the expected range,", new object[] { value.ToString() });
+					throw Messages.Error("SQLException", "Value [{0}] does not fall within the expected range,", new object[] { value.ToString() });
 				}
 			}
 			else

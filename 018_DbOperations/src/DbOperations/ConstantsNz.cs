@@ -38,7 +38,7 @@ namespace DbOperations {
 						args = new object[1];
 						string message = "Syntax error near [{0}]. Expected an integer value.";
 						(args as object[])[0] = (token as Token).Text;
-						throw parser.CreateError(Messages.c(message, args as object[]));
+						throw parser.CreateError(Messages.Format(message, args as object[]));
 					}
 				} else {
 					object args;
@@ -46,7 +46,7 @@ namespace DbOperations {
 					args = new object[1];
 					string message = "Syntax error near [{0}]";
 					(args as object[])[0] = (token as Token).Text;
-					throw parser.CreateError(Messages.c(message, (object[])args));
+					throw parser.CreateError(Messages.Format(message, (object[])args));
 				}
 			}
 		}

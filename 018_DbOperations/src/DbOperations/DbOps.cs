@@ -598,19 +598,14 @@ namespace DbOperations
         }
         private static string currentLanguage = Messages.EnglishCode;
 
-        // The statements call these with no name resolver: c and Format give the message, q the
+        // The statements call these with no name resolver: Format gives the message, Error the
         // exception.
-        public static string c(string format, params object[] args)
-        {
-            return Localize(null, format, args);
-        }
-
         public static string Format(string format, params object[] args)
         {
             return Localize(null, format, args);
         }
 
-        public static MelmeTro.RSBException q(string code, string format, params object[] args)
+        public static MelmeTro.RSBException Error(string code, string format, params object[] args)
         {
             return CreateError(null, code, format, args);
         }

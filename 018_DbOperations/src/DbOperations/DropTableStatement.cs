@@ -36,7 +36,7 @@ namespace DbOperations {
 			
 			// A word token here makes parsing fail with the premature-end message.
 			if (element.IsWord()) {
-				throw sqltokens.CreateError(Messages.c("Expected table name but statement ended prematurely.", new object[0]));
+				throw sqltokens.CreateError(Messages.Format("Expected table name but statement ended prematurely.", new object[0]));
 			}
 			TableName = element.Text;
 			EmptyToken = element;

@@ -25,7 +25,7 @@ namespace DbOperations {
 			element = sqltokens.NextToken();
 			
 			if (element.IsWord()) {
-				throw sqltokens.CreateError(Messages.c("Expected stored procedure name but statement ended prematurely.", new object[0]));
+				throw sqltokens.CreateError(Messages.Format("Expected stored procedure name but statement ended prematurely.", new object[0]));
 			}
 			
 			TableName = element.Text;
@@ -47,7 +47,7 @@ namespace DbOperations {
 				paramname = sqltokens.NextToken();
 				param = paramname;
 				if (paramname.IsWord()) {
-					throw sqltokens.CreateError(Messages.c("Expected parameter=value expression but statement ended prematurely.", new object[0]));
+					throw sqltokens.CreateError(Messages.Format("Expected parameter=value expression but statement ended prematurely.", new object[0]));
 				}
 
 				// A lone value followed by a comma or the end is positional; otherwise a
@@ -65,10 +65,10 @@ namespace DbOperations {
 					Token nameEquals = sqltokens.NextToken();
 					param = sqltokens.NextToken();
 					if (nameEquals.IsWord() || param.IsWord()) {
-						throw sqltokens.CreateError(Messages.c("Expected parameter=value expression but statement ended prematurely.", new object[0]));
+						throw sqltokens.CreateError(Messages.Format("Expected parameter=value expression but statement ended prematurely.", new object[0]));
 					}
 					if (!DateFormat.q<object, object>(nameEquals, "=", 843, 809)) {
-						throw sqltokens.CreateError(Messages.c("Expected '=' but found '{0}'.", new object[] { nameEquals.Text }));
+						throw sqltokens.CreateError(Messages.Format("Expected '=' but found '{0}'.", new object[] { nameEquals.Text }));
 					}
 					// A placeholder value takes the next index name, so placeholders and
 					// positional values share one counter.
@@ -87,7 +87,7 @@ namespace DbOperations {
 				}
 				
 				if (!DateFormat.q<object, object>(un, ",", 522, 616)) {
-					throw sqltokens.CreateError(Messages.c("Expected ',', found '{0}'", new object[] { un.Text }));
+					throw sqltokens.CreateError(Messages.Format("Expected ',', found '{0}'", new object[] { un.Text }));
 				}
 				
 				//discard ','

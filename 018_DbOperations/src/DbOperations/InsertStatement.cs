@@ -29,13 +29,13 @@ namespace DbOperations
 				// rejected before any column is paired.
 				if (Dialect.Columns.Count() != Columns.Count())
 				{
-					throw parser.CreateError(Messages.c("SQL column count does not match.", new object[0]));
+					throw parser.CreateError(Messages.Format("SQL column count does not match.", new object[0]));
 				}
 				for (int index = 0; index < Columns.Count(); index++)
 				{
 					if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Columns.GetAt(index).Name, "*", 572, 'ɺ') || Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(Dialect.Columns.GetAt(index).Name, "*", 673, '˧'))
 					{
-						throw Messages.q("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.", new object[0]);
+						throw Messages.Error("QueryException", "Column name '*' cannot be used for INSERT-SELECT query.", new object[0]);
 					}
 					// Each selected column takes its target column's name, pairing them by
 					// position.
@@ -113,7 +113,7 @@ namespace DbOperations
 			Token token = parser.NextToken();
 			if (token.IsWord())
 			{
-				throw parser.CreateError(Messages.c("Expected table name but statement ended prematurely.", new object[0]));
+				throw parser.CreateError(Messages.Format("Expected table name but statement ended prematurely.", new object[0]));
 			}
 			EmptyToken = token;
 			TableName = token.Text;
@@ -137,7 +137,7 @@ namespace DbOperations
 		{
 			if (!TokenMatcher.q<object, object>(parser.NextToken(), "(", 142, 236))
 			{
-				throw parser.CreateError(Messages.c("Expected '('. Found: {0}", new object[] { parser.CurrentToken() }));
+				throw parser.CreateError(Messages.Format("Expected '('. Found: {0}", new object[] { parser.CurrentToken() }));
 			}
 			ParseColumns(parser, ")");
 		}
@@ -149,11 +149,11 @@ namespace DbOperations
 		{
 			if (!TokenMatcher.q<object, object>(parser.NextToken(), "VALUES", 564, 598))
 			{
-				throw parser.CreateError(Messages.c("Expected 'VALUES'. Found: {0}", new object[] { parser.CurrentToken() }));
+				throw parser.CreateError(Messages.Format("Expected 'VALUES'. Found: {0}", new object[] { parser.CurrentToken() }));
 			}
 			if (!TokenMatcher.q<object, object>(parser.NextToken(), "(", 961, 931))
 			{
-				throw parser.CreateError(Messages.c("Expected '('. Found: {0}", new object[] { parser.CurrentToken() }));
+				throw parser.CreateError(Messages.Format("Expected '('. Found: {0}", new object[] { parser.CurrentToken() }));
 			}
 			int index = 0;
 			while (true)
@@ -161,11 +161,11 @@ namespace DbOperations
 				Token token = parser.NextToken();
 				if (token.IsWord())
 				{
-					throw parser.CreateError(Messages.c("Expected value but statement ended prematurely.", new object[0]));
+					throw parser.CreateError(Messages.Format("Expected value but statement ended prematurely.", new object[0]));
 				}
 				if (index >= Columns.Count())
 				{
-					throw parser.CreateError(Messages.c("VALUE clause has more values than the column list.", new object[0]));
+					throw parser.CreateError(Messages.Format("VALUE clause has more values than the column list.", new object[0]));
 				}
 				// Each "?" becomes "@" plus the running ParameterIndex, so the first two
 				// placeholders give "@0" and "@1" when the index starts at zero.
@@ -185,7 +185,7 @@ namespace DbOperations
 				token = parser.NextToken();
 				if (token == null)
 				{
-					throw parser.CreateError(Messages.c("Expected ')' but statement ended prematurely.", new object[0]));
+					throw parser.CreateError(Messages.Format("Expected ')' but statement ended prematurely.", new object[0]));
 				}
 				if (TokenMatcher.q<object, object>(token, ")", 584, 554))
 				{
@@ -193,13 +193,13 @@ namespace DbOperations
 				}
 				if (!TokenMatcher.q<object, object>(token, ",", 8, 106))
 				{
-					throw parser.CreateError(Messages.c("Expected ',', found '{0}'", new object[] { token }));
+					throw parser.CreateError(Messages.Format("Expected ',', found '{0}'", new object[] { token }));
 				}
 			}
 			// Too few values are rejected here as well; the message is the same as for too many.
 			if (index < Columns.Count())
 			{
-				throw parser.CreateError(Messages.c("VALUE clause has more values than the column list.", new object[0]));
+				throw parser.CreateError(Messages.Format("VALUE clause has more values than the column list.", new object[0]));
 			}
 		}
 

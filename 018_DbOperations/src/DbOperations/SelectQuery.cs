@@ -186,7 +186,7 @@ namespace DbOperations {
 			}
 		}
 		public void ParseFrom(SqlParser parser) {
-			if(!parser.CurrentToken().Equals("FROM")) { throw parser.CreateError(Messages.c("Expected FROM. Found: {0}",new object[]{parser.CurrentToken()})); }
+			if(!parser.CurrentToken().Equals("FROM")) { throw parser.CreateError(Messages.Format("Expected FROM. Found: {0}",new object[]{parser.CurrentToken()})); }
 			CriterionStack<Token> tables=new CriterionStack<Token>();
 			CriterionStack<string> aliases=new CriterionStack<string>();
 			ParseTableSource(parser,tables,aliases, new bool[]{false});
@@ -196,7 +196,7 @@ namespace DbOperations {
 				Suffix= aliases.Count()>0?aliases.Pop() : "";
 			}
 			if(ColumnAliases.p()<=0) {
-				parser.CreateError(Messages.c("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
+				parser.CreateError(Messages.Format("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
 			}
 		}
 		public void ParseTableSource(SqlParser parser,CriterionStack<Token> tables, CriterionStack<string> aliases, bool[] natural) {
@@ -245,7 +245,7 @@ namespace DbOperations {
 				ParseTableSource(parser,tables ,aliases,natural);
 				Token token=parser.PeekToken();
 				if(token.IsWord() || !token.Equals(")")){
-					throw parser.CreateError(Messages.c("Missing closing parenthesis.",new object[0]));
+					throw parser.CreateError(Messages.Format("Missing closing parenthesis.",new object[0]));
 				}
 				if(token.Equals(")")) {
 					parser.NextToken();
@@ -267,7 +267,7 @@ namespace DbOperations {
 				token=parser.PeekToken();
 				natural[0]=true;
 				if(token.IsWord() ||IsSourceEnd(token)) {
-					throw parser.CreateError(Messages.c("Syntax error near [{0}]",new object[]{token}));
+					throw parser.CreateError(Messages.Format("Syntax error near [{0}]",new object[]{token}));
 				}
 			}
 			if(IsSourceEnd(token)) {
@@ -286,18 +286,18 @@ namespace DbOperations {
 				}
 				if(!token.Equals(",") && !IsSourceEnd(token) && !IsJoinKeyword(token)) {
 					if(!IsAliasToken(token)) {
-						throw parser.CreateError(Messages.c("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
+						throw parser.CreateError(Messages.Format("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
 					}
 					alias=token.Text;
 					parser.NextToken();
 				}
 				// Rejects "AS" that is not followed by an alias name.
 				if(parser.CurrentToken().Equals("AS")) {
-					throw parser.CreateError(Messages.c("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
+					throw parser.CreateError(Messages.Format("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
 				}
 				token=parser.PeekToken();
 				if(!token.Equals(",") && !IsSourceEnd(token) && !IsJoinKeyword(token)) {
-					throw parser.CreateError(Messages.c("Syntax error near [{0}]",new object[]{token}));
+					throw parser.CreateError(Messages.Format("Syntax error near [{0}]",new object[]{token}));
 				}
 				// Each table is recorded under its own name in the alias and token maps. The
 				// table-alias map is filled only when an alias was given.
@@ -546,10 +546,10 @@ namespace DbOperations {
 		public void ParseOrderBy(SqlParser parser,bool nested) {
 			Token token=parser.CurrentToken();
 			if(token.IsWord()){return;}
-			if(!token.Equals("ORDER")) {throw parser.CreateError(Messages.c("Expected ORDER. Found: {0}",new object[]{token}));}
+			if(!token.Equals("ORDER")) {throw parser.CreateError(Messages.Format("Expected ORDER. Found: {0}",new object[]{token}));}
 			parser.ExpectKeyword("BY");
 			Token next=parser.NextToken();
-			if(next.IsWord()) {throw parser.CreateError(Messages.c("Expected identifier but found {0} with value {1} instead.",new object[]{next.Kind,next.Text}));}
+			if(next.IsWord()) {throw parser.CreateError(Messages.Format("Expected identifier but found {0} with value {1} instead.",new object[]{next.Kind,next.Text}));}
 			bool selectsAll=false;
 			foreach(ByteLookup column in Columns){
 				if(column.Name!=null && column.Name.Equals("*")) {
@@ -565,13 +565,13 @@ namespace DbOperations {
 					bool[] parsed=new bool[]{false};
 					int index=ParseNumber(item.Source,parsed );
 					if(!parsed[0]) {
-						throw parser.CreateError(Messages.c("Expected a number or ','. Found '{0}' instead.",new object[]{item.Source.Text}));
+						throw parser.CreateError(Messages.Format("Expected a number or ','. Found '{0}' instead.",new object[]{item.Source.Text}));
 					}
 					if(index>0 && index <=Columns.Count()) {
 						ByteLookup column=Columns.GetAt(index-1);
 						item.SourceName=column.Name;
 					} else {
-						throw parser.CreateError(Messages.c("Index out of range: The index must be between 1 and {0}.",new object[]{Columns.Count()}));
+						throw parser.CreateError(Messages.Format("Index out of range: The index must be between 1 and {0}.",new object[]{Columns.Count()}));
 					}
 				}
 				OrderBy.Add(item);
@@ -587,7 +587,7 @@ namespace DbOperations {
 				|| (nested && next.Text.Equals(")") && !next.IsQuoted ) || next.Kind==TokenKind.Eof){
 					break;
 				}else{
-					throw parser.CreateError(Messages.c("Expected a column name or ','. Found '{0}' instead.",new object[]{next}));
+					throw parser.CreateError(Messages.Format("Expected a column name or ','. Found '{0}' instead.",new object[]{next}));
 				}
 			}
 		}
@@ -616,7 +616,7 @@ namespace DbOperations {
 		private void ParseRowCount(SqlParser parser, string keyword) {
 			Token token = parser.CurrentToken();
 			if(token.IsWord()) {return;}
-			if(!token.Equals(keyword)) {throw parser.CreateError(Messages.c("Expected {0}. Found: {1}",new object[]{keyword,token.Text}));}
+			if(!token.Equals(keyword)) {throw parser.CreateError(Messages.Format("Expected {0}. Found: {1}",new object[]{keyword,token.Text}));}
 			Token next=parser.NextToken();
 			if(next.Kind ==TokenKind.OpenParen && next.Equals("(")){
 				next=parser.NextToken();
@@ -626,7 +626,7 @@ namespace DbOperations {
 			int first=ParseNumber(next, parsed);
 			int count=first;
 			if(!parsed[0]) {
-				throw parser.CreateError(Messages.c("Expected a number or ','. Found '{0}' instead.",new object[]{next.Text}));
+				throw parser.CreateError(Messages.Format("Expected a number or ','. Found '{0}' instead.",new object[]{next.Text}));
 			}
 			int position=parser.Position();
 			Token separator= parser.NextToken();
@@ -634,7 +634,7 @@ namespace DbOperations {
 				next = parser.NextToken();
 				count=ParseNumber(next,parsed);
 				if(!parsed[0]) {
-					throw parser.CreateError(Messages.c("Expected a number or ','. Found '{0}' instead.",new object[]{next.Text}));
+					throw parser.CreateError(Messages.Format("Expected a number or ','. Found '{0}' instead.",new object[]{next.Text}));
 				}
 				Offset=first;
 			} else {
@@ -662,7 +662,7 @@ namespace DbOperations {
 		private void ParseHaving(SqlParser parser) {
 			Token token=parser.CurrentToken() ;
 			if(!token.Equals("HAVING")) {
-				throw Messages.q("QueryException", "Expected HAVING. Found: {0}", new object[]{token});
+				throw Messages.Error("QueryException", "Expected HAVING. Found: {0}", new object[]{token});
 			}
 			Having=ParseCriteria(parser); 
 			parser.NextToken();
@@ -670,7 +670,7 @@ namespace DbOperations {
 		private void ParseGroupByClause(SqlParser parser,bool nested) {
 			Token token=parser.CurrentToken() ;
 			if(token.IsWord()) {return;}
-			if(!token.Equals("GROUP")) {throw parser.CreateError(Messages.c("Expected GROUP. Found: {0}",new object[]{token}));}
+			if(!token.Equals("GROUP")) {throw parser.CreateError(Messages.Format("Expected GROUP. Found: {0}",new object[]{token}));}
 			parser.ExpectKeyword("BY");
 			while(true) {
 				GroupBy.Add(parser.ExpectIdentifier());
@@ -681,7 +681,7 @@ namespace DbOperations {
 				} else if((((nested && next.Equals(")")) || next.Equals("LIMIT") || next.Equals("HAVING") || next.Equals("ORDER")) && !next.IsQuoted) || next.Kind==TokenKind.Eof) {
 					break;
 				}else{
-					throw parser.CreateError(Messages.c("Expected a column name or ','. Found '{0}' instead.",new object[]{next}));
+					throw parser.CreateError(Messages.Format("Expected a column name or ','. Found '{0}' instead.",new object[]{next}));
 				}
 			}
 		}

@@ -192,7 +192,7 @@ namespace DbOperations {
                 if (DateFormat.q<object, object>(token, ",", 287, 381)) {
                     parser.NextToken();
                 } else {
-                    throw parser.CreateError(Messages.c("Expected column name, ',', or '{0}'. Found '{1}'.", new object[] { terminator, token }));
+                    throw parser.CreateError(Messages.Format("Expected column name, ',', or '{0}'. Found '{1}'.", new object[] { terminator, token }));
                 }
             }
         }
@@ -270,14 +270,14 @@ namespace DbOperations {
                 token = parser.NextToken();
             }
             if (token.IsWord()) {
-                throw parser.CreateError(Messages.c("Unexpected end of statement while parsing column name.", new object[0]));
+                throw parser.CreateError(Messages.Format("Unexpected end of statement while parsing column name.", new object[0]));
             }
             Token next = parser.PeekToken();
             if (DateFormat.q<object, object>(next, ".", 936, 970)) {
                 parser.NextToken();
                 token = parser.NextToken();
                 if (token.IsWord()) {
-                    throw parser.CreateError(Messages.c("Expected column name after table name, but statement ended prematurely.", new object[0]));
+                    throw parser.CreateError(Messages.Format("Expected column name after table name, but statement ended prematurely.", new object[0]));
                 }
             } else if (DateFormat.q<object, object>(next, "(", 899, 993)) {
                 column[0] = ParseFunction(parser, table, column);
@@ -320,7 +320,7 @@ namespace DbOperations {
                 Where = ParseCriteriaExpression(parser, allowUnmatched);
                 parser.NextToken();
             } else if (required) {
-                throw parser.CreateError(Messages.c("Expected WHERE. Found {0}", new object[] { parser.CurrentToken() }));
+                throw parser.CreateError(Messages.Format("Expected WHERE. Found {0}", new object[] { parser.CurrentToken() }));
             }
         }
 
@@ -331,7 +331,7 @@ namespace DbOperations {
         protected internal Condition ParseCriteriaExpression(SqlParser parser, bool allowUnmatched) {
             Token first = parser.PeekToken();
             if (first.IsWord()) {
-                throw parser.CreateError(Messages.c("Expected criteria after 'WHERE', but statement ended prematurely.", new object[0]));
+                throw parser.CreateError(Messages.Format("Expected criteria after 'WHERE', but statement ended prematurely.", new object[0]));
             }
             CriterionStack<Condition> criteria = new CriterionStack<Condition>();
             CriterionStack<ConditionOperator> operators = new CriterionStack<ConditionOperator>();
@@ -383,7 +383,7 @@ namespace DbOperations {
                             parser.Backtrack();
                             break;
                         }
-                        throw parser.CreateError(Messages.c("Found ')' with no matching '('.", new object[0]));
+                        throw parser.CreateError(Messages.Format("Found ')' with no matching '('.", new object[0]));
                     }
                     // When the outermost group closes, a pending NOT directly before it is applied
                     // to the whole group; the clause ends there unless AND, OR or an operator
@@ -419,7 +419,7 @@ namespace DbOperations {
             while (operators.Count() > 0) {
                 ConditionOperator top = operators.Pop();
                 if (top == ConditionOperator.CloseParen || top == ConditionOperator.OpenParen) {
-                    throw parser.CreateError(Messages.c("Found '(' with no matching ')'.", new object[0]));
+                    throw parser.CreateError(Messages.Format("Found '(' with no matching ')'.", new object[0]));
                 }
                 ReduceCriteria(criteria, top);
             }
@@ -472,7 +472,7 @@ namespace DbOperations {
             } else if (comparison.Operator.Equals("NOT LIKE")) {
                 comparison.Operator = "LIKE";
             } else {
-                throw Messages.q("SqlException", "Unable to negate the operator {0}", new object[] { comparison.Operator });
+                throw Messages.Error("SqlException", "Unable to negate the operator {0}", new object[] { comparison.Operator });
             }
         }
 
@@ -556,7 +556,7 @@ namespace DbOperations {
             Token value = parser.NextToken();
             if (NameEquals("IN", op.Text) || NameEquals("NOT IN", op.Text)) {
                 if (!DateFormat.q<object, object>(value, "(", 270, 364)) {
-                    throw Messages.q("SqlException", "The [{0}] must be followed by a list of items enclosed in a parenthesis.", new object[] { op.Text });
+                    throw Messages.Error("SqlException", "The [{0}] must be followed by a list of items enclosed in a parenthesis.", new object[] { op.Text });
                 }
                 value = parser.NextToken();
                 TextBuffer subQuery = null;
@@ -608,7 +608,7 @@ namespace DbOperations {
             // Ends of statement are tolerated for function comparisons, since the bare-boolean
             // form has no operator or value.
             if ((left.IsWord() || op.IsWord() || value.IsWord()) && !isFunction) {
-                throw parser.CreateError(Messages.c("Unexpected end of statement while parsing criteria.", new object[0]));
+                throw parser.CreateError(Messages.Format("Unexpected end of statement while parsing criteria.", new object[0]));
             }
             if (DateFormat.q<object, object>(value, Token.Placeholder, 564, 598)) {
                 int index = ParameterIndex++;
@@ -688,12 +688,12 @@ namespace DbOperations {
             while (!token.Equals((object)")")) {
                 if (token.IsWord()) {
                     if (expectArgument) {
-                        throw parser.CreateError(Messages.c("Unexpected end of statement. Expected a parameter.", new object[0]));
+                        throw parser.CreateError(Messages.Format("Unexpected end of statement. Expected a parameter.", new object[0]));
                     }
-                    throw parser.CreateError(Messages.c("Unexpected end of statement. Expected end parenthesis.", new object[0]));
+                    throw parser.CreateError(Messages.Format("Unexpected end of statement. Expected end parenthesis.", new object[0]));
                 }
                 if (token.IsKeyword("FROM")) {
-                    throw parser.CreateError(Messages.c("Expected end parenthesis. Found {0}.", new object[] { token.Text }));
+                    throw parser.CreateError(Messages.Format("Expected end parenthesis. Found {0}.", new object[] { token.Text }));
                 }
                 if ((token.Kind == TokenKind.Identifier || (token.Kind == TokenKind.Keyword && !token.IsQuoted)) && !token.IsVariable()) {
                     ParseColumnName(parser, true, table, argument);
@@ -711,7 +711,7 @@ namespace DbOperations {
                         parser.ExpectToken("AS");
                         Token dataType = parser.NextToken();
                         if (dataType.Kind != TokenKind.Identifier) {
-                            throw parser.CreateError(Messages.c("Syntax error near [{0}]. Expected datatype.", new object[] { dataType }));
+                            throw parser.CreateError(Messages.Format("Syntax error near [{0}]. Expected datatype.", new object[] { dataType }));
                         }
                         Token length = new Token("-1", TokenKind.Number);
                         Token scale = new Token("-1", TokenKind.Number);
@@ -719,13 +719,13 @@ namespace DbOperations {
                             parser.NextToken();
                             length = parser.NextToken();
                             if (length.Kind != TokenKind.Number) {
-                                throw parser.CreateError(Messages.c("Syntax error near [{0}]. Expected length.", new object[] { length }));
+                                throw parser.CreateError(Messages.Format("Syntax error near [{0}]. Expected length.", new object[] { length }));
                             }
                             if (DateFormat.q<object, object>(parser.PeekToken(), ",", 597, 567)) {
                                 parser.NextToken();
                                 scale = parser.NextToken();
                                 if (scale.Kind != TokenKind.Number) {
-                                    throw parser.CreateError(Messages.c("Syntax error near [{0}]. Expected scale.", new object[] { scale }));
+                                    throw parser.CreateError(Messages.Format("Syntax error near [{0}]. Expected scale.", new object[] { scale }));
                                 }
                             }
                             parser.ExpectToken(")");
@@ -736,12 +736,12 @@ namespace DbOperations {
                     }
                 } else if (token.IsOperator(",")) {
                     if (function.Arguments.q() == 0 || expectArgument) {
-                        throw parser.CreateError(Messages.c("Unexpected delimiter '{0}'.", new object[] { token.Text }));
+                        throw parser.CreateError(Messages.Format("Unexpected delimiter '{0}'.", new object[] { token.Text }));
                     }
                     expectArgument = true;
                 } else {
                     if (function.Arguments.q() > 0 && !expectArgument) {
-                        throw parser.CreateError(Messages.c("Expected ',', found '{0}'", new object[] { token.Text }));
+                        throw parser.CreateError(Messages.Format("Expected ',', found '{0}'", new object[] { token.Text }));
                     }
                     function.Arguments.Add((object)token);
                     expectArgument = token.Kind == TokenKind.Operator;

@@ -33,7 +33,7 @@ namespace DbOperations {
 		public void ParseFromClause(SqlParser sqltokens) {
 			sqltokens.ExpectKeyword("FROM");
 			Token tableElement = sqltokens.NextToken();
-			if (tableElement.IsWord()) throw sqltokens.CreateError(Messages.c("Expected table name but statement ended prematurely.", new object[0]));
+			if (tableElement.IsWord()) throw sqltokens.CreateError(Messages.Format("Expected table name but statement ended prematurely.", new object[0]));
 			EmptyToken = tableElement;
 			TableName = tableElement.Text;
 		}

@@ -29,13 +29,13 @@ namespace DbOperations
 			Token token = parser.PeekToken();
 			if (token.IsWord())
 			{
-				throw parser.CreateError(Messages.c("Expected table name but statement ended prematurely.", new object[0]));
+				throw parser.CreateError(Messages.Format("Expected table name but statement ended prematurely.", new object[0]));
 			}
 			// A WHERE keyword where the table name belongs is rejected rather than taken as the
 			// name.
 			if (TokenMatcher.q<object, object>(token, "WHERE", 325, 295))
 			{
-				throw parser.CreateError(Messages.c("Expected table name before WHERE keyword.", new object[0]));
+				throw parser.CreateError(Messages.Format("Expected table name before WHERE keyword.", new object[0]));
 			}
 			EmptyToken = token;
 			TableName = token.Text;

@@ -66,7 +66,7 @@ namespace DbOperations {
 			string error;
 			DbConnection connection = CreateConnection(out error);
 			if (connection == null) { 
-				throw Messages.q("ConnectionException", "Unable to establish a connection using provider [{0}]. Details: {1}", new object[] { GetConnectionString(), error }); 
+				throw Messages.Error("ConnectionException", "Unable to establish a connection using provider [{0}]. Details: {1}", new object[] { GetConnectionString(), error }); 
 			}
 			// The connection string is applied only after a provider connection exists, and a null
 			// connection throws before this point.
@@ -513,7 +513,7 @@ namespace DbOperations {
 						if (IsInitialized()) { 
 							return null; 
 						}
-						throw Messages.q("SqlException", "Value [{0}] does not fall within the expected range,", new object[] { value.ToString() }); 
+						throw Messages.Error("SqlException", "Value [{0}] does not fall within the expected range,", new object[] { value.ToString() }); 
 					} 
 				}
 				break;

@@ -143,7 +143,7 @@ namespace DbOperations
             {
                 return token;
             }
-            throw CreateError(Messages.c("Expected identifier but found {0} with value {1} instead.", new object[] { token.Kind, token.Text }));
+            throw CreateError(Messages.Format("Expected identifier but found {0} with value {1} instead.", new object[] { token.Kind, token.Text }));
         }
 
         public void ExpectKeyword(string keyword)
@@ -151,11 +151,11 @@ namespace DbOperations
             Token token = NextToken();
             if (token.IsWord())
             {
-                throw CreateError(Messages.c("Expected {0} but statement ended prematurely.", new object[] { keyword }));
+                throw CreateError(Messages.Format("Expected {0} but statement ended prematurely.", new object[] { keyword }));
             }
             if (!token.IsKeyword(keyword))
             {
-                throw CreateError(Messages.c("Expected identifier but found {0} with value {1} instead.", new object[] { token.Kind, token.Text }));
+                throw CreateError(Messages.Format("Expected identifier but found {0} with value {1} instead.", new object[] { token.Kind, token.Text }));
             }
         }
 
@@ -165,13 +165,13 @@ namespace DbOperations
             // IsWord is true for the Empty token, so this catches both the end of input and a ';'.
             if (token.IsWord())
             {
-                throw CreateError(Messages.c("Expected {0} but statement ended prematurely.", new object[] { expected }));
+                throw CreateError(Messages.Format("Expected {0} but statement ended prematurely.", new object[] { expected }));
             }
             // Equals against a string compares text only, so any kind with matching text is
             // accepted.
             if (!token.Equals(expected))
             {
-                throw CreateError(Messages.c("Expected token {0} but found {1} with value {2} instead.", new object[] { expected, token.Kind, token.Text }));
+                throw CreateError(Messages.Format("Expected token {0} but found {1} with value {2} instead.", new object[] { expected, token.Kind, token.Text }));
             }
         }
 
@@ -250,7 +250,7 @@ namespace DbOperations
             }
             else
             {
-                throw CreateError(Messages.c("Unknown token {0} encountered during parsing at position {1}", new object[] { ch, state.position }));
+                throw CreateError(Messages.Format("Unknown token {0} encountered during parsing at position {1}", new object[] { ch, state.position }));
             }
             return state.source;
         }
@@ -642,7 +642,7 @@ namespace DbOperations
             // Reaching the end without a closing quote is an error, even if some text was read.
             if (!closed)
             {
-                throw CreateError(Messages.c("Could not find expected closing quote character {0} matching the one found at position {1}", new object[] { closing, start }));
+                throw CreateError(Messages.Format("Could not find expected closing quote character {0} matching the one found at position {1}", new object[] { closing, start }));
             }
             return buffer.ToString();
         }
@@ -725,7 +725,7 @@ namespace DbOperations
         {
             if (AtEnd())
             {
-                throw CreateError(Messages.c("End of input text was reached.", new object[0]));
+                throw CreateError(Messages.Format("End of input text was reached.", new object[0]));
             }
             // Returns the character and moves past it. Reading past the end raises a parse error
             // instead of an index error.
@@ -745,7 +745,7 @@ namespace DbOperations
 
         public Exception CreateError(string cause)
         {
-            throw Messages.q("SqlException", "Malformed SQL Statement: {0}\r\nStatement:{1}", new object[] { cause, this.sql });
+            throw Messages.Error("SqlException", "Malformed SQL Statement: {0}\r\nStatement:{1}", new object[] { cause, this.sql });
         }
 
         static SqlParser()

@@ -419,7 +419,7 @@ namespace DbOperations
                     // An empty qualifier, as in ".col", skips the table check.
                     if (key != null && CreateTableStatement.GetTextLength<string>(key, 458, 'ǫ') > 0 && !TableNames.Contains(SelectStatement2.ConvertToLower<string>(key, 1015, 900)))
                     {
-                        throw Messages.q("Parser", "No such table [{0}].", new object[] { key });
+                        throw Messages.Error("Parser", "No such table [{0}].", new object[] { key });
                     }
 
                     //use the proper tablename for it
@@ -460,7 +460,7 @@ namespace DbOperations
                     string key = parts[parts.Length - 2];
                     if (key != null && CreateTableStatement.GetTextLength<string>(key, 480, 'ǁ') > 0 && !TableNames.Contains(SelectStatement2.ConvertToLower<string>(key, 806, 853)))
                     {
-                        throw Messages.q("Parser", "No such table [{0}].", new object[] { key });
+                        throw Messages.Error("Parser", "No such table [{0}].", new object[] { key });
                     }
 
                     //use the proper tablename for it

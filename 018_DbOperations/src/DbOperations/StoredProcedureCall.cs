@@ -23,7 +23,7 @@ namespace DbOperations
 		private void ParseName(SqlParser parser)
 		{
 			object name = parser.NextToken();
-			if((name as Token).IsWord()) throw parser.CreateError(Messages.c("Expected stored procedure name but statement ended prematurely.", new object[0]));
+			if((name as Token).IsWord()) throw parser.CreateError(Messages.Format("Expected stored procedure name but statement ended prematurely.", new object[0]));
 			this.EmptyToken = (Token)name;
 			this.TableName = ((name as Token).Text);
 		}
@@ -34,7 +34,7 @@ namespace DbOperations
 			{
 				object token = parser.NextToken();
 				if(((Token)token).IsWord())
-					throw parser.CreateError(Messages.c("Statement ended prematurely before ')'.", new object[0]));
+					throw parser.CreateError(Messages.Format("Statement ended prematurely before ')'.", new object[0]));
 				// An empty list, "name()", is a call without arguments.
 				if(DateFormat.q<object, object>((Token)token, ")", 613, 519) && this.Columns.Count() == 0)
 					break;
@@ -43,7 +43,7 @@ namespace DbOperations
 				if(DateFormat.q<object, object>(token as Token, Token.Placeholder, 482, 384))
 					token = new Token(MelmeTro.DbOps.ListViews.ConcatToString<object, object>("@", (object)(this.ParameterIndex++), (char)49, (char)112), TokenKind.Identifier);
 				else
-					throw parser.CreateError(Messages.c("Expected '?' but found: {0}."
+					throw parser.CreateError(Messages.Format("Expected '?' but found: {0}."
 						, new object[1]{(object)(token as Token).Text}));
 				this.Columns.Add(new ByteLookup(((Token)token).Text, "", (Token)token));
 
@@ -54,14 +54,14 @@ namespace DbOperations
 					break;
 				}
 				else if(!DateFormat.q<object, object>((Token)next, ",", 923, 1017))
-					throw parser.CreateError(Messages.c("Expected ',', found '{0}'"
+					throw parser.CreateError(Messages.Format("Expected ',', found '{0}'"
 						, new object[1]{(object)(next as Token).Text}));
 				// Consumes the comma so the next loop pass reads a placeholder.
 				parser.NextToken();
 			}
 			// Nothing may follow the closing bracket.
 			if(parser.AtEnd() == false)
-				throw parser.CreateError(Messages.c("Syntax error near [{0}]", new object[1]{(object)((Token)parser.PeekToken()).Text}));
+				throw parser.CreateError(Messages.Format("Syntax error near [{0}]", new object[1]{(object)((Token)parser.PeekToken()).Text}));
 		}
 
 		public override string Render(QuoteStyle style)

@@ -29,13 +29,13 @@ namespace DbOperations {
 				// Each listed column takes the select column at the same position, so both counts
 				// must match exactly.
 				if (selectQuery.Columns.Count() != this.Columns.Count()) {
-					throw aTokenizer.CreateError(Messages.c("SQL column count does not match.", new object[0]));
+					throw aTokenizer.CreateError(Messages.Format("SQL column count does not match.", new object[0]));
 				}
 				for (int i = 0; i < Columns.Count(); i++) {
 					// "*" has no fixed position, so it cannot be paired one to one with a target
 					// column.
 					if (Columns.GetAt(i).Name.Equals("*") || selectQuery.Columns.GetAt(i).Name.Equals("*")) {
-						throw Messages.q("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
+						throw Messages.Error("QueryException", "Column name '*' cannot be used for UPDATE-SELECT query.", new object[0]);
 					}
 					// Labels each select column with its target column name so the pairing is
 					// carried into the rendered sub-select.
@@ -107,7 +107,7 @@ namespace DbOperations {
 		public void ReadTableName(SqlParser aTokenizer) {
 			var token = aTokenizer.NextToken();
 			if (token.IsWord()) {
-				throw aTokenizer.CreateError(Messages.c("Expected table name but statement ended prematurely.", new object[0]));
+				throw aTokenizer.CreateError(Messages.Format("Expected table name but statement ended prematurely.", new object[0]));
 			}
 			// Keeps the table-name token itself alongside its text.
 			EmptyToken = token as Token;
@@ -130,7 +130,7 @@ namespace DbOperations {
 				// parenthesised single token.
 				var value = aTokenizer.NextToken();
 				if (field.IsWord() || eq.IsWord() || value.IsWord()) {
-					throw aTokenizer.CreateError(Messages.c("Expected column=value expression but statement ended prematurely.", new object[0]));
+					throw aTokenizer.CreateError(Messages.Format("Expected column=value expression but statement ended prematurely.", new object[0]));
 				}
 
 				// Each placeholder gets the next parameter number, e.g. the first two become "@0"
@@ -153,7 +153,7 @@ namespace DbOperations {
 					return;
 				}
 				if (!next.Equals(",")) {
-					throw aTokenizer.CreateError(Messages.c("Expected ',', found '{0}'", new object[] { next }));
+					throw aTokenizer.CreateError(Messages.Format("Expected ',', found '{0}'", new object[] { next }));
 				} else {
 					aTokenizer.NextToken(); // Discard comma.
 				}
