@@ -46,7 +46,7 @@ namespace DbOperations {
 
 			// CAST expects three arguments: operand, target type and length; a length of "-1"
 			// omits the parentheses, e.g. CAST(col AS VARCHAR(20)) against CAST(col AS INT).
-			if (NameMatcher.M(Name, "CAST")) {
+			if (NameMatcher.IsEqualNoCase(Name, "CAST")) {
 				ByteLookup operand = (ByteLookup)Arguments.GetItemAt(0);
 				if (operand is FunctionExpression) {
 					u.Append(((FunctionExpression)operand).ByteTableThree(providers));

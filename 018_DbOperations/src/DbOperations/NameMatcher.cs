@@ -8,10 +8,6 @@ namespace DbOperations
 	/// </summary>
 	internal static class NameMatcher
 	{
-		internal static bool M(string first, string second)
-		{
-			return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
-		}
 
 		internal static bool IsEqualNoCase(string first, string second)
 		{

@@ -491,13 +491,13 @@ namespace DbOperations {
         }
 
         protected internal ConditionOperator ToConnector(string text) {
-            if (NameMatcher.M(text, "and")) {
+            if (NameMatcher.IsEqualNoCase(text, "and")) {
                 return ConditionOperator.And;
             }
-            if (NameMatcher.M(text, "not")) {
+            if (NameMatcher.IsEqualNoCase(text, "not")) {
                 return ConditionOperator.Not;
             }
-            if (NameMatcher.M(text, "or")) {
+            if (NameMatcher.IsEqualNoCase(text, "or")) {
                 return ConditionOperator.Or;
             }
             if (Community.CsharpSqlite.SQLiteClient.SqliteDataSourceEnumerator.j<string, string>(text, "(", 213, '\u0093')) {
@@ -645,7 +645,7 @@ namespace DbOperations {
         }
 
         private static bool NameEquals(string first, string second) {
-            return NameMatcher.M(first, second);
+            return NameMatcher.IsEqualNoCase(first, second);
         }
 
         /// <summary>

@@ -37,12 +37,12 @@ namespace DbOperations
 
         public bool IsKeyword(string keyword)
         {
-            return Kind == TokenKind.Identifier && !IsQuoted && NameMatcher.M(Text, keyword);
+            return Kind == TokenKind.Identifier && !IsQuoted && NameMatcher.IsEqualNoCase(Text, keyword);
         }
 
         public bool IsOperator(string op)
         {
-            return Kind == TokenKind.Operator && !IsQuoted && NameMatcher.M(Text, op);
+            return Kind == TokenKind.Operator && !IsQuoted && NameMatcher.IsEqualNoCase(Text, op);
         }
 
         public override int GetHashCode()
@@ -61,12 +61,12 @@ namespace DbOperations
             Token other = obj as Token;
             if (other != null)
             {
-                return NameMatcher.M(Text, other.Text) && other.Kind == Kind;
+                return NameMatcher.IsEqualNoCase(Text, other.Text) && other.Kind == Kind;
             }
             string text = obj as string;
             if (text != null)
             {
-                return NameMatcher.M(Text, text);
+                return NameMatcher.IsEqualNoCase(Text, text);
             }
             return false;
         }
@@ -398,11 +398,11 @@ namespace DbOperations
                 else
                 {
                     string text = buffer.ToString();
-                    if (NameMatcher.M(text, "null"))
+                    if (NameMatcher.IsEqualNoCase(text, "null"))
                     {
                         token = Token.Null;
                     }
-                    else if (NameMatcher.M(text, "true") || NameMatcher.M(text, "false"))
+                    else if (NameMatcher.IsEqualNoCase(text, "true") || NameMatcher.IsEqualNoCase(text, "false"))
                     {
                         token = new Token(text.ToLower(), TokenKind.Boolean);
                     }
