@@ -3,15 +3,16 @@ using System.Collections.Generic;
 namespace DbOperations
 {
 	/// <summary>
-	/// Values by name, kept in the order they were first set (aliases, dialects). L and Set store,
-	/// K and Get read (null or default when absent), p counts, GetKeys and k walk the names.
+	/// Values by name, kept in the order they were first set (aliases, dialects). Store and Set
+	/// store, Lookup and Get read (null or default when absent), Count counts, GetKeys and
+	/// EnumerateKeys walk the names.
 	/// </summary>
 	public class ProviderRegistry<TKey, TValue>
 	{
 		private List<TKey> keys = new List<TKey>();
 		private Dictionary<TKey, TValue> values = new Dictionary<TKey, TValue>();
 
-		public void L(TKey key, TValue value)
+		public void Store(TKey key, TValue value)
 		{
 			if (!values.ContainsKey(key))
 			{
@@ -22,10 +23,10 @@ namespace DbOperations
 
 		public void Set(TKey key, TValue value)
 		{
-			L(key, value);
+			Store(key, value);
 		}
 
-		public TValue K(TKey key)
+		public TValue Lookup(TKey key)
 		{
 			TValue value;
 			values.TryGetValue(key, out value);
@@ -34,10 +35,10 @@ namespace DbOperations
 
 		public TValue Get(TKey key)
 		{
-			return K(key);
+			return Lookup(key);
 		}
 
-		public int p()
+		public int Count()
 		{
 			return keys.Count;
 		}
@@ -47,7 +48,7 @@ namespace DbOperations
 			return new ParamCursor(new List<TKey>(keys).GetEnumerator());
 		}
 
-		public object k()
+		public object EnumerateKeys()
 		{
 			return new RowEnumerator(new List<TKey>(keys).GetEnumerator());
 		}

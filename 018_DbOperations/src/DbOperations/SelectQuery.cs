@@ -195,7 +195,7 @@ namespace DbOperations {
 				TableName= EmptyToken.Text;
 				Suffix= aliases.Count()>0?aliases.Pop() : "";
 			}
-			if(ColumnAliases.p()<=0) {
+			if(ColumnAliases.Count()<=0) {
 				parser.CreateError(Messages.Format("Syntax error near [{0}]",new object[]{parser.CurrentToken()}));
 			}
 		}
@@ -301,10 +301,10 @@ namespace DbOperations {
 				}
 				// Each table is recorded under its own name in the alias and token maps. The
 				// table-alias map is filled only when an alias was given.
-				ColumnAliases.L(table.Text,alias);
-				ColumnTokens.L(table.Text,table);
+				ColumnAliases.Store(table.Text,alias);
+				ColumnTokens.Store(table.Text,table);
 				if (alias != null && !alias.Equals("")){
-					TableAliases.L(alias,table.Text);
+					TableAliases.Store(alias,table.Text);
 				}
 				aliases.Push(alias);
 				tables.Push(table);

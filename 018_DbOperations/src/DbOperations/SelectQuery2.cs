@@ -88,18 +88,18 @@ namespace DbOperations {
             }
             if (ColumnAliases != null) {
                 copy.ColumnAliases = new ProviderRegistry<string, string>();
-                RowEnumerator keys = (RowEnumerator)ColumnAliases.k();
+                RowEnumerator keys = (RowEnumerator)ColumnAliases.EnumerateKeys();
                 while (keys.m()) {
                     string key = (string)keys.r();
-                    copy.ColumnAliases.L(key, ColumnAliases.K(key));
+                    copy.ColumnAliases.Store(key, ColumnAliases.Lookup(key));
                 }
             }
             if (this.TableAliases != null) {
                 copy.TableAliases = new ProviderRegistry<string, string>();
-                RowEnumerator keys = (RowEnumerator)this.TableAliases.k();
+                RowEnumerator keys = (RowEnumerator)this.TableAliases.EnumerateKeys();
                 while (keys.m()) {
                     string key = (string)keys.r();
-                    copy.TableAliases.L(key, this.TableAliases.K(key));
+                    copy.TableAliases.Store(key, this.TableAliases.Lookup(key));
                 }
             }
             copy.IsDistinct = IsDistinct;

@@ -31,15 +31,15 @@ namespace DbOperations {
 		static SqlDialect() { 
 			// Keys are stored in upper case so that the lookup in GetDialectForProvider does not
 			// depend on case.
-			dialects.L(AccessTypeMapper.FormatUpperName<string>("System.Data.SqlClient", 619, 'Ƞ'), SqlServer);
-			dialects.L(AccessTypeMapper.FormatUpperName<string>("Community.CsharpSqlite.SQLiteClient.SqliteConnection", 72, '\u0003'), Sqlite);
-			dialects.L(AccessTypeMapper.FormatUpperName<string>("System.Data.SQLite", 128, 'Ë'), SystemDataSqlite);
-			dialects.L(AccessTypeMapper.FormatUpperName<string>("MySql.Data.MySqlClient", 436, 'ǿ'), MySql);
-			dialects.L(AccessTypeMapper.FormatUpperName<string>("Oracle.DataAccess.Client", 432, 'ǻ'), Oracle);
-			dialects.L(AccessTypeMapper.FormatUpperName<string>("System.Data.OracleClient", 857, '̒'), OracleClient);
-			dialects.L("Microsoft.ACE.OLEDB.12.0".ToUpper(), Access);
-			dialects.L("Microsoft.Jet.OLEDB.4.0".ToUpper(), Jet);
-			dialects.L("Npgsql".ToUpper(), Postgres);
+			dialects.Store(AccessTypeMapper.FormatUpperName<string>("System.Data.SqlClient", 619, 'Ƞ'), SqlServer);
+			dialects.Store(AccessTypeMapper.FormatUpperName<string>("Community.CsharpSqlite.SQLiteClient.SqliteConnection", 72, '\u0003'), Sqlite);
+			dialects.Store(AccessTypeMapper.FormatUpperName<string>("System.Data.SQLite", 128, 'Ë'), SystemDataSqlite);
+			dialects.Store(AccessTypeMapper.FormatUpperName<string>("MySql.Data.MySqlClient", 436, 'ǿ'), MySql);
+			dialects.Store(AccessTypeMapper.FormatUpperName<string>("Oracle.DataAccess.Client", 432, 'ǻ'), Oracle);
+			dialects.Store(AccessTypeMapper.FormatUpperName<string>("System.Data.OracleClient", 857, '̒'), OracleClient);
+			dialects.Store("Microsoft.ACE.OLEDB.12.0".ToUpper(), Access);
+			dialects.Store("Microsoft.Jet.OLEDB.4.0".ToUpper(), Jet);
+			dialects.Store("Npgsql".ToUpper(), Postgres);
 		}
 		#endregion Static全局静态
 
@@ -266,7 +266,7 @@ namespace DbOperations {
 			// The lookup key is normalised the same way the registrations in the static
 			// constructor are. The registered instance acts only as a prototype: each caller gets
 			// a fresh dialect, so connection state is not shared.
-			SqlDialect dialect = dialects.K(AccessTypeMapper.FormatUpperName<string>(provider, 969, '\u0382')) as SqlDialect;
+			SqlDialect dialect = dialects.Lookup(AccessTypeMapper.FormatUpperName<string>(provider, 969, '\u0382')) as SqlDialect;
 			if (dialect != null) { 
 				dialect = dialect.CreateDialect(); 
 			}
