@@ -164,18 +164,18 @@ namespace SqliteOpsx
 			// Every entry goes through SqliteCommand.f, the same as the lookups in QualifyToken
 			// and QualifyColumn, so Contains compares like with like.
 			tables.Add(Community.CsharpSqlite.SQLiteClient.SqliteCommand.f(statement.RawText, 29, 53));
-			ReaderCursor aliasCursor = statement.ColumnAliases.P();
+			ReaderCursor aliasCursor = statement.ColumnAliases.EnumerateKeys();
 			while (aliasCursor.a())
 			{
 				string name = (string)aliasCursor.v();
-				string alias = statement.ColumnAliases.v(name);
+				string alias = statement.ColumnAliases.Get(name);
 				// A non-empty alias is registered instead of the name it belongs to.
 				if ((alias != null) && (Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.GetStringLength(alias, 731, 740) > 0))
 				{
 					tables.Add(Community.CsharpSqlite.SQLiteClient.SqliteCommand.f(alias, 793, 817));
 					continue;
 				}
-				Token nameToken = statement.ColumnTypes.v(name);
+				Token nameToken = statement.ColumnTypes.Get(name);
 				if ((nameToken != null) && nameToken.IsQuoted)
 				{
 					tables.Add(Community.CsharpSqlite.SQLiteClient.SqliteCommand.f(name, 180, 156));
@@ -266,17 +266,17 @@ namespace SqliteOpsx
 			// The alias map is rebuilt last because the steps above look up ColumnTypes and
 			// ColumnAliases by the original, unstripped keys.
 			NameMap<string, string> aliases = new NameMap<string, string>();
-			ReaderCursor renameCursor = statement.ColumnAliases.P();
+			ReaderCursor renameCursor = statement.ColumnAliases.EnumerateKeys();
 			while (renameCursor.a())
 			{
 				string name = (string)renameCursor.v();
 				string newName = name;
-				Token nameToken = statement.ColumnTypes.v(name);
+				Token nameToken = statement.ColumnTypes.Get(name);
 				if ((nameToken == null) || !nameToken.IsQuoted)
 				{
 					newName = NameSanitizer.StripSchemaPrefix(name);
 				}
-				aliases.v(newName, statement.ColumnAliases.v(name));
+				aliases.Set(newName, statement.ColumnAliases.Get(name));
 			}
 			statement.ColumnAliases = aliases;
 		}
@@ -479,11 +479,11 @@ namespace SqliteOpsx
 			}
 			if (result == null)
 			{
-				ReaderCursor cursor = statement.ColumnAliases.P();
+				ReaderCursor cursor = statement.ColumnAliases.EnumerateKeys();
 				while (cursor.a())
 				{
 					string key = (string)cursor.v();
-					string alias = statement.ColumnAliases.v(key);
+					string alias = statement.ColumnAliases.Get(key);
 					if (KeywordComparer.EqualsIgnoreCase(name, alias))
 					{
 						result = key;

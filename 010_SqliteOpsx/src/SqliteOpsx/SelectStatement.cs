@@ -108,9 +108,9 @@ namespace SqliteOpsx
 				return MelmeTro.SqliteOps.DeleteRow.ToText(sqlBuilder, 493, 439);
 			}
 			sqlBuilder.Append(" FROM ").Append(v.FormatParameter(this.RawText));
-			if (base.ColumnAliases.v(this.RawText) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.v(this.RawText), "", 202, 160))
+			if (base.ColumnAliases.Get(this.RawText) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.Get(this.RawText), "", 202, 160))
 			{
-				sqlBuilder.Append(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.RawText)), 474, 429));
+				sqlBuilder.Append(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.Get(this.RawText)), 474, 429));
 			}
 			if (this.Options != null)
 			{
@@ -127,9 +127,9 @@ namespace SqliteOpsx
 						sqlBuilder.Append(SqliteUtilityException.Concatenate(" ", this.Options.Get(i).TableName, " JOIN ", 22, 32));
 					}
 					sqlBuilder.Append(v.FormatParameter(this.Options.Get(i).Alias));
-					if (base.ColumnAliases.v(this.Options.Get(i).Alias) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.v(this.Options.Get(i).Alias), "", 962, 936))
+					if (base.ColumnAliases.Get(this.Options.Get(i).Alias) != null && !MelmeTro.SqliteOps.ListColumns.MatchesEnding(base.ColumnAliases.Get(this.Options.Get(i).Alias), "", 962, 936))
 					{
-						sqlBuilder.Append(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.v(this.Options.Get(i).Alias)), 543, 616));
+						sqlBuilder.Append(MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(" AS ", v.FormatParameter(base.ColumnAliases.Get(this.Options.Get(i).Alias)), 543, 616));
 					}
 					// Only a single binary ON condition is rendered; an Owner of another
 					// expression type produces a join with no ON text.
@@ -286,7 +286,7 @@ namespace SqliteOpsx
 			}
 			// The result of CreateSyntaxError is not thrown here, so a FROM with no registered
 			// source does not stop parsing.
-			if (base.ColumnAliases.G() <= 0)
+			if (base.ColumnAliases.Count() <= 0)
 			{
 				v.CreateSyntaxError(ErrorFactory.Format("Syntax error near [{0}]", new object[] { v.GetCurrentToken() }));
 			}
@@ -429,8 +429,8 @@ namespace SqliteOpsx
 					{
 						// Registers the source under its text with its alias, which is empty when
 						// none was given; a repeated source name uses the same key.
-						base.ColumnAliases.v(dMl27.Text, dMl271);
-						this.ColumnTypes.v(dMl27.Text, dMl27);
+						base.ColumnAliases.Set(dMl27.Text, dMl271);
+						this.ColumnTypes.Set(dMl27.Text, dMl27);
 						a.Push(dMl27);
 						return true;
 					}
