@@ -15,13 +15,13 @@ namespace ZipOpsc
 		{
 			// BouncyCastle's Blowfish engine holds the 18 subkeys and the four tables built from the key.
 			engine.Init(true, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
-			this.N = true;
-			this.ca = true;
+			this.Reusable = true;
+			this.MultiBlock = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			engine.ProcessBlock(this.cd, 0, this.cd, 0);
+			engine.ProcessBlock(this.Block, 0, this.Block, 0);
 		}
 
 		/// <summary>

@@ -17,13 +17,13 @@ namespace ZipOpsc
 			// key. CFB and OFB only ever run the cipher forward on the feedback register, so even
 			// decryption encrypts there.
 			engine.Init(mode == System.Security.Cryptography.CipherMode.CFB || mode == System.Security.Cryptography.CipherMode.OFB, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
-			this.N = true;
-			this.ca = true;
+			this.Reusable = true;
+			this.MultiBlock = true;
 		}
 
 		protected override void ProcessRounds()
 		{
-			engine.ProcessBlock(this.cd, 0, this.cd, 0);
+			engine.ProcessBlock(this.Block, 0, this.Block, 0);
 		}
 
 		/// <summary>

@@ -17,7 +17,7 @@ namespace ZipOpsc {
 
             // CFB and OFB only run the cipher forward over the feedback register, so decryption
             // there needs the encryption schedule.
-            feedbackMode = cf == CipherMode.CFB || cf == CipherMode.OFB;
+            feedbackMode = ChainMode == CipherMode.CFB || ChainMode == CipherMode.OFB;
 
             if (feedbackMode) {
                 IdeaCipher.ExpandEncryptionKey(key, keySchedule.Values);
@@ -26,12 +26,12 @@ namespace ZipOpsc {
                 IdeaCipher.ExpandDecryptionKey(key, keySchedule.Values);
             }
 
-            this.N = true;
-            ca = true;
+            this.Reusable = true;
+            MultiBlock = true;
         }
 
         protected override void ProcessRounds() {
-            IdeaCipher.CipherBlock(cd, keySchedule.Values);
+            IdeaCipher.CipherBlock(Block, keySchedule.Values);
         }
 
         internal sealed class ByteHolder {

@@ -15,13 +15,13 @@ namespace ZipOpsc {
             // 52 subkeys cover 8 rounds of 6 plus 4 for the output transform.
             keySchedule.b = new UInt16[52];
             IdeaCipher.ExpandEncryptionKey(key, keySchedule.b);
-            this.N = true;
+            this.Reusable = true;
             // Both flags are set after the key schedule is built.
-            ca = true;
+            MultiBlock = true;
         }
 
         protected override void ProcessBlock() {
-            IdeaCipher.CipherBlock(cd, keySchedule.b);
+            IdeaCipher.CipherBlock(Block, keySchedule.b);
         }
 
         [StructLayout(LayoutKind.Auto)]

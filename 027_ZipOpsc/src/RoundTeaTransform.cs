@@ -13,13 +13,13 @@ namespace ZipOpsc
 		{
 			TeaCore.LoadKey(key, keySchedule);
 			rounds = roundCount;
-			N = true;
-			ca = true;
+			Reusable = true;
+			MultiBlock = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			TeaCore.EncryptBlock(cd, keySchedule, rounds);
+			TeaCore.EncryptBlock(Block, keySchedule, rounds);
 		}
 	}
 }

@@ -21,13 +21,13 @@ namespace ZipOpsc
 		{
 			// The Twofish key schedule and rounds are BouncyCastle's; CFB and OFB decrypt by encrypting.
 			engine.Init(mode == CipherMode.CFB || mode == CipherMode.OFB, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
-			N = true;
-			ca = true;
+			Reusable = true;
+			MultiBlock = true;
 		}
 
 		protected override void ProcessRounds()
 		{
-			engine.ProcessBlock(cd, 0, cd, 0);
+			engine.ProcessBlock(Block, 0, Block, 0);
 		}
 
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]

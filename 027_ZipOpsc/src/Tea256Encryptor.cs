@@ -16,13 +16,13 @@ namespace ZipOpsc
 		{
 			// The Twofish key schedule and rounds are BouncyCastle's.
 			engine.Init(true, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
-			N = true;
-			ca = true;
+			Reusable = true;
+			MultiBlock = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			engine.ProcessBlock(cd, 0, cd, 0);
+			engine.ProcessBlock(Block, 0, Block, 0);
 		}
 	}
 }

@@ -72,13 +72,13 @@ namespace ZipOpsc
             TeaCore2.LoadKey(strKey, this.l);
             rounds = uiRounds;
             variant.Value = uiBlocksize;
-            this.N = true;
-            base.ca = true;
+            this.Reusable = true;
+            base.MultiBlock = true;
         }
 
         protected override void ProcessBlock()
         {
-            TeaCore2.EncryptBlock(base.cd, this.l, rounds, variant.Value);
+            TeaCore2.EncryptBlock(base.Block, this.l, rounds, variant.Value);
         }
     }
 
@@ -99,18 +99,18 @@ namespace ZipOpsc
             TeaCore2.LoadKey(strKey, key);
             rounds.Value = uiRounds;
             variant = uiBlocksize;
-            this.N = true;
-            base.ca = true;
+            this.Reusable = true;
+            base.MultiBlock = true;
         }
 
         protected override void ProcessRounds()
         {
-            if (base.cf == CipherMode.CFB || base.cf == CipherMode.OFB)
+            if (base.ChainMode == CipherMode.CFB || base.ChainMode == CipherMode.OFB)
             {
-                TeaCore2.EncryptBlock(base.cd, key, rounds.Value, variant);
+                TeaCore2.EncryptBlock(base.Block, key, rounds.Value, variant);
                 return;
             }
-            TeaCore2.DecryptBlock(base.cd, key, rounds.Value, variant);
+            TeaCore2.DecryptBlock(base.Block, key, rounds.Value, variant);
         }
 
         internal sealed class Record
@@ -277,13 +277,13 @@ namespace ZipOpsc
             keySchedule = new KeyStore.KeySchedule();
             keySchedule.s = new uint[4];
             BlockCipher.LoadKeyWords(strKey, keySchedule.s);
-            this.N = true;
-            this.ca = true;
+            this.Reusable = true;
+            this.MultiBlock = true;
         }
 
         protected override void ProcessBlock()
         {
-            BlockCipher.Encrypt(this.cd, keySchedule.s);
+            BlockCipher.Encrypt(this.Block, keySchedule.s);
         }
 
         [StructLayout(LayoutKind.Auto)]
@@ -303,18 +303,18 @@ namespace ZipOpsc
         {
             this.b = new uint[4];
             BlockCipher.LoadKeyWords(strKey, this.b);
-            this.N = true;
-            base.ca = true;
+            this.Reusable = true;
+            base.MultiBlock = true;
         }
 
         protected override void ProcessRounds()
         {
-            if (base.cf == CipherMode.CFB || base.cf == CipherMode.OFB)
+            if (base.ChainMode == CipherMode.CFB || base.ChainMode == CipherMode.OFB)
             {
-                BlockCipher.Encrypt(this.cd, this.b);
+                BlockCipher.Encrypt(this.Block, this.b);
                 return;
             }
-            BlockCipher.Decrypt(this.cd, this.b);
+            BlockCipher.Decrypt(this.Block, this.b);
         }
     }
 }

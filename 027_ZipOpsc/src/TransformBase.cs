@@ -24,10 +24,6 @@ namespace ZipOpsc
         protected int FeedbackBits;
 
         // The names the cipher transforms read these fields by.
-        protected bool N { get { return Reusable; } set { Reusable = value; } }
-        protected bool ca { get { return MultiBlock; } set { MultiBlock = value; } }
-        protected CipherMode cf { get { return ChainMode; } set { ChainMode = value; } }
-        protected byte[] cd { get { return Block; } set { Block = value; } }
         protected bool IsEncryption { get { return Reusable; } set { Reusable = value; } }
         protected bool isBlockAtATime { get { return MultiBlock; } set { MultiBlock = value; } }
         protected CipherMode cipherMode { get { return ChainMode; } set { ChainMode = value; } }

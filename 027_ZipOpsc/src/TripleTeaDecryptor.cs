@@ -27,19 +27,19 @@ namespace ZipOpsc
 			{
 				thirdKey.U = firstKey;
 			}
-			N = true;
-			ca = true;
+			Reusable = true;
+			MultiBlock = true;
 		}
 
 		protected override void ProcessRounds()
 		{
-			if (cf == CipherMode.CFB || cf == CipherMode.OFB)
+			if (ChainMode == CipherMode.CFB || ChainMode == CipherMode.OFB)
 			{
-				TripleTeaCore.EncryptTriple(cd, firstKey, secondKey, thirdKey.U);
+				TripleTeaCore.EncryptTriple(Block, firstKey, secondKey, thirdKey.U);
 			}
 			else
 			{
-				TripleTeaCore.DecryptTriple(cd, firstKey, secondKey, thirdKey.U);
+				TripleTeaCore.DecryptTriple(Block, firstKey, secondKey, thirdKey.U);
 			}
 		}
 	}

@@ -25,13 +25,13 @@ namespace ZipOpsc
 			{
 				cm = firstKey;
 			}
-			N = true;
-			ca = true;
+			Reusable = true;
+			MultiBlock = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			TripleTeaCore.EncryptTriple(cd, firstKey, secondKey, cm);
+			TripleTeaCore.EncryptTriple(Block, firstKey, secondKey, cm);
 		}
 
 		internal static string ToUpperText<T0>(T0 text, int key1, int key2) where T0 : class

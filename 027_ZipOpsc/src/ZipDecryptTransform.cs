@@ -13,12 +13,12 @@ namespace ZipOpsc {
             // The CAST-128 key schedule and rounds (12 for keys up to 80 bits) are BouncyCastle's;
             // CFB and OFB build their keystream with the forward cipher even when decrypting.
             engine.Init(cipherMode == System.Security.Cryptography.CipherMode.CFB || cipherMode == System.Security.Cryptography.CipherMode.OFB, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
-            base.N = true;
-            base.ca = true;
+            base.Reusable = true;
+            base.MultiBlock = true;
         }
 
         protected override void ProcessRounds() {
-            engine.ProcessBlock(base.cd, 0, base.cd, 0);
+            engine.ProcessBlock(base.Block, 0, base.Block, 0);
         }
     }
 }

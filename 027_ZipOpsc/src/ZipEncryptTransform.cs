@@ -8,8 +8,8 @@ namespace ZipOpsc {
         internal ZipEncryptTransform(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode cipherMode, System.Security.Cryptography.PaddingMode paddingMode)
             : base(iv, 8, 8, cipherMode, paddingMode) {
             engine.Init(true, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
-            base.N = true;
-            base.ca = true;
+            base.Reusable = true;
+            base.MultiBlock = true;
         }
 
         /// <summary>
@@ -17,7 +17,7 @@ namespace ZipOpsc {
         /// branch of the decrypting transform.
         /// </summary>
         protected override void ProcessBlock() {
-            engine.ProcessBlock(base.cd, 0, base.cd, 0);
+            engine.ProcessBlock(base.Block, 0, base.Block, 0);
         }
 
         internal sealed class TextBuffer {
