@@ -136,13 +136,13 @@ internal sealed class ArchiveWriter :
 	  // The name and its offset are appended together, so index i of entryNames always matches
 	  // index i of entryOffsets.
 	  ArchiveWrapper.AddToList<object,System.Collections.ArrayList>(this.entryNames,name,'ʻ','ʩ');
-	  this.entryOffsets.Add (HmacSha256.GetStreamPosition<System.IO.Stream>(this.state.Output.N,'ξ',921));
+	  this.entryOffsets.Add (HmacSha256.GetStreamPosition<System.IO.Stream>(this.state.Output.baseStream,'ξ',921));
       }
   }
   public   bool ShouldSkipEntry (string name) {
     // Rewinding needs a seekable output stream and no second writer, because the writer cannot be
     // rewound along with the stream.
-    bool canSeek = this.writer == null && this.state.Output != null && BlowfishEcbTransform.IsStreamSeekable<System.IO.Stream>(this.state.Output.N,177,189);
+    bool canSeek = this.writer == null && this.state.Output != null && BlowfishEcbTransform.IsStreamSeekable<System.IO.Stream>(this.state.Output.baseStream,177,189);
     if (!canSeek) {
       return false;
     }
@@ -151,7 +151,7 @@ internal sealed class ArchiveWriter :
 
     // The current end position is saved so Close can return to it after rewinding to an earlier
     // entry.
-    this.basePosition = HmacSha256.GetStreamPosition<System.IO.Stream>(this.state.Output.N,'Ð',247);
+    this.basePosition = HmacSha256.GetStreamPosition<System.IO.Stream>(this.state.Output.baseStream,'Ð',247);
 
     // The search runs from the newest entry back, so a name recorded twice rewinds to its most
     // recent offset.
@@ -159,7 +159,7 @@ internal sealed class ArchiveWriter :
       bool matches = EncodingGuard.CompareStrings<string, string>((string)this.entryNames.GetValueAt (index),name,979,'Ϛ');
       if (matches) {
 	  // The stream jumps back to the matching entry, and later writes overwrite from there.
-	  TarArchiver.SeekStream<System.IO.Stream>(this.state.Output.N,(long)this.entryOffsets.GetValueAt (index),System.IO.SeekOrigin.Begin,423,'ƹ');
+	  TarArchiver.SeekStream<System.IO.Stream>(this.state.Output.baseStream,(long)this.entryOffsets.GetValueAt (index),System.IO.SeekOrigin.Begin,423,'ƹ');
 
 	  return true;
       }
@@ -168,7 +168,7 @@ internal sealed class ArchiveWriter :
     return false;
   }
   public   void Close () {
-    bool canSeek = this.writer == null && this.state.Output != null && BlowfishEcbTransform.IsStreamSeekable<System.IO.Stream>(this.state.Output.N,878,866);
+    bool canSeek = this.writer == null && this.state.Output != null && BlowfishEcbTransform.IsStreamSeekable<System.IO.Stream>(this.state.Output.baseStream,878,866);
     if (!canSeek) {
       return;
     }
@@ -177,13 +177,13 @@ internal sealed class ArchiveWriter :
 
     // The stream returns to the position saved by the last rewinding ShouldSkipEntry call. If no
     // rewind happened, basePosition is still 0, which is the start of the stream.
-    this.state.Output.N.Seek (this.basePosition,System.IO.SeekOrigin.Begin);
+    this.state.Output.baseStream.Seek (this.basePosition,System.IO.SeekOrigin.Begin);
   }
   public   bool HasMoreEntries () {
     bool result;
     // The result is true whenever rewinding is impossible (a writer is attached, there is no
     // output, or the stream is not seekable) and false when rewinding can happen.
-    bool cannotSeek = this.writer != null || this.state.Output == null ||!BlowfishEcbTransform.IsStreamSeekable<System.IO.Stream>(this.state.Output.N,69,73);
+    bool cannotSeek = this.writer != null || this.state.Output == null ||!BlowfishEcbTransform.IsStreamSeekable<System.IO.Stream>(this.state.Output.baseStream,69,73);
     if (!cannotSeek) {
 	result = false;
     } else {

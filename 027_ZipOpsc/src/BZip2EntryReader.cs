@@ -39,18 +39,18 @@ namespace ZipOpsc
 
 		public long GetInputLength()
 		{
-			return length > 0 || !N.CanSeek ? length : N.Length;
+			return length > 0 || !baseStream.CanSeek ? length : baseStream.Length;
 		}
 
 		public bool HasNextStream()
 		{
-			return N.CanSeek ? N.Position < N.Length : !started;
+			return baseStream.CanSeek ? baseStream.Position < baseStream.Length : !started;
 		}
 
 		public void StartStream()
 		{
 			started = true;
-			current = new SharpCompress.Compressors.BZip2.BZip2Stream(SharpCompress.IO.NonDisposingStream.Create(N), CompressionMode.Decompress, concatenated);
+			current = new SharpCompress.Compressors.BZip2.BZip2Stream(SharpCompress.IO.NonDisposingStream.Create(baseStream), CompressionMode.Decompress, concatenated);
 		}
 
 		public int O()
@@ -82,7 +82,7 @@ namespace ZipOpsc
 			current = null;
 			if (closeInput)
 			{
-				N.Close();
+				baseStream.Close();
 			}
 		}
 	}

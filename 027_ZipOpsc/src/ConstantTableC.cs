@@ -27,7 +27,7 @@ namespace ZipOpsc
             try
             {
                 // Create truncates any existing file; Append writes after its current end.
-                N = FileEntry.OpenStream(path, append ? System.IO.FileMode.Append :
+                baseStream = FileEntry.OpenStream(path, append ? System.IO.FileMode.Append :
                     System.IO.FileMode.Create, System.IO.FileAccess.Write, share);
             }
             catch (Exception ex)

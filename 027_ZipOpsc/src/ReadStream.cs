@@ -5,13 +5,13 @@ namespace ZipOpsc
 {
 	/// <summary>
 	/// The byte stream that the archivers, codecs and entry streams read and write. It wraps a
-	/// System.IO.Stream (N, also called BaseStream) and converts to and from one; subclasses that
+	/// System.IO.Stream (baseStream, also called BaseStream) and converts to and from one; subclasses that
 	/// filter another stream override the virtual members. Reads return -1 at the end of the
 	/// stream. The short names are the forms the callers use.
 	/// </summary>
 	internal class ReadStream : FenreNix.ByteSink
 	{
-		internal Stream N;
+		internal Stream baseStream;
 
 		public ReadStream() : this(new MemoryStream())
 		{
@@ -19,7 +19,7 @@ namespace ZipOpsc
 
 		public ReadStream(Stream stream)
 		{
-			N = stream;
+			baseStream = stream;
 			o = stream;
 		}
 
@@ -30,18 +30,18 @@ namespace ZipOpsc
 
 		public static implicit operator Stream(ReadStream stream)
 		{
-			return stream == null ? null : stream.N;
+			return stream == null ? null : stream.baseStream;
 		}
 
 		internal Stream BaseStream
 		{
-			get { return N; }
-			set { N = value; }
+			get { return baseStream; }
+			set { baseStream = value; }
 		}
 
 		public override int ReadByte()
 		{
-			return N.ReadByte();
+			return baseStream.ReadByte();
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
@@ -50,14 +50,14 @@ namespace ZipOpsc
 			{
 				return 0;
 			}
-			int read = N.Read(buffer, offset, count);
+			int read = baseStream.Read(buffer, offset, count);
 			return read == 0 ? -1 : read;
 		}
 
 		/// <summary>The bytes left to read.</summary>
 		public virtual int Length()
 		{
-			return (int)(N.Length - N.Position);
+			return (int)(baseStream.Length - baseStream.Position);
 		}
 
 		public override int Available()
@@ -68,10 +68,10 @@ namespace ZipOpsc
 		/// <summary>Moves the position by count bytes (back when negative) and returns how far it moved.</summary>
 		public override long Skip(long count)
 		{
-			if (N.CanSeek)
+			if (baseStream.CanSeek)
 			{
-				long start = N.Position;
-				return N.Seek(count, SeekOrigin.Current) - start;
+				long start = baseStream.Position;
+				return baseStream.Seek(count, SeekOrigin.Current) - start;
 			}
 			long skipped = 0;
 			while (skipped < count && ReadByte() != -1)
@@ -89,12 +89,12 @@ namespace ZipOpsc
 		/// <summary>The whole length of the wrapped stream.</summary>
 		public long GetLength()
 		{
-			return N.Length;
+			return baseStream.Length;
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			N.Write(buffer, offset, count);
+			baseStream.Write(buffer, offset, count);
 		}
 
 		public virtual void Write(byte[] buffer)
@@ -119,15 +119,15 @@ namespace ZipOpsc
 
 		public override void Flush()
 		{
-			N.Flush();
+			baseStream.Flush();
 		}
 
 		/// <summary>Ends the stream: what a subclass still holds is written out, then the wrapped stream is closed.</summary>
 		public virtual void Finish()
 		{
-			if (N != null)
+			if (baseStream != null)
 			{
-				N.Close();
+				baseStream.Close();
 			}
 		}
 
@@ -139,7 +139,7 @@ namespace ZipOpsc
 		/// <summary>The bytes written to a memory stream so far.</summary>
 		public object ToByteArray()
 		{
-			return ((MemoryStream)N).ToArray();
+			return ((MemoryStream)baseStream).ToArray();
 		}
 
 		public int a(byte[] buffer, int offset, int count)
@@ -169,7 +169,7 @@ namespace ZipOpsc
 
 		public bool M()
 		{
-			return N != null && N.CanSeek;
+			return baseStream != null && baseStream.CanSeek;
 		}
 
 		public void K(byte[] buffer, int offset, int count)
