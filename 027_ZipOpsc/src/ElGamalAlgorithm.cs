@@ -16,10 +16,10 @@ namespace ZipOpsc
         public ElGamalAlgorithm(bool fOAEP)
         {
             m_key = new MatchEnumerator.Holder();
-            dj = null;
+            prime = null;
             m_key.node = null;
-            dk = null;
-            dl = null;
+            publicValue = null;
+            privateValue = null;
             m_fOAEP = false;
             m_fOAEP = fOAEP;
             LegalKeySizesValue = new KeySizes[1];
@@ -46,14 +46,14 @@ namespace ZipOpsc
             if (m_key.node == null) GenerateNewElGamalKey(true);
 
             ElGamalParameters e = new ElGamalParameters();
-            e.Prime = FenreNix.CryptoHelper.ToUnsignedByteArray(dj);
+            e.Prime = FenreNix.CryptoHelper.ToUnsignedByteArray(prime);
             e.Generator = FenreNix.CryptoHelper.ToUnsignedByteArray(m_key.node);
-            e.PublicValue = FenreNix.CryptoHelper.ToUnsignedByteArray(dk);
+            e.PublicValue = FenreNix.CryptoHelper.ToUnsignedByteArray(publicValue);
 
             // The private value is copied only on request, so a public export can be shared
             // without it.
             if (fIncludePrivateParameters) {
-                e.PrivateValue = FenreNix.CryptoHelper.ToUnsignedByteArray(dl);
+                e.PrivateValue = FenreNix.CryptoHelper.ToUnsignedByteArray(privateValue);
             }
 
             return e;
@@ -76,14 +76,14 @@ namespace ZipOpsc
             // The key size follows the imported prime, not the earlier KeySizeValue, so later
             // padding limits match the imported key.
             KeySizeValue = p.Y();
-            dj = p;
+            prime = p;
             m_key.node = new NO(1, parameters.Generator);
             if (parameters.PublicValue != null)
-                dk = new NO(1, parameters.PublicValue);
+                publicValue = new NO(1, parameters.PublicValue);
             if (parameters.PrivateValue != null)
-                dl = new NO(1, parameters.PrivateValue);
+                privateValue = new NO(1, parameters.PrivateValue);
             else
-                dl = null;
+                privateValue = null;
         }
 
         public override string KeyExchangeAlgorithm
@@ -126,14 +126,14 @@ namespace ZipOpsc
                 throw new CryptographicException("ElGamal parameters not set.");
             // Encryption needs only the public parts, but decryption also needs the private value,
             // which an import may leave out.
-            if (dl == null)
+            if (privateValue == null)
                 throw new CryptographicException("Cannot decrypt without a private key.");
             // Bit length is rounded up to whole bytes, so a 1023-bit prime still gives 128 bytes.
-            int cbModulus = (dj.Y() + 7) / 8;
+            int cbModulus = (prime.Y() + 7) / 8;
             NO c1 = new NO(1, rgb[0]);
             NO c2 = new NO(1, rgb[1]);
-            NO product = c1.t(dj.Y(NO.E).Y(dl), dj);
-            product = product.c(c2).X(dj);
+            NO product = c1.t(prime.Y(NO.E).Y(privateValue), prime);
+            product = product.c(c2).X(prime);
             Object plainText = product.O();
             // A result longer than the modulus in bytes cannot be a valid padded block.
             if (((byte[])plainText).Length > cbModulus)
@@ -172,7 +172,7 @@ namespace ZipOpsc
                 throw new ArgumentNullException("rgb");
             if (m_key.node == null)
                 throw new CryptographicException("ElGamal parameters not set.");
-            int cbModulus = (dj.Y() + 7) / 8;
+            int cbModulus = (prime.Y() + 7) / 8;
             // Padding needs 11 bytes: a leading zero, the marker 2, at least eight nonzero filler
             // bytes and a zero delimiter. For a 1024-bit key, cbModulus is 128, so at most 117
             // bytes fit.
@@ -193,14 +193,14 @@ namespace ZipOpsc
             NO rin = new NO(1, FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue-1));
             // rin is drawn again once when the first comparison is positive, and that second value
             // is used without rechecking.
-            if (rin.lE(dj.Y(NO.E)) > 0)
+            if (rin.lE(prime.Y(NO.E)) > 0)
                 rin = new NO(1, FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue-1));
             // Element 0 depends only on the random value rin. Element 1 carries the message, so
             // both must be kept in this order.
             byte[][] encryptedValue = new byte[2][];
-            encryptedValue[0] = m_key.node.t(rin,dj).O();
-            NO inv = dk.t(rin,dj);
-            encryptedValue[1] = message.c(inv).X(dj).O();
+            encryptedValue[0] = m_key.node.t(rin,prime).O();
+            NO inv = publicValue.t(rin,prime);
+            encryptedValue[1] = message.c(inv).X(prime).O();
             return encryptedValue;
         }
 
@@ -213,23 +213,23 @@ namespace ZipOpsc
             if (!fQuick)
                 xbits = CalculatePrimeStrength(KeySizeValue);
             NO public_qVal = new NO(xbits,100,a);
-            dj = new NO(KeySizeValue,100,a);
+            prime = new NO(KeySizeValue,100,a);
             NO gcdtest;
             NO ptest;
 			// The generator is redrawn until neither test result equals 1.
 			do
             {
                 m_key.node = new NO(KeySizeValue/2, a);
-                gcdtest = m_key.node.t(new NO(2, a),dj);
-                ptest = m_key.node.t(public_qVal,dj);
+                gcdtest = m_key.node.t(new NO(2, a),prime);
+                ptest = m_key.node.t(public_qVal,prime);
             } while (gcdtest.c() == 1 || ptest.c() == 1);
 
             // The private value is redrawn until its comparison with the derived bound is
             // negative.
             do {
-                dl = new NO(KeySizeValue,a);
-            } while (dl.lE(dj.Y(NO.E)) >= 0);
-            dk = m_key.node.t(dl,dj); 
+                privateValue = new NO(KeySizeValue,a);
+            } while (privateValue.lE(prime.Y(NO.E)) >= 0);
+            publicValue = m_key.node.t(privateValue,prime); 
         }
 
         /// <summary>

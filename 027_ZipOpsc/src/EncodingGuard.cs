@@ -7,9 +7,9 @@ namespace ZipOpsc
     /// </summary>
     internal abstract class EncodingGuard : System.Security.Cryptography.AsymmetricAlgorithm
     {
-        internal BigInteger dj;
-        internal BigInteger dk;
-        internal BigInteger dl;
+        internal BigInteger prime;
+        internal BigInteger publicValue;
+        internal BigInteger privateValue;
         public abstract byte[] DecryptKeyExchange(byte[][] blocks);
         public abstract byte[][] EncryptKeyExchange(byte[] data);
         public abstract ElGamalParameters ExportParameters(bool includePrivateParameters);
