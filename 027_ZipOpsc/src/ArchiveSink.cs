@@ -39,9 +39,9 @@ namespace ZipOpsc
 		}
         internal sealed class Counters
         {
-            internal int b;
-            internal int N;
-            internal int o;
+            internal int position;
+            internal int size;
+            internal int mask;
 		}
         /// <summary>
         /// The key and salt arguments are ignored; only the runtime type of the exception is

@@ -17,26 +17,26 @@ namespace ZipOpsc
         public OutWindow(int size)
         {
             this.counters = new ArchiveSink.Counters();
-            this.counters.b = 0;
-            this.counters.N = size;
-            this.counters.o = size - 1;
+            this.counters.position = 0;
+            this.counters.size = size;
+            this.counters.mask = size - 1;
             this.window = new byte[size];
         }
 
         public void PutByte(int value)
         {
             this.windowFilled++;
-            this.window[this.counters.b++] = (byte)value;
-            this.counters.b &= this.counters.o;
+            this.window[this.counters.position++] = (byte)value;
+            this.counters.position &= this.counters.mask;
         }
 
         private void WriteBytes(int start, int len, int distance)
         {
             for (int i = 0; i < len; ++i)
             {
-                this.window[this.counters.b++] = this.window[start++];
-                this.counters.b &= this.counters.o;
-                start &= this.counters.o;
+                this.window[this.counters.position++] = this.window[start++];
+                this.counters.position &= this.counters.mask;
+                start &= this.counters.mask;
             }
         }
 
@@ -45,24 +45,24 @@ namespace ZipOpsc
             this.windowFilled += len;
             // Masking with size-1 wraps the source position backwards, so the window size must be
             // a power of two.
-            int num = this.counters.b - distance & this.counters.o;
-            int border = this.counters.N - len;
+            int num = this.counters.position - distance & this.counters.mask;
+            int border = this.counters.size - len;
             // The fast paths apply only when neither the source nor the destination run crosses
             // the end of the buffer; otherwise each byte is copied with wrap-around.
-            if (num <= border && this.counters.b < border)
+            if (num <= border && this.counters.position < border)
             {
                 // A block copy is used only when the source and destination do not overlap. When
                 // len exceeds distance the bytes must be copied one at a time, so that the
                 // repeated pattern spreads forward.
                 if (len <= distance)
                 {
-                    ZipUtilities.CopyBlock(this.window, num, this.window, this.counters.b, len);
-                    this.counters.b += len;
+                    ZipUtilities.CopyBlock(this.window, num, this.window, this.counters.position, len);
+                    this.counters.position += len;
                 }
                 else
                 {
                     for (int index = 0; index < len; ++index)
-                        this.window[this.counters.b++] = this.window[num + index];
+                        this.window[this.counters.position++] = this.window[num + index];
                 }
             }
             else
@@ -73,30 +73,30 @@ namespace ZipOpsc
         {
             // The amount read is capped both by the free space in the window and by what the input
             // has available.
-            if (this.counters.N - this.windowFilled < length)
-                length = this.counters.N - this.windowFilled;
+            if (this.counters.size - this.windowFilled < length)
+                length = this.counters.size - this.windowFilled;
             if (input.v() < length)
                 length = input.v();
-            int tail = this.counters.N - this.counters.b;
+            int tail = this.counters.size - this.counters.position;
             int copied;
             if (length > tail)
             {
-                copied = input.f(this.window, this.counters.b, tail);
+                copied = input.f(this.window, this.counters.position, tail);
                 // The wrapped second part is read only when the first read filled the whole tail;
                 // a short read stops there.
                 if (copied == tail)
                     copied += input.f(this.window, 0, length - tail);
             }
             else
-                copied = input.f(this.window, this.counters.b, length);
-            this.counters.b = this.counters.b + copied & this.counters.o;
+                copied = input.f(this.window, this.counters.position, length);
+            this.counters.position = this.counters.position + copied & this.counters.mask;
             this.windowFilled += copied;
             return copied;
         }
 
         public int GetFreeSpace()
         {
-            return this.counters.N - this.windowFilled;
+            return this.counters.size - this.windowFilled;
         }
 
         public int GetPendingCount()
@@ -108,18 +108,18 @@ namespace ZipOpsc
         {
             // copyEnd is the position just past the oldest pending bytes that are handed out; the
             // pending data ends at the write position b.
-            int copyEnd = this.counters.b;
+            int copyEnd = this.counters.position;
             if (len > this.windowFilled)
                 len = this.windowFilled;
             else
-                copyEnd = this.counters.b - this.windowFilled + len & this.counters.o;
+                copyEnd = this.counters.position - this.windowFilled + len & this.counters.mask;
             int copied = len;
             // A positive tailLen means the pending run wraps around the end of the buffer, so the
             // part at the end of the array is copied first.
             int tailLen = len - copyEnd;
             if (tailLen > 0)
             {
-                ZipUtilities.CopyBlock(this.window, this.counters.N - tailLen, output, offset, tailLen);
+                ZipUtilities.CopyBlock(this.window, this.counters.size - tailLen, output, offset, tailLen);
                 offset += tailLen;
                 len = copyEnd;
             }
