@@ -25,7 +25,7 @@ namespace ZipOpsc
 			position = 0;
 			stream = null;
 			streamPosition = 0L;
-			holder.s = new RandomAccessFile(path, mode);
+			holder.file = new RandomAccessFile(path, mode);
 		}
 
 		public ArchiveStream(FileEntry file, string mode)
@@ -34,12 +34,12 @@ namespace ZipOpsc
 			position = 0;
 			stream = null;
 			streamPosition = 0L;
-			holder.s = new RandomAccessFile(file, mode);
+			holder.file = new RandomAccessFile(file, mode);
 		}
 
 		public ArchiveStream(byte[] data)
 		{
-			holder.s = null;
+			holder.file = null;
 			position = 0;
 			stream = null;
 			streamPosition = 0L;
@@ -48,7 +48,7 @@ namespace ZipOpsc
 
 		public ArchiveStream(ReadStream source)
 		{
-			holder.s = null;
+			holder.file = null;
 			buffer = null;
 			position = 0;
 			streamPosition = 0L;
@@ -57,15 +57,15 @@ namespace ZipOpsc
 
 		public bool IsFileBacked()
 		{
-			return holder.s != null;
+			return holder.file != null;
 		}
 
 		public int ReadByte()
 		{
 			int result;
-			if (holder.s != null)
+			if (holder.file != null)
 			{
-				result = holder.s.ReadInt();
+				result = holder.file.ReadInt();
 			}
 			else if (stream != null)
 			{
@@ -92,9 +92,9 @@ namespace ZipOpsc
 		public int Read(byte[] data, int offset, int count)
 		{
 			int result;
-			if (holder.s != null)
+			if (holder.file != null)
 			{
-				result = holder.s.ReadBytes(data, offset, count);
+				result = holder.file.ReadBytes(data, offset, count);
 			}
 			else if (stream != null)
 			{
@@ -130,9 +130,9 @@ namespace ZipOpsc
 		public long GetPosition()
 		{
 			long result;
-			if (holder.s != null)
+			if (holder.file != null)
 			{
-				result = holder.s.GetPosition();
+				result = holder.file.GetPosition();
 			}
 			else if (stream != null)
 			{
@@ -147,9 +147,9 @@ namespace ZipOpsc
 
 		public void Seek(long offset)
 		{
-			if (holder.s != null)
+			if (holder.file != null)
 			{
-				holder.s.Seek(offset);
+				holder.file.Seek(offset);
 			}
 			else if (stream != null)
 			{
@@ -172,9 +172,9 @@ namespace ZipOpsc
 		public long GetLength()
 		{
 			long result;
-			if (holder.s != null)
+			if (holder.file != null)
 			{
-				result = holder.s.Length;
+				result = holder.file.Length;
 			}
 			else if (stream != null)
 			{
@@ -195,18 +195,18 @@ namespace ZipOpsc
 		/// </summary>
 		public void Flush()
 		{
-			if (holder.s != null)
+			if (holder.file != null)
 			{
-				holder.s.Close();
+				holder.file.Close();
 			}
 		}
 
 		public byte ReadByteStrict()
 		{
 			byte result;
-			if (holder.s != null)
+			if (holder.file != null)
 			{
-				result = holder.s.ReadByteStrict();
+				result = holder.file.ReadByteStrict();
 			}
 			else if (stream != null)
 			{
