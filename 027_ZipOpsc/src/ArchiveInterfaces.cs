@@ -93,68 +93,68 @@ namespace ZipOpsc
       if (CentralDirectoryOffset != 0L)
       {
         Reader.Y(CentralDirectoryOffset);
-        V.v(CentralDirectoryOffset);
-        h.WriteLong(CentralDirectoryOffset);
-        h.S();
+        entryContext.v(CentralDirectoryOffset);
+        updateWriter.WriteLong(CentralDirectoryOffset);
+        updateWriter.S();
         // Clearing the offset here means a later SetMode call skips this block until a new offset
         // is pending.
         CentralDirectoryOffset = 0L;
       }
       // Runs after the pending offset is settled, so the entry's mode reaches the inner writer
       // with the offset already written.
-      h.SetMode(entry);
+      updateWriter.SetMode(entry);
     }
 
     public void SetFlag(bool flag)
     {
-      h.SetFlag(flag);
+      updateWriter.SetFlag(flag);
     }
 
     public void SetEnabled(bool enabled)
     {
-      h.SetEnabled(enabled);
+      updateWriter.SetEnabled(enabled);
     }
 
     public void WriteInt(int value)
     {
-      h.WriteInt(value);
+      updateWriter.WriteInt(value);
     }
 
     public void WriteBytes(byte[] buffer, int offset, int count)
     {
-      h.WriteBytes(buffer, offset, count);
+      updateWriter.WriteBytes(buffer, offset, count);
     }
 
     public void SetLevel(int level)
     {
-      h.SetLevel(level);
+      updateWriter.SetLevel(level);
     }
 
     public void Reset()
     {
-      h.Reset();
+      updateWriter.Reset();
     }
 
     public void Flush()
     {
-      h.Flush();
+      updateWriter.Flush();
     }
 
     public void WriteString(string value)
     {
-      h.WriteString(value);
+      updateWriter.WriteString(value);
     }
 
     public void WriteLong(long value)
     {
-      h.WriteLong(value);
+      updateWriter.WriteLong(value);
     }
 
     public override void Close()
     {
       // The base reader is closed first and the inner writer second.
       base.Close();
-      h.Close();
+      updateWriter.Close();
     }
 
     /// <summary>

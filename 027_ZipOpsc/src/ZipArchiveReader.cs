@@ -4,14 +4,14 @@ namespace ZipOpsc
 {
 	/// <summary>
 	/// The ZIP file reader of the archive engine (FenreNix.ZipArchiveFile) under the names of this
-	/// part's callers: Reader is the archive's stream, V its file (for cutting it back), h the
+	/// part's callers: Reader is the archive's stream, entryContext its file (for cutting it back), updateWriter the
 	/// writer of an archive opened for update, Close closes the archive, ReadUInt16Le reads a
 	/// little-endian 16-bit value.
 	/// </summary>
 	internal class ZipArchiveReader : ZipArchiveFile
 	{
-		internal IUpdateWriter h;
-		internal EntryContext V;
+		internal IUpdateWriter updateWriter;
+		internal EntryContext entryContext;
 
 		public ZipArchiveReader() : this(null)
 		{
