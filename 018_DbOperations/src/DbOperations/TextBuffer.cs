@@ -17,13 +17,13 @@ namespace DbOperations
         /// Holds all appended text; every mutator returns this same instance so calls can be
         /// chained.
         /// </summary>
-        private StringBuilder h;
+        private StringBuilder text;
 
         [System.Runtime.CompilerServices.SpecialName]
-        public int Length() => CreateTableStatement.q(h, 20, 59);
+        public int Length() => CreateTableStatement.q(text, 20, 59);
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetLength(int a1) => InsertStatement.C(h, a1, 775, 802);
+        public void SetLength(int a1) => InsertStatement.C(text, a1, 775, 802);
 
         /// <summary>
         /// Runs the parameterless constructor first so the buffer exists before the initial text is
@@ -31,13 +31,13 @@ namespace DbOperations
         /// </summary>
         internal TextBuffer(string s) : this() => Append(s);
 
-        internal TextBuffer() => h = new StringBuilder();
+        internal TextBuffer() => text = new StringBuilder();
 
         internal void ResetLength(int a1) => SetLength(a1);
 
         public virtual TextBuffer Append(byte value)
         {
-            SqliteCommand.l(h, value, '˭', 640);
+            SqliteCommand.l(text, value, '˭', 640);
             return this;
         }
 
@@ -52,25 +52,25 @@ namespace DbOperations
 
         public virtual TextBuffer Append(byte[] value, int startIndex, int count)
         {
-            RowEnumerator.d(h, MelmeTro.DbOps.Const.ReadChars(NameMatcher.C(), value, startIndex, count, 355, 'ś'), 10, 52);
+            RowEnumerator.d(text, MelmeTro.DbOps.Const.ReadChars(NameMatcher.C(), value, startIndex, count, 355, 'ś'), 10, 52);
             return this as TextBuffer;
         }
 
         public virtual TextBuffer Append(string value)
         {
-            ExpressionList.q(h, value, '|', 'Y');
+            ExpressionList.q(text, value, '|', 'Y');
             return this;
         }
 
         public virtual TextBuffer Append(char value)
         {
-            QueryParameter.Q(h, value, 939, 'Ϙ');
+            QueryParameter.Q(text, value, 939, 'Ϙ');
             return this as TextBuffer;
         }
 
         public virtual TextBuffer Insert(int index, string value)
         {
-            CreateTableStatement.I(h, index, value, 389, 'Ǎ');
+            CreateTableStatement.I(text, index, value, 389, 'Ǎ');
             return this as TextBuffer;
         }
 
@@ -80,19 +80,19 @@ namespace DbOperations
         /// </summary>
         public virtual TextBuffer Remove(int startIndex, int length)
         {
-            NoMoreElementsException.P(h, startIndex, length - startIndex, 17, 62);
+            NoMoreElementsException.P(text, startIndex, length - startIndex, 17, 62);
             return this as TextBuffer;
         }
 
         public virtual TextBuffer Append(char[] value, int startIndex, int charCount)
         {
-            RecordCursor.d(h, value, startIndex, charCount, 315, 300);
+            RecordCursor.d(text, value, startIndex, charCount, 315, 300);
             return this;
         }
 
         public virtual byte[] ToBytes() => NameMatcher.H(SqliteSyntaxException.P(this, 887, '̯')) as byte[];
 
-        public override string ToString() => SqliteSyntaxException.P(h, 424, 'ǰ') as string;
+        public override string ToString() => SqliteSyntaxException.P(text, 424, 'ǰ') as string;
 
         /// <summary>
         /// Both type arguments are cast to string here and in the helpers below, so passing
