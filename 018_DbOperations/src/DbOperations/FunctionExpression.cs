@@ -12,11 +12,11 @@ namespace DbOperations {
 		/// <summary>
 		/// Reused by each call that renders the function, so those calls are not reentrant.
 		/// </summary>
-		private TextBuffer u;
+		private TextBuffer buffer;
 
 		public FunctionExpression(string name) : base(name) {
 			Arguments = new StringifiableArrayList();
-			u = new TextBuffer();
+			buffer = new TextBuffer();
 			Kind = ExpressionKind.Function;
 		}
 
@@ -40,53 +40,53 @@ namespace DbOperations {
 		/// next call overwrites it.
 		/// </summary>
 		public string ByteTableThree(QuoteStyle providers) {
-			u.ResetLength(0);
-			u.Append(Name);
-			u.Append("(");
+			buffer.ResetLength(0);
+			buffer.Append(Name);
+			buffer.Append("(");
 
 			// CAST expects three arguments: operand, target type and length; a length of "-1"
 			// omits the parentheses, e.g. CAST(col AS VARCHAR(20)) against CAST(col AS INT).
 			if (NameMatcher.IsEqualNoCase(Name, "CAST")) {
 				ByteLookup operand = (ByteLookup)Arguments.GetItemAt(0);
 				if (operand is FunctionExpression) {
-					u.Append(((FunctionExpression)operand).ByteTableThree(providers));
+					buffer.Append(((FunctionExpression)operand).ByteTableThree(providers));
 				} else {
-					u.Append(providers.QuoteIdentifier(operand.Name));
+					buffer.Append(providers.QuoteIdentifier(operand.Name));
 				}
-				u.Append(" AS ").Append(Arguments.GetItemAt(1));
+				buffer.Append(" AS ").Append(Arguments.GetItemAt(1));
 				if (!DateFormat.q<object, object>(Arguments.GetItemAt(2), "-1", 1007, 909)) {
-					u.Append("(").Append(Arguments.GetItemAt(2)).Append(")");
+					buffer.Append("(").Append(Arguments.GetItemAt(2)).Append(")");
 				}
 			} else {
 				for (int i = 0; i < Arguments.Size(); i++) {
 					if (i > 0) {
-						u.Append(",");
+						buffer.Append(",");
 					}
 
 					object argument = Arguments.GetItemAt(i);
 					if (argument is FunctionExpression) {
-						u.Append(((FunctionExpression)argument).ByteTableThree(providers));
+						buffer.Append(((FunctionExpression)argument).ByteTableThree(providers));
 					} else if (argument is ByteLookup) {
-						u.Append(providers.QuoteIdentifier(((ByteLookup)argument).Name));
+						buffer.Append(providers.QuoteIdentifier(((ByteLookup)argument).Name));
 					} else {
 						// Non-expression arguments are tokens: strings get single quotes, numbers
 						// are written as is, and quoted tokens get double quotes.
 						Token token = (Token)argument;
 						if (token.Kind == TokenKind.String) {
-							u.Append("'" + token.Text + "'");
+							buffer.Append("'" + token.Text + "'");
 						} else if (token.Kind == TokenKind.Number) {
-							u.Append(token.Text);
+							buffer.Append(token.Text);
 						} else if (token.IsQuoted) {
-							u.Append("\"" + token.Text + "\"");
+							buffer.Append("\"" + token.Text + "\"");
 						} else {
-							u.Append(token.Text);
+							buffer.Append(token.Text);
 						}
 					}
 				}
 			}
 
-			u.Append(")");
-			return u.ToString();
+			buffer.Append(")");
+			return buffer.ToString();
 		}
 
 		/// <summary>
