@@ -30,7 +30,7 @@ namespace System.Data.RSSBus.Excel
 			NextResult();
 		}
 
-		private DataTableReader R
+		private DataTableReader OpenReader
 		{
 			get
 			{
@@ -68,22 +68,22 @@ namespace System.Data.RSSBus.Excel
 				Closed(this, EventArgs.Empty);
 		}
 
-		public override bool Read() { return R != null && R.Read(); }
+		public override bool Read() { return OpenReader != null && OpenReader.Read(); }
 		public override bool IsClosed { get { return closed; } }
 		public override int Depth { get { return 0; } }
 		public override int RecordsAffected { get { return recordsAffected; } }
-		public override bool HasRows { get { return R != null && R.HasRows; } }
-		public override int FieldCount { get { return R == null ? 0 : R.FieldCount; } }
+		public override bool HasRows { get { return OpenReader != null && OpenReader.HasRows; } }
+		public override int FieldCount { get { return OpenReader == null ? 0 : OpenReader.FieldCount; } }
 		public override object this[int ordinal] { get { return GetValue(ordinal); } }
 		public override object this[string name] { get { return GetValue(GetOrdinal(name)); } }
-		public override DataTable GetSchemaTable() { return R.GetSchemaTable(); }
-		public override string GetName(int ordinal) { return R.GetName(ordinal); }
-		public override int GetOrdinal(string name) { return R.GetOrdinal(name); }
-		public override string GetDataTypeName(int ordinal) { return R.GetDataTypeName(ordinal); }
-		public override Type GetFieldType(int ordinal) { return R.GetFieldType(ordinal); }
-		public override object GetValue(int ordinal) { return R.GetValue(ordinal); }
-		public override int GetValues(object[] values) { return R.GetValues(values); }
-		public override bool IsDBNull(int ordinal) { return R.IsDBNull(ordinal); }
+		public override DataTable GetSchemaTable() { return OpenReader.GetSchemaTable(); }
+		public override string GetName(int ordinal) { return OpenReader.GetName(ordinal); }
+		public override int GetOrdinal(string name) { return OpenReader.GetOrdinal(name); }
+		public override string GetDataTypeName(int ordinal) { return OpenReader.GetDataTypeName(ordinal); }
+		public override Type GetFieldType(int ordinal) { return OpenReader.GetFieldType(ordinal); }
+		public override object GetValue(int ordinal) { return OpenReader.GetValue(ordinal); }
+		public override int GetValues(object[] values) { return OpenReader.GetValues(values); }
+		public override bool IsDBNull(int ordinal) { return OpenReader.IsDBNull(ordinal); }
 		public override bool GetBoolean(int ordinal) { return Convert.ToBoolean(GetValue(ordinal)); }
 		public override byte GetByte(int ordinal) { return Convert.ToByte(GetValue(ordinal)); }
 		public override char GetChar(int ordinal) { return Convert.ToChar(GetValue(ordinal)); }
@@ -96,8 +96,8 @@ namespace System.Data.RSSBus.Excel
 		public override int GetInt32(int ordinal) { return Convert.ToInt32(GetValue(ordinal)); }
 		public override long GetInt64(int ordinal) { return Convert.ToInt64(GetValue(ordinal)); }
 		public override string GetString(int ordinal) { return Convert.ToString(GetValue(ordinal)); }
-		public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) { return R.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length); }
-		public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) { return R.GetChars(ordinal, dataOffset, buffer, bufferOffset, length); }
+		public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) { return OpenReader.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length); }
+		public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) { return OpenReader.GetChars(ordinal, dataOffset, buffer, bufferOffset, length); }
 		public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
 	}
 }
