@@ -79,14 +79,14 @@ namespace MelmeTro.core {
         /**
          * Create RBSDateTime object from the current date/time
          */
-        private DateTime d;
+        private DateTime dateTime;
 
         /// <summary>
         /// Local wall-clock time; its Kind is Local, so later UTC conversions shift it by the
         /// machine offset.
         /// </summary>
         public RSBDateTime() {
-            d = DateTime.Now;
+            dateTime = DateTime.Now;
         }
 
         public RSBDateTime(long ticks)
@@ -101,14 +101,14 @@ namespace MelmeTro.core {
         public RSBDateTime(long ticks, bool isFileTime) {
             if (isFileTime) {
                 DateTime fileTime = DateTime.FromFileTime(ticks);
-                d = fileTime.ToUniversalTime();
+                dateTime = fileTime.ToUniversalTime();
             } else {
-                d = new DateTime(ticks);
+                dateTime = new DateTime(ticks);
             }
         }
 
         public RSBDateTime(DateTime d) {
-            this.d = d;
+            this.dateTime = d;
         }
 
         /// <summary>
@@ -116,11 +116,11 @@ namespace MelmeTro.core {
         /// </summary>
         public RSBDateTime(int year, int month, int dayOfMonth) {
 
-            d = new DateTime(year, month, dayOfMonth);
+            dateTime = new DateTime(year, month, dayOfMonth);
         }
 
         public RSBDateTime(int year, int month, int dayOfMonth, int hourOfDay, int minute, int second) {
-            d = new DateTime(year, month, dayOfMonth, hourOfDay, minute, second);
+            dateTime = new DateTime(year, month, dayOfMonth, hourOfDay, minute, second);
         }
 
         /// <summary>
@@ -257,28 +257,28 @@ namespace MelmeTro.core {
         public void AddDays(int days) {
             // DateTime is immutable, so each Add replaces the stored value; results past year 9999
             // or before year 1 throw.
-            d = d.AddDays(days);
+            dateTime = dateTime.AddDays(days);
         }
 
         /// <summary>
         /// Adds the given amount of hours to the current date.
         /// </summary>
         public void AddHours(int hours) {
-            d = d.AddHours(hours);
+            dateTime = dateTime.AddHours(hours);
         }
 
         /// <summary>
         /// Adds the given amount of milliseconds to the current date.
         /// </summary>
         public void AddMilliseconds(int milliseconds) {
-            d = d.AddMilliseconds(milliseconds);
+            dateTime = dateTime.AddMilliseconds(milliseconds);
         }
 
         /// <summary>
         /// Adds the given amount of minutes to the current date.
         /// </summary>
         public void AddMinutes(int minutes) {
-            d = d.AddMinutes(minutes);
+            dateTime = dateTime.AddMinutes(minutes);
         }
 
         /// <summary>
@@ -287,21 +287,21 @@ namespace MelmeTro.core {
         public void AddMonths(int months) {
             // Month arithmetic clamps to the last valid day, e.g. Jan 31 plus 1 month gives Feb 28
             // or 29.
-            d = d.AddMonths(months);
+            dateTime = dateTime.AddMonths(months);
         }
 
         /// <summary>
         /// Adds the given amount of seconds to the current date.
         /// </summary>
         public void AddSeconds(int seconds) {
-            d = d.AddSeconds(seconds);
+            dateTime = dateTime.AddSeconds(seconds);
         }
 
         /// <summary>
         /// Adds the given amount of years to the current date.
         /// </summary>
         public void AddYears(int years) {
-            d = d.AddYears(years);
+            dateTime = dateTime.AddYears(years);
         }
 
         /// <summary>
@@ -310,7 +310,7 @@ namespace MelmeTro.core {
         public int CompareTo(RSBDateTime rsbDateTime) {
             // Compares ticks only; Kind is ignored, so a local and a UTC value with the same clock
             // reading compare as equal. A null argument throws.
-            return d.CompareTo(rsbDateTime.d);
+            return dateTime.CompareTo(rsbDateTime.dateTime);
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace MelmeTro.core {
         /// </summary>
         public bool Equals(RSBDateTime rsbDateTime) {
             // Like CompareTo, this compares ticks and ignores Kind.
-            return d.Equals(rsbDateTime.d);
+            return dateTime.Equals(rsbDateTime.dateTime);
         }
 
 
@@ -336,7 +336,7 @@ namespace MelmeTro.core {
             long ret;
 
             // This value minus the argument, so the result is negative when the argument is later.
-            TimeSpan ts = d.Subtract(rsbDateTime.d);
+            TimeSpan ts = dateTime.Subtract(rsbDateTime.dateTime);
 
             switch (interval) {
                 case HOUR:
@@ -399,17 +399,17 @@ namespace MelmeTro.core {
             // Any format containing "filetime" in any case returns the UTC file-time number as
             // text and ignores every other character of the format.
             if (format.ToLower().Contains("filetime")) {
-                DateTime utc = d.ToUniversalTime();
+                DateTime utc = dateTime.ToUniversalTime();
 
                 ret = Utilities.ToString(utc.ToFileTimeUtc());
             } else if (format.ToLower().Contains("z") || format.Contains("K") || useGMT) {
-                DateTime utc = d.ToUniversalTime();
+                DateTime utc = dateTime.ToUniversalTime();
 
                 // Formatting uses the current culture, not the invariant culture used for parsing,
                 // so month and day names can vary by machine.
                 ret = utc.ToString(format);
             } else
-                ret = d.ToString(format);
+                ret = dateTime.ToString(format);
 
             return ret;
         }
@@ -453,67 +453,67 @@ namespace MelmeTro.core {
         /// Returns date and time in ticks
         /// </summary>
         public long GetTicks() {
-            return d.Ticks;
+            return dateTime.Ticks;
         }
 
         /// <summary>
         /// Returns year
         /// </summary>
         public int GetYear() {
-            return d.Year;
+            return dateTime.Year;
         }
 
         /// <summary>
         /// Returns a number of month, starting at 1 for January
         /// </summary>
         public int GetMonth() {
-            return d.Month;
+            return dateTime.Month;
         } // the month of the date.
 
         /// <summary>
         /// Returns day
         /// </summary>
         public int GetDay() {
-            return d.Day;
+            return dateTime.Day;
         }
 
         /// <summary>
         /// Returns a number of weekday, starting at 0 for Sunday
         /// </summary>
         public int GetDayOfWeek() {
-            return (int)d.DayOfWeek;
+            return (int)dateTime.DayOfWeek;
         }
 
         public int GetDayOfYear() {
-            return d.DayOfYear;
+            return dateTime.DayOfYear;
         }
 
         /// <summary>
         /// hour, using a 24-hour clock
         /// </summary>
         public int GetHour() {
-            return d.Hour;
+            return dateTime.Hour;
         }
 
         /// <summary>
         /// Returns minute 
         /// </summary>
         public int GetMinute() {
-            return d.Minute;
+            return dateTime.Minute;
         }
 
         /// <summary>
         /// Returns seconds
         /// </summary>
         public int GetSecond() {
-            return d.Second;
+            return dateTime.Second;
         }
 
         /// <summary>
         /// Returns milliseconds
         /// </summary>
         public int GetMillisecond() {
-            return d.Millisecond;
+            return dateTime.Millisecond;
         }
 
         /// <summary>
