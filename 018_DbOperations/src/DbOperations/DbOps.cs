@@ -26,24 +26,24 @@ namespace DbOperations
             this.timestamp = value;
         }
 
-        public static DateValue ParseOrNull(string a)
+        public static DateValue ParseOrNull(string text)
         {
-            return DateValue.ParseWith(a, false) as DateValue;
+            return DateValue.ParseWith(text, false) as DateValue;
         }
 
-        public static DateValue ParseWith(string a, bool d)
+        public static DateValue ParseWith(string text, bool assumeUniversal)
         {
-            return DateValue.ParseCore(a, d, CultureInfo.InvariantCulture) as DateValue;
+            return DateValue.ParseCore(text, assumeUniversal, CultureInfo.InvariantCulture) as DateValue;
         }
 
-        public static DateValue ParseCore(string a, bool d, CultureInfo c)
+        public static DateValue ParseCore(string text, bool assumeUniversal, CultureInfo culture)
         {
-            return new DateValue().ParseInternal(a, d, c) as DateValue;
+            return new DateValue().ParseInternal(text, assumeUniversal, culture) as DateValue;
         }
 
-        public DateValue ParseInternal(string a, bool d, CultureInfo c)
+        public DateValue ParseInternal(string text, bool assumeUniversal, CultureInfo culture)
         {
-            if (string.IsNullOrEmpty(a))
+            if (string.IsNullOrEmpty(text))
             {
                 throw new DateFormatException("Date value is null or empty");
             }
@@ -52,10 +52,10 @@ namespace DbOperations
 
             try
             {
-                if (d)
-                    date = new DateValue(DateTime.Parse(a, c, DateTimeStyles.AssumeUniversal));
+                if (assumeUniversal)
+                    date = new DateValue(DateTime.Parse(text, culture, DateTimeStyles.AssumeUniversal));
                 else
-                    date = new DateValue(DateTime.Parse(a, c));
+                    date = new DateValue(DateTime.Parse(text, culture));
                 return date as DateValue;
             }
             catch (Exception e)
@@ -65,12 +65,12 @@ namespace DbOperations
             // FormatCache is keyed by input length, so a text whose length matches an earlier
             // success is tried first with the layout that worked then; a miss falls through to the
             // remaining steps.
-            string cachedFormat = (string)DateValue.FormatCache[a.Length];
+            string cachedFormat = (string)DateValue.FormatCache[text.Length];
             if (!string.IsNullOrEmpty(cachedFormat))
             {
                 try
                 {
-                    return ParseWithFormat(a, cachedFormat, d, false);
+                    return ParseWithFormat(text, cachedFormat, assumeUniversal, false);
                 }
                 catch (Exception e)
                 {
@@ -83,7 +83,7 @@ namespace DbOperations
                 // A positive whole number is read as a file time (100 ns ticks since 1601 UTC) and
                 // converted to local time; zero and negative numbers fall through to the layout
                 // list.
-                if (long.TryParse(a, out ticks) && ticks > 0)
+                if (long.TryParse(text, out ticks) && ticks > 0)
                 {
                     return new DateValue(ticks, true);
                 }
@@ -96,11 +96,11 @@ namespace DbOperations
             {
                 // Drops a trailing parenthetical such as a zone name, e.g. "Tue, 01 Jan 2008
                 // 10:00:00 -0500 (EST)" becomes "Tue, 01 Jan 2008 10:00:00 -0500".
-                string currentString = RemoveParenthetical(a);
-                if (d)
-                    date = new DateValue(DateTime.Parse(currentString, c, DateTimeStyles.AssumeUniversal));
+                string currentString = RemoveParenthetical(text);
+                if (assumeUniversal)
+                    date = new DateValue(DateTime.Parse(currentString, culture, DateTimeStyles.AssumeUniversal));
                 else
-                    date = new DateValue(DateTime.Parse(currentString, c));
+                    date = new DateValue(DateTime.Parse(currentString, culture));
                 return (DateValue)date;
             }
             catch (Exception e)
@@ -115,7 +115,7 @@ namespace DbOperations
             {
                 try
                 {
-                    return ParseWithFormat(a, ParseFormats[i], d, false);
+                    return ParseWithFormat(text, ParseFormats[i], assumeUniversal, false);
                 }
                 catch (Exception e)
                 {
@@ -126,39 +126,39 @@ namespace DbOperations
             // On this path date is always null here, so every failure of all the steps above ends
             // in DateFormatException.
             if (date == null)
-                throw new DateFormatException("Error parsing Date value [" + a + "].");
+                throw new DateFormatException("Error parsing Date value [" + text + "].");
 
             return date as DateValue;
         }
 
-        public DateValue ParseWithFormat(string a, string b, bool c, bool d)
+        public DateValue ParseWithFormat(string text, string format, bool universal, bool d)
         {
-            return (this.ParseFormatted(a, b, c, d, CultureInfo.InvariantCulture) as DateValue);
+            return (this.ParseFormatted(text, format, universal, d, CultureInfo.InvariantCulture) as DateValue);
         }
 
-        public DateValue ParseFormatted(string a, string b, bool c, bool d, CultureInfo f)
+        public DateValue ParseFormatted(string text, string format, bool universal, bool d, CultureInfo culture)
         {
             DateValue date = null;
             CultureInfo ci = CultureInfo.InvariantCulture;
             
             // Zone names are replaced by numeric offsets before exact parsing, because the zzz
             // specifiers in ParseFormats accept only numeric offsets.
-            a = DateValue.NormalizeTimeZone(a);
+            text = DateValue.NormalizeTimeZone(text);
 
-            // With c set, the text is read under the invariant culture and a text without a zone
-            // is taken as UTC; otherwise culture f applies and the text is taken as local time.
-            if (c)
+            // With universal set, the text is read under the invariant culture and a text without a zone
+            // is taken as UTC; otherwise culture applies and the text is taken as local time.
+            if (universal)
             {
-                date = new DateValue(DateTime.ParseExact(a, b, ci, DateTimeStyles.AssumeUniversal));
+                date = new DateValue(DateTime.ParseExact(text, format, ci, DateTimeStyles.AssumeUniversal));
             }
             else
             {
-                date = new DateValue(DateTime.ParseExact(a, b, f));
+                date = new DateValue(DateTime.ParseExact(text, format, culture));
             }
 
             // Only a successful exact parse reaches this line, so the cache records only layouts
             // that really matched a text of this length.
-            _CheckPK(a.Length, b);
+            _CheckPK(text.Length, format);
 
             return (DateValue)date;
         }
@@ -176,20 +176,20 @@ namespace DbOperations
             }
         }
 
-        private static string RemoveParenthetical(string a)
+        private static string RemoveParenthetical(string text)
         {
-            string b = a;
+            string result = text;
 
-            if (a.IndexOf('(') > -1)
+            if (text.IndexOf('(') > -1)
             {
-                b = a.Substring(0, a.IndexOf("("));
-                if (b.EndsWith(" "))
+                result = text.Substring(0, text.IndexOf("("));
+                if (result.EndsWith(" "))
                 {
-                    b = ((string)b).Substring(0, b.Length - 1);
+                    result = ((string)result).Substring(0, result.Length - 1);
                 }
             }
 
-            return (b as string);
+            return (result as string);
         }
 
         /** Constructs a date-time holding the current instant in time. */
@@ -201,60 +201,60 @@ namespace DbOperations
         /// <summary>
         /// Update date millisecond value
         /// </summary>
-        public void AddOffset(int a)
+        public void AddOffset(int milliseconds)
         {
-            this.timestamp = this.timestamp.AddMilliseconds(a);
+            this.timestamp = this.timestamp.AddMilliseconds(milliseconds);
         }
 
-        public int CompareDates(DateValue a)
+        public int CompareDates(DateValue other)
         {
-            return (this.timestamp.CompareTo(a.timestamp));
+            return (this.timestamp.CompareTo(other.timestamp));
         }
 
-        public string FormatPattern(string a)
+        public string FormatPattern(string format)
         {
-            return this.FormatValue(a, false) as string;
+            return this.FormatValue(format, false) as string;
         }
 
-        public string FormatCulture(string a, bool d, CultureInfo e)
+        public string FormatCulture(string format, bool universal, CultureInfo culture)
         {
             object ret;
 
-            if(string.IsNullOrEmpty(a))
-                a = DateValue.DefaultFormat;
+            if(string.IsNullOrEmpty(format))
+                format = DateValue.DefaultFormat;
 
             // "file" in any case gives the UTC file-time number, the form that the parser accepts
             // back as a positive number.
-            bool f = a.ToLower().Equals("file");
-            if(f)
+            bool useUtc = format.ToLower().Equals("file");
+            if(useUtc)
             {
                 DateTime utc = this.timestamp.ToUniversalTime();
                 ret = utc.ToFileTimeUtc().ToString();
             }
             else
             {
-                // "r" in any case, "u", or a set d formats the UTC value, since the RFC 1123 and
+                // "r" in any case, "u", or a set universal formats the UTC value, since the RFC 1123 and
                 // universal sortable patterns show the time without converting it.
-                f = a.ToLower().Equals("r") || a.Equals("u") || d;
-                if(f)
+                useUtc = format.ToLower().Equals("r") || format.Equals("u") || universal;
+                if(useUtc)
                 {
                     DateTime utc = this.timestamp.ToUniversalTime();
-                    ret = new DateTimeOffset(utc).ToString(a);
+                    ret = new DateTimeOffset(utc).ToString(format);
                 }
                 else 
                 {
-                    if(e != null)
-                        ret = this.timestamp.ToString(a, e);
+                    if(culture != null)
+                        ret = this.timestamp.ToString(format, culture);
                     else
-                        ret = this.timestamp.ToString(a);
+                        ret = this.timestamp.ToString(format);
                 }
             }
             return (ret as string);
         }
 
-        public string FormatValue(string a, bool d)
+        public string FormatValue(string format, bool universal)
         {
-            return FormatCulture(a, d, null) as string;
+            return FormatCulture(format, universal, null) as string;
         }
 
         public override string ToString()
@@ -262,80 +262,80 @@ namespace DbOperations
             return this.FormatPattern(DefaultFormat) as string;
         }
 
-        private static string NormalizeTimeZone(string a)
+        private static string NormalizeTimeZone(string text)
         {
-            if (string.IsNullOrEmpty(a))
-                return a;
+            if (string.IsNullOrEmpty(text))
+                return text;
 
-            a = a.Trim();
+            text = text.Trim();
 
-            if (a.EndsWith(" UT", StringComparison.OrdinalIgnoreCase))
+            if (text.EndsWith(" UT", StringComparison.OrdinalIgnoreCase))
             {
                 // Keeps the text up to and including the space and appends the offset, e.g.
                 // "10:00:00 GMT" becomes "10:00:00 +00:00". The match ignores case but IndexOf
                 // does not, so a lower-case suffix gives index -1 and only the offset is left.
-                a = a.Substring(0, a.IndexOf(" UT") + 1) + "+00:00";
+                text = text.Substring(0, text.IndexOf(" UT") + 1) + "+00:00";
             }
-            else if (a.EndsWith(" GMT", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" GMT", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" GMT") + 1) + "+00:00";
+                text = text.Substring(0, text.IndexOf(" GMT") + 1) + "+00:00";
             }
-            else if (a.EndsWith(" EST", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" EST", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" EST") + 1) + "-05:00";
+                text = text.Substring(0, text.IndexOf(" EST") + 1) + "-05:00";
             }
-            else if (a.EndsWith(" EDT", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" EDT", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" EDT") + 1) + "-04:00";
+                text = text.Substring(0, text.IndexOf(" EDT") + 1) + "-04:00";
             }
-            else if (a.EndsWith(" CST", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" CST", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" CST") + 1) + "-06:00";
+                text = text.Substring(0, text.IndexOf(" CST") + 1) + "-06:00";
             }
-            else if (a.EndsWith(" CDT", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" CDT", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" CDT") + 1) + "-05:00";
+                text = text.Substring(0, text.IndexOf(" CDT") + 1) + "-05:00";
             }
-            else if (a.EndsWith(" MST", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" MST", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" MST") + 1) + "-07:00";
+                text = text.Substring(0, text.IndexOf(" MST") + 1) + "-07:00";
             }
-            else if (a.EndsWith(" MDT", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" MDT", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" MDT") + 1) + "-06:00";
+                text = text.Substring(0, text.IndexOf(" MDT") + 1) + "-06:00";
             }
-            else if (a.EndsWith(" PST", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" PST", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" PST") + 1) + "-08:00";
+                text = text.Substring(0, text.IndexOf(" PST") + 1) + "-08:00";
             }
-            else if (a.EndsWith(" PDT", StringComparison.OrdinalIgnoreCase))
+            else if (text.EndsWith(" PDT", StringComparison.OrdinalIgnoreCase))
             {
-                a = a.Substring(0, a.IndexOf(" PDT") + 1) + "-07:00";
+                text = text.Substring(0, text.IndexOf(" PDT") + 1) + "-07:00";
             }
-            else if (a.EndsWith(" Z", StringComparison.OrdinalIgnoreCase)) 
+            else if (text.EndsWith(" Z", StringComparison.OrdinalIgnoreCase)) 
             {
                 // Single letters are military zone letters; LastIndexOf is used because the letter
                 // may also occur earlier in the text.
-                a = a.Substring(0, a.LastIndexOf(" Z") + 1) + "+00:00";
+                text = text.Substring(0, text.LastIndexOf(" Z") + 1) + "+00:00";
             }
-            else if (a.EndsWith(" A", StringComparison.OrdinalIgnoreCase)) 
+            else if (text.EndsWith(" A", StringComparison.OrdinalIgnoreCase)) 
             {
-                a = a.Substring(0, a.LastIndexOf(" A") + 1) + "-01:00";
+                text = text.Substring(0, text.LastIndexOf(" A") + 1) + "-01:00";
             }
-            else if (a.EndsWith(" M", StringComparison.OrdinalIgnoreCase)) 
+            else if (text.EndsWith(" M", StringComparison.OrdinalIgnoreCase)) 
             {
-                a = a.Substring(0, a.LastIndexOf(" M") + 1) + "-12:00";
+                text = text.Substring(0, text.LastIndexOf(" M") + 1) + "-12:00";
             }
-            else if (a.EndsWith(" N", StringComparison.OrdinalIgnoreCase)) 
+            else if (text.EndsWith(" N", StringComparison.OrdinalIgnoreCase)) 
             {
-                a = a.Substring(0, a.LastIndexOf(" N") + 1) + "+01:00";
+                text = text.Substring(0, text.LastIndexOf(" N") + 1) + "+01:00";
             }
-            else if (a.EndsWith(" Y", StringComparison.OrdinalIgnoreCase)) 
+            else if (text.EndsWith(" Y", StringComparison.OrdinalIgnoreCase)) 
             {
-                a = a.Substring(0, a.LastIndexOf(" Y") + 1) + "+12:00";
+                text = text.Substring(0, text.LastIndexOf(" Y") + 1) + "+12:00";
             }
 
-            return a as string;
+            return text as string;
         }
 
         /// <summary>
