@@ -26,22 +26,12 @@ namespace SqliteOpsx
             return Count;
         }
 
-        public int v()
-        {
-            return Count;
-        }
-
         public object Get(int index)
         {
             return this[index];
         }
 
         public object GetItem(int index)
-        {
-            return this[index];
-        }
-
-        public object G(int index)
         {
             return this[index];
         }

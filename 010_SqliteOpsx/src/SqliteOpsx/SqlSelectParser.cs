@@ -900,14 +900,14 @@ namespace SqliteOpsx
                 }
                 else if (next.IsStringLiteral(","))
                 {
-                    if (oFunction.Arguments.v() == 0 || valueEaten)
+                    if (oFunction.Arguments.Size() == 0 || valueEaten)
                     {
                         throw parser.CreateSyntaxError(ErrorFactory.Format("Unexpected delimiter '{0}'.", new object[] { next.Text }));
                     }
 
                     valueEaten = true;
                 }
-                else if (oFunction.Arguments.v() > 0 && !valueEaten)
+                else if (oFunction.Arguments.Size() > 0 && !valueEaten)
                 {
                     throw parser.CreateSyntaxError(ErrorFactory.Format("Expected ',', found '{0}'", new object[] { next.Text }));
                 }

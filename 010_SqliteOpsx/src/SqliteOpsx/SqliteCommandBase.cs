@@ -56,17 +56,17 @@ namespace SqliteOpsx
         }
         public int GetParameterCount()
         {
-            int result = parameterNames.v();
+            int result = parameterNames.Size();
             return result;
         }
         public string GetParameterName(int index)
         {
-            string result = (string)parameterNames.G(index);
+            string result = (string)parameterNames.Get(index);
             return result;
         }
         public object GetParameterValue(int index)
         {
-            object result = parameterValues.G(index);
+            object result = parameterValues.Get(index);
             return result;
         }
         /// <summary>
@@ -204,9 +204,9 @@ namespace SqliteOpsx
             {
                 int index = 0;
                 SqliteCommandBase child;
-                while (index < mResultStack.v())
+                while (index < mResultStack.Size())
                 {
-                    child = (SqliteCommandBase)mResultStack.G(index);
+                    child = (SqliteCommandBase)mResultStack.Get(index);
                     if (child != null)
                     {
                         return child.IsClosed();
@@ -225,9 +225,9 @@ namespace SqliteOpsx
             {
                 int index = 0;
                 SqliteCommandBase child;
-                while (index < mResultStack.v())
+                while (index < mResultStack.Size())
                 {
-                    child = (SqliteCommandBase)mResultStack.G(index);
+                    child = (SqliteCommandBase)mResultStack.Get(index);
                     if (child != null)
                     {
                         child.Close();
@@ -244,7 +244,7 @@ namespace SqliteOpsx
         public override bool AdvanceChild()
         {
             bool returnValue;
-            if (mResultIndex + 1 < mResultStack.v())
+            if (mResultIndex + 1 < mResultStack.Size())
             {
                 mResultIndex++;
                 returnValue = true;
@@ -275,9 +275,9 @@ namespace SqliteOpsx
             SqliteCommandBase returnValue;
             if (mResultIndex > -1)
             {
-                if (mResultIndex < mResultStack.v())
+                if (mResultIndex < mResultStack.Size())
                 {
-                    returnValue = (SqliteCommandBase)mResultStack.G(mResultIndex);
+                    returnValue = (SqliteCommandBase)mResultStack.Get(mResultIndex);
                 }
                 else
                 {
