@@ -165,9 +165,9 @@ namespace SqliteOpsx
 			// and QualifyColumn, so Contains compares like with like.
 			tables.Add(Community.CsharpSqlite.SQLiteClient.SqliteCommand.f(statement.RawText, 29, 53));
 			ReaderCursor aliasCursor = statement.ColumnAliases.EnumerateKeys();
-			while (aliasCursor.a())
+			while (aliasCursor.MoveNext())
 			{
-				string name = (string)aliasCursor.v();
+				string name = (string)aliasCursor.GetCurrent();
 				string alias = statement.ColumnAliases.Get(name);
 				// A non-empty alias is registered instead of the name it belongs to.
 				if ((alias != null) && (Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.GetStringLength(alias, 731, 740) > 0))
@@ -267,9 +267,9 @@ namespace SqliteOpsx
 			// ColumnAliases by the original, unstripped keys.
 			NameMap<string, string> aliases = new NameMap<string, string>();
 			ReaderCursor renameCursor = statement.ColumnAliases.EnumerateKeys();
-			while (renameCursor.a())
+			while (renameCursor.MoveNext())
 			{
-				string name = (string)renameCursor.v();
+				string name = (string)renameCursor.GetCurrent();
 				string newName = name;
 				Token nameToken = statement.ColumnTypes.Get(name);
 				if ((nameToken == null) || !nameToken.IsQuoted)
@@ -480,9 +480,9 @@ namespace SqliteOpsx
 			if (result == null)
 			{
 				ReaderCursor cursor = statement.ColumnAliases.EnumerateKeys();
-				while (cursor.a())
+				while (cursor.MoveNext())
 				{
-					string key = (string)cursor.v();
+					string key = (string)cursor.GetCurrent();
 					string alias = statement.ColumnAliases.Get(key);
 					if (KeywordComparer.EqualsIgnoreCase(name, alias))
 					{

@@ -4,7 +4,7 @@ using System.Collections;
 namespace SqliteOpsx
 {
     /// <summary>
-    /// Walks the keys of a ColumnAliasSet or NameMap; a and MoveNext advance, v and GetCurrent read.
+    /// Walks the keys of a ColumnAliasSet or NameMap; MoveNext advances, GetCurrent reads.
     /// </summary>
     public class ReaderCursor
     {
@@ -20,17 +20,7 @@ namespace SqliteOpsx
             return keys.MoveNext();
         }
 
-        public bool a()
-        {
-            return keys.MoveNext();
-        }
-
         public object GetCurrent()
-        {
-            return keys.Current;
-        }
-
-        public object v()
         {
             return keys.Current;
         }

@@ -205,9 +205,9 @@ namespace SqliteOpsx
         {
             bool bMatch = false;
             var oEntries = oAliases.P();
-            while (oEntries.a())
+            while (oEntries.MoveNext())
             {
-                object oEntry = oEntries.v();
+                object oEntry = oEntries.GetCurrent();
                 // Null entries are compared as empty text. The keyword comparer decides whether
                 // case matters.
                 if (KeywordEquals(oEntry == null ? "" : DeleteRow.ToText(oEntry, 619, 561), sColumn))

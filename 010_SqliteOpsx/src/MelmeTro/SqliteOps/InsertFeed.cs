@@ -79,8 +79,8 @@ namespace MelmeTro.SqliteOps {
 			if (_rec != null) {
 				SqliteOpsx.ColumnAliasSet valMap = new SqliteOpsx.ColumnAliasSet();
 				SqliteOpsx.ReaderCursor keys = _rec.P();
-				while (keys.a()) {
-					string key = (string)keys.v();
+				while (keys.MoveNext()) {
+					string key = (string)keys.GetCurrent();
 					string feedCol = (string)_rec.v(key);
 					string value = item.GetAttr(feedCol);
 					// A missing attribute aborts the whole run; rows inserted for earlier items
