@@ -31,12 +31,12 @@ namespace ZipOpsc
 		}
 	}
 
-	/// <summary>The info text of an operation, built part by part (T appends one).</summary>
+	/// <summary>The info text of an operation, built part by part (Append adds one).</summary>
 	internal sealed class InfoBuilder
 	{
 		private readonly System.Text.StringBuilder text = new System.Text.StringBuilder();
 
-		public void T(string part)
+		public void Append(string part)
 		{
 			text.Append(part);
 		}

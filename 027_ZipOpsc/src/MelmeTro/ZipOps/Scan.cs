@@ -150,15 +150,15 @@ namespace MelmeTro.ZipOps
 		/// </summary>
 		public string Info() {
 	var builder = new InfoBuilder();
-	builder.T("<rsb:info desc='Scan an archive for information on the files it contains. (GZIP,JAR, TAR, ZIP)'>");
-	builder.T(NS);
-	builder.T(TYPE);
-	builder.T(ARCHIVE);
-	builder.T("<output name='filename' desc='The name, including path, of the file or directory.' />");
-	builder.T("<output name='compressedsize' desc='The size, in bytes, of the file when compressed.' />");
-	builder.T("<output name='decompressedsize' desc='The size, in bytes, of the file when decompressed.' />");
-	builder.T("<output name='result' desc='If the operation is successful, SUCCESS will be returned.' />");
-	builder.T("</rsb:info>");
+	builder.Append("<rsb:info desc='Scan an archive for information on the files it contains. (GZIP,JAR, TAR, ZIP)'>");
+	builder.Append(NS);
+	builder.Append(TYPE);
+	builder.Append(ARCHIVE);
+	builder.Append("<output name='filename' desc='The name, including path, of the file or directory.' />");
+	builder.Append("<output name='compressedsize' desc='The size, in bytes, of the file when compressed.' />");
+	builder.Append("<output name='decompressedsize' desc='The size, in bytes, of the file when decompressed.' />");
+	builder.Append("<output name='result' desc='If the operation is successful, SUCCESS will be returned.' />");
+	builder.Append("</rsb:info>");
 	var info = (BuilderHelper.A<object>(builder,'\u021C',618));
 	return info;
 }
