@@ -484,11 +484,11 @@ internal class ArchiveFacade :
   public void AddEntry (string name,System.IO.Stream stream) {
       // The stream is cast to ReadStream, so a plain Stream of another type throws
       // InvalidCastException here.
-      ArchiveWrapper.AddToList<object,System.Collections.ArrayList>(this.context.Worker.i (),new ZipEntryOptions (name,(ReadStream)stream),'Ǒ','ǃ');
+      ArchiveWrapper.AddToList<object,System.Collections.ArrayList>(this.context.Worker.GetEntries (),new ZipEntryOptions (name,(ReadStream)stream),'Ǒ','ǃ');
   }
 
   public int GetCount () {
-      int count = TeaCore2.GetListCount<System.Collections.ArrayList>(this.context.Worker.i (),'Ɯ',429);
+      int count = TeaCore2.GetListCount<System.Collections.ArrayList>(this.context.Worker.GetEntries (),'Ɯ',429);
 
       return count;
   }
@@ -496,26 +496,26 @@ internal class ArchiveFacade :
   public long GetSize (int index) {
       // The index is passed straight through to the worker's list. An out-of-range index is not
       // checked in this class.
-      long size = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,2,84)).A ();
+      long size = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.GetEntries (),index,2,84)).A ();
 
       return size;
   }
 
   public long GetOffset (int index) {
-      long offset = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,385,471)).R ();
+      long offset = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.GetEntries (),index,385,471)).R ();
 
       return offset;
   }
 
   public string GetName (int index) {
-      System.Collections.IEnumerable name = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,282,332)).C ();
+      System.Collections.IEnumerable name = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.GetEntries (),index,282,332)).C ();
 
       return name as string;
   }
 
   public void SetName (int index,string name) {
     try {
-      ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,576,534)).R (name);
+      ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.GetEntries (),index,576,534)).R (name);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -523,7 +523,7 @@ internal class ArchiveFacade :
   }
 
   public long GetCrc (int index) {
-      long crc = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.i (),index,998,944)).B ();
+      long crc = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.Worker.GetEntries (),index,998,944)).B ();
 
       return crc;
   }

@@ -20,7 +20,6 @@ namespace ZipOpsc
 		public void v(string comment) { SetFileName(comment); }
 		public void e(bool recurse) { setRecurseSubdirectories(recurse); }
 		public void X(bool overwrite) { setOverwriteExisting(overwrite); }
-		public ArrayList i() { return GetEntries(); }
 		public void w(ReadStream stream) { SetInputStream(stream); }
 		public void R(ReadStream stream) { SetOutputStream(stream); }
 		public void pJ() { Open(); }
