@@ -116,7 +116,7 @@ namespace App.Archiving
 			if (!string.IsNullOrEmpty(GetProperty("QueryCache")) && !int.TryParse(GetProperty("QueryCache"), out lifetime))
 				throw new ArgumentException("You must provide a numeric value for QueryCache.");
 			if (lifetime > 0 && parsed is SelectStatement2 && parsed.OrderByItems.CountItems() == 0 && !string.IsNullOrEmpty(parsed.Prefix)
-				&& !parsed.Prefix.StartsWith("sys_", StringComparison.OrdinalIgnoreCase) && !ExpressionUtil.mv(GetProperty("Offline"), false))
+				&& !parsed.Prefix.StartsWith("sys_", StringComparison.OrdinalIgnoreCase) && !ExpressionUtil.ParseBool(GetProperty("Offline"), false))
 				return QueryCached(statement, parameters, lifetime);
 			SqliteDatabase database = new SqliteDatabase(":memory:");
 			try
@@ -126,9 +126,9 @@ namespace App.Archiving
 				// sheets from it, Auto Cache writes each sheet a SELECT reads into it, and a CACHE
 				// statement fills a table of it.
 				CacheStatement cacheStatement = parsed as CacheStatement;
-				bool offline = ExpressionUtil.mv(GetProperty("Offline"), false);
+				bool offline = ExpressionUtil.ParseBool(GetProperty("Offline"), false);
 				string cacheFile = GetProperty("CacheLocation");
-				bool autoCache = parsed is SelectStatement2 && ExpressionUtil.mv(GetProperty("AutoCache"), false);
+				bool autoCache = parsed is SelectStatement2 && ExpressionUtil.ParseBool(GetProperty("AutoCache"), false);
 				if (string.IsNullOrEmpty(cacheFile) && (offline || cacheStatement != null))
 					throw new InvalidOperationException("The cache can not be used: no Cache Location is set.");
 				if (!string.IsNullOrEmpty(cacheFile) && (offline || autoCache || cacheStatement != null))
@@ -450,7 +450,7 @@ namespace App.Archiving
 		{
 			Set(OptionNames.FileOption, connection.GetProperty("ExcelFile"));
 			Set(OptionNames.SheetOption, sheet);
-			Set(OptionNames.HeaderLocationOption, ExpressionUtil.mv(connection.GetProperty("Header"), true) ? "top" : "none");
+			Set(OptionNames.HeaderLocationOption, ExpressionUtil.ParseBool(connection.GetProperty("Header"), true) ? "top" : "none");
 			Set(OptionNames.AllowFormulaOption, connection.GetProperty("AllowFormula"));
 			Set(OptionNames.IgnoreCalcErrorOption, connection.GetProperty("IgnoreCalcError"));
 			Set(OptionNames.RecalculateOption, connection.GetProperty("Recalculate"));

@@ -21,7 +21,7 @@ namespace App.Archiving {
 		/// <summary>
 		/// Reads true or false, ignoring case; other text gives the default.
 		/// </summary>
-		public static bool mv(string s, bool defaultValue)
+		public static bool ParseBool(string s, bool defaultValue)
 		{
 			bool value;
 			return bool.TryParse(s, out value) ? value : defaultValue;

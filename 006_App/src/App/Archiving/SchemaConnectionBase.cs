@@ -499,7 +499,7 @@ namespace App.Archiving
 			// and deferrability columns are fixed.
 			foreach (DataRow tableRow in tableData.Rows)
 			{
-				if (ExpressionUtil.mv(tableRow["IsForeignKey"].ToString(), false))
+				if (ExpressionUtil.ParseBool(tableRow["IsForeignKey"].ToString(), false))
 				{
 					DataRow row = dataTable.NewRow();
 					row[0] = tableRow["TableName"];
