@@ -11,9 +11,7 @@ namespace ZipOpsc
 
         internal uint[] RoundTablesA;
         // The names the encryptors keep their key schedules under.
-        internal uint[] l { get { return RoundTablesA; } set { RoundTablesA = value; } }
         internal uint[] workingKey1 { get { return RoundTablesB; } set { RoundTablesB = value; } }
-        internal uint[] cm { get { return RoundTablesC; } set { RoundTablesC = value; } }
         internal uint[] RoundTablesB;
         internal uint[] RoundTablesC;
         internal uint[] RoundTablesD;

@@ -66,10 +66,10 @@ namespace ZipOpsc
         internal TeaEncryptor(byte[] strKey, byte[] initVec, CipherMode mode, PaddingMode padding, int uiRounds, int uiBlocksize) : base(initVec, 8, 8, mode, padding)
         {
             variant = new TeaStateHolders.StateHolder();
-            this.l = new uint[4];
+            this.RoundTablesA = new uint[4];
             rounds = 32;
             variant.Value = 0;
-            TeaCore2.LoadKey(strKey, this.l);
+            TeaCore2.LoadKey(strKey, this.RoundTablesA);
             rounds = uiRounds;
             variant.Value = uiBlocksize;
             this.Reusable = true;
@@ -78,7 +78,7 @@ namespace ZipOpsc
 
         protected override void ProcessBlock()
         {
-            TeaCore2.EncryptBlock(base.Block, this.l, rounds, variant.Value);
+            TeaCore2.EncryptBlock(base.Block, this.RoundTablesA, rounds, variant.Value);
         }
     }
 

@@ -13,17 +13,17 @@ namespace ZipOpsc
 		{
 			firstKey = new uint[32];
 			secondKey = new uint[32];
-			cm = new uint[32];
+			RoundTablesC = new uint[32];
 			KeyExpander.a(key, 0, firstKey);
 			KeyExpander.a(key, 8, secondKey);
 			if (key.Length == 24)
 			{
-				cm = new uint[32];
-				KeyExpander.a(key, 16, cm);
+				RoundTablesC = new uint[32];
+				KeyExpander.a(key, 16, RoundTablesC);
 			}
 			else
 			{
-				cm = firstKey;
+				RoundTablesC = firstKey;
 			}
 			Reusable = true;
 			MultiBlock = true;
@@ -31,7 +31,7 @@ namespace ZipOpsc
 
 		protected override void ProcessBlock()
 		{
-			TripleTeaCore.EncryptTriple(Block, firstKey, secondKey, cm);
+			TripleTeaCore.EncryptTriple(Block, firstKey, secondKey, RoundTablesC);
 		}
 
 		internal static string ToUpperText<T0>(T0 text, int key1, int key2) where T0 : class
