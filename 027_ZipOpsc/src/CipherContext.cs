@@ -75,7 +75,7 @@ namespace ZipOpsc
 		public int X(ConstantTableI input)
 		{
 			int available = Math.Min(MaxBits, input.AvailableBits());
-			int bits = available == 0 ? 0 : input.F(available);
+			int bits = available == 0 ? 0 : input.PeekBits(available);
 			int code = 0;
 			int first = 0;
 			int index = 0;
@@ -85,7 +85,7 @@ namespace ZipOpsc
 				int count = counts[length];
 				if (code - first < count)
 				{
-					input.v(length);
+					input.SkipBits(length);
 					return symbols[index + code - first];
 				}
 				index += count;

@@ -16,7 +16,7 @@ namespace ZipOpsc
 		private int bitsInBuffer;
 
 		/// <summary>Hands in the next block of input. The block before must have been used up.</summary>
-		public void O(byte[] data, int offset, int count)
+		public void SetInput(byte[] data, int offset, int count)
 		{
 			if (start < end)
 			{
@@ -28,7 +28,7 @@ namespace ZipOpsc
 		}
 
 		/// <summary>Peeks at the next count bits (at most 16), or -1 when fewer are buffered.</summary>
-		public int F(int count)
+		public int PeekBits(int count)
 		{
 			while (bitsInBuffer < count)
 			{
@@ -42,18 +42,18 @@ namespace ZipOpsc
 			return (int)(buffer & ((1u << count) - 1));
 		}
 
-		public void v(int count)
+		public void SkipBits(int count)
 		{
 			buffer >>= count;
 			bitsInBuffer -= count;
 		}
 
-		public int k(int count)
+		public int GetBits(int count)
 		{
-			int value = F(count);
+			int value = PeekBits(count);
 			if (value >= 0)
 			{
-				v(count);
+				SkipBits(count);
 			}
 			return value;
 		}
@@ -65,25 +65,25 @@ namespace ZipOpsc
 		}
 
 		/// <summary>The whole bytes still to read.</summary>
-		public int v()
+		public int AvailableBytes()
 		{
 			return end - start + (bitsInBuffer >> 3);
 		}
 
 		/// <summary>Drops the bits up to the next byte boundary.</summary>
-		public void B()
+		public void SkipToByteBoundary()
 		{
-			v(bitsInBuffer & 7);
+			SkipBits(bitsInBuffer & 7);
 		}
 
 		/// <summary>Copies up to count whole bytes (the input must be on a byte boundary) and returns how many.</summary>
-		public int f(byte[] output, int offset, int count)
+		public int CopyTo(byte[] output, int offset, int count)
 		{
 			int copied = 0;
 			while (bitsInBuffer > 0 && count > 0)
 			{
 				output[offset++] = (byte)buffer;
-				v(8);
+				SkipBits(8);
 				count--;
 				copied++;
 			}
@@ -94,7 +94,7 @@ namespace ZipOpsc
 		}
 
 		/// <summary>Whether all input handed in has been taken into the bit buffer.</summary>
-		public bool P()
+		public bool AllInputBuffered()
 		{
 			return start == end;
 		}

@@ -31,7 +31,7 @@ namespace ZipOpsc
 				switch (state)
 				{
 					case 0:
-						int counts = input.k(14);
+						int counts = input.GetBits(14);
 						if (counts < 0)
 						{
 							return false;
@@ -45,7 +45,7 @@ namespace ZipOpsc
 					case 1:
 						while (index < codeLengthCount)
 						{
-							int length = input.k(3);
+							int length = input.GetBits(3);
 							if (length < 0)
 							{
 								return false;
@@ -74,7 +74,7 @@ namespace ZipOpsc
 								repeatSymbol = symbol;
 							}
 							int extraBits = repeatSymbol == 16 ? 2 : repeatSymbol == 17 ? 3 : 7;
-							int extra = input.k(extraBits);
+							int extra = input.GetBits(extraBits);
 							if (extra < 0)
 							{
 								return false;

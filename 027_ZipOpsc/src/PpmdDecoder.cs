@@ -75,20 +75,20 @@ namespace ZipOpsc
             // has available.
             if (this.counters.size - this.windowFilled < length)
                 length = this.counters.size - this.windowFilled;
-            if (input.v() < length)
-                length = input.v();
+            if (input.AvailableBytes() < length)
+                length = input.AvailableBytes();
             int tail = this.counters.size - this.counters.position;
             int copied;
             if (length > tail)
             {
-                copied = input.f(this.window, this.counters.position, tail);
+                copied = input.CopyTo(this.window, this.counters.position, tail);
                 // The wrapped second part is read only when the first read filled the whole tail;
                 // a short read stops there.
                 if (copied == tail)
-                    copied += input.f(this.window, 0, length - tail);
+                    copied += input.CopyTo(this.window, 0, length - tail);
             }
             else
-                copied = input.f(this.window, this.counters.position, length);
+                copied = input.CopyTo(this.window, this.counters.position, length);
             this.counters.position = this.counters.position + copied & this.counters.mask;
             this.windowFilled += copied;
             return copied;

@@ -23,10 +23,10 @@ namespace ZipOpsc
 
 			// The check on gz decides whether the notifier is signalled before the next 8 bits are
 			// taken.
-			if (gz.P())
+			if (gz.AllInputBuffered())
 				state.T.g();
 
-			int num = gz.k(8);
+			int num = gz.GetBits(8);
 
 			return num;
 		}
