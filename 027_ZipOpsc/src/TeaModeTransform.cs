@@ -6,16 +6,16 @@ namespace ZipOpsc
 	{
 		private TarEntry.ChecksumBuffer keySchedule;
 
-		private int co;
+		private int roundCount;
 
 		internal TeaModeTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding, int rounds)
 			: base(iv, 8, 8, mode, padding)
 		{
 			keySchedule = new TarEntry.ChecksumBuffer();
 			keySchedule.WorkTable = new uint[4];
-			co = 32;
+			roundCount = 32;
 			TeaCore.LoadKey(key, keySchedule.WorkTable);
-			co = rounds;
+			roundCount = rounds;
 			Reusable = true;
 			MultiBlock = true;
 		}
@@ -24,11 +24,11 @@ namespace ZipOpsc
 		{
 			if (ChainMode == CipherMode.CFB || ChainMode == CipherMode.OFB)
 			{
-				TeaCore.EncryptBlock(Block, keySchedule.WorkTable, co);
+				TeaCore.EncryptBlock(Block, keySchedule.WorkTable, roundCount);
 			}
 			else
 			{
-				TeaCore.DecryptBlock(Block, keySchedule.WorkTable, co);
+				TeaCore.DecryptBlock(Block, keySchedule.WorkTable, roundCount);
 			}
 		}
 	}
