@@ -27,7 +27,7 @@ namespace App.Archiving
 		private TextWriter logWriter;
 		internal int LicenseWarningLevel;
 		/// <summary>When set, schema collections are answered by it instead of the sys_ tables.</summary>
-		internal ISchemaCollectionSource ou;
+		internal ISchemaCollectionSource schemaSource;
 
 		public void SetProperty(string name, string value)
 		{
@@ -41,11 +41,9 @@ namespace App.Archiving
 		}
 
 		public bool IsOpen() { return open; }
-		public bool jw() { return open; }
-		public bool mj() { return open; }
 
 		/// <summary>No query processor runs in this session, so statements are parsed as a batch.</summary>
-		public bool jm() { return false; }
+		public bool UsesQueryProcessor() { return false; }
 
 		public void Open()
 		{
@@ -61,7 +59,7 @@ namespace App.Archiving
 		}
 
 		/// <summary>Tests the open connection by reading the workbook's sheet list.</summary>
-		public void mw()
+		public void TestConnection()
 		{
 			ExcelWorkbook workbook = new ExcelWorkbook();
 			workbook.ParseOptions("LoadSheet=false");
@@ -77,10 +75,9 @@ namespace App.Archiving
 		}
 
 		public void Release() { Close(); }
-		public void mA() { Release(); }
 
 		/// <summary>The items of the last result; statements here give rows, not items.</summary>
-		public object mu(object filter) { return null; }
+		public object GetResultItems(object filter) { return null; }
 
 		public int GetConnectionTimeout()
 		{

@@ -119,7 +119,7 @@ namespace App.Archiving
 		/// </summary>
 		~SchemaConnectionBase()
 		{
-			nativeSession.mA();
+			nativeSession.Release();
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace App.Archiving
 		{
 			System.Collections.Hashtable result = new System.Collections.Hashtable();
 			// A null or empty list gives an empty map rather than an exception.
-			List<RSBItem> rsbItems = (List<RSBItem>)nativeSession.mu(null); 
+			List<RSBItem> rsbItems = (List<RSBItem>)nativeSession.GetResultItems(null); 
 
 			// RSB Connection should have been validated by now, but double check
 			if (rsbItems == null || rsbItems.Count == 0)
@@ -189,7 +189,7 @@ namespace App.Archiving
 		{
 			// Connection-string setters call this so that they throw once the session reports
 			// open.
-			if (nativeSession.jw())
+			if (nativeSession.IsOpen())
 			{
 				throw ErrorFactory.CreateErrorWithMessage(200, "Can't change connection string after the connection has been opened.");
 			}
@@ -197,20 +197,20 @@ namespace App.Archiving
 		
 		public void TestConnection()
 		{
-			if (!nativeSession.jw())
+			if (!nativeSession.IsOpen())
 				throw new Exception("A connection must be opened before it can be tested.");
-			nativeSession.mw();
+			nativeSession.TestConnection();
 		}
 
 		internal bool IsOpenState()
 		{
-			return nativeSession.mj();
+			return nativeSession.IsOpen();
 		}
 	 
 		internal bool IsReady()
 		{
 			// Uses the non-short-circuit &, so jm is called even when the connection is not open.
-			return this.IsOpenState() & nativeSession.jm();
+			return this.IsOpenState() & nativeSession.UsesQueryProcessor();
 		}
 		
 		
@@ -220,9 +220,9 @@ namespace App.Archiving
 		protected DataTable GetSchema2(string collectionName, string[] restrictions)
 		{
 			DataTable dataTable;
-			if(nativeSession.ou != null)
+			if(nativeSession.schemaSource != null)
 			{
-				return nativeSession.ou.O(collectionName, restrictions);
+				return nativeSession.schemaSource.O(collectionName, restrictions);
 			}
 			else
 			{
