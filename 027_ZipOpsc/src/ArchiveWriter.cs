@@ -56,7 +56,7 @@ internal sealed class ArchiveWriter :
       if (!empty) {
 	  empty = this.state.Output == null;
 	  if (!empty) {
-	      this.state.Output.K (this.buffer, 0, this.bufferedCount);
+	      this.state.Output.WriteBytes (this.buffer, 0, this.bufferedCount);
 	  }
 	  empty = this.writer == null;
 	  if (!empty) {
@@ -70,7 +70,7 @@ internal sealed class ArchiveWriter :
       if (!empty) {
 	  empty = this.state.Output == null;
 	  if (!empty) {
-	      this.state.Output.K (data, offset, count);
+	      this.state.Output.WriteBytes (data, offset, count);
 	  }
 	  empty = this.writer == null;
 	  if (!empty) {
@@ -86,7 +86,7 @@ internal sealed class ArchiveWriter :
       if (!notFull) {
 	  notFull = this.state.Output == null;
 	  if (!notFull) {
-	      this.state.Output.K (this.buffer, 0, this.buffer.Length);
+	      this.state.Output.WriteBytes (this.buffer, 0, this.buffer.Length);
 	  }
 	  notFull = this.writer == null;
 	  if (!notFull) {
@@ -109,7 +109,7 @@ internal sealed class ArchiveWriter :
     bool noOutput = this.state.Output == null;
     if (!noOutput) {
       // The buffer is emptied before Output.s runs, so no bytes are left behind.
-      this.state.Output.s ();
+      this.state.Output.Flush ();
     }
   }
   public   void Reset () {
@@ -121,7 +121,7 @@ internal sealed class ArchiveWriter :
       // starts with it off.
       skip = !this.state.isOpen;
       if (!skip) {
-	  this.state.Output.r ();
+	  this.state.Output.Close ();
       }
     }
   }

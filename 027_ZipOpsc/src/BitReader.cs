@@ -70,7 +70,7 @@ namespace ZipOpsc
 			this.DiscardConsumedBytes(); // move to the front of the buffer
 
 			// read up to the end of the buffer
-			int count = input.a(Buffer, BufferEnd, (Buffer.Length) - BufferEnd - 1);
+			int count = input.Read(Buffer, BufferEnd, (Buffer.Length) - BufferEnd - 1);
 
 			if (count <= 0)
 			{	// Bytes result from the last read

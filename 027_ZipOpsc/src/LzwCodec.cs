@@ -20,9 +20,9 @@ namespace ZipOpsc
 
 			// The three header bytes are the two magic bytes followed by the flags byte that
 			// Decompress parses: block mode bit set and a 16-bit maximum code size.
-			output.D((int)'\x1f');
-			output.D((int)'\x9d');
-			output.D((int)'\x90');
+			output.WriteInt((int)'\x1f');
+			output.WriteInt((int)'\x9d');
+			output.WriteInt((int)'\x90');
 
 			// Every slot must start as -1, because -1 marks an empty slot during probing and the
 			// static table is reused across calls.
@@ -50,7 +50,7 @@ namespace ZipOpsc
 			int c_value;
 			int child;
 
-			while ((c_value = input.O()) != -1)	// read character to be compressed
+			while ((c_value = input.ReadByte()) != -1)	// read character to be compressed
 			{
 				c_value &= 0xff;
 
@@ -117,7 +117,7 @@ namespace ZipOpsc
 							callbacks.ReportProgress(block, "", charCount, percentComplete);
 
 						}
-						output.K(block, 0, block.Length);
+						output.WriteBytes(block, 0, block.Length);
 						bitBuffer >>= 32;
 						bitCount -= 32;
 					}
@@ -150,7 +150,7 @@ namespace ZipOpsc
 							percentComplete = (int)((100 * charCount) / totalLength);
 						callbacks.ReportProgress(block, "", charCount, percentComplete);
 					}
-					output.K(block, 0, block.Length);
+					output.WriteBytes(block, 0, block.Length);
 					bitBuffer >>= 32;
 					bitCount -= 32;
 				}
@@ -167,7 +167,7 @@ namespace ZipOpsc
 							percentComplete = (int)((100 * charCount) / totalLength);
 						callbacks.ReportProgress(new byte[] { outByte }, "", charCount, percentComplete);
 					}
-					output.D((int)outByte);
+					output.WriteInt((int)outByte);
 					bitBuffer >>= 8;
 					bitCount -= 8;
 				}
@@ -205,7 +205,7 @@ namespace ZipOpsc
 			long bytesRead = 1;
 
 			/* Check the magic number */
-			int i = input.O();
+			int i = input.ReadByte();
 			if (i < 0)
 			{
 				throw new ZipException(102, "Unable to read magic number");
@@ -214,7 +214,7 @@ namespace ZipOpsc
 
 			int magic = (i & 0xff) << 8;
 
-			i = input.O();
+			i = input.ReadByte();
 			if (i < 0)
 			{
 				throw new ZipException(102, "Unable to read magic number");
@@ -229,7 +229,7 @@ namespace ZipOpsc
 
 
 			// Read the maximum number of bits
-			i = input.O();
+			i = input.ReadByte();
 			if (i < 0)
 			{
 				throw new ZipException(102, "Unable to read header");
@@ -349,7 +349,7 @@ namespace ZipOpsc
 						callbacks.ReportProgress(result, "", bytesRead, percentComplete);
 					}
 					if (output != null)
-						output.D(result);
+						output.Write(result);
 
 					// Store the previous string in the string table
 					if (oldStrings is byte[] && free < strings.Length)

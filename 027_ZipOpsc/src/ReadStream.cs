@@ -142,64 +142,19 @@ namespace ZipOpsc
 			return ((MemoryStream)baseStream).ToArray();
 		}
 
-		public int a(byte[] buffer, int offset, int count)
-		{
-			return Read(buffer, offset, count);
-		}
-
-		public int y(byte[] buffer)
+		public int ReadBuffer(byte[] buffer)
 		{
 			return Read(buffer, 0, buffer.Length);
 		}
 
-		public int O()
-		{
-			return ReadByte();
-		}
-
-		public int f()
-		{
-			return Available();
-		}
-
-		public long b(long count)
-		{
-			return Skip(count);
-		}
-
-		public bool M()
+		public bool IsSeekable()
 		{
 			return baseStream != null && baseStream.CanSeek;
 		}
 
-		public void K(byte[] buffer, int offset, int count)
-		{
-			WriteBytes(buffer, offset, count);
-		}
-
-		public void D(byte[] buffer)
-		{
-			Write(buffer);
-		}
-
-		public void D(int value)
+		public void WriteChar(char value)
 		{
 			WriteInt(value);
-		}
-
-		public void D(char value)
-		{
-			WriteInt(value);
-		}
-
-		public void s()
-		{
-			Flush();
-		}
-
-		public void r()
-		{
-			Close();
 		}
 	}
 }
