@@ -13,17 +13,7 @@ namespace SqliteOpsx
             return this[key];
         }
 
-        public object v(object key)
-        {
-            return this[key];
-        }
-
         public void Put(object key, object value)
-        {
-            this[key] = value;
-        }
-
-        public void v(object key, object value)
         {
             this[key] = value;
         }
@@ -36,11 +26,6 @@ namespace SqliteOpsx
         public ReaderCursor GetKeys()
         {
             return new ReaderCursor(new ArrayList(Keys).GetEnumerator());
-        }
-
-        public ReaderCursor P()
-        {
-            return GetKeys();
         }
 
         public new IEnumerator GetEnumerator()

@@ -195,7 +195,7 @@ namespace SqliteOpsx
 
             // The chosen alias is registered at once, so later columns are compared against it
             // too.
-            oAliases.v(sTest, sTest);
+            oAliases.Put(sTest, sTest);
             string ret = sTest;
 
             return ret;
@@ -204,7 +204,7 @@ namespace SqliteOpsx
         private bool ContainsAlias(ColumnAliasSet oAliases, string sColumn)
         {
             bool bMatch = false;
-            var oEntries = oAliases.P();
+            var oEntries = oAliases.GetKeys();
             while (oEntries.MoveNext())
             {
                 object oEntry = oEntries.GetCurrent();

@@ -78,17 +78,17 @@ namespace MelmeTro.SqliteOps {
 			// from the current item.
 			if (_rec != null) {
 				SqliteOpsx.ColumnAliasSet valMap = new SqliteOpsx.ColumnAliasSet();
-				SqliteOpsx.ReaderCursor keys = _rec.P();
+				SqliteOpsx.ReaderCursor keys = _rec.GetKeys();
 				while (keys.MoveNext()) {
 					string key = (string)keys.GetCurrent();
-					string feedCol = (string)_rec.v(key);
+					string feedCol = (string)_rec.Get(key);
 					string value = item.GetAttr(feedCol);
 					// A missing attribute aborts the whole run; rows inserted for earlier items
 					// remain.
 					if (value == null) {
 						throw new SqliteOpsx.SqliteUtilityException("The feed field '" + feedCol + "' can't be found.");
 					}
-					valMap.v(key, value);
+					valMap.Put(key, value);
 				}
 				// The previous command is cancelled and the record replaced before each insert so
 				// values from the prior item are not reused.
