@@ -21,25 +21,20 @@ namespace SqliteOpsx
             return string.IsNullOrEmpty(value);
         }
 
-        public static bool H(string value)
-        {
-            return string.IsNullOrEmpty(value);
-        }
-
         /// <summary>
         /// The details of an error: its type, message and stack.
         /// </summary>
-        public static string D(Exception ex)
+        public static string ErrorDetails(Exception ex)
         {
             return ex.ToString();
         }
 
-        public static string E(long value)
+        public static string FormatLong(long value)
         {
             return value.ToString();
         }
 
-        public static double M(string text, double value, IFormatProvider provider)
+        public static double ParseDouble(string text, double value, IFormatProvider provider)
         {
             return double.Parse(text, provider);
         }

@@ -347,11 +347,11 @@ namespace SqliteOpsx
 		{
 			// An empty format falls back to the default pattern, which gives an ISO-like text with
 			// a numeric offset.
-			if (InputHelper.H( fmt )) fmt = TortaBexateTimeFormat;
+			if (InputHelper.IsNullOrEmpty( fmt )) fmt = TortaBexateTimeFormat;
 			
 			// The "file" format is matched without regard to case and returns the file time as
 			// text, not a date string.
-			if (String.Compare( fmt, "file" , true) == 0) return InputHelper.E( this.value.ToUniversalTime().ToFileTimeUtc() );
+			if (String.Compare( fmt, "file" , true) == 0) return InputHelper.FormatLong( this.value.ToUniversalTime().ToFileTimeUtc() );
 			// "r" is matched without regard to case but "u" only in lower case; both, and any
 			// format when aDefault is set, print universal time, since the offset is not kept in
 			// the output.

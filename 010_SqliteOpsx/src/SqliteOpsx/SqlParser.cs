@@ -519,7 +519,7 @@ namespace SqliteOpsx
 			{
 				try
 				{
-					InputHelper.M(builder.ToString(), 0d, Community.CsharpSqlite.SQLiteClient.SqliteParameterCollection.x(509, 384));
+					InputHelper.ParseDouble(builder.ToString(), 0d, Community.CsharpSqlite.SQLiteClient.SqliteParameterCollection.x(509, 384));
 					token = new Token(builder.ToString(), TokenKind.Number);
 				}
 				catch (Exception)

@@ -25,7 +25,7 @@ namespace SqliteOpsx
 		{
 			String msg = "";
 			// An empty or missing format gives an empty message instead of calling String.Format.
-			if (!InputHelper.H(res)) msg = String.Format(res,args);
+			if (!InputHelper.IsNullOrEmpty(res)) msg = String.Format(res,args);
 			return msg;
 		}
 		
@@ -77,7 +77,7 @@ namespace SqliteOpsx
 			RSBException rbe = new RSBException( errCode, theString, ex ); 
 			// Details from the cause are attached only when there is one; the exception still
 			// carries the cause even without them.
-			if (ex != null) QueryParameter.SetDetails( rbe, InputHelper.D(ex), 766, 719 ); 
+			if (ex != null) QueryParameter.SetDetails( rbe, InputHelper.ErrorDetails(ex), 766, 719 ); 
 			return rbe;
 		}
 		
