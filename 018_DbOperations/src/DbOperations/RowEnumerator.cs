@@ -24,16 +24,6 @@ namespace DbOperations
 			return keys.Current;
 		}
 
-		public bool m()
-		{
-			return keys.MoveNext();
-		}
-
-		public object r()
-		{
-			return keys.Current;
-		}
-
 		internal static bool j(char value, int reserved1, int reserved2)
 		{
 			return char.IsLetter(value);

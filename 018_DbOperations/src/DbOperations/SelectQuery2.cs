@@ -89,16 +89,16 @@ namespace DbOperations {
             if (ColumnAliases != null) {
                 copy.ColumnAliases = new ProviderRegistry<string, string>();
                 RowEnumerator keys = (RowEnumerator)ColumnAliases.EnumerateKeys();
-                while (keys.m()) {
-                    string key = (string)keys.r();
+                while (keys.MoveNext()) {
+                    string key = (string)keys.CurrentKey();
                     copy.ColumnAliases.Store(key, ColumnAliases.Lookup(key));
                 }
             }
             if (this.TableAliases != null) {
                 copy.TableAliases = new ProviderRegistry<string, string>();
                 RowEnumerator keys = (RowEnumerator)this.TableAliases.EnumerateKeys();
-                while (keys.m()) {
-                    string key = (string)keys.r();
+                while (keys.MoveNext()) {
+                    string key = (string)keys.CurrentKey();
                     copy.TableAliases.Store(key, this.TableAliases.Lookup(key));
                 }
             }
@@ -227,8 +227,8 @@ namespace DbOperations {
 
         private bool ContainsName(IndexTable names, string name) {
             RowEnumerator keys = (RowEnumerator)names.P();
-            while (keys.m()) {
-                object key = keys.r();
+            while (keys.MoveNext()) {
+                object key = keys.CurrentKey();
                 if (NameEquals(key == null ? "" : Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.P<object>(key, 947, 'ϫ'), name)) {
                     return true;
                 }
