@@ -16,17 +16,17 @@ namespace Formattersu
             count = 0;
         }
 
-        public void Push(object a) {
-            MelmeTro.FeedFormatters.glinechart.AddItem<ArrayList, object>(holder.Items, a, 648, 723);
+        public void Push(object item) {
+            MelmeTro.FeedFormatters.glinechart.AddItem<ArrayList, object>(holder.Items, item, 648, 723);
             count++;
         }
 
         public object Pop() {
             // The top item is the last element, at count - 1. It is read first and then removed.
-            object a = MelmeTro.ItemFormatters.tojsonlist.GetListItem<ArrayList>(holder.Items, count - 1, 461, 487);
+            object item = MelmeTro.ItemFormatters.tojsonlist.GetListItem<ArrayList>(holder.Items, count - 1, 461, 487);
             MelmeTro.Formatters.split.RemoveItemAt<ArrayList>(holder.Items, count - 1, 44, 79);
             count--;
-            return a;
+            return item;
         }
 
         public int GetDepth() {
