@@ -9,14 +9,14 @@ namespace Formattersu
         ArrayList items = new ArrayList();
         int depth;
 
-        public void Push(T g) { items.Add(g); depth++; }
+        public void Push(T item) { items.Add(item); depth++; }
 
         public T Pop() {
             // Popping an empty stack fails on index -1.
-            T g = (T)items[depth - 1];
+            T item = (T)items[depth - 1];
             items.RemoveAt(depth - 1);
             depth--;
-            T x = g;
+            T x = item;
             return x;
         }
 
