@@ -29,12 +29,12 @@ namespace ZipOpsc
 			return string.Concat(first, second);
 		}
 
-		public void R(Stream stream)
+		public void SetInput(Stream stream)
 		{
 			worker.SetInputSource((ReadStream)stream);
 		}
 
-		public void A()
+		public void Open()
 		{
 			try
 			{
@@ -46,7 +46,7 @@ namespace ZipOpsc
 			}
 		}
 
-		public int d()
+		public int EntryCount()
 		{
 			return worker.Entries.Count;
 		}
@@ -56,22 +56,22 @@ namespace ZipOpsc
 			return (FileItem)worker.Entries[index];
 		}
 
-		public string d(int index)
+		public string EntryName(int index)
 		{
 			return Entry(index).GetName();
 		}
 
-		public long Q(int index)
+		public long CompressedSize(int index)
 		{
 			return Entry(index).GetTimestamp();
 		}
 
-		public long C(int index)
+		public long DecompressedSize(int index)
 		{
 			return Entry(index).GetSize();
 		}
 
-		public long l(int index)
+		public long LastModifiedMillis(int index)
 		{
 			return DateTimeConverter.ToUnixMilliseconds(Entry(index).GetModifiedTime());
 		}

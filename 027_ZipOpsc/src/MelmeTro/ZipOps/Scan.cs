@@ -55,21 +55,21 @@ namespace MelmeTro.ZipOps
 			if (isMatch)
 			{
 				var tar = new PathHelper((ITarEvents)this);
-				tar.R((Stream)archive);
-				tar.A();
+				tar.SetInput((Stream)archive);
+				tar.Open();
 				// The count is read again on every pass. An empty archive runs no passes and
 				// pushes no items.
-				for (var index = 0; index<tar.d(); index++)
+				for (var index = 0; index<tar.EntryCount(); index++)
 				{
-					var fileName = (tar.d(index));
+					var fileName = (tar.EntryName(index));
 					ctx.SetOutput("filename#",fileName);
 					// The value is joined to an empty string, so a numeric value turns into its
 					// text form, for example 1024 becomes "1024".
-					var compressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",tar.Q(index),727,649));
+					var compressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",tar.CompressedSize(index),727,649));
 					ctx.SetOutput("compressedsize#",compressedSize);
-					var decompressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",tar.C(index),556,626));
+					var decompressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",tar.DecompressedSize(index),556,626));
 					ctx.SetOutput("decompressedsize#",decompressedSize);
-					var modified = (tar.l(index));
+					var modified = (tar.LastModifiedMillis(index));
 					var lastModified = (Core.FormatDate(modified));
 					ctx.SetOutput("lastmodified#",lastModified);
 					ctx.PushItem(fileName,(string)null);
