@@ -21,15 +21,5 @@ namespace DbOperations
 		{
 			return new RowEnumerator(Keys.GetEnumerator());
 		}
-
-		public void T(object key, object value)
-		{
-			this[key] = value;
-		}
-
-		public RowEnumerator P()
-		{
-			return EnumerateKeys();
-		}
 	}
 }

@@ -221,12 +221,12 @@ namespace DbOperations {
                 name = MelmeTro.DbOps.ListViews.ConcatToString<object, object>(baseName, (object)suffix, 'ú', '»');
                 suffix++;
             }
-            names.T(name, name);
+            names.SetValue(name, name);
             return name;
         }
 
         private bool ContainsName(IndexTable names, string name) {
-            RowEnumerator keys = (RowEnumerator)names.P();
+            RowEnumerator keys = (RowEnumerator)names.EnumerateKeys();
             while (keys.MoveNext()) {
                 object key = keys.CurrentKey();
                 if (NameEquals(key == null ? "" : Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.P<object>(key, 947, 'ϫ'), name)) {
