@@ -13,11 +13,6 @@ namespace DbOperations
 			return string.IsNullOrEmpty(value);
 		}
 
-		internal static bool i(string value)
-		{
-			return string.IsNullOrEmpty(value);
-		}
-
 		internal static bool IsNull(string value)
 		{
 			return value == null;
@@ -44,17 +39,17 @@ namespace DbOperations
 			return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
 		}
 
-		internal static string k(string format, string[] args)
+		internal static string FormatArgs(string format, string[] args)
 		{
 			return string.Format(format, args);
 		}
 
-		internal static long q(string hexDigits)
+		internal static long ParseHex(string hexDigits)
 		{
 			return Convert.ToInt64(hexDigits, 16);
 		}
 
-		internal static double f(string text, double value, IFormatProvider provider)
+		internal static double ParseDouble(string text, double value, IFormatProvider provider)
 		{
 			return double.Parse(text, provider);
 		}

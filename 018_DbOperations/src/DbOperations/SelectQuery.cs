@@ -498,7 +498,7 @@ namespace DbOperations {
 					if(inner!=null) {
 						ByteLookup target=FindColumn(inner.Alias,SubQuery.Columns);
 						if(target!=null) {
-							string alias= InputHelper.i(column.Alias)?"":target.Alias;
+							string alias= InputHelper.IsEmpty(column.Alias)?"":target.Alias;
 							return new ByteLookup(target.TableName,inner.Name, alias,inner.Value);
 						}
 					}
@@ -512,7 +512,7 @@ namespace DbOperations {
 					}
 					ByteLookup inner=FindColumn(name,SubQuery.Columns);
 					if(inner!=null) {
-						string alias= InputHelper.i(column.Alias)?"": outer.Alias;
+						string alias= InputHelper.IsEmpty(column.Alias)?"": outer.Alias;
 						ByteLookup result=new ByteLookup(source,inner.Name,alias,inner.Value);
 						result.Kind=inner.Kind;
 						return result;

@@ -757,18 +757,18 @@ namespace DbOperations {
 					// 20 and Limit 10 this gives "> 20 and row_number <= 30", which is rows 21 to
 					// 30.
 					string range = Condition.ConcatValues(new object[] { "> ", select.Offset, " and row_number <= ", select.Limit + select.Offset }, 224, 'Â');
-					return InputHelper.k(sql, new string[] { statement.Render(style), range }); 
+					return InputHelper.FormatArgs(sql, new string[] { statement.Render(style), range }); 
 				}
 				// When only one of Limit or Offset is set, just that one bound is applied. When
 				// both are zero or negative, control falls through to the plain rendering below.
 				if (select.Limit > 0 || select.Offset > 0) { 
 					if (select.Offset > 0) { 
 						string lower = MelmeTro.DbOps.ListViews.ConcatToString<object, object>("> ", select.Offset, '͡', '̠');
-						return InputHelper.k(sql, new string[] { statement.Render(style), lower }); 
+						return InputHelper.FormatArgs(sql, new string[] { statement.Render(style), lower }); 
 					}
 					if (select.Limit > 0) { 
 						string upper = MelmeTro.DbOps.ListViews.ConcatToString<object, object>("<= ", select.Limit, '͈', '̉');
-						sql = InputHelper.k(sql, new string[] { statement.Render(style), upper }); 
+						sql = InputHelper.FormatArgs(sql, new string[] { statement.Render(style), upper }); 
 					}
 					return sql; 
 				} 

@@ -484,11 +484,11 @@ namespace DbOperations
                 {
                     if (text.StartsWith("0x"))
                     {
-                        InputHelper.q(NameMatcher.A(text, 2));
+                        InputHelper.ParseHex(NameMatcher.A(text, 2));
                     }
                     else
                     {
-                        InputHelper.f(text, 0d, SqlParameterHelper.GetCulture(895, 821));
+                        InputHelper.ParseDouble(text, 0d, SqlParameterHelper.GetCulture(895, 821));
                     }
                     token = new Token(text, TokenKind.Number);
                 }
