@@ -5,9 +5,10 @@ namespace ZipOpsc
 {
 	/// <summary>
 	/// The ZIP reader the Scan operation lists an archive with: a facade over the archive engine's
-	/// zip worker (FenreNix.ZipArchive). m sets the input stream, d reads the central directory,
-	/// l is the entry count; N, o, C and F give an entry's name, compressed size, size and the
-	/// last-modified time in milliseconds since 1970. The worker stores the entry's modified time
+	/// zip worker (FenreNix.ZipArchive). SetInput sets the input stream, Open reads the central
+	/// directory, EntryCount is the entry count; EntryName, CompressedSize, DecompressedSize and
+	/// LastModifiedMillis give an entry's name, compressed size, size and the last-modified time in
+	/// milliseconds since 1970. The worker stores the entry's modified time
 	/// in ticks as its Size, its compressed size as its Timestamp and its size as its
 	/// CompressedSize (ZipArchive.LoadEntries).
 	/// </summary>
@@ -31,12 +32,12 @@ namespace ZipOpsc
 			stream.Close();
 		}
 
-		public void m(Stream stream)
+		public void SetInput(Stream stream)
 		{
 			worker.SetInputStream((ReadStream)stream);
 		}
 
-		public void d()
+		public void Open()
 		{
 			try
 			{
@@ -48,7 +49,7 @@ namespace ZipOpsc
 			}
 		}
 
-		public int l()
+		public int EntryCount()
 		{
 			return worker.GetEntries().Count;
 		}
@@ -58,22 +59,22 @@ namespace ZipOpsc
 			return (FenreNix.TarEntry)worker.GetEntries()[index];
 		}
 
-		public string N(int index)
+		public string EntryName(int index)
 		{
 			return Entry(index).GetEntryName();
 		}
 
-		public long o(int index)
+		public long CompressedSize(int index)
 		{
 			return Entry(index).GetTimestamp();
 		}
 
-		public long C(int index)
+		public long DecompressedSize(int index)
 		{
 			return Entry(index).GetCompressedSize();
 		}
 
-		public long F(int index)
+		public long LastModifiedMillis(int index)
 		{
 			return DateTimeConverter.ToUnixMilliseconds(Entry(index).GetSize());
 		}

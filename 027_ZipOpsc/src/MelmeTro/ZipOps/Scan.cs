@@ -111,17 +111,17 @@ namespace MelmeTro.ZipOps
 					if (isMatch)
 					{
 						var zip = new ZipReader((IZipEvents)this);
-						zip.m((Stream)archive);
-						zip.d();
-						for (var index = 0; index<zip.l(); index++)
+						zip.SetInput((Stream)archive);
+						zip.Open();
+						for (var index = 0; index<zip.EntryCount(); index++)
 						{
-							var fileName = (zip.N(index));
+							var fileName = (zip.EntryName(index));
 							ctx.SetOutput("filename#",fileName);
-							var compressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",zip.o(index),298,372));
+							var compressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",zip.CompressedSize(index),298,372));
 							ctx.SetOutput("compressedsize#",compressedSize);
-							var decompressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",zip.C(index),556,626));
+							var decompressedSize = (TripleTeaEncryptor.ConcatPair<object,object>("",zip.DecompressedSize(index),556,626));
 							ctx.SetOutput("decompressedsize#",decompressedSize);
-							var modified = (zip.F(index));
+							var modified = (zip.LastModifiedMillis(index));
 							var lastModified = (Core.FormatDate(modified));
 							ctx.SetOutput("lastmodified#",lastModified);
 							ctx.PushItem(fileName,(string)null);
