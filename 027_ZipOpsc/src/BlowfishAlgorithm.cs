@@ -44,7 +44,7 @@ namespace ZipOpsc
 		public override void GenerateIV()
 		{
 			// The IV length comes from the block size: 64 / 8 gives 8 bytes, one block.
-			this.G(FenreNix.CryptoHelper.GetRandomBytes(this.BlockSizeValue / 8));
+			this.WriteIV(FenreNix.CryptoHelper.GetRandomBytes(this.BlockSizeValue / 8));
 		}
 
 		public override void WriteKey(byte[] key)

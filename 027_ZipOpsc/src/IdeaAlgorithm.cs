@@ -40,7 +40,7 @@ namespace ZipOpsc {
 
         public override void GenerateIV() {
             // The IV length follows the 64-bit block size, so it is 8 bytes.
-            G(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
+            WriteIV(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
         }
         public override void WriteKey(byte[] key) {
             base.WriteKey(key);

@@ -48,10 +48,6 @@ namespace ZipOpsc
         /// Assigns through the IV property, so SymmetricAlgorithm's length check against BlockSize
         /// applies and the base class stores its own copy.
         /// </summary>
-        // The names the algorithms call WriteKey and WriteIV by.
-        internal void a(byte[] value) { WriteKey(value); }
-        internal void G(byte[] value) { WriteIV(value); }
-
         public virtual void WriteIV(byte[] value) {
             IV = (byte[])HmacSha512.CloneValue<Array>(value, 138, 224);
         }

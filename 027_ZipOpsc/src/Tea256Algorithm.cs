@@ -35,7 +35,7 @@ namespace ZipOpsc
 
 		public override void GenerateIV()
 		{
-			G(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
+			WriteIV(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
 		}
 
 		public override void WriteKey(byte[] key)

@@ -28,12 +28,12 @@ namespace ZipOpsc
 
         public override void GenerateKey()
         {
-            this.a(FenreNix.CryptoHelper.GetRandomBytes(base.KeySizeValue / 8));
+            this.WriteKey(FenreNix.CryptoHelper.GetRandomBytes(base.KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
-            this.G(FenreNix.CryptoHelper.GetRandomBytes(base.BlockSizeValue / 8));
+            this.WriteIV(FenreNix.CryptoHelper.GetRandomBytes(base.BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
@@ -244,12 +244,12 @@ namespace ZipOpsc
         
         public override void GenerateKey()
         {
-            this.a(FenreNix.CryptoHelper.GetRandomBytes(this.KeySizeValue / 8));
+            this.WriteKey(FenreNix.CryptoHelper.GetRandomBytes(this.KeySizeValue / 8));
         }
         
         public override void GenerateIV()
         {
-            this.G(FenreNix.CryptoHelper.GetRandomBytes(this.BlockSizeValue / 8));
+            this.WriteIV(FenreNix.CryptoHelper.GetRandomBytes(this.BlockSizeValue / 8));
         }
         
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
