@@ -48,11 +48,11 @@ namespace ZipOpsc
 
 	/// <summary>
 	/// DesCore for the triple DES transforms, which hold a block as two 32-bit words, low byte
-	/// first: a fills the schedule, C runs the block forward and G backward.
+	/// first: ExpandKey fills the schedule, C runs the block forward and G backward.
 	/// </summary>
 	internal static class KeyExpander
 	{
-		internal static void a(byte[] key, int offset, uint[] workingKey)
+		internal static void ExpandKey(byte[] key, int offset, uint[] workingKey)
 		{
 			DesCore.GenerateWorkingKey(key, offset, workingKey);
 		}

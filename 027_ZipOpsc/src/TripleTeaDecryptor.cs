@@ -16,12 +16,12 @@ namespace ZipOpsc
 			firstKey = new uint[32];
 			secondKey = new uint[32];
 			thirdKey.U = new uint[32];
-			KeyExpander.a(key, 0, firstKey);
-			KeyExpander.a(key, 8, secondKey);
+			KeyExpander.ExpandKey(key, 0, firstKey);
+			KeyExpander.ExpandKey(key, 8, secondKey);
 			if (key.Length == 24)
 			{
 				thirdKey.U = new uint[32];
-				KeyExpander.a(key, 16, thirdKey.U);
+				KeyExpander.ExpandKey(key, 16, thirdKey.U);
 			}
 			else
 			{

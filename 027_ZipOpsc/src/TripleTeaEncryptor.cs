@@ -14,12 +14,12 @@ namespace ZipOpsc
 			firstKey = new uint[32];
 			secondKey = new uint[32];
 			RoundTablesC = new uint[32];
-			KeyExpander.a(key, 0, firstKey);
-			KeyExpander.a(key, 8, secondKey);
+			KeyExpander.ExpandKey(key, 0, firstKey);
+			KeyExpander.ExpandKey(key, 8, secondKey);
 			if (key.Length == 24)
 			{
 				RoundTablesC = new uint[32];
-				KeyExpander.a(key, 16, RoundTablesC);
+				KeyExpander.ExpandKey(key, 16, RoundTablesC);
 			}
 			else
 			{
