@@ -28,7 +28,7 @@ namespace ZipOpsc
 
 		internal sealed class KeyHolder
 		{
-			internal uint[] U;
+			internal uint[] workingKey;
 		}
 	}
 

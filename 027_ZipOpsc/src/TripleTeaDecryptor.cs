@@ -15,17 +15,17 @@ namespace ZipOpsc
 		{
 			firstKey = new uint[32];
 			secondKey = new uint[32];
-			thirdKey.U = new uint[32];
+			thirdKey.workingKey = new uint[32];
 			KeyExpander.ExpandKey(key, 0, firstKey);
 			KeyExpander.ExpandKey(key, 8, secondKey);
 			if (key.Length == 24)
 			{
-				thirdKey.U = new uint[32];
-				KeyExpander.ExpandKey(key, 16, thirdKey.U);
+				thirdKey.workingKey = new uint[32];
+				KeyExpander.ExpandKey(key, 16, thirdKey.workingKey);
 			}
 			else
 			{
-				thirdKey.U = firstKey;
+				thirdKey.workingKey = firstKey;
 			}
 			Reusable = true;
 			MultiBlock = true;
@@ -35,11 +35,11 @@ namespace ZipOpsc
 		{
 			if (ChainMode == CipherMode.CFB || ChainMode == CipherMode.OFB)
 			{
-				TripleTeaCore.EncryptTriple(Block, firstKey, secondKey, thirdKey.U);
+				TripleTeaCore.EncryptTriple(Block, firstKey, secondKey, thirdKey.workingKey);
 			}
 			else
 			{
-				TripleTeaCore.DecryptTriple(Block, firstKey, secondKey, thirdKey.U);
+				TripleTeaCore.DecryptTriple(Block, firstKey, secondKey, thirdKey.workingKey);
 			}
 		}
 	}
