@@ -77,7 +77,7 @@ namespace ZipOpsc
 			return read == 0 ? -1 : read;
 		}
 
-		public void r()
+		public void CloseReader()
 		{
 			current = null;
 			if (closeInput)

@@ -105,7 +105,7 @@ namespace ZipOpsc
 				State = 1;
 				if (holder.stream != null)
 				{
-					holder.stream.r();
+					holder.stream.CloseReader();
 				}
 			}
 		}
@@ -116,7 +116,7 @@ namespace ZipOpsc
 			{
 				try
 				{
-					holder.stream.r();
+					holder.stream.CloseReader();
 				}
 				catch (System.Exception ex)
 				{
@@ -173,7 +173,7 @@ namespace ZipOpsc
 					// a file is closed.
 					if (InputStream == null)
 					{
-						holder.stream.r();
+						holder.stream.CloseReader();
 					}
 					holder.stream = null;
 				}
@@ -244,7 +244,7 @@ namespace ZipOpsc
 				{
 					if (holder.stream != null)
 					{
-						holder.stream.r();
+						holder.stream.CloseReader();
 					}
 					holder.stream = null;
 				}
@@ -297,7 +297,7 @@ namespace ZipOpsc
 					{
 						if (holder.stream != null)
 						{
-							holder.stream.r();
+							holder.stream.CloseReader();
 						}
 					}
 					catch (System.Exception)
