@@ -8,20 +8,20 @@ namespace QuadeRix {
     /// </summary>
     internal sealed class RemoteSocket : ContextProvider {
         private JsonServiceDocumentWriter.EndpointHolder requested = new JsonServiceDocumentWriter.EndpointHolder();
-        private IPEndPoint fle;
+        private IPEndPoint traceEndPoint;
         internal RemoteSocket(ContextProvider a, TraceClient c) : base(a) {
-            fle = c.RemoteEndPoint;
+            traceEndPoint = c.RemoteEndPoint;
         }
 
         public override void Connect(EndPoint a) {
             // Non-IP endpoints are stored as null, so RemoteEndPoint then returns null.
             requested.EndPoint = a as IPEndPoint;
-            base.Connect(fle);
+            base.Connect(traceEndPoint);
         }
 
         public override IAsyncResult BeginConnect(EndPoint a, AsyncCallback c, object h) {
             requested.EndPoint = a as IPEndPoint;
-            object j = base.BeginConnect(fle, c, h);
+            object j = base.BeginConnect(traceEndPoint, c, h);
             return j as IAsyncResult;
         }
 
