@@ -32,7 +32,7 @@ namespace QuadeRix
 		private StringList names = new StringList();
 		private TextBuffer2 secretKey = new TextBuffer2();
 		private ConnectionError.ParameterStore values;
-		private int aya;
+		private int hashMode;
 
 		public RequestSigner() : base(new object())
 		{
@@ -43,7 +43,7 @@ namespace QuadeRix
 		/// <returns>the hash mode's value</returns>
 		public int GetHashMode()
 		{
-			return aya;
+			return hashMode;
 		}
 		
 		/// <summary>
@@ -51,7 +51,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetHashMode(int mode)
 		{
-			aya = mode;
+			hashMode = mode;
 		}
 		
 		/* Public Interface */
@@ -170,7 +170,7 @@ namespace QuadeRix
 			names.w();
 			values.t.w();
 			secretKey.L();
-			aya = 0;
+			hashMode = 0;
 			int result = 0;
 			return result;
 		}
@@ -247,7 +247,7 @@ namespace QuadeRix
 
 			// Only a hash mode of 1 selects SHA-256; any other value, including modes never set,
 			// falls back to SHA1.
-			ComputeHmac(secretKey, (TextBuffer2) stringToSign, aya == 1 ? "SHA-256" : "SHA1", (TextBuffer2) hmac);
+			ComputeHmac(secretKey, (TextBuffer2) stringToSign, hashMode == 1 ? "SHA-256" : "SHA1", (TextBuffer2) hmac);
 			int result = signature.L(((TextBuffer2) hmac).y());
 			return (result);
 		}
