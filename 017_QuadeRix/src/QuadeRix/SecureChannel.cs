@@ -7,7 +7,7 @@ namespace QuadeRix
     internal sealed class SecureChannel : ExpectSession, IBinaryStream
     {
         private bool isClient;
-        private bool azc;
+        private bool handshakeInProgress;
 
         private bool sessionResumable = false;
 
@@ -202,7 +202,7 @@ namespace QuadeRix
             session.IsTrusted = false;
             session.IsGranted = false;
             session.IsAllowed = false;
-            azc = true;
+            handshakeInProgress = true;
             try
             {
                 // When no local certificate is set, a zero handle is passed and credentials are
@@ -277,7 +277,7 @@ namespace QuadeRix
             }
             else
             {
-                flag = azc;
+                flag = handshakeInProgress;
                 if (flag)
                 {
                     result = false;
@@ -354,25 +354,25 @@ namespace QuadeRix
             bool flag = count == 0;
             if (flag)
             {
-                flag = azc;
+                flag = handshakeInProgress;
                 if (flag)
                 {
                     string value = "Remote end disconnected during SSL handshake.";
                     session.Owner.uN(value);
-                    azc = false;
+                    handshakeInProgress = false;
                 }
             }
             else
             {
                 session.Port += count;
-                flag = azc;
+                flag = handshakeInProgress;
                 if (flag)
                 {
                     session.Owner.uN(Asn1BitString.JoinValues<object, object, object>("Receiving ", count, " bytes of handshake data.", 488, 392));
                 }
                 // The loop runs only when something can consume the bytes: a running handshake or
                 // an established channel.
-                bool more = session.IsAllowed || azc;
+                bool more = session.IsAllowed || handshakeInProgress;
                 while (more)
                 {
                     // A server that was asked to renegotiate re-enters the handshake on the next
@@ -381,10 +381,10 @@ namespace QuadeRix
                     flag = (session.IsEncrypted && !isClient);
                     if (flag)
                     {
-                        azc = true;
+                        handshakeInProgress = true;
                         session.IsEncrypted = false;
                     }
-                    flag = azc;
+                    flag = handshakeInProgress;
                     if (flag)
                     {
                         more = ContinueHandshake();
@@ -405,12 +405,12 @@ namespace QuadeRix
                 {
                     StartClientHandshake();
                 }
-                azc = true;
+                handshakeInProgress = true;
                 session.IsEncrypted = false;
             }
             // Plaintext goes to the processor only outside a handshake. Before the handshake is
             // allowed, the buffer holds raw bytes, and the whole buffered length is offered.
-            flag = azc;
+            flag = handshakeInProgress;
             if (!flag)
             {
                 int read = session.IsAllowed ? decryptedCount : session.Port;
@@ -442,7 +442,7 @@ namespace QuadeRix
             {
                 // Pending errors are raised before any write, so a failed channel does not send.
                 ThrowPendingErrors();
-                bool flag = azc;
+                bool flag = handshakeInProgress;
                 if (flag)
                 {
                     // Writes during a handshake fail with the Winsock would-block code, so the
@@ -550,7 +550,7 @@ namespace QuadeRix
                         session.Owner.uN(Asn1BitString.JoinValues<object, object, object>("Sending ", outBuffer.cbBuffer, " bytes of handshake data.", 939, 971));
                     }
                     SendToken(outBuffer);
-                    azc = true;
+                    handshakeInProgress = true;
                 }
                 finally
                 {
@@ -563,7 +563,7 @@ namespace QuadeRix
                 if (flag)
                 {
                     object message = DictionaryLookup.i<object, string>("Error during handshake: {0}", ErrorCodeException.BuildMessage(status, 42, 121), 'Ȇ', 557);
-                    azc = false;
+                    handshakeInProgress = false;
                     throw new ConnectionException(276, message as string);
                 }
             }
@@ -622,7 +622,7 @@ namespace QuadeRix
                 if (flag)
                 {
                     object message = DictionaryLookup.i<object, string>("Error during handshake: {0}", ErrorCodeException.BuildMessage(status, 42, 121), 'Ȇ', 557);
-                    azc = false;
+                    handshakeInProgress = false;
                     CompleteHandshake(new ConnectionException(276, message as string));
                     Abort();
                 }
@@ -698,7 +698,7 @@ namespace QuadeRix
                     // Handshake state is cleared and the channel is marked granted and allowed
                     // before the stream sizes are read. WriteData and DecryptData depend on these
                     // flags.
-                    azc = false;
+                    handshakeInProgress = false;
                     session.IsGranted = true;
                     session.IsAllowed = true;
                     session.Owner.uN(GetConnectionInfo());
