@@ -37,40 +37,40 @@ namespace QuadeRix
         private int serverResponseWindow;
         private bool preserveFileTime;
         private ScpFileTransferState.ScpSettings scpState;
-        private int t;
-        private StreamWrapper f;
-        private StreamWrapper gew;
-        private string R;
-        private bool gez;
-        private long gex;
-        private string gey;
+        private int currentAction;
+        private StreamWrapper uploadStream;
+        private StreamWrapper fileStream;
+        private string remoteDirectory;
+        private bool ignoreWarning;
+        private long currentFileSize;
+        private string filePermissions;
 
         public ScpFileTransfer(object aa, object ac) : base (aa, ac)
         {
             scpState = new ScpFileTransferState.ScpSettings();
-            t = ActionIdle;
+            currentAction = ActionIdle;
             base.I = null;
             downloadStream = null;
-            gew = null;
-            f = null;
+            fileStream = null;
+            uploadStream = null;
             sink = null;
-            R = "";
+            remoteDirectory = "";
             this.remoteFile = "";
             scpState.LocalFile = "";
             interrupted = false;
-            gex = -1L;
+            currentFileSize = -1L;
             scpState.LocalPath = ("");
             currentFileName = "";
             currentRemotePath = "";
             bytesReceived = 0L;
-            gey = "0600";
+            filePermissions = "0600";
             scpState.Permissions = ("0700");
             scpState.Overwrite = false;
             scpState.ReceivingData = false;
             responseBuffer = new ByteBuffer5();
             scpState.Recursive = false;
             scpState.ChannelOpen = false;
-            gez = true;
+            ignoreWarning = true;
             serverResponseWindow = 20;
             base.P = 0;
             scpState.AccessTime = 0;
@@ -105,13 +105,13 @@ namespace QuadeRix
 
         public int GetSigningCertificate()
         {
-            int aa = t;
+            int aa = currentAction;
             return aa;
         }
 
         public bool HasValidHeader()
         {
-            bool aa = (t == ActionIdle);
+            bool aa = (currentAction == ActionIdle);
             return aa;
         }
 
@@ -128,13 +128,13 @@ namespace QuadeRix
 
         public String GetRemoteVersion()
         {
-            String aa = R;
+            String aa = remoteDirectory;
             return aa;
         }
 
         public void AddSignedElementId(String aa)
         {
-            R = aa;
+            remoteDirectory = aa;
         }
 
         public void SetRemoteFile(String aa)
@@ -161,17 +161,17 @@ namespace QuadeRix
 
         public String GetSigningCertificate2()
         {
-            String aa = gey;
+            String aa = filePermissions;
             return aa;
         }
 
         public void ParseIntValue2(String aa)
         {
             if (aa == null) {
-                gey = "";
+                filePermissions = "";
                 return;
 			}
-            gey = aa;
+            filePermissions = aa;
         }
 
         public void GetState()
@@ -206,7 +206,7 @@ namespace QuadeRix
 
         public void SetUploadStream(StreamWrapper aa)
         {
-            f = aa;
+            uploadStream = aa;
         }
 
         protected internal override String ApplyConfigProperty(OptionSet aa)
@@ -227,9 +227,9 @@ namespace QuadeRix
             }
             if (aa.H("IgnoreWarning")) {
                 if (aa.D()) {
-                    return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", gez, 974, 963);
+                    return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ignoreWarning, 974, 963);
                 }
-                gez = aa.o();
+                ignoreWarning = aa.o();
                 return "";
             }
             if (aa.H("ServerResponseWindow")) {
@@ -286,7 +286,7 @@ namespace QuadeRix
         {
             bool aa;
             lock (((SessionBase) this).syncObject) {
-                aa = t == ActionDownload || t == ActionUpload;
+                aa = currentAction == ActionDownload || currentAction == ActionUpload;
             }
             return aa;
         }
@@ -318,7 +318,7 @@ namespace QuadeRix
         {
             // The prior action is restored in finally, so a nested call such as the connect-first
             // reset returns to the caller's action rather than to idle.
-            int ac = t;
+            int ac = currentAction;
 
             lock (((SessionBase) this).syncObject) {
                 // Interrupt any asynchronous thread.
@@ -328,14 +328,14 @@ namespace QuadeRix
                 }
 
                 // Check if busy.
-                if (t != ActionIdle)
+                if (currentAction != ActionIdle)
                     throw new ConnectionException(143, "Busy performing current action.");
 
 				// Connect first unless resetting.
 				if (aa != ActionReset && aa != ActionCheck && !TH()) {
 					RunAction2(ActionReset);
 				}
-                t = aa;
+                currentAction = aa;
                 // Clearing the flag here lets a new action run after an earlier abort.
                 interrupted = false;
             }
@@ -368,7 +368,7 @@ namespace QuadeRix
                 ((ProxyClient) this).ThrowPendingErrors();
 
                 lock (((SessionBase) this).syncObject) {
-                    t = ac;
+                    currentAction = ac;
                     ((SessionBase) this).ThrowPendingErrors();
                 }
             }
@@ -495,7 +495,7 @@ namespace QuadeRix
         private void SendFile(StreamWrapper aa, String ac, String ad, String ae, long af)
         {
             string[] ah = new string[1];
-            ah[0] = gey;
+            ah[0] = filePermissions;
             // Listeners may replace the file mode in ah before the C header is built.
             ForwardPaths(0, ac, ad, ae, ah);
 
@@ -585,17 +585,17 @@ namespace QuadeRix
         private void Upload()
         {
             lock (((SessionBase) this).syncObject) {
-                if (IsEmpty(this.remoteFile) && IsEmpty(R)) {
+                if (IsEmpty(this.remoteFile) && IsEmpty(remoteDirectory)) {
 					throw new ConnectionException(ErrorPathNotSet, "You must set RemoteFile or RemotePath before attempting a download or upload.");
                 }
 
-				if (f == null && IsEmpty(scpState.LocalFile)) {
+				if (uploadStream == null && IsEmpty(scpState.LocalFile)) {
 					throw new ConnectionException(ErrorPathNotSet, "You must set LocalFile or UploadStream before attempting to upload.");
 				}
 
                 // RemotePath and RemoteFile are joined with '/' unless the path already ends in a
                 // separator.
-                String ac = AppendSeparator(R, PathSeparator) + this.remoteFile;
+                String ac = AppendSeparator(remoteDirectory, PathSeparator) + this.remoteFile;
                 bool ad = false;
                 // Builds sink-mode flags; e.g. with both time preservation and recursion on this
                 // gives "-tpr ".
@@ -603,23 +603,23 @@ namespace QuadeRix
                     ((scpState.Recursive) ? "r " : " ");
 
                 try {
-                    if (f != null) {
+                    if (uploadStream != null) {
 						StartScpCommand(ae + QuoteIfNeeded(ac));
 						try {
                             long af = 0;
 							try {
 								// A stream whose length cannot be read is sent with size 0.
-								af = f.GetAvailable();
+								af = uploadStream.GetAvailable();
 							} catch (IOException) {
 							}
                             UpdateFileTimes("", true);
-                            SendFile(f, "", FileNameOf(ac), DirectoryOf(ac), af);
+                            SendFile(uploadStream, "", FileNameOf(ac), DirectoryOf(ac), af);
                         } finally {
                             // The stream is flushed only when closeStreamAfterTransfer is set; the
                             // caller owns it otherwise.
                             if (closeStreamAfterTransfer) {
                                 try {
-                                    f.Flush();
+                                    uploadStream.Flush();
                                 } catch (IOException) {
                                 }
                             }
@@ -666,12 +666,12 @@ namespace QuadeRix
 					throw new ConnectionException(ErrorPathNotSet, "You must set LocalFile or DownloadStream before attempting to download.");
 				}
 
-                if (IsEmpty(this.remoteFile) && IsEmpty(R))
+                if (IsEmpty(this.remoteFile) && IsEmpty(remoteDirectory))
                 {
 					throw new ConnectionException(ErrorPathNotSet, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 				}
 
-                String ac = AppendSeparator(R, PathSeparator) + this.remoteFile;
+                String ac = AppendSeparator(remoteDirectory, PathSeparator) + this.remoteFile;
                 // Source-mode flags: -f asks the server to send; p adds T lines and r allows D and
                 // E lines.
                 string ad = "-f" + ((preserveFileTime) ? "p" : "") + ((scpState.Recursive) ? "r " : " ");
@@ -695,7 +695,7 @@ namespace QuadeRix
                         scpState.LocalPath = "";
                         currentFileName = "";
                         currentRemotePath = "";
-                        gex = -1L;
+                        currentFileSize = -1L;
                         scpState.ReceivingData = false;
                         bytesReceived = 0;
                         ((SessionBase) this).lastError = null;
@@ -708,7 +708,7 @@ namespace QuadeRix
                                 // Remote failures are only turned into events, and reading
                                 // continues, when IgnoreWarning is on and many files are being
                                 // fetched; anything else is thrown.
-                                ReportOrThrow(aj, "", "", "", gez && (ae) && (aj.ReadErrorCode() == ErrorRemoteFailure));
+                                ReportOrThrow(aj, "", "", "", ignoreWarning && (ae) && (aj.ReadErrorCode() == ErrorRemoteFailure));
                             }
                         }
 
@@ -719,7 +719,7 @@ namespace QuadeRix
                             try {
                                 ReadResponse(true);
                             } catch (ConnectionException ki) {
-                                ReportOrThrow(ki, "", "", "", gez && (ae) && (ki.ReadErrorCode() == ErrorRemoteFailure));
+                                ReportOrThrow(ki, "", "", "", ignoreWarning && (ae) && (ki.ReadErrorCode() == ErrorRemoteFailure));
                             }
 
                             break;
@@ -835,17 +835,17 @@ namespace QuadeRix
                         }
 
                         ForwardPaths(1, scpState.LocalPath, currentFileName, currentRemotePath, new string[] { au });
-                        gex = aw;
-                        gey = au;
+                        currentFileSize = aw;
+                        filePermissions = au;
 
                         // Make sure a previous action was not interrupted before continuing.
                         CheckInterrupted();
 
                         // If user haven't suplied an output stream, do a local saving.
                         bool be = false;
-                        gew = downloadStream;
+                        fileStream = downloadStream;
 
-                        if (gew == null)
+                        if (fileStream == null)
                         {
                             FileWrapper bg = new FileWrapper(scpState.LocalPath);
                             // Without Overwrite, an existing file is skipped with a warning reply
@@ -860,7 +860,7 @@ namespace QuadeRix
                             }
 
                             try {
-                                gew = new FileWriteStream(scpState.LocalPath, !scpState.Overwrite);
+                                fileStream = new FileWriteStream(scpState.LocalPath, !scpState.Overwrite);
                             } catch (IOException kv) {
                                 String kx = "Cannot create file: "+ConnectionException.GetExceptionText(kv);
                                 ReportOrThrow(new ConnectionException(306, kx), "", "", "", ae);
@@ -907,19 +907,19 @@ namespace QuadeRix
                             // The output is flushed in every case; only streams opened here are
                             // closed, and ignored IO errors do not stop the loop.
                             scpState.ReceivingData = false;
-                            if (gew != null) {
+                            if (fileStream != null) {
                                 try {
-                                    gew.Flush();
+                                    fileStream.Flush();
                                 }catch (IOException) {
                                 }
 
                                 if (be) {
                                     try {
-                                        gew.Close();
+                                        fileStream.Close();
                                     } catch (IOException) {
                                     }
                                 }
-                                gew = null;
+                                fileStream = null;
                             }
                         }
 
@@ -1143,31 +1143,31 @@ namespace QuadeRix
             byte[] ad = ac.ReadFrame();
 
             // Only while scpState.ReceivingData is true are incoming bytes treated as file content; it is set
-            // just before the go-ahead byte is sent for a C header and cleared once gex bytes have
+            // just before the go-ahead byte is sent for a C header and cleared once currentFileSize bytes have
             // arrived or a write fails.
-            if (t == ActionDownload && scpState.ReceivingData) {
+            if (currentAction == ActionDownload && scpState.ReceivingData) {
                 try{
 					// Clamp each chunk to the bytes still owed for this file, so trailing status
 					// bytes sent after the data in the same packet are never written into the
-					// file; e.g. gex 1000, bytesReceived 900 and a 300-byte frame keeps only 100
+					// file; e.g. currentFileSize 1000, bytesReceived 900 and a 300-byte frame keeps only 100
 					// bytes.
-					int ae = (int) System.Math.Min(gex - bytesReceived, ad.Length);
+					int ae = (int) System.Math.Min(currentFileSize - bytesReceived, ad.Length);
 
 					// Adjust download progress.
 					bytesReceived += ae;
 
 					// Local file saving.
-					if (gew != null) {
-                        gew.WriteBlock(ad, 0, ae);
+					if (fileStream != null) {
+                        fileStream.WriteBlock(ad, 0, ae);
                     }
 					
 					ad = EncodingHelper.SliceBytes(ad, 0, ae);
 
-					int af = gex != 0 ? (int) ((double) bytesReceived / (double) gex * 100) : -1;
+					int af = currentFileSize != 0 ? (int) ((double) bytesReceived / (double) currentFileSize * 100) : -1;
 					ForwardProgress(1, scpState.LocalPath, currentFileName, currentRemotePath, bytesReceived, af, ad);
 
 					// Stream complete?
-					if (bytesReceived >= gex) {
+					if (bytesReceived >= currentFileSize) {
                         scpState.ReceivingData = false;
 					}
                 }catch (IOException ag) {
