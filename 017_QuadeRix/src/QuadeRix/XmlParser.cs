@@ -159,21 +159,21 @@ namespace QuadeRix
 
 		// The tokenizer's state, the element name being read, whether the DOM is built, the option
 		// bits and the count of characters read.
-		private int Bz;
+		private int tokenizerState;
 
-		private string ayb;
+		private string elementName;
 
-		private bool F;
+		private bool buildDom;
 
-		private int px;
+		private int optionBits;
 
-		private int pB;
+		private int charsRead;
 
 		public XmlParser(object listener, object owner) : base(owner)
 		{
 			this.parseState = new ProtocolHandlerBase.ParseState();
 			this.parseState.Channel = new XmlAttribute("", "");
-			this.Bz = 0;
+			this.tokenizerState = 0;
 			this.parseState.Delimiter = '\0';
 			this.charBeforeLast = '\0';
 			base.l = null;
@@ -182,10 +182,10 @@ namespace QuadeRix
 			this.entityText = null;
 			this.captureBuffer = null;
 			this.textBuffer = null;
-			this.ayb = null;
+			this.elementName = null;
 			this.attributeName = null;
 			this.validateElements = false;
-			this.F = false;
+			this.buildDom = false;
 			this.htmlComments = false;
 			this.openElements = null;
 			this.namespaceScopes = null;
@@ -200,12 +200,12 @@ namespace QuadeRix
 			this.defaultNamespace = null;
 			this.parseState.Path = "";
 			this.extraWhitespace = "";
-			this.px = 3;
+			this.optionBits = 3;
 			this.parseState.IsClosed = true;
 			this.parseState.IsReady = false;
 			this.preserveWhitespace = false;
 			this.errorOnEmptyAttr = false;
-			this.pB = 0;
+			this.charsRead = 0;
 			this.parseState.Count = 0;
 			this.parseState.Details = null;
 			this.parseState.HasValue = true;
@@ -403,36 +403,36 @@ namespace QuadeRix
 		{
 			if (value)
 			{
-				this.px |= 0x1;
+				this.optionBits |= 0x1;
 			}
 			else
 			{
 				// -2 clears bit 0 only.
-				this.px &= -2;
+				this.optionBits &= -2;
 			}
 		}
 
 		public bool GetFlagBitOne()
 		{
-			return (this.px & 0x1) != 0;
+			return (this.optionBits & 0x1) != 0;
 		}
 
 		public void SetFlagBitTwo(bool value)
 		{
 			if (value)
 			{
-				this.px |= 0x2;
+				this.optionBits |= 0x2;
 			}
 			else
 			{
 				// -3 clears bit 1 only.
-				this.px &= -3;
+				this.optionBits &= -3;
 			}
 		}
 
 		public bool GetFlagBitTwo()
 		{
-			return (this.px & 0x2) != 0;
+			return (this.optionBits & 0x2) != 0;
 		}
 
 		public bool IsCapturing()
@@ -454,7 +454,7 @@ namespace QuadeRix
 			string text = this.captureBuffer.ToText();
 			int num = this.AddSignedElementId(text);
 			this.captureBuffer.SetCapacity(0);
-			if ((this.Bz == StateAfterTag || this.Bz == StateText) && num >= 1 && text[num - 1] == '<')
+			if ((this.tokenizerState == StateAfterTag || this.tokenizerState == StateText) && num >= 1 && text[num - 1] == '<')
 			{
 				text = EncodingHelper.Substring(text, 0, num - 1);
 				this.captureBuffer.AppendChar('<');
@@ -486,7 +486,7 @@ namespace QuadeRix
 		/// </summary>
 		private void ResetState()
 		{
-			this.Bz = StateText;
+			this.tokenizerState = StateText;
 			this.parseState.Delimiter = ' ';
 			this.charBeforeLast = ' ';
 			this.parseState.IsReady = false;
@@ -494,9 +494,9 @@ namespace QuadeRix
 			this.entityBuffer.SetCapacity(0);
 			this.parseState.Options.SetCapacity(0);
 			this.entityText.SetCapacity(0);
-			this.ayb = "";
+			this.elementName = "";
 			this.attributeName = "";
-			this.pB = 0;
+			this.charsRead = 0;
 			this.parseState.Count = 0;
 			this.openElements.Clear();
 			this.namespaceScopes.Clear();
@@ -695,7 +695,7 @@ namespace QuadeRix
 		/// </summary>
 		public void ReadDocumentTree(string path)
 		{
-			if (!this.F || this.rootNode == null)
+			if (!this.buildDom || this.rootNode == null)
 			{
 				throw new ConnectionException(ErrDomUnavailable, "BuildDOM must have been enabled when parsing the file");
 			}
@@ -819,12 +819,12 @@ namespace QuadeRix
 
 		public int GetFlags()
 		{
-			return this.px;
+			return this.optionBits;
 		}
 
 		public void SetFlags(int value)
 		{
-			this.px = value;
+			this.optionBits = value;
 		}
 
 		public bool GetNormalizeNewlines()
@@ -839,7 +839,7 @@ namespace QuadeRix
 
 		public bool GetBuildDom()
 		{
-			return this.F;
+			return this.buildDom;
 		}
 
 		/// <summary>
@@ -848,7 +848,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetBuildDom(bool value)
 		{
-			this.F = value;
+			this.buildDom = value;
 			if (value)
 			{
 				this.validateElements = true;
@@ -867,7 +867,7 @@ namespace QuadeRix
 
 		public int GetPosition()
 		{
-			return this.pB;
+			return this.charsRead;
 		}
 
 		public void Parse(string text, bool requireDom)
@@ -958,14 +958,14 @@ namespace QuadeRix
 					throw new ConnectionException(ErrUnbalancedElements, "Document contains unbalanced elements.");
 				}
 			}
-			if (this.F)
+			if (this.buildDom)
 			{
 				if (requireDom && this.rootNode == null)
 				{
 					throw new ConnectionException(ErrDomUnavailable, "DOM tree unavailable: no XML markup was found in input text.");
 				}
 			}
-			if (this.Bz != StateText && this.Bz != StateAfterTag)
+			if (this.tokenizerState != StateText && this.tokenizerState != StateAfterTag)
 			{
 				throw new ConnectionException(ErrInvalidEndState, "Invalid end state for parser.");
 			}
@@ -1235,7 +1235,7 @@ namespace QuadeRix
 			{
 				string text = base.l.ToText();
 				this.OnCharacterData(text);
-				if (this.F && this.rootNode != null)
+				if (this.buildDom && this.rootNode != null)
 				{
 					this.rootNode.text.AppendString(text);
 				}
@@ -1266,7 +1266,7 @@ namespace QuadeRix
 				{
 					string text2 = EncodingHelper.SubstringOfBuilder(base.l, 0, end);
 					this.OnCharacterData(text2);
-					if (this.F && this.rootNode != null)
+					if (this.buildDom && this.rootNode != null)
 					{
 						this.rootNode.text.AppendString(text2);
 					}
@@ -1294,7 +1294,7 @@ namespace QuadeRix
 				{
 					string text3 = EncodingHelper.SubstringOfBuilder(base.l, 0, end2);
 					this.OnCharacterData(text3);
-					if (this.F && this.rootNode != null)
+					if (this.buildDom && this.rootNode != null)
 					{
 						this.rootNode.text.AppendString(text3);
 					}
@@ -1311,7 +1311,7 @@ namespace QuadeRix
 			this.FlushText(FlushAsText);
 			this.entityText.SetCapacity(0);
 			string name = this.entityBuffer.ToText();
-			if (this.F)
+			if (this.buildDom)
 			{
 				if (string.Equals(name, "lt"))
 				{
@@ -1376,7 +1376,7 @@ namespace QuadeRix
 		private void StartElementName()
 		{
 			this.FlushText(FlushAsText);
-			this.ayb = this.parseState.Options.ToText();
+			this.elementName = this.parseState.Options.ToText();
 			this.parseState.Options.SetCapacity(0);
 			this.attributeName = "";
 			// Each element opens a namespace scope as a null placeholder. It becomes a list only
@@ -1384,7 +1384,7 @@ namespace QuadeRix
 			this.PushNamespaceScope();
 			if (this.validateElements)
 			{
-				this.openElements.AddItem(this.ayb);
+				this.openElements.AddItem(this.elementName);
 			}
 		}
 
@@ -1444,7 +1444,7 @@ namespace QuadeRix
 		private void CloseEmptyElement()
 		{
 			this.parseState.Options.SetCapacity(0);
-			this.parseState.Options.AppendString(this.ayb);
+			this.parseState.Options.AppendString(this.elementName);
 			this.StartElement(XmlParser.emptyElement);
 			this.EndElement(XmlParser.emptyElement);
 		}
@@ -1454,27 +1454,27 @@ namespace QuadeRix
 			NodeName name;
 			if (this.validateElements)
 			{
-				name = this.ResolveElementName(this.ayb);
+				name = this.ResolveElementName(this.elementName);
 			}
 			else
 			{
-				name = new NodeName(this.ayb);
+				name = new NodeName(this.elementName);
 			}
 			// The length test avoids a case-insensitive compare for most names.
-			if (this.ayb.Length == 6 && EncodingHelper.EqualsIgnoreCaseText(this.ayb, "SCRIPT"))
+			if (this.elementName.Length == 6 && EncodingHelper.EqualsIgnoreCaseText(this.elementName, "SCRIPT"))
 			{
 				this.parseState.IsReady = true;
 			}
-			this.OnElementStart(name.localName, name.prefix, this.ayb, isEmpty);
-			if (this.F)
+			this.OnElementStart(name.localName, name.prefix, this.elementName, isEmpty);
+			if (this.buildDom)
 			{
 				// During tree building, rootNode acts as the innermost open element. Each new node
 				// takes the previous one as its parent, and EndElement climbs back, so after a
 				// balanced parse rootNode is the top element again.
-				this.rootNode = new XmlNode(this.rootNode, name, this.attributes, this.namespaceDecls, this.parseState.Count, this.pB);
+				this.rootNode = new XmlNode(this.rootNode, name, this.attributes, this.namespaceDecls, this.parseState.Count, this.charsRead);
 			}
 			this.attributes = new ElementList();
-			this.ayb = "";
+			this.elementName = "";
 		}
 
 		private void EndElement(bool isEmpty)
@@ -1495,9 +1495,9 @@ namespace QuadeRix
 				this.parseState.IsReady = false;
 			}
 			this.OnElementEnd(name.localName, name.prefix, tagName, isEmpty);
-			if (this.F && this.rootNode != null)
+			if (this.buildDom && this.rootNode != null)
 			{
-				this.rootNode.position = this.pB;
+				this.rootNode.position = this.charsRead;
 				if (isEmpty)
 				{
 					// An empty element has no content, so its inner end equals its inner start.
@@ -1592,7 +1592,7 @@ namespace QuadeRix
 			this.OnDocType(this.parseState.Options.ToText().Trim(), base.l.ToText());
 			// Only a "CDATA" section adds its body to the node's text. Other bracketed sections
 			// are only reported.
-			if (this.F && string.Equals(this.parseState.Options.ToText(), "CDATA") && this.rootNode != null)
+			if (this.buildDom && string.Equals(this.parseState.Options.ToText(), "CDATA") && this.rootNode != null)
 			{
 				this.rootNode.text.AppendBuilder(base.l);
 			}
@@ -1808,7 +1808,7 @@ namespace QuadeRix
 			{
 				this.captureBuffer.AppendChar(c);
 			}
-			this.pB++;
+			this.charsRead++;
 			this.ProcessChar(c);
 		}
 
@@ -1818,12 +1818,12 @@ namespace QuadeRix
 			{
 			case '&':
 				this.entityBuffer.SetCapacity(0);
-				this.Bz = StateTextEntity;
+				this.tokenizerState = StateTextEntity;
 				break;
 			case '<':
 				this.FlushText(FlushTrailingWhitespace);
 				this.parseState.Options.SetCapacity(0);
-				this.Bz = StateTagOpen;
+				this.tokenizerState = StateTagOpen;
 				break;
 			case '\n':
 				this.AppendTextChar(c);
@@ -1849,21 +1849,21 @@ namespace QuadeRix
 			{
 				this.parseState.Options.SetCapacity(0);
 				this.FlushText(FlushAsText);
-				this.Bz = StateMarkupDeclaration;
+				this.tokenizerState = StateMarkupDeclaration;
 				return true;
 			}
 			if (c == '?')
 			{
 				this.parseState.Options.SetCapacity(0);
 				this.FlushText(FlushAsText);
-				this.Bz = StateProcessingInstruction;
+				this.tokenizerState = StateProcessingInstruction;
 				return true;
 			}
 			// '/' starts an end tag only when it comes straight after '<'. Inside a name it falls
 			// through and ends the name.
 			if (c == '/' && this.parseState.Delimiter == '<')
 			{
-				this.Bz = StateEndTagStart;
+				this.tokenizerState = StateEndTagStart;
 				return true;
 			}
 			// While inside a SCRIPT element, anything after '<' that is not markup is put back as
@@ -1872,7 +1872,7 @@ namespace QuadeRix
 			{
 				this.AppendTextChar('<');
 				this.AppendText(this.parseState.Options.ToText());
-				this.Bz = StateText;
+				this.tokenizerState = StateText;
 				this.ProcessChar(c);
 				return false;
 			}
@@ -1880,7 +1880,7 @@ namespace QuadeRix
 			{
 				this.AppendTextChar('<');
 				this.AppendText(this.parseState.Options.ToText());
-				this.Bz = StateText;
+				this.tokenizerState = StateText;
 				this.ProcessChar(c);
 				return false;
 			}
@@ -1895,18 +1895,18 @@ namespace QuadeRix
 				{
 					this.StartElement(XmlParser.nonEmptyElement);
 				}
-				this.Bz = StateAfterTag;
+				this.tokenizerState = StateAfterTag;
 			}
 			else
 			{
-				this.Bz = StateInTag;
+				this.tokenizerState = StateInTag;
 			}
 			return true;
 		}
 
 		private void ProcessChar(char c)
 		{
-			switch (this.Bz)
+			switch (this.tokenizerState)
 			{
 			// Whitespace after a tag is held back. It is reported as a whitespace event before the
 			// next markup, or before text unless PreserveWhitespace is set, in which case it stays
@@ -1921,7 +1921,7 @@ namespace QuadeRix
 				{
 					this.FlushText(FlushAsWhitespace);
 				}
-				this.Bz = StateText;
+				this.tokenizerState = StateText;
 				this.ProcessTextChar(c);
 				break;
 			case StateText:
@@ -1953,7 +1953,7 @@ namespace QuadeRix
 					this.AppendTextChar(c);
 					this.entityBuffer.SetCapacity(0);
 				}
-				this.Bz = StateText;
+				this.tokenizerState = StateText;
 				// Any terminator other than ';' belongs to the surrounding text, so it is
 				// processed again in the new state. ';' itself is consumed.
 				if (c != ';')
@@ -1970,7 +1970,7 @@ namespace QuadeRix
 				}
 				this.ResolveEntity(c);
 				this.parseState.Options.AppendString(this.entityText.ToText());
-				this.Bz = StateUnquotedValue;
+				this.tokenizerState = StateUnquotedValue;
 				if (c != ';')
 				{
 					this.ProcessChar(c);
@@ -1995,7 +1995,7 @@ namespace QuadeRix
 					this.parseState.Options.AppendChar(c);
 					this.entityBuffer.SetCapacity(0);
 				}
-				this.Bz = StateSingleQuotedValue;
+				this.tokenizerState = StateSingleQuotedValue;
 				if (c != ';')
 				{
 					this.ProcessChar(c);
@@ -2010,7 +2010,7 @@ namespace QuadeRix
 				}
 				this.ResolveEntity(c);
 				this.parseState.Options.AppendString(this.entityText.ToText());
-				this.Bz = StateDoubleQuotedValue;
+				this.tokenizerState = StateDoubleQuotedValue;
 				if (c != ';')
 				{
 					this.ProcessChar(c);
@@ -2027,7 +2027,7 @@ namespace QuadeRix
 						this.parseState.Options.SetCapacity(this.parseState.Options.Capacity - 1);
 					}
 					this.EndProcessingInstruction();
-					this.Bz = StateAfterTag;
+					this.tokenizerState = StateAfterTag;
 				}
 				else
 				{
@@ -2038,18 +2038,18 @@ namespace QuadeRix
 				if (c == '-')
 				{
 					this.parseState.Options.SetCapacity(0);
-					this.Bz = StateComment;
+					this.tokenizerState = StateComment;
 				}
 				else
 				{
-					this.Bz = StateDeclaration;
+					this.tokenizerState = StateDeclaration;
 					this.parseState.Options.AppendChar(c);
 				}
 				break;
 			case StateComment:
 				if (c == '-')
 				{
-					this.Bz = StateCommentDash;
+					this.tokenizerState = StateCommentDash;
 				}
 				else
 				{
@@ -2066,7 +2066,7 @@ namespace QuadeRix
 						// whole comment.
 						this.EndComment();
 					}
-					this.Bz = StateCommentEnd;
+					this.tokenizerState = StateCommentEnd;
 				}
 				else
 				{
@@ -2074,7 +2074,7 @@ namespace QuadeRix
 					// together with this character.
 					this.parseState.Options.AppendChar(this.parseState.Delimiter);
 					this.parseState.Options.AppendChar(c);
-					this.Bz = StateComment;
+					this.tokenizerState = StateComment;
 				}
 				break;
 			case StateCommentEnd:
@@ -2084,7 +2084,7 @@ namespace QuadeRix
 				{
 					if (c == '-')
 					{
-						this.Bz = StateCommentStart;
+						this.tokenizerState = StateCommentStart;
 						break;
 					}
 					if (char.IsWhiteSpace(c))
@@ -2100,19 +2100,19 @@ namespace QuadeRix
 				{
 					this.EndComment();
 				}
-				this.Bz = StateAfterTag;
+				this.tokenizerState = StateAfterTag;
 				break;
 			case StateCDataStart:
 				if (c == '[')
 				{
-					this.Bz = StateCData;
+					this.tokenizerState = StateCData;
 				}
 				else if (c == '>' && this.parseState.Delimiter == ']')
 				{
 					// Drops the ']' that was appended just before '>'.
 					this.parseState.Options.SetCapacity(this.parseState.Options.Capacity - 1);
 					this.EndCData();
-					this.Bz = StateText;
+					this.tokenizerState = StateText;
 				}
 				else
 				{
@@ -2127,7 +2127,7 @@ namespace QuadeRix
 					// trims it to "a".
 					base.l.SetCapacity(base.l.Capacity - 2);
 					this.EndCData();
-					this.Bz = StateText;
+					this.tokenizerState = StateText;
 				}
 				else
 				{
@@ -2137,62 +2137,62 @@ namespace QuadeRix
 			case StateMarkupDeclaration:
 				if (c == '[')
 				{
-					this.Bz = StateCDataStart;
+					this.tokenizerState = StateCDataStart;
 				}
 				else if (c == '-')
 				{
 					this.parseState.Options.AppendChar(c);
-					this.Bz = StateCommentStart;
+					this.tokenizerState = StateCommentStart;
 				}
 				else if (c == '>')
 				{
-					this.Bz = StateAfterTag;
+					this.tokenizerState = StateAfterTag;
 				}
 				else
 				{
-					this.Bz = StateDeclaration;
+					this.tokenizerState = StateDeclaration;
 					this.parseState.Options.AppendChar(c);
 				}
 				break;
 			case StateDeclaration:
 				if (c == '>')
 				{
-					this.Bz = StateAfterTag;
+					this.tokenizerState = StateAfterTag;
 					this.EndDeclaration();
 					break;
 				}
 				if (c == '[')
 				{
-					this.Bz = StateDeclarationBracket;
+					this.tokenizerState = StateDeclarationBracket;
 				}
 				else if (c == '"')
 				{
-					this.Bz = StateDeclarationDoubleQuote;
+					this.tokenizerState = StateDeclarationDoubleQuote;
 				}
 				else if (c == '\'')
 				{
-					this.Bz = StateDeclarationSingleQuote;
+					this.tokenizerState = StateDeclarationSingleQuote;
 				}
 				this.parseState.Options.AppendChar(c);
 				break;
 			case StateDeclarationBracket:
 				if (c == ']')
 				{
-					this.Bz = StateDeclaration;
+					this.tokenizerState = StateDeclaration;
 				}
 				this.parseState.Options.AppendChar(c);
 				break;
 			case StateDeclarationSingleQuote:
 				if (c == '\'')
 				{
-					this.Bz = StateDeclaration;
+					this.tokenizerState = StateDeclaration;
 				}
 				this.parseState.Options.AppendChar(c);
 				break;
 			case StateDeclarationDoubleQuote:
 				if (c == '"')
 				{
-					this.Bz = StateDeclaration;
+					this.tokenizerState = StateDeclaration;
 				}
 				this.parseState.Options.AppendChar(c);
 				break;
@@ -2201,17 +2201,17 @@ namespace QuadeRix
 				// zero-based offset of '<'. For example, in "ab<c" at 'c', pB is 4 and the tag
 				// starts at offset 2. This offset becomes the start offset of the node built
 				// later.
-				this.parseState.Count = this.pB - 2;
+				this.parseState.Count = this.charsRead - 2;
 				// '<' followed by something that cannot start a name or markup is literal text,
 				// and the character is replayed as text.
 				if (!this.IsNameStartChar(c) && c != '/' && c != '?' && c != '!')
 				{
 					this.AppendTextChar('<');
-					this.Bz = StateText;
+					this.tokenizerState = StateText;
 					this.ProcessChar(c);
 					return;
 				}
-				this.Bz = StateTagName;
+				this.tokenizerState = StateTagName;
 				if (!this.ProcessTagNameChar(c))
 				{
 					return;
@@ -2240,11 +2240,11 @@ namespace QuadeRix
 					{
 						this.StartElement(XmlParser.nonEmptyElement);
 					}
-					this.Bz = StateAfterTag;
+					this.tokenizerState = StateAfterTag;
 					break;
 				}
 				this.parseState.Options.AppendChar(c);
-				this.Bz = StateAttributeName;
+				this.tokenizerState = StateAttributeName;
 				break;
 			case StateAttributeName:
 				if (this.IsWhitespace(c) || c == '>' || c == '=' || c == '/')
@@ -2252,7 +2252,7 @@ namespace QuadeRix
 					this.EndAttributeName();
 					if (this.IsWhitespace(c))
 					{
-						this.Bz = StateAfterAttributeName;
+						this.tokenizerState = StateAfterAttributeName;
 						break;
 					}
 					// '>' or '/' right after a name means an attribute without a value, which is
@@ -2271,10 +2271,10 @@ namespace QuadeRix
 						{
 							this.StartElement(XmlParser.nonEmptyElement);
 						}
-						this.Bz = StateAfterTag;
+						this.tokenizerState = StateAfterTag;
 						break;
 					}
-					this.Bz = ((c == '=') ? StateBeforeAttributeValue : StateInTag);
+					this.tokenizerState = ((c == '=') ? StateBeforeAttributeValue : StateInTag);
 				}
 				else
 				{
@@ -2298,15 +2298,15 @@ namespace QuadeRix
 					{
 						this.StartElement(XmlParser.nonEmptyElement);
 					}
-					this.Bz = StateAfterTag;
+					this.tokenizerState = StateAfterTag;
 					break;
 				case '=':
-					this.Bz = StateBeforeAttributeValue;
+					this.tokenizerState = StateBeforeAttributeValue;
 					break;
 				default:
 					this.EndAttribute();
 					this.parseState.Options.AppendChar(c);
-					this.Bz = StateAttributeName;
+					this.tokenizerState = StateAttributeName;
 					break;
 				}
 				break;
@@ -2333,21 +2333,21 @@ namespace QuadeRix
 					{
 						this.StartElement(XmlParser.nonEmptyElement);
 					}
-					this.Bz = StateAfterTag;
+					this.tokenizerState = StateAfterTag;
 					break;
 				case '\'':
-					this.Bz = StateSingleQuotedValue;
+					this.tokenizerState = StateSingleQuotedValue;
 					break;
 				case '"':
-					this.Bz = StateDoubleQuotedValue;
+					this.tokenizerState = StateDoubleQuotedValue;
 					break;
 				case '&':
 					this.entityBuffer.SetCapacity(0);
-					this.Bz = StateUnquotedEntity;
+					this.tokenizerState = StateUnquotedEntity;
 					break;
 				default:
 					this.parseState.Options.AppendChar(c);
-					this.Bz = StateUnquotedValue;
+					this.tokenizerState = StateUnquotedValue;
 					break;
 				}
 				break;
@@ -2355,7 +2355,7 @@ namespace QuadeRix
 				if (c == '&')
 				{
 					this.entityBuffer.SetCapacity(0);
-					this.Bz = StateUnquotedEntity;
+					this.tokenizerState = StateUnquotedEntity;
 				}
 				else if (this.IsWhitespace(c) || c == '>')
 				{
@@ -2376,10 +2376,10 @@ namespace QuadeRix
 						{
 							this.StartElement(XmlParser.nonEmptyElement);
 						}
-						this.Bz = StateAfterTag;
+						this.tokenizerState = StateAfterTag;
 						break;
 					}
-					this.Bz = StateInTag;
+					this.tokenizerState = StateInTag;
 				}
 				else
 				{
@@ -2391,11 +2391,11 @@ namespace QuadeRix
 				{
 				case '&':
 					this.entityBuffer.SetCapacity(0);
-					this.Bz = StateSingleQuotedEntity;
+					this.tokenizerState = StateSingleQuotedEntity;
 					break;
 				case '\'':
 					this.EndAttribute();
-					this.Bz = StateInTag;
+					this.tokenizerState = StateInTag;
 					break;
 				default:
 					this.parseState.Options.AppendChar(c);
@@ -2407,11 +2407,11 @@ namespace QuadeRix
 				{
 				case '&':
 					this.entityBuffer.SetCapacity(0);
-					this.Bz = StateDoubleQuotedEntity;
+					this.tokenizerState = StateDoubleQuotedEntity;
 					break;
 				case '"':
 					this.EndAttribute();
-					this.Bz = StateInTag;
+					this.tokenizerState = StateInTag;
 					break;
 				default:
 					this.parseState.Options.AppendChar(c);
@@ -2424,7 +2424,7 @@ namespace QuadeRix
 				if (this.parseState.Delimiter == '/' && !this.IsNameStartChar(c))
 				{
 					this.AppendText("</");
-					this.Bz = StateText;
+					this.tokenizerState = StateText;
 					this.ProcessChar(c);
 				}
 				else if (this.IsNameChar(c))
@@ -2433,7 +2433,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					this.Bz = StateEndTagName;
+					this.tokenizerState = StateEndTagName;
 					this.ProcessChar(c);
 				}
 				break;
@@ -2444,14 +2444,14 @@ namespace QuadeRix
 					{
 						this.AppendText("</");
 						this.AppendText(this.parseState.Options.ToText());
-						this.Bz = StateText;
+						this.tokenizerState = StateText;
 						this.ProcessChar(c);
 						return;
 					}
 					this.EndElement(XmlParser.nonEmptyElement);
 					// Characters between the end tag name and '>' are accepted only without
 					// validation.
-					this.Bz = ((c != '>') ? StateAfterEndTag : StateAfterTag);
+					this.tokenizerState = ((c != '>') ? StateAfterEndTag : StateAfterTag);
 				}
 				break;
 			case StateAfterEndTag:
@@ -2462,7 +2462,7 @@ namespace QuadeRix
 				}
 				if (c == '>')
 				{
-					this.Bz = StateText;
+					this.tokenizerState = StateText;
 				}
 				break;
 			}
