@@ -8,14 +8,14 @@ namespace QuadeRix
 {
     /// <summary>
     /// Computes a digest or HMAC over a file, a byte buffer or a supplied stream, tracking a state
-    /// in lB that decides which algorithm object is used and whether it must be reinitialized
+    /// in runState that decides which algorithm object is used and whether it must be reinitialized
     /// before the next run.
     /// </summary>
     internal sealed class SecureHashProcessor : SessionBase
     {
         public const int Sha1 = 0, Sha224 = 1, Sha256 = 2, Sha384 = 3, Sha512 = 4, Md2 = 5, Md4 = 6, Md5 = 7, RipeMd160 = 8, Md5Sha1 = 9, HmacMd5 = 10, HmacSha1 = 11, HmacSha224 = 12, HmacSha256 = 13, HmacSha384 = 14, HmacSha512 = 15, HmacRipeMd160 = 16, Sha3224 = 17, Sha3256 = 18, Sha3384 = 19, Sha3512 = 20;
         /// <summary>
-        /// Values of lB: 0 and 4 mean a plain hash is active, 1 to 3 mean an HMAC; 3 and 4 mark a
+        /// Values of runState: 0 and 4 mean a plain hash is active, 1 to 3 mean an HMAC; 3 and 4 mark a
         /// finished run that needs reinitializing before new data.
         /// </summary>
         private const int StateHashReady = 0, StateHmacNeedsKey = 1, StateHmacReady = 2, StateHmacFinished = 3, StateHashFinished = 4;
@@ -32,9 +32,9 @@ namespace QuadeRix
         private bool closeInput;
         private BlockWriter.BlockHeader status;
         /// <summary>The run state (StateHashReady ... StateHashFinished).</summary>
-        private int lB;
+        private int runState;
         /// <summary>The SHA3 version handed to SHA3 hashes before each run.</summary>
-        private int lp;
+        private int sha3Version;
 
         public SecureHashProcessor(object sink, object owner) : base(owner)
         {
@@ -52,8 +52,8 @@ namespace QuadeRix
             if (sink is ISizeWriter)
                 this.ProgressSink = (ISizeWriter)sink;
             this.ResetState();
-            // lp holds the SHA3 version passed to SHA3 hashes before each run; it defaults to 1.
-            this.lp = 1;
+            // sha3Version holds the SHA3 version passed to SHA3 hashes before each run; it defaults to 1.
+            this.sha3Version = 1;
         }
 
         public byte[] GetKey()
@@ -101,7 +101,7 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Changing the algorithm replaces the algorithm object at once and resets lB to its start
+        /// Changing the algorithm replaces the algorithm object at once and resets runState to its start
         /// state.
         /// </summary>
         public void SetAlgorithm(int value)
@@ -133,7 +133,7 @@ namespace QuadeRix
         /// <summary>
         /// States 0 and 4 use the plain hash; every other state uses the keyed hash.
         /// </summary>
-        public int GetHashSize() => (this.lB == 0 || this.lB == 4) ? CryptoHelper.GetHashSize(this.ActiveHash) : CryptoHelper.GetHashSize(this.keyedHash);
+        public int GetHashSize() => (this.runState == 0 || this.runState == 4) ? CryptoHelper.GetHashSize(this.ActiveHash) : CryptoHelper.GetHashSize(this.keyedHash);
 
         /// <summary>
         /// Reads the whole input in 256 KiB blocks, feeds each block in, then finishes with an
@@ -182,15 +182,15 @@ namespace QuadeRix
             {
                 // A finished run (4 or 3) is reinitialized here so the next call starts a fresh
                 // digest without an explicit reset.
-                if (this.lB == 4)
+                if (this.runState == 4)
                 {
                     SshClient2.InitializeHash<HashAlgorithm>(this.ActiveHash, 591, '\u0237');
-                    this.lB = 0;
+                    this.runState = 0;
                 }
-                else if (this.lB == 3)
+                else if (this.runState == 3)
                 {
                     SshClient2.InitializeHash<HashAlgorithm>(this.keyedHash, 217, '\u00A1');
-                    this.lB = 1;
+                    this.runState = 1;
                 }
             }
             catch (CryptographicException ex)
@@ -199,7 +199,7 @@ namespace QuadeRix
             }
             // The key is applied only on the first block of an HMAC run, then the state moves to 2
             // so later blocks do not re-key.
-            if (this.lB == 1)
+            if (this.runState == 1)
             {
                 try
                 {
@@ -209,30 +209,30 @@ namespace QuadeRix
                 {
                     throw new ConnectionException(ex);
                 }
-                this.lB = 2;
+                this.runState = 2;
             }
-            else if (this.lB == 0)
+            else if (this.runState == 0)
             {
                 // The SHA3 version must be set before any data is hashed.
                 if (this.algorithm <= SecureHashProcessor.Sha3512 && this.algorithm >= SecureHashProcessor.Sha3224)
-                    ((HashAlgorithmWrapper)(object)this.ActiveHash).p(this.lp);
+                    ((HashAlgorithmWrapper)(object)this.ActiveHash).p(this.sha3Version);
             }
             if (isFinal)
             {
                 try
                 {
-                    if (this.lB == 2)
+                    if (this.runState == 2)
                     {
                         MelmeTro.OpenpgpportOps.AutomationService.TransformData<HashAlgorithm>(this.keyedHash, data, 0, num, 985, 922);
                         this.hashValue.P(CryptoHelper.GetHashValue(this.keyedHash));
                         // Recording the finished state makes the next call reinitialize first.
-                        this.lB = 3;
+                        this.runState = 3;
                     }
                     else
                     {
                         MelmeTro.OpenpgpportOps.AutomationService.TransformData<HashAlgorithm>(this.ActiveHash, data, 0, num, 259, 320);
                         this.hashValue.P(CryptoHelper.GetHashValue(this.ActiveHash));
-                        this.lB = 4;
+                        this.runState = 4;
                     }
                 }
                 catch (Exception ex)
@@ -244,7 +244,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    if (this.lB == 2)
+                    if (this.runState == 2)
                         ProviderCommand.TransformChunk<HashAlgorithm>(this.keyedHash, data, 0, num, new byte[num], 0, 627, 523);
                     else
                         ProviderCommand.TransformChunk<HashAlgorithm>(this.ActiveHash, data, 0, num, new byte[num], 0, 564, 588);
@@ -275,8 +275,8 @@ namespace QuadeRix
             if (options.H("SHA3Version"))
             {
                 if (options.D())
-                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)"", (object)this.lp, 366, 355);
-                this.lp = options.y();
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)"", (object)this.sha3Version, 366, 355);
+                this.sha3Version = options.y();
             }
             else if (options.H("CloseInputStreamAfterProcessing"))
             {
@@ -327,7 +327,7 @@ namespace QuadeRix
             this.CloseInput();
             this.status.Start = this.status.End = 0L;
             // Forces state 0 because CreateAlgorithm has already run for SHA-1.
-            this.lB = 0;
+            this.runState = 0;
             // After a reset, FinishHash returns the digest in encoded form.
             this.status.IsFinal = true;
         }
@@ -340,91 +340,91 @@ namespace QuadeRix
                 {
                     case 0:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha1");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 1:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha224");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 2:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha256");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 3:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha384");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 4:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha512");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 5:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("md2");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 6:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("md4");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 7:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("md5");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 8:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("ripemd160");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 9:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("md5sha1");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 10:
                         this.keyedHash = CryptoHelper.CreateKeyedHashAlgorithm("hmacmd5");
-                        this.lB = 1;
+                        this.runState = 1;
                         break;
                     case 16:
                         this.keyedHash = CryptoHelper.CreateKeyedHashAlgorithm("hmacripemd160");
-                        this.lB = 1;
+                        this.runState = 1;
                         break;
                     case 11:
                         this.keyedHash = CryptoHelper.CreateKeyedHashAlgorithm("hmacsha1");
-                        this.lB = 1;
+                        this.runState = 1;
                         break;
                     case 13:
                         this.keyedHash = CryptoHelper.CreateKeyedHashAlgorithm("hmacsha256");
-                        this.lB = 1;
+                        this.runState = 1;
                         break;
                     case 14:
                         this.keyedHash = CryptoHelper.CreateKeyedHashAlgorithm("hmacsha384");
-                        this.lB = 1;
+                        this.runState = 1;
                         break;
                     case 15:
                         this.keyedHash = CryptoHelper.CreateKeyedHashAlgorithm("hmacsha512");
-                        this.lB = 1;
+                        this.runState = 1;
                         break;
                     case 12:
                         this.keyedHash = CryptoHelper.CreateKeyedHashAlgorithm("hmacsha224");
-                        this.lB = 1;
+                        this.runState = 1;
                         break;
                     case 17:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha3_224");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 18:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha3_256");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 19:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha3_384");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     case 20:
                         this.ActiveHash = CryptoHelper.CreateHashTransform("sha3_512");
-                        this.lB = 0;
+                        this.runState = 0;
                         break;
                     default:
-                        this.lB = 0;
-                        // lB is set before throwing so the state stays on the plain-hash path.
+                        this.runState = 0;
+                        // runState is set before throwing so the state stays on the plain-hash path.
                         throw new ConnectionException(101, "Unsupported algorithm");
                 }
             }
