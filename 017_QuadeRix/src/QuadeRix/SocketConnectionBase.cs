@@ -119,7 +119,7 @@ namespace QuadeRix
 
         internal int Pl;
 
-        internal int PP;
+        internal int lineTerminator;
 
         public SocketConnectionBase(ExpectSession session, Socket newSocket, object state) : base(state)
         {
@@ -150,7 +150,7 @@ namespace QuadeRix
             flags.I = secure;
             receiveLimit = 2048;
             this.Pl = 0;
-            this.PP = -1;
+            this.lineTerminator = -1;
             idleStart = 0L;
             expectedTimeout = 0L;
             rateStart = 0L;
@@ -699,7 +699,7 @@ namespace QuadeRix
                     int length = WrapIndex(scanIndex, -markerStart) - 1;
                     line = new byte[length];
                     CopyFromBuffer((byte[])line, length);
-                    this.PP = current;
+                    this.lineTerminator = current;
                     break;
                 }
                 step = 1;
@@ -941,7 +941,7 @@ namespace QuadeRix
                     currentSocket = socket;
                     while (currentSocket == (object)socket)
                     {
-                        check = PP == -1;
+                        check = lineTerminator == -1;
                         if (!check)
                         {
                             check = GetSyncObject();
@@ -949,12 +949,12 @@ namespace QuadeRix
                             {
                                 break;
                             }
-                            check = PP != 13 || buffer[scanIndex] != 10;
+                            check = lineTerminator != 13 || buffer[scanIndex] != 10;
                             if (!check)
                             {
                                 markerStart = (scanIndex = AdvanceIndex(scanIndex, 1, 0));
                             }
-                            PP = -1;
+                            lineTerminator = -1;
                         }
                         check = receiveEnabled;
                         if (!check)
