@@ -41,24 +41,24 @@ namespace QuadeRix
 
 	internal partial class RequestStreamAdapter : Stream
 	{
-		private HmacMd5.RequestState k;
+		private HmacMd5.RequestState state;
 
 		/// <summary>
 		/// Reads the private "_wr" field of HttpRequest to get the HttpWorkerRequest. That object
 		/// serves both the bytes already loaded and the rest of the body. K is the read offset into
-		/// k.o and is -1 while there is nothing preloaded.
+		/// state.o and is -1 while there is nothing preloaded.
 		/// </summary>
 		public RequestStreamAdapter(HttpRequest request)
 		{
 			object obj = null;
-			this.k.o = (byte[])obj;
-			this.k.K = -1;
-			this.k.t = (HttpWorkerRequest)TempBackedStream.GetFieldValue<object, FieldInfo>(FieldInfoEncoder.FindField<Type, string>(typeof(HttpRequest), "_wr", BindingFlags.Instance | BindingFlags.NonPublic, 163, 229), request, 626, 565);
-			this.k.o = (SinImplementation.A<HttpWorkerRequest>(this.k.t, 236, 208) as byte[]);
-			bool flag = this.k.o != null;
+			this.state.o = (byte[])obj;
+			this.state.K = -1;
+			this.state.t = (HttpWorkerRequest)TempBackedStream.GetFieldValue<object, FieldInfo>(FieldInfoEncoder.FindField<Type, string>(typeof(HttpRequest), "_wr", BindingFlags.Instance | BindingFlags.NonPublic, 163, 229), request, 626, 565);
+			this.state.o = (SinImplementation.A<HttpWorkerRequest>(this.state.t, 236, 208) as byte[]);
+			bool flag = this.state.o != null;
 			if (flag)
 			{
-				this.k.K = 0;
+				this.state.K = 0;
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace QuadeRix
 		/// </summary>
 		private int ReadPreloaded(byte[] buffer, ref int offset, ref int count)
 		{
-			bool flag = this.k.o == null;
+			bool flag = this.state.o == null;
 			int result;
 			if (flag)
 			{
@@ -79,33 +79,33 @@ namespace QuadeRix
 				byte[] array = null;
 				try
 				{
-					array = (SinImplementation.A<HttpWorkerRequest>(this.k.t, 541, 545) as byte[]);
-					this.k.o = array;
+					array = (SinImplementation.A<HttpWorkerRequest>(this.state.t, 541, 545) as byte[]);
+					this.state.o = array;
 				}
 				catch (Exception)
 				{
-					this.k.o = null;
+					this.state.o = null;
 				}
 				// If count covers everything left, the preloaded array is dropped and K set to -1,
 				// so later calls return 0 from here.
-				int num = this.k.o.Length - this.k.K;
+				int num = this.state.o.Length - this.state.K;
 				bool flag2 = count < num;
 				if (flag2)
 				{
-					ArrayCopyOps.i<byte[], byte[]>(this.k.o, this.k.K, buffer, offset, count, 862, 888);
+					ArrayCopyOps.i<byte[], byte[]>(this.state.o, this.state.K, buffer, offset, count, 862, 888);
 					int copied = count;
 					offset += copied;
 					count -= copied;
-					this.k.K += copied;
+					this.state.K += copied;
 					result = copied;
 				}
 				else
 				{
-					ArrayCopyOps.i<byte[], byte[]>(this.k.o, this.k.K, buffer, offset, num, 437, 403);
+					ArrayCopyOps.i<byte[], byte[]>(this.state.o, this.state.K, buffer, offset, num, 437, 403);
 					offset += num;
 					count -= num;
-					this.k.K = -1;
-					this.k.o = null;
+					this.state.K = -1;
+					this.state.o = null;
 					result = num;
 				}
 			}
@@ -126,7 +126,7 @@ namespace QuadeRix
 				// The chunk is sized to the remaining count. Bytes are copied at the offset
 				// already moved past the preloaded data.
 				byte[] chunk = new byte[count];
-				num2 = SelectTag.o<HttpWorkerRequest>(this.k.t, chunk, count, 'Þ', 136);
+				num2 = SelectTag.o<HttpWorkerRequest>(this.state.t, chunk, count, 'Þ', 136);
 				flag = (num2 > 0);
 				if (flag)
 				{
@@ -206,16 +206,16 @@ namespace QuadeRix
 	{
 		internal sealed partial class ByteSinkStream : Stream
 		{
-			private TempBackedStream l;
+			private TempBackedStream owner;
 
 			public ByteSinkStream(TempBackedStream owner)
 			{
-				this.l = owner;
+				this.owner = owner;
 			}
 
 			public void PutByte(int value)
 			{
-				this.l.WriteByte(value);
+				this.owner.WriteByte(value);
 			}
 
 			/// <summary>
@@ -262,7 +262,7 @@ namespace QuadeRix
 			{
 				get
 				{
-					return this.l.GetLength();
+					return this.owner.GetLength();
 				}
 			}
 
@@ -270,7 +270,7 @@ namespace QuadeRix
 			{
 				get
 				{
-					return this.l.GetLength();
+					return this.owner.GetLength();
 				}
 				set
 				{
@@ -399,27 +399,27 @@ namespace QuadeRix
 	{
 		// The encoder whose parts are written, the part being written (the SOAP part first), its
 		// index in the part list, the state of NextByte, the boundary line and the offset in it.
-		private SoapSecurityEncoder cpl;
-		private MimeAttachment cpj;
-		private int K;
-		private int cpk;
-		private string j;
-		private MacData.MacState l;
+		private SoapSecurityEncoder encoder;
+		private MimeAttachment currentPart;
+		private int partIndex;
+		private int nextByteState;
+		private string boundaryLine;
+		private MacData.MacState boundaryOffset;
 
 		public MultipartStream(SoapSecurityEncoder encoder)
 		{
-			this.l = new MacData.MacState();
-			this.cpj = null;
-			this.K = -1;
-			this.cpk = 0;
-			this.cpl = null;
-			this.j = null;
-			this.l.Count = 0;
-			this.cpl = encoder;
-			this.cpj = this.cpl.GetSoapDocumentPart();
-			this.K = -1;
-			this.l.Count = 0;
-			this.j = PathAndCryptoSupport.JoinPaths<string, string>("--", this.cpl.GetBoundary(), 729, 766);
+			this.boundaryOffset = new MacData.MacState();
+			this.currentPart = null;
+			this.partIndex = -1;
+			this.nextByteState = 0;
+			this.encoder = null;
+			this.boundaryLine = null;
+			this.boundaryOffset.Count = 0;
+			this.encoder = encoder;
+			this.currentPart = this.encoder.GetSoapDocumentPart();
+			this.partIndex = -1;
+			this.boundaryOffset.Count = 0;
+			this.boundaryLine = PathAndCryptoSupport.JoinPaths<string, string>("--", this.encoder.GetBoundary(), 729, 766);
 		}
 
 		/// <summary>
@@ -431,84 +431,84 @@ namespace QuadeRix
 		public int NextByte()
 		{
 			int result = -1;
-			int num = this.cpk;
+			int num = this.nextByteState;
 			switch (num)
 			{
 			case 0:
-				bool flag = this.l.Count >= 0 && this.l.Count < EncodeStream.GetStringLength<string>(this.j, 113, 70);
+				bool flag = this.boundaryOffset.Count >= 0 && this.boundaryOffset.Count < EncodeStream.GetStringLength<string>(this.boundaryLine, 113, 70);
 				if (flag)
 				{
-					result = DotStuffedReader.CharAt<string>(this.j, this.l.Count, 'ǽ', 493);
-					this.l.Count++;
+					result = DotStuffedReader.CharAt<string>(this.boundaryLine, this.boundaryOffset.Count, 'ǽ', 493);
+					this.boundaryOffset.Count++;
 				}
 				else
 				{
 					// Resets the index so the next boundary starts at its first character again.
 					// The recursive call then returns the first byte of the next state, so no call
 					// ever yields an empty result.
-					this.l.Count = 0;
-					this.cpk++;
+					this.boundaryOffset.Count = 0;
+					this.nextByteState++;
 					result = this.NextByte();
 				}
 				break;
 			case 1:
 				// A current part means the boundary line ends with CR LF. With no part left, the
 				// two '-' bytes from states 1 and 2 make the closing "--boundary--".
-				result = ((this.cpj != null) ? 13 : 45);
-				this.cpk++;
+				result = ((this.currentPart != null) ? 13 : 45);
+				this.nextByteState++;
 				break;
 			case 2:
-				if (this.cpj != null)
+				if (this.currentPart != null)
 				{
 					result = 10;
-					this.cpk++;
+					this.nextByteState++;
 				}
 				else
 				{
 					result = 45;
 					// Jumps past the part states straight to the final CR LF.
-					this.cpk = 6;
+					this.nextByteState = 6;
 				}
 				break;
 			case 3:
-				result = this.cpj.ReadNextByte();
+				result = this.currentPart.ReadNextByte();
 				bool flag2 = result < 0;
 				if (flag2)
 				{
 					// When the part is exhausted, this recurses so the byte returned is the CR
 					// that follows the part.
-					this.cpk = 4;
+					this.nextByteState = 4;
 					result = this.NextByte();
 				}
 				break;
 			case 4:
 				result = 13;
-				this.cpk++;
+				this.nextByteState++;
 				break;
 			case 5:
 				result = 10;
-				this.cpk = 0;
+				this.nextByteState = 0;
 				// K starts at -1, so the SOAP part set in the constructor goes out first.
 				// Part-list entries 0, 1, ... follow. With one attachment the output is "--B CRLF
 				// soap CRLF --B CRLF att CRLF --B-- CRLF".
-				this.K++;
-				bool flag3 = this.K >= 0 && this.K < this.cpl.GetPartList().F();
+				this.partIndex++;
+				bool flag3 = this.partIndex >= 0 && this.partIndex < this.encoder.GetPartList().F();
 				if (flag3)
 				{
-					this.cpj = (MimeAttachment)this.cpl.GetPartList().k(this.K);
+					this.currentPart = (MimeAttachment)this.encoder.GetPartList().k(this.partIndex);
 				}
 				else
 				{
-					this.cpj = null;
+					this.currentPart = null;
 				}
 				break;
 			case 6:
 				result = 13;
-				this.cpk++;
+				this.nextByteState++;
 				break;
 			case 7:
 				result = 10;
-				this.cpk = 8;
+				this.nextByteState = 8;
 				break;
 			default:
 				result = -1;
@@ -647,39 +647,39 @@ namespace QuadeRix
 
 	internal sealed partial class DualWriteStream : Stream
 	{
-		private MelmeTro.help.mft.pg_exevents_rst.HelpPageState l;
+		private MelmeTro.help.mft.pg_exevents_rst.HelpPageState state;
 
-		private string j;
+		private string entryName;
 
 		/// <summary>
-		/// Every write goes to Target and is also copied to Source under the name j. The preamble
+		/// Every write goes to Target and is also copied to Source under the name entryName. The preamble
 		/// is logged before any body bytes.
 		/// </summary>
 		public DualWriteStream(StreamWrapper target, IReader source, string name, string header)
 		{
-			this.l = new MelmeTro.help.mft.pg_exevents_rst.HelpPageState();
-			this.j = "";
+			this.state = new MelmeTro.help.mft.pg_exevents_rst.HelpPageState();
+			this.entryName = "";
 			object o = target;
-			this.l.Target = (o as StreamWrapper);
+			this.state.Target = (o as StreamWrapper);
 			object o2 = source;
-			this.l.Source = (o2 as IReader);
-			this.j = name;
+			this.state.Source = (o2 as IReader);
+			this.entryName = name;
 			this.WritePreamble(header);
 		}
 
 		public void WriteSingleByte(int value)
 		{
-			this.l.Target.Write(value);
+			this.state.Target.Write(value);
 			byte[] data = new byte[1];
 			// Only the low 8 bits are logged, the same byte that a single-byte write carries.
 			data[0] = (byte)(value & 255);
-			this.l.Source.WriteDataFile(this.j, data, 0, 1);
+			this.state.Source.WriteDataFile(this.entryName, data, 0, 1);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			this.l.Target.WriteBlock(buffer, offset, count);
-			this.l.Source.WriteDataFile(this.j, buffer, offset, count);
+			this.state.Target.WriteBlock(buffer, offset, count);
+			this.state.Source.WriteDataFile(this.entryName, buffer, offset, count);
 		}
 
 		public override bool CanRead
@@ -752,7 +752,7 @@ namespace QuadeRix
 		/// </summary>
 		private void WritePreamble(string header)
 		{
-			bool flag = this.l.Source != null && this.l.Source.IsEnabled();
+			bool flag = this.state.Source != null && this.state.Source.IsEnabled();
 			if (flag)
 			{
 				flag = (header != null && EncodeStream.GetStringLength<string>(header, 875, 860) != 0);
@@ -772,7 +772,7 @@ namespace QuadeRix
 						}
 					}
 					byte[] data = EncodingHelper.EncodeDefault(header);
-					this.l.Source.WriteDataFile(this.j, data, 0, data.Length);
+					this.state.Source.WriteDataFile(this.entryName, data, 0, data.Length);
 				}
 			}
 		}
@@ -780,20 +780,20 @@ namespace QuadeRix
 
 	internal sealed partial class BufferedReadStream2 : Stream
 	{
-		private ValueAsyncResult.StreamHolder l;
+		private ValueAsyncResult.StreamHolder state;
 
 		public BufferedReadStream2(Stream stream)
 		{
-			this.l = new ValueAsyncResult.StreamHolder();
+			this.state = new ValueAsyncResult.StreamHolder();
 			MarshalByRefObject marshalByRefObject = stream;
-			this.l.InnerStream = (marshalByRefObject as Stream);
+			this.state.InnerStream = (marshalByRefObject as Stream);
 		}
 
 		public override bool CanRead
 		{
 			get
 			{
-				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamAccess<Stream>(this.l.InnerStream, 170, 166);
+				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamAccess<Stream>(this.state.InnerStream, 170, 166);
 				return result;
 			}
 		}
@@ -802,7 +802,7 @@ namespace QuadeRix
 		{
 			get
 			{
-				bool result = MelmeTro.help.mft.pg_op_filemakedir_rst.IsStreamSeekable<Stream>(this.l.InnerStream, 'ʁ', 705);
+				bool result = MelmeTro.help.mft.pg_op_filemakedir_rst.IsStreamSeekable<Stream>(this.state.InnerStream, 'ʁ', 705);
 				return result;
 			}
 		}
@@ -811,21 +811,21 @@ namespace QuadeRix
 		{
 			get
 			{
-				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamWriteAccess<Stream>(this.l.InnerStream, 408, 405);
+				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamWriteAccess<Stream>(this.state.InnerStream, 408, 405);
 				return result;
 			}
 		}
 
 		public override void Flush()
 		{
-			StreamOps.k<Stream>(this.l.InnerStream, 47, 86);
+			StreamOps.k<Stream>(this.state.InnerStream, 47, 86);
 		}
 
 		public override long Length
 		{
 			get
 			{
-				long result = MelmeTro.help.mft.pg_idocconnect_rst.GetStreamLength<Stream>(this.l.InnerStream, 111, 'A');
+				long result = MelmeTro.help.mft.pg_idocconnect_rst.GetStreamLength<Stream>(this.state.InnerStream, 111, 'A');
 				return result;
 			}
 		}
@@ -834,35 +834,35 @@ namespace QuadeRix
 		{
 			get
 			{
-				long result = AtanFunction.StreamPosition<Stream>(this.l.InnerStream, 194, '«');
+				long result = AtanFunction.StreamPosition<Stream>(this.state.InnerStream, 194, '«');
 				return result;
 			}
 			set
 			{
-				BoundsHelper.x<Stream>(this.l.InnerStream, value, 'ʜ', 673);
+				BoundsHelper.x<Stream>(this.state.InnerStream, value, 'ʜ', 673);
 			}
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			int result = MelmeTro.XmlOps.Put.ReadBlock<Stream>(this.l.InnerStream, buffer, offset, count, 'Ÿ', 'Ķ');
+			int result = MelmeTro.XmlOps.Put.ReadBlock<Stream>(this.state.InnerStream, buffer, offset, count, 'Ÿ', 'Ķ');
 			return result;
 		}
 
 		public override long Seek(long offset, SeekOrigin origin)
 		{
-			long result = ItemSequenceEncoder.SeekStream<Stream>(this.l.InnerStream, offset, origin, 11, 45);
+			long result = ItemSequenceEncoder.SeekStream<Stream>(this.state.InnerStream, offset, origin, 11, 45);
 			return result;
 		}
 
 		public override void SetLength(long value)
 		{
-			FileStreamProcessorBase.SetStreamLength<Stream>(this.l.InnerStream, value, 608, 625);
+			FileStreamProcessorBase.SetStreamLength<Stream>(this.state.InnerStream, value, 608, 625);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			RsaPublicKeyDecoder.WriteToStream<Stream>(this.l.InnerStream, buffer, offset, count, 144, 165);
+			RsaPublicKeyDecoder.WriteToStream<Stream>(this.state.InnerStream, buffer, offset, count, 144, 165);
 		}
 
 		/// <summary>
@@ -872,28 +872,28 @@ namespace QuadeRix
 		public override void Close()
 		{
 			base.Close();
-			bool flag = this.l.InnerStream != null;
+			bool flag = this.state.InnerStream != null;
 			if (flag)
 			{
-				IoHelper.CloseStream<Stream>(this.l.InnerStream, 'K', 64);
+				IoHelper.CloseStream<Stream>(this.state.InnerStream, 'K', 64);
 			}
 		}
 	}
 
 	internal sealed partial class BufferedStream : Stream
 	{
-		private Stream l;
+		private Stream inner;
 
 		public BufferedStream(Stream stream)
 		{
-			this.l = stream;
+			this.inner = stream;
 		}
 
 		public override bool CanRead
 		{
 			get
 			{
-				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamAccess<Stream>(this.l, 1017, 1013);
+				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamAccess<Stream>(this.inner, 1017, 1013);
 				return result;
 			}
 		}
@@ -902,7 +902,7 @@ namespace QuadeRix
 		{
 			get
 			{
-				bool result = MelmeTro.help.mft.pg_op_filemakedir_rst.IsStreamSeekable<Stream>(this.l, 'ȁ', 577);
+				bool result = MelmeTro.help.mft.pg_op_filemakedir_rst.IsStreamSeekable<Stream>(this.inner, 'ȁ', 577);
 				return result;
 			}
 		}
@@ -911,21 +911,21 @@ namespace QuadeRix
 		{
 			get
 			{
-				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamWriteAccess<Stream>(this.l, 947, 958);
+				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamWriteAccess<Stream>(this.inner, 947, 958);
 				return result;
 			}
 		}
 
 		public override void Flush()
 		{
-			StreamOps.k<Stream>(this.l, 40, 81);
+			StreamOps.k<Stream>(this.inner, 40, 81);
 		}
 
 		public override long Length
 		{
 			get
 			{
-				long result = MelmeTro.help.mft.pg_idocconnect_rst.GetStreamLength<Stream>(this.l, 369, 'ş');
+				long result = MelmeTro.help.mft.pg_idocconnect_rst.GetStreamLength<Stream>(this.inner, 369, 'ş');
 				return result;
 			}
 		}
@@ -934,35 +934,35 @@ namespace QuadeRix
 		{
 			get
 			{
-				long result = AtanFunction.StreamPosition<Stream>(this.l, 560, 'ə');
+				long result = AtanFunction.StreamPosition<Stream>(this.inner, 560, 'ə');
 				return result;
 			}
 			set
 			{
-				BoundsHelper.x<Stream>(this.l, value, '\u008D', 176);
+				BoundsHelper.x<Stream>(this.inner, value, '\u008D', 176);
 			}
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			int result = MelmeTro.XmlOps.Put.ReadBlock<Stream>(this.l, buffer, offset, count, 'Ƀ', 'ȍ');
+			int result = MelmeTro.XmlOps.Put.ReadBlock<Stream>(this.inner, buffer, offset, count, 'Ƀ', 'ȍ');
 			return result;
 		}
 
 		public override long Seek(long offset, SeekOrigin origin)
 		{
-			long result = ItemSequenceEncoder.SeekStream<Stream>(this.l, offset, origin, 464, 502);
+			long result = ItemSequenceEncoder.SeekStream<Stream>(this.inner, offset, origin, 464, 502);
 			return result;
 		}
 
 		public override void SetLength(long value)
 		{
-			FileStreamProcessorBase.SetStreamLength<Stream>(this.l, value, 716, 733);
+			FileStreamProcessorBase.SetStreamLength<Stream>(this.inner, value, 716, 733);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			RsaPublicKeyDecoder.WriteToStream<Stream>(this.l, buffer, offset, count, 414, 427);
+			RsaPublicKeyDecoder.WriteToStream<Stream>(this.inner, buffer, offset, count, 414, 427);
 		}
 
 		/// <summary>
@@ -972,34 +972,34 @@ namespace QuadeRix
 		public override void Close()
 		{
 			base.Close();
-			bool flag = this.l != null;
+			bool flag = this.inner != null;
 			if (flag)
 			{
-				IoHelper.CloseStream<Stream>(this.l, 'ī', 288);
+				IoHelper.CloseStream<Stream>(this.inner, 'ī', 288);
 			}
 		}
 	}
 
 	internal sealed partial class BufferedReadStream4 : Stream
 	{
-		private int fyd;
+		private int readIndex;
 
-		private int fye;
+		private int validCount;
 
-		private ChartPart.FormulaReference.ReferenceState fyf;
+		private ChartPart.FormulaReference.ReferenceState state;
 
 		/// <summary>
-		/// fyd is the next read index into Buffer and fye the number of valid bytes. The
+		/// readIndex is the next read index into Buffer and validCount the number of valid bytes. The
 		/// 131072-byte size matches the flush threshold of BufferedWriteStream.
 		/// </summary>
 		internal BufferedReadStream4(IKeyedWriter writer)
 		{
-			this.fyf = new ChartPart.FormulaReference.ReferenceState();
-			this.fyf.Data = new TextBuffer2();
-			this.fyf.Buffer = new byte[131072];
-			this.fyd = 0;
-			this.fye = 0;
-			this.fyf.Options = writer;
+			this.state = new ChartPart.FormulaReference.ReferenceState();
+			this.state.Data = new TextBuffer2();
+			this.state.Buffer = new byte[131072];
+			this.readIndex = 0;
+			this.validCount = 0;
+			this.state.Options = writer;
 		}
 
 		/// <summary>
@@ -1007,17 +1007,17 @@ namespace QuadeRix
 		/// </summary>
 		public int ReadBufferedByte()
 		{
-			bool flag = this.fyd < this.fye;
+			bool flag = this.readIndex < this.validCount;
 			if (!flag)
 			{
 				this.FillBuffer();
-				bool flag2 = this.fye == 0;
+				bool flag2 = this.validCount == 0;
 				if (flag2)
 				{
 					return -1;
 				}
 			}
-			int num = (int)this.fyf.Buffer[this.fyd++] & 255;
+			int num = (int)this.state.Buffer[this.readIndex++] & 255;
 			return num;
 		}
 
@@ -1043,20 +1043,20 @@ namespace QuadeRix
 				count--;
 				while (count > 0)
 				{
-					bool flag2 = this.fyd >= this.fye;
+					bool flag2 = this.readIndex >= this.validCount;
 					if (flag2)
 					{
 						this.FillBuffer();
-						bool flag3 = this.fye == 0;
+						bool flag3 = this.validCount == 0;
 						if (flag3)
 						{
 							break;
 						}
 					}
-					int num2 = (count < this.fye - this.fyd) ? count : (this.fye - this.fyd);
-					PgpUtil.CopyBytes(this.fyf.Buffer, this.fyd, buffer, num + offset, num2);
+					int num2 = (count < this.validCount - this.readIndex) ? count : (this.validCount - this.readIndex);
+					PgpUtil.CopyBytes(this.state.Buffer, this.readIndex, buffer, num + offset, num2);
 					count -= num2;
-					this.fyd += num2;
+					this.readIndex += num2;
 					num += num2;
 				}
 				result = num;
@@ -1139,39 +1139,39 @@ namespace QuadeRix
 		/// </summary>
 		internal void FillBuffer()
 		{
-			this.fyd = 0;
-			this.fye = 0;
-			bool flag = this.fyf.Data.j() > 0;
+			this.readIndex = 0;
+			this.validCount = 0;
+			bool flag = this.state.Data.j() > 0;
 			if (!flag)
 			{
-				this.fyf.Options.OnReadProgress(this.fyf.Data);
+				this.state.Options.OnReadProgress(this.state.Data);
 			}
-			bool flag2 = this.fyf.Data.j() > 0;
+			bool flag2 = this.state.Data.j() > 0;
 			if (flag2)
 			{
-				this.fye = this.fyf.Data.j();
+				this.validCount = this.state.Data.j();
 				// The count is capped at the buffer size, so the copy never overruns Buffer.
-				bool flag3 = this.fye > 131072;
+				bool flag3 = this.validCount > 131072;
 				if (flag3)
 				{
-					this.fye = 131072;
+					this.validCount = 131072;
 				}
-				PgpUtil.CopyBytes(this.fyf.Data.A(), 0, this.fyf.Buffer, 0, this.fye);
-				this.fyf.Data.bg(this.fye);
+				PgpUtil.CopyBytes(this.state.Data.A(), 0, this.state.Buffer, 0, this.validCount);
+				this.state.Data.bg(this.validCount);
 			}
 		}
 	}
 
 	internal sealed partial class BufferedWriteStream : Stream
 	{
-		private ZipWriterAdapter2.DirectoryRecord d;
+		private ZipWriterAdapter2.DirectoryRecord state;
 
 		internal BufferedWriteStream(IKeyedWriter writer)
 		{
 			object buffer = new TextBuffer2();
-			this.d.P = (buffer as TextBuffer2);
+			this.state.P = (buffer as TextBuffer2);
 			object target = writer;
-			this.d.H = (target as IKeyedWriter);
+			this.state.H = (target as IKeyedWriter);
 		}
 
 		/// <summary>
@@ -1180,8 +1180,8 @@ namespace QuadeRix
 		/// </summary>
 		public void WriteByteBuffered(int value)
 		{
-			this.d.P.@do((byte)value);
-			bool flag = this.d.P.j() >= 131072;
+			this.state.P.@do((byte)value);
+			bool flag = this.state.P.j() >= 131072;
 			if (flag)
 			{
 				StreamOps.k<Stream>(this, 369, 264);
@@ -1190,8 +1190,8 @@ namespace QuadeRix
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			this.d.P.F(EncodingHelper.SliceBytes(buffer, offset, count), count);
-			bool flag = this.d.P.j() >= 131072;
+			this.state.P.F(EncodingHelper.SliceBytes(buffer, offset, count), count);
+			bool flag = this.state.P.j() >= 131072;
 			if (flag)
 			{
 				StreamOps.k<Stream>(this, 327, 318);
@@ -1201,11 +1201,11 @@ namespace QuadeRix
 		public override void Flush()
 		{
 			// Flush skips the callback when nothing is buffered.
-			bool flag = this.d.P.j() > 0;
+			bool flag = this.state.P.j() > 0;
 			if (flag)
 			{
-				this.d.H.OnWriteProgress(this.d.P);
-				this.d.P.L();
+				this.state.H.OnWriteProgress(this.state.P);
+				this.state.P.L();
 			}
 		}
 
@@ -1214,8 +1214,8 @@ namespace QuadeRix
 			// Unlike Flush, Close makes a further OnWriteProgress call without checking the count.
 			// The writer always sees a last call on close.
 			StreamOps.k<Stream>(this, 194, 187);
-			this.d.P.L();
-			this.d.H.OnWriteProgress(this.d.P);
+			this.state.P.L();
+			this.state.H.OnWriteProgress(this.state.P);
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
