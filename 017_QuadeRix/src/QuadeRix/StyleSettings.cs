@@ -8,10 +8,10 @@ namespace QuadeRix {
   internal sealed class StyleSettings {
     public StyleSettings() {
       // With no sheet attached, setters change only the config and apply nothing.
-      N = new MelmeTro.api.ports_rsd.RouteState();
-      N.Filter = null;
-      N.Route = null;
-      N.Profile = new ConnectionConfig();
+      binding = new MelmeTro.api.ports_rsd.RouteState();
+      binding.Filter = null;
+      binding.Route = null;
+      binding.Profile = new ConnectionConfig();
     }
 
     /// <summary>
@@ -19,21 +19,21 @@ namespace QuadeRix {
     /// config.
     /// </summary>
     public StyleSettings(ConnectionConfig config, Worksheet sheet, CellRange range) {
-      N = new MelmeTro.api.ports_rsd.RouteState();
-      N.Filter = null;
-      N.Route = null;
-      N.Profile = config;
-      N.Filter = sheet;
-      N.Route = range;
+      binding = new MelmeTro.api.ports_rsd.RouteState();
+      binding.Filter = null;
+      binding.Route = null;
+      binding.Profile = config;
+      binding.Filter = sheet;
+      binding.Route = range;
     }
 
     public ConnectionConfig GetConfig() {
-      ConnectionConfig p = N.Profile;
+      ConnectionConfig p = binding.Profile;
       return p;
     }
 
     public int GetOpenState() {
-      int p = N.Profile.GetOpenState();
+      int p = binding.Profile.GetOpenState();
       return p;
     }
 
@@ -41,132 +41,132 @@ namespace QuadeRix {
     /// The whole config is applied to the range, not just the changed value.
     /// </summary>
     public void SetSize(int value) {
-      N.Profile.SetSize(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetSize(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetSize() {
-      int p = N.Profile.GetSize();
+      int p = binding.Profile.GetSize();
       return p;
     }
 
     public void SetPort(int value) {
-      N.Profile.SetPort(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetPort(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetHost() {
-      string p = (string) N.Profile.GetHost();
+      string p = (string) binding.Profile.GetHost();
       return p;
     }
 
     public void SetHost(string value) {
-      N.Profile.SetHost(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetHost(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetLabel() {
-      string p = (string) N.Profile.GetLabel();
+      string p = (string) binding.Profile.GetLabel();
       return p;
     }
 
     public void SetLabel(string value) {
-      N.Profile.SetLabel(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetLabel(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetTimeout() {
-      int p = N.Profile.GetTimeout();
+      int p = binding.Profile.GetTimeout();
       return p;
     }
 
     public void SetTimeout(int value) {
-      N.Profile.SetTimeout(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetTimeout(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetIndex() {
-      int p = N.Profile.GetIndex();
+      int p = binding.Profile.GetIndex();
       return p;
     }
 
     public void SetIndex(int value) {
-      N.Profile.SetIndex(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetIndex(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetText() {
-      string p = N.Profile.GetText() as string;
+      string p = binding.Profile.GetText() as string;
       return p;
     }
 
     public void SetText(string value) {
-      N.Profile.SetText(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetText(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetRatio() {
-      int p = (int) N.Profile.GetRatio();
+      int p = (int) binding.Profile.GetRatio();
       return p;
     }
 
     public void SetRatio(int value) {
-      N.Profile.SetRatio(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetRatio(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetMessage() {
-      string p = N.Profile.GetMessage() as string;
+      string p = binding.Profile.GetMessage() as string;
       return p;
     }
 
     public void SetMessage(string value) {
-      N.Profile.SetMessage(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetMessage(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetCount() {
-      int p = N.Profile.GetCount();
+      int p = binding.Profile.GetCount();
       return p;
     }
 
     public void SetCount(int value) {
-      N.Profile.SetCount(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetCount(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetAlias() {
-      string p = (string) N.Profile.GetAlias();
+      string p = (string) binding.Profile.GetAlias();
       return p;
     }
 
     public void SetAlias(string value) {
-      N.Profile.SetAlias(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetAlias(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetDomain() {
-      string p = (string) N.Profile.GetDomain();
+      string p = (string) binding.Profile.GetDomain();
       return p;
     }
 
     public void SetDomain(string value) {
-      N.Profile.SetDomain(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetDomain(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetRetries() {
-      int p = N.Profile.GetRetries();
+      int p = binding.Profile.GetRetries();
       return p;
     }
 
     public void SetRetries(int value) {
-      N.Profile.SetRetries(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetRetries(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetNumberFormat() {
-      string p = (string) N.Profile.GetPassword();
+      string p = (string) binding.Profile.GetPassword();
       return p;
     }
 
@@ -177,38 +177,38 @@ namespace QuadeRix {
       if (!StyleSheetSerializer.TryClassifyFormat(value)) {
         throw new ConnectionException(512, "Cannot parse NumberFormat.");
       }
-      N.Profile.SetPassword(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetPassword(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetSecret() {
-      string p = N.Profile.GetSecret() as string;
+      string p = binding.Profile.GetSecret() as string;
       return p;
     }
 
     public void SetSecret(string value) {
-      N.Profile.SetSecret(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetSecret(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetMode() {
-      int p = N.Profile.GetMode();
+      int p = binding.Profile.GetMode();
       return p;
     }
 
     public void SetMode(int value) {
-      N.Profile.SetMode(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetMode(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetUserName() {
-      string p = N.Profile.GetUserName() as string;
+      string p = binding.Profile.GetUserName() as string;
       return p;
     }
 
     public void SetUserName(string value) {
-      N.Profile.SetUserName(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetUserName(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     // The user name under the names the bridge calls.
@@ -216,83 +216,83 @@ namespace QuadeRix {
     public void k(string value) { SetUserName(value); }
 
     public int GetProtocol() {
-      int p = N.Profile.GetProtocol();
+      int p = binding.Profile.GetProtocol();
       return p;
     }
 
     public void SetProtocol(int value) {
-      N.Profile.SetProtocol(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetProtocol(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetAccount() {
-      string p = N.Profile.GetAccount() as string;
+      string p = binding.Profile.GetAccount() as string;
       return p;
     }
 
     public void SetAccount(string value) {
-      N.Profile.SetAccount(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetAccount(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetLimit() {
-      int p = N.Profile.GetLimit();
+      int p = binding.Profile.GetLimit();
       return p;
     }
 
     public void SetLimit(int value) {
-      N.Profile.SetLimit(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetLimit(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetIndexValue() {
-      int p = N.Profile.GetIndexValue();
+      int p = binding.Profile.GetIndexValue();
       return p;
     }
 
     public void SetIndexValue(int value) {
-      N.Profile.SetIndexValue(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetIndexValue(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public string GetTags() {
-      string p = (string) (object) N.Profile.GetTags();
+      string p = (string) (object) binding.Profile.GetTags();
       return p;
     }
 
     public void SetTags(string value) {
-      N.Profile.SetTags(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetTags(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetDelay() {
-      int p = N.Profile.GetDelay();
+      int p = binding.Profile.GetDelay();
       return p;
     }
 
     public void SetDelay(int value) {
-      N.Profile.SetDelay(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetDelay(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public bool GetEnabled() {
-      bool p = N.Profile.GetEnabled();
+      bool p = binding.Profile.GetEnabled();
       return p;
     }
 
     public void SetEnabled(bool value) {
-      N.Profile.SetEnabled(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetEnabled(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
     public int GetVersion() {
-      int p = N.Profile.GetVersion();
+      int p = binding.Profile.GetVersion();
       return p;
     }
 
     public void SetLevel(int value) {
-      N.Profile.SetLevel(value);
-      if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
+      binding.Profile.SetLevel(value);
+      if (binding.Filter != null) binding.Filter.ApplyStyle(binding.Route, binding.Profile);
     }
 
 
@@ -349,7 +349,7 @@ namespace QuadeRix {
     /// config object rather than a copy.
     /// </summary>
     public StyleSettings Clone() {
-      object clone = new StyleSettings(N.Profile, null, null);
+      object clone = new StyleSettings(binding.Profile, null, null);
       StyleSettings p = (StyleSettings) clone;
       return p;
     }
@@ -361,7 +361,7 @@ namespace QuadeRix {
       if (other == null) {
         return false;
       } else {
-        return N.Profile.SameAs(other.GetConfig());
+        return binding.Profile.SameAs(other.GetConfig());
       }
     }
 
@@ -374,7 +374,7 @@ namespace QuadeRix {
       System.IO.Directory.Move((string)(object)source, (string)(object)destination);
     }
 
-    private MelmeTro.api.ports_rsd.RouteState N;
+    private MelmeTro.api.ports_rsd.RouteState binding;
 
     internal sealed class StreamHolderType {
       internal StreamWrapper Target;
