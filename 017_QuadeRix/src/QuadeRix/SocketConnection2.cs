@@ -24,8 +24,8 @@ namespace QuadeRix
 		private WaitCallback remoteResolveCallback;
 		private WaitCallback localResolveCallback;
 
-		// G: the lock that the protocol session waits on (the sync object both share).
-		private object G { get { return syncObject; } }
+		// SyncLock: the lock that the protocol session waits on (the sync object both share).
+		private object SyncLock { get { return syncObject; } }
 		private CollectionFactory.ConnectionOptions options;
 
 		///<summary>Initializes a new connection for the given session.</summary>
@@ -70,7 +70,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetRemoteHost()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.RemoteEndPoint != null)
 				{
@@ -92,7 +92,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetRemoteHost(string host)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null)
 				{
@@ -143,7 +143,7 @@ namespace QuadeRix
 		/// </summary>
 		public int GetRemotePort()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.RemoteEndPoint != null)
 				{
@@ -165,7 +165,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetLocalHost()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.LocalEndPoint != null)
 				{
@@ -191,7 +191,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetLocalHost(string host)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null)
 				{
@@ -232,7 +232,7 @@ namespace QuadeRix
 		/// </summary>
 		public int GetLocalPort()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.LocalEndPoint != null)
 				{
@@ -253,7 +253,7 @@ namespace QuadeRix
 		/// Sets the port of the remote host to connect to.</summary>
 		public void SetRemotePort(int port)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket == null)
 				{
@@ -270,7 +270,7 @@ namespace QuadeRix
 		/// Gets/Sets the local port to bind on.</summary>
 		public void SetLocalPort(int port)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null)
 				{
@@ -301,7 +301,7 @@ namespace QuadeRix
 		/// Number of items in Buffer.</summary>
 		public int GetReceiveBufferLength()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return buffer.Length;
 			}
@@ -311,7 +311,7 @@ namespace QuadeRix
 		/// The maximum size (in bytes) of the receive buffer.</summary>
 		public void SetReceiveBufferSize(int size)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				// The receive buffer may be changed on a created but unconnected socket; the
 				// managed buffer is replaced too, so any unread data in it is discarded.
@@ -332,7 +332,7 @@ namespace QuadeRix
 		/// The maximum size (in bytes) of the receive buffer.</summary>
 		public void TrySetReceiveBufferSize(int size)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -355,7 +355,7 @@ namespace QuadeRix
 		/// The maximum size (in bytes) of the receive buffer.</summary>
 		public int GetReceiveBufferSize()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return clientId;
 			}
@@ -365,7 +365,7 @@ namespace QuadeRix
 		/// The maximum size (in bytes) of the send buffer.</summary>
 		public void TrySetSendBufferSize(int size)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -386,7 +386,7 @@ namespace QuadeRix
 		/// The maximum size (in bytes) of the send buffer.</summary>
 		public int GetSendBufferSize()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return lastStatus;
 			}
@@ -396,7 +396,7 @@ namespace QuadeRix
 		/// Enable/disable the exchange of out-of-bound data.</summary>
 		public void SetOutOfBandInline(bool value)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (GetSignatureAlgorithm())
 				{
@@ -417,7 +417,7 @@ namespace QuadeRix
 		/// Enable/disable the exchange of out-of-bound data.</summary>
 		public bool GetOutOfBandInline()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (GetSignatureAlgorithm())
 				{
@@ -434,7 +434,7 @@ namespace QuadeRix
 		/// Controls socket lingering. If false, the socket is reset on close.</summary>
 		public void SetLingerEnabled(bool value)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -473,7 +473,7 @@ namespace QuadeRix
 		/// Controls socket lingering. If false, the socket is reset on close.</summary>
 		public bool GetLingerEnabled()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return lingerEnabled;
 			}
@@ -494,7 +494,7 @@ namespace QuadeRix
 		/// LingerTimeout specifies how long to linger for, if it is enabled,.</summary>
 		public int GetLingerTime()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return lingerTime;
 			}
@@ -505,7 +505,7 @@ namespace QuadeRix
 		/// exchanged for KeepAliveTime milliseconds.</summary>
 		public void SetKeepAlive2(bool value)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -542,7 +542,7 @@ namespace QuadeRix
 		/// exchanged for KeepAliveTime milliseconds.</summary>
 		public bool GetKeepAlive()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return debugEnabled;
 			}
@@ -553,7 +553,7 @@ namespace QuadeRix
 		/// exchanged for KeepAliveTime milliseconds.</summary>
 		public void SetKeepAliveTime(int milliseconds)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				options.B = milliseconds;
 				// Setting a positive time turns keep-alive on; setting 0 leaves it on only if an
@@ -567,7 +567,7 @@ namespace QuadeRix
 		/// exchanged for KeepAliveTime milliseconds.</summary>
 		public int GetKeepAliveTime()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return options.B;
 			}
@@ -577,7 +577,7 @@ namespace QuadeRix
 		/// Interval in milliseconds between TCP Keep-Alive packets.</summary>
 		public void SetKeepAliveInterval(int milliseconds)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				keepAliveInterval = milliseconds;
 				SetKeepAlive2(((options.B > 0) || (milliseconds > 0) || debugEnabled));
@@ -588,7 +588,7 @@ namespace QuadeRix
 		/// Interval in milliseconds between TCP Keep-Alive packets.</summary>
 		public int GetKeepAliveInterval()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return keepAliveInterval;
 			}
@@ -598,7 +598,7 @@ namespace QuadeRix
 		/// If true, disables the Nagle algorithm on the socket.</summary>
 		public void SetNoDelay(bool value)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null && socket.Connected)
 				{
@@ -618,7 +618,7 @@ namespace QuadeRix
 		/// If true, disables the Nagle algorithm on the socket.</summary>
 		public bool GetNoDelay()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				return options.Y;
 			}
@@ -628,7 +628,7 @@ namespace QuadeRix
 		/// Whether the socket operates in blocking mode.</summary>
 		public void SetBlocking(bool value)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (GetSignatureAlgorithm())
 				{
@@ -642,7 +642,7 @@ namespace QuadeRix
 		/// Whether the socket operates in blocking mode.</summary>
 		public bool GetBlocking()
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (socket != null)
 				{
@@ -758,7 +758,7 @@ namespace QuadeRix
 				Socket current = socket;
 				while (count > 0)
 				{
-					lock (G)
+					lock (SyncLock)
 					{
 						// In blocking mode, waits until the socket is writable, an error is
 						// recorded, or the socket is replaced or closed.
@@ -804,7 +804,7 @@ namespace QuadeRix
 						savedArgument = savedArgument + sent;
 						offset = offset + sent;
 						count = count - sent;
-						lock (G)
+						lock (SyncLock)
 						{
 							sampleStart = UtilityHelpers.CurrentUnixMillis();
 							idleStart = idleStart + sent;
@@ -819,7 +819,7 @@ namespace QuadeRix
 						if (!(ex is SocketException && ((SocketException)ex).ErrorCode == 10035))
 						{
 							ConnectionException error = new ConnectionException(ex);
-							lock (G)
+							lock (SyncLock)
 							{
 								canSend = false;
 								if (socket != null && socket.Connected)
@@ -830,7 +830,7 @@ namespace QuadeRix
 							}
 							throw error;
 						}
-						lock (G)
+						lock (SyncLock)
 						{
 							AsyncSendState state = new AsyncSendState(socket, blocking);
 							// A pool thread polls for writability and sets operationAllowed;
@@ -916,7 +916,7 @@ namespace QuadeRix
 		/// Binds and connects the socket, then finishes the connect process.</summary>
 		private void StartConnect(object target)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				// A stale work item for a replaced socket does nothing.
 				if (!ReferenceEquals(target, socket))
@@ -1142,7 +1142,7 @@ namespace QuadeRix
 		/// Finished resolving host name for local socket bind.</summary>
 		private void ResolveLocalHost(object token)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (!ReferenceEquals(token, options.u))
 				{
@@ -1169,7 +1169,7 @@ namespace QuadeRix
 				}
 				options.u = null;
 				// Wakes the thread waiting in SetLocalHost.
-				NetworkHelper.ReleaseObject(G);
+				NetworkHelper.ReleaseObject(SyncLock);
 			}
 		}
 
@@ -1177,7 +1177,7 @@ namespace QuadeRix
 		/// Finished resolving host name for remote host.</summary>
 		private void ResolveRemoteHost(object token)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				if (!ReferenceEquals(token, remoteResolveToken))
 				{
@@ -1200,7 +1200,7 @@ namespace QuadeRix
 				{
 					((SessionBase)protocol).lastError = new ConnectionException(ex);
 				}
-				NetworkHelper.ReleaseObject(G);
+				NetworkHelper.ReleaseObject(SyncLock);
 			}
 		}
 
@@ -1208,7 +1208,7 @@ namespace QuadeRix
 		/// Callback when an asynchronous receive finishes.</summary>
 		private void OnSendCompleted(IAsyncResult result)
 		{
-			lock (G)
+			lock (SyncLock)
 			{
 				try
 				{
@@ -1276,7 +1276,7 @@ namespace QuadeRix
 		{
 			AsyncSendState state = (AsyncSendState)value;
 			object target = state.Socket;
-			lock (G)
+			lock (SyncLock)
 			{
 				// Polls in 1 ms steps and briefly releases the lock so the sender can run; stops
 				// if the socket is replaced or closed.
@@ -1289,7 +1289,7 @@ namespace QuadeRix
 					try
 					{
 						operationAllowed = socket.Poll(1000, SelectMode.SelectWrite);
-						NetworkHelper.ReleaseObjectTimed(G, 10);
+						NetworkHelper.ReleaseObjectTimed(SyncLock, 10);
 						if (!state.blocking)
 							protocol.WaitForMilliseconds(1);
 					}
@@ -1305,7 +1305,7 @@ namespace QuadeRix
 				// When the blocking caller has gone, the connection is closed.
 				if (!state.blocking)
 					OnClose();
-				NetworkHelper.ReleaseObject(G);
+				NetworkHelper.ReleaseObject(SyncLock);
 			}
 		}
 
@@ -1315,7 +1315,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				lock (G)
+				lock (SyncLock)
 				{
 					options.d = false;
 					if (socket != null && socket.Connected)
@@ -1341,7 +1341,7 @@ namespace QuadeRix
 						HandleError(lastError3);
 						lastError3 = null;
 					}
-					NetworkHelper.ReleaseObject(G);
+					NetworkHelper.ReleaseObject(SyncLock);
 				}
 			}
 			catch
