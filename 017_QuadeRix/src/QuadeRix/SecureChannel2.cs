@@ -36,9 +36,9 @@ namespace QuadeRix
         private int trailerSize;
         private int chainFlags;
         private byte[] receiveBuffer;
-        private int jfg;
-        private string jfh;
-        private SecHandle jfi;
+        private int receivedCount;
+        private string serverName;
+        private SecHandle credentialsHandle;
         private object syncLock;
         private SecHandle contextHandle;
         private IBlobHandler logger;
@@ -98,7 +98,7 @@ namespace QuadeRix
         #region Methods
         public void SetServerName(string name)
         {
-            jfh = name;
+            serverName = name;
         }
 
         public void SetTargetHost(string host)
@@ -118,13 +118,13 @@ namespace QuadeRix
 
         public object GetResumableSession()
         {
-            object session = jfi;
+            object session = credentialsHandle;
             return session;
         }
 
         public void SetResumableSession(object session)
         {
-            jfi = (SecHandle)session;
+            credentialsHandle = (SecHandle)session;
         }
 
         public void SetProtocolFlags(int flags)
@@ -149,7 +149,7 @@ namespace QuadeRix
         public void StartHandshake(IBufferStream stream)
         {
             state.Reader = stream;
-            // Each handshake starts with a fresh receive buffer; jfg counts the bytes held in it
+            // Each handshake starts with a fresh receive buffer; receivedCount counts the bytes held in it
             // and is expected to be zero here.
             receiveBuffer = new byte[ProviderBase.MaxBufferSize];
             sessionEnded = false;
@@ -160,11 +160,11 @@ namespace QuadeRix
             {
                 // New credentials are acquired unless resumption is allowed and a credential
                 // handle from an earlier session was supplied through SetResumableSession.
-                if ((!allowSessionResume) || (jfi == null))
+                if ((!allowSessionResume) || (credentialsHandle == null))
                 {
                     try
                     {
-                        jfi = PairSequenceParser.AcquireCredentials<SecHandle, string, string>(protocolFlags, state.IsDone, state.IsValid, credentialOption, credentialFlags, jfh, state.Text, (state.Source == null) ? IntPtr.Zero : state.Source.GetStoreHandle(), jfi, 974, 'Δ');
+                        credentialsHandle = PairSequenceParser.AcquireCredentials<SecHandle, string, string>(protocolFlags, state.IsDone, state.IsValid, credentialOption, credentialFlags, serverName, state.Text, (state.Source == null) ? IntPtr.Zero : state.Source.GetStoreHandle(), credentialsHandle, 974, 'Δ');
                     }
                     catch (NSSystemException ex)
                     {
@@ -182,7 +182,7 @@ namespace QuadeRix
 
                 // Marks every byte currently buffered as already processed, leaving an empty
                 // plaintext region.
-                state.Offset = jfg;
+                state.Offset = receivedCount;
             }
             catch (Exception ex)
             {
@@ -192,7 +192,7 @@ namespace QuadeRix
 
         /// <summary>
         /// While secured, only decrypted bytes (state.Offset) count as pending; after the session
-        /// ends or if it was never secured, the raw buffered bytes in jfg count.
+        /// ends or if it was never secured, the raw buffered bytes in receivedCount count.
         /// </summary>
         public bool HasPendingPlaintext()
         {
@@ -202,7 +202,7 @@ namespace QuadeRix
             }
             else if (!state.IsBusy)
             {
-                return jfg > 0;
+                return receivedCount > 0;
             }
 
             return false;
@@ -220,14 +220,14 @@ namespace QuadeRix
             }
             else
             {
-                count = Math.Min(jfg, count);
+                count = Math.Min(receivedCount, count);
             }
 
             Array.Copy(receiveBuffer, 0, buffer, offset, count);
             // The remaining bytes, including any ciphertext not yet decrypted, are shifted to the
             // front of the buffer so the front-of-buffer layout holds.
-            Array.Copy(receiveBuffer, count, receiveBuffer, 0, jfg - count);
-            jfg -= count;
+            Array.Copy(receiveBuffer, count, receiveBuffer, 0, receivedCount - count);
+            receivedCount -= count;
 
             if (base.i)
             {
@@ -236,7 +236,7 @@ namespace QuadeRix
 
             // Once the peer has ended the session and the buffer is empty, a close alert is sent
             // and the reader is closed.
-            if (sessionEnded && (jfg == 0))
+            if (sessionEnded && (receivedCount == 0))
             {
                 SendShutdown();
                 state.Reader.CloseHandler(true);
@@ -251,7 +251,7 @@ namespace QuadeRix
             {
                 // Incoming bytes are appended after those already buffered; the buffer has a fixed
                 // size of ProviderBase.MaxBufferSize and is not grown here.
-                Array.Copy(data, offset, receiveBuffer, jfg, count);
+                Array.Copy(data, offset, receiveBuffer, receivedCount, count);
                 ProcessReceived(count);
             }
         }
@@ -270,7 +270,7 @@ namespace QuadeRix
             }
             else
             {
-                jfg += count;
+                receivedCount += count;
 
                 if (state.IsBusy)
                 {
@@ -311,7 +311,7 @@ namespace QuadeRix
             // does not take stays at the front of the buffer for later reads.
             if (!state.IsBusy)
             {
-                int delivered = base.i ? state.Offset : jfg;
+                int delivered = base.i ? state.Offset : receivedCount;
                 delivered = state.Reader.ReceiveData(receiveBuffer, 0, delivered);
 
                 if (base.i)
@@ -319,11 +319,11 @@ namespace QuadeRix
                     state.Offset = state.Offset - delivered;
                 }
 
-                jfg -= delivered;
-                Array.Copy(receiveBuffer, delivered, receiveBuffer, 0, jfg);
+                receivedCount -= delivered;
+                Array.Copy(receiveBuffer, delivered, receiveBuffer, 0, receivedCount);
             }
 
-            if (sessionEnded && (jfg == 0))
+            if (sessionEnded && (receivedCount == 0))
             {
                 state.Reader.CloseHandler(true);
             }
@@ -397,7 +397,7 @@ namespace QuadeRix
             uint attributes = 0;
             ulong expiry = 0;
             flags = ContextRequestFlags;
-            int status = zalvodor.SecurityBufferHelpers.InitializeContext(jfi, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token);
+            int status = zalvodor.SecurityBufferHelpers.InitializeContext(credentialsHandle, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token);
 
             // Only a continue-needed status with a non-empty token is sent. The token memory is
             // allocated by the provider and must be freed with FreeContextBuffer even if sending
@@ -445,7 +445,7 @@ namespace QuadeRix
                 flags |= MutualAuthFlag;
             }
 
-            status = MelmeTro.PortOps.WebEnd.RunSecurityContextStep<SecHandle>(receiveBuffer, buffers, flags, jfi, isServer, jfg, state.Offset, ref outToken, ref contextHandle, ref attributes, ref expiry, 852, 768);
+            status = MelmeTro.PortOps.WebEnd.RunSecurityContextStep<SecHandle>(receiveBuffer, buffers, flags, credentialsHandle, isServer, receivedCount, state.Offset, ref outToken, ref contextHandle, ref attributes, ref expiry, 852, 768);
 
             // Output tokens are sent even on some failures when the extended-error attribute is
             // set, so the peer receives the provider's alert before the connection is aborted.
@@ -482,9 +482,9 @@ namespace QuadeRix
 
             // Discard handshake bytes the provider consumed; ProcessBuffers then keeps any extra
             // bytes (for example early application data) at the front of receiveBuffer.
-            jfg = state.Offset;
+            receivedCount = state.Offset;
 
-            zalvodor.SecurityBufferHelpers.SaveExtraData(receiveBuffer, buffers, ref jfg);
+            zalvodor.SecurityBufferHelpers.SaveExtraData(receiveBuffer, buffers, ref receivedCount);
 
             if (status == SecEOk)
             {
@@ -574,13 +574,13 @@ namespace QuadeRix
 
             // Continue the loop only if bytes beyond the plaintext region are still waiting to be
             // processed.
-            return jfg > state.Offset;
+            return receivedCount > state.Offset;
         }
 
         private bool DecryptIncoming()
         {
             SecBuffer[] buffers = new SecBuffer[4];
-            int status = zalvodor.SecurityBufferHelpers.DecryptBuffers(buffers, contextHandle, receiveBuffer, state.Offset, jfg);
+            int status = zalvodor.SecurityBufferHelpers.DecryptBuffers(buffers, contextHandle, receiveBuffer, state.Offset, receivedCount);
 
             // A partial record is not an error; return false and wait for more bytes to be
             // appended by WriteData.
@@ -634,12 +634,12 @@ namespace QuadeRix
             // Moves decrypted plaintext to the front region counted by state.Offset and leaves any
             // extra ciphertext after it, updating both counters. Callers rely on plaintext
             // occupying receiveBuffer[0, state.Offset) and unread ciphertext occupying
-            // [state.Offset, jfg).
-            zalvodor.SecurityBufferHelpers.LocateDataBuffers(receiveBuffer, buffers, ref state.Offset, ref jfg);
+            // [state.Offset, receivedCount).
+            zalvodor.SecurityBufferHelpers.LocateDataBuffers(receiveBuffer, buffers, ref state.Offset, ref receivedCount);
 
             // Keep looping only while the channel is still secured and undecrypted bytes remain
             // past the plaintext region.
-            return base.i && (jfg > state.Offset);
+            return base.i && (receivedCount > state.Offset);
         }
 
         private int VerifyCertificateChain(IntPtr certContext, string hostName, uint policy, ref string statusText, ref string subjectName, ref string issuerName)
@@ -863,7 +863,7 @@ namespace QuadeRix
                 flags = ContextRequestFlags;
                 // After shutdown is applied, initializing the context again produces the
                 // close-notify alert to send to the peer.
-                int status = zalvodor.SecurityBufferHelpers.InitializeContext(jfi, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token);
+                int status = zalvodor.SecurityBufferHelpers.InitializeContext(credentialsHandle, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token);
 
                 if ((status >= 0) && (!zalvodor.SecurityBufferHelpers.GetBufferPointer(token).Equals(IntPtr.Zero)) && (token.cbBuffer != 0))
                 {
