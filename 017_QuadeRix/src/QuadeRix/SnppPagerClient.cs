@@ -18,23 +18,23 @@ public const int BusyErrorCode = 323;
  private int actionState;
  private string pendingCommand;
  private string loginId;
- private MelmeTro.DatabaseOps.SetTemplate.TemplateRecord l;
+ private MelmeTro.DatabaseOps.SetTemplate.TemplateRecord pagerState;
 /// <summary>
 /// Port 444 is set as the default; a failure to set it is ignored so construction still succeeds.
 /// </summary>
 public SnppPagerClient(object aa, object ac) : base(aa, ac) {
-		l = new MelmeTro.DatabaseOps.SetTemplate.TemplateRecord();
+		pagerState = new MelmeTro.DatabaseOps.SetTemplate.TemplateRecord();
 		actionState = 0;
 		pendingCommand = "";
-this.l.Name = "";
+this.pagerState.Name = "";
 loginId = "";
-    this.l.Path = "";
-    this.l.Value = "";
-this.l.Enabled = false;
-this.l.Writer = null;
+    this.pagerState.Path = "";
+    this.pagerState.Value = "";
+this.pagerState.Enabled = false;
+this.pagerState.Writer = null;
 if (aa is INodeWriter)
 {
-this.l.Writer = (INodeWriter) aa;
+this.pagerState.Writer = (INodeWriter) aa;
 }
 this.UI(SessionBase.crLfBytes);
 SetOverwriteFlag(true);
@@ -47,7 +47,7 @@ ResetFields();
 public override void SetSettingsObject(object aa) {
 if (aa is INodeWriter)
 {
-this.l.Writer = (INodeWriter) aa;
+this.pagerState.Writer = (INodeWriter) aa;
 }
 base.SetSettingsObject(aa);
 	}
@@ -58,9 +58,9 @@ if (aa.H("SingleLineMessage"))
 {
 if (aa.D())
 {
-return "" + this.l.Enabled;
+return "" + this.pagerState.Enabled;
 }
-this.l.Enabled = aa.o();
+this.pagerState.Enabled = aa.o();
 }
  else if (aa.H("LoginId"))
 {
@@ -141,27 +141,27 @@ AwaitResponse();
 /// with a line holding only ".".
 /// </summary>
 private void SendPage() {
-if (string.IsNullOrEmpty(this.l.Value))
+if (string.IsNullOrEmpty(this.pagerState.Value))
 {
 throw new ConnectionException(PagerIdMissingCode, "Please specify a pagerId.");
 }
-this.SendCommand("PAGE " + this.l.Value);
-bool aa = !this.l.Enabled;
+this.SendCommand("PAGE " + this.pagerState.Value);
+bool aa = !this.pagerState.Enabled;
 if (!aa)
 {
-this.SendCommand("MESS " + this.l.Path);
+this.SendCommand("MESS " + this.pagerState.Path);
 }
  else
 {
 this.SendCommand("DATA");
-this.SendCommand(this.l.Path + "\r\n.");
+this.SendCommand(this.pagerState.Path + "\r\n.");
 }
 this.SendCommand("SEND");
 	}
 private void ResetFields() {
-this.l.Value = "";
-this.l.Path = "";
-this.l.Name = "";
+this.pagerState.Value = "";
+this.pagerState.Path = "";
+this.pagerState.Name = "";
 pendingCommand = "";
 	}
 /// <summary>
@@ -179,9 +179,9 @@ if (!string.IsNullOrEmpty(this.loginId))
 {
 this.SendCommand("LOGI " + this.loginId);
 }
-if (!string.IsNullOrEmpty(this.l.Name))
+if (!string.IsNullOrEmpty(this.pagerState.Name))
 {
-this.SendCommand("CALL " + this.l.Name);
+this.SendCommand("CALL " + this.pagerState.Name);
 }
 } catch (ConnectionException aa) {
 try {
@@ -314,25 +314,25 @@ public void ConnectWithTimeout(int aa) {
 Uc(aa);
 	}
 public string CloseStreams() {
-string aa = this.l.Value;
+string aa = this.pagerState.Value;
 		return aa;
 	}
 public void SetPagerId(string aa) {
-this.l.Value = aa != null ? aa : "";
+this.pagerState.Value = aa != null ? aa : "";
 	}
 public string GetHashAlgorithm() {
-string aa = this.l.Path;
+string aa = this.pagerState.Path;
 		return aa;
 	}
 public void SetMessageText(string aa) {
-this.l.Path = aa != null ? aa : "";
+this.pagerState.Path = aa != null ? aa : "";
 	}
 public string GetSenderAddress() {
-string aa = this.l.Name;
+string aa = this.pagerState.Name;
 		return aa;
 	}
 public void SetResponseText(string aa) {
-this.l.Name = aa != null ? aa : "";
+this.pagerState.Name = aa != null ? aa : "";
 	}
 /// <summary>
 /// The command is stored and run as action 5; an empty command sends nothing.
@@ -342,10 +342,10 @@ pendingCommand = aa != null ? aa : "";
 RunAction(5);
 	}
 public override void OnMessageReceived(string aa, int ac, string ad, string ae) {
-bool af = this.l.Writer == null;
+bool af = this.pagerState.Writer == null;
 if (!af)
 {
-this.l.Writer.OnClientError(aa, ac, ad);
+this.pagerState.Writer.OnClientError(aa, ac, ad);
 }
 	}
 /// <summary>
@@ -370,17 +370,17 @@ ReportResult(new ConnectionException(322, "Error communicating with server."));
 }
 	}
 public override void OnMessage(int aa, string ac) {
-bool ad = this.l.Writer == null;
+bool ad = this.pagerState.Writer == null;
 if (!ad)
 {
-this.l.Writer.OnDataReceived(aa, ac);
+this.pagerState.Writer.OnDataReceived(aa, ac);
 }
 	}
 public override void OnResult(int aa, string ac) {
-bool ad = this.l.Writer == null;
+bool ad = this.pagerState.Writer == null;
 if (!ad)
 {
-this.l.Writer.OnStatusChanged(aa, ac);
+this.pagerState.Writer.OnStatusChanged(aa, ac);
 }
 	}
 }
