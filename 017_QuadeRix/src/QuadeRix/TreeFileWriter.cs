@@ -44,7 +44,7 @@ namespace QuadeRix
 				WriteString(stream, attribute.GetExtra());
 			}
 			WriteInt(stream, node.GetCount());
-			for (XPathNode child = node.u; child != null; child = child.T)
+			for (XPathNode child = node.firstChild; child != null; child = child.nextSibling)
 			{
 				WriteNode(stream, child);
 			}

@@ -38,13 +38,13 @@ namespace QuadeRix {
 		internal TextBuilder textBuffer = new TextBuilder( 16 );
 		internal object pendingValue = null;
 		internal XmlStreamParser scope = null;
-		// The tree links: parent (P), first child (u), next and previous sibling (T, H) and the
-		// count of children (Y).
-		internal XPathNode P;
-		internal XPathNode u;
-		internal XPathNode T;
-		internal XPathNode H;
-		internal int Y;
+		// The tree links: parent, firstChild, nextSibling and previousSibling, and the
+		// count of children (childNodeCount).
+		internal XPathNode parent;
+		internal XPathNode firstChild;
+		internal XPathNode nextSibling;
+		internal XPathNode previousSibling;
+		internal int childNodeCount;
 
 		/// <summary>
 		/// Initializes a new instance of the XPathNode class.</summary>
@@ -58,7 +58,7 @@ namespace QuadeRix {
 		/// Initializes a new instance of the XPathNode class.</summary>
 		public XPathNode( XPathNode parent,string name,string prefix, string namespaceName, string namespaceUri, UntypedList namespaces,
 				UntypedList attributes, int line, int column, XmlStreamParser parser, int position) {
-			this.P = parent;
+			this.parent = parent;
 			this.handles.Secondary = new NodeData( namespaceName, namespaceUri, name, prefix);
 			dataInitialized = true;
 			Namespaces = namespaces;
@@ -71,7 +71,7 @@ namespace QuadeRix {
 		/// <summary>
 		/// Initializes a new instance of the XPathNode class that shares existing node data.</summary>
 		internal XPathNode( XPathNode parent,NodeData data,UntypedList namespaces,UntypedList attributes,int line,int column,XmlStreamParser parser,int position) {
-			this.P = parent;
+			this.parent = parent;
 			this.handles.Secondary = data;
 			dataInitialized = false;
 			Namespaces = namespaces;
@@ -88,12 +88,12 @@ namespace QuadeRix {
 		public bool ContainsNode(XPathNode node) {
 			// The walk starts at the head of the child chain (u) and follows T. Only direct
 			// children are found, not deeper descendants.
-			NodeBase2 current = u;
+			NodeBase2 current = firstChild;
 			while( current != null) {
 				if(object.ReferenceEquals( node, current as XPathNode) == true) {
 					return true;
 				}
-				current = ( current as XPathNode).T;
+				current = ( current as XPathNode).nextSibling;
 			}
 			return false;
 		}
@@ -146,8 +146,8 @@ namespace QuadeRix {
 			// The root has no parent, so its path starts from an empty string. Each level adds "/"
 			// and its own name, giving paths such as "/root/item".
 			string parentPath;
-			if(   this.P != null) {
-				parentPath = this.P.GetPath() as string;
+			if(   this.parent != null) {
+				parentPath = this.parent.GetPath() as string;
 			} else {
 				parentPath = "";
 			}
@@ -157,7 +157,7 @@ namespace QuadeRix {
 		/// <summary>
 		/// Gets the number of child nodes.</summary>
 		public int GetCount() {
-			return Y;
+			return childNodeCount;
 		}
 		/// <summary>
 		/// Gets the node's last child element node.</summary>
@@ -172,30 +172,30 @@ namespace QuadeRix {
 		/// Gets the node's first child element node.</summary>
 		public XPathNode GetFirstChild() {
 			// u is the head of the child chain. PrependChild writes the head here.
-			return (XPathNode)(this.u as XPathNode);
+			return (XPathNode)(this.firstChild as XPathNode);
 		}
 		/// <summary>
 		/// Gets the node's next sibling element node.</summary>
 		public XPathNode GetNextSibling() {
-			return this.T as XPathNode;
+			return this.nextSibling as XPathNode;
 		}
 		/// <summary>
 		/// Gets the node's previous sibling element node.</summary>
 		public XPathNode GetPreviousSibling() {
-			return this.H as XPathNode;
+			return this.previousSibling as XPathNode;
 		}
 		/// <summary>
 		/// Gets the node's parent element node.</summary>
 		public XPathNode GetParent() {
 			NodeBase2 parent;
-			parent = this.P;
+			parent = this.parent;
 			return (XPathNode)(parent as XPathNode);
 		}
 		/// <summary>
 		/// Sets the node's parent reference.</summary> <param name="parent">
 		/// The parent node.</param>
 		public void SetParent(XPathNode parent) {
-			this.P = parent;
+			this.parent = parent;
 		}
 		/// <summary>
 		/// Gets the node's data, making a private copy first when it is shared.</summary>
@@ -218,18 +218,18 @@ namespace QuadeRix {
 		/// <summary>
 		/// Gets the number of child nodes.</summary>
 		public int GetDescendantCount() {
-			return Y;
+			return childNodeCount;
 		}
 		/// <summary>
 		/// Gets a list of the node's children.</summary>
 		public UntypedList CollectNodes() {
 			// Y is used only as the initial capacity. The list is filled by walking the chain from
 			// the head.
-			UntypedList nodes = new UntypedList( Y);
-			NodeBase2 current = u;
+			UntypedList nodes = new UntypedList( childNodeCount);
+			NodeBase2 current = firstChild;
 			while( current != null) {
 				SessionHandler.CollectState<System.Collections.ArrayList, object>(nodes, (XPathNode)current, 635, 542);
-				current = ( current as XPathNode).T;
+				current = ( current as XPathNode).nextSibling;
 			}
 
 			return (UntypedList)nodes;
@@ -239,8 +239,8 @@ namespace QuadeRix {
 		public int GetParentCount( string prefix) {
 			// The prefix argument is not used. The result is the parent's child count, or 0 at the
 			// root.
-			if( this.P != null) {
-				return this.P.Y;
+			if( this.parent != null) {
+				return this.parent.childNodeCount;
 			} else {
 				return 0;
 			}
@@ -260,8 +260,8 @@ namespace QuadeRix {
 			}
 			// Unmatched prefixes are looked up in ancestors. At the root the result is an empty
 			// string, which ResolvePath treats as "no match".
-			if( this.P != null) {
-				return this.P.FindAttributeValue( prefix);
+			if( this.parent != null) {
+				return this.parent.FindAttributeValue( prefix);
 			} else {
 				return "";
 			}
@@ -285,7 +285,7 @@ namespace QuadeRix {
 			if( TextHelper2.Matches<string, string>(step, ".", 369, 326)) {
 				candidate = this;
 			} else if( TextHelper2.Matches<string, string>(step, "..", 669, 682)) {
-				candidate = this.P;
+				candidate = this.parent;
 			} else {
 				int pos = 0, end = 0;
 				string predicate = "";
@@ -318,18 +318,18 @@ namespace QuadeRix {
 					return null;
 				}
 
-				if( EncodeStream.GetStringLength<string>( predicate, 960, 1015) > 0 && this.u != null) {
+				if( EncodeStream.GetStringLength<string>( predicate, 960, 1015) > 0 && this.firstChild != null) {
 					if( IsNumber( predicate)) {
 						// Positions count from 1. The upper bound is the total child count Y, not
 						// the number of children with a matching name. A position past the last
 						// match leaves the candidate null. IsNumber accepts an empty string, and
 						// ParseNumber turns it into 0, so this check rejects it.
-						if( (pos = ParseNumber( predicate)) < 1 || pos > this.Y) {
+						if( (pos = ParseNumber( predicate)) < 1 || pos > this.childNodeCount) {
 							return null;
 						}
 
 						if( matchSelf == false) {
-							candidate = this.u;
+							candidate = this.firstChild;
 							while( candidate != null) {
 								if( ( candidate as XPathNode).MatchesName( step) == true) {
 									// Counts down only on children whose name matches. For
@@ -340,7 +340,7 @@ namespace QuadeRix {
 								if( pos == 0) {
 									break;
 								}
-								candidate = ( candidate as XPathNode).T;
+								candidate = ( candidate as XPathNode).nextSibling;
 							}
 						} else {
 							// When a step tests this node itself, only position 1 can match.
@@ -378,12 +378,12 @@ namespace QuadeRix {
 						}
 
 						if( matchSelf == false) {
-							candidate = this.u;
+							candidate = this.firstChild;
 							while( candidate != null) {
 								if( ( candidate as XPathNode).MatchesName( step) == true && ( candidate as XPathNode).HasAttribute( attributeName, attributeValue) == true) {
 									break;
 								}
-								candidate = ( candidate as XPathNode).T;
+								candidate = ( candidate as XPathNode).nextSibling;
 							}
 						} else {
 							if( this.HasAttribute( attributeName, attributeValue) == false) {
@@ -414,19 +414,19 @@ namespace QuadeRix {
 									skip--;
 								}
 							}
-							candidate = ( candidate as XPathNode).H;
+							candidate = ( candidate as XPathNode).previousSibling;
 						}
 					} else {
 						return null;
 					}
 				} else {
 					if( matchSelf == false) {
-						candidate = this.u;
+						candidate = this.firstChild;
 						while( candidate != null) {
 							if( ( candidate as XPathNode).MatchesName( step) == true) {
 								break;
 							}
-							candidate = ( candidate as XPathNode).T;
+							candidate = ( candidate as XPathNode).nextSibling;
 						}
 					}
 				}
@@ -513,7 +513,7 @@ namespace QuadeRix {
 		public void AppendChild( XPathNode node) {
 			// The parent is set before linking. Insertion goes after the tail, which makes this an
 			// append.
-			node.P = this;
+			node.parent = this;
 			this.InsertChildAfter( handles.Primary, node);
 		}
 		/// <summary>
@@ -525,40 +525,40 @@ namespace QuadeRix {
 
 			// The count is raised before linking. Every path below links the node, but a node
 			// found in childList returns before this point.
-			Y += 1;
+			childNodeCount += 1;
 
 			// An empty list or a null previous node makes the new node the head of the chain.
-			if( u == null || this.handles.Primary == null || previous == null) {
+			if( firstChild == null || this.handles.Primary == null || previous == null) {
 				PrependChild( node);
 			} else {
-				NodeBase2 next = previous.T;
-				previous.T = node;
-				node.H = previous;
-				node.T = next as XPathNode;
+				NodeBase2 next = previous.nextSibling;
+				previous.nextSibling = node;
+				node.previousSibling = previous;
+				node.nextSibling = next as XPathNode;
 
 				// The new node becomes the tail when it is linked after the old tail.
 				if(  next as XPathNode == null) {
 					this.handles.Primary = node;
 				} else {
-					( next as XPathNode).H = node;
+					( next as XPathNode).previousSibling = node;
 				}
 			}
 		}
 		/// <summary>
 		/// Internal method which inserts a node at the start of the child list.</summary>
 		private void PrependChild( XPathNode node) {
-			object head = u;
+			object head = firstChild;
 			// In an empty list the node becomes both head and tail. Its stale sibling links are
 			// cleared here.
 			if( head as XPathNode == null ) {
 				this.handles.Primary = node;
-				this.u = node;
-				node.T = null;
-				node.H = null;
+				this.firstChild = node;
+				node.nextSibling = null;
+				node.previousSibling = null;
 			} else {
-				node.T = u;
-				u.H = node;
-				u = node;
+				node.nextSibling = firstChild;
+				firstChild.previousSibling = node;
+				firstChild = node;
 			}
 		}
 		/// <summary>
@@ -574,7 +574,7 @@ namespace QuadeRix {
 		public void RemoveChild( XPathNode node) {
 			// Nodes with a different parent are ignored. A node that names this parent but is not
 			// in the chain is recorded in childList and the count stays unchanged.
-			if( node.P != this) {
+			if( node.parent != this) {
 				return;
 			}
 
@@ -583,22 +583,22 @@ namespace QuadeRix {
 				return;
 			}
 
-			Y--;
-			NodeBase2 previous = node.H;
-			NodeBase2 next = node.T;
+			childNodeCount--;
+			NodeBase2 previous = node.previousSibling;
+			NodeBase2 next = node.nextSibling;
 
 			// Both ends are fixed up. Removing the head moves u, and removing the tail moves
 			// handles.Primary. The removed node's own H, T and P are left as they are.
 			if( previous as XPathNode == null) {
-				u = next as XPathNode;
+				firstChild = next as XPathNode;
 			} else {
-				(previous as XPathNode).T = next as XPathNode;
+				(previous as XPathNode).nextSibling = next as XPathNode;
 			}
 
 			if( next  as XPathNode == null) {
 				this.handles.Primary = previous as XPathNode;
 			} else {
-				( next as XPathNode).H = previous as XPathNode;
+				( next as XPathNode).previousSibling = previous as XPathNode;
 			}
 		}
 		/// <summary>
@@ -612,23 +612,23 @@ namespace QuadeRix {
 		/// <summary>
 		/// Finds the first child element node with the specified name.</summary>
 		public XPathNode FindChild( string name) {
-			NodeBase2 child = u;
+			NodeBase2 child = firstChild;
 			while( child != null) {
 				if( ( child as XPathNode).MatchesName( name) == true) {
 					return child as XPathNode;
 				}
-				child = (child as XPathNode).T;
+				child = (child as XPathNode).nextSibling;
 			}
 			return null;
 		}
 		/// <summary>
 		/// Determines the child element node specified by position.</summary>
 		public XPathNode GetChildAt( int index) {
-			object child = u;
+			object child = firstChild;
 			// The index is zero-based from the head. An index past the end returns null, and an
 			// index of 0 or less returns the head.
 			while( index-- > 0 && child as XPathNode != null) {
-				child =(child as XPathNode).T;
+				child =(child as XPathNode).nextSibling;
 			}		return child as XPathNode;
 		}
 		/// <summary>
@@ -636,7 +636,7 @@ namespace QuadeRix {
 		public void InsertAt( XPathNode node, int index) {
 			// An index past the end yields a null predecessor, so the node is inserted at the
 			// head, not the end.
-			node.P = this;
+			node.parent = this;
 			object previous = GetChildAt( index);
 			InsertChildAfter( (XPathNode)previous, node);
 		}
