@@ -27,12 +27,12 @@ namespace QuadeRix {
                 address = (IPAddress)OlapCubeCommand.GetHostAddresses<IPHostEntry>(ElseElement.ResolveHost<string>(host, 293, 369), '?', 'H')[0];
             }
             Socket socket = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            socketHolder.a = socket;
+            socketHolder.socket = socket;
             try {
                 // If the first connect fails and the host is local, the test harness is started
                 // and the connect retried once; for a remote host the failure is swallowed and the
                 // socket stays unconnected.
-                MelmeTro.help.mft.pg_x12port_rst.ConnectSocket<EndPoint, Socket>(socketHolder.a, new IPEndPoint(address, 55555), 971, 900);
+                MelmeTro.help.mft.pg_x12port_rst.ConnectSocket<EndPoint, Socket>(socketHolder.socket, new IPEndPoint(address, 55555), 971, 900);
             } catch (Exception) {
                 bool isLocal = TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(host, '̮', 821), "localhost", 132, 179) || TextHelper2.Matches<string, string>(host, "127.0.0.1", 693, 642);
                 if (isLocal) {
@@ -50,7 +50,7 @@ namespace QuadeRix {
                     // Fixed one-second wait so the freshly started harness can begin listening;
                     // the retry connect is not caught and throws if it still isn't up.
                     Thread.Sleep(1000);
-                    socketHolder.a.Connect(new IPEndPoint(address, 55555));
+                    socketHolder.socket.Connect(new IPEndPoint(address, 55555));
                 }
             }
             traceParams = parameters;
@@ -81,13 +81,13 @@ namespace QuadeRix {
                 ExcelSession.N<StringBuilder, string>(header, "\r\n", 855, 815);
                 // The second CRLF ends the header block, so the body follows straight after.
                 ExcelSession.N<StringBuilder, string>(header, "\r\n", 283, 355);
-                ContentInfo2.SendData<Socket>(socketHolder.a, PgpClearSignProcessor.GetEncodedBytes<string, Encoding>(StringLiteral.GetEncoding('Ϥ', 944), EdiHelpers.FormatAsString<object>(header, 'ť', 291), 347, 'Ğ'), 381, 259);
+                ContentInfo2.SendData<Socket>(socketHolder.socket, PgpClearSignProcessor.GetEncodedBytes<string, Encoding>(StringLiteral.GetEncoding('Ϥ', 944), EdiHelpers.FormatAsString<object>(header, 'ť', 291), 347, 'Ğ'), 381, 259);
 
                 // The body is sized from the stream length, so the stream must report a length and
                 // be positioned at its start.
                 byte[] body = new byte[MelmeTro.help.mft.pg_idocconnect_rst.GetStreamLength<Stream>(trace, 440, 'Ɩ')];
                 MelmeTro.XmlOps.Put.ReadBlock<Stream>(trace, body, 0, body.Length, '͟', '̑');
-                ContentInfo2.SendData<Socket>(socketHolder.a, body, 615, 537);
+                ContentInfo2.SendData<Socket>(socketHolder.socket, body, 615, 537);
 
                 string result = null;
                 string ipAddress = null;
@@ -96,7 +96,7 @@ namespace QuadeRix {
                 // Keeps receiving until a result: line arrives. A reply line split across two
                 // receives is not joined, and a closed connection yielding zero bytes throws.
                 while (result == null) {
-                    int count = PropertyEntry.ReceiveInto<Socket>(socketHolder.a, buffer, 423, 422);
+                    int count = PropertyEntry.ReceiveInto<Socket>(socketHolder.socket, buffer, 423, 422);
                     if (count == 0) {
                         throw new IOException("Connection closed before a result line was received.");
                     }

@@ -44,7 +44,7 @@ namespace QuadeRix
 
 		private string remoteHost;
 
-		private string u;
+		private string localHostName;
 
 		private int localPort;
 
@@ -115,7 +115,7 @@ namespace QuadeRix
 			state.Buffer = new byte[4096];
 			remoteHost = "";
 			state.Count = 0;
-			u = "";
+			localHostName = "";
 			localPort = 0;
 			active = false;
 			inBufferSize = ((EdiConstants2.GetOsMajorVersion() < 6) ? SessionBase.MaxBufferSize : 0);
@@ -771,7 +771,7 @@ namespace QuadeRix
 					{
 						socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 					}
-					if (localAddress == null && u.Length == 0)
+					if (localAddress == null && localHostName.Length == 0)
 					{
 						SetLocalHost(GetLocalHostName());
 					}
@@ -1121,8 +1121,8 @@ namespace QuadeRix
 				resolveToken++;
 				localAddress = null;
 				localEndPoint = null;
-				u = ((localHost != null) ? localHost : "");
-				if (u.Length == 0)
+				localHostName = ((localHost != null) ? localHost : "");
+				if (localHostName.Length == 0)
 				{
 					return;
 				}
@@ -1132,7 +1132,7 @@ namespace QuadeRix
 				}
 				CloseSession();
 				lastError = null;
-				Dns.BeginGetHostEntry(u, state.Callback, resolveToken);
+				Dns.BeginGetHostEntry(localHostName, state.Callback, resolveToken);
 				while (localAddress == null && lastError == null)
 				{
 					WaitForMilliseconds(100);
@@ -1163,7 +1163,7 @@ namespace QuadeRix
 							break;
 						}
 					}
-					u = localAddress.ToString();
+					localHostName = localAddress.ToString();
 				}
 				catch (Exception ex)
 				{
@@ -1529,7 +1529,7 @@ namespace QuadeRix
 
 		internal sealed class SocketHolder
 		{
-			internal Socket a;
+			internal Socket socket;
 
 			internal SocketHolder()
 			{
