@@ -17,8 +17,8 @@ namespace QuadeRix {
         private CertificateRecord signingCertificate;
         private ListClearer output;
         private WorkbookReader.ReadState state;
-        internal bool W;
-        internal bool Y;
+        internal bool compressBeforeSign;
+        internal bool encryptOutput;
         /// <summary>
         /// Defaults: opaque signing with the signing form, certificates included, not detached, no
         /// compression and no encryption. The recipient list starts empty, and no certificate or
@@ -30,12 +30,12 @@ namespace QuadeRix {
             this.signContent = false;
             this.compress = false;
             this.signing = true;
-            this.Y = false;
+            this.encryptOutput = false;
             this.includeCerts = true;
             this.state.HasValue = true;
             this.detached = false;
             this.state.IsTruncated = false;
-            this.W = false;
+            this.compressBeforeSign = false;
             this.headers = "";
             this.state.Text = "";
             this.state.Index = 0;
@@ -150,10 +150,10 @@ namespace QuadeRix {
             return this.headers;
         }
         public bool HasValidHeader() {
-            return this.W;
+            return this.compressBeforeSign;
         }
         public void SetIsCompressed(bool flag) {
-            this.W = flag;
+            this.compressBeforeSign = flag;
         }
         public void SetPolicy(IReader reader) {
             this.state.Context = reader;
@@ -163,14 +163,14 @@ namespace QuadeRix {
         }
         /// <summary>
         /// Builds the outbound stream as a chain of wrappers, where each layer reads from the one
-        /// before it. The order is: optional compress-before-sign (when W is set), then sign, then
-        /// optional compress-after-sign (when W is clear), then encrypt. Headers always hold the
+        /// before it. The order is: optional compress-before-sign (when compressBeforeSign is set), then sign, then
+        /// optional compress-after-sign (when compressBeforeSign is clear), then encrypt. Headers always hold the
         /// MIME headers of the outermost layer built so far, and each new layer takes the previous
         /// headers as its inner part.
         /// </summary>
         public StreamWrapper BuildMessage(StreamWrapper input, bool encrypt, bool compressData, bool sign, string name, bool encode, int hashAlgorithm) {
             bool flag = encode;
-            this.Y = encrypt;
+            this.encryptOutput = encrypt;
             this.compress = compressData;
             object stream;
             this.state.IsTruncated = sign;
@@ -187,10 +187,10 @@ namespace QuadeRix {
             this.output = new ListClearer(input, name, hashAlgorithm);
             this.headers = name;
             stream = this.output;
-            // When W is set, compression runs before signing. The output is then replaced by a
+            // When compressBeforeSign is set, compression runs before signing. The output is then replaced by a
             // ListClearer over the compressed stream, so the signer reads the compressed data and
             // GetContentBytes reflects it rather than the raw input.
-            if (compressData && this.W) {
+            if (compressData && this.compressBeforeSign) {
                 stream = new CompressingStream(stream as StreamWrapper, this.headers);
                 // Base64 is applied only when this layer is the outermost one. If signing or
                 // encryption follows, the encoding belongs to that later layer instead, so the
@@ -212,7 +212,7 @@ namespace QuadeRix {
                 // Encoding is used here only if nothing wraps the signature afterwards. Nothing
                 // does when there is no encryption and either no compression or compression has
                 // already been done before signing.
-                flag = encode && !encrypt && (!compressData || this.W);
+                flag = encode && !encrypt && (!compressData || this.compressBeforeSign);
                 // The signing flag chooses the form of the signature. When it is true, a
                 // multipart/signed message is built with a generated boundary, and base64 is never
                 // applied at this stage. When it is false, an opaque application/pkcs7-mime
@@ -250,7 +250,7 @@ namespace QuadeRix {
             // Compression after signing wraps the signed stream, so its headers replace the
             // signature headers. Only a following encryption step can still claim the base64
             // encoding.
-            if (compressData && !this.W) {
+            if (compressData && !this.compressBeforeSign) {
                 stream = new CompressingStream(stream as StreamWrapper, this.headers);
                 flag = encode && !encrypt;
                 this.headers = "Content-Type: application/pkcs7-mime; smime-type=compressed-data; name=\"smime.p7z\"\r\n";
