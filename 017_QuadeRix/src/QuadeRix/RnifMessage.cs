@@ -56,7 +56,7 @@ namespace QuadeRix {
     private int encryptionType;
     private string templatePath;
     private bool deliveryMode;
-    private bool ayx;
+    private bool prependCrlf;
     private int rnifVersion;
 
     #region Constructors
@@ -74,7 +74,7 @@ namespace QuadeRix {
       templatePath = "";
       directory = "";
       deliveryMode = false;
-      ayx = false;
+      prependCrlf = false;
       rnifVersion = 1;
       base.K = SessionBase.emptyBytes;
       skipSignatureCheck = true;
@@ -732,7 +732,7 @@ namespace QuadeRix {
         httpBody.SetBoundaryText(HttpBodyMimeHeader + "\"multipart/related\"");
       }
       // This flag comes from the PrependMessageWithCRLF setting in ApplyConfigProperty.
-      httpBody.SetEncodeFlag(ayx);
+      httpBody.SetEncodeFlag(prependCrlf);
       httpBody.WriteToStream();
     }
     /// <summary>Parses the RNIF 2.0 MIME document and populates the properties of the RosettaNet object.</summary>
@@ -917,8 +917,8 @@ namespace QuadeRix {
       // returns an empty string.
       if (d.H("PrependMessageWithCRLF")) {
         if (d.D())
-          return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) ayx, 540, 529) as string;
-        ayx = d.o();
+          return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) prependCrlf, 540, 529) as string;
+        prependCrlf = d.o();
         return "";
       }
       return base.ApplyConfigProperty(d) as string;
