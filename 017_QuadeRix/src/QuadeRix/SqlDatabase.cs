@@ -19,26 +19,26 @@ namespace QuadeRix
 
 		private UntypedList parameters;
 		private IsTextFunction.TextReadState state;
-		private Community.CsharpSqlite.SQLiteClient.SqliteConnection kxp;
+		private Community.CsharpSqlite.SQLiteClient.SqliteConnection connection;
 
 		public SqlDatabase(string path)
 		{
 			state = new IsTextFunction.TextReadState();
 			parameters = new UntypedList();
 			state.Text = "data source=file:" + path;
-			kxp = new Community.CsharpSqlite.SQLiteClient.SqliteConnection(state.Text);
+			connection = new Community.CsharpSqlite.SQLiteClient.SqliteConnection(state.Text);
 		}
 
 		public bool IsClosed()
 		{
 			bool result;
-			if (kxp == null)
+			if (connection == null)
 			{
 				result = true;
 			}
 			else
 			{
-				result = kxp.State == ConnectionState.Closed;
+				result = connection.State == ConnectionState.Closed;
 			}
 			return result;
 		}
@@ -49,7 +49,7 @@ namespace QuadeRix
 			{
 				return;
 			}
-			kxp.Open();
+			connection.Open();
 		}
 
 		/// <summary>
@@ -66,10 +66,10 @@ namespace QuadeRix
 			{
 				state.Command.Dispose();
 			}
-			if (kxp != null)
+			if (connection != null)
 			{
-				kxp.Close();
-				kxp.Dispose();
+				connection.Close();
+				connection.Dispose();
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace QuadeRix
 			}
 			parameters.Clear();
 			state.Position = -1;
-			state.Command = kxp.CreateCommand();
+			state.Command = connection.CreateCommand();
 			state.Command.CommandText = sql;
 		}
 
