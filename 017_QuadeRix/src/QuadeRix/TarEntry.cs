@@ -509,9 +509,9 @@ namespace QuadeRix
     {
         private string host;
 
-        private string p;
+        private string user;
 
-        private bool A;
+        private bool connected;
 
         private string password;
 
@@ -524,13 +524,13 @@ namespace QuadeRix
         public FirewallSettings2()
         {
             this.settings = new EncryptedContentInfo.OidContext();
-            this.A = false;
+            this.connected = false;
             this.settings.oid = "";
             this.host = "";
             this.password = "";
             this.port = 0;
             this.settings.length = 0;
-            this.p = "";
+            this.user = "";
             // The connected flag starts false, so the setters called by the second constructor do
             // not throw.
             this.autoDetect = false;
@@ -539,13 +539,13 @@ namespace QuadeRix
         public FirewallSettings2(string host, string password, int port, int firewallType, string user)
         {
             this.settings = new EncryptedContentInfo.OidContext();
-            this.A = false;
+            this.connected = false;
             this.settings.oid = "";
             this.host = "";
             this.password = "";
             this.port = 0;
             this.settings.length = 0;
-            this.p = "";
+            this.user = "";
             this.autoDetect = false;
             this.SetHost(host);
             this.SetPassword(password);
@@ -583,12 +583,12 @@ namespace QuadeRix
 
         public string GetUser()
         {
-            return this.p;
+            return this.user;
         }
 
         public bool GetConnectedFlag()
         {
-            return this.A;
+            return this.connected;
         }
 
         public bool GetAutoDetect()
@@ -602,7 +602,7 @@ namespace QuadeRix
         /// </summary>
         public void SetAuthorization(string value)
         {
-            if(this.A == false)
+            if(this.connected == false)
             {
                     this.settings.oid = (value != null) ? value : System.String.Empty;
                 return;
@@ -613,7 +613,7 @@ namespace QuadeRix
 
         public void SetHost(string value)
         {
-            if(this.A == false)
+            if(this.connected == false)
             {
                     this.host = value != null ? value : System.String.Empty;
                 return;
@@ -624,7 +624,7 @@ namespace QuadeRix
 
         public void SetPassword(string value)
         {
-            if(this.A == false)
+            if(this.connected == false)
             {
                     // Unlike the other setters, this one keeps a null password as it is instead of
                     // turning it into an empty string.
@@ -638,7 +638,7 @@ namespace QuadeRix
 
         public void SetPort(int value)
         {
-            if(this.A == false)
+            if(this.connected == false)
             {
                     this.port = value;
                 return;
@@ -653,7 +653,7 @@ namespace QuadeRix
         /// </summary>
         public void SetFirewallType(int value)
         {
-            if(this.A == false)
+            if(this.connected == false)
             {
                     this.settings.length = value;
                 if(this.port == 0)
@@ -669,9 +669,9 @@ namespace QuadeRix
 
         public void SetUser(string value)
         {
-            if(this.A == false)
+            if(this.connected == false)
             {
-                    this.p = (value != null) ? value : System.String.Empty;
+                    this.user = (value != null) ? value : System.String.Empty;
                 this.UpdateAuthorization();
                 return;
             }
@@ -681,7 +681,7 @@ namespace QuadeRix
 
         public void SetAutoDetect(bool value)
         {
-            if(this.A == false)
+            if(this.connected == false)
             {
                     this.autoDetect = value;
                 return;
@@ -696,7 +696,7 @@ namespace QuadeRix
         /// </summary>
         private void UpdateAuthorization()
         {
-            if((EncodeStream.GetStringLength<string>(this.p, 660, 675) == 0) && (EncodeStream.GetStringLength<string>(this.password, 358, 337) == 0))
+            if((EncodeStream.GetStringLength<string>(this.user, 660, 675) == 0) && (EncodeStream.GetStringLength<string>(this.password, 358, 337) == 0))
             {
                     this.settings.oid = "";
                 return;
@@ -706,7 +706,7 @@ namespace QuadeRix
             encoder.fd = 1;
             // The user and password are joined with ':' before encoding. As a result, a ':' inside
             // the user name cannot be told apart from the separator.
-            encoder.L(DataCodec.EncodeDefault(TransferPump.ReplaceText<string, string, string>(this.p, ":", this.password, '\u01E5', '\u01EE')));
+            encoder.L(DataCodec.EncodeDefault(TransferPump.ReplaceText<string, string, string>(this.user, ":", this.password, '\u01E5', '\u01EE')));
             try
             {
                 encoder.yO(2);
@@ -724,7 +724,7 @@ namespace QuadeRix
         /// </summary>
         public void SetConnectedFlag(bool value)
         {
-            this.A = value;
+            this.connected = value;
         }
     }
 
