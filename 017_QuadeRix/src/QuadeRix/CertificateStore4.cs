@@ -93,9 +93,9 @@ internal sealed class CertificateStore4 : KeyStore
         ContentInfoSequence certcol = new ContentInfoSequence();
         // Only plain data content at the outer level is decoded; any other outer content type
         // leaves certcol empty and the store holds nothing.
-        if (PFX.ContentInfos.ContentHandler.q is DataContentParser)
+        if (PFX.ContentInfos.ContentHandler.inner is DataContentParser)
         {
-            certcol.DecodeExact(((DataContentParser)PFX.ContentInfos.ContentHandler.q).content);
+            certcol.DecodeExact(((DataContentParser)PFX.ContentInfos.ContentHandler.inner).content);
         }
 
         int i = 0;
@@ -103,13 +103,13 @@ internal sealed class CertificateStore4 : KeyStore
         {
             ContentInfoParser itemx = (ContentInfoParser)certcol.GetChild(i);
 
-            if (itemx.ContentHandler.q is DataContentParser)
+            if (itemx.ContentHandler.inner is DataContentParser)
             {
-                Find(((DataContentParser)itemx.ContentHandler.q).content);
+                Find(((DataContentParser)itemx.ContentHandler.inner).content);
             }
-            else if (itemx.ContentHandler.q is VersionedSet)
+            else if (itemx.ContentHandler.inner is VersionedSet)
             {
-                VersionedSet encrypted = (VersionedSet)itemx.ContentHandler.q;
+                VersionedSet encrypted = (VersionedSet)itemx.ContentHandler.inner;
                 string oid = encrypted.Body.G.i.b;
                 BerElement algoParams = (BerElement)encrypted.Body.G.k;
                 byte[] decrypted = DecryptData(encrypted.Body.d.content, oid, algoParams);
@@ -131,13 +131,13 @@ internal sealed class CertificateStore4 : KeyStore
 
             // Only X.509 certificate bags are kept; other certificate types fall through and are
             // ignored.
-            if (item.BagValue.q is DigestAlgorithmCodec)
+            if (item.BagValue.inner is DigestAlgorithmCodec)
             {
-                DigestAlgorithmCodec certBag = (DigestAlgorithmCodec)item.BagValue.q;
+                DigestAlgorithmCodec certBag = (DigestAlgorithmCodec)item.BagValue.inner;
                 if (certBag.AlgorithmCodec.b == "1.2.840.113549.1.9.22.1")
                 {
                     CertificateChoice cert = new CertificateChoice();
-                    cert.DecodeExact(((OptionalParameterCodec)certBag.ParametersCodec.q).content);
+                    cert.DecodeExact(((OptionalParameterCodec)certBag.ParametersCodec.inner).content);
                     CertificateInfo item1 = new CertificateInfo();
                     // Name is the local key id, the same value private key entries are stored
                     // under as Alias, which is how a certificate is paired with its key.
@@ -147,12 +147,12 @@ internal sealed class CertificateStore4 : KeyStore
                     this.entries.Add(item1);
                 }
             }
-            else if (item.BagValue.q is DerivedPairSequenceCodec)
+            else if (item.BagValue.inner is DerivedPairSequenceCodec)
             {
                 StoreEntry item2 = new StoreEntry();
                 item2.Alias = ReadNameValue(item.Attributes.k, "1.2.840.113549.1.9.21");
                 item2.FriendlyName = ReadNameValue(item.Attributes.k, "1.2.840.113549.1.9.20");
-                item2.PrivateKey = (DerivedPairSequenceCodec)item.BagValue.q;
+                item2.PrivateKey = (DerivedPairSequenceCodec)item.BagValue.inner;
                 this.collection.Add(item2);
             }
         }

@@ -291,11 +291,11 @@ namespace QuadeRix
 				}
 
 				// Check that this is in fact encrypted data.
-				if (!(state.Header.ContentHandler.q is EncryptedDataCodec))
+				if (!(state.Header.ContentHandler.inner is EncryptedDataCodec))
 				{
 					throw new ConnectionException(193, "Data is not encrypted data!");
 				}
-				EncryptedDataCodec envelopedData = (EncryptedDataCodec)state.Header.ContentHandler.q;
+				EncryptedDataCodec envelopedData = (EncryptedDataCodec)state.Header.ContentHandler.inner;
 
 				if (!envelopedData.PrivateKeyInfo.R.b.Contains("1.2.840.113549.1.7.1"))
 				{

@@ -73,7 +73,7 @@ namespace QuadeRix
                     AppendAndDecode(data, 0, length);
                     // Reading stops as soon as the recipient list is complete, so the encrypted
                     // content after it is never read from the input.
-                    if (this.session.Context.ContentHandler.q is EncryptedDataCodec && ((EncryptedDataCodec)this.session.Context.ContentHandler.q).EncryptedAttributes.finished)
+                    if (this.session.Context.ContentHandler.inner is EncryptedDataCodec && ((EncryptedDataCodec)this.session.Context.ContentHandler.inner).EncryptedAttributes.finished)
                     {
                         ProcessRecipients();
                         break;
@@ -90,7 +90,7 @@ namespace QuadeRix
         {
             try
             {
-                EncryptedDataCodec envelope = (EncryptedDataCodec)this.session.Context.ContentHandler.q;
+                EncryptedDataCodec envelope = (EncryptedDataCodec)this.session.Context.ContentHandler.inner;
                 // Only the content type 1.2.840.113549.1.7.1 is accepted; any other type raises
                 // error 193.
                 if (TextHelper2.Matches<string, string>(envelope.PrivateKeyInfo.R.b, "1.2.840.113549.1.7.1", 634, 589))

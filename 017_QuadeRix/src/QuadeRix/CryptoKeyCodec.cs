@@ -935,7 +935,7 @@ namespace QuadeRix
 			friendlyName.j.A(nameValue);
 			SafeBag safeBag = new SafeBag();
 			safeBag.BagId.b = "1.2.840.113549.1.12.10.1.2";
-			safeBag.BagValue.q = keyBag;
+			safeBag.BagValue.inner = keyBag;
 			safeBag.Attributes.A(localKeyId);
 			safeBag.Attributes.A(friendlyName);
 			SafeContentsSequence keyContents = new SafeContentsSequence();
@@ -944,7 +944,7 @@ namespace QuadeRix
 			keyData.content = keyContents.Encode();
 			ContentInfoParser keyContentInfo = new ContentInfoParser();
 			keyContentInfo.ContentInfo.b = "1.2.840.113549.1.7.1";
-			keyContentInfo.ContentHandler.q = keyData;
+			keyContentInfo.ContentHandler.inner = keyData;
 			ContentSequenceParser certificate = CryptoKeyCodec.BuildPkcs8Info(key, subject, serialNumber, validityDays, issuer, extensions, hashAlgorithm);
 			OptionalParameterCodec certificateData = new OptionalParameterCodec();
 			certificateData.content = certificate.Encode();
@@ -970,7 +970,7 @@ namespace QuadeRix
 			encryptedContent.Body.d.i = CryptoKeyCodec.Pkcs12Crypt(certContents.Encode(), "1.2.840.113549.1.12.1.6", pbeParameters.HeadCodec.i, pbeParameters.TailCodec.y, password);
 			ContentInfoParser certContentInfo = new ContentInfoParser();
 			certContentInfo.ContentInfo.b = "1.2.840.113549.1.7.6";
-			certContentInfo.ContentHandler.q = encryptedContent;
+			certContentInfo.ContentHandler.inner = encryptedContent;
 			ContentInfoSequence authenticatedSafe = new ContentInfoSequence();
 			authenticatedSafe.AddChild(keyContentInfo);
 			authenticatedSafe.AddChild(certContentInfo);
@@ -985,7 +985,7 @@ namespace QuadeRix
 			AuthenticatedSafe pfx = new AuthenticatedSafe();
 			pfx.Version.y = 3;
 			pfx.ContentInfos.l.b = "1.2.840.113549.1.7.1";
-			pfx.ContentInfos.H.q = new OctetString2(authenticatedSafe.Encode());
+			pfx.ContentInfos.H.inner = new OctetString2(authenticatedSafe.Encode());
 			pfx.SafeBags = macData;
 			return pfx.Encode();
 		}
@@ -1001,7 +1001,7 @@ namespace QuadeRix
 			IntegerDecoder version = new IntegerDecoder();
 			version.y = 2;
 			ContentSequenceParser certificate = new ContentSequenceParser();
-			certificate.SignedData.l.q = version;
+			certificate.SignedData.l.inner = version;
 			certificate.SignedData.i.i = new BigNumber(1, EncodingHelper.GetBytesInt32(serialNumber)).b();
 			if (issuer == null)
 			{
@@ -1380,10 +1380,10 @@ namespace QuadeRix
 		{
 			DigestAlgorithmCodec certBag = new DigestAlgorithmCodec();
 			certBag.AlgorithmCodec.b = "1.2.840.113549.1.9.22.1";
-			certBag.ParametersCodec.q = certificateData;
+			certBag.ParametersCodec.inner = certificateData;
 			SafeBag safeBag = new SafeBag();
 			safeBag.BagId.b = "1.2.840.113549.1.12.10.1.3";
-			safeBag.BagValue.q = certBag;
+			safeBag.BagValue.inner = certBag;
 			if (attribute != null)
 			{
 				safeBag.Attributes.A(attribute);

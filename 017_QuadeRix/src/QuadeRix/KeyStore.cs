@@ -767,7 +767,7 @@ namespace QuadeRix
 		{
 			// The X.509 version field is zero-based: 0 means V1, 1 means V2 and 2 means V3. Any
 			// other value yields an empty string.
-			switch (((IntegerDecoder)choice.Certificate.SignedData.l.q).y) {
+			switch (((IntegerDecoder)choice.Certificate.SignedData.l.inner).y) {
 			case 0:
 				return "V1";
 			case 1:

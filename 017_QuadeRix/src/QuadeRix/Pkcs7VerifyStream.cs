@@ -380,11 +380,11 @@ namespace QuadeRix
 				throw new ParseException(447, "No more data.");
 			}
 
-			if (!(parser.ContentHandler.q is SignedData))
+			if (!(parser.ContentHandler.inner is SignedData))
 			{
 				throw new ParseException(196, "Signature is not a correct PKCS7 signature.");
 			}
-			SignedData signedData = (SignedData)parser.ContentHandler.q;
+			SignedData signedData = (SignedData)parser.ContentHandler.inner;
 
 			if (signedData.SignerInfos.GetChildCount() <= 0)
 			{
@@ -427,7 +427,7 @@ namespace QuadeRix
 			try
 			{
 				VerificationResult messageHolder = new VerificationResult();
-				SignedData signedData = (SignedData)parser.ContentHandler.q;
+				SignedData signedData = (SignedData)parser.ContentHandler.inner;
 				DigestAlgorithm hashAlg = (DigestAlgorithm)signedData.DigestAlgorithms.GetChild(0);
 				SignerInfo signerInfo = (SignerInfo)signedData.SignerInfos.GetChild(index);
 				if (signerInfo.DigestAlgorithm.i.b != hashAlg.i.b)

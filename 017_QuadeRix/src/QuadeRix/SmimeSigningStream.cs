@@ -207,11 +207,11 @@ namespace QuadeRix {
                 signedData.DigestAlgorithms.AddChild(algorithm);
                 signedData.ContentData.ContentInfo.Oid = "1.2.840.113549.1.7.1";
                 if (content == null) {
-                    signedData.ContentData.ContentHandler.q = new NullDecoder();
+                    signedData.ContentData.ContentHandler.inner = new NullDecoder();
                 } else {
                     OctetString2 data = new OctetString2();
                     data.content = content;
-                    signedData.ContentData.ContentHandler.q = data;
+                    signedData.ContentData.ContentHandler.inner = data;
                 }
                 signedData.ContentData.ContentHandler.SetLengthKnown(content != null);
                 if (includeCertificates) {
@@ -229,7 +229,7 @@ namespace QuadeRix {
                 }
                 ContentInfoParser contentInfo = new ContentInfoParser();
                 contentInfo.ContentInfo.Oid = "1.2.840.113549.1.7.2";
-                contentInfo.ContentHandler.q = signedData;
+                contentInfo.ContentHandler.inner = signedData;
                 encoded = contentInfo.Encode();
             } catch (System.Exception error) {
                 if (error is ConnectionException) {

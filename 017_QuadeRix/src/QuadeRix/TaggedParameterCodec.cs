@@ -7,7 +7,7 @@ namespace QuadeRix
 	internal sealed class TaggedParameterCodec : BerElement
 	{
 		/// <summary>The inner element.</summary>
-		internal BerElement q;
+		internal BerElement inner;
 
 		public TaggedParameterCodec() : this(160)
 		{
@@ -21,20 +21,20 @@ namespace QuadeRix
 		/// <summary>The inner element, as some callers name it.</summary>
 		internal BerElement InnerCodec
 		{
-			get { return this.q; }
-			set { this.q = value; }
+			get { return this.inner; }
+			set { this.inner = value; }
 		}
 
 		internal BerElement Inner
 		{
-			get { return this.q; }
-			set { this.q = value; }
+			get { return this.inner; }
+			set { this.inner = value; }
 		}
 
 		public override void WriteTo(BerCodec encoder)
 		{
 			BerCodec inner = new BerCodec();
-			this.q.WriteTo(inner);
+			this.inner.WriteTo(inner);
 			inner.SetDepth(this.tag);
 			encoder.WriteEncodedValue(inner.BuildEncodedValue());
 		}
@@ -42,18 +42,18 @@ namespace QuadeRix
 		/// <summary>Decodes with the given inner element; it returns where decoding stopped.</summary>
 		internal int DecodeWith(byte[] buf, int pos, BerElement inner)
 		{
-			this.q = inner;
+			this.inner = inner;
 			return this.Decode(buf, pos);
 		}
 
 		protected internal override int DecodeContent(byte[] buf, int pos)
 		{
-			if (this.q == null)
+			if (this.inner == null)
 			{
-				this.q = new NoValidationDecoder();
+				this.inner = new NoValidationDecoder();
 			}
-			pos = this.q.Decode(buf, pos);
-			if (!this.q.finished)
+			pos = this.inner.Decode(buf, pos);
+			if (!this.inner.finished)
 			{
 				return pos;
 			}
