@@ -64,7 +64,7 @@ namespace QuadeRix {
             this.nextIndex = value;
         }
         public void SetRowIndex(int value) {
-            this.link.Source.KE(value);
+            this.link.Source.CheckRowIndex(value);
             this.tableIndex = value;
         }
         public string GetImportParams() {
@@ -80,8 +80,8 @@ namespace QuadeRix {
             return (value as string);
         }
         public ElementList HasValidHeader() {
-            this.link.Source.KE(this.tableIndex);
-            object value = this.link.Source.KF(this.tableIndex).y();
+            this.link.Source.CheckRowIndex(this.tableIndex);
+            object value = this.link.Source.GetRow(this.tableIndex).y();
             return (ElementList) value;
         }
         public ElementList GetCurrentTable() {
@@ -89,12 +89,12 @@ namespace QuadeRix {
             return (value as ElementList);
         }
         public int GetExportParams() {
-            int value = this.link.Source.o();
+            int value = this.link.Source.GetRowCount();
             return value;
         }
         public byte[] GetTimeoutValue() {
-            this.link.Source.KE(this.tableIndex);
-            object value = this.link.Source.c(this.tableIndex, ((QuadeRix.SapRfcNative) this));
+            this.link.Source.CheckRowIndex(this.tableIndex);
+            object value = this.link.Source.GetRowBytes(this.tableIndex, ((QuadeRix.SapRfcNative) this));
             return (value as byte[]);
         }
         public int GetHashAlgorithm() {
@@ -113,8 +113,8 @@ namespace QuadeRix {
             this.errorBuffer.L();
             this.link.Previous.L();
             this.link.Next.L();
-            this.link.Source.j();
-            this.link.Source.E(false);
+            this.link.Source.ClearRows();
+            this.link.Source.SetFireRows(false);
             this.settings.b();
             this.link.Position = 0;
             this.nextIndex = 0;
@@ -193,7 +193,7 @@ namespace QuadeRix {
                 int rowNumber = 0;
                 while (rowNumber < (options as StringList).S()) {
                     object table = ((RfcConnection) this).GetCurrentTable();
-                    object row = (table as ResultTable).KF(rowNumber);
+                    object row = (table as ResultTable).GetRow(rowNumber);
                     (row as TableRow).k(0, EncodingHelper.EncodeDefault((options as StringList).G(rowNumber)));
                     rowNumber++;
                 }
@@ -219,7 +219,7 @@ namespace QuadeRix {
                     int rowNumber = 0;
                     while (rowNumber < (fields as StringList).S()) {
                         object table = ((RfcConnection) this).GetCurrentTable();
-                        object row = (table as ResultTable).KF(rowNumber);
+                        object row = (table as ResultTable).GetRow(rowNumber);
                         (row as TableRow).k(0, EncodingHelper.EncodeDefault((fields as StringList).G(rowNumber)));
                         rowNumber++;
                     }
@@ -234,7 +234,7 @@ namespace QuadeRix {
             this.GenerateKeyParameters();
             // Clears the previous column layout so the FIELDS rows of this call are the only ones
             // registered.
-            this.link.Source.j();
+            this.link.Source.ClearRows();
             int fieldsTable = 0;
             while (fieldsTable < ((RfcConnection) this).GetTableCount()) {
                 this.SelectTable(fieldsTable);
@@ -249,7 +249,7 @@ namespace QuadeRix {
             // length and one-character type.
             while (fieldRow < this.GetRowCount()) {
                 object table = ((RfcConnection) this).GetCurrentTable();
-                object row = (table as ResultTable).KF(fieldRow);
+                object row = (table as ResultTable).GetRow(fieldRow);
                 object type = new TextBuffer2();
                 object fieldName = new TextBuffer2();
                 (type as TextBuffer2).k((row as TableRow).dN("TYPE"), 1);
@@ -257,7 +257,7 @@ namespace QuadeRix {
                 (fieldName as TextBuffer2).b();
                 int offset = this.ParseInt((row as TableRow).dN("OFFSET"));
                 int length = this.ParseInt((row as TableRow).dN("LENGTH"));
-                this.link.Source.A((fieldName as TextBuffer2).y(), offset, length, (type as TextBuffer2).bu(0));
+                this.link.Source.AddColumn((fieldName as TextBuffer2).y(), offset, length, (type as TextBuffer2).bu(0));
                 fieldRow++;
             }
             int dataTable = 0;
@@ -274,7 +274,7 @@ namespace QuadeRix {
             // lengths registered above.
             while (dataRow < this.GetRowCount()) {
                 object table = ((RfcConnection) this).GetCurrentTable();
-                object row = (table as ResultTable).KF(dataRow);
+                object row = (table as ResultTable).GetRow(dataRow);
                 object bytes = new ByteBuffer();
                 (bytes as ByteBuffer).j((row as TableRow).dd(0));
                 flag = convertText;
@@ -289,7 +289,7 @@ namespace QuadeRix {
                 // read, spaces are added until at least 20 bytes are present.
                 int width = (row as TableRow).dO(0);
                 while (width > (bytes as ByteBuffer).r()) (bytes as ByteBuffer).U(QuadeRix.EndianConverter.GetStringBytes(" ", convertText));
-                this.link.Source.T((bytes as ByteBuffer).o(), ((QuadeRix.SapRfcNative) this), false, convertText);
+                this.link.Source.AddRow((bytes as ByteBuffer).o(), ((QuadeRix.SapRfcNative) this), false, convertText);
                 dataRow++;
             }
             // Undoes the switch turned on before the call so later calls on this connection start
@@ -322,7 +322,7 @@ namespace QuadeRix {
             int rowNumber = 0;
             while (rowNumber < this.GetRowCount()) {
                 object table = ((RfcConnection) this).GetCurrentTable();
-                object row = (table as ResultTable).KF(rowNumber);
+                object row = (table as ResultTable).GetRow(rowNumber);
                 object type = new TextBuffer2();
                 object fieldName = new TextBuffer2();
                 (type as TextBuffer2).k((row as TableRow).dN("INTTYPE"), 1);
@@ -353,7 +353,7 @@ namespace QuadeRix {
             flag = (index < 0) || (index >= this.GetRowCount());
             if (flag) throw new ConnectionException(QuadeRix.RfcConnection.ErrorTableIndexRange, "Index out of range.");
             object table = ((RfcConnection) this).GetCurrentTable();
-            object row = (table as ResultTable).KF(index);
+            object row = (table as ResultTable).GetRow(index);
             result.L((row as TableRow).dN(column));
         }
         /// <summary>

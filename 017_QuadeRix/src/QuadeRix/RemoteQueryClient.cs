@@ -118,8 +118,8 @@ namespace QuadeRix
 			queryName.L();
 			ListClearer.ClearList<ArrayList>(fieldList, 'ϻ', 'Ψ');
 			ListClearer.ClearList<ArrayList>(queryCatalog, 'Β', 'ρ');
-			resultTable.j();
-			resultTable.E(false);
+			resultTable.ClearRows();
+			resultTable.SetFireRows(false);
 			userGroupList.L();
 			userGroup.L();
 			variant.L();
@@ -232,7 +232,7 @@ namespace QuadeRix
 
 		public int CheckQueryRowIndex(int index)
 		{
-			if (index >= 0 && index < resultTable.o())
+			if (index >= 0 && index < resultTable.GetRowCount())
 			{
 				return 0;
 			}
@@ -255,14 +255,14 @@ namespace QuadeRix
 		public ElementList GetSignatureAlgorithm()
 		{
 			GetTimeoutValue();
-			object obj = resultTable.KF(rowState.ItemCount).y();
+			object obj = resultTable.GetRow(rowState.ItemCount).y();
 			return (ElementList)obj;
 		}
 
 		public byte[] ThrowPendingErrors()
 		{
 			GetTimeoutValue();
-			object obj = resultTable.c(rowState.ItemCount, (SapRfcNative)this);
+			object obj = resultTable.GetRowBytes(rowState.ItemCount, (SapRfcNative)this);
 			return obj as byte[];
 		}
 
@@ -284,7 +284,7 @@ namespace QuadeRix
 
 		public int GetHashAlgorithm()
 		{
-			int result = resultTable.o();
+			int result = resultTable.GetRowCount();
 			return result;
 		}
 
@@ -545,7 +545,7 @@ namespace QuadeRix
 			// this call and not from LoadFieldList. Cells are stored later by the index of these
 			// fields.
 			ListClearer.ClearList<ArrayList>(fieldList, 'ı', 'Ţ');
-			resultTable.j();
+			resultTable.ClearRows();
 			for (int r = 0; r < GetRowCount(); r++)
 			{
 				base.SelectRow(r);
@@ -593,9 +593,9 @@ namespace QuadeRix
 				field.SetSortOrder(length.iy());
 				field.SetName(description.y());
 				field.SetDescription(newName.y());
-				field.SetLength(ResultTable.y(type.bu(0)));
+				field.SetLength(ResultTable.TypeCodeOf(type.bu(0)));
 				SessionHandler.CollectState<ArrayList, object>(fieldList, field, 406, 499);
-				resultTable.x(field.GetTitle(), 0, field.GetSortOrder(), field.GetPosition(), field.GetLength(), "");
+				resultTable.AddColumnOfType(field.GetTitle(), 0, field.GetSortOrder(), field.GetPosition(), field.GetLength(), "");
 			}
 			for (int t = 0; t < ((RfcConnection)this).GetTableCount(); t++)
 			{
@@ -678,8 +678,8 @@ namespace QuadeRix
 					// wraps back to 0.
 					if (fieldIndex == 0)
 					{
-						resultTable.q();
-						currentRow = resultTable.KF(resultTable.o() - 1);
+						resultTable.AddBlankRow();
+						currentRow = resultTable.GetRow(resultTable.GetRowCount() - 1);
 					}
 					(currentRow as TableRow).k(fieldIndex, value.o());
 					fieldIndex++;
@@ -726,7 +726,7 @@ namespace QuadeRix
 			SetFieldName("RSAQ_REMOTE_QUERY_FIELDLIST");
 			GetTransactionId();
 			ListClearer.ClearList<ArrayList>(fieldList, 'ƅ', 'ǖ');
-			resultTable.j();
+			resultTable.ClearRows();
 			ListClearer.ClearList<ArrayList>(selectionParameters, 'ʯ', '˼');
 			GetRequestParameter("QUERY", queryName.y());
 			GetRequestParameter("USERGROUP", userGroup.y());
@@ -795,7 +795,7 @@ namespace QuadeRix
 						field.SetTitle(name.y());
 						field.SetSortOrder(outputLength.iy());
 						field.SetPosition(decimals.iy());
-						field.SetLength(ResultTable.y(type.bu(0)));
+						field.SetLength(ResultTable.TypeCodeOf(type.bu(0)));
 						SessionHandler.CollectState<ArrayList, object>(fieldList, field, 128, 229);
 					}
 				}
@@ -847,7 +847,7 @@ namespace QuadeRix
 						// parameters.
 						if (!selectionName.dE("%"))
 						{
-							parameter.SetCount(ResultTable.y(type.bu(0)));
+							parameter.SetCount(ResultTable.TypeCodeOf(type.bu(0)));
 							parameter.SetName(fieldText.y());
 							parameter.SetTitle(selectionName.y());
 							parameter.SetSelectValue(fieldName.y());

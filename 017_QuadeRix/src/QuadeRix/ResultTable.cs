@@ -21,7 +21,7 @@ namespace QuadeRix
 		private ElementList rows = new ElementList();
 
 		/// <summary>The column type code of an ABAP type letter, as DbColumn and BusMessage use them.</summary>
-		public static int y(char type)
+		public static int TypeCodeOf(char type)
 		{
 			switch (type)
 			{
@@ -41,42 +41,42 @@ namespace QuadeRix
 			}
 		}
 
-		public void E(bool fire)
+		public void SetFireRows(bool fire)
 		{
 			fireRows = fire;
 		}
 
-		public void Kh(bool unicode)
+		public void SetUnicode(bool unicode)
 		{
 			isUnicode = unicode;
 		}
 
-		public void Ky(int integerOrder)
+		public void SetIntegerOrder(int integerOrder)
 		{
 			intType = integerOrder;
 		}
 
-		public void T(string tableName)
+		public void SetName(string tableName)
 		{
 			name = tableName;
 		}
 
-		public string y()
+		public string GetName()
 		{
 			return name;
 		}
 
-		public void o(string structure)
+		public void SetStructureName(string structure)
 		{
 			structureName = structure;
 		}
 
-		public int o()
+		public int GetRowCount()
 		{
 			return rows.GetCount();
 		}
 
-		public void F(int length)
+		public void SetRowLength(int length)
 		{
 			rowLength = length;
 		}
@@ -87,32 +87,32 @@ namespace QuadeRix
 		}
 
 		/// <summary>Adds a column; the type letter gives its conversion.</summary>
-		public void A(string columnName, int offset, int length, char type)
+		public void AddColumn(string columnName, int offset, int length, char type)
 		{
-			A(columnName, offset, length, 0, type, "");
+			AddColumn(columnName, offset, length, 0, type, "");
 		}
 
-		public void A(string columnName, int offset, int length, int decimals, char type, string text)
+		public void AddColumn(string columnName, int offset, int length, int decimals, char type, string text)
 		{
-			DbColumn column = new DbColumn(columnName, length, y(type), type == 'P' ? decimals : intType, offset, length, isUnicode);
+			DbColumn column = new DbColumn(columnName, length, TypeCodeOf(type), type == 'P' ? decimals : intType, offset, length, isUnicode);
 			column.SetIndex(columns.GetCount());
 			columns.AddItem(column);
 		}
 
 		/// <summary>Clears the rows.</summary>
-		public void j()
+		public void ClearRows()
 		{
 			rows = new ElementList();
 		}
 
 		/// <summary>Adds a blank row.</summary>
-		public void q()
+		public void AddBlankRow()
 		{
 			rows.AddItem(new TableRow(NewColumns()));
 		}
 
 		/// <summary>Sets the row count: surplus rows are dropped, missing ones added blank.</summary>
-		public void KK(int count)
+		public void SetRowCount(int count)
 		{
 			while (rows.GetCount() > count)
 			{
@@ -120,12 +120,12 @@ namespace QuadeRix
 			}
 			while (rows.GetCount() < count)
 			{
-				q();
+				AddBlankRow();
 			}
 		}
 
 		/// <summary>Checks that the row exists.</summary>
-		public void KE(int row)
+		public void CheckRowIndex(int row)
 		{
 			if (row < 0 || row >= rows.GetCount())
 			{
@@ -134,11 +134,11 @@ namespace QuadeRix
 		}
 
 		/// <summary>Adds a row from its raw bytes; convert decodes the column values.</summary>
-		public void T(byte[] data, SapRfcNative connection, bool fire, bool convert)
+		public void AddRow(byte[] data, SapRfcNative connection, bool fire, bool convert)
 		{
 			if (convert)
 			{
-				G(data, connection);
+				AddConvertedRow(data, connection);
 				return;
 			}
 			ElementList values = new ElementList();
@@ -155,30 +155,30 @@ namespace QuadeRix
 		}
 
 		/// <summary>Escapes a value for the XML of a SOAP call.</summary>
-		public static void KN(TextBuffer2 value)
+		public static void EscapeXml(TextBuffer2 value)
 		{
 			value.L(System.Security.SecurityElement.Escape(value.y()));
 		}
 
 		/// <summary>A SOAP date (2024-01-31) in the RFC form (20240131).</summary>
-		public static void KD(TextBuffer2 value)
+		public static void SoapDateToRfc(TextBuffer2 value)
 		{
 			value.L(value.y().Replace("-", ""));
 		}
 
 		/// <summary>A SOAP time (13:45:00) in the RFC form (134500).</summary>
-		public static void KU(TextBuffer2 value)
+		public static void SoapTimeToRfc(TextBuffer2 value)
 		{
 			value.L(value.y().Replace(":", ""));
 		}
 
-		public TableRow KF(int row)
+		public TableRow GetRow(int row)
 		{
 			return (TableRow)rows[row];
 		}
 
 		/// <summary>Adds a row from its raw bytes, cut into the columns by offset and width.</summary>
-		public void G(byte[] data, SapRfcNative connection)
+		public void AddConvertedRow(byte[] data, SapRfcNative connection)
 		{
 			ElementList values = new ElementList();
 			for (int i = 0; i < columns.GetCount(); i++)
@@ -194,9 +194,9 @@ namespace QuadeRix
 		}
 
 		/// <summary>The raw bytes of a row: the bytes it came with, or its columns laid out by offset.</summary>
-		public byte[] c(int row, SapRfcNative connection)
+		public byte[] GetRowBytes(int row, SapRfcNative connection)
 		{
-			TableRow tableRow = KF(row);
+			TableRow tableRow = GetRow(row);
 			if (tableRow.Raw != null)
 			{
 				return tableRow.Raw;
@@ -226,7 +226,7 @@ namespace QuadeRix
 
 		public void SetRow(int row, byte[] data)
 		{
-			TableRow tableRow = KF(row);
+			TableRow tableRow = GetRow(row);
 			tableRow.Raw = data;
 		}
 
@@ -239,7 +239,7 @@ namespace QuadeRix
 		/// <summary>The columns holding the values of one row.</summary>
 		public ElementList GetColumns(int row, SapRfcNative connection)
 		{
-			return KF(row).y();
+			return GetRow(row).y();
 		}
 
 		private ElementList NewColumns()
@@ -253,8 +253,8 @@ namespace QuadeRix
 			return values;
 		}
 
-		/// <summary>Adds a column by its type code (as y gives it for an ABAP type letter).</summary>
-		public void x(string columnName, int offset, int length, int decimals, int type, string text)
+		/// <summary>Adds a column by its type code (as TypeCodeOf gives it for an ABAP type letter).</summary>
+		public void AddColumnOfType(string columnName, int offset, int length, int decimals, int type, string text)
 		{
 			DbColumn column = new DbColumn(columnName, length, type, type == 2 ? decimals : intType, offset, length, isUnicode);
 			column.SetIndex(columns.GetCount());
@@ -265,25 +265,25 @@ namespace QuadeRix
 		/// The SOAP value of the table: one item element per row, or for a structure (table false) the
 		/// columns of the first row. trim drops the trailing blanks of the values.
 		/// </summary>
-		public void w(TextBuffer2 value, bool table, RfcConnection connection, bool trim)
+		public void AppendSoapValue(TextBuffer2 value, bool table, RfcConnection connection, bool trim)
 		{
 			if (table)
 			{
-				H(value, connection, trim);
+				AppendSoapRows(value, connection, trim);
 			}
 			else if (rows.GetCount() > 0)
 			{
-				AppendColumns(value, KF(0), trim);
+				AppendColumns(value, GetRow(0), trim);
 			}
 		}
 		
 		/// <summary>The rows as SOAP item elements, each holding one element per column.</summary>
-		public void H(TextBuffer2 value, RfcConnection connection, bool trim)
+		public void AppendSoapRows(TextBuffer2 value, RfcConnection connection, bool trim)
 		{
 			for (int i = 0; i < rows.GetCount(); i++)
 			{
 				value.o("<item>");
-				AppendColumns(value, KF(i), trim);
+				AppendColumns(value, GetRow(i), trim);
 				value.o("</item>");
 			}
 		}
@@ -306,16 +306,16 @@ namespace QuadeRix
 		/// <summary>
 		/// Reads the rows of the table from the SOAP reply, the return value named as the table: its
 		/// item elements, or for a structure (table false) the element itself as one row. convert turns
-		/// SOAP dates and times into the RFC forms (KD, KU).
+		/// SOAP dates and times into the RFC forms (SoapDateToRfc, SoapTimeToRfc).
 		/// </summary>
-		public void v(ISoapClientEngine engine, bool table, bool convert)
+		public void ReadSoapRows(ISoapClientEngine engine, bool table, bool convert)
 		{
 			System.Xml.XmlElement element = ((TraceWriter)engine).ReturnElement(name);
 			if (element == null)
 			{
 				return;
 			}
-			j();
+			ClearRows();
 			if (!table)
 			{
 				ReadRow(element, convert);
@@ -330,16 +330,16 @@ namespace QuadeRix
 			}
 		}
 		
-		/// <summary>Reads the rows of the table parameter from the SOAP reply (see v).</summary>
-		public void U(ISoapClientEngine engine, bool convert)
+		/// <summary>Reads the rows of the table parameter from the SOAP reply (see ReadSoapRows).</summary>
+		public void ReadSoapTable(ISoapClientEngine engine, bool convert)
 		{
-			v(engine, true, convert);
+			ReadSoapRows(engine, true, convert);
 		}
 		
 		private void ReadRow(System.Xml.XmlNode item, bool convert)
 		{
-			q();
-			ElementList values = KF(rows.GetCount() - 1).y();
+			AddBlankRow();
+			ElementList values = GetRow(rows.GetCount() - 1).y();
 			for (int i = 0; i < values.GetCount(); i++)
 			{
 				DbColumn column = (DbColumn)values[i];
@@ -360,11 +360,11 @@ namespace QuadeRix
 				text.L(field.InnerText);
 				if (convert && column.GetColumnType() == 1)
 				{
-					KD(text);
+					SoapDateToRfc(text);
 				}
 				else if (convert && column.GetColumnType() == 3)
 				{
-					KU(text);
+					SoapTimeToRfc(text);
 				}
 				column.SetDataFromString(text.y());
 			}

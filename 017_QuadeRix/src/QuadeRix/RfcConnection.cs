@@ -150,8 +150,8 @@ namespace QuadeRix
 			while (create && TableList.GetCount() < count)
 			{
 				ResultTable table = new ResultTable();
-				table.Kh(isUnicodeMode);
-				table.Ky(IntType);
+				table.SetUnicode(isUnicodeMode);
+				table.SetIntegerOrder(IntType);
 				TableList.AddItem(table);
 			}
 			if (CurrentTableIndex >= TableList.GetCount())
@@ -192,12 +192,12 @@ namespace QuadeRix
 
 		public string GetCurrentTableName()
 		{
-			return GetCurrentTable().y();
+			return GetCurrentTable().GetName();
 		}
 
 		public int SetFieldName(string name)
 		{
-			GetCurrentTable().T(name);
+			GetCurrentTable().SetName(name);
 			return 0;
 		}
 
@@ -213,13 +213,13 @@ namespace QuadeRix
 			{
 				return 0;
 			}
-			return GetCurrentTable().o();
+			return GetCurrentTable().GetRowCount();
 		}
 
 		/// <summary>Sets the row count of the selected table; new rows are blank.</summary>
 		public int SetFieldOffset(int count)
 		{
-			GetCurrentTable().KK(count);
+			GetCurrentTable().SetRowCount(count);
 			if (CurrentRowIndex >= count)
 			{
 				CurrentRowIndex = count - 1;
@@ -243,7 +243,7 @@ namespace QuadeRix
 			{
 				throw new ConnectionException(ErrorTableIndexRange, "No row selected.");
 			}
-			return GetCurrentTable().c(CurrentRowIndex, this);
+			return GetCurrentTable().GetRowBytes(CurrentRowIndex, this);
 		}
 
 		public int SetRowData(byte[] data)
@@ -270,11 +270,11 @@ namespace QuadeRix
 				throw new ConnectionException(804, "Maximum number of tables exceeded (256).");
 			}
 			ResultTable table = new ResultTable();
-			table.Kh(isUnicodeMode);
-			table.Ky(IntType);
-			table.T(tableName);
-			table.o(structureName);
-			table.F(fieldLength);
+			table.SetUnicode(isUnicodeMode);
+			table.SetIntegerOrder(IntType);
+			table.SetName(tableName);
+			table.SetStructureName(structureName);
+			table.SetRowLength(fieldLength);
 			TableList.AddItem(table);
 			return 0;
 		}
@@ -282,7 +282,7 @@ namespace QuadeRix
 		/// <summary>The column type code of an ABAP type letter.</summary>
 		public int GetTypeIndex(char type)
 		{
-			return ResultTable.y(type);
+			return ResultTable.TypeCodeOf(type);
 		}
 
 		public int ParseInt(string text)
@@ -713,8 +713,8 @@ namespace QuadeRix
 			for (int i = 0; i < count; i++)
 			{
 				ResultTable table = (ResultTable)TableList[i];
-				TableDescs[i].Name = EndianConverter.StringToHandle(table.y(), isUnicodeMode);
-				TableDescs[i].NameLength = (uint)table.y().Length;
+				TableDescs[i].Name = EndianConverter.StringToHandle(table.GetName(), isUnicodeMode);
+				TableDescs[i].NameLength = (uint)table.GetName().Length;
 				TableDescs[i].RowLength = (uint)table.GetRowLength();
 				TableDescs[i].Handle = ZeroHandle;
 				TableDescs[i].Type = 0;
@@ -753,8 +753,8 @@ namespace QuadeRix
 				}
 				ResultTable table = (ResultTable)TableList[i];
 				int rowLength = GetLengthRow(TableDescs[i].Handle);
-				table.F(rowLength);
-				table.KK(0);
+				table.SetRowLength(rowLength);
+				table.SetRowCount(0);
 				for (uint row = 1; true; row++)
 				{
 					IntPtr line = GetLine(TableDescs[i].Handle, row);
@@ -764,7 +764,7 @@ namespace QuadeRix
 					}
 					byte[] data = new byte[rowLength];
 					Marshal.Copy(line, data, 0, rowLength);
-					table.G(data, this);
+					table.AddConvertedRow(data, this);
 				}
 			}
 		}
@@ -819,7 +819,7 @@ namespace QuadeRix
 			for (int i = 0; i < TableList.GetCount(); i++)
 			{
 				ResultTable table = (ResultTable)TableList[i];
-				WriteLog(operation + (phase == 0 ? " before " : " after ") + functionName + " table " + table.y() + " rows=" + table.o());
+				WriteLog(operation + (phase == 0 ? " before " : " after ") + functionName + " table " + table.GetName() + " rows=" + table.GetRowCount());
 			}
 		}
 
@@ -844,7 +844,7 @@ namespace QuadeRix
 
 		public int SetFieldTypeName(string name)
 		{
-			GetCurrentTable().o(name);
+			GetCurrentTable().SetStructureName(name);
 			return 0;
 		}
 	}

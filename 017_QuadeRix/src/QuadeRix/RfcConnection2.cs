@@ -479,7 +479,7 @@ namespace QuadeRix
 			ResultTable fieldsTable = new ResultTable();
 
 			FunctionTableCount = 1;
-			fieldsTable.Ky(IntType);
+			fieldsTable.SetIntegerOrder(IntType);
 			tableNameParam.SetLabel("TABNAME");
 			tableNameParam.SetName(structureName);
 			tableNameParam.SetKind(0);
@@ -488,17 +488,17 @@ namespace QuadeRix
 			tableLengthParam.SetName("4");
 			tableLengthParam.SetKind(8);
 
-			fieldsTable.E(false);
-			fieldsTable.T("FIELDS");
+			fieldsTable.SetFireRows(false);
+			fieldsTable.SetName("FIELDS");
 			// Each column starts where the previous one ends: 0+30=30, 30+30=60, then 4-byte
 			// integers at 60, 64, 68 and 72, and EXID at 76, giving a 77-byte row.
-			fieldsTable.A("TABNAME", 0, 30, 'C');
-			fieldsTable.A("FIELDNAME", 30, 30, 'C');
-			fieldsTable.A("POSITION", 60, 4, 'I');
-			fieldsTable.A("OFFSET", 64, 4, 'I');
-			fieldsTable.A("INTLENGTH", 68, 4, 'I');
-			fieldsTable.A("DECIMALS", 72, 4, 'I');
-			fieldsTable.A("EXID", 76, 1, 'C');
+			fieldsTable.AddColumn("TABNAME", 0, 30, 'C');
+			fieldsTable.AddColumn("FIELDNAME", 30, 30, 'C');
+			fieldsTable.AddColumn("POSITION", 60, 4, 'I');
+			fieldsTable.AddColumn("OFFSET", 64, 4, 'I');
+			fieldsTable.AddColumn("INTLENGTH", 68, 4, 'I');
+			fieldsTable.AddColumn("DECIMALS", 72, 4, 'I');
+			fieldsTable.AddColumn("EXID", 76, 1, 'C');
 
 			((ElementList) importParams).AddItem(tableNameParam);
 			((ElementList) exportParams).AddItem(tableLengthParam);
@@ -519,7 +519,7 @@ namespace QuadeRix
 
 				fields = (ResultTable) ((ElementList) tables).GetAt(0);
 				exid = new TextBuffer2();
-				row = (TableRow) (object) fields.KF(0);
+				row = (TableRow) (object) fields.GetRow(0);
 				exid.L(row.dN("EXID"));
 
 				if(exid.j() == 0
@@ -540,7 +540,7 @@ namespace QuadeRix
 				// always returns false. Rows whose EXID is empty or 'L' are skipped.
 				ResultTable fields = (ResultTable) ((ElementList) tables).GetAt(0);
 				BusMessage lengthParam = (BusMessage) ((ElementList) exportParams).GetAt(0);
-				resultTable.F(ParseInt(lengthParam.GetOsMajorVersion()));
+				resultTable.SetRowLength(ParseInt(lengthParam.GetOsMajorVersion()));
 
 				TextBuffer2 fieldName = new TextBuffer2();
 				TextBuffer2 offset = new TextBuffer2();
@@ -548,9 +548,9 @@ namespace QuadeRix
 				TextBuffer2 decimals = new TextBuffer2();
 				TextBuffer2 exid = new TextBuffer2();
 
-				for(int i = 0; i < fields.o(); ++i)
+				for(int i = 0; i < fields.GetRowCount(); ++i)
 				{
-					TableRow row = (TableRow) (object) fields.KF(i);
+					TableRow row = (TableRow) (object) fields.GetRow(i);
 					fieldName.L(row.dN("FIELDNAME"));
 					offset.L(row.dN("OFFSET"));
 					length.L(row.dN("INTLENGTH"));
@@ -561,7 +561,7 @@ namespace QuadeRix
 						continue;
 					LogStructureParse(structureName, fieldName.y(), ParseInt(offset.y()),
 						ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0));
-					resultTable.A(fieldName.y(), ParseInt(offset.y()),
+					resultTable.AddColumn(fieldName.y(), ParseInt(offset.y()),
 						ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0), "");
 				}
 				rv = false;
@@ -575,10 +575,10 @@ namespace QuadeRix
 			TextBuffer2 referencedName = new TextBuffer2();
 			ResultTable resultTable = new ResultTable();
 			referencedName.L(structureName);
-			resultTable.E(false);
-			resultTable.Ky(IntType);
-			resultTable.T(tableName);
-			resultTable.o(structureName);
+			resultTable.SetFireRows(false);
+			resultTable.SetIntegerOrder(IntType);
+			resultTable.SetName(tableName);
+			resultTable.SetStructureName(structureName);
 
             GetStructureDefinition(structureName, referencedName, resultTable);
 
@@ -591,8 +591,8 @@ namespace QuadeRix
 				BusMessage tableLengthParam = new BusMessage();
 				ResultTable fieldsTable = new ResultTable();
 				FunctionTableCount = 1;
-				fieldsTable.E(false);
-				fieldsTable.Ky(IntType);
+				fieldsTable.SetFireRows(false);
+				fieldsTable.SetIntegerOrder(IntType);
 
 				tableNameParam.SetLabel("TABNAME");
 				tableNameParam.SetName(referencedName.y());
@@ -602,21 +602,21 @@ namespace QuadeRix
 				tableLengthParam.SetName("4");
 				tableLengthParam.SetKind(8);
 
-				fieldsTable.T("FIELDS");
-				fieldsTable.A("TABNAME", 0, 30, 'C');
-				fieldsTable.A("FIELDNAME", 30, 30, 'C');
-				fieldsTable.A("POSITION", 60, 4, 'I');
+				fieldsTable.SetName("FIELDS");
+				fieldsTable.AddColumn("TABNAME", 0, 30, 'C');
+				fieldsTable.AddColumn("FIELDNAME", 30, 30, 'C');
+				fieldsTable.AddColumn("POSITION", 60, 4, 'I');
 				// In this layout EXID is one byte at 64 and DECIMALS starts at 68, leaving three
 				// unused bytes. Each offset must match the row layout the function returns, so
 				// shifting one column misreads every column after it.
-				fieldsTable.A("EXID", 64, 1, 'C');
-				fieldsTable.A("DECIMALS", 68, 4, 'I');
-				fieldsTable.A("OFFSET_B1", 72, 4, 'I');
-				fieldsTable.A("LENGTH_B1", 76, 4, 'I');
-				fieldsTable.A("OFFSET_B2", 80, 4, 'I');
-				fieldsTable.A("LENGTH_B2", 84, 4, 'I');
-				fieldsTable.A("OFFSET_B4", 88, 4, 'I');
-				fieldsTable.A("LENGTH_B4", 92, 4, 'I');
+				fieldsTable.AddColumn("EXID", 64, 1, 'C');
+				fieldsTable.AddColumn("DECIMALS", 68, 4, 'I');
+				fieldsTable.AddColumn("OFFSET_B1", 72, 4, 'I');
+				fieldsTable.AddColumn("LENGTH_B1", 76, 4, 'I');
+				fieldsTable.AddColumn("OFFSET_B2", 80, 4, 'I');
+				fieldsTable.AddColumn("LENGTH_B2", 84, 4, 'I');
+				fieldsTable.AddColumn("OFFSET_B4", 88, 4, 'I');
+				fieldsTable.AddColumn("LENGTH_B4", 92, 4, 'I');
 
 				((ElementList) importParams).AddItem(tableNameParam);
 				((ElementList) exportParams).AddItem(tableLengthParam);
@@ -650,7 +650,7 @@ namespace QuadeRix
 				{
 					BusMessage lengthParam = (BusMessage) ((ElementList) exportParams).GetAt(0);
 					ResultTable fields = (ResultTable) ((ElementList) tables).GetAt(0);
-					resultTable.F(ParseInt(lengthParam.GetOsMajorVersion()));
+					resultTable.SetRowLength(ParseInt(lengthParam.GetOsMajorVersion()));
 
                     TextBuffer2 fieldName = new TextBuffer2();
                     TextBuffer2 offset = new TextBuffer2();
@@ -658,9 +658,9 @@ namespace QuadeRix
                     TextBuffer2 decimals = new TextBuffer2();
                     TextBuffer2 exid = new TextBuffer2();
 
-					for(int i = 0; i < fields.o(); ++i)
+					for(int i = 0; i < fields.GetRowCount(); ++i)
 					{
-						TableRow row = (TableRow) (object) fields.KF(i);
+						TableRow row = (TableRow) (object) fields.GetRow(i);
 						fieldName.L(row.dN("FIELDNAME"));
 						// Only the B1 offset and length pair is read. The B2 and B4 columns are
 						// declared but never copied into resultTable.
@@ -675,7 +675,7 @@ namespace QuadeRix
 							continue;
 						LogStructureParse(structureName, fieldName.y(), ParseInt(offset.y()),
 							ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0));
-						resultTable.A(fieldName.y(), ParseInt(offset.y()),
+						resultTable.AddColumn(fieldName.y(), ParseInt(offset.y()),
 							ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0), "");
 					}
 				}
@@ -696,8 +696,8 @@ namespace QuadeRix
 			ResultTable nameTabTable = new ResultTable();
 			ResultTable headerTable = new ResultTable();
 			FunctionTableCount = 1;
-			nameTabTable.Ky(IntType);
-			headerTable.Ky(IntType);
+			nameTabTable.SetIntegerOrder(IntType);
+			headerTable.SetIntegerOrder(IntType);
 
 			tableNameParam.SetLabel("TABNAME");
 			tableNameParam.SetName(structureName);
@@ -706,67 +706,67 @@ namespace QuadeRix
 			headerParam.SetKind(17);
 			headerParam.SetStoredText("X030L");
 			headerParam.SetFlags(1);
-			nameTabTable.E(false);
-			nameTabTable.T("NAMETAB");
-			nameTabTable.o("X031L");
-			nameTabTable.A("TABNAME", 0, 30, 'C');
-			nameTabTable.A("POSITION", 30, 2, 'X');
-			nameTabTable.A("FLAG1", 32, 1, 'X');
-			nameTabTable.A("FLAG2", 33, 1, 'X');
-			nameTabTable.A("FLAG3", 34, 1, 'X');
-			nameTabTable.A("FLAG4", 35, 1, 'X');
-			nameTabTable.A("DBTABPOS", 36, 2, 'X');
-			nameTabTable.A("FIELDTYPE", 38, 1, 'X');
-			nameTabTable.A("OFFSET", 39, 4, 'X');
-			nameTabTable.A("DBLENGTH", 43, 2, 'X');
-			nameTabTable.A("DBLENGTH2", 45, 4, 'X');
-			nameTabTable.A("EXLENGTH", 49, 2, 'X');
-			nameTabTable.A("DECIMALS", 51, 1, 'X');
-			nameTabTable.A("DEPTH", 52, 1, 'X');
-			nameTabTable.A("FLDALIGN", 53, 1, 'X');
-			nameTabTable.A("FIELDNAME", 54, 30, 'C');
-			nameTabTable.A("ROLLNAME", 84, 30, 'C');
-			nameTabTable.A("ABTYPE", 114, 1, 'X');
-			nameTabTable.A("DTYP", 115, 4, 'C');
-			nameTabTable.A("EXID", 119, 1, 'C');
-			nameTabTable.A("REFTABLE", 120, 30, 'C');
-			nameTabTable.A("REFFIELD", 150, 30, 'C');
-			nameTabTable.A("PRECFIELD", 180, 2, 'X');
-			nameTabTable.A("CONVEXIT", 182, 5, 'C');
-			nameTabTable.A("MEMORYID", 187, 20, 'C');
-			nameTabTable.A("CHECKTABLE", 207, 30, 'C');
-			nameTabTable.A("DIGITS", 237, 2, 'X');
+			nameTabTable.SetFireRows(false);
+			nameTabTable.SetName("NAMETAB");
+			nameTabTable.SetStructureName("X031L");
+			nameTabTable.AddColumn("TABNAME", 0, 30, 'C');
+			nameTabTable.AddColumn("POSITION", 30, 2, 'X');
+			nameTabTable.AddColumn("FLAG1", 32, 1, 'X');
+			nameTabTable.AddColumn("FLAG2", 33, 1, 'X');
+			nameTabTable.AddColumn("FLAG3", 34, 1, 'X');
+			nameTabTable.AddColumn("FLAG4", 35, 1, 'X');
+			nameTabTable.AddColumn("DBTABPOS", 36, 2, 'X');
+			nameTabTable.AddColumn("FIELDTYPE", 38, 1, 'X');
+			nameTabTable.AddColumn("OFFSET", 39, 4, 'X');
+			nameTabTable.AddColumn("DBLENGTH", 43, 2, 'X');
+			nameTabTable.AddColumn("DBLENGTH2", 45, 4, 'X');
+			nameTabTable.AddColumn("EXLENGTH", 49, 2, 'X');
+			nameTabTable.AddColumn("DECIMALS", 51, 1, 'X');
+			nameTabTable.AddColumn("DEPTH", 52, 1, 'X');
+			nameTabTable.AddColumn("FLDALIGN", 53, 1, 'X');
+			nameTabTable.AddColumn("FIELDNAME", 54, 30, 'C');
+			nameTabTable.AddColumn("ROLLNAME", 84, 30, 'C');
+			nameTabTable.AddColumn("ABTYPE", 114, 1, 'X');
+			nameTabTable.AddColumn("DTYP", 115, 4, 'C');
+			nameTabTable.AddColumn("EXID", 119, 1, 'C');
+			nameTabTable.AddColumn("REFTABLE", 120, 30, 'C');
+			nameTabTable.AddColumn("REFFIELD", 150, 30, 'C');
+			nameTabTable.AddColumn("PRECFIELD", 180, 2, 'X');
+			nameTabTable.AddColumn("CONVEXIT", 182, 5, 'C');
+			nameTabTable.AddColumn("MEMORYID", 187, 20, 'C');
+			nameTabTable.AddColumn("CHECKTABLE", 207, 30, 'C');
+			nameTabTable.AddColumn("DIGITS", 237, 2, 'X');
 
-			headerTable.E(false);
-			headerTable.T("HEADER");
-			headerTable.o("X030L");
-			headerTable.A("TABNAME", 0, 30, 'C');
-			headerTable.A("DBASE", 30, 1, 'C');
-			headerTable.A("UUID", 31, 16, 'X');
-			headerTable.A("CRSTAMP", 47, 14, 'C');
-			headerTable.A("ABSTAMP", 61, 14, 'C');
-			headerTable.A("DYSTAMP", 75, 14, 'C');
-			headerTable.A("FLDCNT", 89, 2, 'X');
-			headerTable.A("TABLEN", 91, 4, 'X');
-			headerTable.A("KEYCNT", 95, 1, 'X');
-			headerTable.A("KEYLEN", 96, 2, 'X');
-			headerTable.A("CLPOS", 98, 1, 'X');
-			headerTable.A("TABTYPE", 99, 1, 'C');
-			headerTable.A("TABFORM", 100, 1, 'C');
-			headerTable.A("REFNAME", 101, 30, 'C');
-			headerTable.A("FLAGBYTE", 131, 1, 'X');
-			headerTable.A("EXROUT", 132, 1, 'X');
-			headerTable.A("FLAG3", 133, 1, 'X');
-			headerTable.A("FLAG4", 134, 1, 'X');
-			headerTable.A("FLAG5", 135, 1, 'X');
-			headerTable.A("FLAG6", 136, 1, 'X');
-			headerTable.A("BUFSTATE", 137, 1, 'C');
-			headerTable.A("BUFPARM", 138, 2, 'X');
-			headerTable.A("ALIGN", 140, 1, 'X');
-			headerTable.A("POINTERLG", 141, 1, 'X');
-			headerTable.A("UNICODELG", 142, 1, 'X');
-			headerTable.A("COMPCNT", 143, 2, 'X');
-			headerTable.A("LEAFCNT", 145, 2, 'X');
+			headerTable.SetFireRows(false);
+			headerTable.SetName("HEADER");
+			headerTable.SetStructureName("X030L");
+			headerTable.AddColumn("TABNAME", 0, 30, 'C');
+			headerTable.AddColumn("DBASE", 30, 1, 'C');
+			headerTable.AddColumn("UUID", 31, 16, 'X');
+			headerTable.AddColumn("CRSTAMP", 47, 14, 'C');
+			headerTable.AddColumn("ABSTAMP", 61, 14, 'C');
+			headerTable.AddColumn("DYSTAMP", 75, 14, 'C');
+			headerTable.AddColumn("FLDCNT", 89, 2, 'X');
+			headerTable.AddColumn("TABLEN", 91, 4, 'X');
+			headerTable.AddColumn("KEYCNT", 95, 1, 'X');
+			headerTable.AddColumn("KEYLEN", 96, 2, 'X');
+			headerTable.AddColumn("CLPOS", 98, 1, 'X');
+			headerTable.AddColumn("TABTYPE", 99, 1, 'C');
+			headerTable.AddColumn("TABFORM", 100, 1, 'C');
+			headerTable.AddColumn("REFNAME", 101, 30, 'C');
+			headerTable.AddColumn("FLAGBYTE", 131, 1, 'X');
+			headerTable.AddColumn("EXROUT", 132, 1, 'X');
+			headerTable.AddColumn("FLAG3", 133, 1, 'X');
+			headerTable.AddColumn("FLAG4", 134, 1, 'X');
+			headerTable.AddColumn("FLAG5", 135, 1, 'X');
+			headerTable.AddColumn("FLAG6", 136, 1, 'X');
+			headerTable.AddColumn("BUFSTATE", 137, 1, 'C');
+			headerTable.AddColumn("BUFPARM", 138, 2, 'X');
+			headerTable.AddColumn("ALIGN", 140, 1, 'X');
+			headerTable.AddColumn("POINTERLG", 141, 1, 'X');
+			headerTable.AddColumn("UNICODELG", 142, 1, 'X');
+			headerTable.AddColumn("COMPCNT", 143, 2, 'X');
+			headerTable.AddColumn("LEAFCNT", 145, 2, 'X');
 
 			((ElementList) importParams).AddItem(tableNameParam);
 			((ElementList) exportParams).AddItem(headerParam);
@@ -778,19 +778,19 @@ namespace QuadeRix
 
 			ResultTable nameTab = (ResultTable) ((ElementList) tables).GetAt(0);
 			ResultTable header = (ResultTable) ((ElementList) tables).GetAt(1);
-			TableRow headerRow = (TableRow) (object) header.KF(0);
+			TableRow headerRow = (TableRow) (object) header.GetRow(0);
 
 			int tableLength;
 			// The 'X' columns arrive as raw bytes and are read as big-endian integers. TABLEN is
 			// the 4 bytes at header offset 91.
 			tableLength = EndianConverter.ReadBigEndianInt32((byte[]) headerRow.dJ("TABLEN"), 0);
-			resultTable.F(tableLength);
+			resultTable.SetRowLength(tableLength);
 			TextBuffer2 fieldName = new TextBuffer2();
 			TextBuffer2 exid = new TextBuffer2();
 
-			for(int i = 0; i < nameTab.o(); ++i)
+			for(int i = 0; i < nameTab.GetRowCount(); ++i)
 			{
-				TableRow row = (TableRow) (object) nameTab.KF(i);
+				TableRow row = (TableRow) (object) nameTab.GetRow(i);
 				fieldName.L(row.dN("FIELDNAME"));
 
 				int offset;
@@ -808,7 +808,7 @@ namespace QuadeRix
 					continue;
 				LogStructureParse(structureName, fieldName.y(), offset, dbLength,
 					decimals, exid.bu(0));
-				resultTable.A(fieldName.y(), offset, dbLength,
+				resultTable.AddColumn(fieldName.y(), offset, dbLength,
 					decimals, exid.bu(0), "");
 			}
 		}
@@ -880,7 +880,7 @@ namespace QuadeRix
                     ResultTable fieldRow = (ResultTable) tables.GetAt(idx);
                     if(fieldRow != null)
                     {
-                        fieldRow.w(value, param.GetKind() == 17, (RfcConnection) this, true);
+                        fieldRow.AppendSoapValue(value, param.GetKind() == 17, (RfcConnection) this, true);
                     }
                 }
                 else if(param.GetKind() == 4)
@@ -890,7 +890,7 @@ namespace QuadeRix
                 else
                 {
                     value.L(param.GetOsMajorVersion());
-                    ResultTable.KN(value);
+                    ResultTable.EscapeXml(value);
                 }
 
                 ((NetworkAdapterReader.AdapterEntry) state).Info.F(param.GetLabel(), value.y());
@@ -907,13 +907,13 @@ namespace QuadeRix
                 ResultTable fieldRow = (ResultTable) tables.GetAt(i);
                 if(fieldRow == null)
                     continue;
-                if (AddSignedElementId(fieldRow.y()) == 0)
+                if (AddSignedElementId(fieldRow.GetName()) == 0)
                     continue;
                 ((NetworkAdapterReader.AdapterEntry) state).Info.WJ(1);
 
                 inputParams.L();
-                fieldRow.H(inputParams, (RfcConnection) this, false);
-                ((NetworkAdapterReader.AdapterEntry) state).Info.F(fieldRow.y(), inputParams.y());
+                fieldRow.AppendSoapRows(inputParams, (RfcConnection) this, false);
+                ((NetworkAdapterReader.AdapterEntry) state).Info.F(fieldRow.GetName(), inputParams.y());
             }
 
             SendSoapRequest();
@@ -941,7 +941,7 @@ namespace QuadeRix
                             ResultTable fieldRow = (ResultTable) tables.GetAt(idx);
                             if(fieldRow != null)
                             {
-                                fieldRow.v((ISoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info
+                                fieldRow.ReadSoapRows((ISoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info
                                     , param.GetKind() == 17, ColumnStrIncluded);
                             }
                         }
@@ -952,12 +952,12 @@ namespace QuadeRix
                         }
                         else if(param.GetKind() == 1)
                         {
-                            ResultTable.KD(value);
+                            ResultTable.SoapDateToRfc(value);
                             param.SetName(value.y());
                         }
                         else if(param.GetKind() == 3)
                         {
-                            ResultTable.KU(value);
+                            ResultTable.SoapTimeToRfc(value);
                             param.SetName(value.y());
                         }
                         else
@@ -973,18 +973,18 @@ namespace QuadeRix
                 ResultTable fieldRow = (ResultTable) tables.GetAt(i);
                 if(fieldRow == null)
                     continue;
-                if (AddSignedElementId(fieldRow.y()) == 0)
+                if (AddSignedElementId(fieldRow.GetName()) == 0)
                     continue;
 
-                fieldRow.U((ISoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info, ColumnStrIncluded);
+                fieldRow.ReadSoapTable((ISoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info, ColumnStrIncluded);
 
                 // Per-row trace events are raised only when fireRows is true. CallSoapFunction
                 // passes IsUnicodeSession here, which is the SOAPFireTableRow option.
-                if(fireRows && fieldRow.o() > 0)
+                if(fireRows && fieldRow.GetRowCount() > 0)
                 {
-                    for(int j = 0; j < fieldRow.o(); ++j)
+                    for(int j = 0; j < fieldRow.GetRowCount(); ++j)
                     {
-                        OnTraceData(fieldRow.y(), fieldRow.c(j, (SapRfcNative) this));
+                        OnTraceData(fieldRow.GetName(), fieldRow.GetRowBytes(j, (SapRfcNative) this));
                     }
                 }
             }

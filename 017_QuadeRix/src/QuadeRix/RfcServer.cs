@@ -1288,7 +1288,7 @@ namespace QuadeRix
 
                 string tableName = EndianConverter.ReadPointerString(TableDescs[index].Name, (int)TableDescs[index].NameLength, isUnicodeMode);
 
-                if (!table.y().Equals(tableName))
+                if (!table.GetName().Equals(tableName))
                 {
                     throw new ConnectionException(508, "Internal table mapping error.");
                 }
@@ -1298,8 +1298,8 @@ namespace QuadeRix
                 rowLength = GetLengthRow(TableDescs[index].Handle);
                 TableDescs[index].RowLength = (uint)rowLength;
 
-                table.F(rowLength);
-                table.KK(0);
+                table.SetRowLength(rowLength);
+                table.SetRowCount(0);
 
                 // Native row indexes start at 1. A zero row pointer marks the end of the table.
                 for (row = 1; true; ++row)
@@ -1314,7 +1314,7 @@ namespace QuadeRix
                     rowBytes = new byte[rowLength];
                     Marshal.Copy(rowPointer, (byte[])rowBytes, 0, rowLength);
 
-                    table.G((byte[])rowBytes, this);
+                    table.AddConvertedRow((byte[])rowBytes, this);
                 }
             }
 
@@ -1395,7 +1395,7 @@ namespace QuadeRix
                     continue;
                 }
 
-                if (!table.y().Equals(tableName))
+                if (!table.GetName().Equals(tableName))
                 {
                     throw new ConnectionException(508, "Table indexing error.");
                 }
@@ -1407,10 +1407,10 @@ namespace QuadeRix
                 status = 0;
                 rowBuffer = IntPtr.Zero;
 
-                for (row = 0; (row < rowCount) && (row < table.o()); ++row)
+                for (row = 0; (row < rowCount) && (row < table.GetRowCount()); ++row)
                 {
                     rowData = new ByteBuffer5();
-                    rowData.SetBytes(table.c((int)row, this));
+                    rowData.SetBytes(table.GetRowBytes((int)row, this));
 
                     // Short rows are padded with spaces and every row is then cut to rowLength, so
                     // the native side always receives exactly rowLength bytes. For example, with
@@ -1468,10 +1468,10 @@ namespace QuadeRix
                     continue;
                 }
 
-                for (; row < table.o(); ++row)
+                for (; row < table.GetRowCount(); ++row)
                 {
                     rowData = new ByteBuffer5();
-                    rowData.SetBytes(table.c((int)row, this));
+                    rowData.SetBytes(table.GetRowBytes((int)row, this));
 
                     if (rowData.Length() != rowLength)
                     {
@@ -2552,128 +2552,128 @@ namespace QuadeRix
         {
             ResultTable controlTable = new ResultTable();
 
-            controlTable.E(false);
-            controlTable.Kh(isUnicodeMode);
-            controlTable.Ky(IntType);
-            controlTable.T("IDOC_CONTROL_REC_40");
+            controlTable.SetFireRows(false);
+            controlTable.SetUnicode(isUnicodeMode);
+            controlTable.SetIntegerOrder(IntType);
+            controlTable.SetName("IDOC_CONTROL_REC_40");
 
             if (isUnicodeMode)
             {
-                controlTable.F(1048);
+                controlTable.SetRowLength(1048);
 
-                controlTable.A("TABNAM", 0, 20, 'C');
-                controlTable.A("MANDT", 20, 6, 'C');
-                controlTable.A("DOCNUM", 26, 32, 'C');
-                controlTable.A("DOCREL", 58, 8, 'C');
-                controlTable.A("STATUS", 66, 4, 'C');
-                controlTable.A("DIRECT", 70, 2, 'C');
-                controlTable.A("OUTMOD", 72, 2, 'C');
-                controlTable.A("EXPRSS", 74, 2, 'C');
-                controlTable.A("TEST", 76, 2, 'C');
-                controlTable.A("IDOCTYP", 78, 60, 'C');
-                controlTable.A("CIMTYP", 138, 60, 'C');
-                controlTable.A("MESTYP", 198, 60, 'C');
-                controlTable.A("MESCOD", 258, 6, 'C');
-                controlTable.A("MESFCT", 264, 6, 'C');
-                controlTable.A("STD", 270, 2, 'C');
-                controlTable.A("STDVRS", 272, 12, 'C');
-                controlTable.A("STDMES", 284, 12, 'C');
-                controlTable.A("SNDPOR", 296, 20, 'C');
-                controlTable.A("SNDPRT", 316, 4, 'C');
-                controlTable.A("SNDPFC", 320, 4, 'C');
-                controlTable.A("SNDPRN", 324, 20, 'C');
-                controlTable.A("SNDSAD", 344, 42, 'C');
-                controlTable.A("SNDLAD", 386, 140, 'C');
-                controlTable.A("RCVPOR", 526, 20, 'C');
-                controlTable.A("RCVPRT", 546, 4, 'C');
-                controlTable.A("RCVPFC", 550, 4, 'C');
-                controlTable.A("RCVPRN", 554, 20, 'C');
-                controlTable.A("RCVSAD", 574, 42, 'C');
-                controlTable.A("RCVLAD", 616, 140, 'C');
-                controlTable.A("CREDAT", 756, 16, 'D');
-                controlTable.A("CRETIM", 772, 12, 'T');
-                controlTable.A("REFINT", 784, 28, 'C');
-                controlTable.A("REFGRP", 812, 28, 'C');
-                controlTable.A("REFMES", 840, 28, 'C');
-                controlTable.A("ARCKEY", 868, 140, 'C');
-                controlTable.A("SERIAL", 1008, 40, 'C');
+                controlTable.AddColumn("TABNAM", 0, 20, 'C');
+                controlTable.AddColumn("MANDT", 20, 6, 'C');
+                controlTable.AddColumn("DOCNUM", 26, 32, 'C');
+                controlTable.AddColumn("DOCREL", 58, 8, 'C');
+                controlTable.AddColumn("STATUS", 66, 4, 'C');
+                controlTable.AddColumn("DIRECT", 70, 2, 'C');
+                controlTable.AddColumn("OUTMOD", 72, 2, 'C');
+                controlTable.AddColumn("EXPRSS", 74, 2, 'C');
+                controlTable.AddColumn("TEST", 76, 2, 'C');
+                controlTable.AddColumn("IDOCTYP", 78, 60, 'C');
+                controlTable.AddColumn("CIMTYP", 138, 60, 'C');
+                controlTable.AddColumn("MESTYP", 198, 60, 'C');
+                controlTable.AddColumn("MESCOD", 258, 6, 'C');
+                controlTable.AddColumn("MESFCT", 264, 6, 'C');
+                controlTable.AddColumn("STD", 270, 2, 'C');
+                controlTable.AddColumn("STDVRS", 272, 12, 'C');
+                controlTable.AddColumn("STDMES", 284, 12, 'C');
+                controlTable.AddColumn("SNDPOR", 296, 20, 'C');
+                controlTable.AddColumn("SNDPRT", 316, 4, 'C');
+                controlTable.AddColumn("SNDPFC", 320, 4, 'C');
+                controlTable.AddColumn("SNDPRN", 324, 20, 'C');
+                controlTable.AddColumn("SNDSAD", 344, 42, 'C');
+                controlTable.AddColumn("SNDLAD", 386, 140, 'C');
+                controlTable.AddColumn("RCVPOR", 526, 20, 'C');
+                controlTable.AddColumn("RCVPRT", 546, 4, 'C');
+                controlTable.AddColumn("RCVPFC", 550, 4, 'C');
+                controlTable.AddColumn("RCVPRN", 554, 20, 'C');
+                controlTable.AddColumn("RCVSAD", 574, 42, 'C');
+                controlTable.AddColumn("RCVLAD", 616, 140, 'C');
+                controlTable.AddColumn("CREDAT", 756, 16, 'D');
+                controlTable.AddColumn("CRETIM", 772, 12, 'T');
+                controlTable.AddColumn("REFINT", 784, 28, 'C');
+                controlTable.AddColumn("REFGRP", 812, 28, 'C');
+                controlTable.AddColumn("REFMES", 840, 28, 'C');
+                controlTable.AddColumn("ARCKEY", 868, 140, 'C');
+                controlTable.AddColumn("SERIAL", 1008, 40, 'C');
             }
             else
             {
-                controlTable.F(524);
+                controlTable.SetRowLength(524);
 
-                controlTable.A("TABNAM", 0, 10, 'C');
-                controlTable.A("MANDT", 10, 3, 'C');
-                controlTable.A("DOCNUM", 13, 16, 'C');
-                controlTable.A("DOCREL", 29, 4, 'C');
-                controlTable.A("STATUS", 33, 2, 'C');
-                controlTable.A("DIRECT", 35, 1, 'C');
-                controlTable.A("OUTMOD", 36, 1, 'C');
-                controlTable.A("EXPRSS", 37, 1, 'C');
-                controlTable.A("TEST", 38, 1, 'C');
-                controlTable.A("IDOCTYP", 39, 30, 'C');
-                controlTable.A("CIMTYP", 69, 30, 'C');
-                controlTable.A("MESTYP", 99, 30, 'C');
-                controlTable.A("MESCOD", 129, 3, 'C');
-                controlTable.A("MESFCT", 132, 3, 'C');
-                controlTable.A("STD", 135, 1, 'C');
-                controlTable.A("STDVRS", 136, 6, 'C');
-                controlTable.A("STDMES", 142, 6, 'C');
-                controlTable.A("SNDPOR", 148, 10, 'C');
-                controlTable.A("SNDPRT", 158, 2, 'C');
-                controlTable.A("SNDPFC", 160, 2, 'C');
-                controlTable.A("SNDPRN", 162, 10, 'C');
-                controlTable.A("SNDSAD", 172, 21, 'C');
-                controlTable.A("SNDLAD", 193, 70, 'C');
-                controlTable.A("RCVPOR", 263, 10, 'C');
-                controlTable.A("RCVPRT", 273, 2, 'C');
-                controlTable.A("RCVPFC", 275, 2, 'C');
-                controlTable.A("RCVPRN", 277, 10, 'C');
-                controlTable.A("RCVSAD", 287, 21, 'C');
-                controlTable.A("RCVLAD", 308, 70, 'C');
-                controlTable.A("CREDAT", 378, 8, 'D');
-                controlTable.A("CRETIM", 386, 6, 'T');
-                controlTable.A("REFINT", 392, 14, 'C');
-                controlTable.A("REFGRP", 406, 14, 'C');
-                controlTable.A("REFMES", 420, 14, 'C');
-                controlTable.A("ARCKEY", 434, 70, 'C');
-                controlTable.A("SERIAL", 504, 20, 'C');
+                controlTable.AddColumn("TABNAM", 0, 10, 'C');
+                controlTable.AddColumn("MANDT", 10, 3, 'C');
+                controlTable.AddColumn("DOCNUM", 13, 16, 'C');
+                controlTable.AddColumn("DOCREL", 29, 4, 'C');
+                controlTable.AddColumn("STATUS", 33, 2, 'C');
+                controlTable.AddColumn("DIRECT", 35, 1, 'C');
+                controlTable.AddColumn("OUTMOD", 36, 1, 'C');
+                controlTable.AddColumn("EXPRSS", 37, 1, 'C');
+                controlTable.AddColumn("TEST", 38, 1, 'C');
+                controlTable.AddColumn("IDOCTYP", 39, 30, 'C');
+                controlTable.AddColumn("CIMTYP", 69, 30, 'C');
+                controlTable.AddColumn("MESTYP", 99, 30, 'C');
+                controlTable.AddColumn("MESCOD", 129, 3, 'C');
+                controlTable.AddColumn("MESFCT", 132, 3, 'C');
+                controlTable.AddColumn("STD", 135, 1, 'C');
+                controlTable.AddColumn("STDVRS", 136, 6, 'C');
+                controlTable.AddColumn("STDMES", 142, 6, 'C');
+                controlTable.AddColumn("SNDPOR", 148, 10, 'C');
+                controlTable.AddColumn("SNDPRT", 158, 2, 'C');
+                controlTable.AddColumn("SNDPFC", 160, 2, 'C');
+                controlTable.AddColumn("SNDPRN", 162, 10, 'C');
+                controlTable.AddColumn("SNDSAD", 172, 21, 'C');
+                controlTable.AddColumn("SNDLAD", 193, 70, 'C');
+                controlTable.AddColumn("RCVPOR", 263, 10, 'C');
+                controlTable.AddColumn("RCVPRT", 273, 2, 'C');
+                controlTable.AddColumn("RCVPFC", 275, 2, 'C');
+                controlTable.AddColumn("RCVPRN", 277, 10, 'C');
+                controlTable.AddColumn("RCVSAD", 287, 21, 'C');
+                controlTable.AddColumn("RCVLAD", 308, 70, 'C');
+                controlTable.AddColumn("CREDAT", 378, 8, 'D');
+                controlTable.AddColumn("CRETIM", 386, 6, 'T');
+                controlTable.AddColumn("REFINT", 392, 14, 'C');
+                controlTable.AddColumn("REFGRP", 406, 14, 'C');
+                controlTable.AddColumn("REFMES", 420, 14, 'C');
+                controlTable.AddColumn("ARCKEY", 434, 70, 'C');
+                controlTable.AddColumn("SERIAL", 504, 20, 'C');
             }
 
             TableList.AddItem(controlTable);
 
             ResultTable dataTable = new ResultTable();
 
-            dataTable.E(false);
-            dataTable.Kh(isUnicodeMode);
-            dataTable.Ky(IntType);
-            dataTable.T("IDOC_DATA_REC_40");
+            dataTable.SetFireRows(false);
+            dataTable.SetUnicode(isUnicodeMode);
+            dataTable.SetIntegerOrder(IntType);
+            dataTable.SetName("IDOC_DATA_REC_40");
 
             if (isUnicodeMode)
             {
                 // The data row is 126 + 2000 = 2126 bytes in Unicode and 63 + 1000 = 1063 bytes
                 // otherwise. SDATA is the last field in both.
-                dataTable.F(2126);
+                dataTable.SetRowLength(2126);
 
-                dataTable.A("SEGNAM", 0, 60, 'C');
-                dataTable.A("MANDT", 60, 6, 'C');
-                dataTable.A("DOCNUM", 66, 32, 'C');
-                dataTable.A("SEGNUM", 98, 12, 'C');
-                dataTable.A("PSGNUM", 110, 12, 'N');
-                dataTable.A("HLEVEL", 122, 4, 'C');
-                dataTable.A("SDATA", 126, 2000, 'C');
+                dataTable.AddColumn("SEGNAM", 0, 60, 'C');
+                dataTable.AddColumn("MANDT", 60, 6, 'C');
+                dataTable.AddColumn("DOCNUM", 66, 32, 'C');
+                dataTable.AddColumn("SEGNUM", 98, 12, 'C');
+                dataTable.AddColumn("PSGNUM", 110, 12, 'N');
+                dataTable.AddColumn("HLEVEL", 122, 4, 'C');
+                dataTable.AddColumn("SDATA", 126, 2000, 'C');
             }
             else
             {
-                dataTable.F(1063);
+                dataTable.SetRowLength(1063);
 
-                dataTable.A("SEGNAM", 0, 30, 'C');
-                dataTable.A("MANDT", 30, 3, 'C');
-                dataTable.A("DOCNUM", 33, 16, 'C');
-                dataTable.A("SEGNUM", 49, 6, 'C');
-                dataTable.A("PSGNUM", 55, 6, 'N');
-                dataTable.A("HLEVEL", 61, 2, 'C');
-                dataTable.A("SDATA", 63, 1000, 'C');
+                dataTable.AddColumn("SEGNAM", 0, 30, 'C');
+                dataTable.AddColumn("MANDT", 30, 3, 'C');
+                dataTable.AddColumn("DOCNUM", 33, 16, 'C');
+                dataTable.AddColumn("SEGNUM", 49, 6, 'C');
+                dataTable.AddColumn("PSGNUM", 55, 6, 'N');
+                dataTable.AddColumn("HLEVEL", 61, 2, 'C');
+                dataTable.AddColumn("SDATA", 63, 1000, 'C');
             }
 
             TableList.AddItem(dataTable);
@@ -2694,132 +2694,132 @@ namespace QuadeRix
         {
             ResultTable controlTable = new ResultTable();
 
-            controlTable.E(false);
-            controlTable.Kh(isUnicodeMode);
-            controlTable.Ky(IntType);
-            controlTable.T("IDOC_CONTROL");
+            controlTable.SetFireRows(false);
+            controlTable.SetUnicode(isUnicodeMode);
+            controlTable.SetIntegerOrder(IntType);
+            controlTable.SetName("IDOC_CONTROL");
 
             if (isUnicodeMode)
             {
-                controlTable.F(928);
+                controlTable.SetRowLength(928);
 
-                controlTable.A("TABNAM", 0, 20, 'C');
-                controlTable.A("MANDT", 20, 6, 'C');
-                controlTable.A("DOCNUM", 26, 32, 'C');
-                controlTable.A("DOCREL", 58, 8, 'C');
-                controlTable.A("STATUS", 66, 4, 'C');
-                controlTable.A("DOCTYP", 70, 16, 'C');
-                controlTable.A("DIRECT", 86, 2, 'C');
-                controlTable.A("RCVPOR", 88, 20, 'C');
-                controlTable.A("RCVPRT", 108, 4, 'C');
-                controlTable.A("RCVPRN", 112, 20, 'C');
-                controlTable.A("RCVSAD", 132, 42, 'C');
-                controlTable.A("RCVLAD", 174, 140, 'C');
-                controlTable.A("STD", 314, 2, 'C');
-                controlTable.A("STDVRS", 316, 12, 'C');
-                controlTable.A("STDMES", 328, 12, 'C');
-                controlTable.A("MESCOD", 340, 6, 'C');
-                controlTable.A("MESFCT", 346, 6, 'C');
-                controlTable.A("OUTMOD", 352, 2, 'C');
-                controlTable.A("TEST", 354, 2, 'C');
-                controlTable.A("SNDPOR", 356, 20, 'C');
-                controlTable.A("SNDPRT", 376, 4, 'C');
-                controlTable.A("SNDPRN", 380, 20, 'C');
-                controlTable.A("SNDSAD", 400, 42, 'C');
-                controlTable.A("SNDLAD", 442, 140, 'C');
-                controlTable.A("REFINT", 582, 28, 'C');
-                controlTable.A("REFGRP", 610, 28, 'C');
-                controlTable.A("REFMES", 638, 28, 'C');
-                controlTable.A("ARCKEY", 666, 140, 'C');
-                controlTable.A("CREDAT", 806, 16, 'D');
-                controlTable.A("CRETIM", 822, 12, 'T');
-                controlTable.A("MESTYP", 834, 12, 'C');
-                controlTable.A("IDOCTYP", 846, 16, 'C');
-                controlTable.A("CIMTYP", 862, 16, 'C');
-                controlTable.A("RCVPFC", 878, 4, 'C');
-                controlTable.A("SNDPFC", 882, 4, 'C');
-                controlTable.A("SERIAL", 886, 40, 'C');
-                controlTable.A("EXPRSS", 926, 2, 'C');
+                controlTable.AddColumn("TABNAM", 0, 20, 'C');
+                controlTable.AddColumn("MANDT", 20, 6, 'C');
+                controlTable.AddColumn("DOCNUM", 26, 32, 'C');
+                controlTable.AddColumn("DOCREL", 58, 8, 'C');
+                controlTable.AddColumn("STATUS", 66, 4, 'C');
+                controlTable.AddColumn("DOCTYP", 70, 16, 'C');
+                controlTable.AddColumn("DIRECT", 86, 2, 'C');
+                controlTable.AddColumn("RCVPOR", 88, 20, 'C');
+                controlTable.AddColumn("RCVPRT", 108, 4, 'C');
+                controlTable.AddColumn("RCVPRN", 112, 20, 'C');
+                controlTable.AddColumn("RCVSAD", 132, 42, 'C');
+                controlTable.AddColumn("RCVLAD", 174, 140, 'C');
+                controlTable.AddColumn("STD", 314, 2, 'C');
+                controlTable.AddColumn("STDVRS", 316, 12, 'C');
+                controlTable.AddColumn("STDMES", 328, 12, 'C');
+                controlTable.AddColumn("MESCOD", 340, 6, 'C');
+                controlTable.AddColumn("MESFCT", 346, 6, 'C');
+                controlTable.AddColumn("OUTMOD", 352, 2, 'C');
+                controlTable.AddColumn("TEST", 354, 2, 'C');
+                controlTable.AddColumn("SNDPOR", 356, 20, 'C');
+                controlTable.AddColumn("SNDPRT", 376, 4, 'C');
+                controlTable.AddColumn("SNDPRN", 380, 20, 'C');
+                controlTable.AddColumn("SNDSAD", 400, 42, 'C');
+                controlTable.AddColumn("SNDLAD", 442, 140, 'C');
+                controlTable.AddColumn("REFINT", 582, 28, 'C');
+                controlTable.AddColumn("REFGRP", 610, 28, 'C');
+                controlTable.AddColumn("REFMES", 638, 28, 'C');
+                controlTable.AddColumn("ARCKEY", 666, 140, 'C');
+                controlTable.AddColumn("CREDAT", 806, 16, 'D');
+                controlTable.AddColumn("CRETIM", 822, 12, 'T');
+                controlTable.AddColumn("MESTYP", 834, 12, 'C');
+                controlTable.AddColumn("IDOCTYP", 846, 16, 'C');
+                controlTable.AddColumn("CIMTYP", 862, 16, 'C');
+                controlTable.AddColumn("RCVPFC", 878, 4, 'C');
+                controlTable.AddColumn("SNDPFC", 882, 4, 'C');
+                controlTable.AddColumn("SERIAL", 886, 40, 'C');
+                controlTable.AddColumn("EXPRSS", 926, 2, 'C');
             }
             else
             {
-                controlTable.F(464);
+                controlTable.SetRowLength(464);
 
-                controlTable.A("TABNAM", 0, 10, 'C');
-                controlTable.A("MANDT", 10, 3, 'C');
-                controlTable.A("DOCNUM", 13, 16, 'C');
-                controlTable.A("DOCREL", 29, 4, 'C');
-                controlTable.A("STATUS", 33, 2, 'C');
-                controlTable.A("DOCTYP", 35, 8, 'C');
-                controlTable.A("DIRECT", 43, 1, 'C');
-                controlTable.A("RCVPOR", 44, 10, 'C');
-                controlTable.A("RCVPRT", 54, 2, 'C');
-                controlTable.A("RCVPRN", 56, 10, 'C');
-                controlTable.A("RCVSAD", 66, 21, 'C');
-                controlTable.A("RCVLAD", 87, 70, 'C');
-                controlTable.A("STD", 157, 1, 'C');
-                controlTable.A("STDVRS", 158, 6, 'C');
-                controlTable.A("STDMES", 164, 6, 'C');
-                controlTable.A("MESCOD", 170, 3, 'C');
-                controlTable.A("MESFCT", 173, 3, 'C');
-                controlTable.A("OUTMOD", 176, 1, 'C');
-                controlTable.A("TEST", 177, 1, 'C');
-                controlTable.A("SNDPOR", 178, 10, 'C');
-                controlTable.A("SNDPRT", 188, 2, 'C');
-                controlTable.A("SNDPRN", 190, 10, 'C');
-                controlTable.A("SNDSAD", 200, 21, 'C');
-                controlTable.A("SNDLAD", 221, 70, 'C');
-                controlTable.A("REFINT", 291, 14, 'C');
-                controlTable.A("REFGRP", 305, 14, 'C');
-                controlTable.A("REFMES", 319, 14, 'C');
-                controlTable.A("ARCKEY", 333, 70, 'C');
-                controlTable.A("CREDAT", 403, 8, 'D');
-                controlTable.A("CRETIM", 411, 6, 'T');
-                controlTable.A("MESTYP", 417, 6, 'C');
-                controlTable.A("IDOCTYP", 423, 8, 'C');
-                controlTable.A("CIMTYP", 431, 8, 'C');
-                controlTable.A("RCVPFC", 439, 2, 'C');
-                controlTable.A("SNDPFC", 441, 2, 'C');
-                controlTable.A("SERIAL", 443, 20, 'C');
-                controlTable.A("EXPRSS", 463, 1, 'C');
+                controlTable.AddColumn("TABNAM", 0, 10, 'C');
+                controlTable.AddColumn("MANDT", 10, 3, 'C');
+                controlTable.AddColumn("DOCNUM", 13, 16, 'C');
+                controlTable.AddColumn("DOCREL", 29, 4, 'C');
+                controlTable.AddColumn("STATUS", 33, 2, 'C');
+                controlTable.AddColumn("DOCTYP", 35, 8, 'C');
+                controlTable.AddColumn("DIRECT", 43, 1, 'C');
+                controlTable.AddColumn("RCVPOR", 44, 10, 'C');
+                controlTable.AddColumn("RCVPRT", 54, 2, 'C');
+                controlTable.AddColumn("RCVPRN", 56, 10, 'C');
+                controlTable.AddColumn("RCVSAD", 66, 21, 'C');
+                controlTable.AddColumn("RCVLAD", 87, 70, 'C');
+                controlTable.AddColumn("STD", 157, 1, 'C');
+                controlTable.AddColumn("STDVRS", 158, 6, 'C');
+                controlTable.AddColumn("STDMES", 164, 6, 'C');
+                controlTable.AddColumn("MESCOD", 170, 3, 'C');
+                controlTable.AddColumn("MESFCT", 173, 3, 'C');
+                controlTable.AddColumn("OUTMOD", 176, 1, 'C');
+                controlTable.AddColumn("TEST", 177, 1, 'C');
+                controlTable.AddColumn("SNDPOR", 178, 10, 'C');
+                controlTable.AddColumn("SNDPRT", 188, 2, 'C');
+                controlTable.AddColumn("SNDPRN", 190, 10, 'C');
+                controlTable.AddColumn("SNDSAD", 200, 21, 'C');
+                controlTable.AddColumn("SNDLAD", 221, 70, 'C');
+                controlTable.AddColumn("REFINT", 291, 14, 'C');
+                controlTable.AddColumn("REFGRP", 305, 14, 'C');
+                controlTable.AddColumn("REFMES", 319, 14, 'C');
+                controlTable.AddColumn("ARCKEY", 333, 70, 'C');
+                controlTable.AddColumn("CREDAT", 403, 8, 'D');
+                controlTable.AddColumn("CRETIM", 411, 6, 'T');
+                controlTable.AddColumn("MESTYP", 417, 6, 'C');
+                controlTable.AddColumn("IDOCTYP", 423, 8, 'C');
+                controlTable.AddColumn("CIMTYP", 431, 8, 'C');
+                controlTable.AddColumn("RCVPFC", 439, 2, 'C');
+                controlTable.AddColumn("SNDPFC", 441, 2, 'C');
+                controlTable.AddColumn("SERIAL", 443, 20, 'C');
+                controlTable.AddColumn("EXPRSS", 463, 1, 'C');
             }
 
             TableList.AddItem(controlTable);
 
             ResultTable dataTable = new ResultTable();
 
-            dataTable.E(false);
-            dataTable.Kh(isUnicodeMode);
-            dataTable.Ky(IntType);
-            dataTable.T("IDOC_DATA");
+            dataTable.SetFireRows(false);
+            dataTable.SetUnicode(isUnicodeMode);
+            dataTable.SetIntegerOrder(IntType);
+            dataTable.SetName("IDOC_DATA");
 
             if (isUnicodeMode)
             {
-                dataTable.F(2110);
+                dataTable.SetRowLength(2110);
 
-                dataTable.A("TABNAM", 0, 20, 'C');
-                dataTable.A("MANDT", 20, 6, 'C');
-                dataTable.A("DOCNUM", 26, 32, 'C');
-                dataTable.A("SEGNUM", 58, 12, 'C');
-                dataTable.A("SEGNAM", 70, 20, 'C');
-                dataTable.A("PSGNUM", 90, 12, 'C');
-                dataTable.A("HLEVEL", 102, 4, 'C');
-                dataTable.A("DTINT2", 106, 4, 'C');
-                dataTable.A("SDATA", 110, 2000, 'C');
+                dataTable.AddColumn("TABNAM", 0, 20, 'C');
+                dataTable.AddColumn("MANDT", 20, 6, 'C');
+                dataTable.AddColumn("DOCNUM", 26, 32, 'C');
+                dataTable.AddColumn("SEGNUM", 58, 12, 'C');
+                dataTable.AddColumn("SEGNAM", 70, 20, 'C');
+                dataTable.AddColumn("PSGNUM", 90, 12, 'C');
+                dataTable.AddColumn("HLEVEL", 102, 4, 'C');
+                dataTable.AddColumn("DTINT2", 106, 4, 'C');
+                dataTable.AddColumn("SDATA", 110, 2000, 'C');
             }
             else
             {
-                dataTable.F(1055);
+                dataTable.SetRowLength(1055);
 
-                dataTable.A("TABNAM", 0, 10, 'C');
-                dataTable.A("MANDT", 10, 3, 'C');
-                dataTable.A("DOCNUM", 13, 16, 'C');
-                dataTable.A("SEGNUM", 29, 6, 'C');
-                dataTable.A("SEGNAM", 35, 10, 'C');
-                dataTable.A("PSGNUM", 45, 6, 'C');
-                dataTable.A("HLEVEL", 51, 2, 'C');
-                dataTable.A("DTINT2", 53, 2, 'C');
-                dataTable.A("SDATA", 55, 1000, 'C');
+                dataTable.AddColumn("TABNAM", 0, 10, 'C');
+                dataTable.AddColumn("MANDT", 10, 3, 'C');
+                dataTable.AddColumn("DOCNUM", 13, 16, 'C');
+                dataTable.AddColumn("SEGNUM", 29, 6, 'C');
+                dataTable.AddColumn("SEGNAM", 35, 10, 'C');
+                dataTable.AddColumn("PSGNUM", 45, 6, 'C');
+                dataTable.AddColumn("HLEVEL", 51, 2, 'C');
+                dataTable.AddColumn("DTINT2", 53, 2, 'C');
+                dataTable.AddColumn("SDATA", 55, 1000, 'C');
             }
 
             TableList.AddItem(dataTable);
