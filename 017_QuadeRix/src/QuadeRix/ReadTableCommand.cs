@@ -81,11 +81,11 @@ namespace QuadeRix {
         }
         public ElementList HasValidHeader() {
             this.link.Source.CheckRowIndex(this.tableIndex);
-            object value = this.link.Source.GetRow(this.tableIndex).y();
+            object value = this.link.Source.GetRow(this.tableIndex).GetValues();
             return (ElementList) value;
         }
         public ElementList GetCurrentTable() {
-            object value = this.settings.y();
+            object value = this.settings.GetValues();
             return (value as ElementList);
         }
         public int GetExportParams() {
@@ -115,7 +115,7 @@ namespace QuadeRix {
             this.link.Next.L();
             this.link.Source.ClearRows();
             this.link.Source.SetFireRows(false);
-            this.settings.b();
+            this.settings.Clear();
             this.link.Position = 0;
             this.nextIndex = 0;
             this.tableIndex = 0;
@@ -194,7 +194,7 @@ namespace QuadeRix {
                 while (rowNumber < (options as StringList).S()) {
                     object table = ((RfcConnection) this).GetCurrentTable();
                     object row = (table as ResultTable).GetRow(rowNumber);
-                    (row as TableRow).k(0, EncodingHelper.EncodeDefault((options as StringList).G(rowNumber)));
+                    (row as TableRow).SetData(0, EncodingHelper.EncodeDefault((options as StringList).G(rowNumber)));
                     rowNumber++;
                 }
             }
@@ -220,7 +220,7 @@ namespace QuadeRix {
                     while (rowNumber < (fields as StringList).S()) {
                         object table = ((RfcConnection) this).GetCurrentTable();
                         object row = (table as ResultTable).GetRow(rowNumber);
-                        (row as TableRow).k(0, EncodingHelper.EncodeDefault((fields as StringList).G(rowNumber)));
+                        (row as TableRow).SetData(0, EncodingHelper.EncodeDefault((fields as StringList).G(rowNumber)));
                         rowNumber++;
                     }
                 }
@@ -252,11 +252,11 @@ namespace QuadeRix {
                 object row = (table as ResultTable).GetRow(fieldRow);
                 object type = new TextBuffer2();
                 object fieldName = new TextBuffer2();
-                (type as TextBuffer2).k((row as TableRow).dN("TYPE"), 1);
-                (fieldName as TextBuffer2).L((row as TableRow).dN("FIELDNAME"));
+                (type as TextBuffer2).k((row as TableRow).GetText("TYPE"), 1);
+                (fieldName as TextBuffer2).L((row as TableRow).GetText("FIELDNAME"));
                 (fieldName as TextBuffer2).b();
-                int offset = this.ParseInt((row as TableRow).dN("OFFSET"));
-                int length = this.ParseInt((row as TableRow).dN("LENGTH"));
+                int offset = this.ParseInt((row as TableRow).GetText("OFFSET"));
+                int length = this.ParseInt((row as TableRow).GetText("LENGTH"));
                 this.link.Source.AddColumn((fieldName as TextBuffer2).y(), offset, length, (type as TextBuffer2).bu(0));
                 fieldRow++;
             }
@@ -276,18 +276,18 @@ namespace QuadeRix {
                 object table = ((RfcConnection) this).GetCurrentTable();
                 object row = (table as ResultTable).GetRow(dataRow);
                 object bytes = new ByteBuffer();
-                (bytes as ByteBuffer).j((row as TableRow).dd(0));
+                (bytes as ByteBuffer).j((row as TableRow).GetData(0));
                 flag = convertText;
                 if (flag) {
                     // With conversion on, the row's text value is appended as converted bytes in
                     // addition to the raw bytes.
-                    object text = ((DbColumn) (row as TableRow).y().k(0)).GetTextValue();
+                    object text = ((DbColumn) (row as TableRow).GetValues().k(0)).GetTextValue();
                     (bytes as ByteBuffer).j(QuadeRix.EndianConverter.GetStringBytes((text as string), true));
                 }
                 // Pads the record with spaces up to the row width so columns at the end that the
                 // server trimmed still fall inside their offsets. For a width of 20 and 14 bytes
                 // read, spaces are added until at least 20 bytes are present.
-                int width = (row as TableRow).dO(0);
+                int width = (row as TableRow).GetWidth(0);
                 while (width > (bytes as ByteBuffer).r()) (bytes as ByteBuffer).U(QuadeRix.EndianConverter.GetStringBytes(" ", convertText));
                 this.link.Source.AddRow((bytes as ByteBuffer).o(), ((QuadeRix.SapRfcNative) this), false, convertText);
                 dataRow++;
@@ -318,20 +318,20 @@ namespace QuadeRix {
             flag = this.CompareOrdinal(this.GetCurrentTableName(), "DFIES_TAB") != 0;
             if (flag) throw new ConnectionException(ReadTableCommand.ErrorParameter, "Can't find table parameter DFIES_TAB in function DDIF_FIELDINFO_GET.");
             // Earlier field details are dropped so the list holds only the fields of this table.
-            this.settings.b();
+            this.settings.Clear();
             int rowNumber = 0;
             while (rowNumber < this.GetRowCount()) {
                 object table = ((RfcConnection) this).GetCurrentTable();
                 object row = (table as ResultTable).GetRow(rowNumber);
                 object type = new TextBuffer2();
                 object fieldName = new TextBuffer2();
-                (type as TextBuffer2).k((row as TableRow).dN("INTTYPE"), 1);
-                (fieldName as TextBuffer2).L((row as TableRow).dN("FIELDNAME"));
+                (type as TextBuffer2).k((row as TableRow).GetText("INTTYPE"), 1);
+                (fieldName as TextBuffer2).L((row as TableRow).GetText("FIELDNAME"));
                 (fieldName as TextBuffer2).b();
-                int offset = this.ParseInt((row as TableRow).dN("OFFSET"));
-                int length = this.ParseInt((row as TableRow).dN("INTLEN"));
-                int decimals = this.ParseInt((row as TableRow).dN("DECIMALS"));
-                this.settings.P((fieldName as TextBuffer2).y(), length, this.GetTypeIndex((type as TextBuffer2).bu(0)), decimals, offset);
+                int offset = this.ParseInt((row as TableRow).GetText("OFFSET"));
+                int length = this.ParseInt((row as TableRow).GetText("INTLEN"));
+                int decimals = this.ParseInt((row as TableRow).GetText("DECIMALS"));
+                this.settings.AddColumn((fieldName as TextBuffer2).y(), length, this.GetTypeIndex((type as TextBuffer2).bu(0)), decimals, offset);
                 rowNumber++;
             }
         }
@@ -354,7 +354,7 @@ namespace QuadeRix {
             if (flag) throw new ConnectionException(QuadeRix.RfcConnection.ErrorTableIndexRange, "Index out of range.");
             object table = ((RfcConnection) this).GetCurrentTable();
             object row = (table as ResultTable).GetRow(index);
-            result.L((row as TableRow).dN(column));
+            result.L((row as TableRow).GetText(column));
         }
         /// <summary>
         /// Splits text on the separator into result, clearing result first and keeping only
@@ -378,7 +378,7 @@ namespace QuadeRix {
             bool match = option.H("TableFieldDecimal");
             if (match) {
                 int index = option.q();
-                return ((object) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.settings.ds(index), 73, 68) as string);
+                return ((object) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.settings.GetDecimals(index), 73, 68) as string);
             }
             match = option.H("CustomReadTableFunction");
             if (match) {

@@ -255,7 +255,7 @@ namespace QuadeRix
 		public ElementList GetSignatureAlgorithm()
 		{
 			GetTimeoutValue();
-			object obj = resultTable.GetRow(rowState.ItemCount).y();
+			object obj = resultTable.GetRow(rowState.ItemCount).GetValues();
 			return (ElementList)obj;
 		}
 
@@ -681,7 +681,7 @@ namespace QuadeRix
 						resultTable.AddBlankRow();
 						currentRow = resultTable.GetRow(resultTable.GetRowCount() - 1);
 					}
-					(currentRow as TableRow).k(fieldIndex, value.o());
+					(currentRow as TableRow).SetData(fieldIndex, value.o());
 					fieldIndex++;
 					// The cursor wraps at the number of fields from the list description, so a
 					// query with 3 fields fills result rows with the values 0,1,2, then 0,1,2 and

@@ -207,10 +207,10 @@ namespace QuadeRix
 			{
 				Array.Copy(blank, 0, data, i, blank.Length);
 			}
-			for (int i = 0; i < columns.GetCount() && i < tableRow.y().GetCount(); i++)
+			for (int i = 0; i < columns.GetCount() && i < tableRow.GetValues().GetCount(); i++)
 			{
 				DbColumn column = (DbColumn)columns[i];
-				byte[] value = tableRow.dd(i);
+				byte[] value = tableRow.GetData(i);
 				if (column.GetColumnType() == 0 || column.GetColumnType() == 6 || column.GetColumnType() == 1 || column.GetColumnType() == 3)
 				{
 					value = EndianConverter.GetStringBytes(Encoding.Default.GetString(value), isUnicode);
@@ -239,7 +239,7 @@ namespace QuadeRix
 		/// <summary>The columns holding the values of one row.</summary>
 		public ElementList GetColumns(int row, SapRfcNative connection)
 		{
-			return GetRow(row).y();
+			return GetRow(row).GetValues();
 		}
 
 		private ElementList NewColumns()
@@ -290,7 +290,7 @@ namespace QuadeRix
 		
 		private static void AppendColumns(TextBuffer2 value, TableRow row, bool trim)
 		{
-			ElementList values = row.y();
+			ElementList values = row.GetValues();
 			for (int i = 0; i < values.GetCount(); i++)
 			{
 				DbColumn column = (DbColumn)values[i];
@@ -339,7 +339,7 @@ namespace QuadeRix
 		private void ReadRow(System.Xml.XmlNode item, bool convert)
 		{
 			AddBlankRow();
-			ElementList values = GetRow(rows.GetCount() - 1).y();
+			ElementList values = GetRow(rows.GetCount() - 1).GetValues();
 			for (int i = 0; i < values.GetCount(); i++)
 			{
 				DbColumn column = (DbColumn)values[i];

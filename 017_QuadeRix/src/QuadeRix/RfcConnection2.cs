@@ -520,7 +520,7 @@ namespace QuadeRix
 				fields = (ResultTable) ((ElementList) tables).GetAt(0);
 				exid = new TextBuffer2();
 				row = (TableRow) (object) fields.GetRow(0);
-				exid.L(row.dN("EXID"));
+				exid.L(row.GetText("EXID"));
 
 				if(exid.j() == 0
 					|| exid.bu(0) != 'L')
@@ -529,7 +529,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					referencedName.L(row.dN("FIELDNAME"));
+					referencedName.L(row.GetText("FIELDNAME"));
 					referencedName.b();
 					rv = true;
 				}
@@ -551,11 +551,11 @@ namespace QuadeRix
 				for(int i = 0; i < fields.GetRowCount(); ++i)
 				{
 					TableRow row = (TableRow) (object) fields.GetRow(i);
-					fieldName.L(row.dN("FIELDNAME"));
-					offset.L(row.dN("OFFSET"));
-					length.L(row.dN("INTLENGTH"));
-					decimals.L(row.dN("DECIMALS"));
-					exid.L(row.dN("EXID"));
+					fieldName.L(row.GetText("FIELDNAME"));
+					offset.L(row.GetText("OFFSET"));
+					length.L(row.GetText("INTLENGTH"));
+					decimals.L(row.GetText("DECIMALS"));
+					exid.L(row.GetText("EXID"));
 
 					if(exid.j() == 0 || exid.bu(0) == 'L')
 						continue;
@@ -661,13 +661,13 @@ namespace QuadeRix
 					for(int i = 0; i < fields.GetRowCount(); ++i)
 					{
 						TableRow row = (TableRow) (object) fields.GetRow(i);
-						fieldName.L(row.dN("FIELDNAME"));
+						fieldName.L(row.GetText("FIELDNAME"));
 						// Only the B1 offset and length pair is read. The B2 and B4 columns are
 						// declared but never copied into resultTable.
-						offset.L(row.dN("OFFSET_B1"));
-						length.L(row.dN("LENGTH_B1"));
-						decimals.L(row.dN("DECIMALS"));
-						exid.L(row.dN("EXID"));
+						offset.L(row.GetText("OFFSET_B1"));
+						length.L(row.GetText("LENGTH_B1"));
+						decimals.L(row.GetText("DECIMALS"));
+						exid.L(row.GetText("EXID"));
 
 						// Unlike the other parsers, this one skips only rows with an empty EXID.
 						// Rows whose EXID is 'L' are kept here.
@@ -783,7 +783,7 @@ namespace QuadeRix
 			int tableLength;
 			// The 'X' columns arrive as raw bytes and are read as big-endian integers. TABLEN is
 			// the 4 bytes at header offset 91.
-			tableLength = EndianConverter.ReadBigEndianInt32((byte[]) headerRow.dJ("TABLEN"), 0);
+			tableLength = EndianConverter.ReadBigEndianInt32((byte[]) headerRow.GetData("TABLEN"), 0);
 			resultTable.SetRowLength(tableLength);
 			TextBuffer2 fieldName = new TextBuffer2();
 			TextBuffer2 exid = new TextBuffer2();
@@ -791,18 +791,18 @@ namespace QuadeRix
 			for(int i = 0; i < nameTab.GetRowCount(); ++i)
 			{
 				TableRow row = (TableRow) (object) nameTab.GetRow(i);
-				fieldName.L(row.dN("FIELDNAME"));
+				fieldName.L(row.GetText("FIELDNAME"));
 
 				int offset;
-				offset = EndianConverter.ReadBigEndianInt32((byte[]) row.dJ("OFFSET"), 0);
+				offset = EndianConverter.ReadBigEndianInt32((byte[]) row.GetData("OFFSET"), 0);
 				int dbLength;
-				dbLength = EndianConverter.ReadBigEndianInt32((byte[]) row.dJ("DBLENGTH2"), 0);
+				dbLength = EndianConverter.ReadBigEndianInt32((byte[]) row.GetData("DBLENGTH2"), 0);
 				int decimals;
 				// DECIMALS is a single byte, so its value is taken directly, in the range 0 to
 				// 255.
-				decimals = ((byte[]) row.dJ("DECIMALS"))[0];
+				decimals = ((byte[]) row.GetData("DECIMALS"))[0];
 
-				exid.L(row.dN("EXID"));
+				exid.L(row.GetText("EXID"));
 
 				if(exid.j() == 0 || exid.bu(0) == 'L')
 					continue;

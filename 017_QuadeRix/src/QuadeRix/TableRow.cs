@@ -27,7 +27,7 @@ namespace QuadeRix
 			Raw = raw;
 		}
 
-		public ElementList y()
+		public ElementList GetValues()
 		{
 			return values;
 		}
@@ -46,37 +46,37 @@ namespace QuadeRix
 		}
 
 		/// <summary>The text of the named column.</summary>
-		public string dN(string name)
+		public string GetText(string name)
 		{
 			return Find(name).GetDataString();
 		}
 
 		/// <summary>The bytes of the named column.</summary>
-		public byte[] dJ(string name)
+		public byte[] GetData(string name)
 		{
 			return Find(name).GetData();
 		}
 
-		public byte[] dd(int index)
+		public byte[] GetData(int index)
 		{
 			return ((DbColumn)values[index]).GetData();
 		}
 
 		/// <summary>The width of a column in bytes.</summary>
-		public int dO(int index)
+		public int GetWidth(int index)
 		{
 			return ((DbColumn)values[index]).GetSize();
 		}
 
 		/// <summary>Removes the columns.</summary>
-		public void b()
+		public void Clear()
 		{
 			values = new ElementList();
 			Raw = null;
 		}
 
 		/// <summary>Adds a column description: name, width, type code, decimals and offset.</summary>
-		public void P(string name, int length, int type, int decimals, int offset)
+		public void AddColumn(string name, int length, int type, int decimals, int offset)
 		{
 			DbColumn column = new DbColumn(name, length, type, decimals, offset, length, false);
 			column.SetIndex(values.GetCount());
@@ -84,13 +84,13 @@ namespace QuadeRix
 		}
 
 		/// <summary>The decimals of a column description.</summary>
-		public int ds(int index)
+		public int GetDecimals(int index)
 		{
 			return ((DbColumn)values[index]).Format;
 		}
 
 		/// <summary>Sets a column's bytes; the row's raw bytes are rebuilt from the columns.</summary>
-		public void k(int index, byte[] data)
+		public void SetData(int index, byte[] data)
 		{
 			((DbColumn)values[index]).SetRawBytes(data);
 			Raw = null;
