@@ -67,15 +67,15 @@ namespace QuadeRix
 				
 				self.session.A = (SshSession2)(object)client;
 				
-				session.A.c("");
+				session.A.SetLocalFile("");
 				
 				session.A.SetLocalPort(0);
 				
-				session.A.m(false);
+				session.A.SetOverwrite(false);
 				
 				session.A.StringToString("");
 				
-				session.A.xK("");
+				session.A.SetRemotePath("");
 				
 				// Sets the default auth mode to 2, which is the same value as AuthPassword.
 				session.A.SetAuthMode(2);
@@ -95,7 +95,7 @@ namespace QuadeRix
 				// The remaining calls set the defaults. If one of them throws a
 				// ConnectionException, the catch below discards it and the object is still built.
 				// Only the defaults applied before the failure take effect.
-				session.A.xA(0L);
+				session.A.SetStartByte(0L);
 				
 				session.A.SetTimeout(60);
 			}
@@ -216,7 +216,7 @@ namespace QuadeRix
 		
 		public long GetLongField()
 		{
-			long retval_ = session.A.fX().n();
+			long retval_ = session.A.GetFileAttributes().GetAccessed();
 			return retval_;
 		}
 		
@@ -225,7 +225,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().j(value);
+				session.A.GetFileAttributes().SetAccessed(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -237,7 +237,7 @@ namespace QuadeRix
 		
 		public int GetIntField()
 		{
-			int retval_ = session.A.fX().L();
+			int retval_ = session.A.GetFileAttributes().GetAccessNanos();
 			return retval_;
 		}
 		
@@ -246,7 +246,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().q(value);
+				session.A.GetFileAttributes().SetAccessNanos(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -258,7 +258,7 @@ namespace QuadeRix
 		
 		public string GetEnumerableText()
 		{
-			System.Collections.IEnumerable retval_ = session.A.fX().c();
+			System.Collections.IEnumerable retval_ = session.A.GetFileAttributes().GetAcl();
 			return (object)retval_ as string;
 		}
 		
@@ -267,7 +267,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().I(value);
+				session.A.GetFileAttributes().SetAcl(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -279,28 +279,28 @@ namespace QuadeRix
 		
 		public long GetLongProperty()
 		{
-			long retval_ = session.A.fX().w();
+			long retval_ = session.A.GetFileAttributes().GetAllocationSize();
 			return retval_;
 		}
 		
 		
 		public int GetIntProperty()
 		{
-			int retval_ = session.A.fX().j();
+			int retval_ = session.A.GetFileAttributes().GetAttributeBits();
 			return retval_;
 		}
 		
 		
 		public int GetStatusCode()
 		{
-			int retval_ = session.A.fX().z();
+			int retval_ = session.A.GetFileAttributes().GetAttributeBitsValid();
 			return retval_;
 		}
 		
 		
 		public long GetLongStatus()
 		{
-			long retval_ = session.A.fX().yH();
+			long retval_ = session.A.GetFileAttributes().GetCreated();
 			return retval_;
 		}
 		
@@ -309,7 +309,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().L(value);
+				session.A.GetFileAttributes().SetCreated(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -321,7 +321,7 @@ namespace QuadeRix
 		
 		public int GetModeValue()
 		{
-			int retval_ = session.A.fX().yy();
+			int retval_ = session.A.GetFileAttributes().GetCreatedNanos();
 			return retval_;
 		}
 		
@@ -330,7 +330,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().D(value);
+				session.A.GetFileAttributes().SetCreatedNanos(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -342,7 +342,7 @@ namespace QuadeRix
 		
 		public int GetFileTypeCode()
 		{
-			int retval_ = session.A.fX().yd();
+			int retval_ = session.A.GetFileAttributes().GetFileType();
 			return retval_;
 		}
 		
@@ -405,7 +405,7 @@ namespace QuadeRix
 		
 		public int GetFlagValue()
 		{
-			int retval_ = session.A.fX().y();
+			int retval_ = session.A.GetFileAttributes().GetFlags();
 			return retval_;
 		}
 		
@@ -414,7 +414,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().E(value);
+				session.A.GetFileAttributes().SetFlags(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -426,7 +426,7 @@ namespace QuadeRix
 		
 		public string GetCharText()
 		{
-			System.Collections.Generic.IEnumerable<char> retval_ = session.A.fX().yB();
+			System.Collections.Generic.IEnumerable<char> retval_ = session.A.GetFileAttributes().GetGroup();
 			return (object)retval_ as string;
 		}
 		
@@ -435,7 +435,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().S(value);
+				session.A.GetFileAttributes().SetGroup(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -447,21 +447,21 @@ namespace QuadeRix
 		
 		public bool IsReadyFlag()
 		{
-			bool retval_ = session.A.fX().yn();
+			bool retval_ = session.A.GetFileAttributes().IsDirectory();
 			return retval_;
 		}
 		
 		
 		public int GetOptionCode()
 		{
-			int retval_ = session.A.fX().yg();
+			int retval_ = session.A.GetFileAttributes().GetLinkCount();
 			return retval_;
 		}
 		
 		
 		public string GetPathText()
 		{
-			System.IEquatable<string> retval_ = session.A.fX().yp();
+			System.IEquatable<string> retval_ = session.A.GetFileAttributes().GetMimeType();
 			return (string)(object)retval_;
 		}
 		
@@ -470,7 +470,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().VE(value);
+				session.A.GetFileAttributes().SetMimeType(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -482,7 +482,7 @@ namespace QuadeRix
 		
 		public long GetTimestamp()
 		{
-			long retval_ = session.A.fX().yL();
+			long retval_ = session.A.GetFileAttributes().GetModified();
 			return retval_;
 		}
 		
@@ -491,7 +491,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().Vp(value);
+				session.A.GetFileAttributes().SetModified(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -503,7 +503,7 @@ namespace QuadeRix
 		
 		public int GetPortNumber()
 		{
-			int retval_ = session.A.fX().yc();
+			int retval_ = session.A.GetFileAttributes().GetModifiedNanos();
 			return retval_;
 		}
 		
@@ -512,7 +512,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().Vj(value);
+				session.A.GetFileAttributes().SetModifiedNanos(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -524,7 +524,7 @@ namespace QuadeRix
 		
 		public string GetHostText()
 		{
-			System.Collections.IEnumerable retval_ = session.A.fX().yR();
+			System.Collections.IEnumerable retval_ = session.A.GetFileAttributes().GetOwner();
 			return (object)retval_ as string;
 		}
 		
@@ -533,7 +533,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().Vq(value);
+				session.A.GetFileAttributes().SetOwner(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -545,7 +545,7 @@ namespace QuadeRix
 		
 		public int GetWindowSize()
 		{
-			int retval_ = session.A.fX().yt();
+			int retval_ = session.A.GetFileAttributes().GetPermissions();
 			return retval_;
 		}
 		
@@ -554,7 +554,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fX().VW(value);
+				session.A.GetFileAttributes().SetPermissions(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -566,28 +566,28 @@ namespace QuadeRix
 		
 		public long GetMaxPacket()
 		{
-			long retval_ = session.A.fX().yQ();
+			long retval_ = session.A.GetFileAttributes().GetSize();
 			return retval_;
 		}
 		
 		
 		public int GetRetryCount()
 		{
-			int retval_ = session.A.fX().yM();
+			int retval_ = session.A.GetFileAttributes().GetTextHint();
 			return retval_;
 		}
 		
 		
 		public string GetBannerText()
 		{
-			object retval_ = session.A.fX().ya();
+			object retval_ = session.A.GetFileAttributes().GetUntranslatedName();
 			return retval_ as string;
 		}
 		
 		
 		public bool IsLoggedIn()
 		{
-			bool retval_ = session.A.fU();
+			bool retval_ = session.A.FileExists();
 			return retval_;
 		}
 		
@@ -836,7 +836,7 @@ namespace QuadeRix
 		
 		public bool IsAgentEnabled()
 		{
-			bool retval_ = session.A.m();
+			bool retval_ = session.A.IsIdle();
 			return retval_;
 		}
 		
@@ -852,7 +852,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.c(value);
+				session.A.SetLocalFile(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -906,7 +906,7 @@ namespace QuadeRix
 		
 		public bool IsKeyEnabled()
 		{
-			bool retval_ = session.A.U();
+			bool retval_ = session.A.GetOverwrite();
 			return retval_;
 		}
 		
@@ -915,7 +915,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.m(value);
+				session.A.SetOverwrite(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -927,7 +927,7 @@ namespace QuadeRix
 		
 		public string GetKeyName()
 		{
-			object retval_ = session.A.E();
+			object retval_ = session.A.GetRemoteFile();
 			return retval_ as string;
 		}
 		
@@ -948,7 +948,7 @@ namespace QuadeRix
 		
 		public string GetKeyData()
 		{
-			System.Collections.Generic.IEnumerable<char> retval_ = session.A.ff();
+			System.Collections.Generic.IEnumerable<char> retval_ = session.A.GetRemotePath();
 			return (object)retval_ as string;
 		}
 		
@@ -957,7 +957,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.xK(value);
+				session.A.SetRemotePath(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2595,7 +2595,7 @@ namespace QuadeRix
 		
 		public long GetChannelTimeout()
 		{
-			long retval_ = session.A.fl();
+			long retval_ = session.A.GetStartByte();
 			return retval_;
 		}
 		
@@ -2607,7 +2607,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.xA(value);
+				session.A.SetStartByte(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2693,7 +2693,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.xT(value);
+				session.A.DeleteFile(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2828,7 +2828,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.F(source, destination);
+				session.A.AddToQueue(source, destination);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2842,7 +2842,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.xH(value);
+				session.A.RemoveDirectory(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2856,7 +2856,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.xi(value);
+				session.A.RenameFile(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2870,7 +2870,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fR();
+				session.A.ClearQueue();
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2886,7 +2886,7 @@ namespace QuadeRix
 			{
 				// The Stream is cast to StreamWrapper. A failing cast throws InvalidCastException,
 				// which is not wrapped as BusConnectException.
-				session.A.xN((StreamWrapper)value);
+				session.A.SetUploadStream((StreamWrapper)value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2920,7 +2920,7 @@ namespace QuadeRix
 			{
 				// This takes the same StreamWrapper cast as WriteSessionStream, with the same
 				// unwrapped cast failure.
-				session.A.xQ((StreamWrapper)value);
+				session.A.SetDownloadStream((StreamWrapper)value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -2962,7 +2962,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.fm();
+				session.A.UpdateFileAttributes();
 			}
 			catch (ConnectionException exception1)
 			{

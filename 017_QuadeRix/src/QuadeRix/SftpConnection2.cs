@@ -52,11 +52,11 @@ namespace QuadeRix
 			try
 			{
 				session = new SshSession2(this, (IBaseSink)this);
-				session.c("");
+				session.SetLocalFile("");
 				session.SetLocalPort(0);
-				session.m(false);
+				session.SetOverwrite(false);
 				session.StringToString("");
-				session.xK("");
+				session.SetRemotePath("");
 				// Each of these calls sets the starting value that the matching public setter
 				// later changes.
 				session.b(2);
@@ -68,7 +68,7 @@ namespace QuadeRix
 				session.SetResponseText("");
 				((SshTransport)session).SetIntSetting(22);
 				session.y("");
-				session.xA(0L);
+				session.SetStartByte(0L);
 				// The starting timeout is 60, the same value GetTimeoutSeconds reads back.
 				session.SetTimeout(60);
 			}
@@ -173,7 +173,7 @@ namespace QuadeRix
 		#region SFTPSession
 		public long GetSize()
 		{
-			long offsize = session.fX().n();
+			long offsize = session.GetFileAttributes().GetAccessed();
 			return offsize;
 		}
 
@@ -181,7 +181,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().j(aOffset);
+				session.GetFileAttributes().SetAccessed(aOffset);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -191,7 +191,7 @@ namespace QuadeRix
 
 		public int GetPermissions()
 		{
-			int bufferSize = session.fX().L();
+			int bufferSize = session.GetFileAttributes().GetAccessNanos();
 			return bufferSize;
 		}
 
@@ -199,7 +199,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().q(aBufferSize);
+				session.GetFileAttributes().SetAccessNanos(aBufferSize);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -209,7 +209,7 @@ namespace QuadeRix
 
 		public string GetOwner()
 		{
-			string log = (string)session.fX().c();
+			string log = (string)session.GetFileAttributes().GetAcl();
 			return log;
 		}
 
@@ -217,7 +217,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().I(aLog);
+				session.GetFileAttributes().SetAcl(aLog);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -227,25 +227,25 @@ namespace QuadeRix
 
 		public long GetAccessTime()
 		{
-			long bytesTransferred = session.fX().w();
+			long bytesTransferred = session.GetFileAttributes().GetAllocationSize();
 			return bytesTransferred;
 		}
 
 		public int GetGroupId()
 		{
-			int connState = session.fX().j();
+			int connState = session.GetFileAttributes().GetAttributeBits();
 			return connState;
 		}
 
 		public int GetUserId()
 		{
-			int transState = session.fX().z();
+			int transState = session.GetFileAttributes().GetAttributeBitsValid();
 			return transState;
 		}
 
 		public long GetModifiedTime()
 		{
-			long utimes = session.fX().yH();
+			long utimes = session.GetFileAttributes().GetCreated();
 			return utimes;
 		}
 
@@ -253,7 +253,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().L(autimes);
+				session.GetFileAttributes().SetCreated(autimes);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -263,7 +263,7 @@ namespace QuadeRix
 
 		public int GetFlags()
 		{
-			int connectTimeout = session.fX().yy();
+			int connectTimeout = session.GetFileAttributes().GetCreatedNanos();
 			return connectTimeout;
 		}
 
@@ -271,7 +271,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().D(aconnectTimeout);
+				session.GetFileAttributes().SetCreatedNanos(aconnectTimeout);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -281,7 +281,7 @@ namespace QuadeRix
 
 		public int GetFileType()
 		{
-			int MODEType = session.fX().yd();
+			int MODEType = session.GetFileAttributes().GetFileType();
 			return MODEType;
 		}
 
@@ -326,7 +326,7 @@ namespace QuadeRix
 
 		public int GetEncoding()
 		{
-			int TYPEType = session.fX().y();
+			int TYPEType = session.GetFileAttributes().GetFlags();
 			return TYPEType;
 		}
 
@@ -334,7 +334,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().E(aTYPEType);
+				session.GetFileAttributes().SetFlags(aTYPEType);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -344,7 +344,7 @@ namespace QuadeRix
 
 		public string GetLinkTarget()
 		{
-			string apptype = (string)session.fX().yB();
+			string apptype = (string)session.GetFileAttributes().GetGroup();
 			return apptype;
 		}
 
@@ -352,7 +352,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().S(aApplicationType);
+				session.GetFileAttributes().SetGroup(aApplicationType);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -362,19 +362,19 @@ namespace QuadeRix
 
 		public bool IsHidden()
 		{
-			bool forceLoad = session.fX().yn();
+			bool forceLoad = session.GetFileAttributes().IsDirectory();
 			return forceLoad;
 		}
 
 		public int GetChildCount()
 		{
-			int host = session.fX().yg();
+			int host = session.GetFileAttributes().GetLinkCount();
 			return host;
 		}
 
 		public string GetCreator()
 		{
-			string hostKey = (string)session.fX().yp();
+			string hostKey = (string)session.GetFileAttributes().GetMimeType();
 			return hostKey;
 		}
 
@@ -382,7 +382,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().VE(aHostKey);
+				session.GetFileAttributes().SetMimeType(aHostKey);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -392,7 +392,7 @@ namespace QuadeRix
 
 		public long GetCreatedTime()
 		{
-			long lastModified = session.fX().yL();
+			long lastModified = session.GetFileAttributes().GetModified();
 			return lastModified;
 		}
 
@@ -400,7 +400,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().Vp(alastModified);
+				session.GetFileAttributes().SetModified(alastModified);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -410,7 +410,7 @@ namespace QuadeRix
 
 		public int GetMode()
 		{
-			int size = session.fX().yc();
+			int size = session.GetFileAttributes().GetModifiedNanos();
 			return size;
 		}
 
@@ -418,7 +418,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().Vj(asize);
+				session.GetFileAttributes().SetModifiedNanos(asize);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -428,7 +428,7 @@ namespace QuadeRix
 
 		public string GetDescription()
 		{
-			string remoteDir = (string)session.fX().yR();
+			string remoteDir = (string)session.GetFileAttributes().GetOwner();
 			return remoteDir;
 		}
 
@@ -436,7 +436,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().Vq(aremoteDir);
+				session.GetFileAttributes().SetOwner(aremoteDir);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -446,7 +446,7 @@ namespace QuadeRix
 
 		public int GetPriority()
 		{
-			int timeOut = session.fX().yt();
+			int timeOut = session.GetFileAttributes().GetPermissions();
 			return timeOut;
 		}
 
@@ -454,7 +454,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fX().VW(atimeOut);
+				session.GetFileAttributes().SetPermissions(atimeOut);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -464,19 +464,19 @@ namespace QuadeRix
 
 		public long GetLength()
 		{
-			long totalTransferred = session.fX().yQ();
+			long totalTransferred = session.GetFileAttributes().GetSize();
 			return totalTransferred;
 		}
 
 		public int GetBlockCount()
 		{
-			int transLimit = session.fX().yM();
+			int transLimit = session.GetFileAttributes().GetTextHint();
 			return transLimit;
 		}
 
 		public string GetLabel()
 		{
-			string remoteDir = (string)session.fX().ya();
+			string remoteDir = (string)session.GetFileAttributes().GetUntranslatedName();
 			return remoteDir;
 		}
 
@@ -485,7 +485,7 @@ namespace QuadeRix
 		#region SSHConnection
 		public bool IsOpen()
 		{
-			bool isConnected = session.fU();
+			bool isConnected = session.FileExists();
 			return isConnected;
 		}
 
@@ -683,7 +683,7 @@ namespace QuadeRix
 
 		public bool IsCompressed()
 		{
-			bool proxyPropTunnelRedirect = session.m();
+			bool proxyPropTunnelRedirect = session.IsIdle();
 			return proxyPropTunnelRedirect;
 		}
 
@@ -697,7 +697,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.c(aproxySourcePassword);
+				session.SetLocalFile(aproxySourcePassword);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -743,7 +743,7 @@ namespace QuadeRix
 
 		public bool IsAuthenticated()
 		{
-			bool reconnect = session.U();
+			bool reconnect = session.GetOverwrite();
 			return reconnect;
 		}
 
@@ -751,7 +751,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.m(areconnect);
+				session.SetOverwrite(areconnect);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -761,7 +761,7 @@ namespace QuadeRix
 
 		public string GetHostName()
 		{
-			string firewallHost = (string)session.E();
+			string firewallHost = (string)session.GetRemoteFile();
 			return firewallHost;
 		}
 
@@ -779,7 +779,7 @@ namespace QuadeRix
 
 		public string GetWorkingPath()
 		{
-			string firewallUser = (string)session.ff();
+			string firewallUser = (string)session.GetRemotePath();
 			return firewallUser;
 		}
 
@@ -787,7 +787,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.xK(afirewallUser);
+				session.SetRemotePath(afirewallUser);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2122,7 +2122,7 @@ namespace QuadeRix
 
 		public long GetFreeSpace()
 		{
-			long offset = session.fl();
+			long offset = session.GetStartByte();
 			return offset;
 		}
 
@@ -2130,7 +2130,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.xA(aoffset);
+				session.SetStartByte(aoffset);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2198,7 +2198,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.xT(aafx);
+				session.DeleteFile(aafx);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2297,7 +2297,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.xH(adestinationDir);
+				session.RemoveDirectory(adestinationDir);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2309,7 +2309,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.F(aoldPath, anewPath);
+				session.AddToQueue(aoldPath, anewPath);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2321,7 +2321,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.xH(adestinationDir);
+				session.RemoveDirectory(adestinationDir);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2333,7 +2333,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.xi(adestinationDir);
+				session.RenameFile(adestinationDir);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2345,7 +2345,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fR();
+				session.ClearQueue();
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2360,7 +2360,7 @@ namespace QuadeRix
 				// The explicit cast throws InvalidCastException when the stream is not a
 				// StreamWrapper. Only ConnectionException is caught here, so that exception
 				// reaches the caller unwrapped.
-				session.xN((StreamWrapper)alocalFile);
+				session.SetUploadStream((StreamWrapper)alocalFile);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2387,7 +2387,7 @@ namespace QuadeRix
 			{
 				// The same cast rule as UploadStream applies: any other Stream type fails before
 				// the session is called.
-				session.xQ((StreamWrapper)asourceFile);
+				session.SetDownloadStream((StreamWrapper)asourceFile);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -2477,7 +2477,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.fm();
+				session.UpdateFileAttributes();
 			}
 			catch (ConnectionException ex1)
 			{

@@ -36,22 +36,22 @@ namespace QuadeRix
 			sink = owner as IParameterSink;
 		}
 
-		public bool m() { return !busy; }
+		public bool IsIdle() { return !busy; }
 		public new string GetChannels() { return localFile; }
-		public void c(string value) { localFile = value ?? ""; }
-		public new bool U() { return overwrite; }
-		public void m(bool value) { overwrite = value; }
-		public string E() { return remoteFile; }
+		public void SetLocalFile(string value) { localFile = value ?? ""; }
+		public new bool GetOverwrite() { return overwrite; }
+		public void SetOverwrite(bool value) { overwrite = value; }
+		public string GetRemoteFile() { return remoteFile; }
 		public new void StringToString(string value) { remoteFile = value ?? ""; attributes = new Attributes(); }
 		public void SetRemoteFile(string value) { StringToString(value); }
-		public string ff() { return remotePath; }
-		public long fl() { return startByte; }
-		public void xA(long value) { startByte = value; }
+		public string GetRemotePath() { return remotePath; }
+		public long GetStartByte() { return startByte; }
+		public void SetStartByte(long value) { startByte = value; }
 		public new ArrayList GetAttachments() { return dirList; }
-		public void xN(Stream value) { uploadStream = value; }
-		public void xQ(Stream value) { downloadStream = value; }
-		public void F(string local, string remote) { queue.Add(new string[] { local, remote }); }
-		public void fR() { queue.Clear(); }
+		public void SetUploadStream(Stream value) { uploadStream = value; }
+		public void SetDownloadStream(Stream value) { downloadStream = value; }
+		public void AddToQueue(string local, string remote) { queue.Add(new string[] { local, remote }); }
+		public void ClearQueue() { queue.Clear(); }
 
 		// The names SftpConnection2 calls the SSH settings by; b(string) sets SSHHost for both wrappers.
 		public new int D() { return GetHostKey(); }
@@ -65,14 +65,14 @@ namespace QuadeRix
 		public void y(string host, int port) { Connect(host, port); }
 
 		/// <summary>RemotePath: a new path is taken relative to the current one; once the SFTP session runs the server resolves it.</summary>
-		public void xK(string value)
+		public void SetRemotePath(string value)
 		{
 			value = value ?? "";
 			remotePath = value.Length == 0 ? "" : sftp != null && TH() ? RealPath(Full(value)) : Full(value);
 		}
 
 		/// <summary>FileAttributes of RemoteFile, read from the server (STAT) the first time they are asked for.</summary>
-		public Attributes fX()
+		public Attributes GetFileAttributes()
 		{
 			if (!attributes.loaded && remoteFile.Length > 0 && TH())
 			{
@@ -85,7 +85,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>FileExists: whether RemoteFile is on the server.</summary>
-		public bool fU()
+		public bool FileExists()
 		{
 			PacketBuffer2 request = Packet(Stat);
 			request.WriteEncodedString(Full(remoteFile), "UTF-8");
@@ -106,11 +106,11 @@ namespace QuadeRix
 		public void fh() { ListDirectory(); }
 		public void xY(string name) { MakeDirectory(name); }
 		public void MakeDirectory(string name) { PathRequest(Mkdir, name, true); }
-		public void xH(string name) { PathRequest(Rmdir, name, false); }
-		public void xT(string name) { PathRequest(Remove, name, false); }
+		public void RemoveDirectory(string name) { PathRequest(Rmdir, name, false); }
+		public void DeleteFile(string name) { PathRequest(Remove, name, false); }
 
 		/// <summary>RenameFile: renames RemoteFile to the new name.</summary>
-		public void xi(string newName)
+		public void RenameFile(string newName)
 		{
 			PacketBuffer2 request = Packet(Rename);
 			request.WriteEncodedString(Full(remoteFile), "UTF-8");
@@ -120,7 +120,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>UpdateFileAttributes: sends the attributes changed through FileAttributes (SETSTAT on RemoteFile).</summary>
-		public void fm()
+		public void UpdateFileAttributes()
 		{
 			PacketBuffer2 request = Packet(Setstat);
 			request.WriteEncodedString(Full(remoteFile), "UTF-8");
@@ -167,7 +167,7 @@ namespace QuadeRix
 						{
 							continue;
 						}
-						bool isDir = found.yn() || (found.flags & 4) == 0 && entry.StartsWith("d");
+						bool isDir = found.IsDirectory() || (found.flags & 4) == 0 && entry.StartsWith("d");
 						string time = new DateTimeHelper(found.modified).FormatTimestamp("MM/dd/yyyy HH:mm:ss");
 						dirList.Add(new TransferRecord(entry, fileName, isDir, found.size, time));
 						if (sink != null)
@@ -526,22 +526,22 @@ namespace QuadeRix
 			internal long size, accessed, created, modified, allocationSize;
 			internal string acl = "", group = "", mimeType = "", owner = "", untranslatedName = "";
 
-			public long n() { return accessed; }
-			public void j(long value) { accessed = value; changed |= 8; }
-			public int L() { return accessNanos; }
-			public void q(int value) { accessNanos = value; }
-			public string c() { return acl; }
-			public void I(string value) { acl = value; }
-			public long w() { return allocationSize; }
-			public int j() { return attributeBits; }
-			public int z() { return attributeBitsValid; }
-			public long yH() { return created; }
-			public void L(long value) { created = value; }
-			public int yy() { return createdNanos; }
-			public void D(int value) { createdNanos = value; }
+			public long GetAccessed() { return accessed; }
+			public void SetAccessed(long value) { accessed = value; changed |= 8; }
+			public int GetAccessNanos() { return accessNanos; }
+			public void SetAccessNanos(int value) { accessNanos = value; }
+			public string GetAcl() { return acl; }
+			public void SetAcl(string value) { acl = value; }
+			public long GetAllocationSize() { return allocationSize; }
+			public int GetAttributeBits() { return attributeBits; }
+			public int GetAttributeBitsValid() { return attributeBitsValid; }
+			public long GetCreated() { return created; }
+			public void SetCreated(long value) { created = value; }
+			public int GetCreatedNanos() { return createdNanos; }
+			public void SetCreatedNanos(int value) { createdNanos = value; }
 
 			/// <summary>1 regular, 2 directory, 3 symbolic link, 5 unknown, 6 socket, 7 character device, 8 block device, 9 FIFO.</summary>
-			public int yd()
+			public int GetFileType()
 			{
 				switch ((flags & 4) == 0 ? -1 : permissions & 0xF000)
 				{
@@ -556,25 +556,25 @@ namespace QuadeRix
 				}
 			}
 
-			public int y() { return flags; }
-			public void E(int value) { flags = value; }
-			public string yB() { return group; }
-			public void S(string value) { group = value; changed |= 2; }
-			public bool yn() { return yd() == 2; }
-			public int yg() { return linkCount; }
-			public string yp() { return mimeType; }
-			public void VE(string value) { mimeType = value; }
-			public long yL() { return modified; }
-			public void Vp(long value) { modified = value; changed |= 8; }
-			public int yc() { return modifiedNanos; }
-			public void Vj(int value) { modifiedNanos = value; }
-			public string yR() { return owner; }
-			public void Vq(string value) { owner = value; changed |= 2; }
-			public int yt() { return permissions; }
-			public void VW(int value) { permissions = value; changed |= 4; }
-			public long yQ() { return size; }
-			public int yM() { return textHint; }
-			public string ya() { return untranslatedName; }
+			public int GetFlags() { return flags; }
+			public void SetFlags(int value) { flags = value; }
+			public string GetGroup() { return group; }
+			public void SetGroup(string value) { group = value; changed |= 2; }
+			public bool IsDirectory() { return GetFileType() == 2; }
+			public int GetLinkCount() { return linkCount; }
+			public string GetMimeType() { return mimeType; }
+			public void SetMimeType(string value) { mimeType = value; }
+			public long GetModified() { return modified; }
+			public void SetModified(long value) { modified = value; changed |= 8; }
+			public int GetModifiedNanos() { return modifiedNanos; }
+			public void SetModifiedNanos(int value) { modifiedNanos = value; }
+			public string GetOwner() { return owner; }
+			public void SetOwner(string value) { owner = value; changed |= 2; }
+			public int GetPermissions() { return permissions; }
+			public void SetPermissions(int value) { permissions = value; changed |= 4; }
+			public long GetSize() { return size; }
+			public int GetTextHint() { return textHint; }
+			public string GetUntranslatedName() { return untranslatedName; }
 
 			internal void Read(PacketBuffer2 packet)
 			{
