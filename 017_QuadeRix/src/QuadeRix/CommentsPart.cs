@@ -792,7 +792,7 @@ namespace QuadeRix {
         public void LoadCharts(ArchiveWriter archive, string path) {
             fieldSet.Configure(archive.CreateProgressWriter(path));
             int count = fieldSet.GetLastText();
-            object engine = byteBuffer.GetWorkbook().oh();
+            object engine = byteBuffer.GetWorkbook().GetEngine();
             for (int index = 0; index < count; index++) {
                 string target = fieldSet.GetTargetOfTypeAt(index, 9);
                 if (!EncodingHelper.IsNullOrEmpty(target)) {

@@ -30,7 +30,7 @@ namespace QuadeRix {
             }
             // Registers this bridge with the new workbook so it can call back into OnResult and
             // ReportBatch; any workbook that replaces Source must be registered the same way.
-            this.helpState.Source.nn(this);
+            this.helpState.Source.SetHost(this);
         }
         public void SetContent(string content) {
             // Null content is ignored, and so is any content the Matches check accepts, so neither
@@ -42,15 +42,15 @@ namespace QuadeRix {
             // its settings carry over from one load to the next.
             if (this.doc == null) {
                 this.doc = new WorkbookDocument();
-                this.doc.nn(this);
+                this.doc.SetHost(this);
                 // The dqa flag (the one read and written as IgnoreCalculationErrors) is set only
                 // when doc is first created; the load call does not set it again.
-                this.doc.oh().dqa = true;
+                this.doc.GetEngine().dqa = true;
             }
-            this.doc.qY(content);
+            this.doc.Open(content);
             // Runs after qY on every load, so each load of content ends with this call on the
             // options object.
-            this.doc.oh().c(false);
+            this.doc.GetEngine().c(false);
         }
         public string GetContent() {
             // Returns an empty string rather than null when no content has been set since
@@ -58,33 +58,33 @@ namespace QuadeRix {
             if (this.doc == null) {
                 return "";
             }
-            object content = this.doc.oo();
+            object content = this.doc.GetFileName();
             return (string)content;
         }
         public string GetTitle() {
             // A direct cast, so a non-string value throws InvalidCastException; the getters that
             // use "as" return null instead.
-            object title = this.helpState.Source.oa();
+            object title = this.helpState.Source.GetCellValue();
             return (string)title;
         }
         public void AddSignedElementId(string id) {
-            this.helpState.Source.v(id);
+            this.helpState.Source.SetCellValue(id);
         }
         public string GetSyncObject() {
-            object value = this.helpState.Source.hX();
+            object value = this.helpState.Source.GetReference();
             return value as string;
         }
         public void SetCaption(string caption) {
-            this.helpState.Source.qr(caption);
+            this.helpState.Source.SetReference(caption);
         }
         public StyleSettings GetSheet() {
-            return (StyleSettings)this.helpState.Source.hW();
+            return (StyleSettings)this.helpState.Source.GetStyle();
         }
         public void SetSheet(StyleSettings sheet) {
-            this.helpState.Source.qh(sheet);
+            this.helpState.Source.SetStyle(sheet);
         }
         public string IsDeliveryMode() {
-            object value = this.helpState.Source.hW().XN();
+            object value = this.helpState.Source.GetStyle().XN();
             return value as string;
         }
         /// <summary>
@@ -92,131 +92,131 @@ namespace QuadeRix {
         /// null sheet throws NullReferenceException.
         /// </summary>
         public void SetSheetName(string name) {
-            ((StyleSettings)this.helpState.Source.hW()).k(name);
+            ((StyleSettings)this.helpState.Source.GetStyle()).k(name);
         }
         public string GetTag() {
-            object tag = this.helpState.Source.hu();
+            object tag = this.helpState.Source.GetFormattedValue();
             return tag as string;
         }
         public int GetSigningCertificate2() {
-            return this.helpState.Source.hn();
+            return this.helpState.Source.GetCellType();
         }
         public void SetIndex(int index) {
-            this.helpState.Source.qD(index);
+            this.helpState.Source.SetCellType(index);
         }
         public string GetSigningCertificate() {
-            object value = this.helpState.Source.hB();
+            object value = this.helpState.Source.GetNumberFormat();
             return value as string;
         }
         public void SetCulture(string culture) {
-            this.helpState.Source.qc(culture);
+            this.helpState.Source.SetNumberFormat(culture);
         }
         public int GetOffset() {
-            return this.helpState.Source.S();
+            return this.helpState.Source.GetSheetCount();
         }
         public void SetOffset(int offset) {
-            this.helpState.Source.c(offset);
+            this.helpState.Source.SetSheetCount(offset);
         }
         public int ThrowPendingErrors() {
-            return this.helpState.Source.v();
+            return this.helpState.Source.GetSelectedSheet();
         }
         public void SetCount(int count) {
-            this.helpState.Source.j(count);
+            this.helpState.Source.SetSelectedSheet(count);
         }
         public string GetDetail() {
-            object detail = this.helpState.Source.z().r();
+            object detail = this.helpState.Source.GetActiveSheet().r();
             return detail as string;
         }
         public void GetConfigValue(string value) {
-            this.helpState.Source.nK(value);
+            this.helpState.Source.SetActiveSheet(value);
         }
         public bool IsFlagged() {
-            return this.helpState.Source.z().n();
+            return this.helpState.Source.GetActiveSheet().n();
         }
         public void SetFlagged(bool flagged) {
-            this.helpState.Source.z().uc(flagged);
+            this.helpState.Source.GetActiveSheet().uc(flagged);
         }
         public bool IsEnabled() {
-            return this.helpState.Source.hg();
+            return this.helpState.Source.GetSharedText();
         }
         public void SetEnabled(bool enabled) {
-            this.helpState.Source.nY(enabled);
+            this.helpState.Source.SetSharedText(enabled);
         }
         public void Hide() {
-            this.helpState.Source.nq(false);
+            this.helpState.Source.Recalculate(false);
         }
         public void Show() {
-            this.helpState.Source.nq(true);
+            this.helpState.Source.Recalculate(true);
         }
         public void SelectIndex(int index) {
-            this.helpState.Source.qW(index);
+            this.helpState.Source.RemoveSheetAt(index);
         }
         public string ResolveValue(string name) {
-            object resolved = this.helpState.Source.qx(name);
+            object resolved = this.helpState.Source.EvaluateFormula(name);
             return (string)resolved;
         }
         public void SetRange(int first, int second) {
-            this.helpState.Source.z().sm(first, second);
+            this.helpState.Source.GetActiveSheet().sm(first, second);
         }
         public int GetRangeSize(int first, int second) {
-            return this.helpState.Source.z().G(first, second);
+            return this.helpState.Source.GetActiveSheet().G(first, second);
         }
         public int MeasureRange(int first, int second) {
-            return this.helpState.Source.z().m(first, second);
+            return this.helpState.Source.GetActiveSheet().m(first, second);
         }
         public void ApplyName(string name) {
             // Passes doc, which is null until SetContent has loaded content or again after
             // ResetWorkbook.
-            this.helpState.Source.E(name, this.doc);
+            this.helpState.Source.CopySheetFrom(name, this.doc);
         }
         public void ResizeRange(int first, int second) {
-            this.helpState.Source.G(first, second);
+            this.helpState.Source.InsertRows(first, second);
         }
         public void MoveTo(int first, int second) {
-            this.helpState.Source.v(first, second);
+            this.helpState.Source.InsertColumns(first, second);
         }
         public void ClearCell(int index) {
-            this.helpState.Source.ql(index);
+            this.helpState.Source.RemoveRow(index);
         }
         public void LoadData(string data) {
-            this.helpState.Source.qY(data);
+            this.helpState.Source.Open(data);
         }
         public void ShiftRow(int row) {
             // Uses the current value of ThrowPendingErrors as the first argument, so the row shift
             // works against that value.
-            this.helpState.Source.j(ThrowPendingErrors(), row);
+            this.helpState.Source.SetSheetRowCount(ThrowPendingErrors(), row);
         }
         public void ScaleBy(int first, int second) {
-            this.helpState.Source.k(first, second);
+            this.helpState.Source.SetReference(first, second);
         }
         public void CopyPair(int first, int second) {
-            this.helpState.Source.D(first, second);
+            this.helpState.Source.RemoveColumns(first, second);
         }
         public void ReapplyFormat() {
-            this.helpState.Source.qg(ThrowPendingErrors());
+            this.helpState.Source.SaveSheet(ThrowPendingErrors());
         }
         public void SetPatternText(string text) {
             // Calls c(false) on the options before qp, the same order SetContent uses around qY.
-            this.helpState.Source.oh().c(false);
-            this.helpState.Source.qp(text);
+            this.helpState.Source.GetEngine().c(false);
+            this.helpState.Source.SetFormula(text);
         }
         public void FillBox(int first, int second, int third, int fourth) {
-            this.helpState.Source.o(first, second, third, fourth);
+            this.helpState.Source.SetReference(first, second, third, fourth);
         }
         public void FillRegion(int first, int second, int third) {
-            this.helpState.Source.w(first, second, third);
+            this.helpState.Source.CopyValues(first, second, third);
         }
         public void ReplaceRegion(int first, int second, int third) {
-            this.helpState.Source.S(first, second, third);
+            this.helpState.Source.CopyFormats(first, second, third);
         }
         public void RecalculateAll() {
-            this.helpState.Source.z().Vx();
+            this.helpState.Source.GetActiveSheet().Vx();
         }
         public void AddSource(string source) {
-            this.helpState.Source.qb(source);
+            this.helpState.Source.AddSheet(source);
         }
         public void RemoveSource(string source) {
-            this.helpState.Source.qA(source);
+            this.helpState.Source.RemoveSheet(source);
         }
         /// <summary>
         /// Swaps in a fresh workbook and registers it, so all options set earlier on the old Source
@@ -225,11 +225,11 @@ namespace QuadeRix {
         /// </summary>
         public void ResetWorkbook() {
             this.helpState.Source = new WorkbookDocument();
-            this.helpState.Source.nn(this);
+            this.helpState.Source.SetHost(this);
             this.doc = null;
         }
         public override void Abort() {
-            this.helpState.Source.hc();
+            this.helpState.Source.Clear();
         }
         /// <summary>
         /// Dispatches a named option. For most names D() marks a read and the result comes back as
@@ -241,20 +241,20 @@ namespace QuadeRix {
             object result = "";
             if (option.H("ActiveSheet")) {
                 if (option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.helpState.Source.X(), 146, 159);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.helpState.Source.GetActiveIndex(), 146, 159);
                 }
                 else {
-                    this.helpState.Source.D(option.y());
+                    this.helpState.Source.SetActiveIndex(option.y());
                 }
             }
             else if (option.H("MergedRangeCount")) {
                 if (option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.helpState.Source.hS(), 802, 815);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.helpState.Source.GetMergedRangeCount(), 802, 815);
                 }
             }
             else if (option.H("MergedRange")) {
                 if (option.D()) {
-                    result = this.helpState.Source.qO(option.q());
+                    result = this.helpState.Source.GetMergedRange(option.q());
                 }
             }
             else if (option.H("IgnoreCalculationErrors")) {
@@ -262,256 +262,256 @@ namespace QuadeRix {
                 // options use literal "true" and "false", so callers comparing text should ignore
                 // case.
                 if (option.D()) {
-                    result = this.helpState.Source.oh().dqa.ToString();
+                    result = this.helpState.Source.GetEngine().dqa.ToString();
                 }
                 else {
-                    this.helpState.Source.oh().dqa = option.o();
+                    this.helpState.Source.GetEngine().dqa = option.o();
                 }
             }
             else if (option.H("UseR1C1Reference")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oh().dpz.ToString();
+                    result = this.helpState.Source.GetEngine().dpz.ToString();
                 }
                 else {
-                    this.helpState.Source.oh().dpz = option.o();
+                    this.helpState.Source.GetEngine().dpz = option.o();
                 }
             }
             else if (option.H("Use1904Dates")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oh().dpy.ToString();
+                    result = this.helpState.Source.GetEngine().dpy.ToString();
                 }
                 else {
-                    this.helpState.Source.oh().dpy = option.o();
+                    this.helpState.Source.GetEngine().dpy = option.o();
                 }
             }
             else if (option.H("RangeRowDelimiter")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oh().dqj;
+                    result = this.helpState.Source.GetEngine().dqj;
                 }
                 else {
-                    this.helpState.Source.oh().dqj = option.X();
+                    this.helpState.Source.GetEngine().dqj = option.X();
                 }
             }
             else if (option.H("FrozenRows")) {
                 if (option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.z().VV(), "", 199, 202);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().VV(), "", 199, 202);
                 }
             }
             else if (option.H("FrozenColumns")) {
                 if (option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.z().VW(), "", 732, 721);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().VW(), "", 732, 721);
                 }
             }
             else if (option.H("AutoRecalculate")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oh().W.ToString();
+                    result = this.helpState.Source.GetEngine().W.ToString();
                 }
                 else {
-                    this.helpState.Source.oh().W = option.o();
+                    this.helpState.Source.GetEngine().W = option.o();
                 }
             }
             else if (option.H("RowCount")) {
                 if (option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.z().o(), "", 30, 19);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().o(), "", 30, 19);
                 }
                 else {
-                    this.helpState.Source.qv(option.y());
+                    this.helpState.Source.SetRowCount(option.y());
                 }
             }
             else if (option.H("ColumnCount")) {
                 if (option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.z().y(), "", 921, 916);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().y(), "", 921, 916);
                 }
                 else {
-                    this.helpState.Source.qj(option.y());
+                    this.helpState.Source.SetColumnCount(option.y());
                 }
             }
             else if (option.H("NamedRange")) {
                 // NamedRange is a lookup that works only when D() is false: the name comes from
                 // option.X() and qE's result is returned.
                 if (!option.D()) {
-                    result = this.helpState.Source.qE(option.X());
+                    result = this.helpState.Source.GetNamedRange(option.X());
                 }
             }
             else if (option.H("RemoveNamedRange")) {
                 if (!option.D()) {
-                    this.helpState.Source.qz(option.X());
+                    this.helpState.Source.RemoveNamedRange(option.X());
                 }
             }
             else if (option.H("AddNamedRange")) {
                 if (!option.D()) {
-                    this.helpState.Source.nI(option.X());
+                    this.helpState.Source.AddNamedRange(option.X());
                 }
             }
             else if (option.H("ListNamedRanges")) {
                 if (option.D()) {
-                    result = this.helpState.Source.hv();
+                    result = this.helpState.Source.GetNamedRanges();
                 }
             }
             else if (option.H("NumberFormatCategory")) {
                 if (option.D()) {
-                    result = this.helpState.Source.hK();
+                    result = this.helpState.Source.GetFormatCategory();
                 }
             }
             else if (option.H("FormulaParserLog")) {
                 if (!option.D()) {
-                    this.helpState.Source.z(option.X());
+                    this.helpState.Source.SetLogFile(option.X());
                 }
             }
             else if (option.H("ReadNullAsEmpty")) {
                 // When D() is true this runs oY and returns an empty string instead of the flag's
                 // value.
                 if (option.D()) {
-                    this.helpState.Source.oY();
+                    this.helpState.Source.GetNullAsEmpty();
                 }
                 else {
-                    this.helpState.Source.b(option.o());
+                    this.helpState.Source.SetNullAsEmpty(option.o());
                 }
             }
             else if (option.H("EmptyRows")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oX() ? "true" : "false";
+                    result = this.helpState.Source.HasBlankRow() ? "true" : "false";
                 }
             }
             else if (option.H("RefDimension")) {
                 if (option.D()) {
-                    result = this.helpState.Source.on();
+                    result = this.helpState.Source.GetUsedRange();
                 }
             }
             else if (option.H("XMLCheckPendingException")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oB() ? "true" : "false";
+                    result = this.helpState.Source.GetCheckPending() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.r(option.o());
+                    this.helpState.Source.SetCheckPending(option.o());
                 }
             }
             else if (option.H("LoadAllSheet")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oL() ? "true" : "false";
+                    result = this.helpState.Source.GetLoadAll() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.A(option.o());
+                    this.helpState.Source.SetLoadAll(option.o());
                 }
             }
             else if (option.H("InsertWithFormat")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oW() ? "true" : "false";
+                    result = this.helpState.Source.GetInsertWithFormat() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.E(option.o());
+                    this.helpState.Source.SetInsertWithFormat(option.o());
                 }
             }
             else if (option.H("LoadSelectedSheet")) {
                 // An action rather than a getter: it loads the sheet whose index v returns, the
                 // same value ThrowPendingErrors returns.
                 if (option.D()) {
-                    this.helpState.Source.qK(this.helpState.Source.v());
+                    this.helpState.Source.LoadSheet(this.helpState.Source.GetSelectedSheet());
                 }
             }
             else if (option.H("AutoFitColumnWidth")) {
                 // AutoFitColumnWidth, AutoFitRowHeight and DeleteComment run their action when D()
                 // is true and return an empty string; nothing happens when D() is false.
                 if (option.D()) {
-                    this.helpState.Source.ht();
+                    this.helpState.Source.AutoFitColumns();
                 }
             }
             else if (option.H("AutoFitRowHeight")) {
                 if (option.D()) {
-                    this.helpState.Source.hJ();
+                    this.helpState.Source.AutoFitRows();
                 }
             }
             else if (option.H("CloseInputStreamAfterLoad")) {
                 if (option.D()) {
-                    result = this.helpState.Source.n() ? "true" : "false";
+                    result = this.helpState.Source.GetCloseInput() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.T(option.o());
+                    this.helpState.Source.SetCloseInput(option.o());
                 }
             }
             else if (option.H("CloseOutputStreamAfterSave")) {
                 if (option.D()) {
                     // Unlike CloseInputStreamAfterLoad, the result is whatever L returns, passed
                     // through unchanged.
-                    result = this.helpState.Source.L();
+                    result = this.helpState.Source.GetCloseOutput();
                 }
                 else {
-                    this.helpState.Source.n(option.o());
+                    this.helpState.Source.SetCloseOutput(option.o());
                 }
             }
             else if (option.H("DPI")) {
                 if (option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.c(), "", 63, 50);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetDpi(), "", 63, 50);
                 }
                 else {
-                    this.helpState.Source.qI(option.y());
+                    this.helpState.Source.SetDpi(option.y());
                 }
             }
             else if (option.H("CommentContent")) {
                 if (option.D()) {
-                    result = this.helpState.Source.hd();
+                    result = this.helpState.Source.GetComment();
                 }
             }
             else if (option.H("ExistComment")) {
                 if (option.D()) {
-                    result = this.helpState.Source.he() ? "true" : "false";
+                    result = this.helpState.Source.HasComment() ? "true" : "false";
                 }
             }
             else if (option.H("DeleteComment")) {
                 if (option.D()) {
-                    this.helpState.Source.hp();
+                    this.helpState.Source.RemoveComment();
                 }
             }
             else if (option.H("CopyStyleWithValue")) {
                 if (option.D()) {
-                    result = this.helpState.Source.ou() ? "true" : "false";
+                    result = this.helpState.Source.GetCopyStyle() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.qq(option.o());
+                    this.helpState.Source.SetCopyStyle(option.o());
                 }
             }
             else if (option.H("CellHasStyle") && option.D()) {
-                result = this.helpState.Source.hh() ? "true" : "false";
+                result = this.helpState.Source.HasCellFormat() ? "true" : "false";
             }
             else if (option.H("RowHasStyle") && option.D()) {
-                result = this.helpState.Source.hY() ? "true" : "false";
+                result = this.helpState.Source.HasRowFormat() ? "true" : "false";
             }
             else if (option.H("ColumnHasStyle") && option.D()) {
-                result = this.helpState.Source.hL() ? "true" : "false";
+                result = this.helpState.Source.HasColumnFormat() ? "true" : "false";
             }
             else if (option.H("AllDimension")) {
                 if (option.D()) {
-                    result = this.helpState.Source.ot();
+                    result = this.helpState.Source.GetUsedRanges();
                 }
             }
             else if (option.H("CopyPrinterSettings")) {
                 if (!option.D()) {
-                    this.helpState.Source.qT(option.y());
+                    this.helpState.Source.CopyPrintSetup(option.y());
                 }
             }
             else if (option.H("PrinterSettings")) {
                 if (option.D()) {
-                    result = this.helpState.Source.hM();
+                    result = this.helpState.Source.GetSheetPropertiesXml();
                 }
             }
             else if (option.H("DirectCopy")) {
                 if (option.D()) {
-                    result = this.helpState.Source.oK() ? "true" : "false";
+                    result = this.helpState.Source.GetDirectCopy() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.qn(option.o());
+                    this.helpState.Source.SetDirectCopy(option.o());
                 }
             }
             else if (option.H("RowValuesLastIndex")) {
                 // Queries that take an index work when D() is false: the index comes from
                 // option.y() and the last index is returned as text.
                 if (!option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.qs(option.y()), "", 76, 65);
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetLastColumn(option.y()), "", 76, 65);
                 }
             }
             else if (option.H("ColumnValuesLastIndex")) {
                 if (!option.D()) {
-                    result = this.helpState.Source.qu(option.y()) + "";
+                    result = this.helpState.Source.GetLastRow(option.y()) + "";
                 }
             }
             else {
@@ -546,10 +546,10 @@ namespace QuadeRix {
             return output[0];
         }
         public void AddRange(StreamWrapper range) {
-            this.helpState.Source.I(range);
+            this.helpState.Source.Open(range);
         }
         public void LoadRange(StreamWrapper range) {
-            this.helpState.Source.q(range);
+            this.helpState.Source.Save(range);
         }
     }
 }

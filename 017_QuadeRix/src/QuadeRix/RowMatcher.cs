@@ -17,11 +17,11 @@ namespace QuadeRix
 
 		public int IndexOfName(string name)
 		{
-			for (int i = 0; i < this.workbook.S(); i++)
+			for (int i = 0; i < this.workbook.GetSheetCount(); i++)
 			{
-				if (EncodingHelper.EqualsIgnoreCaseText(name, this.workbook.F(i).GetSheetName()))
+				if (EncodingHelper.EqualsIgnoreCaseText(name, this.workbook.GetSheet(i).GetSheetName()))
 				{
-					return this.workbook.F(i).GetSheetIndex();
+					return this.workbook.GetSheet(i).GetSheetIndex();
 				}
 			}
 			return -1;
@@ -36,11 +36,11 @@ namespace QuadeRix
 
 		public Worksheet FindRowByKey(int key)
 		{
-			for (int i = 0; i < this.workbook.S(); i++)
+			for (int i = 0; i < this.workbook.GetSheetCount(); i++)
 			{
-				if (this.workbook.F(i).GetSheetIndex() == key)
+				if (this.workbook.GetSheet(i).GetSheetIndex() == key)
 				{
-					return this.workbook.F(i);
+					return this.workbook.GetSheet(i);
 				}
 			}
 			return null;
@@ -48,11 +48,11 @@ namespace QuadeRix
 
 		public string GetNameByKey(int key)
 		{
-			for (int i = 0; i < this.workbook.S(); i++)
+			for (int i = 0; i < this.workbook.GetSheetCount(); i++)
 			{
-				if (this.workbook.F(i).GetSheetIndex() == key)
+				if (this.workbook.GetSheet(i).GetSheetIndex() == key)
 				{
-					return this.workbook.m(i);
+					return this.workbook.GetSheetName(i);
 				}
 			}
 			return "";
@@ -60,9 +60,9 @@ namespace QuadeRix
 
 		public object GetValueAt(int key, int row, int column)
 		{
-			for (int i = 0; i < this.workbook.S(); i++)
+			for (int i = 0; i < this.workbook.GetSheetCount(); i++)
 			{
-				Worksheet sheet = this.workbook.F(i);
+				Worksheet sheet = this.workbook.GetSheet(i);
 				if (sheet.GetSheetIndex() == key)
 				{
 					object value = sheet.GetCellValue(row, column);
@@ -84,9 +84,9 @@ namespace QuadeRix
 
 		public void SetCellValue(int key, int row, int column, string value)
 		{
-			for (int i = 0; i < this.workbook.S(); i++)
+			for (int i = 0; i < this.workbook.GetSheetCount(); i++)
 			{
-				Worksheet sheet = this.workbook.F(i);
+				Worksheet sheet = this.workbook.GetSheet(i);
 				if (sheet.GetSheetIndex() == key)
 				{
 					sheet.SetCellValue(row, column, value);
@@ -96,9 +96,9 @@ namespace QuadeRix
 
 		public void SetCellRange(int key, int row, int column, int type)
 		{
-			for (int i = 0; i < this.workbook.S(); i++)
+			for (int i = 0; i < this.workbook.GetSheetCount(); i++)
 			{
-				Worksheet sheet = this.workbook.F(i);
+				Worksheet sheet = this.workbook.GetSheet(i);
 				if (sheet.GetSheetIndex() == key)
 				{
 					sheet.SetCellType(row, column, type);

@@ -8,7 +8,7 @@ namespace QuadeRix
 	/// <summary>
 	/// An Excel (xlsx) workbook: its worksheets, shared strings, styles and calculation engine,
 	/// read from and written to the package through ArchiveWriter. Its operations work on the
-	/// active sheet and on the current range (a cell reference, hX/qr). The short member names are
+	/// active sheet and on the current range (a cell reference, GetReference/SetReference). The member names are
 	/// the ones PropertyBridge, Worksheet, RowMatcher and TK call.
 	/// </summary>
 	internal sealed class WorkbookDocument : ILogger
@@ -33,35 +33,35 @@ namespace QuadeRix
 		public WorkbookDocument()
 		{
 			this.engine = new SheetEngine(this);
-			this.qb("Sheet1");
+			this.AddSheet("Sheet1");
 		}
 
 		// The host that receives formula errors and custom function calls.
-		public void nn(IFactory host) { this.engine.ReportIssue(host); }
+		public void SetHost(IFactory host) { this.engine.ReportIssue(host); }
 
-		public SheetEngine oh() { return this.engine; }
-		public object oJ() { return this.sharedStrings; }
-		public StyleSheetSerializer oS() { return this.styles; }
+		public SheetEngine GetEngine() { return this.engine; }
+		public object GetSharedStrings() { return this.sharedStrings; }
+		public StyleSheetSerializer GetStyles() { return this.styles; }
 
 		// Sheets: the count, a sheet and its name by position, the active sheet.
-		public int S() { return this.sheets.Count; }
-		public Worksheet F(int index) { return (Worksheet)this.sheets[index]; }
-		public string m(int index) { return this.F(index).GetSheetName(); }
-		public Worksheet z() { return this.F(this.active); }
-		public int X() { return this.active; }
+		public int GetSheetCount() { return this.sheets.Count; }
+		public Worksheet GetSheet(int index) { return (Worksheet)this.sheets[index]; }
+		public string GetSheetName(int index) { return this.GetSheet(index).GetSheetName(); }
+		public Worksheet GetActiveSheet() { return this.GetSheet(this.active); }
+		public int GetActiveIndex() { return this.active; }
 
-		public void D(int index)
+		public void SetActiveIndex(int index)
 		{
 			if (index < 0 || index >= this.sheets.Count)
 				throw new ConnectionException(553, "Invalid sheet index: " + index);
 			this.active = index;
 		}
 
-		public void nK(string name)
+		public void SetActiveSheet(string name)
 		{
 			for (int i = 0; i < this.sheets.Count; i++)
 			{
-				if (EncodingHelper.EqualsIgnoreCaseText(name, this.m(i)))
+				if (EncodingHelper.EqualsIgnoreCaseText(name, this.GetSheetName(i)))
 				{
 					this.active = i;
 					return;
@@ -70,166 +70,166 @@ namespace QuadeRix
 			throw new ConnectionException(553, "Sheet not exist: " + name);
 		}
 
-		public void qb(string name)
+		public void AddSheet(string name)
 		{
 			Worksheet sheet = new Worksheet(this, name, this.nextSheetId++);
 			sheet.SetKeepNulls(this.nullAsEmpty);
 			this.sheets.Add(sheet);
 		}
 
-		public void qA(string name)
+		public void RemoveSheet(string name)
 		{
-			this.nK(name);
-			this.qW(this.active);
+			this.SetActiveSheet(name);
+			this.RemoveSheetAt(this.active);
 		}
 
-		public void qW(int index)
+		public void RemoveSheetAt(int index)
 		{
 			if (this.sheets.Count < 2)
 				throw new ConnectionException(553, "A workbook must contain at least one sheet.");
-			this.engine.RemoveRow(this.F(index).GetSheetIndex());
+			this.engine.RemoveRow(this.GetSheet(index).GetSheetIndex());
 			this.sheets.RemoveAt(index);
 			this.active = Math.Min(this.active, this.sheets.Count - 1);
 		}
 
 		// Sets the number of sheets, adding SheetN sheets or removing the last ones.
-		public void c(int count)
+		public void SetSheetCount(int count)
 		{
 			while (this.sheets.Count < count)
-				this.qb("Sheet" + (this.sheets.Count + 1));
+				this.AddSheet("Sheet" + (this.sheets.Count + 1));
 			while (this.sheets.Count > Math.Max(count, 1))
-				this.qW(this.sheets.Count - 1);
+				this.RemoveSheetAt(this.sheets.Count - 1);
 		}
 
 		// The sheet chosen for loading alone (LoadSelectedSheet).
-		public int v() { return this.selected; }
-		public void j(int index) { this.selected = index; }
-		public void j(int index, int rows) { this.F(index).SetRowCount(rows); }
+		public int GetSelectedSheet() { return this.selected; }
+		public void SetSelectedSheet(int index) { this.selected = index; }
+		public void SetSheetRowCount(int index, int rows) { this.GetSheet(index).SetRowCount(rows); }
 
 		// Rows and columns of the active sheet.
-		public void qv(int count) { this.z().SetRowCount(count); }
-		public void qj(int count) { this.z().SetColumnCount(count); }
-		public void G(int index, int count) { this.z().InsertRows(index, count); }
-		public void v(int index, int count) { this.z().InsertColumns(index, count); }
-		public void ql(int index) { this.z().RemoveRows(index, 1); }
+		public void SetRowCount(int count) { this.GetActiveSheet().SetRowCount(count); }
+		public void SetColumnCount(int count) { this.GetActiveSheet().SetColumnCount(count); }
+		public void InsertRows(int index, int count) { this.GetActiveSheet().InsertRows(index, count); }
+		public void InsertColumns(int index, int count) { this.GetActiveSheet().InsertColumns(index, count); }
+		public void RemoveRow(int index) { this.GetActiveSheet().RemoveRows(index, 1); }
 
 		// The current range, set as a reference, a cell or a box.
-		public string hX() { return this.reference; }
-		public void qr(string cell) { this.reference = CellRange.Parse(cell).ToAddress(); }
-		public void k(int row, int column) { this.reference = new CellRange(row, column).ToAddress(); }
-		public void o(int firstRow, int firstColumn, int lastRow, int lastColumn) { this.reference = new CellRange(firstRow, firstColumn, lastRow, lastColumn).ToAddress(); }
-		public void D(int index, int count) { this.z().RemoveColumns(index, count); }
+		public string GetReference() { return this.reference; }
+		public void SetReference(string cell) { this.reference = CellRange.Parse(cell).ToAddress(); }
+		public void SetReference(int row, int column) { this.reference = new CellRange(row, column).ToAddress(); }
+		public void SetReference(int firstRow, int firstColumn, int lastRow, int lastColumn) { this.reference = new CellRange(firstRow, firstColumn, lastRow, lastColumn).ToAddress(); }
+		public void RemoveColumns(int index, int count) { this.GetActiveSheet().RemoveColumns(index, count); }
 		private CellRange Current() { return CellRange.Parse(this.reference); }
 
 		// The current range's value, type, number format, text and style.
-		public object oa() { CellRange r = this.Current(); return this.z().GetCellValueText(r.firstRow, r.firstColumn); }
-		public string hu() { CellRange r = this.Current(); return this.z().FormatValue(r.firstRow, r.firstColumn); }
-		public int hn() { return this.cellType; }
-		public void qD(int type) { this.cellType = type; }
+		public object GetCellValue() { CellRange r = this.Current(); return this.GetActiveSheet().GetCellValueText(r.firstRow, r.firstColumn); }
+		public string GetFormattedValue() { CellRange r = this.Current(); return this.GetActiveSheet().FormatValue(r.firstRow, r.firstColumn); }
+		public int GetCellType() { return this.cellType; }
+		public void SetCellType(int type) { this.cellType = type; }
 
-		public void v(string value)
+		public void SetCellValue(string value)
 		{
 			CellRange r = this.Current();
 			if (this.cellType == 4)
 			{
-				this.engine.SetCellFormula(this.z().GetSheetIndex(), r.firstColumn, r.firstRow, value);
+				this.engine.SetCellFormula(this.GetActiveSheet().GetSheetIndex(), r.firstColumn, r.firstRow, value);
 				return;
 			}
-			this.z().FillRange(r, value);
-			this.z().SetRangeStyleIndex(r, this.cellType);
+			this.GetActiveSheet().FillRange(r, value);
+			this.GetActiveSheet().SetRangeStyleIndex(r, this.cellType);
 		}
 
-		public object hB() { return this.z().GetNumberFormat(this.Current()); }
-		public void qc(string format) { this.hW().SetNumberFormat(format); }
-		public StyleSettings hW() { return this.z().GetRange(this.Current()); }
-		public void qh(StyleSettings style) { this.z().ApplyStyle(this.Current(), style.GetConfig()); }
-		public string hK() { return StyleSheetSerializer.GetFormatCategory(this.z().GetNumberFormat(this.Current())); }
-		public bool hh() { return this.z().HasCellFormat(this.Current()); }
-		public bool hY() { return this.z().HasRowFormat(this.Current()); }
-		public bool hL() { return this.z().HasColumnFormat(this.Current()); }
+		public object GetNumberFormat() { return this.GetActiveSheet().GetNumberFormat(this.Current()); }
+		public void SetNumberFormat(string format) { this.GetStyle().SetNumberFormat(format); }
+		public StyleSettings GetStyle() { return this.GetActiveSheet().GetRange(this.Current()); }
+		public void SetStyle(StyleSettings style) { this.GetActiveSheet().ApplyStyle(this.Current(), style.GetConfig()); }
+		public string GetFormatCategory() { return StyleSheetSerializer.GetFormatCategory(this.GetActiveSheet().GetNumberFormat(this.Current())); }
+		public bool HasCellFormat() { return this.GetActiveSheet().HasCellFormat(this.Current()); }
+		public bool HasRowFormat() { return this.GetActiveSheet().HasRowFormat(this.Current()); }
+		public bool HasColumnFormat() { return this.GetActiveSheet().HasColumnFormat(this.Current()); }
 
 		// Evaluates a formula at the current cell of the active sheet.
-		public object qx(string formula)
+		public object EvaluateFormula(string formula)
 		{
 			CellRange r = this.Current();
-			return this.engine.EvaluateFormula(this.z().GetSheetIndex(), r.firstColumn, r.firstRow, formula);
+			return this.engine.EvaluateFormula(this.GetActiveSheet().GetSheetIndex(), r.firstColumn, r.firstRow, formula);
 		}
 
-		public void qp(string formula)
+		public void SetFormula(string formula)
 		{
 			CellRange r = this.Current();
-			this.engine.SetCellFormula(this.z().GetSheetIndex(), r.firstColumn, r.firstRow, formula);
+			this.engine.SetCellFormula(this.GetActiveSheet().GetSheetIndex(), r.firstColumn, r.firstRow, formula);
 		}
 
 		// Comments of the current range.
-		public string hd() { return this.z().GetCommentText(this.Current()); }
-		public bool he() { return this.z().HasComment(this.Current()); }
-		public void hp() { this.z().RemoveComment(this.Current()); }
+		public string GetComment() { return this.GetActiveSheet().GetCommentText(this.Current()); }
+		public bool HasComment() { return this.GetActiveSheet().HasComment(this.Current()); }
+		public void RemoveComment() { this.GetActiveSheet().RemoveComment(this.Current()); }
 
 		// Merged ranges of the active sheet.
-		public int hS() { return this.z().MergedRangeCount(); }
-		public string qO(int index) { return this.z().GetMergedRange(index).ToAddress(); }
+		public int GetMergedRangeCount() { return this.GetActiveSheet().MergedRangeCount(); }
+		public string GetMergedRange(int index) { return this.GetActiveSheet().GetMergedRange(index).ToAddress(); }
 
-		public void ht() { this.z().AutoFitColumns(this.Current()); }
-		public void hJ() { this.z().AutoFitRows(this.Current()); }
+		public void AutoFitColumns() { this.GetActiveSheet().AutoFitColumns(this.Current()); }
+		public void AutoFitRows() { this.GetActiveSheet().AutoFitRows(this.Current()); }
 
 		// Copies the current range of the active sheet to the given sheet, row and column: with its
-		// values (w), or only its formats (S).
-		public void w(int sheet, int row, int column) { this.CopyCurrent(sheet, row, column, true); }
-		public void S(int sheet, int row, int column) { this.CopyCurrent(sheet, row, column, false); }
+		// values (CopyValues), or only its formats (CopyFormats).
+		public void CopyValues(int sheet, int row, int column) { this.CopyCurrent(sheet, row, column, true); }
+		public void CopyFormats(int sheet, int row, int column) { this.CopyCurrent(sheet, row, column, false); }
 
 		private void CopyCurrent(int sheet, int row, int column, bool values)
 		{
 			CellRange from = this.Current();
 			CellRange to = new CellRange(row, column, row + from.RowCount() - 1, column + from.ColumnCount() - 1);
-			this.F(sheet).CopyRange(this.z(), from, to, values, values && !this.copyStyle);
+			this.GetSheet(sheet).CopyRange(this.GetActiveSheet(), from, to, values, values && !this.copyStyle);
 		}
 
-		public string on() { return this.z().GetUsedRangeAddress(); }
+		public string GetUsedRange() { return this.GetActiveSheet().GetUsedRangeAddress(); }
 
-		public string ot()
+		public string GetUsedRanges()
 		{
 			StringBuilder all = new StringBuilder();
 			for (int i = 0; i < this.sheets.Count; i++)
 			{
 				if (i > 0) all.Append(';');
-				all.Append(this.m(i)).Append('!').Append(this.F(i).GetUsedRangeAddress());
+				all.Append(this.GetSheetName(i)).Append('!').Append(this.GetSheet(i).GetUsedRangeAddress());
 			}
 			return all.ToString();
 		}
 
 		// Whether a row of the active sheet's used range is empty.
-		public bool oX()
+		public bool HasBlankRow()
 		{
-			CellRange used = CellRange.Parse(this.z().GetUsedRangeAddress());
+			CellRange used = CellRange.Parse(this.GetActiveSheet().GetUsedRangeAddress());
 			for (int row = used.firstRow; row <= used.lastRow; row++)
 			{
-				if (this.z().IsRangeBlank(new CellRange(row, used.firstColumn, row, used.lastColumn)))
+				if (this.GetActiveSheet().IsRangeBlank(new CellRange(row, used.firstColumn, row, used.lastColumn)))
 					return true;
 			}
 			return false;
 		}
 
 		// The last column with a value in a row, the last row with a value in a column; -1 if none.
-		public int qs(int row)
+		public int GetLastColumn(int row)
 		{
-			for (int column = this.z().ColumnCount() - 1; column >= 0; column--)
-				if (this.z().GetCellValue(row, column) != null) return column;
+			for (int column = this.GetActiveSheet().ColumnCount() - 1; column >= 0; column--)
+				if (this.GetActiveSheet().GetCellValue(row, column) != null) return column;
 			return -1;
 		}
 
-		public int qu(int column)
+		public int GetLastRow(int column)
 		{
-			for (int row = this.z().RowCount() - 1; row >= 0; row--)
-				if (this.z().GetCellValue(row, column) != null) return row;
+			for (int row = this.GetActiveSheet().RowCount() - 1; row >= 0; row--)
+				if (this.GetActiveSheet().GetCellValue(row, column) != null) return row;
 			return -1;
 		}
 
 		// Named ranges: "name=reference" to add, a name to read or remove.
-		public string qE(string name) { return this.engine.GetNamedText(name); }
-		public void qz(string name) { this.engine.RemoveName(name); }
+		public string GetNamedRange(string name) { return this.engine.GetNamedText(name); }
+		public void RemoveNamedRange(string name) { this.engine.RemoveName(name); }
 
-		public void nI(string definition)
+		public void AddNamedRange(string definition)
 		{
 			int eq = definition.IndexOf('=');
 			if (eq <= 0)
@@ -237,7 +237,7 @@ namespace QuadeRix
 			this.engine.DefineName(definition.Substring(0, eq).Trim(), definition.Substring(eq + 1).Trim(), true);
 		}
 
-		public string hv()
+		public string GetNamedRanges()
 		{
 			ElementList names = new ElementList(), refs = new ElementList();
 			this.engine.CollectNamedReferences(names, refs);
@@ -247,10 +247,10 @@ namespace QuadeRix
 			return list.ToString();
 		}
 
-		public void nq(bool full) { this.engine.RecalculateAll(full); }
+		public void Recalculate(bool full) { this.engine.RecalculateAll(full); }
 
 		// The formula parser's log file.
-		public void z(string path)
+		public void SetLogFile(string path)
 		{
 			this.logPath = path;
 			this.engine.ApplyChange(EncodingHelper.IsNullOrEmpty(path) ? null : this);
@@ -259,54 +259,54 @@ namespace QuadeRix
 		public void Write(string text) { File.AppendAllText(this.logPath, text); }
 
 		// Printer settings: copied from another sheet; the page setup of the active sheet.
-		public void qT(int index) { this.F(index).CopyPrintSetupTo(this.z()); }
-		public string hM() { return this.z().GetSheetPropertiesXml(); }
+		public void CopyPrintSetup(int index) { this.GetSheet(index).CopyPrintSetupTo(this.GetActiveSheet()); }
+		public string GetSheetPropertiesXml() { return this.GetActiveSheet().GetSheetPropertiesXml(); }
 
 		// Options.
-		public int c() { return this.dpi; }
-		public void qI(int value) { this.dpi = value; }
+		public int GetDpi() { return this.dpi; }
+		public void SetDpi(int value) { this.dpi = value; }
 		public int F() { return (7 * this.dpi + 48) / 96; }
-		public bool oB() { return this.checkPending; }
-		public void r(bool value) { this.checkPending = value; }
-		public bool oL() { return this.loadAll; }
-		public void A(bool value) { this.loadAll = value; }
-		public bool oW() { return this.insertWithFormat; }
-		public void E(bool value) { this.insertWithFormat = value; }
-		public bool oY() { return this.nullAsEmpty; }
-		public bool n() { return this.closeInput; }
-		public void T(bool value) { this.closeInput = value; }
-		public string L() { return this.closeOutput ? "true" : "false"; }
-		public void n(bool value) { this.closeOutput = value; }
-		public bool ou() { return this.copyStyle; }
-		public void qq(bool value) { this.copyStyle = value; }
-		public bool oK() { return this.directCopy; }
-		public void qn(bool value) { this.directCopy = value; }
-		public bool hg() { return this.sharedText; }
-		public void nY(bool value) { this.sharedText = value; }
+		public bool GetCheckPending() { return this.checkPending; }
+		public void SetCheckPending(bool value) { this.checkPending = value; }
+		public bool GetLoadAll() { return this.loadAll; }
+		public void SetLoadAll(bool value) { this.loadAll = value; }
+		public bool GetInsertWithFormat() { return this.insertWithFormat; }
+		public void SetInsertWithFormat(bool value) { this.insertWithFormat = value; }
+		public bool GetNullAsEmpty() { return this.nullAsEmpty; }
+		public bool GetCloseInput() { return this.closeInput; }
+		public void SetCloseInput(bool value) { this.closeInput = value; }
+		public string GetCloseOutput() { return this.closeOutput ? "true" : "false"; }
+		public void SetCloseOutput(bool value) { this.closeOutput = value; }
+		public bool GetCopyStyle() { return this.copyStyle; }
+		public void SetCopyStyle(bool value) { this.copyStyle = value; }
+		public bool GetDirectCopy() { return this.directCopy; }
+		public void SetDirectCopy(bool value) { this.directCopy = value; }
+		public bool GetSharedText() { return this.sharedText; }
+		public void SetSharedText(bool value) { this.sharedText = value; }
 
-		public void b(bool value)
+		public void SetNullAsEmpty(bool value)
 		{
 			this.nullAsEmpty = value;
 			for (int i = 0; i < this.sheets.Count; i++)
-				this.F(i).SetKeepNulls(value);
+				this.GetSheet(i).SetKeepNulls(value);
 		}
 
 		/// <summary>
 		/// Copies the sheet of the given name from another workbook to the end of this one.
 		/// </summary>
-		public void E(string name, WorkbookDocument source)
+		public void CopySheetFrom(string name, WorkbookDocument source)
 		{
 			if (source == null)
 				throw new ConnectionException(553, "No template workbook is loaded.");
-			source.nK(name);
-			this.qb(name);
-			source.z().CopyTo(this.F(this.sheets.Count - 1));
+			source.SetActiveSheet(name);
+			this.AddSheet(name);
+			source.GetActiveSheet().CopyTo(this.GetSheet(this.sheets.Count - 1));
 		}
 
 		/// <summary>
 		/// Drops every sheet, name and string; the workbook has one empty sheet again.
 		/// </summary>
-		public void hc()
+		public void Clear()
 		{
 			this.Close();
 			this.sheets.Clear();
@@ -317,19 +317,19 @@ namespace QuadeRix
 			this.loaded.Clear();
 			this.fileName = "";
 			this.active = 0;
-			this.qb("Sheet1");
+			this.AddSheet("Sheet1");
 		}
 
 		#region package
-		public string oo() { return this.fileName; }
+		public string GetFileName() { return this.fileName; }
 
 		/// <summary>
 		/// Opens a workbook file: the sheet list and names, shared strings, styles and the sheets
 		/// (all, or with LoadAllSheet off only the selected one).
 		/// </summary>
-		public void qY(string path)
+		public void Open(string path)
 		{
-			this.hc();
+			this.Clear();
 			this.fileName = path;
 			this.package = new ArchiveWriter();
 			this.package.SaveToFile(path);
@@ -348,29 +348,29 @@ namespace QuadeRix
 			this.sheets.Clear();
 			for (int i = 0; i < book.Names.Count; i++)
 			{
-				this.qb((string)book.Names[i]);
+				this.AddSheet((string)book.Names[i]);
 				string target = rels == null ? null : (string)rels.Targets[book.Ids[i]];
 				this.sheetParts[i] = target == null ? "xl/worksheets/sheet" + (i + 1) + ".xml" : "xl/" + target.TrimStart('/').Replace("xl/", "");
 			}
 			if (this.sheets.Count == 0)
-				this.qb("Sheet1");
+				this.AddSheet("Sheet1");
 			for (int i = 0; i < book.DefinedNames.Count; i++)
 				this.engine.DefineName((string)book.DefinedNames[i], (string)book.DefinedValues[i], true);
 			for (int i = 0; i < this.sheets.Count; i++)
 				if (this.loadAll || i == this.selected)
-					this.qK(i);
+					this.LoadSheet(i);
 			this.engine.RecalculateRows(false);
 		}
 
 		// Loads one sheet of the open file.
-		public void qK(int index)
+		public void LoadSheet(int index)
 		{
 			if (this.package == null)
 				throw new ConnectionException(553, "No workbook is open.");
 			string part = (string)this.sheetParts[index];
 			if (part == null || !this.package.CanWrite(part))
 				return;
-			Worksheet sheet = this.F(index);
+			Worksheet sheet = this.GetSheet(index);
 			this.loaded[index] = true;
 			sheet.AddDrawing(this.package.CreateProgressWriter(part));
 			int slash = part.LastIndexOf('/');
@@ -378,20 +378,20 @@ namespace QuadeRix
 		}
 
 		// Opens a workbook from a stream (through a temporary file, removed when the workbook closes).
-		public void I(StreamWrapper input)
+		public void Open(StreamWrapper input)
 		{
 			string temp = Path.GetTempFileName();
 			using (FileStream file = File.Create(temp))
 				((Stream)input).CopyTo(file);
 			if (this.closeInput)
 				((Stream)input).Close();
-			this.qY(temp);
+			this.Open(temp);
 			this.fileName = "";
 			this.tempFile = temp;
 		}
 
 		// Writes the workbook to a stream.
-		public void q(StreamWrapper output)
+		public void Save(StreamWrapper output)
 		{
 			ArchiveWriter archive = new ArchiveWriter();
 			archive.AddStream(output);
@@ -401,14 +401,14 @@ namespace QuadeRix
 
 		// Makes the given sheet active and writes the workbook back to the file it was opened from;
 		// sheets not loaded yet are loaded first, so none is lost.
-		public void qg(int index)
+		public void SaveSheet(int index)
 		{
 			if (EncodingHelper.IsNullOrEmpty(this.fileName))
 				throw new ConnectionException(553, "No workbook file is open.");
-			this.D(index);
+			this.SetActiveIndex(index);
 			for (int i = 0; i < this.sheets.Count; i++)
 				if (this.package != null && this.loaded[i] == null)
-					this.qK(i);
+					this.LoadSheet(i);
 			string path = this.fileName;
 			this.Close();
 			File.Delete(path);
@@ -426,7 +426,7 @@ namespace QuadeRix
 			StringBuilder rels = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?><Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">");
 			for (int i = 0; i < this.sheets.Count; i++)
 			{
-				Worksheet sheet = this.F(i);
+				Worksheet sheet = this.GetSheet(i);
 				int number = i + 1;
 				sheet.WriteRelationships(archive, number);
 				TextBuffer3 xml = new TextBuffer3();

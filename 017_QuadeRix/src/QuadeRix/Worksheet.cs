@@ -55,7 +55,7 @@ namespace QuadeRix
 			this.formats = new RowColumnFormats();
 			this.sheetXml = new SheetXml(this);
 			this.mergedRanges = new ParseTools(this);
-			this.engine = workbook.oh() as SheetEngine;
+			this.engine = workbook.GetEngine() as SheetEngine;
 			this.relationships = new SheetRelationships();
 			this.comments = new CommentsPart(this);
 			this.vmlDrawing = new VmlDrawingBuilder(this);
@@ -310,7 +310,7 @@ namespace QuadeRix
 		/// </summary>
 		public int GetUniformRowHeight(int start, int count)
 		{
-			int dpi = this.workbook.c();
+			int dpi = this.workbook.GetDpi();
 			int height = (int)(this.GetRowHeightOrDefault(start) * dpi / 72d);
 			for (int i = start + 1; i < start + count; i++)
 			{
@@ -840,7 +840,7 @@ namespace QuadeRix
 			this.borderGrid.InsertColumns(index, count);
 			this.comments.ShiftCommentRows(index, count);
 
-			if (index > 0 && this.workbook.oW())
+			if (index > 0 && this.workbook.GetInsertWithFormat())
 			{
 				int[] rowIndex = new int[1];
 				int[] columnIndex = new int[1];
@@ -933,7 +933,7 @@ namespace QuadeRix
 			this.borderGrid.InsertRows(index, count);
 			this.comments.ShiftCommentColumns(index, count);
 
-			if (index > 0 && this.workbook.oW())
+			if (index > 0 && this.workbook.GetInsertWithFormat())
 			{
 				int[] rowIndex = new int[1];
 				int[] columnIndex = new int[1];
@@ -1112,7 +1112,7 @@ namespace QuadeRix
 			int[] rowIndex = new int[1];
 			int[] columnIndex = new int[1];
 			object[] value = new object[1];
-			int dpi = this.workbook.c();
+			int dpi = this.workbook.GetDpi();
 
 			for (int column = range.firstColumn; column <= range.lastColumn; column++)
 			{
@@ -1141,7 +1141,7 @@ namespace QuadeRix
 			int[] rowIndex = new int[1];
 			int[] columnIndex = new int[1];
 			object[] value = new object[1];
-			int dpi = this.workbook.c();
+			int dpi = this.workbook.GetDpi();
 
 			for (int row = range.firstRow; row <= range.lastRow; row++)
 			{
@@ -1158,7 +1158,7 @@ namespace QuadeRix
 							maxHeight = height;
 					}
 				}
-				this.SetRowHeight(row, 1, maxHeight * 72d / this.workbook.c(), true, false);
+				this.SetRowHeight(row, 1, maxHeight * 72d / this.workbook.GetDpi(), true, false);
 			}
 		}
 
@@ -1503,7 +1503,7 @@ namespace QuadeRix
 					}
 				}
 				if (this.engine.IsBatching)
-					this.workbook.nq(false);
+					this.workbook.Recalculate(false);
 			}
 		}
 
@@ -1785,8 +1785,8 @@ namespace QuadeRix
 				font = this.formats.GetRowCellFormat(row);
 				if (font == null)
 					font = this.formats.GetColumnCellFormat(column);
-				if (font == null && this.workbook.oS().GetCurrentRecord() != null)
-					font = this.workbook.oS().GetCurrentRecord().GetTextSettings();
+				if (font == null && this.workbook.GetStyles().GetCurrentRecord() != null)
+					font = this.workbook.GetStyles().GetCurrentRecord().GetTextSettings();
 			}
 			if (font == null)
 				font = FontStyle2.Default;
@@ -2875,9 +2875,9 @@ namespace QuadeRix
 				this.elements = new ElementList();
 				this.phonetic = 0;
 				this.sourceBuffer = worksheet;
-				this.sharedStrings = this.sourceBuffer.GetWorkbook().oJ() as SharedStringTable;
-				this.optionSet = this.sourceBuffer.GetWorkbook().oS();
-				this.checkPending = this.sourceBuffer.GetWorkbook().oB();
+				this.sharedStrings = this.sourceBuffer.GetWorkbook().GetSharedStrings() as SharedStringTable;
+				this.optionSet = this.sourceBuffer.GetWorkbook().GetStyles();
+				this.checkPending = this.sourceBuffer.GetWorkbook().GetCheckPending();
 			}
 
 			protected internal override void OnBegin(string prefix, string localName, string qualifiedName, bool start)
