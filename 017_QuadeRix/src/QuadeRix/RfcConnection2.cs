@@ -378,7 +378,7 @@ namespace QuadeRix
 				|| option.H("FirewallPort") || option.H("FirewallUser")
 				|| option.H("FirewallType") || option.H("RaiseProxyReadErrors"))
 			{
-				rv = ((NetworkAdapterReader.AdapterEntry) state).Info.ui(option);
+				rv = ((NetworkAdapterReader.AdapterEntry) state).Info.ApplyOption(option);
 			}
 			else if(option.H("LocalHost"))
 			{
@@ -424,11 +424,11 @@ namespace QuadeRix
 			object path = new TextBuffer2();
 			(path as TextBuffer2).L("/Envelope/Body/[1]/RFCSI_EXPORT");
 
-			if(((NetworkAdapterReader.AdapterEntry) state).Info.Wx((path as TextBuffer2).y()))
+			if(((NetworkAdapterReader.AdapterEntry) state).Info.HasElement((path as TextBuffer2).y()))
 			{
-				((NetworkAdapterReader.AdapterEntry) state).Info.Wq((path as TextBuffer2).y());
+				((NetworkAdapterReader.AdapterEntry) state).Info.SelectElement((path as TextBuffer2).y());
 				int baseLength = (path as TextBuffer2).j();
-                int count = ((NetworkAdapterReader.AdapterEntry) state).Info.Vo();
+                int count = ((NetworkAdapterReader.AdapterEntry) state).Info.GetChildCount();
                 // Child elements are addressed by index starting at 1. The path is cut back to the
                 // base length on every pass, so each pass yields a path like
                 // ".../RFCSI_EXPORT/[3]" instead of piling indices onto the previous one.
@@ -439,19 +439,19 @@ namespace QuadeRix
 					((TextBuffer2) path).o("/[");
 					((TextBuffer2) path).v(index);
 					((TextBuffer2) path).z(']');
-					((NetworkAdapterReader.AdapterEntry) state).Info.Wq((path as TextBuffer2).y());
-					if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCCHARTYP") == 0)
-                        SystemAttributes.SetPartnerCodepage(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
-                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCDEST") == 0)
-                        SystemAttributes.SetDestination(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
-                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCKERNRL") == 0)
-                        SystemAttributes.SetKernelRelease(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
-                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCIPADDR") == 0)
-                        SystemAttributes.SetPartnerHost(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
-                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCSYSID") == 0)
-                        SystemAttributes.SetSystemId(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
-                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCSAPRL") == 0)
-                        SystemAttributes.SetPartnerRelease(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
+					((NetworkAdapterReader.AdapterEntry) state).Info.SelectElement((path as TextBuffer2).y());
+					if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCCHARTYP") == 0)
+                        SystemAttributes.SetPartnerCodepage(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementText());
+                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCDEST") == 0)
+                        SystemAttributes.SetDestination(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementText());
+                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCKERNRL") == 0)
+                        SystemAttributes.SetKernelRelease(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementText());
+                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCIPADDR") == 0)
+                        SystemAttributes.SetPartnerHost(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementText());
+                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCSYSID") == 0)
+                        SystemAttributes.SetSystemId(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementText());
+                    else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCSAPRL") == 0)
+                        SystemAttributes.SetPartnerRelease(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementText());
                 }
 			}
 			return rv;
@@ -893,7 +893,7 @@ namespace QuadeRix
                     ResultTable.EscapeXml(value);
                 }
 
-                ((NetworkAdapterReader.AdapterEntry) state).Info.F(param.GetLabel(), value.y());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.AddParameter(param.GetLabel(), value.y());
             }
 
             // Only the first FunctionTableCount tables are sent and read back, even when the list
@@ -913,7 +913,7 @@ namespace QuadeRix
 
                 inputParams.L();
                 fieldRow.AppendSoapRows(inputParams, (RfcConnection) this, false);
-                ((NetworkAdapterReader.AdapterEntry) state).Info.F(fieldRow.GetName(), inputParams.y());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.AddParameter(fieldRow.GetName(), inputParams.y());
             }
 
             SendSoapRequest();
@@ -924,12 +924,12 @@ namespace QuadeRix
                 if(AddSignedElementId(param.GetLabel()) == 0)
                     continue;
 
-                int responseCount = ((NetworkAdapterReader.AdapterEntry) state).Info.Vp();
+                int responseCount = ((NetworkAdapterReader.AdapterEntry) state).Info.GetReturnValueCount();
                 // The first response entry whose name matches the label wins. Export parameters
                 // with no match keep their previous value.
                 for(int j = 0; j < responseCount; ++j)
                 {
-                    SmsMessage entry = (SmsMessage) ((NetworkAdapterReader.AdapterEntry) state).Info.VE().b(j);
+                    SmsMessage entry = (SmsMessage) ((NetworkAdapterReader.AdapterEntry) state).Info.GetReturnValues().b(j);
 
                     if(CompareStrings(param.GetLabel(), entry.GetLookupText()) == 0)
                     {
@@ -1006,12 +1006,12 @@ namespace QuadeRix
             object url = new TextBuffer2();
 
 
-            ((NetworkAdapterReader.AdapterEntry) state).Info.I();
+            ((NetworkAdapterReader.AdapterEntry) state).Info.ResetCall();
             (url as TextBuffer2).L("http://www.sap.com/");
 			(url as TextBuffer2).o(name);
-			((NetworkAdapterReader.AdapterEntry) state).Info.y((url as TextBuffer2).y());
-			((NetworkAdapterReader.AdapterEntry) state).Info.E("urn:sap-com:document:sap:rfc:functions");
-			((NetworkAdapterReader.AdapterEntry) state).Info.q(name);
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetSoapAction((url as TextBuffer2).y());
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetMethodUri("urn:sap-com:document:sap:rfc:functions");
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetMethod(name);
 
 			(url as TextBuffer2).L(Settings.GetAuxiliaryText());
 			(url as TextBuffer2).z();
@@ -1031,7 +1031,7 @@ namespace QuadeRix
             // Credentials are applied when either the user or the password setting is non-empty.
             if (AddSignedElementId(Settings.GetUser()) > 0 || AddSignedElementId(Settings.GetPassword()) > 0)
             {
-                ((NetworkAdapterReader.AdapterEntry) state).Info.ua(0);
+                ((NetworkAdapterReader.AdapterEntry) state).Info.SetAuthScheme(0);
                 ((NetworkAdapterReader.AdapterEntry) state).Info.Qa(Settings.GetUser());
                 ((NetworkAdapterReader.AdapterEntry) state).Info.Qp(Settings.GetPassword());
             }
@@ -1046,7 +1046,7 @@ namespace QuadeRix
 			try
 			{
 				long elapsed;
-				((NetworkAdapterReader.AdapterEntry) state).Info.E();
+				((NetworkAdapterReader.AdapterEntry) state).Info.BuildRequest();
 
 				elapsed = 0;
 				// Timing is measured and logged only when GetCurrentTable is true. Elapsed is the
@@ -1054,12 +1054,12 @@ namespace QuadeRix
 				if(((SapRfcNative) this).GetCurrentTable())
 					elapsed = SapRfcNative.GetTransactionId();
 
-				((NetworkAdapterReader.AdapterEntry) state).Info.o();
+				((NetworkAdapterReader.AdapterEntry) state).Info.PostRequest();
 
 				if(((SapRfcNative) this).GetCurrentTable())
 				{
 					elapsed = SapRfcNative.GetTransactionId() - elapsed;
-					LogTiming("Send SOAP request ", ((NetworkAdapterReader.AdapterEntry) state).Info.D(), elapsed);
+					LogTiming("Send SOAP request ", ((NetworkAdapterReader.AdapterEntry) state).Info.GetMethod(), elapsed);
 				}
 			}
 			catch(ConnectionException ex)
@@ -1071,9 +1071,9 @@ namespace QuadeRix
 				// ':'. Other errors use the exception's own description.
 				if((errorCode = ex.ReadErrorCode()) == 173)
 				{
-					((TextBuffer2) message).L(((NetworkAdapterReader.AdapterEntry) state).Info.Ek());
+					((TextBuffer2) message).L(((NetworkAdapterReader.AdapterEntry) state).Info.GetFaultCode());
 					((TextBuffer2) message).z(':');
-					(message as TextBuffer2).o(((NetworkAdapterReader.AdapterEntry) state).Info.EV());
+					(message as TextBuffer2).o(((NetworkAdapterReader.AdapterEntry) state).Info.GetFaultString());
 				}
 				else
 					(message as TextBuffer2).L(ex.Describe());

@@ -58,7 +58,7 @@ namespace QuadeRix
 		private System.Xml.XmlElement current;
 
 		/// <summary>Clears the call and the reply.</summary>
-		public void I()
+		public void ResetCall()
 		{
 			soapAction = "";
 			methodUri = "";
@@ -78,49 +78,49 @@ namespace QuadeRix
 		}
 
 		/// <summary>The SOAPAction header.</summary>
-		public new void y(string value)
+		public new void SetSoapAction(string value)
 		{
 			soapAction = EncodingHelper.NullToEmptyString(value);
 		}
 
 		/// <summary>The namespace of the method element.</summary>
-		public new void E(string value)
+		public new void SetMethodUri(string value)
 		{
 			methodUri = EncodingHelper.NullToEmptyString(value);
 		}
 
 		/// <summary>The method called.</summary>
-		public new void q(string value)
+		public new void SetMethod(string value)
 		{
 			method = EncodingHelper.NullToEmptyString(value);
 		}
 
 		/// <summary>The method called.</summary>
-		public new string D()
+		public new string GetMethod()
 		{
 			return method;
 		}
 
 		/// <summary>Adds a parameter; the value is XML content (text already escaped, or elements).</summary>
-		public new void F(string name, string value)
+		public new void AddParameter(string name, string value)
 		{
 			soapParameters.Add(new string[] { name, value });
 		}
 
 		/// <summary>The HTTP authentication scheme (0 basic).</summary>
-		public void ua(int scheme)
+		public void SetAuthScheme(int scheme)
 		{
 			Qc(scheme);
 		}
 
 		/// <summary>A proxy or firewall setting of the HTTP engine.</summary>
-		public string ui(OptionSet option)
+		public string ApplyOption(OptionSet option)
 		{
 			return ApplyConfigProperty(option);
 		}
 
 		/// <summary>Builds the request envelope from the method and the parameters.</summary>
-		public void E()
+		public void BuildRequest()
 		{
 			System.Text.StringBuilder body = new System.Text.StringBuilder();
 			body.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
@@ -136,9 +136,9 @@ namespace QuadeRix
 
 		/// <summary>
 		/// Posts the envelope and reads the reply. A SOAP fault raises error 173 (its code and
-		/// string in Ek and EV); an HTTP error without a fault keeps its own error.
+		/// string in GetFaultCode and GetFaultString); an HTTP error without a fault keeps its own error.
 		/// </summary>
-		public new void o()
+		public new void PostRequest()
 		{
 			ClearReply();
 			Qd("text/xml; charset=utf-8");
@@ -192,37 +192,37 @@ namespace QuadeRix
 		}
 
 		/// <summary>The fault code of the last reply.</summary>
-		public string Ek()
+		public string GetFaultCode()
 		{
 			return faultCode;
 		}
 
 		/// <summary>The fault string of the last reply.</summary>
-		public string EV()
+		public string GetFaultString()
 		{
 			return faultString;
 		}
 
 		/// <summary>The number of return values.</summary>
-		public int Vp()
+		public int GetReturnValueCount()
 		{
 			return returnValues.GetCount();
 		}
 
 		/// <summary>The return values (SmsMessage: name and value) of the last reply.</summary>
-		public new ElementList VE()
+		public new ElementList GetReturnValues()
 		{
 			return returnValues;
 		}
 
 		/// <summary>Whether the reply has an element at the path.</summary>
-		public bool Wx(string path)
+		public bool HasElement(string path)
 		{
 			return Select(path) != null;
 		}
 
-		/// <summary>Selects the element at the path (see Select) for Vo, Vf and Vc.</summary>
-		public new void Wq(string path)
+		/// <summary>Selects the element at the path (see Select) for GetChildCount, GetElementName and GetElementText.</summary>
+		public new void SelectElement(string path)
 		{
 			System.Xml.XmlElement element = Select(path);
 			if (element == null)
@@ -233,7 +233,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>The number of child elements of the selected element.</summary>
-		public int Vo()
+		public int GetChildCount()
 		{
 			int count = 0;
 			foreach (System.Xml.XmlNode child in Selected().ChildNodes)
@@ -244,13 +244,13 @@ namespace QuadeRix
 		}
 
 		/// <summary>The name (without prefix) of the selected element.</summary>
-		public string Vf()
+		public string GetElementName()
 		{
 			return Selected().LocalName;
 		}
 
 		/// <summary>The text of the selected element.</summary>
-		public string Vc()
+		public string GetElementText()
 		{
 			return Selected().InnerText;
 		}
