@@ -14,7 +14,7 @@ namespace QuadeRix
 				{
 				    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.HN(), 546, 559);
 				}
-			    r(options.y());
+			    SetSslStartMode(options.y());
 			    return "";
 			}
 		    return base.ApplyConfigProperty(options);

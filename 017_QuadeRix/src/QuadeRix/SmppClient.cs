@@ -85,7 +85,7 @@ namespace QuadeRix
 
 		/// <summary>The SSL start mode (the SSLStartMode setting ProfileAdapter reads and sets).</summary>
 		public int HN() { return sslStartMode; }
-		public void r(int value) { sslStartMode = value; }
+		public void SetSslStartMode(int value) { sslStartMode = value; }
 		public void y(int value) { SetRemotePort(value); }
 		public bool TH() { return connection != null && connection.Connected; }
 		public void Us(FirewallSettings value) { SetFirewall(value); }
