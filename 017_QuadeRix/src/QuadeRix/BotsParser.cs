@@ -35,7 +35,7 @@ namespace QuadeRix
 			}
 			EdiWriter2 document = new EdiWriter2();
 			string name = Path.GetFileNameWithoutExtension(path);
-			document.m(name);
+			document.SetName(name);
 			Hashtable root = (Hashtable)structure[0];
 			string rootId = (string)root["ID"];
 			document.G(rootId == "UNH" ? "EFACT" : rootId == "ST" ? "X12" : "");
@@ -46,7 +46,7 @@ namespace QuadeRix
 				document.n(name.Substring(3, 5) + "-" + name.Substring(0, 3));
 			}
 			// The message's own header record opens the document, with its records beside it.
-			document.D(Segment(root, records));
+			document.AddChild(Segment(root, records));
 			AddRecords(document, root["LEVEL"] as ArrayList, records);
 			for (int i = 1; i < structure.Count; i++)
 			{
@@ -71,29 +71,29 @@ namespace QuadeRix
 			ArrayList level = record["LEVEL"] as ArrayList;
 			if (level == null)
 			{
-				parent.D(Segment(record, records));
+				parent.AddChild(Segment(record, records));
 				return;
 			}
 			ChildElementDefinition loop = new ChildElementDefinition();
-			loop.m(EdiHelpers.NextSequenceKey(sequenceKeys, (string)record["ID"] + "Loop", true));
-			loop.j(Number(record["MIN"], 0));
-			loop.q(Number(record["MAX"], 1));
+			loop.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, (string)record["ID"] + "Loop", true));
+			loop.SetMinOccurs(Number(record["MIN"], 0));
+			loop.SetMaxOccurs(Number(record["MAX"], 1));
 			SegmentRef head = Segment(record, records);
-			head.j(1);
-			head.q(1);
-			loop.D(head);
+			head.SetMinOccurs(1);
+			head.SetMaxOccurs(1);
+			loop.AddChild(head);
 			AddRecords(loop, level, records);
-			parent.D(loop);
+			parent.AddChild(loop);
 		}
 
 		private SegmentRef Segment(Hashtable record, Hashtable records)
 		{
 			string id = (string)record["ID"];
 			SegmentRef segment = new SegmentRef();
-			segment.P(id);
-			segment.m(EdiHelpers.NextSequenceKey(sequenceKeys, id, false));
-			segment.j(Number(record["MIN"], 0));
-			segment.q(Number(record["MAX"], 1));
+			segment.SetTag(id);
+			segment.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, id, false));
+			segment.SetMinOccurs(Number(record["MIN"], 0));
+			segment.SetMaxOccurs(Number(record["MAX"], 1));
 			ArrayList fields = records[id] as ArrayList;
 			if (fields != null)
 			{

@@ -47,27 +47,27 @@ namespace QuadeRix
 					ChildElementDefinition loop = new ChildElementDefinition();
 					// Loop names draw on the shared sequenceKeys table, so repeated display keys
 					// get distinct names across the whole document.
-					loop.m(EdiHelpers.NextSequenceKey(sequenceKeys, PathAndCryptoSupport.JoinPaths<string, string>(node.GetDisplayKey(), "Loop", 503, 464), true));
-					loop.j(node.GetMinOccurs());
-					loop.q(node.GetMaxOccurs());
+					loop.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, PathAndCryptoSupport.JoinPaths<string, string>(node.GetDisplayKey(), "Loop", 503, 464), true));
+					loop.SetMinOccurs(node.GetMinOccurs());
+					loop.SetMaxOccurs(node.GetMaxOccurs());
 					AddNodes(loop, builder, node.GetChildren());
-					parent.D(loop);
+					parent.AddChild(loop);
 				}
 				else
 				{
 					SegmentRef segment = new SegmentRef();
-					segment.j(node.GetMinOccurs());
-					segment.q(node.GetMaxOccurs());
-					segment.P(node.GetDisplayKey());
-					segment.m(EdiHelpers.NextSequenceKey(sequenceKeys, node.GetDisplayName(), false));
+					segment.SetMinOccurs(node.GetMinOccurs());
+					segment.SetMaxOccurs(node.GetMaxOccurs());
+					segment.SetTag(node.GetDisplayKey());
+					segment.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, node.GetDisplayName(), false));
 					//add children
 					MessageNode definition = (MessageNode)builder.FindGroup(node.GetName());
 					if (definition != null)
 					{
-						segment.c(definition.GetNote());
+						segment.SetNotes(definition.GetNote());
 						AddSegmentElements(segment, builder, definition.GetChildren());
 					}
-					parent.D(segment);
+					parent.AddChild(segment);
 				}
 			}
 		}
@@ -92,9 +92,9 @@ namespace QuadeRix
 				{
 					ElementBase element;
 					if (definition.HasChildNodes())
-						element = CreateComposite(node, definition, builder, segment.YO(), ++counter);
+						element = CreateComposite(node, definition, builder, segment.GetTag(), ++counter);
 					else
-						element = CreateSimple(node, definition, builder, segment.YO(), ++counter);
+						element = CreateSimple(node, definition, builder, segment.GetTag(), ++counter);
 					element.SetValue(definition.GetNote());
 					segment.U(element);
 				}

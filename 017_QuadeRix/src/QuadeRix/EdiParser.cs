@@ -79,7 +79,7 @@ namespace QuadeRix
 			{
 				string[] set = (string[])sets[i];
 				EdiWriter2 document = new EdiWriter2();
-				document.m(set[0]);
+				document.SetName(set[0]);
 				document.G(standard);
 				document.F(version);
 				document.n((version.Length > 5 ? version.Substring(0, 5) : version) + "-" + set[0]);
@@ -103,7 +103,7 @@ namespace QuadeRix
 				if (c == '[')
 				{
 					int end = text.IndexOf(']', pos);
-					parent.D(Segment(text.Substring(pos + 1, end - pos - 1)));
+					parent.AddChild(Segment(text.Substring(pos + 1, end - pos - 1)));
 					pos = end + 1;
 				}
 				else if (c == '{')
@@ -115,13 +115,13 @@ namespace QuadeRix
 					ChildElementDefinition loop = new ChildElementDefinition();
 					string loopId = Id(head[0]);
 					AddNodes(loop, text, ref pos);
-					if (loopId.Length == 0 && loop.L() > 0)
-						loopId = ((ValidationSegment)loop.z(0)).YO();
-					loop.m(EdiHelpers.NextSequenceKey(sequenceKeys, loopId + "Loop", true));
-					loop.q(head.Length > 1 ? MaxUse(head[1]) : 1);
+					if (loopId.Length == 0 && loop.GetChildCount() > 0)
+						loopId = ((ValidationSegment)loop.GetChild(0)).GetTag();
+					loop.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, loopId + "Loop", true));
+					loop.SetMaxOccurs(head.Length > 1 ? MaxUse(head[1]) : 1);
 					// A loop is required when its first segment is.
-					loop.j(loop.L() > 0 && ((ValidationSegment)loop.z(0)).n() > 0 ? 1 : 0);
-					parent.D(loop);
+					loop.SetMinOccurs(loop.GetChildCount() > 0 && ((ValidationSegment)loop.GetChild(0)).GetMinOccurs() > 0 ? 1 : 0);
+					parent.AddChild(loop);
 				}
 				else if (c == '}')
 				{
@@ -140,10 +140,10 @@ namespace QuadeRix
 			string[] parts = reference.Split(',');
 			string id = Id(parts[0]);
 			SegmentRef segment = new SegmentRef();
-			segment.P(id);
-			segment.m(EdiHelpers.NextSequenceKey(sequenceKeys, id, false));
-			segment.j(parts.Length > 1 && parts[1].Trim() == "M" ? 1 : 0);
-			segment.q(parts.Length > 2 ? MaxUse(parts[2]) : 1);
+			segment.SetTag(id);
+			segment.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, id, false));
+			segment.SetMinOccurs(parts.Length > 1 && parts[1].Trim() == "M" ? 1 : 0);
+			segment.SetMaxOccurs(parts.Length > 2 ? MaxUse(parts[2]) : 1);
 			string body = segs[id] as string;
 			if (body != null)
 			{

@@ -19,7 +19,7 @@ namespace QuadeRix
 			return Thread.CurrentThread;
 		}
 
-		public override int o() { return 0; }
+		public override int GetKind() { return 0; }
 
 		public void n(string value) { documentType = value ?? ""; }
 		public string S() { return documentType; }
@@ -30,7 +30,7 @@ namespace QuadeRix
 		public override XmlNode BuildNode()
 		{
 			ElementList fields = new ElementList();
-			fields.Add(NodeFactory.CreateField("name", b()));
+			fields.Add(NodeFactory.CreateField("name", GetName()));
 			fields.Add(NodeFactory.CreateField("docType", documentType));
 			fields.Add(NodeFactory.CreateField("specName", standard));
 			fields.Add(NodeFactory.CreateField("version", version));
@@ -65,10 +65,10 @@ namespace QuadeRix
 
 		private static SegmentRef Find(ValidationSegment node, string tag)
 		{
-			for (int i = 0; i < node.L(); i++)
+			for (int i = 0; i < node.GetChildCount(); i++)
 			{
-				ValidationSegment child = node.z(i) as ValidationSegment;
-				if (child is SegmentRef && child.YO() == tag)
+				ValidationSegment child = node.GetChild(i) as ValidationSegment;
+				if (child is SegmentRef && child.GetTag() == tag)
 				{
 					return (SegmentRef)child;
 				}

@@ -567,7 +567,7 @@ namespace QuadeRix
                 } else {
                     SegmentRef source = (SegmentRef) segment.GetSource();
                     if (source != null && isFinished) {
-                        WriteComment(source.q(), newLine, buffer);
+                        WriteComment(source.GetNotes(), newLine, buffer);
                     }
                     buffer.o("<");
                     buffer.o(name);
@@ -586,7 +586,7 @@ namespace QuadeRix
                         buffer.o("\"");
                     }
                     if (source != null && !isFinished) {
-                        WriteDescriptionAttribute(source.q(), buffer);
+                        WriteDescriptionAttribute(source.GetNotes(), buffer);
                     }
                     buffer.o(">");
                     buffer.o(newLine);
@@ -844,11 +844,11 @@ namespace QuadeRix
         private void AppendSchemaName(ValidationSegment node, TextBuffer2 output)
         {
             while (node != null) {
-                if (node.o() == 0) {
+                if (node.GetKind() == 0) {
                     AppendTransactionName((EdiWriter2) node, output);
                     return;
                 } else {
-                    node = node.j();
+                    node = node.GetParent();
                 }
             }
             output.o("TX-NoSchema");

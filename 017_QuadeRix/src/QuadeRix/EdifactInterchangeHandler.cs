@@ -323,7 +323,7 @@ namespace QuadeRix
 			{
 				// With a writer, the first specification it holds sets up the segment. Otherwise
 				// only the tag is set.
-				segment.Load((SegmentRef)trans.uI(0));
+				segment.Load((SegmentRef)trans.GetFirstSegment(0));
 			}
 			else
 			{
@@ -501,8 +501,8 @@ namespace QuadeRix
 		/// <param name="spec"></param>
 		private void DefineSegment(string name, SegmentRef spec)
 		{
-			spec.m(name);
-			spec.P(name);
+			spec.SetName(name);
+			spec.SetTag(name);
 			SequenceElement composite;
 
 			if (EdiHelpers.AreEqual(name, "UNB"))

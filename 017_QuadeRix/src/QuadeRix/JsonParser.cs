@@ -36,7 +36,7 @@ namespace QuadeRix
 			EdiWriter2 document = new EdiWriter2();
 			string name = Text(root, "name") ?? Path.GetFileNameWithoutExtension(path);
 			string version = Text(root, "version") ?? "";
-			document.m(name);
+			document.SetName(name);
 			document.G(Text(root, "specName"));
 			document.F(version);
 			// Without a docType the document is keyed as the SEF reader keys it: "version(5)-name".
@@ -85,7 +85,7 @@ namespace QuadeRix
 				TreeNode2 item = content.GetChildAt(i);
 				if (item.FindChild("seg") != null)
 				{
-					parent.D(Segment(item));
+					parent.AddChild(Segment(item));
 					continue;
 				}
 				if (item.FindChild("loop") == null)
@@ -93,13 +93,13 @@ namespace QuadeRix
 				ChildElementDefinition loop = new ChildElementDefinition();
 				AddNodes(loop, item.FindChild("content"));
 				string loopId = Text(item, "loop");
-				if (string.IsNullOrEmpty(loopId) && loop.L() > 0)
-					loopId = ((ValidationSegment)loop.z(0)).YO() + "Loop";
-				loop.m(EdiHelpers.NextSequenceKey(sequenceKeys, loopId, true));
+				if (string.IsNullOrEmpty(loopId) && loop.GetChildCount() > 0)
+					loopId = ((ValidationSegment)loop.GetChild(0)).GetTag() + "Loop";
+				loop.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, loopId, true));
 				// A loop is required when its first segment is, unless it says otherwise.
-				loop.j(Number(item, "minOccurs", loop.L() > 0 && ((ValidationSegment)loop.z(0)).n() > 0 ? 1 : 0));
-				loop.q(Number(item, "maxOccurs", 1));
-				parent.D(loop);
+				loop.SetMinOccurs(Number(item, "minOccurs", loop.GetChildCount() > 0 && ((ValidationSegment)loop.GetChild(0)).GetMinOccurs() > 0 ? 1 : 0));
+				loop.SetMaxOccurs(Number(item, "maxOccurs", 1));
+				parent.AddChild(loop);
 			}
 		}
 
@@ -109,10 +109,10 @@ namespace QuadeRix
 			TreeNode2 definition = segs[reference] as TreeNode2;
 			string id = definition != null ? Text(definition, "id") ?? reference : reference;
 			SegmentRef segment = new SegmentRef();
-			segment.P(id);
-			segment.m(EdiHelpers.NextSequenceKey(sequenceKeys, id, false));
-			segment.j(Number(item, "minOccurs", 0));
-			segment.q(Number(item, "maxOccurs", 1));
+			segment.SetTag(id);
+			segment.SetName(EdiHelpers.NextSequenceKey(sequenceKeys, id, false));
+			segment.SetMinOccurs(Number(item, "minOccurs", 0));
+			segment.SetMaxOccurs(Number(item, "maxOccurs", 1));
 			TreeNode2 content = definition == null ? null : definition.FindChild("content");
 			for (int i = 0; content != null && i < content.GetSize(); i++)
 			{

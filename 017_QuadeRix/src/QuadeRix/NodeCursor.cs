@@ -54,12 +54,12 @@ namespace QuadeRix
 		{
 			index++;
 			state.Count = 0;
-			return index < segment.L();
+			return index < segment.GetChildCount();
 		}
 
 		public bool IsSequenceType()
 		{
-			return segment.o() == 2;
+			return segment.GetKind() == 2;
 		}
 
 		/// <summary>
@@ -68,31 +68,31 @@ namespace QuadeRix
 		/// </summary>
 		public string CurrentText()
 		{
-			return (index >= 0 && index < segment.L()) ? ((string)((ValidationSegment)segment.z(index)).YO())
+			return (index >= 0 && index < segment.GetChildCount()) ? ((string)((ValidationSegment)segment.GetChild(index)).GetTag())
 				: "";
 		}
 
 		public bool CurrentHasValue()
 		{
-			return (index >= 0 && index < segment.L()) ? ((ValidationSegment)segment.z(index)).E()
+			return (index >= 0 && index < segment.GetChildCount()) ? ((ValidationSegment)segment.GetChild(index)).IsUnused()
 				: false;
 		}
 
 		public int CurrentIntValue()
 		{
-			return (index >= 0 && index < segment.L()) ? ((ValidationSegment)segment.z(index)).v()
+			return (index >= 0 && index < segment.GetChildCount()) ? ((ValidationSegment)segment.GetChild(index)).GetMaxOccurs()
 				: 0;
 		}
 
 		public int GetOsMajorVersion()
 		{
-			return (index >= 0 && index < segment.L()) ? ((ValidationSegment)segment.z(index)).n()
+			return (index >= 0 && index < segment.GetChildCount()) ? ((ValidationSegment)segment.GetChild(index)).GetMinOccurs()
 				: 0;
 		}
 
 		public int CurrentKind()
 		{
-			return (index >= 0 && index < segment.L()) ? ((ValidationSegment)segment.z(index)).w()
+			return (index >= 0 && index < segment.GetChildCount()) ? ((ValidationSegment)segment.GetChild(index)).GetPosition()
 				: -1;
 		}
 
@@ -105,31 +105,31 @@ namespace QuadeRix
 
 		public string CurrentName()
 		{
-			return (index >= 0 && index < segment.L()) ? ((string)((ChildElementDefinition)segment.um(index)).b())
+			return (index >= 0 && index < segment.GetChildCount()) ? ((string)((ChildElementDefinition)segment.GetLoop(index)).GetName())
 				: "";
 		}
 
 		public bool CurrentFlag()
 		{
-			return (index < 0 || index >= segment.L()) ? false
-				: segment.uj(index);
+			return (index < 0 || index >= segment.GetChildCount()) ? false
+				: segment.IsLoop(index);
 		}
 
 		public SegmentRef CurrentElement()
 		{
-			return (index < 0 || index >= segment.L()) ? null
-				: (segment.uI(index) as SegmentRef);
+			return (index < 0 || index >= segment.GetChildCount()) ? null
+				: (segment.GetFirstSegment(index) as SegmentRef);
 		}
 
 		public SegmentRef CurrentElementRef()
 		{
-			return (index < 0 || index >= segment.L()) ? null
-				: ((SegmentRef)segment.uI(index));
+			return (index < 0 || index >= segment.GetChildCount()) ? null
+				: ((SegmentRef)segment.GetFirstSegment(index));
 		}
 
 		public bool IsNotOptional()
 		{
-			return (index >= 0 && index < segment.L()) ? (!((ValidationSegment)segment.z(index)).y())
+			return (index >= 0 && index < segment.GetChildCount()) ? (!((ValidationSegment)segment.GetChild(index)).IsOptional())
 				: false;
 		}
 
@@ -145,9 +145,9 @@ namespace QuadeRix
 
 		public void ApplyValue(IDetailSink sink, int code, string text)
 		{
-			if (index >= 0 && index < segment.L())
+			if (index >= 0 && index < segment.GetChildCount())
 			{
-				((ValidationSegment)segment.z(index)).P(sink, state.Count, code, text);
+				((ValidationSegment)segment.GetChild(index)).ReportTooMany(sink, state.Count, code, text);
 			}
 		}
 
@@ -157,14 +157,14 @@ namespace QuadeRix
 		/// </summary>
 		public void ApplyOrSkip(IDetailSink sink, int code, Segment current)
 		{
-			if (index >= 0 && index < segment.L())
+			if (index >= 0 && index < segment.GetChildCount())
 			{
-				EdiNodeBase node = segment.z(index);
+				EdiNodeBase node = segment.GetChild(index);
 				// The casts assume every child of a segment is a ValidationSegment; any other node
 				// type would throw here.
-				if (!(node as ValidationSegment).y() && state.Count <= 0)
+				if (!(node as ValidationSegment).IsOptional() && state.Count <= 0)
 				{
-					(node as ValidationSegment).y(sink, code, (current == null) ? null : current.GetDisplayText());
+					(node as ValidationSegment).ReportMissing(sink, code, (current == null) ? null : current.GetDisplayText());
 				}
 			}
 		}
@@ -175,8 +175,8 @@ namespace QuadeRix
 		/// </summary>
 		public NodeCursor Descend()
 		{
-			return (index < 0 || index >= segment.L()) ? null
-				: new NodeCursor(this, (ValidationSegment)segment.z(index), 0);
+			return (index < 0 || index >= segment.GetChildCount()) ? null
+				: new NodeCursor(this, (ValidationSegment)segment.GetChild(index), 0);
 		}
 
 		public NodeCursor GetParent()
@@ -192,23 +192,23 @@ namespace QuadeRix
 		public bool MoveToNextSibling()
 		{
 			state.Count = 0;
-			if (index < 0 || index >= segment.L())
+			if (index < 0 || index >= segment.GetChildCount())
 			{
 				return false;
 			}
-			int level = ((ValidationSegment)segment.z(index)).w();
+			int level = ((ValidationSegment)segment.GetChild(index)).GetPosition();
 			int next = index + 1;
-			while (next < segment.L())
+			while (next < segment.GetChildCount())
 			{
-				EdiNodeBase node = segment.z(next);
-				if (!(node as ValidationSegment).E())
+				EdiNodeBase node = segment.GetChild(next);
+				if (!(node as ValidationSegment).IsUnused())
 				{
 					if (level == -1)
 					{
 						index = next;
 						return true;
 					}
-					if (((ValidationSegment)node).w() > level)
+					if (((ValidationSegment)node).GetPosition() > level)
 					{
 						index = next;
 						return true;
@@ -221,7 +221,7 @@ namespace QuadeRix
 
 		public bool FindMatch(Segment current)
 		{
-			if (index < 0 || index >= segment.L())
+			if (index < 0 || index >= segment.GetChildCount())
 			{
 				return false;
 			}
@@ -232,7 +232,7 @@ namespace QuadeRix
 			// For a sequence definition (o() == 2), the first child is limited by its own v()
 			// count: once GetCount() reaches a positive v(), this cursor no longer accepts the
 			// segment, so the caller can move on or up.
-			if (segment.o() == 2 && index == 0 && CurrentIntValue() > 0 && GetCount() >= CurrentIntValue())
+			if (segment.GetKind() == 2 && index == 0 && CurrentIntValue() > 0 && GetCount() >= CurrentIntValue())
 			{
 				return false;
 			}
@@ -272,7 +272,7 @@ namespace QuadeRix
 		/// </summary>
 		private static int FindMatchingIndex(NodeCursor cursor, int kind, Segment current)
 		{
-			if (cursor.index < 0 || cursor.index >= cursor.segment.L())
+			if (cursor.index < 0 || cursor.index >= cursor.segment.GetChildCount())
 			{
 				return -1;
 			}
@@ -287,15 +287,15 @@ namespace QuadeRix
 			int currentKind = cursor.CurrentKind();
 			// Each scan stops at the first non-E() child of a different kind; E() children are
 			// stepped over without ending the run.
-			for (int i = cursor.index + 1; i < cursor.segment.L(); i++)
+			for (int i = cursor.index + 1; i < cursor.segment.GetChildCount(); i++)
 			{
-				EdiNodeBase node = cursor.segment.z(i);
-				if (!(node as ValidationSegment).E())
+				EdiNodeBase node = cursor.segment.GetChild(i);
+				if (!(node as ValidationSegment).IsUnused())
 				{
-					if ((node as ValidationSegment).w() == currentKind)
+					if ((node as ValidationSegment).GetPosition() == currentKind)
 					{
 						TextBuffer2 buffer = new TextBuffer2();
-						buffer.L((node as ValidationSegment).YO());
+						buffer.L((node as ValidationSegment).GetTag());
 						if (buffer.dn(current.GetTextBuffer()) && cursor.CountErrorsAt(i, current) == 0)
 						{
 							return i;
@@ -307,13 +307,13 @@ namespace QuadeRix
 			}
 			for (int i = cursor.index - 1; i >= 0; i--)
 			{
-				EdiNodeBase node = cursor.segment.z(i);
-				if (!(node as ValidationSegment).E())
+				EdiNodeBase node = cursor.segment.GetChild(i);
+				if (!(node as ValidationSegment).IsUnused())
 				{
-					if (((ValidationSegment)node).w() == currentKind)
+					if (((ValidationSegment)node).GetPosition() == currentKind)
 					{
 						TextBuffer2 buffer = new TextBuffer2();
-						buffer.L(((ValidationSegment)node).YO());
+						buffer.L(((ValidationSegment)node).GetTag());
 						if (buffer.dn(current.GetTextBuffer()) && cursor.CountErrorsAt(i, current) == 0)
 						{
 							return i;
@@ -332,15 +332,15 @@ namespace QuadeRix
 		/// </summary>
 		private int CountErrorsAt(int position, Segment current)
 		{
-			EdiNodeBase node = segment.z(position);
+			EdiNodeBase node = segment.GetChild(position);
 			ErrorCounter counter = new ErrorCounter();
 			ValidationSegment element = null;
-			if (((ValidationSegment)node).o() == 2)
+			if (((ValidationSegment)node).GetKind() == 2)
 			{
 				element = (ChildElementDefinition)(ValidationSegment)node;
-				element = ((ChildElementDefinition)element).uI(0);
+				element = ((ChildElementDefinition)element).GetFirstSegment(0);
 			}
-			else if (((ValidationSegment)node).o() == 1)
+			else if (((ValidationSegment)node).GetKind() == 1)
 			{
 				element = (SegmentRef)(ValidationSegment)node;
 			}

@@ -327,13 +327,13 @@ namespace QuadeRix
           // spaces.
           theOtherFile.o("\r\n------------------------------------------\r\n");
           seg = (EdiWriter2)errorLoop;
-          theOtherFile.o(seg.b());
+          theOtherFile.o(seg.GetName());
           theOtherFile.o(SessionBase.NewLine);
           k += 2;
 
-          for (j = 0; j < seg.L(); j++)
+          for (j = 0; j < seg.GetChildCount(); j++)
           {
-            object error = seg.z(j);
+            object error = seg.GetChild(j);
             if (error is ValidationSegment)
               printError(k, (ValidationSegment)error, theOtherFile);
           }
@@ -354,29 +354,29 @@ namespace QuadeRix
         theFile.o(" ");
       }
 
-      theFile.o(idAndStatus.b());
+      theFile.o(idAndStatus.GetName());
 
       // Unused segments print a marker instead of their two bracketed numbers.
-      if (idAndStatus.E())
+      if (idAndStatus.IsUnused())
       {
         theFile.o("[NOT USED]");
       }
       else
       {
         theFile.o("[");
-        theFile.v(idAndStatus.n());
+        theFile.v(idAndStatus.GetMinOccurs());
         theFile.o(",");
-        theFile.v(idAndStatus.v());
+        theFile.v(idAndStatus.GetMaxOccurs());
         theFile.o("]");
       }
 
       theFile.o(SessionBase.NewLine);
 
       numberSpaces += 2;
-      for (i = 0; i < idAndStatus.L(); i++)
+      for (i = 0; i < idAndStatus.GetChildCount(); i++)
       {
         object subError;
-        subError = idAndStatus.z(i);
+        subError = idAndStatus.GetChild(i);
         if (subError is ValidationSegment)
           printError(numberSpaces, (ValidationSegment)subError, theFile);
       }

@@ -27,7 +27,7 @@ namespace QuadeRix
 		private EdiWriter2 ReadDocument(XmlNode node)
 		{
 			EdiWriter2 document = new EdiWriter2();
-			document.m(GetAttribute(node, "name"));
+			document.SetName(GetAttribute(node, "name"));
 			document.n(GetAttribute(node, "docType"));
 			document.G(GetAttribute(node, "specName"));
 			document.F(GetAttribute(node, "version"));
@@ -35,7 +35,7 @@ namespace QuadeRix
 			while (child != null)
 			{
 				// A child that is neither seg nor loop is read as null and still added.
-				document.D(ReadNode(child));
+				document.AddChild(ReadNode(child));
 				child = (XmlNode)child.GetNextSibling();
 			}
 			return document;
@@ -60,10 +60,10 @@ namespace QuadeRix
 		private ValidationSegment ReadSegment(XmlNode node)
 		{
 			SegmentRef segment = new SegmentRef();
-			segment.m(GetAttribute(node, "name"));
-			segment.P(GetAttribute(node, "tag"));
-			segment.j(GetIntAttribute(node, "minOccurs"));
-			segment.q(GetIntAttribute(node, "maxOccurs"));
+			segment.SetName(GetAttribute(node, "name"));
+			segment.SetTag(GetAttribute(node, "tag"));
+			segment.SetMinOccurs(GetIntAttribute(node, "minOccurs"));
+			segment.SetMaxOccurs(GetIntAttribute(node, "maxOccurs"));
 			XmlNode child = (XmlNode)node.GetOsMajorVersion();
 			while (child != null)
 			{
@@ -154,13 +154,13 @@ namespace QuadeRix
 		private ValidationSegment ReadLoop(XmlNode node)
 		{
 			ChildElementDefinition loop = new ChildElementDefinition();
-			loop.m(GetAttribute(node, "name"));
-			loop.j(GetIntAttribute(node, "minOccurs"));
-			loop.q(GetIntAttribute(node, "maxOccurs"));
+			loop.SetName(GetAttribute(node, "name"));
+			loop.SetMinOccurs(GetIntAttribute(node, "minOccurs"));
+			loop.SetMaxOccurs(GetIntAttribute(node, "maxOccurs"));
 			XmlNode child = (XmlNode)node.GetOsMajorVersion();
 			while (child != null)
 			{
-				loop.D(ReadNode(child));
+				loop.AddChild(ReadNode(child));
 				child = (XmlNode)child.GetNextSibling();
 			}
 			return loop;

@@ -23,7 +23,7 @@ namespace QuadeRix
 			position = 0;
 			if (owner != null)
 			{
-				text.L(owner.YO());
+				text.L(owner.GetTag());
 			}
 			else
 			{
@@ -73,12 +73,12 @@ namespace QuadeRix
 		{
 			if (owner != null)
 			{
-				ValidationSegment segment = (ValidationSegment) owner.j();
+				ValidationSegment segment = (ValidationSegment) owner.GetParent();
 				// A name is returned only when the definition's kind is 2; any other kind gives an
 				// empty string.
-				if (segment != null && segment.o() == 2)
+				if (segment != null && segment.GetKind() == 2)
 				{
-					return segment.b();
+					return segment.GetName();
 				}
 				return "";
 			}
@@ -88,7 +88,7 @@ namespace QuadeRix
 		{
 			if (owner != null)
 			{
-				return owner.b();
+				return owner.GetName();
 			}
 			return GetTextBuffer();
 		}

@@ -11,7 +11,7 @@ namespace QuadeRix
 		private ElementList elements = new ElementList();
 		private ElementList rules = new ElementList();
 
-		public override int o() { return 1; }
+		public override int GetKind() { return 1; }
 
 		public void U(ElementBase element) { elements.AddItem(element); }
 

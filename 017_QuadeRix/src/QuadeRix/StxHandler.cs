@@ -171,7 +171,7 @@ namespace QuadeRix
 		{
 			if (rule != null)
 			{
-				segment.Load((SegmentRef)rule.uI(0));
+				segment.Load((SegmentRef)rule.GetFirstSegment(0));
 			}
 			else
 			{
@@ -232,8 +232,8 @@ namespace QuadeRix
 		private void DefineSegments()
 		{
 			SequenceElement composite;
-			stx.m("STX");
-			stx.P("STX");
+			stx.SetName("STX");
+			stx.SetTag("STX");
 			stx.uZ("STX1", false, "SYNTAX RULES IDENTIFIER");
 			composite = (SequenceElement)stx.X(0);
 			composite.AddNamedElement(1, 1, 4, false, "Syntax rules identifier");
@@ -254,14 +254,14 @@ namespace QuadeRix
 			stx.j("STX6", 3, 1, 14, true, "Recipient's transmission reference");
 			stx.j("STX7", 3, 1, 14, true, "Application reference");
 			stx.j("STX8", 1, 1, 1, true, "Transmission priority code");
-			bat.m("BAT");
-			bat.P("BAT");
+			bat.SetName("BAT");
+			bat.SetTag("BAT");
 			bat.j("BAT1", 3, 1, 14, false, "Batch reference");
-			eob.m("EOB");
-			eob.P("EOB");
+			eob.SetName("EOB");
+			eob.SetTag("EOB");
 			eob.j("EOB1", 4, 1, 5, false, "Number of messages in batch");
-			end.m("END");
-			end.P("END");
+			end.SetName("END");
+			end.SetTag("END");
 			end.j("END1", 4, 1, 5, false, "Number of messages in transmission");
 		}
 	}

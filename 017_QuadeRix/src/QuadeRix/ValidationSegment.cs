@@ -27,28 +27,28 @@ namespace QuadeRix
 		private ElementList children = new ElementList();
 
 		/// <summary>0 for a document, 1 for a segment, 2 for a loop.</summary>
-		public abstract int o();
+		public abstract int GetKind();
 
-		public void m(string value) { name = value ?? ""; }
-		public string b() { return name; }
+		public void SetName(string value) { name = value ?? ""; }
+		public string GetName() { return name; }
 		/// <summary>Sets the tag; a loop is known by its name.</summary>
-		public void P(string value) { tag = value ?? ""; }
-		public string YO() { return tag.Length > 0 ? tag : name; }
-		public void c(string value) { notes = value ?? ""; }
-		public string q() { return notes; }
-		public void j(int value) { minOccurs = value; }
-		public int n() { return minOccurs; }
-		public void q(int value) { maxOccurs = value; }
-		public int v() { return maxOccurs; }
+		public void SetTag(string value) { tag = value ?? ""; }
+		public string GetTag() { return tag.Length > 0 ? tag : name; }
+		public void SetNotes(string value) { notes = value ?? ""; }
+		public string GetNotes() { return notes; }
+		public void SetMinOccurs(int value) { minOccurs = value; }
+		public int GetMinOccurs() { return minOccurs; }
+		public void SetMaxOccurs(int value) { maxOccurs = value; }
+		public int GetMaxOccurs() { return maxOccurs; }
 		/// <summary>A node that may occur neither at least nor at most once is not used.</summary>
-		public bool E() { return minOccurs <= 0 && maxOccurs == 0; }
-		public bool y() { return minOccurs <= 0; }
+		public bool IsUnused() { return minOccurs <= 0 && maxOccurs == 0; }
+		public bool IsOptional() { return minOccurs <= 0; }
 		/// <summary>The node's place among its siblings, or -1 outside a parent.</summary>
-		public int w() { return position; }
-		public ValidationSegment j() { return parent; }
+		public int GetPosition() { return position; }
+		public ValidationSegment GetParent() { return parent; }
 
 		/// <summary>Adds a child; a null child (an unknown schema tag) keeps its place.</summary>
-		public void D(ValidationSegment child)
+		public void AddChild(ValidationSegment child)
 		{
 			if (child != null)
 			{
@@ -58,20 +58,20 @@ namespace QuadeRix
 			children.AddItem(child);
 		}
 
-		public int L() { return children.GetCount(); }
-		public EdiNodeBase z(int index) { return (EdiNodeBase)children[index]; }
-		public ChildElementDefinition um(int index) { return children[index] as ChildElementDefinition; }
+		public int GetChildCount() { return children.GetCount(); }
+		public EdiNodeBase GetChild(int index) { return (EdiNodeBase)children[index]; }
+		public ChildElementDefinition GetLoop(int index) { return children[index] as ChildElementDefinition; }
 		/// <summary>Whether the child at index is a loop.</summary>
-		public bool uj(int index) { return children[index] is ChildElementDefinition; }
+		public bool IsLoop(int index) { return children[index] is ChildElementDefinition; }
 
 		/// <summary>The segment at index, or the first segment of the loop there.</summary>
-		public SegmentRef uI(int index)
+		public SegmentRef GetFirstSegment(int index)
 		{
 			object child = children[index];
 			ValidationSegment loop = child as ChildElementDefinition;
 			if (loop != null)
 			{
-				return loop.L() > 0 ? loop.uI(0) : null;
+				return loop.GetChildCount() > 0 ? loop.GetFirstSegment(0) : null;
 			}
 			return child as SegmentRef;
 		}
@@ -107,20 +107,20 @@ namespace QuadeRix
 		}
 
 		/// <summary>Reports a required node that is missing.</summary>
-		public void y(IDetailSink sink, int code, string text)
+		public void ReportMissing(IDetailSink sink, int code, string text)
 		{
 			if (sink != null)
 			{
-				sink.ReportError(code, "Segment " + YO() + " is required, but it's missing.", 0, text ?? "", "", "", "", n());
+				sink.ReportError(code, "Segment " + GetTag() + " is required, but it's missing.", 0, text ?? "", "", "", "", GetMinOccurs());
 			}
 		}
 
 		/// <summary>Reports a node that occurs more often than allowed.</summary>
-		public void P(IDetailSink sink, int count, int code, string text)
+		public void ReportTooMany(IDetailSink sink, int count, int code, string text)
 		{
 			if (sink != null)
 			{
-				sink.ReportError(code, "Segment " + YO() + " exceeds the maximum use of " + v() + ".", count, text ?? "", "", "", "", v());
+				sink.ReportError(code, "Segment " + GetTag() + " exceeds the maximum use of " + GetMaxOccurs() + ".", count, text ?? "", "", "", "", GetMaxOccurs());
 			}
 		}
 	}
@@ -128,7 +128,7 @@ namespace QuadeRix
 	/// <summary>A loop of an EDI schema: a group of segments and loops that repeats as a whole.</summary>
 	internal class ChildElementDefinition : ValidationSegment
 	{
-		public override int o() { return 2; }
+		public override int GetKind() { return 2; }
 
 		public override XmlNode BuildNode()
 		{

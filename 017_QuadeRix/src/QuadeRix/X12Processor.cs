@@ -333,7 +333,7 @@ namespace QuadeRix {
 			if (definition != null) {
 				// A missing definition falls back to a bare ST name. Either way, the control
 				// number is written at index 0.
-				segment.Load(definition.uI(0));
+				segment.Load(definition.GetFirstSegment(0));
 				}
 			else  {
 				segment.SetTextBuffer("ST");
@@ -365,8 +365,8 @@ namespace QuadeRix {
 		/// Defines the elements of the ISA, GS, GE or IEA segment.
 		/// </summary>
 		private void DefineSegment(string name, SegmentRef schema) {
-			schema.m(name);
-			schema.P(name);
+			schema.SetName(name);
+			schema.SetTag(name);
 			if (EdiHelpers.AreEqual(name, "ISA")) {
 				schema.j("ISA01", 1, 2, 2, false, "Authorization Information Qualifier");
 				schema.j("ISA02", 3, 10, 10, false, "Authorization Information");

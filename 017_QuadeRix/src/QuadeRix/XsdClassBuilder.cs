@@ -84,7 +84,7 @@ namespace QuadeRix
             state.Info2.SetBuildDom(true);
             state.Info2.ReadFile(fileName);
             XmlNode root = FindRootElement(complexType);
-            complexType.m(GetAttribute(root, NameAttribute));
+            complexType.SetName(GetAttribute(root, NameAttribute));
             AddChildElements(complexType, root);
             return complexType;
         }
@@ -96,7 +96,7 @@ namespace QuadeRix
             state.Info2.ReadStream(stream);
             EdiWriter2 complexType = new EdiWriter2();
             XmlNode root = FindRootElement(complexType);
-            complexType.m(GetAttribute(root, NameAttribute));
+            complexType.SetName(GetAttribute(root, NameAttribute));
             AddChildElements(complexType, root);
             return complexType;
         }
@@ -146,14 +146,14 @@ namespace QuadeRix
             state.Info2.ValidateXPath(xpath.y());
             XmlNode target = state.Info2.currentNode;
             ValidationSegment element = AddElement(parent, target);
-            element.j(GetMinOccurs(node));
-            element.q(GetMaxOccurs(node));
+            element.SetMinOccurs(GetMinOccurs(node));
+            element.SetMaxOccurs(GetMaxOccurs(node));
             notes.L(GetNotes(node));
             // Notes are applied only when non-empty, so a reference without notes keeps the notes
             // of the element it points to.
             if (notes.j() > 0)
             {
-                element.c(notes.y());
+                element.SetNotes(notes.y());
             }
         }
 
@@ -169,7 +169,7 @@ namespace QuadeRix
             SegmentRef segment = AddSegment(parent, node);
             // The segment tag is the name up to its first underscore, for example "N1_Loop" gives
             // "N1"; a name without an underscore, or starting with one, is kept whole.
-            segment.P(GetSegmentTag(segment.b()));
+            segment.SetTag(GetSegmentTag(segment.GetName()));
             return segment;
         }
 
@@ -178,22 +178,22 @@ namespace QuadeRix
             ChildElementDefinition loop = new ChildElementDefinition();
             TextBuffer2 notes = new TextBuffer2();
             notes.L(GetNotes(node));
-            loop.m(GetAttribute(node, NameAttribute));
-            loop.j(GetMinOccurs(node));
-            loop.q(GetMaxOccurs(node));
-            loop.c(notes.y());
+            loop.SetName(GetAttribute(node, NameAttribute));
+            loop.SetMinOccurs(GetMinOccurs(node));
+            loop.SetMaxOccurs(GetMaxOccurs(node));
+            loop.SetNotes(notes.y());
             AddChildElements(loop, node);
-            parent.D(loop);
+            parent.AddChild(loop);
             return loop;
         }
 
         private SegmentRef AddSegment(ValidationSegment parent, XmlNode node)
         {
             SegmentRef segment = new SegmentRef();
-            segment.m(GetAttribute(node, NameAttribute));
-            segment.j(GetMinOccurs(node));
-            segment.q(GetMaxOccurs(node));
-            segment.c(GetNotes(node));
+            segment.SetName(GetAttribute(node, NameAttribute));
+            segment.SetMinOccurs(GetMinOccurs(node));
+            segment.SetMaxOccurs(GetMaxOccurs(node));
+            segment.SetNotes(GetNotes(node));
             // A segment declaration must contain complexType/sequence; without it the loop below
             // runs on a null node.
             XmlNode sequence = node.SelectNodeByPath(SequencePath);
@@ -207,7 +207,7 @@ namespace QuadeRix
             // Rules are attached after all fields are built, since each rule names its subject
             // fields.
             AddSegmentRules(segment, node);
-            parent.D(segment);
+            parent.AddChild(segment);
             return segment;
         }
 
