@@ -105,7 +105,7 @@ namespace QuadeRix
 					// A composite's third item lists its fields; a simple field's may be a (min, max) length.
 					ArrayList parts = field.Count > 2 ? field[2] as ArrayList : null;
 					bool composite = parts != null && parts.Count > 0 && parts[0] is ArrayList;
-					segment.U(composite ? (ElementBase)Composite(field, parts) : Simple(field));
+					segment.AddElement(composite ? (ElementBase)Composite(field, parts) : Simple(field));
 				}
 			}
 			return segment;

@@ -96,7 +96,7 @@ namespace QuadeRix
 					else
 						element = CreateSimple(node, definition, builder, segment.GetTag(), ++counter);
 					element.SetValue(definition.GetNote());
-					segment.U(element);
+					segment.AddElement(element);
 				}
 			}
 		}

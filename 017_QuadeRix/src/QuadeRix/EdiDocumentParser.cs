@@ -22,7 +22,7 @@ namespace QuadeRix
 			this.handler = null;
 			this.context.Factory = new CursorFactory();
 			this.handler = handler;
-			this.treeBuilder.k(this);
+			this.treeBuilder.SetVisitor(this);
 			this.format = null;
 			this.errorHandler = null;
 			this.context.Definition = null;
@@ -43,7 +43,7 @@ namespace QuadeRix
 		public void SetHandler(IPacketVisitor handler)
 		{
 			this.ResetState();
-			this.treeBuilder.k(this);
+			this.treeBuilder.SetVisitor(this);
 			this.format = null;
 			this.errorHandler = null;
 			this.handler = handler;
@@ -126,7 +126,7 @@ namespace QuadeRix
 			this.context.Flag = false;
 			this.context.Cursor = null;
 			this.context.Text.L();
-			this.treeBuilder.j();
+			this.treeBuilder.Reset();
 			this.segmentText.L();
 			this.ResetCounter(0);
 			this.ResetCounter(1);
@@ -138,7 +138,7 @@ namespace QuadeRix
 
 		public void Finish()
 		{
-			this.treeBuilder.q();
+			this.treeBuilder.EndInput();
 		}
 
 		public void FeedString(string text)
@@ -179,10 +179,10 @@ namespace QuadeRix
 					case 1:
 						if (this.format.GetTypeId() == 2)
 						{
-							this.treeBuilder.b(c, (EdiXmlConverter)this.format);
+							this.treeBuilder.AddXmlChar(c, (EdiXmlConverter)this.format);
 							return;
 						}
-						this.treeBuilder.I(c);
+						this.treeBuilder.AddChar(c);
 						return;
 					default:
 						return;
@@ -231,7 +231,7 @@ namespace QuadeRix
 								object node = this.format.CreateNode(buffer);
 								this.ProcessSegment(node as Segment);
 								this.format.CopyDelimitersTo(delimiters);
-								this.treeBuilder.E(delimiters);
+								this.treeBuilder.SetDelimiters(delimiters);
 								this.context.Text.L();
 								return true;
 							}
@@ -263,7 +263,7 @@ namespace QuadeRix
 							object node = this.format.CreateNode(buffer);
 							this.ProcessSegment(node as Segment);
 							this.format.CopyDelimitersTo(delimiters);
-							this.treeBuilder.E(delimiters);
+							this.treeBuilder.SetDelimiters(delimiters);
 							this.context.Text.L();
 							return true;
 						}
@@ -296,7 +296,7 @@ namespace QuadeRix
 			object node = this.format.CreateNode(buffer);
 			this.ProcessSegment(node as Segment);
 			this.format.CopyDelimitersTo(delimiters);
-			this.treeBuilder.E(delimiters);
+			this.treeBuilder.SetDelimiters(delimiters);
 		}
 
 		private void BeginTransaction(Segment segment)
@@ -670,10 +670,10 @@ namespace QuadeRix
 			object node = this.format.FindSegment(name);
 			if (node as SegmentRef != null)
 			{
-				this.treeBuilder.j((SegmentRef)node);
+				this.treeBuilder.SetSchema((SegmentRef)node);
 				return;
 			}
-			this.treeBuilder.j((SegmentRef)null);
+			this.treeBuilder.SetSchema((SegmentRef)null);
 		}
 
 		public void ProcessPending(Segment segment)

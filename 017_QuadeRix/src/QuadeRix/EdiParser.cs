@@ -157,7 +157,7 @@ namespace QuadeRix
 					string composite = coms[elementId] as string;
 					if (composite == null)
 					{
-						segment.U(Simple(name, elementId, fields));
+						segment.AddElement(Simple(name, elementId, fields));
 						continue;
 					}
 					SequenceElement group = new SequenceElement();
@@ -170,7 +170,7 @@ namespace QuadeRix
 						string[] childFields = child.Split(',');
 						group.AddChild(Simple(Name(name, ++part), Id(childFields[0]), childFields));
 					}
-					segment.U(group);
+					segment.AddElement(group);
 				}
 			}
 			return segment;

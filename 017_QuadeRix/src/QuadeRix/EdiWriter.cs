@@ -911,7 +911,7 @@ namespace QuadeRix
                 while (!((ElementBase)element).IsEqualTo((ElementBase)schema))
                 {
                     state.Line++;
-                    if (state.Line >= (definition as SegmentRef).H())
+                    if (state.Line >= (definition as SegmentRef).GetElementCount())
                     {
                         throw EdiHelpers.SegmentNotInSchema(field.GetBuffer());
                     }

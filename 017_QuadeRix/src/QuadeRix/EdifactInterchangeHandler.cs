@@ -44,7 +44,7 @@ namespace QuadeRix
 			_segments.Quaternary = new SegmentRef();
 
 			_encodingValue = DEFAULT_SYNTAX_VERSION;
-			_envelope.k((IPacketVisitor)null);
+			_envelope.SetVisitor((IPacketVisitor)null);
 
 			// The envelope tags are registered so the base parser treats them as service segments
 			// rather than message content.
@@ -78,7 +78,7 @@ namespace QuadeRix
 			// until a new UNB sets the version.
 			_encodingValue = DEFAULT_SYNTAX_VERSION;
 			base.ResetParser();
-			_envelope.k((IPacketVisitor)null);
+			_envelope.SetVisitor((IPacketVisitor)null);
 		}
 
 		/// <summary>
@@ -183,7 +183,7 @@ namespace QuadeRix
 			// interchange does not carry into the next.
 			_encodingValue = DEFAULT_SYNTAX_VERSION;
 			base.ResetState();
-			_envelope.j();
+			_envelope.Reset();
 		}
 
 		/// <summary>
@@ -423,14 +423,14 @@ namespace QuadeRix
 			// The version must be set before FindSegment("UNB") below, because that lookup picks
 			// the legacy or version 4 layout from it.
 			_encodingValue = EdiHelpers.ToInt(ediNumber.y());
-			_envelope.E();
+			_envelope.DropSegment();
 			EdiDelimiters delimiters = new EdiDelimiters();
 			CopyDelimitersTo(delimiters);
-			_envelope.E(delimiters);
-			_envelope.j(FindSegment("UNB"));
-			_envelope.q(reader);
-			_envelope.q();
-			return _envelope.k() as Segment;
+			_envelope.SetDelimiters(delimiters);
+			_envelope.SetSchema(FindSegment("UNB"));
+			_envelope.AddData(reader);
+			_envelope.EndInput();
+			return _envelope.GetResult() as Segment;
 		}
 
 		/// <summary>
@@ -448,16 +448,16 @@ namespace QuadeRix
 
 			if (EdiHelpers.AreEqual(name, "UNB"))
 			{
-				composite = (SequenceElement)spec.X(0);
+				composite = (SequenceElement)spec.GetElement(0);
 				composite.AddNamedElement(1, 1, 6, true, "Service code list directory version number");
 				composite.AddNamedElement(3, 1, 3, true, "Character encoding, coded");
-				composite = (SequenceElement)spec.X(1);
+				composite = (SequenceElement)spec.GetElement(1);
 				composite.AddNamedElement(3, 1, 35, true, "Interchange sender internal identification");
 				composite.AddNamedElement(3, 1, 35, true, "Interchange sender internal sub-identification");
-				composite = (SequenceElement)spec.X(2);
+				composite = (SequenceElement)spec.GetElement(2);
 				composite.AddNamedElement(3, 1, 35, true, "Interchange recipient internal identification");
 				composite.AddNamedElement(3, 1, 35, true, "Interchange recipient internal sub-identification");
-				composite = (SequenceElement)spec.X(3);
+				composite = (SequenceElement)spec.GetElement(3);
 				element = (SchemaFacet)composite.GetChild(0);
 				// From version 4 the date component is widened to exactly eight characters in UNB
 				// and UNG.
@@ -466,7 +466,7 @@ namespace QuadeRix
 			}
 			else if (EdiHelpers.AreEqual(name, "UNG"))
 			{
-				composite = (SequenceElement)spec.X(3);
+				composite = (SequenceElement)spec.GetElement(3);
 				element = (SchemaFacet)composite.GetChild(0);
 				element.SetMinOccurs(8);
 				element.SetItemCount(8);
@@ -487,9 +487,9 @@ namespace QuadeRix
 			{
 				// Before version 4, the sender and recipient composites each get a third routing
 				// component.
-				composite = (SequenceElement)spec.X(1);
+				composite = (SequenceElement)spec.GetElement(1);
 				composite.AddNamedElement(3, 1, 14, true, "Address for reverse routing");
-				composite = (SequenceElement)spec.X(2);
+				composite = (SequenceElement)spec.GetElement(2);
 				composite.AddNamedElement(3, 1, 14, true, "Routing address");
 			}
 		}
@@ -510,66 +510,66 @@ namespace QuadeRix
 				// The composite indexes passed to X follow the order of the uZ and j calls. For
 				// example, X(5) is UNB6 because UNB5 is a simple element at position 4. Inserting
 				// an element shifts every later index.
-				spec.uZ("UNB1", false, "SYNTAX IDENTIFIER");
-				composite = (SequenceElement)spec.X(0);
+				spec.AddComposite("UNB1", false, "SYNTAX IDENTIFIER");
+				composite = (SequenceElement)spec.GetElement(0);
 				composite.AddNamedElement(1, 4, 4, false, "Syntax identifier");
 				composite.AddNamedElement(3, 1, 1, false, "Syntax version number");
-				spec.uZ("UNB2", false, "INTERCHANGE SENDER");
-				composite = (SequenceElement)spec.X(1);
+				spec.AddComposite("UNB2", false, "INTERCHANGE SENDER");
+				composite = (SequenceElement)spec.GetElement(1);
 				composite.AddNamedElement(3, 1, 35, false, "Interchange sender identification");
 				composite.AddNamedElement(3, 1, 4, true, "Identification code qualifier");
-				spec.uZ("UNB3", false, "INTERCHANGE RECIPIENT");
-				composite = (SequenceElement)spec.X(2);
+				spec.AddComposite("UNB3", false, "INTERCHANGE RECIPIENT");
+				composite = (SequenceElement)spec.GetElement(2);
 				composite.AddNamedElement(3, 1, 35, false, "Interchange recipient identification");
 				composite.AddNamedElement(3, 1, 4, true, "Identification code qualifier");
-				spec.uZ("UNB4", false, "DATE AND TIME OF PREPARATION");
-				composite = (SequenceElement)spec.X(3);
+				spec.AddComposite("UNB4", false, "DATE AND TIME OF PREPARATION");
+				composite = (SequenceElement)spec.GetElement(3);
 				composite.AddNamedElement(5, 6, 6, false, "Date");
 				composite.AddNamedElement(6, 4, 4, false, "Time");
-				spec.j("UNB5", 3, 1, 35, false, "Interchange control reference");
-				spec.uZ("UNB6", true, "RECIPIENT'S REFERENCE/PASSWORD DETAILS");
-				composite = (SequenceElement)spec.X(5);
+				spec.AddSimpleElement("UNB5", 3, 1, 35, false, "Interchange control reference");
+				spec.AddComposite("UNB6", true, "RECIPIENT'S REFERENCE/PASSWORD DETAILS");
+				composite = (SequenceElement)spec.GetElement(5);
 				composite.AddNamedElement(3, 1, 14, true, "Recipient reference/password");
 				composite.AddNamedElement(3, 2, 2, true, "Recipient reference/password qualifier");
-				spec.j("UNB7", 3, 1, 14, true, "Application reference");
-				spec.j("UNB8", 3, 0, 1, true, "Processing priority code");
-				spec.j("UNB9", 4, 0, 1, true, "Acknowledgement request");
-				spec.j("UNB10", 3, 0, 35, true, "Interchange agreement identifier");
-				spec.j("UNB11", 4, 0, 1, true, "Test indicator");
+				spec.AddSimpleElement("UNB7", 3, 1, 14, true, "Application reference");
+				spec.AddSimpleElement("UNB8", 3, 0, 1, true, "Processing priority code");
+				spec.AddSimpleElement("UNB9", 4, 0, 1, true, "Acknowledgement request");
+				spec.AddSimpleElement("UNB10", 3, 0, 35, true, "Interchange agreement identifier");
+				spec.AddSimpleElement("UNB11", 4, 0, 1, true, "Test indicator");
 			}
 			else if (EdiHelpers.AreEqual(name, "UNG"))
 			{
-				spec.j("UNG1", 3, 1, 6, false, "Message group identification");
-				spec.uZ("UNG2", false, "APPLICATION SENDER IDENTIFICATION");
-				composite = (SequenceElement)spec.X(1);
+				spec.AddSimpleElement("UNG1", 3, 1, 6, false, "Message group identification");
+				spec.AddComposite("UNG2", false, "APPLICATION SENDER IDENTIFICATION");
+				composite = (SequenceElement)spec.GetElement(1);
 				composite.AddNamedElement(3, 1, 35, false, "Application sender identification");
 				composite.AddNamedElement(3, 1, 4, true, "Identification code qualifier");
-				spec.uZ("UNG3", false, "APPLICATION RECIPIENT IDENTIFICATION");
-				composite = (SequenceElement)spec.X(2);
+				spec.AddComposite("UNG3", false, "APPLICATION RECIPIENT IDENTIFICATION");
+				composite = (SequenceElement)spec.GetElement(2);
 				composite.AddNamedElement(3, 1, 35, false, "Application recipient identification");
 				composite.AddNamedElement(3, 1, 4, true, "Identification code qualifier");
-				spec.uZ("UNG4", false, "DATE AND TIME OF PREPARATION");
-				composite = (SequenceElement)spec.X(3);
+				spec.AddComposite("UNG4", false, "DATE AND TIME OF PREPARATION");
+				composite = (SequenceElement)spec.GetElement(3);
 				composite.AddNamedElement(5, 6, 6, false, "Date");
 				composite.AddNamedElement(6, 4, 4, false, "Time");
-				spec.j("UNG5", 3, 1, 14, false, "Group reference number");
-				spec.j("UNG6", 3, 1, 3, true, "Controlling agency, coded");
-				spec.uZ("UNG7", true, "MESSAGE VERSION");
-				composite = (SequenceElement)spec.X(6);
+				spec.AddSimpleElement("UNG5", 3, 1, 14, false, "Group reference number");
+				spec.AddSimpleElement("UNG6", 3, 1, 3, true, "Controlling agency, coded");
+				spec.AddComposite("UNG7", true, "MESSAGE VERSION");
+				composite = (SequenceElement)spec.GetElement(6);
 				composite.AddNamedElement(3, 1, 3, false, "Message version number");
 				composite.AddNamedElement(3, 1, 3, false, "Message release number");
 				composite.AddNamedElement(3, 1, 6, true, "Association assigned code");
-				spec.j("UNG8", 3, 1, 14, true, "Application password");
+				spec.AddSimpleElement("UNG8", 3, 1, 14, true, "Application password");
 			}
 			else if (EdiHelpers.AreEqual(name, "UNE"))
 			{
-				spec.j("UNE1", 4, 1, 6, false, "Group control count");
-				spec.j("UNE2", 3, 1, 14, false, "Group reference number");
+				spec.AddSimpleElement("UNE1", 4, 1, 6, false, "Group control count");
+				spec.AddSimpleElement("UNE2", 3, 1, 14, false, "Group reference number");
 			}
 			else if (EdiHelpers.AreEqual(name, "UNZ"))
 			{
-				spec.j("UNZ1", 4, 1, 6, false, "Interchange control count");
-				spec.j("UNZ2", 3, 1, 14, false, "Interchange control reference");
+				spec.AddSimpleElement("UNZ1", 4, 1, 6, false, "Interchange control count");
+				spec.AddSimpleElement("UNZ2", 3, 1, 14, false, "Interchange control reference");
 			}
 		}
 		#endregion

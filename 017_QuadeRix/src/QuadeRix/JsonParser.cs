@@ -121,7 +121,7 @@ namespace QuadeRix
 				TreeNode2 composite = coms[Text(usage, "ref") ?? ""] as TreeNode2;
 				if (composite == null)
 				{
-					segment.U(Simple(name, usage));
+					segment.AddElement(Simple(name, usage));
 					continue;
 				}
 				SequenceElement group = new SequenceElement();
@@ -133,7 +133,7 @@ namespace QuadeRix
 				{
 					group.AddChild(Simple(Name(name, j + 1), parts.GetChildAt(j)));
 				}
-				segment.U(group);
+				segment.AddElement(group);
 			}
 			return segment;
 		}

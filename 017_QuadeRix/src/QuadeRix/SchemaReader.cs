@@ -70,9 +70,9 @@ namespace QuadeRix
 				// relVal children become segment rules; every other child is read as an element,
 				// and an unknown tag adds null.
 				if (TextHelper2.Matches<string, string>("relVal", child.GetPrefix(), 837, 882))
-					segment.T(ReadRule(child));
+					segment.AddRule(ReadRule(child));
 				else
-					segment.U(ReadElement(child));
+					segment.AddElement(ReadElement(child));
 				child = (XmlNode)child.GetNextSibling();
 			}
 			return segment;

@@ -62,9 +62,9 @@ namespace QuadeRix
 			if (GetFieldCount() > 0)
 			{
                 int index;
-                for (index = 0; index < GetFieldCount() && index < owner.H(); index += 1)
+                for (index = 0; index < GetFieldCount() && index < owner.GetElementCount(); index += 1)
 				{
-					((RecordCursor) GetField(index)).SetSchema(owner.E(index));
+					((RecordCursor) GetField(index)).SetSchema(owner.FindElement(index));
 				}
 			}
 		}
@@ -249,7 +249,7 @@ namespace QuadeRix
 			{
 				return null;
 			}
-			return owner.E(index);
+			return owner.FindElement(index);
 		}
 
 		public void AddField(RecordCursor field)
@@ -391,9 +391,9 @@ namespace QuadeRix
 			}
 			// Only the first definition past the last present field is checked, so one missing
 			// required element is reported at most; its position is the field count plus 1.
-			if (owner.H() > GetFieldCount())
+			if (owner.GetElementCount() > GetFieldCount())
 			{
-				element = owner.E(GetFieldCount());
+				element = owner.FindElement(GetFieldCount());
 				if (!element.IsEmpty())
 				{
 					message = new TextBuffer2();
@@ -417,11 +417,11 @@ namespace QuadeRix
 				RecordCursor field = GetField(index);
 				// Fields are matched to definitions by position; this relies on source.E accepting
 				// indexes past the defined count.
-				field.WriteFieldsWithSchema(source.E(index), index + 1, this, sink);
+				field.WriteFieldsWithSchema(source.FindElement(index), index + 1, this, sink);
 			}
-			if (source.H() > GetFieldCount())
+			if (source.GetElementCount() > GetFieldCount())
 			{
-				ElementBase element = source.E(GetFieldCount());
+				ElementBase element = source.FindElement(GetFieldCount());
 				if (!element.IsEmpty())
 				{
 					TextBuffer2 message = new TextBuffer2();
@@ -438,7 +438,7 @@ namespace QuadeRix
 			{
 				return;
 			}
-			owner.q(this, GetPosition(), GetTextBuffer(), 0, sink);
+			owner.ValidateRules(this, GetPosition(), GetTextBuffer(), 0, sink);
 			int index;
 			for (index = 0; index < GetFieldCount(); index += 1)
 			{
@@ -563,9 +563,9 @@ namespace QuadeRix
 		private int FindFieldIndex(string name)
 		{
 			int index;
-			for (index = 0; index < owner.H(); index += 1)
+			for (index = 0; index < owner.GetElementCount(); index += 1)
 			{
-				ElementBase element = owner.E(index);
+				ElementBase element = owner.FindElement(index);
 				if (EdiHelpers.AreEqual(element.GetName(), name))
 				{
 					return index;
@@ -618,7 +618,7 @@ namespace QuadeRix
 			// check in SetComponentText.
 			if (owner != null)
 			{
-				element = owner.E(index);
+				element = owner.FindElement(index);
 				field.Validate(element);
 			}
 		}

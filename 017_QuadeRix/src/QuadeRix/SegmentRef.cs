@@ -13,12 +13,12 @@ namespace QuadeRix
 
 		public override int GetKind() { return 1; }
 
-		public void U(ElementBase element) { elements.AddItem(element); }
+		public void AddElement(ElementBase element) { elements.AddItem(element); }
 
-		public void T(RuleValidator rule) { rules.AddItem(rule); }
+		public void AddRule(RuleValidator rule) { rules.AddItem(rule); }
 
 		/// <summary>Adds a composite element; an optional one may be absent.</summary>
-		public void uZ(string id, bool optional, string description)
+		public void AddComposite(string id, bool optional, string description)
 		{
 			SequenceElement composite = new SequenceElement();
 			composite.SetName(id);
@@ -31,7 +31,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Adds a simple element of the given type and length range.</summary>
-		public void j(string id, int type, int minLength, int maxLength, bool optional, string description)
+		public void AddSimpleElement(string id, int type, int minLength, int maxLength, bool optional, string description)
 		{
 			SchemaFacet element = new SchemaFacet();
 			element.SetName(id);
@@ -46,12 +46,12 @@ namespace QuadeRix
 			elements.AddItem(element);
 		}
 
-		public ElementBase X(int index) { return (ElementBase)elements[index]; }
+		public ElementBase GetElement(int index) { return (ElementBase)elements[index]; }
 
 		/// <summary>The element at index, or null past the last one.</summary>
-		public ElementBase E(int index) { return index < elements.GetCount() ? (ElementBase)elements[index] : null; }
+		public ElementBase FindElement(int index) { return index < elements.GetCount() ? (ElementBase)elements[index] : null; }
 
-		public int H() { return elements.GetCount(); }
+		public int GetElementCount() { return elements.GetCount(); }
 
 		public override XmlNode BuildNode()
 		{
@@ -68,7 +68,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Checks the segment against each of its rules.</summary>
-		public void q(Segment segment, int line, string text, int position, IDetailSink sink)
+		public void ValidateRules(Segment segment, int line, string text, int position, IDetailSink sink)
 		{
 			for (int i = 0; i < rules.GetCount(); i++)
 			{

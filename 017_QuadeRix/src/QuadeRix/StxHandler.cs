@@ -21,7 +21,7 @@ namespace QuadeRix
 			bat = new SegmentRef();
 			eob = new SegmentRef();
 			end = new SegmentRef();
-			envelope.k((IPacketVisitor)null);
+			envelope.SetVisitor((IPacketVisitor)null);
 			tokens.q("STX");
 			tokens.q("BAT");
 			tokens.q("MHD");
@@ -34,13 +34,13 @@ namespace QuadeRix
 		public override void ResetParser()
 		{
 			base.ResetParser();
-			envelope.k((IPacketVisitor)null);
+			envelope.SetVisitor((IPacketVisitor)null);
 		}
 
 		public override void ResetState()
 		{
 			base.ResetState();
-			envelope.j();
+			envelope.Reset();
 		}
 
 		public override int GetTypeId()
@@ -141,14 +141,14 @@ namespace QuadeRix
 			{
 				throw new ConnectionException(1099, "Could not locate STX segment. Make sure the Encoding set matches the document encoding.");
 			}
-			envelope.E();
+			envelope.DropSegment();
 			EdiDelimiters delimiters = new EdiDelimiters();
 			CopyDelimitersTo(delimiters);
-			envelope.E(delimiters);
-			envelope.j(FindSegment("STX"));
-			envelope.q(reader);
-			envelope.q();
-			return envelope.k() as Segment;
+			envelope.SetDelimiters(delimiters);
+			envelope.SetSchema(FindSegment("STX"));
+			envelope.AddData(reader);
+			envelope.EndInput();
+			return envelope.GetResult() as Segment;
 		}
 
 		/// <summary>TRADACOMS has no service string advice, so nothing goes before STX.</summary>
@@ -234,35 +234,35 @@ namespace QuadeRix
 			SequenceElement composite;
 			stx.SetName("STX");
 			stx.SetTag("STX");
-			stx.uZ("STX1", false, "SYNTAX RULES IDENTIFIER");
-			composite = (SequenceElement)stx.X(0);
+			stx.AddComposite("STX1", false, "SYNTAX RULES IDENTIFIER");
+			composite = (SequenceElement)stx.GetElement(0);
 			composite.AddNamedElement(1, 1, 4, false, "Syntax rules identifier");
 			composite.AddNamedElement(4, 1, 1, false, "Syntax rules version");
-			stx.uZ("STX2", false, "TRANSMISSION SENDER");
-			composite = (SequenceElement)stx.X(1);
+			stx.AddComposite("STX2", false, "TRANSMISSION SENDER");
+			composite = (SequenceElement)stx.GetElement(1);
 			composite.AddNamedElement(3, 1, 14, true, "Transmission sender code");
 			composite.AddNamedElement(3, 1, 35, true, "Transmission sender name");
-			stx.uZ("STX3", false, "TRANSMISSION RECIPIENT");
-			composite = (SequenceElement)stx.X(2);
+			stx.AddComposite("STX3", false, "TRANSMISSION RECIPIENT");
+			composite = (SequenceElement)stx.GetElement(2);
 			composite.AddNamedElement(3, 1, 14, true, "Transmission recipient code");
 			composite.AddNamedElement(3, 1, 35, true, "Transmission recipient name");
-			stx.uZ("STX4", false, "DATE AND TIME OF TRANSMISSION");
-			composite = (SequenceElement)stx.X(3);
+			stx.AddComposite("STX4", false, "DATE AND TIME OF TRANSMISSION");
+			composite = (SequenceElement)stx.GetElement(3);
 			composite.AddNamedElement(5, 6, 6, false, "Date");
 			composite.AddNamedElement(6, 6, 6, true, "Time");
-			stx.j("STX5", 3, 1, 14, false, "Sender's transmission reference");
-			stx.j("STX6", 3, 1, 14, true, "Recipient's transmission reference");
-			stx.j("STX7", 3, 1, 14, true, "Application reference");
-			stx.j("STX8", 1, 1, 1, true, "Transmission priority code");
+			stx.AddSimpleElement("STX5", 3, 1, 14, false, "Sender's transmission reference");
+			stx.AddSimpleElement("STX6", 3, 1, 14, true, "Recipient's transmission reference");
+			stx.AddSimpleElement("STX7", 3, 1, 14, true, "Application reference");
+			stx.AddSimpleElement("STX8", 1, 1, 1, true, "Transmission priority code");
 			bat.SetName("BAT");
 			bat.SetTag("BAT");
-			bat.j("BAT1", 3, 1, 14, false, "Batch reference");
+			bat.AddSimpleElement("BAT1", 3, 1, 14, false, "Batch reference");
 			eob.SetName("EOB");
 			eob.SetTag("EOB");
-			eob.j("EOB1", 4, 1, 5, false, "Number of messages in batch");
+			eob.AddSimpleElement("EOB1", 4, 1, 5, false, "Number of messages in batch");
 			end.SetName("END");
 			end.SetTag("END");
-			end.j("END1", 4, 1, 5, false, "Number of messages in transmission");
+			end.AddSimpleElement("END1", 4, 1, 5, false, "Number of messages in transmission");
 		}
 	}
 }

@@ -3,13 +3,13 @@ using System.Text;
 namespace QuadeRix
 {
 	/// <summary>
-	/// Builds segments from the characters of an EDI body. The delimiters come from E: IsRecordEnd
+	/// Builds segments from the characters of an EDI body. The delimiters come from SetDelimiters: IsRecordEnd
 	/// ends a segment, GetComponentSeparator separates the data elements (GetSubSeparator the tag
 	/// from the first one), GetElementSeparator the components, GetSegmentTerminator the repeats,
 	/// and GetRepetitionSeparator is the release character that takes the next character as it is.
-	/// Once a tag is read, the visitor is asked for its schema (LookupSegment, answered through j)
+	/// Once a tag is read, the visitor is asked for its schema (LookupSegment, answered through SetSchema)
 	/// and places it (ProcessPending); each finished segment goes to ReadSegment. Without a visitor
-	/// the schema is the one given to j, and the last segment is kept for k.
+	/// the schema is the one given to SetSchema, and the last segment is kept for GetResult.
 	/// </summary>
 	internal sealed class TreeBuilder : EdiNodeBase
 	{
@@ -26,21 +26,21 @@ namespace QuadeRix
 		private int xmlDepth;
 		private bool xmlHeader;
 
-		public void k(IPacketVisitor value)
+		public void SetVisitor(IPacketVisitor value)
 		{
 			visitor = value;
 		}
 
 		/// <summary>The last segment built.</summary>
-		public Segment k()
+		public Segment GetResult()
 		{
 			return result;
 		}
 
 		/// <summary>Starts over: no delimiters, schema, pending characters or result.</summary>
-		public void j()
+		public void Reset()
 		{
-			E();
+			DropSegment();
 			delimiters = new EdiDelimiters();
 			xml.Length = 0;
 			xmlDepth = 0;
@@ -48,7 +48,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>The schema of the segment being read (null: none).</summary>
-		public void j(SegmentRef value)
+		public void SetSchema(SegmentRef value)
 		{
 			schema = value;
 			if (current != null && value != null)
@@ -58,7 +58,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Drops a segment half read and the last result.</summary>
-		public void E()
+		public void DropSegment()
 		{
 			current = null;
 			result = null;
@@ -68,21 +68,21 @@ namespace QuadeRix
 			composite = false;
 		}
 
-		public void E(EdiDelimiters value)
+		public void SetDelimiters(EdiDelimiters value)
 		{
 			delimiters = value;
 		}
 
-		public void q(TextBuffer2 data)
+		public void AddData(TextBuffer2 data)
 		{
 			for (int i = 0; i < data.j(); i++)
 			{
-				I(data.bu(i));
+				AddChar(data.bu(i));
 			}
 		}
 
 		/// <summary>Ends the input: a segment without its terminator is finished as it is.</summary>
-		public void q()
+		public void EndInput()
 		{
 			if (current != null || text.Length > 0)
 			{
@@ -90,7 +90,7 @@ namespace QuadeRix
 			}
 		}
 
-		public void I(char c)
+		public void AddChar(char c)
 		{
 			if (released)
 			{
@@ -225,7 +225,7 @@ namespace QuadeRix
 		/// start of an interchange, group or transaction set up to its Meta element, a loop's start
 		/// tag, or an end tag left open), which the converter turns into a segment.
 		/// </summary>
-		public void b(char c, EdiXmlConverter converter)
+		public void AddXmlChar(char c, EdiXmlConverter converter)
 		{
 			if (xml.Length == 0 && c != '<')
 			{

@@ -74,7 +74,7 @@ namespace QuadeRix {
 			base.ResetParser();
 			// The builder's visitor is cleared so that a reused processor does not keep the
 			// previous target.
-			adjustment.Details.k((IPacketVisitor)null);
+			adjustment.Details.SetVisitor((IPacketVisitor)null);
 			adjustment.IsSet = strict; 
 		}
 		
@@ -113,7 +113,7 @@ namespace QuadeRix {
 		/// </summary>
 		public override void ResetState() {
 			base.ResetState();
-			adjustment.Details.j();
+			adjustment.Details.Reset();
 			
 			bool strict = false;
 			adjustment.IsSet = strict;
@@ -231,14 +231,14 @@ namespace QuadeRix {
 			delimiters.SetSegmentTerminator('\0');
 			
 			schema = FindSegment("ISA");
-			adjustment.Details.E();
-			adjustment.Details.E(delimiters);
-			adjustment.Details.j(schema);
-			adjustment.Details.q(data);
-			adjustment.Details.q();
+			adjustment.Details.DropSegment();
+			adjustment.Details.SetDelimiters(delimiters);
+			adjustment.Details.SetSchema(schema);
+			adjustment.Details.AddData(data);
+			adjustment.Details.EndInput();
 			// The header is built by the tree builder using the ISA schema and the partial
 			// delimiters set above.
-			isa = (Segment)adjustment.Details.k();
+			isa = (Segment)adjustment.Details.GetResult();
 			
 			// ISA16 and ISA12 are read only when all 16 elements are present. A shorter header
 			// keeps the default delimiters and just has its name set back to ISA.
@@ -368,41 +368,41 @@ namespace QuadeRix {
 			schema.SetName(name);
 			schema.SetTag(name);
 			if (EdiHelpers.AreEqual(name, "ISA")) {
-				schema.j("ISA01", 1, 2, 2, false, "Authorization Information Qualifier");
-				schema.j("ISA02", 3, 10, 10, false, "Authorization Information");
-				schema.j("ISA03", 1, 2, 2, false, "Security Information Qualifer");
-				schema.j("ISA04", 3, 10, 10, false, "Security Information");
-				schema.j("ISA05", 1, 2, 2, false, "Interchange ID Qualifier");
-				schema.j("ISA06", 1, 15, 15, false, "Interchange Sender ID");
-				schema.j("ISA07", 1, 2, 2, false, "Interchange ID Qualifier");
-				schema.j("ISA08", 1, 15, 15, false, "Interchange Receiver ID");
-				schema.j("ISA09", 5, 6, 6, false, "Interchange Date");
-				schema.j("ISA10", 6, 4, 4, false, "Interchange Time");
-				schema.j("ISA11", 1, 1, 1, false, "Interchange Control Standards Identifier");
-				schema.j("ISA12", 1, 5, 5, false, "Interchange Control Version Number Code");
-				schema.j("ISA13", 4, 9, 9, false, "Inter Control Number");
-				schema.j("ISA14", 1, 1, 1, false, "Acknowlegment Requested Code");
-				schema.j("ISA15", 1, 1, 1, false, "Interchange Usage Indicator Code");
-				schema.j("ISA16", 1, 1, 1, false, "Component Element Separator");
+				schema.AddSimpleElement("ISA01", 1, 2, 2, false, "Authorization Information Qualifier");
+				schema.AddSimpleElement("ISA02", 3, 10, 10, false, "Authorization Information");
+				schema.AddSimpleElement("ISA03", 1, 2, 2, false, "Security Information Qualifer");
+				schema.AddSimpleElement("ISA04", 3, 10, 10, false, "Security Information");
+				schema.AddSimpleElement("ISA05", 1, 2, 2, false, "Interchange ID Qualifier");
+				schema.AddSimpleElement("ISA06", 1, 15, 15, false, "Interchange Sender ID");
+				schema.AddSimpleElement("ISA07", 1, 2, 2, false, "Interchange ID Qualifier");
+				schema.AddSimpleElement("ISA08", 1, 15, 15, false, "Interchange Receiver ID");
+				schema.AddSimpleElement("ISA09", 5, 6, 6, false, "Interchange Date");
+				schema.AddSimpleElement("ISA10", 6, 4, 4, false, "Interchange Time");
+				schema.AddSimpleElement("ISA11", 1, 1, 1, false, "Interchange Control Standards Identifier");
+				schema.AddSimpleElement("ISA12", 1, 5, 5, false, "Interchange Control Version Number Code");
+				schema.AddSimpleElement("ISA13", 4, 9, 9, false, "Inter Control Number");
+				schema.AddSimpleElement("ISA14", 1, 1, 1, false, "Acknowlegment Requested Code");
+				schema.AddSimpleElement("ISA15", 1, 1, 1, false, "Interchange Usage Indicator Code");
+				schema.AddSimpleElement("ISA16", 1, 1, 1, false, "Component Element Separator");
 				}
 			else if (EdiHelpers.AreEqual(name, "GS")) {
-				schema.j("GS01", 1, 2, 2, false, "Functional Identifier Code");
-				schema.j("GS02", 1, 2, 15, false, "Application Sender's Code");
-				schema.j("GS03", 1, 2, 15, false, "Application Receiver's Code");
-				schema.j("GS04", 5, 8, 8, false, "Date");
-				schema.j("GS05", 6, 4, 8, false, "Time");
-				schema.j("GS06", 4, 1, 9, false, "Group Control Number");
-				schema.j("GS07", 1, 1, 2, false, "Responsible Agency Code");
+				schema.AddSimpleElement("GS01", 1, 2, 2, false, "Functional Identifier Code");
+				schema.AddSimpleElement("GS02", 1, 2, 15, false, "Application Sender's Code");
+				schema.AddSimpleElement("GS03", 1, 2, 15, false, "Application Receiver's Code");
+				schema.AddSimpleElement("GS04", 5, 8, 8, false, "Date");
+				schema.AddSimpleElement("GS05", 6, 4, 8, false, "Time");
+				schema.AddSimpleElement("GS06", 4, 1, 9, false, "Group Control Number");
+				schema.AddSimpleElement("GS07", 1, 1, 2, false, "Responsible Agency Code");
 				// IsaControlNumberIndex is 12, which is used here as the maximum length of GS08.
-				schema.j("GS08", 1, 1, IsaControlNumberIndex, false, "Version / Release / Industry Identifier Code");
+				schema.AddSimpleElement("GS08", 1, 1, IsaControlNumberIndex, false, "Version / Release / Industry Identifier Code");
 				}
 			else if (EdiHelpers.AreEqual(name, "GE")) {
-				schema.j("GE01", 4, 1, 6, false, "Number of Transaction Sets Included");
-				schema.j("GE02", 4, 1, 9, false, "Group Control Number");
+				schema.AddSimpleElement("GE01", 4, 1, 6, false, "Number of Transaction Sets Included");
+				schema.AddSimpleElement("GE02", 4, 1, 9, false, "Group Control Number");
 				}
 			else if (EdiHelpers.AreEqual(name, "IEA")) {
-				schema.j("IEA01", 4, 1, 5, false, "Number of Included Functional Groups");
-				schema.j("IEA02", 4, 1, 9, false, "Interchange Control Number");
+				schema.AddSimpleElement("IEA01", 4, 1, 5, false, "Number of Included Functional Groups");
+				schema.AddSimpleElement("IEA02", 4, 1, 9, false, "Interchange Control Number");
 				}
 		}
 		

@@ -201,7 +201,7 @@ namespace QuadeRix
             {
                 if (TextHelper2.Matches<string, string>(child.GetValueText(), ElementName, 136, 191))
                 {
-                    segment.U(BuildElement(child));
+                    segment.AddElement(BuildElement(child));
                 }
             }
             // Rules are attached after all fields are built, since each rule names its subject
@@ -222,7 +222,7 @@ namespace QuadeRix
             {
                 if (TextHelper2.Matches<string, string>(child.GetValueText(), "Rule", 876, 859))
                 {
-                    segment.T(BuildRule(child));
+                    segment.AddRule(BuildRule(child));
                 }
             }
         }
