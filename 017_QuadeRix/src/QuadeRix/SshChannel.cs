@@ -77,7 +77,7 @@ namespace QuadeRix
             this.windowSize += count;
         }
 
-        public void I(byte[] data, int offset, int count)
+        public void SendData(byte[] data, int offset, int count)
         {
             if (this.transport != null)
             {
@@ -105,9 +105,9 @@ namespace QuadeRix
             this.remoteWindow -= count;
         }
 
-        public void y(byte[] data)
+        public void SendData(byte[] data)
         {
-            I(data, 0, data.Length);
+            SendData(data, 0, data.Length);
         }
 
         public string y()
@@ -117,12 +117,12 @@ namespace QuadeRix
 
         /// <summary>Whether the channel takes more data: while it is paused no window adjust is
         /// sent, so the other side stops once the window is used up.</summary>
-        public bool db()
+        public bool IsReceiving()
         {
             return this.receiving;
         }
 
-        public void F(bool receiving)
+        public void SetReceiving(bool receiving)
         {
             this.receiving = receiving;
             if (receiving && this.windowSize <= 0 && this.transport != null)
@@ -141,12 +141,12 @@ namespace QuadeRix
             return this.localId;
         }
 
-        public bool dv()
+        public bool IsClosed()
         {
             return this.closed;
         }
 
-        public void dy()
+        public void Close()
         {
             if (!this.closed && this.transport != null)
             {
@@ -162,7 +162,7 @@ namespace QuadeRix
             }
         }
 
-        public void dw()
+        public void SendEof()
         {
             if (!this.eofSent && this.transport != null)
             {
@@ -177,7 +177,7 @@ namespace QuadeRix
         }
 
         /// <summary>The record length the session's ChangeRecordLength (T) set; 0 when none.</summary>
-        public int j()
+        public int GetRecordLength()
         {
             return this.recordLength;
         }

@@ -150,7 +150,7 @@ namespace QuadeRix
 		{
 			if (Channel != null)
 			{
-				Channel.I(data, 0, data.Length);
+				Channel.SendData(data, 0, data.Length);
 			}
 			else
 			{
@@ -163,7 +163,7 @@ namespace QuadeRix
 
 		public virtual void WriteChannel(byte[] data, int offset, int length)
 		{
-			Channel.I(data, offset, length);
+			Channel.SendData(data, offset, length);
 		}
 
 		public virtual void SetStdIn(StreamWrapper stream)
@@ -195,7 +195,7 @@ namespace QuadeRix
 					byte[] buffer = new byte[16384];
 					while ((count = StdIn.ReadBlock(buffer, 0, buffer.Length)) > 0)
 					{
-						Channel.I(buffer, 0, count);
+						Channel.SendData(buffer, 0, count);
 					}
 				}
 				catch (IOException ex)
@@ -218,7 +218,7 @@ namespace QuadeRix
 		{
 			if (Channel != null)
 			{
-				Channel.I(data, offset, length);
+				Channel.SendData(data, offset, length);
 			}
 		}
 

@@ -67,7 +67,7 @@ namespace QuadeRix
 		/// </summary>
 		public bool IsDeliveryMode()
 		{
-			return Channel != null && !Channel.dv();
+			return Channel != null && !Channel.IsClosed();
 		}
 
 		protected internal override string ApplyConfigProperty(OptionSet option)
@@ -137,7 +137,7 @@ namespace QuadeRix
 						// Stdin is sent after the exec request starts the command, and
 						// Channel.dw() is called after stdin has been sent.
 						GetKexList();
-						Channel.dw();
+						Channel.SendEof();
 						// A timeout of 0 returns as soon as the command starts. Any positive
 						// timeout waits for the exit.
 						if (timeoutSeconds > 0)
@@ -195,7 +195,7 @@ namespace QuadeRix
 				{
 					if (Channel != null)
 					{
-						Channel.dy();
+						Channel.Close();
 					}
 				}
 				catch (ConnectionException ex)

@@ -120,7 +120,7 @@ namespace QuadeRix
         public int GetIntValue(object key)
         {
             #pragma warning disable 162
-            return ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).j();
+            return ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).GetRecordLength();
             #pragma warning restore 162
         }
 
@@ -140,7 +140,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).y(value != null ? (byte[])value.Clone() : null);
+                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).SendData(value != null ? (byte[])value.Clone() : null);
             }
             catch (ConnectionException ex)
             {
@@ -158,7 +158,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).y(EncodingHelper.SliceBytes(value, offset, length));
+                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).SendData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -176,7 +176,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).y(EncodingHelper.EncodeDefault(value));
+                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).SendData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {

@@ -134,9 +134,9 @@ namespace QuadeRix {
 				// F(false) from being sent again to a channel that is already paused.
 				Boolean skip = this.serverState.SecondaryHandler.Length() < this.serverState.Port;
 				if (!(skip)) {
-					skip = this.channel == null || this.channel.dv() || !this.channel.db();
+					skip = this.channel == null || this.channel.IsClosed() || !this.channel.IsReceiving();
 					if (!(skip)) {
-						this.channel.F(false);
+						this.channel.SetReceiving(false);
 					}
 				}
 			}
@@ -264,9 +264,9 @@ namespace QuadeRix {
 					// the channel is paused (db() true), mirroring the pause in QueueOutput.
 					skip = this.serverState.SecondaryHandler.Length() >= this.serverState.Port;
 					if (!(skip)) {
-						skip = this.channel == null || this.channel.dv() || this.channel.db();
+						skip = this.channel == null || this.channel.IsClosed() || this.channel.IsReceiving();
 						if (!(skip)) {
-							this.channel.F(true);
+							this.channel.SetReceiving(true);
 						}
 					}
 				}
@@ -283,7 +283,7 @@ namespace QuadeRix {
 			// IsEnabled.
 			Boolean skip = this.fileHelper != null && this.fileHelper.en();
 			if (!(skip)) {
-				skip = this.channel == null || this.channel.dv() || this.serverState.PrimaryHandler.Length() <= 0 || !(this.serverState.IsEnabled);
+				skip = this.channel == null || this.channel.IsClosed() || this.serverState.PrimaryHandler.Length() <= 0 || !(this.serverState.IsEnabled);
 				if (!(skip)) {
 					data = null;
 					// Stays -1 only if ToArray throws. Otherwise it equals the snapshot size, so
@@ -301,7 +301,7 @@ namespace QuadeRix {
 						finally {
 							System.Threading.Monitor.Exit(bufferLock);
 						}
-						this.channel.y(data);
+						this.channel.SendData(data);
 					}
 					catch (ConnectionException error) {
 						// On code 135 further input pumping is switched off, but the snapshot is
@@ -406,7 +406,7 @@ namespace QuadeRix {
 						this.SetState(StateDraining);
 					}
 					else {
-						skip = this.channel != null && !(this.channel.dv());
+						skip = this.channel != null && !(this.channel.IsClosed());
 						if (!(skip)) {
 							this.SetState(StateFlushing);
 						}
@@ -431,7 +431,7 @@ namespace QuadeRix {
 					finally {
 						System.Threading.Monitor.Exit(bufferLock);
 					}
-					skip = this.channel != null && !(this.channel.dv());
+					skip = this.channel != null && !(this.channel.IsClosed());
 					if (!(skip)) {
 						this.SetState(StateCompleted);
 					}

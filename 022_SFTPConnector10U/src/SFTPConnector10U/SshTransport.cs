@@ -1029,7 +1029,7 @@ namespace QuadeRix
                 while (channel.GetBytesRemaining() == 0L)
                 {
                     WaitRemaining();
-                    if (!(IsConnected() && !channel.dv()))
+                    if (!(IsConnected() && !channel.IsClosed()))
                     {
                         throw new ConnectionException(1001, "Cannot send channel data: remote end disconnected before adjusting window.");
                     }
@@ -1832,7 +1832,7 @@ namespace QuadeRix
             {
                 int length = packet.GetLength();
                 channel.ConsumeWindow(length);
-                if (channel.GetWindowSize() <= 0 && IsKexComplete() && channel.db())
+                if (channel.GetWindowSize() <= 0 && IsKexComplete() && channel.IsReceiving())
                 {
                     SendWindowAdjust(channel);
                 }
@@ -1854,9 +1854,9 @@ namespace QuadeRix
         {
             if (options.strictHostCheck)
             {
-                channel.dw();
+                channel.SendEof();
             }
-            channel.dy();
+            channel.Close();
         }
 
         protected internal void RequestService(string service)
@@ -1960,7 +1960,7 @@ namespace QuadeRix
                     options.maxSize = 0L;
                     foreach (SshChannel openChannel in channels.Values)
                     {
-                        if (openChannel.GetWindowSize() <= 0 && openChannel.db())
+                        if (openChannel.GetWindowSize() <= 0 && openChannel.IsReceiving())
                         {
                             SendWindowAdjust(openChannel);
                         }
