@@ -45,7 +45,7 @@ namespace QuadeRix {
                 this.doc.SetHost(this);
                 // The dqa flag (the one read and written as IgnoreCalculationErrors) is set only
                 // when doc is first created; the load call does not set it again.
-                this.doc.GetEngine().dqa = true;
+                this.doc.GetEngine().IgnoreCalculationErrors = true;
             }
             this.doc.Open(content);
             // Runs after qY on every load, so each load of content ends with this call on the
@@ -262,34 +262,34 @@ namespace QuadeRix {
                 // options use literal "true" and "false", so callers comparing text should ignore
                 // case.
                 if (option.D()) {
-                    result = this.helpState.Source.GetEngine().dqa.ToString();
+                    result = this.helpState.Source.GetEngine().IgnoreCalculationErrors.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().dqa = option.o();
+                    this.helpState.Source.GetEngine().IgnoreCalculationErrors = option.o();
                 }
             }
             else if (option.H("UseR1C1Reference")) {
                 if (option.D()) {
-                    result = this.helpState.Source.GetEngine().dpz.ToString();
+                    result = this.helpState.Source.GetEngine().UseR1C1Reference.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().dpz = option.o();
+                    this.helpState.Source.GetEngine().UseR1C1Reference = option.o();
                 }
             }
             else if (option.H("Use1904Dates")) {
                 if (option.D()) {
-                    result = this.helpState.Source.GetEngine().dpy.ToString();
+                    result = this.helpState.Source.GetEngine().Use1904Dates.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().dpy = option.o();
+                    this.helpState.Source.GetEngine().Use1904Dates = option.o();
                 }
             }
             else if (option.H("RangeRowDelimiter")) {
                 if (option.D()) {
-                    result = this.helpState.Source.GetEngine().dqj;
+                    result = this.helpState.Source.GetEngine().RangeRowDelimiter;
                 }
                 else {
-                    this.helpState.Source.GetEngine().dqj = option.X();
+                    this.helpState.Source.GetEngine().RangeRowDelimiter = option.X();
                 }
             }
             else if (option.H("FrozenRows")) {
@@ -304,10 +304,10 @@ namespace QuadeRix {
             }
             else if (option.H("AutoRecalculate")) {
                 if (option.D()) {
-                    result = this.helpState.Source.GetEngine().W.ToString();
+                    result = this.helpState.Source.GetEngine().AutoRecalculate.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().W = option.o();
+                    this.helpState.Source.GetEngine().AutoRecalculate = option.o();
                 }
             }
             else if (option.H("RowCount")) {

@@ -24,11 +24,11 @@ namespace QuadeRix
 
         // The options under the names the bridge calls: IgnoreCalculationErrors, UseR1C1Reference,
         // Use1904Dates, RangeRowDelimiter, AutoRecalculate, and the dependency rebuild after a load.
-        public bool dqa { get { return ThrowOnErrors; } set { ThrowOnErrors = value; } }
-        public bool dpz { get { return InParsePass; } set { InParsePass = value; } }
-        public bool dpy { get { return SuppressEvents; } set { SuppressEvents = value; } }
-        public string dqj { get { return ListSeparator; } set { ListSeparator = value; } }
-        public bool W { get { return IsBatching; } set { IsBatching = value; } }
+        public bool IgnoreCalculationErrors { get { return ThrowOnErrors; } set { ThrowOnErrors = value; } }
+        public bool UseR1C1Reference { get { return InParsePass; } set { InParsePass = value; } }
+        public bool Use1904Dates { get { return SuppressEvents; } set { SuppressEvents = value; } }
+        public string RangeRowDelimiter { get { return ListSeparator; } set { ListSeparator = value; } }
+        public bool AutoRecalculate { get { return IsBatching; } set { IsBatching = value; } }
         public void c(bool force) { RecalculateRows(force); }
 
         public SheetEngine(WorkbookDocument workbook)
