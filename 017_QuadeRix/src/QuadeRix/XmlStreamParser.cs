@@ -159,9 +159,9 @@ namespace QuadeRix
 
         // Where the script text starts (line and position), set before it is fed, so that
         // script positions are reported from there.
-        internal int KT = 0;
+        internal int scriptStartLine = 0;
 
-        internal int KY = 0;
+        internal int scriptStartPosition = 0;
 
         // The members below under the names their callers use: the source name and folder,
         // the line offset, feeding text, the tree and validation switches, parsing a text, the
@@ -172,7 +172,7 @@ namespace QuadeRix
 
         internal string jjp { get { return defaultPrefix; } }
 
-        internal int LineOffset { get { return KT; } }
+        internal int LineOffset { get { return scriptStartLine; } }
 
         public void EW(string text) { FeedText(text); }
 
