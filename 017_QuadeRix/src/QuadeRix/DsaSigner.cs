@@ -40,11 +40,11 @@ namespace QuadeRix {
 
       public DsaSigner(object sink, object owner) : base(owner) {
          this.keyData = new DsaKeyData();
-         this.state.d = new DsaKeyData();
-         this.state.b = new TextBuffer2();
-         this.state.R = new TextBuffer2();
+         this.state.key = new DsaKeyData();
+         this.state.signature = new TextBuffer2();
+         this.state.inputHash = new TextBuffer2();
          this.certificate = null;
-         this.state.v = null;
+         this.state.certificate = null;
          this.progressSink = null;
          this.dataSource = null;
          this.hashBuffer = new TextBuffer2();
@@ -58,11 +58,11 @@ namespace QuadeRix {
          // passes it on.
          keySize = 1024;
          signatureFormat = 0;
-         this.state.o = new DsaProvider(CryptoHelpers.LoadAsymmetricKey("dsa"), keySize);
+         this.state.provider = new DsaProvider(CryptoHelpers.LoadAsymmetricKey("dsa"), keySize);
          this.ResetState();
       }
       public byte[] GetHashValue() {
-         return this.state.R.A() as byte[];
+         return this.state.inputHash.A() as byte[];
       }
       public void SetHashValue(byte[] value) {
          // Setting a hash directly drops every input source so that Sign and Verify use this value
@@ -70,13 +70,13 @@ namespace QuadeRix {
          this.dataSource = null;
          this.inputBuffer.y();
          this.hashBuffer.L();
-         this.state.R.P(value);
+         this.state.inputHash.P(value);
       }
       public byte[] GetSignature() {
-         return (byte[])(Array)this.state.b.A();
+         return (byte[])(Array)this.state.signature.A();
       }
       public void SetSignature(byte[] value) {
-         this.state.b.P(value);
+         this.state.signature.P(value);
       }
       public int GetSigningCertificate() {
          return this.hashAlgorithm;
@@ -90,21 +90,21 @@ namespace QuadeRix {
       public void SetInputData(byte[] value) {
          // Setting new input discards the stored hash value so that it is recomputed on the next
          // Sign or Verify.
-         this.state.R.L();
+         this.state.inputHash.L();
          this.inputBuffer.j(value);
       }
       public string GetSyncObject() {
          return this.hashBuffer.y() as string;
       }
       public void SetHashString(string value) {
-         this.state.R.L();
+         this.state.inputHash.L();
          this.hashBuffer.L(value);
       }
       public bool GetHashOnly() {
-         return this.state.n;
+         return this.state.hashOnly;
       }
       public void SetHashOnly(bool value) {
-         this.state.n = value;
+         this.state.hashOnly = value;
       }
       public DsaKeyData GetKeyParameters() {
          return this.keyData;
@@ -113,10 +113,10 @@ namespace QuadeRix {
          this.keyData = value;
       }
       public DsaKeyData GetSignerKeyParameters() {
-         return this.state.d as DsaKeyData;
+         return this.state.key as DsaKeyData;
       }
       public void SetSignerKeyParameters(DsaKeyData value) {
-         this.state.d = value;
+         this.state.key = value;
       }
       public void SetCertificate(CertificateRecord value) {
          this.certificate = value;
@@ -125,10 +125,10 @@ namespace QuadeRix {
          return this.certificate;
       }
       public void SetSignerCertificate(CertificateRecord value) {
-         this.state.v = value;
+         this.state.certificate = value;
       }
       public CertificateRecord GetSignatureAlgorithm() {
-         return this.state.v as CertificateRecord;
+         return this.state.certificate as CertificateRecord;
       }
       protected internal override string ApplyConfigProperty(OptionSet option) {
          object value = "";
@@ -167,7 +167,7 @@ namespace QuadeRix {
                            // The format is applied to both the signing key and the signer key so
                            // that the two always use the same key format.
                            this.keyData.SetFormat(option.y());
-                           this.state.d.SetFormat(option.y());
+                           this.state.key.SetFormat(option.y());
                         }
                      } else {
                         if (option.H("UseFIPSCompliantAPI")) {
@@ -179,7 +179,7 @@ namespace QuadeRix {
                               // again leaves any key already loaded in place.
                               if (SessionBase.useFipsCompliant != option.o()) {
                                  base.ApplyConfigProperty(option);
-                                 this.state.o = new DsaProvider(CryptoHelpers.LoadAsymmetricKey("dsa"), this.keySize);
+                                 this.state.provider = new DsaProvider(CryptoHelpers.LoadAsymmetricKey("dsa"), this.keySize);
                               }
                            }
                         } else {
@@ -205,10 +205,10 @@ namespace QuadeRix {
             // The key size must be applied before EnsureProvider, because the crypto service
             // provider is recreated from the stored size.
             this.SetProviderKeySize(this.keySize);
-            this.state.o.EnsureProvider();
+            this.state.provider.EnsureProvider();
             // The key is exported with its private part so that the generated key can be used to
             // sign straight away.
-            DSAParameters parameters = this.state.o.ExportKey(true, false);
+            DSAParameters parameters = this.state.provider.ExportKey(true, false);
             this.keyData.ImportParameters(parameters);
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
@@ -227,26 +227,26 @@ namespace QuadeRix {
          return valid;
       }
       public void SetInputSource(StreamWrapper source) {
-         this.state.R.L();
+         this.state.inputHash.L();
          this.dataSource = source;
       }
       protected internal void ResetState() {
          // The provider is prepared first, so a reset also discards any key that was imported
          // earlier.
-         this.state.o.EnsureProvider();
+         this.state.provider.EnsureProvider();
          this.keyData.GetFrameworkLabel();
-         this.state.d.GetFrameworkLabel();
-         this.state.R.L();
-         this.state.b.L();
+         this.state.key.GetFrameworkLabel();
+         this.state.inputHash.L();
+         this.state.signature.L();
          this.inputBuffer.y();
          this.hashBuffer.L();
          // Input is closed only if this object owns it, as set by the closeStream flag. A caller's
          // stream that is not marked for closing is left open.
          this.CloseInput();
          this.hashAlgorithm = 0;
-         this.state.y = 0;
+         this.state.bytesLeft = 0;
          this.processedBytes = 0;
-         this.state.n = false;
+         this.state.hashOnly = false;
       }
       private void LoadKey() {
          bool hasCertificate = this.certificate != null;
@@ -263,27 +263,27 @@ namespace QuadeRix {
             this.keyData.ExportParameters(ref parameters);
          }
          try {
-            this.state.o.ImportParameters(parameters);
+            this.state.provider.ImportParameters(parameters);
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
          }
       }
       private void LoadSignerKey() {
-         bool hasCertificate = this.state.v != null;
+         bool hasCertificate = this.state.certificate != null;
          DSAParameters parameters;
-         if (this.state.d.IsEmpty() && !hasCertificate) {
+         if (this.state.key.IsEmpty() && !hasCertificate) {
             throw new ConnectionException(102, "No SignerKey specified.");
          }
          parameters = default(DSAParameters);
          // The same rule applies here as in LoadKey: the signer certificate is read only when no
          // signer key parameters are set.
-         if (hasCertificate && this.state.d.IsEmpty()) {
-            parameters = this.GetCertificateParameters(this.state.v);
+         if (hasCertificate && this.state.key.IsEmpty()) {
+            parameters = this.GetCertificateParameters(this.state.certificate);
          } else {
-            this.state.d.ExportParameters(ref parameters);
+            this.state.key.ExportParameters(ref parameters);
          }
          try {
-            this.state.o.ImportParameters(parameters);
+            this.state.provider.ImportParameters(parameters);
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
          }
@@ -292,16 +292,16 @@ namespace QuadeRix {
          // Any input source causes the hash to be recomputed and any hash value already set to be
          // replaced. Only when there is no input does a preset hash value get used as it is.
          if (this.hashBuffer.j() > 0 || this.inputBuffer.r() > 0 || this.dataSource != null) {
-            this.ComputeInputHash(this.state.R);
+            this.ComputeInputHash(this.state.inputHash);
             // In hash-only mode the computed hash is rewritten through WriteDigestValue before it
             // is stored, matching how it is read back with WriteAsciiHash at signing time.
-            if (this.state.n) {
+            if (this.state.hashOnly) {
                TextBuffer2 digest = new TextBuffer2();
-               CryptoHelpers.WriteDigestValue(this.state.R.A(), this.state.R.j(), digest);
-               this.state.R.S(digest.A(), digest.j());
+               CryptoHelpers.WriteDigestValue(this.state.inputHash.A(), this.state.inputHash.j(), digest);
+               this.state.inputHash.S(digest.A(), digest.j());
             }
          } else {
-            if (this.state.R.j() <= 0) {
+            if (this.state.inputHash.j() <= 0) {
                throw new ConnectionException(113, "Input data or HashValue must be specified.");
             }
          }
@@ -311,7 +311,7 @@ namespace QuadeRix {
          try {
             // The public parameters are read back from the provider after the key is loaded, so
             // the Q checked here always comes from the key that will be used.
-            DSAParameters parameters = this.state.o.ExportParameters(false);
+            DSAParameters parameters = this.state.provider.ExportParameters(false);
             publicKey.ImportParameters(parameters);
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
@@ -340,10 +340,10 @@ namespace QuadeRix {
          }
       }
       private void SetProviderKeySize(int size) {
-         this.state.o.SetKeySize(size);
+         this.state.provider.SetKeySize(size);
       }
       private int GetProviderKeySize() {
-         int size = this.state.o.GetKeySize();
+         int size = this.state.provider.GetKeySize();
          return size;
       }
       private DSAParameters GetCertificateParameters(CertificateRecord cert) {
@@ -359,7 +359,7 @@ namespace QuadeRix {
       }
       private void OpenInput() {
          this.processedBytes = 0;
-         this.state.y = 0;
+         this.state.bytesLeft = 0;
          this.closeStream = false;
          // A caller-supplied stream is closed only when CloseInputStreamAfterProcessing is set.
          // Streams opened here from a file name or byte array are always closed.
@@ -380,9 +380,9 @@ namespace QuadeRix {
          }
          try {
             // The total is taken before any read so that progress can be reported as a percentage.
-            this.state.y = this.dataSource.GetAvailable();
+            this.state.bytesLeft = this.dataSource.GetAvailable();
          } catch (IOException) {
-            this.state.y = -1;
+            this.state.bytesLeft = -1;
          }
       }
       private void CloseInput() {
@@ -434,22 +434,22 @@ namespace QuadeRix {
          this.LoadKey();
          // The stored hash and signature are converted between forms with WriteAsciiHash and
          // WriteDigestValue only when hash-only mode is on. Otherwise the raw bytes are copied.
-         if (this.state.n) {
-            CryptoHelpers.WriteAsciiHash(this.state.R.y(), hash);
+         if (this.state.hashOnly) {
+            CryptoHelpers.WriteAsciiHash(this.state.inputHash.y(), hash);
          } else {
-            hash.S(this.state.R.A(), this.state.R.j());
+            hash.S(this.state.inputHash.A(), this.state.inputHash.j());
          }
          // Any old signature is dropped before signing, so a failed signing does not leave the
          // earlier signature in place.
-         this.state.b.L();
+         this.state.signature.L();
          this.CheckHashSize(hash, hash.j());
          try {
-            if (this.state.n) {
+            if (this.state.hashOnly) {
                TextBuffer2 signature = new TextBuffer2();
-               signature.P(this.state.o.SignData(hash.A(), hashName, this.signatureFormat));
-               CryptoHelpers.WriteDigestValue(signature.A(), signature.j(), this.state.b);
+               signature.P(this.state.provider.SignData(hash.A(), hashName, this.signatureFormat));
+               CryptoHelpers.WriteDigestValue(signature.A(), signature.j(), this.state.signature);
             } else {
-               this.state.b.P(this.state.o.SignData(hash.A(), hashName, this.signatureFormat));
+               this.state.signature.P(this.state.provider.SignData(hash.A(), hashName, this.signatureFormat));
             }
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
@@ -462,21 +462,21 @@ namespace QuadeRix {
          this.LoadSignerKey();
          // The signature is checked only after the signer key has loaded, so a missing key is
          // reported before a missing signature.
-         if (this.state.b.j() <= 0) {
+         if (this.state.signature.j() <= 0) {
             throw new ConnectionException(124, "HashSignature must be specified.");
          }
-         if (this.state.n) {
-            CryptoHelpers.WriteAsciiHash(this.state.R.y(), hash);
-            CryptoHelpers.WriteAsciiHash(this.state.b.y(), signature);
+         if (this.state.hashOnly) {
+            CryptoHelpers.WriteAsciiHash(this.state.inputHash.y(), hash);
+            CryptoHelpers.WriteAsciiHash(this.state.signature.y(), signature);
          } else {
-            hash.S(this.state.R.A(), this.state.R.j());
-            signature.S(this.state.b.A(), this.state.b.j());
+            hash.S(this.state.inputHash.A(), this.state.inputHash.j());
+            signature.S(this.state.signature.A(), this.state.signature.j());
          }
          // Verification applies the same Q-length rule as signing. A hash that is too short throws
          // error 106 instead of returning false.
          this.CheckHashSize(hash, hash.j());
          try {
-            bool valid = this.state.o.VerifyData(hash.A(), hashName, signature.A());
+            bool valid = this.state.provider.VerifyData(hash.A(), hashName, signature.A());
             return valid;
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
@@ -492,10 +492,10 @@ namespace QuadeRix {
          int percent = -1;
          // The total stays at zero or below when the size is unknown, because an IOException sets
          // it to -1. In that case the percent passed on is -1.
-         if (this.state.y > 0) {
+         if (this.state.bytesLeft > 0) {
             // For example, 50,000 of 200,000 bytes gives 25. The value is capped at 100 in case
             // the source gives more bytes than it first reported.
-            percent = (int)(this.processedBytes * 100 / this.state.y);
+            percent = (int)(this.processedBytes * 100 / this.state.bytesLeft);
             if (percent > 100) {
                percent = 100;
             }

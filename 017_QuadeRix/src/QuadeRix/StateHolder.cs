@@ -6,18 +6,18 @@ namespace QuadeRix
 	internal sealed class StateHolder
 	{
 		/// <summary>
-		/// DsaSigner's state: d the key, R the input hash, b the signature, v the certificate, o
-		/// the DSA provider, n the hash-only mode, y the bytes left to read.
+		/// DsaSigner's state: the key, the input hash, the signature, the certificate, the DSA
+		/// provider, the hash-only mode and the bytes left to read.
 		/// </summary>
 		internal struct SignerState
 		{
-			internal DsaKeyData d;
-			internal TextBuffer2 b;
-			internal TextBuffer2 R;
-			internal CertificateRecord v;
-			internal DsaProvider o;
-			internal bool n;
-			internal int y;
+			internal DsaKeyData key;
+			internal TextBuffer2 signature;
+			internal TextBuffer2 inputHash;
+			internal CertificateRecord certificate;
+			internal DsaProvider provider;
+			internal bool hashOnly;
+			internal int bytesLeft;
 		}
 	}
 }
