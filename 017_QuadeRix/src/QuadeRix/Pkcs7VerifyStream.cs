@@ -326,10 +326,10 @@ namespace QuadeRix
 				}
 
 				result = Verify(contentParser, certState.Error, certState.Store, certificates, FinishDigest(md5Hash), FinishDigest(sha1Hash), FinishDigest(certState.PrimaryHash), FinishDigest(sha384Hash), FinishDigest(certState.SecondaryHash), FinishDigest(certState.TertiaryHash));
-				digestAlgorithm = result.c;
-				certState.Buffer = result.x;
-				certState.KeyMaker = result.k;
-				certState.Label = result.s;
+				digestAlgorithm = result.digestAlgorithm;
+				certState.Buffer = result.signedDigest;
+				certState.KeyMaker = result.certificate;
+				certState.Label = result.capabilities;
 			}
 			catch (Exception e)
 			{
@@ -606,36 +606,36 @@ namespace QuadeRix
 // MD5 -> 1.2.840.113549.2.5
 				if (hashAlg.i.b == "1.2.840.113549.2.5")
 				{
-					messageHolder.c = "md5";
-					messageHolder.x = md5;
+					messageHolder.digestAlgorithm = "md5";
+					messageHolder.signedDigest = md5;
 				}
 				else if (hashAlg.i.b == "1.3.14.3.2.26")
 				{
-					messageHolder.c = "sha1";
-					messageHolder.x = sha1;
+					messageHolder.digestAlgorithm = "sha1";
+					messageHolder.signedDigest = sha1;
 				}
 				else if (hashAlg.i.b == "2.16.840.1.101.3.4.2.1")
 				{
-					messageHolder.c = "sha-256";
-					messageHolder.x = sha256;
+					messageHolder.digestAlgorithm = "sha-256";
+					messageHolder.signedDigest = sha256;
 				}
 				else if (hashAlg.i.b == "2.16.840.1.101.3.4.2.2")
 				{
-					messageHolder.c = "sha-384";
-					messageHolder.x = sha384;
+					messageHolder.digestAlgorithm = "sha-384";
+					messageHolder.signedDigest = sha384;
 				}
 				else if (hashAlg.i.b == "2.16.840.1.101.3.4.2.3")
 				{
-					messageHolder.c = "sha-512";
-					messageHolder.x = sha512;
+					messageHolder.digestAlgorithm = "sha-512";
+					messageHolder.signedDigest = sha512;
 				}
 				else if (hashAlg.i.b == "2.16.840.1.101.3.4.2.4")
 				{
-					messageHolder.c = "sha-224";
-					messageHolder.x = sha224;
+					messageHolder.digestAlgorithm = "sha-224";
+					messageHolder.signedDigest = sha224;
 				}
 
-				byte[] newDigest = EncodingHelper.CopyBytes(messageHolder.x);
+				byte[] newDigest = EncodingHelper.CopyBytes(messageHolder.signedDigest);
 
 				byte[] calcdigest = null;
 				if (!signerInfo.SignedAttributes.lengthKnown)
@@ -675,7 +675,7 @@ namespace QuadeRix
 							if (smime.GetChildCount() >= 1)
 							{
 								BerElement val = (BerElement)smime.GetChild(0);
-								messageHolder.s = ParseCapabilities(val.content);
+								messageHolder.capabilities = ParseCapabilities(val.content);
 							}
 						}
 					}
@@ -695,7 +695,7 @@ namespace QuadeRix
 					throw new ParseException(196, "Signature is not valid!");
 				}
 
-				messageHolder.k = new CertificateRecord(certBytes);
+				messageHolder.certificate = new CertificateRecord(certBytes);
 				return messageHolder;
 			}
 			catch (Exception e)

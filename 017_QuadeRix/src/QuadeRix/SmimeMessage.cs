@@ -1243,10 +1243,10 @@ namespace QuadeRix
             try
             {
                 VerificationResult result = (VerificationResult) Pkcs7VerifyStream.VerifyDetached(content, signature, BuildVerificationCertificates(), CertificateChain);
-                VerifiedSigner = result.k;
-                SetDigestAlgorithm(result.c);
-                Result = result.x;
-                SmimeCapabilities = result.s;
+                VerifiedSigner = result.certificate;
+                SetDigestAlgorithm(result.digestAlgorithm);
+                Result = result.signedDigest;
+                SmimeCapabilities = result.capabilities;
             }
             catch (Exception ex)
             {

@@ -1,17 +1,17 @@
 namespace QuadeRix
 {
 	/// <summary>
-	/// What one verified PKCS#7 signer yields: the digest algorithm's name (c), the signed digest (x),
-	/// the signer's certificate (k) and the S/MIME capabilities it lists (s).
+	/// What one verified PKCS#7 signer yields: the digest algorithm's name, the signed digest,
+	/// the signer's certificate and the S/MIME capabilities it lists.
 	/// </summary>
 	internal sealed class VerificationResult
 	{
-		internal string c = "";
+		internal string digestAlgorithm = "";
 
-		internal byte[] x;
+		internal byte[] signedDigest;
 
-		internal CertificateRecord k;
+		internal CertificateRecord certificate;
 
-		internal string s = "";
+		internal string capabilities = "";
 	}
 }
