@@ -7,12 +7,12 @@ namespace QuadeRix
 		{
 			internal TextBuffer2 j, w, u;
 			/// <summary>The output file while it is open.</summary>
-			internal StreamWrapper h;
+			internal StreamWrapper outputFile;
 			/// <summary>The log file while it is open.</summary>
-			internal StreamWrapper v;
+			internal StreamWrapper logFile;
 			internal bool K;
 			/// <summary>Append to an existing output file.</summary>
-			internal bool g;
+			internal bool append;
 		}
 	}
 }

@@ -26,8 +26,8 @@ namespace QuadeRix
             writerState.u = new TextBuffer2();
             inputTarget = null;
             outputTarget = null;
-            writerState.h = null;
-            writerState.v = null;
+            writerState.outputFile = null;
+            writerState.logFile = null;
             try
             {
                 ResetParser();
@@ -115,7 +115,7 @@ namespace QuadeRix
 
         public bool IsAppendMode()
         {
-            return writerState.g;
+            return writerState.append;
         }
 
         public long GetCharCount()
@@ -170,7 +170,7 @@ namespace QuadeRix
 
         public void SetAppendMode(bool value)
         {
-            writerState.g = value;
+            writerState.append = value;
         }
 
         public void SetListener(IIntWriter value)
@@ -316,34 +316,34 @@ namespace QuadeRix
             {
                 try
                 {
-                    if (writerState.v == null)
+                    if (writerState.logFile == null)
                     {
-                        writerState.v = (StreamWrapper)new FileWriteStream(fileName);
+                        writerState.logFile = (StreamWrapper)new FileWriteStream(fileName);
                     }
-                    writerState.v.Write(EncodingHelper.EncodeAsciiText(text));
-                    writerState.v.Close();
-                    if (finish && writerState.v != null)
+                    writerState.logFile.Write(EncodingHelper.EncodeAsciiText(text));
+                    writerState.logFile.Close();
+                    if (finish && writerState.logFile != null)
                     {
                         try
                         {
-                            writerState.v.Flush();
+                            writerState.logFile.Flush();
                         }
                         catch (Exception)
                         {
                         }
-                        writerState.v = null;
+                        writerState.logFile = null;
                     }
                 }
                 catch (Exception ex)
                 {
                     try
                     {
-                        writerState.v.Flush();
+                        writerState.logFile.Flush();
                     }
                     catch (Exception)
                     {
                     }
-                    writerState.v = null;
+                    writerState.logFile = null;
                     throw new ConnectionException(607, FormatWithTwoArgs("Failed to write XML to file \"{0}\": {1}.", fileName, ConnectionException.GetExceptionText(ex)));
                 }
             }
@@ -461,16 +461,16 @@ namespace QuadeRix
 
         protected internal void ReleaseOutput()
         {
-            if (writerState.h != null)
+            if (writerState.outputFile != null)
             {
                 try
                 {
-                    writerState.h.Flush();
+                    writerState.outputFile.Flush();
                 }
                 catch (Exception)
                 {
                 }
-                writerState.h = null;
+                writerState.outputFile = null;
             }
             charCount = 0L;
         }
@@ -506,18 +506,18 @@ namespace QuadeRix
                 }
                 if (writerState.w.j() > 0)
                 {
-                    if (writerState.h == null && !this.IsAppendMode() && new FileWrapper(writerState.w.y()).Exists())
+                    if (writerState.outputFile == null && !this.IsAppendMode() && new FileWrapper(writerState.w.y()).Exists())
                     {
                         throw new ConnectionException(111, "OutputFile already exists and Overwrite is False.");
                     }
                     try
                     {
-                        if (writerState.h == null)
+                        if (writerState.outputFile == null)
                         {
-                            writerState.h = (StreamWrapper)new FileWriteStream(writerState.w.y());
+                            writerState.outputFile = (StreamWrapper)new FileWriteStream(writerState.w.y());
                         }
-                        writerState.h.Write(EncodingHelper.EncodeAsciiText(text));
-                        writerState.h.Close();
+                        writerState.outputFile.Write(EncodingHelper.EncodeAsciiText(text));
+                        writerState.outputFile.Close();
                     }
                     catch (Exception ex)
                     {
