@@ -49,7 +49,7 @@ namespace QuadeRix
         {
             scpState = new ScpFileTransferState.ScpSettings();
             currentAction = ActionIdle;
-            base.I = null;
+            base.channel = null;
             downloadStream = null;
             fileStream = null;
             uploadStream = null;
@@ -72,7 +72,7 @@ namespace QuadeRix
             scpState.ChannelOpen = false;
             ignoreWarning = true;
             serverResponseWindow = 20;
-            base.P = 0;
+            base.fileTime = 0;
             scpState.AccessTime = 0;
             preserveFileTime = false;
             
@@ -240,7 +240,7 @@ namespace QuadeRix
                 return "";
             }
             if (aa.H("LastModifiedTime") && aa.D()) {
-                return FormatTime(base.P);
+                return FormatTime(base.fileTime);
             }
             if (aa.H("LastAccessedTime") && aa.D()) {
                 return FormatTime(scpState.AccessTime);
@@ -382,10 +382,10 @@ namespace QuadeRix
         {
             // Open session and issue command.
             CloseSessionChannel();
-            base.I = OpenChannel("session");
+            base.channel = OpenChannel("session");
             String ac = "scp " + aa;
             LogMessage("SCP command: "+ac);
-            StartChannelService(base.I, "exec", ac);
+            StartChannelService(base.channel, "exec", ac);
             scpState.ChannelOpen = true;
             return;
         }
@@ -439,10 +439,10 @@ namespace QuadeRix
                             // into the D line; the default comes from DirectoryPermissions.
                             ForwardPaths(0, an, "", ao, aq);
                             String ar = "D" + aq[0] + " 0 " + QuoteIfNeeded(al) + "\n";
-                            c(base.I, EncodingHelper.EncodePlatformText(ar));
+                            c(base.channel, EncodingHelper.EncodePlatformText(ar));
                             UploadDirectory(aa, an, ao);
                             ar = "E\n";
-                            c(base.I, EncodingHelper.EncodePlatformText(ar));
+                            c(base.channel, EncodingHelper.EncodePlatformText(ar));
                             ForwardOperation(0, an, "", ao);
                         }
                     } else if (PgpKeyStore.A(al, aa, !(localSeparator == '/'))) {
@@ -502,9 +502,9 @@ namespace QuadeRix
             if (preserveFileTime) {
                 // Times are whole seconds with zero microseconds, e.g. "T1700000000 0 1700000000
                 // 0\n".
-                string aj = "T" + base.P + " 0 " +
+                string aj = "T" + base.fileTime + " 0 " +
                     scpState.AccessTime + " 0" + "\n";
-                c(base.I, EncodingHelper.EncodePlatformText(aj));
+                c(base.channel, EncodingHelper.EncodePlatformText(aj));
 
                 String ak = NextResponse();
                 if (!IsEmpty(ak)) {
@@ -514,7 +514,7 @@ namespace QuadeRix
 
             String al = "C" + ah[0] + " " + af +
                 " " + QuoteIfNeeded(ad) + "\n";
-            c(base.I, EncodingHelper.EncodePlatformText(al));
+            c(base.channel, EncodingHelper.EncodePlatformText(al));
 
             // Extended check for NAK:
             String am = NextResponse();
@@ -546,7 +546,7 @@ namespace QuadeRix
                         break;
                     }
 
-                    q(base.I, ap, 0, aq);
+                    q(base.channel, ap, 0, aq);
                     CheckTimeout(0);
 
                     an += aq;
@@ -568,7 +568,7 @@ namespace QuadeRix
 
                 // The trailing zero byte marks the end of the file body; the server's
                 // acknowledgement is then read.
-                c(base.I, nullByte);
+                c(base.channel, nullByte);
 
                 NextResponse();
             } catch (IOException au) {
@@ -684,7 +684,7 @@ namespace QuadeRix
                 ReportOrThrow(((SessionBase) this).lastError, "", "", "", false);
 
                 // Sending the '\0'
-                c(base.I, nullByte);
+                c(base.channel, nullByte);
 
                 try {
                     ElementList af = new ElementList();
@@ -732,7 +732,7 @@ namespace QuadeRix
 						if (TextHelper2.Contains2(i, "T", 159, 167))
                         {
                             StringTokenizer2 an = new StringTokenizer2(EncodingHelper.SubstringFrom(i, 1), " ", false);
-                            base.P = 0;
+                            base.fileTime = 0;
                             scpState.AccessTime = 0;
                             while (an.HasMoreTokens())
                             {
@@ -742,8 +742,8 @@ namespace QuadeRix
                                 }
 
                                 try {
-                                    if (base.P == 0) {
-                                        base.P = NumberParser.ParseIntValue(ao, 721, 640);
+                                    if (base.fileTime == 0) {
+                                        base.fileTime = NumberParser.ParseIntValue(ao, 721, 640);
                                     } else if (scpState.AccessTime == 0){
                                         scpState.AccessTime = NumberParser.ParseIntValue(ao, 19, 66);
                                     } else {
@@ -752,7 +752,7 @@ namespace QuadeRix
                                 } catch (Exception) {
                                 }
                             }
-                            c(base.I, nullByte);
+                            c(base.channel, nullByte);
                             continue;
                         }
 
@@ -764,7 +764,7 @@ namespace QuadeRix
                             scpState.LocalPath = JoinDirectories(scpState.LocalFile, af, localSeparator);
                             ForwardOperation(1, scpState.LocalPath, "", currentRemotePath);
                             af.RemoveAtIndex(af.GetCount() - 1);
-                            c(base.I, nullByte);
+                            c(base.channel, nullByte);
                             continue;
                         }
 
@@ -803,7 +803,7 @@ namespace QuadeRix
 							
 							FileWrapper ay = new FileWrapper(scpState.LocalPath);        // Create its subdirectory
                             ay.TryCreateDirectory();
-							c(base.I, nullByte);
+							c(base.channel, nullByte);
                             continue;
                         }
 
@@ -875,7 +875,7 @@ namespace QuadeRix
                                 // Marks the body as expected before the go-ahead byte, so
                                 // OnChannelData routes the very first data chunk to the file.
                                 scpState.ReceivingData = true;
-                                c(base.I, nullByte);
+                                c(base.channel, nullByte);
 
                                 // Waits until OnChannelData has counted the declared size or an
                                 // error is recorded.
@@ -897,7 +897,7 @@ namespace QuadeRix
 
                                 // Acknowledges the file body, so the server goes on to the next
                                 // header.
-                                c(base.I, nullByte);
+                                c(base.channel, nullByte);
                                 ForwardOperation(1, scpState.LocalPath, currentFileName, currentRemotePath);
                             } catch (ConnectionException kt) {
                                 ((SessionBase) this).lastError = kt;
@@ -949,14 +949,14 @@ namespace QuadeRix
         {
             try {
                 try {
-                    if (base.I != null) {
-                        CloseChannel(base.I);
+                    if (base.channel != null) {
+                        CloseChannel(base.channel);
                     }
                 }catch (Exception) {
                 }
             }
             finally {
-                base.I = null;
+                base.channel = null;
             }
         }
 
@@ -970,7 +970,7 @@ namespace QuadeRix
 			ac.AppendByte(1);
 			ac.AppendText(aa);
 			ac.Append(SessionBase.lfBytes);
-			c(base.I, ac.ToArray());
+			c(base.channel, ac.ToArray());
         }
 
         private String NextResponse()
@@ -1112,16 +1112,16 @@ namespace QuadeRix
         {
             if (ac) {
                 scpState.AccessTime = 0;
-                base.P = 0;
+                base.fileTime = 0;
 
                 if (preserveFileTime) {
 					if (new FileWrapper(aa).Exists()) {
                         FileWrapper ad = new FileWrapper(aa);
-                        base.P = (int) (ad.LastModifiedMillis() / 1000L);
-                        scpState.AccessTime = base.P;
+                        base.fileTime = (int) (ad.LastModifiedMillis() / 1000L);
+                        scpState.AccessTime = base.fileTime;
                     } else {
-                        base.P = (int) (new DateTimeHelper().GetUnixMilliseconds()/1000L);
-                        scpState.AccessTime = base.P;
+                        base.fileTime = (int) (new DateTimeHelper().GetUnixMilliseconds()/1000L);
+                        scpState.AccessTime = base.fileTime;
                     }
                 }
 				return;
@@ -1129,7 +1129,7 @@ namespace QuadeRix
 
             try{
                 if (preserveFileTime) {
-                    long af = base.P*1000L;
+                    long af = base.fileTime*1000L;
                     new FileWrapper(aa).SetLastModified(af);
                 }
             }catch (Exception) {

@@ -132,9 +132,9 @@ namespace QuadeRix
 
 		internal int optionValue6;
 
-		internal SshChannel I;
+		internal SshChannel channel;
 
-		internal int P;
+		internal int fileTime;
 
 		public SshClientSession(object aa, object ac) : base(aa, (Socket)null, ac)
 		{
