@@ -18,7 +18,7 @@ namespace QuadeRix
 		internal ModeCipherTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, iv.Length, iv.Length, mode, padding)
 		{
 			this.keyWords = new uint[4];
-			XxteaAlgorithm.x(key, (uint[])this.keyWords);
+			XxteaAlgorithm.ReadKey(key, (uint[])this.keyWords);
 			this.reusable = true;
 			this.multiBlock = true;
 		}
@@ -30,11 +30,11 @@ namespace QuadeRix
 			bool flag = this.mode != CipherMode.CFB && this.mode != CipherMode.OFB;
 			if (flag)
 			{
-				XxteaAlgorithm.p(this.workBlock, (uint[])this.keyWords);
+				XxteaAlgorithm.DecryptBlock(this.workBlock, (uint[])this.keyWords);
 			}
 			else
 			{
-				XxteaAlgorithm.K(this.workBlock, (uint[])this.keyWords);
+				XxteaAlgorithm.EncryptBlock(this.workBlock, (uint[])this.keyWords);
 			}
 		}
 	}

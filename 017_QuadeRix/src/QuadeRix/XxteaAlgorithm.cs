@@ -22,7 +22,7 @@ namespace QuadeRix
 			return new Engine(BlockSizeValue / 8);
 		}
 
-		internal static void x(byte[] key, uint[] words)
+		internal static void ReadKey(byte[] key, uint[] words)
 		{
 			for (int i = 0; i < 4; i++)
 			{
@@ -30,7 +30,7 @@ namespace QuadeRix
 			}
 		}
 
-		internal static void K(byte[] block, uint[] key)
+		internal static void EncryptBlock(byte[] block, uint[] key)
 		{
 			uint[] v = ReadWords(block);
 			int n = v.Length;
@@ -48,7 +48,7 @@ namespace QuadeRix
 			WriteWords(v, block);
 		}
 
-		internal static void p(byte[] block, uint[] key)
+		internal static void DecryptBlock(byte[] block, uint[] key)
 		{
 			uint[] v = ReadWords(block);
 			int n = v.Length;
@@ -123,7 +123,7 @@ namespace QuadeRix
 			public void Init(bool forEncryption, ICipherParameters parameters)
 			{
 				encrypting = forEncryption;
-				x(((KeyParameter)parameters).GetKey(), key);
+				ReadKey(((KeyParameter)parameters).GetKey(), key);
 			}
 
 			public int ProcessBlock(byte[] inBuf, int inOff, byte[] outBuf, int outOff)
@@ -131,11 +131,11 @@ namespace QuadeRix
 				System.Array.Copy(inBuf, inOff, block, 0, block.Length);
 				if (encrypting)
 				{
-					K(block, key);
+					EncryptBlock(block, key);
 				}
 				else
 				{
-					p(block, key);
+					DecryptBlock(block, key);
 				}
 				System.Array.Copy(block, 0, outBuf, outOff, block.Length);
 				return block.Length;
