@@ -433,13 +433,13 @@ namespace QuadeRix
             (this).Uy = rounds;
             if (this.state.Length == 2)
             {
-                ((TeaTransform)(this).Algorithm).y((this).Uy);
+                ((TeaTransform)(this).Algorithm).SetRounds((this).Uy);
             }
             else
             {
                 if (this.state.Length == 1)
                 {
-                    ((XteaTransform)(this).Algorithm).R((this).Uy);
+                    ((XteaTransform)(this).Algorithm).SetRounds((this).Uy);
                 }
             }
         }
@@ -763,7 +763,7 @@ namespace QuadeRix
                 this.SetTeaRounds((this).Uy);
                 if (this.state.Length == 1)
                 {
-                    ((XteaTransform)(this).Algorithm).F((this).state.Offset);
+                    ((XteaTransform)(this).Algorithm).SetVariant((this).state.Offset);
                 }
             }
         }

@@ -18,7 +18,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Sets the number of cycles.</summary>
-		public void y(int count)
+		public void SetRounds(int count)
 		{
 			rounds = count;
 		}

@@ -21,13 +21,13 @@ namespace QuadeRix
 		}
 
 		/// <summary>Sets the number of cycles.</summary>
-		public void R(int count)
+		public void SetRounds(int count)
 		{
 			rounds = count;
 		}
 
 		/// <summary>Sets the round-function form.</summary>
-		public void F(int form)
+		public void SetVariant(int form)
 		{
 			variant = form;
 		}
