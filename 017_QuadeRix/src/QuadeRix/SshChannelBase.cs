@@ -355,7 +355,7 @@ namespace QuadeRix
 				}
 				if (Filter != null)
 				{
-					data = Filter.q((byte[])data);
+					data = Filter.Filter((byte[])data);
 				}
 				WriteStdOut((byte[])data);
 			}
@@ -385,7 +385,7 @@ namespace QuadeRix
 					}
 					if (this.Filter != null)
 					{
-						s = this.Filter.q((byte[])s);
+						s = this.Filter.Filter((byte[])s);
 					}
 					WriteStdErr((byte[])s);
 				}

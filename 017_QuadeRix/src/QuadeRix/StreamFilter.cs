@@ -15,7 +15,7 @@ namespace QuadeRix
 		// 0: plain text, 1: after ESC, 2: inside ESC [, 3: inside ESC ], 4: ESC inside ESC ].
 		private int state;
 
-		internal byte[] q(byte[] data)
+		internal byte[] Filter(byte[] data)
 		{
 			byte[] output = new byte[data.Length];
 			int count = 0;
