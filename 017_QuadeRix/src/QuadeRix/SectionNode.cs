@@ -13,7 +13,7 @@ namespace QuadeRix
         }
 
         /// <summary>The id the node is kept under.</summary>
-        public string o()
+        public string GetId()
         {
             return (string)this.id.y();
         }

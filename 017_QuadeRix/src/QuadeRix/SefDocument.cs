@@ -133,7 +133,7 @@ internal sealed class SefDocument : EdiNodeBase
 	/// </summary>
 	public void AddSection(SectionNode aa)
 	{
-		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.b, (object)aa.o(), (object)aa);
+		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.b, (object)aa.GetId(), (object)aa);
 	}
 	public SectionNode FindSection(string aa)
 	{
