@@ -2749,7 +2749,7 @@ namespace QuadeRix
             string result;
             try
             {
-                result = (string)context.Target.T(name);
+                result = (string)context.Target.GetQueueUrl(name);
             }
             catch (ConnectionException ex)
             {

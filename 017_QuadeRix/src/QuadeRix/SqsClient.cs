@@ -671,7 +671,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 	/// The queue of the given name (GetQueueUrl), cut like CreateQueue's result to the path part
 	/// the other actions take.
 	/// </summary>
-	public string T (string queueName) {
+	public string GetQueueUrl (string queueName) {
 		PrepareRequest();
 		AddParameter("Action", "GetQueueUrl");
 		AddParameter("QueueName", queueName);
