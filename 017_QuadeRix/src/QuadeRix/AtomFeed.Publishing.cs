@@ -269,7 +269,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.OnColumnData(index, position, Chunks[index].w(position), block);
+                listener.OnColumnData(index, position, Chunks[index].GetPercent(position), block);
             }
         }
 

@@ -1092,7 +1092,7 @@ namespace QuadeRix
 		{
 			if(this.mEvents != null) 
 			{
-				this.mEvents.OnChunkReceived(index, offset, this.Chunks[index].w(offset), data);
+				this.mEvents.OnChunkReceived(index, offset, this.Chunks[index].GetPercent(offset), data);
 
 				try 
 				{

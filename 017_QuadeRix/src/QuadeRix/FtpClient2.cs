@@ -1736,13 +1736,13 @@ namespace QuadeRix
               }
               else
                 downloadStream = this.OutputStream;
-              this.Chunks[1].A = 0L;
+              this.Chunks[1].total = 0L;
               if (this.calculatePercentDone)
               {
                 try
                 {
                   this.SendFtpCommand("SIZE", this.remoteFile);
-                  this.Chunks[1].A = MelmeTro.help.mft.pg_RSBcheck_rst.ParseLong<string>(EncodingHelper.SubstringFrom(this.ResponseText, 4), '΄', 1007);
+                  this.Chunks[1].total = MelmeTro.help.mft.pg_RSBcheck_rst.ParseLong<string>(EncodingHelper.SubstringFrom(this.ResponseText, 4), '΄', 1007);
                 }
                 catch (ConnectionException ex2)
                 {
@@ -1765,19 +1765,19 @@ namespace QuadeRix
               if (localFile == null && this.LocalStream == null)
                 throw new ConnectionException(145, "Please specify a local file for upload.");
               uploadStream = this.LocalStream;
-              this.Chunks[1].A = 0L;
+              this.Chunks[1].total = 0L;
               if (uploadStream == null)
               {
                 uploadStream = (StreamWrapper) (Stream) new BufferedReadStream2((Stream) new FileReadStream(localFile));
                 closeStream = true;
                 if (this.calculatePercentDone)
-                  this.Chunks[0].A = localFile.Length;
+                  this.Chunks[0].total = localFile.Length;
               }
               else if (this.calculatePercentDone)
               {
                 try
                 {
-                  this.Chunks[0].A = this.LocalStream.GetAvailable();
+                  this.Chunks[0].total = this.LocalStream.GetAvailable();
                 }
                 catch (IOException ex2)
                 {
@@ -2183,7 +2183,7 @@ namespace QuadeRix
       {
         if (this.options.Source == null)
           return;
-        this.options.Source.WriteBlock(aa, ac, this.calculatePercentDone ? this.Chunks[aa].w(ac) : 0, ad);
+        this.options.Source.WriteBlock(aa, ac, this.calculatePercentDone ? this.Chunks[aa].GetPercent(ac) : 0, ad);
       }
       else
       {

@@ -401,7 +401,7 @@ namespace QuadeRix
     /// </summary>
     void FinishDownload()
     {
-      if (this.Chunks[1].A == 0L && this.ResponseReader.Length() > 0)
+      if (this.Chunks[1].total == 0L && this.ResponseReader.Length() > 0)
       {
         ((TransferConnection)this).OpenTargetFile(0L);
         base.CloseStreams();

@@ -959,7 +959,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 int fileSize = int.Parse(EncodingHelper.Substring(this.ResponseText, start, this.ResponseText.Length - 1));
 
                 response.AppendString(SessionBase.NewLine);
-                this.Chunks[1].A = fileSize;
+                this.Chunks[1].total = fileSize;
                 if (fileSize > 0) {
                     if (this.currentAction != ActionFetchInfo) {
                         this.OnProgress(1);
@@ -1496,7 +1496,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     private void ParseHeaders(string headers) {
         int bytes = 0;
         if (includeHeaders && HasPendingWrite()) {
-            this.Chunks[1].A = headers.Length + 4;
+            this.Chunks[1].total = headers.Length + 4;
             this.OnProgress(1);
         }
         string text = EncodingHelper.TrimTrailingNewlines(headers);
@@ -1670,7 +1670,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             }
         }
 
-        Chunks[1].A = size;
+        Chunks[1].total = size;
         OnProgress(1);
         if (size < 0) {
             ProcessTextLine(ResponseText, received);
@@ -2559,7 +2559,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
     public virtual void OnTransfer(int direction, int bytesTransferred, string text) {
         if (settings.EventSink != null) {
-            settings.EventSink.OnProgress(direction, bytesTransferred, Chunks[direction].w(bytesTransferred), text);
+            settings.EventSink.OnProgress(direction, bytesTransferred, Chunks[direction].GetPercent(bytesTransferred), text);
         }
     }
 

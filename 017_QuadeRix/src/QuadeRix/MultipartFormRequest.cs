@@ -571,7 +571,7 @@ namespace QuadeRix
             {
                 // The value from Chunks[aa].w(ac) goes with the block. For chunk 0 only that value
                 // is reported, through OnError.
-                num = Chunks[aa].w(ac);
+                num = Chunks[aa].GetPercent(ac);
                 flag = aa != 0;
                 if (!flag)
                 {

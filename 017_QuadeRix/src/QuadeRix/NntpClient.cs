@@ -391,7 +391,7 @@ namespace QuadeRix {
       long af = ae;
       if (this.articleText != null) { af += this.articleText.Length(); }
       if (af != 0) {
-        this.Chunks[0].A = af;
+        this.Chunks[0].total = af;
         this.BytesReceived = 0;
         this.OnProgress(0);
         // The body is dot-stuffed, so that a body line beginning with '.' cannot be mistaken for
@@ -1102,14 +1102,14 @@ namespace QuadeRix {
 
     public void NotifyProgress (int aa, int ac, byte[] ad, bool ae) {
       if (this.sink != null) {
-        this.sink.OnWrite(aa, ac, this.Chunks[aa].w(ac),ad, ae);
+        this.sink.OnWrite(aa, ac, this.Chunks[aa].GetPercent(ac),ad, ae);
         return;
       }
     }
 
     public override void OnDataBlock (int aa, long ac, byte[] ad) {
       if (this.sink != null) {
-        this.sink.OnWrite(aa, ac, this.Chunks[aa].w(ac), ad, false);
+        this.sink.OnWrite(aa, ac, this.Chunks[aa].GetPercent(ac), ad, false);
         return;
       }
     }

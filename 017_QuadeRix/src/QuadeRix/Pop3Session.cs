@@ -307,7 +307,7 @@ namespace QuadeRix
         {
             // With GetMessageSize on, the expected size is known before the fetch so progress
             // percentages work.
-            this.Chunks[1].A = this.messageState.Verbose ? this.GetLineCount() : 0;
+            this.Chunks[1].total = this.messageState.Verbose ? this.GetLineCount() : 0;
             this.PerformAction(StateTransaction);
         }
         /// <summary>
@@ -1380,10 +1380,10 @@ namespace QuadeRix
                         au = !(aa.Length == 0);
                         if (!au)
                         {
-                            au = this.Chunks[1].A < this.GetEol().Length;
+                            au = this.Chunks[1].total < this.GetEol().Length;
                             if (!au)
                             {
-                                this.Chunks[1].A -= this.GetEol().Length;
+                                this.Chunks[1].total -= this.GetEol().Length;
                             }
                             this.BeginMessageBody();
                         }
@@ -1391,10 +1391,10 @@ namespace QuadeRix
                         {
                             // Each header line uses its own length plus the terminator from the
                             // expected size budget, e.g. a 20-byte line with CRLF subtracts 22.
-                            au = this.Chunks[1].A < aa.Length + this.GetEol().Length;
+                            au = this.Chunks[1].total < aa.Length + this.GetEol().Length;
                             if (!au)
                             {
-                                this.Chunks[1].A -= aa.Length + this.GetEol().Length;
+                                this.Chunks[1].total -= aa.Length + this.GetEol().Length;
                             }
                             ae = EncodingHelper.DecodePlatformText(aa);
                             af = MessageParser2.ExtractName(ae as string);
@@ -1628,7 +1628,7 @@ namespace QuadeRix
             bool af = this.listener == null;
             if (!af)
             {
-                this.listener.WriteBlockFlagged(aa, ac, this.Chunks[aa].w(ac), ad, ae);
+                this.listener.WriteBlockFlagged(aa, ac, this.Chunks[aa].GetPercent(ac), ad, ae);
             }
         }
         public override void OnDataBlock(int aa, long ac, byte[] ad)
@@ -1636,7 +1636,7 @@ namespace QuadeRix
             bool ae = this.listener == null;
             if (!ae)
             {
-                this.listener.WriteBlockFlagged(aa, ac, this.Chunks[aa].w(ac), ad, false);
+                this.listener.WriteBlockFlagged(aa, ac, this.Chunks[aa].GetPercent(ac), ad, false);
             }
         }
         public override void OnFinished(int aa)

@@ -640,7 +640,7 @@ namespace QuadeRix
 
 		public override void OnDataBlock(int direction__, long data__, byte[] text__) {
 			if (comp != null)
-				comp.OnProgressReported(direction__, data__, Chunks[direction__].w(data__), text__);
+				comp.OnProgressReported(direction__, data__, Chunks[direction__].GetPercent(data__), text__);
 		}
 
 		public override void OnFinished(int index__) {

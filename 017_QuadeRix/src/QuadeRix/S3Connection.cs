@@ -1557,7 +1557,7 @@ namespace QuadeRix
 					}
 				}
 				state.EndMonth.P(fj());
-				if (Chunks[1].A == 0L && localFile.F() > 0)
+				if (Chunks[1].total == 0L && localFile.F() > 0)
 				{
 					this.OpenTargetFile(0L);
 					this.CloseStreams();

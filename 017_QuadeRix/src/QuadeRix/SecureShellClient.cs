@@ -2070,7 +2070,7 @@ namespace QuadeRix
 			byte[] functionReturnValue;
 			try
 			{
-				functionReturnValue = this.transfer.E(data, first, second) as byte[];
+				functionReturnValue = this.transfer.AppendPayloadField(data, first, second) as byte[];
 			}
 			catch (ConnectionException exception)
 			{

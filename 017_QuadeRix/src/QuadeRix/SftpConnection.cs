@@ -2902,7 +2902,7 @@ namespace QuadeRix
 			System.Array retval_;
 			try
 			{
-				retval_ = session.A.E(data, password, format);
+				retval_ = session.A.AppendPayloadField(data, password, format);
 			}
 			catch (ConnectionException exception1)
 			{

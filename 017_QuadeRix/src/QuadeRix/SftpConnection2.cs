@@ -2372,7 +2372,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				byte[] array = (byte[])session.E(asid, aauthPublicKey, apassword);
+				byte[] array = (byte[])session.AppendPayloadField(asid, aauthPublicKey, apassword);
 				return array;
 			}
 			catch (ConnectionException ex1)

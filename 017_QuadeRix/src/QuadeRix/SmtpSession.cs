@@ -661,7 +661,7 @@ namespace QuadeRix {
       long fileSize = GetFileSize();
       long total = fileSize + body.Length;
       if(total != 0L){
-        Chunks[0].A = total;
+        Chunks[0].total = total;
         BytesReceived = 0L;
 
         OnProgress(0);
@@ -1296,7 +1296,7 @@ namespace QuadeRix {
 
     public override void OnDataBlock(int index, long offset, byte[] data) {
       if(state.Context != null){
-        state.Context.WriteRange(index, offset, Chunks[index].w(offset));
+        state.Context.WriteRange(index, offset, Chunks[index].GetPercent(offset));
       }
     }
 

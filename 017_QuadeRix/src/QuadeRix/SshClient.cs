@@ -1885,7 +1885,7 @@ namespace QuadeRix
 			object result;
 			try
 			{
-				result = this.session.Key.E(data, first, second);
+				result = this.session.Key.AppendPayloadField(data, first, second);
 			}
 			catch (ConnectionException e)
 			{

@@ -1732,7 +1732,7 @@ namespace QuadeRix
         public byte[] SignBytes(byte[] a, string f, string i)
         {
             try {
-                return (byte[])state.context.E(a,f,i);
+                return (byte[])state.context.AppendPayloadField(a,f,i);
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }

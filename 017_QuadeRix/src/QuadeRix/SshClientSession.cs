@@ -561,7 +561,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Appends a field of the given type (see ReadPayloadField) holding value to the payload.</summary>
-		public new byte[] E(byte[] payload, string type, string value)
+		public new byte[] AppendPayloadField(byte[] payload, string type, string value)
 		{
 			PacketBuffer2 packet = new PacketBuffer2();
 			packet.AppendBytes(payload);

@@ -2136,7 +2136,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                return (byte[])this.sessionHolder.Session.E(data, name, key);
+                return (byte[])this.sessionHolder.Session.AppendPayloadField(data, name, key);
             }
             catch (ConnectionException ex)
             {

@@ -389,7 +389,7 @@ namespace QuadeRix
             bool flag = state.Owner == null;
             if (!flag)
             {
-                state.Owner.NotifyDataReceived(aa, ac, Chunks[aa].w(ac), ad);
+                state.Owner.NotifyDataReceived(aa, ac, Chunks[aa].GetPercent(ac), ad);
             }
         }
 

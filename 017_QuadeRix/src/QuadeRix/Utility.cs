@@ -466,7 +466,7 @@ namespace QuadeRix
 
     public int GetPercentComplete()
     {
-      return this.w(this.bytesTransferred);
+      return this.GetPercent(this.bytesTransferred);
     }
 
 		internal sealed class StateHolder

@@ -1443,7 +1443,7 @@ namespace QuadeRix {
 			}
 			bool[] accept = new bool[] { true };
 			string[] fileName = new string[] { transfer.fileName };
-			RaiseFileTransferRequest(transfer.totalSize, transfer.Title, jid, fileName, transfer.fileDate, transfer.A, accept);
+			RaiseFileTransferRequest(transfer.totalSize, transfer.Title, jid, fileName, transfer.fileDate, transfer.total, accept);
 			transfer.fileName = fileName[0];
 			if (!(accept[0] && transfer.fileName != null && EncodeStream.GetStringLength<string>(transfer.fileName, 997, 978) > 0)) {
 				CloseTransfer(transfer, null, false, false);
@@ -1456,7 +1456,7 @@ namespace QuadeRix {
 				if (transfer.fileDate != null && EncodeStream.GetStringLength<string>(transfer.fileDate, 741, 722) > 0) {
 					file = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(file, " date='", transfer.fileDate, "'", 'ǿ', 475);
 				}
-				file = MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(new object[] { file, " size='", transfer.A, "'/>" }, 644, 'ˇ');
+				file = MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(new object[] { file, " size='", transfer.total, "'/>" }, 644, 'ˇ');
 				string[] parts = new string[10];
 				parts[0] = "<iq type='set' id='";
 				parts[1] = transfer.Name;
@@ -1999,7 +1999,7 @@ namespace QuadeRix {
 			} else if (IsElement("data")) {
 				byte[] data = EncodingHelper.DecodeBase64ToBytes(ProgressHandlerRef.GetNodeTextCache());
 				bool[] cancel = new bool[1];
-				RaiseTransferProgress(transfer.totalSize, transfer.Title, transfer.fileName, transfer.bytesTransferred + data.Length, transfer.w(transfer.bytesTransferred + data.Length), transfer.outputStream == null ? data : SessionBase.emptyBytes, cancel);
+				RaiseTransferProgress(transfer.totalSize, transfer.Title, transfer.fileName, transfer.bytesTransferred + data.Length, transfer.GetPercent(transfer.bytesTransferred + data.Length), transfer.outputStream == null ? data : SessionBase.emptyBytes, cancel);
 				if (cancel[0]) {
 					SendIqError(id, from, "not-acceptable");
 					CloseTransfer(transfer, from, false, false);
@@ -2065,7 +2065,7 @@ namespace QuadeRix {
 					}
 				}
 			} finally {
-				RaiseTransferEnd(transfer.totalSize, transfer.Title, transfer.fileName, success && !(transfer.bytesTransferred < transfer.A));
+				RaiseTransferEnd(transfer.totalSize, transfer.Title, transfer.fileName, success && !(transfer.bytesTransferred < transfer.total));
 				object sync;
 				MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(sync = ((SessionBase)this).syncObject, 'Ü', 245);
 				try {
@@ -2105,7 +2105,7 @@ namespace QuadeRix {
 				transfer.fileName = GetLeafName(ProgressHandlerRef.GetAttributeValueOrNull("name"));
 				transfer.fileDate = ProgressHandlerRef.GetAttributeValueOrNull("date");
 				transfer.Name = id;
-				transfer.A = EncodingHelper.ParseDecimalLong(ProgressHandlerRef.GetAttributeValueOrNull("size"));
+				transfer.total = EncodingHelper.ParseDecimalLong(ProgressHandlerRef.GetAttributeValueOrNull("size"));
 				if (!ProgressHandlerRef.TryParseXPath("/iq/si/feature/x/field")) {
 					OnResult(611, "XMPP file transfer protocol error: Miss field element.");
 					SendIqError(id, from, "");
@@ -2115,7 +2115,7 @@ namespace QuadeRix {
 				} else {
 					string[] fileName = new string[] { transfer.fileName };
 					bool[] accept = new bool[] { true };
-					RaiseFileTransferRequest(transfer.totalSize, transfer.Title, from, fileName, transfer.fileDate, transfer.A, accept);
+					RaiseFileTransferRequest(transfer.totalSize, transfer.Title, from, fileName, transfer.fileDate, transfer.total, accept);
 					transfer.fileName = fileName[0];
 					if (!(accept[0] && transfer.fileName != null && EncodeStream.GetStringLength<string>(transfer.fileName, 833, 886) > 0)) {
 						SendIqError(id, from, "not-acceptable");
