@@ -112,7 +112,7 @@ namespace QuadeRix
       this.reuseSslSession = true;
       options.Required = false;
       options.Title = "";
-      base.l = null;
+      base.localTransfer = null;
       this.BlockSize = 0;
       this.transferType = 0;
       this.startByte = "0";
@@ -156,7 +156,7 @@ namespace QuadeRix
       options.Cached = true;
       this.dirEntries = new ElementList();
       this.calculatePercentDone = true;
-      base.m = false;
+      base.modeZ = false;
       options.Index = 7;
       this.useMlsd = false;
       this.useMlst = false;
@@ -178,9 +178,9 @@ namespace QuadeRix
     {
       bool flag;
       this.options.Target = new QueuedOperation(this, ((SessionBase) this).syncObject);
-      base.l = new LocalFileTransfer(this, ((SessionBase) this).syncObject);
-      base.l.SetBufferSize(262144);
-      base.l.SetReceiveBufferSize(262144);
+      base.localTransfer = new LocalFileTransfer(this, ((SessionBase) this).syncObject);
+      base.localTransfer.SetBufferSize(262144);
+      base.localTransfer.SetReceiveBufferSize(262144);
       this.Uc(21);
       this.UI(SessionBase.crLfBytes);
       base.SetOverwriteFlag(true);
@@ -201,8 +201,8 @@ namespace QuadeRix
     /// <exclude />
     public override void DisposeManaged(bool aa)
     {
-      if (base.l != null)
-        base.l.Dispose();
+      if (base.localTransfer != null)
+        base.localTransfer.Dispose();
       base.DisposeManaged(aa);
     }
     /// <summary>Tells whether to drop protection of the command channel (CCC) after logon.</summary>
@@ -429,8 +429,8 @@ namespace QuadeRix
       else if (aa.H("PortRange"))
       {
         if (aa.D())
-          return (string) PathAndCryptoSupport.JoinPaths<string, string>("", base.l.GetSyncObject(), 512, 551);
-        base.l.SetHost(aa.X());
+          return (string) PathAndCryptoSupport.JoinPaths<string, string>("", base.localTransfer.GetSyncObject(), 512, 551);
+        base.localTransfer.SetHost(aa.X());
       }
       else if (aa.H("UseRemoteHostAddressForPassive"))
       {
@@ -584,38 +584,38 @@ namespace QuadeRix
       else if (aa.H("DILinger"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.l.TG(), 136, 133);
-        base.l.fq(aa.o());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.TG(), 136, 133);
+        base.localTransfer.fq(aa.o());
       }
       else if (aa.H("DILingerTime"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.l.TM(), 753, 764);
-        base.l.fU(aa.y());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.TM(), 753, 764);
+        base.localTransfer.fU(aa.y());
       }
       else if (aa.H("DIMaxLineLength"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.l.Ts(), 202, 199);
-        base.l.SetImportance(aa.y());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.Ts(), 202, 199);
+        base.localTransfer.SetImportance(aa.y());
       }
       else if (aa.H("RealTimeUpload"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.l.GetSigningCertificate(), 850, 863);
-        base.l.SetConnected(aa.o());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetSigningCertificate(), 850, 863);
+        base.localTransfer.SetConnected(aa.o());
       }
       else if (aa.H("RealTimeUploadAgeLimit"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.l.GetSignatureAlgorithm(), 1001, 996);
-        base.l.SetBlockSize(aa.y());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetSignatureAlgorithm(), 1001, 996);
+        base.localTransfer.SetBlockSize(aa.y());
       }
       else if (aa.H("MaxTransferRate"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.l.TY(), 328, 325);
-        base.l.fw(aa.c());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.TY(), 328, 325);
+        base.localTransfer.fw(aa.c());
       }
       else if (aa.H("AppendToLocalFile"))
       {
@@ -697,8 +697,8 @@ namespace QuadeRix
       MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(aa1 = ((SessionBase) this).syncObject, 'ƥ', 396);
       try
       {
-        if (base.l != null)
-          base.l.SetTimeout(aa);
+        if (base.localTransfer != null)
+          base.localTransfer.SetTimeout(aa);
         base.SetTimeout(aa);
       }
       finally
@@ -714,7 +714,7 @@ namespace QuadeRix
       try
       {
         base.SetBufferSize(aa);
-        base.l.SetBufferSize(aa);
+        base.localTransfer.SetBufferSize(aa);
       }
       finally
       {
@@ -729,7 +729,7 @@ namespace QuadeRix
       try
       {
         base.SetReceiveBufferSize(aa);
-        base.l.SetReceiveBufferSize(aa);
+        base.localTransfer.SetReceiveBufferSize(aa);
       }
       finally
       {
@@ -912,7 +912,7 @@ namespace QuadeRix
         switch (DotStuffedReader.CharAt<string>(this.ResponseText, 0, '̄', 788))
         {
           case '1':
-            base.l.HasPendingWrite();
+            base.localTransfer.HasPendingWrite();
             if (aa)
               flag = true;
             break;
@@ -922,11 +922,11 @@ namespace QuadeRix
             break;
           case '4':
           case '5':
-            while (base.l.TP())
-              base.l.WaitRemaining();
-            base.l.c(false, false);
-            if (!base.l.TH())
-              base.l.SetStage(0);
+            while (base.localTransfer.TP())
+              base.localTransfer.WaitRemaining();
+            base.localTransfer.c(false, false);
+            if (!base.localTransfer.TH())
+              base.localTransfer.SetStage(0);
             string ad1 = EncodingHelper.Substring(this.ResponseText, 0, 3);
             if (EncodingHelper.ContainsItem(this.HeaderLines, (object) ad1))
               ac = false;
@@ -1153,13 +1153,13 @@ namespace QuadeRix
     {
       if (this.TH())
         this.PerformAction(aa ? ActionModeZ : 21);
-      base.m = aa;
+      base.modeZ = aa;
     }
 
     /// <summary>TRUE if using MODE Z.</summary>
     public bool GetModeZ()
     {
-      bool aa = base.m;
+      bool aa = base.modeZ;
       return aa;
     }
 
@@ -1193,42 +1193,42 @@ namespace QuadeRix
 
     private void OpenDataConnection()
     {
-      base.l.c(false, false);
-      while (!base.l.Hz())
+      base.localTransfer.c(false, false);
+      while (!base.localTransfer.Hz())
       {
         this.WaitRemaining();
-        base.l.WaitForMilliseconds(20);
+        base.localTransfer.WaitForMilliseconds(20);
       }
-      base.l.Hr();
+      base.localTransfer.Hr();
       if (this.HN() == 3 || this.clearDataChannel)
       {
-        base.l.GetRecipient(3);
+        base.localTransfer.GetRecipient(3);
       }
       else
       {
-        base.l.GetRecipient(2);
-        base.l.uY(this.uJ());
-        base.l.uB(this.us());
-        base.l.ud(this.uC());
-        base.l.Uf(this.Hw());
-        base.l.uC(this.ug());
-        base.l.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLIncludeCertChain=", this.GetConfigValue("SSLIncludeCertChain"), 908, 939));
-        base.l.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLSecurityFlags=", this.GetConfigValue("SSLSecurityFlags"), 793, 830));
-        base.l.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLAlgorithmList=", this.GetConfigValue("SSLAlgorithmList"), 868, 835));
+        base.localTransfer.GetRecipient(2);
+        base.localTransfer.uY(this.uJ());
+        base.localTransfer.uB(this.us());
+        base.localTransfer.ud(this.uC());
+        base.localTransfer.Uf(this.Hw());
+        base.localTransfer.uC(this.ug());
+        base.localTransfer.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLIncludeCertChain=", this.GetConfigValue("SSLIncludeCertChain"), 908, 939));
+        base.localTransfer.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLSecurityFlags=", this.GetConfigValue("SSLSecurityFlags"), 793, 830));
+        base.localTransfer.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLAlgorithmList=", this.GetConfigValue("SSLAlgorithmList"), 868, 835));
       }
-      base.l.T(true);
-      base.l.SetAutoRetry(((ProxyClient) this).GetResponseText());
+      base.localTransfer.T(true);
+      base.localTransfer.SetAutoRetry(((ProxyClient) this).GetResponseText());
       bool flag1 = this.options.Multiple;
       bool flag2 = this.options.Selected;
       if (this.GetDefaultHost())
       {
         flag1 = flag2 = true;
-        ((ProxyClient) base.l).SetConnected(true);
+        ((ProxyClient) base.localTransfer).SetConnected(true);
       }
       if (!EncodingHelper.IsNullOrEmpty(this.localHost))
-        base.l.SetLocalHost(this.GetLocalHost());
-      base.l.SetProgress(base.m, this.options.Index);
-      base.l.SetLocalPort(this.StatusCode);
+        base.localTransfer.SetLocalHost(this.GetLocalHost());
+      base.localTransfer.SetProgress(base.modeZ, this.options.Index);
+      base.localTransfer.SetLocalPort(this.StatusCode);
       try
       {
         if (this.options.Visible)
@@ -1241,13 +1241,13 @@ namespace QuadeRix
           {
             if (((ProxyClient) this).firewallSettings == null)
             {
-              base.l.Us((FirewallSettings) null);
+              base.localTransfer.Us((FirewallSettings) null);
             }
             else
             {
               try
               {
-                base.l.Us((FirewallSettings) ((ProxyClient) this).firewallSettings.Clone());
+                base.localTransfer.Us((FirewallSettings) ((ProxyClient) this).firewallSettings.Clone());
               }
               catch (Exception ex)
               {
@@ -1310,21 +1310,21 @@ namespace QuadeRix
               else
                 str = EncodingHelper.JoinRange(".", expressionResult, 0, 4);
             }
-            base.l.SetHeaderText((string) str);
-            base.l.Uc(port);
+            base.localTransfer.SetHeaderText((string) str);
+            base.localTransfer.Uc(port);
             try
             {
-              base.l.GenerateKeyParameters();
+              base.localTransfer.GenerateKeyParameters();
             }
             catch (ConnectionException ex)
             {
               this.OnResult(ex.ReadErrorCode(), "Could not open a connection bound to a specific interface, trying INADDR_ANY.");
-              base.l.SetLocalHost("");
-              base.l.GenerateKeyParameters();
+              base.localTransfer.SetLocalHost("");
+              base.localTransfer.GenerateKeyParameters();
             }
             if (this.IsMultipart)
             {
-              while (!base.l.TH())
+              while (!base.localTransfer.TH())
                 this.WaitRemaining();
             }
           }
@@ -1333,12 +1333,12 @@ namespace QuadeRix
         }
         else
         {
-          base.l.Start(true);
+          base.localTransfer.Start(true);
           string obj = this.activeModePortAddress;
           if (obj == null || EncodeStream.GetStringLength<string>(obj, 201, 254) == 0)
           {
-            int num = base.l.GetLocalPort();
-            string expressionResult = EncodingHelper.IsNullOrEmpty(this.activeModeIP) ? base.l.GetLocalHost() : this.activeModeIP;
+            int num = base.localTransfer.GetLocalPort();
+            string expressionResult = EncodingHelper.IsNullOrEmpty(this.activeModeIP) ? base.localTransfer.GetLocalHost() : this.activeModeIP;
             if (flag2)
             {
               int num1 = 1;
@@ -1379,7 +1379,7 @@ namespace QuadeRix
       }
       catch (Exception ex)
       {
-        base.l.SetStage(0);
+        base.localTransfer.SetStage(0);
         throw new ConnectionException(ex);
       }
     }
@@ -1522,7 +1522,7 @@ namespace QuadeRix
       else
       {
         this.Uj(aa);
-        base.l.c(false, false);
+        base.localTransfer.c(false, false);
       }
     }
 
@@ -1610,7 +1610,7 @@ namespace QuadeRix
           if (aa == 0)
           {
             base.AbortInternal();
-            base.l.c(false, false);
+            base.localTransfer.c(false, false);
           }
           if (waitForIdle)
           {
@@ -1655,7 +1655,7 @@ namespace QuadeRix
         object reason = (object) PathAndCryptoSupport.JoinPaths<string, string>("Invalid StartByte: ", ConnectionException.GetExceptionText(ex2), 522, 557);
         throw new ConnectionException(202, (string) reason);
       }
-      base.l.SetOffset(offset);
+      base.localTransfer.SetOffset(offset);
       ConnectionException ex1 = (ConnectionException) null;
       try
       {
@@ -1688,7 +1688,7 @@ namespace QuadeRix
                 this.SendFtpCommand("TYPE", "A");
               else if (this.transferType == 2)
                 this.SendFtpCommand("TYPE", "I");
-              if (base.m)
+              if (base.modeZ)
               {
                 this.SendFtpCommand("MODE", "Z");
                 this.SendFtpCommand("OPTS MODE Z LEVEL", (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.options.Index, 287, 274));
@@ -1748,13 +1748,13 @@ namespace QuadeRix
                 {
                 }
               }
-              base.l.SetStage(downloadStream != null ? 3 : 1);
+              base.localTransfer.SetStage(downloadStream != null ? 3 : 1);
               this.OpenDataConnection();
-              base.l.SetReader(downloadStream);
+              base.localTransfer.SetReader(downloadStream);
               if (EncodeStream.GetStringLength<string>(this.startByte, 915, 932) > 0 && !TextHelper2.Matches<string, string>(this.startByte, "0", 414, 425))
                 this.SendFtpCommand("REST", this.startByte);
               this.SendFtpCommand("RETR", this.remoteFile);
-              while (base.l.GetTimeoutValue() != 0)
+              while (base.localTransfer.GetTimeoutValue() != 0)
                 this.WaitRemaining();
               break;
             case 5:
@@ -1785,9 +1785,9 @@ namespace QuadeRix
               }
               if (offset != 0L)
                 uploadStream.SeekTo(offset);
-              base.l.SetStage(2);
+              base.localTransfer.SetStage(2);
               this.OpenDataConnection();
-              base.l.SetSource(uploadStream);
+              base.localTransfer.SetSource(uploadStream);
               if (EncodeStream.GetStringLength<string>(this.startByte, 329, 382) > 0 && !TextHelper2.Matches<string, string>(this.startByte, "0", 215, 224))
                 this.SendFtpCommand("REST", this.startByte);
               switch (aa)
@@ -1802,7 +1802,7 @@ namespace QuadeRix
                   this.SendFtpCommand("STOU", this.remoteFile);
                   break;
               }
-              while (base.l.GetTimeoutValue() != 0)
+              while (base.localTransfer.GetTimeoutValue() != 0)
                 this.WaitRemaining();
               break;
             case 6:
@@ -1816,10 +1816,10 @@ namespace QuadeRix
               ListClearer.ClearList<ArrayList>(this.dirEntries, 'X', '\v');
               if (!this.useMlst || this.useMlsd)
               {
-                base.l.SetStage(this.useMlsd ? 6 : 4);
+                base.localTransfer.SetStage(this.useMlsd ? 6 : 4);
                 this.OpenDataConnection();
                 this.SendFtpCommand(this.useMlsd ? "MLSD" : "NLST", this.remoteFile);
-                while (base.l.GetTimeoutValue() != 0)
+                while (base.localTransfer.GetTimeoutValue() != 0)
                   this.WaitRemaining();
               }
               else
@@ -1833,10 +1833,10 @@ namespace QuadeRix
               ListClearer.ClearList<ArrayList>(this.dirEntries, 'ˍ', 'ʞ');
               if (!this.useMlst || this.useMlsd)
               {
-                base.l.SetStage(this.useMlsd ? 6 : 5);
+                base.localTransfer.SetStage(this.useMlsd ? 6 : 5);
                 this.OpenDataConnection();
                 this.SendFtpCommand(this.useMlsd ? "MLSD" : "LIST", this.remoteFile);
-                while (base.l.GetTimeoutValue() != 0)
+                while (base.localTransfer.GetTimeoutValue() != 0)
                   this.WaitRemaining();
               }
               else
@@ -1915,11 +1915,11 @@ namespace QuadeRix
           MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(aa1 = ((SessionBase) this).syncObject, 'ș', 560);
           try
           {
-            while (base.l.TP())
+            while (base.localTransfer.TP())
               this.WaitRemaining();
-            base.l.c(false, false);
-            base.l.HasPendingWrite();
-            while (base.l.GetTimeoutValue() != 0)
+            base.localTransfer.c(false, false);
+            base.localTransfer.HasPendingWrite();
+            while (base.localTransfer.GetTimeoutValue() != 0)
               this.WaitRemaining();
           }
           finally
@@ -1983,7 +1983,7 @@ namespace QuadeRix
       {
         this.ThrowPendingErrors();
         this.HeaderLines = new string[0];
-        base.l.SetStage(0);
+        base.localTransfer.SetStage(0);
         this.BlockSize = 0;
       }
       if (ex1 != null && aa == 2 && this.TH())

@@ -28,9 +28,9 @@ internal class TransferConnection : ProxyClient
 
 	protected internal TransferBase[] Chunks = new TransferBase[2];
 
-	protected internal LocalFileTransfer l;
+	protected internal LocalFileTransfer localTransfer;
 
-	protected internal bool m;
+	protected internal bool modeZ;
 
 	internal int ExpectedReply = StateIdle3;
 	internal String Banner;
