@@ -112,9 +112,9 @@ namespace QuadeRix
 
 		protected internal object syncObject;
 
-		internal TextBuffer3 l;
+		internal TextBuffer3 charBuffer;
 
-		internal int c;
+		internal int blockingMode;
 
 		/// <summary>Returns whether the code runs on the Mono runtime.</summary>
 		public static bool GetSignatureAlgorithm()

@@ -488,12 +488,12 @@ namespace QuadeRix
             bool check = !connect;
             if (!check)
             {
-                base.c = blocking ? 0 : 1;
+                base.blockingMode = blocking ? 0 : 1;
                 operationAllowed = false;
                 try
                 {
                     this.OnBeginConnect();
-                    check = !(base.c == 0);
+                    check = !(base.blockingMode == 0);
                     if (!check)
                     {
                         while (!GetSignatureAlgorithm())
@@ -811,7 +811,7 @@ namespace QuadeRix
         }
         protected void Disconnect()
         {
-            bool check = !(base.c == 0);
+            bool check = !(base.blockingMode == 0);
             if (!check)
             {
                 NetworkHelper.ReleaseObject(syncObject);
@@ -828,7 +828,7 @@ namespace QuadeRix
 
         protected void HandleError(ConnectionException error)
         {
-            bool check = !(base.c == 0);
+            bool check = !(base.blockingMode == 0);
             if (!check)
             {
                 check = !(((SessionBase)protocol).lastError == null);

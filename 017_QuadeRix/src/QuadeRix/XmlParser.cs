@@ -176,7 +176,7 @@ namespace QuadeRix
 			this.tokenizerState = 0;
 			this.parseState.Delimiter = '\0';
 			this.charBeforeLast = '\0';
-			base.l = null;
+			base.charBuffer = null;
 			this.entityBuffer = null;
 			this.parseState.Options = null;
 			this.entityText = null;
@@ -469,7 +469,7 @@ namespace QuadeRix
 
 		private void InitializeBuffers()
 		{
-			base.l = new TextBuffer3();
+			base.charBuffer = new TextBuffer3();
 			this.entityBuffer = new TextBuffer3(16);
 			this.parseState.Options = new TextBuffer3(16);
 			this.entityText = new TextBuffer3(16);
@@ -490,7 +490,7 @@ namespace QuadeRix
 			this.parseState.Delimiter = ' ';
 			this.charBeforeLast = ' ';
 			this.parseState.IsReady = false;
-			base.l.SetCapacity(0);
+			base.charBuffer.SetCapacity(0);
 			this.entityBuffer.SetCapacity(0);
 			this.parseState.Options.SetCapacity(0);
 			this.entityText.SetCapacity(0);
@@ -1214,18 +1214,18 @@ namespace QuadeRix
 
 		private void AppendTextChar(char c)
 		{
-			base.l.AppendChar(c);
+			base.charBuffer.AppendChar(c);
 		}
 
 		private void AppendText(string text)
 		{
-			base.l.AppendString(text);
+			base.charBuffer.AppendString(text);
 		}
 
 		private void FlushText(int mode)
 		{
 			// An empty buffer reports nothing in any mode.
-			if (base.l.Capacity == 0)
+			if (base.charBuffer.Capacity == 0)
 			{
 				return;
 			}
@@ -1233,7 +1233,7 @@ namespace QuadeRix
 			{
 			case FlushAsText:
 			{
-				string text = base.l.ToText();
+				string text = base.charBuffer.ToText();
 				this.OnCharacterData(text);
 				if (this.buildDom && this.rootNode != null)
 				{
@@ -1242,17 +1242,17 @@ namespace QuadeRix
 				break;
 			}
 			case FlushAsWhitespace:
-				this.OnWhitespace(base.l.ToText());
+				this.OnWhitespace(base.charBuffer.ToText());
 				break;
 			case FlushTrailingWhitespace:
 			{
 				// Splits the buffer into leading text and trailing whitespace. For example, "ab
 				// \n" is reported as character data "ab" and whitespace "  \n". With
 				// PreserveWhitespace, all of it is character data.
-				int end = base.l.Capacity;
+				int end = base.charBuffer.Capacity;
 				while (end > 0)
 				{
-					if (!this.IsWhitespace(EncodingHelper.CharAt(base.l, --end)))
+					if (!this.IsWhitespace(EncodingHelper.CharAt(base.charBuffer, --end)))
 					{
 						end++;
 						break;
@@ -1260,20 +1260,20 @@ namespace QuadeRix
 				}
 				if (this.preserveWhitespace)
 				{
-					end = base.l.Capacity;
+					end = base.charBuffer.Capacity;
 				}
 				if (end > 0)
 				{
-					string text2 = EncodingHelper.SubstringOfBuilder(base.l, 0, end);
+					string text2 = EncodingHelper.SubstringOfBuilder(base.charBuffer, 0, end);
 					this.OnCharacterData(text2);
 					if (this.buildDom && this.rootNode != null)
 					{
 						this.rootNode.text.AppendString(text2);
 					}
 				}
-				if (end < base.l.Capacity)
+				if (end < base.charBuffer.Capacity)
 				{
-					this.OnWhitespace(EncodingHelper.SuffixOfBuilder(base.l, end));
+					this.OnWhitespace(EncodingHelper.SuffixOfBuilder(base.charBuffer, end));
 				}
 				break;
 			}
@@ -1281,10 +1281,10 @@ namespace QuadeRix
 			{
 				// Reports the text up to the last non-whitespace character. Trailing whitespace
 				// stays in the buffer, so it can still be classed when the next flush comes.
-				int end2 = base.l.Capacity;
+				int end2 = base.charBuffer.Capacity;
 				while (end2 > 0)
 				{
-					if (!this.IsWhitespace(EncodingHelper.CharAt(base.l, --end2)))
+					if (!this.IsWhitespace(EncodingHelper.CharAt(base.charBuffer, --end2)))
 					{
 						end2++;
 						break;
@@ -1292,18 +1292,18 @@ namespace QuadeRix
 				}
 				if (end2 > 0)
 				{
-					string text3 = EncodingHelper.SubstringOfBuilder(base.l, 0, end2);
+					string text3 = EncodingHelper.SubstringOfBuilder(base.charBuffer, 0, end2);
 					this.OnCharacterData(text3);
 					if (this.buildDom && this.rootNode != null)
 					{
 						this.rootNode.text.AppendString(text3);
 					}
 				}
-				base.l = new TextBuffer3(EncodingHelper.SuffixOfBuilder(base.l, end2));
+				base.charBuffer = new TextBuffer3(EncodingHelper.SuffixOfBuilder(base.charBuffer, end2));
 				return;
 			}
 			}
-			base.l.SetCapacity(0);
+			base.charBuffer.SetCapacity(0);
 		}
 
 		private void ResolveEntity(char terminator)
@@ -1589,15 +1589,15 @@ namespace QuadeRix
 
 		private void EndCData()
 		{
-			this.OnDocType(this.parseState.Options.ToText().Trim(), base.l.ToText());
+			this.OnDocType(this.parseState.Options.ToText().Trim(), base.charBuffer.ToText());
 			// Only a "CDATA" section adds its body to the node's text. Other bracketed sections
 			// are only reported.
 			if (this.buildDom && string.Equals(this.parseState.Options.ToText(), "CDATA") && this.rootNode != null)
 			{
-				this.rootNode.text.AppendBuilder(base.l);
+				this.rootNode.text.AppendBuilder(base.charBuffer);
 			}
 			this.parseState.Options.SetCapacity(0);
-			base.l.SetCapacity(0);
+			base.charBuffer.SetCapacity(0);
 		}
 
 		/// <summary>
@@ -2125,13 +2125,13 @@ namespace QuadeRix
 					// At "]]>" the two ']' were already appended to the CDATA body, so they are
 					// cut here. For example, "<![CDATA[a]]>" leaves "a]]" in the buffer, and this
 					// trims it to "a".
-					base.l.SetCapacity(base.l.Capacity - 2);
+					base.charBuffer.SetCapacity(base.charBuffer.Capacity - 2);
 					this.EndCData();
 					this.tokenizerState = StateText;
 				}
 				else
 				{
-					base.l.AppendChar(c);
+					base.charBuffer.AppendChar(c);
 				}
 				break;
 			case StateMarkupDeclaration:
