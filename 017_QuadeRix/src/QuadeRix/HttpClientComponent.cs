@@ -27,23 +27,23 @@ namespace QuadeRix
 
         public HttpClientComponent(IMessageWriter handler)
         {
-            state.k = null;
-            state.V = handler;
+            state.engine = null;
+            state.writer = handler;
             try
             {
-                state.k = new ISoapClientEngine(this, this);
-                state.k.QR("");
-                state.k.Qn(false);
-                state.k.QL("");
-                state.k.Qc(0);
-                state.k.QK(0);
-                ((TransferConnection)state.k).SetTargetFilePath("");
-                state.k.Qp("");
-                state.k.y("");
-                state.k.uu(60);
-                state.k.Qs(0L);
-                state.k.yf("");
-                state.k.Qa("");
+                state.engine = new ISoapClientEngine(this, this);
+                state.engine.QR("");
+                state.engine.Qn(false);
+                state.engine.QL("");
+                state.engine.Qc(0);
+                state.engine.QK(0);
+                ((TransferConnection)state.engine).SetTargetFilePath("");
+                state.engine.Qp("");
+                state.engine.y("");
+                state.engine.uu(60);
+                state.engine.Qs(0L);
+                state.engine.yf("");
+                state.engine.Qa("");
             }
             catch (ConnectionException)
             {
@@ -52,28 +52,28 @@ namespace QuadeRix
 
         public void Dispose()
         {
-            if (state.k != null)
+            if (state.engine != null)
             {
-                state.k.Dispose();
-                state.k = null;
+                state.engine.Dispose();
+                state.engine = null;
             }
         }
 
         public void SetEventHandler(IMessageWriter handler)
         {
-            state.V = handler;
+            state.writer = handler;
         }
 
         public string GetUser()
         {
-            return state.k.UT();
+            return state.engine.UT();
         }
 
         public void SetUser(string user)
         {
             try
             {
-                state.k.QR(user);
+                state.engine.QR(user);
             }
             catch (ConnectionException ex)
             {
@@ -83,14 +83,14 @@ namespace QuadeRix
 
         public bool IsReady()
         {
-            return state.k.Ug();
+            return state.engine.Ug();
         }
 
         public void SetSslEnabled(bool enabled)
         {
             try
             {
-                state.k.Qn(enabled);
+                state.engine.Qn(enabled);
             }
             catch (ConnectionException ex)
             {
@@ -100,14 +100,14 @@ namespace QuadeRix
 
         public string GetPassword()
         {
-            return ((TransferConnection)state.k).GetLocalFilePath();
+            return ((TransferConnection)state.engine).GetLocalFilePath();
         }
 
         public void SetPassword(string password)
         {
             try
             {
-                state.k.D(password);
+                state.engine.D(password);
             }
             catch (ConnectionException ex)
             {
@@ -117,14 +117,14 @@ namespace QuadeRix
 
         public string GetSessionToken()
         {
-            return state.k.Uk();
+            return state.engine.Uk();
         }
 
         public void SetAccount(string account)
         {
             try
             {
-                state.k.QL(account);
+                state.engine.QL(account);
             }
             catch (ConnectionException ex)
             {
@@ -134,7 +134,7 @@ namespace QuadeRix
 
         public int GetAuthScheme()
         {
-            return state.k.Ul();
+            return state.engine.Ul();
         }
 
         public string GetAuthSchemeName()
@@ -172,7 +172,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Qc(scheme);
+                state.engine.Qc(scheme);
             }
             catch (ConnectionException ex)
             {
@@ -221,14 +221,14 @@ namespace QuadeRix
 
         public bool IsEnabled()
         {
-            return state.k.TH();
+            return state.engine.TH();
         }
 
         public void SetLogEnabled(bool enabled)
         {
             try
             {
-                state.k.Uj(enabled);
+                state.engine.Uj(enabled);
             }
             catch (ConnectionException ex)
             {
@@ -238,14 +238,14 @@ namespace QuadeRix
 
         public string GetRealm()
         {
-            return state.k.Uo();
+            return state.engine.Uo();
         }
 
         public void SetRealm(string realm)
         {
             try
             {
-                state.k.Qd(realm);
+                state.engine.Qd(realm);
             }
             catch (ConnectionException ex)
             {
@@ -255,49 +255,49 @@ namespace QuadeRix
 
         public void RemoveEntry(int index)
         {
-            BusException.RemoveItemAt<ArrayList>(state.k.fX(), index, '\u0270', '\u0236');
+            BusException.RemoveItemAt<ArrayList>(state.engine.fX(), index, '\u0270', '\u0236');
         }
 
         public void ClearEntries()
         {
-            ListClearer.ClearList<ArrayList>(state.k.fX(), '\u02C5', '\u0296');
+            ListClearer.ClearList<ArrayList>(state.engine.fX(), '\u02C5', '\u0296');
         }
 
         public void AddEmptyEntry()
         {
-            SessionHandler.CollectState<ArrayList, object>(state.k.fX(), new Cookie(), 523, 622);
+            SessionHandler.CollectState<ArrayList, object>(state.engine.fX(), new Cookie(), 523, 622);
         }
 
         public void AddEntry(string name, string value)
         {
-            SessionHandler.CollectState<ArrayList, object>(state.k.fX(), new Cookie(name, value), 436, 465);
+            SessionHandler.CollectState<ArrayList, object>(state.engine.fX(), new Cookie(name, value), 436, 465);
         }
 
         public int GetEntryCount()
         {
-            return Pop3Connection.CountItems<ArrayList>(state.k.fX(), 192, '\u008C');
+            return Pop3Connection.CountItems<ArrayList>(state.engine.fX(), 192, '\u008C');
         }
 
         public string GetEntryText(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u035A', 875)).GetDomain();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u035A', 875)).GetDomain();
         }
 
         public string GetEntryName(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u014C', 381)).GetExpires();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u014C', 381)).GetExpires();
         }
 
         public string GetEntryData(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u001F', 46)).GetName();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u001F', 46)).GetName();
         }
 
         public void SetEntryData(int index, string value)
         {
             try
             {
-                ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u0271', 576)).SetName(value);
+                ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u0271', 576)).SetName(value);
             }
             catch (ConnectionException ex)
             {
@@ -307,24 +307,24 @@ namespace QuadeRix
 
         public string GetEntryKind(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u01B8', 393)).GetFrameworkLabel();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u01B8', 393)).GetFrameworkLabel();
         }
 
         public bool IsEntryEnabled(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u03CA', 1019)).GetSecure();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u03CA', 1019)).GetSecure();
         }
 
         public string GetEntryLabel(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u02F8', 713)).GetValue();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u02F8', 713)).GetValue();
         }
 
         public void SetEntryLabel(int index, string value)
         {
             try
             {
-                ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u0391', 928)).SetValue(value);
+                ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u0391', 928)).SetValue(value);
             }
             catch (ConnectionException ex)
             {
@@ -336,7 +336,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Us(new FirewallSettings());
+                state.engine.Us(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -346,14 +346,14 @@ namespace QuadeRix
 
         public bool IsCacheEnabled()
         {
-            return state.k.HK().GetFrameworkLabel();
+            return state.engine.HK().GetFrameworkLabel();
         }
 
         public void SetCacheEnabled(bool enabled)
         {
             try
             {
-                state.k.HK().SetAutoDetect(enabled);
+                state.engine.HK().SetAutoDetect(enabled);
             }
             catch (ConnectionException ex)
             {
@@ -363,7 +363,7 @@ namespace QuadeRix
 
         public int GetProxyType()
         {
-            return state.k.HK().GetFirewallType();
+            return state.engine.HK().GetFirewallType();
         }
 
         public string GetProxyTypeName()
@@ -395,7 +395,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.HK().SetFirewallType(type);
+                state.engine.HK().SetFirewallType(type);
             }
             catch (ConnectionException ex)
             {
@@ -445,14 +445,14 @@ namespace QuadeRix
 
         public string GetProxyHost()
         {
-            return state.k.HK().GetHost();
+            return state.engine.HK().GetHost();
         }
 
         public void SetProxyHost(string host)
         {
             try
             {
-                state.k.HK().SetHost(host);
+                state.engine.HK().SetHost(host);
             }
             catch (ConnectionException ex)
             {
@@ -462,14 +462,14 @@ namespace QuadeRix
 
         public string GetProxyUser()
         {
-            return state.k.HK().GetPassword();
+            return state.engine.HK().GetPassword();
         }
 
         public void SetProxyUser(string user)
         {
             try
             {
-                state.k.HK().SetPassword(user);
+                state.engine.HK().SetPassword(user);
             }
             catch (ConnectionException ex)
             {
@@ -479,14 +479,14 @@ namespace QuadeRix
 
         public int GetProxyPort()
         {
-            return state.k.HK().GetPort();
+            return state.engine.HK().GetPort();
         }
 
         public void SetProxyPort(int port)
         {
             try
             {
-                state.k.HK().SetPort(port);
+                state.engine.HK().SetPort(port);
             }
             catch (ConnectionException ex)
             {
@@ -496,14 +496,14 @@ namespace QuadeRix
 
         public string GetProxyPassword()
         {
-            return state.k.HK().GetUser();
+            return state.engine.HK().GetUser();
         }
 
         public void SetProxyPassword(string password)
         {
             try
             {
-                state.k.HK().SetUser(password);
+                state.engine.HK().SetUser(password);
             }
             catch (ConnectionException ex)
             {
@@ -513,7 +513,7 @@ namespace QuadeRix
 
         public int GetRedirectPolicy()
         {
-            return state.k.fw();
+            return state.engine.fw();
         }
 
         public string GetRedirectPolicyName()
@@ -543,7 +543,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.QK(policy);
+                state.engine.QK(policy);
             }
             catch (ConnectionException ex)
             {
@@ -588,14 +588,14 @@ namespace QuadeRix
 
         public string GetCookie()
         {
-            return state.k.UB();
+            return state.engine.UB();
         }
 
         public void SetCookie(string cookie)
         {
             try
             {
-                state.k.Qt(cookie);
+                state.engine.Qt(cookie);
             }
             catch (ConnectionException ex)
             {
@@ -605,14 +605,14 @@ namespace QuadeRix
 
         public string GetContentType()
         {
-            return state.k.fc();
+            return state.engine.fc();
         }
 
         public void SetContentType(string contentType)
         {
             try
             {
-                state.k.dd(contentType);
+                state.engine.dd(contentType);
             }
             catch (ConnectionException ex)
             {
@@ -622,19 +622,19 @@ namespace QuadeRix
 
         public bool IsSecure()
         {
-            return state.k.UD();
+            return state.engine.UD();
         }
 
         public string GetLocale()
         {
-            return state.k.fq();
+            return state.engine.fq();
         }
 
         public void SetLocale(string locale)
         {
             try
             {
-                state.k.Qe(locale);
+                state.engine.Qe(locale);
             }
             catch (ConnectionException ex)
             {
@@ -644,14 +644,14 @@ namespace QuadeRix
 
         public string GetCharset()
         {
-            return ((TransferConnection)state.k).GetTargetFilePath();
+            return ((TransferConnection)state.engine).GetTargetFilePath();
         }
 
         public void SetCharset(string charset)
         {
             try
             {
-                ((TransferConnection)state.k).SetTargetFilePath(charset);
+                ((TransferConnection)state.engine).SetTargetFilePath(charset);
             }
             catch (ConnectionException ex)
             {
@@ -661,14 +661,14 @@ namespace QuadeRix
 
         public string GetBody()
         {
-            return state.k.uK();
+            return state.engine.uK();
         }
 
         public void SetBody(string body)
         {
             try
             {
-                state.k.uM(body);
+                state.engine.uM(body);
             }
             catch (ConnectionException ex)
             {
@@ -678,14 +678,14 @@ namespace QuadeRix
 
         public string GetHeader()
         {
-            return state.k.fD();
+            return state.engine.fD();
         }
 
         public void SetHeader(string header)
         {
             try
             {
-                state.k.Qj(header);
+                state.engine.Qj(header);
             }
             catch (ConnectionException ex)
             {
@@ -695,19 +695,19 @@ namespace QuadeRix
 
         public int GetFieldCount()
         {
-            return Pop3Connection.CountItems<ArrayList>(state.k.fo(), 19, '_');
+            return Pop3Connection.CountItems<ArrayList>(state.engine.fo(), 19, '_');
         }
 
         public string GetFieldName(int index)
         {
-            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, '\u0394', 933)).GetFrameworkLabel();
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, '\u0394', 933)).GetFrameworkLabel();
         }
 
         public void SetFieldName(int index, string name)
         {
             try
             {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, '2', 3)).SetText(name);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, '2', 3)).SetText(name);
             }
             catch (ConnectionException ex)
             {
@@ -717,14 +717,14 @@ namespace QuadeRix
 
         public string GetFieldValue(int index)
         {
-            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, 'A', 112)).GetBuffer();
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, 'A', 112)).GetBuffer();
         }
 
         public void SetFieldValue(int index, string value)
         {
             try
             {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, '\u039C', 941)).SetBuffer(value);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, '\u039C', 941)).SetBuffer(value);
             }
             catch (ConnectionException ex)
             {
@@ -734,14 +734,14 @@ namespace QuadeRix
 
         public string GetTarget()
         {
-            return state.k.Ur();
+            return state.engine.Ur();
         }
 
         public void SetTarget(string target)
         {
             try
             {
-                state.k.Qp(target);
+                state.engine.Qp(target);
             }
             catch (ConnectionException ex)
             {
@@ -751,14 +751,14 @@ namespace QuadeRix
 
         public byte[] GetPayload()
         {
-            return state.k.Us();
+            return state.engine.Us();
         }
 
         public void SetPayload(byte[] payload)
         {
             try
             {
-                state.k.Qy(payload);
+                state.engine.Qy(payload);
             }
             catch (ConnectionException ex)
             {
@@ -770,7 +770,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Qy(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.Qy(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -782,7 +782,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Qy(EncodingHelper.EncodeDefault(text));
+                state.engine.Qy(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -792,14 +792,14 @@ namespace QuadeRix
 
         public string GetFormData()
         {
-            return state.k.ff();
+            return state.engine.ff();
         }
 
         public void SetFormData(string formData)
         {
             try
             {
-                state.k.QV(formData);
+                state.engine.QV(formData);
             }
             catch (ConnectionException ex)
             {
@@ -811,7 +811,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.QH(new ProxySettings2());
+                state.engine.QH(new ProxySettings2());
             }
             catch (ConnectionException ex)
             {
@@ -823,7 +823,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.QH(new ProxySettings2(name, value));
+                state.engine.QH(new ProxySettings2(name, value));
             }
             catch (ConnectionException ex)
             {
@@ -835,7 +835,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.QH(new ProxySettings2(name, value, user, password));
+                state.engine.QH(new ProxySettings2(name, value, user, password));
             }
             catch (ConnectionException ex)
             {
@@ -845,7 +845,7 @@ namespace QuadeRix
 
         public int GetTimeout()
         {
-            return state.k.UX().GetFrameworkLabel();
+            return state.engine.UX().GetFrameworkLabel();
         }
 
         public string GetTimeoutName()
@@ -881,7 +881,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.UX().SetStatus(timeout);
+                state.engine.UX().SetStatus(timeout);
             }
             catch (ConnectionException ex)
             {
@@ -929,14 +929,14 @@ namespace QuadeRix
 
         public bool IsVerified()
         {
-            return state.k.UX().IsEnabled();
+            return state.engine.UX().IsEnabled();
         }
 
         public void SetVerified(bool verified)
         {
             try
             {
-                state.k.UX().SetEnabled(verified);
+                state.engine.UX().SetEnabled(verified);
             }
             catch (ConnectionException ex)
             {
@@ -946,14 +946,14 @@ namespace QuadeRix
 
         public string GetVersion()
         {
-            return state.k.UX().GetPassword();
+            return state.engine.UX().GetPassword();
         }
 
         public void SetVersion(string version)
         {
             try
             {
-                state.k.UX().SetPassword(version);
+                state.engine.UX().SetPassword(version);
             }
             catch (ConnectionException ex)
             {
@@ -963,14 +963,14 @@ namespace QuadeRix
 
         public int GetMaxRetries()
         {
-            return state.k.UX().GetPort();
+            return state.engine.UX().GetPort();
         }
 
         public void SetMaxRetries(int retries)
         {
             try
             {
-                state.k.UX().SetPort(retries);
+                state.engine.UX().SetPort(retries);
             }
             catch (ConnectionException ex)
             {
@@ -980,14 +980,14 @@ namespace QuadeRix
 
         public string GetStatus()
         {
-            return state.k.UX().GetServerUrl();
+            return state.engine.UX().GetServerUrl();
         }
 
         public void SetStatus(string status)
         {
             try
             {
-                state.k.UX().SetServerUrl(status);
+                state.engine.UX().SetServerUrl(status);
             }
             catch (ConnectionException ex)
             {
@@ -997,7 +997,7 @@ namespace QuadeRix
 
         public int GetMode()
         {
-            return state.k.UX().GetMode();
+            return state.engine.UX().GetMode();
         }
 
         public string GetModeName()
@@ -1029,7 +1029,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.UX().SetMode(mode);
+                state.engine.UX().SetMode(mode);
             }
             catch (ConnectionException ex)
             {
@@ -1079,14 +1079,14 @@ namespace QuadeRix
 
         public string GetKeyStore()
         {
-            return state.k.UX().GetUserName();
+            return state.engine.UX().GetUserName();
         }
 
         public void SetKeyStore(string keyStore)
         {
             try
             {
-                state.k.UX().SetUserName(keyStore);
+                state.engine.UX().SetUserName(keyStore);
             }
             catch (ConnectionException ex)
             {
@@ -1096,14 +1096,14 @@ namespace QuadeRix
 
         public string GetStoreName()
         {
-            return state.k.U();
+            return state.engine.U();
         }
 
         public void SetStoreName(string storeName)
         {
             try
             {
-                state.k.y(storeName);
+                state.engine.y(storeName);
             }
             catch (ConnectionException ex)
             {
@@ -1113,14 +1113,14 @@ namespace QuadeRix
 
         public string GetStorePassword()
         {
-            return state.k.fU();
+            return state.engine.fU();
         }
 
         public void SetStorePassword(string password)
         {
             try
             {
-                state.k.Qw(password);
+                state.engine.Qw(password);
             }
             catch (ConnectionException ex)
             {
@@ -1132,7 +1132,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Uf(new CertificateRecord());
+                state.engine.Uf(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1144,7 +1144,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Uf(new CertificateRecord(subject));
+                state.engine.Uf(new CertificateRecord(subject));
             }
             catch (ConnectionException ex)
             {
@@ -1156,7 +1156,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Uf(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 401, '\u019C') : null));
+                state.engine.Uf(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 401, '\u019C') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1168,7 +1168,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Uf(new CertificateRecord(storeType, store, password, subject));
+                state.engine.Uf(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1180,7 +1180,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Uf(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 105, 'd') : null));
+                state.engine.Uf(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 105, 'd') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1192,7 +1192,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 372, '\u0179') : null, password, subject));
+                state.engine.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 372, '\u0179') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1204,7 +1204,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 648, '\u0285') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 887, '\u037A') : null));
+                state.engine.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 648, '\u0285') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 887, '\u037A') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1214,19 +1214,19 @@ namespace QuadeRix
 
         public string GetCertSubject()
         {
-            return state.k.HM().GetValidFromText();
+            return state.engine.HM().GetValidFromText();
         }
 
         public byte[] GetCertData()
         {
-            return state.k.HM().GetExportData();
+            return state.engine.HM().GetExportData();
         }
 
         public void SetCertData(byte[] data)
         {
             try
             {
-                state.k.HM().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 369, '\u017C') : null);
+                state.engine.HM().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 369, '\u017C') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1238,7 +1238,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1250,7 +1250,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.HM().LoadFromData(EncodingHelper.EncodeDefault(text));
+                state.engine.HM().LoadFromData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1260,19 +1260,19 @@ namespace QuadeRix
 
         public string GetCertIssuer()
         {
-            return state.k.HM().GetValidToText();
+            return state.engine.HM().GetValidToText();
         }
 
         public string GetCertThumbprint()
         {
-            return state.k.HM().GetEnhancedKeyUsage();
+            return state.engine.HM().GetEnhancedKeyUsage();
         }
 
         public void SetCertThumbprint(string value)
         {
             try
             {
-                state.k.HM().SetEnhancedKeyUsage(value);
+                state.engine.HM().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1282,44 +1282,44 @@ namespace QuadeRix
 
         public string GetCertSerial()
         {
-            return state.k.HM().GetSshPublicKey();
+            return state.engine.HM().GetSshPublicKey();
         }
 
         public string GetCertName()
         {
-            return state.k.HM().GetSerialNumber();
+            return state.engine.HM().GetSerialNumber();
         }
 
         public string GetCertPath()
         {
-            return state.k.HM().GetTextData();
+            return state.engine.HM().GetTextData();
         }
 
         public bool IsCertValid()
         {
-            return state.k.HM().HasPrivateKey();
+            return state.engine.HM().HasPrivateKey();
         }
 
         public string GetCertKey()
         {
-            return state.k.HM().GetKeyContainer();
+            return state.engine.HM().GetKeyContainer();
         }
 
         public string GetCertPassword()
         {
-            return state.k.HM().GetCharData();
+            return state.engine.HM().GetCharData();
         }
 
         public string GetCertAlias()
         {
-            return state.k.HM().GetKeyAlgorithmName();
+            return state.engine.HM().GetKeyAlgorithmName();
         }
 
         public void SetCertAlias(string value)
         {
             try
             {
-                state.k.HM().SetKeyAlgorithm(value);
+                state.engine.HM().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1329,29 +1329,29 @@ namespace QuadeRix
 
         public int GetCertVersion()
         {
-            return state.k.HM().GetVersion();
+            return state.engine.HM().GetVersion();
         }
 
         public string GetCertFingerprint()
         {
-            return state.k.HM().GetFriendlyName();
+            return state.engine.HM().GetFriendlyName();
         }
 
         public string GetCertExpiry()
         {
-            return state.k.HM().GetSubjectSummary();
+            return state.engine.HM().GetSubjectSummary();
         }
 
         public byte[] GetCertBytes()
         {
-            return state.k.HM().GetStoreBytes();
+            return state.engine.HM().GetStoreBytes();
         }
 
         public void SetCertBytes(byte[] data)
         {
             try
             {
-                state.k.HM().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 742, '\u02EB') : null);
+                state.engine.HM().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 742, '\u02EB') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1363,7 +1363,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1375,7 +1375,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.HM().SetStoreData(EncodingHelper.EncodeDefault(text));
+                state.engine.HM().SetStoreData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1385,14 +1385,14 @@ namespace QuadeRix
 
         public string GetCertBase()
         {
-            return state.k.HM().GetDotNetLabelText();
+            return state.engine.HM().GetDotNetLabelText();
         }
 
         public void SetCertBase(string value)
         {
             try
             {
-                state.k.HM().SetStorePath(value);
+                state.engine.HM().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1402,7 +1402,7 @@ namespace QuadeRix
 
         public int GetKeyType()
         {
-            return state.k.HM().GetStoreType();
+            return state.engine.HM().GetStoreType();
         }
 
         public string GetKeyTypeName()
@@ -1462,7 +1462,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.HM().SetStoreType(type);
+                state.engine.HM().SetStoreType(type);
             }
             catch (ConnectionException ex)
             {
@@ -1522,14 +1522,14 @@ namespace QuadeRix
 
         public string GetKeyAlias()
         {
-            return state.k.HM().GetSubjectName();
+            return state.engine.HM().GetSubjectName();
         }
 
         public void SetKeyAlias(string subject)
         {
             try
             {
-                state.k.HM().LoadBySubject(subject);
+                state.engine.HM().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -1539,29 +1539,29 @@ namespace QuadeRix
 
         public string GetKeyPassword()
         {
-            return state.k.HM().GetSubjectAltNameText();
+            return state.engine.HM().GetSubjectAltNameText();
         }
 
         public string GetKeyHash()
         {
-            return state.k.HM().GetThumbprintText();
+            return state.engine.HM().GetThumbprintText();
         }
 
         public string GetKeyHost()
         {
-            return state.k.HM().GetIssuerText();
+            return state.engine.HM().GetIssuerText();
         }
 
         public string GetKeyUser()
         {
-            return state.k.HM().GetKeyUsageText();
+            return state.engine.HM().GetKeyUsageText();
         }
 
         public void SetKeyUser(string value)
         {
             try
             {
-                state.k.HM().SetKeyUsageText(value);
+                state.engine.HM().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1571,14 +1571,14 @@ namespace QuadeRix
 
         public int GetKeyCount()
         {
-            return state.k.HM().GetKeyUsageFlags();
+            return state.engine.HM().GetKeyUsageFlags();
         }
 
         public void SetKeyCount(int value)
         {
             try
             {
-                state.k.HM().SetKeyUsageFlags(value);
+                state.engine.HM().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1588,14 +1588,14 @@ namespace QuadeRix
 
         public string GetKeyFile()
         {
-            return state.k.HM().GetPrivateKeyName();
+            return state.engine.HM().GetPrivateKeyName();
         }
 
         public void ClearKeyFile()
         {
             try
             {
-                state.k.uC(new CertificateRecord());
+                state.engine.uC(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1607,7 +1607,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.uC(new CertificateRecord(subject));
+                state.engine.uC(new CertificateRecord(subject));
             }
             catch (ConnectionException ex)
             {
@@ -1619,7 +1619,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.uC(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 698, '\u02B7') : null));
+                state.engine.uC(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 698, '\u02B7') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1631,7 +1631,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.uC(new CertificateRecord(storeType, store, password, subject));
+                state.engine.uC(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1643,7 +1643,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.uC(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 375, '\u017A') : null));
+                state.engine.uC(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 375, '\u017A') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1655,7 +1655,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 724, '\u02D9') : null, password, subject));
+                state.engine.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 724, '\u02D9') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1667,7 +1667,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 422, '\u01AB') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 360, '\u0165') : null));
+                state.engine.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 422, '\u01AB') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 360, '\u0165') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1677,19 +1677,19 @@ namespace QuadeRix
 
         public string GetSignature()
         {
-            return state.k.ug().GetValidFromText();
+            return state.engine.ug().GetValidFromText();
         }
 
         public byte[] GetSignatureBytes()
         {
-            return state.k.ug().GetExportData();
+            return state.engine.ug().GetExportData();
         }
 
         public void SetSignatureBytes(byte[] data)
         {
             try
             {
-                state.k.ug().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 382, '\u0173') : null);
+                state.engine.ug().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 382, '\u0173') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1701,7 +1701,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1713,7 +1713,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.ug().LoadFromData(EncodingHelper.EncodeDefault(text));
+                state.engine.ug().LoadFromData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1723,19 +1723,19 @@ namespace QuadeRix
 
         public string GetSignatureHash()
         {
-            return state.k.ug().GetValidToText();
+            return state.engine.ug().GetValidToText();
         }
 
         public string GetSignatureName()
         {
-            return state.k.ug().GetEnhancedKeyUsage();
+            return state.engine.ug().GetEnhancedKeyUsage();
         }
 
         public void SetSignatureAlias(string value)
         {
             try
             {
-                state.k.ug().SetEnhancedKeyUsage(value);
+                state.engine.ug().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1745,44 +1745,44 @@ namespace QuadeRix
 
         public string GetSignatureKey()
         {
-            return state.k.ug().GetSshPublicKey();
+            return state.engine.ug().GetSshPublicKey();
         }
 
         public string GetSignatureType()
         {
-            return state.k.ug().GetSerialNumber();
+            return state.engine.ug().GetSerialNumber();
         }
 
         public string GetSignatureData()
         {
-            return state.k.ug().GetTextData();
+            return state.engine.ug().GetTextData();
         }
 
         public bool IsSignatureValid()
         {
-            return state.k.ug().HasPrivateKey();
+            return state.engine.ug().HasPrivateKey();
         }
 
         public string GetSignatureOwner()
         {
-            return state.k.ug().GetKeyContainer();
+            return state.engine.ug().GetKeyContainer();
         }
 
         public string GetSignatureIssuer()
         {
-            return state.k.ug().GetCharData();
+            return state.engine.ug().GetCharData();
         }
 
         public string GetSignatureSubject()
         {
-            return state.k.ug().GetKeyAlgorithmName();
+            return state.engine.ug().GetKeyAlgorithmName();
         }
 
         public void SetSignatureSubject(string value)
         {
             try
             {
-                state.k.ug().SetKeyAlgorithm(value);
+                state.engine.ug().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1792,29 +1792,29 @@ namespace QuadeRix
 
         public int GetSignatureVersion()
         {
-            return state.k.ug().GetVersion();
+            return state.engine.ug().GetVersion();
         }
 
         public string GetSignatureAlgo()
         {
-            return state.k.ug().GetFriendlyName();
+            return state.engine.ug().GetFriendlyName();
         }
 
         public string GetSignatureCert()
         {
-            return state.k.ug().GetSubjectSummary();
+            return state.engine.ug().GetSubjectSummary();
         }
 
         public byte[] GetSignatureRaw()
         {
-            return state.k.ug().GetStoreBytes();
+            return state.engine.ug().GetStoreBytes();
         }
 
         public void SetSignatureRaw(byte[] data)
         {
             try
             {
-                state.k.ug().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 785, '\u031C') : null);
+                state.engine.ug().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 785, '\u031C') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1826,7 +1826,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1838,7 +1838,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.ug().SetStoreData(EncodingHelper.EncodeDefault(text));
+                state.engine.ug().SetStoreData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1848,14 +1848,14 @@ namespace QuadeRix
 
         public string GetSignatureDigest()
         {
-            return state.k.ug().GetDotNetLabelText();
+            return state.engine.ug().GetDotNetLabelText();
         }
 
         public void SetSignatureDigest(string value)
         {
             try
             {
-                state.k.ug().SetStorePath(value);
+                state.engine.ug().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1865,7 +1865,7 @@ namespace QuadeRix
 
         public int GetSignatureKind()
         {
-            return state.k.ug().GetStoreType();
+            return state.engine.ug().GetStoreType();
         }
 
         public string GetSignatureKindName()
@@ -1925,7 +1925,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.ug().SetStoreType(kind);
+                state.engine.ug().SetStoreType(kind);
             }
             catch (ConnectionException ex)
             {
@@ -1985,14 +1985,14 @@ namespace QuadeRix
 
         public string GetSignatureFormat()
         {
-            return state.k.ug().GetSubjectName();
+            return state.engine.ug().GetSubjectName();
         }
 
         public void SetSignatureFormat(string subject)
         {
             try
             {
-                state.k.ug().LoadBySubject(subject);
+                state.engine.ug().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -2002,29 +2002,29 @@ namespace QuadeRix
 
         public string GetSignatureTag()
         {
-            return state.k.ug().GetSubjectAltNameText();
+            return state.engine.ug().GetSubjectAltNameText();
         }
 
         public string GetSignatureScope()
         {
-            return state.k.ug().GetThumbprintText();
+            return state.engine.ug().GetThumbprintText();
         }
 
         public string GetSignatureId()
         {
-            return state.k.ug().GetIssuerText();
+            return state.engine.ug().GetIssuerText();
         }
 
         public string GetSignatureSerial()
         {
-            return state.k.ug().GetKeyUsageText();
+            return state.engine.ug().GetKeyUsageText();
         }
 
         public void SetSignatureSerial(string value)
         {
             try
             {
-                state.k.ug().SetKeyUsageText(value);
+                state.engine.ug().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -2034,14 +2034,14 @@ namespace QuadeRix
 
         public int GetSignatureLength()
         {
-            return state.k.ug().GetKeyUsageFlags();
+            return state.engine.ug().GetKeyUsageFlags();
         }
 
         public void SetSignatureLength(int value)
         {
             try
             {
-                state.k.ug().SetKeyUsageFlags(value);
+                state.engine.ug().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -2051,24 +2051,24 @@ namespace QuadeRix
 
         public string GetSignatureNonce()
         {
-            return state.k.ug().GetPrivateKeyName();
+            return state.engine.ug().GetPrivateKeyName();
         }
 
         public string GetSignatureSalt()
         {
-            return state.k.Hw().GetValidFromText();
+            return state.engine.Hw().GetValidFromText();
         }
 
         public byte[] GetSignatureSaltBytes()
         {
-            return state.k.Hw().GetExportData();
+            return state.engine.Hw().GetExportData();
         }
 
         public void SetSignatureSaltBytes(byte[] data)
         {
             try
             {
-                state.k.Hw().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 417, '\u01AC') : null);
+                state.engine.Hw().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 417, '\u01AC') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2080,7 +2080,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2092,7 +2092,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Hw().LoadFromData(EncodingHelper.EncodeDefault(text));
+                state.engine.Hw().LoadFromData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -2102,19 +2102,19 @@ namespace QuadeRix
 
         public string GetSignatureIv()
         {
-            return state.k.Hw().GetValidToText();
+            return state.engine.Hw().GetValidToText();
         }
 
         public string GetSignatureTimestamp()
         {
-            return state.k.Hw().GetEnhancedKeyUsage();
+            return state.engine.Hw().GetEnhancedKeyUsage();
         }
 
         public void SetSignatureTimestamp(string value)
         {
             try
             {
-                state.k.Hw().SetEnhancedKeyUsage(value);
+                state.engine.Hw().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -2124,44 +2124,44 @@ namespace QuadeRix
 
         public string GetSignatureNonceText()
         {
-            return state.k.Hw().GetSshPublicKey();
+            return state.engine.Hw().GetSshPublicKey();
         }
 
         public string GetSignatureFlags()
         {
-            return state.k.Hw().GetSerialNumber();
+            return state.engine.Hw().GetSerialNumber();
         }
 
         public string GetSignatureMode()
         {
-            return state.k.Hw().GetTextData();
+            return state.engine.Hw().GetTextData();
         }
 
         public bool IsSignatureSigned()
         {
-            return state.k.Hw().HasPrivateKey();
+            return state.engine.Hw().HasPrivateKey();
         }
 
         public string GetSignatureAlgorithm()
         {
-            return state.k.Hw().GetKeyContainer();
+            return state.engine.Hw().GetKeyContainer();
         }
 
         public string GetSignatureHashAlgo()
         {
-            return state.k.Hw().GetCharData();
+            return state.engine.Hw().GetCharData();
         }
 
         public string GetSignatureEncoding()
         {
-            return state.k.Hw().GetKeyAlgorithmName();
+            return state.engine.Hw().GetKeyAlgorithmName();
         }
 
         public void SetSignatureEncoding(string value)
         {
             try
             {
-                state.k.Hw().SetKeyAlgorithm(value);
+                state.engine.Hw().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -2171,29 +2171,29 @@ namespace QuadeRix
 
         public int GetSignatureRounds()
         {
-            return state.k.Hw().GetVersion();
+            return state.engine.Hw().GetVersion();
         }
 
         public string GetSignatureSecret()
         {
-            return state.k.Hw().GetFriendlyName();
+            return state.engine.Hw().GetFriendlyName();
         }
 
         public string GetSignatureSeed()
         {
-            return state.k.Hw().GetSubjectSummary();
+            return state.engine.Hw().GetSubjectSummary();
         }
 
         public byte[] GetSignatureSeedBytes()
         {
-            return state.k.Hw().GetStoreBytes();
+            return state.engine.Hw().GetStoreBytes();
         }
 
         public void SetSignatureSeedBytes(byte[] data)
         {
             try
             {
-                state.k.Hw().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 300, '\u0121') : null);
+                state.engine.Hw().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 300, '\u0121') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2205,7 +2205,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2217,7 +2217,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Hw().SetStoreData(EncodingHelper.EncodeDefault(text));
+                state.engine.Hw().SetStoreData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -2227,14 +2227,14 @@ namespace QuadeRix
 
         public string GetSignaturePrefix()
         {
-            return state.k.Hw().GetDotNetLabelText();
+            return state.engine.Hw().GetDotNetLabelText();
         }
 
         public void SetSignaturePrefix(string value)
         {
             try
             {
-                state.k.Hw().SetStorePath(value);
+                state.engine.Hw().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -2244,7 +2244,7 @@ namespace QuadeRix
 
         public int GetSignatureSuffix()
         {
-            return state.k.Hw().GetStoreType();
+            return state.engine.Hw().GetStoreType();
         }
 
         public string GetSignatureContainer()
@@ -2304,7 +2304,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Hw().SetStoreType(container);
+                state.engine.Hw().SetStoreType(container);
             }
             catch (ConnectionException ex)
             {
@@ -2364,14 +2364,14 @@ namespace QuadeRix
 
         public string GetSignatureLabel()
         {
-            return state.k.Hw().GetSubjectName();
+            return state.engine.Hw().GetSubjectName();
         }
 
         public void SetSignatureLabel(string subject)
         {
             try
             {
-                state.k.Hw().LoadBySubject(subject);
+                state.engine.Hw().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -2381,29 +2381,29 @@ namespace QuadeRix
 
         public string GetSignatureTitle()
         {
-            return state.k.Hw().GetSubjectAltNameText();
+            return state.engine.Hw().GetSubjectAltNameText();
         }
 
         public string GetSignatureOwnerId()
         {
-            return state.k.Hw().GetThumbprintText();
+            return state.engine.Hw().GetThumbprintText();
         }
 
         public string GetSignatureSignerId()
         {
-            return state.k.Hw().GetIssuerText();
+            return state.engine.Hw().GetIssuerText();
         }
 
         public string GetSignatureCaption()
         {
-            return state.k.Hw().GetKeyUsageText();
+            return state.engine.Hw().GetKeyUsageText();
         }
 
         public void SetSignatureCaption(string value)
         {
             try
             {
-                state.k.Hw().SetKeyUsageText(value);
+                state.engine.Hw().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -2413,14 +2413,14 @@ namespace QuadeRix
 
         public int GetSignatureWeight()
         {
-            return state.k.Hw().GetKeyUsageFlags();
+            return state.engine.Hw().GetKeyUsageFlags();
         }
 
         public void SetSignatureWeight(int value)
         {
             try
             {
-                state.k.Hw().SetKeyUsageFlags(value);
+                state.engine.Hw().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -2430,24 +2430,24 @@ namespace QuadeRix
 
         public string GetSignatureNote()
         {
-            return state.k.Hw().GetPrivateKeyName();
+            return state.engine.Hw().GetPrivateKeyName();
         }
 
         public string GetSignatureComment()
         {
-            return state.k.fp();
+            return state.engine.fp();
         }
 
         public int GetResponseCode()
         {
-            return state.k.Is();
+            return state.engine.Is();
         }
 
         public void SetResponseCode(int code)
         {
             try
             {
-                state.k.uu(code);
+                state.engine.uu(code);
             }
             catch (ConnectionException ex)
             {
@@ -2457,19 +2457,19 @@ namespace QuadeRix
 
         public byte[] GetResponseBody()
         {
-            return state.k.fj();
+            return state.engine.fj();
         }
 
         public long GetContentLength()
         {
-            return state.k.fa();
+            return state.engine.fa();
         }
 
         public void SetContentLength(long length)
         {
             try
             {
-                state.k.Qs(length);
+                state.engine.Qs(length);
             }
             catch (ConnectionException ex)
             {
@@ -2479,19 +2479,19 @@ namespace QuadeRix
 
         public string GetContentEncoding()
         {
-            return state.k.fg();
+            return state.engine.fg();
         }
 
         public string GetUserAgent()
         {
-            return state.k.Up();
+            return state.engine.Up();
         }
 
         public void SetUserAgent(string userAgent)
         {
             try
             {
-                state.k.yf(userAgent);
+                state.engine.yf(userAgent);
             }
             catch (ConnectionException ex)
             {
@@ -2501,14 +2501,14 @@ namespace QuadeRix
 
         public string GetReferer()
         {
-            return state.k.Ua();
+            return state.engine.Ua();
         }
 
         public void SetReferer(string referer)
         {
             try
             {
-                state.k.yz(referer);
+                state.engine.yz(referer);
             }
             catch (ConnectionException ex)
             {
@@ -2518,14 +2518,14 @@ namespace QuadeRix
 
         public int GetAttempts()
         {
-            return state.k.Uw();
+            return state.engine.Uw();
         }
 
         public void SetAttempts(int attempts)
         {
             try
             {
-                state.k.yu(attempts);
+                state.engine.yu(attempts);
             }
             catch (ConnectionException ex)
             {
@@ -2535,14 +2535,14 @@ namespace QuadeRix
 
         public string GetAccept()
         {
-            return state.k.Un();
+            return state.engine.Un();
         }
 
         public void SetAccept(string accept)
         {
             try
             {
-                state.k.yK(accept);
+                state.engine.yK(accept);
             }
             catch (ConnectionException ex)
             {
@@ -2552,14 +2552,14 @@ namespace QuadeRix
 
         public string GetAcceptEncoding()
         {
-            return state.k.UV();
+            return state.engine.UV();
         }
 
         public void SetAcceptEncoding(string encoding)
         {
             try
             {
-                state.k.ys(encoding);
+                state.engine.ys(encoding);
             }
             catch (ConnectionException ex)
             {
@@ -2569,14 +2569,14 @@ namespace QuadeRix
 
         public string GetAcceptLanguage()
         {
-            return state.k.Ue();
+            return state.engine.Ue();
         }
 
         public void SetAcceptLanguage(string language)
         {
             try
             {
-                state.k.Qa(language);
+                state.engine.Qa(language);
             }
             catch (ConnectionException ex)
             {
@@ -2588,7 +2588,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.h(name, value);
+                state.engine.h(name, value);
             }
             catch (ConnectionException ex)
             {
@@ -2601,7 +2601,7 @@ namespace QuadeRix
             string value;
             try
             {
-                value = state.k.b(name);
+                value = state.engine.b(name);
             }
             catch (ConnectionException ex)
             {
@@ -2614,7 +2614,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.j(name);
+                state.engine.j(name);
             }
             catch (ConnectionException ex)
             {
@@ -2626,7 +2626,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.Ih();
+                state.engine.Ih();
             }
             catch (ConnectionException ex)
             {
@@ -2638,7 +2638,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.up(key);
+                state.engine.up(key);
             }
             catch (ConnectionException ex)
             {
@@ -2650,7 +2650,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.z(token);
+                state.engine.z(token);
             }
             catch (ConnectionException ex)
             {
@@ -2662,7 +2662,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.uB();
+                state.engine.uB();
             }
             catch (ConnectionException ex)
             {
@@ -2674,7 +2674,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.ut(name);
+                state.engine.ut(name);
             }
             catch (ConnectionException ex)
             {
@@ -2686,7 +2686,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.ux(value);
+                state.engine.ux(value);
             }
             catch (ConnectionException ex)
             {
@@ -2698,7 +2698,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.o();
+                state.engine.o();
             }
             catch (ConnectionException ex)
             {
@@ -2710,7 +2710,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.yQ((StreamWrapper)stream);
+                state.engine.yQ((StreamWrapper)stream);
             }
             catch (ConnectionException ex)
             {
@@ -2722,7 +2722,7 @@ namespace QuadeRix
         {
             try
             {
-                state.k.yy((StreamWrapper)stream);
+                state.engine.yy((StreamWrapper)stream);
             }
             catch (ConnectionException ex)
             {
@@ -2732,105 +2732,105 @@ namespace QuadeRix
 
         public virtual void OnMessage(int code, string text)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendCode(code, text);
+                state.writer.SendCode(code, text);
             }
         }
 
         public virtual void WriteRecord(string name, int index, string value)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendFrame(name, index, value);
+                state.writer.SendFrame(name, index, value);
             }
         }
 
         public virtual void OnData(int code, string text)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendStatus(code, text);
+                state.writer.SendStatus(code, text);
             }
         }
 
         public virtual void ClearRow(int row)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.Acknowledge(row);
+                state.writer.Acknowledge(row);
             }
         }
 
         public virtual void OnResult(int code, string text)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendNotice(code, text);
+                state.writer.SendNotice(code, text);
             }
         }
 
         public virtual void WriteText(string name, string value)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendPair(name, value);
+                state.writer.SendPair(name, value);
             }
         }
 
         public virtual void OnFlags(string text, bool[] flags)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendFlags(text, flags);
+                state.writer.SendFlags(text, flags);
             }
         }
 
         public virtual void OnDetails(string first, string second, string third, string fourth, string fifth, bool flag)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendRecord(first, second, third, fourth, fifth, flag);
+                state.writer.SendRecord(first, second, third, fourth, fifth, flag);
             }
         }
 
         public virtual void NotifyPayload(byte[] data, string first, string second, string third, bool[] flags)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendBinary(data, first, second, third, flags);
+                state.writer.SendBinary(data, first, second, third, flags);
             }
         }
 
         public virtual void NotifyAbort(string text)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendCommand(text);
+                state.writer.SendCommand(text);
             }
         }
 
         public virtual void RemoveColumn(int column)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.Reset(column);
+                state.writer.Reset(column);
             }
         }
 
         public virtual void OnFile(string name, int index, string value)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendEvent(name, index, value);
+                state.writer.SendEvent(name, index, value);
             }
         }
 
         public virtual void WriteBlock(int direction, long position, int length, byte[] data)
         {
-            if (state.V != null)
+            if (state.writer != null)
             {
-                state.V.SendBlock(direction, position, length, data);
+                state.writer.SendBlock(direction, position, length, data);
             }
         }
 

@@ -4,8 +4,8 @@ namespace QuadeRix
 	{
 		/// <summary>The SOAP client engine and the message writer its events go to.</summary>
 		internal sealed class ClientState {
-			internal ISoapClientEngine k;
-			internal IMessageWriter V;
+			internal ISoapClientEngine engine;
+			internal IMessageWriter writer;
 		}
 	}
 }
