@@ -296,16 +296,16 @@ namespace QuadeRix
 
 		internal sealed partial class ByteSourceStream : Stream
 		{
-			private TempBackedStream i;
+			private TempBackedStream owner;
 
 			public ByteSourceStream(TempBackedStream owner)
 			{
-				this.i = owner;
+				this.owner = owner;
 			}
 
 			public int ReadSourceByte()
 			{
-				return this.i.ReadByte();
+				return this.owner.ReadByte();
 			}
 
 			/// <summary>
@@ -362,7 +362,7 @@ namespace QuadeRix
 			{
 				get
 				{
-					return this.i.GetLength();
+					return this.owner.GetLength();
 				}
 			}
 
@@ -370,7 +370,7 @@ namespace QuadeRix
 			{
 				get
 				{
-					return (long)this.i.readPosition;
+					return (long)this.owner.readPosition;
 				}
 				set
 				{
@@ -1169,9 +1169,9 @@ namespace QuadeRix
 		internal BufferedWriteStream(IKeyedWriter writer)
 		{
 			object buffer = new TextBuffer2();
-			this.state.P = (buffer as TextBuffer2);
+			this.state.buffer = (buffer as TextBuffer2);
 			object target = writer;
-			this.state.H = (target as IKeyedWriter);
+			this.state.writer = (target as IKeyedWriter);
 		}
 
 		/// <summary>
@@ -1180,8 +1180,8 @@ namespace QuadeRix
 		/// </summary>
 		public void WriteByteBuffered(int value)
 		{
-			this.state.P.@do((byte)value);
-			bool flag = this.state.P.j() >= 131072;
+			this.state.buffer.@do((byte)value);
+			bool flag = this.state.buffer.j() >= 131072;
 			if (flag)
 			{
 				StreamOps.k<Stream>(this, 369, 264);
@@ -1190,8 +1190,8 @@ namespace QuadeRix
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			this.state.P.F(EncodingHelper.SliceBytes(buffer, offset, count), count);
-			bool flag = this.state.P.j() >= 131072;
+			this.state.buffer.F(EncodingHelper.SliceBytes(buffer, offset, count), count);
+			bool flag = this.state.buffer.j() >= 131072;
 			if (flag)
 			{
 				StreamOps.k<Stream>(this, 327, 318);
@@ -1201,11 +1201,11 @@ namespace QuadeRix
 		public override void Flush()
 		{
 			// Flush skips the callback when nothing is buffered.
-			bool flag = this.state.P.j() > 0;
+			bool flag = this.state.buffer.j() > 0;
 			if (flag)
 			{
-				this.state.H.OnWriteProgress(this.state.P);
-				this.state.P.L();
+				this.state.writer.OnWriteProgress(this.state.buffer);
+				this.state.buffer.L();
 			}
 		}
 
@@ -1214,8 +1214,8 @@ namespace QuadeRix
 			// Unlike Flush, Close makes a further OnWriteProgress call without checking the count.
 			// The writer always sees a last call on close.
 			StreamOps.k<Stream>(this, 194, 187);
-			this.state.P.L();
-			this.state.H.OnWriteProgress(this.state.P);
+			this.state.buffer.L();
+			this.state.writer.OnWriteProgress(this.state.buffer);
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)

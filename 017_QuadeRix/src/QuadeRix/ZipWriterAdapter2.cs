@@ -119,8 +119,8 @@ namespace QuadeRix
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
 internal struct DirectoryRecord
 		{
-			internal TextBuffer2 P;
-			internal IKeyedWriter H;
+			internal TextBuffer2 buffer;
+			internal IKeyedWriter writer;
 		}
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
 internal struct EntryCache
