@@ -24,17 +24,17 @@ namespace QuadeRix
 
         private void InitializeComponent()
         {
-            this.fields.H = new System.Windows.Forms.TextBox();
+            this.fields.textBox = new System.Windows.Forms.TextBox();
             this.okButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
             base.SuspendLayout();
-            ListTemplate.SetControlAnchor<Control>(this.fields.H, ((AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right) | AnchorStyles.Top, 0x61, 0x6a);
-            TreeWriter.PlaceControl<Control>(this.fields.H, new System.Drawing.Point(12, 12), 0x2d4, 'ʷ');
-            TimeZoneComponent.SetMultiline<System.Windows.Forms.TextBoxBase>(this.fields.H, true, 0x7f, 'H');
-            PasswordDeriver2.ApplyControlName<Control, string>(this.fields.H, "Q", 0x3d6, 0x3e9);
-            DegreesFunction.ApplyScrollBars<System.Windows.Forms.TextBox>(this.fields.H, System.Windows.Forms.ScrollBars.Both, 0x214, 'ɧ');
-            BrisaRoConnectException.SetControlSize<Control>(this.fields.H, new System.Drawing.Size(0x206, 0x11e), '.', 0x20);
-            ValueCursor.SetTabIndex<Control>(this.fields.H, 0, 0x3cb, 0x3a2);
+            ListTemplate.SetControlAnchor<Control>(this.fields.textBox, ((AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right) | AnchorStyles.Top, 0x61, 0x6a);
+            TreeWriter.PlaceControl<Control>(this.fields.textBox, new System.Drawing.Point(12, 12), 0x2d4, 'ʷ');
+            TimeZoneComponent.SetMultiline<System.Windows.Forms.TextBoxBase>(this.fields.textBox, true, 0x7f, 'H');
+            PasswordDeriver2.ApplyControlName<Control, string>(this.fields.textBox, "Q", 0x3d6, 0x3e9);
+            DegreesFunction.ApplyScrollBars<System.Windows.Forms.TextBox>(this.fields.textBox, System.Windows.Forms.ScrollBars.Both, 0x214, 'ɧ');
+            BrisaRoConnectException.SetControlSize<Control>(this.fields.textBox, new System.Drawing.Size(0x206, 0x11e), '.', 0x20);
+            ValueCursor.SetTabIndex<Control>(this.fields.textBox, 0, 0x3cb, 0x3a2);
             ListTemplate.SetControlAnchor<Control>(this.okButton, AnchorStyles.Bottom | AnchorStyles.Right, 0x187, 396);
             CachedSheetReader.SetDialogResult<System.Windows.Forms.Button>(this.okButton, System.Windows.Forms.DialogResult.OK, 'ȳ', 615);
             TreeWriter.PlaceControl<Control>(this.okButton, new System.Drawing.Point(0x176, 0x130), 0x326, 'ͅ');
@@ -52,7 +52,7 @@ namespace QuadeRix
             base.ClientSize = new System.Drawing.Size(0x21e, 0x153);
             base.Controls.Add(this.cancelButton);
             base.Controls.Add(this.okButton);
-            base.Controls.Add(this.fields.H);
+            base.Controls.Add(this.fields.textBox);
             this.Name = "HS";
             this.Text = "Enter Data";
             base.ResumeLayout(false);
@@ -63,13 +63,13 @@ namespace QuadeRix
         {
             get
             {
-                object obj2 = pg_RSBenum_rst.ReadControlText<Control>(this.fields.H, 28, 45);
+                object obj2 = pg_RSBenum_rst.ReadControlText<Control>(this.fields.textBox, 28, 45);
                 // The "as" cast yields null rather than throwing when the result is not a string.
                 return (obj2 as string);
             }
             set
             {
-                BusMessageHandler3.SetControlText<Control, string>(this.fields.H, value, 911, 990);
+                BusMessageHandler3.SetControlText<Control, string>(this.fields.textBox, value, 911, 990);
             }
         }
     }

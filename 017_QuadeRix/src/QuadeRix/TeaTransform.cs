@@ -33,10 +33,10 @@ namespace QuadeRix
 			((System.Text.StringBuilder)(object)builder).Remove(start, length);
 		}
 
-		/// <summary>The text box of DataEntryForm (H).</summary>
+		/// <summary>The text box of DataEntryForm.</summary>
 		internal sealed class EntryFields
 		{
-			internal System.Windows.Forms.TextBox H;
+			internal System.Windows.Forms.TextBox textBox;
 		}
 
 		private sealed class Engine : IBlockCipher
