@@ -21,18 +21,18 @@ internal sealed class SefDocument : EdiNodeBase
 		this.store = new StyleSettings.SectionStore();
 		this.name = new TextBuffer2();
 		object aa = new TextBuffer2();
-		this.store.d = (aa as TextBuffer2);
+		this.store.version = (aa as TextBuffer2);
 		object ac = new System.Collections.Hashtable();
-		this.store.b = (ac as System.Collections.Hashtable);
+		this.store.sections = (ac as System.Collections.Hashtable);
 		System.Collections.IDictionary ad = new System.Collections.Hashtable();
-		this.store.R = (object)ad as System.Collections.Hashtable;
+		this.store.fields = (object)ad as System.Collections.Hashtable;
 		this.Lookup = new System.Collections.Hashtable();
 		this.entries = new System.Collections.Hashtable();
 		object ae = new System.Collections.Hashtable();
-		this.store.n = (System.Collections.Hashtable)ae;
+		this.store.records = (System.Collections.Hashtable)ae;
 		this.listItems = new ElementList();
 		int af = 0;
-		this.store.o = af;
+		this.store.statusCode = af;
 	}
 	public string GetName()
 	{
@@ -45,7 +45,7 @@ internal sealed class SefDocument : EdiNodeBase
 	}
 	public int GetFrameworkLabel()
 	{
-		int aa = this.store.o;
+		int aa = this.store.statusCode;
 		return aa;
 	}
 	/// <summary>
@@ -60,7 +60,7 @@ internal sealed class SefDocument : EdiNodeBase
 		{
 			SefDocument af = this;
 			int ad = 0;
-			af.store.o = ad;
+			af.store.statusCode = ad;
 		}
 		else
 		{
@@ -69,13 +69,13 @@ internal sealed class SefDocument : EdiNodeBase
 			{
 				SefDocument ag = this;
 				int ae = 1;
-				ag.store.o = ae;
+				ag.store.statusCode = ae;
 			}
 		}
 	}
 	public string GetValue()
 	{
-		System.IComparable aa = this.store.d.y();
+		System.IComparable aa = this.store.version.y();
 		return (string)(object)aa;
 	}
 	/// <summary>
@@ -88,23 +88,23 @@ internal sealed class SefDocument : EdiNodeBase
 		object ac = new StringList();
 		object ad = new TextBuffer2();
 		EdiHelpers.SplitElements(aa, ' ', (StringList)ac);
-		this.store.d.L(((StringList)ac).G(0));
+		this.store.version.L(((StringList)ac).G(0));
 		((TextBuffer2)ad).L((ac as StringList).G(1));
-		bool ae = !(this.store.o == 0);
+		bool ae = !(this.store.statusCode == 0);
 		if (!ae)
 		{
 			((TextBuffer2)ad).H(0, 2);
 		}
-		this.store.d.o((ad as TextBuffer2).y());
+		this.store.version.o((ad as TextBuffer2).y());
 	}
 	public System.Collections.Hashtable GetSections()
 	{
-		System.Collections.IEnumerable aa = this.store.b;
+		System.Collections.IEnumerable aa = this.store.sections;
 		return (object)aa as System.Collections.Hashtable;
 	}
 	public System.Collections.Hashtable GetFields()
 	{
-		object aa = this.store.R;
+		object aa = this.store.fields;
 		return aa as System.Collections.Hashtable;
 	}
 	public System.Collections.Hashtable GetLookupText()
@@ -119,7 +119,7 @@ internal sealed class SefDocument : EdiNodeBase
 	}
 	public System.Collections.Hashtable GetRecords()
 	{
-		System.Runtime.Serialization.IDeserializationCallback aa = this.store.n;
+		System.Runtime.Serialization.IDeserializationCallback aa = this.store.records;
 		return (object)aa as System.Collections.Hashtable;
 	}
 	public ElementList GetDotNetLabelText()
@@ -133,20 +133,20 @@ internal sealed class SefDocument : EdiNodeBase
 	/// </summary>
 	public void AddSection(SectionNode aa)
 	{
-		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.b, (object)aa.GetId(), (object)aa);
+		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.sections, (object)aa.GetId(), (object)aa);
 	}
 	public SectionNode FindSection(string aa)
 	{
-		object ac = (SectionNode)NetworkHelper.GetDictionaryValue((System.Collections.IDictionary)this.store.b, (object)aa);
+		object ac = (SectionNode)NetworkHelper.GetDictionaryValue((System.Collections.IDictionary)this.store.sections, (object)aa);
 		return (SectionNode)ac;
 	}
 	public void AddField(FieldNode aa)
 	{
-		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.R, (object)aa.q(), (object)aa);
+		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.fields, (object)aa.q(), (object)aa);
 	}
 	public FieldNode FindField(string aa)
 	{
-		object ac = (FieldNode)NetworkHelper.GetDictionaryValue((System.Collections.IDictionary)this.store.R, (object)aa);
+		object ac = (FieldNode)NetworkHelper.GetDictionaryValue((System.Collections.IDictionary)this.store.fields, (object)aa);
 		return (object)ac as FieldNode;
 	}
 	public void AddRecord(ResourceNode aa)
@@ -169,11 +169,11 @@ internal sealed class SefDocument : EdiNodeBase
 	}
 	public void AddGroup(ValueHolder aa)
 	{
-		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.n, (object)aa.GetText(), (object)aa);
+		NetworkHelper.SetDictionaryValue((System.Collections.IDictionary)this.store.records, (object)aa.GetText(), (object)aa);
 	}
 	public ValueHolder FindGroup(string aa)
 	{
-		object ac = (ValueHolder)NetworkHelper.GetDictionaryValue((System.Collections.IDictionary)this.store.n, (object)aa);
+		object ac = (ValueHolder)NetworkHelper.GetDictionaryValue((System.Collections.IDictionary)this.store.records, (object)aa);
 		return ac as ValueHolder;
 	}
 	/// <summary>

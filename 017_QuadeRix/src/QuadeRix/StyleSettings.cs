@@ -385,11 +385,11 @@ namespace QuadeRix {
     }
 
     internal sealed class SectionStore {
-      internal int o;
-      internal TextBuffer2 d;
-      internal Hashtable b;
-      internal Hashtable R;
-      internal Hashtable n;
+      internal int statusCode;
+      internal TextBuffer2 version;
+      internal Hashtable sections;
+      internal Hashtable fields;
+      internal Hashtable records;
 
       internal SectionStore() {
       }
