@@ -5,7 +5,7 @@ namespace QuadeRix
 	{
 		internal struct WriterState
 		{
-			internal TextBuffer2 j, w, u;
+			internal TextBuffer2 inputPath, outputPath, u;
 			/// <summary>The output file while it is open.</summary>
 			internal StreamWrapper outputFile;
 			/// <summary>The log file while it is open.</summary>

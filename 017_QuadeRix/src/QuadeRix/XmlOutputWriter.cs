@@ -20,8 +20,8 @@ namespace QuadeRix
         public XmlOutputWriter(object owner, object context) : base(owner, context)
         {
             elementBuffer = new TextBuffer2();
-            writerState.j = new TextBuffer2();
-            writerState.w = new TextBuffer2();
+            writerState.inputPath = new TextBuffer2();
+            writerState.outputPath = new TextBuffer2();
             contentText = new TextBuffer2();
             writerState.u = new TextBuffer2();
             inputTarget = null;
@@ -70,12 +70,12 @@ namespace QuadeRix
 
         public string GetFirstBuffer()
         {
-            return writerState.j.y();
+            return writerState.inputPath.y();
         }
 
         public string GetSecondBuffer()
         {
-            return writerState.w.y();
+            return writerState.outputPath.y();
         }
 
         public string GetSigningCertificate()
@@ -125,12 +125,12 @@ namespace QuadeRix
 
         public void SetFirstBuffer(string value)
         {
-            writerState.j.L(value);
+            writerState.inputPath.L(value);
         }
 
         public void SetSecondBuffer(string value)
         {
-            writerState.w.L(value);
+            writerState.outputPath.L(value);
         }
 
         public void SetContentText(string value)
@@ -211,9 +211,9 @@ namespace QuadeRix
             {
                 ParseFile(elementBuffer.y());
             }
-            else if (writerState.j.j() > 0)
+            else if (writerState.inputPath.j() > 0)
             {
-                ParseFile(writerState.j.y());
+                ParseFile(writerState.inputPath.y());
             }
             else if (contentText.j() > 0)
             {
@@ -311,7 +311,7 @@ namespace QuadeRix
             {
                 return;
             }
-            string fileName = elementBuffer.j() > 0 ? elementBuffer.y() : writerState.j.y();
+            string fileName = elementBuffer.j() > 0 ? elementBuffer.y() : writerState.inputPath.y();
             if (((SessionBase)this).AddSignedElementId(fileName) > 0)
             {
                 try
@@ -504,9 +504,9 @@ namespace QuadeRix
                     source.AppendText(text);
                     source.ReportPercent(-1, 2, done);
                 }
-                if (writerState.w.j() > 0)
+                if (writerState.outputPath.j() > 0)
                 {
-                    if (writerState.outputFile == null && !this.IsAppendMode() && new FileWrapper(writerState.w.y()).Exists())
+                    if (writerState.outputFile == null && !this.IsAppendMode() && new FileWrapper(writerState.outputPath.y()).Exists())
                     {
                         throw new ConnectionException(111, "OutputFile already exists and Overwrite is False.");
                     }
@@ -514,7 +514,7 @@ namespace QuadeRix
                     {
                         if (writerState.outputFile == null)
                         {
-                            writerState.outputFile = (StreamWrapper)new FileWriteStream(writerState.w.y());
+                            writerState.outputFile = (StreamWrapper)new FileWriteStream(writerState.outputPath.y());
                         }
                         writerState.outputFile.Write(EncodingHelper.EncodeAsciiText(text));
                         writerState.outputFile.Close();
@@ -522,7 +522,7 @@ namespace QuadeRix
                     catch (Exception ex)
                     {
                         this.ReleaseOutput();
-                        throw new ConnectionException(607, FormatWithTwoArgs("Failed to write XML to file \"{0}\": {1}.", writerState.w.y(), ConnectionException.GetExceptionText(ex)));
+                        throw new ConnectionException(607, FormatWithTwoArgs("Failed to write XML to file \"{0}\": {1}.", writerState.outputPath.y(), ConnectionException.GetExceptionText(ex)));
                     }
                     if (writerState.K)
                     {
