@@ -12,14 +12,14 @@ namespace QuadeRix {
 		private ScheduledTask.TaskFlags state = new ScheduledTask.TaskFlags();
 
 		public EdmxMetadataWriter() {
-			this.state.q = false;
+			this.state.headerWritten = false;
 			this.Provider = null;
-			this.state.U = null;
+			this.state.baseItem = null;
 			this.containerEntries = "";
 		}
 
 		public override void WriteEnd(ScriptContext context) {
-			if (!this.state.q) {
+			if (!this.state.headerWritten) {
 				this.WriteHeader(context);
 			}
 			textWriter.Append(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(ODataResponseWriter.TripleIndent, "<EntityContainer Name=\"", this.containerName, "\"", '\u008D', 169));
@@ -35,7 +35,7 @@ namespace QuadeRix {
 		}
 
 		public override void AddItem(ScriptContext context, ChannelInfo item) {
-			if (!this.state.q) {
+			if (!this.state.headerWritten) {
 				this.WriteHeader(context);
 			}
 			object type = item.udt("odata:type");
@@ -56,11 +56,11 @@ namespace QuadeRix {
 		}
 
 		private void WriteHeader(ScriptContext context) {
-			this.state.q = true;
+			this.state.headerWritten = true;
 			try {
-				if (this.state.U == null) {
+				if (this.state.baseItem == null) {
 					object baseItem = context.PeekBaseItem();
-					this.state.U = baseItem as ChannelInfo;
+					this.state.baseItem = baseItem as ChannelInfo;
 				}
 				if (context.LookupItem(HttpHeaderItem.HttpHeaderName) != null) {
 					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml;charset=utf-8");

@@ -12,8 +12,8 @@ namespace QuadeRix
 	internal sealed class ScheduledTask  
 	{
 		internal sealed class TaskFlags {
-			internal bool q;
-			internal ChannelInfo U;
+			internal bool headerWritten;
+			internal ChannelInfo baseItem;
 		}
 		#region Fields
 
