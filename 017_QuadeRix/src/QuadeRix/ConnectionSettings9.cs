@@ -42,7 +42,7 @@ namespace QuadeRix
 		public ConnectionSettings9(IParamWriter sink)
 		{
 			request = null;
-			eventOptions.F = sink;
+			eventOptions.writer = sink;
 			try
 			{
 				request = new UrlEncodedFormRequest(this, this);
@@ -74,7 +74,7 @@ namespace QuadeRix
 
 		public void SetEventSink(IParamWriter sink)
 		{
-			eventOptions.F = sink;
+			eventOptions.writer = sink;
 		}
 
 		public string GetUser()
@@ -1362,89 +1362,89 @@ namespace QuadeRix
 
 		public virtual void NotifyStatusChanged(int code, string text)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnChannelMessage(code, text);
+				eventOptions.writer.OnChannelMessage(code, text);
 			}
 		}
 
 		public virtual void NotifyRequestAdded(string name, int index, string value)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnRecordUpdate(name, index, value);
+				eventOptions.writer.OnRecordUpdate(name, index, value);
 			}
 		}
 
 		public virtual void NotifyErrorReported(int code, string text)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnStatusText(code, text);
+				eventOptions.writer.OnStatusText(code, text);
 			}
 		}
 
 		public virtual void NotifyCancelled(int code)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnCodeReceived(code);
+				eventOptions.writer.OnCodeReceived(code);
 			}
 		}
 
 		public virtual void NotifyWarning(int code, string text)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnErrorReport(code, text);
+				eventOptions.writer.OnErrorReport(code, text);
 			}
 		}
 
 		public virtual void NotifyProgressText(string name, string text)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnNameChanged(name, text);
+				eventOptions.writer.OnNameChanged(name, text);
 			}
 		}
 
 		public virtual void NotifyFlagsChanged(string name, bool[] flags)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnFlagsChanged(name, flags);
+				eventOptions.writer.OnFlagsChanged(name, flags);
 			}
 		}
 
 		public virtual void NotifyRecordUpdated(string name, string value, string source, string target, string extra, bool flag)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnRequestDetails(name, value, source, target, extra, flag);
+				eventOptions.writer.OnRequestDetails(name, value, source, target, extra, flag);
 			}
 		}
 
 		public virtual void NotifyClosed(int code)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnStatusCode(code);
+				eventOptions.writer.OnStatusCode(code);
 			}
 		}
 
 		public virtual void NotifyMessageReceived(string name, int index, string value)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnEntryAdded(name, index, value);
+				eventOptions.writer.OnEntryAdded(name, index, value);
 			}
 		}
 
 		public virtual void NotifyDataReceived(int code, long offset, int length, byte[] data)
 		{
-			if (eventOptions.F != null)
+			if (eventOptions.writer != null)
 			{
-				eventOptions.F.OnPayloadReceived(code, offset, length, data);
+				eventOptions.writer.OnPayloadReceived(code, offset, length, data);
 			}
 		}
 	}

@@ -96,7 +96,7 @@ namespace QuadeRix
             // and ResolveConnection need no null guard.
             this.state = new ScriptEvent.EventTarget();
             this.initialized = false;
-            this.state.P = new string[0];
+            this.state.assemblyPaths = new string[0];
         }
 
         /// <summary>
@@ -128,30 +128,30 @@ namespace QuadeRix
         /// </summary>
         public string GetConnectionString()
         {
-            if (!(this.state.Q != null && this.state.Q.Length > 0))
-                this.state.Q = this.ProviderName();
-            if (this.state.P.Length > 0)
+            if (!(this.state.connectionString != null && this.state.connectionString.Length > 0))
+                this.state.connectionString = this.ProviderName();
+            if (this.state.assemblyPaths.Length > 0)
             {
                 DbConnection connection = this.CreateDefaultConnection();
                 if (connection != null)
                     connection.Dispose();
             }
-            return this.state.Q;
+            return this.state.connectionString;
         }
 
         public void SetConnectionString(string c)
         {
-            this.state.Q = c;
+            this.state.connectionString = c;
         }
 
         /// <summary>
-        /// A null argument is ignored, which keeps P non-null.
+        /// A null argument is ignored, which keeps assemblyPaths non-null.
         /// </summary>
         public void SetAssemblyPaths(string[] c)
         {
             if (c == null)
                 return;
-            this.state.P = c;
+            this.state.assemblyPaths = c;
         }
 
         private DbConnection CreateDefaultConnection()
@@ -168,12 +168,12 @@ namespace QuadeRix
         private DbConnection ResolveConnection(out string c)
         {
             c = "";
-            if (string.IsNullOrEmpty(this.state.Q))
-                this.state.Q = this.ProviderName();
-            DbConnection connection = this.CreateConnection(this.state.Q, out c);
-            if (connection == null && this.state.P.Length > 0)
+            if (string.IsNullOrEmpty(this.state.connectionString))
+                this.state.connectionString = this.ProviderName();
+            DbConnection connection = this.CreateConnection(this.state.connectionString, out c);
+            if (connection == null && this.state.assemblyPaths.Length > 0)
             {
-                string[] paths = this.state.P;
+                string[] paths = this.state.assemblyPaths;
                 int index = 0;
                 while (index < paths.Length)
                 {
@@ -213,7 +213,7 @@ namespace QuadeRix
             if (string.Compare(c, "Community.CsharpSqlite.SQLiteClient.SqliteConnection", true) == 0)
             {
                 connection = new Community.CsharpSqlite.SQLiteClient.SqliteConnection();
-                this.state.Q = c;
+                this.state.connectionString = c;
             }
             bool flag;
             if (!(connection is DbConnection))
@@ -225,7 +225,7 @@ namespace QuadeRix
             else
                 flag = true;
             if (!flag)
-                this.state.Q = c;
+                this.state.connectionString = c;
             return connection as DbConnection;
         }
 
@@ -283,12 +283,12 @@ namespace QuadeRix
                             if (instance is DbProviderFactory)
                             {
                                 dbConnection1 = ((DbProviderFactory)instance).CreateConnection();
-                                this.state.Q = c;
+                                this.state.connectionString = c;
                             }
                             else if (instance is DbConnection)
                             {
                                 dbConnection1 = (DbConnection)instance;
-                                this.state.Q = c;
+                                this.state.connectionString = c;
                             }
                         }
                     }
@@ -396,14 +396,14 @@ namespace QuadeRix
         /// </summary>
         public virtual IdentifierQuoter GetSettings()
         {
-            if (this.state.l == null)
-                this.state.l = new IdentifierQuoter(this.QuoteFormat(), this.ParameterPrefix(), this.UsesPositionalParameters(), this.UsesNamedParameters(), this.SupportsTableRename(), this.SupportsDescribe(), this.SupportsBatching());
-            return this.state.l as IdentifierQuoter;
+            if (this.state.quoter == null)
+                this.state.quoter = new IdentifierQuoter(this.QuoteFormat(), this.ParameterPrefix(), this.UsesPositionalParameters(), this.UsesNamedParameters(), this.SupportsTableRename(), this.SupportsDescribe(), this.SupportsBatching());
+            return this.state.quoter as IdentifierQuoter;
         }
 
         public void SetSettings(IdentifierQuoter c)
         {
-            this.state.l = c;
+            this.state.quoter = c;
         }
 
         public virtual string ParameterPrefix()

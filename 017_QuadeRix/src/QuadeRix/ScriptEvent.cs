@@ -9,12 +9,12 @@ namespace QuadeRix
 	internal sealed class ScriptEvent
 	{
 		internal sealed class EventOptions {
-			internal IParamWriter F;
+			internal IParamWriter writer;
 		}
 		internal sealed class EventTarget {
-			internal IdentifierQuoter l;
-			internal string[] P;
-			internal string Q;
+			internal IdentifierQuoter quoter;
+			internal string[] assemblyPaths;
+			internal string connectionString;
 		}
 		public ChannelInfo variables;
 		public ChannelInfo parameters;
