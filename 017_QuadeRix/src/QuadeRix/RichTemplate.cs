@@ -4,16 +4,16 @@ namespace QuadeRix
 
     internal sealed class RichTemplate : IResettable, IKeywordResolver
     {
-        private SecretList.SecretHolder o;
+        private SecretList.SecretHolder templateHolder;
 
         public RichTemplate(string excelTemplate, string tempTitle)
         {
-            this.o = new SecretList.SecretHolder();
-            this.o.Owner = null;
+            this.templateHolder = new SecretList.SecretHolder();
+            this.templateHolder.Owner = null;
             string left = RsbUtilities.TryGetNonEmpty(excelTemplate);
             if (RsbUtilities.MatchesOrBothNull(left, ".xlsx"))
             {
-                this.o.Owner = new ExcelTemplate(excelTemplate, tempTitle);
+                this.templateHolder.Owner = new ExcelTemplate(excelTemplate, tempTitle);
             }
             else
             {
@@ -23,18 +23,18 @@ namespace QuadeRix
 
         public HelpPageBase GetRootKeyWord()
         {
-            INodeVisitor reader = this.o.Owner.GetRootKeyWord();
+            INodeVisitor reader = this.templateHolder.Owner.GetRootKeyWord();
             return (reader as HelpPageBase);
         }
 
         public void ExecRSB(ScriptContext profile_RST)
         {
-            this.o.Owner.ExecRSB(profile_RST);
+            this.templateHolder.Owner.ExecRSB(profile_RST);
         }
 
         public void Reset()
         {
-            this.o.Owner.Reset();
+            this.templateHolder.Owner.Reset();
         }
 
     	internal static string DecodeUrlText<T0>(T0 text, char key1, int key2) where T0 : class { return MelmeTro.core.j2cs.CHttpUtility.UrlDecode((string)(object)text); }
