@@ -88,7 +88,7 @@ namespace QuadeRix
       }
 
       // After ')', PU() must succeed; otherwise the next token is reported as a syntax error.
-      if (!reader.PU())
+      if (!reader.IsAtStatementEnd())
       {
         throw reader.j(
           ExceptionFactory.o("Syntax error near [{0}]", reader.D().Text));

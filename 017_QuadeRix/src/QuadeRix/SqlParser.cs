@@ -824,7 +824,7 @@ namespace QuadeRix
         public int Position() { return GetPosition(); }
         public void MoveBack() { StepBack(); }
         // True when nothing but blanks or a ';' is left, so the statement ends here.
-        public bool PU() { return PeekToken().IsEmpty(); }
+        public bool IsAtStatementEnd() { return PeekToken().IsEmpty(); }
         // The count of open parentheses of the nested sources the query is parsing.
         internal int Depth;
         internal int F { get { return Depth; } }

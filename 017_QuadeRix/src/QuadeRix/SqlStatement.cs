@@ -581,7 +581,7 @@ namespace QuadeRix {
 				// Parsing stops at the first statement that carries an error, and that statement
 				// is kept as the last element. An empty token after a statement is consumed, so
 				// separators between statements do not yield empty statements.
-				while (!reader.PU()) {
+				while (!reader.IsAtStatementEnd()) {
 					statement = ParseNext(reader, skipQualification);
 					if (statement == null) {
 						continue;
