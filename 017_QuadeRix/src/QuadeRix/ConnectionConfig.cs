@@ -83,33 +83,33 @@ namespace QuadeRix
 		/// </summary>
 		public int GetFlags()
 		{
-			return this.font.DirtyFlags | (this.border.R != 0 ? 512 : 0);
+			return this.font.DirtyFlags | (this.border.changed != 0 ? 512 : 0);
 		}
 
 		// The left, right, top, bottom, inner horizontal and inner vertical borders: style and color.
-		public int GetRetries() { return this.border.indexedKey; }
-		public void SetRetries(int value) { this.border.indexedKey = value; this.border.R = 1; }
-		public string GetDomain() { return this.border.autoKey; }
-		public void SetDomain(string value) { this.border.autoKey = value; this.border.R = 1; }
-		public int GetMode() { return this.border.tintKey; }
-		public void SetMode(int value) { this.border.tintKey = value; this.border.R = 1; }
-		public string GetSecret() { return this.border.rgbKey; }
-		public void SetSecret(string value) { this.border.rgbKey = value; this.border.R = 1; }
-		public int GetDelay() { return this.border.dmd; }
-		public void SetDelay(int value) { this.border.dmd = value; this.border.R = 1; }
-		public string GetTags() { return this.border.themeKey; }
-		public void SetTags(string value) { this.border.themeKey = value; this.border.R = 1; }
-		public int GetTimeout() { return this.border.d; }
-		public void SetTimeout(int value) { this.border.d = value; this.border.R = 1; }
-		public string GetLabel() { return this.border.y; }
-		public void SetLabel(string value) { this.border.y = value; this.border.R = 1; }
-		public int GetProtocol() { return this.border.F; }
-		public void SetProtocol(int value) { this.border.F = value; this.border.R = 1; }
-		public string GetUserName() { return this.border.dme; }
-		public void SetUserName(string value) { this.border.dme = value; this.border.R = 1; }
-		public int GetLimit() { return this.border.L; }
-		public void SetLimit(int value) { this.border.L = value; this.border.R = 1; }
-		public string GetAccount() { return this.border.b; }
-		public void SetAccount(string value) { this.border.b = value; this.border.R = 1; }
+		public int GetRetries() { return this.border.leftStyle; }
+		public void SetRetries(int value) { this.border.leftStyle = value; this.border.changed = 1; }
+		public string GetDomain() { return this.border.leftColor; }
+		public void SetDomain(string value) { this.border.leftColor = value; this.border.changed = 1; }
+		public int GetMode() { return this.border.rightStyle; }
+		public void SetMode(int value) { this.border.rightStyle = value; this.border.changed = 1; }
+		public string GetSecret() { return this.border.rightColor; }
+		public void SetSecret(string value) { this.border.rightColor = value; this.border.changed = 1; }
+		public int GetDelay() { return this.border.topStyle; }
+		public void SetDelay(int value) { this.border.topStyle = value; this.border.changed = 1; }
+		public string GetTags() { return this.border.topColor; }
+		public void SetTags(string value) { this.border.topColor = value; this.border.changed = 1; }
+		public int GetTimeout() { return this.border.bottomStyle; }
+		public void SetTimeout(int value) { this.border.bottomStyle = value; this.border.changed = 1; }
+		public string GetLabel() { return this.border.bottomColor; }
+		public void SetLabel(string value) { this.border.bottomColor = value; this.border.changed = 1; }
+		public int GetProtocol() { return this.border.innerHorizontalStyle; }
+		public void SetProtocol(int value) { this.border.innerHorizontalStyle = value; this.border.changed = 1; }
+		public string GetUserName() { return this.border.innerHorizontalColor; }
+		public void SetUserName(string value) { this.border.innerHorizontalColor = value; this.border.changed = 1; }
+		public int GetLimit() { return this.border.innerVerticalStyle; }
+		public void SetLimit(int value) { this.border.innerVerticalStyle = value; this.border.changed = 1; }
+		public string GetAccount() { return this.border.innerVerticalColor; }
+		public void SetAccount(string value) { this.border.innerVerticalColor = value; this.border.changed = 1; }
 	}
 }

@@ -620,18 +620,18 @@ namespace QuadeRix
         public CellStyle Clone()
         {
             CellStyle result = new CellStyle();
-            result.autoKey = autoKey;
-            result.indexedKey = indexedKey;
-            result.rgbKey = rgbKey;
-            result.tintKey = tintKey;
-            result.themeKey = themeKey;
-            result.dmd = dmd;
-            result.y = y;
-            result.d = d;
-            result.dme = dme;
-            result.F = F;
-            result.b = b;
-            result.L = L;
+            result.leftColor = leftColor;
+            result.leftStyle = leftStyle;
+            result.rightColor = rightColor;
+            result.rightStyle = rightStyle;
+            result.topColor = topColor;
+            result.topStyle = topStyle;
+            result.bottomColor = bottomColor;
+            result.bottomStyle = bottomStyle;
+            result.innerHorizontalColor = innerHorizontalColor;
+            result.innerHorizontalStyle = innerHorizontalStyle;
+            result.innerVerticalColor = innerVerticalColor;
+            result.innerVerticalStyle = innerVerticalStyle;
 
             return result;
         }
@@ -641,34 +641,34 @@ namespace QuadeRix
         /// </summary>
         public bool SameAs(CellStyle a)
         {
-            return indexedKey == a.indexedKey && string.Equals(autoKey, a.autoKey) && tintKey == a.tintKey && string.Equals(rgbKey, a.rgbKey) && dmd == a.dmd && string.Equals(themeKey, a.themeKey) && d == a.d && string.Equals(y, a.y) && string.Equals(dme, a.dme) && F == a.F && b.Equals(a.b) && L == a.L;
+            return leftStyle == a.leftStyle && string.Equals(leftColor, a.leftColor) && rightStyle == a.rightStyle && string.Equals(rightColor, a.rightColor) && topStyle == a.topStyle && string.Equals(topColor, a.topColor) && bottomStyle == a.bottomStyle && string.Equals(bottomColor, a.bottomColor) && string.Equals(innerHorizontalColor, a.innerHorizontalColor) && innerHorizontalStyle == a.innerHorizontalStyle && innerVerticalColor.Equals(a.innerVerticalColor) && innerVerticalStyle == a.innerVerticalStyle;
         }
 
-        public string autoKey = "auto=;indexed=;rgb=;tint=;theme=";
+        public string leftColor = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int indexedKey = 0;
+        public int leftStyle = 0;
 
-        public string rgbKey = "auto=;indexed=;rgb=;tint=;theme=";
+        public string rightColor = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int tintKey = 0;
+        public int rightStyle = 0;
 
-        public string themeKey = "auto=;indexed=;rgb=;tint=;theme=";
+        public string topColor = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int dmd = 0;
+        public int topStyle = 0;
 
-        public string y = "auto=;indexed=;rgb=;tint=;theme=";
+        public string bottomColor = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int d = 0;
+        public int bottomStyle = 0;
 
-        public string dme = "auto=;indexed=;rgb=;tint=;theme=";
+        public string innerHorizontalColor = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int F = 0;
+        public int innerHorizontalStyle = 0;
 
-        public string b = "auto=;indexed=;rgb=;tint=;theme=";
+        public string innerVerticalColor = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int L = 0;
+        public int innerVerticalStyle = 0;
 
-        public int R = 0;
+        public int changed = 0;
 
         public static CellStyle Default = new CellStyle();
 

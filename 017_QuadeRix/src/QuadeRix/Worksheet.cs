@@ -658,7 +658,7 @@ namespace QuadeRix
 
 			if (font.DirtyFlags == 0)
 				font = null;
-			if (border.R == 0)
+			if (border.changed == 0)
 				border = null;
 
 			if (range.status == 0)
@@ -1706,25 +1706,25 @@ namespace QuadeRix
 			CellStyle border = this.GetRangeBorder(range);
 			this.borderGrid.SetRange(range.firstRow, range.firstColumn, range.RowCount(), range.ColumnCount(), null);
 
-			if (border.d != 100)
+			if (border.bottomStyle != 100)
 			{
 				for (int column = range.firstColumn; column <= range.lastColumn; column++)
-					this.SetBorderSide(range.lastRow, column, 1, border.y, border.d, false);
+					this.SetBorderSide(range.lastRow, column, 1, border.bottomColor, border.bottomStyle, false);
 			}
-			if (border.dmd != 100)
+			if (border.topStyle != 100)
 			{
 				for (int column = range.firstColumn; column <= range.lastColumn; column++)
-					this.SetBorderSide(range.firstRow, column, 0, border.themeKey, border.dmd, false);
+					this.SetBorderSide(range.firstRow, column, 0, border.topColor, border.topStyle, false);
 			}
-			if (border.indexedKey != 100)
+			if (border.leftStyle != 100)
 			{
 				for (int row = range.firstRow; row <= range.lastRow; row++)
-					this.SetBorderSide(row, range.firstColumn, 2, border.autoKey, border.indexedKey, false);
+					this.SetBorderSide(row, range.firstColumn, 2, border.leftColor, border.leftStyle, false);
 			}
-			if (border.tintKey != 100)
+			if (border.rightStyle != 100)
 			{
 				for (int row = range.firstRow; row <= range.lastRow; row++)
-					this.SetBorderSide(row, range.lastColumn, 3, border.rgbKey, border.tintKey, false);
+					this.SetBorderSide(row, range.lastColumn, 3, border.rightColor, border.rightStyle, false);
 			}
 		}
 
@@ -1806,28 +1806,28 @@ namespace QuadeRix
 			int[] weight = new int[1];
 
 			this.GetCommonBorderSide(range, 0, color, weight);
-			border.themeKey = color[0];
-			border.dmd = weight[0];
+			border.topColor = color[0];
+			border.topStyle = weight[0];
 
 			this.GetCommonBorderSide(range, 1, color, weight);
-			border.y = color[0];
-			border.d = weight[0];
+			border.bottomColor = color[0];
+			border.bottomStyle = weight[0];
 
 			this.GetCommonBorderSide(range, 2, color, weight);
-			border.autoKey = color[0];
-			border.indexedKey = weight[0];
+			border.leftColor = color[0];
+			border.leftStyle = weight[0];
 
 			this.GetCommonBorderSide(range, 3, color, weight);
-			border.rgbKey = color[0];
-			border.tintKey = weight[0];
+			border.rightColor = color[0];
+			border.rightStyle = weight[0];
 
 			this.GetCommonBorderSide(range, 4, color, weight);
-			border.dme = color[0];
-			border.F = weight[0];
+			border.innerHorizontalColor = color[0];
+			border.innerHorizontalStyle = weight[0];
 
 			this.GetCommonBorderSide(range, 5, color, weight);
-			border.b = color[0];
-			border.L = weight[0];
+			border.innerVerticalColor = color[0];
+			border.innerVerticalStyle = weight[0];
 
 			return border;
 		}
@@ -1970,23 +1970,23 @@ namespace QuadeRix
 				border = new CellStyle();
 			if (side == 0)
 			{
-				color[0] = border.themeKey;
-				weight[0] = border.dmd;
+				color[0] = border.topColor;
+				weight[0] = border.topStyle;
 			}
 			else if (side == 1)
 			{
-				color[0] = border.y;
-				weight[0] = border.d;
+				color[0] = border.bottomColor;
+				weight[0] = border.bottomStyle;
 			}
 			else if (side == 2)
 			{
-				color[0] = border.autoKey;
-				weight[0] = border.indexedKey;
+				color[0] = border.leftColor;
+				weight[0] = border.leftStyle;
 			}
 			else if (side == 3)
 			{
-				color[0] = border.rgbKey;
-				weight[0] = border.tintKey;
+				color[0] = border.rightColor;
+				weight[0] = border.rightStyle;
 			}
 		}
 
@@ -2002,50 +2002,50 @@ namespace QuadeRix
 			}
 
 			CellStyle current = this.GetRangeBorder(range);
-			if (border.dmd != 0 || current.dmd != 0)
+			if (border.topStyle != 0 || current.topStyle != 0)
 			{
 				for (int column = range.firstColumn; column <= range.lastColumn; column++)
-					this.SetBorderSide(range.firstRow, column, 0, border.themeKey, border.dmd, true);
+					this.SetBorderSide(range.firstRow, column, 0, border.topColor, border.topStyle, true);
 			}
-			if (border.d != 0 || current.d != 0)
+			if (border.bottomStyle != 0 || current.bottomStyle != 0)
 			{
 				for (int column = range.firstColumn; column <= range.lastColumn; column++)
-					this.SetBorderSide(range.lastRow, column, 1, border.y, border.d, true);
+					this.SetBorderSide(range.lastRow, column, 1, border.bottomColor, border.bottomStyle, true);
 			}
-			if (border.indexedKey != 0 || current.indexedKey != 0)
+			if (border.leftStyle != 0 || current.leftStyle != 0)
 			{
 				for (int row = range.firstRow; row <= range.lastRow; row++)
-					this.SetBorderSide(row, range.firstColumn, 2, border.autoKey, border.indexedKey, true);
+					this.SetBorderSide(row, range.firstColumn, 2, border.leftColor, border.leftStyle, true);
 			}
-			if (border.tintKey != 0 || current.tintKey != 0)
+			if (border.rightStyle != 0 || current.rightStyle != 0)
 			{
 				for (int row = range.firstRow; row <= range.lastRow; row++)
-					this.SetBorderSide(row, range.lastColumn, 3, border.rgbKey, border.tintKey, true);
+					this.SetBorderSide(row, range.lastColumn, 3, border.rightColor, border.rightStyle, true);
 			}
-			if (border.F != 0 || current.F != 0)
+			if (border.innerHorizontalStyle != 0 || current.innerHorizontalStyle != 0)
 			{
 				for (int row = range.firstRow; row < range.lastRow; row++)
 				{
 					for (int column = range.firstColumn; column <= range.lastColumn; column++)
-						this.SetBorderSide(row, column, 1, border.dme, border.F, false);
+						this.SetBorderSide(row, column, 1, border.innerHorizontalColor, border.innerHorizontalStyle, false);
 				}
 				for (int row = range.firstRow + 1; row <= range.lastRow; row++)
 				{
 					for (int column = range.firstColumn; column <= range.lastColumn; column++)
-						this.SetBorderSide(row, column, 0, border.dme, border.F, false);
+						this.SetBorderSide(row, column, 0, border.innerHorizontalColor, border.innerHorizontalStyle, false);
 				}
 			}
-			if (border.L != 0 || current.L != 0)
+			if (border.innerVerticalStyle != 0 || current.innerVerticalStyle != 0)
 			{
 				for (int row = range.firstRow; row <= range.lastRow; row++)
 				{
 					for (int column = range.firstColumn; column < range.lastColumn; column++)
-						this.SetBorderSide(row, column, 3, border.b, border.L, false);
+						this.SetBorderSide(row, column, 3, border.innerVerticalColor, border.innerVerticalStyle, false);
 				}
 				for (int row = range.firstRow; row <= range.lastRow; row++)
 				{
 					for (int column = range.firstColumn + 1; column <= range.lastColumn; column++)
-						this.SetBorderSide(row, column, 2, border.b, border.L, false);
+						this.SetBorderSide(row, column, 2, border.innerVerticalColor, border.innerVerticalStyle, false);
 				}
 			}
 		}
@@ -2064,29 +2064,29 @@ namespace QuadeRix
 
 			if (side == 2)
 			{
-				border.autoKey = color;
-				border.indexedKey = weight;
+				border.leftColor = color;
+				border.leftStyle = weight;
 				if (clearNeighbour)
 					this.ClearBorderSide(row, column - 1, 3);
 			}
 			else if (side == 3)
 			{
-				border.rgbKey = color;
-				border.tintKey = weight;
+				border.rightColor = color;
+				border.rightStyle = weight;
 				if (clearNeighbour)
 					this.ClearBorderSide(row, column + 1, 2);
 			}
 			else if (side == 0)
 			{
-				border.themeKey = color;
-				border.dmd = weight;
+				border.topColor = color;
+				border.topStyle = weight;
 				if (clearNeighbour)
 					this.ClearBorderSide(row - 1, column, 1);
 			}
 			else if (side == 1)
 			{
-				border.y = color;
-				border.d = weight;
+				border.bottomColor = color;
+				border.bottomStyle = weight;
 				if (clearNeighbour)
 					this.ClearBorderSide(row + 1, column, 0);
 			}
@@ -2106,23 +2106,23 @@ namespace QuadeRix
 				this.borderGrid.SetValue(row, column, border);
 				if (side == 2)
 				{
-					border.autoKey = "auto=;indexed=;rgb=;tint=;theme=";
-					border.indexedKey = 0;
+					border.leftColor = "auto=;indexed=;rgb=;tint=;theme=";
+					border.leftStyle = 0;
 				}
 				else if (side == 3)
 				{
-					border.rgbKey = "auto=;indexed=;rgb=;tint=;theme=";
-					border.tintKey = 0;
+					border.rightColor = "auto=;indexed=;rgb=;tint=;theme=";
+					border.rightStyle = 0;
 				}
 				else if (side == 0)
 				{
-					border.themeKey = "auto=;indexed=;rgb=;tint=;theme=";
-					border.dmd = 0;
+					border.topColor = "auto=;indexed=;rgb=;tint=;theme=";
+					border.topStyle = 0;
 				}
 				else if (side == 1)
 				{
-					border.y = "auto=;indexed=;rgb=;tint=;theme=";
-					border.d = 0;
+					border.bottomColor = "auto=;indexed=;rgb=;tint=;theme=";
+					border.bottomStyle = 0;
 				}
 			}
 		}
@@ -2154,25 +2154,25 @@ namespace QuadeRix
 		private CellStyle IntersectBorders(CellStyle first, CellStyle second)
 		{
 			CellStyle result = second.Clone();
-			if (!(second.d == first.d && TextHelper2.Matches<string, string>(second.y, first.y, 77, 122)))
+			if (!(second.bottomStyle == first.bottomStyle && TextHelper2.Matches<string, string>(second.bottomColor, first.bottomColor, 77, 122)))
 			{
-				result.d = 0;
-				result.y = "auto=;indexed=;rgb=;tint=;theme=";
+				result.bottomStyle = 0;
+				result.bottomColor = "auto=;indexed=;rgb=;tint=;theme=";
 			}
-			if (!(second.dmd == first.dmd && TextHelper2.Matches<string, string>(second.themeKey, first.themeKey, 262, 305)))
+			if (!(second.topStyle == first.topStyle && TextHelper2.Matches<string, string>(second.topColor, first.topColor, 262, 305)))
 			{
-				result.dmd = 0;
-				result.themeKey = "auto=;indexed=;rgb=;tint=;theme=";
+				result.topStyle = 0;
+				result.topColor = "auto=;indexed=;rgb=;tint=;theme=";
 			}
-			if (!(second.indexedKey == first.indexedKey && TextHelper2.Matches<string, string>(second.autoKey, first.autoKey, 417, 406)))
+			if (!(second.leftStyle == first.leftStyle && TextHelper2.Matches<string, string>(second.leftColor, first.leftColor, 417, 406)))
 			{
-				result.indexedKey = 0;
-				result.autoKey = "auto=;indexed=;rgb=;tint=;theme=";
+				result.leftStyle = 0;
+				result.leftColor = "auto=;indexed=;rgb=;tint=;theme=";
 			}
-			if (!(second.tintKey == first.tintKey && TextHelper2.Matches<string, string>(second.rgbKey, first.rgbKey, 265, 318)))
+			if (!(second.rightStyle == first.rightStyle && TextHelper2.Matches<string, string>(second.rightColor, first.rightColor, 265, 318)))
 			{
-				result.tintKey = 0;
-				result.rgbKey = "auto=;indexed=;rgb=;tint=;theme=";
+				result.rightStyle = 0;
+				result.rightColor = "auto=;indexed=;rgb=;tint=;theme=";
 			}
 			return result;
 		}
@@ -2185,25 +2185,25 @@ namespace QuadeRix
 			CellStyle result = target.Clone();
 			if (source == null)
 				return result;
-			if (source.dmd != 0)
+			if (source.topStyle != 0)
 			{
-				result.dmd = source.dmd;
-				result.themeKey = source.themeKey;
+				result.topStyle = source.topStyle;
+				result.topColor = source.topColor;
 			}
-			if (source.d != 0)
+			if (source.bottomStyle != 0)
 			{
-				result.d = source.d;
-				result.y = source.y;
+				result.bottomStyle = source.bottomStyle;
+				result.bottomColor = source.bottomColor;
 			}
-			if (source.tintKey != 0)
+			if (source.rightStyle != 0)
 			{
-				result.tintKey = source.tintKey;
-				result.rgbKey = source.rgbKey;
+				result.rightStyle = source.rightStyle;
+				result.rightColor = source.rightColor;
 			}
-			if (source.indexedKey != 0)
+			if (source.leftStyle != 0)
 			{
-				result.indexedKey = source.indexedKey;
-				result.autoKey = source.autoKey;
+				result.leftStyle = source.leftStyle;
+				result.leftColor = source.leftColor;
 			}
 			return result;
 		}
@@ -2263,25 +2263,25 @@ namespace QuadeRix
 			else
 			{
 				CellStyle inner = new CellStyle();
-				inner.indexedKey = inner.tintKey = border.L;
-				inner.rgbKey = border.b;
-				inner.autoKey = border.b;
-				inner.dmd = inner.d = border.F;
-				inner.y = border.dme;
-				inner.themeKey = border.dme;
+				inner.leftStyle = inner.rightStyle = border.innerVerticalStyle;
+				inner.rightColor = border.innerVerticalColor;
+				inner.leftColor = border.innerVerticalColor;
+				inner.topStyle = inner.bottomStyle = border.innerHorizontalStyle;
+				inner.bottomColor = border.innerHorizontalColor;
+				inner.topColor = border.innerHorizontalColor;
 
 				for (column = range.firstColumn; column <= range.lastColumn; column++)
 				{
 					CellStyle columnBorder = inner.Clone();
 					if (column == range.firstColumn)
 					{
-						columnBorder.indexedKey = border.indexedKey;
-						columnBorder.autoKey = border.autoKey;
+						columnBorder.leftStyle = border.leftStyle;
+						columnBorder.leftColor = border.leftColor;
 					}
 					if (column == range.lastColumn)
 					{
-						columnBorder.tintKey = border.tintKey;
-						columnBorder.rgbKey = border.rgbKey;
+						columnBorder.rightStyle = border.rightStyle;
+						columnBorder.rightColor = border.rightColor;
 					}
 					this.formats.SetColumnBorder(column, columnBorder);
 				}
@@ -2309,25 +2309,25 @@ namespace QuadeRix
 			else
 			{
 				CellStyle inner = new CellStyle();
-				inner.indexedKey = inner.tintKey = border.L;
-				inner.rgbKey = border.b;
-				inner.autoKey = border.b;
-				inner.dmd = inner.d = border.F;
-				inner.y = border.dme;
-				inner.themeKey = border.dme;
+				inner.leftStyle = inner.rightStyle = border.innerVerticalStyle;
+				inner.rightColor = border.innerVerticalColor;
+				inner.leftColor = border.innerVerticalColor;
+				inner.topStyle = inner.bottomStyle = border.innerHorizontalStyle;
+				inner.bottomColor = border.innerHorizontalColor;
+				inner.topColor = border.innerHorizontalColor;
 
 				for (row = range.firstRow; row <= range.lastRow; row++)
 				{
 					CellStyle rowBorder = inner.Clone();
 					if (row == range.firstRow)
 					{
-						rowBorder.dmd = border.dmd;
-						rowBorder.themeKey = border.themeKey;
+						rowBorder.topStyle = border.topStyle;
+						rowBorder.topColor = border.topColor;
 					}
 					if (row == range.lastRow)
 					{
-						rowBorder.d = border.d;
-						rowBorder.y = border.y;
+						rowBorder.bottomStyle = border.bottomStyle;
+						rowBorder.bottomColor = border.bottomColor;
 					}
 					this.formats.SetRowBorder(row, rowBorder);
 				}
