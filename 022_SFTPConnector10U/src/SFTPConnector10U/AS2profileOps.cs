@@ -21,7 +21,7 @@ namespace SFTPConnector10U {
 				}
 				Save(Value, context);
 			} catch(Exception ex) {
-				throw As2Helpers.CreateError("SetSelf", StringHelper.Qx(ex));
+				throw As2Helpers.CreateError("SetSelf", StringHelper.ExceptionMessage(ex));
 			} finally {
 				context.PushItem();
 			}
@@ -29,18 +29,18 @@ namespace SFTPConnector10U {
 		void Save(string dataDir, RSBContext context) {
 			QuadeRix.ProfileManager m = new QuadeRix.ProfileManager(this, this);
 			// me.cfg is written into the data directory, which is made here on first use.
-			if(!StringHelper.Z(dataDir)) Directory.CreateDirectory(dataDir);
+			if(!StringHelper.IsNullOrEmpty(dataDir)) Directory.CreateDirectory(dataDir);
 			m.GetConfigValue(dataDir);
 			m.SetPartnerName("self");
 			string organization_;
 			
 			organization_ = context.GetInput("orgname");
-			if(!StringHelper.Z(organization_)) {
+			if(!StringHelper.IsNullOrEmpty(organization_)) {
 				Da(m, "Organization", organization_);
 			}
 			
 			string email = context.GetInput("email");
-			if(!StringHelper.Z(email)) {
+			if(!StringHelper.IsNullOrEmpty(email)) {
 				Da(m, "Email", email);
 			}
 			
@@ -63,7 +63,7 @@ namespace SFTPConnector10U {
 				try {
 					string name = context.GetInput("headername", i);
 					string value = context.GetInput("headervalue", i);
-					if(!StringHelper.Z(name)) {
+					if(!StringHelper.IsNullOrEmpty(name)) {
 						Da(m, "Header_" + name, value);
 					}
 				} catch(RSBException) {
@@ -71,7 +71,7 @@ namespace SFTPConnector10U {
 			}
 			
 			string ftype_ = context.GetInput("fwtype");
-			if(!StringHelper.Z(ftype_)) {
+			if(!StringHelper.IsNullOrEmpty(ftype_)) {
 				ftype_ = ftype_.ToLower();
 				if(CodeLengthEncoder.AreStringsEqual("none", ftype_, '\u02C0', 756)) {
 					ftype_ = "0";
@@ -98,7 +98,7 @@ namespace SFTPConnector10U {
 				Da(m, "FirewallUser", context.GetInput("fwuser"));
 				Da(m, "FirewallPassword", context.GetInput("fwpassword"));
 				string proxyAuthScheme = context.GetInput("pxauthscheme");
-				if(!StringHelper.Z(proxyAuthScheme)) {
+				if(!StringHelper.IsNullOrEmpty(proxyAuthScheme)) {
 					proxyAuthScheme = proxyAuthScheme.ToLower();
 					if(CodeLengthEncoder.AreStringsEqual("basic", proxyAuthScheme, '\u026B', 607)) {
 						proxyAuthScheme = "0";
@@ -181,8 +181,8 @@ namespace SFTPConnector10U {
 				return (path);
 			}
 			try {
-				if(!StringHelper.x(path) && StringHelper.x(StringHelper.i(dataDir, path))) {
-					path = StringHelper.i(dataDir, path);
+				if(!StringHelper.FileExists(path) && StringHelper.FileExists(StringHelper.CombineRelativePath(dataDir, path))) {
+					path = StringHelper.CombineRelativePath(dataDir, path);
 				}
 			} catch(Exception) {
 			}
@@ -197,14 +197,14 @@ namespace SFTPConnector10U {
 			return "<rsb:info desc='Receive files included in the HTTP request. The file content is sent using the input type=file element and encoded as multipart form data.'>" + HttpOpsl.HttpOptionNames.GetNamespace("http") + "<input name='inputname#' desc='The name of the file input tag.' required='true'/><input name='path#' desc='Save received data to the path.'/><input name='filename#' desc='The name of the received file.'/><output name='filename#' desc='The name of the received file.'/><output name='filedata#' desc='The data of the received file.  This parameter will output if the path parameter is not specified.'/></rsb:info>";
 		}
 		public void Exec(RSBContext context) {
-			HttpRequest request = (HttpRequest)StringHelper.QK(context).GetRequest();
+			HttpRequest request = (HttpRequest)StringHelper.GetHttpService(context).GetRequest();
 			PropertyTable paths = new PropertyTable();
 			PropertyTable filenames = new PropertyTable();
 			for (int i = 0; i < context.GetInputCount("inputname"); i++) {
 				string inputName = context.GetInput("inputname", i);
 				string path = context.GetInput("path", i);
 				string filename = context.GetInput("filename", i);
-				if(!StringHelper.Z(inputName)) {
+				if(!StringHelper.IsNullOrEmpty(inputName)) {
 					if((path != null)) {
 						paths.ReplaceValue(inputName, path);
 					} else {
@@ -232,15 +232,15 @@ namespace SFTPConnector10U {
 				if(path.ContainsKey(part.GetSubject())) {
 					string file = (string)path.GetValue(part.GetSubject());
 					string savename = (string)filenames.GetValue(part.GetSubject());
-					if(StringHelper.Z(savename)) {
-						savename = Path.GetFileName(StringHelper.t(context, part.GetTag()));
+					if(StringHelper.IsNullOrEmpty(savename)) {
+						savename = Path.GetFileName(StringHelper.GetFileName3(context, part.GetTag()));
 					}
-					if(!StringHelper.Z(savename)) {
+					if(!StringHelper.IsNullOrEmpty(savename)) {
 						context.SetOutput("filedata", "");
-						if(!StringHelper.Z(file)) {
-							StringHelper.V(context, part.GetData(), StringHelper.i(file, savename));
+						if(!StringHelper.IsNullOrEmpty(file)) {
+							StringHelper.WriteAllBytes(context, part.GetData(), StringHelper.CombineRelativePath(file, savename));
 						} else {
-							context.SetOutput("filedata", StringHelper.QB(part.GetData()), i);
+							context.SetOutput("filedata", StringHelper.Base64EncodeToString(part.GetData()), i);
 						}
 						context.SetOutput("filename", savename);
 						context.PushItem("Received " + savename, (string)null);

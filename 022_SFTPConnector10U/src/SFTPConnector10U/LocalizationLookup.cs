@@ -26,7 +26,7 @@ private static PropertyTable resourceManagers = new PropertyTable();
 
 public static HttpRequest GetRequest(RSBContext context)
 {
-  object request = (HttpRequest) FileStringHelper.QK(context).GetRequest();
+  object request = (HttpRequest) FileStringHelper.GetHttpService(context).GetRequest();
   return request as HttpRequest;
 }
 
@@ -37,7 +37,7 @@ public static void NotifyAdministrator(RSBContext context, LocalSettingsFeed set
   try {
     mailFeed = context.GetInput("mailfeed");
     // When no mail feed is configured, notifying does nothing.
-    if(!FileStringHelper.Z(mailFeed)) {
+    if(!FileStringHelper.IsNullOrEmpty(mailFeed)) {
       RSBItem item = context.CreateItem();
       item.SetAttr("subject", subject);
       item.SetAttr("message", message);
@@ -54,18 +54,18 @@ public static void WriteText(RSBContext context, string path, string text, bool 
   if(value == null)
     return;
   // The text is encoded as US-ASCII before it is written.
-  byte[] data = FileStringHelper.JP(value, "US-ASCII");
+  byte[] data = FileStringHelper.GetEncodedBytes(value, "US-ASCII");
   WriteBytes(context, path, data, append);
 }
 
 public static void WriteBytes(RSBContext context, string path, byte[] data, bool append)
 {
-  if(data == null || FileStringHelper.Z(path))
+  if(data == null || FileStringHelper.IsNullOrEmpty(path))
     return;
   try {
     // append selects between appending to the file and overwriting it, and the two flags are
     // always passed opposite to each other.
-    FileStringHelper.Y(context, data, path, !append, append);
+    FileStringHelper.WriteBytesOptional(context, data, path, !append, append);
   } catch(Exception ex) {
     throw new SftpConnectorException(ex);
   }
@@ -76,17 +76,17 @@ public static bool IsFileSettled(string path, int interval)
   FileHandle file = new FileHandle(path);
   // The file counts as settled when it exists, its path is valid, and its last write time plus the
   // interval is not after now. This keeps files that are still being written from being picked up.
-  return file.Exists() && file.IsPathValid() && FileStringHelper.JW(new DateTime(FenreNix.UnixTime.FromUnixTime(file.GetLastWriteTicks())), interval).CompareTo(FileStringHelper.Q()) <= 0;
+  return file.Exists() && file.IsPathValid() && FileStringHelper.AddSeconds(new DateTime(FenreNix.UnixTime.FromUnixTime(file.GetLastWriteTicks())), interval).CompareTo(FileStringHelper.GetCurrentTime()) <= 0;
 }
 
 public static int GetAttemptCount(RSBContext context, string path)
 {
   try {
-    string name = FileStringHelper.t(context, path);
+    string name = FileStringHelper.GetFileName3(context, path);
     int index = name.IndexOf(".failed.", StringComparison.Ordinal);
     // A name without .failed. has never failed, so it counts zero attempts. Otherwise the counter
     // is the last extension, and a non-numeric one gives 1.
-    return (index == -1) ? 0 : FileStringHelper.D(FileStringHelper.B(name).Substring(1), 1);
+    return (index == -1) ? 0 : FileStringHelper.ParseIntOrDefault(FileStringHelper.ToStringOrEmpty(name).Substring(1), 1);
   } catch(Exception) {
     throw new MelmeTro.RSBException((string) null, "Attempts for file " + path + " could not be returned.");
   }
@@ -106,7 +106,7 @@ public static bool ShouldRetry(RSBContext context, string path, int maxAttempts,
       retry = CanRetry(context, path, maxAttempts, retryInterval);
     // Touching the file restarts the wait that CanRetry checks the next time round.
     if(retry)
-      file.SetLastWriteTicks(FenreNix.UnixTime.ToUnixTime(FileStringHelper.Q().Ticks));
+      file.SetLastWriteTicks(FenreNix.UnixTime.ToUnixTime(FileStringHelper.GetCurrentTime().Ticks));
   } catch(Exception) {
   }
   return retry;
@@ -122,7 +122,7 @@ public static bool CanRetry(RSBContext context, string path, int maxAttempts, in
       return false;
     // The file is retried only once the last write time plus retryInterval is no longer later than
     // now.
-    if((file.Exists() && file.IsPathValid()) && FileStringHelper.JW(new DateTime(FenreNix.UnixTime.FromUnixTime(file.GetLastWriteTicks())), retryInterval).CompareTo(FileStringHelper.Q()) <= 0)
+    if((file.Exists() && file.IsPathValid()) && FileStringHelper.AddSeconds(new DateTime(FenreNix.UnixTime.FromUnixTime(file.GetLastWriteTicks())), retryInterval).CompareTo(FileStringHelper.GetCurrentTime()) <= 0)
       return true;
   } catch(Exception) {
   }
@@ -131,12 +131,12 @@ public static bool CanRetry(RSBContext context, string path, int maxAttempts, in
 
 public static string MoveFile(RSBContext context, string path, string directory)
 {
-  FileStringHelper.r(context, directory);
+  FileStringHelper.CreateDirectory(context, directory);
   // The .failed.N tail is stripped so the moved file gets back its base name. The check is > 0,
   // not >= 0, so a name that starts with .failed. is left as it is.
   string target = path.IndexOf(".failed.", StringComparison.Ordinal) > 0 ? path.Substring(0, path.IndexOf(".failed.", StringComparison.Ordinal)) : path;
-  target = FileStringHelper.x(context, target, directory);
-  FileStringHelper.P(path, target);
+  target = FileStringHelper.ResolveTemplatePath(context, target, directory);
+  FileStringHelper.MoveFile(path, target);
   return target;
 }
 
@@ -150,8 +150,8 @@ public static string MarkFailed(RSBContext context, LocalSettingsFeed settings, 
   int attempt = 1;
   string target = "";
   try {
-    string name = FileStringHelper.t(context, path);
-    string extra = FileStringHelper.Z(suffix) ? "" : "." + suffix;
+    string name = FileStringHelper.GetFileName3(context, path);
+    string extra = FileStringHelper.IsNullOrEmpty(suffix) ? "" : "." + suffix;
     int failedIndex = name.IndexOf(".failed.", StringComparison.Ordinal);
     int etagIndex = name.IndexOf(".etag" + extra, StringComparison.Ordinal);
     int msgIdIndex = name.IndexOf(".msgid" + extra, StringComparison.Ordinal);
@@ -159,25 +159,25 @@ public static string MarkFailed(RSBContext context, LocalSettingsFeed settings, 
     // before .failed<suffix>.1 is added, so a.txt.etag becomes a.txt.failed.1.
     if(failedIndex == -1) {
       if(etagIndex > -1) {
-        target = FileStringHelper.i(FileStringHelper.K(path), name.Substring(0, etagIndex) + ".failed" + extra + ".1");
+        target = FileStringHelper.CombineRelativePath(FileStringHelper.GetDirectoryName(path), name.Substring(0, etagIndex) + ".failed" + extra + ".1");
       } else if(msgIdIndex > -1) {
-        target = FileStringHelper.i(FileStringHelper.K(path), name.Substring(0, msgIdIndex) + ".failed" + extra + ".1");
+        target = FileStringHelper.CombineRelativePath(FileStringHelper.GetDirectoryName(path), name.Substring(0, msgIdIndex) + ".failed" + extra + ".1");
       } else {
-        target = FileStringHelper.i(FileStringHelper.K(path), name + ".failed" + extra + ".1");
+        target = FileStringHelper.CombineRelativePath(FileStringHelper.GetDirectoryName(path), name + ".failed" + extra + ".1");
       }
     } else {
       // The current attempt is read from the extension after its leading dot; if that is not a
       // number, it falls back to 1 and so becomes 2.
-      attempt = FileStringHelper.D(FileStringHelper.B(path).Substring(1), 1);
+      attempt = FileStringHelper.ParseIntOrDefault(FileStringHelper.ToStringOrEmpty(path).Substring(1), 1);
       attempt++;
       // Keeps the name up to and including the suffix and only replaces the trailing counter. If
       // the counter is 2, then x.failed.2 becomes x.failed.3.
-      target = FileStringHelper.i(FileStringHelper.K(path), FileStringHelper.s(context, name) + "." + attempt);
+      target = FileStringHelper.CombineRelativePath(FileStringHelper.GetDirectoryName(path), FileStringHelper.GetFileNameWithoutExtension(context, name) + "." + attempt);
     }
-    FileStringHelper.P(path, target);
+    FileStringHelper.MoveFile(path, target);
     return target;
   } catch(Exception ex) {
-    ((RSBLogService) context.GetService("log.service")).LogError("File could not be marked as failed: " + FileStringHelper.Qx(ex) + "\r\n\t" + path + " is unchanged.");
+    ((RSBLogService) context.GetService("log.service")).LogError("File could not be marked as failed: " + FileStringHelper.ExceptionMessage(ex) + "\r\n\t" + path + " is unchanged.");
     // Returns the path the caller should keep using. Since the rename did not happen, that is the
     // original path.
     return path;
@@ -231,7 +231,7 @@ public static void RunCommand(string command, string arguments, SftpClient clien
 
 private static void StartProcess(string command, string arguments)
 {
-  if(!FileStringHelper.Z(command)) {
+  if(!FileStringHelper.IsNullOrEmpty(command)) {
     try {
       Process process = new Process();
       process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -249,14 +249,14 @@ private static void StartProcess(string command, string arguments)
       process.StartInfo.UseShellExecute = false;
       process.Start();
     } catch(Exception ex) {
-      throw new Exception(FileStringHelper.JY("{0} could not be run: {1}", new string[] {command, FileStringHelper.Qx(ex)}));
+      throw new Exception(FileStringHelper.Format("{0} could not be run: {1}", new string[] {command, FileStringHelper.ExceptionMessage(ex)}));
     }
   }
 }
 
 public static string GetBaseName(RSBContext context, string path)
 {
-  path = FileStringHelper.t(context, path);
+  path = FileStringHelper.GetFileName3(context, path);
   int failedIndex = path.IndexOf(".failed.", StringComparison.Ordinal);
   // Unlike MarkFailed, only the bare tags followed by a dot are matched here, and .failed. takes
   // precedence over the others.
@@ -273,8 +273,8 @@ public static string GetBaseName(RSBContext context, string path)
 
 public static string ExpandCommandArgs(string text, SftpClient client, string fileName, ConnectorBase connector)
 {
-  if(!FileStringHelper.Z(text)) {
-    text = FileStringHelper.y(text, "%server%", QuoteIfNeeded(client.GetHostName()));
+  if(!FileStringHelper.IsNullOrEmpty(text)) {
+    text = FileStringHelper.ReplaceFirst(text, "%server%", QuoteIfNeeded(client.GetHostName()));
     return ExpandMacros(text, fileName, connector);
   }
   return text;
@@ -282,11 +282,11 @@ public static string ExpandCommandArgs(string text, SftpClient client, string fi
 
 public static string ExpandFileMacros(string text, string path, RSBContext context)
 {
-  if(!FileStringHelper.Z(text)) {
-    string name = FileStringHelper.t(context, path);
-    text = FileStringHelper.y(text, "%name%", QuoteIfNeeded(name));
-    string extension = FileStringHelper.s(context, path);
-    text = FileStringHelper.y(text, "%ext%", QuoteIfNeeded(extension));
+  if(!FileStringHelper.IsNullOrEmpty(text)) {
+    string name = FileStringHelper.GetFileName3(context, path);
+    text = FileStringHelper.ReplaceFirst(text, "%name%", QuoteIfNeeded(name));
+    string extension = FileStringHelper.GetFileNameWithoutExtension(context, path);
+    text = FileStringHelper.ReplaceFirst(text, "%ext%", QuoteIfNeeded(extension));
     return ExpandDateFormat(text);
   }
   return text;
@@ -294,14 +294,14 @@ public static string ExpandFileMacros(string text, string path, RSBContext conte
 
 public static string ExpandMacros(string text, string fileName, ConnectorBase connector)
 {
-  if(!FileStringHelper.Z(text)) {
+  if(!FileStringHelper.IsNullOrEmpty(text)) {
     // The friendly name is preferred, then the organization name, then an empty string, which gets
     // quoted as "".
-    string organization = FileStringHelper.JL(connector.GetProperty("a2p:friendlyname"), FileStringHelper.JL(connector.GetProperty("a2p:orgname"), ""));
-    text = FileStringHelper.y(text, "%organization%", QuoteIfNeeded(organization));
-    text = FileStringHelper.y(text, "%filename%", QuoteIfNeeded(fileName));
-    text = FileStringHelper.y(text, "%shortdate%", QuoteIfNeeded(FileStringHelper.Qs(FileStringHelper.Q())));
-    text = FileStringHelper.y(text, "%longdate%", QuoteIfNeeded(FileStringHelper.QU(FileStringHelper.Q())));
+    string organization = FileStringHelper.DefaultIfEmpty(connector.GetProperty("a2p:friendlyname"), FileStringHelper.DefaultIfEmpty(connector.GetProperty("a2p:orgname"), ""));
+    text = FileStringHelper.ReplaceFirst(text, "%organization%", QuoteIfNeeded(organization));
+    text = FileStringHelper.ReplaceFirst(text, "%filename%", QuoteIfNeeded(fileName));
+    text = FileStringHelper.ReplaceFirst(text, "%shortdate%", QuoteIfNeeded(FileStringHelper.DateToIsoString(FileStringHelper.GetCurrentTime())));
+    text = FileStringHelper.ReplaceFirst(text, "%longdate%", QuoteIfNeeded(FileStringHelper.DateToLongString(FileStringHelper.GetCurrentTime())));
     text = ExpandRegexFileName(text, fileName);
     return ExpandDateFormat(text);
   }
@@ -328,7 +328,7 @@ protected internal static string ExpandDateFormat(string text)
   Match match = macro.Match(text);
   if(match.Success) {
     // Only the first %dateformat:...% occurrence is expanded; the greedy group runs to the last %.
-    return text.Replace(match.Value, FileStringHelper.JH(QuadeRix.OpmlReader.GetTimestamp(44, 72), match.Groups[1].Value));
+    return text.Replace(match.Value, FileStringHelper.FormatDate(QuadeRix.OpmlReader.GetTimestamp(44, 72), match.Groups[1].Value));
   }
   return text;
 }
@@ -373,7 +373,7 @@ public static void RequestSslUrl(string url, string proxy)
   // text) is a server certificate accepted besides the ones the machine trusts.
   System.Net.HttpWebRequest client = (System.Net.HttpWebRequest) System.Net.WebRequest.Create(url);
   client.Timeout = 300 * 1000;
-  if(!FileStringHelper.Z(proxy)) {
+  if(!FileStringHelper.IsNullOrEmpty(proxy)) {
     X509Certificate accepted = File.Exists(proxy) ? new X509Certificate(proxy) : new X509Certificate(Encoding.ASCII.GetBytes(proxy));
     client.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None || (certificate != null && certificate.GetCertHashString() == accepted.GetCertHashString());
   }
@@ -397,13 +397,13 @@ public static string ResolveUrl(RSBContext context, string url)
     // Keeps the request path up to its last slash, so /app/page.aspx gives /app/.
     string directory = path.Substring(0, path.LastIndexOf("/", StringComparison.Ordinal) + 1);
     baseUrl = scheme + "://";
-    if(!FileStringHelper.Z(userInfo))
+    if(!FileStringHelper.IsNullOrEmpty(userInfo))
       baseUrl = baseUrl + userInfo + "@";
     baseUrl = baseUrl + host;
     // Ports 80 and 443 are left out for either scheme, so https on port 80 also drops the port.
     if(!(port == httpPort || port == httpsPort))
       baseUrl = baseUrl + ":" + port;
-    if(FileStringHelper.Z(url)) {
+    if(FileStringHelper.IsNullOrEmpty(url)) {
       result = baseUrl + directory;
     } else {
       relative = url;
@@ -413,7 +413,7 @@ public static string ResolveUrl(RSBContext context, string url)
         baseUrl = baseUrl + request.ApplicationPath;
         if(!baseUrl.EndsWith("/", StringComparison.Ordinal))
           baseUrl = baseUrl + "/";
-        relative = FileStringHelper.n(relative, "~/", "");
+        relative = FileStringHelper.FirstNonEmpty(relative, "~/", "");
       } else {
         if(relative.StartsWith("/"))
           relative = relative.Substring(1);
@@ -421,7 +421,7 @@ public static string ResolveUrl(RSBContext context, string url)
       }
       // Only the first ? splits path from query. Any text after a second ? is not added to the
       // result.
-      string[] parts = FileStringHelper.u(relative, false, "?");
+      string[] parts = FileStringHelper.SplitByString(relative, false, "?");
       result = baseUrl;
       result = result + parts[0];
       if(parts.Length > 1)
@@ -435,13 +435,13 @@ public static string ResolveUrl(RSBContext context, string url)
 
 public static string BuildElement(string name, string value)
 {
-  string element = string.Concat(new string[] {"<", name, ">", value, "</", name, ">", FileStringHelper.N});
+  string element = string.Concat(new string[] {"<", name, ">", value, "</", name, ">", FileStringHelper.NewLine});
   return element;
 }
 
 public static int GetCertStoreType(string path)
 {
-  string extension = FileStringHelper.B(path);
+  string extension = FileStringHelper.ToStringOrEmpty(path);
   if(PemEncoding.EqualsIgnoreCase(extension, ".pfx") || PemEncoding.EqualsIgnoreCase(extension, ".p12")) {
     return 2;
   }
@@ -459,7 +459,7 @@ public static int GetCertStoreType(string path)
 
 public static string GetResourceString(string key, string resource, string culture)
 {
-  if(FileStringHelper.Z(key) || FileStringHelper.Z(resource))
+  if(FileStringHelper.IsNullOrEmpty(key) || FileStringHelper.IsNullOrEmpty(resource))
     return "";
   string resourceKey = resource;
   try {
@@ -472,7 +472,7 @@ public static string GetResourceString(string key, string resource, string cultu
       manager = new ResourceManager("MelmeTro.As2connectOps.resx." + resource, typeof(LocalizationLookup).Assembly);
       resourceManagers.ReplaceValue(resourceKey, manager);
     }
-    return manager.GetString(key, FileStringHelper.Z(culture) ? QuadeRix.SheetReaderBase.GetCurrentCulture('-', 93) : new CultureInfo(culture));
+    return manager.GetString(key, FileStringHelper.IsNullOrEmpty(culture) ? QuadeRix.SheetReaderBase.GetCurrentCulture('-', 93) : new CultureInfo(culture));
   }
   catch (Exception) {
     // On any lookup failure the key itself is returned, so a missing string shows its key and not
@@ -558,7 +558,7 @@ public abstract class ConnectorBase : RSBCallback {
     if(names != null && names.Length > 0) {
       PropertyTable taskTable = new PropertyTable();
       for(int index = 0; index < names.Length; index++) {
-        string[] parts = FileStringHelper.u(names[index], false, "_");
+        string[] parts = FileStringHelper.SplitByString(names[index], false, "_");
         // Only names of the form fa:Task_<name>_<setting> are used. The settings are grouped per
         // task name into one ArchiveSettings.
         if(parts.Length == 3) {
@@ -598,7 +598,7 @@ public ITransferPaths(RSBContext context, string name) : base(context)
   string partnerFeed = context.GetInput("partnerfeed");
   // The partner feed is called during construction, and it fills properties through FireItem
   // before any getter is used.
-  if(!FileStringHelper.Z(partnerFeed)) {
+  if(!FileStringHelper.IsNullOrEmpty(partnerFeed)) {
     context.Call(partnerFeed, context.GetInputItem(), this as RSBCallback);
   }
   this.setPartnerFeed = context.GetInput("setpartnerfeed");
@@ -607,7 +607,7 @@ public ITransferPaths(RSBContext context, string name) : base(context)
 protected internal void UpdatePartner(string name, string value)
 {
   // Updates are skipped without notice when no set-partner feed is configured.
-  if(this.context == null || FileStringHelper.Z(this.setPartnerFeed))
+  if(this.context == null || FileStringHelper.IsNullOrEmpty(this.setPartnerFeed))
     return;
   RSBItem item = this.context.CreateItem();
   item.SetAttr("orgname", this.GetOrgName());
@@ -621,32 +621,32 @@ protected internal void UpdatePartner(string name, string value)
 
 public string GetOrgName()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:orgname"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:orgname"), "");
 }
 
 public string GetLocalFileScheme()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:type"), "AS2");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:type"), "AS2");
 }
 
 public string GetTimeout()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:dirincoming"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:dirincoming"), "");
 }
 
 public string GetOutgoingDir()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:diroutgoing"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:diroutgoing"), "");
 }
 
 public string GetUser()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:dirsent"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:dirsent"), "");
 }
 
 public string GetUploadDir()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:dirlogs"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:dirlogs"), "");
 }
 
 public string GetPassword()
@@ -654,102 +654,102 @@ public string GetPassword()
   string logDir = this.GetUploadDir();
   // With no log directory this returns null and not an empty string, so callers must check for
   // null.
-  if(FileStringHelper.Z(logDir))
+  if(FileStringHelper.IsNullOrEmpty(logDir))
     return null;
-  return FileStringHelper.i(logDir, "Sent");
+  return FileStringHelper.CombineRelativePath(logDir, "Sent");
 }
 
 public string ShouldLogPackets()
 {
   string logDir = this.GetUploadDir();
-  if(FileStringHelper.Z(logDir))
+  if(FileStringHelper.IsNullOrEmpty(logDir))
     return null;
-  return FileStringHelper.i(logDir, "Received");
+  return FileStringHelper.CombineRelativePath(logDir, "Received");
 }
 
 public string GetLocalPaths()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:dirlocks"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:dirlocks"), "");
 }
 
 public new virtual string IsUploadMode()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:sslacceptcert"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:sslacceptcert"), "");
 }
 
 public string GetCmdBeforeSend()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdbeforesend"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdbeforesend"), "");
 }
 
 public string GetCmdBeforeSendArgs()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdbeforesendargs"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdbeforesendargs"), "");
 }
 
 public string GetRemotePath()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdaftersend"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdaftersend"), "");
 }
 
 public string GetHost()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdaftersendargs"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdaftersendargs"), "");
 }
 
 public string GetCmdAfterSendFailure()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdaftersendfailure"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdaftersendfailure"), "");
 }
 
 public string GetCmdAfterSendFailureArgs()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdaftersendfailureargs"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdaftersendfailureargs"), "");
 }
 
 public string GetCmdAfterRecv()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdafterrecv"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdafterrecv"), "");
 }
 
 public string GetCmdAfterRecvArgs()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdafterrecvargs"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdafterrecvargs"), "");
 }
 
 public string GetCmdAfterRecvFailure()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdafterrecvfailure"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdafterrecvfailure"), "");
 }
 
 public string GetCmdAfterRecvFailureArgs()
 {
-  return FileStringHelper.JL(this.GetProperty("a2p:cmdafterrecvfailureargs"), "");
+  return FileStringHelper.DefaultIfEmpty(this.GetProperty("a2p:cmdafterrecvfailureargs"), "");
 }
 
 public int GetSafeInterval()
 {
-  return FileStringHelper.D(this.GetProperty("a2p:safeinterval"), 10);
+  return FileStringHelper.ParseIntOrDefault(this.GetProperty("a2p:safeinterval"), 10);
 }
 
 public int GetRetryInterval()
 {
-  return FileStringHelper.D(this.GetProperty("a2p:retryinterval"), 60);
+  return FileStringHelper.ParseIntOrDefault(this.GetProperty("a2p:retryinterval"), 60);
 }
 
 public int GetMaxAttempts()
 {
-  return FileStringHelper.D(this.GetProperty("a2p:maxattempts"), 5);
+  return FileStringHelper.ParseIntOrDefault(this.GetProperty("a2p:maxattempts"), 5);
 }
 
 public bool SendMailOnAutomationError()
 {
-  return FileStringHelper.C(this.GetProperty("a2p:sendmailonautomationerror"), false);
+  return FileStringHelper.ParseBool(this.GetProperty("a2p:sendmailonautomationerror"), false);
 }
 
 public int GetConnectionTimeout()
 {
-  return FileStringHelper.D(this.GetProperty("a2p:connectiontimeout"), 60);
+  return FileStringHelper.ParseIntOrDefault(this.GetProperty("a2p:connectiontimeout"), 60);
 }
 
 }

@@ -199,7 +199,7 @@ namespace SFTPConnector10U
         parameters.SetAttr("paramname", "group", 0);
         // The group is keyed by the new name when one is given and by the current name otherwise.
         // A rename therefore looks up a group under the new name, not the old one.
-        parameters.SetAttr("paramvalue", (StringHelper.Z(OrgName) ? orgName : OrgName).Replace("'", "''"), 0);
+        parameters.SetAttr("paramvalue", (StringHelper.IsNullOrEmpty(OrgName) ? orgName : OrgName).Replace("'", "''"), 0);
         parameters.SetAttr("paramname", "appid", 1);
         parameters.SetAttr("paramvalue", AppId.Replace("'", "''"), 1);
         rows = SqliteCommands.Query(context, Provider, ConnectionString, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", "", parameters);
@@ -208,8 +208,8 @@ namespace SFTPConnector10U
           SqliteCommands.Query(context, Provider, ConnectionString, "INSERT INTO cdata_groups (group_name, app_id) VALUES (@group, @appid)", "", parameters);
           rows = SqliteCommands.Query(context, Provider, ConnectionString, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", "", parameters);
           }
-        else if (StringHelper.Z(context.GetInput("orgname"))
-            || (!StringHelper.Z(OrgName) && !OrgName.Equals(orgName)))
+        else if (StringHelper.IsNullOrEmpty(context.GetInput("orgname"))
+            || (!StringHelper.IsNullOrEmpty(OrgName) && !OrgName.Equals(orgName)))
           {
           AddWarning(context, "The name '" + OrgName + "' already exists, please try other name.");
           // The output item is pushed before the early return so the caller still receives the
@@ -223,14 +223,14 @@ namespace SFTPConnector10U
         Sql = new Formattersu.TextBuilder();
         SqlParameters = context.CreateItem();
         SqlParameterCount = 0;
-        if (!StringHelper.Z(orgName))
+        if (!StringHelper.IsNullOrEmpty(orgName))
           {
           // Only runs for an existing partner, which is identified by its current name.
           partner.SetPartnerName(orgName);
           }
         try
           {
-          string type = StringHelper.JL(context.GetInput("type"), "AS2");
+          string type = StringHelper.DefaultIfEmpty(context.GetInput("type"), "AS2");
           // Type names are compared in upper case, so "sftp" and "SFTP" select the same branch.
           if ("AS2".Equals(type.ToUpper()))
             {
@@ -275,7 +275,7 @@ namespace SFTPConnector10U
         {
         // Every failure in Exec leaves as a SetPartner error carrying the original exception's
         // text.
-        throw As2Helpers.CreateError("SetPartner", StringHelper.Qx(ex));
+        throw As2Helpers.CreateError("SetPartner", StringHelper.ExceptionMessage(ex));
         }
       }
     /// <summary>
@@ -287,7 +287,7 @@ namespace SFTPConnector10U
       try
         {
         //general
-        if (StringHelper.Z(OrgName))
+        if (StringHelper.IsNullOrEmpty(OrgName))
           {
           AddWarning(context, "The AS2 Identifier must be set");
           return;
@@ -387,7 +387,7 @@ namespace SFTPConnector10U
       catch (Exception ex)
         {
         // An error is reported as a warning rather than rethrown, so the caller gets no exception.
-        AddWarning(context, StringHelper.Qx(ex));
+        AddWarning(context, StringHelper.ExceptionMessage(ex));
         }
       }
     /// <summary>
@@ -399,7 +399,7 @@ namespace SFTPConnector10U
       try
         {
         //general
-        if (StringHelper.Z(OrgName))
+        if (StringHelper.IsNullOrEmpty(OrgName))
           {
           AddWarning(context, "The organization name must be set");
           return;
@@ -477,7 +477,7 @@ namespace SFTPConnector10U
         {
         // Errors become warnings here too, so Exec finishes normally and still pushes its output
         // item.
-        AddWarning(context, StringHelper.Qx(ex));
+        AddWarning(context, StringHelper.ExceptionMessage(ex));
         }
       }
     /// <summary>

@@ -37,8 +37,8 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
         Path = ctx.MapPath(ctx.GetInput("datadir"));
       string app = ctx.GetInput("app");
 
-      bool updatecache = StringHelper.C(ctx.GetInput("updatecache"), false);
-      bool rebuildcache = StringHelper.C(ctx.GetInput("rebuildcache"), false);
+      bool updatecache = StringHelper.ParseBool(ctx.GetInput("updatecache"), false);
+      bool rebuildcache = StringHelper.ParseBool(ctx.GetInput("rebuildcache"), false);
       string conn = ctx.GetInput("conn");
       string provider = ctx.GetInput("provider");
       if (updatecache || rebuildcache) {
@@ -110,8 +110,8 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
             
             // A partner with no FriendlyName falls back to its own name, and one with no
             // PartnerType is reported as AS2.
-            string friendlyname = StringHelper.JL(ftr.GetSetting("FriendlyName"), (string)partnerNames.ValueAt(i));
-            string type = StringHelper.JL(ftr.GetSetting("PartnerType"), "AS2");
+            string friendlyname = StringHelper.DefaultIfEmpty(ftr.GetSetting("FriendlyName"), (string)partnerNames.ValueAt(i));
+            string type = StringHelper.DefaultIfEmpty(ftr.GetSetting("PartnerType"), "AS2");
             string automsend = ftr.GetSetting("AutomateSend");
 
             PropertyTable group = new PropertyTable();
@@ -202,13 +202,13 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
         PropertyTable group = (PropertyTable)state.Payload.GetValue(key);
         // A missing friendly name is reported as the partner name, matching the fallback used when
         // the cache is written.
-        ctx.SetOutput("friendlyname", StringHelper.JL(group.GetValue("FriendlyName") == null ? null : ObjectStack.ConvertToStringOrNull<object>(group.GetValue("FriendlyName"), 345, 'ŧ'), key));
+        ctx.SetOutput("friendlyname", StringHelper.DefaultIfEmpty(group.GetValue("FriendlyName") == null ? null : ObjectStack.ConvertToStringOrNull<object>(group.GetValue("FriendlyName"), 345, 'ŧ'), key));
         ctx.SetOutput("type", group.GetValue("PartnerType") == null ? null : group.GetValue("PartnerType").ToString());
         ctx.SetOutput("automationenabled", group.GetValue("AutomateSend") == null ? null : group.GetValue("AutomateSend").ToString());
         ctx.PushItem(key, (string)null);
       }
     } catch (Exception e) {
-      throw As2Helpers.CreateError("ListPartners", StringHelper.Qx(e));
+      throw As2Helpers.CreateError("ListPartners", StringHelper.ExceptionMessage(e));
     }
   }
   public void SetIndexedInput(int index, string value){}
@@ -224,7 +224,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
   /// </summary>
   private ItemList SortPartners(string sortattr) {
     ItemList lstGroups = new ItemList();
-    if (!StringHelper.Z(sortattr)) {
+    if (!StringHelper.IsNullOrEmpty(sortattr)) {
       sortattr = QuadeRix.TransferEventsBase.EncodeValue<string>(sortattr, 367, 283);
       if (CodeLengthEncoder.AreStringsEqual<string, string>(sortattr, "orgname", 'Ā', 308))
         sortattr = "";
@@ -234,7 +234,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
         sortattr = "PartnerType";
       else if (CodeLengthEncoder.AreStringsEqual<string, string>(sortattr, "automationenabled", 'ƽ', 393))
         sortattr = "AutomateSend";
-      if (!StringHelper.Z(sortattr)) {
+      if (!StringHelper.IsNullOrEmpty(sortattr)) {
         SortedList hash = new QuadeRix.ObjectSortedList();
         for (int i = 0; i < partnerNames.CountItems(); i++) {
           string key = ObjectStack.ConvertToStringOrNull<object>(partnerNames.ValueAt(i), 492, 'ǒ');
@@ -246,7 +246,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
           // Sort keys must be unique, so a repeated value gets the partner's index appended, e.g.
           // two partners of type "AS2" at indexes 0 and 3 sort as "AS2" and "AS23".
           if (hash.ContainsKey(value))
-            value = StringJoiner.JoinStrings<string, string>(value, StringHelper.a(i), 735, 'ʭ');
+            value = StringJoiner.JoinStrings<string, string>(value, StringHelper.IntToString(i), 735, 'ʭ');
           ((QuadeRix.ObjectSortedList)hash).AddUnique(value, ObjectStack.ConvertToStringOrNull<object>(partnerNames.ValueAt(i), 863, '͡'));
         }
         IEnumerator enumerator = hash.GetValueList().GetEnumerator();

@@ -84,7 +84,7 @@ namespace SFTPConnector10U
           // An empty datadir input leaves Value as it was, so the operation falls back to the
           // directory already held by this instance; a given path is resolved through the context
           // before use.
-          if (!(StringHelper.Z(context.GetInput("datadir")))) this.Value = context.MapPath(context.GetInput("datadir"));
+          if (!(StringHelper.IsNullOrEmpty(context.GetInput("datadir")))) this.Value = context.MapPath(context.GetInput("datadir"));
           WriteProfileOutputs(Value, context);
         } catch (Exception ex ) {
           // Any failure while reading the profile is reported as a single "GetSelf" error naming

@@ -16,7 +16,7 @@ namespace SFTPConnector10U {
       // A null or zero-length text yields no records, so enumeration returns nothing.
       bool empty = text == null || !(QuadeRix.EncodeStream.GetStringLength<string>(text, 588, 'ș') > 0);
       if (!empty) {
-        lines = FileStringHelper.u(text, true, "\r\n") as string[];
+        lines = FileStringHelper.SplitByString(text, true, "\r\n") as string[];
         fields = new ItemList();
         for (int index = 0; index < lines.Length; index++) {
           // Empty lines are skipped and produce no record, so record positions do not match line
@@ -135,24 +135,24 @@ namespace SFTPConnector10U {
     public SelfFeedSettings(MelmeTro.RSBContext ctx) : base (ctx) {
       context = ctx;
       object feed = ctx.GetInput("selffeed");
-      bool noFeed = StringHelper.Z((string)feed);
+      bool noFeed = StringHelper.IsNullOrEmpty((string)feed);
       if (!noFeed) {
         ctx.Call((string)feed, ctx.CreateItem(), (MelmeTro.RSBCallback)this);
       }
     }
 
     public string GetDataDirectory() {
-      string value = StringHelper.JL(this.F("a2p:datadir"), "");
+      string value = StringHelper.DefaultIfEmpty(this.F("a2p:datadir"), "");
       return value;
     }
 
     public string GetFirewallType() {
-      string value = StringHelper.JL(this.F("a2p:fwtype"), "");
+      string value = StringHelper.DefaultIfEmpty(this.F("a2p:fwtype"), "");
       return value;
     }
 
     public string GetFirewallHost() {
-      string value = StringHelper.JL(this.F("a2p:fwhost"), "");
+      string value = StringHelper.DefaultIfEmpty(this.F("a2p:fwhost"), "");
       return value;
     }
 
@@ -160,23 +160,23 @@ namespace SFTPConnector10U {
     /// Returns defaultPort when the feed gives no usable firewall port.
     /// </summary>
     public int GetFirewallPort(int defaultPort) {
-      int port = StringHelper.D(this.F("a2p:fwport"), defaultPort);
+      int port = StringHelper.ParseIntOrDefault(this.F("a2p:fwport"), defaultPort);
       return port;
     }
 
     public string GetFirewallUser() {
-      string value = StringHelper.JL(this.F("a2p:fwuser"), "");
+      string value = StringHelper.DefaultIfEmpty(this.F("a2p:fwuser"), "");
       return value;
     }
 
     public string GetFirewallPassword() {
-      string value = StringHelper.JL(this.F("a2p:fwpassword"), "");
+      string value = StringHelper.DefaultIfEmpty(this.F("a2p:fwpassword"), "");
       return value;
     }
 
     public bool AllowNonFipsAlgorithms() {
       // Defaults to true, so non-FIPS algorithms are allowed unless the feed turns them off.
-      bool allow = StringHelper.C(this.F("a2p:allownonfipscompliantalgorithms"), true);
+      bool allow = StringHelper.ParseBool(this.F("a2p:allownonfipscompliantalgorithms"), true);
       return allow;
     }
   }
@@ -184,7 +184,7 @@ namespace SFTPConnector10U {
   public class ArchiveSettings {
     public string Name;
 
-    public System.DateTime LastRun = StringHelper.Q();
+    public System.DateTime LastRun = StringHelper.GetCurrentTime();
 
     public long RunInterval = 0L;
 
@@ -203,7 +203,7 @@ namespace SFTPConnector10U {
     /// Unknown names are ignored, and an empty name is a no-op.
     /// </summary>
     public void ApplySetting(string name, string value) {
-      bool hasName = !StringHelper.Z(name);
+      bool hasName = !StringHelper.IsNullOrEmpty(name);
       if (!hasName) {
         return;
       }
@@ -213,14 +213,14 @@ namespace SFTPConnector10U {
         try {
           // A LastRun value that cannot be parsed is rethrown as SftpConnectorException, with the
           // original as its cause.
-          LastRun = StringHelper.Qn(value);
+          LastRun = StringHelper.ParseDateValue(value);
         } catch (System.Exception ex) {
           throw new SftpConnectorException(ex);
         }
       } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("RunInterval", 138, 254), 'v', 66)) {
-        RunInterval = StringHelper.Ql(value);
+        RunInterval = StringHelper.ParseTimeSpan(value);
       } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("FileAge", 569, 589), 'ɲ', 582)) {
-        FileAge = StringHelper.Ql(value);
+        FileAge = StringHelper.ParseTimeSpan(value);
       } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("ArchiveScheme", 829, 841), '\u001F', 43)) {
         ArchiveScheme = value;
       } else if (name.Equals(QuadeRix.TransferEventsBase.EncodeValue<string>("BeforeRun", 566, 578))) {

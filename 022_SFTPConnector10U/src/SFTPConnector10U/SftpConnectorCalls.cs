@@ -13,48 +13,26 @@ namespace SFTPConnector10U
 	internal class StringHelper : QuadeRix.FileUtils
 	{
 		public static readonly string NewLine = Environment.NewLine;
-		public static bool Z(string value) { return IsNullOrEmpty(value); }
 		public static bool IsEmpty(string value) { return IsNullOrEmpty(value); }
-		public static bool C(string value, bool defaultValue) { return ParseBool(value, defaultValue); }
-		public static string JL(string value, string defaultValue) { return DefaultIfEmpty(value, defaultValue); }
-		public static string Qx(Exception ex) { return ExceptionMessage(ex); }
 		public static string GetMessage(Exception ex) { return ExceptionMessage(ex); }
-		public static string i(string path, string name) { return CombineRelativePath(path, name); }
 		public static string CombinePath(string path, string name) { return CombineRelativePath(path, name); }
-		public static bool x(string path) { return FileExists(path); }
-		public static string a(int value) { return IntToString(value); }
-		public static void V(RSBContext ctx, byte[] data, string path) { WriteAllBytes(ctx, data, path); }
-		public static string t(RSBContext ctx, string path) { return GetFileName3(ctx, path); }
-		public static RSBHttpService QK(RSBContext ctx) { return GetHttpService(ctx); }
-		public static string QB(byte[] data) { return Base64EncodeToString(data); }
-		public static string[] JB(string value, char separator) { return SplitByChar(value, separator); }
 		public static long GetFileLength(string path) { return GetFileSize(path); }
 		public static DateTime GetNow() { return GetCurrentTime(); }
 		public static DateTime ParseDate(string value) { return ParseDateValue(value); }
 		public static string valstring(string value, string defaultValue) { return DefaultIfEmpty(value, defaultValue); }
 		public static bool toBool(string value, bool defaultValue) { return ParseBool(value, defaultValue); }
 		public static int toInt(string value, int defaultValue) { return ParseIntOrDefault(value, defaultValue); }
-		public static int D(string value, int defaultValue) { return ParseIntOrDefault(value, defaultValue); }
 		public static string FormatBool(bool value) { return BoolToString(value); }
-		public static string s(RSBContext ctx, string path) { return GetFileNameWithoutExtension(ctx, path); }
 		public static DateTime now() { return GetCurrentTime(); }
-		public static DateTime Q() { return GetCurrentTime(); }
 		public static DateTime addMin(DateTime date, int minutes) { return AddMinutes(date, minutes); }
 		public static DateTime toDate(string value, DateTime defaultValue) { return ParseDateTimeOrDefault(value, defaultValue); }
 		public static string practoString(DateTime date, string format) { return FormatDate(date, format); }
 		public static string getStackTrace(Exception ex) { return ExceptionText(ex); }
-		public static string[] H(string path, string pattern) { return SplitString(path, pattern); }
-		public static string[] V(string path, string pattern) { return SplitStringStrict(path, pattern); }
-		public static string[] JJ(string value, string separator) { return SplitByString(value, separator); }
-		public static string r(long value) { return LongToString(value); }
-		public static void r(RSBContext ctx, string path) { CreateDirectory(ctx, path); }
 		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
 		public static PropertyTable GetObj(RSBItem item, string prefix) { QuadeRix.ObjectTable map = GetAttributeMap(item, prefix); return map == null ? null : ToPropertyTable(map); }
 		internal static PropertyTable ToPropertyTable(System.Collections.IDictionary values) { PropertyTable table = new PropertyTable(); foreach (System.Collections.DictionaryEntry entry in values) table.ReplaceValue(entry.Key, entry.Value); return table; }
-		public static string Qt(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
-		public static DateTime Qn(string value) { return ParseDateValue(value); }
-		public static long Ql(string value) { return ParseTimeSpan(value); }
+		public static string GetFormatterTag(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
 	}
 
 	internal class SqliteCommands : QuadeRix.SqliteOperations
@@ -77,25 +55,10 @@ namespace SFTPConnector10U
 		public ItemEnumerator CreateEnumerator() { return new ItemEnumerator(this); }
 	}
 
-	// FileStringHelper is StringHelper as LocalizationLookup calls it; the members StringHelper lacks
-	// are 017's FileUtils members under the names that file calls.
+	// FileStringHelper is StringHelper as LocalizationLookup calls it, with the one member FileUtils lacks.
 	internal class FileStringHelper : StringHelper
 	{
-		public static readonly string N = Environment.NewLine;
-		public static byte[] JP(string text, string encoding) { return GetEncodedBytes(text, encoding); }
-		public static void Y(RSBContext ctx, byte[] data, string path, bool overwrite, bool append) { WriteBytesOptional(ctx, data, path, overwrite, append); }
-		public static DateTime JW(DateTime date, int seconds) { return AddSeconds(date, seconds); }
-		public static string B(string path) { return ToStringOrEmpty(path); }
-		public static string x(RSBContext ctx, string path, string directory) { return ResolveTemplatePath(ctx, path, directory); }
-		public static bool P(string path, string target) { return MoveFile(path, target); }
-		public static string K(string path) { return System.IO.Path.GetDirectoryName(path); }
-		public static string JY(string format, string[] args) { return Format(format, args); }
-		public static string y(string text, string what, string with) { return ReplaceFirst(text, what, with); }
-		public static string n(string text, string what, string with) { return FirstNonEmpty(text, what, with); }
-		public static string Qs(DateTime date) { return DateToIsoString(date); }
-		public static string QU(DateTime date) { return DateToLongString(date); }
-		public static string JH(DateTime date, string format) { return FormatDate(date, format); }
-		public static string[] u(string text, bool removeEmpty, string separator) { return SplitByString(text, removeEmpty, separator); }
+		public static string GetDirectoryName(string path) { return System.IO.Path.GetDirectoryName(path); }
 	}
 
 	// FileHandle is 014's FileHandle. 014 names its two existence checks the other way round: its

@@ -47,7 +47,7 @@ public class XPathResolver{
 					string name=GetPrefix(i0);
 					// A prefix with no namespace gets a generated URI of the custom base plus the
 					// prefix, so later lookups can resolve it.
-					if (!StringHelper.Z(prefix) && StringHelper.Z(ns)){
+					if (!StringHelper.IsNullOrEmpty(prefix) && StringHelper.IsNullOrEmpty(ns)){
 						string t="CustomNamespace=" + prefix + ":" + customNamespaceUri + prefix;
 						ApplyConfig(t);
 					}
@@ -90,7 +90,7 @@ public class XPathResolver{
 						string ns=GetPath(i1);
 						// The prefix is stripped only when no node matched the segment exactly in
 						// the first pass and the node's namespace is the generated custom one.
-						if (!matched && !StringHelper.Z(prefix) && ns == customNamespaceUri + prefix){
+						if (!matched && !StringHelper.IsNullOrEmpty(prefix) && ns == customNamespaceUri + prefix){
 							// For example "a:item" becomes "item".
 							name=PemEncoding.SubstringFrom(name, name.IndexOf(':') + 1);
 						}
@@ -155,12 +155,12 @@ public class XPathResolver{
 				while(j < nodeCount){
 					string prefix=GetSegment(j);
 					string nsValue=GetPath(j);
-					if (!StringHelper.Z(prefix) && StringHelper.Z(nsValue)){
+					if (!StringHelper.IsNullOrEmpty(prefix) && StringHelper.IsNullOrEmpty(nsValue)){
 						string t="CustomNamespace=" + prefix + ":" + customNamespaceUri + prefix;
 						ApplyConfig(t);
 					}
 					string name=GetPrefix(j);
-					if (StringHelper.Z(ns) || PemEncoding.EqualsIgnoreCase(ns, name)){
+					if (StringHelper.IsNullOrEmpty(ns) || PemEncoding.EqualsIgnoreCase(ns, name)){
 						if (!counts.ContainsKey(name)){
 							counts.ReplaceValue(name, "1");
 						}else{
@@ -222,7 +222,7 @@ public class XPathResolver{
 	/// The argument must be exactly one "key=value" pair or an ArgumentException is thrown.
 	/// </summary>
 	public void ApplyConfig(string s) {
-		object av = StringHelper.JB(s, '=');
+		object av = StringHelper.SplitByChar(s, '=');
 		if (((Array)av).Length != 2) {
 			throw new ArgumentException("The config must be a key-value pair.");
 		}
@@ -316,7 +316,7 @@ public class XPathResolver{
 		((SftpFileSession)Backend).SetDirectory(s);
 	}
 	public virtual bool HasXPath(string c) {
-		bool tf = StringHelper.C(((SftpFileSession)Backend).ReadFile("HasXPath=" + c), false);
+		bool tf = StringHelper.ParseBool(((SftpFileSession)Backend).ReadFile("HasXPath=" + c), false);
 		return tf;
 	}
 	public virtual string GetInnerText() {
@@ -412,7 +412,7 @@ if (Path == null || Path.Length == 0) {
 		object dbonly = c.GetInput("dbonly");
 		// Files are removed when dbonly is empty or "false" (any case); any other value limits the
 		// delete to the database.
-		if (StringHelper.Z((string)dbonly) || PemEncoding.EqualsIgnoreCase((string)dbonly, "false")) {
+		if (StringHelper.IsNullOrEmpty((string)dbonly) || PemEncoding.EqualsIgnoreCase((string)dbonly, "false")) {
 			// This check runs only when files are going to be deleted, so a database-only delete
 			// accepts any organization name.
 			if (orgname != null && !IsWithinDataDir(Path, (string)orgname)) {
@@ -430,7 +430,7 @@ if (Path == null || Path.Length == 0) {
 }catch(Exception e){
 // On any failure success is set to False and the error is rethrown, so the caller sees both.
 c.SetOutput("success", "False");
-throw As2Helpers.CreateError("DeletePartner", StringHelper.Qx(e));
+throw As2Helpers.CreateError("DeletePartner", StringHelper.ExceptionMessage(e));
 }finally{
 // The output item is pushed whether or not an exception was raised.
 c.PushItem();

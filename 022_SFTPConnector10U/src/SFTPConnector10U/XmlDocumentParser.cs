@@ -779,7 +779,7 @@ namespace MelmeTro.Formatters
 	{
 		public string Info()
 		{
-			string ret = "<rsb:info title='[rss:attr | " + SFTPConnector10U.StringHelper.Qt(this) + "(key[, culture][, basename])]' desc='Returns the localization string by value.'><ns prefix=String name=http://www.rssbus.com/formatters/string /><input name='key' desc='The key of the resource.' required='true'/><input name='culture' desc='The culture.' default=''/><input name='basename' desc='The resource base name.' default='ui'/><output desc='Returns the localization string by value.'/></rsb:info>";
+			string ret = "<rsb:info title='[rss:attr | " + SFTPConnector10U.StringHelper.GetFormatterTag(this) + "(key[, culture][, basename])]' desc='Returns the localization string by value.'><ns prefix=String name=http://www.rssbus.com/formatters/string /><input name='key' desc='The key of the resource.' required='true'/><input name='culture' desc='The culture.' default=''/><input name='basename' desc='The resource base name.' default='ui'/><output desc='Returns the localization string by value.'/></rsb:info>";
 			return ret;
 		}
 		public string Format(string[] aval, string[] param)
@@ -791,12 +791,12 @@ namespace MelmeTro.Formatters
 				// the key, an optional culture (default "en") and an optional base name (default
 				// "ui").
 				if (aval.Length > 1)
-					throw new RSBException(SFTPConnector10U.StringHelper.Qt(this),
+					throw new RSBException(SFTPConnector10U.StringHelper.GetFormatterTag(this),
 						"This formatter accepts only single valued attributes.");
 				if (aval.Length < 1)
-					throw new RSBException(SFTPConnector10U.StringHelper.Qt(this), "Attribute value is required.");
+					throw new RSBException(SFTPConnector10U.StringHelper.GetFormatterTag(this), "Attribute value is required.");
 				if (param == null || param.Length < 1)
-					throw new RSBException(SFTPConnector10U.StringHelper.Qt(this),
+					throw new RSBException(SFTPConnector10U.StringHelper.GetFormatterTag(this),
 						"Formatter accepts one single valued parameter.");
 				string key = param[0], culture = "en", basename = "ui";
 				if (param.Length > 1)
@@ -809,7 +809,7 @@ namespace MelmeTro.Formatters
 			{
 				// Any failure, including the argument checks above, is rethrown with the stack
 				// trace as its message.
-				throw new RSBException(SFTPConnector10U.StringHelper.Qt(this), SFTPConnector10U.StringHelper.getStackTrace(ex));
+				throw new RSBException(SFTPConnector10U.StringHelper.GetFormatterTag(this), SFTPConnector10U.StringHelper.getStackTrace(ex));
 			}
 			return ret;
 		}
