@@ -92,12 +92,12 @@ namespace SFTPConnector10U
 		public void Load(int storeType, string store, string password, string subject) { WriteRecord(storeType, store, password, subject); }
 		public string GetSubject() { return ReadKeyComparableAlt(); }
 		public string GetExpirationDate() { return ReadKeyText(); }
-		public string o(string setting) { return ReadEntryEnumerable(setting); }
-		public void F(int storeType) { SetStorageIndex(storeType); }
-		public void Q(string store) { CommitText(store); }
-		public void u(string password) { SetCommitText(password); }
-		public void C(string subject, int serialNumber) { SetEntry(subject, serialNumber); }
-		public void t(string cerFile) { WriteKeyTag(cerFile); }
+		public string Config(string setting) { return ReadEntryEnumerable(setting); }
+		public void SetCertStoreType(int storeType) { SetStorageIndex(storeType); }
+		public void SetCertStore(string store) { CommitText(store); }
+		public void SetCertStorePassword(string password) { SetCommitText(password); }
+		public void CreateCertificate(string subject, int serialNumber) { SetEntry(subject, serialNumber); }
+		public void SaveCertificate(string cerFile) { WriteKeyTag(cerFile); }
 	}
 
 	internal static class StringJoiner2

@@ -121,27 +121,27 @@ namespace MelmeTro.As2connectorOps
             // The expiration is given in years and turned into days; it defaults to 1, so the
             // default is 365 and 2 gives 730.
             int expiration = AS2Connector34y.FileHelper.D(ctx.GetInput("expiration"), 1) * 365;
-            certMgr.o("CertValidityTime=" + SFTPConnector10U.StringHelper.IntToString(expiration));
+            certMgr.Config("CertValidityTime=" + SFTPConnector10U.StringHelper.IntToString(expiration));
 
             string keysize = SFTPConnector10U.StringHelper.DefaultIfEmpty(ctx.GetInput("keysize"), "1024");
-            certMgr.o("CertKeyLength=" + keysize);
+            certMgr.Config("CertKeyLength=" + keysize);
             if (String.Equals(keysize, "2048", StringComparison.InvariantCultureIgnoreCase))
             {
               // if the key length is above 1024, we need to use a CSP that support higher length
               // http://support.microsoft.com/kb/946438
-              certMgr.o("CSP=\"Microsoft Strong Cryptographic Provider\"");
+              certMgr.Config("CSP=\"Microsoft Strong Cryptographic Provider\"");
             }
             String signaturealgorithm = SFTPConnector10U.StringHelper.DefaultIfEmpty(ctx.GetInput("signaturealgorithm"), "SHA256");
-            certMgr.o("CertSignatureAlgorithm=" + signaturealgorithm);
+            certMgr.Config("CertSignatureAlgorithm=" + signaturealgorithm);
 
             // Only an RSBException from this inner block becomes the serial-number error output;
             // any other exception goes to the outer handler.
             try
             {
               int serial = AS2Connector34y.FileHelper.D(serialnumber, 0);
-              certMgr.C(subject, serial);
+              certMgr.CreateCertificate(subject, serial);
               certMgr.MoveEntry(fullFileName, password);
-              certMgr.t(filenamecer);
+              certMgr.SaveCertificate(filenamecer);
             }
             catch (RSBException)
             {

@@ -28,9 +28,9 @@ namespace MelmeTro.As2connectorOps
 				storeType = StringHelper.FileExists(store) ? LocalizationLookup.GetStoreType(store) : 3;
 
 			try {
-				db.F(storeType);
-				db.u(password);
-				db.Q(store);
+				db.SetCertStoreType(storeType);
+				db.SetCertStorePassword(password);
+				db.SetCertStore(store);
 
 				db.Load(storeType, store, password, "*");
 				certSubject = certSubject != null && certSubject.Length > 0 ? certSubject : db.GetSubject();

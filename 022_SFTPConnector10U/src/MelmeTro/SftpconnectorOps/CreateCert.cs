@@ -62,8 +62,8 @@ namespace MelmeTro.SftpconnectorOps
 					{
 						// The platform security API is switched off only for this call; the
 						// finally block turns it back on even when creation fails.
-						oCertMgr.o("usePlatformSecurityAPI=false");
-						oCertMgr.F(2);
+						oCertMgr.Config("usePlatformSecurityAPI=false");
+						oCertMgr.SetCertStoreType(2);
 
 						string directory = Util.GetDataDirectory(ctx);
 						string path = Path.Combine(directory, filename);
@@ -81,28 +81,28 @@ namespace MelmeTro.SftpconnectorOps
 						}
 						else
 						{
-							oCertMgr.Q(path);
-							oCertMgr.u(password);
+							oCertMgr.SetCertStore(path);
+							oCertMgr.SetCertStorePassword(password);
 
 							//make cert valid for the cert expiration property (years to days)
 							int days = Util.GetIntegerValue(ctx.GetInput("expiration"), 1) * 365;
-							oCertMgr.o("CertValidityTime=" + Convert.ToString(days));
+							oCertMgr.Config("CertValidityTime=" + Convert.ToString(days));
 
 							//set key size
 							string keySize = Util.GetStringValue(ctx.GetInput("keysize"), "1024");
-							oCertMgr.o("CertKeyLength=" + keySize);
+							oCertMgr.Config("CertKeyLength=" + keySize);
 
 							//set signature algorithm
 							string signatureAlgorithm = Util.GetStringValue(ctx.GetInput("signaturealgorithm"), "SHA256");
-							oCertMgr.o("CertSignatureAlgorithm=" + signatureAlgorithm);
+							oCertMgr.Config("CertSignatureAlgorithm=" + signatureAlgorithm);
 
 							try
 							{
 								// A non-integer serial number makes this throw RSBException, which
 								// is reported as an output error instead of being thrown.
 								int serialValue = Util.GetIntegerValue(serialNumber, 0);
-								oCertMgr.C(subject, serialValue);
-								oCertMgr.t(certfile);
+								oCertMgr.CreateCertificate(subject, serialValue);
+								oCertMgr.SaveCertificate(certfile);
 							}
 							catch (RSBException)
 							{
@@ -134,7 +134,7 @@ namespace MelmeTro.SftpconnectorOps
 					}
 					finally
 					{
-						oCertMgr.o("usePlatformSecurityAPI=true");
+						oCertMgr.Config("usePlatformSecurityAPI=true");
 					}
 				}
 			}
