@@ -11,23 +11,23 @@ namespace HttpOpsl
          */
         public static string CreateSignedUrl(OAuthSettings settings, string method, string url)
         {
-            HashComputer f = new HashComputer(settings.Nh());
-            f.SetRealm(settings.N());
+            HashComputer f = new HashComputer(settings.GetContext());
+            f.SetRealm(settings.GetClientId());
 
-            f.SetTokenSecret(settings.i());
+            f.SetTokenSecret(settings.GetClientSecret());
 
-            f.SetSignatureMethod(settings.e());
-            f.SetConsumerKeyValue(settings.A());
+            f.SetSignatureMethod(settings.GetSignatureMethod());
+            f.SetConsumerKeyValue(settings.GetCallbackUrl());
 
-            f.SetConsumerSecret(settings.p());
+            f.SetConsumerSecret(settings.GetContentType());
 
-            f.SetVersion(settings.w());
-            f.SetNonceValue(settings.t());
+            f.SetVersion(settings.GetVersion());
+            f.SetNonceValue(settings.GetAuthorizationCode());
 
-            f.SetLogFile(settings.d());
-            f.SetVerbosity(settings.o());
+            f.SetLogFile(settings.GetLogFile());
+            f.SetVerbosity(settings.GetVerbosity());
 
-            f.SetKeyBytes(settings.NB());
+            f.SetKeyBytes(settings.GetPayload());
 
             // These attributes reach the request item only when the signer was built with a
             // context; otherwise they are dropped.
@@ -36,15 +36,15 @@ namespace HttpOpsl
             try
             {
                 // Only a failure in this setter is wrapped in WrappedBusException.
-                f.SetConsumerKey(settings.B());
+                f.SetConsumerKey(settings.GetRequestMessage());
             }
             catch (Exception e)
             {
                 throw new WrappedBusException(e);
             }
 
-            f.SetOAuthToken(settings.k());
-            f.SetPostBody(settings.l());
+            f.SetOAuthToken(settings.GetToken());
+            f.SetPostBody(settings.GetTokenSecret());
 
             return f.BuildAuthenticatedUrl(method, url);
         }
@@ -95,20 +95,20 @@ namespace HttpOpsl
         /// </summary>
         private static void ApplyConnectionSettings(HashComputer signer, OAuthSettings settings)
         {
-            signer.SetAttribute("SSLCert", settings.Z());
-            signer.SetAttribute("firewall_server", settings.Nw());
-            signer.SetAttribute("firewall_type", settings.NN());
-            signer.SetAttribute("firewall_user", settings.NY());
-            signer.SetAttribute("firewall_password", settings.Ni());
-            signer.SetAttribute("firewall_port", settings.NQ());
-            signer.SetAttribute("proxy_auto", settings.NA());
-            signer.SetAttribute("proxy_authscheme", settings.NU());
-            signer.SetAttribute("proxy_ssltype", settings.Nk());
-            signer.SetAttribute("proxy_server", settings.NV());
-            signer.SetAttribute("proxy_user", settings.Nl());
-            signer.SetAttribute("proxy_password", settings.Nx());
-            signer.SetAttribute("proxy_port", settings.Ne());
-            signer.SetAttribute("recordtofile", settings.NF());
+            signer.SetAttribute("SSLCert", settings.GetSslCert());
+            signer.SetAttribute("firewall_server", settings.GetFirewallServer());
+            signer.SetAttribute("firewall_type", settings.GetFirewallType());
+            signer.SetAttribute("firewall_user", settings.GetFirewallUser());
+            signer.SetAttribute("firewall_password", settings.GetFirewallPassword());
+            signer.SetAttribute("firewall_port", settings.GetFirewallPort());
+            signer.SetAttribute("proxy_auto", settings.GetProxyAuto());
+            signer.SetAttribute("proxy_authscheme", settings.GetProxyAuthScheme());
+            signer.SetAttribute("proxy_ssltype", settings.GetProxySslType());
+            signer.SetAttribute("proxy_server", settings.GetProxyServer());
+            signer.SetAttribute("proxy_user", settings.GetProxyUser());
+            signer.SetAttribute("proxy_password", settings.GetProxyPassword());
+            signer.SetAttribute("proxy_port", settings.GetProxyPort());
+            signer.SetAttribute("recordtofile", settings.GetRecordToFile());
         
         }
     }

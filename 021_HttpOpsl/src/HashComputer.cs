@@ -284,7 +284,7 @@ namespace HttpOpsl
             for (int i = 0; i < paramList.GetCount(); i++)
             {
                 OAuthParameter parameter = (OAuthParameter)paramList.GetItem(i);
-                if (parameter.X() == flag && parameter.M() == name) {
+                if (parameter.ShouldEncode() == flag && parameter.GetName() == name) {
                     return i;
                 }
             }
@@ -439,8 +439,8 @@ namespace HttpOpsl
             {
                 OAuthParameter parameter = (OAuthParameter)paramList.GetItem(i);
 
-                if (parameter.X() && parameter.M() != "realm") {
-                    list.Add(AuthHeaderBuilder.UrlEncode(parameter.M()) + "=" + AuthHeaderBuilder.UrlEncode(parameter.o()));
+                if (parameter.ShouldEncode() && parameter.GetName() != "realm") {
+                    list.Add(AuthHeaderBuilder.UrlEncode(parameter.GetName()) + "=" + AuthHeaderBuilder.UrlEncode(parameter.GetValue()));
                 }
             }
 
@@ -594,10 +594,10 @@ namespace HttpOpsl
             {
                 OAuthParameter parameter = (OAuthParameter)paramList.GetItem(i);
 
-                if (parameter.X()) {
-                    sb.Append(parameter.M());
+                if (parameter.ShouldEncode()) {
+                    sb.Append(parameter.GetName());
                     sb.Append(assignment);
-                    sb.Append(AuthHeaderBuilder.UrlEncode(parameter.o()));
+                    sb.Append(AuthHeaderBuilder.UrlEncode(parameter.GetValue()));
                     sb.Append(separator);
                 }
             }

@@ -30,8 +30,8 @@ private string refreshToken;
 private MelmeTro.RSBContext context;
 private string launchBrowserCommand;
 private bool hideRequestFromLogFile;
-private string auxiliaryText;
-private string auxiliaryData;
+private string contentType;
+private string requestMessage;
 private int webServerTimeout;
 private string firewallType;
 private string firewallPort;
@@ -579,42 +579,11 @@ public static OAuthSettings FromContext(MelmeTro.RSBContext ctx)
 /// <summary>FromContext under the name the HTTP operations call.</summary>
 public static OAuthSettings getAuth(MelmeTro.RSBContext ctx) { return FromContext(ctx); }
 /// <summary>The content type and body of the request to sign, as the post and put operations hand them.</summary>
-public void setContentType(string value) { this.auxiliaryText = value ?? ""; }
-public void setRequestMessage(string value) { this.auxiliaryData = value ?? ""; }
-/// <summary>
-/// The values under the short names AuthHeaderBuilder hands the signer: consumer key N, consumer
-/// secret i, method e, version w, token k, token secret l, content type p and body B of the request
-/// to sign, key bytes NB, the log settings d/o and the connection settings Z..NF.
-/// A and t (callback URL, authorization code) the signer keeps without reading them.
-/// </summary>
-public MelmeTro.RSBContext Nh() { return GetContext(); }
-public string N() { return GetClientId(); }
-public string i() { return GetClientSecret(); }
-public int e() { return GetSignatureMethod(); }
-public string A() { return GetCallbackUrl(); }
-public string p() { return this.auxiliaryText; }
-public string w() { return GetVersion(); }
-public string t() { return GetAuthorizationCode(); }
-public string d() { return GetLogFile(); }
-public string o() { return GetVerbosity(); }
-public byte[] NB() { return GetPayload(); }
-public string B() { return this.auxiliaryData; }
-public string k() { return GetToken(); }
-public string l() { return GetTokenSecret(); }
-public string Z() { return GetSslCert(); }
-public string Nw() { return GetFirewallServer(); }
-public string NN() { return GetFirewallType(); }
-public string NY() { return GetFirewallUser(); }
-public string Ni() { return GetFirewallPassword(); }
-public string NQ() { return GetFirewallPort(); }
-public string NA() { return GetProxyAuto(); }
-public string NU() { return GetProxyAuthScheme(); }
-public string Nk() { return GetProxySslType(); }
-public string NV() { return GetProxyServer(); }
-public string Nl() { return GetProxyUser(); }
-public string Nx() { return GetProxyPassword(); }
-public string Ne() { return GetProxyPort(); }
-public string NF() { return GetRecordToFile(); }
+public void setContentType(string value) { this.contentType = value ?? ""; }
+public void setRequestMessage(string value) { this.requestMessage = value ?? ""; }
+/// <summary>The content type and body of the request to sign, as AuthHeaderBuilder hands them to the signer.</summary>
+public string GetContentType() { return this.contentType; }
+public string GetRequestMessage() { return this.requestMessage; }
 public byte[] GetPayload()
 {
     return this.request.Payload as byte[];
@@ -676,8 +645,8 @@ public OAuthSettings()
     this.request.Timeout = -1;
     this.launchBrowserCommand = "";
     this.hideRequestFromLogFile = false;
-    this.auxiliaryText = "";
-    this.auxiliaryData = "";
+    this.contentType = "";
+    this.requestMessage = "";
     this.webServerTimeout = 120;
     this.request.Prefix = "";
     this.request.Suffix = "";
@@ -937,10 +906,6 @@ public string GetValue()
 {
     return this.value;
 }
-/// <summary>ShouldEncode, GetName and GetValue under the short names the signer calls.</summary>
-public bool X() { return ShouldEncode(); }
-public string M() { return GetName(); }
-public string o() { return GetValue(); }
 public bool ShouldEncode()
 {
     return this.shouldEncode;
