@@ -12,17 +12,17 @@ namespace HttpOpsl
         public static string CreateSignedUrl(OAuthSettings settings, string method, string url)
         {
             HashComputer f = new HashComputer(settings.GetContext());
-            f.SetRealm(settings.GetClientId());
+            f.SetConsumerKey(settings.GetClientId());
 
-            f.SetTokenSecret(settings.GetClientSecret());
+            f.SetConsumerSecret(settings.GetClientSecret());
 
             f.SetSignatureMethod(settings.GetSignatureMethod());
-            f.SetConsumerKeyValue(settings.GetCallbackUrl());
+            f.SetCallbackUrl(settings.GetCallbackUrl());
 
-            f.SetConsumerSecret(settings.GetContentType());
+            f.SetContentType(settings.GetContentType());
 
             f.SetVersion(settings.GetVersion());
-            f.SetNonceValue(settings.GetAuthorizationCode());
+            f.SetAuthorizationCode(settings.GetAuthorizationCode());
 
             f.SetLogFile(settings.GetLogFile());
             f.SetVerbosity(settings.GetVerbosity());
@@ -36,7 +36,7 @@ namespace HttpOpsl
             try
             {
                 // Only a failure in this setter is wrapped in WrappedBusException.
-                f.SetConsumerKey(settings.GetRequestMessage());
+                f.SetRequestBody(settings.GetRequestMessage());
             }
             catch (Exception e)
             {
@@ -44,7 +44,7 @@ namespace HttpOpsl
             }
 
             f.SetOAuthToken(settings.GetToken());
-            f.SetPostBody(settings.GetTokenSecret());
+            f.SetTokenSecret(settings.GetTokenSecret());
 
             return f.BuildAuthenticatedUrl(method, url);
         }

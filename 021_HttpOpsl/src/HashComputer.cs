@@ -11,7 +11,7 @@ namespace HttpOpsl
 	 */
     public class HashComputer
     {
-        private string tokenSecret;
+        private string consumerSecret;
         private bool includeRealm = false;
         private int authType = 0;
         private int reserved = 0;
@@ -32,12 +32,12 @@ namespace HttpOpsl
         /// </summary>
         public HashComputer(MelmeTro.RSBContext ctx)
         {
-            settings.b = 0;
-            settings.l = 1;
+            settings.signatureMethod = 0;
+            settings.version = 1;
 
             settings.s = 0;
-            settings.C = new QuadeRix.JsonParser2(null, new object());
-            settings.f = new QuadeRix.SolviTiaion4();
+            settings.jsonParser = new QuadeRix.JsonParser2(null, new object());
+            settings.xmlParser = new QuadeRix.SolviTiaion4();
 
             if (ctx != null)
             {
@@ -60,46 +60,46 @@ namespace HttpOpsl
 		}
 
 
-		public string GetRealm()
+		public string GetConsumerKey()
 		{
-			return (string)settings.N;
+			return (string)settings.consumerKey;
 		}
 
 
-		public void SetRealm(string realm)
+		public void SetConsumerKey(string consumerKey)
 		{
-			settings.N = realm;
+			settings.consumerKey = consumerKey;
 		}
 
 
-		public string GetTokenSecret()
+		public string GetConsumerSecret()
 		{
-			return (string)tokenSecret; 
+			return (string)consumerSecret; 
 		}
 
 
-		public void SetTokenSecret(string secret)
+		public void SetConsumerSecret(string secret)
 		{
-			tokenSecret = secret; 
+			consumerSecret = secret; 
 		}
 
 
 		/// <summary>
-		/// Maps settings.b as 0 to HMAC-SHA1, 1 to RSA-SHA1 and 2 to PLAINTEXT. Any other value
+		/// Maps settings.signatureMethod as 0 to HMAC-SHA1, 1 to RSA-SHA1 and 2 to PLAINTEXT. Any other value
 		/// throws, and this name is also sent as oauth_signature_method.
 		/// </summary>
 		public string GetSignatureMethodName()
 		{
-			if (settings.b == 0) {
+			if (settings.signatureMethod == 0) {
                 return "HMAC-SHA1";
             }
 
-            if (settings.b == 1)
+            if (settings.signatureMethod == 1)
             {
                 return "RSA-SHA1";
             }
 
-            if (settings.b == 2)
+            if (settings.signatureMethod == 2)
             {
                 return "PLAINTEXT";
             }
@@ -109,19 +109,19 @@ namespace HttpOpsl
 
 		public void SetSignatureMethod(int method)
 		{
-			settings.b = method;
+			settings.signatureMethod = method;
 		}
 
 
 		public byte [] GetKeyBytes()
 		{
-			return (byte[])settings.m;
+			return (byte[])settings.keyBytes;
 		}
 
 
 		public void SetKeyBytes(byte [] keyBytes)
 		{
-			settings.m = keyBytes;
+			settings.keyBytes = keyBytes;
 		}
 
 
@@ -137,13 +137,13 @@ namespace HttpOpsl
 		}
 
 
-		public string GetOAuthToken()
+		public string GetKeyPassword()
 		{
 			return (string)settings.t;
 		}
 
 
-		public string GetConsumerKey()
+		public string GetKeyPath()
 		{
 			return (string)settings.y;
 		}
@@ -151,25 +151,25 @@ namespace HttpOpsl
 
 		public void SetOAuthToken(string token)
 		{
-			settings.d = token;
+			settings.token = token;
 		}
 
 
-		public string GetPostBody()
+		public string GetTokenSecret()
 		{
-			return (string)settings.Q;
+			return (string)settings.tokenSecret;
 		}
 
-		public void SetPostBody(string body)
+		public void SetTokenSecret(string secret)
 		{
-			settings.Q = body;
+			settings.tokenSecret = secret;
 		}
 
 
 		public string GetVersion()
 		{
 			// Any value other than 1 reads as "2.0".
-			return (settings.l == 1? "1.0": "2.0");
+			return (settings.version == 1? "1.0": "2.0");
 		}
 
 
@@ -177,19 +177,19 @@ namespace HttpOpsl
 		{
 			// Null, or any string not starting with "1", selects version 2. For example "1.0a"
 			// gives 1, while "2" and "" give 2.
-			settings.l = (version != null && version.StartsWith("1")? 1: 2);
+			settings.version = (version != null && version.StartsWith("1")? 1: 2);
 		}
 
 
-		public void SetConsumerKeyValue(string value)
+		public void SetCallbackUrl(string value)
 		{
-			settings.a = value;
+			settings.callbackUrl = value;
 		}
 
 
-		public void SetNonceValue(string value)
+		public void SetAuthorizationCode(string value)
 		{
-			settings.E = value;
+			settings.authorizationCode = value;
 		}
 
 
@@ -249,18 +249,18 @@ namespace HttpOpsl
 	     */
         private void Initialize()
         {
-            settings.a = "";
-            settings.N = "";
-            tokenSecret = "";
+            settings.callbackUrl = "";
+            settings.consumerKey = "";
+            consumerSecret = "";
 
             paramList.Clear();
 
-            settings.b = 0;
-            settings.d = "";
+            settings.signatureMethod = 0;
+            settings.token = "";
 
-            settings.Q = "";
+            settings.tokenSecret = "";
 
-            settings.l = 1;
+            settings.version = 1;
 
             authType = 0;
             reserved = 0;
@@ -444,13 +444,13 @@ namespace HttpOpsl
                 }
             }
 
-            // settings.h joins the query parameters only when settings.J, compared
+            // settings.requestBody joins the query parameters only when settings.contentType, compared
             // case-insensitively, is "application/x-www-form-urlencoded".
-            if (!(OAuthValidator.p(settings.h) || OAuthValidator.p(settings.J)) && settings.J.ToLower() == "application/x-www-form-urlencoded") {
+            if (!(OAuthValidator.p(settings.requestBody) || OAuthValidator.p(settings.contentType)) && settings.contentType.ToLower() == "application/x-www-form-urlencoded") {
                 if (parameters.Length > 0) {
                     parameters = parameters + "&";
                 }
-                parameters = parameters + settings.h;
+                parameters = parameters + settings.requestBody;
             }
 
             if (parameters.Length > 0) {
@@ -514,18 +514,18 @@ namespace HttpOpsl
         {
             // AddParameter keeps any value already in the list, so these calls only fill names not
             // yet present.
-            this.AddParameter("oauth_token", settings.d);
+            this.AddParameter("oauth_token", settings.token);
             this.AddParameter("oauth_version", this.GetVersion());
             this.AddParameter("oauth_signature_method", this.GetSignatureMethodName());
-            this.AddParameter("oauth_consumer_key", this.GetRealm());
+            this.AddParameter("oauth_consumer_key", this.GetConsumerKey());
             this.AddParameter("oauth_timestamp", this.GetTimestamp().ToString());
             this.AddParameter("oauth_nonce", OAuthValidator.k());
             
-            string encodedSecret = OAuthValidator.t(OAuthValidator.GU(this.GetPostBody().Replace("+", "%2B")), true);
+            string encodedSecret = OAuthValidator.t(OAuthValidator.GU(this.GetTokenSecret().Replace("+", "%2B")), true);
 
             // PLAINTEXT puts the key string itself into oauth_signature, with no hashing.
-            if (settings.b == 2) {
-                this.AddParameter("oauth_signature", (GetTokenSecret() + "&" + encodedSecret));
+            if (settings.signatureMethod == 2) {
+                this.AddParameter("oauth_signature", (GetConsumerSecret() + "&" + encodedSecret));
             }
             else
             {
@@ -533,9 +533,9 @@ namespace HttpOpsl
                 // covers itself.
                 byte[] bytes = OAuthValidator.Gw(this.NormalizeParameters(method, url));
 
-                if (settings.b == 0)
+                if (settings.signatureMethod == 0)
                 {
-                    byte[] array = OAuthValidator.Gw(GetTokenSecret() + "&" + encodedSecret);
+                    byte[] array = OAuthValidator.Gw(GetConsumerSecret() + "&" + encodedSecret);
                     try
                     {
                         // Any exception while hashing, including from a null HashAlgorithm.Create
@@ -547,7 +547,7 @@ namespace HttpOpsl
                         throw OAuthMessages.CreateException("OAuthException", "Cryptographic packages not available, unable to compute HMAC.", new object[0]);
                     }
                 }
-                else if (settings.b == 1)
+                else if (settings.signatureMethod == 1)
                 {
                     // Key bytes are computed only when none were supplied. Supplied bytes are
                     // encoded into the signature as they are.
@@ -559,8 +559,8 @@ namespace HttpOpsl
                         session.Reset();
                         session.SetKeyName(this.GetNonce());
                         session.SetKeyFormat(this.GetTokenVerifierValue());
-                        session.SetPassword(this.GetOAuthToken());
-                        session.SetKeyPath(OAuthValidator.q(this.GetConsumerKey(), "*"));
+                        session.SetPassword(this.GetKeyPassword());
+                        session.SetKeyPath(OAuthValidator.q(this.GetKeyPath(), "*"));
                         session.Commit();
                         this.SetKeyBytes(session.GetKeyBytes());
                     }
@@ -628,16 +628,16 @@ namespace HttpOpsl
 				sb.Append((url.IndexOf('?') < 0? '?': '&'));
 			}
 
-            if (settings.l == 1)
+            if (settings.version == 1)
             {
 				sb.Append(BuildOAuth1Header(method, url, authType));
 			} 
-			else if (settings.l == 2)
+			else if (settings.version == 2)
 			{
 				if (authType == 1)
 				{
 					sb.Append("access_token=");
-					sb.Append(AuthHeaderBuilder.UrlEncode(settings.d));
+					sb.Append(AuthHeaderBuilder.UrlEncode(settings.token));
 				} 
 				else if (authType == 0)
 				{
@@ -648,7 +648,7 @@ namespace HttpOpsl
 						// an empty string.
 						sb = new StringBuilder();
 						sb.Append("Bearer ");
-						sb.Append(settings.d);
+						sb.Append(settings.token);
 					}
 				}
 			}
@@ -657,40 +657,39 @@ namespace HttpOpsl
 		}
 
 
-        public void SetConsumerKey(string value)
+        public void SetRequestBody(string value)
         {
-            settings.h = value;
+            settings.requestBody = value;
         }
 
 
-        public void SetConsumerSecret(string value)
+        public void SetContentType(string value)
         {
-            settings.J = value;
+            settings.contentType = value;
         }
 
 
         /// <summary>
-        /// The signer's settings record (DsaParametersKey.cs's nested KeyDetails, ported): realm N, consumer
-        /// key value a, signature method b, token d, post body Q, version l, content type J and body h
-        /// of the request, key bytes m; the JSON (C) and XML (f) parsers of 017 it keeps for token replies.
+        /// The signer's settings record (DsaParametersKey.cs's nested KeyDetails, ported); y and t are the key
+        /// path and password of an RSA-SHA1 key. The JSON and XML parsers of 017 it keeps for token replies.
         /// </summary>
         internal sealed class KeyDetails
         {
-            internal string N;
-            internal string a;
-            internal int b;
-            internal string d;
-            internal string Q;
-            internal int l;
-            internal QuadeRix.JsonParser2 C;
-            internal QuadeRix.SolviTiaion4 f;
+            internal string consumerKey;
+            internal string callbackUrl;
+            internal int signatureMethod;
+            internal string token;
+            internal string tokenSecret;
+            internal int version;
+            internal QuadeRix.JsonParser2 jsonParser;
+            internal QuadeRix.SolviTiaion4 xmlParser;
             internal int s;
-            internal string h;
-            internal byte[] m;
-            internal string J;
+            internal string requestBody;
+            internal byte[] keyBytes;
+            internal string contentType;
             internal string y;
             internal string t;
-            internal string E;
+            internal string authorizationCode;
         }
 
         internal static byte[] ComputeHashValue<THash>(THash algorithm, byte[] data, char marker1, char marker2) where THash : HashAlgorithm
