@@ -71,13 +71,13 @@ namespace HttpOpsl
 
 		public byte[] GetData()
 		{
-			if (part.Data == null && !OAuthValidator.p(filePath) && OAuthValidator.c(filePath))
+			if (part.Data == null && !OAuthValidator.IsNullOrEmpty(filePath) && OAuthValidator.FileExists(filePath))
 			{
 				try
 				{
 					ByteTables reader = new ByteTables(filePath);
 					CertificateInfo info = this;
-					info.part.Data = (OAuthValidator.G(reader) as byte[]);
+					info.part.Data = (OAuthValidator.ReadStreamToEnd(reader) as byte[]);
 				}
 				catch (Exception)
 				{

@@ -51,17 +51,17 @@ namespace HttpOpsl
 
             // Each optional value is applied only when OAuthValidator.p rejects it; the same test
             // on tempFilePath later chooses between file path and content.
-            if (!OAuthValidator.p(setting))
+            if (!OAuthValidator.IsNullOrEmpty(setting))
             {
                 http.SetBoundary(setting);
             }
 
-            if (!OAuthValidator.p(charset))
+            if (!OAuthValidator.IsNullOrEmpty(charset))
             {
                 http.Config("CharSet=" + charset);
             }
 
-            if (!OAuthValidator.p(tempFilePath))
+            if (!OAuthValidator.IsNullOrEmpty(tempFilePath))
             {
                 http.Config("TempFilePath=" + tempFilePath);
             }
@@ -85,7 +85,7 @@ namespace HttpOpsl
                 headers[i].uu(http.GetPartDispositionParameters(i));
                 // With a temp path, parts are saved to files and only the saved path is stored;
                 // without one, the raw bytes are stored in memory.
-                if (!OAuthValidator.p(tempFilePath))
+                if (!OAuthValidator.IsNullOrEmpty(tempFilePath))
                 {
                     headers[i].y(http.GetPartSourcePath(i));
                 }

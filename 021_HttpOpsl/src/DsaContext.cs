@@ -53,12 +53,12 @@ namespace HttpOpsl
 		{
 			try
 			{
-				if (!OAuthValidator.p(logFile))
+				if (!OAuthValidator.IsNullOrEmpty(logFile))
 				{
 					SinkEventSession log = SinkEventSession.Find(logFile) as SinkEventSession;
 					if (log != null)
 					{
-						log.WriteEntryWithFields(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[3] { trustedCert, OAuthValidator.Ga(serverCert), OAuthValidator.S(accepted) });
+						log.WriteEntryWithFields(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[3] { trustedCert, OAuthValidator.ToBase64(serverCert), OAuthValidator.FormatBool(accepted) });
 					}
 				}
 			}
@@ -120,7 +120,7 @@ namespace HttpOpsl
 				else if (trusted.StartsWith("-----BEGIN CERTIFICATE-----", StringComparison.Ordinal))
 				{
 					byte[] trustedBytes = new ASCIIEncoding().GetBytes(trusted.Replace(" ", "").Replace("\r\n", ""));
-					byte[] serverBytes = new ASCIIEncoding().GetBytes(OAuthValidator.Gd(serverCert).Replace(" ", "").Replace("\r\n", ""));
+					byte[] serverBytes = new ASCIIEncoding().GetBytes(OAuthValidator.ToPemCertificate(serverCert).Replace(" ", "").Replace("\r\n", ""));
 					result = true;
 					if (trustedBytes.Length != serverBytes.Length)
 					{
@@ -171,9 +171,9 @@ namespace HttpOpsl
 		public void Execute(RSBContext ctx)
 		{
 			IComparable logFile = ctx.GetInput("logfile");
-			int verbosity = OAuthValidator.y(ctx.GetInput("verbosity"), 1);
+			int verbosity = OAuthValidator.ParseInt(ctx.GetInput("verbosity"), 1);
 			SinkEventSession log = null;
-			if ((verbosity > 1 && !OAuthValidator.p((string)logFile)) ? true : false)
+			if ((verbosity > 1 && !OAuthValidator.IsNullOrEmpty((string)logFile)) ? true : false)
 			{
 				log = SinkEventSession.Acquire((string)logFile as string, verbosity, null);
 			}

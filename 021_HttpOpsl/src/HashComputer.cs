@@ -42,7 +42,7 @@ namespace HttpOpsl
             if (ctx != null)
             {
                 item = ctx.CreateItem();
-                OAuthValidator.i(ctx.GetInputItem(), item, false);
+                OAuthValidator.CopyAttributes(ctx.GetInputItem(), item, false);
             }
 
             // Runs last, so every field it resets ends at its default whatever was assigned above.
@@ -302,7 +302,7 @@ namespace HttpOpsl
 		{
 			// The first value for a name wins, so a later call with the same name is ignored. A
 			// value rejected by OAuthValidator.p is also not added.
-			if (IndexOfParameter(name, true) < 0 && !OAuthValidator.p(value))
+			if (IndexOfParameter(name, true) < 0 && !OAuthValidator.IsNullOrEmpty(value))
 				paramList.Add(new OAuthParameter(name, value));
 		}
 
@@ -342,7 +342,7 @@ namespace HttpOpsl
         private void AddSplitParameters(string text, string separator, ObjectList collection)
         {
             // A null result adds nothing.
-            string[] parts = OAuthValidator.c(text, separator) as string[];
+            string[] parts = OAuthValidator.SplitString(text, separator) as string[];
             if (parts != null) {
                 for (int i = 0; i < parts.Length; i++)
                     collection.Add(parts[i]);
@@ -446,7 +446,7 @@ namespace HttpOpsl
 
             // settings.requestBody joins the query parameters only when settings.contentType, compared
             // case-insensitively, is "application/x-www-form-urlencoded".
-            if (!(OAuthValidator.p(settings.requestBody) || OAuthValidator.p(settings.contentType)) && settings.contentType.ToLower() == "application/x-www-form-urlencoded") {
+            if (!(OAuthValidator.IsNullOrEmpty(settings.requestBody) || OAuthValidator.IsNullOrEmpty(settings.contentType)) && settings.contentType.ToLower() == "application/x-www-form-urlencoded") {
                 if (parameters.Length > 0) {
                     parameters = parameters + "&";
                 }
@@ -486,7 +486,7 @@ namespace HttpOpsl
                 // Gather sorted parameters...
                 for (int i = 0; i < list.GetCount(); i++)
                 {
-                    sorted.Append(OAuthValidator.q((string)list.GetItem(i), "+", "%20"));
+                    sorted.Append(OAuthValidator.ReplaceText((string)list.GetItem(i), "+", "%20"));
                     if (i != list.GetCount() - 1) {
                         sorted.Append('&');
                     }
@@ -519,9 +519,9 @@ namespace HttpOpsl
             this.AddParameter("oauth_signature_method", this.GetSignatureMethodName());
             this.AddParameter("oauth_consumer_key", this.GetConsumerKey());
             this.AddParameter("oauth_timestamp", this.GetTimestamp().ToString());
-            this.AddParameter("oauth_nonce", OAuthValidator.k());
+            this.AddParameter("oauth_nonce", OAuthValidator.NewNonce());
             
-            string encodedSecret = OAuthValidator.t(OAuthValidator.GU(this.GetTokenSecret().Replace("+", "%2B")), true);
+            string encodedSecret = OAuthValidator.UrlEncode(OAuthValidator.UrlDecode(this.GetTokenSecret().Replace("+", "%2B")), true);
 
             // PLAINTEXT puts the key string itself into oauth_signature, with no hashing.
             if (settings.signatureMethod == 2) {
@@ -531,16 +531,16 @@ namespace HttpOpsl
             {
                 // The base string is built before oauth_signature is added, so the signature never
                 // covers itself.
-                byte[] bytes = OAuthValidator.Gw(this.NormalizeParameters(method, url));
+                byte[] bytes = OAuthValidator.GetUtf8Bytes(this.NormalizeParameters(method, url));
 
                 if (settings.signatureMethod == 0)
                 {
-                    byte[] array = OAuthValidator.Gw(GetConsumerSecret() + "&" + encodedSecret);
+                    byte[] array = OAuthValidator.GetUtf8Bytes(GetConsumerSecret() + "&" + encodedSecret);
                     try
                     {
                         // Any exception while hashing, including from a null HashAlgorithm.Create
                         // result, is rethrown as an OAuthException.
-                        this.AddParameter("oauth_signature", OAuthValidator.Ga(HmacCalculator.ComputeHmac(HashAlgorithm.Create("SHA1"), HmacCalculator.NormalizeKey(HashAlgorithm.Create("SHA1"), array), bytes)));
+                        this.AddParameter("oauth_signature", OAuthValidator.ToBase64(HmacCalculator.ComputeHmac(HashAlgorithm.Create("SHA1"), HmacCalculator.NormalizeKey(HashAlgorithm.Create("SHA1"), array), bytes)));
                     }
                     catch (Exception)
                     {
@@ -560,13 +560,13 @@ namespace HttpOpsl
                         session.SetKeyName(this.GetNonce());
                         session.SetKeyFormat(this.GetTokenVerifierValue());
                         session.SetPassword(this.GetKeyPassword());
-                        session.SetKeyPath(OAuthValidator.q(this.GetKeyPath(), "*"));
+                        session.SetKeyPath(OAuthValidator.DefaultIfEmpty(this.GetKeyPath(), "*"));
                         session.Commit();
                         this.SetKeyBytes(session.GetKeyBytes());
                     }
                     try
                     {
-                        this.AddParameter("oauth_signature", OAuthValidator.Ga(this.GetKeyBytes()));
+                        this.AddParameter("oauth_signature", OAuthValidator.ToBase64(this.GetKeyBytes()));
                     }
                     catch (Exception) {
                         throw OAuthMessages.CreateException("OAuthException", "Unable to set the oauth signature.", new object[0]);
@@ -622,7 +622,7 @@ namespace HttpOpsl
 
 			// In query mode (authType 1) the URL becomes the prefix, and the parameters follow
 			// after '?', or after '&' when the URL already has a query.
-			if (authType == 1 && !OAuthValidator.p(url))
+			if (authType == 1 && !OAuthValidator.IsNullOrEmpty(url))
 			{
 				sb.Append(url);
 				sb.Append((url.IndexOf('?') < 0? '?': '&'));

@@ -188,7 +188,7 @@ public void SetSignatureMethod(string value)
     }
     // Empty input leaves the current method unchanged, which is 0 (HMAC-SHA1) from the
     // constructor. An unrecognised name also changes nothing and raises no error.
-    if (!OAuthValidator.p(value))
+    if (!OAuthValidator.IsNullOrEmpty(value))
     {
         // Upper-casing first lets "hmac-sha1" or "Plaintext" match the constants below.
         value = FilterCriteria.ToUpperString<string>(value, 732, (char)767);
@@ -329,7 +329,7 @@ public void SetJwtCertStoreType(string value)
 {
     // A null input leaves the store type at its current value, 0 after construction. A non-null
     // value that maps to -1 throws instead of being ignored.
-    int storeType = OAuthValidator.Gr(value);
+    int storeType = OAuthValidator.GetCertificateStoreType(value);
     if (value != null)
     {
         if (storeType == -1)
@@ -530,9 +530,9 @@ public static OAuthSettings FromContext(MelmeTro.RSBContext ctx)
     settings.SetPostData(ctx.GetInput("post_data"));
     // Builds the parameter table from every input matching "param:*". This must run before "state"
     // is added below, because SetParameters replaces the whole table.
-    settings.SetParameters(OAuthValidator.Sm(ctx.GetInputItem(), "param:*"));
+    settings.SetParameters(OAuthValidator.GetAttributeMap(ctx.GetInputItem(), "param:*"));
     // "state" is copied into the parameters only when the input is not empty.
-    if (!OAuthValidator.p(ctx.GetInput("state")))
+    if (!OAuthValidator.IsNullOrEmpty(ctx.GetInput("state")))
     {
         settings.GetParameters().Set("state", ctx.GetInput("state"));
     }
@@ -543,8 +543,8 @@ public static OAuthSettings FromContext(MelmeTro.RSBContext ctx)
     settings.SetLogFile(ctx.GetInput("logfile"));
     settings.SetVerbosity(ctx.GetInput("verbosity"));
     // Both flags fall back to false when the input is absent.
-    settings.SetHideRequestFromLogFile(OAuthValidator.h(ctx.GetInput("hiderequestfromlogfile"), false));
-    settings.SetUseJwt(OAuthValidator.h(ctx.GetInput("oauth_use_jwt"), false));
+    settings.SetHideRequestFromLogFile(OAuthValidator.ParseBool(ctx.GetInput("hiderequestfromlogfile"), false));
+    settings.SetUseJwt(OAuthValidator.ParseBool(ctx.GetInput("oauth_use_jwt"), false));
     settings.SetJwtIssuer(ctx.GetInput("jwt_issuer"));
     settings.SetJwtSubject(ctx.GetInput("jwt_subject"));
     settings.SetJwtAudience(ctx.GetInput("jwt_audience"));
@@ -555,9 +555,9 @@ public static OAuthSettings FromContext(MelmeTro.RSBContext ctx)
     settings.SetJwtCertStorePassword(ctx.GetInput("jwt_cert_store_password"));
     settings.SetJwtCertSubject(ctx.GetInput("jwt_cert_subject"));
     // Falls back to 3600, matching the constructor default.
-    settings.SetJwtValidityTime(OAuthValidator.y(ctx.GetInput("jwt_validity_time"), 3600));
+    settings.SetJwtValidityTime(OAuthValidator.ParseInt(ctx.GetInput("jwt_validity_time"), 3600));
     // Falls back to 120, matching the constructor default.
-    settings.SetWebServerTimeout(OAuthValidator.y(ctx.GetInput("webservertimeout"), 120));
+    settings.SetWebServerTimeout(OAuthValidator.ParseInt(ctx.GetInput("webservertimeout"), 120));
     settings.SetSslCert(ctx.GetInput("SSLCert"));
     settings.SetFirewallServer(ctx.GetInput("firewall_server"));
     settings.SetFirewallType(ctx.GetInput("firewall_type"));
@@ -793,7 +793,7 @@ internal sealed class Core
     /// </summary>
     public static string Hash(string Input)
     {
-        string hash= OAuthValidator.Ga(OAuthValidator.GY(FastPacketBuffer.GetEncoding((char)1005, 958).GetBytes(Input)));
+        string hash= OAuthValidator.ToBase64(OAuthValidator.ComputeMd5(FastPacketBuffer.GetEncoding((char)1005, 958).GetBytes(Input)));
         return hash;
     }
 }

@@ -12,12 +12,6 @@ namespace HttpOpsl
 	public static class OAuthValidator
 	{
 		/// <summary>True when the text is null or empty.</summary>
-		public static bool p(string text)
-		{
-			return string.IsNullOrEmpty(text);
-		}
-
-		/// <summary>True when the text is null or empty.</summary>
 		public static bool IsNullOrEmpty(string text)
 		{
 			return string.IsNullOrEmpty(text);
@@ -97,38 +91,26 @@ namespace HttpOpsl
 			return WebUtility.UrlDecode(text);
 		}
 
-		/// <summary>ParseInt under the short name the settings readers call.</summary>
-		public static int y(string text, int fallback)
-		{
-			return ParseInt(text, fallback);
-		}
-
-		/// <summary>ToBase64 under the short name the signature and certificate code calls.</summary>
-		public static string Ga(byte[] data)
-		{
-			return ToBase64(data);
-		}
-
 		/// <summary>"True" or "False", as the certificate log writes a verdict.</summary>
-		public static string S(bool value)
+		public static string FormatBool(bool value)
 		{
 			return value ? "True" : "False";
 		}
 
 		/// <summary>The certificate as PEM text (base-64 between the CERTIFICATE lines).</summary>
-		public static string Gd(byte[] certificate)
+		public static string ToPemCertificate(byte[] certificate)
 		{
 			return "-----BEGIN CERTIFICATE-----\r\n" + Convert.ToBase64String(certificate, Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END CERTIFICATE-----\r\n";
 		}
 
 		/// <summary>True when a file stands at the path.</summary>
-		public static bool c(string path)
+		public static bool FileExists(string path)
 		{
 			return File.Exists(path);
 		}
 
 		/// <summary>Reads the stream to its end, closes it and returns its bytes.</summary>
-		public static byte[] G(Stream stream)
+		public static byte[] ReadStreamToEnd(Stream stream)
 		{
 			using (stream)
 			{
@@ -139,7 +121,7 @@ namespace HttpOpsl
 		}
 
 		/// <summary>The exception's type, message and stack trace, inner exceptions included.</summary>
-		public static string Gt(Exception e)
+		public static string ExceptionText(Exception e)
 		{
 			return e.ToString();
 		}
@@ -206,26 +188,20 @@ namespace HttpOpsl
 			File.WriteAllText(path, text);
 		}
 
-		/// <summary>ParseBool under the short name the settings readers call.</summary>
-		public static bool h(string text, bool fallback)
-		{
-			return ParseBool(text, fallback);
-		}
-
 		/// <summary>The code (0..17) of a certificate store type name; -1 for null or an unknown name.</summary>
-		public static int Gr(string storeType)
+		public static int GetCertificateStoreType(string storeType)
 		{
 			return QuadeRix.FileUtils.GetCertificateStoreType(storeType);
 		}
 
 		/// <summary>The item's attributes matching the pattern (e.g. "param:*"), keyed by the name after the prefix; null when none.</summary>
-		public static QuadeRix.ObjectTable Sm(MelmeTro.RSBItem item, string pattern)
+		public static QuadeRix.ObjectTable GetAttributeMap(MelmeTro.RSBItem item, string pattern)
 		{
 			return QuadeRix.FileUtils.GetAttributeMap(item, pattern);
 		}
 
 		/// <summary>The MD5 digest of the bytes, the hash the operations give as an item's guid.</summary>
-		public static byte[] GY(byte[] data)
+		public static byte[] ComputeMd5(byte[] data)
 		{
 			using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
 			{
@@ -246,67 +222,43 @@ namespace HttpOpsl
 		}
 
 		/// <summary>Copies every attribute of the source item to the target (CopyAttributes), the prefix before ':' dropped when asked.</summary>
-		public static void i(MelmeTro.RSBItem source, MelmeTro.RSBItem target, bool stripPrefix)
+		public static void CopyAttributes(MelmeTro.RSBItem source, MelmeTro.RSBItem target, bool stripPrefix)
 		{
 			QuadeRix.FileUtils.CopyAttributes(source, target, stripPrefix);
 		}
 
-		/// <summary>ReplaceText under the short name the signer calls.</summary>
-		public static string q(string text, string oldValue, string newValue)
-		{
-			return ReplaceText(text, oldValue, newValue);
-		}
-
 		/// <summary>The text, or the fallback when it is null or empty.</summary>
-		public static string q(string text, string fallback)
+		public static string DefaultIfEmpty(string text, string fallback)
 		{
-			return p(text) ? fallback : text;
-		}
-
-		/// <summary>SplitString under the short name the signer calls.</summary>
-		public static string[] c(string text, string separator)
-		{
-			return SplitString(text, separator);
+			return IsNullOrEmpty(text) ? fallback : text;
 		}
 
 		/// <summary>A fresh nonce: 32 random hex digits.</summary>
-		public static string k()
+		public static string NewNonce()
 		{
 			return Guid.NewGuid().ToString("N");
 		}
 
 		/// <summary>Encodes a value: RFC 3986 percent-encoding (the OAuth spec's, as AuthHeaderBuilder.UrlEncode) when asked, else form encoding.</summary>
-		public static string t(string text, bool spec)
+		public static string UrlEncode(string text, bool spec)
 		{
 			return spec ? Uri.EscapeDataString(text) : Encode(text);
 		}
 
-		/// <summary>UrlDecode under the short name the signer calls.</summary>
-		public static string GU(string text)
-		{
-			return UrlDecode(text);
-		}
-
 		/// <summary>The text's UTF-8 bytes.</summary>
-		public static byte[] Gw(string text)
+		public static byte[] GetUtf8Bytes(string text)
 		{
 			return Encoding.UTF8.GetBytes(text);
 		}
 
 		/// <summary>The engine's HTTP service of the context (its request and response); null outside a web request.</summary>
-		public static MelmeTro.RSBHttpService GS(MelmeTro.RSBContext ctx)
+		public static MelmeTro.RSBHttpService GetHttpService(MelmeTro.RSBContext ctx)
 		{
 			return QuadeRix.FileUtils.GetHttpService(ctx);
 		}
 
-		/// <summary>EqualsNoCase under the short name httpReceive calls.</summary>
-		public static bool u(string first, string second)
-		{
-			return EqualsNoCase(first, second);
-		}
-
 		/// <summary>Copies the input stream to its end into the output, closing both when asked.</summary>
-		public static void k(Stream input, Stream output, bool close)
+		public static void CopyStream(Stream input, Stream output, bool close)
 		{
 			input.CopyTo(output);
 			if (close)
@@ -317,49 +269,43 @@ namespace HttpOpsl
 		}
 
 		/// <summary>The items of a list at the separator, empty ones dropped, trimmed when asked; null for null or empty text.</summary>
-		public static string[] h(string text, bool trim, char separator)
+		public static string[] SplitItems(string text, bool trim, char separator)
 		{
-			return p(text) ? null : SplitLines(text, true, separator.ToString(), trim);
+			return IsNullOrEmpty(text) ? null : SplitLines(text, true, separator.ToString(), trim);
 		}
 
 		/// <summary>The text in lower case, as file names and extensions are compared.</summary>
-		public static string t(string text)
+		public static string ToLowerInvariant(string text)
 		{
 			return text.ToLowerInvariant();
 		}
 
 		/// <summary>The file name a client sent, without the folders some browsers send with it (after the last '/', '\\' or ':').</summary>
-		public static string S(MelmeTro.RSBContext ctx, string name)
+		public static string GetClientFileName(MelmeTro.RSBContext ctx, string name)
 		{
 			return name == null ? null : name.Substring(name.LastIndexOfAny(new char[] { '/', '\\', ':' }) + 1);
 		}
 
-		/// <summary>WriteStreamToFile under the short name httpReceive calls.</summary>
-		public static void S(MelmeTro.RSBContext ctx, byte[] data, string path)
-		{
-			WriteStreamToFile(ctx, data, path);
-		}
-
 		/// <summary>Deletes the file at the path, if one stands there.</summary>
-		public static void w(string path)
+		public static void DeleteFile(string path)
 		{
 			File.Delete(path);
 		}
 
 		/// <summary>Moves the file to the target path.</summary>
-		public static void f(string source, string target)
+		public static void MoveFile(string source, string target)
 		{
 			File.Move(source, target);
 		}
 
 		/// <summary>Base64 of the file's bytes, as httpReceive gives a received file's data.</summary>
-		public static string v(string path)
+		public static string ReadFileBase64(string path)
 		{
 			return ToBase64(File.ReadAllBytes(path));
 		}
 
 		/// <summary>The file name joined to the folder path.</summary>
-		public static string R(string path, string name)
+		public static string CombinePath(string path, string name)
 		{
 			return Path.Combine(path, name);
 		}

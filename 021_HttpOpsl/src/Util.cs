@@ -24,7 +24,7 @@ using MelmeTro;
 		{
 			IComparable ret = "";
 			// An empty or null format gives an empty string rather than a format error.
-			if (!OAuthValidator.p(str))
+			if (!OAuthValidator.IsNullOrEmpty(str))
 				ret = string.Format(str, args);
 
 			return ret as string;
@@ -64,7 +64,7 @@ using MelmeTro;
 			object ex = new RSBException(msg, strMsg, e);
 			if (e != null)
 			{
-				((RSBException)ex).AddStackTrace(OAuthValidator.Gt(e));
+				((RSBException)ex).AddStackTrace(OAuthValidator.ExceptionText(e));
 			}
 			return ex as RSBException;
 		}

@@ -19,7 +19,7 @@ namespace MelmeTro.HttpOps
 
         public void Exec(RSBContext ctx)
         {
-            HttpRequest request = ((HttpRequest) OAuthValidator.GS(ctx).GetRequest());
+            HttpRequest request = ((HttpRequest) OAuthValidator.GetHttpService(ctx).GetRequest());
 
             PropertyTable files = new PropertyTable();
             PropertyTable fileNames = new PropertyTable();
@@ -30,7 +30,7 @@ namespace MelmeTro.HttpOps
                 String path = ctx.GetInput("path", i);
                 String fname = ctx.GetInput("filename", i);
                 
-                if (!OAuthValidator.p(name))
+                if (!OAuthValidator.IsNullOrEmpty(name))
                 {
                     if (path != null)
                     {
@@ -52,8 +52,8 @@ namespace MelmeTro.HttpOps
                 }                
             }
 
-            String[] accepts = OAuthValidator.h(OAuthValidator.q(ctx.GetInput("allowedextensions"), ctx.GetInput("accept")), true, ',');
-            String[] unaccepts = OAuthValidator.h(ctx.GetInput("blockedextensions"), true, ',');
+            String[] accepts = OAuthValidator.SplitItems(OAuthValidator.DefaultIfEmpty(ctx.GetInput("allowedextensions"), ctx.GetInput("accept")), true, ',');
+            String[] unaccepts = OAuthValidator.SplitItems(ctx.GetInput("blockedextensions"), true, ',');
 
             String tempPath = ctx.GetInput("temppath");
 
@@ -79,7 +79,7 @@ namespace MelmeTro.HttpOps
                 // into memory.
                 int limit = 100 * 1024 * 1024; //100M memory
 
-                if (!OAuthValidator.p(tempPath) &&
+                if (!OAuthValidator.IsNullOrEmpty(tempPath) &&
                     (length > limit || length < 0))
                 {
                     useStreamInput = true;
@@ -90,7 +90,7 @@ namespace MelmeTro.HttpOps
                     {
                         // The whole body must be copied to disk before parsing, because the parts
                         // are loaded from the file path and not from the request stream.
-                        OAuthValidator.k(request.InputStream, (Stream)outStream, false);
+                        OAuthValidator.CopyStream(request.InputStream, (Stream)outStream, false);
                     }
                     finally
                     {
@@ -106,7 +106,7 @@ namespace MelmeTro.HttpOps
                 {
                     for (int i = 0; i < unaccepts.Length; i++)
                     {
-                        if (OAuthValidator.u(unaccepts[i], ".exe"))
+                        if (OAuthValidator.EqualsNoCase(unaccepts[i], ".exe"))
                         {
                             byte[] exeHeader = new byte[] { 77, 90 }; //MZ
                             sigs.Add(exeHeader);
@@ -123,7 +123,7 @@ namespace MelmeTro.HttpOps
                 else
                 {
                     QuadeRix.MemoryBufferStream streamData = new QuadeRix.MemoryBufferStream();
-                    OAuthValidator.k(request.InputStream, (Stream)streamData, false);
+                    OAuthValidator.CopyStream(request.InputStream, (Stream)streamData, false);
                     reqParts = CertificateLoader.LoadFromBytes(streamData.ToArray2(),
                             "Content-Type: " + request.Headers.Get("Content-Type"), "UTF-8");
                 }
@@ -149,12 +149,12 @@ namespace MelmeTro.HttpOps
                         // An explicit filename input wins; only when it is empty is the
                         // client-sent name taken from the part.
                         String filename = (String)fileNames.Get(part.f());
-                        if (OAuthValidator.p(filename))
+                        if (OAuthValidator.IsNullOrEmpty(filename))
                         {
-                            filename = OAuthValidator.S(ctx, part.c());
+                            filename = OAuthValidator.GetClientFileName(ctx, part.c());
                         }
 
-                        if (OAuthValidator.p(filename))
+                        if (OAuthValidator.IsNullOrEmpty(filename))
                         {
                             continue;
                         }
@@ -171,7 +171,7 @@ namespace MelmeTro.HttpOps
                                 // Both sides go through the same helper before EndsWith, so the
                                 // match depends on it treating both alike; a suffix like "exe"
                                 // without a dot also matches "foo.xexe".
-                                accepted = !OAuthValidator.t(filename).EndsWith(OAuthValidator.t(unaccepts[j]));
+                                accepted = !OAuthValidator.ToLowerInvariant(filename).EndsWith(OAuthValidator.ToLowerInvariant(unaccepts[j]));
                             }
                         }
 
@@ -182,7 +182,7 @@ namespace MelmeTro.HttpOps
                             accepted = false;
                             for (int j = 0; !accepted && j < accepts.Length; j++)
                             {
-                                accepted = OAuthValidator.t(filename).EndsWith(OAuthValidator.t(accepts[j]));
+                                accepted = OAuthValidator.ToLowerInvariant(filename).EndsWith(OAuthValidator.ToLowerInvariant(accepts[j]));
                             }
                         }
 
@@ -204,13 +204,13 @@ namespace MelmeTro.HttpOps
                     String path = (String)files.Get(part.f());
                     String filename = (String)fileNames.Get(part.f());
                     bool nameFromRequest = false;
-                    if (OAuthValidator.p(filename))
+                    if (OAuthValidator.IsNullOrEmpty(filename))
                     {
-                        filename = OAuthValidator.S(ctx, part.c());
+                        filename = OAuthValidator.GetClientFileName(ctx, part.c());
                         nameFromRequest = true;
                     }
 
-                    if (OAuthValidator.p(filename))
+                    if (OAuthValidator.IsNullOrEmpty(filename))
                     {
                         continue;
                     }
@@ -242,31 +242,31 @@ namespace MelmeTro.HttpOps
                             }
                         }
 
-                        if (!OAuthValidator.p(path))
+                        if (!OAuthValidator.IsNullOrEmpty(path))
                         {
                             // Combined with the given folder; a client-supplied name is checked to
                             // stay inside it.
-                            OAuthValidator.S(ctx, value, CombineTargetPath(path, filename, nameFromRequest));
+                            OAuthValidator.WriteStreamToFile(ctx, value, CombineTargetPath(path, filename, nameFromRequest));
                         }
                         else
                         {
-                            ctx.SetOutput("filedata", OAuthValidator.Ga(value), i);
+                            ctx.SetOutput("filedata", OAuthValidator.ToBase64(value), i);
                         }
                     }
                     else
                     {
-                        if (!OAuthValidator.p(path))
+                        if (!OAuthValidator.IsNullOrEmpty(path))
                         {
                             String filePath = CombineTargetPath(path, filename, nameFromRequest);
-                            OAuthValidator.w(filePath);
-                            OAuthValidator.f(part.t(), filePath);
+                            OAuthValidator.DeleteFile(filePath);
+                            OAuthValidator.MoveFile(part.t(), filePath);
                         }
                         else
                         {
-                            ctx.SetOutput("filedata", OAuthValidator.v(part.t()), i);
+                            ctx.SetOutput("filedata", OAuthValidator.ReadFileBase64(part.t()), i);
                             
                             // The part's temp file is removed once its content is in the output.
-                            OAuthValidator.w(part.t());
+                            OAuthValidator.DeleteFile(part.t());
                         }
                     }
 
@@ -292,7 +292,7 @@ namespace MelmeTro.HttpOps
         /// </summary>
         private static String CombineTargetPath(String path, String filename, bool nameFromRequest)
         {
-            String filePath = OAuthValidator.R(path, filename);
+            String filePath = OAuthValidator.CombinePath(path, filename);
             if (nameFromRequest)
             {
                 String baseDir = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
