@@ -25,23 +25,23 @@ namespace SmtpOpsu
         /// A PEM block: group 3 is the block type (a key or CERTIFICATE), group 8 the headers,
         /// group 9 the base64 body.
         /// </summary>
-        internal static RegexPattern xw = new RegexPattern("((-{4,5})[ \\t]?BEGIN ((((.+) (PRIVATE|PUBLIC)) KEY)|CERTIFICATE)[ \\t]?\\2)(?:\\r\\n|\\r|\\n)*((?:.*:(?:[ \\t](?:[^\\\\\\r\\n]*(?:\\\\(?:\\r\\n|\\r|\\n)?)?)*)?(?:\\r\\n|\\r|\\n))*)(?:\\r\\n|\\r|\\n)*((?:[a-zA-Z0-9+/]+={0,2}(?:\\r\\n|\\r|\\n)+)+)(\\2[ \\t]?END \\3[ \\t]?\\2)(?:\\r\\n|\\r|\\n)*", 6);
+        internal static RegexPattern PemBlockPattern = new RegexPattern("((-{4,5})[ \\t]?BEGIN ((((.+) (PRIVATE|PUBLIC)) KEY)|CERTIFICATE)[ \\t]?\\2)(?:\\r\\n|\\r|\\n)*((?:.*:(?:[ \\t](?:[^\\\\\\r\\n]*(?:\\\\(?:\\r\\n|\\r|\\n)?)?)*)?(?:\\r\\n|\\r|\\n))*)(?:\\r\\n|\\r|\\n)*((?:[a-zA-Z0-9+/]+={0,2}(?:\\r\\n|\\r|\\n)+)+)(\\2[ \\t]?END \\3[ \\t]?\\2)(?:\\r\\n|\\r|\\n)*", 6);
 
         /// <summary>
         /// One PEM header line: group 1 the name, group 2 the value with its continuation lines.
         /// </summary>
-        internal static RegexPattern R = new RegexPattern("([^: \\t\\r\\n]+)[ \\t]*:((?:[^\\\\\\r\\n]*(?:[ \\t]*\\\\(?:\\r\\n|\\r|\\n))*)+)(?:\\r\\n|\\r|\\n)", 6);
+        internal static RegexPattern PemHeaderPattern = new RegexPattern("([^: \\t\\r\\n]+)[ \\t]*:((?:[^\\\\\\r\\n]*(?:[ \\t]*\\\\(?:\\r\\n|\\r|\\n))*)+)(?:\\r\\n|\\r|\\n)", 6);
 
         /// <summary>
         /// The KeyFormat setting, shared by every store.
         /// </summary>
-        internal static int xz;
+        internal static int KeyFormat;
 
         /// <summary>
         /// A PuTTY private key file: version, key type, encryption, comment, public line count,
         /// public blob, private line count, private blob and MAC, as groups 1 to 9.
         /// </summary>
-        internal static RegexPattern xx = new RegexPattern("PuTTY-User-Key-File-(\\d+):[ \\t]*(\\S+)(?:\\r\\n|\\r|\\n)Encryption:[ \\t]*(\\S+)(?:\\r\\n|\\r|\\n)Comment:[ \\t]*([^\\r\\n]*)(?:\\r\\n|\\r|\\n)Public-Lines:[ \\t]*(\\d+)(?:\\r\\n|\\r|\\n)((?:[a-zA-Z0-9+/=]+(?:\\r\\n|\\r|\\n))+)Private-Lines:[ \\t]*(\\d+)(?:\\r\\n|\\r|\\n)((?:[a-zA-Z0-9+/=]+(?:\\r\\n|\\r|\\n))+)Private-MAC:[ \\t]*([0-9a-fA-F]+)", 0);
+        internal static RegexPattern PuttyKeyPattern = new RegexPattern("PuTTY-User-Key-File-(\\d+):[ \\t]*(\\S+)(?:\\r\\n|\\r|\\n)Encryption:[ \\t]*(\\S+)(?:\\r\\n|\\r|\\n)Comment:[ \\t]*([^\\r\\n]*)(?:\\r\\n|\\r|\\n)Public-Lines:[ \\t]*(\\d+)(?:\\r\\n|\\r|\\n)((?:[a-zA-Z0-9+/=]+(?:\\r\\n|\\r|\\n))+)Private-Lines:[ \\t]*(\\d+)(?:\\r\\n|\\r|\\n)((?:[a-zA-Z0-9+/=]+(?:\\r\\n|\\r|\\n))+)Private-MAC:[ \\t]*([0-9a-fA-F]+)", 0);
 
         /// <summary>
         /// Hex fingerprint of data under the named hash, or "" for no data.
@@ -66,7 +66,7 @@ namespace SmtpOpsu
         /// <summary>
         /// Decodes a base64 body; bytes that are not all ASCII are already binary and stay as they are.
         /// </summary>
-        internal static byte[] mV(byte[] data)
+        internal static byte[] DecodeBase64Body(byte[] data)
         {
             if (!CertificateCodec.IsAsciiOnly(data))
             {
@@ -78,14 +78,14 @@ namespace SmtpOpsu
         /// <summary>
         /// The binary body of the first PEM block in data, or data itself when it holds none.
         /// </summary>
-        internal static byte[] Z(byte[] data)
+        internal static byte[] GetPemBody(byte[] data)
         {
-            MatchEnumerator match = xw.Match(CertificateCodec.DecodeAsciiOrLatin(data));
+            MatchEnumerator match = PemBlockPattern.Match(CertificateCodec.DecodeAsciiOrLatin(data));
             if (!match.HasMatch())
             {
                 return data;
             }
-            return mV(CertificateCodec.EncodeAscii(match.GetGroupValue(9)));
+            return DecodeBase64Body(CertificateCodec.EncodeAscii(match.GetGroupValue(9)));
         }
 
         internal static byte[] ReadFileData(string path)
@@ -127,7 +127,7 @@ namespace SmtpOpsu
         /// <summary>
         /// ASN.1 time text: UTCTime (two-digit year) before 2050, GeneralizedTime from 2050 on.
         /// </summary>
-        internal static string s(DateTime time)
+        internal static string FormatAsn1Time(DateTime time)
         {
             string format = time.Year >= 2050 ? "yyyyMMddHHmmss" : "yyMMddHHmmss";
             return time.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + "Z";
@@ -137,7 +137,7 @@ namespace SmtpOpsu
         /// True when text holds the comma-separated names as written or in reverse order (a
         /// subject selector against a certificate subject).
         /// </summary>
-        internal static bool w(string names, string text)
+        internal static bool SubjectMatches(string names, string text)
         {
             if (text.IndexOf(names) >= 0)
             {
@@ -156,7 +156,7 @@ namespace SmtpOpsu
         /// The time an ASN.1 time element holds: tag 23 is UTCTime (two-digit year, before 2050
         /// when under 50), any other tag GeneralizedTime; seconds may be left out.
         /// </summary>
-        internal static DateTime c(int tag, string text)
+        internal static DateTime ParseAsn1Time(int tag, string text)
         {
             string digits = text.TrimEnd('Z');
             string format = (tag == 23) ? "yyMMddHHmm" : "yyyyMMddHHmm";
@@ -171,7 +171,7 @@ namespace SmtpOpsu
         /// True when the certificate's signature (DER or PEM) verifies under the public key of
         /// the issuer certificate; the certificate parsing and signature check are BouncyCastle's.
         /// </summary>
-        internal static bool A(byte[] certificate, byte[] issuer)
+        internal static bool VerifySignature(byte[] certificate, byte[] issuer)
         {
             Org.BouncyCastle.X509.X509CertificateParser parser = new Org.BouncyCastle.X509.X509CertificateParser();
             try
@@ -190,7 +190,7 @@ namespace SmtpOpsu
         /// aes256-cbc decrypts it with a zero IV under the key SHA1(0, password) followed by
         /// SHA1(1, password), cut to 32 bytes.
         /// </summary>
-        internal static byte[] o(byte[] data, string password, string encryption)
+        internal static byte[] DecryptPuttyPrivateBlob(byte[] data, string password, string encryption)
         {
             if (encryption == "none")
             {
@@ -229,7 +229,7 @@ namespace SmtpOpsu
         /// The friendly name of an algorithm OID (sha1RSA for 1.2.840.113549.1.1.5), or the OID
         /// itself when it has none.
         /// </summary>
-        internal static string ms(string oid)
+        internal static string GetOidFriendlyName(string oid)
         {
             string name = new Oid(oid).FriendlyName;
             return string.IsNullOrEmpty(name) ? oid : name;
@@ -256,7 +256,7 @@ namespace SmtpOpsu
         /// leaves it as it is), the key derived from the password and salt. zeroIv uses a zero IV
         /// and hashes the digest after the password; otherwise the salt is the IV.
         /// </summary>
-        internal static byte[] F(byte[] data, string password, string algorithm, byte[] salt, bool zeroIv)
+        internal static byte[] DecryptKeyBody(byte[] data, string password, string algorithm, byte[] salt, bool zeroIv)
         {
             SymmetricAlgorithm cipher = null;
             byte[] key = null;
@@ -306,10 +306,10 @@ namespace SmtpOpsu
         /// An SSH public key line: the key type (group 1), then the base64 key body (group 6) and
         /// an optional comment (group 7).
         /// </summary>
-        internal static RegexPattern G = new RegexPattern("((ssh-(rsa|dss))|(ecdsa-sha2-nistp\\d+)|(ssh-ed25519)) ([a-zA-Z0-9+/]+={0,2})(?: (.*))?", 6);
+        internal static RegexPattern SshPublicKeyPattern = new RegexPattern("((ssh-(rsa|dss))|(ecdsa-sha2-nistp\\d+)|(ssh-ed25519)) ([a-zA-Z0-9+/]+={0,2})(?: (.*))?", 6);
 
         /// <summary>The extensions of a certificate as Attachment entries (OID, DER value, critical flag).</summary>
-        internal static ExtendedArrayList mu(ExtensionListEncoder extensions)
+        internal static ExtendedArrayList GetExtensions(ExtensionListEncoder extensions)
         {
             ExtendedArrayList list = new ExtendedArrayList();
             X509Extensions all = X509Extensions.GetInstance(Asn1Object.FromByteArray(extensions.GetContentBytes()));
@@ -322,7 +322,7 @@ namespace SmtpOpsu
         }
 
         /// <summary>The extensions an extension request attribute (PKCS#9 extensionRequest) of a request asks for.</summary>
-        internal static FrameStream mx(SetOfAttributeValues attributes)
+        internal static FrameStream GetRequestedExtensions(SetOfAttributeValues attributes)
         {
             ExtensionListEncoder extensions = new ExtensionListEncoder();
             Asn1Set set = Asn1Set.GetInstance(Asn1Object.FromByteArray(attributes.GetContentBytes()));
@@ -338,13 +338,13 @@ namespace SmtpOpsu
         }
 
         /// <summary>A distinguished name as text, most specific part first ("CN=..., O=...").</summary>
-        internal static string r(RdnSequence name)
+        internal static string FormatName(RdnSequence name)
         {
             return NormalizeName(X509Name.GetInstance(Asn1Object.FromByteArray(name.GetContentBytes())).ToString(true, X509Name.DefaultSymbols));
         }
 
         /// <summary>A distinguished name from its text, most specific part first.</summary>
-        internal static RdnSequence W(string name)
+        internal static RdnSequence ParseName(string name)
         {
             RdnSequence sequence = new RdnSequence();
             sequence.DecodeExact(new X509Name(true, name).GetDerEncoded());
@@ -352,14 +352,14 @@ namespace SmtpOpsu
         }
 
         /// <summary>The key algorithm of a public key as the stores name it (RSA_RSA, X957_DSA, IdEcPublicKey), else its OID's name.</summary>
-        internal static string mA(PublicKeyInfo key)
+        internal static string GetKeyAlgorithm(PublicKeyInfo key)
         {
             string oid = key.algorithmId.Identifier.Oid;
-            return oid == "1.2.840.113549.1.1.1" ? "RSA_RSA" : oid == "1.2.840.10040.4.1" ? "X957_DSA" : oid == "1.2.840.10045.2.1" ? "IdEcPublicKey" : ms(oid);
+            return oid == "1.2.840.113549.1.1.1" ? "RSA_RSA" : oid == "1.2.840.10040.4.1" ? "X957_DSA" : oid == "1.2.840.10045.2.1" ? "IdEcPublicKey" : GetOidFriendlyName(oid);
         }
 
         /// <summary>The size of a public key in bits (RSA modulus, DSA prime, EC field).</summary>
-        internal static int mE(PublicKeyInfo key)
+        internal static int GetKeyBits(PublicKeyInfo key)
         {
             AsymmetricKeyParameter parameters = PublicKeyFactory.CreateKey(key.GetContentBytes());
             if (parameters is RsaKeyParameters)
@@ -374,7 +374,7 @@ namespace SmtpOpsu
         }
 
         /// <summary>A public key as the key factories make it (RSA, DSA or EC); null for another algorithm.</summary>
-        internal static IEncodableKey mL(PublicKeyInfo key)
+        internal static IEncodableKey CreatePublicKey(PublicKeyInfo key)
         {
             AsymmetricKeyParameter parameters = PublicKeyFactory.CreateKey(key.GetContentBytes());
             if (parameters is RsaKeyParameters)
@@ -397,25 +397,25 @@ namespace SmtpOpsu
         }
 
         /// <summary>A public key as PEM text, labelled by its algorithm (RSA, DSA or EC PUBLIC KEY).</summary>
-        internal static string mK(PublicKeyInfo key)
+        internal static string ToPemPublicKey(PublicKeyInfo key)
         {
-            IEncodableKey publicKey = mL(key);
-            string algorithm = mA(key);
+            IEncodableKey publicKey = CreatePublicKey(key);
+            string algorithm = GetKeyAlgorithm(key);
             string label = algorithm == "RSA_RSA" ? "RSA" : algorithm == "X957_DSA" ? "DSA" : "EC";
             return publicKey == null ? "" : CertificateCodec.DecodeDefault(CertificateCodec.ExtractPemBlock(publicKey.Encode(), label + " PUBLIC KEY"));
         }
 
         /// <summary>True when the certificate is signed by the key of the candidate issuer.</summary>
-        internal static bool L(CertificateSet certificate, Certificate issuer)
+        internal static bool IsSignedBy(CertificateSet certificate, Certificate issuer)
         {
-            return A(certificate.GetContentBytes(), issuer.GetData());
+            return VerifySignature(certificate.GetContentBytes(), issuer.GetData());
         }
 
         /// <summary>
         /// Decrypts a PKCS#8 body under PBES2: the key from PBKDF2 (HMAC-SHA1) over the password,
         /// salt and iteration count, the cipher DES-EDE3-CBC with the IV given.
         /// </summary>
-        internal static byte[] r(byte[] data, string password, string algorithm, byte[] salt, bool zeroIv, string prf, int iterations, byte[] iv)
+        internal static byte[] DecryptPbes2(byte[] data, string password, string algorithm, byte[] salt, bool zeroIv, string prf, int iterations, byte[] iv)
         {
             if (!CertificateCodec.EqualsIgnoreCase(algorithm, "DES-EDE3-CBC") || !CertificateCodec.EqualsIgnoreCase(prf, "hmacsha1"))
             {
@@ -438,14 +438,14 @@ namespace SmtpOpsu
         }
 
         /// <summary>The key pair of an RSA private key and its public key.</summary>
-        internal static AsymmetricCipherKeyPair H(EcPublicParams privateKey, EcParamsSet publicKey)
+        internal static AsymmetricCipherKeyPair CreateRsaKeyPair(EcPublicParams privateKey, EcParamsSet publicKey)
         {
             return new AsymmetricCipherKeyPair(new RsaKeyParameters(false, ToBig(publicKey.FirstPart()), ToBig(publicKey.PublicExponent())),
                 new RsaKeyParameters(true, ToBig(privateKey.FirstPart()), ToBig(privateKey.SecondPart())));
         }
 
         /// <summary>The key pair of a DSA private key and its public key.</summary>
-        internal static AsymmetricCipherKeyPair k(DsaKeyContainer privateKey, DsaPublicKeyInfo publicKey)
+        internal static AsymmetricCipherKeyPair CreateDsaKeyPair(DsaKeyContainer privateKey, DsaPublicKeyInfo publicKey)
         {
             CertificateInfo domain = publicKey.DomainParameters();
             DsaParameters parameters = new DsaParameters(ToBig(domain.P()), ToBig(domain.Q()), ToBig(domain.G()));
@@ -453,7 +453,7 @@ namespace SmtpOpsu
         }
 
         /// <summary>The key pair of an EC private key and its public key, on the named curve of the key's parameters.</summary>
-        internal static AsymmetricCipherKeyPair O(DsaPublicParams privateKey, DsaParamsSet publicKey)
+        internal static AsymmetricCipherKeyPair CreateEcKeyPair(DsaPublicParams privateKey, DsaParamsSet publicKey)
         {
             DerObjectIdentifier curve = new DerObjectIdentifier(EcCurveTable.v(EcKeyBase.GetCurveId(publicKey.Params())));
             ECNamedDomainParameters parameters = new ECNamedDomainParameters(curve, ECNamedCurveTable.GetByOid(curve));
@@ -466,7 +466,7 @@ namespace SmtpOpsu
         /// validDays, signed with the pair's private key under the hash named (self-signed; the
         /// issuer is not used to sign), with the extensions given (Attachment entries).
         /// </summary>
-        internal static CertificateSet o(object keyPair, string subject, int serial, int offsetDays, int validDays, Certificate issuer, ExtendedArrayList extensions, string hashName)
+        internal static CertificateSet CreateCertificate(object keyPair, string subject, int serial, int offsetDays, int validDays, Certificate issuer, ExtendedArrayList extensions, string hashName)
         {
             AsymmetricCipherKeyPair pair = (AsymmetricCipherKeyPair)keyPair;
             X509V3CertificateGenerator generator = new X509V3CertificateGenerator();
@@ -491,14 +491,14 @@ namespace SmtpOpsu
 
         /// <summary>
         /// A PKCS#12 store under the password given, holding a new RSA key of keyBits bits and a
-        /// certificate for it (o) with the subject, serial, validity and extensions given.
+        /// certificate for it (CreateCertificate) with the subject, serial, validity and extensions given.
         /// </summary>
-        internal static byte[] D(string subject, int serial, string password, int offsetDays, int validDays, Certificate issuer, MessageData info, ExtendedArrayList extensions, int keyBits, string hashName)
+        internal static byte[] CreatePkcs12(string subject, int serial, string password, int offsetDays, int validDays, Certificate issuer, MessageData info, ExtendedArrayList extensions, int keyBits, string hashName)
         {
             RsaKeyPairGenerator keys = new RsaKeyPairGenerator();
             keys.Init(new KeyGenerationParameters(new SecureRandom(), keyBits > 0 ? keyBits : 1024));
             AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
-            CertificateSet certificate = o(pair, subject, serial, offsetDays, validDays, issuer, extensions, hashName);
+            CertificateSet certificate = CreateCertificate(pair, subject, serial, offsetDays, validDays, issuer, extensions, hashName);
             Pkcs12Store store = new Pkcs12StoreBuilder().Build();
             X509CertificateEntry entry = new X509CertificateEntry(new X509CertificateParser().ReadCertificate(certificate.GetContentBytes()));
             store.SetKeyEntry(subject, new AsymmetricKeyEntry(pair.Private), new X509CertificateEntry[] { entry });
@@ -511,7 +511,7 @@ namespace SmtpOpsu
 
         internal static byte[] BuildPkcs12(string subject, int serial, string password, int keyBits, int validDays, Certificate issuer, MessageData info, ExtendedArrayList extensions, int offsetDays, string hashName)
         {
-            return D(subject, serial, password, offsetDays, validDays, issuer, info, extensions, keyBits, hashName);
+            return CreatePkcs12(subject, serial, password, offsetDays, validDays, issuer, info, extensions, keyBits, hashName);
         }
 
         private static Org.BouncyCastle.Math.BigInteger ToBig(BigNum value)

@@ -304,11 +304,11 @@ namespace SmtpOpsu {
       }
       else if (cfg.NameEquals("KeyFormat")) {
         if (cfg.IsBare()) {
-          str = TextBuilder.Concat<object, object>("", CertificateFormatter.xz, 536, '\u0206');
+          str = TextBuilder.Concat<object, object>("", CertificateFormatter.KeyFormat, 536, '\u0206');
         } else {
           // KeyFormat is a static field on CertificateFormatter, so setting it affects every
           // instance.
-          CertificateFormatter.xz = cfg.AsInt();
+          CertificateFormatter.KeyFormat = cfg.AsInt();
         }
       }
       else if (cfg.NameEquals("RequestSubjectAltNames")) {
@@ -627,7 +627,7 @@ namespace SmtpOpsu {
                   }
                   if (issuerMatch != null &&
                       !EcPublicKey.IsEmptyOrRooted<string>(((MessageData)issuerMatch).GetName(), 1020, 962) &&
-                      CertificateFormatter.A(chainCert.GetPublicKey(), ((MessageData)issuerMatch).GetPayload())) {
+                      CertificateFormatter.VerifySignature(chainCert.GetPublicKey(), ((MessageData)issuerMatch).GetPayload())) {
                     errorStatus = 0;
                     break;
                   }
@@ -665,7 +665,7 @@ namespace SmtpOpsu {
                 object issuerMatch = caStore.FindCertificateByKey(leaf.GetSignatureAlgorithm(), CodecBase.EmptyBytes);
                 if (issuerMatch != null &&
                     !EcPublicKey.IsEmptyOrRooted<string>(((MessageData)issuerMatch).GetName(), 545, 543) &&
-                    CertificateFormatter.A(leaf.GetPublicKey(), ((MessageData)issuerMatch).GetPayload())) {
+                    CertificateFormatter.VerifySignature(leaf.GetPublicKey(), ((MessageData)issuerMatch).GetPayload())) {
                   errorStatus = 0;
                   break;
                 }

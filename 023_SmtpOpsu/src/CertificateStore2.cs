@@ -61,7 +61,7 @@ namespace SmtpOpsu
             int countBefore = entries.GetSize();
             // Each match is one PEM-style block. The loop below handles every block in the text,
             // so a file may mix several certificates and keys.
-            MatchEnumerator match = (MatchEnumerator)CertificateFormatter.xw.Match(text);
+            MatchEnumerator match = (MatchEnumerator)CertificateFormatter.PemBlockPattern.Match(text);
             if (match.HasMatch())
             {
                 do
@@ -110,7 +110,7 @@ namespace SmtpOpsu
                     if (blockType != null && CertificateCodec.EqualsIgnoreCase(blockType, "CERTIFICATE"))
                     {
                         CertificateEntry2 entry = new CertificateEntry2();
-                        entry.Certificate = DecodeCertificate(CertificateFormatter.mV(CertificateCodec.EncodeDefault(body)));
+                        entry.Certificate = DecodeCertificate(CertificateFormatter.DecodeBase64Body(CertificateCodec.EncodeDefault(body)));
                         entry.LocalKeyId = GetCommonName(entry.Certificate);
                         ListHelper.AddItem<System.Collections.ArrayList, object>(entries, entry, 'ʇ', '˯');
                     }
@@ -135,7 +135,7 @@ namespace SmtpOpsu
                 try
                 {
                     CertificateEntry2 entry = new CertificateEntry2();
-                    entry.Certificate = DecodeCertificate(CertificateFormatter.mV(data));
+                    entry.Certificate = DecodeCertificate(CertificateFormatter.DecodeBase64Body(data));
                     entry.LocalKeyId = GetCommonName(entry.Certificate);
                     ListHelper.AddItem<System.Collections.ArrayList, object>(entries, entry, 'Β', 'Ϻ');
                 }
@@ -148,7 +148,7 @@ namespace SmtpOpsu
             {
                 // For formats 13 and 10, if the text matches the G pattern, group 6 is used as the
                 // key data. Otherwise the bytes from above are used unchanged.
-                match = (MatchEnumerator)CertificateFormatter.G.Match(text);
+                match = (MatchEnumerator)CertificateFormatter.SshPublicKeyPattern.Match(text);
                 if (match.HasMatch())
                 {
                     text = match.GetGroupValue(6);
@@ -162,7 +162,7 @@ namespace SmtpOpsu
             {
                 // Formats 14 and 15 require a PuTTY key layout. If the pattern does not match, the
                 // load fails instead of falling through.
-                match = (MatchEnumerator)CertificateFormatter.xx.Match(text);
+                match = (MatchEnumerator)CertificateFormatter.PuttyKeyPattern.Match(text);
                 if (match.HasMatch())
                 {
                     primaryKey = ReadPuttyKey(match, passphrase, ownerName);
@@ -209,7 +209,7 @@ namespace SmtpOpsu
                 try
                 {
                     CertificateEntry2 entry = new CertificateEntry2();
-                    entry.Certificate = DecodeCertificate(CertificateFormatter.mV(data));
+                    entry.Certificate = DecodeCertificate(CertificateFormatter.DecodeBase64Body(data));
                     entry.LocalKeyId = GetCommonName(entry.Certificate);
                     ListHelper.AddItem<System.Collections.ArrayList, object>(entries, entry, '̻', '͓');
                 }
@@ -251,20 +251,20 @@ namespace SmtpOpsu
             object keyInfo = null;
             if (key.GetKind() == 2)
             {
-                keyInfo = CertificateFormatter.k((DsaKeyContainer)(object)key.GetKeyObject(), (DsaPublicKeyInfo)(object)key.GetKeyData());
+                keyInfo = CertificateFormatter.CreateDsaKeyPair((DsaKeyContainer)(object)key.GetKeyObject(), (DsaPublicKeyInfo)(object)key.GetKeyData());
             }
             else if (key.GetKind() == 3)
             {
-                keyInfo = CertificateFormatter.O((DsaPublicParams)(object)key.GetKeyObject(), (DsaParamsSet)(object)key.GetKeyData());
+                keyInfo = CertificateFormatter.CreateEcKeyPair((DsaPublicParams)(object)key.GetKeyObject(), (DsaParamsSet)(object)key.GetKeyData());
             }
             else
             {
-                keyInfo = CertificateFormatter.H((EcPublicParams)(object)key.GetKeyObject(), (EcParamsSet)(object)key.GetKeyData());
+                keyInfo = CertificateFormatter.CreateRsaKeyPair((EcPublicParams)(object)key.GetKeyObject(), (EcParamsSet)(object)key.GetKeyData());
             }
 
             try
             {
-                result.Certificate = CertificateFormatter.o(keyInfo, "CN=pem_key_" + CertificateCodec.GetNewLineText(), 1, 0, 365, (Certificate)null, (ExtendedArrayList)null, "SHA1");
+                result.Certificate = CertificateFormatter.CreateCertificate(keyInfo, "CN=pem_key_" + CertificateCodec.GetNewLineText(), 1, 0, 365, (Certificate)null, (ExtendedArrayList)null, "SHA1");
             }
             catch (System.Security.Cryptography.CryptographicException ex)
             {
@@ -407,8 +407,8 @@ namespace SmtpOpsu
             // The private blob is decrypted with the password and the file's encryption name
             // before the algorithm is known. A wrong password therefore shows up only later, when
             // the key classes parse the data.
-            PacketBuffer privateData = new PacketBuffer(CertificateFormatter.o(CertificateFormatter.mV(CertificateCodec.EncodeDefault(privateBlob)), password, encryption));
-            PacketBuffer publicData = new PacketBuffer(CertificateFormatter.mV(CertificateCodec.EncodeDefault(publicBlob)));
+            PacketBuffer privateData = new PacketBuffer(CertificateFormatter.DecryptPuttyPrivateBlob(CertificateFormatter.DecodeBase64Body(CertificateCodec.EncodeDefault(privateBlob)), password, encryption));
+            PacketBuffer publicData = new PacketBuffer(CertificateFormatter.DecodeBase64Body(CertificateCodec.EncodeDefault(publicBlob)));
             string algorithm = "";
             string message;
             try
@@ -474,7 +474,7 @@ namespace SmtpOpsu
             // is used, giving the cipher name and the hex IV.
             if (headers != null && LimitedStream.GetStringLength<string>(headers, 516, 525) > 0)
             {
-                MatchEnumerator headerMatch = (MatchEnumerator)CertificateFormatter.R.Match(headers);
+                MatchEnumerator headerMatch = (MatchEnumerator)CertificateFormatter.PemHeaderPattern.Match(headers);
                 if (headerMatch.HasMatch())
                 {
                     do
@@ -499,7 +499,7 @@ namespace SmtpOpsu
             }
 
             // The body is decoded once here for every branch below.
-            data = CertificateFormatter.mV(data);
+            data = CertificateFormatter.DecodeBase64Body(data);
             if (CertificateCodec.EqualsIgnoreCase(label, "SSH2 ENCRYPTED PRIVATE"))
             {
                 PacketBuffer buffer = new PacketBuffer(data);
@@ -517,7 +517,7 @@ namespace SmtpOpsu
                 data = buffer.ReadLengthPrefixedBytes();
                 // For this format the cipher name comes from the blob itself, not from headers,
                 // and no IV is passed.
-                data = CertificateFormatter.F(data, password, cipherName, (byte[])null, true);
+                data = CertificateFormatter.DecryptKeyBody(data, password, cipherName, (byte[])null, true);
                 // The key type is normalised before the prefix tests. Unmatched types leave key
                 // null, which leads to the "format is unknown" error at the end.
                 keyType = AttachmentPart.V<string>(keyType, 277, 312);
@@ -581,7 +581,7 @@ namespace SmtpOpsu
                 {
                     // Traditional keys are decrypted with the DEK-Info cipher and IV before
                     // parsing. With no header both are null, and the data is passed to F as it is.
-                    data = CertificateFormatter.F(data, password, cipherName, iv, false);
+                    data = CertificateFormatter.DecryptKeyBody(data, password, cipherName, iv, false);
                     if (CertificateCodec.EqualsIgnoreCase(label, "RSA PRIVATE"))
                     {
                         key = new EncryptedRsaKey(data, owner);
@@ -902,7 +902,7 @@ namespace SmtpOpsu
             {
                 if (decodeText)
                 {
-                    data = CertificateFormatter.mV(data);
+                    data = CertificateFormatter.DecodeBase64Body(data);
                 }
 
                 if (encrypted)
@@ -936,7 +936,7 @@ namespace SmtpOpsu
                     }
 
                     cipher = "DES-EDE3-CBC";
-                    data = CertificateFormatter.r(data, password, cipher, salt, false, "hmacsha1", iterations, iv);
+                    data = CertificateFormatter.DecryptPbes2(data, password, cipher, salt, false, "hmacsha1", iterations, iv);
                 }
 
                 reader = new Asn1Codec(data);
@@ -1113,14 +1113,14 @@ namespace SmtpOpsu
                 byte[] keyData = CodecBase.EmptyBytes;
                 // If the blob is still in PEM armour it is unwrapped with Z. Otherwise it is
                 // decoded with mV. The fingerprints are always taken over the bare key bytes.
-                MatchEnumerator match = (MatchEnumerator)CertificateFormatter.xw.Match(CertificateCodec.DecodeAsciiOrLatin(publicKeyBlob));
+                MatchEnumerator match = (MatchEnumerator)CertificateFormatter.PemBlockPattern.Match(CertificateCodec.DecodeAsciiOrLatin(publicKeyBlob));
                 if (match.HasMatch())
                 {
-                    keyData = (byte[])CertificateFormatter.Z(publicKeyBlob);
+                    keyData = (byte[])CertificateFormatter.GetPemBody(publicKeyBlob);
                 }
                 else
                 {
-                    keyData = CertificateFormatter.mV(publicKeyBlob);
+                    keyData = CertificateFormatter.DecodeBase64Body(publicKeyBlob);
                 }
 
                 info.SetFromAddress(CertificateFormatter.ComputeDigest("MD5", keyData));
@@ -1177,14 +1177,14 @@ namespace SmtpOpsu
 
         protected internal string GetNotBefore(ExtendedCertificateOrCertificate certificate)
         {
-            System.DateTime notBefore = CertificateFormatter.c(certificate.Certificate.certificate.H.g.ExpectedTag, certificate.Certificate.certificate.H.g.TimeText);
+            System.DateTime notBefore = CertificateFormatter.ParseAsn1Time(certificate.Certificate.certificate.H.g.ExpectedTag, certificate.Certificate.certificate.H.g.TimeText);
             string text = RfcDateTime.FormatWithOffset(notBefore, "dd-MMM-yyyy HH:mm:ss");
             return text;
         }
 
         protected internal string GetNotAfter(ExtendedCertificateOrCertificate certificate)
         {
-            System.DateTime notAfter = CertificateFormatter.c(certificate.Certificate.certificate.H.n.ExpectedTag, certificate.Certificate.certificate.H.n.TimeText);
+            System.DateTime notAfter = CertificateFormatter.ParseAsn1Time(certificate.Certificate.certificate.H.n.ExpectedTag, certificate.Certificate.certificate.H.n.TimeText);
             string text = RfcDateTime.FormatWithOffset(notAfter, "dd-MMM-yyyy HH:mm:ss");
             return text;
         }
@@ -1196,7 +1196,7 @@ namespace SmtpOpsu
             {
                 ExtensionListEncoder extensions = new ExtensionListEncoder();
                 extensions.DecodeExact(certificate.Certificate.certificate.ahk.Content);
-                result = (ExtendedArrayList)(object)CertificateFormatter.mu(extensions);
+                result = (ExtendedArrayList)(object)CertificateFormatter.GetExtensions(extensions);
             }
             else
             {
@@ -1208,22 +1208,22 @@ namespace SmtpOpsu
 
         protected internal string GetSubject(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.r(certificate.Certificate.certificate.r.Rdns) as string;
+            return CertificateFormatter.FormatName(certificate.Certificate.certificate.r.Rdns) as string;
         }
 
         protected internal static string GetSignatureAlgorithm(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.mK(certificate.Certificate.certificate.p) as string;
+            return CertificateFormatter.ToPemPublicKey(certificate.Certificate.certificate.p) as string;
         }
 
         protected internal string GetPublicKeyAlgorithm(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.mA(certificate.Certificate.certificate.p) as string;
+            return CertificateFormatter.GetKeyAlgorithm(certificate.Certificate.certificate.p) as string;
         }
 
         protected internal int GetKeySize(ExtendedCertificateOrCertificate certificate)
         {
-            int size = CertificateFormatter.mE(certificate.Certificate.certificate.p);
+            int size = CertificateFormatter.GetKeyBits(certificate.Certificate.certificate.p);
             return size;
         }
 
@@ -1248,12 +1248,12 @@ namespace SmtpOpsu
         protected internal string GetPublicKeyOid(ExtendedCertificateOrCertificate certificate)
         {
             string algorithm = (string)(object)certificate.Certificate.algorithmId.Identifier.Oid;
-            return CertificateFormatter.ms(algorithm) as string;
+            return CertificateFormatter.GetOidFriendlyName(algorithm) as string;
         }
 
         protected internal static string GetCommonName(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.r(certificate.Certificate.certificate.ahj.Rdns) as string;
+            return CertificateFormatter.FormatName(certificate.Certificate.certificate.ahj.Rdns) as string;
         }
 
         protected internal string GetVersion(ExtendedCertificateOrCertificate certificate)
@@ -1356,7 +1356,7 @@ namespace SmtpOpsu
             IEncodableKey key;
             if (certificate != null)
             {
-                key = CertificateFormatter.mL(certificate.Certificate.certificate.p);
+                key = CertificateFormatter.CreatePublicKey(certificate.Certificate.certificate.p);
             }
             else
             {
@@ -1597,7 +1597,7 @@ namespace SmtpOpsu
                     Certificate candidate = new Certificate(CertificateCodec.ExtractPemBlock(GetKeyBytes(entry.Certificate), "CERTIFICATE"));
                     try
                     {
-                        if (CertificateFormatter.L(certificate.Certificate, candidate))
+                        if (CertificateFormatter.IsSignedBy(certificate.Certificate, candidate))
                         {
                             // The first verified issuer is appended, and the search restarts from
                             // that issuer. Candidates that throw during the check are skipped.

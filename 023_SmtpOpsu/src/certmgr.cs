@@ -158,11 +158,11 @@ namespace SmtpOpsu {
                 c = ct;
             }
             else if (c == null && subject.Length > 0 &&
-                CertificateFormatter.w(subject, ct.Subject))
+                CertificateFormatter.SubjectMatches(subject, ct.Subject))
             {
                 c = ct;
             }
-            else if (CertificateCodec.BytesEqual(CertificateFormatter.Z(hash),
+            else if (CertificateCodec.BytesEqual(CertificateFormatter.GetPemBody(hash),
                 ct.Export(X509ContentType.Cert)))
             {
                 c = ct;
@@ -496,13 +496,13 @@ namespace SmtpOpsu {
         {
             X509Certificate2 g2 = (X509Certificate2)g.Current;
 
-            // The exact subject match wins over the looser CertificateFormatter.w match, which
+            // The exact subject match wins over the looser CertificateFormatter.SubjectMatches match, which
             // only applies while nothing is chosen yet.
             if (certname == g2.Subject)
             {
                 c = g2;
             }
-            else if (c == null && CertificateFormatter.w(certname, g2.Subject))
+            else if (c == null && CertificateFormatter.SubjectMatches(certname, g2.Subject))
             {
                 c = g2;
             }
@@ -587,7 +587,7 @@ namespace SmtpOpsu {
     /// </param>
     ///
     protected internal string GetSignatureAlgorithmName(X509Certificate2 d) {
-        return CertificateFormatter.ms(d.SignatureAlgorithm.Value);
+        return CertificateFormatter.GetOidFriendlyName(d.SignatureAlgorithm.Value);
     } // GetSignatureAlgorithmName
 
     /// <summary>
@@ -712,7 +712,7 @@ namespace SmtpOpsu {
             {
                 c = g2;
             }
-            else if (c == null && CertificateFormatter.w(certname, g2.Subject))
+            else if (c == null && CertificateFormatter.SubjectMatches(certname, g2.Subject))
             {
                 c = g2;
             }
@@ -877,9 +877,9 @@ namespace SmtpOpsu {
                     // and never reaches the close below.
                     ca_store.Close();
 
-                    // A subject match alone is not enough; CertificateFormatter.A must also accept
+                    // A subject match alone is not enough; CertificateFormatter.VerifySignature must also accept
                     // the pair before the issuer is added.
-                    if (CertificateFormatter.A(cert.RawData, binaryCert))
+                    if (CertificateFormatter.VerifySignature(cert.RawData, binaryCert))
                     {
                         null_info.Add(new Certificate(binaryCert));
 
@@ -920,7 +920,7 @@ namespace SmtpOpsu {
 
                     ca_store.Close();
 
-                    if (CertificateFormatter.A(cert.RawData, binaryCert))
+                    if (CertificateFormatter.VerifySignature(cert.RawData, binaryCert))
                     {
                         null_info.Add(new Certificate(binaryCert));
 
@@ -948,7 +948,7 @@ namespace SmtpOpsu {
                                 int keyLength, string keyName)
     {
         // The PFX is built with the password kept by Load.
-        byte[] pfx = CertificateFormatter.D(name, serial, base.n, validFrom, validTo,
+        byte[] pfx = CertificateFormatter.CreatePkcs12(name, serial, base.n, validFrom, validTo,
                                             issuer, info, extensions, keyLength, keyName);
 
         X509Certificate2 cert = null;
@@ -1000,7 +1000,7 @@ namespace SmtpOpsu {
 
             // "*" picks every certificate; as the loop runs, each match replaces the last, so only
             // the last one's PFX is returned.
-            if (selection.T == "*" || CertificateFormatter.w(selection.T, g2.Subject))
+            if (selection.T == "*" || CertificateFormatter.SubjectMatches(selection.T, g2.Subject))
             {
                 // An empty password is passed as null.
                 v = g2.Export(X509ContentType.Pfx,
@@ -1042,7 +1042,7 @@ namespace SmtpOpsu {
                                   ExtendedArrayList extensions, string algorithm,
                                   int keyLength, string keyName)
     {
-        byte[] pfx = CertificateFormatter.D(name, serial, base.n, validFrom, validTo,
+        byte[] pfx = CertificateFormatter.CreatePkcs12(name, serial, base.n, validFrom, validTo,
                                             issuer, info, extensions, keyLength, keyName);
 
         X509Certificate2 cert = null;
@@ -1092,19 +1092,19 @@ namespace SmtpOpsu {
         cert_x.certificate.o.Content = new BigNum(1, CertificateCodec.LongToBytes8(serial)).E();
         cert_x.certificate.y.Identifier.Oid = QuadeRix.CertificateCodec.GetSignatureOid(sigalg);
         // The issuer name comes from the certificate found by the last LookupCertificate.
-        cert_x.certificate.r.Rdns = CertificateFormatter.W(selection.D.GetName());
+        cert_x.certificate.r.Rdns = CertificateFormatter.ParseName(selection.D.GetName());
 
         // Validity period
         ListHelper startDate = cert_x.certificate.H.g;
         DateTime now = DateTime.UtcNow;
         // Start of validity is the current UTC time moved by t_p.
-        startDate.TimeText = CertificateFormatter.s(ExtendedMailClient.AddTime(ref now, t_p, 60, 9));
+        startDate.TimeText = CertificateFormatter.FormatAsn1Time(ExtendedMailClient.AddTime(ref now, t_p, 60, 9));
 
         ListHelper endDate = cert_x.certificate.H.n;
         now = DateTime.UtcNow;
         // End of validity is moved by t_p and then by x_p, so x_p is measured from the start date.
         now = ExtendedMailClient.AddTime(ref now, t_p, 663, 674);
-        endDate.TimeText = CertificateFormatter.s(ExtendedMailClient.AddTime(ref now, x_p, 988, 1001));
+        endDate.TimeText = CertificateFormatter.FormatAsn1Time(ExtendedMailClient.AddTime(ref now, x_p, 988, 1001));
 
         // Subject and public key are taken from the request; the algorithm is always written as
         // rsaEncryption.
@@ -1122,7 +1122,7 @@ namespace SmtpOpsu {
             ((SetOfAttributeValues) attributes).FrameCount() > 0)
         {
             cert_x.certificate.ahk.IsPresent = true;
-            FrameStream extensions = CertificateFormatter.mx((SetOfAttributeValues) attributes);
+            FrameStream extensions = CertificateFormatter.GetRequestedExtensions((SetOfAttributeValues) attributes);
             cert_x.certificate.ahk.Content = ((ExtensionListEncoder)(object) extensions).GetContentBytes();
         }
 
