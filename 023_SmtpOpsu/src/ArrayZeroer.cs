@@ -5,8 +5,7 @@ namespace SmtpOpsu
 {
 	/// <summary>
 	/// Shared helpers of the cipher, hash and key code: algorithms by name, random bytes, key size
-	/// checks, the unsigned bytes of a BigNum and the prime search of DSA key generation. Several
-	/// helpers are called under two names.
+	/// checks, the unsigned bytes of a BigNum and the prime search of DSA key generation.
 	/// </summary>
 	internal sealed partial class ArrayZeroer
 	{
@@ -39,19 +38,19 @@ namespace SmtpOpsu
 			return KeyedHashAlgorithm.Create("HMAC" + hashName);
 		}
 
-		internal static AsymmetricAlgorithm W(string name)
+		internal static AsymmetricAlgorithm CreateAsymmetricAlgorithm(string name)
 		{
 			return AsymmetricAlgorithm.Create(name);
 		}
 
-		internal static void w(RSA rsa, int keySize)
+		internal static void SetRsaKeySize(RSA rsa, int keySize)
 		{
 			rsa.KeySize = keySize;
 		}
 
 		private static readonly RandomNumberGenerator Random = RandomNumberGenerator.Create();
 
-		internal static byte[] q(int count)
+		internal static byte[] GetRandomBytes(int count)
 		{
 			byte[] bytes = new byte[count];
 			Random.GetBytes(bytes);
@@ -60,39 +59,29 @@ namespace SmtpOpsu
 
 		internal static byte[] CreateRandomBytes(int count)
 		{
-			return q(count);
+			return GetRandomBytes(count);
 		}
 
-		internal static byte[] GetRandomBytes(int count)
-		{
-			return q(count);
-		}
-
-		internal static byte[] o(RandomNumberGenerator random, int count)
+		internal static byte[] GetRandomBytes(RandomNumberGenerator random, int count)
 		{
 			byte[] bytes = new byte[count];
 			random.GetBytes(bytes);
 			return bytes;
 		}
 
-		internal static RandomNumberGenerator o(string name)
+		internal static RandomNumberGenerator CreateRandomNumberGenerator(string name)
 		{
 			return RandomNumberGenerator.Create(name);
 		}
 
-		internal static RandomNumberGenerator U(string name)
-		{
-			return o(name);
-		}
-
-		internal static void K(RandomNumberGenerator random, byte[] data)
+		internal static void FillRandomBytes(RandomNumberGenerator random, byte[] data)
 		{
 			random.GetBytes(data);
 		}
 
-		internal static void C(RandomNumberGenerator random, byte[] data, int offset, int count)
+		internal static void FillRandom(RandomNumberGenerator random, byte[] data, int offset, int count)
 		{
-			byte[] bytes = o(random, count);
+			byte[] bytes = GetRandomBytes(random, count);
 			Array.Copy(bytes, 0, data, offset, count);
 		}
 
@@ -101,67 +90,47 @@ namespace SmtpOpsu
 		/// </summary>
 		internal static void FillRandom(byte[] data, int offset, int count)
 		{
-			C(Random, data, offset, count);
+			FillRandom(Random, data, offset, count);
 		}
 
-		internal static void P(byte[] data, int offset, int count)
-		{
-			FillRandom(data, offset, count);
-		}
-
-		internal static HashAlgorithm i(string name)
+		internal static HashAlgorithm CreateHashAlgorithm(string name)
 		{
 			return HashAlgorithm.Create(name);
 		}
 
-		internal static object Y(HashAlgorithm hash)
+		internal static object GetHashValue(HashAlgorithm hash)
 		{
 			return hash.Hash;
 		}
 
-		internal static int X(HashAlgorithm hash)
+		internal static int GetHashSize(HashAlgorithm hash)
 		{
 			return hash.HashSize;
 		}
 
-		internal static long X(long value, int bits)
+		internal static long ShiftRight(long value, int bits)
 		{
 			return value >> bits;
 		}
 
-		internal static long v(long value, int bits)
+		internal static long ShiftRightUnsigned(long value, int bits)
 		{
 			return (long)((ulong)value >> bits);
 		}
 
-		internal static SymmetricAlgorithm r(string name)
+		internal static SymmetricAlgorithm CreateAlgorithm(string name)
 		{
 			return SymmetricAlgorithm.Create(name);
 		}
 
-		internal static SymmetricAlgorithm CreateAlgorithm(string name)
-		{
-			return r(name);
-		}
-
-		internal static void F(SymmetricAlgorithm algorithm, CipherMode mode)
+		internal static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode)
 		{
 			algorithm.Mode = mode;
 		}
 
-		internal static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode)
-		{
-			F(algorithm, mode);
-		}
-
-		internal static void S(SymmetricAlgorithm algorithm, PaddingMode padding)
-		{
-			algorithm.Padding = padding;
-		}
-
 		internal static void SetPadding(SymmetricAlgorithm algorithm, PaddingMode padding)
 		{
-			S(algorithm, padding);
+			algorithm.Padding = padding;
 		}
 
 		internal static void SetEffectiveKeySize(SymmetricAlgorithm algorithm, int bits)
@@ -169,7 +138,7 @@ namespace SmtpOpsu
 			((RC2)algorithm).EffectiveKeySize = bits;
 		}
 
-		internal static bool h(KeySizes[] legalSizes, int size)
+		internal static bool IsLegalKeySize(KeySizes[] legalSizes, int size)
 		{
 			foreach (KeySizes sizes in legalSizes)
 			{
@@ -179,26 +148,16 @@ namespace SmtpOpsu
 			return false;
 		}
 
-		internal static bool IsLegalKeySize(KeySizes[] legalSizes, int size)
-		{
-			return h(legalSizes, size);
-		}
-
-		internal static void N(KeySizes[] legalSizes)
-		{
-			throw new CryptographicException("Illegal key size.");
-		}
-
 		internal static void ThrowIllegalKeySize(KeySizes[] legalSizes)
 		{
-			N(legalSizes);
+			throw new CryptographicException("Illegal key size.");
 		}
 
 		/// <summary>
 		/// The magnitude big-endian, without the sign byte that ToByteArray puts before a leading
 		/// byte of 0x80 or more.
 		/// </summary>
-		internal static byte[] B(BigNum value)
+		internal static byte[] GetBytes(BigNum value)
 		{
 			byte[] bytes = value.ToByteArray();
 			if (bytes.Length > 1 && bytes[0] == 0)
@@ -210,12 +169,7 @@ namespace SmtpOpsu
 			return bytes;
 		}
 
-		internal static byte[] GetBytes(BigNum value)
-		{
-			return B(value);
-		}
-
-		internal static byte[] e(byte[] data)
+		internal static byte[] CloneBytes(byte[] data)
 		{
 			return (byte[])data.Clone();
 		}
@@ -224,7 +178,7 @@ namespace SmtpOpsu
 		/// A probable prime p from min to max with p mod modulus == residue, searched upward from
 		/// a random start; null when none is found before max or within 4096 candidates.
 		/// </summary>
-		internal static BigNum g(BigNum min, BigNum max, BigNum residue, BigNum modulus, Random random)
+		internal static BigNum FindPrime(BigNum min, BigNum max, BigNum residue, BigNum modulus, Random random)
 		{
 			BigNum start = min.R(new BigNum(max.t(min).P() + 8, random).z(max.t(min).R(BigNum.C)));
 			BigNum candidate = start.t(start.z(modulus)).R(residue);

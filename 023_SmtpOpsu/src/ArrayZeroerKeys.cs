@@ -12,9 +12,9 @@ namespace SmtpOpsu
 		/// <summary>
 		/// The hash of a name, the TLS 1.0 MD5 and SHA-1 pair (MD5SHA1) among them.
 		/// </summary>
-		internal static HashAlgorithm g(string name)
+		internal static HashAlgorithm CreateHash(string name)
 		{
-			return name == "MD5SHA1" ? new Md5Sha1Algorithm() : i(name);
+			return name == "MD5SHA1" ? new Md5Sha1Algorithm() : CreateHashAlgorithm(name);
 		}
 
 		private static PaddedRsa CreateRsa(RSAParameters key)
@@ -27,7 +27,7 @@ namespace SmtpOpsu
 		/// <summary>
 		/// RSA encryption under the key, PKCS#1 v1.5 or OAEP (SHA-1).
 		/// </summary>
-		internal static object U(RSAParameters key, byte[] data, bool useOaep)
+		internal static object RsaEncrypt(RSAParameters key, byte[] data, bool useOaep)
 		{
 			return CreateRsa(key).Encrypt(data, useOaep, null, "SHA1", "SHA1");
 		}
@@ -35,7 +35,7 @@ namespace SmtpOpsu
 		/// <summary>
 		/// RSA decryption under the private key, PKCS#1 v1.5 or OAEP (SHA-1).
 		/// </summary>
-		internal static object r(RSAParameters key, byte[] data, bool useOaep)
+		internal static object RsaDecrypt(RSAParameters key, byte[] data, bool useOaep)
 		{
 			return CreateRsa(key).Decrypt(data, useOaep, null, "SHA1", "SHA1");
 		}
@@ -43,37 +43,37 @@ namespace SmtpOpsu
 		/// <summary>
 		/// Whether the RSA signature (PKCS#1 v1.5 or PSS) of the data's hash verifies under the key.
 		/// </summary>
-		internal static bool l(RSAParameters key, byte[] signature, byte[] data, string hashName, bool usePss, string mgfHashName, int saltLength)
+		internal static bool RsaVerify(RSAParameters key, byte[] signature, byte[] data, string hashName, bool usePss, string mgfHashName, int saltLength)
 		{
-			return CreateRsa(key).CheckHashSignature(g(hashName).ComputeHash(data), hashName, signature, usePss, mgfHashName, saltLength, true);
+			return CreateRsa(key).CheckHashSignature(CreateHash(hashName).ComputeHash(data), hashName, signature, usePss, mgfHashName, saltLength, true);
 		}
 
 		/// <summary>
 		/// The RSA signature (PKCS#1 v1.5 or PSS, salt as long as the hash) of the data's hash.
 		/// </summary>
-		internal static byte[] k(RSAParameters key, byte[] data, string hashName, bool usePss)
+		internal static byte[] RsaSign(RSAParameters key, byte[] data, string hashName, bool usePss)
 		{
-			return CreateRsa(key).SignHashBytes(g(hashName).ComputeHash(data), hashName, usePss, hashName, -1);
+			return CreateRsa(key).SignHashBytes(CreateHash(hashName).ComputeHash(data), hashName, usePss, hashName, -1);
 		}
 
 		/// <summary>
 		/// The raw DSA signature (r followed by s) of the data's hash.
 		/// </summary>
-		internal static object S(DSAParameters key, byte[] data, string hashName)
+		internal static object DsaSign(DSAParameters key, byte[] data, string hashName)
 		{
 			ManagedDsa dsa = new ManagedDsa();
 			dsa.ImportParameters(key);
-			return dsa.CreateSignature(g(hashName).ComputeHash(data));
+			return dsa.CreateSignature(CreateHash(hashName).ComputeHash(data));
 		}
 
 		/// <summary>
 		/// Whether the DSA signature (raw or DER) of the data's hash verifies under the key.
 		/// </summary>
-		internal static bool Y(DSAParameters key, byte[] signature, byte[] data, string hashName)
+		internal static bool DsaVerify(DSAParameters key, byte[] signature, byte[] data, string hashName)
 		{
 			ManagedDsa dsa = new ManagedDsa();
 			dsa.ImportParameters(key);
-			return dsa.VerifySignature(g(hashName).ComputeHash(data), signature);
+			return dsa.VerifySignature(CreateHash(hashName).ComputeHash(data), signature);
 		}
 	}
 }

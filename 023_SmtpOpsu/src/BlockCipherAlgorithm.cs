@@ -34,13 +34,13 @@ namespace SmtpOpsu
 		{ 
 			// The key length in bytes comes from the bit size: the default 128 bits gives 16
 			// bytes.
-			SetKey(ArrayZeroer.q(KeySizeValue/8));
+			SetKey(ArrayZeroer.GetRandomBytes(KeySizeValue/8));
 		}
 
 		public override void GenerateIV() 
 		{ 
 			// The IV is one block long: 64 bits gives 8 bytes.
-			SetIV(ArrayZeroer.q(BlockSizeValue/8));
+			SetIV(ArrayZeroer.GetRandomBytes(BlockSizeValue/8));
 		}
 
 		public override void SetKey(byte[] key) 

@@ -584,13 +584,13 @@ namespace SmtpOpsu
 
         public override void GenerateKey()
         {
-            this.SetKey(ArrayZeroer.q(this.KeySizeValue / 8));
+            this.SetKey(ArrayZeroer.GetRandomBytes(this.KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
             // Generates a 12-byte (96-bit) IV.
-            this.SetIV(ArrayZeroer.q(12));
+            this.SetIV(ArrayZeroer.GetRandomBytes(12));
         }
 
         public override TagProvider CreateEncryptorInternal(byte[] a, byte[] c, byte[] e)

@@ -56,13 +56,13 @@ namespace SmtpOpsu
 
         public override void GenerateKey()
         {
-            SetKey(ArrayZeroer.q(KeySizeValue / 8));
+            SetKey(ArrayZeroer.GetRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
             // A generated IV is 64 bytes, one full block.
-            SetIV(ArrayZeroer.q(BlockSizeValue / 8));
+            SetIV(ArrayZeroer.GetRandomBytes(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)

@@ -55,7 +55,7 @@ namespace SmtpOpsu
             }
             try
             {
-                hashValue = ArrayZeroer.i(hashName).ComputeHash(data);
+                hashValue = ArrayZeroer.CreateHashAlgorithm(hashName).ComputeHash(data);
             }
             catch (Exception)
             {
@@ -284,7 +284,7 @@ namespace SmtpOpsu
                 {
                     throw new SmtpException(271, "Cannot open certificate store: unknown algorithm identifer \"" + algorithm + "\".");
                 }
-                ArrayZeroer.S(cipher, PaddingMode.None);
+                ArrayZeroer.SetPadding(cipher, PaddingMode.None);
                 try
                 {
                     HmacDeriver deriver = new HmacDeriver();

@@ -654,11 +654,11 @@ namespace SmtpOpsu
                 int originalLength = remaining;
                 // The password is hashed once with SHA-512 and reused as the key of every bcrypt
                 // hash below. The hash object is re-initialised before each use.
-                System.Security.Cryptography.HashAlgorithm hash = (System.Security.Cryptography.HashAlgorithm)ArrayZeroer.i("sha512");
+                System.Security.Cryptography.HashAlgorithm hash = (System.Security.Cryptography.HashAlgorithm)ArrayZeroer.CreateHashAlgorithm("sha512");
                 SetOfEncoder.InitializeHash<System.Security.Cryptography.HashAlgorithm>(hash, 496, 469);
                 byte[] passwordBytes = CertificateCodec.EncodeDefault(password);
                 BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(hash, passwordBytes, 0, passwordBytes.Length, 565, 588);
-                byte[] passwordHash = (byte[])ArrayZeroer.Y(hash);
+                byte[] passwordHash = (byte[])ArrayZeroer.GetHashValue(hash);
                 // The salt is followed by a 4-byte big-endian block counter. For example, counter
                 // 2 appends 00 00 00 02.
                 byte[] countSalt = new byte[salt.Length + 4];
@@ -671,7 +671,7 @@ namespace SmtpOpsu
                     countSalt[salt.Length + 3] = (byte)(counter & 255);
                     SetOfEncoder.InitializeHash<System.Security.Cryptography.HashAlgorithm>(hash, 343, 370);
                     BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(hash, countSalt, 0, countSalt.Length, 11, 114);
-                    byte[] digest = (byte[])ArrayZeroer.Y(hash);
+                    byte[] digest = (byte[])ArrayZeroer.GetHashValue(hash);
                     // The first round seeds both output and temp. Each later round hashes temp,
                     // runs the bcrypt hash of it with the password hash back into temp, and folds
                     // temp into output.
@@ -683,7 +683,7 @@ namespace SmtpOpsu
                     {
                         SetOfEncoder.InitializeHash<System.Security.Cryptography.HashAlgorithm>(hash, 1022, 987);
                         BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(hash, temp, 0, temp.Length, 826, 835);
-                        digest = (byte[])ArrayZeroer.Y(hash);
+                        digest = (byte[])ArrayZeroer.GetHashValue(hash);
                         XorHelper.u(passwordHash, digest, temp);
                         for (int index = 0; index < 32; index++)
                         {
@@ -805,15 +805,15 @@ namespace SmtpOpsu
                     {
                         // The cipher is AES in CBC mode without padding, keyed with the 32-byte
                         // key and 16-byte IV derived above.
-                        cipher = (System.Security.Cryptography.SymmetricAlgorithm)ArrayZeroer.r("aes");
+                        cipher = (System.Security.Cryptography.SymmetricAlgorithm)ArrayZeroer.CreateAlgorithm("aes");
                     }
                     catch (System.Exception ex)
                     {
                         throw new SmtpException(271, SmtpException.GetMessage(ex));
                     }
 
-                    ArrayZeroer.F(cipher, System.Security.Cryptography.CipherMode.CBC);
-                    ArrayZeroer.S(cipher, System.Security.Cryptography.PaddingMode.None);
+                    ArrayZeroer.SetMode(cipher, System.Security.Cryptography.CipherMode.CBC);
+                    ArrayZeroer.SetPadding(cipher, System.Security.Cryptography.PaddingMode.None);
                     System.Security.Cryptography.ICryptoTransform decryptor = (System.Security.Cryptography.ICryptoTransform)SmtpOpsu.CloneableHashtable.CreateTransform<System.Security.Cryptography.SymmetricAlgorithm>(cipher, cipherKey, cipherIv, 236, 212);
                     byte[] decrypted = decryptor.TransformFinalBlock(buffer.ReadBytes(privateLength), 0, privateLength);
                     // After decryption the buffer is re-pointed at the plaintext, so the reads

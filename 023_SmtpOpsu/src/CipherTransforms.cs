@@ -449,7 +449,7 @@ namespace SmtpOpsu
         padValue = 0;
         break;
       }
-      byte[] randomBytes = ArrayZeroer.q(this.InputBlock);
+      byte[] randomBytes = ArrayZeroer.GetRandomBytes(this.InputBlock);
       for (int i = inputCount; i < (inputCount + padLength); i++)
       {
        byte item = padValue;

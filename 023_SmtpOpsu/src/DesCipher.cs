@@ -44,13 +44,13 @@ namespace SmtpOpsu
 		{
 			// 64 / 8 = 8 bytes; the bytes go through SetKey, so a listed weak or semi-weak key
 			// throws instead of being kept.
-			this.SetKey(ArrayZeroer.q(base.KeySizeValue / 8));
+			this.SetKey(ArrayZeroer.GetRandomBytes(base.KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
 		{
 			// IV length follows the block size, 64 / 8 = 8 bytes, matching the block.
-			this.SetIV(ArrayZeroer.q(base.BlockSizeValue / 8));
+			this.SetIV(ArrayZeroer.GetRandomBytes(base.BlockSizeValue / 8));
 		}
 		public override void SetKey(byte[] value)
 		{

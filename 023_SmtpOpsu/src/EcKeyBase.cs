@@ -73,7 +73,7 @@ namespace SmtpOpsu
         public static EcPoint DecodePublicPoint(byte[] key, string curve)
         {
             if (key == null) return null;
-            key = ArrayZeroer.e(key);
+            key = ArrayZeroer.CloneBytes(key);
 
             var pointBase = EcCurveTable.q(EcCurveTable.X(curve));
             // A negative length means the curve name was not found in the table.

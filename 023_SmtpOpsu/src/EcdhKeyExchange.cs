@@ -68,7 +68,7 @@ namespace SmtpOpsu
         {
             // Reads peerKey.version, so the curve id must be set before a key pair is generated.
             // The new pair then lies on the same curve as the peer.
-            DsaAlgorithmBase algorithm = (EcCurveTable) (System.Object) ArrayZeroer.W("ecdh");
+            DsaAlgorithmBase algorithm = (EcCurveTable) (System.Object) ArrayZeroer.CreateAsymmetricAlgorithm("ecdh");
 
             ((algorithm as EcCurveTable)).P(false);
             ((algorithm as EcCurveTable)).y(peerKey.version);

@@ -55,13 +55,13 @@ namespace SmtpOpsu
 
         public override void GenerateKey()
         {
-            this.SetKey(ArrayZeroer.q(this.KeySizeValue / 8));
+            this.SetKey(ArrayZeroer.GetRandomBytes(this.KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
             // A generated IV is always 12 bytes, the 96-bit nonce size allowed above.
-            this.SetIV(ArrayZeroer.q(12));
+            this.SetIV(ArrayZeroer.GetRandomBytes(12));
         }
 
         public override TagProvider CreateEncryptorInternal(byte[] array, byte[] array2, byte[] array3)

@@ -92,13 +92,13 @@ namespace SmtpOpsu
 			innerHash = CreateHashAlgorithm(hashName);
 			state.Hasher = CreateHashAlgorithm(hashName);
 			state.IsHashed = false;
-			HashSizeValue = ArrayZeroer.X(state.Hasher);
+			HashSizeValue = ArrayZeroer.GetHashSize(state.Hasher);
 			HashValue = new byte[HashSizeValue / 8];
 		}
 
 		protected virtual System.Security.Cryptography.HashAlgorithm CreateHashAlgorithm(string algorithm)
 		{
-			return ArrayZeroer.i(algorithm) as System.Security.Cryptography.HashAlgorithm;
+			return ArrayZeroer.CreateHashAlgorithm(algorithm) as System.Security.Cryptography.HashAlgorithm;
 		}
 
 		public override byte[] Key
@@ -209,12 +209,12 @@ namespace SmtpOpsu
 			// Finalize the original hash.
 			BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(innerHash, pending, 0, state.Position, 923, 994);
 			state.Position = 0;
-			var innerResult = ArrayZeroer.Y(innerHash);
+			var innerResult = ArrayZeroer.GetHashValue(innerHash);
 			// Write the outer hash and return the hash value.
 			SetOfEncoder.InitializeHash<System.Security.Cryptography.HashAlgorithm>(state.Hasher, 724, 753);
 			DsaEncodedKey.TransformHashBlock<System.Security.Cryptography.HashAlgorithm>(state.Hasher, outerPad, 0, blockSize, outerPad, 0, 'Ʃ', 467);
 			BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(state.Hasher, innerResult as byte[], 0, (innerResult as byte[]).Length, 210, 171);
-			System.Array.Copy((System.Array) ArrayZeroer.Y(state.Hasher), 0, HashValue, 0, HashSizeValue / 8);
+			System.Array.Copy((System.Array) ArrayZeroer.GetHashValue(state.Hasher), 0, HashValue, 0, HashSizeValue / 8);
 			return HashValue;
 		}
 
@@ -360,12 +360,12 @@ namespace SmtpOpsu
 
 		public override void GenerateKey()
 		{
-			SetKey(ArrayZeroer.q(KeySizeValue / 8));
+			SetKey(ArrayZeroer.GetRandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
 		{
-			SetIV(ArrayZeroer.q(BlockSizeValue / 8));
+			SetIV(ArrayZeroer.GetRandomBytes(BlockSizeValue / 8));
 		}
 
 		public override void SetKey(byte[] key)

@@ -73,7 +73,7 @@ namespace SmtpOpsu
             }
             else
             {
-                HashAlgorithm hash = ArrayZeroer.i(hashName);
+                HashAlgorithm hash = ArrayZeroer.CreateHashAlgorithm(hashName);
 
                 byte[] passwordBytes = EmptyBytes;
                 if (password != null && LimitedStream.GetStringLength<string>(password, 308, 317) > 0)
@@ -105,7 +105,7 @@ namespace SmtpOpsu
                         DsaEncodedKey.TransformHashBlock<HashAlgorithm>(hash, digest, 0, digest.Length, digest, 0, 'ǋ', 433);
                     }
                     BlockEncryptor2.TransformFinal<HashAlgorithm>(hash, salt, 0, salt.Length, 547, 602);
-                    digest = (byte[])ArrayZeroer.Y(hash);
+                    digest = (byte[])ArrayZeroer.GetHashValue(hash);
 
                     // Further rounds hash only the previous digest; with one iteration or fewer
                     // the first digest is used as is.

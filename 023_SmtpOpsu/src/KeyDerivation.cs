@@ -44,8 +44,8 @@ namespace SmtpOpsu
         /// </summary>
         public static byte[] DeriveKeyPkcs12(byte[] secret, byte[] seed, int size)
         {
-            HashAlgorithm md5 = ArrayZeroer.i("MD5");
-            HashAlgorithm sha1 = ArrayZeroer.i("SHA1");
+            HashAlgorithm md5 = ArrayZeroer.CreateHashAlgorithm("MD5");
+            HashAlgorithm sha1 = ArrayZeroer.CreateHashAlgorithm("SHA1");
             byte[] result = new byte[size];
             for (int round = 1, offset = 0; offset < size; round++)
             {

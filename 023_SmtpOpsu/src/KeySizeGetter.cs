@@ -12,7 +12,7 @@ namespace SmtpOpsu
 
 		public KeySizeGetter()
 		{
-			this.rng = ArrayZeroer.o("RNG");
+			this.rng = ArrayZeroer.CreateRandomNumberGenerator("RNG");
 			this.scratch = new byte[4];
 		}
 
@@ -60,7 +60,7 @@ namespace SmtpOpsu
 				throw new ArgumentOutOfRangeException("buffer");
 			}
 
-			ArrayZeroer.C(this.rng, buffer, 0, buffer.Length);
+			ArrayZeroer.FillRandom(this.rng, buffer, 0, buffer.Length);
 		}
 
 		public override double NextDouble()

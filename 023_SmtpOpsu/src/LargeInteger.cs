@@ -69,13 +69,13 @@ namespace SmtpOpsu
                 throw new System.Security.Cryptography.CryptographicException(LargeInteger.TooLargeMessage);
 
             // The generator is obtained by name through a helper, not constructed here.
-            RandomNumberGenerator RNG = (RandomNumberGenerator)ArrayZeroer.U("RNG");
+            RandomNumberGenerator RNG = (RandomNumberGenerator)ArrayZeroer.CreateRandomNumberGenerator("RNG");
 
             byte[] randombits = new byte[4];
             for (int i = 0; i < count; i++)
             {
                 // Each pass draws four fresh bytes and turns them into one 32-bit digit.
-                ArrayZeroer.K(RNG, randombits);
+                ArrayZeroer.FillRandomBytes(RNG, randombits);
                 number.Digits[i] = (uint)CertificateCodec.ReadFirstInt32(randombits);
             }
             // Length is set to count without trimming, so a zero top digit leaves the length one

@@ -84,7 +84,7 @@ namespace SmtpOpsu
 
 		public override void GenerateKey()
 		{
-			SetKey(ArrayZeroer.q(KeySizeValue / 8));
+			SetKey(ArrayZeroer.GetRandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
@@ -92,7 +92,7 @@ namespace SmtpOpsu
 			// The IV length follows the block size, so 64 bits give 8 bytes here and 128 bits
 			// give 16 bytes in the wide algorithm.
 			int size = base.BlockSizeValue / 8;
-			this.SetIV(ArrayZeroer.q(size));
+			this.SetIV(ArrayZeroer.GetRandomBytes(size));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
@@ -345,13 +345,13 @@ namespace SmtpOpsu
 
 		public override void GenerateKey()
 		{
-			SetKey(ArrayZeroer.q(KeySizeValue / 8));
+			SetKey(ArrayZeroer.GetRandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
 		{
 			int size = base.BlockSizeValue / 8;
-			SetIV(ArrayZeroer.q(size));
+			SetIV(ArrayZeroer.GetRandomBytes(size));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)

@@ -1542,7 +1542,7 @@ namespace SmtpOpsu
 		{
 			try
 			{
-				HashAlgorithm hash = ArrayZeroer.i(algorithm);
+				HashAlgorithm hash = ArrayZeroer.CreateHashAlgorithm(algorithm);
 				byte[] result = hash.ComputeHash(InputStream.BaseStream);
 
 				if (options.IsComplete)

@@ -56,7 +56,7 @@ namespace SmtpOpsu
             int xLen = this.q.P()/8;
             while (true)
             {
-                byte[] k = ArrayZeroer.q(xLen);
+                byte[] k = ArrayZeroer.GetRandomBytes(xLen);
                 BigNum kint = new BigNum(1, k);
                 // The nonce k must lie in 1..q-1. A zero value or one not below q is redrawn
                 // rather than reduced, so no residue class is favoured.
@@ -71,8 +71,8 @@ namespace SmtpOpsu
                 BigNum kInv = kint.hh(this.q);
                 BigNum temp = bigHash.R(this.PrivateKey.v(r));
                 BigNum s = kInv.v(temp).z(this.q);
-                byte[] rarray = ArrayZeroer.B(r);
-                byte[] sarray = ArrayZeroer.B(s);
+                byte[] rarray = ArrayZeroer.GetBytes(r);
+                byte[] sarray = ArrayZeroer.GetBytes(s);
                 // The signature is redrawn when r or s encodes to a length other than xLen. That
                 // keeps the raw output at a fixed 2*xLen bytes, which the raw branch of
                 // VerifySignature relies on when it splits the signature in half.
@@ -148,8 +148,8 @@ namespace SmtpOpsu
 			BigNum N = BigTwo.j(KeySizeValue).t(BigNum.C);
             do
             {
-                q = ArrayZeroer.g(i, j, BigNum.n, BigNum.C, rng);
-                base.Prime = ArrayZeroer.g(M, N, BigNum.C, q, rng);
+                q = ArrayZeroer.FindPrime(i, j, BigNum.n, BigNum.C, rng);
+                base.Prime = ArrayZeroer.FindPrime(M, N, BigNum.C, q, rng);
             }
             while(base.Prime == null);
             BigNum g = BigTwo;
@@ -183,20 +183,20 @@ namespace SmtpOpsu
 
 			DSAParameters r = new DSAParameters();
 
-			r.P = ArrayZeroer.B(base.Prime);
-			r.Q = ArrayZeroer.B(q);
-			r.G = ArrayZeroer.B(m_dsaKeyPair.connection);
+			r.P = ArrayZeroer.GetBytes(base.Prime);
+			r.Q = ArrayZeroer.GetBytes(q);
+			r.G = ArrayZeroer.GetBytes(m_dsaKeyPair.connection);
 
 			// Y is left empty when only a private key was imported.
 			if(pub_key != null)
 			{
-                    r.Y = ArrayZeroer.B(pub_key);
+                    r.Y = ArrayZeroer.GetBytes(pub_key);
 			}
 
 			if(includePrivate == false)
 				return r;
 
-			r.X = ArrayZeroer.B(PrivateKey);
+			r.X = ArrayZeroer.GetBytes(PrivateKey);
 
 			return r;
 		}
@@ -225,8 +225,8 @@ namespace SmtpOpsu
 
             // In this mode, a modulus size outside the legal sizes goes to ArrayZeroer.N. Import
             // then continues with that size.
-            if (this.DecryptOnly && !ArrayZeroer.h(LegalKeySizesValue, P.P()))
-                ArrayZeroer.N(LegalKeySizesValue);
+            if (this.DecryptOnly && !ArrayZeroer.IsLegalKeySize(LegalKeySizesValue, P.P()))
+                ArrayZeroer.ThrowIllegalKeySize(LegalKeySizesValue);
 			KeySizeValue = P.P();
 			base.Prime = P;
 			this.q = Q;

@@ -430,8 +430,8 @@ internal sealed class Md5Sha1Algorithm : System.Security.Cryptography.HashAlgori
         byte[] src = new byte[0];
         BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(this.md5, src, 0, src.Length, 626, 523);
         BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(this.sha1Holder.Algorithm, src, 0, src.Length, 773, 892);
-        byte[] h1 = (byte[])ArrayZeroer.Y(this.md5);
-        byte[] h2 = (byte[])ArrayZeroer.Y(this.sha1Holder.Algorithm);
+        byte[] h1 = (byte[])ArrayZeroer.GetHashValue(this.md5);
+        byte[] h2 = (byte[])ArrayZeroer.GetHashValue(this.sha1Holder.Algorithm);
         // MD5 output goes first and SHA-1 output goes right after it, at offset h1.Length.
         this.HashValue = new byte[this.HashSizeValue / 8];
         ElGamalParameters.b<System.Array, System.Array>(h1, 0, this.HashValue, 0, h1.Length, 720, '\u02B1');

@@ -394,7 +394,7 @@ namespace SmtpOpsu
 		public void WriteZeros(int count)
 		{
 			EnsureCapacity(count);
-			ArrayZeroer.P(Buffer, this.Position, count);
+			ArrayZeroer.FillRandom(Buffer, this.Position, count);
 			this.Position += count;
 			this.Length += count;
 		}

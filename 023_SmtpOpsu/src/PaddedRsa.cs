@@ -77,7 +77,7 @@ namespace SmtpOpsu {
             if (hashAlgorithm == null)
                 throw new ArgumentNullException ("halg");
             if (hashAlgorithm is string)
-                return ArrayZeroer.i ((string) hashAlgorithm) as HashAlgorithm;
+                return ArrayZeroer.CreateHashAlgorithm ((string) hashAlgorithm) as HashAlgorithm;
             else if (hashAlgorithm is HashAlgorithm)
                 return (HashAlgorithm) hashAlgorithm;
             throw new ArgumentException ("RSA requires a hash.");
@@ -105,7 +105,7 @@ namespace SmtpOpsu {
             if ((keyParts.p == null) || (publicExponent == null))
                 throw new CryptographicException ("RSA parameters not set (public key data missing).");
             BigNum value = new BigNum (1, input);
-            var output = ArrayZeroer.B (value.F (publicExponent, keyParts.p));
+            var output = ArrayZeroer.GetBytes (value.F (publicExponent, keyParts.p));
             // ensure the output is as long as the key (= KeySize/8)
             if (output.Length < KeySizeValue / 8) {
                 byte[] padded = new byte[KeySizeValue / 8];
@@ -156,7 +156,7 @@ namespace SmtpOpsu {
             if (hashAlgorithm != null) {
                 // Create the hash algorithm and get its length
                 hash = CreateHashAlgorithm (hashAlgorithm);
-                hashLength = ArrayZeroer.X (hash) / 8;
+                hashLength = ArrayZeroer.GetHashSize (hash) / 8;
             }
 
             // Extract the Key Modulus length in bytes
@@ -265,7 +265,7 @@ namespace SmtpOpsu {
             if (hashAlgorithm != null) {
                 // Create the hash algorithm and get its length
                 hash = CreateHashAlgorithm (hashAlgorithm);
-                hashLength = ArrayZeroer.X (hash) / 8;
+                hashLength = ArrayZeroer.GetHashSize (hash) / 8;
             }
 
             // Extract the Key Modulus length in bytes
@@ -308,7 +308,7 @@ namespace SmtpOpsu {
                 } catch (Exception) {
                 }
             }
-            var seed = ArrayZeroer.o (random, hashLength);
+            var seed = ArrayZeroer.GetRandomBytes (random, hashLength);
             var dbMask = mgf.Transform (seed, db.Length);
             for (int index = 0; index < db.Length; index++)
                 db[index] = (byte)(db[index] ^ dbMask[index]);
@@ -337,7 +337,7 @@ namespace SmtpOpsu {
 
             var encoded = new byte[keyLength];
             encoded[1] = 0x02;
-            ArrayZeroer.P (encoded, 0x02, (keyLength - data.Length - 3));
+            ArrayZeroer.FillRandom (encoded, 0x02, (keyLength - data.Length - 3));
 
             for (int index = 2; index < keyLength - data.Length - 1; index++) {
                 if (encoded[index] == 0) {
@@ -365,14 +365,14 @@ namespace SmtpOpsu {
 
             var parameters = new RSAParameters ();
             parameters.Modulus = keyParts.p.E ();
-            parameters.Exponent = ArrayZeroer.B (publicExponent);
+            parameters.Exponent = ArrayZeroer.GetBytes (publicExponent);
             if (includePrivateParameters) {
-                parameters.P = ArrayZeroer.B (primeP);
-                parameters.Q = ArrayZeroer.B (keyParts.G);
-                parameters.DP = ArrayZeroer.B (exponentP);
-                parameters.DQ = ArrayZeroer.B (keyParts.K);
-                parameters.InverseQ = ArrayZeroer.B (keyParts.O);
-                parameters.D = ArrayZeroer.B (keyParts.u);
+                parameters.P = ArrayZeroer.GetBytes (primeP);
+                parameters.Q = ArrayZeroer.GetBytes (keyParts.G);
+                parameters.DP = ArrayZeroer.GetBytes (exponentP);
+                parameters.DQ = ArrayZeroer.GetBytes (keyParts.K);
+                parameters.InverseQ = ArrayZeroer.GetBytes (keyParts.O);
+                parameters.D = ArrayZeroer.GetBytes (keyParts.u);
             }
             return parameters;
         }
@@ -402,8 +402,8 @@ namespace SmtpOpsu {
                     throw new CryptographicException ("Invalid RSA paramete: D cannot be zero.");
             }
 
-            if (keyParts.v && !(ArrayZeroer.h (LegalKeySizesValue, modulus.P ())))
-                ArrayZeroer.N (LegalKeySizesValue);
+            if (keyParts.v && !(ArrayZeroer.IsLegalKeySize (LegalKeySizesValue, modulus.P ())))
+                ArrayZeroer.ThrowIllegalKeySize (LegalKeySizesValue);
 
             KeySizeValue = modulus.P ();
             keyParts.p = modulus;
@@ -500,12 +500,12 @@ namespace SmtpOpsu {
         private byte[] EncodePss (byte[] hashValue, object hashAlgorithm, string mgfHashName, int encodedBits, int saltLength, RandomNumberGenerator random) {
             var hash = CreateHashAlgorithm (hashAlgorithm);
             var encodedLength = (encodedBits + 7) / 8;
-            if (saltLength < 0) saltLength = ArrayZeroer.X (hash) / 8;
+            if (saltLength < 0) saltLength = ArrayZeroer.GetHashSize (hash) / 8;
             if (encodedLength < (hashValue.Length + saltLength + 2))
                 throw new CryptographicException ("RSA key too short to sign message.");
 
             byte[] salt = new byte[0];
-            if (saltLength > 0) salt = ArrayZeroer.o (random, saltLength);
+            if (saltLength > 0) salt = ArrayZeroer.GetRandomBytes (random, saltLength);
 
             var digest = new byte[hashValue.Length];
 
@@ -583,7 +583,7 @@ namespace SmtpOpsu {
             var hash = CreateHashAlgorithm (hashAlgorithm);
             int hashLength = hashValue.Length;
             int encodedLength = (encodedBits + 7) / 8;
-            if (saltLength < 0) saltLength = ArrayZeroer.X (hash) / 8;
+            if (saltLength < 0) saltLength = ArrayZeroer.GetHashSize (hash) / 8;
             if (encodedLength < hashValue.Length + saltLength + 2)
                 return false;
 

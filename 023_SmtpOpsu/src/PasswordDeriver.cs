@@ -32,9 +32,9 @@ namespace SmtpOpsu
 			// Output block i is Hash(seed || counter), with the counter starting at 0 and written
 			// big-endian; a zero cbReturn returns an empty array without hashing.
 			byte[] result = new byte[cbReturn];
-			HashAlgorithm hash = ArrayZeroer.i(Tag);
+			HashAlgorithm hash = ArrayZeroer.CreateHashAlgorithm(Tag);
 			byte[] counterBytes = new byte[4];
-			int hashLength = ArrayZeroer.X(hash) / 8;
+			int hashLength = ArrayZeroer.GetHashSize(hash) / 8;
 			int counter = 0, offset = 0;
 			while (offset < cbReturn)
 			{
@@ -46,7 +46,7 @@ namespace SmtpOpsu
 				byte[] scratch = new byte[rgbSeed.Length];
 				DsaEncodedKey.TransformHashBlock<HashAlgorithm>(hash, rgbSeed, 0, rgbSeed.Length, scratch, 0, 'Ś', 288);
 				BlockEncryptor2.TransformFinal<HashAlgorithm>(hash, counterBytes, 0, 4, 85, 44);
-				byte[] digest = (byte[])ArrayZeroer.Y(hash);
+				byte[] digest = (byte[])ArrayZeroer.GetHashValue(hash);
 
 				// The last block is truncated, so the output is always exactly cbReturn bytes.
 				if (hashLength <= cbReturn - offset)

@@ -77,7 +77,7 @@ namespace SmtpOpsu
             // The length argument is in bits and becomes bytes here; a bit count that is not a
             // multiple of 8 is truncated, so 100 bits yields 12 bytes.
             keyLength /= 8;
-            int hashLength = ArrayZeroer.X((HashAlgorithm)hmac) / 8;
+            int hashLength = ArrayZeroer.GetHashSize((HashAlgorithm)hmac) / 8;
             settings.Secondary = new byte[keyLength];
 
             // PBKDF2 caps the output at (2^32 - 1) hash blocks; the comparison is done in double
@@ -124,7 +124,7 @@ namespace SmtpOpsu
             data[saltBytes.Length + 2] = (byte)((index & 65280) >> 8);
             data[saltBytes.Length + 3] = (byte)(index & 255);
 
-            byte[] block = new byte[ArrayZeroer.X((HashAlgorithm)hmac) / 8];
+            byte[] block = new byte[ArrayZeroer.GetHashSize((HashAlgorithm)hmac) / 8];
             // U1 is HMAC(salt || counter) and each later U is HMAC of the previous U; the block is
             // the XOR of all of them. With zero iterations the block stays all zeros.
             for (int round = 0; round < iterations; round++)
@@ -134,7 +134,7 @@ namespace SmtpOpsu
                 SetOfEncoder.InitializeHash<HashAlgorithm>(hmac, 547, 518);
                 ArrayZeroer.SetHmacKey(hmac, password);
                 BlockEncryptor2.TransformFinal<HashAlgorithm>(hmac, data, 0, data.Length, 878, 791);
-                data = (byte[])ArrayZeroer.Y((HashAlgorithm)hmac);
+                data = (byte[])ArrayZeroer.GetHashValue((HashAlgorithm)hmac);
                 XorInto(block, data);
             }
 

@@ -64,7 +64,7 @@ namespace SmtpOpsu
 
         private byte[] Derive(int iterations, byte[] diversifier, int length)
         {
-            HashAlgorithm hash = ArrayZeroer.i(options.HashName);
+            HashAlgorithm hash = ArrayZeroer.CreateHashAlgorithm(options.HashName);
             int hashLength = SmtpTcpConnection.ComputeHashCode<HashAlgorithm>(hash, 254, 234) / 8;
 
             byte[] saltBlock;
@@ -113,7 +113,7 @@ namespace SmtpOpsu
                 SetOfEncoder.InitializeHash<HashAlgorithm>(hash, 944, 917);
                 DsaEncodedKey.TransformHashBlock<HashAlgorithm>(hash, diversifier, 0, diversifier.Length, diversifier, 0, 'ʲ', 712);
                 BlockEncryptor2.TransformFinal<HashAlgorithm>(hash, input, 0, input.Length, 357, 284);
-                byte[] digest = (byte[])ArrayZeroer.Y(hash);
+                byte[] digest = (byte[])ArrayZeroer.GetHashValue(hash);
                 // The first hash covers the diversifier and the input; each further round hashes
                 // the previous digest only.
                 for (int round = 1; round < iterations; round++)

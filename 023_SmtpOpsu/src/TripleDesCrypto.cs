@@ -13,7 +13,7 @@ namespace SmtpOpsu
 		public static byte[] Decrypt(byte[] data, byte[] key, byte[] iv)
 		{
 			object transform = null;
-			object algorithm = ArrayZeroer.r("3des");
+			object algorithm = ArrayZeroer.CreateAlgorithm("3des");
 			HtmlMailBuilder.ConfigureSymmetricAlgorithm<SymmetricAlgorithm>(algorithm as SymmetricAlgorithm, PaddingMode.PKCS7, 757, 'ˑ');
 			// The IV is copied so the transform never holds the caller's array.
 			Array ivCopy = new byte[iv.Length];
