@@ -455,7 +455,7 @@ namespace SmtpOpsu
         /// <summary>The key pair of an EC private key and its public key, on the named curve of the key's parameters.</summary>
         internal static AsymmetricCipherKeyPair CreateEcKeyPair(DsaPublicParams privateKey, DsaParamsSet publicKey)
         {
-            DerObjectIdentifier curve = new DerObjectIdentifier(EcCurveTable.v(EcKeyBase.GetCurveId(publicKey.Params())));
+            DerObjectIdentifier curve = new DerObjectIdentifier(EcCurveTable.GetOid(EcKeyBase.GetCurveId(publicKey.Params())));
             ECNamedDomainParameters parameters = new ECNamedDomainParameters(curve, ECNamedCurveTable.GetByOid(curve));
             Org.BouncyCastle.Math.EC.ECPoint point = parameters.Curve.CreatePoint(ToBig(publicKey.Point().AffineX()), ToBig(publicKey.Point().AffineY()));
             return new AsymmetricCipherKeyPair(new ECPublicKeyParameters(point, parameters), new ECPrivateKeyParameters(ToBig(privateKey.PrivateValue()), parameters));

@@ -17,9 +17,9 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class EcCurveTable : DsaAlgorithmBase
 	{
-		internal static string b = "1.2.840.10045.3.1.7";
-		internal static string Y = "1.3.132.0.34";
-		internal static string C = "1.3.132.0.35";
+		internal static string Secp256r1Oid = "1.2.840.10045.3.1.7";
+		internal static string Secp384r1Oid = "1.3.132.0.34";
+		internal static string Secp521r1Oid = "1.3.132.0.35";
 
 		private static readonly string[] Names = {
 			"secp256r1", "secp384r1", "secp521r1", null, null, null, null,
@@ -33,7 +33,7 @@ namespace SmtpOpsu
 		private Org.BouncyCastle.Math.EC.ECPoint publicPoint;
 
 		/// <summary>The table id of a curve given by name or OID; -1 when it is not in the table.</summary>
-		internal static int X(string curveName)
+		internal static int GetCurveId(string curveName)
 		{
 			if (curveName == null)
 			{
@@ -41,7 +41,7 @@ namespace SmtpOpsu
 			}
 			for (int id = 0; id < Names.Length; id++)
 			{
-				if (Names[id] != null && (CertificateCodec.EqualsIgnoreCase(Names[id], curveName) || v(id) == curveName))
+				if (Names[id] != null && (CertificateCodec.EqualsIgnoreCase(Names[id], curveName) || GetOid(id) == curveName))
 				{
 					return id;
 				}
@@ -50,21 +50,21 @@ namespace SmtpOpsu
 		}
 
 		/// <summary>The OID of a table curve; null for an id not in the table.</summary>
-		internal static string v(int id)
+		internal static string GetOid(int id)
 		{
 			X9ECParameters x9 = Parameters(id);
 			return x9 == null ? null : ECNamedCurveTable.GetOid(Names[id]).Id;
 		}
 
 		/// <summary>The length in bytes of a coordinate on the curve; -1 for an id not in the table.</summary>
-		internal static int q(int id)
+		internal static int GetCoordinateLength(int id)
 		{
 			X9ECParameters x9 = Parameters(id);
 			return x9 == null ? -1 : (x9.Curve.FieldSize + 7) / 8;
 		}
 
 		/// <summary>The parameters of a table curve; null for an id not in the table.</summary>
-		internal static EcCurveInfo w(int id)
+		internal static EcCurveInfo GetCurveInfo(int id)
 		{
 			X9ECParameters x9 = Parameters(id);
 			if (x9 == null)
@@ -77,13 +77,13 @@ namespace SmtpOpsu
 		}
 
 		/// <summary>The id of the table curve with the prime, coefficients, base point and order given; -1 when none has them.</summary>
-		internal static int R(EcCurveInfo info)
+		internal static int FindCurve(EcCurveInfo info)
 		{
 			for (int id = 0; id < Names.Length; id++)
 			{
-				EcCurveInfo entry = w(id);
-				if (entry != null && Same(entry.R, info.R) && Same(entry.G, info.G) && Same(entry.hf, info.hf)
-					&& Same(entry.hi, info.hi) && Same(entry.Y, info.Y) && Same(entry.V, info.V))
+				EcCurveInfo entry = GetCurveInfo(id);
+				if (entry != null && Same(entry.Prime, info.Prime) && Same(entry.A, info.A) && Same(entry.B, info.B)
+					&& Same(entry.Gx, info.Gx) && Same(entry.Gy, info.Gy) && Same(entry.Order, info.Order))
 				{
 					return id;
 				}
@@ -92,7 +92,7 @@ namespace SmtpOpsu
 		}
 
 		/// <summary>The value as an unsigned number of length bytes: leading zeros added or dropped.</summary>
-		internal static byte[] e(byte[] value, int length)
+		internal static byte[] ToFixedLength(byte[] value, int length)
 		{
 			byte[] fixedLength = new BigInteger(1, value).ToByteArrayUnsigned();
 			if (fixedLength.Length > length)
@@ -105,14 +105,14 @@ namespace SmtpOpsu
 		}
 
 		/// <summary>Splits an uncompressed point (0x04, X, Y) into its coordinates, each as long as x and y are.</summary>
-		internal static void p(byte[] point, ref byte[] x, ref byte[] y)
+		internal static void SplitPoint(byte[] point, ref byte[] x, ref byte[] y)
 		{
 			Array.Copy(point, 1, x, 0, x.Length);
 			Array.Copy(point, 1 + x.Length, y, 0, y.Length);
 		}
 
 		/// <summary>Encodes a point: 0x04, X, Y (or, compressed, 0x02/0x03 and X).</summary>
-		internal static byte[] S(bool compressed, byte[] x, byte[] y)
+		internal static byte[] EncodePoint(bool compressed, byte[] x, byte[] y)
 		{
 			byte[] result = new byte[1 + x.Length + (compressed ? 0 : y.Length)];
 			result[0] = (byte)(!compressed ? 4 : new BigInteger(1, y).TestBit(0) ? 3 : 2);
@@ -125,7 +125,7 @@ namespace SmtpOpsu
 		}
 
 		/// <summary>The ECDH secret of a private value and the peer's point (its X coordinate), on the peer's curve.</summary>
-		internal static byte[] j(byte[] privateSeed, KeyData peer, bool unused)
+		internal static byte[] ComputeSharedSecret(byte[] privateSeed, KeyData peer, bool unused)
 		{
 			X9ECParameters x9 = Parameters(peer.version);
 			Org.BouncyCastle.Math.EC.ECPoint point = x9.Curve.CreatePoint(new BigInteger(1, peer.generator), new BigInteger(1, peer.modulus));
@@ -133,11 +133,11 @@ namespace SmtpOpsu
 			{
 				throw new System.Security.Cryptography.CryptographicException("The peer's point is not on the curve.");
 			}
-			return e(point.Multiply(new BigInteger(1, privateSeed)).Normalize().AffineXCoord.ToBigInteger().ToByteArrayUnsigned(), q(peer.version));
+			return ToFixedLength(point.Multiply(new BigInteger(1, privateSeed)).Normalize().AffineXCoord.ToBigInteger().ToByteArrayUnsigned(), GetCoordinateLength(peer.version));
 		}
 
 		/// <summary>Drops the key pair (a new one is made on the next export).</summary>
-		internal void P(bool keep)
+		internal void ResetKeyPair(bool keep)
 		{
 			if (!keep)
 			{
@@ -147,19 +147,14 @@ namespace SmtpOpsu
 		}
 
 		/// <summary>Selects the curve by table id.</summary>
-		internal void y(int id)
+		internal void SelectCurve(int id)
 		{
 			if (Parameters(id) == null)
 			{
 				throw new SmtpException("Unknown ECC curve id.");
 			}
 			curve = id;
-			P(false);
-		}
-
-		internal KeyData T(bool includePrivate)
-		{
-			return ExportKeyData(includePrivate);
+			ResetKeyPair(false);
 		}
 
 		/// <summary>The key pair: version the curve id, generator/modulus the X/Y of the public point, seed the private value.</summary>
@@ -174,21 +169,21 @@ namespace SmtpOpsu
 				publicPoint = ((ECPublicKeyParameters)pair.Public).Q.Normalize();
 			}
 			KeyData data = new KeyData();
-			int length = q(curve);
+			int length = GetCoordinateLength(curve);
 			data.version = curve;
-			data.generator = e(publicPoint.AffineXCoord.ToBigInteger().ToByteArrayUnsigned(), length);
-			data.modulus = e(publicPoint.AffineYCoord.ToBigInteger().ToByteArrayUnsigned(), length);
-			data.context = w(curve);
+			data.generator = ToFixedLength(publicPoint.AffineXCoord.ToBigInteger().ToByteArrayUnsigned(), length);
+			data.modulus = ToFixedLength(publicPoint.AffineYCoord.ToBigInteger().ToByteArrayUnsigned(), length);
+			data.context = GetCurveInfo(curve);
 			if (includePrivate)
 			{
-				data.seed = e(privateValue.ToByteArrayUnsigned(), length);
+				data.seed = ToFixedLength(privateValue.ToByteArrayUnsigned(), length);
 			}
 			return data;
 		}
 
 		public override void ImportKeyData(KeyData data)
 		{
-			y(data.version);
+			SelectCurve(data.version);
 			X9ECParameters x9 = Parameters(curve);
 			publicPoint = x9.Curve.CreatePoint(new BigInteger(1, data.generator), new BigInteger(1, data.modulus));
 			privateValue = data.seed == null ? null : new BigInteger(1, data.seed);
@@ -206,29 +201,29 @@ namespace SmtpOpsu
 	}
 
 	/// <summary>
-	/// The parameters of a curve over a prime field: prime (R), coefficients a (G) and b (hf), base
-	/// point X (hi) and Y (Y), order (V) and cofactor (i), with its seed and name.
+	/// The parameters of a curve over a prime field: prime, coefficients A and B, base
+	/// point X (Gx) and Y (Gy), order and cofactor, with its seed and name.
 	/// </summary>
 	internal sealed class EcCurveInfo
 	{
-		internal byte[] R;
-		internal byte[] G;
-		internal byte[] hf;
-		internal byte[] hi;
-		internal byte[] Y;
-		internal byte[] V;
+		internal byte[] Prime;
+		internal byte[] A;
+		internal byte[] B;
+		internal byte[] Gx;
+		internal byte[] Gy;
+		internal byte[] Order;
 		internal byte[] Seed;
 		internal string Name;
-		internal int i = 1;
+		internal int Cofactor = 1;
 
 		public EcCurveInfo(byte[] prime, byte[] a, byte[] b, byte[] gx, byte[] gy, byte[] order, byte[] seed, string name)
 		{
-			R = prime;
-			G = a;
-			hf = b;
-			hi = gx;
-			Y = gy;
-			V = order;
+			Prime = prime;
+			A = a;
+			B = b;
+			Gx = gx;
+			Gy = gy;
+			Order = order;
 			Seed = seed;
 			Name = name;
 		}
@@ -236,7 +231,7 @@ namespace SmtpOpsu
 		internal EcCurveInfo(byte[] prime, byte[] a, byte[] b, byte[] gx, byte[] gy, byte[] order, byte[] seed, string name, int cofactor)
 			: this(prime, a, b, gx, gy, order, seed, name)
 		{
-			i = cofactor;
+			Cofactor = cofactor;
 		}
 	}
 }

@@ -61,8 +61,8 @@ namespace SmtpOpsu
         {
             var ms = new ByteBuffer();
             ms.Append((byte)0x04);
-            ms.Append(EcCurveTable.e(a, EcCurveTable.q(baseQ)));
-            ms.Append(EcCurveTable.e(b, EcCurveTable.q(baseQ)));
+            ms.Append(EcCurveTable.ToFixedLength(a, EcCurveTable.GetCoordinateLength(baseQ)));
+            ms.Append(EcCurveTable.ToFixedLength(b, EcCurveTable.GetCoordinateLength(baseQ)));
             return ms.ToArray();
         }
 
@@ -75,7 +75,7 @@ namespace SmtpOpsu
             if (key == null) return null;
             key = ArrayZeroer.CloneBytes(key);
 
-            var pointBase = EcCurveTable.q(EcCurveTable.X(curve));
+            var pointBase = EcCurveTable.GetCoordinateLength(EcCurveTable.GetCurveId(curve));
             // A negative length means the curve name was not found in the table.
             if (pointBase < 0) throw new SmtpException(280, "Error decoding key: unknown curve information.");
             // Example: with a 32-byte coordinate length, only 65-byte input starting with 0x04 is
@@ -90,17 +90,17 @@ namespace SmtpOpsu
         /// </summary>
         protected internal static EcDomainParameters LookupCurve(string curveName)
         {
-            var ecParams = EcCurveTable.w(EcCurveTable.X(curveName));
+            var ecParams = EcCurveTable.GetCurveInfo(EcCurveTable.GetCurveId(curveName));
             if (ecParams == null) throw new SmtpException(280, "Error decoding key: unsupported EC curve.");
-            var ecCurve = new EcCurve(new PrimeField(new BigNum(1, ecParams.R)),
-                                      new BigNum(1, ecParams.G),
-                                      new BigNum(1, ecParams.hf),
+            var ecCurve = new EcCurve(new PrimeField(new BigNum(1, ecParams.Prime)),
+                                      new BigNum(1, ecParams.A),
+                                      new BigNum(1, ecParams.B),
                                       null);
             return new EcDomainParameters(ecCurve,
-                                          new EcPoint(new BigNum(1, ecParams.hi),
-                                                      new BigNum(1, ecParams.Y)),
-                                          new BigNum(1, ecParams.V),
-                                          ecParams.i);
+                                          new EcPoint(new BigNum(1, ecParams.Gx),
+                                                      new BigNum(1, ecParams.Gy)),
+                                          new BigNum(1, ecParams.Order),
+                                          ecParams.Cofactor);
         }
 
         /// <summary>
@@ -113,15 +113,15 @@ namespace SmtpOpsu
 
             if (CertificateCodec.EqualsIgnoreCase(curveName, "nistp256"))
             {
-                return EcCurveTable.b;
+                return EcCurveTable.Secp256r1Oid;
             }
             else if (CertificateCodec.EqualsIgnoreCase(curveName, "nistp384"))
             {
-                return EcCurveTable.Y;
+                return EcCurveTable.Secp384r1Oid;
             }
             else if (CertificateCodec.EqualsIgnoreCase(curveName, "nistp521"))
             {
-                return EcCurveTable.C;
+                return EcCurveTable.Secp521r1Oid;
             }
             return null;
         }
@@ -142,7 +142,7 @@ namespace SmtpOpsu
                                 ToByteArray(parameters.N()),
                                 parameters.Curve().Seed(),
                                 String.Empty);
-            return EcCurveTable.R(ecp);
+            return EcCurveTable.FindCurve(ecp);
         }
 
         protected internal static byte[] ToByteArray(BigNum value)

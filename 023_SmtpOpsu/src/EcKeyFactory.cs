@@ -81,7 +81,7 @@ namespace SmtpOpsu
                 Asn1Codec codec = new Asn1Codec();
                 codec.WriteOid("1.2.840.10045.2.1");
                 int curveId = EcKeyBase.GetCurveId(parameters);
-                codec.WriteOid(EcCurveTable.v(curveId));
+                codec.WriteOid(EcCurveTable.GetOid(curveId));
                 byte[] algorithmId = codec.GetEncodedBytes();
 
                 codec = new Asn1Codec();

@@ -37,7 +37,7 @@ namespace SmtpOpsu
             var baseBytes1 = (baseBytes.Length - 1) / 2;
             var basePoint = new byte[baseBytes1];
             var basePoint1 = new byte[baseBytes1];
-            EcCurveTable.p(baseBytes, ref basePoint, ref basePoint1);
+            EcCurveTable.SplitPoint(baseBytes, ref basePoint, ref basePoint1);
             var m = new EcPoint(new BigNum(1, basePoint), new BigNum(1, basePoint1));
             var n = new BigNum(1, seq.ReadBytes());
             // The cofactor defaults to 1 when it is left out.
@@ -82,7 +82,7 @@ namespace SmtpOpsu
                 if ((alterParams.PeekByte() & 0x10) == 0x10)
                 {
                     CurveParams = ParseEcPrivateKey(alterParams.ReadBytes());
-                    curve = EcCurveTable.v(GetCurveId(CurveParams));
+                    curve = EcCurveTable.GetOid(GetCurveId(CurveParams));
                 }
                 else
                 {// assume the ECDomainParameters are the OID

@@ -31,7 +31,7 @@ namespace SmtpOpsu
             if ((seq.PeekByte() & 0x10) == 0x10)
             {
                 CurveParams = EcPrivateKey.ParseEcPrivateKey(seq.ReadBytes()); 
-                curveEncode1 = EcCurveTable.v(GetCurveId(CurveParams));
+                curveEncode1 = EcCurveTable.GetOid(GetCurveId(CurveParams));
             }
             else
             {

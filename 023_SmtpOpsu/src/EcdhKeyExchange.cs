@@ -10,7 +10,7 @@ namespace SmtpOpsu
         {
             // Encodes the local point from the generator and modulus fields of Arithmetic. Calling
             // this before GenerateKeyPair or SetKeyPair fails, because Arithmetic starts out null.
-            System.Array word = EcCurveTable.S(false, Arithmetic.generator, Arithmetic.modulus);
+            System.Array word = EcCurveTable.EncodePoint(false, Arithmetic.generator, Arithmetic.modulus);
             return (byte[]) (System.Object) word;
         }
 
@@ -54,7 +54,7 @@ namespace SmtpOpsu
 
             // Uses the local seed together with the peer's stored point. Both SetSecondValueBytes
             // (or SetPublicPoint) and GenerateKeyPair must have run.
-            recstr = EcCurveTable.j(Arithmetic.seed, peerKey, false);
+            recstr = EcCurveTable.ComputeSharedSecret(Arithmetic.seed, peerKey, false);
             return (byte[]) recstr;
         }
 
@@ -70,9 +70,9 @@ namespace SmtpOpsu
             // The new pair then lies on the same curve as the peer.
             DsaAlgorithmBase algorithm = (EcCurveTable) (System.Object) ArrayZeroer.CreateAsymmetricAlgorithm("ecdh");
 
-            ((algorithm as EcCurveTable)).P(false);
-            ((algorithm as EcCurveTable)).y(peerKey.version);
-            Arithmetic = ((EcCurveTable) algorithm).T(true);
+            ((algorithm as EcCurveTable)).ResetKeyPair(false);
+            ((algorithm as EcCurveTable)).SelectCurve(peerKey.version);
+            Arithmetic = ((EcCurveTable) algorithm).ExportKeyData(true);
         }
 
         public void SetKeyPair(KeyData keyEx)
@@ -91,7 +91,7 @@ namespace SmtpOpsu
             list = new System.Byte[int2];
             // peerKey must already exist, so SetCurveId or SetCurveFromTlsId has to run first.
             // Otherwise SetPublicPoint fails on a null reference.
-            EcCurveTable.p(clientKE, ref array, ref list);
+            EcCurveTable.SplitPoint(clientKE, ref array, ref list);
             SetPublicPoint(array, list);
         }
 

@@ -31,7 +31,7 @@ namespace SmtpOpsu
                 if ((opt.PeekByte() & 0x10) == 0x10)
                 {
                     CurveParams = ParseEcPrivateKey(opt.ReadBytes());
-                    encOptions = EcCurveTable.v(GetCurveId(CurveParams));
+                    encOptions = EcCurveTable.GetOid(GetCurveId(CurveParams));
                 }
                 else
                 {// assume the ECDomainParameters are the OID
