@@ -180,17 +180,17 @@ namespace SmtpOpsu
 		/// </summary>
 		internal static BigNum FindPrime(BigNum min, BigNum max, BigNum residue, BigNum modulus, Random random)
 		{
-			BigNum start = min.R(new BigNum(max.t(min).P() + 8, random).z(max.t(min).R(BigNum.C)));
-			BigNum candidate = start.t(start.z(modulus)).R(residue);
-			if (candidate.ht(min) < 0)
-				candidate = candidate.R(modulus);
-			BigNum two = BigNum.O(2);
-			if (candidate.z(two).U() == 0)
-				candidate = candidate.R(modulus);
-			BigNum step = modulus.z(two).U() == 0 ? modulus : modulus.v(two);
-			for (int tries = 0; tries < 4096 && candidate.ht(max) <= 0; tries++, candidate = candidate.R(step))
+			BigNum start = min.Add(new BigNum(max.Subtract(min).BitLength() + 8, random).Mod(max.Subtract(min).Add(BigNum.One)));
+			BigNum candidate = start.Subtract(start.Mod(modulus)).Add(residue);
+			if (candidate.CompareTo(min) < 0)
+				candidate = candidate.Add(modulus);
+			BigNum two = BigNum.ValueOf(2);
+			if (candidate.Mod(two).Signum() == 0)
+				candidate = candidate.Add(modulus);
+			BigNum step = modulus.Mod(two).Signum() == 0 ? modulus : modulus.Multiply(two);
+			for (int tries = 0; tries < 4096 && candidate.CompareTo(max) <= 0; tries++, candidate = candidate.Add(step))
 			{
-				if (candidate.U(100, random))
+				if (candidate.IsProbablePrime(100, random))
 					return candidate;
 			}
 			return null;

@@ -7,17 +7,15 @@ namespace SmtpOpsu
 {
     /// <summary>
     /// Immutable signed integer of any size for the key, signature and key exchange code. Bytes go
-    /// in and out big-endian: the constructor takes a sign and an unsigned magnitude, E and
-    /// ToByteArray give the shortest two's complement form. Callers use both the short and the
-    /// long name of several members.
+    /// in and out big-endian: the constructor takes a sign and an unsigned magnitude, ToByteArray
+    /// gives the shortest two's complement form.
     /// </summary>
     internal sealed class BigNum : IComparable
     {
         private readonly BigInteger value;
 
-        public static readonly BigNum n = new BigNum(BigInteger.Zero);
-        public static readonly BigNum C = new BigNum(BigInteger.One);
-        public static readonly BigNum One = C;
+        public static readonly BigNum Zero = new BigNum(BigInteger.Zero);
+        public static readonly BigNum One = new BigNum(BigInteger.One);
 
         private BigNum(BigInteger value)
         {
@@ -66,7 +64,7 @@ namespace SmtpOpsu
             while (!IsProbablePrime(value, certainty, random));
         }
 
-        public static BigNum O(long number)
+        public static BigNum ValueOf(long number)
         {
             return new BigNum(new BigInteger(number));
         }
@@ -83,17 +81,7 @@ namespace SmtpOpsu
             return bits;
         }
 
-        public int P()
-        {
-            return BitLength();
-        }
-
-        public int U()
-        {
-            return value.Sign;
-        }
-
-        public int F()
+        public int Signum()
         {
             return value.Sign;
         }
@@ -113,12 +101,7 @@ namespace SmtpOpsu
             return CompareTo((BigNum)other);
         }
 
-        public int ht(BigNum other)
-        {
-            return CompareTo(other);
-        }
-
-        public BigNum R(BigNum other)
+        public BigNum Add(BigNum other)
         {
             return new BigNum(value + other.value);
         }
@@ -128,22 +111,12 @@ namespace SmtpOpsu
             return new BigNum(value - other.value);
         }
 
-        public BigNum t(BigNum other)
-        {
-            return Subtract(other);
-        }
-
         public BigNum Multiply(BigNum other)
         {
             return new BigNum(value * other.value);
         }
 
-        public BigNum v(BigNum other)
-        {
-            return Multiply(other);
-        }
-
-        public BigNum M(BigNum divisor)
+        public BigNum Divide(BigNum divisor)
         {
             return new BigNum(BigInteger.Divide(value, divisor.value));
         }
@@ -164,12 +137,7 @@ namespace SmtpOpsu
             return new BigNum(result.Sign < 0 ? result + modulus.value : result);
         }
 
-        public BigNum z(BigNum modulus)
-        {
-            return Mod(modulus);
-        }
-
-        public BigNum j(int exponent)
+        public BigNum Pow(int exponent)
         {
             return new BigNum(BigInteger.Pow(value, exponent));
         }
@@ -178,11 +146,6 @@ namespace SmtpOpsu
         {
             BigNum basis = exponent.value.Sign < 0 ? ModInverse(modulus) : Mod(modulus);
             return new BigNum(BigInteger.ModPow(basis.value, BigInteger.Abs(exponent.value), modulus.value));
-        }
-
-        public BigNum F(BigNum exponent, BigNum modulus)
-        {
-            return ModPow(exponent, modulus);
         }
 
         public BigNum ModInverse(BigNum modulus)
@@ -205,12 +168,7 @@ namespace SmtpOpsu
             return new BigNum(x0.Sign < 0 ? x0 + m : x0);
         }
 
-        public BigNum hh(BigNum modulus)
-        {
-            return ModInverse(modulus);
-        }
-
-        public bool U(int certainty, Random random)
+        public bool IsProbablePrime(int certainty, Random random)
         {
             return IsProbablePrime(value, certainty, random);
         }
@@ -222,12 +180,7 @@ namespace SmtpOpsu
             return bytes;
         }
 
-        public byte[] E()
-        {
-            return ToByteArray();
-        }
-
-        public string hq(int radix)
+        public string ToString(int radix)
         {
             if (radix == 10)
                 return value.ToString(CultureInfo.InvariantCulture);
@@ -244,7 +197,7 @@ namespace SmtpOpsu
 
         public override string ToString()
         {
-            return hq(10);
+            return ToString(10);
         }
 
         public override bool Equals(object other)

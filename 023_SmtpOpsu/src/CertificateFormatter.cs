@@ -516,7 +516,7 @@ namespace SmtpOpsu
 
         private static Org.BouncyCastle.Math.BigInteger ToBig(BigNum value)
         {
-            return new Org.BouncyCastle.Math.BigInteger(value.E());
+            return new Org.BouncyCastle.Math.BigInteger(value.ToByteArray());
         }
 
         private static BigNum ToBigNum(Org.BouncyCastle.Math.BigInteger value)

@@ -1233,7 +1233,7 @@ namespace SmtpOpsu
             // The serial is unsigned. Leading zero nibbles lost in conversion are restored so the
             // text is always two characters per serial byte. For example, bytes 00 0A give "A",
             // which is padded to "000A".
-            string text = Rc5Cipher.NormalizeToUpper<string>(new BigNum(1, serial).hq(16), 'Ē', 'Ş');
+            string text = Rc5Cipher.NormalizeToUpper<string>(new BigNum(1, serial).ToString(16), 'Ē', 'Ş');
             int length = LimitedStream.GetStringLength<string>(text, 428, 421);
 
             while (length < serial.Length * 2)

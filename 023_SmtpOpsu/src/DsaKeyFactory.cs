@@ -111,9 +111,9 @@ namespace SmtpOpsu
             public byte[] Encode()
             {
                 Asn1Codec codec = new Asn1Codec();
-                codec.WriteTaggedBytes(domainParameters.P().E(), 2);
-                codec.WriteTaggedBytes(domainParameters.Q().E(), 2);
-                codec.WriteTaggedBytes(domainParameters.G().E(), 2);
+                codec.WriteTaggedBytes(domainParameters.P().ToByteArray(), 2);
+                codec.WriteTaggedBytes(domainParameters.Q().ToByteArray(), 2);
+                codec.WriteTaggedBytes(domainParameters.G().ToByteArray(), 2);
                 byte[] parameters = codec.GetEncodedBytes();
 
                 codec = new Asn1Codec();
@@ -124,7 +124,7 @@ namespace SmtpOpsu
                 byte[] algorithmId = codec.GetEncodedBytes();
 
                 codec = new Asn1Codec();
-                codec.WriteTaggedBytes(publicValue.E(), 2);
+                codec.WriteTaggedBytes(publicValue.ToByteArray(), 2);
                 byte[] encodedKey = codec.GetEncodedBytes();
 
                 // A BIT STRING's content starts with a count of unused bits, so one extra leading
@@ -195,9 +195,9 @@ namespace SmtpOpsu
             public byte[] Encode()
             {
                 Asn1Codec codec = new Asn1Codec();
-                codec.WriteTaggedBytes(domainParameters.P().E(), 2);
-                codec.WriteTaggedBytes(domainParameters.Q().E(), 2);
-                codec.WriteTaggedBytes(domainParameters.G().E(), 2);
+                codec.WriteTaggedBytes(domainParameters.P().ToByteArray(), 2);
+                codec.WriteTaggedBytes(domainParameters.Q().ToByteArray(), 2);
+                codec.WriteTaggedBytes(domainParameters.G().ToByteArray(), 2);
                 byte[] parameters = codec.GetEncodedBytes();
 
                 codec = new Asn1Codec();
@@ -206,7 +206,7 @@ namespace SmtpOpsu
                 byte[] algorithmId = codec.GetEncodedBytes();
 
                 codec = new Asn1Codec();
-                codec.WriteTaggedBytes(privateValue.E(), 2);
+                codec.WriteTaggedBytes(privateValue.ToByteArray(), 2);
                 byte[] encodedKey = codec.GetEncodedBytes();
 
                 codec = new Asn1Codec();

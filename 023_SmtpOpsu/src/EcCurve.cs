@@ -106,11 +106,11 @@ namespace SmtpOpsu
             if (field is PrimeField)
             {
                 BigNum prime = ((PrimeField)field).Prime();
-                if (prime.ht(coefficient) != 1)
+                if (prime.CompareTo(coefficient) != 1)
                 {
                     throw new ArgumentException(ContentTypeInfo.ConcatStrings<string, string>(name, " is too large", 763, 705));
                 }
-                if (coefficient.U() < 0)
+                if (coefficient.Signum() < 0)
                 {
                     throw new ArgumentException(ContentTypeInfo.ConcatStrings<string, string>(name, " is negative", 897, 955));
                 }

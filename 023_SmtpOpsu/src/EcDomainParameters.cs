@@ -28,7 +28,7 @@ namespace SmtpOpsu
                 throw new NullReferenceException("N is null");
             }
             // N must have sign 1, which rules out zero and negative values.
-            if (n.U() != 1)
+            if (n.Signum() != 1)
             {
                 throw new ArgumentException("N is not positive");
             }

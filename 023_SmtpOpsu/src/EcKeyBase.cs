@@ -49,7 +49,7 @@ namespace SmtpOpsu
         {
             // Gives the size from the private value when present, otherwise from the public
             // point's X coordinate, and 0 when neither is set.
-            return PrivateValue != null ? PrivateValue.P() : PublicPoint != null ? PublicPoint.AffineX().P() : 0;
+            return PrivateValue != null ? PrivateValue.BitLength() : PublicPoint != null ? PublicPoint.AffineX().BitLength() : 0;
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace SmtpOpsu
         protected internal static byte[] ToByteArray(BigNum value)
         {
             if (value == null) return null;
-            return value.E();
+            return value.ToByteArray();
         }
 
         internal static void SetKeySize<T> (T keyPair, int length, int setLength, int exclusion) where T:SymmetricAlgorithm

@@ -88,7 +88,7 @@ namespace SmtpOpsu
                 codec.WriteTaggedBytes(algorithmId, 48);
                 // The point is written in uncompressed form from the affine X and Y coordinates,
                 // sized by the curve id.
-                codec.WriteTaggedBytes(EcKeyBase.EncodeUncompressedPoint(point.AffineX().E(), point.AffineY().E(), curveId), 3);
+                codec.WriteTaggedBytes(EcKeyBase.EncodeUncompressedPoint(point.AffineX().ToByteArray(), point.AffineY().ToByteArray(), curveId), 3);
                 codec.SetSequenceTag();
                 return codec.GetEncodedBytes();
             }

@@ -9,8 +9,8 @@ namespace SmtpOpsu
         private BigNum q;
         private BigNum pub_key;
         private ExtendedMailClient.ConnectionState m_dsaKeyPair;
-        private static BigNum BigTwo = BigNum.O(2L);
-        private static BigNum TwoPow160 = BigTwo.j(160);
+        private static BigNum BigTwo = BigNum.ValueOf(2L);
+        private static BigNum TwoPow160 = BigTwo.Pow(160);
         public ManagedDsa() : this(false)
         {
         }
@@ -53,24 +53,24 @@ namespace SmtpOpsu
             }
             // Signing needs the subgroup order q. xLen is its byte length, so a 160-bit q gives
             // 20, and each of r and s must encode to exactly that many bytes.
-            int xLen = this.q.P()/8;
+            int xLen = this.q.BitLength()/8;
             while (true)
             {
                 byte[] k = ArrayZeroer.GetRandomBytes(xLen);
                 BigNum kint = new BigNum(1, k);
                 // The nonce k must lie in 1..q-1. A zero value or one not below q is redrawn
                 // rather than reduced, so no residue class is favoured.
-                if(ValueFrame.ValuesEqual<object, object>(kint, BigNum.n, 370, 290) || !(kint.ht(this.q) < 0))
+                if(ValueFrame.ValuesEqual<object, object>(kint, BigNum.Zero, 370, 290) || !(kint.CompareTo(this.q) < 0))
                     continue;
                 BigNum bigHash = new BigNum(1, rgbHash);
-                if (rgbHash.Length * 8 > this.q.P())
-                    bigHash = bigHash.M(BigTwo.j(rgbHash.Length * 8 - this.q.P()));
+                if (rgbHash.Length * 8 > this.q.BitLength())
+                    bigHash = bigHash.Divide(BigTwo.Pow(rgbHash.Length * 8 - this.q.BitLength()));
                 // r = (g^k mod p) mod q. The s computation below follows the DSA form s = k^-1 (H
                 // + x*r) mod q.
-                BigNum r = this.m_dsaKeyPair.connection.F(kint, base.Prime).z(this.q);
-                BigNum kInv = kint.hh(this.q);
-                BigNum temp = bigHash.R(this.PrivateKey.v(r));
-                BigNum s = kInv.v(temp).z(this.q);
+                BigNum r = this.m_dsaKeyPair.connection.ModPow(kint, base.Prime).Mod(this.q);
+                BigNum kInv = kint.ModInverse(this.q);
+                BigNum temp = bigHash.Add(this.PrivateKey.Multiply(r));
+                BigNum s = kInv.Multiply(temp).Mod(this.q);
                 byte[] rarray = ArrayZeroer.GetBytes(r);
                 byte[] sarray = ArrayZeroer.GetBytes(s);
                 // The signature is redrawn when r or s encodes to a length other than xLen. That
@@ -142,34 +142,34 @@ namespace SmtpOpsu
 			// q is searched in [2^(L-1), 2^L - 1], so it has exactly L bits. p is searched in
 			// [2^(size-1), 2^size - 1] and is tied to q. A new q is drawn whenever no p is found
 			// for it.
-			BigNum i = BigTwo.j(L - 1);
-			BigNum j = BigTwo.j(L).t(BigNum.C);
-			BigNum M = BigTwo.j(KeySizeValue - 1);
-			BigNum N = BigTwo.j(KeySizeValue).t(BigNum.C);
+			BigNum i = BigTwo.Pow(L - 1);
+			BigNum j = BigTwo.Pow(L).Subtract(BigNum.One);
+			BigNum M = BigTwo.Pow(KeySizeValue - 1);
+			BigNum N = BigTwo.Pow(KeySizeValue).Subtract(BigNum.One);
             do
             {
-                q = ArrayZeroer.FindPrime(i, j, BigNum.n, BigNum.C, rng);
-                base.Prime = ArrayZeroer.FindPrime(M, N, BigNum.C, q, rng);
+                q = ArrayZeroer.FindPrime(i, j, BigNum.Zero, BigNum.One, rng);
+                base.Prime = ArrayZeroer.FindPrime(M, N, BigNum.One, q, rng);
             }
             while(base.Prime == null);
             BigNum g = BigTwo;
             // head = (p-1)/q. Raising a candidate h to this power gives an element of order q. A
             // result of 1 is rejected and the next h is tried, counting up from 2.
-            BigNum head = base.Prime.t(BigNum.C).M(q);
-            while(g.ht(base.Prime.t(BigNum.C)) < 0)
+            BigNum head = base.Prime.Subtract(BigNum.One).Divide(q);
+            while(g.CompareTo(base.Prime.Subtract(BigNum.One)) < 0)
             {
-                m_dsaKeyPair.connection = g.F(head, base.Prime);
-                if (m_dsaKeyPair.connection.ht(BigNum.C) > 0)
+                m_dsaKeyPair.connection = g.ModPow(head, base.Prime);
+                if (m_dsaKeyPair.connection.CompareTo(BigNum.One) > 0)
                     break;
-                g = g.R(BigNum.C);
+                g = g.Add(BigNum.One);
             }
             this.PrivateKey = new BigNum(L, rng);
             // The private key x is redrawn until 0 < x < q.
-            while (this.PrivateKey.ht(BigNum.n) <= 0 || this.PrivateKey.ht(this.q) >= 0)
+            while (this.PrivateKey.CompareTo(BigNum.Zero) <= 0 || this.PrivateKey.CompareTo(this.q) >= 0)
             {
                 this.PrivateKey = new BigNum(L, rng);
             }
-            this.pub_key = m_dsaKeyPair.connection.F(PrivateKey, base.Prime);
+            this.pub_key = m_dsaKeyPair.connection.ModPow(PrivateKey, base.Prime);
 		}
 
 		public override DSAParameters ExportParameters(bool includePrivate)
@@ -212,10 +212,10 @@ namespace SmtpOpsu
                 P = new BigNum(1, p.P);
                 // P and Q must be present and nonzero, and G must be present, along with at least
                 // one of Y or X. Anything else is rejected before any state changes.
-                if((P.F() != 0) && (p.Q != null))
+                if((P.Signum() != 0) && (p.Q != null))
                 {
                     Q = new BigNum(1, p.Q);
-                    if((Q.F() != 0) && (p.G != null))
+                    if((Q.Signum() != 0) && (p.G != null))
                         paramsValid = (p.Y != null) || (p.X != null);
                 }
             }
@@ -225,9 +225,9 @@ namespace SmtpOpsu
 
             // In this mode, a modulus size outside the legal sizes goes to ArrayZeroer.N. Import
             // then continues with that size.
-            if (this.DecryptOnly && !ArrayZeroer.IsLegalKeySize(LegalKeySizesValue, P.P()))
+            if (this.DecryptOnly && !ArrayZeroer.IsLegalKeySize(LegalKeySizesValue, P.BitLength()))
                 ArrayZeroer.ThrowIllegalKeySize(LegalKeySizesValue);
-			KeySizeValue = P.P();
+			KeySizeValue = P.BitLength();
 			base.Prime = P;
 			this.q = Q;
             this.m_dsaKeyPair.connection = new BigNum(1, p.G);
@@ -322,24 +322,24 @@ namespace SmtpOpsu
                 
 		    BigNum r = new BigNum(1, sigBitsR);
 			// r and s must both lie strictly between 0 and q.
-			if(BigNum.n.ht(r) >= 0 || q.ht(r) <= 0)
+			if(BigNum.Zero.CompareTo(r) >= 0 || q.CompareTo(r) <= 0)
 				return false;
 
 			BigNum s = new BigNum(1, sigBitsS);
-            if (BigNum.n.ht(s) >= 0 || q.ht(s) <= 0)
+            if (BigNum.Zero.CompareTo(s) >= 0 || q.CompareTo(s) <= 0)
 				return false;
 
 			BigNum bigHash = new BigNum(1, rgbHash);
-            if (rgbHash.Length * 8 > q.P())
-                bigHash = bigHash.M(BigTwo.j(rgbHash.Length * 8 - q.P()));
-            BigNum w = s.hh(q);
-            BigNum u1 = bigHash.v(w as BigNum).z(q);
-            BigNum u2 = r.v(w).z(q);
-            BigNum v1 = this.m_dsaKeyPair.connection.F(u1 as BigNum, base.Prime);
-            BigNum v2 = (this.pub_key ?? this.m_dsaKeyPair.connection.F(this.PrivateKey, base.Prime)).F(u2 as BigNum, base.Prime);
+            if (rgbHash.Length * 8 > q.BitLength())
+                bigHash = bigHash.Divide(BigTwo.Pow(rgbHash.Length * 8 - q.BitLength()));
+            BigNum w = s.ModInverse(q);
+            BigNum u1 = bigHash.Multiply(w as BigNum).Mod(q);
+            BigNum u2 = r.Multiply(w).Mod(q);
+            BigNum v1 = this.m_dsaKeyPair.connection.ModPow(u1 as BigNum, base.Prime);
+            BigNum v2 = (this.pub_key ?? this.m_dsaKeyPair.connection.ModPow(this.PrivateKey, base.Prime)).ModPow(u2 as BigNum, base.Prime);
             // Standard DSA check: v = (g^u1 * y^u2 mod p) mod q, with u1 = H*w and u2 = r*w, where
             // w = s^-1 mod q. The signature holds when v equals r.
-            BigNum v = v1.v(v2 as BigNum).z(base.Prime).z(q);
+            BigNum v = v1.Multiply(v2 as BigNum).Mod(base.Prime).Mod(q);
             return v.Equals(r as BigNum);
 		}
 

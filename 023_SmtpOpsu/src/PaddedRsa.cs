@@ -105,7 +105,7 @@ namespace SmtpOpsu {
             if ((keyParts.p == null) || (publicExponent == null))
                 throw new CryptographicException ("RSA parameters not set (public key data missing).");
             BigNum value = new BigNum (1, input);
-            var output = ArrayZeroer.GetBytes (value.F (publicExponent, keyParts.p));
+            var output = ArrayZeroer.GetBytes (value.ModPow (publicExponent, keyParts.p));
             // ensure the output is as long as the key (= KeySize/8)
             if (output.Length < KeySizeValue / 8) {
                 byte[] padded = new byte[KeySizeValue / 8];
@@ -122,16 +122,16 @@ namespace SmtpOpsu {
             byte[] output = null;
             // decryption using CRT (if possible)
             if (exponentP != null && keyParts.K != null && primeP != null && keyParts.G != null && keyParts.O != null) {
-                BigNum m1 = value.F (exponentP, primeP);
-                BigNum m2 = value.F (keyParts.K, keyParts.G);
-                BigNum difference = m1.t (m2);
-                BigNum h = difference.v (keyParts.O).z (primeP);
-                BigNum product = keyParts.G.v (h);
-                BigNum result = m2.R (product);
-                output = result.E ();
+                BigNum m1 = value.ModPow (exponentP, primeP);
+                BigNum m2 = value.ModPow (keyParts.K, keyParts.G);
+                BigNum difference = m1.Subtract (m2);
+                BigNum h = difference.Multiply (keyParts.O).Mod (primeP);
+                BigNum product = keyParts.G.Multiply (h);
+                BigNum result = m2.Add (product);
+                output = result.ToByteArray ();
             } else if (keyParts.u != null && keyParts.p != null) {
                 // decryption
-                output = value.F (keyParts.u, keyParts.p).E ();
+                output = value.ModPow (keyParts.u, keyParts.p).ToByteArray ();
             } else {
                 throw new CryptographicException ("RSA parameters not set (private key data missing).");
             }
@@ -160,7 +160,7 @@ namespace SmtpOpsu {
             }
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.P () + 7) / 8;
+            int keyLength = (keyParts.p.BitLength () + 7) / 8;
             if (keyLength < (2 * hashLength + 2))
                 throw new CryptographicException ("RSA key too short.");
 
@@ -222,7 +222,7 @@ namespace SmtpOpsu {
             if (keyParts.p == null)
                 throw new CryptographicException ("RSA parameters not set.");
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.P () + 7) / 8;
+            int keyLength = (keyParts.p.BitLength () + 7) / 8;
             if (keyLength < 11)
                 throw new CryptographicException ("RSA key too short to decrypt message.");
 
@@ -269,7 +269,7 @@ namespace SmtpOpsu {
             }
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.P () + 7) / 8;
+            int keyLength = (keyParts.p.BitLength () + 7) / 8;
 
             if (data.Length > keyLength - 2 * hashLength - 2)
                 throw new CryptographicException ("Message too long.");
@@ -330,7 +330,7 @@ namespace SmtpOpsu {
                 throw new CryptographicException ("RSA parameters not set.");
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.P () + 7) / 8;
+            int keyLength = (keyParts.p.BitLength () + 7) / 8;
 
             if (data.Length > keyLength - 11)
                 throw new CryptographicException ("Message too long.");
@@ -364,7 +364,7 @@ namespace SmtpOpsu {
                 GenerateKeyPair ();
 
             var parameters = new RSAParameters ();
-            parameters.Modulus = keyParts.p.E ();
+            parameters.Modulus = keyParts.p.ToByteArray ();
             parameters.Exponent = ArrayZeroer.GetBytes (publicExponent);
             if (includePrivateParameters) {
                 parameters.P = ArrayZeroer.GetBytes (primeP);
@@ -384,7 +384,7 @@ namespace SmtpOpsu {
             if (parameters.Modulus == null)
                 throw new CryptographicException ("Missing RSA parameter: Modulus.");
             modulus = new BigNum (1, parameters.Modulus);
-            if (ValueFrame.ValuesEqual<object, object> (modulus, BigNum.n, 654, 734))
+            if (ValueFrame.ValuesEqual<object, object> (modulus, BigNum.Zero, 654, 734))
                 throw new CryptographicException ("Invalid RSA parameter: Modulus cannot be zero.");
 
             if (parameters.Exponent == null && parameters.D == null)
@@ -392,20 +392,20 @@ namespace SmtpOpsu {
 
             if (parameters.Exponent != null) {
                 exponent = new BigNum (1, parameters.Exponent);
-                if (ValueFrame.ValuesEqual<object, object> (exponent, BigNum.n, 389, 469))
+                if (ValueFrame.ValuesEqual<object, object> (exponent, BigNum.Zero, 389, 469))
                     throw new CryptographicException ("Invalid RSA parameter: Exponent cannot be zero.");
             }
 
             if (parameters.D != null) {
                 privateExponent = new BigNum (1, parameters.D);
-                if (ValueFrame.ValuesEqual<object, object> (privateExponent, BigNum.n, 727, 647))
+                if (ValueFrame.ValuesEqual<object, object> (privateExponent, BigNum.Zero, 727, 647))
                     throw new CryptographicException ("Invalid RSA paramete: D cannot be zero.");
             }
 
-            if (keyParts.v && !(ArrayZeroer.IsLegalKeySize (LegalKeySizesValue, modulus.P ())))
+            if (keyParts.v && !(ArrayZeroer.IsLegalKeySize (LegalKeySizesValue, modulus.BitLength ())))
                 ArrayZeroer.ThrowIllegalKeySize (LegalKeySizesValue);
 
-            KeySizeValue = modulus.P ();
+            KeySizeValue = modulus.BitLength ();
             keyParts.p = modulus;
             publicExponent = exponent;
             keyParts.u = privateExponent;
@@ -421,17 +421,17 @@ namespace SmtpOpsu {
             if ((parameters.DP != null) && (parameters.DP.Length > 0))
                 exponentP = new BigNum (1, parameters.DP);
             else if ((keyParts.u != null) && (primeP != null))
-                exponentP = keyParts.u.z (primeP.t (BigNum.C));
+                exponentP = keyParts.u.Mod (primeP.Subtract (BigNum.One));
 
             if ((parameters.DQ != null) && (parameters.DQ.Length > 0))
                 keyParts.K = new BigNum (1, parameters.DQ);
             else if ((keyParts.u != null) && (keyParts.G != null))
-                keyParts.K = keyParts.u.z (keyParts.G.t (BigNum.C));
+                keyParts.K = keyParts.u.Mod (keyParts.G.Subtract (BigNum.One));
 
             if ((parameters.InverseQ != null) && (parameters.InverseQ.Length > 0))
                 keyParts.O = new BigNum (1, parameters.InverseQ);
             else if ((primeP != null) && (keyParts.G != null))
-                keyParts.O = keyParts.G.hh (primeP);
+                keyParts.O = keyParts.G.ModInverse (primeP);
         }
 
         private byte[] SignPkcs1 (byte[] hashValue, byte[] prefix) {
@@ -442,7 +442,7 @@ namespace SmtpOpsu {
             if (keyParts.p == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
-            int keyLength = (keyParts.p.P () + 7) / 8;
+            int keyLength = (keyParts.p.BitLength () + 7) / 8;
             // This will happen if someone tries to sign a hash that is bigger than the public key.
             if (keyLength < (prefix.Length + hashValue.Length + 11))
                 throw new CryptographicException ("RSA key too short to sign message.");
@@ -490,9 +490,9 @@ namespace SmtpOpsu {
             if (keyParts.p == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
-            var encoded = EncodePss (hashValue, hashAlgorithm, mgfHashName, keyParts.p.P () - 1, saltLength, random);
+            var encoded = EncodePss (hashValue, hashAlgorithm, mgfHashName, keyParts.p.BitLength () - 1, saltLength, random);
             var signed = PrivateOperation (encoded);
-            var keyLength = (keyParts.p.P () + 7) / 8;
+            var keyLength = (keyParts.p.BitLength () + 7) / 8;
             var signature = PadToLength (signed, keyLength);
             return signature;
         }
@@ -532,7 +532,7 @@ namespace SmtpOpsu {
             for (int index = 0; index < dbLength; index++)
                 db[index] = (byte)(db[index] ^ dbMask[index]);
 
-            var unusedBits = keyParts.p.P () - 1 & 7;
+            var unusedBits = keyParts.p.BitLength () - 1 & 7;
             if (unusedBits > 0) db[0] &= (byte)(0xFF >> 8 - unusedBits);
 
             // EM = maskedDB || H || 0xbc
@@ -570,12 +570,12 @@ namespace SmtpOpsu {
             if (keyParts.p == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
-            int keyLength = (keyParts.p.P () + 7) / 8;
+            int keyLength = (keyParts.p.BitLength () + 7) / 8;
             if (signature.Length != keyLength)
                 throw new CryptographicException ("Invalid signature.");
 
             var decrypted = PublicOperation (signature);
-            var valid = this.VerifyPssEncoding (hashValue, PadToLength (decrypted, keyLength), hashAlgorithm, mgfHashName, keyParts.p.P () - 1, saltLength);
+            var valid = this.VerifyPssEncoding (hashValue, PadToLength (decrypted, keyLength), hashAlgorithm, mgfHashName, keyParts.p.BitLength () - 1, saltLength);
             return valid;
         }
 
@@ -590,7 +590,7 @@ namespace SmtpOpsu {
             if (encoded[encoded.Length - 1] != 0xbc)
                 return false;
 
-            int unusedBits = keyParts.p.P () - 1 & 7;
+            int unusedBits = keyParts.p.BitLength () - 1 & 7;
             if ((encoded[0] & (0xFF << unusedBits)) != 0)
                 return false;
 
@@ -657,7 +657,7 @@ namespace SmtpOpsu {
                 throw new CryptographicException ("RSA parameters not set.");
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.P () + 7) / 8;
+            int keyLength = (keyParts.p.BitLength () + 7) / 8;
             // This will happen if someone tries to sign a hash that is bigger than the public key.
             if (keyLength < (prefix.Length + hashValue.Length + 11))
                 throw new CryptographicException ("RSA key too short to decrypt message.");
@@ -706,21 +706,21 @@ namespace SmtpOpsu {
             while (true) {
                 primeP = new BigNum (KeySizeValue / 2, 100, random);
                 keyParts.G = new BigNum (KeySizeValue / 2, 100, random);
-                if (primeP.ht (keyParts.G) < 0) {
+                if (primeP.CompareTo (keyParts.G) < 0) {
                     var swap = primeP;
                     primeP = keyParts.G;
                     keyParts.G = swap;
                 }
-                keyParts.p = primeP.v (keyParts.G);
-                if (keyParts.p.P () == KeySizeValue) {
-                    var pMinusOne = primeP.t (BigNum.C);
-                    var qMinusOne = keyParts.G.t (BigNum.C);
-                    var phi = pMinusOne.v (qMinusOne);
-                    keyParts.u = publicExponent.hh (phi);
-                    exponentP = publicExponent.hh (pMinusOne);
-                    keyParts.K = publicExponent.hh (qMinusOne);
-                    keyParts.O = keyParts.G.hh (primeP);
-                    if (((keyParts.u.P () + 7) / 8) == (KeySizeValue / 8))
+                keyParts.p = primeP.Multiply (keyParts.G);
+                if (keyParts.p.BitLength () == KeySizeValue) {
+                    var pMinusOne = primeP.Subtract (BigNum.One);
+                    var qMinusOne = keyParts.G.Subtract (BigNum.One);
+                    var phi = pMinusOne.Multiply (qMinusOne);
+                    keyParts.u = publicExponent.ModInverse (phi);
+                    exponentP = publicExponent.ModInverse (pMinusOne);
+                    keyParts.K = publicExponent.ModInverse (qMinusOne);
+                    keyParts.O = keyParts.G.ModInverse (primeP);
+                    if (((keyParts.u.BitLength () + 7) / 8) == (KeySizeValue / 8))
                         break;
                 }
             }

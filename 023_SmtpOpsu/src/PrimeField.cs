@@ -17,7 +17,7 @@ namespace SmtpOpsu
                 throw new NullReferenceException("P is null");
             }
             // Sign 1 is required, which rejects zero and negative primes.
-            if (p.U() != 1)
+            if (p.Signum() != 1)
             {
                 throw new ArgumentException("P is not positive");
             }
@@ -29,7 +29,7 @@ namespace SmtpOpsu
         /// </summary>
         public int BitLength()
         {
-            return prime.P();
+            return prime.BitLength();
         }
 
         public BigNum Prime()

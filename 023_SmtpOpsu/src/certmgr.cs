@@ -359,14 +359,14 @@ namespace SmtpOpsu {
                 key.Version.Value = 0;
                 // Sign 1 makes each big-endian byte array read as a positive number, so a high top
                 // bit is not taken as negative.
-                key.Flags.Content = new BigNum(1, rsp.Modulus).E();
-                key.Sender.Content = new BigNum(1, rsp.Exponent).E();
-                key.Recipient.Content = new BigNum(1, rsp.D).E();
-                key.Subject.Content = new BigNum(1, rsp.P).E();
-                key.Body.Content = new BigNum(1, rsp.Q).E();
-                key.Timestamp.Content = new BigNum(1, rsp.DP).E();
-                key.Priority.Content = new BigNum(1, rsp.DQ).E();
-                key.Extension.Content = new BigNum(1, rsp.InverseQ).E();
+                key.Flags.Content = new BigNum(1, rsp.Modulus).ToByteArray();
+                key.Sender.Content = new BigNum(1, rsp.Exponent).ToByteArray();
+                key.Recipient.Content = new BigNum(1, rsp.D).ToByteArray();
+                key.Subject.Content = new BigNum(1, rsp.P).ToByteArray();
+                key.Body.Content = new BigNum(1, rsp.Q).ToByteArray();
+                key.Timestamp.Content = new BigNum(1, rsp.DP).ToByteArray();
+                key.Priority.Content = new BigNum(1, rsp.DQ).ToByteArray();
+                key.Extension.Content = new BigNum(1, rsp.InverseQ).ToByteArray();
                 key.Options.AllowEmpty = false;
 
                 // The key is wrapped in a private-key info structure holding the rsaEncryption
@@ -390,12 +390,12 @@ namespace SmtpOpsu {
                 // DSA domain parameters p, q and g go into the algorithm parameters; only the
                 // private value x is kept as the key.
                 TripleMessage domain = new TripleMessage();
-                domain.FirstItem.Content = new BigNum(1, dp.P).E();
-                domain.SecondItem.Content = new BigNum(1, dp.Q).E();
-                domain.ThirdItem.Content = new BigNum(1, dp.G).E();
+                domain.FirstItem.Content = new BigNum(1, dp.P).ToByteArray();
+                domain.SecondItem.Content = new BigNum(1, dp.Q).ToByteArray();
+                domain.ThirdItem.Content = new BigNum(1, dp.G).ToByteArray();
 
                 ContextHelper value = new ContextHelper();
-                value.Content = new BigNum(1, dp.X).E();
+                value.Content = new BigNum(1, dp.X).ToByteArray();
 
                 SettingsEncoder info = new SettingsEncoder();
                 info.Identifier.Value = 0;
@@ -1089,7 +1089,7 @@ namespace SmtpOpsu {
         cert_x.certificate.F.Wrapped = version;
         // The serial is turned into 8 bytes and read as positive, so a negative long still becomes
         // a positive serial.
-        cert_x.certificate.o.Content = new BigNum(1, CertificateCodec.LongToBytes8(serial)).E();
+        cert_x.certificate.o.Content = new BigNum(1, CertificateCodec.LongToBytes8(serial)).ToByteArray();
         cert_x.certificate.y.Identifier.Oid = QuadeRix.CertificateCodec.GetSignatureOid(sigalg);
         // The issuer name comes from the certificate found by the last LookupCertificate.
         cert_x.certificate.r.Rdns = CertificateFormatter.ParseName(selection.D.GetName());
@@ -1257,7 +1257,7 @@ namespace SmtpOpsu {
     private static Byte[] ToBytes(BigNum d)
     {
         // A null number gives null, leaving that RSA field unset.
-        return (d?.E());
+        return (d?.ToByteArray());
     } // ToBytes
 
     internal sealed class DerivationSettings
