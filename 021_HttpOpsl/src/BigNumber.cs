@@ -9,11 +9,9 @@ namespace HttpOpsl
 	/// </summary>
 	internal sealed class BigNumber
 	{
-		/// <summary>Zero.</summary>
-		internal static readonly BigNumber si = new BigNumber(Numeric.Zero);
+		internal static readonly BigNumber Zero = new BigNumber(Numeric.Zero);
 
-		/// <summary>One.</summary>
-		internal static readonly BigNumber W = new BigNumber(Numeric.One);
+		internal static readonly BigNumber One = new BigNumber(Numeric.One);
 
 		private readonly Numeric value;
 
@@ -47,94 +45,86 @@ namespace HttpOpsl
 		{
 		}
 
-		/// <summary>ValueOf.</summary>
-		internal static BigNumber c(long value)
+		internal static BigNumber ValueOf(long value)
 		{
 			return new BigNumber(new Numeric(value));
 		}
 
-		/// <summary>Add.</summary>
-		internal BigNumber G(BigNumber other)
+		internal BigNumber Add(BigNumber other)
 		{
 			return new BigNumber(this.value + other.value);
 		}
 
-		/// <summary>Subtract.</summary>
-		internal BigNumber N(BigNumber other)
+		internal BigNumber Subtract(BigNumber other)
 		{
 			return new BigNumber(this.value - other.value);
 		}
 
-		/// <summary>Multiply.</summary>
-		internal BigNumber R(BigNumber other)
+		internal BigNumber Multiply(BigNumber other)
 		{
 			return new BigNumber(this.value * other.value);
 		}
 
 		/// <summary>Divide, truncating toward zero.</summary>
-		internal BigNumber f(BigNumber other)
+		internal BigNumber Divide(BigNumber other)
 		{
 			return new BigNumber(Numeric.Divide(this.value, other.value));
 		}
 
 		/// <summary>Mod: the least non-negative residue.</summary>
-		internal BigNumber i(BigNumber modulus)
+		internal BigNumber Mod(BigNumber modulus)
 		{
 			return new BigNumber(BigIntegerMath.Mod(this.value, modulus.value));
 		}
 
-		/// <summary>ModPow.</summary>
-		internal BigNumber Q(BigNumber exponent, BigNumber modulus)
+		internal BigNumber ModPow(BigNumber exponent, BigNumber modulus)
 		{
 			return new BigNumber(BigIntegerMath.ModPow(this.value, exponent.value, modulus.value));
 		}
 
-		/// <summary>ModInverse.</summary>
-		internal BigNumber h(BigNumber modulus)
+		internal BigNumber ModInverse(BigNumber modulus)
 		{
 			return new BigNumber(BigIntegerMath.ModInverse(this.value, modulus.value));
 		}
 
-		/// <summary>Pow.</summary>
-		internal BigNumber t(int exponent)
+		internal BigNumber Pow(int exponent)
 		{
 			return new BigNumber(Numeric.Pow(this.value, exponent));
 		}
 
 		/// <summary>CompareTo: -1, 0 or 1.</summary>
-		internal int jR(BigNumber other)
+		internal int CompareTo(BigNumber other)
 		{
 			return this.value.CompareTo(other.value);
 		}
 
 		/// <summary>IntValue: the low 32 bits.</summary>
-		internal int X()
+		internal int IntValue()
 		{
 			return unchecked((int)(uint)(this.value & uint.MaxValue));
 		}
 
 		/// <summary>BitLength, without the sign bit.</summary>
-		internal int m()
+		internal int BitLength()
 		{
 			return BigIntegerMath.BitLength(this.value);
 		}
 
-		/// <summary>IsProbablePrime.</summary>
-		internal bool Y(int certainty, Random random)
+		internal bool IsProbablePrime(int certainty, Random random)
 		{
 			return BigIntegerMath.IsProbablePrime(this.value, certainty, random);
 		}
 
 		/// <summary>ToByteArray: big-endian two's complement.</summary>
-		internal byte[] d()
+		internal byte[] ToByteArray()
 		{
 			return BigIntegerMath.ToTwosComplement(this.value);
 		}
 
-		/// <summary>d under the name the key writers call.</summary>
+		/// <summary>ToByteArray under the name the key writers call.</summary>
 		internal byte[] GetBytes()
 		{
-			return d();
+			return ToByteArray();
 		}
 
 		public override bool Equals(object obj)

@@ -69,7 +69,7 @@ namespace HttpOpsl
 		/// <summary>The number's magnitude as big-endian bytes, without a sign byte.</summary>
 		internal static byte[] l(BigNumber value)
 		{
-			return u(value.d());
+			return u(value.ToByteArray());
 		}
 
 		/// <summary>The bytes without their leading zero bytes (one zero byte is kept for zero).</summary>
