@@ -6,14 +6,12 @@ namespace SFTPConnector10U
 {
 	/// <summary>
 	/// Arbitrary-precision integer of the key exchange and the RSA, DSA and Diffie-Hellman keys,
-	/// on BouncyCastle's BigInteger: g is one, e zero; b is the modular power, i the product, T
-	/// the sum, x the difference, Q the residue, l the modular inverse, by the comparison, w the
-	/// bit length and f the two's-complement bytes.
+	/// on BouncyCastle's BigInteger.
 	/// </summary>
 	internal sealed class BigNumber
 	{
-		internal static readonly BigNumber g = new BigNumber(BigInteger.One);
-		internal static readonly BigNumber e = new BigNumber(BigInteger.Zero);
+		internal static readonly BigNumber One = new BigNumber(BigInteger.One);
+		internal static readonly BigNumber Zero = new BigNumber(BigInteger.Zero);
 
 		private readonly BigInteger value;
 
@@ -32,31 +30,25 @@ namespace SFTPConnector10U
 
 		public BigNumber(int bits, int certainty, Random random) : this(new BigInteger(bits, certainty, new SecureRandomSource(random))) {}
 
-		internal static BigNumber y(long value) { return new BigNumber(BigInteger.ValueOf(value)); }
+		internal static BigNumber ValueOf(long value) { return new BigNumber(BigInteger.ValueOf(value)); }
 
-		internal BigNumber b(BigNumber exponent, BigNumber modulus) { return new BigNumber(value.ModPow(exponent.value, modulus.value)); }
+		internal BigNumber ModPow(BigNumber exponent, BigNumber modulus) { return new BigNumber(value.ModPow(exponent.value, modulus.value)); }
 
-		internal BigNumber ModPow(BigNumber exponent, BigNumber modulus) { return b(exponent, modulus); }
+		internal BigNumber Multiply(BigNumber other) { return new BigNumber(value.Multiply(other.value)); }
 
-		internal BigNumber i(BigNumber other) { return new BigNumber(value.Multiply(other.value)); }
+		internal BigNumber Add(BigNumber other) { return new BigNumber(value.Add(other.value)); }
 
-		internal BigNumber T(BigNumber other) { return new BigNumber(value.Add(other.value)); }
+		internal BigNumber Subtract(BigNumber other) { return new BigNumber(value.Subtract(other.value)); }
 
-		internal BigNumber x(BigNumber other) { return new BigNumber(value.Subtract(other.value)); }
+		internal BigNumber Mod(BigNumber modulus) { return new BigNumber(value.Mod(modulus.value)); }
 
-		internal BigNumber Q(BigNumber modulus) { return new BigNumber(value.Mod(modulus.value)); }
+		internal BigNumber ModInverse(BigNumber modulus) { return new BigNumber(value.ModInverse(modulus.value)); }
 
-		internal BigNumber l(BigNumber modulus) { return new BigNumber(value.ModInverse(modulus.value)); }
+		internal int CompareTo(BigNumber other) { return value.CompareTo(other.value); }
 
-		internal int by(BigNumber other) { return value.CompareTo(other.value); }
-
-		internal bool N(int certainty, Random random) { return value.IsProbablePrime(certainty); }
-
-		internal int w() { return value.BitLength; }
+		internal bool IsProbablePrime(int certainty, Random random) { return value.IsProbablePrime(certainty); }
 
 		internal int GetBitLength() { return value.BitLength; }
-
-		internal byte[] f() { return value.ToByteArray(); }
 
 		internal byte[] ToByteArray() { return value.ToByteArray(); }
 
