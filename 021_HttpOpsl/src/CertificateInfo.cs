@@ -2,61 +2,65 @@ using System;
 
 namespace HttpOpsl
 {
+	/// <summary>
+	/// One part of a multipart request (form field name, file name, content type and id, encoding,
+	/// disposition, body or the file it was saved to), as CertificateLoader fills it and httpReceive reads it.
+	/// </summary>
 	public class CertificateInfo
 	{
 		private HttpOpsException.HeaderPart part = new HttpOpsException.HeaderPart();
 
-		private string store = null;
+		private string contentId = null;
 
-		private string subject = null;
+		private string fieldName = null;
 
-		private string issuer = null;
+		private string contentType = null;
 
 		private string filePath = null;
 
-		private string label = null;
+		private string disposition = null;
 
-		public void SetStore(string value)
+		public void SetContentId(string value)
 		{
-			store = value;
+			contentId = value;
 		}
 
-		public string GetSubject()
+		public string GetFieldName()
 		{
-			return subject as string;
+			return fieldName as string;
 		}
 
-		public void SetSubject(string value)
+		public void SetFieldName(string value)
 		{
-			subject = value;
+			fieldName = value;
 		}
 
-		public string GetTag()
+		public string GetFileName()
 		{
-			return part.Tag as string;
+			return part.FileName as string;
 		}
 
-		public void SetTag(string value)
+		public void SetFileName(string value)
 		{
 			CertificateInfo info = this;
-			info.part.Tag = (value as string);
+			info.part.FileName = (value as string);
 		}
 
-		public void SetIssuer(string value)
+		public void SetContentType(string value)
 		{
-			issuer = value;
+			contentType = value;
 		}
 
-		public void SetValue(string value)
-		{
-			CertificateInfo info = this;
-			info.part.Value = (value as string);
-		}
-
-		public void SetOffset(int value)
+		public void SetTypeParameters(string value)
 		{
 			CertificateInfo info = this;
-			info.part.Offset = value;
+			info.part.TypeParameters = (value as string);
+		}
+
+		public void SetEncoding(int value)
+		{
+			CertificateInfo info = this;
+			info.part.Encoding = value;
 		}
 
 		public string GetFilePath()
@@ -98,37 +102,15 @@ namespace HttpOpsl
 			info.part.Length = value;
 		}
 
-		public void SetLabel(string value)
+		public void SetDisposition(string value)
 		{
-			label = value;
+			disposition = value;
 		}
 
-		public void SetPrefix(string value)
+		public void SetDispositionParameters(string value)
 		{
 			CertificateInfo info = this;
-			info.part.Prefix = value;
+			info.part.DispositionParameters = value;
 		}
-
-		/// <summary>
-		/// A MIME part's values under the names CertificateLoader sets and httpReceive reads: its form
-		/// field name f (Subject), file name X/c (Tag), body S/w (Data), saved file y/t (FilePath), and
-		/// content type u, content id N, type parameters ur, encoding i, body length d, disposition q,
-		/// disposition parameters uu.
-		/// </summary>
-		public void f(string value) { SetSubject(value); }
-		public string f() { return GetSubject(); }
-		public void X(string value) { SetTag(value); }
-		public string c() { return GetTag(); }
-		public void S(byte[] value) { SetData(value); }
-		public byte[] w() { return GetData(); }
-		public void y(string value) { SetFilePath(value); }
-		public string t() { return GetFilePath(); }
-		public void u(string value) { SetIssuer(value); }
-		public void N(string value) { SetStore(value); }
-		public void ur(string value) { SetValue(value); }
-		public void i(int value) { SetOffset(value); }
-		public void d(int value) { SetLength(value); }
-		public void q(string value) { SetLabel(value); }
-		public void uu(string value) { SetPrefix(value); }
 	}
 }

@@ -74,24 +74,24 @@ namespace HttpOpsl
             for (int i = 0; i < http.GetPartCount(); i++)
             {
                 headers[i] = new CertificateInfo();
-                headers[i].u(http.GetPartContentType(i));
-                headers[i].d(http.GetPartBodyLength(i));
-                headers[i].N(http.GetPartContentId(i));
-                headers[i].ur(http.GetPartContentTypeParameters(i));
-                headers[i].i(http.GetPartEncoding(i));
-                headers[i].f(http.GetPartName(i));
-                headers[i].X(http.GetPartFileName(i));
-                headers[i].q(http.GetPartContentDisposition(i));
-                headers[i].uu(http.GetPartDispositionParameters(i));
+                headers[i].SetContentType(http.GetPartContentType(i));
+                headers[i].SetLength(http.GetPartBodyLength(i));
+                headers[i].SetContentId(http.GetPartContentId(i));
+                headers[i].SetTypeParameters(http.GetPartContentTypeParameters(i));
+                headers[i].SetEncoding(http.GetPartEncoding(i));
+                headers[i].SetFieldName(http.GetPartName(i));
+                headers[i].SetFileName(http.GetPartFileName(i));
+                headers[i].SetDisposition(http.GetPartContentDisposition(i));
+                headers[i].SetDispositionParameters(http.GetPartDispositionParameters(i));
                 // With a temp path, parts are saved to files and only the saved path is stored;
                 // without one, the raw bytes are stored in memory.
                 if (!OAuthValidator.IsNullOrEmpty(tempFilePath))
                 {
-                    headers[i].y(http.GetPartSourcePath(i));
+                    headers[i].SetFilePath(http.GetPartSourcePath(i));
                 }
                 else
                 {
-                    headers[i].S(http.GetPartBody(i));
+                    headers[i].SetData(http.GetPartBody(i));
                 }
             }
 

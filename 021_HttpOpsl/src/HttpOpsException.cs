@@ -61,15 +61,15 @@ namespace HttpOpsl
 			return e.Message;
 		}
 
-		/// <summary>One part of a header or certificate entry: its tag, text value, bytes and position.</summary>
+		/// <summary>The values of one MIME part that CertificateInfo keeps: file name, content type parameters, encoding, body, body length, disposition parameters.</summary>
 		internal sealed class HeaderPart
 		{
-			internal string Tag;
-			internal string Value;
-			internal int Offset;
+			internal string FileName;
+			internal string TypeParameters;
+			internal int Encoding;
 			internal byte[] Data;
 			internal int Length;
-			internal string Prefix;
+			internal string DispositionParameters;
 		}
 	}
 }

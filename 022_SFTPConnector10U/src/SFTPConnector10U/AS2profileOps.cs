@@ -229,11 +229,11 @@ namespace SFTPConnector10U {
 			HttpOpsl.CertificateInfo[] multipartInputs = contenttype.GetCertificates();
 			for (int i = 0; i < multipartInputs.Length; i++) {
 				HttpOpsl.CertificateInfo part = multipartInputs[i];
-				if(path.ContainsKey(part.GetSubject())) {
-					string file = (string)path.GetValue(part.GetSubject());
-					string savename = (string)filenames.GetValue(part.GetSubject());
+				if(path.ContainsKey(part.GetFieldName())) {
+					string file = (string)path.GetValue(part.GetFieldName());
+					string savename = (string)filenames.GetValue(part.GetFieldName());
 					if(StringHelper.IsNullOrEmpty(savename)) {
-						savename = Path.GetFileName(StringHelper.GetFileName3(context, part.GetTag()));
+						savename = Path.GetFileName(StringHelper.GetFileName3(context, part.GetFileName()));
 					}
 					if(!StringHelper.IsNullOrEmpty(savename)) {
 						context.SetOutput("filedata", "");

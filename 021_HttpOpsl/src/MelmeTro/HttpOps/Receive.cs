@@ -141,17 +141,17 @@ namespace MelmeTro.HttpOps
                     for (int i = 0; i < parts.Length; i++)
                     {
                         CertificateInfo part = parts[i];
-                        if (!files.ContainsKey(part.f()))
+                        if (!files.ContainsKey(part.GetFieldName()))
                         {
                             continue;
                         }
 
                         // An explicit filename input wins; only when it is empty is the
                         // client-sent name taken from the part.
-                        String filename = (String)fileNames.Get(part.f());
+                        String filename = (String)fileNames.Get(part.GetFieldName());
                         if (OAuthValidator.IsNullOrEmpty(filename))
                         {
-                            filename = OAuthValidator.GetClientFileName(ctx, part.c());
+                            filename = OAuthValidator.GetClientFileName(ctx, part.GetFileName());
                         }
 
                         if (OAuthValidator.IsNullOrEmpty(filename))
@@ -196,17 +196,17 @@ namespace MelmeTro.HttpOps
                 for (int i = 0; i < parts.Length; i++)
                 {
                     CertificateInfo part = parts[i];
-                    if (!files.ContainsKey(part.f()))
+                    if (!files.ContainsKey(part.GetFieldName()))
                     {
                         continue;
                     }
 
-                    String path = (String)files.Get(part.f());
-                    String filename = (String)fileNames.Get(part.f());
+                    String path = (String)files.Get(part.GetFieldName());
+                    String filename = (String)fileNames.Get(part.GetFieldName());
                     bool nameFromRequest = false;
                     if (OAuthValidator.IsNullOrEmpty(filename))
                     {
-                        filename = OAuthValidator.GetClientFileName(ctx, part.c());
+                        filename = OAuthValidator.GetClientFileName(ctx, part.GetFileName());
                         nameFromRequest = true;
                     }
 
@@ -222,7 +222,7 @@ namespace MelmeTro.HttpOps
                     //verify content.
                     if (!useStreamInput)
                     {
-                        Byte[] value = part.w();
+                        Byte[] value = part.GetData();
                         for (int j = 0; j < sigs.GetCount(); j++)
                         {
                             byte[] flag = ((byte[])sigs.GetItem(j));
@@ -259,14 +259,14 @@ namespace MelmeTro.HttpOps
                         {
                             String filePath = CombineTargetPath(path, filename, nameFromRequest);
                             OAuthValidator.DeleteFile(filePath);
-                            OAuthValidator.MoveFile(part.t(), filePath);
+                            OAuthValidator.MoveFile(part.GetFilePath(), filePath);
                         }
                         else
                         {
-                            ctx.SetOutput("filedata", OAuthValidator.ReadFileBase64(part.t()), i);
+                            ctx.SetOutput("filedata", OAuthValidator.ReadFileBase64(part.GetFilePath()), i);
                             
                             // The part's temp file is removed once its content is in the output.
-                            OAuthValidator.DeleteFile(part.t());
+                            OAuthValidator.DeleteFile(part.GetFilePath());
                         }
                     }
 
