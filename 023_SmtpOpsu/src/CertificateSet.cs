@@ -46,43 +46,42 @@ namespace SmtpOpsu
 		}
 
 		/// <summary>
-		/// The signed part (TBSCertificate): version ([0], optional; F), serial number (o),
-		/// signature algorithm (y), issuer (r), validity (H), subject (ahj), subject public key
-		/// info (p) and extensions ([3], optional; ahk).
+		/// The signed part (TBSCertificate): version ([0], optional), serial number, signature
+		/// algorithm, issuer, validity, subject, subject public key info and extensions ([3], optional).
 		/// </summary>
 		internal sealed class ToBeSigned : AsnElement
 		{
-			internal OptionalTaggedValue F = new OptionalTaggedValue(160);
-			internal AsnElement o = new AsnElement();
-			internal SignatureAlgorithm y = new SignatureAlgorithm();
-			internal OptionalRdnSequence r = new OptionalRdnSequence();
-			internal Validity H = new Validity();
-			internal OptionalRdnSequence ahj = new OptionalRdnSequence();
-			internal PublicKeyInfo p = new PublicKeyInfo();
-			internal Extensions ahk = new Extensions();
+			internal OptionalTaggedValue version = new OptionalTaggedValue(160);
+			internal AsnElement serialNumber = new AsnElement();
+			internal SignatureAlgorithm signature = new SignatureAlgorithm();
+			internal OptionalRdnSequence issuer = new OptionalRdnSequence();
+			internal Validity validity = new Validity();
+			internal OptionalRdnSequence subject = new OptionalRdnSequence();
+			internal PublicKeyInfo subjectPublicKeyInfo = new PublicKeyInfo();
+			internal Extensions extensions = new Extensions();
 
 			public ToBeSigned()
 			{
 				ExpectedTag = 48;
-				o.SetTag(2);
+				serialNumber.SetTag(2);
 			}
 
 			public override void Encode(Asn1Codec output)
 			{
 				Asn1Codec sequence = new Asn1Codec();
-				if (F.Wrapped != null)
+				if (version.Wrapped != null)
 				{
-					F.Encode(sequence);
+					version.Encode(sequence);
 				}
-				o.Encode(sequence);
-				y.Encode(sequence);
-				r.Encode(sequence);
-				H.Encode(sequence);
-				ahj.Encode(sequence);
-				p.Encode(sequence);
-				if (ahk.IsPresent)
+				serialNumber.Encode(sequence);
+				signature.Encode(sequence);
+				issuer.Encode(sequence);
+				validity.Encode(sequence);
+				subject.Encode(sequence);
+				subjectPublicKeyInfo.Encode(sequence);
+				if (extensions.IsPresent)
 				{
-					ahk.Encode(sequence);
+					extensions.Encode(sequence);
 				}
 				sequence.SetIdentifier(ExpectedTag);
 				output.WriteEncoded(sequence.BuildEncoding());
@@ -98,15 +97,15 @@ namespace SmtpOpsu
 					end = offset + this.ContentLength;
 				}
 				// The version is there only when the next tag is [0] (a v1 certificate leaves it out).
-				if (!F.IsComplete && offset < data.Length && this.ReadByte(data, offset) == 160)
+				if (!version.IsComplete && offset < data.Length && this.ReadByte(data, offset) == 160)
 				{
-					offset = F.ParseWithField(data, offset, new VersionNumber());
-					if (!F.IsComplete)
+					offset = version.ParseWithField(data, offset, new VersionNumber());
+					if (!version.IsComplete)
 					{
 						return offset;
 					}
 				}
-				AsnElement[] parts = { o, y, r, H, ahj, p };
+				AsnElement[] parts = { serialNumber, signature, issuer, validity, subject, subjectPublicKeyInfo };
 				foreach (AsnElement part in parts)
 				{
 					offset = part.ReadFrom(data, offset);
@@ -119,24 +118,24 @@ namespace SmtpOpsu
 				while (offset < data.Length && offset < end)
 				{
 					int tag = this.ReadByte(data, offset);
-					AsnElement field = tag == 163 ? ahk : new AsnElement();
+					AsnElement field = tag == 163 ? extensions : new AsnElement();
 					field.SetCheckLength(false);
 					offset = field.ReadFrom(data, offset);
 					if (!field.IsComplete)
 					{
 						return offset;
 					}
-					ahk.IsPresent |= tag == 163;
+					extensions.IsPresent |= tag == 163;
 				}
 				return this.SkipEndOfContent(data, offset);
 			}
 		}
 
-		/// <summary>Validity: notBefore (g) and notAfter (n), each a UTCTime or GeneralizedTime.</summary>
+		/// <summary>Validity: notBefore and notAfter, each a UTCTime or GeneralizedTime.</summary>
 		internal sealed class Validity : AsnElement
 		{
-			internal ListHelper g = new ListHelper();
-			internal ListHelper n = new ListHelper();
+			internal ListHelper notBefore = new ListHelper();
+			internal ListHelper notAfter = new ListHelper();
 
 			public Validity()
 			{
@@ -146,21 +145,21 @@ namespace SmtpOpsu
 			public override void Encode(Asn1Codec output)
 			{
 				Asn1Codec sequence = new Asn1Codec();
-				g.Encode(sequence);
-				n.Encode(sequence);
+				notBefore.Encode(sequence);
+				notAfter.Encode(sequence);
 				sequence.SetIdentifier(ExpectedTag);
 				output.WriteEncoded(sequence.BuildEncoding());
 			}
 
 			protected internal override int Decode(byte[] data, int offset)
 			{
-				offset = g.ReadFrom(data, offset);
-				if (!g.IsComplete)
+				offset = notBefore.ReadFrom(data, offset);
+				if (!notBefore.IsComplete)
 				{
 					return offset;
 				}
-				offset = n.ReadFrom(data, offset);
-				if (!n.IsComplete)
+				offset = notAfter.ReadFrom(data, offset);
+				if (!notAfter.IsComplete)
 				{
 					return offset;
 				}

@@ -1177,14 +1177,14 @@ namespace SmtpOpsu
 
         protected internal string GetNotBefore(ExtendedCertificateOrCertificate certificate)
         {
-            System.DateTime notBefore = CertificateFormatter.ParseAsn1Time(certificate.Certificate.certificate.H.g.ExpectedTag, certificate.Certificate.certificate.H.g.TimeText);
+            System.DateTime notBefore = CertificateFormatter.ParseAsn1Time(certificate.Certificate.certificate.validity.notBefore.ExpectedTag, certificate.Certificate.certificate.validity.notBefore.TimeText);
             string text = RfcDateTime.FormatWithOffset(notBefore, "dd-MMM-yyyy HH:mm:ss");
             return text;
         }
 
         protected internal string GetNotAfter(ExtendedCertificateOrCertificate certificate)
         {
-            System.DateTime notAfter = CertificateFormatter.ParseAsn1Time(certificate.Certificate.certificate.H.n.ExpectedTag, certificate.Certificate.certificate.H.n.TimeText);
+            System.DateTime notAfter = CertificateFormatter.ParseAsn1Time(certificate.Certificate.certificate.validity.notAfter.ExpectedTag, certificate.Certificate.certificate.validity.notAfter.TimeText);
             string text = RfcDateTime.FormatWithOffset(notAfter, "dd-MMM-yyyy HH:mm:ss");
             return text;
         }
@@ -1192,10 +1192,10 @@ namespace SmtpOpsu
         protected internal ExtendedArrayList GetExtensions(ExtendedCertificateOrCertificate certificate)
         {
             ExtendedArrayList result;
-            if (certificate.Certificate.certificate.ahk.IsPresent)
+            if (certificate.Certificate.certificate.extensions.IsPresent)
             {
                 ExtensionListEncoder extensions = new ExtensionListEncoder();
-                extensions.DecodeExact(certificate.Certificate.certificate.ahk.Content);
+                extensions.DecodeExact(certificate.Certificate.certificate.extensions.Content);
                 result = (ExtendedArrayList)(object)CertificateFormatter.GetExtensions(extensions);
             }
             else
@@ -1208,28 +1208,28 @@ namespace SmtpOpsu
 
         protected internal string GetSubject(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.FormatName(certificate.Certificate.certificate.r.Rdns) as string;
+            return CertificateFormatter.FormatName(certificate.Certificate.certificate.issuer.Rdns) as string;
         }
 
         protected internal static string GetSignatureAlgorithm(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.ToPemPublicKey(certificate.Certificate.certificate.p) as string;
+            return CertificateFormatter.ToPemPublicKey(certificate.Certificate.certificate.subjectPublicKeyInfo) as string;
         }
 
         protected internal string GetPublicKeyAlgorithm(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.GetKeyAlgorithm(certificate.Certificate.certificate.p) as string;
+            return CertificateFormatter.GetKeyAlgorithm(certificate.Certificate.certificate.subjectPublicKeyInfo) as string;
         }
 
         protected internal int GetKeySize(ExtendedCertificateOrCertificate certificate)
         {
-            int size = CertificateFormatter.GetKeyBits(certificate.Certificate.certificate.p);
+            int size = CertificateFormatter.GetKeyBits(certificate.Certificate.certificate.subjectPublicKeyInfo);
             return size;
         }
 
         protected internal string GetSerialHex(ExtendedCertificateOrCertificate certificate)
         {
-            byte[] serial = (byte[])(object)certificate.Certificate.certificate.o.Content;
+            byte[] serial = (byte[])(object)certificate.Certificate.certificate.serialNumber.Content;
             // The serial is unsigned. Leading zero nibbles lost in conversion are restored so the
             // text is always two characters per serial byte. For example, bytes 00 0A give "A",
             // which is padded to "000A".
@@ -1253,7 +1253,7 @@ namespace SmtpOpsu
 
         protected internal static string GetCommonName(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.FormatName(certificate.Certificate.certificate.ahj.Rdns) as string;
+            return CertificateFormatter.FormatName(certificate.Certificate.certificate.subject.Rdns) as string;
         }
 
         protected internal string GetVersion(ExtendedCertificateOrCertificate certificate)
@@ -1262,7 +1262,7 @@ namespace SmtpOpsu
 
             // The stored version number is zero-based: 0 gives V1, 1 gives V2 and 2 gives V3. Any
             // other value gives an empty string.
-            switch (((VersionNumber)(object)certificate.Certificate.certificate.F.Wrapped).Value)
+            switch (((VersionNumber)(object)certificate.Certificate.certificate.version.Wrapped).Value)
             {
                 case 0:
                     version = "V1";
@@ -1356,7 +1356,7 @@ namespace SmtpOpsu
             IEncodableKey key;
             if (certificate != null)
             {
-                key = CertificateFormatter.CreatePublicKey(certificate.Certificate.certificate.p);
+                key = CertificateFormatter.CreatePublicKey(certificate.Certificate.certificate.subjectPublicKeyInfo);
             }
             else
             {

@@ -1086,21 +1086,21 @@ namespace SmtpOpsu {
         version.Value = 2;
 
         CertificateSet cert_x = new CertificateSet();
-        cert_x.certificate.F.Wrapped = version;
+        cert_x.certificate.version.Wrapped = version;
         // The serial is turned into 8 bytes and read as positive, so a negative long still becomes
         // a positive serial.
-        cert_x.certificate.o.Content = new BigNum(1, CertificateCodec.LongToBytes8(serial)).ToByteArray();
-        cert_x.certificate.y.Identifier.Oid = QuadeRix.CertificateCodec.GetSignatureOid(sigalg);
+        cert_x.certificate.serialNumber.Content = new BigNum(1, CertificateCodec.LongToBytes8(serial)).ToByteArray();
+        cert_x.certificate.signature.Identifier.Oid = QuadeRix.CertificateCodec.GetSignatureOid(sigalg);
         // The issuer name comes from the certificate found by the last LookupCertificate.
-        cert_x.certificate.r.Rdns = CertificateFormatter.ParseName(selection.D.GetName());
+        cert_x.certificate.issuer.Rdns = CertificateFormatter.ParseName(selection.D.GetName());
 
         // Validity period
-        ListHelper startDate = cert_x.certificate.H.g;
+        ListHelper startDate = cert_x.certificate.validity.notBefore;
         DateTime now = DateTime.UtcNow;
         // Start of validity is the current UTC time moved by t_p.
         startDate.TimeText = CertificateFormatter.FormatAsn1Time(ExtendedMailClient.AddTime(ref now, t_p, 60, 9));
 
-        ListHelper endDate = cert_x.certificate.H.n;
+        ListHelper endDate = cert_x.certificate.validity.notAfter;
         now = DateTime.UtcNow;
         // End of validity is moved by t_p and then by x_p, so x_p is measured from the start date.
         now = ExtendedMailClient.AddTime(ref now, t_p, 663, 674);
@@ -1108,11 +1108,11 @@ namespace SmtpOpsu {
 
         // Subject and public key are taken from the request; the algorithm is always written as
         // rsaEncryption.
-        cert_x.certificate.ahj = info.Header.Domain;
-        cert_x.certificate.p.algorithmId.Identifier.Oid = "1.2.840.113549.1.1.1";
-        cert_x.certificate.p.keyBits = info.Header.Scope.keyBits;
+        cert_x.certificate.subject = info.Header.Domain;
+        cert_x.certificate.subjectPublicKeyInfo.algorithmId.Identifier.Oid = "1.2.840.113549.1.1.1";
+        cert_x.certificate.subjectPublicKeyInfo.keyBits = info.Header.Scope.keyBits;
         // The outer signature algorithm must equal the one inside the signed part.
-        cert_x.algorithmId.Identifier.Oid = cert_x.certificate.y.Identifier.Oid;
+        cert_x.algorithmId.Identifier.Oid = cert_x.certificate.signature.Identifier.Oid;
 
         // Copy the requested extensions
         object attributes = info.Header.Token;
@@ -1121,9 +1121,9 @@ namespace SmtpOpsu {
         if (attributes is SetOfAttributeValues &&
             ((SetOfAttributeValues) attributes).FrameCount() > 0)
         {
-            cert_x.certificate.ahk.IsPresent = true;
+            cert_x.certificate.extensions.IsPresent = true;
             FrameStream extensions = CertificateFormatter.GetRequestedExtensions((SetOfAttributeValues) attributes);
-            cert_x.certificate.ahk.Content = ((ExtensionListEncoder)(object) extensions).GetContentBytes();
+            cert_x.certificate.extensions.Content = ((ExtensionListEncoder)(object) extensions).GetContentBytes();
         }
 
         // The private key comes from the certificate described by the last lookup, found by its
