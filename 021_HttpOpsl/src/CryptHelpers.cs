@@ -10,7 +10,7 @@ namespace HttpOpsl
 	internal sealed class CryptoHelpers
 	{
 		/// <summary>Count random bytes from the cryptographic generator.</summary>
-		internal static byte[] Q(int count)
+		internal static byte[] GetRandomBytes(int count)
 		{
 			byte[] bytes = new byte[count];
 			using (RandomNumberGenerator generator = RandomNumberGenerator.Create())
@@ -21,7 +21,7 @@ namespace HttpOpsl
 		}
 
 		/// <summary>Count random bytes from the generator given.</summary>
-		internal static byte[] D(RandomNumberGenerator random, int count)
+		internal static byte[] GetRandomBytes(RandomNumberGenerator random, int count)
 		{
 			byte[] bytes = new byte[count];
 			random.GetBytes(bytes);
@@ -29,11 +29,6 @@ namespace HttpOpsl
 		}
 
 		/// <summary>The hash algorithm of the name (SHA1, SHA256, SHA384, SHA512, MD5 ...).</summary>
-		internal static HashAlgorithm v(string name)
-		{
-			return CreateHashAlgorithm(name);
-		}
-
 		internal static HashAlgorithm CreateHashAlgorithm(string name)
 		{
 			HashAlgorithm algorithm = HashAlgorithm.Create(name);
@@ -45,11 +40,6 @@ namespace HttpOpsl
 		}
 
 		/// <summary>The value of a finished hash.</summary>
-		internal static byte[] e(HashAlgorithm hash)
-		{
-			return hash.Hash;
-		}
-
 		internal static byte[] GetHashValue(HashAlgorithm hash)
 		{
 			return hash.Hash;
@@ -61,19 +51,19 @@ namespace HttpOpsl
 		}
 
 		/// <summary>The hash size in bits.</summary>
-		internal static int B(HashAlgorithm hash)
+		internal static int GetHashSize(HashAlgorithm hash)
 		{
 			return hash.HashSize;
 		}
 
 		/// <summary>The number's magnitude as big-endian bytes, without a sign byte.</summary>
-		internal static byte[] l(BigNumber value)
+		internal static byte[] GetMagnitudeBytes(BigNumber value)
 		{
-			return u(value.ToByteArray());
+			return TrimLeadingZeros(value.ToByteArray());
 		}
 
 		/// <summary>The bytes without their leading zero bytes (one zero byte is kept for zero).</summary>
-		internal static byte[] u(byte[] data)
+		internal static byte[] TrimLeadingZeros(byte[] data)
 		{
 			int start = 0;
 			while (start < data.Length - 1 && data[start] == 0)
@@ -86,7 +76,7 @@ namespace HttpOpsl
 		}
 
 		/// <summary>Whether the key size is one of the legal sizes.</summary>
-		internal static bool M(KeySizes[] legalSizes, int size)
+		internal static bool IsLegalKeySize(KeySizes[] legalSizes, int size)
 		{
 			foreach (KeySizes sizes in legalSizes)
 			{
@@ -99,19 +89,19 @@ namespace HttpOpsl
 		}
 
 		/// <summary>Throws the error of a key size outside the legal sizes.</summary>
-		internal static void r(KeySizes[] legalSizes)
+		internal static void ThrowIllegalKeySize(KeySizes[] legalSizes)
 		{
 			throw new CryptographicException("Specified key is not a valid size for this algorithm.");
 		}
 
-		/// <summary>The count of shift-sized words that size bits take (N(size, 6): 64-bit words).</summary>
-		internal static int N(int size, int shift)
+		/// <summary>The count of shift-sized words that size bits take (WordCount(size, 6): 64-bit words).</summary>
+		internal static int WordCount(int size, int shift)
 		{
 			return (size + (1 << shift) - 1) >> shift;
 		}
 
 		/// <summary>The value shifted right, zeros coming in at the top.</summary>
-		internal static long X(long value, int shift)
+		internal static long ShiftRightUnsigned(long value, int shift)
 		{
 			return (long)((ulong)value >> shift);
 		}
