@@ -5,20 +5,20 @@ namespace zalvodor
 	using nsoftware.Sys.Internal.Public;
 
 	/// <summary>
-	/// An SSPI (NTLM, Kerberos, Negotiate) security context: its credentials (h) and context (d)
-	/// handles, the target (di), user (o), domain (dj) and password (u) it authenticates with, and
-	/// the cache entry (dk) its credentials came from. The static members run the same steps on
+	/// An SSPI (NTLM, Kerberos, Negotiate) security context: its credentials and context handles,
+	/// the target, user, domain and password it authenticates with, and the cache entry its
+	/// credentials came from. The static members run the same steps on
 	/// handles that the caller keeps (SystemNTLM).
 	/// </summary>
 	internal class ByteTable : SecurityBase, IDisposable
 	{
-		internal SecHandle h;
-		internal SecHandle d;
-		internal string di;
-		internal string o;
-		internal string u;
-		internal string dj;
-		internal ContextEntry dk;
+		internal SecHandle credentials;
+		internal SecHandle context;
+		internal string target;
+		internal string user;
+		internal string password;
+		internal string domain;
+		internal ContextEntry cacheEntry;
 
 		private const uint SECBUFFER_CHANNEL_BINDINGS = 14;
 		private const uint SignOnlyQuality = 0x80000001;
@@ -52,7 +52,7 @@ namespace zalvodor
 
 		public virtual void Dispose()
 		{
-			t(ref h, ref d);
+			FreeHandles(ref credentials, ref context);
 		}
 
 		private static bool IsEmpty(SecHandle handle)
@@ -64,7 +64,7 @@ namespace zalvodor
 		/// Deletes the context, then frees the credentials; both end up null. A handle still empty
 		/// (its acquisition failed or never ran) holds nothing to release.
 		/// </summary>
-		internal static void t(ref SecHandle credentials, ref SecHandle context)
+		internal static void FreeHandles(ref SecHandle credentials, ref SecHandle context)
 		{
 			if (context != null)
 			{
@@ -76,11 +76,6 @@ namespace zalvodor
 				if (!IsEmpty(credentials)) FreeCredentialsHandle(credentials);
 				credentials = null;
 			}
-		}
-
-		internal static void FreeHandles(ref SecHandle credentials, ref SecHandle context)
-		{
-			t(ref credentials, ref context);
 		}
 
 		/// <summary>
@@ -198,11 +193,11 @@ namespace zalvodor
 			return output;
 		}
 
-		internal bool n(string package, string target, bool withDelegation, byte[] input, bool serverSide, ref SecHandle credentials, ref SecHandle context, out byte[] output)
+		internal bool AcquireAndStep(string package, string target, bool withDelegation, byte[] input, bool serverSide, ref SecHandle credentials, ref SecHandle context, out byte[] output)
 		{
 			if (credentials == null || context == null)
 			{
-				m(target, package, o, dj, u, serverSide, ref credentials, ref context);
+				m(target, package, user, domain, password, serverSide, ref credentials, ref context);
 			}
 			return Step(target, withDelegation, input, serverSide, 0, credentials, context, null, false, out output);
 		}
@@ -331,7 +326,7 @@ namespace zalvodor
 				fixed (SecBuffer* buffersPointer = buffers)
 				{
 					SecBufferDesc description = Describe(buffersPointer, dataPointer, data.Length, signaturePointer, signature.Length);
-					int status = MakeSignature(d, 0, &description, sequenceNumber);
+					int status = MakeSignature(context, 0, &description, sequenceNumber);
 					if (status < SEC_E_OK)
 					{
 						throw new SystemException(string.Format("Error signing data ({0:X8}): {1}", status, NativeMethods.FormatErrorMessage(status)));
@@ -354,7 +349,7 @@ namespace zalvodor
 				fixed (SecBuffer* buffersPointer = buffers)
 				{
 					SecBufferDesc description = Describe(buffersPointer, dataPointer, data.Length, signaturePointer, signature.Length);
-					int status = VerifySignature(d, &description, sequenceNumber, ref quality);
+					int status = VerifySignature(context, &description, sequenceNumber, ref quality);
 					if (status < SEC_E_OK)
 					{
 						throw new SystemException(string.Format("Error verifying signature ({0:X8}): {1}", status, NativeMethods.FormatErrorMessage(status)));

@@ -86,13 +86,13 @@ namespace zalvodor
 		public SspiAuthContext()
 		{
 			this.packageInfo = new CFLib.PackageInfo();
-			base.h = null;
-			this.d = null;
-			this.di = null;
-			this.o = null;
-			this.u = null;
-			this.dj = null;
-			this.dk = null;
+			base.credentials = null;
+			this.context = null;
+			this.target = null;
+			this.user = null;
+			this.password = null;
+			this.domain = null;
+			this.cacheEntry = null;
 			this.packageInfo.Name = KERBEROS;
 		}
 		// Clean up mess
@@ -101,16 +101,16 @@ namespace zalvodor
 			// A context that took its credentials from the cache must not free them here: it
 			// deletes only its own security context and drops its reference, leaving the shared
 			// handle to ContextRegistry.CloseAll.
-			if (this.dk != null) {
-				if (this.d != null) {
-					SecurityBase.DeleteSecurityContext(this.d);
-					this.d = null;
+			if (this.cacheEntry != null) {
+				if (this.context != null) {
+					SecurityBase.DeleteSecurityContext(this.context);
+					this.context = null;
 				}
-				this.dk.Release();
-				this.dk = null;
-				base.h = null;
+				this.cacheEntry.Release();
+				this.cacheEntry = null;
+				base.credentials = null;
 			} else {
-				ByteTable.t(ref base.h, ref this.d);
+				ByteTable.FreeHandles(ref base.credentials, ref this.context);
 			}
 		}
 		public void UpdateContextCache(bool a)
@@ -119,16 +119,16 @@ namespace zalvodor
 				// An entry is created only once the handshake has succeeded (a is true) and no
 				// entry is held yet; the AddRef here is this context's own reference, dropped
 				// again in Dispose.
-				if (this.dk == null && a) {
-					this.dk = new ContextEntry(this.o, this.dj, this.di, base.h);
-					this.dk.AddRef();
-					this.dk.SetInitialized(true);
+				if (this.cacheEntry == null && a) {
+					this.cacheEntry = new ContextEntry(this.user, this.domain, this.target, base.credentials);
+					this.cacheEntry.AddRef();
+					this.cacheEntry.SetInitialized(true);
 					// Keeping the entry registered but marking it uninitialized makes IsValid
 					// false, so FindContext stops handing it out while holders keep their
 					// references.
-					contextRegistry.RemoveContext(this.dk);
-				} else if (this.dk != null && !a) {
-					this.dk.SetInitialized(false);
+					contextRegistry.RemoveContext(this.cacheEntry);
+				} else if (this.cacheEntry != null && !a) {
+					this.cacheEntry.SetInitialized(false);
 				}
 			}
 		}
@@ -137,34 +137,34 @@ namespace zalvodor
 		// Set client identification info
 		public void SetCredentials(string a, string i, string j)
 		{
-			this.o = a;
-			this.u = j;
-			this.dj = i;
+			this.user = a;
+			this.password = j;
+			this.domain = i;
 		}
 		
 		
 		public void InitializeContext(string a, bool i)
 		{
-			this.di = a;
-			if (base.h == null) {
+			this.target = a;
+			if (base.credentials == null) {
 				if (cachingEnabled) {
 					// Cached entries are looked up by the key built from the values set in
 					// SetCredentials plus the target passed here, so a changed target or identity
 					// never reuses another entry.
-					this.dk = contextRegistry.FindContext(this.o, this.dj, this.di);
-					if (this.dk != null) {
-						this.dk.AddRef();
-						base.h = this.dk.GetCredentialsHandle();
+					this.cacheEntry = contextRegistry.FindContext(this.user, this.domain, this.target);
+					if (this.cacheEntry != null) {
+						this.cacheEntry.AddRef();
+						base.credentials = this.cacheEntry.GetCredentialsHandle();
 						// A reused entry supplies only the credentials handle; each context still
 						// starts from a fresh security context handle of its own.
-						this.d = new SecHandle();
+						this.context = new SecHandle();
 						return;
 					}
 				}
 			}
 			// Runs when there is no cached hit, or when only one of the two handles exists.
-			if (base.h == null || this.d == null) {
-				ByteTable.m(a, this.packageInfo.Name, this.o, this.dj, this.u, i, ref base.h, ref this.d);
+			if (base.credentials == null || this.context == null) {
+				ByteTable.m(a, this.packageInfo.Name, this.user, this.domain, this.password, i, ref base.credentials, ref this.context);
 			}
 		}
 		// Get authenticated client username
@@ -172,7 +172,7 @@ namespace zalvodor
 		{
 			object sOutArg;
 			// Before any context exists the name is the empty string rather than an error.
-			if (this.d == null)
+			if (this.context == null)
 			{
 				sOutArg = "";
 			}
@@ -193,12 +193,12 @@ namespace zalvodor
 			int result;
 			// Without a security context there is no token, and IntPtr.Zero is returned instead of
 			// throwing.
-			if (this.d == null)
+			if (this.context == null)
 			{
 				return IntPtr.Zero;
 			}
 			hToken = IntPtr.Zero;
-			result = SecurityBase.QuerySecurityContextToken(this.d, out hToken);
+			result = SecurityBase.QuerySecurityContextToken(this.context, out hToken);
 			// A handle returned from here must be passed to CloseToken by the caller.
 			if (result != 0)
 			{
@@ -217,12 +217,12 @@ namespace zalvodor
 		public bool NegotiateToken(string a, bool i, bool j, byte[] l, out byte[] w)
 		{
 			w = null;
-			if (base.h == null || this.d == null)
+			if (base.credentials == null || this.context == null)
 			{
 				this.InitializeContext(a, j);
 			}
 			// Returns the result of the token exchange step; w is null until that step assigns it.
-			return n(this.packageInfo.Name, a, i, l, j, ref base.h, ref this.d, out w);
+			return AcquireAndStep(this.packageInfo.Name, a, i, l, j, ref base.credentials, ref this.context, out w);
 		}
 		public byte[] WrapMessage(byte[] a)
 		{
@@ -283,7 +283,7 @@ namespace zalvodor
 		private unsafe string GetNativeUserName()
 		{
 			SecPkgContext_NativeNames mUJ = new SecPkgContext_NativeNames();
-			int num = QueryNativeNames(d, 13U, ref mUJ);
+			int num = QueryNativeNames(context, 13U, ref mUJ);
 			if (num != 0) {
 				string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for authenticated user name ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage(num), 890, 854) as string;
 				throw new SystemException(sOutArg);
@@ -312,7 +312,7 @@ namespace zalvodor
 		private unsafe string GetContextUserName()
 		{
 			SecPkgContext_Names mUb = new SecPkgContext_Names();
-			int num = QueryNames(d, 1U, ref mUb);
+			int num = QueryNames(context, 1U, ref mUb);
 			if (num != 0) {
 				string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for authenticated user name ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage(num), 98, 78) as string;
 				throw new SystemException(sOutArg);
