@@ -63,7 +63,7 @@ namespace SmtpOpsu
 				Item item = list.GetAt(i) as Item;
 				if (item == null || item.GetKind() != kind)
 					continue;
-				if (text.U() > 0)
+				if (text.GetLength() > 0)
 					text.Append(", ");
 				text.Append(item.GetName().Length > 0 ? "\"" + item.GetName() + "\" <" + item.GetAddress() + ">" : item.GetAddress());
 			}

@@ -723,19 +723,19 @@ namespace SmtpOpsu
     //
     public static char CharAtBuilder(TextBuilder builder, int index)
     {
-       return (builder.v(index));
+       return (builder.CharAt(index));
     }
 
     public static string SubstringBuilder(TextBuilder builder, int start, int end)
     {
       return
-        (builder.t(start, end - start)) as string;
+        (builder.Substring(start, end - start)) as string;
     }
 
     public static string SuffixBuilder(TextBuilder builder, int start)
     {
       return
-        (SubstringBuilder(builder, start, builder.U())) as string;
+        (SubstringBuilder(builder, start, builder.GetLength())) as string;
     }
 
     public static string SubstringFrom(string text, int start)

@@ -153,7 +153,7 @@ namespace SmtpOpsu
 
                 int nParts = 1 + m_state.Owner.GetSize() + bccList.GetSize() + ccList.GetSize();
 
-                if (nParts == 1 && dataBuilder.U() == 0)
+                if (nParts == 1 && dataBuilder.GetLength() == 0)
                 {
                     SetBodyText(logBuilder.ToString());
                     SetHeadersRaw(GetHeaders());
@@ -168,7 +168,7 @@ namespace SmtpOpsu
                         ListHelper.AddItem<ArrayList, object>(pMimeMessageParent.GetPartList(), new MimePart(), '\u01FF', '\u0197');
                     }
 
-                    if (dataBuilder.U() > 0)
+                    if (dataBuilder.GetLength() > 0)
                     {
                         pMimeMessage = new MimeMessage(null, SyncObject);
                         ListHelper.AddItem<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), '\u0107', '\u016F');
@@ -862,9 +862,9 @@ namespace SmtpOpsu
         public void AppendEscapedText(string text)
         {
             bool bBlankOut = false;
-            if (logBuilder.U() > 0)
+            if (logBuilder.GetLength() > 0)
             {
-                char chChar = CertificateCodec.CharAtBuilder(logBuilder, logBuilder.U() - 1);
+                char chChar = CertificateCodec.CharAtBuilder(logBuilder, logBuilder.GetLength() - 1);
                 if (chChar == ' ' || chChar == '\n')
                 {
                     bBlankOut = true;
@@ -947,9 +947,9 @@ namespace SmtpOpsu
 
         public void AppendRawText(string text)
         {
-            if (logBuilder.U() > 0)
+            if (logBuilder.GetLength() > 0)
             {
-                char chChar = CertificateCodec.CharAtBuilder(logBuilder, logBuilder.U() - 1);
+                char chChar = CertificateCodec.CharAtBuilder(logBuilder, logBuilder.GetLength() - 1);
                 if (!(chChar == ' ' || chChar == '\n'))
                 {
                     logBuilder.Append(' ');

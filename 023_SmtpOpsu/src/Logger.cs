@@ -87,17 +87,17 @@ namespace SmtpOpsu
 			return this;
 		}
 
-		public virtual int U()
+		public virtual int GetLength()
 		{
 			return this.builder.Length;
 		}
 
-		public virtual char v(int index)
+		public virtual char CharAt(int index)
 		{
 			return this.builder[index];
 		}
 
-		public virtual string t(int startIndex, int length)
+		public virtual string Substring(int startIndex, int length)
 		{
 			return this.builder.ToString(startIndex, length);
 		}

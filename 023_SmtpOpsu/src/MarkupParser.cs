@@ -756,7 +756,7 @@ namespace SmtpOpsu
             {
                 DecodeEntity(Buffer, entityStart, state.Offset, buf);
             }
-            if (buf.U() == 0)
+            if (buf.GetLength() == 0)
             {
                 string refName = GetSubstring(entityStart, state.Offset);
                 buf.Append('&');
