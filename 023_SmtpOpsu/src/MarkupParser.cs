@@ -44,14 +44,14 @@ namespace SmtpOpsu
         private int entityMode;
         private Stack<NodeLocation> locationStack;
         private TbsCertificate.CertificateFields state;
-        private byte[] R;
-        private IMailBuilder si;
-        private string sc;
+        private byte[] charFlags;
+        private IMailBuilder mailBuilder;
+        private string currentName;
         private string sf;
-        private string G;
-        private int l;
-        private int w;
-        private bool sj;
+        private string declaredEncoding;
+        private int textStart;
+        private int prefixFlags;
+        private bool checkPendingException;
 
         /// <summary>
         /// Initializes the static look up table covering all char values.
@@ -116,11 +116,11 @@ namespace SmtpOpsu
             : base(owner)
         {
             state = new TbsCertificate.CertificateFields();
-            R = CharFlags;
+            charFlags = CharFlags;
             state.Length = 0;
             state.Tag = null;
             elementName = null;
-            sc = null;
+            currentName = null;
             Buffer = null;
             strict = false;
             buildDom = false;
@@ -134,7 +134,7 @@ namespace SmtpOpsu
             Attributes = null;
             currentNode = null;
             pendingTextNode = null;
-            w = 3;
+            prefixFlags = 3;
             reportLineBreaks = true;
             inScript = false;
             base.B = false;
@@ -142,18 +142,18 @@ namespace SmtpOpsu
             position = 0;
             state.Buffer = new TextBuilder();
             state.HasValue = false;
-            si = null;
-            sj = true;
+            mailBuilder = null;
+            checkPendingException = true;
             allowLeadingDigit = false;
             state.IsIndefinite = false;
             keepPrefixes = true;
             suppressEntityEvents = false;
             state.IsValid = false;
             entityMode = 0;
-            G = "";
+            declaredEncoding = "";
             locationStack = new Stack<NodeLocation>();
             if (handler is IMailBuilder)
-                si = (IMailBuilder)handler;
+                mailBuilder = (IMailBuilder)handler;
             Initialize();
         }
 
@@ -272,10 +272,10 @@ namespace SmtpOpsu
                     if (!filter.IsBare())
                     {
                         status = "";
-                        sj = filter.AsBool();
+                        checkPendingException = filter.AsBool();
                     }
                     else
-                        status = "" + sj;
+                        status = "" + checkPendingException;
                 }
 
                 else if (filter.NameEquals("AllowLeadingDigit"))
@@ -339,7 +339,7 @@ namespace SmtpOpsu
         /// </summary>
         public void SetIgnoreBadAttributePrefixes(bool status)
         {
-            w = (status ? (w | 1) : (w & ~1));
+            prefixFlags = (status ? (prefixFlags | 1) : (prefixFlags & ~1));
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace SmtpOpsu
         /// </summary>
         public bool IsMonoRuntime()
         {
-            return ((w & 1) != 0);
+            return ((prefixFlags & 1) != 0);
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace SmtpOpsu
         /// </summary>
         public void SetIgnoreBadElementPrefixes(bool status)
         {
-            w = (status ? (w | 2) : (w & ~2));
+            prefixFlags = (status ? (prefixFlags | 2) : (prefixFlags & ~2));
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace SmtpOpsu
         /// </summary>
         public bool IgnoreBadElementPrefixes()
         {
-            return ((w & 2) != 0);
+            return ((prefixFlags & 2) != 0);
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace SmtpOpsu
         /// </summary>
         public string GetSegmentText()
         {
-            return Buffer.ToString(l, base.j - l);
+            return Buffer.ToString(textStart, base.j - textStart);
         }
 
         /// <summary>
@@ -436,12 +436,12 @@ namespace SmtpOpsu
             state.Length = 0;
             inScript = false;
             elementName = "";
-            sc = "";
+            currentName = "";
             position = 0;
             tagStart = 0;
             segmentStart = 0;
             segmentEnd = 0;
-            l = 0;
+            textStart = 0;
             base.j = 0;
             tokenStart = 0;
             base.I = 0;
@@ -497,7 +497,7 @@ namespace SmtpOpsu
             {
                 CopyCharFlags();
                 for (int index = 48; index < 58; index++)
-                    R[index] |= 2;
+                    charFlags[index] |= 2;
             }
             allowLeadingDigit = allow;
         }
@@ -553,7 +553,7 @@ namespace SmtpOpsu
         /// </summary>
         public void Restart()
         {
-            if (!(l < base.j || state.Length != 8 && state.Length != 0 && state.Length != 14))
+            if (!(textStart < base.j || state.Length != 8 && state.Length != 0 && state.Length != 14))
                 base.j = position;
             FlushText(0);
             ResetState();
@@ -566,7 +566,7 @@ namespace SmtpOpsu
         internal void CheckEndState(bool requireDom)
         {
             segmentEnd = position;
-            if (!(l < base.j || state.Length != 8 && state.Length != 0 && state.Length != 14))
+            if (!(textStart < base.j || state.Length != 8 && state.Length != 0 && state.Length != 14))
                 base.j = position;
             FlushText(2);
             if (strict && OpenElements.GetSize() > 0)
@@ -646,7 +646,7 @@ namespace SmtpOpsu
                 if (buildDom && currentNode != null)
                     currentNode.Text = currentNode.Text + text;
                 segmentStart = segmentEnd;
-                l = base.j;
+                textStart = base.j;
             }
         }
 
@@ -658,7 +658,7 @@ namespace SmtpOpsu
         {
             string text;
             int end;
-            if (l < base.j)
+            if (textStart < base.j)
             {
                 switch (mode)
                 {
@@ -675,12 +675,12 @@ namespace SmtpOpsu
                         end = base.j;
                         if (!base.B)
                         {
-                            while (end > l && (R[Buffer[end - 1]] & 1) != 0)
+                            while (end > textStart && (charFlags[Buffer[end - 1]] & 1) != 0)
                                 end--;
                         }
-                        if (end > l)
+                        if (end > textStart)
                         {
-                            text = Buffer.ToString(l, end - l);
+                            text = Buffer.ToString(textStart, end - textStart);
                             ReportCharacters(text);
                             if (buildDom && currentNode != null)
                                 currentNode.Text = currentNode.Text + text;
@@ -690,25 +690,25 @@ namespace SmtpOpsu
                         break;
                     case 3:
                         end = base.j;
-                        while (end > l && (R[Buffer[end - 1]] & 1) != 0)
+                        while (end > textStart && (charFlags[Buffer[end - 1]] & 1) != 0)
                             end--;
-                        if (end > l)
+                        if (end > textStart)
                         {
-                            text = Buffer.ToString(l, end - l);
+                            text = Buffer.ToString(textStart, end - textStart);
                             ReportCharacters(text);
                             segmentStart = segmentEnd;
                             if (buildDom && currentNode != null)
                                 currentNode.Text += text;
                         }
-                        l = end;
+                        textStart = end;
                         return;
                 }
                 segmentStart = segmentEnd;
-                l = base.j;
+                textStart = base.j;
             }
             else if (base.B || state.Length != 8)
             {
-                l = position;
+                textStart = position;
             }
         }
 
@@ -777,7 +777,7 @@ namespace SmtpOpsu
         {
             elementName = state.Tag.Intern(Buffer, tokenStart, base.I);
             tokenStart = position;
-            sc = "";
+            currentName = "";
             if (strict)
             {
                 namespaceScopes.PushScope();
@@ -787,18 +787,18 @@ namespace SmtpOpsu
 
         private void EndAttributeName()
         {
-            sc = state.Tag.Intern(Buffer, tokenStart, base.I);
+            currentName = state.Tag.Intern(Buffer, tokenStart, base.I);
             tokenStart = position;
         }
 
         private void EndAttribute()
         {
-            if (strict && sc.StartsWith(""))
+            if (strict && currentName.StartsWith(""))
             {
                 string prefix = "";
-                int index = sc.IndexOf(":");
+                int index = currentName.IndexOf(":");
                 if (index > 0)
-                    prefix = sc.Substring(index + 1);
+                    prefix = currentName.Substring(index + 1);
                 string uri = GetTokenText();
                 NamespaceNode node = new NamespaceNode(uri, prefix);
                 if (state.IsDefinite)
@@ -814,22 +814,22 @@ namespace SmtpOpsu
             }
             else if (state.IsValid)
             {
-                NotifyDocType(sc, GetCharacterDataText());
+                NotifyDocType(currentName, GetCharacterDataText());
             }
             else
             {
                 NodeLocation location;
                 try
                 {
-                    location = CreateAttributeLocation(sc);
+                    location = CreateAttributeLocation(currentName);
                 }
                 catch (SmtpException)
                 {
-                    location = new NodeLocation(sc);
+                    location = new NodeLocation(currentName);
                 }
                 AddAttribute(location.Name, location.Directory, location.Uri, GetCharacterDataText());
             }
-            sc = "";
+            currentName = "";
             tokenStart = position;
             state.HasValue = false;
         }
@@ -890,7 +890,7 @@ namespace SmtpOpsu
                         bool allWhitespace = true;
                         for (int index = currentNode.Depth; allWhitespace && index < currentNode.Generation; index++)
                         {
-                            if ((R[Buffer[index]] & 1) == 0)
+                            if ((charFlags[Buffer[index]] & 1) == 0)
                                 allWhitespace = false;
                         }
                         string content = GetRange(currentNode.Depth, currentNode.Generation);
@@ -949,7 +949,7 @@ namespace SmtpOpsu
                         string name = match.GetGroupValue(1);
                         string value = match.GetGroupValue(3);
                         if (CertificateCodec.EqualsIgnoreCase(name, "encoding"))
-                            G = value;
+                            declaredEncoding = value;
                         if (state.IsValid)
                             NotifyDocType(name, value);
                         else
@@ -975,13 +975,13 @@ namespace SmtpOpsu
         {
             string kind = GetTokenText();
             string content = "";
-            if (base.j > l)
+            if (base.j > textStart)
                 content = GetSegmentText();
             ReportProcessingInstruction(TextNormalizer.H<string>(kind, 275, 335), content);
             if (buildDom && kind == "CDATA" && currentNode != null)
                 currentNode.Text = currentNode.Text + content;
             segmentStart = segmentEnd;
-            l = position;
+            textStart = position;
             tokenStart = position;
         }
 
@@ -1071,10 +1071,10 @@ namespace SmtpOpsu
         /// </summary>
         private void AppendToBuffer(string text)
         {
-            if (state.Length == 0 && l < segmentStart)
+            if (state.Length == 0 && textStart < segmentStart)
             {
-                Buffer.Remove(0, l);
-                segmentStart = l;
+                Buffer.Remove(0, textStart);
+                segmentStart = textStart;
             }
             else if (segmentStart > 0)
             {
@@ -1084,7 +1084,7 @@ namespace SmtpOpsu
             {
                 tokenStart = tokenStart < segmentStart ? 0 : tokenStart - segmentStart;
                 base.I = base.I < segmentStart ? 0 : base.I - segmentStart;
-                l = l < segmentStart ? 0 : l - segmentStart;
+                textStart = textStart < segmentStart ? 0 : textStart - segmentStart;
                 base.j = base.j < segmentStart ? 0 : base.j - segmentStart;
                 segmentEnd = segmentEnd < segmentStart ? 0 : segmentEnd - segmentStart;
                 position = position < segmentStart ? 0 : position - segmentStart;
@@ -1116,7 +1116,7 @@ namespace SmtpOpsu
         private void Scan(int end)
         {
             ScanTo(end);
-            if (sj)
+            if (checkPendingException)
                 base.ThrowPendingErrors();
         }
 
@@ -1132,7 +1132,7 @@ namespace SmtpOpsu
                 if (state.Length == 8)
                 {
                     // whitespace after a tag
-                    if ((R[ch] & 1) != 0)
+                    if ((charFlags[ch] & 1) != 0)
                         continue;
                     if (ch == '<' || !base.B)
                     {
@@ -1147,9 +1147,9 @@ namespace SmtpOpsu
                 {
                     // character after '<'
                     tagStart = position - 2;
-                    if ((R[ch] & 2) == 0 && ch != '/' && ch != '?' && ch != '!')
+                    if ((charFlags[ch] & 2) == 0 && ch != '/' && ch != '?' && ch != '!')
                     {
-                        l = position - 2;
+                        textStart = position - 2;
                         state.Length = 0;
                         position--;
                         continue;
@@ -1159,14 +1159,14 @@ namespace SmtpOpsu
                 else if (state.Length == 13)
                 {
                     // end tag name
-                    if (Buffer[position - 2] == '/' && (R[ch] & 2) == 0)
+                    if (Buffer[position - 2] == '/' && (charFlags[ch] & 2) == 0)
                     {
-                        l--;
+                        textStart--;
                         state.Length = 0;
                         position--;
                         continue;
                     }
-                    if ((R[ch] & 4) != 0)
+                    if ((charFlags[ch] & 4) != 0)
                         continue;
                     state.Length = 29;
                     base.I = position - 1;
@@ -1200,7 +1200,7 @@ namespace SmtpOpsu
 
                     case 1:
                         // start tag name
-                        if ((R[ch] & 4) != 0)
+                        if ((charFlags[ch] & 4) != 0)
                             break;
                         segmentEnd = position;
                         if (ch == '!')
@@ -1225,7 +1225,7 @@ namespace SmtpOpsu
                         }
                         if (inScript)
                         {
-                            l--;
+                            textStart--;
                             state.Length = 0;
                             position--;
                             break;
@@ -1234,7 +1234,7 @@ namespace SmtpOpsu
                         BeginElementName();
                         if (ch == '>')
                         {
-                            l = position;
+                            textStart = position;
                             if (Buffer[position - 2] == '/')
                                 EmptyElement();
                             else
@@ -1247,15 +1247,15 @@ namespace SmtpOpsu
 
                     case 3:
                         // between attributes
-                        if ((R[ch] & 1) != 0 || ch == '/')
+                        if ((charFlags[ch] & 1) != 0 || ch == '/')
                         {
-                            l = position;
+                            textStart = position;
                             break;
                         }
                         if (ch == '>')
                         {
                             segmentEnd = position;
-                            l = position;
+                            textStart = position;
                             if (Buffer[position - 2] == '/')
                                 EmptyElement();
                             else
@@ -1272,7 +1272,7 @@ namespace SmtpOpsu
                     case 4:
                     {
                         // attribute name
-                        bool isSpace = (R[ch] & 1) != 0;
+                        bool isSpace = (charFlags[ch] & 1) != 0;
                         bool isClose = ch == '>';
                         bool isEquals = ch == '=';
                         bool isSlash = ch == '/';
@@ -1295,7 +1295,7 @@ namespace SmtpOpsu
                             EndAttribute();
                             if (isClose)
                             {
-                                l = position;
+                                textStart = position;
                                 if (Buffer[position - 2] == '/')
                                     EmptyElement();
                                 else
@@ -1310,7 +1310,7 @@ namespace SmtpOpsu
 
                     case 5:
                         // after an attribute name
-                        if ((R[ch] & 1) != 0)
+                        if ((charFlags[ch] & 1) != 0)
                             break;
                         tokenStart = position - 1;
                         switch (ch)
@@ -1339,7 +1339,7 @@ namespace SmtpOpsu
 
                     case 6:
                         // after '='
-                        if ((R[ch] & 1) != 0)
+                        if ((charFlags[ch] & 1) != 0)
                             break;
                         switch (ch)
                         {
@@ -1392,7 +1392,7 @@ namespace SmtpOpsu
                             entityStart = position;
                             break;
                         }
-                        if ((R[ch] & 1) == 0 && !isClose)
+                        if ((charFlags[ch] & 1) == 0 && !isClose)
                             break;
                         base.I = position - 1;
                         bool selfClosing = Buffer[position - 2] == '/';
@@ -1402,7 +1402,7 @@ namespace SmtpOpsu
                         EndAttribute();
                         if (isClose)
                         {
-                            l = position;
+                            textStart = position;
                             if (selfClosing)
                                 EmptyElement();
                             else
@@ -1459,7 +1459,7 @@ namespace SmtpOpsu
                     case 14:
                     {
                         // entity reference in character data
-                        if ((R[ch] & 4) != 0 || ch == '#')
+                        if ((charFlags[ch] & 4) != 0 || ch == '#')
                             break;
                         segmentEnd = position;
                         state.Offset = position - 1;
@@ -1476,7 +1476,7 @@ namespace SmtpOpsu
                     case 15:
                     {
                         // entity reference in an unquoted attribute value
-                        if ((R[ch] & 4) != 0 || ch == '#')
+                        if ((charFlags[ch] & 4) != 0 || ch == '#')
                             break;
                         segmentEnd = position;
                         state.Offset = position - 1;
@@ -1495,7 +1495,7 @@ namespace SmtpOpsu
                     case 16:
                     {
                         // entity reference in a single-quoted attribute value
-                        if ((R[ch] & 4) != 0 || ch == '#')
+                        if ((charFlags[ch] & 4) != 0 || ch == '#')
                             break;
                         segmentEnd = position;
                         state.Offset = position - 1;
@@ -1513,7 +1513,7 @@ namespace SmtpOpsu
                     case 17:
                     {
                         // entity reference in a double-quoted attribute value
-                        if ((R[ch] & 4) != 0 || ch == '#')
+                        if ((charFlags[ch] & 4) != 0 || ch == '#')
                             break;
                         segmentEnd = position;
                         state.Offset = position - 1;
@@ -1581,7 +1581,7 @@ namespace SmtpOpsu
                         }
                         if (ch != '>')
                             throw new SmtpException(204, "Invalid XML: extra characters in comment declaration.");
-                        l = position;
+                        textStart = position;
                         state.Length = 8;
                         break;
 
@@ -1589,7 +1589,7 @@ namespace SmtpOpsu
                         if (ch == '[')
                         {
                             state.Length = 24;
-                            l = position;
+                            textStart = position;
                             base.I = position - 1;
                         }
                         else if (ch == '>' && Buffer[position - 2] == ']')
@@ -1624,7 +1624,7 @@ namespace SmtpOpsu
                                 state.Length = 19;
                                 break;
                             case '>':
-                                l = position;
+                                textStart = position;
                                 state.Length = 8;
                                 break;
                             default:
@@ -1672,7 +1672,7 @@ namespace SmtpOpsu
 
                     case 29:
                         // after the end tag name
-                        if ((R[ch] & 1) == 0)
+                        if ((charFlags[ch] & 1) == 0)
                         {
                             segmentEnd = position;
                             EndElement(false);
@@ -1692,44 +1692,44 @@ namespace SmtpOpsu
 
         private void CopyCharFlags()
         {
-            if (R == CharFlags)
+            if (charFlags == CharFlags)
             {
-                R = new byte[CharFlags.Length];
-                SystemUtil.CopyArray(CharFlags, 0, R, 0, CharFlags.Length);
+                charFlags = new byte[CharFlags.Length];
+                SystemUtil.CopyArray(CharFlags, 0, charFlags, 0, CharFlags.Length);
             }
         }
 
         public void ReportCharacters(string text)
         {
-            if (si != null)
-                si.AppendEscapedText(text);
+            if (mailBuilder != null)
+                mailBuilder.AppendEscapedText(text);
         }
 
         public void CompareOrdinal(string prefix, string uri)
         {
-            if (si != null)
-                si.OnDocType(prefix, uri);
+            if (mailBuilder != null)
+                mailBuilder.OnDocType(prefix, uri);
         }
 
         public void ReportAttributeValue(string text)
         {
-            if (si != null)
-                si.OnXmlDeclaration(text);
+            if (mailBuilder != null)
+                mailBuilder.OnXmlDeclaration(text);
         }
 
         public void ReportTextRun(string text)
         {
-            if (si != null)
-                si.AppendRawText(text);
+            if (mailBuilder != null)
+                mailBuilder.AppendRawText(text);
         }
 
         public void ReportEntityReference(string name, TextBuilder text)
         {
-            if (si != null)
+            if (mailBuilder != null)
             {
                 string[] value = new string[1];
                 value[0] = text.ToString();
-                si.DecodeEntity(name, value);
+                mailBuilder.DecodeEntity(name, value);
                 text.ToString(0);
                 text.Append(value[0]);
             }
@@ -1737,14 +1737,14 @@ namespace SmtpOpsu
 
         public void ReportStartElement(string namespaceUri, string localName, string qualifiedName, bool isEmpty)
         {
-            if (si != null)
-                si.AddStartTag(namespaceUri, localName, qualifiedName, isEmpty);
+            if (mailBuilder != null)
+                mailBuilder.AddStartTag(namespaceUri, localName, qualifiedName, isEmpty);
         }
 
         public void ReportEndElement(string namespaceUri, string localName, string qualifiedName, bool isEmpty)
         {
-            if (si != null)
-                si.AddEndTag(namespaceUri, localName, qualifiedName, isEmpty);
+            if (mailBuilder != null)
+                mailBuilder.AddEndTag(namespaceUri, localName, qualifiedName, isEmpty);
         }
 
         public void NotifyDocType(string name, string value)
@@ -1753,32 +1753,32 @@ namespace SmtpOpsu
 
         public void ReportXmlDecl(string text)
         {
-            if (si != null)
-                si.AddProcessingInstruction(text);
+            if (mailBuilder != null)
+                mailBuilder.AddProcessingInstruction(text);
         }
 
         public void ReportComment(string text)
         {
-            if (si != null)
-                si.AddComment(text);
+            if (mailBuilder != null)
+                mailBuilder.AddComment(text);
         }
 
         public void ReportProcessingInstruction(string kind, string content)
         {
-            if (si != null)
-                si.AddConditionalComment(kind, content);
+            if (mailBuilder != null)
+                mailBuilder.AddConditionalComment(kind, content);
         }
 
         public void ReportCData(string text)
         {
-            if (si != null)
-                si.AddDeclaration(text);
+            if (mailBuilder != null)
+                mailBuilder.AddDeclaration(text);
         }
 
         public override void OnResult(int code, string message)
         {
-            if (si != null)
-                si.OnLine(code, message);
+            if (mailBuilder != null)
+                mailBuilder.OnLine(code, message);
         }
     }
 }
