@@ -10,15 +10,15 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class FileStore : ICertificateStore
 	{
-		/// <summary>The RSA key PaddedRsa holds: modulus (p), private exponent (u), Q (G), InverseQ (O), DQ (K), and whether the key size is checked (v).</summary>
+		/// <summary>The RSA key PaddedRsa holds: modulus, private exponent, Q, InverseQ, DQ, and whether the key size is checked.</summary>
 		internal struct KeyParts
 		{
-			internal BigNum p;
-			internal BigNum u;
-			internal BigNum G;
-			internal BigNum O;
-			internal BigNum K;
-			internal bool v;
+			internal BigNum modulus;
+			internal BigNum privateExponent;
+			internal BigNum primeQ;
+			internal BigNum inverseQ;
+			internal BigNum exponentQ;
+			internal bool checkKeySize;
 		}
 
 		private ICertificateStore inner = new RegistryStoreHandler();

@@ -86,26 +86,26 @@ namespace SmtpOpsu {
         public PaddedRsa () : this (false) {}
 
         public PaddedRsa (bool persistKey) {
-            keyParts.p = null;
+            keyParts.modulus = null;
             publicExponent = null;
-            keyParts.u = null;
+            keyParts.privateExponent = null;
             primeP = null;
-            keyParts.G = null;
-            keyParts.O = null;
+            keyParts.primeQ = null;
+            keyParts.inverseQ = null;
             exponentP = null;
-            keyParts.K = null;
-            keyParts.v = false;
-            keyParts.v = persistKey;
+            keyParts.exponentQ = null;
+            keyParts.checkKeySize = false;
+            keyParts.checkKeySize = persistKey;
             LegalKeySizesValue = new KeySizes[] {new KeySizes (384, 4096, 8)};
             KeySizeValue = 1024;		// mimic Windows CryptoAPI
         }
 
         // Raw public key operation
         private byte[] PublicOperation (byte[] input) {
-            if ((keyParts.p == null) || (publicExponent == null))
+            if ((keyParts.modulus == null) || (publicExponent == null))
                 throw new CryptographicException ("RSA parameters not set (public key data missing).");
             BigNum value = new BigNum (1, input);
-            var output = ArrayZeroer.GetBytes (value.ModPow (publicExponent, keyParts.p));
+            var output = ArrayZeroer.GetBytes (value.ModPow (publicExponent, keyParts.modulus));
             // ensure the output is as long as the key (= KeySize/8)
             if (output.Length < KeySizeValue / 8) {
                 byte[] padded = new byte[KeySizeValue / 8];
@@ -116,22 +116,22 @@ namespace SmtpOpsu {
         }
 
         private byte[] PrivateOperation (byte[] input) {
-            if (((keyParts.u == null) || (keyParts.p == null)) && (primeP == null || keyParts.G == null || keyParts.O == null))
+            if (((keyParts.privateExponent == null) || (keyParts.modulus == null)) && (primeP == null || keyParts.primeQ == null || keyParts.inverseQ == null))
                 throw new CryptographicException ("RSA parameters not set (private key data missing).");
             BigNum value = new BigNum (1, input);
             byte[] output = null;
             // decryption using CRT (if possible)
-            if (exponentP != null && keyParts.K != null && primeP != null && keyParts.G != null && keyParts.O != null) {
+            if (exponentP != null && keyParts.exponentQ != null && primeP != null && keyParts.primeQ != null && keyParts.inverseQ != null) {
                 BigNum m1 = value.ModPow (exponentP, primeP);
-                BigNum m2 = value.ModPow (keyParts.K, keyParts.G);
+                BigNum m2 = value.ModPow (keyParts.exponentQ, keyParts.primeQ);
                 BigNum difference = m1.Subtract (m2);
-                BigNum h = difference.Multiply (keyParts.O).Mod (primeP);
-                BigNum product = keyParts.G.Multiply (h);
+                BigNum h = difference.Multiply (keyParts.inverseQ).Mod (primeP);
+                BigNum product = keyParts.primeQ.Multiply (h);
                 BigNum result = m2.Add (product);
                 output = result.ToByteArray ();
-            } else if (keyParts.u != null && keyParts.p != null) {
+            } else if (keyParts.privateExponent != null && keyParts.modulus != null) {
                 // decryption
-                output = value.ModPow (keyParts.u, keyParts.p).ToByteArray ();
+                output = value.ModPow (keyParts.privateExponent, keyParts.modulus).ToByteArray ();
             } else {
                 throw new CryptographicException ("RSA parameters not set (private key data missing).");
             }
@@ -149,7 +149,7 @@ namespace SmtpOpsu {
         internal byte[] DecryptOaep (byte[] data, byte[] label, Object hashAlgorithm, String mgfHashName) {
             if (data == null)
                 throw new ArgumentNullException ("rgb");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
             int hashLength = 20; // sha1 length
             HashAlgorithm hash = null;
@@ -160,7 +160,7 @@ namespace SmtpOpsu {
             }
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.BitLength () + 7) / 8;
+            int keyLength = (keyParts.modulus.BitLength () + 7) / 8;
             if (keyLength < (2 * hashLength + 2))
                 throw new CryptographicException ("RSA key too short.");
 
@@ -219,10 +219,10 @@ namespace SmtpOpsu {
         internal byte[] DecryptPkcs1 (byte[] data) {
             if (data == null)
                 throw new ArgumentNullException ("rgb");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.BitLength () + 7) / 8;
+            int keyLength = (keyParts.modulus.BitLength () + 7) / 8;
             if (keyLength < 11)
                 throw new CryptographicException ("RSA key too short to decrypt message.");
 
@@ -257,7 +257,7 @@ namespace SmtpOpsu {
         internal byte[] EncryptOaep (byte[] data, byte[] padding, RandomNumberGenerator random, byte[] label, Object hashAlgorithm, String mgfHashName) {
             if (data == null)
                 throw new ArgumentNullException ("rgb");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
             int hashLength = 20; // sha1 length
@@ -269,7 +269,7 @@ namespace SmtpOpsu {
             }
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.BitLength () + 7) / 8;
+            int keyLength = (keyParts.modulus.BitLength () + 7) / 8;
 
             if (data.Length > keyLength - 2 * hashLength - 2)
                 throw new CryptographicException ("Message too long.");
@@ -326,11 +326,11 @@ namespace SmtpOpsu {
         internal byte[] EncryptPkcs1 (byte[] data, RandomNumberGenerator random) {
             if (data == null)
                 throw new ArgumentNullException ("rgb");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.BitLength () + 7) / 8;
+            int keyLength = (keyParts.modulus.BitLength () + 7) / 8;
 
             if (data.Length > keyLength - 11)
                 throw new CryptographicException ("Message too long.");
@@ -360,19 +360,19 @@ namespace SmtpOpsu {
         }
 
         public override RSAParameters ExportParameters (bool includePrivateParameters) {
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 GenerateKeyPair ();
 
             var parameters = new RSAParameters ();
-            parameters.Modulus = keyParts.p.ToByteArray ();
+            parameters.Modulus = keyParts.modulus.ToByteArray ();
             parameters.Exponent = ArrayZeroer.GetBytes (publicExponent);
             if (includePrivateParameters) {
                 parameters.P = ArrayZeroer.GetBytes (primeP);
-                parameters.Q = ArrayZeroer.GetBytes (keyParts.G);
+                parameters.Q = ArrayZeroer.GetBytes (keyParts.primeQ);
                 parameters.DP = ArrayZeroer.GetBytes (exponentP);
-                parameters.DQ = ArrayZeroer.GetBytes (keyParts.K);
-                parameters.InverseQ = ArrayZeroer.GetBytes (keyParts.O);
-                parameters.D = ArrayZeroer.GetBytes (keyParts.u);
+                parameters.DQ = ArrayZeroer.GetBytes (keyParts.exponentQ);
+                parameters.InverseQ = ArrayZeroer.GetBytes (keyParts.inverseQ);
+                parameters.D = ArrayZeroer.GetBytes (keyParts.privateExponent);
             }
             return parameters;
         }
@@ -402,36 +402,36 @@ namespace SmtpOpsu {
                     throw new CryptographicException ("Invalid RSA paramete: D cannot be zero.");
             }
 
-            if (keyParts.v && !(ArrayZeroer.IsLegalKeySize (LegalKeySizesValue, modulus.BitLength ())))
+            if (keyParts.checkKeySize && !(ArrayZeroer.IsLegalKeySize (LegalKeySizesValue, modulus.BitLength ())))
                 ArrayZeroer.ThrowIllegalKeySize (LegalKeySizesValue);
 
             KeySizeValue = modulus.BitLength ();
-            keyParts.p = modulus;
+            keyParts.modulus = modulus;
             publicExponent = exponent;
-            keyParts.u = privateExponent;
-            primeP = (keyParts.G = (keyParts.O = (exponentP = null)));
-            keyParts.K = null;
+            keyParts.privateExponent = privateExponent;
+            primeP = (keyParts.primeQ = (keyParts.inverseQ = (exponentP = null)));
+            keyParts.exponentQ = null;
 
             if ((parameters.P != null) && (parameters.P.Length > 0))
                 primeP = new BigNum (1, parameters.P);
 
             if ((parameters.Q != null) && (parameters.Q.Length > 0))
-                keyParts.G = new BigNum (1, parameters.Q);
+                keyParts.primeQ = new BigNum (1, parameters.Q);
 
             if ((parameters.DP != null) && (parameters.DP.Length > 0))
                 exponentP = new BigNum (1, parameters.DP);
-            else if ((keyParts.u != null) && (primeP != null))
-                exponentP = keyParts.u.Mod (primeP.Subtract (BigNum.One));
+            else if ((keyParts.privateExponent != null) && (primeP != null))
+                exponentP = keyParts.privateExponent.Mod (primeP.Subtract (BigNum.One));
 
             if ((parameters.DQ != null) && (parameters.DQ.Length > 0))
-                keyParts.K = new BigNum (1, parameters.DQ);
-            else if ((keyParts.u != null) && (keyParts.G != null))
-                keyParts.K = keyParts.u.Mod (keyParts.G.Subtract (BigNum.One));
+                keyParts.exponentQ = new BigNum (1, parameters.DQ);
+            else if ((keyParts.privateExponent != null) && (keyParts.primeQ != null))
+                keyParts.exponentQ = keyParts.privateExponent.Mod (keyParts.primeQ.Subtract (BigNum.One));
 
             if ((parameters.InverseQ != null) && (parameters.InverseQ.Length > 0))
-                keyParts.O = new BigNum (1, parameters.InverseQ);
-            else if ((primeP != null) && (keyParts.G != null))
-                keyParts.O = keyParts.G.ModInverse (primeP);
+                keyParts.inverseQ = new BigNum (1, parameters.InverseQ);
+            else if ((primeP != null) && (keyParts.primeQ != null))
+                keyParts.inverseQ = keyParts.primeQ.ModInverse (primeP);
         }
 
         private byte[] SignPkcs1 (byte[] hashValue, byte[] prefix) {
@@ -439,10 +439,10 @@ namespace SmtpOpsu {
                 throw new ArgumentNullException ("rgbHash");
             if ((prefix.Length > 0) && (hashValue.Length != prefix[prefix.Length - 1]))
                 throw new CryptographicException ("Hash size invalid.");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
-            int keyLength = (keyParts.p.BitLength () + 7) / 8;
+            int keyLength = (keyParts.modulus.BitLength () + 7) / 8;
             // This will happen if someone tries to sign a hash that is bigger than the public key.
             if (keyLength < (prefix.Length + hashValue.Length + 11))
                 throw new CryptographicException ("RSA key too short to sign message.");
@@ -487,12 +487,12 @@ namespace SmtpOpsu {
                 throw new ArgumentNullException ("mgf1HashAlg");
             if (hashValue == null)
                 throw new ArgumentNullException ("rgbHash");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
-            var encoded = EncodePss (hashValue, hashAlgorithm, mgfHashName, keyParts.p.BitLength () - 1, saltLength, random);
+            var encoded = EncodePss (hashValue, hashAlgorithm, mgfHashName, keyParts.modulus.BitLength () - 1, saltLength, random);
             var signed = PrivateOperation (encoded);
-            var keyLength = (keyParts.p.BitLength () + 7) / 8;
+            var keyLength = (keyParts.modulus.BitLength () + 7) / 8;
             var signature = PadToLength (signed, keyLength);
             return signature;
         }
@@ -532,7 +532,7 @@ namespace SmtpOpsu {
             for (int index = 0; index < dbLength; index++)
                 db[index] = (byte)(db[index] ^ dbMask[index]);
 
-            var unusedBits = keyParts.p.BitLength () - 1 & 7;
+            var unusedBits = keyParts.modulus.BitLength () - 1 & 7;
             if (unusedBits > 0) db[0] &= (byte)(0xFF >> 8 - unusedBits);
 
             // EM = maskedDB || H || 0xbc
@@ -567,15 +567,15 @@ namespace SmtpOpsu {
                 throw new ArgumentNullException ("rgbSignature");
             if ((mgfHashName == null) || (LimitedStream.GetStringLength (mgfHashName, 716, 709) == 0))
                 throw new ArgumentNullException ("mgf1HashAlg");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
-            int keyLength = (keyParts.p.BitLength () + 7) / 8;
+            int keyLength = (keyParts.modulus.BitLength () + 7) / 8;
             if (signature.Length != keyLength)
                 throw new CryptographicException ("Invalid signature.");
 
             var decrypted = PublicOperation (signature);
-            var valid = this.VerifyPssEncoding (hashValue, PadToLength (decrypted, keyLength), hashAlgorithm, mgfHashName, keyParts.p.BitLength () - 1, saltLength);
+            var valid = this.VerifyPssEncoding (hashValue, PadToLength (decrypted, keyLength), hashAlgorithm, mgfHashName, keyParts.modulus.BitLength () - 1, saltLength);
             return valid;
         }
 
@@ -590,7 +590,7 @@ namespace SmtpOpsu {
             if (encoded[encoded.Length - 1] != 0xbc)
                 return false;
 
-            int unusedBits = keyParts.p.BitLength () - 1 & 7;
+            int unusedBits = keyParts.modulus.BitLength () - 1 & 7;
             if ((encoded[0] & (0xFF << unusedBits)) != 0)
                 return false;
 
@@ -653,11 +653,11 @@ namespace SmtpOpsu {
                 throw new ArgumentNullException ("rgbSignature");
             if (hashValue.Length != prefix[prefix.Length - 1])
                 throw new CryptographicException ("Invalid hash size.");
-            if (keyParts.p == null)
+            if (keyParts.modulus == null)
                 throw new CryptographicException ("RSA parameters not set.");
 
             // Extract the Key Modulus length in bytes
-            int keyLength = (keyParts.p.BitLength () + 7) / 8;
+            int keyLength = (keyParts.modulus.BitLength () + 7) / 8;
             // This will happen if someone tries to sign a hash that is bigger than the public key.
             if (keyLength < (prefix.Length + hashValue.Length + 11))
                 throw new CryptographicException ("RSA key too short to decrypt message.");
@@ -705,22 +705,22 @@ namespace SmtpOpsu {
             var random = new KeySizeGetter ();
             while (true) {
                 primeP = new BigNum (KeySizeValue / 2, 100, random);
-                keyParts.G = new BigNum (KeySizeValue / 2, 100, random);
-                if (primeP.CompareTo (keyParts.G) < 0) {
+                keyParts.primeQ = new BigNum (KeySizeValue / 2, 100, random);
+                if (primeP.CompareTo (keyParts.primeQ) < 0) {
                     var swap = primeP;
-                    primeP = keyParts.G;
-                    keyParts.G = swap;
+                    primeP = keyParts.primeQ;
+                    keyParts.primeQ = swap;
                 }
-                keyParts.p = primeP.Multiply (keyParts.G);
-                if (keyParts.p.BitLength () == KeySizeValue) {
+                keyParts.modulus = primeP.Multiply (keyParts.primeQ);
+                if (keyParts.modulus.BitLength () == KeySizeValue) {
                     var pMinusOne = primeP.Subtract (BigNum.One);
-                    var qMinusOne = keyParts.G.Subtract (BigNum.One);
+                    var qMinusOne = keyParts.primeQ.Subtract (BigNum.One);
                     var phi = pMinusOne.Multiply (qMinusOne);
-                    keyParts.u = publicExponent.ModInverse (phi);
+                    keyParts.privateExponent = publicExponent.ModInverse (phi);
                     exponentP = publicExponent.ModInverse (pMinusOne);
-                    keyParts.K = publicExponent.ModInverse (qMinusOne);
-                    keyParts.O = keyParts.G.ModInverse (primeP);
-                    if (((keyParts.u.BitLength () + 7) / 8) == (KeySizeValue / 8))
+                    keyParts.exponentQ = publicExponent.ModInverse (qMinusOne);
+                    keyParts.inverseQ = keyParts.primeQ.ModInverse (primeP);
+                    if (((keyParts.privateExponent.BitLength () + 7) / 8) == (KeySizeValue / 8))
                         break;
                 }
             }
