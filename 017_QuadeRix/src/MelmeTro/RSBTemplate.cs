@@ -34,7 +34,7 @@ namespace MelmeTro
 				{
 					QuadeRix.ChannelInfo mdc = la.GetOrCreateItem("_master");
 					la.Format.A.Add("_master");
-					mdc.uOe("content",System.IO.Path.GetFileName(invoke));
+					mdc.AddAttribute("content",System.IO.Path.GetFileName(invoke));
 					eng.Call(mda);
     		}
     		else
@@ -52,7 +52,7 @@ namespace MelmeTro
 				{
 					QuadeRix.ChannelInfo igc = la.GetOrCreateItem("_master");
 					la.Format.A.Add("_master");
-					igc.uOe("content",jg);
+					igc.AddAttribute("content",jg);
 					eng.Call("compiled://" + ig);
 				}
 				else

@@ -213,12 +213,12 @@ namespace QuadeRix
                         {
                             // The first cached entry goes into the top item and each later one
                             // into the extra item, which is pushed out after being filled.
-                            a.PeekTopItem().uOB((ChannelInfo)items.GetAt(0), false);
+                            a.PeekTopItem().CopyFrom((ChannelInfo)items.GetAt(0), false);
 
                             for (int index = 1; index < items.CountItems(); ++index)
                             {
-                                a.PeekExtraItem().udM("*");
-                                a.PeekExtraItem().uOB((ChannelInfo)items.GetAt(index), false);
+                                a.PeekExtraItem().RemoveAttribute("*");
+                                a.PeekExtraItem().CopyFrom((ChannelInfo)items.GetAt(index), false);
                                 a.NotifyService(a.PeekExtraItem());
                             }
 

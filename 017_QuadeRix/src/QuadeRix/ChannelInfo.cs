@@ -1056,46 +1056,6 @@ namespace QuadeRix
    }
   }
 
-  // The short names the engine and the keywords call the members above by.
-
-  public string A { get { return Name; } set { Name = value; } }
-  public static ChannelInfo q(ChannelInfo b, bool d) { return Copy(b, d); }
-  public static ChannelInfo U(ChannelInfo b, bool d) { return Duplicate(b, d); }
-  public void uOe(string b, string d) { AddAttribute(b, d); }
-  public void uOe(string b, UntypedList d) { SetAttributeValues(b, d); }
-  public void uOM(string b, string d) { AddAttribute(b, d); }
-  public void uOl(string b, string d) { TrySetAttribute(b, d); }
-  public void uOY(string b, string d) { SetAttribute(b, d); }
-  public void n(string b, UntypedList d) { SetAttributeValues(b, d); }
-  public string udt(string b) { return GetAttributeValue(b); }
-  public string uOC(string b, bool d) { return ResolveAttribute(b, d); }
-  public UntypedList uOs(string b, bool d) { return FindValues(b, d); }
-  public string uOd(string b, bool d) { return GetFirstValue(b, d); }
-  public string uOd(int b, int d) { return GetAttributeAt(b, d); }
-  public string D(string b, int d) { return GetValueAt(b, d); }
-  public string D(int b, int d) { return GetAttributeAt(b, d); }
-  public int udR(string b) { return GetAttributeCount(b); }
-  public int uOJ(string b, bool d) { return CountAttributeValues(b, d); }
-  public int udf(int b) { return CountValuesAt(b); }
-  public string udx(int b) { return GetValueByIndex(b); }
-  public int udp(string b) { return IndexOf(b); }
-  public UntypedList uON(string b, bool d) { return FindChildren(b, d); }
-  public UntypedList udV(string b) { return FindChildList(b); }
-  public void udM(string b) { RemoveAttribute(b); }
-  public void udl(ChannelInfo b) { RemoveChild(b); }
-  public UntypedList Wp() { return GetChildren(); }
-  public void uOB(ChannelInfo b, bool d) { CopyFrom(b, d); }
-  public bool E() { return IsVectorBased(); }
-  public ObjectTable o() { return GetKeyTable(); }
-  public void uJu(ObjectTable b) { SetKeyIndex(b); }
-  public UntypedList y() { return GetValueList(); }
-  public void uJQ(UntypedList b) { SetValueList(b); }
-  public void udh(bool b) { SetActive(b); }
-  public void uOg(string b, string d) { SetCustomAttribute(b, d); }
-  public string udg(string b) { return GetCustomAttribute(b); }
-  public ObjectTable Wt() { return GetCustomAttributes(); }
-  public ChannelInfo uOO(string b, bool d) { return CopyAttributes(b, d); }
-  public string eK(string b, bool d, int f) { return ResolveIndexedValue(b, d, f); }
   // The item names the scripts' operations use (as ItemWrapper maps them).
   public virtual string GetAttr(string b) { return GetAttributeValue(b); }
   public virtual string GetAttr(string b, bool d) { return ResolveAttribute(b, d); }
@@ -1129,11 +1089,8 @@ namespace QuadeRix
   public virtual void Clear() { RemoveAttribute("*"); }
   public virtual ObjectTable CreateAttributeTable() { return GetCustomAttributes(); }
   public virtual bool IgnoreCase() { return IsActive(); }
-  // The prefix list, child reset, case flag, custom attribute and name list under the names
-  // RSBCallKeyWord, RsbUtilities, ODataRequestBuilder and oDataHelper call.
-  public void udW(UntypedList b) { SetValues(b); }
-  public void WW() { SortChildren(); }
-  public bool j() { return IsActive(); }
+  // The custom attribute and name list under the names RSBCallKeyWord, RsbUtilities,
+  // ODataRequestBuilder and oDataHelper call.
   public string GetHeaderValue2(string b) { return GetCustomAttribute(b); }
   public virtual UntypedList GetNames(string b) { return FindChildren(b, false); }
  }

@@ -576,7 +576,7 @@ namespace QuadeRix
         /// <summary>Handler for the message result.</summary>
 		public void AddItem(ScriptContext b, ChannelInfo d)
 		{
-			UntypedList rp = (UntypedList)d.udV("profile:*");
+			UntypedList rp = (UntypedList)d.FindChildList("profile:*");
 			// Each result replaces the whole table, so keys missing from the latest "get"
 			// disappear.
 			TripleDesHelper.ClearTable<Hashtable>(this.Attributes, 697, 'ʘ');
@@ -584,7 +584,7 @@ namespace QuadeRix
 			for (int i = 0; i < rp.CountItems(); i++)
 			{
 				string j = (string)rp.GetAt(i);
-				string cg = d.udt(j);
+				string cg = d.GetAttributeValue(j);
 				// Strips the "profile:" prefix so keys are stored by their bare names. For
 				// example, "profile:email" becomes "email".
 				j = TextCodec.TailOfString(j, EncodeStream.GetStringLength<string>("profile:", 191, 136));
@@ -726,7 +726,7 @@ namespace QuadeRix
 	        ChannelInfo aR = (ChannelInfo)context.FindItem(ixpath);
 	        if (aR != null)
 	        {
-		        UntypedList li = (UntypedList)aR.udV("*");
+		        UntypedList li = (UntypedList)aR.FindChildList("*");
 		        BlockWriter.SortList<ArrayList>(li, 759, 707);
 
 		        for (int n = 0; n < li.CountItems(); n++)
@@ -737,10 +737,10 @@ namespace QuadeRix
 			        }
 
 			        string j = (string)li.PeekAt(n);
-			        int count = aR.udR(j);
+			        int count = aR.GetAttributeCount(j);
 			        if (count <= 1)
 			        {
-				        string ix = aR.udt(j);
+				        string ix = aR.GetAttributeValue(j);
 				        if (ix == null)
 				        {
 					        ix = "";
@@ -757,7 +757,7 @@ namespace QuadeRix
 						        xD = PathAndCryptoSupport.JoinPaths<string, string>(xD, ",", 623, 584);
 					        }
 
-					        string ix = aR.D(j, cn);
+					        string ix = aR.GetValueAt(j, cn);
 					        if (ix == null)
 					        {
 						        ix = "";

@@ -28,7 +28,7 @@ namespace QuadeRix
         p.firstItem = new UntypedList();
         if (p.lastItem == null)
         {
-          p.lastItem = (UntypedList)cmd.uON(null, false);
+          p.lastItem = (UntypedList)cmd.FindChildren(null, false);
           if (p.lastItem.CountItems() > 0)
           {
             BlockWriter.SortList<ArrayList>(p.lastItem, 474, 494);
@@ -65,7 +65,7 @@ namespace QuadeRix
           csv.Append(p.delimiter);
         }
         string name = (string)p.firstItem.GetAt(i);
-        csv.Append(convertToCsv(joinValues(cmd.uOs(name, true))));
+        csv.Append(convertToCsv(joinValues(cmd.FindValues(name, true))));
       }
     }
 
@@ -204,7 +204,7 @@ namespace QuadeRix
       else
       {
         object response = rs.PeekBaseItem();
-        filename3 = (response as ChannelInfo).udt("rss:title#1");
+        filename3 = (response as ChannelInfo).GetAttributeValue("rss:title#1");
       }
 
       if (TextHelper2.Matches<string, string>(format, "csv", 34, 21))
@@ -222,7 +222,7 @@ namespace QuadeRix
 
         if (rs.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
         {
-          rs.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 325, 354));
+          rs.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 325, 354));
         }
 
         this.p.delimiter = ',';
@@ -242,13 +242,13 @@ namespace QuadeRix
 
         if (rs.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
         {
-          rs.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 291, 260));
+          rs.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 291, 260));
         }
 
         this.p.delimiter = '\t';
       }
 
-      string cols = rs.PeekTopItem().udt("prov:columnnames");
+      string cols = rs.PeekTopItem().GetAttributeValue("prov:columnnames");
       if (FileUtils.IsNullOrEmpty(cols) && RsbUtilities.ContainsLine("columnnames", rs.Format))
       {
         string query = (string)rs.Format.C;

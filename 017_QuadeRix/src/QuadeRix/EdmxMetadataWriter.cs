@@ -38,7 +38,7 @@ namespace QuadeRix {
 			if (!this.state.headerWritten) {
 				this.WriteHeader(context);
 			}
-			object type = item.udt("odata:type");
+			object type = item.GetAttributeValue("odata:type");
 			if (type is string && TextHelper2.Matches<string, string>((string)type, "action", 902, 945)) {
 				this.WriteAction(context, item);
 				return;
@@ -63,7 +63,7 @@ namespace QuadeRix {
 					this.state.baseItem = baseItem as ChannelInfo;
 				}
 				if (context.LookupItem(HttpHeaderItem.HttpHeaderName) != null) {
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml;charset=utf-8");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/xml;charset=utf-8");
 				}
 				if (!(this.containerName != null && EncodeStream.GetStringLength<string>(this.containerName, 842, 893) > 0)) {
 					this.containerName = "IxsaRen";
@@ -119,8 +119,8 @@ namespace QuadeRix {
 		}
 
 		private void WriteEntitySet(ScriptContext context, ChannelInfo item, bool singleton) {
-			object columns = item.uOs("odata:cname", false);
-			string table = (string)item.udt("odata:table");
+			object columns = item.FindValues("odata:cname", false);
+			string table = (string)item.GetAttributeValue("odata:table");
 			string entityType = "";
 			string keys = "";
 			string properties = "";
@@ -132,10 +132,10 @@ namespace QuadeRix {
 				singleton ? "Type" : "EntityType", "=\"", this.containerName, ".", table, "\" />\r\n" }, 610, 605);
 			for (int num = 0; num < (columns as UntypedList).CountItems(); num++) {
 				string column = RsbUtilities.GetPartAfterColon((string)(columns as UntypedList).PeekAt(num));
-				string isKey = (string)item.uOs("odata:iskey", false).GetAt(num);
-				string isNullable = (string)item.uOs("odata:isnullable", false).GetAt(num);
-				string dataType = (string)item.uOs("odata:cdatatype", false).GetAt(num);
-				string size = (string)item.uOs("odata:csize", false).GetAt(num);
+				string isKey = (string)item.FindValues("odata:iskey", false).GetAt(num);
+				string isNullable = (string)item.FindValues("odata:isnullable", false).GetAt(num);
+				string dataType = (string)item.FindValues("odata:cdatatype", false).GetAt(num);
+				string size = (string)item.FindValues("odata:csize", false).GetAt(num);
 				if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(isKey, '\u0292', 649), "true", 925, 938)) {
 					keys = MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { keys, ODataResponseWriter.NewLineIndent, "<PropertyRef Name=\"", column, "\" />\r\n" }, 812, 787);
 				}
@@ -152,8 +152,8 @@ namespace QuadeRix {
 		}
 
 		private void WriteAction(ScriptContext context, ChannelInfo item) {
-			ArrayList names = item.uOs("odata:pname", false);
-			string action = (string)item.udt("odata:action");
+			ArrayList names = item.FindValues("odata:pname", false);
+			string action = (string)item.GetAttributeValue("odata:action");
 			if (names == null) {
 				return;
 			}
@@ -161,8 +161,8 @@ namespace QuadeRix {
 			TextBuilder parameters = new TextBuilder();
 			for (int num = 0; num < ((UntypedList)names).CountItems(); num++) {
 				string name = (string)((UntypedList)names).PeekAt(num);
-				string required = (string)item.uOs("odata:prequired", false).GetAt(num);
-				string mode = (string)item.uOs("odata:pmode", false).GetAt(num);
+				string required = (string)item.FindValues("odata:prequired", false).GetAt(num);
+				string mode = (string)item.FindValues("odata:pmode", false).GetAt(num);
 				if (TextCodec.EqualsIgnoreCase(mode, "input")) {
 					parameters.Append(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(ODataResponseWriter.NewLineIndent, "<Parameter Name=\"", name, "\" Type=\"Edm.String\" ", 'Q', 117));
 					if (maxVersion < 4d) {

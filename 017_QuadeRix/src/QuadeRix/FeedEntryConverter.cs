@@ -42,71 +42,71 @@ namespace QuadeRix
 
         private void MapRssToAtom()
         {
-            UntypedList names = item.uON("atom:*", false) as UntypedList;
+            UntypedList names = item.FindChildren("atom:*", false) as UntypedList;
             state.Source = new ChannelInfo();
             for (int index = 0; index < names.CountItems(); index++)
             {
                 string name = (string)names.GetAt(index);
-                state.Source.uOe(name, item.uOs(name, false) as UntypedList);
+                state.Source.SetAttributeValues(name, item.FindValues(name, false) as UntypedList);
             }
 
-            names = item.uON("rss:*", false) as UntypedList;
+            names = item.FindChildren("rss:*", false) as UntypedList;
             for (int index = 0; index < names.CountItems(); index++)
             {
                 try
                 {
                     string name = (string)names.GetAt(index);
-                    UntypedList values = item.uOs(name, false) as UntypedList;
+                    UntypedList values = item.FindValues(name, false) as UntypedList;
                     string localName = TextCodec.TailOfString(name, EncodeStream.GetStringLength<string>("rss:", 870, 849));
                     if (TextHelper2.Matches<string, string>(localName, "title", 522, 573))
                     {
-                        if (state.Source.uOs("atom:title", false) == null)
-                            state.Source.uOe("atom:title", values);
+                        if (state.Source.FindValues("atom:title", false) == null)
+                            state.Source.SetAttributeValues("atom:title", values);
                     }
                     else if (TextHelper2.Matches<string, string>(localName, "description", 898, 949))
                     {
                         if (!useSubtitle)
                         {
-                            if (state.Source.uOs("atom:content", false) == null)
-                                state.Source.uOe("atom:content", values);
+                            if (state.Source.FindValues("atom:content", false) == null)
+                                state.Source.SetAttributeValues("atom:content", values);
                         }
                         else
                         {
-                            if (state.Source.uOs("atom:subtitle", false) == null)
-                                state.Source.uOe("atom:subtitle", values);
+                            if (state.Source.FindValues("atom:subtitle", false) == null)
+                                state.Source.SetAttributeValues("atom:subtitle", values);
                         }
                     }
                     else if (TextHelper2.Matches<string, string>(localName, "guid", 808, 799))
                     {
-                        if (state.Source.uOs("atom:id", false) == null)
-                            state.Source.uOe("atom:id", values);
+                        if (state.Source.FindValues("atom:id", false) == null)
+                            state.Source.SetAttributeValues("atom:id", values);
                     }
                     else if (TextHelper2.Matches<string, string>(localName, "pubdate", 290, 277))
                     {
-                        if (state.Source.uOs("atom:updated", false) == null)
-                            state.Source.uOe("atom:updated", ToAtomDate((string)values.GetAt(0)));
+                        if (state.Source.FindValues("atom:updated", false) == null)
+                            state.Source.AddAttribute("atom:updated", ToAtomDate((string)values.GetAt(0)));
                     }
                     else if (TextHelper2.Matches<string, string>(localName, "link", 994, 981))
                     {
-                        if (state.Source.uOs("atom:link@href", false) == null)
+                        if (state.Source.FindValues("atom:link@href", false) == null)
                         {
                             for (int link = 0; link < values.CountItems(); link++)
                             {
                                 string href = (string)values.GetAt(link);
-                                state.Source.uOY("atom:link@href", href);
-                                state.Source.uOY("atom:link@rel", "alternate");
+                                state.Source.SetAttribute("atom:link@href", href);
+                                state.Source.SetAttribute("atom:link@rel", "alternate");
                             }
 
-                            UntypedList enclosures = item.uOs("rss:enclosure@url", false) as UntypedList;
+                            UntypedList enclosures = item.FindValues("rss:enclosure@url", false) as UntypedList;
                             if (enclosures != null)
                             {
                                 for (int enclosure = 0; enclosure < enclosures.CountItems(); enclosure++)
                                 {
                                     string href = (string)enclosures.GetAt(enclosure);
-                                    state.Source.uOY("atom:link@href", href);
-                                    state.Source.uOY("atom:link@rel", "enclosure");
-                                    string length = (string)item.D("rss:enclosure@length", enclosure + 1);
-                                    state.Source.uOM(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("atom:link@length#", (object)(state.Source.uOs("atom:link@href", false) as UntypedList).CountItems(), 863, 850), length);
+                                    state.Source.SetAttribute("atom:link@href", href);
+                                    state.Source.SetAttribute("atom:link@rel", "enclosure");
+                                    string length = (string)item.GetValueAt("rss:enclosure@length", enclosure + 1);
+                                    state.Source.AddAttribute(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("atom:link@length#", (object)(state.Source.FindValues("atom:link@href", false) as UntypedList).CountItems(), 863, 850), length);
                                 }
                             }
                         }
@@ -120,7 +120,7 @@ namespace QuadeRix
 
         private void AppendSummaryRow(string name)
         {
-            UntypedList values = item.uOs(name, false) as UntypedList;
+            UntypedList values = item.FindValues(name, false) as UntypedList;
             for (int index = 0; index < values.CountItems(); index++)
             {
                 string value = (string)values.GetAt(index);
@@ -131,10 +131,10 @@ namespace QuadeRix
         private void WriteCategories(string name)
         {
             string element = PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 433, 406);
-            UntypedList values = state.Source.uOs(element, false) as UntypedList;
-            UntypedList terms = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@term", 688, 663), false) as UntypedList;
-            UntypedList schemes = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@scheme", 509, 474), false) as UntypedList;
-            UntypedList labels = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@label", 788, 819), false) as UntypedList;
+            UntypedList values = state.Source.FindValues(element, false) as UntypedList;
+            UntypedList terms = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@term", 688, 663), false) as UntypedList;
+            UntypedList schemes = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@scheme", 509, 474), false) as UntypedList;
+            UntypedList labels = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@label", 788, 819), false) as UntypedList;
             for (int index = 0; index < values.CountItems(); index++)
             {
                 string term = "undefined";
@@ -154,7 +154,7 @@ namespace QuadeRix
 
         private void WriteAtomElement(string name)
         {
-            UntypedList values = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 208, 247), false) as UntypedList;
+            UntypedList values = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 208, 247), false) as UntypedList;
             if (values == null)
                 return;
 
@@ -217,12 +217,12 @@ namespace QuadeRix
         private void WriteLinks(string name)
         {
             string element = PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 965, 994);
-            UntypedList hrefs = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@href", 439, 400), false) as UntypedList;
-            UntypedList rels = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@rel", 759, 720), false) as UntypedList;
-            UntypedList types = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@type", 235, 204), false) as UntypedList;
-            UntypedList hreflangs = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@hreflang", 1020, 987), false) as UntypedList;
-            UntypedList titles = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@title", 847, 872), false) as UntypedList;
-            UntypedList lengths = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "@length", 942, 905), false) as UntypedList;
+            UntypedList hrefs = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@href", 439, 400), false) as UntypedList;
+            UntypedList rels = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@rel", 759, 720), false) as UntypedList;
+            UntypedList types = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@type", 235, 204), false) as UntypedList;
+            UntypedList hreflangs = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@hreflang", 1020, 987), false) as UntypedList;
+            UntypedList titles = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@title", 847, 872), false) as UntypedList;
+            UntypedList lengths = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "@length", 942, 905), false) as UntypedList;
             for (int index = 0; index < hrefs.CountItems(); index++)
             {
                 output.Append(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { "<", name, " href=\"", RsbUtilities.EscapeXml((string)hrefs.GetAt(index)), "\" " }, 537, 550));
@@ -243,9 +243,9 @@ namespace QuadeRix
         private void WritePersons(string name)
         {
             string element = PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 774, 801);
-            UntypedList names = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "_name", 41, 14), false) as UntypedList;
-            UntypedList uris = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "_uri", 385, 422), false) as UntypedList;
-            UntypedList emails = state.Source.uOs(PathAndCryptoSupport.JoinPaths<string, string>(element, "_email", 60, 27), false) as UntypedList;
+            UntypedList names = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "_name", 41, 14), false) as UntypedList;
+            UntypedList uris = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "_uri", 385, 422), false) as UntypedList;
+            UntypedList emails = state.Source.FindValues(PathAndCryptoSupport.JoinPaths<string, string>(element, "_email", 60, 27), false) as UntypedList;
             for (int index = 0; index < names.CountItems(); index++)
             {
                 output.Append(TransferPump.ReplaceText<string, string, string>("<", name, ">", 'ī', 'Ġ'));
@@ -261,8 +261,8 @@ namespace QuadeRix
         private void WriteTextConstruct(string name)
         {
             string element = PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 356, 323);
-            string text = state.Source.uOC(element + "#1", false);
-            string type = state.Source.uOC(PathAndCryptoSupport.JoinPaths<string, string>(element, "@type", 290, 261), false);
+            string text = state.Source.ResolveAttribute(element + "#1", false);
+            string type = state.Source.ResolveAttribute(PathAndCryptoSupport.JoinPaths<string, string>(element, "@type", 290, 261), false);
             if (type == null)
                 type = "html";
             if (!TextHelper2.Matches<string, string>(type, "xhtml", 354, 341))
@@ -274,11 +274,11 @@ namespace QuadeRix
 
         private void WriteElements()
         {
-            UntypedList names = item.uON(null, false) as UntypedList;
+            UntypedList names = item.FindChildren(null, false) as UntypedList;
             if (outputAsItem)
             {
                 MapRssToAtom();
-                UntypedList atomNames = state.Source.uON(null, false) as UntypedList;
+                UntypedList atomNames = state.Source.FindChildren(null, false) as UntypedList;
                 for (int index = 0; index < atomNames.CountItems(); index++)
                 {
                     string localName = OpmlReader.SliceFrom<string>((string)atomNames.PeekAt(index), EncodeStream.GetStringLength<string>("atom:", 676, 659), 267, 261);
@@ -330,7 +330,7 @@ namespace QuadeRix
                     if (emitDataServices)
                         declaration = namespaceBuilder.BuildDeclaration(prefix, "http://schemas.microsoft.com/ado/2007/08/dataservices");
                     else
-                        declaration = namespaceBuilder.BuildDeclaration(prefix, item.udg(prefix));
+                        declaration = namespaceBuilder.BuildDeclaration(prefix, item.GetCustomAttribute(prefix));
                     AppendSummaryRow(fullName);
                     if (!(knownNamespaces != null && knownNamespaces.Get(prefix) != null && TextHelper2.Matches<string, string>((string)knownNamespaces.Get(prefix), declaration, 479, 488)))
                     {
@@ -341,7 +341,7 @@ namespace QuadeRix
                     }
                     if (SocketSupport.IndexOfChar<string>(fullName, '@', 581, 515) == -1)
                     {
-                        UntypedList values = item.uOs(fullName, false) as UntypedList;
+                        UntypedList values = item.FindValues(fullName, false) as UntypedList;
                         for (int valueIndex = 0; valueIndex < values.CountItems(); valueIndex++)
                         {
                             string value = (string)values.GetAt(valueIndex);
@@ -393,7 +393,7 @@ namespace QuadeRix
 
         private void WriteRssElement(string name)
         {
-            UntypedList values = item.uOs(PathAndCryptoSupport.JoinPaths<string, string>("rss:", name, 875, 844), false) as UntypedList;
+            UntypedList values = item.FindValues(PathAndCryptoSupport.JoinPaths<string, string>("rss:", name, 875, 844), false) as UntypedList;
             string value = (string)values.GetAt(0);
             bool handled = true;
             string[] attributeNames;
@@ -407,7 +407,7 @@ namespace QuadeRix
                 }
                 else if (TextHelper2.Matches<string, string>(name, "description", 582, 625))
                 {
-                    bool escape = item.uOs("_cdata_description", true) == null;
+                    bool escape = item.FindValues("_cdata_description", true) == null;
                     WriteElement("description", value, escape, null, null);
                 }
                 else if (TextHelper2.Matches<string, string>(name, "managingeditor", 758, 705))
@@ -446,11 +446,11 @@ namespace QuadeRix
                 {
                     attributeNames = new string[] { "domain", "port", "path", "registerProcedure", "protocol" };
                     attributeValues = new string[5];
-                    attributeValues[0] = item.uOC("rss:cloud@domain", false);
-                    attributeValues[1] = item.uOC("rss:cloud@port", false);
-                    attributeValues[2] = item.uOC("rss:cloud@path", false);
-                    attributeValues[3] = item.uOC("rss:cloud@registerprocedure", false);
-                    attributeValues[4] = item.uOC("rss:cloud@protocol", false);
+                    attributeValues[0] = item.ResolveAttribute("rss:cloud@domain", false);
+                    attributeValues[1] = item.ResolveAttribute("rss:cloud@port", false);
+                    attributeValues[2] = item.ResolveAttribute("rss:cloud@path", false);
+                    attributeValues[3] = item.ResolveAttribute("rss:cloud@registerprocedure", false);
+                    attributeValues[4] = item.ResolveAttribute("rss:cloud@protocol", false);
                     WriteEscapedElement("cloud", "", attributeNames, attributeValues);
                 }
                 else
@@ -471,7 +471,7 @@ namespace QuadeRix
                 }
                 else if (TextHelper2.Matches<string, string>(name, "description", 522, 573))
                 {
-                    bool escape = item.uOs("_cdata_description", true) == null;
+                    bool escape = item.FindValues("_cdata_description", true) == null;
                     WriteElement("description", value, escape, null, null);
                     contentWritten = true;
                 }
@@ -479,7 +479,7 @@ namespace QuadeRix
                 {
                     attributeNames = new string[] { "url" };
                     attributeValues = new string[1];
-                    attributeValues[0] = item.uOC("rss:source@url", false);
+                    attributeValues[0] = item.ResolveAttribute("rss:source@url", false);
                     if (attributeValues[0] != null)
                         WriteEscapedElement(name, value, attributeNames, attributeValues);
                 }
@@ -487,9 +487,9 @@ namespace QuadeRix
                 {
                     attributeNames = new string[] { "length", "type", "url" };
                     attributeValues = new string[3];
-                    UntypedList lengths = item.uOs("rss:enclosure@length", false) as UntypedList;
-                    UntypedList types = item.uOs("rss:enclosure@type", false) as UntypedList;
-                    UntypedList urls = item.uOs("rss:enclosure@url", false) as UntypedList;
+                    UntypedList lengths = item.FindValues("rss:enclosure@length", false) as UntypedList;
+                    UntypedList types = item.FindValues("rss:enclosure@type", false) as UntypedList;
+                    UntypedList urls = item.FindValues("rss:enclosure@url", false) as UntypedList;
                     for (int index = 0; index < values.CountItems(); index++)
                     {
                         attributeValues[0] = lengths != null && lengths.CountItems() > index ? (string)lengths.GetAt(index) : null;
@@ -502,7 +502,7 @@ namespace QuadeRix
                 {
                     attributeNames = new string[] { "isPermaLink" };
                     attributeValues = new string[1];
-                    attributeValues[0] = item.uOC("rss:guid@ispermalink", false);
+                    attributeValues[0] = item.ResolveAttribute("rss:guid@ispermalink", false);
                     if (attributeValues[0] == null)
                         attributeValues[0] = "false";
                     WriteEscapedElement(name, value, attributeNames, attributeValues);
@@ -524,7 +524,7 @@ namespace QuadeRix
                 {
                     attributeNames = new string[] { "domain" };
                     attributeValues = new string[1];
-                    UntypedList domains = item.uOs("rss:category@domain", false) as UntypedList;
+                    UntypedList domains = item.FindValues("rss:category@domain", false) as UntypedList;
                     for (int index = 0; index < values.CountItems(); index++)
                     {
                         string category = (string)values.GetAt(index);
@@ -534,11 +534,11 @@ namespace QuadeRix
                 }
                 else if (TextHelper2.Matches<string, string>(name, "image@url", 790, 814))
                 {
-                    UntypedList titles = item.uOs("rss:image_title", false) as UntypedList;
-                    UntypedList links = item.uOs("rss:image_link", false) as UntypedList;
-                    UntypedList widths = item.uOs("rss:image_width", false) as UntypedList;
-                    UntypedList heights = item.uOs("rss:image_height", false) as UntypedList;
-                    UntypedList descriptions = item.uOs("rss:image_description", false) as UntypedList;
+                    UntypedList titles = item.FindValues("rss:image_title", false) as UntypedList;
+                    UntypedList links = item.FindValues("rss:image_link", false) as UntypedList;
+                    UntypedList widths = item.FindValues("rss:image_width", false) as UntypedList;
+                    UntypedList heights = item.FindValues("rss:image_height", false) as UntypedList;
+                    UntypedList descriptions = item.FindValues("rss:image_description", false) as UntypedList;
                     for (int index = 0; index < values.CountItems(); index++)
                     {
                         string url = (string)values.GetAt(index);

@@ -45,7 +45,7 @@ namespace QuadeRix
                     this.CreateWriter(context);
                 }
                 ChannelInfo top = context.PeekTopItem() as ChannelInfo;
-                string opName = top.uOC("_opname", false);
+                string opName = top.ResolveAttribute("_opname", false);
                 if (opName != null)
                 {
                     this.writers.Operation = (OperationInfo)context.Format.Operations.Get(opName);
@@ -63,15 +63,15 @@ namespace QuadeRix
             ChannelInfo copy = null;
             if (context.Format.F)
             {
-                copy = ChannelInfo.U(item, false) as ChannelInfo;
-                item.udM("*");
+                copy = ChannelInfo.Duplicate(item, false) as ChannelInfo;
+                item.RemoveAttribute("*");
             }
             if (!(this.items == null))
             {
                 if (copy == null)
                 {
                     ChannelInfo clone = new ChannelInfo();
-                    clone.uOB(item, false);
+                    clone.CopyFrom(item, false);
                     ItemWrapper wrapper = new ItemWrapper(clone);
                     SessionHandler.CollectState<System.Collections.ArrayList, object>(this.items, wrapper, 309, 336);
                 }

@@ -182,7 +182,7 @@ namespace QuadeRix
         int num = SocketSupport.IndexOfChar<string>(node.GetName(), ':', 733, 667);
         bool flag2 = TextHelper2.Matches<string, string>(parentPrefix, "", 404, 419);
         // Only top-level nodes get this.Prefix. A top-level name that already has a colon passes
-        // its prefix part and the node value to item.uOg instead.
+        // its prefix part and the node value to item.SetCustomAttribute instead.
         if (flag2)
         {
           flag2 = (num == -1);
@@ -194,7 +194,7 @@ namespace QuadeRix
           {
             name = node.GetName();
             object obj3 = TextCodec.Substring(name as string, 0, num);
-            item.uOg(obj3 as string, node.GetValue());
+            item.SetCustomAttribute(obj3 as string, node.GetValue());
           }
         }
         else
@@ -248,7 +248,7 @@ namespace QuadeRix
           flag2 = (key != null && value != null);
           if (flag2)
           {
-            item.uOY(TransferPump.ReplaceText<string, string, string>(name as string, "@", key, '͚', '͑'), value);
+            item.SetAttribute(TransferPump.ReplaceText<string, string, string>(name as string, "@", key, '͚', '͑'), value);
           }
           i++;
         }
@@ -267,7 +267,7 @@ namespace QuadeRix
         flag2 = emitValue;
         if (flag2)
         {
-          item.uOY(name as string, obj4 as string);
+          item.SetAttribute(name as string, obj4 as string);
         }
       }
       catch (MelmeTro.RSBException)
@@ -294,7 +294,7 @@ namespace QuadeRix
       object item = this.context.PeekExtraItem();
       object name = ((XPathNode)root).GetQualifiedName();
       string value = (root as XPathNode).GetValue();
-      ((ChannelInfo)item).uOg("atom", "http://www.w3.org/2005/Atom");
+      ((ChannelInfo)item).SetCustomAttribute("atom", "http://www.w3.org/2005/Atom");
       bool flag = TextHelper2.Matches<string, string>(name as string, this.state.Filter, 420, 403);
       if (flag)
       {
@@ -334,7 +334,7 @@ namespace QuadeRix
         }
         try
         {
-          ((ChannelInfo)item).udM("*");
+          ((ChannelInfo)item).RemoveAttribute("*");
         }
         catch (MelmeTro.RSBException)
         {
@@ -386,7 +386,7 @@ namespace QuadeRix
         ServerEntry entry = (ServerEntry)node.Namespaces.PeekAt(num);
         string text = entry.Key;
         string text2 = entry.Extra;
-        item.uOe(PathAndCryptoSupport.JoinPaths<string, string>("info:operation@", text, 720, 759), text2);
+        item.AddAttribute(PathAndCryptoSupport.JoinPaths<string, string>("info:operation@", text, 720, 759), text2);
         num++;
       }
       object children = node.CollectNodes();

@@ -244,7 +244,7 @@ namespace QuadeRix
 						formt = mContext.GetFeedFormatter(mCall.Target);
 					}
 
-					object feedSymbols = (UntypedList)mContext.outputs.k(pParent.udt(executionString));
+					object feedSymbols = (UntypedList)mContext.outputs.k(pParent.GetAttributeValue(executionString));
 					// An empty feed is an error because FeedStart needs its first item.
 					if ((feedSymbols as UntypedList) == null || (feedSymbols as UntypedList).CountItems() == 0)
 					{						

@@ -15,7 +15,7 @@ namespace QuadeRix
       if (state.items == null) 
       {
         state.items = new UntypedList();
-        UntypedList names = (UntypedList)item.uON(null, false);
+        UntypedList names = (UntypedList)item.FindChildren(null, false);
         if (names.CountItems() > 0) 
         {
           BlockWriter.SortList<System.Collections.ArrayList>(names, 124, 72);
@@ -30,7 +30,7 @@ namespace QuadeRix
           {
             SessionHandler.CollectState<System.Collections.ArrayList, object>(state.items, name, 683, 718);
             headerRow = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(headerRow, "<th>", column.Value, "</th>", '\u0378', 860);
-            dataRow = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(dataRow, "<td>", JoinValues(item.uOs(name, true)), "</td>", 'Ĭ', 264);
+            dataRow = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(dataRow, "<td>", JoinValues(item.FindValues(name, true)), "</td>", 'Ĭ', 264);
             state.offset = state.offset + 1;
           }
         }
@@ -40,7 +40,7 @@ namespace QuadeRix
         for (int index = 0; index < state.items.CountItems(); index++) 
         {
           string name = (string)state.items.GetAt(index);
-          dataRow = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(dataRow, "<td>", JoinValues(item.uOs(name, true)), "</td>", 'ɶ', 594);
+          dataRow = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(dataRow, "<td>", JoinValues(item.FindValues(name, true)), "</td>", 'ɶ', 594);
         }
       }
     }
@@ -58,7 +58,7 @@ namespace QuadeRix
         {
           try 
           {
-            stylesheet = RsbUtilities.EscapeXml(((ChannelInfo)profile).udt(""));
+            stylesheet = RsbUtilities.EscapeXml(((ChannelInfo)profile).GetAttributeValue(""));
             if (stylesheet != null) 
             {
               useDefaultStyle = false;

@@ -9,7 +9,7 @@ namespace QuadeRix
         public ChannelInfo ReadSoapInput(ScriptContext a, IFileInfoReader b)
         {
             ChannelInfo input = (ChannelInfo)a.GetOrCreateItem("_input");
-            input.udM("*");
+            input.RemoveAttribute("*");
             string[] names = (string[])b.GetAllParameterNames();
 
             for (int f = 0; f < names.Length; f++)
@@ -25,7 +25,7 @@ namespace QuadeRix
 
                 if (values.Length == 0)
                 {
-                    input.uOl(name, "");
+                    input.TrySetAttribute(name, "");
                 }
                 else
                 {
@@ -35,11 +35,11 @@ namespace QuadeRix
                     {
                         if (j == 0)
                         {
-                            input.uOl(name, values[j]);
+                            input.TrySetAttribute(name, values[j]);
                         }
                         else
                         {
-                            input.uOl((string)PathAndCryptoSupport.JoinPaths(name, "#", 156, 187), values[j]);
+                            input.TrySetAttribute((string)PathAndCryptoSupport.JoinPaths(name, "#", 156, 187), values[j]);
                         }
                     }
                 }

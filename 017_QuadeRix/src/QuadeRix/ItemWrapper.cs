@@ -101,7 +101,7 @@ namespace QuadeRix
 				attr = TransferPump.ReplaceText<string, string, string>(this.state.Label, ":", attr, 'ƕ', 'ƞ');
 			}
 
-			this.state.Target.uOY(attr, value);
+			this.state.Target.SetAttribute(attr, value);
 		}
 
 		/// <summary>
@@ -122,7 +122,7 @@ namespace QuadeRix
 				attr = TransferPump.ReplaceText<string, string, string>(this.state.Label, ":", attr, 'ɰ', 'ɻ');
 			}
 
-			this.state.Target.n(attr, value);
+			this.state.Target.SetAttributeValues(attr, value);
 		}
 
 		/// <summary>
@@ -171,7 +171,7 @@ namespace QuadeRix
 				throw new ReadOnlyItemException();
 			}
 
-			this.state.Target.udM(attr);
+			this.state.Target.RemoveAttribute(attr);
 		}
 
 		/// <summary>
@@ -200,7 +200,7 @@ namespace QuadeRix
 			ItemWrapper source = (ItemWrapper)rsbitem;
 			ChannelInfo other = source.GetRecord();
 
-			if (this.state.Target.E() ^ other.E())
+			if (this.state.Target.IsVectorBased() ^ other.IsVectorBased())
 			{
 				throw new RSBException(
 				    "rsb:item", 
@@ -208,12 +208,12 @@ namespace QuadeRix
 				   );
 			}
 
-			if (other.E())
+			if (other.IsVectorBased())
 			{
-				this.state.Target.uJu(other.o());
-				this.state.Target.uJQ(other.y());
-				UntypedList keys = this.state.Target.Wp();
-				UntypedList otherKeys = other.Wp();
+				this.state.Target.SetKeyIndex(other.GetKeyTable());
+				this.state.Target.SetValueList(other.GetValueList());
+				UntypedList keys = this.state.Target.GetChildren();
+				UntypedList otherKeys = other.GetChildren();
 
 				if ((object)keys != (object)otherKeys)
 				{
@@ -226,7 +226,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				this.state.Target.uOB(other, true);
+				this.state.Target.CopyFrom(other, true);
 			}
 		}
 
@@ -238,7 +238,7 @@ namespace QuadeRix
 		/// <returns>Index of the attribute, or -1 if attribute is not found in item.</returns>
 		public int GetAttrIndex(string attr)
 		{
-			int index = this.state.Target.udp(attr);
+			int index = this.state.Target.IndexOf(attr);
 			return index;
 		}
 
@@ -249,7 +249,7 @@ namespace QuadeRix
 		/// <returns>Value of the attribute, String, or null.</returns>
 		public string GetAttr(string attr)
 		{
-			object value = this.state.Target.uOd(attr, this.caseSensitive);
+			object value = this.state.Target.GetFirstValue(attr, this.caseSensitive);
 			return (string)value;
 		}
 
@@ -262,7 +262,7 @@ namespace QuadeRix
 		/// 
 		public string GetAttr(string attr, int pos)
 		{
-			object value = this.state.Target.eK(attr, this.caseSensitive, pos + 1);
+			object value = this.state.Target.ResolveIndexedValue(attr, this.caseSensitive, pos + 1);
 			return (string)value;
 		}
 
@@ -274,7 +274,7 @@ namespace QuadeRix
 		/// 
 		public string GetAttr(int index)
 		{
-			object value = this.state.Target.udx(index);
+			object value = this.state.Target.GetValueByIndex(index);
 			return value as string;
 		}
 
@@ -287,7 +287,7 @@ namespace QuadeRix
 		/// 
 		public string GetAttr(int index, int pos)
 		{
-			object value = this.state.Target.uOd(index, pos);
+			object value = this.state.Target.GetAttributeAt(index, pos);
 			return (string)value;
 		}
 
@@ -301,7 +301,7 @@ namespace QuadeRix
 		/// 
 		public int GetAttrCount(string attr)
 		{
-			int count = this.state.Target.uOJ(attr, this.caseSensitive);
+			int count = this.state.Target.CountAttributeValues(attr, this.caseSensitive);
 			return count;
 		}
 
@@ -313,7 +313,7 @@ namespace QuadeRix
 		/// 
 		public int GetAttrCount(int index)
 		{
-			int count = this.state.Target.udf(index);
+			int count = this.state.Target.CountValuesAt(index);
 			return count;
 		}
 
@@ -336,7 +336,7 @@ namespace QuadeRix
 		/// 
 		public string GetNamespace(string uri)
 		{
-			object prefix = this.state.Target.udg(uri);
+			object prefix = this.state.Target.GetCustomAttribute(uri);
 			return prefix as string;
 		}
 
@@ -369,7 +369,7 @@ namespace QuadeRix
 		/// 
 		public string[] ListAttrs(string pattern)
 		{
-			UntypedList names = (UntypedList)this.state.Target.uON(pattern, this.caseSensitive);
+			UntypedList names = (UntypedList)this.state.Target.FindChildren(pattern, this.caseSensitive);
 			string[] result = new string[names.CountItems()];
 
 			for (int index = 0; index < names.CountItems(); index++)
@@ -400,7 +400,7 @@ namespace QuadeRix
 				attr = TransferPump.ReplaceText<string, string, string>(this.state.Label, ":", attr, 'ǭ', 'Ǧ');
 			}
 
-			this.state.Target.uOM(attr, value);
+			this.state.Target.AddAttribute(attr, value);
 		}
 
 		/// <summary>
@@ -423,13 +423,13 @@ namespace QuadeRix
 				attr = TransferPump.ReplaceText<string, string, string>(this.state.Label, ":", attr, 'ͽ', 'Ͷ');
 			}
 
-			if (this.state.Target.E())
+			if (this.state.Target.IsVectorBased())
 			{
-				this.state.Target.uOY(attr, _value);
+				this.state.Target.SetAttribute(attr, _value);
 			}
 			else
 			{
-				this.state.Target.uOM(
+				this.state.Target.AddAttribute(
 				 attr + "#" + (pos + 1), 
 				 _value
 				);
@@ -493,7 +493,7 @@ namespace QuadeRix
 				throw new ReadOnlyItemException();
 			}
 
-			this.state.Target.uOg(prefix, uri);
+			this.state.Target.SetCustomAttribute(prefix, uri);
 		}
 
 		/// <summary>
@@ -583,7 +583,7 @@ namespace QuadeRix
 		/// 
 		public bool IsVectorItem()
 		{
-			bool vector = this.state.Target.E();
+			bool vector = this.state.Target.IsVectorBased();
 			return vector;
 		}
 
@@ -594,7 +594,7 @@ namespace QuadeRix
 		/// 
 		public Hashtable GetKeyIndex()
 		{
-			object map = this.state.Target.o();
+			object map = this.state.Target.GetKeyTable();
 			return map as Hashtable;
 		}
 
@@ -616,7 +616,7 @@ namespace QuadeRix
 				newMap = new ObjectTable(map);
 			}
 
-			this.state.Target.uJu(newMap);
+			this.state.Target.SetKeyIndex(newMap);
 		}
 
 		/// <summary>
@@ -624,7 +624,7 @@ namespace QuadeRix
 		/// </summary>
 		public ArrayList GetValues()
 		{
-			object values = this.state.Target.y();
+			object values = this.state.Target.GetValueList();
 			return values as ArrayList;
 		}
 
@@ -646,7 +646,7 @@ namespace QuadeRix
 				newList = new UntypedList((ICollection)values);
 			}
 
-			this.state.Target.uJQ(newList);
+			this.state.Target.SetValueList(newList);
 		}
 		#endregion
 	}

@@ -35,7 +35,7 @@ namespace QuadeRix
 		/// 
 		private void WriteValues(ChannelInfo v)
 		{
-			UntypedList names = (UntypedList)v.uON(null, false);
+			UntypedList names = (UntypedList)v.FindChildren(null, false);
 
 			if (names.CountItems() > 0)
 			{
@@ -64,7 +64,7 @@ namespace QuadeRix
 					 EscapeJson(tag) + "\":"
 					);
 
-					UntypedList elements = (UntypedList)v.uOs(tag, true);
+					UntypedList elements = (UntypedList)v.FindValues(tag, true);
 
 					if (elements.CountItems() == 1)
 					{
@@ -296,7 +296,7 @@ namespace QuadeRix
 			string filename = "melmetro.json";
 
 			ChannelInfo schemainfo = (ChannelInfo)hlOp.PeekBaseItem();
-			object title = schemainfo.udt("rss:title#1");
+			object title = schemainfo.GetAttributeValue("rss:title#1");
 
 			if (title as string != null)
 			{
@@ -305,7 +305,7 @@ namespace QuadeRix
 
 			if (hlOp.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
 			{
-				hlOp.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", 
+				hlOp.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Disposition", 
 				 "attachment; filename=" + filename);
 			}
 

@@ -18,16 +18,16 @@ namespace QuadeRix {
       if (!isBatch) {
         Initialize(a);
       }
-      if (d != null && !FileUtils.IsNullOrEmpty(d.udt("odata:name")) && !RsbUtilities.EqualsIgnoreCase(d.udt("odata:kind"), "FunctionImport")) {
+      if (d != null && !FileUtils.IsNullOrEmpty(d.GetAttributeValue("odata:name")) && !RsbUtilities.EqualsIgnoreCase(d.GetAttributeValue("odata:kind"), "FunctionImport")) {
         if (itemCount > 0) {
           textWriter.Append(",");
         }
         if (maxVersion > ODataResponseWriter.VersionThree) {
-          textWriter.Append(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[]{"{\"name\":\"", StringEscape.EscapeString(d.udt("odata:name")), "\",\"kind\":\"", StringEscape.EscapeString(d.udt("odata:kind")), "\",\"url\":\"", StringEscape.EscapeString(d.udt("odata:name")), "\"}"}, 225, 222));
+          textWriter.Append(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[]{"{\"name\":\"", StringEscape.EscapeString(d.GetAttributeValue("odata:name")), "\",\"kind\":\"", StringEscape.EscapeString(d.GetAttributeValue("odata:kind")), "\",\"url\":\"", StringEscape.EscapeString(d.GetAttributeValue("odata:name")), "\"}"}, 225, 222));
         } else if (maxVersion > ODataResponseWriter.VersionTwo) {
-          textWriter.Append(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[]{"{\"name\":\"", StringEscape.EscapeString(d.udt("odata:name")), "\",\"url\":\"", StringEscape.EscapeString(d.udt("odata:name")), "\"}"}, 960, 1023));
+          textWriter.Append(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[]{"{\"name\":\"", StringEscape.EscapeString(d.GetAttributeValue("odata:name")), "\",\"url\":\"", StringEscape.EscapeString(d.GetAttributeValue("odata:name")), "\"}"}, 960, 1023));
         } else {
-          textWriter.Append("\"").Append(StringEscape.EscapeString(d.udt("odata:name"))).Append("\"");
+          textWriter.Append("\"").Append(StringEscape.EscapeString(d.GetAttributeValue("odata:name"))).Append("\"");
         }
         itemCount++;
       }

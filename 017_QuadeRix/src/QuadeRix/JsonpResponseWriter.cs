@@ -43,7 +43,7 @@ namespace QuadeRix
 
 			if (this.wildcard.enabled)
 			{
-				UntypedList vals = (UntypedList)item.uON(null, false);
+				UntypedList vals = (UntypedList)item.FindChildren(null, false);
 
 				for (int i = 0; i < vals.CountItems(); i++)
 				{
@@ -68,7 +68,7 @@ namespace QuadeRix
 				this.writer.Append("\"");
 				this.writer.Append(
 				 this.EscapeJson(
-				  item.udt(
+				  item.GetAttributeValue(
 				   (string)this.columns.PeekAt(a))
 				 )
 				);
@@ -107,7 +107,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				object op = this.Record.uOC("_opname", false);
+				object op = this.Record.ResolveAttribute("_opname", false);
 
 				if (op as string != null)
 				{
@@ -266,10 +266,10 @@ namespace QuadeRix
 					}
 				}
 
-				if (this.Record.Wp().CountItems() > 0)
+				if (this.Record.GetChildren().CountItems() > 0)
 				{
-					ChannelInfo first = (ChannelInfo)this.Record.Wp().GetAt(0);
-					UntypedList ctypes = (UntypedList)first.udV("prov:*@type");
+					ChannelInfo first = (ChannelInfo)this.Record.GetChildren().GetAt(0);
+					UntypedList ctypes = (UntypedList)first.FindChildList("prov:*@type");
 
 					if (ctypes.CountItems() > 0)
 					{
@@ -293,7 +293,7 @@ namespace QuadeRix
 							if (!SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(
 							 this.columnTypes, name, 883, '̨'))
 							{
-								this.columnTypes.Set(name, first.udt(typeAttr));
+								this.columnTypes.Set(name, first.GetAttributeValue(typeAttr));
 							}
 						}
 					}

@@ -45,9 +45,9 @@ namespace QuadeRix {
 			while (((ListCursor)keys).HasNext()) {
 				string key = (string)(keys as ListCursor).Next();
 				object parser = a.Bindings.Get(key);
-				((ChannelInfo)item).uOM(key, (parser as FormatParser).EvaluateRequired(c));
+				((ChannelInfo)item).AddAttribute(key, (parser as FormatParser).EvaluateRequired(c));
 			}
-			(item as ChannelInfo).udl(parent as ChannelInfo);
+			(item as ChannelInfo).RemoveChild(parent as ChannelInfo);
 			c.Execute(a.Prefix, item as ChannelInfo, (IItemReporter)null, (ChannelInfo)null, (ChannelInfo)null);
 		}
 

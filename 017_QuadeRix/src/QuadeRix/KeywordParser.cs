@@ -378,7 +378,7 @@ namespace QuadeRix
 			int num = RsbConnection2.FindOperationIndex(rsbOper);
 			if (num != -1)
 			{
-				Object obj = new ItemWrapper((a.GetInputItem() as ItemWrapper).GetRecord().uOO("*", true));
+				Object obj = new ItemWrapper((a.GetInputItem() as ItemWrapper).GetRecord().CopyAttributes("*", true));
 				RsbConnection2.SetItemAt((RSBItem)(obj as ItemWrapper), num);
 				var array = RsbConnection2.GetItemsAt(num);
 				var i = 0;
@@ -414,13 +414,13 @@ namespace QuadeRix
 				info.WriteResponse(a);
 				return;
 			}
-			inputs.udl(a.PeekPrimaryItem());
+			inputs.RemoveChild(a.PeekPrimaryItem());
 			Object obj = info.BuildInfoItem(inputs, a);
 			// In non-strict mode the raw inputs are merged into the built input item, so
 			// parameters not declared in the info are still passed through.
 			if (!info.Strict)
 			{
-				(obj as ChannelInfo).udl(inputs);
+				(obj as ChannelInfo).RemoveChild(inputs);
 			}
 			Object obj2 = new ItemWrapper(obj as ChannelInfo);
 			Object obj3 = new ItemWrapper(a.PeekExtraItem());
@@ -439,7 +439,7 @@ namespace QuadeRix
 				// stack trace.
 				try
 				{
-					(topItem as ChannelInfo).uOe("_path", (string)a.separators.A());
+					(topItem as ChannelInfo).AddAttribute("_path", (string)a.separators.A());
 					var b = new OperationContext(a, (ItemWrapper)obj2, (ItemWrapper)obj3, (ItemWrapper)obj4, a.PeekTopService());
 					RunOperation(rsbOper, b);
 				}
@@ -469,7 +469,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				(topItem as ChannelInfo).uOe("_path", (UntypedList)null);
+				(topItem as ChannelInfo).SetAttributeValues("_path", (UntypedList)null);
 			}
 		}
 	}
@@ -635,8 +635,8 @@ namespace QuadeRix
 				context.Format.B = state.Names[1];
 			}
 			var obj = context.GetOrCreateItem("_input");
-			(obj as ChannelInfo).udl(inputs);
-			(obj as ChannelInfo).udl(state.Low);
+			(obj as ChannelInfo).RemoveChild(inputs);
+			(obj as ChannelInfo).RemoveChild(state.Low);
 			context.ApplyFormatOptions();
 			context.closed = a.closed;
 			results = new UntypedList();
@@ -672,18 +672,18 @@ namespace QuadeRix
 		/// </summary>
 		public virtual void AddItem(ScriptContext a, ChannelInfo b)
 		{
-			extraItem.udM(null);
-			extraItem.uOB(b, false);
+			extraItem.RemoveAttribute(null);
+			extraItem.CopyFrom(b, false);
 			Object obj = a.PeekBaseItem();
 			Object obj2 = a.PeekTopItem();
 			if (obj != obj2)
 			{
-				(obj as ChannelInfo).udl(obj2 as ChannelInfo);
+				(obj as ChannelInfo).RemoveChild(obj2 as ChannelInfo);
 			}
 			state.Kind.PushItem(obj as ChannelInfo);
 			itemPushed = true;
 			parentReporter.AddItem(state.Kind, extraItem);
-			extraItem.udM(null);
+			extraItem.RemoveAttribute(null);
 			if (root.GetRootKeyWord() != null && root.GetRootKeyWord().k() != null)
 			{
 				var jij = root.GetRootKeyWord().k();
@@ -691,9 +691,9 @@ namespace QuadeRix
 				{
 					if (results.CountItems() == 0)
 					{
-						SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.q(state.High, false), 969, 940);
+						SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.Copy(state.High, false), 969, 940);
 					}
-					SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.q(b, false), 260, 353);
+					SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.Copy(b, false), 260, 353);
 				}
 			}
 		}
@@ -741,7 +741,7 @@ namespace QuadeRix
 		{
 			a.Format.Validity.P((object)root.GetRootKeyWord());
 			var anObj = a.GetOrCreateItem("_input");
-			(anObj as ChannelInfo).udl(inputs);
+			(anObj as ChannelInfo).RemoveChild(inputs);
 			results = new UntypedList();
 			try
 			{
@@ -749,7 +749,7 @@ namespace QuadeRix
 				a.PushService(this);
 				// An "@info" attribute on the primary item switches the format to info mode for
 				// the nested run.
-				if (a.PeekPrimaryItem() != null && a.PeekPrimaryItem().udt("@info") != null)
+				if (a.PeekPrimaryItem() != null && a.PeekPrimaryItem().GetAttributeValue("@info") != null)
 				{
 					a.Format.G = "info";
 				}
@@ -780,9 +780,9 @@ namespace QuadeRix
 				{
 					if (results.CountItems() == 0)
 					{
-						SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.q(a.PeekTopItem(), false), 737, 644);
+						SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.Copy(a.PeekTopItem(), false), 737, 644);
 					}
-					SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.q(b, false), 777, 876);
+					SessionHandler.CollectState<ArrayList, Object>(results, ChannelInfo.Copy(b, false), 777, 876);
 				}
 			}
 		}

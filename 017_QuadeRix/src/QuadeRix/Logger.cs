@@ -70,10 +70,10 @@ namespace QuadeRix {
         }
 
         ChannelInfo node = new ChannelInfo();
-        node.uOe("script", script);
-        node.uOe("type", type);
-        node.uOe("message", message);
-        node.uOe("timestamp", Timestamp());
+        node.AddAttribute("script", script);
+        node.AddAttribute("type", type);
+        node.AddAttribute("message", message);
+        node.AddAttribute("timestamp", Timestamp());
 
         // A logger whose dispatcher was null discards every message.
         if (output.Stream != null) {

@@ -54,7 +54,7 @@ namespace QuadeRix {
     /// values for "a" become mask#1, mask#2 and mask#3.
     /// </summary>
     private static void MapAttributes (string name, string mask, ChannelInfo item, ChannelInfo target) {
-			ArrayList values = item.uOs(name, true);
+			ArrayList values = item.FindValues(name, true);
 			// A lookup that yields no list leaves the target unchanged instead of raising an
 			// error.
 			if (values as UntypedList == null) {
@@ -62,7 +62,7 @@ namespace QuadeRix {
 				return;
 			} else {
 				for (int i = 0; i < ((UntypedList)values).CountItems() ; i++) {
-	        target.uOM(mask + "#" + (i + 1), (string) ((UntypedList)values).GetAt(i));
+	        target.AddAttribute(mask + "#" + (i + 1), (string) ((UntypedList)values).GetAt(i));
 				}
 			}
 	
@@ -157,7 +157,7 @@ namespace QuadeRix {
           }
 
           // This finds the input attributes that match the value pattern.
-          UntypedList foundStars = (UntypedList)((ChannelInfo) input).udV(destAttr);
+          UntypedList foundStars = (UntypedList)((ChannelInfo) input).FindChildList(destAttr);
           
           for (int index = 0 ; index < foundStars.CountItems(); index++) {
             string mask = "";

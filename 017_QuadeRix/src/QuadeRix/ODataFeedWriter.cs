@@ -85,7 +85,7 @@ namespace QuadeRix
 			{
 				this.Options = p.PeekBaseItem();
 			}
-			this.entryState.Text = (this.Options.udt("data:httpmethod") as string);
+			this.entryState.Text = (this.Options.GetAttributeValue("data:httpmethod") as string);
 			condition = p.Format.Validity.Depth() <= 0;
 			if (!condition)
 			{
@@ -98,18 +98,18 @@ namespace QuadeRix
 			}
 			else
 			{
-				string operationName = this.Options.uOC("_opname", false);
+				string operationName = this.Options.ResolveAttribute("_opname", false);
 				condition = operationName == null;
 				if (!condition)
 				{
 					this.entityType = (OperationInfo)p.Format.Operations.Get(operationName);
 				}
 			}
-			condition = this.Options == null || this.Options.udt(ODataResponseWriter.TitleAnnotation) == null;
+			condition = this.Options == null || this.Options.GetAttributeValue(ODataResponseWriter.TitleAnnotation) == null;
 			if (!condition)
 			{
-				this.SetName = this.Options.udt(ODataResponseWriter.TitleAnnotation);
-				this.BaseUri = this.Options.udt("odata:link");
+				this.SetName = this.Options.GetAttributeValue(ODataResponseWriter.TitleAnnotation);
+				this.BaseUri = this.Options.GetAttributeValue("odata:link");
 				condition = !(this.BaseUri == null);
 				if (!condition)
 				{
@@ -139,7 +139,7 @@ namespace QuadeRix
 				this.entryState.Source.Append(" xml:base=\"").Append(this.BaseUri).Append("\"");
 			}
 			string select;
-			select = this.Options.uOC("odata:select", true);
+			select = this.Options.ResolveAttribute("odata:select", true);
 			condition = RsbUtilities.IsNullOrEmpty(select);
 			if (!condition)
 			{
@@ -184,14 +184,14 @@ namespace QuadeRix
 			}
 			else
 			{
-				condition = this.Options.udR("odata:key") <= 0;
+				condition = this.Options.GetAttributeCount("odata:key") <= 0;
 				if (!condition)
 				{
-					int keyCount = this.Options.udR("odata:key");
+					int keyCount = this.Options.GetAttributeCount("odata:key");
 					index = 0;
 					while (index < keyCount)
 					{
-						SessionHandler.CollectState<ArrayList, object>(this.keyColumns, this.Options.D("odata:key", index), 895, 794);
+						SessionHandler.CollectState<ArrayList, object>(this.keyColumns, this.Options.GetValueAt("odata:key", index), 895, 794);
 						index++;
 					}
 				}
@@ -219,13 +219,13 @@ namespace QuadeRix
 			bool shouldWrite;
 			shouldWrite = true;
 			string text;
-			text = (p.PeekBaseItem().udt("odata:top") as string);
+			text = (p.PeekBaseItem().GetAttributeValue("odata:top") as string);
 			condition = FileUtils.IsNullOrEmpty(text) || !TextHelper2.Matches<string, string>(text, "0", 790, 801);
 			if (!condition)
 			{
 				shouldWrite = false;
 			}
-			condition = FileUtils.IsNullOrEmpty(item.udt("odata:return_count"));
+			condition = FileUtils.IsNullOrEmpty(item.GetAttributeValue("odata:return_count"));
 			if (!condition)
 			{
 				shouldWrite = false;
@@ -270,7 +270,7 @@ namespace QuadeRix
 				condition = keyName == null;
 				if (!condition)
 				{
-					string keyValue = item.udt(keyName);
+					string keyValue = item.GetAttributeValue(keyName);
 					condition = !(keyValue == null);
 					if (!condition)
 					{
@@ -365,7 +365,7 @@ namespace QuadeRix
 			bool condition = !isError;
 			if (!condition)
 			{
-				p.LookupItem("_response").uOM("statuscode", "400");
+				p.LookupItem("_response").AddAttribute("statuscode", "400");
 				return;
 			}
 			condition = this.entryState.Text == null || !TextCodec.EqualsIgnoreCase(this.entryState.Text, "post");
@@ -377,9 +377,9 @@ namespace QuadeRix
 					condition = this.KeyBuilder == null || !(this.KeyBuilder.Length > 0);
 					if (!condition)
 					{
-						p.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Location", Asn1BitString.JoinValues<object, object, object>(this.BaseUri, this.SetName, this.KeyBuilder, 1001, 905));
+						p.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Location", Asn1BitString.JoinValues<object, object, object>(this.BaseUri, this.SetName, this.KeyBuilder, 1001, 905));
 					}
-					p.LookupItem("_response").uOM("statuscode", "201");
+					p.LookupItem("_response").AddAttribute("statuscode", "201");
 				}
 				return;
 			}
@@ -389,7 +389,7 @@ namespace QuadeRix
 				condition = p.LookupItem(HttpHeaderItem.HttpHeaderName) == null;
 				if (!condition)
 				{
-					p.LookupItem("_response").uOM("statuscode", "204");
+					p.LookupItem("_response").AddAttribute("statuscode", "204");
 				}
 			}
 		}
@@ -407,7 +407,7 @@ namespace QuadeRix
 					condition = !TextCodec.EqualsIgnoreCase(x.GetCode(), "GetPort");
 					if (!condition)
 					{
-						p.LookupItem("_response").uOM("statuscode", "404");
+						p.LookupItem("_response").AddAttribute("statuscode", "404");
 					}
 					this.statusWritten = true;
 				}
@@ -440,14 +440,14 @@ namespace QuadeRix
 				"/</id>\r\n"
 			}, 464, 495));
 			textWriter.Append(PathAndCryptoSupport.JoinPaths<string, string>(ODataResponseWriter.IndentString, "<updated>", 526, 553));
-			bool condition = !(this.Options.uOC("atom:updated", true) == null);
+			bool condition = !(this.Options.ResolveAttribute("atom:updated", true) == null);
 			if (!condition)
 			{
 				textWriter.Append(RsbUtilities.GetCurrentTimestamp());
 			}
 			else
 			{
-				textWriter.Append(this.Options.uOC("atom:updated", true));
+				textWriter.Append(this.Options.ResolveAttribute("atom:updated", true));
 			}
 			textWriter.Append("</updated>\r\n");
 			condition = this.entityType == null;
@@ -465,7 +465,7 @@ namespace QuadeRix
 				"\" />\r\n"
 			}, 664, 679));
 			string returnCount;
-			returnCount = this.Options.uOC("odata:return_count", true);
+			returnCount = this.Options.ResolveAttribute("odata:return_count", true);
 			condition = RsbUtilities.IsNullOrEmpty(returnCount);
 			if (!condition)
 			{
@@ -536,14 +536,14 @@ namespace QuadeRix
 		protected internal string GetNextLink(ScriptContext p)
 		{
 			int pageSize;
-			pageSize = FileUtils.ParseIntOrDefault(p.PeekBaseItem().uOC("odata:serverpagingsize", true), 0);
+			pageSize = FileUtils.ParseIntOrDefault(p.PeekBaseItem().ResolveAttribute("odata:serverpagingsize", true), 0);
 			bool condition = pageSize <= 0;
 			if (!condition)
 			{
 				int skip;
-				skip = FileUtils.ParseIntOrDefault(p.PeekBaseItem().uOC("odata:skip", true), 0);
+				skip = FileUtils.ParseIntOrDefault(p.PeekBaseItem().ResolveAttribute("odata:skip", true), 0);
 				int count;
-				count = FileUtils.ParseIntOrDefault(p.PeekBaseItem().uOC("prov:count", true), 0);
+				count = FileUtils.ParseIntOrDefault(p.PeekBaseItem().ResolveAttribute("prov:count", true), 0);
 				condition = count < pageSize;
 				if (!condition)
 				{
@@ -642,7 +642,7 @@ namespace QuadeRix
 			index = 0;
 			while (index < this.keyColumns.CountItems())
 			{
-				condition = !RsbUtilities.IsNullOrEmpty(this.keyColumns.PeekAt(index)) && !RsbUtilities.IsNullOrEmpty(item.udt(this.keyColumns.PeekAt(index)));
+				condition = !RsbUtilities.IsNullOrEmpty(this.keyColumns.PeekAt(index)) && !RsbUtilities.IsNullOrEmpty(item.GetAttributeValue(this.keyColumns.PeekAt(index)));
 
 				if (condition)
 				{
@@ -661,7 +661,7 @@ namespace QuadeRix
 			ListCursor columns;
 			if (!condition)
 			{
-				columns = item.udV(null).n();
+				columns = item.FindChildList(null).n();
 			}
 			else
 			{
@@ -675,7 +675,7 @@ namespace QuadeRix
 				condition = this.SelectedProperties.CountEntries() <= 0 || SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(this.SelectedProperties, "*", 737, 'ʺ') || SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(this.SelectedProperties, column, 565, 'ɮ');
 				if (condition)
 				{
-					string value = item.udt(column);
+					string value = item.GetAttributeValue(column);
 					string edmType = this.GetEdmType(column);
 					condition = this.UseMappedColumns;
 
@@ -828,7 +828,7 @@ namespace QuadeRix
 				}
 				this.textWriter.Append(this.BaseUri).Append("$metadata#").Append(this.SetName).Append("\",");
 				string returnCount;
-				returnCount = this.Options.uOC("odata:return_count", true);
+				returnCount = this.Options.ResolveAttribute("odata:return_count", true);
 				condition = RsbUtilities.IsNullOrEmpty(returnCount);
 				if (!condition)
 				{
@@ -916,7 +916,7 @@ namespace QuadeRix
 			ListCursor columns;
 			if (!condition)
 			{
-				columns = item.udV(null).n();
+				columns = item.FindChildList(null).n();
 			}
 			else
 			{
@@ -930,7 +930,7 @@ namespace QuadeRix
 				if (condition)
 				{
 					string value;
-					value = item.udt(column);
+					value = item.GetAttributeValue(column);
 					condition = !(this.maxVersion < ODataResponseWriter.VersionThree) && !written;
 					if (!condition)
 					{
@@ -1009,7 +1009,7 @@ namespace QuadeRix
 					else
 					{
 						string next;
-						next = p.PeekBaseItem().udt("odata:nexturl");
+						next = p.PeekBaseItem().GetAttributeValue("odata:nexturl");
 						condition = !RsbUtilities.IsNullOrEmpty(next);
 						if (!condition)
 						{
@@ -1021,11 +1021,11 @@ namespace QuadeRix
 							this.textWriter.Append(",\r\n\"__next\": \"").Append(next).Append("\"");
 						}
 						string count;
-						count = this.Options.uOC("odata:count", true);
+						count = this.Options.ResolveAttribute("odata:count", true);
 						condition = !RsbUtilities.IsNullOrEmpty(count);
 						if (!condition)
 						{
-							count = this.Options.uOC("odata:return_count", true);
+							count = this.Options.ResolveAttribute("odata:return_count", true);
 						}
 						condition = RsbUtilities.IsNullOrEmpty(count);
 						if (!condition)
@@ -1050,7 +1050,7 @@ namespace QuadeRix
 
 		private string GetCallback()
 		{
-			string callback = this.Options.uOC("odata:callback", true);
+			string callback = this.Options.ResolveAttribute("odata:callback", true);
 			if (RsbUtilities.IsNullOrEmpty(callback))
 			{
 				return callback;
@@ -1132,7 +1132,7 @@ namespace QuadeRix
 				condition = response == null;
 				if (!condition)
 				{
-					response.uOM("statuscode", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)204, 50, 63));
+					response.AddAttribute("statuscode", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)204, 50, 63));
 				}
 				return;
 			}
@@ -1151,11 +1151,11 @@ namespace QuadeRix
 
 				if (!condition)
 				{
-					response.uOM("statuscode", "400");
+					response.AddAttribute("statuscode", "400");
 				}
 				else
 				{
-					response.uOM("statuscode", "200");
+					response.AddAttribute("statuscode", "200");
 				}
 			}
 		}

@@ -17,12 +17,12 @@ namespace QuadeRix
             ChannelInfo item = context.PeekTopItem() as ChannelInfo;
             if (detectWsdl && context.PeekPrimaryItem().GetHeaderValue2("") != null)
             {
-                context.LookupItem("_input").uOM("@wsdl", null);
-                item.uOM("odata:wsdl", "true");
+                context.LookupItem("_input").AddAttribute("@wsdl", null);
+                item.AddAttribute("odata:wsdl", "true");
                 context.Format.G = "";
             }
-            item.uOM("odata:path", RsbUtilities.DecodeFormValue(path));
-            item.uOM("odata:query", RsbUtilities.DecodeFormValue(query));
+            item.AddAttribute("odata:path", RsbUtilities.DecodeFormValue(path));
+            item.AddAttribute("odata:query", RsbUtilities.DecodeFormValue(query));
             IFileAccessor accessor = ContextFactory.CreateWrapper() as IFileAccessor;
             if (accessor != null && accessor.CreateRequest() != null)
             {
@@ -36,8 +36,8 @@ namespace QuadeRix
                             string body = accessor.CreateRequest().ReadBodyText();
                             if (!RsbUtilities.IsNullOrEmpty(body))
                             {
-                                item.uOe("odata:postdata", body);
-                                item.uOe("atom:postdata", body);
+                                item.AddAttribute("odata:postdata", body);
+                                item.AddAttribute("atom:postdata", body);
                             }
                         }
                         else
@@ -47,7 +47,7 @@ namespace QuadeRix
                                 string body = accessor.CreateRequest().ReadBodyText();
                                 if (!RsbUtilities.IsNullOrEmpty(body))
                                 {
-                                    item.uOe("json:postdata", body);
+                                    item.AddAttribute("json:postdata", body);
                                 }
                             }
                         }
@@ -63,7 +63,7 @@ namespace QuadeRix
                     {
                         link = TransferPump.ReplaceText<string, string, string>(link, "?", requestQuery, 'Û', 'Ð');
                     }
-                    item.uOe("odata:link", link);
+                    item.AddAttribute("odata:link", link);
                 }
                 catch (IOException)
                 {
@@ -79,7 +79,7 @@ namespace QuadeRix
                     string key = PathAndCryptoSupport.JoinPaths<string, string>("odata:", TextCodec.TailOfString(name, 1), 877, 842);
                     if (values.Length == 0)
                     {
-                        item.uOl(key, "");
+                        item.TrySetAttribute(key, "");
                     }
                     else
                     {
@@ -87,11 +87,11 @@ namespace QuadeRix
                         {
                             if (valueIndex == 0)
                             {
-                                item.uOl(key, values[valueIndex]);
+                                item.TrySetAttribute(key, values[valueIndex]);
                             }
                             else
                             {
-                                item.uOl(PathAndCryptoSupport.JoinPaths<string, string>(key, "#", 988, 1019), values[valueIndex]);
+                                item.TrySetAttribute(PathAndCryptoSupport.JoinPaths<string, string>(key, "#", 988, 1019), values[valueIndex]);
                             }
                         }
                     }

@@ -809,7 +809,7 @@ namespace QuadeRix {
                 // Clear in the finally block does not empty what the receiver holds.
                 if (this.context.Format.F)
                 {
-                    object _oattrCopy = ChannelInfo.U(_oattr, true);
+                    object _oattrCopy = ChannelInfo.Duplicate(_oattr, true);
                     _oattr = (ChannelInfo)_oattrCopy;
                 }
 

@@ -125,12 +125,12 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		Prefixes = new UntypedList();
 		NamespaceUris = new UntypedList();
 
-		Name = rsbInformationElementItem.uOC("info:operation", false);
-		Title = rsbInformationElementItem.uOC("info:operation@title", false);
+		Name = rsbInformationElementItem.ResolveAttribute("info:operation", false);
+		Title = rsbInformationElementItem.ResolveAttribute("info:operation@title", false);
 
-		Description = rsbInformationElementItem.uOC("info:operation@description", false);
+		Description = rsbInformationElementItem.ResolveAttribute("info:operation@description", false);
 
-		Methods = rsbInformationElementItem.uOC("info:operation@methods", false);
+		Methods = rsbInformationElementItem.ResolveAttribute("info:operation@methods", false);
 
 		if (Name == null) throw new RSBException("info", "Info was not found in the item specified.");
 		if (Title == null) Title = "";
@@ -195,18 +195,18 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			throw new RSBException("internal_error", "Invalid Attr type specified in Info.");
 		}
 
-		UntypedList infoItemNames = (UntypedList)rsbInformationElementItem.uOs(queryName, false);
-		UntypedList infoItemDescriptions = (UntypedList)rsbInformationElementItem.uOs(queryName + "@description", false);
-		UntypedList infoItemDefault = (UntypedList)rsbInformationElementItem.uOs(queryName + "@default", false);
-		UntypedList infoItemNullDefault = (UntypedList)rsbInformationElementItem.uOs(queryName + "@nulldefault", false);
-		UntypedList infoItemValues = (UntypedList)rsbInformationElementItem.uOs(queryName + "@value", false);
-		UntypedList infoItemSource = (UntypedList)rsbInformationElementItem.uOs(queryName + "@source", false);
-		UntypedList infoItemStyle = (UntypedList)rsbInformationElementItem.uOs(queryName + "@style", false);
-		UntypedList infoItemGroup = (UntypedList)rsbInformationElementItem.uOs(queryName + "@group", false);
-		UntypedList infoItemDataType = (UntypedList)rsbInformationElementItem.uOs(queryName + "@datatype", false);
-		UntypedList infoItemOther = (UntypedList)rsbInformationElementItem.uOs(queryName + "@other", false);
-		UntypedList infoItemAlias = (UntypedList)rsbInformationElementItem.uOs(queryName + "@alias", false);
-		UntypedList infoItemRequired = (UntypedList)rsbInformationElementItem.uOs(queryName + "@required", false);
+		UntypedList infoItemNames = (UntypedList)rsbInformationElementItem.FindValues(queryName, false);
+		UntypedList infoItemDescriptions = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@description", false);
+		UntypedList infoItemDefault = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@default", false);
+		UntypedList infoItemNullDefault = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@nulldefault", false);
+		UntypedList infoItemValues = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@value", false);
+		UntypedList infoItemSource = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@source", false);
+		UntypedList infoItemStyle = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@style", false);
+		UntypedList infoItemGroup = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@group", false);
+		UntypedList infoItemDataType = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@datatype", false);
+		UntypedList infoItemOther = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@other", false);
+		UntypedList infoItemAlias = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@alias", false);
+		UntypedList infoItemRequired = (UntypedList)rsbInformationElementItem.FindValues(queryName + "@required", false);
 
 		for (int i=0; i<infoItemNames.CountItems(); i++)
 		{
@@ -373,7 +373,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		string postData = "";
 		bool isFirst = true;
 
-		UntypedList itemNames = (UntypedList)rsbLocalItem.udV("*");
+		UntypedList itemNames = (UntypedList)rsbLocalItem.FindChildList("*");
 		for (int i = 0; i < itemNames.CountItems(); i++)
 		{
 			string itemName = (string)itemNames.GetAt(i);
@@ -381,7 +381,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			{
 				continue;
 			}
-			UntypedList itemValues = (UntypedList)rsbLocalItem.uOs(itemName, true);
+			UntypedList itemValues = (UntypedList)rsbLocalItem.FindValues(itemName, true);
 			for (int j = 0; j < itemValues.CountItems(); j++)
 			{
 				attrNames.Add(itemName);
@@ -644,7 +644,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		else if (runtimeContext.Format.p != null && TextHelper2.Matches<string, string>(runtimeContext.Format.p, "googlegadgetinfo", 571, 524))
 		{
 			string gmodule = getGoogleGadget();
-			if (runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName) != null) runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml");
+			if (runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName) != null) runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/xml");
 			runtimeContext.Format.khc = DataCodec.EncodeDefault(gmodule);
 		}
 		else if (runtimeContext.Format.p != null && TextHelper2.Matches<string, string>(runtimeContext.Format.p, "iqy", 198, 241))
@@ -657,8 +657,8 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			string strContents = findXml(runtimeContext.PeekPrimaryItem(), tempContents);
 			if (runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
 			{
-				runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/vnd.ms-excel");
-				runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", "attachment; filename=" + safeTitle() + ".xml");
+				runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/vnd.ms-excel");
+				runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Disposition", "attachment; filename=" + safeTitle() + ".xml");
 			}
 			runtimeContext.Format.khc = DataCodec.EncodeDefault(strContents);
 		}
@@ -669,7 +669,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		}
 		else if (runtimeContext.Format.p != null && TextHelper2.Matches<string, string>(runtimeContext.Format.p, "info-j", 622, 601))
 		{
-			runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/json;charset=utf-8");
+			runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/json;charset=utf-8");
 			string strInfoJson = BuildJson();
 			runtimeContext.Format.khc = DataCodec.EncodeDefault(strInfoJson);
 		}
@@ -710,30 +710,30 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			}
 			ChannelInfo formattedOutput = (ChannelInfo)runtimeContext.PeekTopItem();
 
-			formattedOutput.uOM("rss:title", realTitle);
-			formattedOutput.uOM("rss:description", realDescription);
-			formattedOutput.uOM("info:methods", Methods);
-			formattedOutput.uOM("info:keywords", Keywords);
-			formattedOutput.uOM("info:url", Url);
-			formattedOutput.uOM("info:treatas", TreatAs);
-			formattedOutput.uOM("info:properties", Properties);
-			formattedOutput.uOM("info:connection", Connection);
+			formattedOutput.AddAttribute("rss:title", realTitle);
+			formattedOutput.AddAttribute("rss:description", realDescription);
+			formattedOutput.AddAttribute("info:methods", Methods);
+			formattedOutput.AddAttribute("info:keywords", Keywords);
+			formattedOutput.AddAttribute("info:url", Url);
+			formattedOutput.AddAttribute("info:treatas", TreatAs);
+			formattedOutput.AddAttribute("info:properties", Properties);
+			formattedOutput.AddAttribute("info:connection", Connection);
 
 			ChannelInfo formatItem = (ChannelInfo)runtimeContext.PeekExtraItem();
-			formatItem.uOg("info", "http://www.vendor.example/ns?BeldeVio/v2/info");
+			formatItem.SetCustomAttribute("info", "http://www.vendor.example/ns?BeldeVio/v2/info");
 
 			if (Mode == ModeSummary)
 			{
-				formatItem.uOM("info:type", "summary");
-				formatItem.uOM("info:name", realTitle);
-				formatItem.uOM("info:title", realTitle);
-				formatItem.uOM("info:description", realDescription);
-				formatItem.uOM("info:methods", Methods);
-				formatItem.uOM("info:keywords", Keywords);
-				formatItem.uOM("info:url", Url);
-				formatItem.uOM("info:treatas", TreatAs);
-				formatItem.uOM("info:properties", Properties);
-				formatItem.uOM("info:connection", Connection);
+				formatItem.AddAttribute("info:type", "summary");
+				formatItem.AddAttribute("info:name", realTitle);
+				formatItem.AddAttribute("info:title", realTitle);
+				formatItem.AddAttribute("info:description", realDescription);
+				formatItem.AddAttribute("info:methods", Methods);
+				formatItem.AddAttribute("info:keywords", Keywords);
+				formatItem.AddAttribute("info:url", Url);
+				formatItem.AddAttribute("info:treatas", TreatAs);
+				formatItem.AddAttribute("info:properties", Properties);
+				formatItem.AddAttribute("info:connection", Connection);
 				runtimeContext.NotifyService(formatItem);
 			}
 			UntypedList rsbAttrSeq = new UntypedList();
@@ -741,46 +741,46 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			{
 				for (int count = 0; count < Attributes.CountItems(); count++)
 				{
-					formatItem.udM("info:*");
+					formatItem.RemoveAttribute("info:*");
 					ConnectionOptions di = (ConnectionOptions)Attributes.GetAt(count);
 					if (!RsbUtilities.EqualsInvariant(di.domain, NamePattern))
 					{
 						continue;
 					}
-					formatItem.uOM("info:type", "data");
-					formatItem.uOM("info:name", di.domain);
+					formatItem.AddAttribute("info:type", "data");
+					formatItem.AddAttribute("info:name", di.domain);
 					rsbAttrSeq.Add(di.domain);
-					formatItem.uOM("info:datatype", di.certificateSubject);
-					formatItem.uOM("info:description", di.password);
-					formatItem.uOM("info:required", di.useSsl ? "true" : "false");
-					formatItem.uOM("info:iskey", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.useDefaultCredentials, 52, 57));
-					formatItem.uOM("info:isreadonly", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.allowRedirects, 278, 283));
-					formatItem.uOM("info:normalized", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.useKeepAlive, 729, 724));
-					formatItem.uOM("info:isnullable", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.useCompression, 255, 242));
-					formatItem.uOM("info:properties", di.proxyUser);
-					formatItem.uOM("info:columnsize", di.proxyPassword);
-					formatItem.uOM("info:other", di.authScheme);
-					formatItem.uOM("info:alias", di.authRealm);
-					formatItem.uOM("info:scale", di.authToken);
-					formatItem.uOM("info:references", di.authExtra);
+					formatItem.AddAttribute("info:datatype", di.certificateSubject);
+					formatItem.AddAttribute("info:description", di.password);
+					formatItem.AddAttribute("info:required", di.useSsl ? "true" : "false");
+					formatItem.AddAttribute("info:iskey", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.useDefaultCredentials, 52, 57));
+					formatItem.AddAttribute("info:isreadonly", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.allowRedirects, 278, 283));
+					formatItem.AddAttribute("info:normalized", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.useKeepAlive, 729, 724));
+					formatItem.AddAttribute("info:isnullable", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", di.useCompression, 255, 242));
+					formatItem.AddAttribute("info:properties", di.proxyUser);
+					formatItem.AddAttribute("info:columnsize", di.proxyPassword);
+					formatItem.AddAttribute("info:other", di.authScheme);
+					formatItem.AddAttribute("info:alias", di.authRealm);
+					formatItem.AddAttribute("info:scale", di.authToken);
+					formatItem.AddAttribute("info:references", di.authExtra);
 					if (di.keyOptions != null && di.keyOptions.CountItems() > 0)
 					{
-						formatItem.uOe("info:value", di.keyOptions);
+						formatItem.SetAttributeValues("info:value", di.keyOptions);
 					}
 					if (di.username != null)
 					{
-						formatItem.uOM("info:default", di.username);
+						formatItem.AddAttribute("info:default", di.username);
 					}
 					else
 					{
-						formatItem.uOM("info:default", null);
+						formatItem.AddAttribute("info:default", null);
 					}
 					ListCursor names = (ListCursor)di.retryPolicy.D();
 					while (names.HasNext())
 					{
 						string name = (string)names.Next();
 						string val = (string)di.retryPolicy.k(name);
-						formatItem.uOM("other:" + name, val);
+						formatItem.AddAttribute("other:" + name, val);
 					}
 
 					runtimeContext.NotifyService(formatItem);
@@ -791,33 +791,33 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			{
 				for (int count = 0; count < Inputs.CountItems(); count++)
 				{
-					formatItem.udM("info:*");
+					formatItem.RemoveAttribute("info:*");
 					ConnectionOptions di = (ConnectionOptions)Inputs.GetAt(count);
 					if (!RsbUtilities.EqualsInvariant(di.domain, NamePattern) || NameTextHolder.ContainsValue<object, ArrayList>(rsbAttrSeq, di.domain, '˞', 733))
 					{
 						continue;
 					}
-					formatItem.uOM("info:type", "input");
-					formatItem.uOM("info:name", di.domain);
-					formatItem.uOM("info:datatype", di.certificateSubject);
-					formatItem.uOM("info:description", di.password);
-					formatItem.uOM("info:required", di.useSsl ? "true" : "false");
-					formatItem.uOM("info:group", "" + di.host);
-					formatItem.uOM("info:source", di.certificateStore);
-					formatItem.uOM("info:style", di.proxyHost);
-					formatItem.uOM("info:other", di.authScheme);
-					formatItem.uOM("info:alias", di.authRealm);
+					formatItem.AddAttribute("info:type", "input");
+					formatItem.AddAttribute("info:name", di.domain);
+					formatItem.AddAttribute("info:datatype", di.certificateSubject);
+					formatItem.AddAttribute("info:description", di.password);
+					formatItem.AddAttribute("info:required", di.useSsl ? "true" : "false");
+					formatItem.AddAttribute("info:group", "" + di.host);
+					formatItem.AddAttribute("info:source", di.certificateStore);
+					formatItem.AddAttribute("info:style", di.proxyHost);
+					formatItem.AddAttribute("info:other", di.authScheme);
+					formatItem.AddAttribute("info:alias", di.authRealm);
 					if (di.keyOptions != null && di.keyOptions.CountItems() > 0)
 					{
-						formatItem.uOe("info:value", di.keyOptions);
+						formatItem.SetAttributeValues("info:value", di.keyOptions);
 					}
 					if (di.username != null)
 					{
-						formatItem.uOM("info:default", di.username);
+						formatItem.AddAttribute("info:default", di.username);
 					}
 					else
 					{
-						formatItem.uOM("info:default", null);
+						formatItem.AddAttribute("info:default", null);
 					}
 
 					ListCursor names = (ListCursor)di.retryPolicy.D();
@@ -825,7 +825,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 					{
 						string name = (string)names.Next();
 						string val = (string)di.retryPolicy.k(name);
-						formatItem.uOM("other:" + name, val);
+						formatItem.AddAttribute("other:" + name, val);
 					}
 
 					runtimeContext.NotifyService(formatItem);
@@ -838,13 +838,13 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				{
 					for (int count = 0; count < Prefixes.CountItems(); count++)
 					{
-						formatItem.udM("info:*");
+						formatItem.RemoveAttribute("info:*");
 						string di = (string)Prefixes.GetAt(count);
 						string att = (string)NamespaceUris.GetAt(count);
 
-						formatItem.uOM("info:prefix", di);
-						formatItem.uOM("info:namespace", att);
-						formatItem.uOM("info:type", "namespace");
+						formatItem.AddAttribute("info:prefix", di);
+						formatItem.AddAttribute("info:namespace", att);
+						formatItem.AddAttribute("info:type", "namespace");
 						runtimeContext.NotifyService(formatItem);
 					}
 				}
@@ -853,7 +853,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				{
 					for (int count = 0; count < Outputs.CountItems(); count++)
 					{
-						formatItem.udM("info:*");
+						formatItem.RemoveAttribute("info:*");
 						ConnectionOptions di = (ConnectionOptions)Outputs.GetAt(count);
 						if (!RsbUtilities.EqualsInvariant(di.domain, NamePattern))
 						{
@@ -872,13 +872,13 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 							prefix = (string)Prefixes.GetAt(0);
 						}
 
-						formatItem.uOM("info:type", "output");
-						formatItem.uOM("info:name", (EncodeStream.GetStringLength<string>(prefix, 936, 927) == 0 ? "" : prefix + ":") + name);
-						formatItem.uOM("info:datatype", di.certificateSubject);
-						formatItem.uOM("info:description", di.password);
-						formatItem.uOM("info:columnsize", di.proxyPassword);
-						formatItem.uOM("info:other", di.authScheme);
-						formatItem.uOM("info:alias", di.authRealm);
+						formatItem.AddAttribute("info:type", "output");
+						formatItem.AddAttribute("info:name", (EncodeStream.GetStringLength<string>(prefix, 936, 927) == 0 ? "" : prefix + ":") + name);
+						formatItem.AddAttribute("info:datatype", di.certificateSubject);
+						formatItem.AddAttribute("info:description", di.password);
+						formatItem.AddAttribute("info:columnsize", di.proxyPassword);
+						formatItem.AddAttribute("info:other", di.authScheme);
+						formatItem.AddAttribute("info:alias", di.authRealm);
 						if (!RsbUtilities.IsNullOrEmpty(prefix))
 						{
 							int prefixIndex;
@@ -886,13 +886,13 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 							{
 								if (TextHelper2.Matches<string, string>(prefix, (string)Prefixes.GetAt(prefixIndex), 132, 179))
 								{
-									formatItem.uOM("info:ns", (string)NamespaceUris.GetAt(prefixIndex));
+									formatItem.AddAttribute("info:ns", (string)NamespaceUris.GetAt(prefixIndex));
 									break;
 								}
 							}
 							if (prefixIndex == Prefixes.CountItems())
 							{
-								formatItem.uOM("info:ns", "http://www.vendor.example/ns?BeldeVio/v2/anonymous/");
+								formatItem.AddAttribute("info:ns", "http://www.vendor.example/ns?BeldeVio/v2/anonymous/");
 							}
 						}
 
@@ -901,7 +901,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 						{
 							string name2 = (string)names.Next();
 							string val = (string)di.retryPolicy.k(name2);
-							formatItem.uOM("other:" + name2, val);
+							formatItem.AddAttribute("other:" + name2, val);
 						}
 						runtimeContext.NotifyService(formatItem);
 					}
@@ -1414,23 +1414,23 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 	{
 		ChannelInfo inputFormatItem = (ChannelInfo)templateParameters.PeekTopItem();
 		ChannelInfo postData = (ChannelInfo)templateParameters.GetOrCreateItem("_postdata");
-		postData.udh(true);
+		postData.SetActive(true);
 		ChannelInfo pathInfoItem = new ChannelInfo("pathinfo_item");
-		bool isPathInfo = RsbUtilities.ParseFunctionArguments(inputFormatItem.uOC("odata:path", false), pathInfoItem);
+		bool isPathInfo = RsbUtilities.ParseFunctionArguments(inputFormatItem.ResolveAttribute("odata:path", false), pathInfoItem);
 		if (isPathInfo)
 		{
 			RsbUtilities.AppendIndentedLine("FormatAsEntry", templateParameters.Format);
 		}
 
 		bool isJson = false;
-		string strPostData = inputFormatItem.uOC("odata:postdata", false);
+		string strPostData = inputFormatItem.ResolveAttribute("odata:postdata", false);
 		if (strPostData == null)
 		{
-			strPostData = inputFormatItem.uOC("atom:postdata", false);
+			strPostData = inputFormatItem.ResolveAttribute("atom:postdata", false);
 		}
 		if (strPostData == null)
 		{
-			strPostData = inputFormatItem.uOC("json:postdata", false);
+			strPostData = inputFormatItem.ResolveAttribute("json:postdata", false);
 			isJson = strPostData != null;
 		}
 
@@ -1455,26 +1455,26 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			}
 			if (!rsbInfoAttribute.IsAttribute && !rsbInfoAttribute.IsEmpty)
 			{
-				string rsbActualItem = postData.uOC(syncInfoDataItem.domain, false);
+				string rsbActualItem = postData.ResolveAttribute(syncInfoDataItem.domain, false);
 				if (rsbActualItem == null)
 				{
-					rsbActualItem = postData.uOC(rsbInfoAttribute.NamespaceUri, false);
+					rsbActualItem = postData.ResolveAttribute(rsbInfoAttribute.NamespaceUri, false);
 				}
 				if (rsbActualItem == null)
 				{
-					rsbActualItem = postData.uOC(rsbInfoAttribute.Value, false);
+					rsbActualItem = postData.ResolveAttribute(rsbInfoAttribute.Value, false);
 				}
 				if (rsbActualItem == null && syncInfoDataItem.useDefaultCredentials)
 				{
-					rsbActualItem = pathInfoItem.udt(rsbInfoAttribute.NamespaceUri);
+					rsbActualItem = pathInfoItem.GetAttributeValue(rsbInfoAttribute.NamespaceUri);
 				}
-				int paramsValue = rsbLocalItem.uOJ(rsbInfoAttribute.NamespaceUri, true);
+				int paramsValue = rsbLocalItem.CountAttributeValues(rsbInfoAttribute.NamespaceUri, true);
 				if (paramsValue > 1)
 				{
 					throw new RSBException("rsb:info_check", "The data table " + safeTitle() + " expects a single value for the attribute '" + syncInfoDataItem.domain + "'. More than one value was provided.");
 				}
-				if (rsbActualItem == null) rsbActualItem = rsbLocalItem.udt(rsbInfoAttribute.NamespaceUri);
-				if (rsbActualItem == null) rsbActualItem = rsbLocalItem.udt(rsbInfoAttribute.Value);
+				if (rsbActualItem == null) rsbActualItem = rsbLocalItem.GetAttributeValue(rsbInfoAttribute.NamespaceUri);
+				if (rsbActualItem == null) rsbActualItem = rsbLocalItem.GetAttributeValue(rsbInfoAttribute.Value);
 
 				if (rsbActualItem != null)
 				{
@@ -1507,11 +1507,11 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 						}
 					}
 				}
-				inputItemFormatRequested.uOe(rsbInfoAttribute.NamespaceUri, rsbActualItem);
+				inputItemFormatRequested.AddAttribute(rsbInfoAttribute.NamespaceUri, rsbActualItem);
 			}
 			else if (rsbInfoAttribute.IsAttribute)
 			{
-				UntypedList sequenceOfAttrValues = rsbLocalItem.uOs(rsbInfoAttribute.Value, true) as UntypedList;
+				UntypedList sequenceOfAttrValues = rsbLocalItem.FindValues(rsbInfoAttribute.Value, true) as UntypedList;
 				if (sequenceOfAttrValues != null)
 				{
 					for (int r = 0; r < sequenceOfAttrValues.CountItems(); r++)
@@ -1542,7 +1542,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 						}
 					}
 				}
-				inputItemFormatRequested.uOe(rsbInfoAttribute.Value, sequenceOfAttrValues);
+				inputItemFormatRequested.SetAttributeValues(rsbInfoAttribute.Value, sequenceOfAttrValues);
 			}
 			else
 			{
@@ -1550,35 +1550,35 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			}
 		}
 
-		if (syncListRsbInfoAttributes.CountItems() == 1 && inputItemFormatRequested.udt((string)syncListRsbInfoAttributes.GetAt(0)) == null)
+		if (syncListRsbInfoAttributes.CountItems() == 1 && inputItemFormatRequested.GetAttributeValue((string)syncListRsbInfoAttributes.GetAt(0)) == null)
 		{
-			inputItemFormatRequested.uOe((string)syncListRsbInfoAttributes.GetAt(0), pathInfoItem.uOC("_defaultVALUE", false));
+			inputItemFormatRequested.AddAttribute((string)syncListRsbInfoAttributes.GetAt(0), pathInfoItem.ResolveAttribute("_defaultVALUE", false));
 		}
 
 		executeScriptOp(templateParameters, inputItemFormatRequested, rsbLocalItem, null);
 
-		inputFormatItem.uOe("_opname", safeTitle());
+		inputFormatItem.AddAttribute("_opname", safeTitle());
 		if (EncodeStream.GetStringLength<string>(Title, 785, 806) > 0)
 		{
-			inputFormatItem.uOM("rss:title", Title);
+			inputFormatItem.AddAttribute("rss:title", Title);
 		}
 		else
 		{
-			inputFormatItem.uOM("rss:title", safeTitle());
+			inputFormatItem.AddAttribute("rss:title", safeTitle());
 		}
-		inputFormatItem.uOM("rss:description", Description);
-		if (inputFormatItem.udR("rss:link") == 0)
+		inputFormatItem.AddAttribute("rss:description", Description);
+		if (inputFormatItem.GetAttributeCount("rss:link") == 0)
 		{
 			if (Link.Length > 0)
 			{
-				inputFormatItem.uOM("rss:link", Link);
+				inputFormatItem.AddAttribute("rss:link", Link);
 			}
 			else
 			{
 				string tempLink = RsbUtilities.GetServerBaseUrl() + "?@html";
 				if (tempLink.Length > 0)
 				{
-					inputFormatItem.uOM("rss:link", tempLink);
+					inputFormatItem.AddAttribute("rss:link", tempLink);
 				}
 			}
 		}
@@ -1606,11 +1606,11 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				bool isValidateLocal = false;
 				string strTmp = null;
 
-				int paramsValue = rsbLocalItem.uOJ(inputRsbAttribute.Value, true);
+				int paramsValue = rsbLocalItem.CountAttributeValues(inputRsbAttribute.Value, true);
 				if (paramsValue == 1)
 				{
 					isValidateLocal = true;
-					strTmp = rsbLocalItem.udt(inputRsbAttribute.Value);
+					strTmp = rsbLocalItem.GetAttributeValue(inputRsbAttribute.Value);
 					if (inputItem.keyOptions != null && inputItem.keyOptions.CountItems() > 0)
 					{
 						int r;
@@ -1672,12 +1672,12 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 
 				if (isValidateLocal)
 				{
-					rsbOutputItem.uOe(inputRsbAttribute.Value, strTmp); // Assign the value.
+					rsbOutputItem.AddAttribute(inputRsbAttribute.Value, strTmp); // Assign the value.
 				}
 			}
 			else if (inputRsbAttribute.IsAttribute)
 			{
-				UntypedList rsbLocalItemList = rsbLocalItem.uOs(inputRsbAttribute.Value, true) as UntypedList;
+				UntypedList rsbLocalItemList = rsbLocalItem.FindValues(inputRsbAttribute.Value, true) as UntypedList;
 
 				if (inputItem.useSsl && (rsbLocalItemList == null || rsbLocalItemList.CountItems() == 0))
 				{
@@ -1719,11 +1719,11 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 						}
 					}
 				}
-				rsbOutputItem.uOe(inputRsbAttribute.Value, rsbLocalItemList);
+				rsbOutputItem.SetAttributeValues(inputRsbAttribute.Value, rsbLocalItemList);
 			}
 			else
 			{
-				UntypedList rsbLocalItemList = (UntypedList)rsbLocalItem.uON(inputItem.domain, true);
+				UntypedList rsbLocalItemList = (UntypedList)rsbLocalItem.FindChildren(inputItem.domain, true);
 
 				if (inputItem.useSsl && rsbLocalItemList.CountItems() == 0)
 				{
@@ -1736,7 +1736,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				for (int j = 0; j < rsbLocalItemList.CountItems(); j++)
 				{
 					string tempKey = (string)rsbLocalItemList.GetAt(j);
-					UntypedList tempValues = rsbLocalItem.uOs(tempKey, true) as UntypedList;
+					UntypedList tempValues = rsbLocalItem.FindValues(tempKey, true) as UntypedList;
 					if (tempValues != null)
 					{
 						for (int n = 0; n < tempValues.CountItems(); n++)
@@ -1768,7 +1768,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 							}
 						}
 					}
-					rsbOutputItem.uOe(tempKey, tempValues);
+					rsbOutputItem.SetAttributeValues(tempKey, tempValues);
 				}
 			}
 		}
@@ -1781,34 +1781,34 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		string script = runtimeContext.Format.D;
 		ChannelInfo infoItem = new ChannelInfo("info_item");
 		executeScriptOp(runtimeContext, infoItem, rsbLocalItem, script);
-		outputItem.uOe("_opname", safeTitle());
+		outputItem.AddAttribute("_opname", safeTitle());
 		if (EncodeStream.GetStringLength<string>(Title, 519, 560) > 0)
 		{
-			outputItem.uOM("rss:title", Title);
+			outputItem.AddAttribute("rss:title", Title);
 		}
 		else
 		{
-			outputItem.uOM("rss:title", safeTitle());
+			outputItem.AddAttribute("rss:title", safeTitle());
 		}
-		outputItem.uOM("rss:description", Description);
-		if (outputItem.udR("rss:link") == 0)
+		outputItem.AddAttribute("rss:description", Description);
+		if (outputItem.GetAttributeCount("rss:link") == 0)
 		{
 			if (EncodeStream.GetStringLength<string>(Link, 413, 426) > 0)
 			{
-				outputItem.uOM("rss:link", Link);
+				outputItem.AddAttribute("rss:link", Link);
 			}
 			else
 			{
 				string tempLink = RsbUtilities.GetServerBaseUrl() + "";
 				if (EncodeStream.GetStringLength<string>(tempLink, 418, 405) > 0)
 				{
-					outputItem.uOM("rss:link", tempLink);
+					outputItem.AddAttribute("rss:link", tempLink);
 				}
 			}
 		}
-		if (outputItem.udR("rss:treatas") == 0 && TreatAs != null)
+		if (outputItem.GetAttributeCount("rss:treatas") == 0 && TreatAs != null)
 		{
-			outputItem.uOM("rss:treatas", TreatAs);
+			outputItem.AddAttribute("rss:treatas", TreatAs);
 		}
 
 		// Send namespace mappings.
@@ -1816,7 +1816,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		{
 			string tempStr1 = (string)Prefixes.GetAt(i);
 			string tempStr2 = (string)NamespaceUris.GetAt(i);
-			formatItem.uOg(tempStr1, tempStr2);
+			formatItem.SetCustomAttribute(tempStr1, tempStr2);
 			if (i == 0)
 			{
 				formatItem.Prefix = tempStr1;
@@ -1828,10 +1828,10 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 
 	public void WriteInfo(ChannelInfo infoItem)
 	{
-		infoItem.uOe("info:operation", Name);
-		infoItem.uOe("info:operation@title", Title);
-		infoItem.uOe("info:operation@description", Description);
-		infoItem.uOe("info:operation@methods", Methods);
+		infoItem.AddAttribute("info:operation", Name);
+		infoItem.AddAttribute("info:operation@title", Title);
+		infoItem.AddAttribute("info:operation@description", Description);
+		infoItem.AddAttribute("info:operation@methods", Methods);
 		if (Attributes.CountItems() == 0)
 		{
 			UntypedList prefixes = new UntypedList();
@@ -1841,8 +1841,8 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				prefixes.Add((string)Prefixes.GetAt(i));
 				namespaces.Add((string)NamespaceUris.GetAt(i));
 			}
-			infoItem.uOe("info:prefix", prefixes);
-			infoItem.uOe("info:prefix@ns", namespaces);
+			infoItem.SetAttributeValues("info:prefix", prefixes);
+			infoItem.SetAttributeValues("info:prefix@ns", namespaces);
 
 			UntypedList names = new UntypedList();
 			UntypedList descriptions = new UntypedList();
@@ -1880,18 +1880,18 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				keys.Add(input.useDefaultCredentials ? "true" : "false");
 				requireds.Add(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", input.useSsl, 401, 412));
 			}
-			infoItem.uOe("info:input@name", names);
-			infoItem.uOe("info:input@description", descriptions);
-			infoItem.uOe("info:input@default", defaults);
-			infoItem.uOe("info:input@nulldefault", nullDefaults);
-			infoItem.uOe("info:input@source", sources);
-			infoItem.uOe("info:input@style", styles);
-			infoItem.uOe("info:input@group", groups);
-			infoItem.uOe("info:input@ds:type", dataTypes);
-			infoItem.uOe("info:input@other", others);
-			infoItem.uOe("info:input@alias", aliases);
-			infoItem.uOe("info:input@key", keys);
-			infoItem.uOe("info:input@required", requireds);
+			infoItem.SetAttributeValues("info:input@name", names);
+			infoItem.SetAttributeValues("info:input@description", descriptions);
+			infoItem.SetAttributeValues("info:input@default", defaults);
+			infoItem.SetAttributeValues("info:input@nulldefault", nullDefaults);
+			infoItem.SetAttributeValues("info:input@source", sources);
+			infoItem.SetAttributeValues("info:input@style", styles);
+			infoItem.SetAttributeValues("info:input@group", groups);
+			infoItem.SetAttributeValues("info:input@ds:type", dataTypes);
+			infoItem.SetAttributeValues("info:input@other", others);
+			infoItem.SetAttributeValues("info:input@alias", aliases);
+			infoItem.SetAttributeValues("info:input@key", keys);
+			infoItem.SetAttributeValues("info:input@required", requireds);
 
 			UntypedList outputNames = new UntypedList();
 			UntypedList outputTypes = new UntypedList();
@@ -1907,11 +1907,11 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				outputOthers.Add(output.authScheme);
 				outputAliases.Add(output.authRealm);
 			}
-			infoItem.uOe("info:output", outputNames);
-			infoItem.uOe("info:output@description", outputDescriptions);
-			infoItem.uOe("info:output@datatype", outputTypes);
-			infoItem.uOe("info:output@other", outputOthers);
-			infoItem.uOe("info:output@alias", outputAliases);
+			infoItem.SetAttributeValues("info:output", outputNames);
+			infoItem.SetAttributeValues("info:output@description", outputDescriptions);
+			infoItem.SetAttributeValues("info:output@datatype", outputTypes);
+			infoItem.SetAttributeValues("info:output@other", outputOthers);
+			infoItem.SetAttributeValues("info:output@alias", outputAliases);
 		}
 		else
 		{
@@ -1935,14 +1935,14 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				keys.Add(attr.useDefaultCredentials ? "true" : "false");
 				readOnlys.Add(attr.allowRedirects ? "true" : "false");
 			}
-			infoItem.uOe("info:attr@name", names);
-			infoItem.uOe("info:attr@description", descriptions);
-			infoItem.uOe("info:attr@style", styles);
-			infoItem.uOe("info:attr@xs:type", dataTypes);
-			infoItem.uOe("info:attr@other", others);
-			infoItem.uOe("info:attr@alias", aliases);
-			infoItem.uOe("info:attr@key", keys);
-			infoItem.uOe("info:attr@readonly", readOnlys);
+			infoItem.SetAttributeValues("info:attr@name", names);
+			infoItem.SetAttributeValues("info:attr@description", descriptions);
+			infoItem.SetAttributeValues("info:attr@style", styles);
+			infoItem.SetAttributeValues("info:attr@xs:type", dataTypes);
+			infoItem.SetAttributeValues("info:attr@other", others);
+			infoItem.SetAttributeValues("info:attr@alias", aliases);
+			infoItem.SetAttributeValues("info:attr@key", keys);
+			infoItem.SetAttributeValues("info:attr@readonly", readOnlys);
 		}
 	}
 

@@ -511,7 +511,7 @@ namespace QuadeRix
             if (SavedFeeds.CountItems() == 0)
             {
                 savedItem = new ChannelInfo("rsb:call saved feed - meta");
-                savedItem.uOB(context.PeekTopItem(), false);
+                savedItem.CopyFrom(context.PeekTopItem(), false);
                 SavedFeeds.InsertValueAt(0, savedItem);
             }
 
@@ -519,7 +519,7 @@ namespace QuadeRix
             try
             {
                 savedItem = new ChannelInfo("rsb:call saved_feed");
-                savedItem.uOB(context.PeekExtraItem(), false);
+                savedItem.CopyFrom(context.PeekExtraItem(), false);
                 SessionHandler.CollectState<System.Collections.ArrayList, object>(SavedFeeds, savedItem, 157, 248);
             }
             catch (System.Exception)
@@ -559,7 +559,7 @@ namespace QuadeRix
             if (this.Formatter != null && TemplateStream != null)
             {
                 topItem = context.PeekTopItem();
-                topItem.uOe("operation", MagicAttrs.uOC("_op", true));
+                topItem.AddAttribute("operation", MagicAttrs.ResolveAttribute("_op", true));
                 try
                 {
                     object text = this.Formatter.FeedStart(new ItemWrapper(context.PeekTopItem()), (string[])null);
@@ -574,7 +574,7 @@ namespace QuadeRix
                 }
                 finally
                 {
-                    topItem.uOe("operation", (UntypedList)null);
+                    topItem.SetAttributeValues("operation", (UntypedList)null);
                 }
             }
         }
@@ -659,7 +659,7 @@ namespace QuadeRix
                     // Non-script exceptions are wrapped. The operation name is followed by a space
                     // only when one is known, so the message reads either "Operation x failed" or
                     // "Operation failed".
-                    opName = keyword.MagicAttrs.uOC("_op", true);
+                    opName = keyword.MagicAttrs.ResolveAttribute("_op", true);
                     if ((string)opName == null)
                     {
                         opName = "";
@@ -706,7 +706,7 @@ namespace QuadeRix
                 // output element, and that element is then emitted once as the single result item.
                 if (null != keyword.FeedKey)
                 {
-                    keyword.MagicAttrs.uOM(keyword.FeedKey, keyword.SavedFeedUri);
+                    keyword.MagicAttrs.AddAttribute(keyword.FeedKey, keyword.SavedFeedUri);
                     keyword.FeedWritten = true;
                     keyword.AddItem(context, keyword.OutElement);
                 }
@@ -904,7 +904,7 @@ namespace QuadeRix
 
         protected internal void RunItem(ScriptContext context, ChannelInfo item)
         {
-            MagicAttrs.uOM("_index", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (Object)(this.ItemIndex), 684, 673));
+            MagicAttrs.AddAttribute("_index", MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (Object)(this.ItemIndex), 684, 673));
             string separator;
             try
             {
@@ -926,7 +926,7 @@ namespace QuadeRix
                 }
 
                 this.SeparatorWritten = true;
-                MagicAttrs.uOe("_separator", separator);
+                MagicAttrs.AddAttribute("_separator", separator);
                 this.RunChildren(context);
                 if (null != this.Formatter && TemplateStream != null)
                 {
@@ -956,7 +956,7 @@ namespace QuadeRix
                 }
                 finally
                 {
-                    item.udM("*");
+                    item.RemoveAttribute("*");
                     context.PopPrimaryItem();
                     context.PopExtraItem();
                     // An exception recorded by the catch handlers for this row is cleared before
@@ -980,7 +980,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    text = this.Formatter.FormatItem(new ItemWrapper(ChannelInfo.q(item, false)));
+                    text = this.Formatter.FormatItem(new ItemWrapper(ChannelInfo.Copy(item, false)));
                     if (!RsbUtilities.IsNullOrEmpty((string)text))
                     {
                         TemplateStream.uOW(DataCodec.EncodeDefault(text as string));
@@ -1062,7 +1062,7 @@ namespace QuadeRix
             IEquatable<string> opName = OpExpr.EvaluateRequired(context);
             try
             {
-                MagicAttrs.uOe("_op", opName as string);
+                MagicAttrs.AddAttribute("_op", opName as string);
                 this.Operation = RsbUtilities.OpenResourceFromUrl(context, this.callState.Tag, opName as string);
             }
             catch (MelmeTro.RSBException ex)
@@ -1273,14 +1273,14 @@ namespace QuadeRix
                 UntypedList prefixes = (UntypedList)RsbUtilities.SplitTokens(this.callState.Label, ",");
                 if (prefixes.CountItems() > 0)
                 {
-                    OutElement.udW(prefixes);
+                    OutElement.SetValues(prefixes);
                 }
             }
 
-            OutElement.WW();
+            OutElement.SortChildren();
             // The magic attributes such as _index, _op and _separator are linked into the output
             // element, so the per-row values set in RunItem are visible through it.
-            OutElement.udl(MagicAttrs);
+            OutElement.RemoveChild(MagicAttrs);
             this.MetaName = context.GenerateUniqueName(MetaKey);
             MetaElement = context.GetOrCreateItem(MetaName);
             if (null != InExpr)
@@ -1298,12 +1298,12 @@ namespace QuadeRix
                         throw new RsbScriptException("rsb:call", TransferPump.ReplaceText<string, string, string>("Item ", InExpr.EvaluateRequired(context), " used as an input item does not exist.", '\u00E6', '\u00ED'), Owner);
                     }
 
-                    var attrNames = (UntypedList)((ChannelInfo)inputItem).uON("*", true);
+                    var attrNames = (UntypedList)((ChannelInfo)inputItem).FindChildren("*", true);
                     for (var attrIndex = 0; attrIndex < attrNames.CountItems(); attrIndex++)
                     {
                         string attrName = (string)attrNames.GetAt(attrIndex);
-                        var attrValues = ((ChannelInfo)inputItem).uOs(attrName, true);
-                        InputReference.uOe(attrName, (UntypedList)attrValues);
+                        var attrValues = ((ChannelInfo)inputItem).FindValues(attrName, true);
+                        InputReference.SetAttributeValues(attrName, (UntypedList)attrValues);
                     }
                 }
             }
@@ -1314,7 +1314,7 @@ namespace QuadeRix
             {
                 var outName = RsbUtilities.NormalizeItemName(OutExpr.EvaluateRequired(context));
                 OutItem = context.GetOrCreateItem(outName);
-                OutElement.udl(OutItem);
+                OutElement.RemoveChild(OutItem);
                 context.GetObjects().b(outName, OutElement);
             }
 
@@ -1322,7 +1322,7 @@ namespace QuadeRix
             {
                 var metaName = RsbUtilities.NormalizeItemName(MetaExpr.EvaluateRequired(context));
                 MetaItem = context.GetOrCreateItem(metaName);
-                MetaElement.udl(MetaItem);
+                MetaElement.RemoveChild(MetaItem);
                 context.GetObjects().b(metaName, MetaElement);
             }
 
@@ -1362,7 +1362,7 @@ namespace QuadeRix
 
             // The primary item at this point is the input reference when in was given, so output
             // rows can also read the input attributes.
-            OutElement.udl(context.PeekPrimaryItem());
+            OutElement.RemoveChild(context.PeekPrimaryItem());
         }
 
 
@@ -1390,7 +1390,7 @@ namespace QuadeRix
                 try
                 {
                     metaItem = new ChannelInfo();
-                    metaItem.udl((ChannelInfo)cached.GetAt(0));
+                    metaItem.RemoveChild((ChannelInfo)cached.GetAt(0));
                     context.PushItem(metaItem);
                     for (int feedIndex = 1; feedIndex < cached.CountItems(); feedIndex++)
                     {
@@ -1398,14 +1398,14 @@ namespace QuadeRix
                         // Each cached row is placed at the front of the output element's list only
                         // while listeners are notified, then removed in a finally block, so the
                         // element is left unchanged even if a listener throws.
-                        OutElement.Wp().InsertValue(feedItem, 0);
+                        OutElement.GetChildren().InsertValue(feedItem, 0);
                         try
                         {
                             context.NotifyService(OutElement);
                         }
                         finally
                         {
-                            OutElement.Wp().RemoveIndex(0);
+                            OutElement.GetChildren().RemoveIndex(0);
                         }
                     }
                 }
@@ -1433,9 +1433,9 @@ namespace QuadeRix
             cacheWriter.Process(context);
             for (var itemIndex = 1; itemIndex < cacheWriter.GetCount(); itemIndex++)
             {
-                this.OutElement.uOB(cacheWriter.GetItemAt(itemIndex), false);
+                this.OutElement.CopyFrom(cacheWriter.GetItemAt(itemIndex), false);
                 context.NotifyService(OutElement);
-                OutElement.udM("*");
+                OutElement.RemoveAttribute("*");
             }
         }
 
@@ -1497,7 +1497,7 @@ namespace QuadeRix
             {
                 parsed = RsbUtilities.ParseUri(FeedType);
                 feeds = context.GetOrCreateItem("_feeds");
-                (feeds as ChannelInfo).uOl(((ColumnReader)parsed).NamespaceUri, SavedFeedUri);
+                (feeds as ChannelInfo).TrySetAttribute(((ColumnReader)parsed).NamespaceUri, SavedFeedUri);
                 context.outputs.b(SavedFeedUri, SavedFeeds);
             }
         }

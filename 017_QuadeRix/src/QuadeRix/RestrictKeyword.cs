@@ -202,7 +202,7 @@ namespace QuadeRix
         }
         else
         {
-          (item as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, context.PeekBaseItem().udt(""));
+          (item as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, context.PeekBaseItem().GetAttributeValue(""));
         }
         item.SetAttr(ConnectionFieldNames.ScriptField, scriptPath);
         item.SetAttr(ConnectionFieldNames.AuthTokenField, authToken);
@@ -226,7 +226,7 @@ namespace QuadeRix
           if ((IFileAccessor)requestContext != null)
           {
             var headers = context.LookupItem(HttpHeaderItem.HttpHeaderName);
-            var authorization = (string)(headers as ChannelInfo).udt("Authorization");
+            var authorization = (string)(headers as ChannelInfo).GetAttributeValue("Authorization");
             if (authorization != null && EncodeStream.GetStringLength<string>(authorization, 308, 259) > 0)
             {
               var parts = TextCodec.SplitSimple(authorization, " ");
@@ -277,7 +277,7 @@ namespace QuadeRix
             }
             else
             {
-              (retryItem as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, context.PeekBaseItem().udt(""));
+              (retryItem as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, context.PeekBaseItem().GetAttributeValue(""));
             }
             (retryItem as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.ScriptField, scriptPath);
             result = (operationContext as MelmeTro.RSBContext).GetFeed(RsbConnection2.AuthorizeOperation, retryItem as MelmeTro.RSBItem);

@@ -68,7 +68,7 @@ namespace QuadeRix
 		{
 			string query = RsbUtilities.BuildQueryString(context.PeekPrimaryItem());
 			var meta = context.GetOrCreateItem("_meta");
-			meta.uOe("rss:link", PathAndCryptoSupport.JoinPaths<string, string>(RsbUtilities.GetServerBaseUrl(), "", 982, 1009));
+			meta.AddAttribute("rss:link", PathAndCryptoSupport.JoinPaths<string, string>(RsbUtilities.GetServerBaseUrl(), "", 982, 1009));
 			context.Format.j = query;
 		}
 		
@@ -158,7 +158,7 @@ namespace QuadeRix
 		{
 			ScriptContext scriptContext = ((OperationContext)context).GetServerContext();
 			var input = scriptContext.GetOrCreateItem("_input");
-			input.udM("*");
+			input.RemoveAttribute("*");
 			if (parameters != null)
 			{
 				foreach (string key in UserDataSettings.GetHashtableKeys<Hashtable>(parameters, 'Ň', 300))
@@ -171,13 +171,13 @@ namespace QuadeRix
 					object value = pg_advintro_rst.LookupHashtableItem<object, Hashtable>(parameters, key, '̦', 845);
 					if (value is string)
 					{
-						input.uOM(name, (string)value);
+						input.AddAttribute(name, (string)value);
 					}
 					else if (value is IEnumerable<string>)
 					{
 						foreach (string item in (IEnumerable<string>)value)
 						{
-							input.uOM(PathAndCryptoSupport.JoinPaths<string, string>(name, "#", 93, 122), item);
+							input.AddAttribute(PathAndCryptoSupport.JoinPaths<string, string>(name, "#", 93, 122), item);
 						}
 					}
 				}
@@ -190,8 +190,8 @@ namespace QuadeRix
 		{
 			ScriptContext scriptContext = ((OperationContext)context).GetServerContext();
 			var input = scriptContext.GetOrCreateItem("_input");
-			input.udM("*");
-			input.uOB(((ItemWrapper)item).GetRecord(), false);
+			input.RemoveAttribute("*");
+			input.CopyFrom(((ItemWrapper)item).GetRecord(), false);
 			scriptContext.ApplyFormatOptions();
 			UpdateLink(scriptContext);
 		}
@@ -208,16 +208,16 @@ namespace QuadeRix
 				string overrideMethod = accessor.CreateRequest().GetFormValue("X-HTTP-Method");
 				if (TextCodec.EqualsIgnoreCase(method, "post") && overrideMethod != null)
 				{
-					scriptContext.PeekTopItem().uOe("data:httpmethod", TransferEventsBase.EncodeValue<string>(overrideMethod, 'ϻ', 992));
+					scriptContext.PeekTopItem().AddAttribute("data:httpmethod", TransferEventsBase.EncodeValue<string>(overrideMethod, 'ϻ', 992));
 				}
 				else
 				{
-					scriptContext.PeekTopItem().uOe("data:httpmethod", TransferEventsBase.EncodeValue<string>(method, 'Ā', 283));
+					scriptContext.PeekTopItem().AddAttribute("data:httpmethod", TransferEventsBase.EncodeValue<string>(method, 'Ā', 283));
 				}
 				string userAgent = accessor.CreateRequest().GetFormValue("User-Agent");
 				if (userAgent != null)
 				{
-					scriptContext.PeekTopItem().uOe("data:useragent", TransferEventsBase.EncodeValue<string>(userAgent, '[', 64));
+					scriptContext.PeekTopItem().AddAttribute("data:useragent", TransferEventsBase.EncodeValue<string>(userAgent, '[', 64));
 				}
 			}
 			scriptContext.Format.l = settings.Key;
@@ -296,12 +296,12 @@ namespace QuadeRix
 			if (scriptContext.Format.o)
 			{
 				var item = scriptContext.PeekPrimaryItem();
-				UntypedList uploads = (UntypedList)item.udV("up_*");
+				UntypedList uploads = (UntypedList)item.FindChildList("up_*");
 				for (int i = 0; i < uploads.CountItems(); i++)
 				{
 					string name = (string)uploads.PeekAt(i);
-					string value = item.udt(name);
-					item.uOM(TextCodec.TailOfString(name, 3), value);
+					string value = item.GetAttributeValue(name);
+					item.AddAttribute(TextCodec.TailOfString(name, 3), value);
 				}
 			}
 			UpdateLink(scriptContext);

@@ -29,7 +29,7 @@ namespace QuadeRix
 
 				try
 				{
-					header.uOM("rsb:cached_date", "" + cachedDate);
+					header.AddAttribute("rsb:cached_date", "" + cachedDate);
 					stream = (InputStream) (fileService.Open(fileName, "wf", true));
 
 					writer = new RssFeedWriter();
@@ -115,10 +115,10 @@ namespace QuadeRix
 
 		private bool IsSameItem(ChannelInfo first, ChannelInfo second, bool matchLinks)
 		{
-			string firstGuid = first.uOC("rss:guid", false);
-			string secondGuid = second.uOC("rss:guid", false);
-			string firstLink = first.uOC("rss:link", false);
-			string secondLink = second.uOC("rss:link", false);
+			string firstGuid = first.ResolveAttribute("rss:guid", false);
+			string secondGuid = second.ResolveAttribute("rss:guid", false);
+			string firstLink = first.ResolveAttribute("rss:link", false);
+			string secondLink = second.ResolveAttribute("rss:link", false);
 
 			// Guids win when both items have one; a guid on one side only falls through to link
 			// matching instead of counting as a mismatch.
@@ -144,7 +144,7 @@ namespace QuadeRix
 		public void AddItem(ScriptContext context, ChannelInfo item)
 		{
 			// A copy is stored, so later changes to the caller's element do not reach the list.
-			object copy = ChannelInfo.q(item, false);
+			object copy = ChannelInfo.Copy(item, false);
 			feedItems.primary.Push((ChannelInfo) copy);
 		}
 
@@ -214,7 +214,7 @@ namespace QuadeRix
 				// does not already hold them.
 				feedItems.primary.InsertValue(feedItems.secondary.GetAt(0), 0);
 				ChannelInfo marker = new ChannelInfo();
-				marker.uOM("rss:treatas", "");
+				marker.AddAttribute("rss:treatas", "");
 
 				if (cached.CountItems() > 0)
 				{
@@ -265,16 +265,16 @@ namespace QuadeRix
 						ChannelInfo key = new ChannelInfo();
 						bool hasKey = false;
 
-						if (item.udt("rss:guid") != null)
+						if (item.GetAttributeValue("rss:guid") != null)
 						{
-							key.uOe("rss:guid", item.udt("rss:guid"));
+							key.AddAttribute("rss:guid", item.GetAttributeValue("rss:guid"));
 							hasKey = true;
 						}
 						// A link is stored in the key only when link matching is on, so the key
 						// carries the same fields IsSameItem will compare.
-						if (item.udt("rss:link") != null && UseLinkMatch)
+						if (item.GetAttributeValue("rss:link") != null && UseLinkMatch)
 						{
-							key.uOe("rss:link", item.udt("rss:link"));
+							key.AddAttribute("rss:link", item.GetAttributeValue("rss:link"));
 							hasKey = true;
 						}
 						// An item with neither guid nor link gets no cache key and is reported as

@@ -346,7 +346,7 @@ namespace QuadeRix
 						{
 							value = DataCodec.TransformLines(3, pair[1]) as string;
 						}
-						item.uOl(key + "#", value);
+						item.TrySetAttribute(key + "#", value);
 					}
 				}
 			}
@@ -374,12 +374,12 @@ namespace QuadeRix
 		{
 			TextBuilder builder = new TextBuilder();
 
-			UntypedList keys = (UntypedList)item.uON(null, false);
+			UntypedList keys = (UntypedList)item.FindChildren(null, false);
 			BlockWriter.SortList<System.Collections.ArrayList>(keys, 480, 468);
 			for (int i = 0; i < keys.CountItems(); i++)
 			{
 				string key = (string)keys.GetAt(i);
-				string value = item.uOC(key, false) as string;
+				string value = item.ResolveAttribute(key, false) as string;
 
 				if (i != 0)
 					builder.Append('&');
@@ -492,7 +492,7 @@ namespace QuadeRix
 							// later
 							object master = context.GetOrCreateItem("_master");
 							context.Format.A.Add("_master");
-							(master as ChannelInfo).uOe("content", item.PrimaryText);
+							(master as ChannelInfo).AddAttribute("content", item.PrimaryText);
 
 							item.PrimaryText = templatePath;
 						}
@@ -1403,7 +1403,7 @@ namespace QuadeRix
 			string result = "";
 			NamespaceDeclaration declaration = new NamespaceDeclaration();
 
-			UntypedList keys = (UntypedList)item.uON(null, false);
+			UntypedList keys = (UntypedList)item.FindChildren(null, false);
 			for (int i = 0; i < keys.CountItems(); i++)
 			{
 				string key = (string)keys.GetAt(i);
@@ -1424,7 +1424,7 @@ namespace QuadeRix
 					}
 					else
 					{
-						uri = item.udg(prefix) as string;
+						uri = item.GetCustomAttribute(prefix) as string;
 					}
 
 					if (uri != null)
@@ -1510,63 +1510,63 @@ namespace QuadeRix
 			{
 				if (TextHelper2.Matches<string, string>(format, "rss", 265, 318))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/xml");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "json", 512, 567)
 					|| TextHelper2.Matches<string, string>(format, "odata_json", 577, 630)
 					|| TextHelper2.Matches<string, string>(format, "dsdefault_json", 379, 332)
 					|| TextHelper2.Matches<string, string>(format, "odata_action_json", 933, 914))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/json;charset=utf-8");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/json;charset=utf-8");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "jsonp", 422, 401))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/javascript");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/javascript");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "atom", 209, 230)
 					|| TextHelper2.Matches<string, string>(format, "odata", 418, 405)
 					|| TextHelper2.Matches<string, string>(format, "odata_action", 332, 379))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/atom+xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/atom+xml");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "html", 812, 795)
 					|| TextHelper2.Matches<string, string>(format, "phone", 186, 141)
 					|| TextHelper2.Matches<string, string>(format, "phoneinfo", 2, 53))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/html");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "text/html");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "csv", 909, 954))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/vnd.ms-excel");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/vnd.ms-excel");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "tsv", 490, 477))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/tsv");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "text/tsv");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "infoxml", 983, 992)
 					|| TextHelper2.Matches<string, string>(format, "dsmetadata", 476, 491)
 					|| TextHelper2.Matches<string, string>(format, "dsdefault", 366, 345))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/xml");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "iqy", 357, 338))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/force-download");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "application/force-download");
 				}
 				else if (format.Equals("wsdl"))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "text/xml");
 				}
 				else if (format.Equals("soap"))
 				{
-					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Type", "text/xml");
 				}
 			}
 		}
 
 		internal static string BuildFormEncodedBody(ChannelInfo item)
 		{
-			UntypedList keys = (UntypedList)item.uON("*", true);
+			UntypedList keys = (UntypedList)item.FindChildren("*", true);
 
 			TextBuilder builder = new TextBuilder();
 			for (int i = 0; i < keys.CountItems(); i++)
@@ -1576,7 +1576,7 @@ namespace QuadeRix
 
 				string key = (string)keys.GetAt(i);
 
-				UntypedList values = (UntypedList)item.uOs(key, true);
+				UntypedList values = (UntypedList)item.FindValues(key, true);
 
 				for (int j = 0; j < values.CountItems(); j++)
 				{
@@ -1800,11 +1800,11 @@ namespace QuadeRix
 						int separator = SocketSupport.IndexOfChar<string>(parts[i], '=', 946, 1012);
 						if (separator != -1)
 						{
-							item.uOe(TransferEventsBase.EncodeValue<string>(MonthNameProvider.SubstringOf<string>(parts[i], 0, separator, 931, 1013), 'ɝ', 582), OpmlReader.SliceFrom<string>(parts[i], separator + 1, 286, 272));
+							item.AddAttribute(TransferEventsBase.EncodeValue<string>(MonthNameProvider.SubstringOf<string>(parts[i], 0, separator, 931, 1013), 'ɝ', 582), OpmlReader.SliceFrom<string>(parts[i], separator + 1, 286, 272));
 						}
 						else
 						{
-							item.uOe("_defaultVALUE", parts[i]);
+							item.AddAttribute("_defaultVALUE", parts[i]);
 						}
 					}
 				}
@@ -1827,7 +1827,7 @@ namespace QuadeRix
 					isPhone = TextHelper2.Matches<string, string>(format, "phone", 525, 570);
 
 				if (isPhone == false)
-					isPhone = IsMobileUserAgent(scriptContext.PeekTopItem().udt("data:useragent"));
+					isPhone = IsMobileUserAgent(scriptContext.PeekTopItem().GetAttributeValue("data:useragent"));
 			}
 			catch (System.Exception)
 			{
@@ -1929,7 +1929,7 @@ namespace QuadeRix
 				{
 					if (isJson == true)
 					{
-						new ODataFeedParser().ReadEntryWithOptions(item, data, item.j());
+						new ODataFeedParser().ReadEntryWithOptions(item, data, item.IsActive());
 					}
 					else
 					{
@@ -1943,7 +1943,7 @@ namespace QuadeRix
 
 				try
 				{
-					UntypedList keys = (UntypedList)item.udV("*");
+					UntypedList keys = (UntypedList)item.FindChildList("*");
 					for (int i = 0; i < keys.CountItems(); ++i)
 					{
 						string key = (string)keys.GetAt(i);
@@ -1956,7 +1956,7 @@ namespace QuadeRix
 							prefix = key.Substring(0, colonIndex);
 						}
 
-						string namespaceUri = (string)item.Wt().k(prefix);
+						string namespaceUri = (string)item.GetCustomAttributes().k(prefix);
 
 						if ((namespaceUri != null
 								&& (TextHelper2.Matches<string, string>(namespaceUri, "http://schemas.microsoft.com/ado/2007/08/dataservices", 427, 412)
@@ -1964,10 +1964,10 @@ namespace QuadeRix
 							|| TextHelper2.Matches<string, string>(prefix, "d", 236, 219)
 							|| TextHelper2.Matches<string, string>(prefix, "data", 868, 851))
 						{
-							object values = item.uOs(key, false);
-							item.udM(key);
+							object values = item.FindValues(key, false);
+							item.RemoveAttribute(key);
 
-							item.uOe(localName, (UntypedList)values);
+							item.SetAttributeValues(localName, (UntypedList)values);
 						}
 					}
 				}

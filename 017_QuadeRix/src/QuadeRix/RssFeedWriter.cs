@@ -35,7 +35,7 @@ namespace QuadeRix
       }
       else
       {
-        var operationName = Context.uOC("_opname", false);
+        var operationName = Context.ResolveAttribute("_opname", false);
         if (operationName as string != null)
         {
           operationInfo = (OperationInfo)context.Format.Operations.Get(operationName as string);
@@ -71,7 +71,7 @@ namespace QuadeRix
       {
         buffers.Source.Append("<ls:treatAs>list</ls:treatAs>\n");
         buffers.Source.Append("<ls:listinfo>\n");
-        var names = item.udV("*");
+        var names = item.FindChildList("*");
         for (var i = 0; i < (names as UntypedList).CountItems(); i++)
         {
           var name = (string)(names as UntypedList).GetAt(i);
@@ -135,7 +135,7 @@ namespace QuadeRix
       buffers.Source.Append("<channel>\n");
       if (Context != null && Context.GetAttrValues("rss:treatas", false) != null)
       {
-        if (TextHelper2.Matches<string, string>(Context.uOC("rss:treatas", false), "list", 50, 5))
+        if (TextHelper2.Matches<string, string>(Context.ResolveAttribute("rss:treatas", false), "list", 50, 5))
         {
           this.WriteListInfo(item);
         }

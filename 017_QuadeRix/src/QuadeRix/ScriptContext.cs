@@ -74,7 +74,7 @@ namespace QuadeRix
 			ChannelInfo output = GetOrCreateItem("_output");
 			// The output item is linked to the input item before it is published under "_output"
 			// and pushed on the primary and extra stacks.
-			output.udl(inputItem);
+			output.RemoveChild(inputItem);
 			GetObjects().Set("_output", output);
 			PushPrimaryItem(output);
 			PushExtraItem(output);
@@ -240,7 +240,7 @@ namespace QuadeRix
 					GetObjects().RemoveKey(key);
 					// The item is removed from the table and its name is blanked, so any holder of
 					// the reference can see it is detached.
-					item.A = "";
+					item.Name = "";
 				}
 			}
 			catch (RSBException)
@@ -267,13 +267,13 @@ namespace QuadeRix
 				result = global::MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(result, "\nItem ", key, "\n", '-', 9);
 				result = PathAndCryptoSupport.JoinPaths<string, string>(result, "--------------------------------------------------------\n", 805, 770);
 				ChannelInfo item = TryGetItem(key);
-				UntypedList names = (UntypedList)item.uON(null, false);
+				UntypedList names = (UntypedList)item.FindChildren(null, false);
 				for (int i = 0; i < names.CountItems(); i++)
 				{
 					try
 					{
 						result = global::MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(result, "\n", (string)names.GetAt(i), " = ", '\u0314', 816);
-						result = PathAndCryptoSupport.JoinPaths<string, string>(result, item.udt((string)names.GetAt(i)), 757, 722);
+						result = PathAndCryptoSupport.JoinPaths<string, string>(result, item.GetAttributeValue((string)names.GetAt(i)), 757, 722);
 					}
 					catch (Exception ex)
 					{
@@ -363,7 +363,7 @@ namespace QuadeRix
 				}
 				item = new ChannelInfo();
 				GetObjects().Set(key, item);
-				item.A = key;
+				item.Name = key;
 			}
 			return item;
 		}
@@ -379,7 +379,7 @@ namespace QuadeRix
 			{
 				item = new ChannelInfo();
 				GetObjects().Set(name, item);
-				item.A = name;
+				item.Name = name;
 			}
 			return item;
 		}
@@ -635,13 +635,13 @@ namespace QuadeRix
 		{
 			ChannelInfo input = GetOrCreateItem(Input);
 			ChannelInfo top = PeekTopItem();
-			UntypedList names = (UntypedList)input.udV("*");
+			UntypedList names = (UntypedList)input.FindChildList("*");
 			bool customFormat = false;
 			for (int i = 0; i < names.CountItems(); i++)
 			{
 				string name = (string)names.GetAt(i);
 				customFormat = false;
-				string value = (string)input.uOs(name, true).GetAt(0);
+				string value = (string)input.FindValues(name, true).GetAt(0);
 				if (!TextHelper2.Matches<string, string>(name, "@", 785, 809))
 				{
 					continue;
@@ -674,12 +674,12 @@ namespace QuadeRix
 				}
 				else if (TextHelper2.Matches<string, string>(name, "@x-http-method", 780, 827))
 				{
-					string httpMethod = (string)top.uOC("data:httpmethod", false);
+					string httpMethod = (string)top.ResolveAttribute("data:httpmethod", false);
 					// The method override applies only when the current method is unset, POST or
 					// GET. Other methods are kept.
 					if (httpMethod == null || TextCodec.EqualsIgnoreCase(httpMethod, "post") || TextCodec.EqualsIgnoreCase(httpMethod, "get"))
 					{
-						top.uOe("data:httpmethod", (string)TransferEventsBase.EncodeValue<string>(value, '\u023C', 551));
+						top.AddAttribute("data:httpmethod", (string)TransferEventsBase.EncodeValue<string>(value, '\u023C', 551));
 					}
 				}
 				else if (TextHelper2.Matches<string, string>(name, "@odata", 102, 81))
@@ -711,7 +711,7 @@ namespace QuadeRix
 					// parameter, then "jsonp", and finally "jsonpResponse".
 					if (RsbUtilities.IsNullOrEmpty(value))
 					{
-						UntypedList values = input.uOs("callback", true);
+						UntypedList values = input.FindValues("callback", true);
 						if (values != null)
 						{
 							value = (string)values.GetAt(0);
@@ -719,7 +719,7 @@ namespace QuadeRix
 					}
 					if (RsbUtilities.IsNullOrEmpty(value))
 					{
-						UntypedList values = input.uOs("jsonp", true);
+						UntypedList values = input.FindValues("jsonp", true);
 						if (values != null)
 						{
 							value = (string)values.GetAt(0);
@@ -847,7 +847,7 @@ namespace QuadeRix
 					declaration.ParseDeclaration("xml" + TextCodec.TailOfString(name, 1) + "=" + value);
 					if (declaration.Prefix != null)
 					{
-						input.uOg(declaration.Prefix, declaration.Uri);
+						input.SetCustomAttribute(declaration.Prefix, declaration.Uri);
 					}
 				}
 				else if (name.StartsWith("@xmlns:"))
@@ -856,14 +856,14 @@ namespace QuadeRix
 					declaration.ParseDeclaration(TextCodec.TailOfString(name, 1) + "=" + value);
 					if (declaration.Prefix != null)
 					{
-						input.uOg(declaration.Prefix, declaration.Uri);
+						input.SetCustomAttribute(declaration.Prefix, declaration.Uri);
 					}
 				}
 				else
 				{
 					// Other "@" parameters are cleared from the input item, so scripts do not see
 					// them as data.
-					input.uOe(name, (UntypedList)null);
+					input.SetAttributeValues(name, (UntypedList)null);
 				}
 			}
 		}

@@ -18,11 +18,11 @@ namespace QuadeRix {
         Initialize(a);
       }
 
-      if (d != null && !FileUtils.IsNullOrEmpty(d.udt("odata:kind")) && !FileUtils.IsNullOrEmpty(d.udt("odata:name")) && TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(d.udt("odata:kind"), 'ř', 322), "entityset", 433, 390)) {
-        WriteCollection(d.udt("odata:name"));
+      if (d != null && !FileUtils.IsNullOrEmpty(d.GetAttributeValue("odata:kind")) && !FileUtils.IsNullOrEmpty(d.GetAttributeValue("odata:name")) && TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(d.GetAttributeValue("odata:kind"), 'ř', 322), "entityset", 433, 390)) {
+        WriteCollection(d.GetAttributeValue("odata:name"));
       }
-      else if (d != null && !FileUtils.IsNullOrEmpty(d.udt("odata:kind")) && !FileUtils.IsNullOrEmpty(d.udt("odata:name")) && TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(d.udt("odata:kind"), '¢', 185), "singleton", 864, 855) && maxVersion >= ODataResponseWriter.VersionFour) {
-        WriteResource("metadata:singleton", d.udt("odata:name"));
+      else if (d != null && !FileUtils.IsNullOrEmpty(d.GetAttributeValue("odata:kind")) && !FileUtils.IsNullOrEmpty(d.GetAttributeValue("odata:name")) && TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(d.GetAttributeValue("odata:kind"), '¢', 185), "singleton", 864, 855) && maxVersion >= ODataResponseWriter.VersionFour) {
+        WriteResource("metadata:singleton", d.GetAttributeValue("odata:name"));
       }
       FlushResponse(a);
     }
@@ -67,9 +67,9 @@ namespace QuadeRix {
     protected internal void Initialize(ScriptContext a) {
       isBatch = true;
       object d = a.PeekBaseItem();
-      BaseUrl = (d as ChannelInfo).udt("rss:link");
-      if (d is ChannelInfo && ((ChannelInfo)d).udt("odata:link") != null) {
-        BaseUrl = (d as ChannelInfo).udt("odata:link");
+      BaseUrl = (d as ChannelInfo).GetAttributeValue("rss:link");
+      if (d is ChannelInfo && ((ChannelInfo)d).GetAttributeValue("odata:link") != null) {
+        BaseUrl = (d as ChannelInfo).GetAttributeValue("odata:link");
         if (BaseUrl == null) {
           BaseUrl = "";
         }
@@ -88,9 +88,9 @@ namespace QuadeRix {
 
     protected internal override string GetContentType(ScriptContext a) {
       var d = a.PeekBaseItem();
-      var j = (d as ChannelInfo).udt("odata:format");
+      var j = (d as ChannelInfo).GetAttributeValue("odata:format");
       if (RsbUtilities.IsNullOrEmpty(j as string)) {
-        var k = a.LookupItem(HttpHeaderItem.HttpHeaderName).udt("Accept");
+        var k = a.LookupItem(HttpHeaderItem.HttpHeaderName).GetAttributeValue("Accept");
         if (!RsbUtilities.IsNullOrEmpty(k as string)) {
           if (ConnectionHandlerBase2.FindTextIndex<string, string>(k, "application/xml", 304, 344) > -1 || ConnectionHandlerBase2.FindTextIndex<string, string>(k, "application/atom+xml", 505, 401) > -1) {
             return "application/xml;charset=utf-8";

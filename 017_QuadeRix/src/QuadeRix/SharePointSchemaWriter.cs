@@ -45,11 +45,11 @@ namespace QuadeRix
 			{
 				element = context.PeekBaseItem();
 			}
-			if (string.IsNullOrEmpty(element.udt("odata:table")))
+			if (string.IsNullOrEmpty(element.GetAttributeValue("odata:table")))
 			{
 				throw new MelmeTro.RSBException("GetSharePointSchema", "The table must have a table name.");
 			}
-			tableName = element.udt("odata:table");
+			tableName = element.GetAttributeValue("odata:table");
 			string fileName = "EvdeFen.ect";
 			if (!string.IsNullOrEmpty(tableName))
 			{
@@ -57,7 +57,7 @@ namespace QuadeRix
 			}
 			if (context.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
 			{
-				context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", "attachment; filename=" + fileName);
+				context.LookupItem(HttpHeaderItem.HttpHeaderName).AddAttribute("Content-Disposition", "attachment; filename=" + fileName);
 			}
 			if (context.Format.Validity.Depth() > 0)
 			{
@@ -69,7 +69,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				string operationName = (string)element.uOC("_opname", false);
+				string operationName = (string)element.ResolveAttribute("_opname", false);
 				if (operationName != null)
 				{
 					operation = (OperationInfo)context.Format.Operations.Get(operationName);
@@ -98,15 +98,15 @@ namespace QuadeRix
 			}
 			if (element != null)
 			{
-				title = element.udt("odata:title");
-				appName = element.udt("odata:appname");
-				if (!string.IsNullOrEmpty(element.udt("odata:sharepoint")))
+				title = element.GetAttributeValue("odata:title");
+				appName = element.GetAttributeValue("odata:appname");
+				if (!string.IsNullOrEmpty(element.GetAttributeValue("odata:sharepoint")))
 				{
-					ParseSettings(element.udt("odata:sharepoint"));
+					ParseSettings(element.GetAttributeValue("odata:sharepoint"));
 				}
-				if (!string.IsNullOrEmpty(element.udt("odata:link")))
+				if (!string.IsNullOrEmpty(element.GetAttributeValue("odata:link")))
 				{
-					link = element.udt("odata:link");
+					link = element.GetAttributeValue("odata:link");
 					int index = link.LastIndexOf("api.torratia/");
 					if (index > -1)
 					{
@@ -275,9 +275,9 @@ namespace QuadeRix
 			string comparisonColumn = "";
 			string comparisonValue = "";
 			bool hasComparison = false;
-			if (!string.IsNullOrEmpty(element.udt("odata:limit")))
+			if (!string.IsNullOrEmpty(element.GetAttributeValue("odata:limit")))
 			{
-				limit = element.udt("odata:limit");
+				limit = element.GetAttributeValue("odata:limit");
 			}
 			if (settings.ContainsKey(valueKey))
 			{

@@ -238,7 +238,7 @@ namespace QuadeRix
                 ChannelInfo input = (ChannelInfo)context.GetOrCreateItem("_input");
                 // Query parameters parsed from the template name into options.InputItem become part of
                 // _input, ahead of any named input items.
-                input.udl(a.options.InputItem);
+                input.RemoveChild(a.options.InputItem);
 
                 if (a.options.Input != null)
                 {
@@ -254,7 +254,7 @@ namespace QuadeRix
                         {
                             throw new RsbScriptException("rsb:render", TransferPump.ReplaceText("Item ", (string)names.GetAt(m), " used as an input item does not exist.", (char)672, (char)683), a.node);
                         }
-                        input.udl(item);
+                        input.RemoveChild(item);
                     }
                 }
 
@@ -267,7 +267,7 @@ namespace QuadeRix
                     for (m = 0; m < names.CountItems(); m++)
                     {
                         ChannelInfo item = (ChannelInfo)b.CreateItem((string)names.GetAt(m));
-                        context.objects.b(item.A, item);
+                        context.objects.b(item.Name, item);
                     }
                 }
 
@@ -311,7 +311,7 @@ namespace QuadeRix
                                         {
                                             item = (ChannelInfo)b.PeekExtraItem();
                                         }
-                                        item.uOM(target, DataCodec.DecodeNullTerminated(data));
+                                        item.AddAttribute(target, DataCodec.DecodeNullTerminated(data));
                                     }
                                 }
                             }

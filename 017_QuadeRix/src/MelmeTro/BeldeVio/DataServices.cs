@@ -15,7 +15,7 @@ namespace MelmeTro.BeldeVio
 		{
 			ScriptContext fSvrCon = ((OperationContext)cxt).GetServerContext();
 			ChannelInfo trace = (ChannelInfo)fSvrCon.CreateBlankItem();
-			trace.uOe("status", "FAILED");
+			trace.AddAttribute("status", "FAILED");
 
 			long time = ArrayUtil.A();
 			try
@@ -25,18 +25,18 @@ namespace MelmeTro.BeldeVio
 					ChannelInfo odPitem = InitializePitemWithAdoNetInputs(fSvrCon, cxt);
 
 					// determine HTTP method
-					string httpmethod = odPitem.uOC("data:httpmethod", true);
+					string httpmethod = odPitem.ResolveAttribute("data:httpmethod", true);
 					httpmethod = FileUtils.ToLowerCase(httpmethod);
-					trace.uOe("method", FileUtils.ToUpperCase(httpmethod));
+					trace.AddAttribute("method", FileUtils.ToUpperCase(httpmethod));
 
 					object rcon = ContextFactory.CreateWrapper() == null ? null : ContextFactory.CreateWrapper().CreateRequest();
 					IFileInfoReader request = rcon as IFileInfoReader;
 					if (request != null)
 					{
-						trace.uOe("table", request.GetUserHostAddress());
-						trace.uOe("url", request.GetHostName());
-						trace.uOe("remoteip", request.GetPathInfo());
-						trace.uOe("bytes", string.Concat((object)"", (object)request.GetContentLength()));
+						trace.AddAttribute("table", request.GetUserHostAddress());
+						trace.AddAttribute("url", request.GetHostName());
+						trace.AddAttribute("remoteip", request.GetPathInfo());
+						trace.AddAttribute("bytes", string.Concat((object)"", (object)request.GetContentLength()));
 					}
 
 					bool toJson = FileUtils.EqualsIgnoreCase(cxt.GetInput("ds:defaultformat"), "json");
@@ -60,7 +60,7 @@ namespace MelmeTro.BeldeVio
 
 					// set JSON format if $format query option specified in the query string
 					// throw an exception if the format requested is unknown
-					string format = odPitem.uOC("odata:format", true);
+					string format = odPitem.ResolveAttribute("odata:format", true);
 					if (!RsbUtilities.IsNullOrEmpty(format))
 					{
 						format = format.ToLower();
@@ -86,18 +86,18 @@ namespace MelmeTro.BeldeVio
 					}
 
 					// fetch OData request path from request information
-					string odpath = odPitem.uOC("odata:path", true);
+					string odpath = odPitem.ResolveAttribute("odata:path", true);
 					if (RsbUtilities.IsNullOrEmpty(odpath) && request != null)
 					{
 						odpath = request.GetRequestPath();
 					}
 
-					odPitem.uOe("odata:container", odataVersion);
-					odPitem.uOe("odata:schema", odataVersion + "Schema");
+					odPitem.AddAttribute("odata:container", odataVersion);
+					odPitem.AddAttribute("odata:schema", odataVersion + "Schema");
 
 					if (!RsbUtilities.IsNullOrEmpty(cxt.GetInput("odata:path")))
 					{
-						odPitem.uOe("odata:path", cxt.GetInput("odata:path"));
+						odPitem.AddAttribute("odata:path", cxt.GetInput("odata:path"));
 					}
 
 					// remove batch boundary parts if any (batch requests support)
@@ -125,14 +125,14 @@ namespace MelmeTro.BeldeVio
 					if (!RsbUtilities.IsNullOrEmpty(cxt.GetInput("odata:query")))
 					{
 						string odquery = cxt.GetInput("odata:query");
-						odPitem.uOe("odata:query", odquery);
+						odPitem.AddAttribute("odata:query", odquery);
 						string[] queryParts = FileUtils.SplitByStringOptions(odquery, true, "&", true);
 						for (int i = 0; i < queryParts.Length; i++)
 						{
 							string[] keyval = FileUtils.SplitByStringOptions(queryParts[i], false, "=", true);
 							if (keyval != null && keyval.Length >= 2 && !FileUtils.IsNullOrEmpty(keyval[0]) && TextHelper2.Matches(keyval[0], "$", 198, 254))
 							{
-								odPitem.uOe("odata:" + keyval[0].Substring(1), RsbUtilities.DecodeFormValue(keyval[1]));
+								odPitem.AddAttribute("odata:" + keyval[0].Substring(1), RsbUtilities.DecodeFormValue(keyval[1]));
 							}
 						}
 					}
@@ -152,7 +152,7 @@ namespace MelmeTro.BeldeVio
 
 						DS_ListEntities(cxt, DS_GetDBMetaData(cxt), DS_GetMetaData(cxt), DS_GetEventsMetaData(cxt));
 
-						trace.uOe("status", "SUCCESS");
+						trace.AddAttribute("status", "SUCCESS");
 						return;
 					}
 
@@ -176,7 +176,7 @@ namespace MelmeTro.BeldeVio
 
 						DS_ToEntities(cxt, odataVersion, dmodel, actions);
 
-						trace.uOe("status", "SUCCESS");
+						trace.AddAttribute("status", "SUCCESS");
 						return;
 					}
 
@@ -185,13 +185,13 @@ namespace MelmeTro.BeldeVio
 					bool isAdhoc = FileUtils.EqualsIgnoreCase(".rsb", FileUtils.ToStringOrEmpty(tablepath));
 					string cid = isAdhoc ? entityName : tableformat.x;
 
-					trace.uOe("table", cid);
-					odPitem.uOe("odata:title", entityName);
+					trace.AddAttribute("table", cid);
+					odPitem.AddAttribute("odata:title", entityName);
 
-					odPitem.uOe("odata:connection", tableformat.e);
-					odPitem.uOe("odata:table", cid);
-					odPitem.uOe("odata:tablepath", tablepath);
-					odPitem.uOe("odata:navigation", odpath);
+					odPitem.AddAttribute("odata:connection", tableformat.e);
+					odPitem.AddAttribute("odata:table", cid);
+					odPitem.AddAttribute("odata:tablepath", tablepath);
+					odPitem.AddAttribute("odata:navigation", odpath);
 
 					ChannelInfo keyitem = new ChannelInfo("pathinfo_item");
 
@@ -199,12 +199,12 @@ namespace MelmeTro.BeldeVio
 
 					if (isSingle)
 					{
-						odPitem.uOe("odata:itemquery", "true");
+						odPitem.AddAttribute("odata:itemquery", "true");
 
 						// set key properties as expected by the specific operation
 						if (tableformat.U.q() > 0)
 						{
-							UntypedList props = (UntypedList)keyitem.udV("*");
+							UntypedList props = (UntypedList)keyitem.FindChildList("*");
 							for (int j = 0; j < props.CountItems(); j++)
 							{
 								string prop = (string)props.PeekAt(j);
@@ -217,7 +217,7 @@ namespace MelmeTro.BeldeVio
 										FieldInfo2 item = (FieldInfo2)tableformat.U.k(en.Next());
 										if (item != null && FileUtils.EqualsIgnoreCase(item.D, "true"))
 										{
-											odPitem.uOM("odata:key#", item.y);
+											odPitem.AddAttribute("odata:key#", item.y);
 											break;
 										}
 									}
@@ -225,14 +225,14 @@ namespace MelmeTro.BeldeVio
 								}
 								if (tableformat.U.ContainsKey(FileUtils.ToLowerCase(prop)))
 								{
-									odPitem.uOM("odata:key#", ((FieldInfo2)tableformat.U.k(FileUtils.ToLowerCase(prop))).y);
+									odPitem.AddAttribute("odata:key#", ((FieldInfo2)tableformat.U.k(FileUtils.ToLowerCase(prop))).y);
 								}
 							}
 						}
 					}
 					else
 					{
-						odPitem.uOe("odata:itemquery", "false");
+						odPitem.AddAttribute("odata:itemquery", "false");
 					}
 
 					if (fSvrCon.GetFormatting().p == null)
@@ -245,7 +245,7 @@ namespace MelmeTro.BeldeVio
 
 					if (isAdhoc)
 					{
-						if (httpmethod != null && !TextCodec.EqualsIgnoreCase(httpmethod, "post") && FileUtils.IsNullOrEmpty(odPitem.uOC("odata:wsdl", true)))
+						if (httpmethod != null && !TextCodec.EqualsIgnoreCase(httpmethod, "post") && FileUtils.IsNullOrEmpty(odPitem.ResolveAttribute("odata:wsdl", true)))
 							throw new RSBException("Wrong HTTP method", "To invoke an action, you must make a POST request.");
 						DS_CallAdhocOperation(fSvrCon, odPitem, tablepath, null);
 					}
@@ -258,13 +258,13 @@ namespace MelmeTro.BeldeVio
 							FileUtils.EqualsIgnoreCase(httpmethod, "patch")))
 							throw new RSBException("dataservices", "Update and Delete only available for a single entity.");
 
-						if (!FileUtils.IsNullOrEmpty(odPitem.uOC("odata:sharepoint", true)))
+						if (!FileUtils.IsNullOrEmpty(odPitem.ResolveAttribute("odata:sharepoint", true)))
 						{
 							DS_SharePointOperation(fSvrCon, odPitem, tablepath);
 						}
 						else if (FileUtils.EqualsIgnoreCase(httpmethod, "get")) // read
 						{
-							odPitem.uOe("odata:serverpagingsize", cxt.GetInput("ds:serverpagingsize"));
+							odPitem.AddAttribute("odata:serverpagingsize", cxt.GetInput("ds:serverpagingsize"));
 							DS_QueryTable(fSvrCon, odPitem, tablepath, odpath, tableformat, toJson);
 						}
 						else if (FileUtils.EqualsIgnoreCase(httpmethod, "post") ||
@@ -281,11 +281,11 @@ namespace MelmeTro.BeldeVio
 						}
 					}
 
-					trace.uOe("status", "SUCCESS");
+					trace.AddAttribute("status", "SUCCESS");
 				}
 				catch (Exception ex)
 				{
-					trace.uOe("error", ProtocolException.GetMessage(ex));
+					trace.AddAttribute("error", ProtocolException.GetMessage(ex));
 					throw ex is RSBException ? (RSBException)ex : new RSBException("DataService", ProtocolException.GetMessage(ex));
 				}
 			}
@@ -293,9 +293,9 @@ namespace MelmeTro.BeldeVio
 			{
 				try
 				{
-					trace.uOe("time", string.Concat((object)"", (object)(ArrayUtil.A() - time)));
-					trace.uOe("timestamp", Logger.Timestamp());
-					trace.uOe("user", cxt.GetInput("ds:username"));
+					trace.AddAttribute("time", string.Concat((object)"", (object)(ArrayUtil.A() - time)));
+					trace.AddAttribute("timestamp", Logger.Timestamp());
+					trace.AddAttribute("user", cxt.GetInput("ds:username"));
 					cxt.GetFeed("appSetAPIRequestLogs", (RSBItem)new ItemWrapper(trace));
 				}
 				catch (RSBException e)
@@ -312,10 +312,10 @@ namespace MelmeTro.BeldeVio
 			ChannelInfo rqParams = new ChannelInfo(false);
 			if (inputItem is ChannelInfo)
 			{
-				rqParams.uOB((ChannelInfo)inputItem, true);
-				rqParams.udM("ds:*");
+				rqParams.CopyFrom((ChannelInfo)inputItem, true);
+				rqParams.RemoveAttribute("ds:*");
 			}
-			rqParams.uOe("@info", "true");
+			rqParams.AddAttribute("@info", "true");
 			context.Execute(tpath, rqParams, (IItemReporter)null, (ChannelInfo)null, odPitem);
 		}
 
@@ -506,19 +506,19 @@ namespace MelmeTro.BeldeVio
 			ChannelInfo rqParams = new ChannelInfo(false);
 			if (inputItem != null)
 			{
-				rqParams.uOB(inputItem, true);
-				rqParams.udM("ds:*");
+				rqParams.CopyFrom(inputItem, true);
+				rqParams.RemoveAttribute("ds:*");
 			}
 			ChannelInfo postItem = postdata as ChannelInfo;
 			if (postItem != null)
 			{
 				ChannelInfo postCopy = new ChannelInfo(false);
-				postCopy.uOB(postItem, true);
-				rqParams.udl(postCopy);
+				postCopy.CopyFrom(postItem, true);
+				rqParams.RemoveChild(postCopy);
 			}
-			if (!FileUtils.IsNullOrEmpty(odPitem.uOC("odata:wsdl", true)))
+			if (!FileUtils.IsNullOrEmpty(odPitem.ResolveAttribute("odata:wsdl", true)))
 			{
-				rqParams.uOe("@wsdl", "true");
+				rqParams.AddAttribute("@wsdl", "true");
 			}
 			context.Execute(tpath, rqParams, (IItemReporter)(callback != null ? new CallbackItemHandler(callback) : null), (ChannelInfo)null, odPitem);
 		}
@@ -548,7 +548,7 @@ namespace MelmeTro.BeldeVio
 				else
 				{
 					context.GetFormatting().p = "null";
-					odPitem.uOe("odata:select", segments[1]);
+					odPitem.AddAttribute("odata:select", segments[1]);
 					result = new CountOrValueResult();
 					result.l = segments[1];
 					if (segments.Length > 2 && FileUtils.EqualsIgnoreCase(segments[2], "$value"))
@@ -670,15 +670,15 @@ namespace MelmeTro.BeldeVio
 			ChannelInfo odPitem = (ChannelInfo)context.PeekBaseItem();
 			if (!FileUtils.IsNullOrEmpty(rqcontext.GetInput("ds:defaultversion")))
 			{
-				odPitem.uOe("odata:defaultversion", rqcontext.GetInput("ds:defaultversion"));
+				odPitem.AddAttribute("odata:defaultversion", rqcontext.GetInput("ds:defaultversion"));
 			}
 			if (!FileUtils.IsNullOrEmpty(rqcontext.GetInput("ds:appname")))
 			{
-				odPitem.uOe("odata:appname", rqcontext.GetInput("ds:appname"));
+				odPitem.AddAttribute("odata:appname", rqcontext.GetInput("ds:appname"));
 			}
 			if (!FileUtils.IsNullOrEmpty(rqcontext.GetInput("ds:serverbaseurl")))
 			{
-				odPitem.uOe("odata:link", rqcontext.GetInput("ds:serverbaseurl"));
+				odPitem.AddAttribute("odata:link", rqcontext.GetInput("ds:serverbaseurl"));
 			}
 			return odPitem;
 		}

@@ -58,19 +58,19 @@ namespace MelmeTro.FeedOps
 
 			ChannelInfo item;
 			ChannelInfo output = ((ItemWrapper)ctx.GetMetaItem()).GetRecord();
-			output.udM("*");
+			output.RemoveAttribute("*");
 
 			ChannelInfo meta = fp.GetItemAt(0);
-			output.uOB(meta, false);
+			output.CopyFrom(meta, false);
 			for (int i = 1; i < fp.GetCount(); i++)
 			{
 			  item = m_item.PeekExtraItem();
-			  item.uOB(fp.GetItemAt(i), false);
+			  item.CopyFrom(fp.GetItemAt(i), false);
 			  m_item.NotifyService(item);
 			}
 
-			Object ecode = meta.udt("rsb:ecode");
-			String emessage = (String)meta.udt("rsb:emessage");
+			Object ecode = meta.GetAttributeValue("rsb:ecode");
+			String emessage = (String)meta.GetAttributeValue("rsb:emessage");
 			if (ecode is string || emessage != null)
 			{
 			  if (ecode == null)

@@ -154,7 +154,7 @@ namespace MelmeTro.FeedOps
 		  XmlTransformer transformer = new XmlTransformer();
 		  if (all_attrs == true)
 		  {
-			atrbuts = ((ItemWrapper)item).GetRecord().udV("*");
+			atrbuts = ((ItemWrapper)item).GetRecord().FindChildList("*");
 		  }
 		  outp.CopyFrom(item);
 		  for (int i = 0; i < queryList.GetCount(); i++)

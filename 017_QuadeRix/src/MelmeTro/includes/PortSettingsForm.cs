@@ -25,7 +25,7 @@ namespace MelmeTro.includes
   [SaveChanges()]");
 			ChannelInfo port = ctxi.LookupItem("port");
 			System.Collections.Generic.SortedSet<string> names = new System.Collections.Generic.SortedSet<string>();
-			foreach (object attr in port == null ? new UntypedList() : (UntypedList)port.udV("*"))
+			foreach (object attr in port == null ? new UntypedList() : (UntypedList)port.FindChildList("*"))
 				names.Add((string)attr);
 			foreach (string name in names)
 			{
