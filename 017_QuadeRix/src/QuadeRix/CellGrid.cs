@@ -87,14 +87,14 @@ namespace QuadeRix
 
 		public void SetValue(int row, int column, object value)
 		{
-			ExcelFormatting.b(this.rows, row);
+			ExcelFormatting.EnsureSize(this.rows, row);
 			ElementList cells = this.GetRow(row);
 			if (cells == null)
 			{
 				cells = new ElementList();
 				this.rows.InsertBefore(cells, row);
 			}
-			ExcelFormatting.b(cells, column);
+			ExcelFormatting.EnsureSize(cells, column);
 			cells.InsertBefore(value, column);
 			if (row > this.maxRow)
 			{
@@ -116,7 +116,7 @@ namespace QuadeRix
 
 		public void SetRange(int row, int column, int rowCount, int columnCount, object value)
 		{
-			ExcelFormatting.b(this.rows, row + rowCount);
+			ExcelFormatting.EnsureSize(this.rows, row + rowCount);
 			for (int i = 0; i < rowCount; i++)
 			{
 				ElementList cells = this.GetRow(row + i);
@@ -125,7 +125,7 @@ namespace QuadeRix
 					cells = new ElementList();
 					this.rows.InsertBefore(cells, row + i);
 				}
-				ExcelFormatting.b(cells, column + columnCount);
+				ExcelFormatting.EnsureSize(cells, column + columnCount);
 				for (int j = 0; j < columnCount; j++)
 				{
 					cells.InsertBefore(value, column + j);
@@ -331,7 +331,7 @@ namespace QuadeRix
 		{
 			if (this.maxRow >= 0 && this.maxColumn >= 0)
 			{
-				return ExcelFormatting.I(this.minRow, this.minColumn, this.maxRow, this.maxColumn);
+				return ExcelFormatting.GetRangeName(this.minRow, this.minColumn, this.maxRow, this.maxColumn);
 			}
 			return "A1";
 		}

@@ -275,10 +275,10 @@ namespace QuadeRix {
                     text = (string) value;
                     // Plain numeric text is tried first. Formatted text is tried only if that
                     // fails and allowFormattedText is set.
-                    if (allowText && ExcelFormatting.H(text, result)) {
+                    if (allowText && ExcelFormatting.TryParseDouble(text, result)) {
                         success = true;
                     }
-                    else if (allowFormattedText && ExcelFormatting.o(text, result, date1904)) {
+                    else if (allowFormattedText && ExcelFormatting.TryParseDate(text, result, date1904)) {
                         success = true;
                     }
                     else {

@@ -1052,7 +1052,7 @@ namespace QuadeRix {
 			/// <param name="text"></param>
             public void WriteFormula(TextBuffer3 text)
             { 
-                text.AppendString(ExcelFormatting.q("<{0}> <c:f>{1}</c:f> </{2}>", record.Detail, record.Host, record.Detail));
+                text.AppendString(ExcelFormatting.Format("<{0}> <c:f>{1}</c:f> </{2}>", record.Detail, record.Host, record.Detail));
             }
             public FormulaReference()
             { 

@@ -150,7 +150,7 @@ namespace QuadeRix {
                 xml.AppendString("<comments xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\">");
                 xml.AppendString("<authors>");
                 for (int index = 0; index < store.p.GetCount(); index++) {
-                    xml.AppendString(ExcelFormatting.E("<author>{0}</author>", store.p.GetItem(index)));
+                    xml.AppendString(ExcelFormatting.Format("<author>{0}</author>", store.p.GetItem(index)));
                 }
                 xml.AppendString("</authors>");
                 xml.AppendString("<commentList>");
@@ -185,7 +185,7 @@ namespace QuadeRix {
                 SafeDictionary<long, Comment> shifted = new SafeDictionary<long, Comment>();
                 foreach (Comment comment in comments.GetValues()) {
                     comment.ShiftRows(first, count);
-                    shifted.SetItem(ExcelFormatting.D(comment.GetRow(), comment.GetColumn()), comment);
+                    shifted.SetItem(ExcelFormatting.MakeKey(comment.GetRow(), comment.GetColumn()), comment);
                 }
                 comments = shifted;
             }
@@ -201,7 +201,7 @@ namespace QuadeRix {
                     int position = comment.GetColumn();
                     if (!(position >= first && position < first + count)) {
                         comment.ShiftRows(first, -count);
-                        shifted.SetItem(ExcelFormatting.D(comment.GetRow(), comment.GetColumn()), comment);
+                        shifted.SetItem(ExcelFormatting.MakeKey(comment.GetRow(), comment.GetColumn()), comment);
                     }
                 }
                 comments = shifted;
@@ -216,7 +216,7 @@ namespace QuadeRix {
                 SafeDictionary<long, Comment> shifted = new SafeDictionary<long, Comment>();
                 foreach (Comment comment in comments.GetValues()) {
                     comment.ShiftColumns(first, count);
-                    shifted.SetItem(ExcelFormatting.D(comment.GetRow(), comment.GetColumn()), comment);
+                    shifted.SetItem(ExcelFormatting.MakeKey(comment.GetRow(), comment.GetColumn()), comment);
                 }
                 comments = shifted;
             }
@@ -232,7 +232,7 @@ namespace QuadeRix {
                     int position = comment.GetRow();
                     if (!(position >= first && position < first + count)) {
                         comment.ShiftColumns(first, -count);
-                        shifted.SetItem(ExcelFormatting.D(comment.GetRow(), comment.GetColumn()), comment);
+                        shifted.SetItem(ExcelFormatting.MakeKey(comment.GetRow(), comment.GetColumn()), comment);
                     }
                 }
                 comments = shifted;
@@ -283,7 +283,7 @@ namespace QuadeRix {
             } else if (TextHelper2.Matches<string, string>(name, "author", 212, 227) && state == 1) {
                 SessionHandler.CollectState<ArrayList, object>(store.p, GetLastText(), 758, 659);
             } else if (TextHelper2.Matches<string, string>(name, "comment", 876, 859) && state == 2) {
-                long cell = ExcelFormatting.D(currentComment.GetRow(), currentComment.GetColumn());
+                long cell = ExcelFormatting.MakeKey(currentComment.GetRow(), currentComment.GetColumn());
                 comments.SetItem(cell, currentComment);
                 worksheet.EnsureStyleIndex(currentComment.GetRow(), currentComment.GetColumn());
             } else if (TextHelper2.Matches<string, string>(name, "commentPr", 789, 802) && state == 2) {
@@ -379,7 +379,7 @@ namespace QuadeRix {
         /// </summary>
         public void SetRef(string reference) {
             options.Alias = reference;
-            long cell = ExcelFormatting.H(reference);
+            long cell = ExcelFormatting.ParseCellAddress(reference);
             options.Position = (int) cell;
             row = (int) (cell >> 32 & 4294967295L);
         }
@@ -457,11 +457,11 @@ namespace QuadeRix {
         /// </summary>
         public string ToCommentXml() {
             TextBuffer3 xml = new TextBuffer3();
-            xml.AppendString(ExcelFormatting.E("<comment authorId=\"{0}\"", authorId));
+            xml.AppendString(ExcelFormatting.Format("<comment authorId=\"{0}\"", authorId));
             if (!EncodingHelper.IsNullOrEmpty(options.Source)) {
-                xml.AppendString(ExcelFormatting.E(" shapeId=\"{0}\"", options.Source));
+                xml.AppendString(ExcelFormatting.Format(" shapeId=\"{0}\"", options.Source));
             }
-            xml.AppendString(ExcelFormatting.E(" ref=\"{0}\">", ExcelFormatting.k(row, options.Position)));
+            xml.AppendString(ExcelFormatting.Format(" ref=\"{0}\">", ExcelFormatting.GetCellName(row, options.Position)));
             xml.AppendString("<text>");
             if (richText != null) {
                 xml.AppendString(richText.ToRunXml());
@@ -780,7 +780,7 @@ namespace QuadeRix {
             xml.AppendString("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">");
             for (int index = 0; index < bufferA.GetCount(); index++) {
                 ChartPart chart = (ChartPart) bufferA.GetItem(index);
-                xml.AppendString(ExcelFormatting.D("<Relationship Id=\"{0}\" Target=\"../charts/{1}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/chart\"/>", chart.GetTitle(), chart.GetSeriesName()));
+                xml.AppendString(ExcelFormatting.Format("<Relationship Id=\"{0}\" Target=\"../charts/{1}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/chart\"/>", chart.GetTitle(), chart.GetSeriesName()));
             }
             xml.AppendString("</Relationships>");
             return xml.ToText();

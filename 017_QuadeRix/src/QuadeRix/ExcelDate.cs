@@ -155,7 +155,7 @@ namespace QuadeRix
 				{
 					a++;
 				}
-				result = ExcelFormatting.yg(a);
+				result = ExcelFormatting.SerialToDateTime(a);
 			}
 			return result;
 		}

@@ -1902,46 +1902,6 @@ namespace QuadeRix
 			return (long)high << 32 | low;
 		}
 
-		// The sheet, style and formula code calls these members under the names below.
-		public static double dpi { get { return DefaultColumnWidth; } }
-		public static double dph { get { return DefaultRowHeight; } }
-		public static long H(string address) { return ParseCellAddress(address); }
-		public static int y(string name) { return GetColumnIndex(name); }
-		public static void q(string name, int[] row, int[] column) { ParseRowColumnName(name, row, column); }
 		public static bool IsRange(CellRange2 range) { return !IsInvalidRange(range); }
-		public static bool U(Worksheet sheet, int row, int column) { return IsInSheet(sheet, row, column); }
-		public static string L(int column) { return GetColumnName(column); }
-		public static string k(int row, int column) { return GetCellName(row, column); }
-		public static string I(int firstRow, int firstColumn, int lastRow, int lastColumn) { return GetRangeName(firstRow, firstColumn, lastRow, lastColumn); }
-		public static string E(string text, object arg0) { return Format(text, arg0); }
-		public static string D(string text, object arg0, object arg1) { return Format(text, arg0, arg1); }
-		public static string q(string text, object arg0, object arg1, object arg2) { return Format(text, arg0, arg1, arg2); }
-		public static string H(string text, object arg0, object arg1, object arg2, object arg3) { return Format(text, arg0, arg1, arg2, arg3); }
-		public static string c(int type) { return GetCellTypeName(type); }
-		public static int w(string name) { return GetCellType(name); }
-		public static string j(string tag, string spec) { return BuildColorElement(tag, spec); }
-		public static int j(string name) { return GetBorderStyle(name); }
-		public static string z(int style) { return GetBorderStyleName(style); }
-		public static int q(string bold, string italic) { return GetFontStyle(bold, italic); }
-		public static int yH(string name) { return GetUnderlineStyle(name); }
-		public static int I(string strike, string verticalAlign) { return GetFontEffect(strike, verticalAlign); }
-		public static int yy(string name) { return GetVerticalAlignment(name); }
-		public static int yQ(string name) { return GetHorizontalAlignment(name); }
-		public static string yd(int alignment) { return GetHorizontalAlignmentName(alignment); }
-		public static string yB(int alignment) { return GetVerticalAlignmentName(alignment); }
-		public static void b(ElementList list, int index) { EnsureSize(list, index); }
-		public static string n(string category, string format, string value, bool flag) { return FormatNumber(category, format, value, flag); }
-		public static bool n(string format, int[] style, int[] decimals) { return TryGetNumberFormat(format, style, decimals); }
-		public static bool w(string format, int[] style, int[] decimals) { return TryGetCurrencyFormat(format, style, decimals); }
-		public static bool o(string format, int[] decimals) { return TryGetPercentFormat(format, decimals); }
-		public static bool yn(string text) { return IsNumeric(text); }
-		public static bool o(string text, double[] values, bool flag) { return TryParseDate(text, values, flag); }
-		public static bool H(string text, double[] values) { return TryParseDouble(text, values); }
-		public static int T(string fontName, int fontSize, int dpi, string text) { return MeasureTextWidth(fontName, fontSize, dpi, text); }
-		public static int m(string fontName, int fontSize, int dpi, string text) { return MeasureTextHeight(fontName, fontSize, dpi, text); }
-		public static DateTime yg(double serial) { return SerialToDateTime(serial); }
-		public static string ya(string text) { return EscapeXml(text); }
-		public static string yp(string text) { return UnescapeXml(text); }
-		public static long D(int high, int low) { return MakeKey(high, low); }
 	}
 }

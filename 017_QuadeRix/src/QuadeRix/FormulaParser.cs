@@ -237,7 +237,7 @@ namespace QuadeRix
 						if (CellValueConverter.IsFloatingPointText(token))
 						{
 							double[] number = new double[1];
-							ExcelFormatting.H(token, number);
+							ExcelFormatting.TryParseDouble(token, number);
 							this.frame.Primary.AddItem(number[0]);
 						}
 						else if (CellValueConverter.IsQuotedText(token))
@@ -338,7 +338,7 @@ namespace QuadeRix
 						return CellValueConverter.ThrowParseError(suppressErrors, ReportState.UnexpectedOperand, MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("Unexpected operand encountered. Offset: ", this.tokenReader.GetPosition(), 114, 127), formula, this.frame.Secondary) as Expression2;
 					}
 					double[] number = new double[1];
-					ExcelFormatting.H(token, number);
+					ExcelFormatting.TryParseDouble(token, number);
 					this.operandStack.AddItem(new DoubleLiteral(number[0], this.frame.Tertiary));
 					this.parseState = 4;
 				}

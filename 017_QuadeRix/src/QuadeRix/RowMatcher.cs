@@ -72,7 +72,7 @@ namespace QuadeRix
 						return value;
 					}
 					double[] number = new double[1];
-					if (ExcelFormatting.H((string)value, number))
+					if (ExcelFormatting.TryParseDouble((string)value, number))
 					{
 						return number[0];
 					}

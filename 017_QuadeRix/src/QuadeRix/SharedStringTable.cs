@@ -52,7 +52,7 @@ namespace QuadeRix
 
         public void AddString(String s)
         {
-            String ms = (String)ExcelFormatting.yp(s);
+            String ms = (String)ExcelFormatting.UnescapeXml(s);
             int index = this.strings.GetCount();
             SessionHandler.CollectState<ArrayList, object>(strings, ms, 25, 124);
             indexMap.SetItem(ms, index);
@@ -62,12 +62,12 @@ namespace QuadeRix
         {
             TextBuffer3 stb = new TextBuffer3();
             stb.AppendString("<sst xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"");
-            stb.AppendString(ExcelFormatting.E(" uniqueCount=\"{0}\">", strings.GetCount()));
+            stb.AppendString(ExcelFormatting.Format(" uniqueCount=\"{0}\">", strings.GetCount()));
 
             for (int i = 0; i < strings.GetCount(); i++)
             {
                 stb.AppendString("<si><t>");
-                stb.AppendString(ExcelFormatting.ya((String)strings.GetItem(i)));
+                stb.AppendString(ExcelFormatting.EscapeXml((String)strings.GetItem(i)));
                 stb.AppendString("</t></si>");
             }
 

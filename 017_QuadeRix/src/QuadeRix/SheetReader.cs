@@ -157,7 +157,7 @@ namespace QuadeRix
                 // together.
                 buffer.A(0);
 
-                depth = ExcelFormatting.y(connection.H("r"));
+                depth = ExcelFormatting.GetColumnIndex(connection.H("r"));
                 cellType = connection.H("t");
 
                 // A cell with no "t" attribute is numeric by default.
@@ -199,7 +199,7 @@ namespace QuadeRix
                     // 1, 2 and 3.
                     for (int index = num2 - 1; index < num; index++)
                     {
-                        ExcelFormatting.b(current, index);
+                        ExcelFormatting.EnsureSize(current, index);
 
                         current.InsertBefore(num3, index);
                     }
@@ -240,7 +240,7 @@ namespace QuadeRix
                     CellEntry cellEntry = new CellEntry();
                     cellEntry.Row = currentRow;
                     cellEntry.Column = depth;
-                    cellEntry.ValueIndex = ExcelFormatting.yp(buffer.A());
+                    cellEntry.ValueIndex = ExcelFormatting.UnescapeXml(buffer.A());
                     cellEntry.RawValue = cellType;
                     cellEntry.StyleIndex = currentName;
 
@@ -344,7 +344,7 @@ namespace QuadeRix
                 else if (string.Equals(text, "Unknown"))
                 {
                     double[] array = new double[1];
-                    result = ExcelFormatting.o(a, array, false);
+                    result = ExcelFormatting.TryParseDate(a, array, false);
                 }
                 else
                 {
@@ -465,7 +465,7 @@ namespace QuadeRix
                 // Each "si" closes one shared string, so list positions match the string indexes
                 // cells refer to. The buffer is cleared after adding so the next entry starts
                 // empty.
-                SessionHandler.CollectState<ArrayList, object>(previous, ExcelFormatting.yp(buffer.A()), 717, 680);
+                SessionHandler.CollectState<ArrayList, object>(previous, ExcelFormatting.UnescapeXml(buffer.A()), 717, 680);
 
                 buffer.A(0);
 
@@ -726,12 +726,12 @@ namespace QuadeRix
                     throw new ConnectionException(502, "Invalid cell name: " + a + ".");
                 }
 
-                long num2 = ExcelFormatting.H(obj);
+                long num2 = ExcelFormatting.ParseCellAddress(obj);
                 int num3 = (int)num2;
                 // The parsed value packs the column in the low 32 bits and the row in the high 32
                 // bits.
                 int num4 = (int)(num2 >> 32 & 4294967295L);
-                num2 = ExcelFormatting.H(obj2);
+                num2 = ExcelFormatting.ParseCellAddress(obj2);
                 int num5 = (int)num2;
                 int num6 = (int)(num2 >> 32 & 4294967295L);
                 c.firstRow = ((num4 >= num6) ? num6 : num4);
@@ -755,7 +755,7 @@ namespace QuadeRix
             }
             else
             {
-                long num2 = ExcelFormatting.H(a);
+                long num2 = ExcelFormatting.ParseCellAddress(a);
                 // A single address gives a one-cell range with equal first and last corners.
                 c.firstColumn = (c.lastColumn = (int)num2);
                 c.firstRow = (c.lastRow = (int)(num2 >> 32 & 4294967295L));
@@ -789,8 +789,8 @@ namespace QuadeRix
             int[] endRow = new int[1];
             int[] endColumn = new int[1];
 
-            ExcelFormatting.q(start, startRow, startColumn);
-            ExcelFormatting.q(end, endRow, endColumn);
+            ExcelFormatting.ParseRowColumnName(start, startRow, startColumn);
+            ExcelFormatting.ParseRowColumnName(end, endRow, endColumn);
 
             CellRange result;
 
@@ -902,11 +902,11 @@ namespace QuadeRix
 
             if (IsSingleCell())
             {
-                result = ExcelFormatting.k(firstRow, firstColumn);
+                result = ExcelFormatting.GetCellName(firstRow, firstColumn);
             }
             else
             {
-                result = ExcelFormatting.I(firstRow, firstColumn, lastRow, lastColumn);
+                result = ExcelFormatting.GetRangeName(firstRow, firstColumn, lastRow, lastColumn);
             }
 
             return result;

@@ -131,7 +131,7 @@ namespace QuadeRix
 			}
 			// Both normalised corners must pass the sheet bounds check, otherwise the range is
 			// Empty.
-			if (!ExcelFormatting.U(obj, fromr, fromc) || !ExcelFormatting.U(obj, tor, toc))
+			if (!ExcelFormatting.IsInSheet(obj, fromr, fromc) || !ExcelFormatting.IsInSheet(obj, tor, toc))
 			{
 				return CellRange2.Empty;
 			}
@@ -430,7 +430,7 @@ namespace QuadeRix
 			}
 			int r = this.Source.GetAdjusted(domIndex);
 			int c = this.columnIndex.GetAdjusted(rowIndex);
-			if (ExcelFormatting.U(this.Context.CellTypes.j(outputDI), r, c))
+			if (ExcelFormatting.IsInSheet(this.Context.CellTypes.j(outputDI), r, c))
 			{
 				return new CellRange2(outputDI, r, c, r, c);
 			}
@@ -594,7 +594,7 @@ namespace QuadeRix
 			int r1tmp = this.Source.GetAdjusted(domainIndex);
 			int c1tmp = this.columnIndex.GetAdjusted(rowIndex);
 			// References already out of bounds become #REF! before any shifting happens.
-			if (!ExcelFormatting.U(this.Context.CellTypes.j(iDomIndex), r1tmp, c1tmp))
+			if (!ExcelFormatting.IsInSheet(this.Context.CellTypes.j(iDomIndex), r1tmp, c1tmp))
 			{
 				return new ValueLiteral(ExcelError.Reference, this.Context);
 			}
@@ -762,7 +762,7 @@ namespace QuadeRix
 			{
 				iValidDomIdx = cell.SheetIndex;
 			}
-			if (ExcelFormatting.U(this.Context.CellTypes.j(iValidDomIdx), r, c))
+			if (ExcelFormatting.IsInSheet(this.Context.CellTypes.j(iValidDomIdx), r, c))
 			{
 				SheetEngine.Cell2 sf = (SheetEngine.Cell2)this.Context.FindCell(iValidDomIdx, r, c, false);
 				if (sf == null)
@@ -794,7 +794,7 @@ namespace QuadeRix
 			{
 				iValidDomIdx = cell.SheetIndex;
 			}
-			if (ExcelFormatting.U(this.Context.CellTypes.j(iValidDomIdx), r, c))
+			if (ExcelFormatting.IsInSheet(this.Context.CellTypes.j(iValidDomIdx), r, c))
 			{
 				SheetEngine.Cell2 sf = (SheetEngine.Cell2)this.Context.FindCell(iValidDomIdx, r, c, false);
 				if (!(sf == null || sf.SpillCells == null))

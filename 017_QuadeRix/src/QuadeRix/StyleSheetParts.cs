@@ -9,14 +9,14 @@ SessionHandler.CollectState<ArrayList,object>(items,font,952,989);return items.G
 public object ItemAt(int index){object item=items.GetItem(index);return item;}
 public void Clear(){ListClearer.ClearList<ArrayList>(items,'̊','͙');}
 public int GetCount(){int count=items.GetCount();return count;}
-public string BuildXml(){TextBuffer3 xml=new TextBuffer3();for(int i=0;i<items.GetCount();i++){Font2 font=(Font2)items.GetItem(i);xml.AppendString("<font>");string vertAlign="";if(!TextHelper2.Matches<string,string>(font.VertAlign,"",1002,989)){vertAlign=ExcelFormatting.E("<vertAlign val=\"{0}\" />",font.VertAlign);}
+public string BuildXml(){TextBuffer3 xml=new TextBuffer3();for(int i=0;i<items.GetCount();i++){Font2 font=(Font2)items.GetItem(i);xml.AppendString("<font>");string vertAlign="";if(!TextHelper2.Matches<string,string>(font.VertAlign,"",1002,989)){vertAlign=ExcelFormatting.Format("<vertAlign val=\"{0}\" />",font.VertAlign);}
 string strike="";if(TextHelper2.Matches<string,string>(font.Strike,"1",799,808)){strike="<strike />";}
 string bold="";if(TextHelper2.Matches<string,string>(font.Bold,"1",92,107)){bold="<b />";}
 string italic="";if(TextHelper2.Matches<string,string>(font.Italic,"1",777,830)){italic="<i />";}
 if(!TextHelper2.Matches<string,string>(font.Underline,"none",391,432)){xml.AppendString(TransferPump.ReplaceText<string,string,string>("<u val=\"",font.Underline,"\" />",'ȥ','Ȯ'));}
 xml.AppendString(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string,string,string,string>(vertAlign,strike,bold,italic,'¨',140));
-xml.AppendString(ExcelFormatting.D("<sz val=\"{0}\" /> <name val=\"{1}\" />",(object)font.Size,(object)font.FontName));
-if(!TextHelper2.Matches<string,string>(font.Color,"auto=;indexed=;rgb=;tint=;theme=",510,457)){xml.AppendString(ExcelFormatting.j("color",font.Color));}
+xml.AppendString(ExcelFormatting.Format("<sz val=\"{0}\" /> <name val=\"{1}\" />",(object)font.Size,(object)font.FontName));
+if(!TextHelper2.Matches<string,string>(font.Color,"auto=;indexed=;rgb=;tint=;theme=",510,457)){xml.AppendString(ExcelFormatting.BuildColorElement("color",font.Color));}
 xml.AppendString(font.RawXml);xml.AppendString("</font>");}
 return (object)xml.ToText() as string;}
 }internal sealed class Font2{public bool Matches(Font2 other){if(other==null){return false;}
@@ -45,13 +45,13 @@ SessionHandler.CollectState<ArrayList,object>(items,fill,829,856);return items.G
 public object ItemAt(int index){object item=items.GetItem(index);return item;}
 public void Clear(){ListClearer.ClearList<ArrayList>(items,'\u000B','X');}
 public int GetCount(){int count=items.GetCount();return count;}
-public string BuildXml(){TextBuffer3 xml=new TextBuffer3();for(int i=0;i<items.GetCount();i++){Fill fill=(Fill)items.GetItem(i);xml.AppendString("<fill>");xml.AppendString(ExcelFormatting.E(" <patternFill patternType=\"{0}\">",fill.PatternType));xml.AppendString(ExcelFormatting.j("fgColor",fill.FgColor));xml.AppendString(ExcelFormatting.j("bgColor",fill.BgColor));xml.AppendString("</patternFill>");xml.AppendString(fill.RawXml);xml.AppendString("</fill>");}
+public string BuildXml(){TextBuffer3 xml=new TextBuffer3();for(int i=0;i<items.GetCount();i++){Fill fill=(Fill)items.GetItem(i);xml.AppendString("<fill>");xml.AppendString(ExcelFormatting.Format(" <patternFill patternType=\"{0}\">",fill.PatternType));xml.AppendString(ExcelFormatting.BuildColorElement("fgColor",fill.FgColor));xml.AppendString(ExcelFormatting.BuildColorElement("bgColor",fill.BgColor));xml.AppendString("</patternFill>");xml.AppendString(fill.RawXml);xml.AppendString("</fill>");}
 return (object)xml.ToText() as string;}
 }internal sealed class Fill{public string PatternType="none";public string FgColor="auto=;indexed=;rgb=;tint=;theme=";public string BgColor="auto=;indexed=;rgb=;tint=;theme=";public string RawXml="";public bool Matches(Fill other){if(other==null){return false;}
 return TextHelper2.Matches<string,string>(FgColor,other.FgColor,866,853)&&TextHelper2.Matches<string,string>(BgColor,other.BgColor,49,6)&&TextHelper2.Matches<string,string>(PatternType,other.PatternType,870,849)&&RawXml.Equals(other.RawXml);}
 internal sealed class FillBuilder{internal IConnectionWriter Writer;internal string Name;internal string Value;internal string Prefix;internal string Uri;internal string Type;internal string Label;internal int Index;internal int Count;internal int Depth;internal int Level;internal AtomFeed2 Feed;internal ElementList Entries;internal ElementList Links;internal AtomEntry Entry;internal bool IsOpen;internal FillBuilder(){}/* the names ODataClient reads and sets these by, in the same order */internal IConnectionWriter b{get{return Writer;}set{Writer=value;}}internal string N{get{return Name;}set{Name=value;}}internal string F{get{return Value;}set{Value=value;}}internal string c{get{return Prefix;}set{Prefix=value;}}internal string J{get{return Uri;}set{Uri=value;}}internal string t{get{return Type;}set{Type=value;}}internal string W{get{return Label;}set{Label=value;}}internal int Y{get{return Index;}set{Index=value;}}internal int k{get{return Count;}set{Count=value;}}internal int u{get{return Depth;}set{Depth=value;}}internal int e{get{return Level;}set{Level=value;}}internal AtomFeed2 S{get{return Feed;}set{Feed=value;}}internal ElementList Q{get{return Entries;}set{Entries=value;}}internal ElementList V{get{return Links;}set{Links=value;}}internal AtomEntry R{get{return Entry;}set{Entry=value;}}internal bool a{get{return IsOpen;}set{IsOpen=value;}}}
 }internal sealed class BorderList{private CertificateBody.BorderHolder holder;public BorderList(){holder.h=new ElementList();}
-private string BuildSide(string name,string style,string color){TextBuffer3 xml=new TextBuffer3();xml.AppendString(ExcelFormatting.D("<{0} style=\"{1}\">",(object)name,(object)style));xml.AppendString(ExcelFormatting.j("color",color));xml.AppendString(TransferPump.ReplaceText<string,string,string>("</",name,">",'Ł','Ŋ'));return (object)xml.ToText() as string;}
+private string BuildSide(string name,string style,string color){TextBuffer3 xml=new TextBuffer3();xml.AppendString(ExcelFormatting.Format("<{0} style=\"{1}\">",(object)name,(object)style));xml.AppendString(ExcelFormatting.BuildColorElement("color",color));xml.AppendString(TransferPump.ReplaceText<string,string,string>("</",name,">",'Ł','Ŋ'));return (object)xml.ToText() as string;}
 public void Add(Border border){SessionHandler.CollectState<ArrayList,object>(holder.h,border,106,15);}
 public int IndexOf(Border border){for(int i=0;i<holder.h.GetCount();i++){if(((Border)holder.h.GetItem(i)).Matches(border)){return i;}}
 SessionHandler.CollectState<ArrayList,object>(holder.h,border,517,608);return holder.h.GetCount()-1;}
@@ -89,7 +89,7 @@ if(ApplyFont){xml.AppendString(" applyFont=\"1\"");}
 if(ApplyFill){xml.AppendString(" applyFill=\"1\"");}
 if(ApplyBorder){xml.AppendString(" applyBorder=\"1\"");}
 if(ApplyAlignment){xml.AppendString(" applyAlignment=\"1\"");}
-xml.AppendString(ExcelFormatting.H(" fontId=\"{0}\" fillId=\"{1}\" borderId=\"{2}\" numFmtId=\"{3}\"",(object)FontId,(object)FillId,(object)BorderId,(object)NumFmtId));if(!TextHelper2.Matches<string,string>(XfId,"",622,601)){xml.AppendString(TransferPump.ReplaceText<string,string,string>(" xfId=\"",XfId,"\"",'̳','̸'));}
+xml.AppendString(ExcelFormatting.Format(" fontId=\"{0}\" fillId=\"{1}\" borderId=\"{2}\" numFmtId=\"{3}\"",(object)FontId,(object)FillId,(object)BorderId,(object)NumFmtId));if(!TextHelper2.Matches<string,string>(XfId,"",622,601)){xml.AppendString(TransferPump.ReplaceText<string,string,string>(" xfId=\"",XfId,"\"",'̳','̸'));}
 xml.AppendString(">");if(ApplyAlignment){xml.AppendString("<alignment ");if(!TextHelper2.Matches<string,string>(Horizontal,"",250,205)){xml.AppendString(TransferPump.ReplaceText<string,string,string>(" horizontal=\"",Horizontal,"\"",'\u034F','\u0344'));}
 if(!TextHelper2.Matches<string,string>(Vertical,"",626,581)){xml.AppendString(TransferPump.ReplaceText<string,string,string>(" vertical=\"",Vertical,"\"",'\u034F','\u0344'));}
 if(!TextHelper2.Matches<string,string>(TextRotation,"",642,693)){xml.AppendString(TransferPump.ReplaceText<string,string,string>(" textRotation=\"",TextRotation,"\"",'Ï','Ä'));}
@@ -116,7 +116,7 @@ for(int i=0;i<formats.GetCount();i++){NumberFormat existing=(NumberFormat)format
 return "0";}
 public void Clear(){ListClearer.ClearList<ArrayList>(formats,'Õ','\u0086');}
 public int GetCount(){int count=formats.GetCount();return count;}
-public string BuildXml(){TextBuffer3 xml=new TextBuffer3();for(int i=0;i<formats.GetCount();i++){xml.AppendString(ExcelFormatting.D("<numFmt numFmtId=\"{0}\" formatCode=\"{1}\" />",(object)((NumberFormat)formats.GetItem(i)).NumFmtId,(object)((NumberFormat)formats.GetItem(i)).FormatCode));}
+public string BuildXml(){TextBuffer3 xml=new TextBuffer3();for(int i=0;i<formats.GetCount();i++){xml.AppendString(ExcelFormatting.Format("<numFmt numFmtId=\"{0}\" formatCode=\"{1}\" />",(object)((NumberFormat)formats.GetItem(i)).NumFmtId,(object)((NumberFormat)formats.GetItem(i)).FormatCode));}
 return (object)xml.ToText() as string;}
 internal sealed class NumFmtInfo{internal string FormatCode;internal string Name;internal int Id;internal NumFmtInfo(){}}
 }internal sealed class NumberFormat{public string NumFmtId="";public string FormatCode="";public NumberFormat(string numFmtId,string formatCode){NumFmtId=numFmtId;FormatCode=formatCode;}

@@ -296,17 +296,17 @@ internal sealed class StyleSheetSerializer : SessionBase4
         int[] intValue = new int[1];
         int[] otherValue = new int[1];
         
-        if (ExcelFormatting.n(formatCode, intValue, otherValue))
+        if (ExcelFormatting.TryGetNumberFormat(formatCode, intValue, otherValue))
         {
             _builtInStyleInfoFormats.SetItem(formatCode, CategoryNumber);
             return true;
         }
-        else if (ExcelFormatting.o(formatCode, otherValue))
+        else if (ExcelFormatting.TryGetPercentFormat(formatCode, otherValue))
         {
             _builtInStyleInfoFormats.SetItem(formatCode, CategoryPercentage);
             return true;
         }
-        else if (ExcelFormatting.w(formatCode, intValue, otherValue))
+        else if (ExcelFormatting.TryGetCurrencyFormat(formatCode, intValue, otherValue))
         {
             _builtInStyleInfoFormats.SetItem(formatCode, CategoryCurrency);
             return true;
@@ -698,14 +698,14 @@ internal sealed class StyleSheetSerializer : SessionBase4
                 Font2 TmpFont1 = (Font2)tracer.ItemAt(IntParser.k(TmpCellFormat1.FontId));
                 currStyle.SetText(TmpFont1.FontName);
                 double[] TmpSizeList = new double[1];
-                if(ExcelFormatting.H(TmpFont1.Size, TmpSizeList))
+                if(ExcelFormatting.TryParseDouble(TmpFont1.Size, TmpSizeList))
                 {
                     currStyle.SetRatio(TmpSizeList[0]);
                 }
-                currStyle.SetCount(ExcelFormatting.q(TmpFont1.Bold, TmpFont1.Italic));
-                currStyle.SetIndex(ExcelFormatting.I(TmpFont1.Strike, TmpFont1.VertAlign));
+                currStyle.SetCount(ExcelFormatting.GetFontStyle(TmpFont1.Bold, TmpFont1.Italic));
+                currStyle.SetIndex(ExcelFormatting.GetFontEffect(TmpFont1.Strike, TmpFont1.VertAlign));
                 currStyle.SetMessage(TmpFont1.Color);
-                currStyle.SetLevel(ExcelFormatting.yH(TmpFont1.Underline));
+                currStyle.SetLevel(ExcelFormatting.GetUnderlineStyle(TmpFont1.Underline));
                 Fill TmpFill1 = (Fill)sheetState.State.ItemAt(IntParser.k(TmpCellFormat1.FillId));
                 currStyle.SetHost(TmpFill1.BgColor);
                 currStyle.SetAlias(TmpFill1.FgColor);
@@ -714,18 +714,18 @@ internal sealed class StyleSheetSerializer : SessionBase4
                     currStyle.SetPath(TmpFill1.PatternType);
                 }
                 Border TmpCellBorder1 = (Border)bordersMgr.ItemAt(IntParser.k(TmpCellFormat1.BorderId));
-                currStyle.SetRetries(ExcelFormatting.j(TmpCellBorder1.Left.i));
+                currStyle.SetRetries(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Left.i));
                 currStyle.SetDomain(TmpCellBorder1.Left.u);
-                currStyle.SetMode(ExcelFormatting.j(TmpCellBorder1.Right.i));
+                currStyle.SetMode(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Right.i));
                 currStyle.SetSecret(TmpCellBorder1.Right.u);
-                currStyle.SetDelay(ExcelFormatting.j(TmpCellBorder1.Top.i));
+                currStyle.SetDelay(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Top.i));
                 currStyle.SetTags(TmpCellBorder1.Top.u);
-                currStyle.SetTimeout(ExcelFormatting.j(TmpCellBorder1.Bottom.i));
+                currStyle.SetTimeout(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Bottom.i));
                 currStyle.SetLabel(TmpCellBorder1.Bottom.u);
                 currStyle.SetEnabled(TmpCellFormat1.WrapText);
                 currStyle.SetIndexValue(TmpCellFormat1.TextRotation.Equals("") ? 0 : IntParser.k(TmpCellFormat1.TextRotation));
-                currStyle.SetPort(ExcelFormatting.yQ(TmpCellFormat1.Horizontal));
-                currStyle.SetSize(ExcelFormatting.yy(TmpCellFormat1.Vertical));
+                currStyle.SetPort(ExcelFormatting.GetHorizontalAlignment(TmpCellFormat1.Horizontal));
+                currStyle.SetSize(ExcelFormatting.GetVerticalAlignment(TmpCellFormat1.Vertical));
                 if(!currStyle.SameAs(ConnectionConfig.Default))
                 {
                     sheetState.Owner = currStyle;
@@ -754,13 +754,13 @@ internal sealed class StyleSheetSerializer : SessionBase4
     private Border BuildBorder(ConnectionConfig style)
     {
         Border border = new Border();
-        border.Left.i = ExcelFormatting.z(style.GetRetries());
+        border.Left.i = ExcelFormatting.GetBorderStyleName(style.GetRetries());
         border.Left.u = style.GetDomain();
-        border.Right.i = ExcelFormatting.z(style.GetMode());
+        border.Right.i = ExcelFormatting.GetBorderStyleName(style.GetMode());
         border.Right.u = style.GetSecret();
-        border.Top.i = ExcelFormatting.z(style.GetDelay());
+        border.Top.i = ExcelFormatting.GetBorderStyleName(style.GetDelay());
         border.Top.u = style.GetTags();
-        border.Bottom.i = ExcelFormatting.z(style.GetTimeout());
+        border.Bottom.i = ExcelFormatting.GetBorderStyleName(style.GetTimeout());
         border.Bottom.u = style.GetLabel();
         return border;
     }
@@ -1004,14 +1004,14 @@ internal sealed class StyleSheetSerializer : SessionBase4
                 Font2 TmpFont1 = (Font2)tracer.ItemAt(IntParser.k(TmpCellFormat1.FontId));
                 TmpResult1.SetText(TmpFont1.FontName);
                 double[] TmpSizeList = new double[1];
-                if(ExcelFormatting.H(TmpFont1.Size, TmpSizeList))
+                if(ExcelFormatting.TryParseDouble(TmpFont1.Size, TmpSizeList))
                 {
                     TmpResult1.SetRatio(TmpSizeList[0]);
                 }
-                TmpResult1.SetCount(ExcelFormatting.q(TmpFont1.Bold, TmpFont1.Italic));
-                TmpResult1.SetIndex(ExcelFormatting.I(TmpFont1.Strike, TmpFont1.VertAlign));
+                TmpResult1.SetCount(ExcelFormatting.GetFontStyle(TmpFont1.Bold, TmpFont1.Italic));
+                TmpResult1.SetIndex(ExcelFormatting.GetFontEffect(TmpFont1.Strike, TmpFont1.VertAlign));
                 TmpResult1.SetMessage(TmpFont1.Color);
-                TmpResult1.SetLevel(ExcelFormatting.yH(TmpFont1.Underline));
+                TmpResult1.SetLevel(ExcelFormatting.GetUnderlineStyle(TmpFont1.Underline));
             }
             if(!string.Equals(TmpCellFormat1.FillId, "0"))
             {
@@ -1026,19 +1026,19 @@ internal sealed class StyleSheetSerializer : SessionBase4
             if(!string.Equals(TmpCellFormat1.BorderId,"0"))
             {
                 Border TmpCellBorder1 = (Border)bordersMgr.ItemAt(IntParser.k(TmpCellFormat1.BorderId));
-                TmpResult1.SetRetries(ExcelFormatting.j(TmpCellBorder1.Left.i));
+                TmpResult1.SetRetries(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Left.i));
                 TmpResult1.SetDomain(TmpCellBorder1.Left.u);
-                TmpResult1.SetMode(ExcelFormatting.j(TmpCellBorder1.Right.i));
+                TmpResult1.SetMode(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Right.i));
                 TmpResult1.SetSecret(TmpCellBorder1.Right.u);
-                TmpResult1.SetDelay(ExcelFormatting.j(TmpCellBorder1.Top.i));
+                TmpResult1.SetDelay(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Top.i));
                 TmpResult1.SetTags(TmpCellBorder1.Top.u);
-                TmpResult1.SetTimeout(ExcelFormatting.j(TmpCellBorder1.Bottom.i));
+                TmpResult1.SetTimeout(ExcelFormatting.GetBorderStyle(TmpCellBorder1.Bottom.i));
                 TmpResult1.SetLabel(TmpCellBorder1.Bottom.u);
             }
             TmpResult1.SetEnabled(TmpCellFormat1.WrapText);
             TmpResult1.SetIndexValue(string.Equals(TmpCellFormat1.TextRotation, "") ? 0 : IntParser.k(TmpCellFormat1.TextRotation));
-            TmpResult1.SetPort(ExcelFormatting.yQ(TmpCellFormat1.Horizontal));
-            TmpResult1.SetSize(ExcelFormatting.yy(TmpCellFormat1.Vertical));
+            TmpResult1.SetPort(ExcelFormatting.GetHorizontalAlignment(TmpCellFormat1.Horizontal));
+            TmpResult1.SetSize(ExcelFormatting.GetVerticalAlignment(TmpCellFormat1.Vertical));
             curCellXfId = nIndex;
             configRef = TmpResult1;
             currCXF = TmpResult1;
@@ -1090,8 +1090,8 @@ internal sealed class StyleSheetSerializer : SessionBase4
                 cellFormat.TextRotation = pCurCXF.GetIndexValue().ToString();
             }
             cellFormat.WrapText = pCurCXF.GetEnabled();
-            cellFormat.Horizontal = ExcelFormatting.yd(pCurCXF.GetSize());
-            cellFormat.Vertical = ExcelFormatting.yB(pCurCXF.GetOpenState());
+            cellFormat.Horizontal = ExcelFormatting.GetHorizontalAlignmentName(pCurCXF.GetSize());
+            cellFormat.Vertical = ExcelFormatting.GetVerticalAlignmentName(pCurCXF.GetOpenState());
             cellFormat.ApplyAlignment = cellFormat.WrapText || !string.Equals(cellFormat.TextRotation, "") || !string.Equals(cellFormat.Vertical, "") || !string.Equals(cellFormat.Horizontal, "");
         }
         configCopy = pCurCXF;

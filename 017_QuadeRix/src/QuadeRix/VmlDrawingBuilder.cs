@@ -435,27 +435,27 @@ namespace QuadeRix
 				bool empty = EncodingHelper.IsNullOrEmpty(this.header.n);
 				if (!empty)
 				{
-					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.E(" fillcolor=\"{0}\"", this.header.n));
+					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.Format(" fillcolor=\"{0}\"", this.header.n));
 				}
 				empty = EncodingHelper.IsNullOrEmpty(this.header.R);
 				if (!empty)
 				{
-					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.E(" id=\"{0}\"", this.header.R));
+					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.Format(" id=\"{0}\"", this.header.R));
 				}
 				empty = EncodingHelper.IsNullOrEmpty(this.insetMode);
 				if (!empty)
 				{
-					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.E(" o:insetmode=\"{0}\"", this.insetMode));
+					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.Format(" o:insetmode=\"{0}\"", this.insetMode));
 				}
 				empty = EncodingHelper.IsNullOrEmpty(this.style);
 				if (!empty)
 				{
-					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.E(" style=\"{0}\"", this.style));
+					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.Format(" style=\"{0}\"", this.style));
 				}
 				empty = EncodingHelper.IsNullOrEmpty(this.shapeType);
 				if (!empty)
 				{
-					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.E(" type=\"{0}\"", this.shapeType));
+					((TextBuffer3)(buffer)).AppendString(ExcelFormatting.Format(" type=\"{0}\"", this.shapeType));
 				}
 				((TextBuffer3)(buffer)).AppendString(">");
 				empty = EncodingHelper.IsNullOrEmpty(this.fill);

@@ -30,8 +30,8 @@ namespace QuadeRix
 		private SheetXml sheetXml;
 		private ParseTools mergedRanges;
 		private CellRange selection = CellRange.Empty;
-		private double defaultColumnWidth = ExcelFormatting.dpi;
-		private double defaultRowHeight = ExcelFormatting.dph;
+		private double defaultColumnWidth = ExcelFormatting.DefaultColumnWidth;
+		private double defaultRowHeight = ExcelFormatting.DefaultRowHeight;
 		private SheetEngine engine;
 		private bool emptyForNull = true;
 		private bool modified;
@@ -241,7 +241,7 @@ namespace QuadeRix
 					format = font.GetFamilyName();
 				string category = StyleSheetSerializer.GetFormatCategory(format);
 				if (!TextHelper2.Matches<string, string>(category, "Unknown", 182, 129))
-					value = ExcelFormatting.n(category, format, value, this.engine.SuppressEvents);
+					value = ExcelFormatting.FormatNumber(category, format, value, this.engine.SuppressEvents);
 			}
 			if (type == 2)
 			{
@@ -816,7 +816,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetCellComment(int row, int column, VmlDrawingBuilder.VmlShape shape)
 		{
-			this.comments.SetCommentFormat(ExcelFormatting.D(row, column), shape);
+			this.comments.SetCommentFormat(ExcelFormatting.MakeKey(row, column), shape);
 		}
 
 		public ConnectionConfig GetCellStyle(int row, int column)
@@ -1124,7 +1124,7 @@ namespace QuadeRix
 					FontStyle2 font = this.GetEffectiveFont(rowIndex[0], columnIndex[0]);
 					if (EncodeStream.GetStringLength<string>(text, 345, 366) > 0)
 					{
-						int width = ExcelFormatting.T(font.GetFontName(), (int)font.GetSize(), dpi, text);
+						int width = ExcelFormatting.MeasureTextWidth(font.GetFontName(), (int)font.GetSize(), dpi, text);
 						if (width > maxWidth)
 							maxWidth = width;
 					}
@@ -1153,7 +1153,7 @@ namespace QuadeRix
 					FontStyle2 font = this.GetEffectiveFont(rowIndex[0], columnIndex[0]);
 					if (EncodeStream.GetStringLength<string>(text, 329, 382) > 0)
 					{
-						int height = ExcelFormatting.m(font.GetFontName(), (int)font.GetSize(), dpi, text);
+						int height = ExcelFormatting.MeasureTextHeight(font.GetFontName(), (int)font.GetSize(), dpi, text);
 						if (height > maxHeight)
 							maxHeight = height;
 					}
@@ -1509,22 +1509,22 @@ namespace QuadeRix
 
 		public bool HasComment(CellRange range)
 		{
-			return this.comments.HasComment(ExcelFormatting.D(range.firstRow, range.firstColumn));
+			return this.comments.HasComment(ExcelFormatting.MakeKey(range.firstRow, range.firstColumn));
 		}
 
 		public string GetCommentText(CellRange range)
 		{
-			return this.comments.GetCommentText(ExcelFormatting.D(range.firstRow, range.firstColumn));
+			return this.comments.GetCommentText(ExcelFormatting.MakeKey(range.firstRow, range.firstColumn));
 		}
 
 		public void SetComment(CellRange range, string text)
 		{
-			this.comments.SetComment(ExcelFormatting.D(range.firstRow, range.firstColumn), range.firstRow, range.firstColumn, text, true);
+			this.comments.SetComment(ExcelFormatting.MakeKey(range.firstRow, range.firstColumn), range.firstRow, range.firstColumn, text, true);
 		}
 
 		public void RemoveComment(CellRange range)
 		{
-			this.comments.RemoveComment(ExcelFormatting.D(range.firstRow, range.firstColumn));
+			this.comments.RemoveComment(ExcelFormatting.MakeKey(range.firstRow, range.firstColumn));
 		}
 
 		public int GetCommentCount()
@@ -1559,27 +1559,27 @@ namespace QuadeRix
 			if (this.printerSettings.Length() > 0)
 			{
 				this.sheetXml.SetPageRelId(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("rId", relId, 980, 985));
-				archive.AddEntry(ExcelFormatting.E(PrinterSettingsPathFormat, sheetNumber), this.printerSettings.ToArray());
-				buffer.AppendString(ExcelFormatting.D("<Relationship Id=\"rId{0}\" Target=\"../printerSettings/printerSettings{1}.bin\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/printerSettings\"/>", relId, sheetNumber));
+				archive.AddEntry(ExcelFormatting.Format(PrinterSettingsPathFormat, sheetNumber), this.printerSettings.ToArray());
+				buffer.AppendString(ExcelFormatting.Format("<Relationship Id=\"rId{0}\" Target=\"../printerSettings/printerSettings{1}.bin\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/printerSettings\"/>", relId, sheetNumber));
 				relId++;
 			}
 			if (this.comments.GetSession() > 0)
 			{
-				buffer.AppendString(ExcelFormatting.D("<Relationship Id=\"rId{0}\" Target=\"../drawings/vmlDrawing{1}.vml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/vmlDrawing\"/>", relId, sheetNumber));
+				buffer.AppendString(ExcelFormatting.Format("<Relationship Id=\"rId{0}\" Target=\"../drawings/vmlDrawing{1}.vml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/vmlDrawing\"/>", relId, sheetNumber));
 				this.commentsRelId = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("rId", relId, 682, 679);
 				relId++;
-				buffer.AppendString(ExcelFormatting.D("<Relationship Id=\"rId{0}\" Target=\"../comments{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/comments\"/>", relId, sheetNumber));
+				buffer.AppendString(ExcelFormatting.Format("<Relationship Id=\"rId{0}\" Target=\"../comments{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/comments\"/>", relId, sheetNumber));
 				relId++;
-				archive.AddEntry(ExcelFormatting.E(CommentsPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.comments.BuildCommentsXml()));
-				archive.AddEntry(ExcelFormatting.E(VmlDrawingPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.vmlDrawing.ToXml()));
+				archive.AddEntry(ExcelFormatting.Format(CommentsPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.comments.BuildCommentsXml()));
+				archive.AddEntry(ExcelFormatting.Format(VmlDrawingPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.vmlDrawing.ToXml()));
 			}
 			int chartCount = this.drawings.CountCharts();
 			if (chartCount > 0)
 			{
-				buffer.AppendString(ExcelFormatting.D("<Relationship Id=\"rId{0}\" Target=\"../drawings/drawing{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/drawing\"/>", relId, sheetNumber));
+				buffer.AppendString(ExcelFormatting.Format("<Relationship Id=\"rId{0}\" Target=\"../drawings/drawing{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/drawing\"/>", relId, sheetNumber));
 				this.drawingRelId = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("rId", relId, 641, 652);
-				archive.AddEntry(ExcelFormatting.E(DrawingPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.drawings.BuildDrawingXml()));
-				archive.AddEntry(ExcelFormatting.E(DrawingRelsPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.drawings.GetCheckPending()));
+				archive.AddEntry(ExcelFormatting.Format(DrawingPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.drawings.BuildDrawingXml()));
+				archive.AddEntry(ExcelFormatting.Format(DrawingRelsPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(this.drawings.GetCheckPending()));
 				for (int i = 0; i < chartCount; i++)
 				{
 					ChartPart chart = (ChartPart)(object)this.drawings.GetChart(i);
@@ -1588,7 +1588,7 @@ namespace QuadeRix
 				relId++;
 			}
 			buffer.AppendString("</Relationships>");
-			archive.AddEntry(ExcelFormatting.E(SheetRelsPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(buffer.ToText()));
+			archive.AddEntry(ExcelFormatting.Format(SheetRelsPathFormat, sheetNumber), EncodingHelper.EncodeAsciiText(buffer.ToText()));
 		}
 
 		/// <summary>
@@ -1733,14 +1733,14 @@ namespace QuadeRix
 		/// </summary>
 		private void SetNumericValue(string value, int row, int column)
 		{
-			if (ExcelFormatting.yn(value))
+			if (ExcelFormatting.IsNumeric(value))
 			{
 				this.cellValues.SetValue(row, column, value);
 				return;
 			}
 
 			double[] number = new double[1];
-			if (ExcelFormatting.o(value, number, this.engine.SuppressEvents))
+			if (ExcelFormatting.TryParseDate(value, number, this.engine.SuppressEvents))
 			{
 				this.cellValues.SetValue(row, column, MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(number[0], "", 532, 537));
 				FontStyle2 font = this.GetEffectiveFont(row, column);
@@ -2490,7 +2490,7 @@ namespace QuadeRix
 
 			public void SetRowHeight(int row, int count, double height, bool custom, bool hidden)
 			{
-				ExcelFormatting.b(this.rows, row + count);
+				ExcelFormatting.EnsureSize(this.rows, row + count);
 				for (int i = 0; i < count; i++)
 				{
 					RowInfo info = (RowInfo)this.rows.GetItem(row + i);
@@ -2507,20 +2507,20 @@ namespace QuadeRix
 
 			public void SetRowStyle(int row, int count, object style)
 			{
-				ExcelFormatting.b(this.rowStyles, row + count);
+				ExcelFormatting.EnsureSize(this.rowStyles, row + count);
 				for (int i = 0; i < count; i++)
 					this.rowStyles.InsertBefore(style, row + i);
 			}
 
 			public void SetRowInfo(int row, RowInfo info)
 			{
-				ExcelFormatting.b(this.rows, row);
+				ExcelFormatting.EnsureSize(this.rows, row);
 				this.rows.InsertBefore(info, row);
 			}
 
 			public void SetRowFormat(int row, ConnectionConfig style)
 			{
-				ExcelFormatting.b(this.rows, row);
+				ExcelFormatting.EnsureSize(this.rows, row);
 				RowInfo info = (RowInfo)this.rows.GetItem(row);
 				if (info == null)
 				{
@@ -2533,7 +2533,7 @@ namespace QuadeRix
 
 			public void SetRowCellFormat(int row, FontStyle2 font)
 			{
-				ExcelFormatting.b(this.rows, row);
+				ExcelFormatting.EnsureSize(this.rows, row);
 				RowInfo info = (RowInfo)this.rows.GetItem(row);
 				if (info == null)
 				{
@@ -2545,7 +2545,7 @@ namespace QuadeRix
 
 			public void SetRowBorder(int row, CellStyle border)
 			{
-				ExcelFormatting.b(this.rows, row);
+				ExcelFormatting.EnsureSize(this.rows, row);
 				RowInfo info = (RowInfo)this.rows.GetItem(row);
 				if (info == null)
 				{
@@ -2557,7 +2557,7 @@ namespace QuadeRix
 
 			public void SetColumnWidth(int column, int count, double width, bool custom, bool hidden)
 			{
-				ExcelFormatting.b(this.columns, column + count);
+				ExcelFormatting.EnsureSize(this.columns, column + count);
 				for (int i = 0; i < count; i++)
 				{
 					ColumnInfo info = (ColumnInfo)this.columns.GetItem(column + i);
@@ -2574,20 +2574,20 @@ namespace QuadeRix
 
 			public void SetColumnStyle(int column, int count, object style)
 			{
-				ExcelFormatting.b(this.columnStyles, column + count);
+				ExcelFormatting.EnsureSize(this.columnStyles, column + count);
 				for (int i = 0; i < count; i++)
 					this.columnStyles.InsertBefore(style, column + i);
 			}
 
 			public void SetColumnInfo(int column, ColumnInfo info)
 			{
-				ExcelFormatting.b(this.columns, column);
+				ExcelFormatting.EnsureSize(this.columns, column);
 				this.columns.InsertBefore(info, column);
 			}
 
 			public void SetColumnFormat(int column, ConnectionConfig style)
 			{
-				ExcelFormatting.b(this.columns, column);
+				ExcelFormatting.EnsureSize(this.columns, column);
 				ColumnInfo info = (ColumnInfo)this.columns.GetItem(column);
 				if (info == null)
 				{
@@ -2600,7 +2600,7 @@ namespace QuadeRix
 
 			public void SetColumnCellFormat(int column, FontStyle2 font)
 			{
-				ExcelFormatting.b(this.columns, column);
+				ExcelFormatting.EnsureSize(this.columns, column);
 				ColumnInfo info = (ColumnInfo)this.columns.GetItem(column);
 				if (info == null)
 				{
@@ -2612,7 +2612,7 @@ namespace QuadeRix
 
 			public void SetColumnBorder(int column, CellStyle border)
 			{
-				ExcelFormatting.b(this.columns, column);
+				ExcelFormatting.EnsureSize(this.columns, column);
 				ColumnInfo info = (ColumnInfo)this.columns.GetItem(column);
 				if (info == null)
 				{
@@ -2885,7 +2885,7 @@ namespace QuadeRix
 				if (TextHelper2.Matches<string, string>(localName, "c", 214, 225))
 				{
 					this.currentValue = "";
-					this.CurrentColumn = ExcelFormatting.y(this.GetOption("r"));
+					this.CurrentColumn = ExcelFormatting.GetColumnIndex(this.GetOption("r"));
 				}
 				else if (TextHelper2.Matches<string, string>(localName, "pane", 281, 302))
 				{
@@ -2918,7 +2918,7 @@ namespace QuadeRix
 					if (customWidth || hidden)
 					{
 						double[] value = new double[1];
-						if (ExcelFormatting.H(width, value))
+						if (ExcelFormatting.TryParseDouble(width, value))
 							this.sourceBuffer.SetColumnWidth(first - 1, last - first + 1, value[0], customWidth, hidden);
 					}
 				}
@@ -2936,7 +2936,7 @@ namespace QuadeRix
 					if (customHeight || hidden)
 					{
 						double[] value = new double[1];
-						if (ExcelFormatting.H(height, value))
+						if (ExcelFormatting.TryParseDouble(height, value))
 							this.sourceBuffer.SetRowHeight(this.CurrentRow, 1, value[0], customHeight, hidden);
 					}
 					if (TextHelper2.Matches<string, string>(customFormat, "1", 9, 62) && !TextHelper2.Matches<string, string>(rowStyle, "", 507, 460))
@@ -2952,14 +2952,14 @@ namespace QuadeRix
 					if (!TextHelper2.Matches<string, string>(defaultHeight, "", 261, 306))
 					{
 						double[] value = new double[1];
-						if (ExcelFormatting.H(defaultHeight, value))
+						if (ExcelFormatting.TryParseDouble(defaultHeight, value))
 							this.sourceBuffer.defaultRowHeight = value[0];
 					}
 					string defaultWidth = this.GetOption("defaultColWidth");
 					if (!TextHelper2.Matches<string, string>(defaultWidth, "", 708, 755))
 					{
 						double[] value = new double[1];
-						if (ExcelFormatting.H(defaultWidth, value))
+						if (ExcelFormatting.TryParseDouble(defaultWidth, value))
 							this.sourceBuffer.defaultColumnWidth = value[0];
 					}
 				}
@@ -3048,7 +3048,7 @@ namespace QuadeRix
 				}
 				else if (TextHelper2.Matches<string, string>(localName, "f", 932, 915))
 				{
-					string formula = ExcelFormatting.yp(this.GetLastText());
+					string formula = ExcelFormatting.UnescapeXml(this.GetLastText());
 					if (EncodeStream.GetStringLength<string>(formula, 729, 750) > 0)
 						this.sourceBuffer.engine.SetCellInput(this.sourceBuffer.sheetIndex, this.CurrentRow, this.CurrentColumn, formula);
 
@@ -3082,7 +3082,7 @@ namespace QuadeRix
 
 					if (!TextHelper2.Matches<string, string>(cellRef, "", 161, 150))
 					{
-						int type = ExcelFormatting.w(cellType);
+						int type = ExcelFormatting.GetCellType(cellType);
 						if (type == 0)
 							this.currentValue = this.sharedStrings.GetString(NumberParser.ParseIntValue<string>(this.currentValue, 778, 859));
 
@@ -3091,7 +3091,7 @@ namespace QuadeRix
 						if (!TextHelper2.Matches<string, string>(this.currentValue, "", 415, 424))
 						{
 							if (type != 0)
-								this.currentValue = ExcelFormatting.yp(this.currentValue);
+								this.currentValue = ExcelFormatting.UnescapeXml(this.currentValue);
 							this.sourceBuffer.SetCellValue(this.CurrentRow, this.CurrentColumn, this.currentValue);
 						}
 						if (!TextHelper2.Matches<string, string>(cellStyle, "", 484, 467))
@@ -3183,9 +3183,9 @@ namespace QuadeRix
 					buffer.AppendString(this.BuildPageSetup());
 					buffer.AppendString(this.GetElementText("headerFooter"));
 					if (this.sourceBuffer.GetDrawingCount() > 0)
-						buffer.AppendString(ExcelFormatting.E("<drawing r:id=\"{0}\"/>", this.sourceBuffer.GetDrawingRelId()));
+						buffer.AppendString(ExcelFormatting.Format("<drawing r:id=\"{0}\"/>", this.sourceBuffer.GetDrawingRelId()));
 					if (this.sourceBuffer.GetCommentCount() > 0)
-						buffer.AppendString(ExcelFormatting.E("<legacyDrawing r:id=\"{0}\"/>", this.sourceBuffer.GetCommentsRelId()));
+						buffer.AppendString(ExcelFormatting.Format("<legacyDrawing r:id=\"{0}\"/>", this.sourceBuffer.GetCommentsRelId()));
 				}
 
 				buffer.AppendString("</worksheet>");
@@ -3258,7 +3258,7 @@ namespace QuadeRix
 					if (columnNames.GetCount() == 0)
 					{
 						for (int i = 0; i < this.sourceBuffer.ColumnCount(); i++)
-							columnNames.InsertAt(i, ExcelFormatting.L(i));
+							columnNames.InsertAt(i, ExcelFormatting.GetColumnName(i));
 					}
 
 					if (rowIndex[0] != lastRow)
@@ -3279,9 +3279,9 @@ namespace QuadeRix
 							hidden = info.Hidden;
 						}
 						if (rowFormat != null)
-							buffer.AppendString(ExcelFormatting.E(" s=\"{0}\"  customFormat=\"1\"", this.optionSet.RegisterCellXf(rowFormat)));
+							buffer.AppendString(ExcelFormatting.Format(" s=\"{0}\"  customFormat=\"1\"", this.optionSet.RegisterCellXf(rowFormat)));
 						if (rowHeight + 1d != 0d)
-							buffer.AppendString(ExcelFormatting.E(" ht=\"{0}\"  customHeight=\"1\"", rowHeight));
+							buffer.AppendString(ExcelFormatting.Format(" ht=\"{0}\"  customHeight=\"1\"", rowHeight));
 						if (hidden)
 							buffer.AppendString(" hidden=\"1\"");
 						buffer.AppendString(">");
@@ -3312,13 +3312,13 @@ namespace QuadeRix
 						{
 							int type = (int)values[0];
 							if (type != 1)
-								buffer.AppendString(" t=\"").AppendObject(ExcelFormatting.c(type)).AppendString("\">");
+								buffer.AppendString(" t=\"").AppendObject(ExcelFormatting.GetCellTypeName(type)).AppendString("\">");
 							else
 								buffer.AppendString(">");
 
 							if (formula != null)
 							{
-								buffer.AppendString(" <f>").AppendString(ExcelFormatting.ya(formula)).AppendString("</f>");
+								buffer.AppendString(" <f>").AppendString(ExcelFormatting.EscapeXml(formula)).AppendString("</f>");
 								if (value == null)
 									buffer.AppendString("<v/>");
 							}
@@ -3331,7 +3331,7 @@ namespace QuadeRix
 									written = value;
 
 								if (type != 5)
-									buffer.AppendString("<v>").AppendString(ExcelFormatting.ya(written)).AppendString("</v>");
+									buffer.AppendString("<v>").AppendString(ExcelFormatting.EscapeXml(written)).AppendString("</v>");
 								else
 									buffer.AppendString("<is><t>").AppendString(value).AppendString("</t></is>");
 							}
@@ -3357,7 +3357,7 @@ namespace QuadeRix
 					buffer.AppendString("</row>");
 
 				if (maxRow >= 0 && maxColumn >= 0)
-					dimension[0] = ExcelFormatting.I(minRow, minColumn, maxRow, maxColumn);
+					dimension[0] = ExcelFormatting.GetRangeName(minRow, minColumn, maxRow, maxColumn);
 				else
 					dimension[0] = "A1";
 
@@ -3407,7 +3407,7 @@ namespace QuadeRix
 
 					if (!(TextHelper2.Matches<string, string>(attributes, pending, 457, 510) || TextHelper2.Matches<string, string>(pending, "", 762, 717)))
 					{
-						buffer.AppendString(ExcelFormatting.D(TransferPump.ReplaceText<string, string, string>("<col min=\"{0}\" max=\"{1}\"", pending, " />", '\u00D4', '\u00DF'), first, columnIndex[0]));
+						buffer.AppendString(ExcelFormatting.Format(TransferPump.ReplaceText<string, string, string>("<col min=\"{0}\" max=\"{1}\"", pending, " />", '\u00D4', '\u00DF'), first, columnIndex[0]));
 						first = columnIndex[0] + 1;
 						pending = attributes;
 					}
@@ -3418,7 +3418,7 @@ namespace QuadeRix
 					}
 				}
 				if (!TextHelper2.Matches<string, string>(pending, "", 28, 43))
-					buffer.AppendString(ExcelFormatting.D(TransferPump.ReplaceText<string, string, string>("<col min=\"{0}\" max=\"{1}\"", pending, " />", '\u038C', '\u00B7'), first, columnIndex[0] + 1));
+					buffer.AppendString(ExcelFormatting.Format(TransferPump.ReplaceText<string, string, string>("<col min=\"{0}\" max=\"{1}\"", pending, " />", '\u038C', '\u00B7'), first, columnIndex[0] + 1));
 
 				if (buffer.ToText().Equals(""))
 					return "";
@@ -3457,43 +3457,43 @@ namespace QuadeRix
 				{
 					buffer.AppendString("<pageSetup");
 					if (!EncodingHelper.IsNullOrEmpty(this.blackAndWhite))
-						buffer.AppendString(ExcelFormatting.E(" blackAndWhite=\"{0}\"", this.blackAndWhite));
+						buffer.AppendString(ExcelFormatting.Format(" blackAndWhite=\"{0}\"", this.blackAndWhite));
 					if (!EncodingHelper.IsNullOrEmpty(this.cellComments))
-						buffer.AppendString(ExcelFormatting.E(" cellComments=\"{0}\"", this.cellComments));
+						buffer.AppendString(ExcelFormatting.Format(" cellComments=\"{0}\"", this.cellComments));
 					if (!EncodingHelper.IsNullOrEmpty(this.copies))
-						buffer.AppendString(ExcelFormatting.E(" copies=\"{0}\"", this.copies));
+						buffer.AppendString(ExcelFormatting.Format(" copies=\"{0}\"", this.copies));
 					if (!EncodingHelper.IsNullOrEmpty(this.draft))
-						buffer.AppendString(ExcelFormatting.E(" draft=\"{0}\"", this.draft));
+						buffer.AppendString(ExcelFormatting.Format(" draft=\"{0}\"", this.draft));
 					if (!EncodingHelper.IsNullOrEmpty(this.errors))
-						buffer.AppendString(ExcelFormatting.E(" errors=\"{0}\"", this.errors));
+						buffer.AppendString(ExcelFormatting.Format(" errors=\"{0}\"", this.errors));
 					if (!EncodingHelper.IsNullOrEmpty(this.entryName))
-						buffer.AppendString(ExcelFormatting.E(" firstPageNumber=\"{0}\"", this.entryName));
+						buffer.AppendString(ExcelFormatting.Format(" firstPageNumber=\"{0}\"", this.entryName));
 					if (!EncodingHelper.IsNullOrEmpty(this.fitToHeight))
-						buffer.AppendString(ExcelFormatting.E(" fitToHeight=\"{0}\"", this.fitToHeight));
+						buffer.AppendString(ExcelFormatting.Format(" fitToHeight=\"{0}\"", this.fitToHeight));
 					if (!EncodingHelper.IsNullOrEmpty(this.fitToWidth))
-						buffer.AppendString(ExcelFormatting.E(" fitToWidth=\"{0}\"", this.fitToWidth));
+						buffer.AppendString(ExcelFormatting.Format(" fitToWidth=\"{0}\"", this.fitToWidth));
 					if (!EncodingHelper.IsNullOrEmpty(this.entryValue))
-						buffer.AppendString(ExcelFormatting.E(" horizontalDpi=\"{0}\"", this.entryValue));
+						buffer.AppendString(ExcelFormatting.Format(" horizontalDpi=\"{0}\"", this.entryValue));
 					if (!EncodingHelper.IsNullOrEmpty(this.pageRelId))
-						buffer.AppendString(ExcelFormatting.E(" r:id=\"{0}\"", this.pageRelId));
+						buffer.AppendString(ExcelFormatting.Format(" r:id=\"{0}\"", this.pageRelId));
 					if (!EncodingHelper.IsNullOrEmpty(this.orientation))
-						buffer.AppendString(ExcelFormatting.E(" orientation=\"{0}\"", this.orientation));
+						buffer.AppendString(ExcelFormatting.Format(" orientation=\"{0}\"", this.orientation));
 					if (!EncodingHelper.IsNullOrEmpty(this.pageOrder))
-						buffer.AppendString(ExcelFormatting.E(" pageOrder=\"{0}\"", this.pageOrder));
+						buffer.AppendString(ExcelFormatting.Format(" pageOrder=\"{0}\"", this.pageOrder));
 					if (!EncodingHelper.IsNullOrEmpty(this.entryPath))
-						buffer.AppendString(ExcelFormatting.E(" paperHeight=\"{0}\"", this.entryPath));
+						buffer.AppendString(ExcelFormatting.Format(" paperHeight=\"{0}\"", this.entryPath));
 					if (!EncodingHelper.IsNullOrEmpty(this.paperSize))
-						buffer.AppendString(ExcelFormatting.E(" paperSize=\"{0}\"", this.paperSize));
+						buffer.AppendString(ExcelFormatting.Format(" paperSize=\"{0}\"", this.paperSize));
 					if (!EncodingHelper.IsNullOrEmpty(this.paperWidth))
-						buffer.AppendString(ExcelFormatting.E(" paperWidth=\"{0}\"", this.paperWidth));
+						buffer.AppendString(ExcelFormatting.Format(" paperWidth=\"{0}\"", this.paperWidth));
 					if (!EncodingHelper.IsNullOrEmpty(this.entryTag))
-						buffer.AppendString(ExcelFormatting.E(" scale=\"{0}\"", this.entryTag));
+						buffer.AppendString(ExcelFormatting.Format(" scale=\"{0}\"", this.entryTag));
 					if (!EncodingHelper.IsNullOrEmpty(this.useFirstPageNumber))
-						buffer.AppendString(ExcelFormatting.E(" useFirstPageNumber=\"{0}\"", this.useFirstPageNumber));
+						buffer.AppendString(ExcelFormatting.Format(" useFirstPageNumber=\"{0}\"", this.useFirstPageNumber));
 					if (!EncodingHelper.IsNullOrEmpty(this.entryLabel))
-						buffer.AppendString(ExcelFormatting.E(" usePrinterDefaults=\"{0}\"", this.entryLabel));
+						buffer.AppendString(ExcelFormatting.Format(" usePrinterDefaults=\"{0}\"", this.entryLabel));
 					if (!EncodingHelper.IsNullOrEmpty(this.verticalDpi))
-						buffer.AppendString(ExcelFormatting.E(" verticalDpi=\"{0}\"", this.verticalDpi));
+						buffer.AppendString(ExcelFormatting.Format(" verticalDpi=\"{0}\"", this.verticalDpi));
 					buffer.AppendString("/>");
 				}
 
@@ -3513,11 +3513,11 @@ namespace QuadeRix
 				string xSplit = "";
 				string ySplit = "";
 				if (this.sourceBuffer.selection.firstColumn > 0)
-					xSplit = ExcelFormatting.E(" xSplit=\"{0}\"", this.sourceBuffer.selection.firstColumn);
+					xSplit = ExcelFormatting.Format(" xSplit=\"{0}\"", this.sourceBuffer.selection.firstColumn);
 				if (this.sourceBuffer.selection.firstRow > 0)
-					ySplit = ExcelFormatting.E(" ySplit=\"{0}\"", this.sourceBuffer.selection.firstRow);
+					ySplit = ExcelFormatting.Format(" ySplit=\"{0}\"", this.sourceBuffer.selection.firstRow);
 				if (!this.sourceBuffer.selection.IsEmpty())
-					buffer.AppendString(ExcelFormatting.E(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>("<pane ", xSplit, ySplit, " topLeftCell=\"{0}\" state=\"frozen\"/>", '\u027B', 607), this.sourceBuffer.selection.ToAddress()));
+					buffer.AppendString(ExcelFormatting.Format(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>("<pane ", xSplit, ySplit, " topLeftCell=\"{0}\" state=\"frozen\"/>", '\u027B', 607), this.sourceBuffer.selection.ToAddress()));
 
 				buffer.AppendString("</sheetView>");
 				buffer.AppendString("  </sheetViews>");
