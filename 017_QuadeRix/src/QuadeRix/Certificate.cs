@@ -120,7 +120,7 @@ namespace QuadeRix
 		{
 			if (this.record.Options != null)
 			{
-				this.store.DeleteCertificate(this.record.Options.E());
+				this.store.DeleteCertificate(this.record.Options.GetSubject());
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					result = this.store.FindCertificates(this.record.Options.E());
+					result = this.store.FindCertificates(this.record.Options.GetSubject());
 				}
 				catch (Exception ex)
 				{
@@ -296,7 +296,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = this.record.Options.j();
+				result = this.record.Options.GetRawData();
 			}
 			return result as byte[];
 		}
@@ -376,7 +376,7 @@ namespace QuadeRix
 		{
 			if (this.s == null && this.record.Options != null)
 			{
-				this.s = this.record.Options.D();
+				this.s = this.record.Options.GetExtensions();
 			}
 			return this.s;
 		}
@@ -449,12 +449,12 @@ namespace QuadeRix
 
 		public string GetValidFrom()
 		{
-			return (this.record.Options == null) ? "" : this.record.Options.w();
+			return (this.record.Options == null) ? "" : this.record.Options.GetNotBefore();
 		}
 
 		public string GetValidTo()
 		{
-			return (this.record.Options == null) ? "" : this.record.Options.v();
+			return (this.record.Options == null) ? "" : this.record.Options.GetNotAfter();
 		}
 
 		public int GetValidityState()
@@ -480,27 +480,27 @@ namespace QuadeRix
 
 		public string GetSubject()
 		{
-			return (this.record.Options == null) ? base.b : this.record.Options.q();
+			return (this.record.Options == null) ? base.b : this.record.Options.GetSubject();
 		}
 
 		public string GetIssuer()
 		{
-			return (this.record.Options == null) ? "" : this.record.Options.o();
+			return (this.record.Options == null) ? "" : this.record.Options.GetIssuer();
 		}
 
 		public string GetFriendlyName()
 		{
-			return (this.store == null) ? "" : this.store.GetKeyContainerName(this.record.Options.E());
+			return (this.store == null) ? "" : this.store.GetKeyContainerName(this.record.Options.GetSubject());
 		}
 
 		public bool HasPrivateKey()
 		{
-			return this.store != null && this.store.HasPrivateKey(this.record.Options.E());
+			return this.store != null && this.store.HasPrivateKey(this.record.Options.GetSubject());
 		}
 
 		public string GetKeyContainer()
 		{
-			return (this.store == null) ? "" : this.store.ExportPrivateKey(this.record.Options.E(), this.record.Label);
+			return (this.store == null) ? "" : this.store.ExportPrivateKey(this.record.Options.GetSubject(), this.record.Label);
 		}
 
 		public string GetIssuerSubject()
@@ -548,7 +548,7 @@ namespace QuadeRix
 
 		public string GetKeyAlgorithm()
 		{
-			return (this.record.Options == null) ? "" : this.record.Options.y();
+			return (this.record.Options == null) ? "" : this.record.Options.GetKeyAlgorithm();
 		}
 
 		public void SetFriendlyName(string NewKeyName)
@@ -559,33 +559,33 @@ namespace QuadeRix
 			}
 			if (this.record.Options != null)
 			{
-				this.record.Options.w(NewKeyName);
+				this.record.Options.SetKeyAlgorithm(NewKeyName);
 			}
 		}
 
 		public int GetVersion()
 		{
-			return (this.record.Options == null) ? 0 : this.record.Options.F();
+			return (this.record.Options == null) ? 0 : this.record.Options.GetKeySize();
 		}
 
 		public string GetSignatureAlgorithm()
 		{
-			return (this.record.Options == null) ? "" : this.record.Options.L();
+			return (this.record.Options == null) ? "" : this.record.Options.GetSignatureAlgorithm();
 		}
 
 		public string GetPublicKeyAlgorithm()
 		{
-			return (this.record.Options == null) ? "" : this.record.Options.I();
+			return (this.record.Options == null) ? "" : this.record.Options.GetSerialNumber();
 		}
 
 		public string GetNameInfo()
 		{
-			return this.record.Options.c();
+			return this.record.Options.GetMd5Thumbprint();
 		}
 
 		public string GetFormat()
 		{
-			return this.record.Options.wj();
+			return this.record.Options.GetSha1Thumbprint();
 		}
 
 		public string GetKeyUsageText()
@@ -693,7 +693,7 @@ namespace QuadeRix
 
 		public string GetKeyFormat()
 		{
-			return (this.record.Options == null) ? "" : this.record.Options.ww();
+			return (this.record.Options == null) ? "" : this.record.Options.GetVersion();
 		}
 
 		public IPrivateKey GetKeyInfo()
@@ -705,7 +705,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = (IEntryBytes)this.store.GetPrivateKeyInfo(this.record.Options.E(), this.record.Label);
+				result = (IEntryBytes)this.store.GetPrivateKeyInfo(this.record.Options.GetSubject(), this.record.Label);
 			}
 			return (IPrivateKey)result;
 		}

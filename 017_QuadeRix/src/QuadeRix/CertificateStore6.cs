@@ -252,37 +252,37 @@ namespace QuadeRix {
       // Key stores take priority: when PublicKeyBytes is set, only the key data and its MD5 and
       // SHA-1 fingerprints are reported, even if certificates were also loaded.
       if(this.PublicKeyBytes != null && this.PublicKeyBytes.Length > 0) {
-        info.y(this.PublicKeyBytes);
-        if(this.PrivateKey.GetKeyType() == 1) info.w("RSA_RSA");
-        else if(this.PrivateKey.GetKeyType() == 2) info.w("X957_DSA");
+        info.SetRawData(this.PublicKeyBytes);
+        if(this.PrivateKey.GetKeyType() == 1) info.SetKeyAlgorithm("RSA_RSA");
+        else if(this.PrivateKey.GetKeyType() == 2) info.SetKeyAlgorithm("X957_DSA");
         byte[] keyData = new byte[]{};
         MatchReader match = (MatchReader)CertificateCodec.PemBlockRegex.Match(DataCodec.DecodeAsciiOrLatin1(this.PublicKeyBytes));
         // Raw bytes are hashed as they are, while PEM text is first unwrapped to its key
         // structure, so the fingerprint covers the key and not the armour.
         if(!match.HasRows()) keyData = CertificateCodec.NormalizeIntegerBytes(this.PublicKeyBytes);
         else keyData = (byte[])CertificateCodec.ReadPrivateKeyInfo(this.PublicKeyBytes);
-        info.v(CertificateCodec.ComputeHashString("MD5", keyData));
-        info.k(CertificateCodec.ComputeHashString("SHA1", keyData));
+        info.SetMd5Thumbprint(CertificateCodec.ComputeHashString("MD5", keyData));
+        info.SetSha1Thumbprint(CertificateCodec.ComputeHashString("SHA1", keyData));
       } else if(found != null) {
         // The issuer name is cached in fingerprint and also reported through info.r.
         this.fingerprint = this.GetIssuerName(found.i);
         byte[] keyData = this.GetPublicKeyBytes(found.i);
-        info.y(keyData);
-        info.b(this.GetNotBefore(found.i));
-        info.q(this.GetNotAfter(found.i));
-        info.L(this.GetExtensions(found.i));
-        info.U(this.GetSubjectName(found.i));
-        info.P(found.h);
-        info.w(this.GetSignatureAlgorithmName(found.i));
-        info.n(this.GetKeySize(found.i));
-        info.A(this.GetSerialNumber(found.i));
-        info.I(this.GetSignatureAlgorithm(found.i));
-        info.r(this.fingerprint);
-        info.v(CertificateCodec.ComputeHashString("MD5", keyData));
-        info.k(CertificateCodec.ComputeHashString("SHA1", keyData));
-        info.yh(this.GetVersion(found.i));
+        info.SetRawData(keyData);
+        info.SetNotBefore(this.GetNotBefore(found.i));
+        info.SetNotAfter(this.GetNotAfter(found.i));
+        info.SetExtensions(this.GetExtensions(found.i));
+        info.SetIssuer(this.GetSubjectName(found.i));
+        info.SetFriendlyName(found.h);
+        info.SetKeyAlgorithm(this.GetSignatureAlgorithmName(found.i));
+        info.SetKeySize(this.GetKeySize(found.i));
+        info.SetSerialNumber(this.GetSerialNumber(found.i));
+        info.SetSignatureAlgorithm(this.GetSignatureAlgorithm(found.i));
+        info.SetSubject(this.fingerprint);
+        info.SetMd5Thumbprint(CertificateCodec.ComputeHashString("MD5", keyData));
+        info.SetSha1Thumbprint(CertificateCodec.ComputeHashString("SHA1", keyData));
+        info.SetVersion(this.GetVersion(found.i));
       } else if(this.PrivateKey == null) throw new ProtocolException(272, "Cannot find specified certificate.");
-      this.ResultBytes = info.j();
+      this.ResultBytes = info.GetRawData();
       return info;
     }
 

@@ -285,50 +285,33 @@ namespace QuadeRix
 		// order) and Certificate (getters) call: encoded data, valid from, valid to, extensions,
 		// issuer, friendly name, key algorithm, key size, serial number, signature algorithm,
 		// subject, MD5 and SHA-1 fingerprints, version.
-		public void y(byte[] c) { SetData(c); }
 		public void SetRawData(byte[] c) { SetData(c); }
-		public byte[] j() { return GetData(); }
-		public void b(string c) { SetAddress(c); }
+		public byte[] GetRawData() { return GetData(); }
 		public void SetNotBefore(string c) { SetAddress(c); }
-		public string w() { return GetAddress(); }
-		public void q(string c) { SetHostName(c); }
+		public string GetNotBefore() { return GetAddress(); }
 		public void SetNotAfter(string c) { SetHostName(c); }
-		public string v() { return GetHostName(); }
-		public void L(UntypedList c) { SetOptions(c); }
+		public string GetNotAfter() { return GetHostName(); }
 		public void SetExtensions(UntypedList c) { SetOptions(c); }
-		public UntypedList D() { return GetOptions(); }
-		public void U(string c) { SetUserName(c); }
+		public UntypedList GetExtensions() { return GetOptions(); }
 		public void SetIssuer(string c) { SetUserName(c); }
-		public string o() { return GetUserName(); }
-		public void P(string c) { SetKey(c); }
+		public string GetIssuer() { return GetUserName(); }
 		public void SetFriendlyName(string c) { SetKey(c); }
-		public void w(string c) { SetToken(c); }
 		public void SetKeyAlgorithm(string c) { SetToken(c); }
-		public string y() { return GetToken(); }
 		public string GetKeyAlgorithm() { return GetToken(); }
-		public void n(int c) { SetPort(c); }
 		public void SetKeySize(int c) { SetPort(c); }
-		public int F() { return GetPort(); }
-		public void A(string c) { SetPassword(c); }
+		public int GetKeySize() { return GetPort(); }
 		public void SetSerialNumber(string c) { SetPassword(c); }
-		public string I() { return GetPassword(); }
-		public void I(string c) { SetDomain(c); }
+		public string GetSerialNumber() { return GetPassword(); }
 		public void SetSignatureAlgorithm(string c) { SetDomain(c); }
-		public string L() { return GetDomain(); }
-		public void r(string c) { SetPath(c); }
+		public string GetSignatureAlgorithm() { return GetDomain(); }
 		public void SetSubject(string c) { SetPath(c); }
-		public string E() { return GetPath(); }
-		public string q() { return GetPath(); }
 		public string GetSubject() { return GetPath(); }
-		public void v(string c) { SetLabel(c); }
 		public void SetMd5Thumbprint(string c) { SetLabel(c); }
-		public string c() { return GetLabel(); }
-		public void k(string c) { SetNote(c); }
+		public string GetMd5Thumbprint() { return GetLabel(); }
 		public void SetSha1Thumbprint(string c) { SetNote(c); }
-		public string wj() { return GetNote(); }
-		public void yh(string c) { SetTitle(c); }
+		public string GetSha1Thumbprint() { return GetNote(); }
 		public void SetVersion(string c) { SetTitle(c); }
-		public string ww() { return GetTitle(); }
+		public string GetVersion() { return GetTitle(); }
 	}
 
 	/// <summary>

@@ -119,24 +119,24 @@ namespace QuadeRix
 
 			this.fingerprint = this.GetIssuerName (certInfo.i);
 			byte[] publicKey = this.GetPublicKeyBytes (certInfo.i);
-			info.y (publicKey);
-			info.b (this.GetNotBefore (certInfo.i));
-			info.q (this.GetNotAfter (certInfo.i));
-			info.L (this.GetExtensions (certInfo.i));
-			info.U (this.GetSubjectName (certInfo.i));
-			info.P (certInfo.h);
-			info.w (this.GetSignatureAlgorithmName (certInfo.i));
-			info.n (this.GetKeySize (certInfo.i));
-			info.A (this.GetSerialNumber (certInfo.i));
-			info.I (this.GetSignatureAlgorithm (certInfo.i));
-			info.r (this.fingerprint);
+			info.SetRawData (publicKey);
+			info.SetNotBefore (this.GetNotBefore (certInfo.i));
+			info.SetNotAfter (this.GetNotAfter (certInfo.i));
+			info.SetExtensions (this.GetExtensions (certInfo.i));
+			info.SetIssuer (this.GetSubjectName (certInfo.i));
+			info.SetFriendlyName (certInfo.h);
+			info.SetKeyAlgorithm (this.GetSignatureAlgorithmName (certInfo.i));
+			info.SetKeySize (this.GetKeySize (certInfo.i));
+			info.SetSerialNumber (this.GetSerialNumber (certInfo.i));
+			info.SetSignatureAlgorithm (this.GetSignatureAlgorithm (certInfo.i));
+			info.SetSubject (this.fingerprint);
 			// The MD5 and SHA1 strings are hashes of the public key bytes, not of the whole
 			// certificate.
-			info.v (CertificateCodec.ComputeHashString ("MD5", publicKey));
-			info.k (CertificateCodec.ComputeHashString ("SHA1", publicKey));
-			info.yh (this.GetVersion (certInfo.i));
+			info.SetMd5Thumbprint (CertificateCodec.ComputeHashString ("MD5", publicKey));
+			info.SetSha1Thumbprint (CertificateCodec.ComputeHashString ("SHA1", publicKey));
+			info.SetVersion (this.GetVersion (certInfo.i));
 
-			this.ResultBytes = info.j ();
+			this.ResultBytes = info.GetRawData ();
 			return info;
 		}
 	}
