@@ -569,9 +569,6 @@ namespace QuadeRix
     public int GetCount() {
       return ChoiceList.CountItems();
     }
-    // The list and its count under the names CertificateStore.2 reads the certificates of a PKCS#7 blob by.
-    internal UntypedList q { get { return ChoiceList; } set { ChoiceList = value; } }
-    public int H() { return GetCount(); }
 
     public override void Write(BerCodec2 codec) {
       BerCodec2 content = new BerCodec2();

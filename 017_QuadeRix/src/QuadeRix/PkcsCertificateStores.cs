@@ -67,10 +67,10 @@ namespace QuadeRix
 				throw new ProtocolException (271, "Blob is not a correct PKCS7 structure.");
 			}
 
-			for (int x = 0; x < signedData.Critical.H (); x ++)
+			for (int x = 0; x < signedData.Critical.GetCount (); x ++)
 			{
 				CertificateEntry cert = new CertificateEntry ();
-				cert.i = (X509Certificate3)signedData.Critical.q.PeekAt (x);
+				cert.i = (X509Certificate3)signedData.Critical.ChoiceList.PeekAt (x);
 				this.certificates.Add (cert);
 			}
 		}
