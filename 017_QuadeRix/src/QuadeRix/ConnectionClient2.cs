@@ -2505,7 +2505,6 @@ namespace QuadeRix
 			return holder.Handle.GetSigningAlgorithm() as string;
 		}
 		public void ApplySettings(string value) { SetSignatureAlgorithm(value); }
-		public void tn(string value) { SetSignatureAlgorithm(value); }
 		public void SetSignatureAlgorithm(string value)
 		{
 			try

@@ -319,7 +319,7 @@ namespace MelmeTro.As4portOps
         }
       }
 
-      asyncSender.tn(asyncRcvrProf.GetSettingsCursor());
+      asyncSender.SetSignatureAlgorithm(asyncRcvrProf.GetSettingsCursor());
       asyncSender.SetReceiptReplyModeName("ASYNC");
 
       //which certificate are trust to connect
