@@ -14,12 +14,11 @@ namespace QuadeRix
 		public void T(string channelId, int recordLength) { GetChannel(channelId).SetRecordLength(recordLength); }
 
 		/// <summary>Opens a direct TCP channel to host:port, from this side's local address.</summary>
-		public void A(string host, int port) { ReadProperty(host, port, GetLocalHost(), GetLocalPort()); }
+		public void OpenDirectChannel(string host, int port) { ReadProperty(host, port, GetLocalHost(), GetLocalPort()); }
 
 		/// <summary>True while keys are being exchanged again, when no channel data may be sent.</summary>
-		public bool en() { return Rekeying; }
+		public bool IsRekeying() { return Rekeying; }
 
 		/// <summary>Closes the channel a finished TransferPump relayed over.</summary>
-		public void dn(string channelId) { CloseChannelById(channelId); }
 	}
 }

@@ -2108,7 +2108,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.A(text, value);
+                this.sessionHolder.Session.OpenDirectChannel(text, value);
             }
             catch (ConnectionException ex)
             {

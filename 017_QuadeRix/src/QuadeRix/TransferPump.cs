@@ -281,7 +281,7 @@ namespace QuadeRix {
 			Int32 length;
 			// Input is held while fileHelper.en() is true, and also after a 135 error has disabled
 			// IsEnabled.
-			Boolean skip = this.fileHelper != null && this.fileHelper.en();
+			Boolean skip = this.fileHelper != null && this.fileHelper.IsRekeying();
 			if (!(skip)) {
 				skip = this.channel == null || this.channel.IsClosed() || this.serverState.PrimaryHandler.Length() <= 0 || !(this.serverState.IsEnabled);
 				if (!(skip)) {
@@ -392,7 +392,7 @@ namespace QuadeRix {
 				case StateNotifying: {
 					skip = this.fileHelper == null || this.channel == null;
 					if (!(skip)) {
-						this.fileHelper.dn(this.channel.y());
+						this.fileHelper.CloseChannelById(this.channel.y());
 					}
 					this.SetState(StateCompleted);
 				}
@@ -443,7 +443,7 @@ namespace QuadeRix {
 						if (!(skip)) {
 							skip = this.fileHelper == null || this.channel == null;
 							if (!(skip)) {
-								this.fileHelper.dn(this.channel.y());
+								this.fileHelper.CloseChannelById(this.channel.y());
 							}
 							this.SetState(StateCompleted);
 						}
