@@ -111,7 +111,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
             context.Target = new DnsClient(this, this);
             // Starts every client with a value of 60 passed to uu, the same call SetTimeoutSeconds
             // makes.
-            context.Target.uu(60);
+            context.Target.SetTimeout(60);
         }
         catch (ConnectionException)
         {
@@ -675,7 +675,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
 
     public int GetLastError()
     {
-        int retVal = context.Target.Is();
+        int retVal = context.Target.GetTimeoutSeconds();
         return retVal;
     }
 
@@ -683,7 +683,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
     {
         try
         {
-            context.Target.uu(i);
+            context.Target.SetTimeout(i);
         }
         catch (ConnectionException ex)
         {

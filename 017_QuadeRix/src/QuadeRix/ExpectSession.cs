@@ -677,7 +677,5 @@ namespace QuadeRix
 			}
 		}
 
-		public int Is() { return GetTimeoutSeconds(); }
-		public void uu(int value) { SetTimeout(value); }
 	}
 }

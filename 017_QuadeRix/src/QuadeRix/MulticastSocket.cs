@@ -27,7 +27,7 @@ namespace QuadeRix
             {
                 this.chunkWriter = (IChunkWriter3)listener;
             }
-            this.uu(10);
+            this.SetTimeout(10);
         }
         /// <summary>
         /// Returns the loopback setting. It is read from the live socket when there is one, and the

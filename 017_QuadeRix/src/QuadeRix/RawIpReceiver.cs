@@ -24,7 +24,7 @@ namespace QuadeRix
             {
                 this.connectionMonitor = (IBinaryEncoder)listener;
             }
-            this.uu(1000);
+            this.SetTimeout(1000);
         }
         protected internal override string ApplyConfigProperty(OptionSet option)
         {

@@ -60,7 +60,7 @@ namespace QuadeRix
             {
                 // Setup failures are swallowed so the receiver can still be built. Port 514 and
                 // the broadcast address are the defaults and can be changed afterwards.
-                uu(0);
+                SetTimeout(0);
                 SetLocalPort(514);
                 SetRemotePort(514);
                 SetRemoteHost("255.255.255.255");
