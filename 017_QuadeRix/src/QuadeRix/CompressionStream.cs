@@ -1,9 +1,8 @@
 namespace QuadeRix
 {
     /// <summary>
-    /// MultiFormatCodec under the member names of the other codec generation its older callers use:
-    /// fd the format, L the decoded input, yO runs an operation (1 decode, 2 encode), I the encoded
-    /// output and n the hex text of some bytes.
+    /// MultiFormatCodec for the callers of the other codec generation, with the format as the
+    /// Mode property.
     /// </summary>
     internal sealed class CompressionStream : MultiFormatCodec
     {
@@ -11,10 +10,6 @@ namespace QuadeRix
         {
         }
 
-        internal int fd { get { return GetMode(); } set { SetMode(value); } }
-        internal void L(byte[] data) { SetInputBytes(data); }
-        internal void yO(int operation) { RunOperation(operation); }
-        internal byte[] I() { return GetOutputBytes(); }
-        internal static new byte[] n(byte[] data, bool upperCase) { return EncodeBytesToHex(data, upperCase); }
+        internal int Mode { get { return GetMode(); } set { SetMode(value); } }
     }
 }

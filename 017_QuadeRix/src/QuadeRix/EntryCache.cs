@@ -27,7 +27,7 @@ namespace QuadeRix
         /// </summary>
         public bool IsOlderThan(CacheEntry2 a) { return !(a != null) ? true : createdAt < a.createdAt; }
 
-        public static string ComputeKey(byte[] a) { return DataCodec.DecodeAsciiOrLatin1(CompressionStream.n(a, true)) as string; }
+        public static string ComputeKey(byte[] a) { return DataCodec.DecodeAsciiOrLatin1(CompressionStream.EncodeBytesToHex(a, true)) as string; }
 
         /// <summary>
         /// Throws if the argument is null.

@@ -703,19 +703,19 @@ namespace QuadeRix
             }
             
             var encoder = new CompressionStream(null, new object());
-            encoder.fd = 1;
+            encoder.Mode = 1;
             // The user and password are joined with ':' before encoding. As a result, a ':' inside
             // the user name cannot be told apart from the separator.
-            encoder.L(DataCodec.EncodeDefault(TransferPump.ReplaceText<string, string, string>(this.user, ":", this.password, '\u01E5', '\u01EE')));
+            encoder.SetInputBytes(DataCodec.EncodeDefault(TransferPump.ReplaceText<string, string, string>(this.user, ":", this.password, '\u01E5', '\u01EE')));
             try
             {
-                encoder.yO(2);
+                encoder.RunOperation(2);
             }
             catch(ProtocolException)
             {
             }
             
-            this.settings.oid = DataCodec.DecodeAsciiOrLatin1(encoder.I());
+            this.settings.oid = DataCodec.DecodeAsciiOrLatin1(encoder.GetOutputBytes());
         }
 
         /// <summary>
