@@ -180,7 +180,6 @@ namespace QuadeRix
 		}
 
 		internal int Value;
-		internal int h { get { return Value; } set { Value = value; } }
 
 		internal sealed class ReadState
 		{
@@ -245,7 +244,6 @@ namespace QuadeRix
 		internal string Oid;
 		/// <summary>The identifier, as some callers name it.</summary>
 		internal string Value { get { return Oid; } set { Oid = value; } }
-		internal string b { get { return Oid; } set { Oid = value; } }
 	}
 
 	internal sealed class Asn1PrintableString : Asn1Element
@@ -335,7 +333,6 @@ namespace QuadeRix
 		}
 
 		internal string Text = "";
-		internal string h { get { return Text; } set { Text = value; } }
 
 		internal sealed class ParseState
 		{
@@ -384,7 +381,6 @@ namespace QuadeRix
 		}
 
 		internal byte[] Bytes = new byte[0];
-		internal byte[] j { get { return Bytes; } set { Bytes = value; } }
 	}
 
 	internal sealed class Asn1Utf8String : Asn1Element
@@ -469,7 +465,6 @@ namespace QuadeRix
 		internal byte[] Bits = new byte[0];
 		/// <summary>The bits, as some callers name them.</summary>
 		internal byte[] Data { get { return Bits; } set { Bits = value; } }
-		internal byte[] b { get { return Bits; } set { Bits = value; } }
 		internal byte[] Value { get { return Bits; } set { Bits = value; } }
 
 		internal static string JoinValues<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2)

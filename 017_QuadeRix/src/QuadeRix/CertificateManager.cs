@@ -581,13 +581,13 @@ namespace QuadeRix
         ArrayCopier.o<Array, Array>(source, 0, array, 1, source.Length, 235, '\u008E');
         SignatureInfo requestInfo = new SignatureInfo();
         requestInfo.Algorithm.j.h = CertificateCodec.ParseRdnSequence(subj);
-        requestInfo.Algorithm.l.d.q.b = "1.2.840.113549.1.1.1";
-        requestInfo.Algorithm.l.o.b = array;
-        requestInfo.Signature.q.b = "1.2.840.113549.1.1.5";
+        requestInfo.Algorithm.l.d.q.Oid = "1.2.840.113549.1.1.1";
+        requestInfo.Algorithm.l.o.Bits = array;
+        requestInfo.Signature.q.Oid = "1.2.840.113549.1.1.5";
         source = rsa.SignData(requestInfo.Algorithm.Encode2(), new Sha1HashAlgorithm());
         byte[] array2 = new byte[source.Length + 1];
         System.Array.Copy(source, 0, array2, 1, source.Length);
-        requestInfo.Extra.b = array2;
+        requestInfo.Extra.Bits = array2;
         byte[] encodedRequest = requestInfo.Encode2();
         request = DataCodec.DecodeDefault(DataCodec.WrapPem(encodedRequest, "NEW CERTIFICATE REQUEST"));
       }

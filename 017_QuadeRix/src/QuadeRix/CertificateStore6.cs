@@ -301,13 +301,13 @@ namespace QuadeRix {
 
     protected internal string GetNotBefore(X509Certificate3 certificate) {
       // The same fixed format is used for both validity dates, for example "05-Mar-2024 14:07:09".
-      DateTime date = RssDate.ParseLocalDate(certificate.G.a.b.a.h);
+      DateTime date = RssDate.ParseLocalDate(certificate.G.a.b.a.Text);
       string text = RssDate.FormatDate(date, "dd-MMM-yyyy HH:mm:ss");
       return text;
     }
 
     protected internal string GetNotAfter(X509Certificate3 certificate) {
-      DateTime date = RssDate.ParseLocalDate(certificate.G.a.b.o.h);
+      DateTime date = RssDate.ParseLocalDate(certificate.G.a.b.o.Text);
       string text = RssDate.FormatDate(date, "dd-MMM-yyyy HH:mm:ss");
       return text;
     }
@@ -321,7 +321,7 @@ namespace QuadeRix {
         list.ReadFrom(certificate.G.a.jzv.Content);
         for(int index = 0; index < list.Items.CountItems(); ++index) {
           KeyUsageExtension extension = (KeyUsageExtension)list.Items.PeekAt(index);
-          SessionHandler.CollectState<ArrayList, object>(extensions, new BinaryPayload2(extension.Usages.b, extension.Extra.j), 27, 126);
+          SessionHandler.CollectState<ArrayList, object>(extensions, new BinaryPayload2(extension.Usages.Oid, extension.Extra.Bytes), 27, 126);
         }
       }
       return extensions;
@@ -335,7 +335,7 @@ namespace QuadeRix {
         UntypedList entries = (UntypedList)rdn.Entries;
         for(int position = 0; position < entries.CountItems(); ++position) {
           SubjectNameEncoder attribute = (SubjectNameEncoder)entries.PeekAt(position);
-          string name = attribute.Header.b;
+          string name = attribute.Header.Oid;
           string value = "";
           // Tag 30 is ASN.1 BMPString, which is UTF-16 big-endian; all other string types are
           // decoded with the default encoding.
@@ -356,7 +356,7 @@ namespace QuadeRix {
 
     protected internal static string GetPublicKeyPem(X509Certificate3 certificate) {
       byte[] keyData = (byte[])certificate.G.a.I.Encode2();
-      string oid = certificate.G.a.I.d.q.b;
+      string oid = certificate.G.a.I.d.q.Oid;
       // The OIDs are rsaEncryption and id-dsa; other algorithms are returned without PEM armour.
       if(TextHelper2.Matches(oid, "1.2.840.113549.1.1.1", 410, 429))
         keyData = DataCodec.WrapPem(keyData, "RSA PUBLIC KEY");
@@ -367,7 +367,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSignatureAlgorithmName(X509Certificate3 certificate) {
-      string oid = certificate.G.a.I.d.q.b;
+      string oid = certificate.G.a.I.d.q.Oid;
       string algorithm;
       if(TextHelper2.Matches(oid, "1.2.840.113549.1.1.1", 556, 539))
         algorithm = "RSA_RSA";
@@ -409,7 +409,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSignatureAlgorithm(X509Certificate3 certificate) {
-      string oid = certificate.G.q.q.b;
+      string oid = certificate.G.q.q.Oid;
       string algorithm;
       if(TextHelper2.Matches(oid, "1.3.14.3.2.29", 92, 107))
         algorithm = "sha1RSA";
@@ -430,7 +430,7 @@ namespace QuadeRix {
         UntypedList entries = (UntypedList)rdn.Entries;
         for(int position = 0; position < entries.CountItems(); ++position) {
           SubjectNameEncoder attribute = (SubjectNameEncoder)entries.PeekAt(position);
-          string name = attribute.Header.b;
+          string name = attribute.Header.Oid;
           string value = "";
           if(attribute.Footer.Tag == 30) value = DataCodec.DecodeWithEncodingName(attribute.Footer.Content, "UTF-16BE");
           else value = DataCodec.DecodeDefault(attribute.Footer.Content);
@@ -447,7 +447,7 @@ namespace QuadeRix {
     protected internal string GetVersion(X509Certificate3 certificate) {
       string version;
       // The X.509 version field counts from zero, so 0, 1 and 2 mean V1, V2 and V3.
-      switch(((Asn1Integer)certificate.G.a.t.s).h) {
+      switch(((Asn1Integer)certificate.G.a.t.s).Value) {
       case 0:
         version = "V1";
         break;

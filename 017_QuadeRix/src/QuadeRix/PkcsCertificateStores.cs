@@ -228,7 +228,7 @@ namespace QuadeRix
             // data kind. Otherwise arrRC2 stays empty and no certificates or keys are loaded.
             if (bsStore.bagValue.I.s is EmptyOptionalEncoder continueContent1)
             {
-                (arrRC2 as ContentInfoList).ReadFrom (continueContent1.j);
+                (arrRC2 as ContentInfoList).ReadFrom (continueContent1.Bytes);
             }
 			for (int x = 0; x < ((ContentInfoList)arrRC2).items.CountItems (); x ++)
 			{
@@ -239,13 +239,13 @@ namespace QuadeRix
                 // way.
                 if (authData.ExplicitContent.s is EmptyOptionalEncoder postInfoContent)
                 {
-                    this.ParseSafeContents(postInfoContent.j);
+                    this.ParseSafeContents(postInfoContent.Bytes);
                 }
                 else if (authData.ExplicitContent.s is NamedExtension encryptedData)
                 {
-                    var oidAlgo = encryptedData.Data.I.q.b;
+                    var oidAlgo = encryptedData.Data.I.q.Oid;
                     var parametersAlgorithm = encryptedData.Data.I.H;
-                    var content = this.DecryptContent(encryptedData.Data.i.j, oidAlgo as string, parametersAlgorithm as Asn1Element);
+                    var content = this.DecryptContent(encryptedData.Data.i.Bytes, oidAlgo as string, parametersAlgorithm as Asn1Element);
                     ParseSafeContents(content);
                 }
             }
@@ -263,10 +263,10 @@ namespace QuadeRix
 				// types are skipped without error.
 				if ( ((ContentTypeInfo)saData).content.s is EncryptedContentInfo certBag)
 				{
-					if (string.Equals(certBag.header.b, "1.2.840.113549.1.9.22.1") == true)
+					if (string.Equals(certBag.header.Oid, "1.2.840.113549.1.9.22.1") == true)
 					{
 						X509Certificate3 C = new X509Certificate3 ();
-						C.ReadFrom (((ContentTypeValue)certBag.content.s).j);
+						C.ReadFrom (((ContentTypeValue)certBag.content.s).Bytes);
 						CertificateEntry cert = new CertificateEntry ();
 						// The local key ID attribute (...9.21) links a certificate to its key
 						// entry. FindKey matches on this same string, so both sides must be built
@@ -292,7 +292,7 @@ namespace QuadeRix
 			for (int x = 0; x < attributes.CountItems (); x ++)
 			{
 				FileHandleAttribute attribute = (FileHandleAttribute)attributes.PeekAt(x);
-				if (string.Equals(attribute.j.b, attributeName) == true)
+				if (string.Equals(attribute.j.Oid, attributeName) == true)
 				{
 					// Only the first value of the attribute's value set is used.
 					Asn1Element attValue = attribute.i.b.PeekAt(0) as Asn1Element;
@@ -394,7 +394,7 @@ namespace QuadeRix
             PasswordDeriver2 pdGen = new PasswordDeriver2();
             // The salt and iteration count are read from the algorithm parameters. Those
             // parameters are first re-encoded and then parsed again as a TaggedSequence.
-            pdGen.SetSalt(((TaggedSequence)pbeParam).header.j);
+            pdGen.SetSalt(((TaggedSequence)pbeParam).header.Bytes);
             pdGen.SetHashName("SHA1");
             // KeyName holds the store password set in OpenStore, so OpenStore must run before any
             // decryption.
@@ -409,8 +409,8 @@ namespace QuadeRix
                 // by 8 to get bytes: 128 gives a 16-byte key, 192 gives 24 and 40 gives 5. Both
                 // the key and the 8-byte IV are derived from the same salt, password and iteration
                 // count.
-                byte[] key = pdGen.DeriveKeyBytes(((TaggedSequence)pbeParam).body.h, keyLength / 8);
-                byte[] iv = pdGen.DeriveIvBytes(((TaggedSequence)pbeParam).body.h, 8);
+                byte[] key = pdGen.DeriveKeyBytes(((TaggedSequence)pbeParam).body.Value, keyLength / 8);
+                byte[] iv = pdGen.DeriveIvBytes(((TaggedSequence)pbeParam).body.Value, 8);
 
                 byte[] resultData;
                 IDisposable decryptor = null;
@@ -520,26 +520,26 @@ namespace QuadeRix
 			byte[] privateKeyEncoded = null;
             if (privateKeyInfo != null)
 			{
-				var oidAlgo = privateKeyInfo.H.q.b;
+				var oidAlgo = privateKeyInfo.H.q.Oid;
 				var parametersAlgorithm = privateKeyInfo.H.H;
-				privateKeyEncoded = this.DecryptContent (privateKeyInfo.j.j, (string)oidAlgo, parametersAlgorithm as Asn1Element);
+				privateKeyEncoded = this.DecryptContent (privateKeyInfo.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 			}
 
             // The decrypted bytes are parsed as a PrivateKeyInfo, which sets the algorithm field
             // shared by the export methods.
             Asn1Element privateKeyAsn = new BagAttributesSequence();
             (privateKeyAsn as BagAttributesSequence).ReadFrom((byte[])privateKeyEncoded);
-            this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.b;
+            this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid;
 
             // For RSA, the inner key bytes are re-wrapped in a new structure with version 0 and
             // the same algorithm OID. For DSA, the decrypted bytes are returned unchanged.
             if (string.Equals(privateKeyAlgorithm, "1.2.840.113549.1.1.1") == true)
 			{
-                var resultByte = DataCodec.CopyBytes(((BagAttributesSequence)privateKeyAsn).extraAttributes.j);
+                var resultByte = DataCodec.CopyBytes(((BagAttributesSequence)privateKeyAsn).extraAttributes.Bytes);
                 privateKeyAsn = new BagAttributesSequence();
-                (privateKeyAsn as BagAttributesSequence).header.h = (int)0;
-                ((BagAttributesSequence)privateKeyAsn).localAttributes.q.b = privateKeyAlgorithm;
-                ((BagAttributesSequence)privateKeyAsn).extraAttributes.j = (byte[])resultByte;
+                (privateKeyAsn as BagAttributesSequence).header.Value = (int)0;
+                ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid = privateKeyAlgorithm;
+                ((BagAttributesSequence)privateKeyAsn).extraAttributes.Bytes = (byte[])resultByte;
                 return DataCodec.CopyBytes((privateKeyAsn as BagAttributesSequence).Encode2()) as byte[];
 			}
 			else if (string.Equals(privateKeyAlgorithm, "1.2.840.10040.4.1") == true)
@@ -584,13 +584,13 @@ namespace QuadeRix
 				var key = ((KeyEntry)this.entries.l.PeekAt(0)).PrivateKey;
                 
                 byte[] keyBytes = null;
-				var oidAlgo = key.H.q.b;
+				var oidAlgo = key.H.q.Oid;
 				var parametersAlgorithm = key.H.H;
-				keyBytes = this.DecryptContent (key.j.j, (string)oidAlgo, parametersAlgorithm as Asn1Element);
+				keyBytes = this.DecryptContent (key.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 
                 Asn1Element privateKeyAsn = new BagAttributesSequence();
                 (privateKeyAsn as BagAttributesSequence).ReadFrom((byte[])keyBytes);
-                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.b;
+                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid;
 
                 if (string.Equals(privateKeyAlgorithm, "1.2.840.113549.1.1.1") == true)
 				{
@@ -623,14 +623,14 @@ namespace QuadeRix
                 byte[] k = null;
                 if ( (key as KeyEntry).PrivateKey != null)
 				{
-					var oidAlgo = (key as KeyEntry).PrivateKey.H.q.b;
+					var oidAlgo = (key as KeyEntry).PrivateKey.H.q.Oid;
 					var parametersAlgorithm = (key as KeyEntry).PrivateKey.H.H;
-                    k = this.DecryptContent((key as KeyEntry).PrivateKey.j.j, (string)oidAlgo, parametersAlgorithm as Asn1Element);
+                    k = this.DecryptContent((key as KeyEntry).PrivateKey.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 				}
 
                 Asn1Element privateKeyAsn = new BagAttributesSequence();
                 (privateKeyAsn as BagAttributesSequence).ReadFrom((byte[])k);
-                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.b;
+                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid;
 
                 // The RSA key fields are copied as positive big integers (sign 1) in CRT order:
                 // modulus, public exponent, private exponent, the two primes, the two exponents,
@@ -638,7 +638,7 @@ namespace QuadeRix
                 if (string.Equals(privateKeyAlgorithm, "1.2.840.113549.1.1.1") == true)
 				{
                     Asn1Element pk = new RsaPrivateKey3();
-                    (pk as RsaPrivateKey3).ReadFrom(((BagAttributesSequence)privateKeyAsn).extraAttributes.j);
+                    (pk as RsaPrivateKey3).ReadFrom(((BagAttributesSequence)privateKeyAsn).extraAttributes.Bytes);
 
                     var vs0 = new BigIntegerValue(1, ((RsaPrivateKey3)pk).Modulus.Magnitude);
                     var vs1 = new BigIntegerValue(1, ((RsaPrivateKey3)pk).PublicExponent.Magnitude);
@@ -661,7 +661,7 @@ namespace QuadeRix
                     (ai as PublicKeyInfo).ReadFrom(((BagAttributesSequence)privateKeyAsn).localAttributes.H.Encode2());
 
                     Asn1Element ad = new Utf8Counter();
-                    (ad as Utf8Counter).ReadFrom(((BagAttributesSequence)privateKeyAsn).extraAttributes.j);
+                    (ad as Utf8Counter).ReadFrom(((BagAttributesSequence)privateKeyAsn).extraAttributes.Bytes);
 
                     var vk0 = new BigIntegerValue(1, ((Utf8Counter)ad).Magnitude);
                     var vk1 = new BigIntegerValue(1, ((PublicKeyInfo)ai).Algorithm.Magnitude);
