@@ -193,7 +193,6 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
-        internal UntypedList b { get { return Attributes; } set { Attributes = value; } }
     }
 
     internal sealed class ExtensionSetEncoder : Asn1Element
@@ -377,7 +376,6 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
-        internal UntypedList b { get { return Entries; } set { Entries = value; } }
     }
 
     /// <summary>
@@ -388,7 +386,6 @@ namespace QuadeRix
         internal RdnSetEncoder Sets = new RdnSetEncoder();
         /// <summary>The name's relative distinguished names, as the certificate builders call them.</summary>
         internal RdnSetEncoder Value { get { return Sets; } set { Sets = value; } }
-        internal RdnSetEncoder h { get { return Sets; } set { Sets = value; } }
 
         public IdentityEncoder()
         {
@@ -548,8 +545,6 @@ namespace QuadeRix
         internal Asn1ObjectIdentifier Algorithm { get { return Primary; } set { Primary = value; } }
         internal Asn1ObjectIdentifier ObjectId { get { return Primary; } set { Primary = value; } }
         internal Asn1Element Parameters { get { return Optional; } set { Optional = value; } }
-        internal Asn1ObjectIdentifier q { get { return Primary; } set { Primary = value; } }
-        internal Asn1Element H { get { return Optional; } set { Optional = value; } }
 
         /// <summary>
         /// Optional is read with tag checking off, so any element type is accepted after the
@@ -855,8 +850,6 @@ namespace QuadeRix
         internal EmptyEncoder ContentType { get { return Empty; } set { Empty = value; } }
         internal ImplicitOptionalEncoder Algorithm { get { return Implicit; } set { Implicit = value; } }
         internal OptionalBytesEncoder EncryptedContent { get { return Bytes; } set { Bytes = value; } }
-        internal ImplicitOptionalEncoder I { get { return Implicit; } set { Implicit = value; } }
-        internal OptionalBytesEncoder i { get { return Bytes; } set { Bytes = value; } }
     }
 
     internal sealed class TbsEncoder : Asn1Element
@@ -964,7 +957,6 @@ namespace QuadeRix
             this.Inner.Read(child);
             child.SkipEndOfContents();
         }
-        internal Asn1Element s { get { return Inner; } set { Inner = value; } }
     }
 
     internal sealed class EmptyOptionalEncoder : Asn1OctetString

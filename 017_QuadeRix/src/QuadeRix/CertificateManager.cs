@@ -580,10 +580,10 @@ namespace QuadeRix
         byte[] array = new byte[source.Length + 1];
         ArrayCopier.o<Array, Array>(source, 0, array, 1, source.Length, 235, '\u008E');
         SignatureInfo requestInfo = new SignatureInfo();
-        requestInfo.Algorithm.j.h = CertificateCodec.ParseRdnSequence(subj);
-        requestInfo.Algorithm.l.d.q.Oid = "1.2.840.113549.1.1.1";
+        requestInfo.Algorithm.j.Value = CertificateCodec.ParseRdnSequence(subj);
+        requestInfo.Algorithm.l.d.ObjectId.Oid = "1.2.840.113549.1.1.1";
         requestInfo.Algorithm.l.o.Bits = array;
-        requestInfo.Signature.q.Oid = "1.2.840.113549.1.1.5";
+        requestInfo.Signature.ObjectId.Oid = "1.2.840.113549.1.1.5";
         source = rsa.SignData(requestInfo.Algorithm.Encode2(), new Sha1HashAlgorithm());
         byte[] array2 = new byte[source.Length + 1];
         System.Array.Copy(source, 0, array2, 1, source.Length);

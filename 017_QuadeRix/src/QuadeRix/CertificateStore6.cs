@@ -328,7 +328,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSubjectName(X509Certificate3 certificate) {
-      UntypedList names = (UntypedList)certificate.G.a.S.h.b;
+      UntypedList names = (UntypedList)certificate.G.a.S.Value.Entries;
       string result = "";
       for(int index = 0; index < names.CountItems(); ++index) {
         RdnSequenceEncoder rdn = (RdnSequenceEncoder)names.PeekAt(index);
@@ -356,7 +356,7 @@ namespace QuadeRix {
 
     protected internal static string GetPublicKeyPem(X509Certificate3 certificate) {
       byte[] keyData = (byte[])certificate.G.a.I.Encode2();
-      string oid = certificate.G.a.I.d.q.Oid;
+      string oid = certificate.G.a.I.d.ObjectId.Oid;
       // The OIDs are rsaEncryption and id-dsa; other algorithms are returned without PEM armour.
       if(TextHelper2.Matches(oid, "1.2.840.113549.1.1.1", 410, 429))
         keyData = DataCodec.WrapPem(keyData, "RSA PUBLIC KEY");
@@ -367,7 +367,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSignatureAlgorithmName(X509Certificate3 certificate) {
-      string oid = certificate.G.a.I.d.q.Oid;
+      string oid = certificate.G.a.I.d.ObjectId.Oid;
       string algorithm;
       if(TextHelper2.Matches(oid, "1.2.840.113549.1.1.1", 556, 539))
         algorithm = "RSA_RSA";
@@ -409,7 +409,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSignatureAlgorithm(X509Certificate3 certificate) {
-      string oid = certificate.G.q.q.Oid;
+      string oid = certificate.G.q.ObjectId.Oid;
       string algorithm;
       if(TextHelper2.Matches(oid, "1.3.14.3.2.29", 92, 107))
         algorithm = "sha1RSA";
@@ -423,7 +423,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetIssuerName(X509Certificate3 certificate) {
-      UntypedList names = (UntypedList)certificate.G.a.f.h.b;
+      UntypedList names = (UntypedList)certificate.G.a.f.Value.Entries;
       string result = "";
       for(int index = 0; index < names.CountItems(); ++index) {
         RdnSequenceEncoder rdn = (RdnSequenceEncoder)names.PeekAt(index);
@@ -447,7 +447,7 @@ namespace QuadeRix {
     protected internal string GetVersion(X509Certificate3 certificate) {
       string version;
       // The X.509 version field counts from zero, so 0, 1 and 2 mean V1, V2 and V3.
-      switch(((Asn1Integer)certificate.G.a.t.s).Value) {
+      switch(((Asn1Integer)certificate.G.a.t.Inner).Value) {
       case 0:
         version = "V1";
         break;
@@ -514,7 +514,7 @@ namespace QuadeRix {
             // Prime, subprime and generator come from the DSA domain parameters in the algorithm
             // identifier, in that order.
             PublicKeyInfo parameters = new PublicKeyInfo();
-            parameters.ReadFrom(certificate.G.a.I.d.H.Encode2());
+            parameters.ReadFrom(certificate.G.a.I.d.Parameters.Encode2());
             BigIntegerValue publicValue = new BigIntegerValue(1, ((Asn1BigInteger)keyData).Magnitude);
             BigIntegerValue prime = new BigIntegerValue(1, parameters.Algorithm.Magnitude);
             BigIntegerValue subPrime = new BigIntegerValue(1, parameters.Parameters.Magnitude);

@@ -61,7 +61,7 @@ namespace QuadeRix
 
 			// Only signed data content is accepted. Its certificate set is copied in order, and no
 			// keys are loaded from it.
-			CertificateExtensionSet signedData = contentInfo.ExplicitContent.s as CertificateExtensionSet;
+			CertificateExtensionSet signedData = contentInfo.ExplicitContent.Inner as CertificateExtensionSet;
 			if (signedData == null)
 			{
 				throw new ProtocolException (271, "Blob is not a correct PKCS7 structure.");
@@ -226,7 +226,7 @@ namespace QuadeRix
 			Asn1Element arrRC2 = new ContentInfoList ();
             // The authenticated safe is read only when the outer content is of the unencrypted
             // data kind. Otherwise arrRC2 stays empty and no certificates or keys are loaded.
-            if (bsStore.bagValue.I.s is EmptyOptionalEncoder continueContent1)
+            if (bsStore.bagValue.I.Inner is EmptyOptionalEncoder continueContent1)
             {
                 (arrRC2 as ContentInfoList).ReadFrom (continueContent1.Bytes);
             }
@@ -237,15 +237,15 @@ namespace QuadeRix
                 // A content item is either plain data, whose bytes are safe contents, or encrypted
                 // data, which is decrypted with the store password before being parsed the same
                 // way.
-                if (authData.ExplicitContent.s is EmptyOptionalEncoder postInfoContent)
+                if (authData.ExplicitContent.Inner is EmptyOptionalEncoder postInfoContent)
                 {
                     this.ParseSafeContents(postInfoContent.Bytes);
                 }
-                else if (authData.ExplicitContent.s is NamedExtension encryptedData)
+                else if (authData.ExplicitContent.Inner is NamedExtension encryptedData)
                 {
-                    var oidAlgo = encryptedData.Data.I.q.Oid;
-                    var parametersAlgorithm = encryptedData.Data.I.H;
-                    var content = this.DecryptContent(encryptedData.Data.i.Bytes, oidAlgo as string, parametersAlgorithm as Asn1Element);
+                    var oidAlgo = encryptedData.Data.Algorithm.ObjectId.Oid;
+                    var parametersAlgorithm = encryptedData.Data.Algorithm.Parameters;
+                    var content = this.DecryptContent(encryptedData.Data.EncryptedContent.Bytes, oidAlgo as string, parametersAlgorithm as Asn1Element);
                     ParseSafeContents(content);
                 }
             }
@@ -261,12 +261,12 @@ namespace QuadeRix
 				Asn1Element saData = (ContentTypeInfo)((SafeContentsList)postInfo).items.PeekAt(y);
 				// Only certificate bags of the X.509 type (OID ...9.22.1) are kept. Other bag
 				// types are skipped without error.
-				if ( ((ContentTypeInfo)saData).content.s is EncryptedContentInfo certBag)
+				if ( ((ContentTypeInfo)saData).content.Inner is EncryptedContentInfo certBag)
 				{
 					if (string.Equals(certBag.header.Oid, "1.2.840.113549.1.9.22.1") == true)
 					{
 						X509Certificate3 C = new X509Certificate3 ();
-						C.ReadFrom (((ContentTypeValue)certBag.content.s).Bytes);
+						C.ReadFrom (((ContentTypeValue)certBag.content.Inner).Bytes);
 						CertificateEntry cert = new CertificateEntry ();
 						// The local key ID attribute (...9.21) links a certificate to its key
 						// entry. FindKey matches on this same string, so both sides must be built
@@ -276,7 +276,7 @@ namespace QuadeRix
 						this.certificates.Add (cert);
 					}
 				}
-				else if (((ContentTypeInfo)saData).content.s is ContentTypeSequence pkey)
+				else if (((ContentTypeInfo)saData).content.Inner is ContentTypeSequence pkey)
 				{
 					KeyEntry key = new KeyEntry ();
 					key.Alias = this.GetAttributeValue (((ContentTypeInfo)saData).attributes.l, "1.2.840.113549.1.9.21");
@@ -295,7 +295,7 @@ namespace QuadeRix
 				if (string.Equals(attribute.j.Oid, attributeName) == true)
 				{
 					// Only the first value of the attribute's value set is used.
-					Asn1Element attValue = attribute.i.b.PeekAt(0) as Asn1Element;
+					Asn1Element attValue = attribute.i.Attributes.PeekAt(0) as Asn1Element;
 					byte[] value = attValue.Content;
 					// The local key ID is returned as the decimal text of its octet string read as
 					// an integer. For example, bytes 01 00 give "256" if ReadInt32 reads them
@@ -520,8 +520,8 @@ namespace QuadeRix
 			byte[] privateKeyEncoded = null;
             if (privateKeyInfo != null)
 			{
-				var oidAlgo = privateKeyInfo.H.q.Oid;
-				var parametersAlgorithm = privateKeyInfo.H.H;
+				var oidAlgo = privateKeyInfo.H.ObjectId.Oid;
+				var parametersAlgorithm = privateKeyInfo.H.Parameters;
 				privateKeyEncoded = this.DecryptContent (privateKeyInfo.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 			}
 
@@ -529,7 +529,7 @@ namespace QuadeRix
             // shared by the export methods.
             Asn1Element privateKeyAsn = new BagAttributesSequence();
             (privateKeyAsn as BagAttributesSequence).ReadFrom((byte[])privateKeyEncoded);
-            this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid;
+            this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.ObjectId.Oid;
 
             // For RSA, the inner key bytes are re-wrapped in a new structure with version 0 and
             // the same algorithm OID. For DSA, the decrypted bytes are returned unchanged.
@@ -538,7 +538,7 @@ namespace QuadeRix
                 var resultByte = DataCodec.CopyBytes(((BagAttributesSequence)privateKeyAsn).extraAttributes.Bytes);
                 privateKeyAsn = new BagAttributesSequence();
                 (privateKeyAsn as BagAttributesSequence).header.Value = (int)0;
-                ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid = privateKeyAlgorithm;
+                ((BagAttributesSequence)privateKeyAsn).localAttributes.ObjectId.Oid = privateKeyAlgorithm;
                 ((BagAttributesSequence)privateKeyAsn).extraAttributes.Bytes = (byte[])resultByte;
                 return DataCodec.CopyBytes((privateKeyAsn as BagAttributesSequence).Encode2()) as byte[];
 			}
@@ -584,13 +584,13 @@ namespace QuadeRix
 				var key = ((KeyEntry)this.entries.l.PeekAt(0)).PrivateKey;
                 
                 byte[] keyBytes = null;
-				var oidAlgo = key.H.q.Oid;
-				var parametersAlgorithm = key.H.H;
+				var oidAlgo = key.H.ObjectId.Oid;
+				var parametersAlgorithm = key.H.Parameters;
 				keyBytes = this.DecryptContent (key.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 
                 Asn1Element privateKeyAsn = new BagAttributesSequence();
                 (privateKeyAsn as BagAttributesSequence).ReadFrom((byte[])keyBytes);
-                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid;
+                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.ObjectId.Oid;
 
                 if (string.Equals(privateKeyAlgorithm, "1.2.840.113549.1.1.1") == true)
 				{
@@ -623,14 +623,14 @@ namespace QuadeRix
                 byte[] k = null;
                 if ( (key as KeyEntry).PrivateKey != null)
 				{
-					var oidAlgo = (key as KeyEntry).PrivateKey.H.q.Oid;
-					var parametersAlgorithm = (key as KeyEntry).PrivateKey.H.H;
+					var oidAlgo = (key as KeyEntry).PrivateKey.H.ObjectId.Oid;
+					var parametersAlgorithm = (key as KeyEntry).PrivateKey.H.Parameters;
                     k = this.DecryptContent((key as KeyEntry).PrivateKey.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 				}
 
                 Asn1Element privateKeyAsn = new BagAttributesSequence();
                 (privateKeyAsn as BagAttributesSequence).ReadFrom((byte[])k);
-                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.q.Oid;
+                this.privateKeyAlgorithm = ((BagAttributesSequence)privateKeyAsn).localAttributes.ObjectId.Oid;
 
                 // The RSA key fields are copied as positive big integers (sign 1) in CRT order:
                 // modulus, public exponent, private exponent, the two primes, the two exponents,
@@ -658,7 +658,7 @@ namespace QuadeRix
                     // For DSA, the domain parameters come from the algorithm identifier and the
                     // private value comes from the key octets.
                     Asn1Element ai = new PublicKeyInfo();
-                    (ai as PublicKeyInfo).ReadFrom(((BagAttributesSequence)privateKeyAsn).localAttributes.H.Encode2());
+                    (ai as PublicKeyInfo).ReadFrom(((BagAttributesSequence)privateKeyAsn).localAttributes.Parameters.Encode2());
 
                     Asn1Element ad = new Utf8Counter();
                     (ad as Utf8Counter).ReadFrom(((BagAttributesSequence)privateKeyAsn).extraAttributes.Bytes);
