@@ -581,8 +581,8 @@ namespace QuadeRix
         ArrayCopier.o<Array, Array>(source, 0, array, 1, source.Length, 235, '\u008E');
         SignatureInfo requestInfo = new SignatureInfo();
         requestInfo.Algorithm.j.Value = CertificateCodec.ParseRdnSequence(subj);
-        requestInfo.Algorithm.l.d.ObjectId.Oid = "1.2.840.113549.1.1.1";
-        requestInfo.Algorithm.l.o.Bits = array;
+        requestInfo.Algorithm.l.Algorithm.ObjectId.Oid = "1.2.840.113549.1.1.1";
+        requestInfo.Algorithm.l.PublicKey.Bits = array;
         requestInfo.Signature.ObjectId.Oid = "1.2.840.113549.1.1.5";
         source = rsa.SignData(requestInfo.Algorithm.Encode2(), new Sha1HashAlgorithm());
         byte[] array2 = new byte[source.Length + 1];

@@ -301,13 +301,13 @@ namespace QuadeRix {
 
     protected internal string GetNotBefore(X509Certificate3 certificate) {
       // The same fixed format is used for both validity dates, for example "05-Mar-2024 14:07:09".
-      DateTime date = RssDate.ParseLocalDate(certificate.G.a.b.a.Text);
+      DateTime date = RssDate.ParseLocalDate(certificate.ExtendedCertificateField.CertificateField.Validity.NotBefore.Text);
       string text = RssDate.FormatDate(date, "dd-MMM-yyyy HH:mm:ss");
       return text;
     }
 
     protected internal string GetNotAfter(X509Certificate3 certificate) {
-      DateTime date = RssDate.ParseLocalDate(certificate.G.a.b.o.Text);
+      DateTime date = RssDate.ParseLocalDate(certificate.ExtendedCertificateField.CertificateField.Validity.NotAfter.Text);
       string text = RssDate.FormatDate(date, "dd-MMM-yyyy HH:mm:ss");
       return text;
     }
@@ -316,9 +316,9 @@ namespace QuadeRix {
       UntypedList extensions = new UntypedList();
       // Extensions are read only when the element has a definite length; otherwise an empty list
       // is returned.
-      if(certificate.G.a.jzv.DefiniteLength) {
+      if(certificate.ExtendedCertificateField.CertificateField.Extensions.DefiniteLength) {
         CertificateList list = new CertificateList();
-        list.ReadFrom(certificate.G.a.jzv.Content);
+        list.ReadFrom(certificate.ExtendedCertificateField.CertificateField.Extensions.Content);
         for(int index = 0; index < list.Items.CountItems(); ++index) {
           KeyUsageExtension extension = (KeyUsageExtension)list.Items.PeekAt(index);
           SessionHandler.CollectState<ArrayList, object>(extensions, new BinaryPayload2(extension.Usages.Oid, extension.Extra.Bytes), 27, 126);
@@ -328,7 +328,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSubjectName(X509Certificate3 certificate) {
-      UntypedList names = (UntypedList)certificate.G.a.S.Value.Entries;
+      UntypedList names = (UntypedList)certificate.ExtendedCertificateField.CertificateField.Subject.Value.Entries;
       string result = "";
       for(int index = 0; index < names.CountItems(); ++index) {
         RdnSequenceEncoder rdn = (RdnSequenceEncoder)names.PeekAt(index);
@@ -355,8 +355,8 @@ namespace QuadeRix {
     }
 
     protected internal static string GetPublicKeyPem(X509Certificate3 certificate) {
-      byte[] keyData = (byte[])certificate.G.a.I.Encode2();
-      string oid = certificate.G.a.I.d.ObjectId.Oid;
+      byte[] keyData = (byte[])certificate.ExtendedCertificateField.CertificateField.SubjectPublicKeyInfo.Encode2();
+      string oid = certificate.ExtendedCertificateField.CertificateField.SubjectPublicKeyInfo.Algorithm.ObjectId.Oid;
       // The OIDs are rsaEncryption and id-dsa; other algorithms are returned without PEM armour.
       if(TextHelper2.Matches(oid, "1.2.840.113549.1.1.1", 410, 429))
         keyData = DataCodec.WrapPem(keyData, "RSA PUBLIC KEY");
@@ -367,7 +367,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSignatureAlgorithmName(X509Certificate3 certificate) {
-      string oid = certificate.G.a.I.d.ObjectId.Oid;
+      string oid = certificate.ExtendedCertificateField.CertificateField.SubjectPublicKeyInfo.Algorithm.ObjectId.Oid;
       string algorithm;
       if(TextHelper2.Matches(oid, "1.2.840.113549.1.1.1", 556, 539))
         algorithm = "RSA_RSA";
@@ -379,7 +379,7 @@ namespace QuadeRix {
     }
 
     protected internal int GetKeySize(X509Certificate3 certificate) {
-      object keyData = certificate.G.a.I.H;
+      object keyData = certificate.ExtendedCertificateField.CertificateField.SubjectPublicKeyInfo.PublicKeyCodec;
       int size;
       if(keyData is RsaPublicKeyInfo)
         size = this.GetRoundedBitLength(((RsaPublicKeyInfo)keyData).ModulusField.Magnitude);
@@ -398,7 +398,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSerialNumber(X509Certificate3 certificate) {
-      byte[] serial = certificate.G.a.q.Magnitude;
+      byte[] serial = certificate.ExtendedCertificateField.CertificateField.SerialNumber.Magnitude;
       // The serial is hex, left-padded with zeros to two digits per magnitude byte; for example
       // bytes 00 0A give "000a".
       string result = (string)EnumParser.TrimText<string>(new BigIntegerValue(1, serial).wq(16), 806, 815);
@@ -409,7 +409,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetSignatureAlgorithm(X509Certificate3 certificate) {
-      string oid = certificate.G.q.ObjectId.Oid;
+      string oid = certificate.ExtendedCertificateField.AlgorithmField.ObjectId.Oid;
       string algorithm;
       if(TextHelper2.Matches(oid, "1.3.14.3.2.29", 92, 107))
         algorithm = "sha1RSA";
@@ -423,7 +423,7 @@ namespace QuadeRix {
     }
 
     protected internal string GetIssuerName(X509Certificate3 certificate) {
-      UntypedList names = (UntypedList)certificate.G.a.f.Value.Entries;
+      UntypedList names = (UntypedList)certificate.ExtendedCertificateField.CertificateField.Issuer.Value.Entries;
       string result = "";
       for(int index = 0; index < names.CountItems(); ++index) {
         RdnSequenceEncoder rdn = (RdnSequenceEncoder)names.PeekAt(index);
@@ -447,7 +447,7 @@ namespace QuadeRix {
     protected internal string GetVersion(X509Certificate3 certificate) {
       string version;
       // The X.509 version field counts from zero, so 0, 1 and 2 mean V1, V2 and V3.
-      switch(((Asn1Integer)certificate.G.a.t.Inner).Value) {
+      switch(((Asn1Integer)certificate.ExtendedCertificateField.CertificateField.Version.Inner).Value) {
       case 0:
         version = "V1";
         break;
@@ -503,7 +503,7 @@ namespace QuadeRix {
       if(certificate == null) return null;
       else {
         key = null;
-        object keyData = certificate.G.a.I.H;
+        object keyData = certificate.ExtendedCertificateField.CertificateField.SubjectPublicKeyInfo.PublicKeyCodec;
         try {
           if(keyData is RsaPublicKeyInfo) {
             AsymmetricKey2 factory = (AsymmetricKey2)AsymmetricKey2.Create("RSA");
@@ -514,7 +514,7 @@ namespace QuadeRix {
             // Prime, subprime and generator come from the DSA domain parameters in the algorithm
             // identifier, in that order.
             PublicKeyInfo parameters = new PublicKeyInfo();
-            parameters.ReadFrom(certificate.G.a.I.d.Parameters.Encode2());
+            parameters.ReadFrom(certificate.ExtendedCertificateField.CertificateField.SubjectPublicKeyInfo.Algorithm.Parameters.Encode2());
             BigIntegerValue publicValue = new BigIntegerValue(1, ((Asn1BigInteger)keyData).Magnitude);
             BigIntegerValue prime = new BigIntegerValue(1, parameters.Algorithm.Magnitude);
             BigIntegerValue subPrime = new BigIntegerValue(1, parameters.Parameters.Magnitude);

@@ -92,7 +92,6 @@ namespace QuadeRix
       }
       return reader.ReadElementContentAsString();
     }
-    internal WrapperEncoder I { get { return ExplicitContent; } set { ExplicitContent = value; } }
   }
 
   /// <summary>
@@ -175,8 +174,6 @@ namespace QuadeRix
       internal int Length;
       internal bool IsValid;
     }
-    internal Asn1Time a { get { return IssuerField; } set { IssuerField = value; } }
-    internal Asn1Time o { get { return SerialField; } set { SerialField = value; } }
   }
 
   /// <summary>
@@ -191,8 +188,6 @@ namespace QuadeRix
     // The key's algorithm and bits under the names the certificate builders call.
     internal OptionalEncoder Algorithm { get { return AlgorithmField; } set { AlgorithmField = value; } }
     internal Asn1BitString PublicKey { get { return PublicKeyBits; } set { PublicKeyBits = value; } }
-    internal OptionalEncoder d { get { return AlgorithmField; } set { AlgorithmField = value; } }
-    internal Asn1BitString o { get { return PublicKeyBits; } set { PublicKeyBits = value; } }
 
     public PublicKeyBody() {
       this.Tag = 48;
@@ -238,7 +233,6 @@ namespace QuadeRix
       // marker skipped.
       content.SkipEndOfContents();
     }
-    internal Asn1Element H { get { return PublicKeyCodec; } set { PublicKeyCodec = value; } }
   }
 
   /// <summary>
@@ -370,13 +364,6 @@ namespace QuadeRix
       internal KeyStoreHolder() {
       }
     }
-    internal WrapperEncoder t { get { return CertificatesTag; } set { CertificatesTag = value; } }
-    internal FormatEncoder q { get { return ListField; } set { ListField = value; } }
-    internal IdentityEncoder f { get { return BodyField; } set { BodyField = value; } }
-    internal EncapsulatedContentInfo b { get { return IssuerField; } set { IssuerField = value; } }
-    internal IdentityEncoder S { get { return SignatureField; } set { SignatureField = value; } }
-    internal PublicKeyBody I { get { return PublicKeyField; } set { PublicKeyField = value; } }
-    internal Asn1ConstructedElement jzv { get { return CertificateChoice2; } set { CertificateChoice2 = value; } }
   }
 
   /// <summary>
@@ -414,8 +401,6 @@ namespace QuadeRix
     internal struct BorderHolder {
       internal ElementList h;
     }
-    internal HashKeySetter a { get { return CertificateField; } set { CertificateField = value; } }
-    internal OptionalEncoder q { get { return AlgorithmField; } set { AlgorithmField = value; } }
   }
 
   internal sealed class MathHelper : OptionalEncoder {
@@ -548,7 +533,6 @@ namespace QuadeRix
       }
       return form.ShowDialog(owner);
     }
-    internal CertificateBody G { get { return ExtendedCertificateField; } set { ExtendedCertificateField = value; } }
   }
 
   /// <summary>
@@ -832,16 +816,6 @@ namespace QuadeRix
       internal bool IsClosed;
       internal ParserOptions() {
       }
-      // The names JsonParser2 reads and sets these by, in the same order.
-      internal int c { get { return Position; } set { Position = value; } }
-      internal ScopeStack s { get { return Payload; } set { Payload = value; } }
-      internal CharBuilder D { get { return Source; } set { Source = value; } }
-      internal bool p { get { return IsBuffered; } set { IsBuffered = value; } }
-      internal bool q { get { return IsComplete; } set { IsComplete = value; } }
-      internal string n { get { return Label; } set { Label = value; } }
-      internal char m { get { return Marker; } set { Marker = value; } }
-      internal bool J { get { return IsRecording; } set { IsRecording = value; } }
-      internal bool G { get { return IsClosed; } set { IsClosed = value; } }
     }
   }
 }

@@ -90,26 +90,26 @@ namespace QuadeRix {
 		/// <param name="config">Passed on to the base session.</param>
 		public JsonParser2(object sink, object config) : base(config) {
 			this.options = new ParserState.ParserOptions();
-			this.options.c = 0;
+			this.options.Position = 0;
 			state = PPSTATE_INITIAL;
-			this.options.s = new ScopeStack();
+			this.options.Payload = new ScopeStack();
 			pathStack = new ElementList();
 			currentNode = null;
 			this.selectedNode = null;
-			this.options.D = null;
+			this.options.Source = null;
 			tokenBuffer = null;
-			this.options.p = false;
-			this.options.q = true;
-			this.options.n = "";
+			this.options.IsBuffered = false;
+			this.options.IsComplete = true;
+			this.options.Label = "";
 			this.currentPath = "";
-			this.options.m = '\0';
-			this.options.J = false;
+			this.options.Marker = '\0';
+			this.options.IsRecording = false;
 			escapeCount = 0;
 			base.v = false;
 			ayy = false;
 			emitting = false;
 			ayz = false;
-			this.options.G = false;
+			this.options.IsClosed = false;
 			pendingValue = "";
 			aza = null;
 			// A sink that is not an IOutputSink is ignored, and every Emit method then does
@@ -126,16 +126,16 @@ namespace QuadeRix {
 		/// Restores the initial parsing state.
 		/// </summary>
 		private void ResetState() {
-			this.options.m = '\0';
+			this.options.Marker = '\0';
 			escapeCount = 0;
-			this.options.c = 0;
+			this.options.Position = 0;
 			state = PPSTATE_INITIAL;
-			this.options.J = false;
-			this.options.s.Clear();
+			this.options.IsRecording = false;
+			this.options.Payload.Clear();
 			pathStack.Clear();
 			// Reset always turns capture back on with a default-sized buffer, dropping any earlier
 			// SetPrintEnabled(false).
-			this.options.D = new CharBuilder();
+			this.options.Source = new CharBuilder();
 			tokenBuffer = new CharBuilder();
 			currentNode = null;
 			this.selectedNode = null;
@@ -190,7 +190,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <returns>True if the DOM tree is built.</returns>
 		public bool GenerateKeyParameters() {
-			bool _retval = this.options.p;
+			bool _retval = this.options.IsBuffered;
 			return _retval;
 		}
 
@@ -200,7 +200,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <param name="b">True to build the DOM tree.</param>
 		public void SetBuildDom(bool b) {
-			this.options.p = b;
+			this.options.IsBuffered = b;
 			return;
 		}
 
@@ -211,7 +211,7 @@ namespace QuadeRix {
 		public void SetPrintEnabled(bool b) {
 			// Each call with true starts an empty buffer, so text already captured is lost and
 			// node positions recorded before it no longer match.
-			this.options.D = b ? new CharBuilder(SessionBase.MaxBufferSize) : null;
+			this.options.Source = b ? new CharBuilder(SessionBase.MaxBufferSize) : null;
 			return;
 		}
 
@@ -274,7 +274,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <returns>The flag value.</returns>
 		public bool GetSignatureAlgorithm() {
-			bool _retval = this.options.G;
+			bool _retval = this.options.IsClosed;
 			return _retval;
 		}
 
@@ -283,7 +283,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <param name="b">The flag value.</param>
 		public void SetAbsoluteRoot(bool b) {
-			this.options.G = b;
+			this.options.IsClosed = b;
 			return;
 		}
 
@@ -310,7 +310,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <returns>True if the input is kept.</returns>
 		public bool HasCapture() {
-			bool _retval = (this.options.D != null);
+			bool _retval = (this.options.Source != null);
 			return _retval;
 		}
 
@@ -436,7 +436,7 @@ namespace QuadeRix {
 				this.selectedNode = o as TreeNode;
 				// The stored path is either the path the node resolves to or the text exactly as
 				// given, depending on options.q, which the constructor sets to true.
-				b = this.options.q;
+				b = this.options.IsComplete;
 				if (true == b) {
 					this.currentPath = (o as TreeNode).GetFullPath();
 				} else {
@@ -461,7 +461,7 @@ namespace QuadeRix {
 			if (true == b)
 				root2 = currentNode;
 			if ( (xps.HasMoreTokens() == true) && (root2 != null) ) {
-				root2 = (root2 as TreeNode).ResolveQuery(xps, b, this.options.G);
+				root2 = (root2 as TreeNode).ResolveQuery(xps, b, this.options.IsClosed);
 			}
 			object retval = root2 as TreeNode;
 
@@ -474,7 +474,7 @@ namespace QuadeRix {
 		/// <returns>A string object that contains the markup of the selected element.</returns>
 		public string GetSelectedValue() {
 			System.IEquatable<string> _retval;
-			if ((selectedNode == null) || (this.options.D == null)) {
+			if ((selectedNode == null) || (this.options.Source == null)) {
 				_retval = "";
 			}
 			else {
@@ -495,7 +495,7 @@ namespace QuadeRix {
 		public string GetCapturedRange(int start, int end) {
 			// The second argument is an end index, not a length; for example Substring(3, 10)
 			// returns 7 characters.
-			object retval = this.options.D.Substring(start, end);
+			object retval = this.options.Source.Substring(start, end);
 			return (string)retval;
 		}
 
@@ -531,12 +531,12 @@ namespace QuadeRix {
 		/// </summary>
 		/// <param name="ch">The next character.</param>
 		protected internal void WriteChar(char ch) {
-			if ( (this.options.D != null) ) {
-				this.options.D.Append(ch);
+			if ( (this.options.Source != null) ) {
+				this.options.Source.Append(ch);
 			}
 			// The counter runs whether or not input is kept; nodes record it as their start and
 			// end positions.
-			this.options.c++;
+			this.options.Position++;
 			this.ProcessChar(ch);
 		}
 
@@ -561,7 +561,7 @@ namespace QuadeRix {
 					// the document ends; anything else is handled as the first document character.
 					if (ch != '(')
 						goto case PPSTATE_MAIN;
-					this.options.J = true;
+					this.options.IsRecording = true;
 					break;
 
 				case PPSTATE_MAIN:
@@ -601,7 +601,7 @@ namespace QuadeRix {
 						b = emitting;
 						if (true == b) {
 							popShift("}");
-							b = this.options.p;
+							b = this.options.IsBuffered;
 							if (true == b) { 
 								this.CloseCurrentNode(); 
 							} else {
@@ -671,23 +671,23 @@ namespace QuadeRix {
 						case ',':
 							// A comma continues with the enclosing scope, without pushing, so
 							// arrays expect a value and objects expect a key.
-							Proceed(false, this.options.s.Peek());
+							Proceed(false, this.options.Payload.Peek());
 							break;
 						case '}':
-							scope = this.options.s.Pop();
+							scope = this.options.Payload.Pop();
 							if (PSTATE_OBJECT != scope)
 								throw new ConnectionException(InvalidJsonMarkupCode, "Invalid JSON markup.");
 							// '{' directly before '}' means an empty object, which has no member
 							// node to close.
-							if ('{' == this.options.m) {
-								b = this.options.p;
+							if ('{' == this.options.Marker) {
+								b = this.options.IsBuffered;
 								if (true == b)
 									currentNode = currentNode.GetParent();
 							} else {
 								b = emitting;
 								if (true == b) {
 									popShift("}");
-									b = this.options.p;
+									b = this.options.IsBuffered;
 									if (true == b) { 
 										this.CloseCurrentNode(); 
 									} else {
@@ -707,27 +707,27 @@ namespace QuadeRix {
 							}
 							// Once the outermost scope closes, only whitespace, the closing ')'
 							// or, when tolerated, any other content may follow.
-							if (0 == this.options.s.Count())
+							if (0 == this.options.Payload.Count())
 								state = PSTATE_END;
 
 							break;
 						case ']':
-							scope = this.options.s.Pop();
+							scope = this.options.Payload.Pop();
 							if (PSTATE_ARRAY != scope)
 								throw new ConnectionException(InvalidJsonMarkupCode, "Invalid JSON markup.");
-							if ('[' == this.options.m) {
+							if ('[' == this.options.Marker) {
 								b = emitting;
 								if (true != b) { 
 									popShift(""); 
 								}
-								b = this.options.p;
+								b = this.options.IsBuffered;
 								if (true == b)
 									currentNode = currentNode.GetParent();
 							}
 							b = emitting;
 							if (true == b) { 
 								popShift("]");
-								b = this.options.p;
+								b = this.options.IsBuffered;
 								if (true == b) {
 									this.CloseCurrentNode();
 								} else {
@@ -739,7 +739,7 @@ namespace QuadeRix {
 							} else {
 								this.CloseCurrentNode();
 							}
-							if (0 == this.options.s.Count())
+							if (0 == this.options.Payload.Count())
 								state = PSTATE_END;
 
 							break;
@@ -779,7 +779,7 @@ namespace QuadeRix {
 							escapeCount = 1;
 						} else if (ch == '"') {
 							flushShift(0);
-							b = emitting && false == this.options.p && ((string)pathStack.GetAt(pathStack.GetCount() - 1)).Equals("[");
+							b = emitting && false == this.options.IsBuffered && ((string)pathStack.GetAt(pathStack.GetCount() - 1)).Equals("[");
 							if (true == b)
 								popShift("");
 							else
@@ -796,7 +796,7 @@ namespace QuadeRix {
 				case PSTATE_NUMBER:
 					if (IsWhitespace(ch) || IsValueTerminator(ch)) {
 						flushShift(0);
-						b = emitting && false == this.options.p && ((string)pathStack.GetAt(pathStack.GetCount() - 1)).Equals("[");
+						b = emitting && false == this.options.IsBuffered && ((string)pathStack.GetAt(pathStack.GetCount() - 1)).Equals("[");
 						if (true == b)
 							popShift("");
 						else
@@ -820,7 +820,7 @@ namespace QuadeRix {
 							throw new ConnectionException(InvalidJsonMarkupCode, "Invalid JSON markup.");
 
 						flushShift(0);
-						b = emitting && false == this.options.p && ((string)pathStack.GetAt(pathStack.GetCount() - 1)).Equals("[");
+						b = emitting && false == this.options.IsBuffered && ((string)pathStack.GetAt(pathStack.GetCount() - 1)).Equals("[");
 						if (true == b)
 							popShift("");
 						else
@@ -834,9 +834,9 @@ namespace QuadeRix {
 					break;
 
 				case PSTATE_END:
-					b = this.options.J && ch == ')';
+					b = this.options.IsRecording && ch == ')';
 					if (true == b) {
-						this.options.J = false;
+						this.options.IsRecording = false;
 					} else {
 						b = ayy || IsWhitespace(ch);
 						if (b == false)
@@ -848,7 +848,7 @@ namespace QuadeRix {
 					break;
 
 			}
-			this.options.m = ch;
+			this.options.Marker = ch;
 		}
 
 		/// <summary>
@@ -920,15 +920,15 @@ namespace QuadeRix {
 		private void Proceed(bool doStackPush, int nextState) {
 			bool b;
 			if (doStackPush) 
-				this.options.s.Push(nextState);
+				this.options.Payload.Push(nextState);
 			// The first container creates a "json" root node and path tag once per parse.
 			if (currentNode == null) {
-				currentNode = new TreeNode(currentNode, "json", this.options.c);
+				currentNode = new TreeNode(currentNode, "json", this.options.Position);
 				preShift("json");
 			}
 			if (nextState == PSTATE_OBJECT) {
-				if (this.options.p == true)
-					currentNode = new TreeNode(currentNode, this.options.c);
+				if (this.options.IsBuffered == true)
+					currentNode = new TreeNode(currentNode, this.options.Position);
 
 				b = emitting && doStackPush;
 				if (true == b) {
@@ -937,9 +937,9 @@ namespace QuadeRix {
 				state = PSTATE_KEY_OR_END;
 				return;
 			} else  {
-				b = this.options.p;
+				b = this.options.IsBuffered;
 				if (true == b)
-					currentNode = new TreeNode(currentNode, "", this.options.c);
+					currentNode = new TreeNode(currentNode, "", this.options.Position);
 				b = emitting;
 				if (true == b) {
 					b = doStackPush;
@@ -965,11 +965,11 @@ namespace QuadeRix {
 		/// <remarks>The DOM tree is only updated when building an in-memory DOM.</remarks>
 		private void CloseNode(string tag) {
 			popShift(tag);
-			bool b = this.options.p;
+			bool b = this.options.IsBuffered;
 			if (true == b) {
 				// Rank is set to the character count at close, giving the end of the node's
 				// captured text.
-				currentNode.Rank = this.options.c;
+				currentNode.Rank = this.options.Position;
 				if (currentNode.GetParent() != null) {
 					currentNode.GetParent().AppendChild(currentNode);
 					currentNode = currentNode.GetParent();
@@ -1019,7 +1019,7 @@ namespace QuadeRix {
 		private bool IsWhitespace(char ch) {
 			// options.n holds extra whitespace characters; the constructor sets it to the empty
 			// string.
-			bool _retval = (ch == ' ') || (ch == '\t') || (ch == '\n') || (ch == '\r') || (ch == '\f') || (this.options.n.IndexOf(ch) != -1);
+			bool _retval = (ch == ' ') || (ch == '\t') || (ch == '\n') || (ch == '\r') || (ch == '\f') || (this.options.Label.IndexOf(ch) != -1);
 			return _retval;
 		}
 
@@ -1058,7 +1058,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <param name="tag">The tag to append to the path.</param>
 		private void preShift(string tag) {
-			if (this.options.p == false) { 
+			if (this.options.IsBuffered == false) { 
 				pathStack.Add(tag);
 			}
 			this.EmitMarkup(tag);
@@ -1071,7 +1071,7 @@ namespace QuadeRix {
 		private void popShift(string tag) {
 			// The path stack is kept only when no DOM is built; with a DOM the tree holds the
 			// structure.
-			if (this.options.p == false && pathStack.GetCount() > 0) {
+			if (this.options.IsBuffered == false && pathStack.GetCount() > 0) {
 				String test;
 				bool b = emitting;
 				if (true == b) {

@@ -226,7 +226,7 @@ namespace QuadeRix
 			Asn1Element arrRC2 = new ContentInfoList ();
             // The authenticated safe is read only when the outer content is of the unencrypted
             // data kind. Otherwise arrRC2 stays empty and no certificates or keys are loaded.
-            if (bsStore.bagValue.I.Inner is EmptyOptionalEncoder continueContent1)
+            if (bsStore.bagValue.ExplicitContent.Inner is EmptyOptionalEncoder continueContent1)
             {
                 (arrRC2 as ContentInfoList).ReadFrom (continueContent1.Bytes);
             }
