@@ -30,7 +30,7 @@ namespace QuadeRix
 			this.record.Options = null;
 			this.record.Label = "";
 			this.storePassword = "";
-			base.b = "";
+			base.nodeName = "";
 			this.keyAlgorithm = -1;
 			this.s = null;
 			this.store = null;
@@ -75,7 +75,7 @@ namespace QuadeRix
 			this.record.Count = Type;
 			this.record.Hash = (DataCodec.CopyBytes(bStore) as byte[]);
 			this.storePassword = Password;
-			base.b = Subject;
+			base.nodeName = Subject;
 			this.record.Data = (DataCodec.CopyBytes(pvk) as byte[]);
 			this.record.Label = Password;
 			if (Type == 11 || Type == 12)
@@ -212,7 +212,7 @@ namespace QuadeRix
 			{
 				throw new ProtocolException(290, "This field cannot be set if a certificate is already loaded.");
 			}
-			base.b = NewSubject;
+			base.nodeName = NewSubject;
 			this.record.Options = (this.store.GetCertificateInfo(NewSubject, this.record.Data) as CertificateInfo2);
 			this.record.IsEnabled = true;
 		}
@@ -224,7 +224,7 @@ namespace QuadeRix
 				throw new ProtocolException(290, "This field cannot be set if a certificate is already loaded.");
 			}
 			this.record.Data = (DataCodec.CopyBytes(NewSubject) as byte[]);
-			this.record.Options = (this.store.GetCertificateInfo(base.b, NewSubject) as CertificateInfo2);
+			this.record.Options = (this.store.GetCertificateInfo(base.nodeName, NewSubject) as CertificateInfo2);
 			this.record.IsEnabled = true;
 		}
 
@@ -235,7 +235,7 @@ namespace QuadeRix
 				throw new ProtocolException(290, "This field cannot be set if a certificate is already loaded.");
 			}
 			this.record.Data = (DataCodec.SliceBytes(NewSubject, index, count) as byte[]);
-			this.record.Options = (this.store.GetCertificateInfo(base.b, this.record.Data) as CertificateInfo2);
+			this.record.Options = (this.store.GetCertificateInfo(base.nodeName, this.record.Data) as CertificateInfo2);
 			this.record.IsEnabled = true;
 		}
 
@@ -480,7 +480,7 @@ namespace QuadeRix
 
 		public string GetSubject()
 		{
-			return (this.record.Options == null) ? base.b : this.record.Options.GetSubject();
+			return (this.record.Options == null) ? base.nodeName : this.record.Options.GetSubject();
 		}
 
 		public string GetIssuer()
@@ -505,7 +505,7 @@ namespace QuadeRix
 
 		public string GetIssuerSubject()
 		{
-			return (this.store == null) ? "" : this.store.ExportPublicKey(base.b, this.record.Data);
+			return (this.store == null) ? "" : this.store.ExportPublicKey(base.nodeName, this.record.Data);
 		}
 
 		public int GetKeyUsage()
@@ -719,7 +719,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = this.store.GetPublicKeyInfo(base.b, this.record.Data);
+				result = this.store.GetPublicKeyInfo(base.nodeName, this.record.Data);
 			}
 			return result as ICertificate;
 		}

@@ -969,19 +969,10 @@ namespace QuadeRix
 
 		internal int childCount;
 
-		// The parent and previous sibling of a tree node (h, y); the name that a tree node, a
-		// certificate, a cookie and a proxy setting keep under the names they use (i, b, D, j).
+		// The parent and previous sibling of a tree node.
 		internal TreeNode2 h;
 
 		internal NodeBase2 y;
-
-		internal string i { get { return nodeName; } set { nodeName = value; } }
-
-		internal string b { get { return nodeName; } set { nodeName = value; } }
-
-		internal string D { get { return nodeName; } set { nodeName = value; } }
-
-		internal string j { get { return nodeName; } set { nodeName = value; } }
 
 		public virtual object Clone()
 		{

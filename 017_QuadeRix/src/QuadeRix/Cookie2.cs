@@ -72,7 +72,7 @@ namespace QuadeRix {
                     bool persistent) {
             // The name lives in the base node and expires, domain, path and secure in the
             // attributes entry, so the getters below read those same fields back.
-            base.D = name;
+            base.nodeName = name;
             Cookie2
     cookie = this;
             this.
@@ -89,7 +89,7 @@ namespace QuadeRix {
         }
 
         public string GetName() {
-            return (string)base.D;
+            return (string)base.nodeName;
         }
 
         public string GetValue() {
@@ -117,7 +117,7 @@ namespace QuadeRix {
 
         public void SetName(string name) {
             base.
-    D = name  ;
+    nodeName = name  ;
         }
 
         public void SetValue(string value) {
@@ -136,10 +136,10 @@ namespace QuadeRix {
         /// </summary>
         public override bool Equals(object obj) {
             if (obj is string)
-            return ConnectionFacade5.ValuesEqual<object, object>(base.D, obj, 277, 332);
+            return ConnectionFacade5.ValuesEqual<object, object>(base.nodeName, obj, 277, 332);
             if (obj is Cookie2) {
                 Cookie2 other = (Cookie2)obj;
-                return TextHelper2.Matches<string, string>(base.D, other.D, 674, 661) &&
+                return TextHelper2.Matches<string, string>(base.nodeName, other.nodeName, 674, 661) &&
                             TextHelper2.Matches<string, string>(this.attributes.name, other.attributes.name, 391, 432) &&
                             TextHelper2.Matches<string, string>(this.attributes.description, other.attributes.description, 347, 364);
             }
@@ -158,7 +158,7 @@ namespace QuadeRix {
         /// Rendered as name, "=", value, with no attributes.
         /// </summary>
         public override string ToString() {
-            return TransferPump.ReplaceText<string, string, string>(base.D, "=", this.f, 'n', 'e') as string;
+            return TransferPump.ReplaceText<string, string, string>(base.nodeName, "=", this.f, 'n', 'e') as string;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace QuadeRix
             port = 80;
             options.V = "";
             retries = 0;
-            base.j = "";
+            base.nodeName = "";
             jft = 0;
             options.E = false;
         }
@@ -50,7 +50,7 @@ namespace QuadeRix
             port = 80;
             options.V = "";
             retries = 0;
-            base.j = "";
+            base.nodeName = "";
             jft = 0;
             options.E = false;
             SetPassword(aPassword);
@@ -93,7 +93,7 @@ namespace QuadeRix
         
         public string GetHost()
         {
-            return base.j;
+            return base.nodeName;
         }
         
         public bool IsEnabled()
@@ -106,7 +106,7 @@ namespace QuadeRix
             jft = aState;
             AuthHeader = "";
             options.k = "";
-            base.j = "";
+            base.nodeName = "";
         }
         
         public void SetHeaderValue(string aValue)
@@ -138,7 +138,7 @@ namespace QuadeRix
         
         public void SetDomain(string aDomain)
         {
-            base.j = DataCodec.NullToEmpty(aDomain);
+            base.nodeName = DataCodec.NullToEmpty(aDomain);
             UpdateAuthHeader();
         }
         
@@ -159,7 +159,7 @@ namespace QuadeRix
 
         private void UpdateAuthHeader()
         {  
-            if(EncodeStream.GetStringLength<string>(base.j, 591, 632) == 0 || EncodeStream.GetStringLength<string>(options.k, 217, 238) == 0)
+            if(EncodeStream.GetStringLength<string>(base.nodeName, 591, 632) == 0 || EncodeStream.GetStringLength<string>(options.k, 217, 238) == 0)
             {
                 AuthHeader = "";             
                 return;
@@ -167,7 +167,7 @@ namespace QuadeRix
             switch (jft)
             {
                 case SchemeBasic:
-                    AuthHeader = "Basic " + DataCodec.TransformToText(1, TransferPump.ReplaceText<string, string, string>(base.j, ":", options.k, 'Κ', 'Α'));                    
+                    AuthHeader = "Basic " + DataCodec.TransformToText(1, TransferPump.ReplaceText<string, string, string>(base.nodeName, ":", options.k, 'Κ', 'Α'));                    
                     break;
                 case SchemeNtlm:                
                     break;

@@ -24,7 +24,7 @@ namespace QuadeRix
 			this.nameBuffer = new TextBuilder();
 			int num = 0;
 			this.links.Count = num;
-			base.i = "";
+			base.nodeName = "";
 			this.position = 0;
         }
         public TreeNode2(TreeNode2 par, int max) : this(par, "", max)
@@ -37,28 +37,28 @@ namespace QuadeRix
 			this.nameBuffer = new TextBuilder();
 			int num = 0;
 			this.links.Count = num;
-			base.i = "";
+			base.nodeName = "";
 			this.position = 0;
-			base.i = eName;
+			base.nodeName = eName;
 			base.h = par;
 			this.index = max;
 		}
 		public string GetName()
 		{
-			return (string)base.i;
+			return (string)base.nodeName;
 		}
 		public void SetName(string NewName)
 		{
-			base.i = NewName;
+			base.nodeName = NewName;
 		}
 		private string GetPathSegment()
 		{
 			object result;
 			// A named node contributes its name to the path; an unnamed one contributes its last
 			// selected position in brackets, which stays 0 until a filtered selection sets it.
-			if (EncodeStream.GetStringLength<string>(base.i, 314, 269) > 0)
+			if (EncodeStream.GetStringLength<string>(base.nodeName, 314, 269) > 0)
 			{
-				result = base.i;
+				result = base.nodeName;
 			}
 			else
 			{
@@ -119,7 +119,7 @@ namespace QuadeRix
 			{
 				// The copies have no parent and no children, so the returned list holds detached
 				// name and text snapshots of the direct children, not the live nodes.
-				object obj3 = new TreeNode2(null, ((NodeBase2)(TreeNode2)obj2).i, ((TreeNode2)obj2).index);
+				object obj3 = new TreeNode2(null, ((NodeBase2)(TreeNode2)obj2).nodeName, ((TreeNode2)obj2).index);
 				(obj3 as TreeNode2).SetBufferText((obj2 as TreeNode2).GetBufferText());
 				SessionHandler.CollectState<ArrayList, object>(obj as UntypedList, obj3 as TreeNode2, 521, 620);
 				obj2 = ((TreeNode2)obj2).links.Primary;
@@ -310,7 +310,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = TextCodec.EqualsIgnoreCase(base.i, EName);
+				result = TextCodec.EqualsIgnoreCase(base.nodeName, EName);
 			}
 			return result;
 		}
