@@ -13,9 +13,6 @@ namespace QuadeRix
 		private IBlockWriter2 output;
 		internal ObjectIdentifierDecoder ContentInfo = new ObjectIdentifierDecoder();
 		internal TaggedParameterCodec ContentHandler = new TaggedParameterCodec(160);
-		// The content type and the content under the names some callers give them.
-		internal ObjectIdentifierDecoder l { get { return ContentInfo; } }
-		internal TaggedParameterCodec H { get { return ContentHandler; } }
 		public ContentInfoParser()
 		{
 			tag = 48;

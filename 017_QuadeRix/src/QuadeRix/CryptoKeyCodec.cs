@@ -984,8 +984,8 @@ namespace QuadeRix
 			macData.Trailer.H(false);
 			AuthenticatedSafe pfx = new AuthenticatedSafe();
 			pfx.Version.y = 3;
-			pfx.ContentInfos.l.b = "1.2.840.113549.1.7.1";
-			pfx.ContentInfos.H.inner = new OctetString2(authenticatedSafe.Encode());
+			pfx.ContentInfos.ContentInfo.b = "1.2.840.113549.1.7.1";
+			pfx.ContentInfos.ContentHandler.inner = new OctetString2(authenticatedSafe.Encode());
 			pfx.SafeBags = macData;
 			return pfx.Encode();
 		}
