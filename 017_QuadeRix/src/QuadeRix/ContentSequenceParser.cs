@@ -26,8 +26,6 @@ namespace QuadeRix
 		internal BitString SignatureValue;
 		// The certificate's to-be-signed part and signature algorithm under the names KeyStore and CertificateStore3 read.
 		internal SignedDataStructParser ToBeSigned { get { return SignedData; } set { SignedData = value; } }
-		internal SignedDataStructParser q { get { return SignedData; } set { SignedData = value; } }
-		internal SignatureCodec d { get { return DigestAlgorithm; } set { DigestAlgorithm = value; } }
 		public ContentSequenceParser()
 		{
 			SignedData = new SignedDataStructParser();
