@@ -10,7 +10,5 @@ namespace QuadeRix
 		}
 		internal EmptyExtension EncryptionAlgorithm { get { return header; } set { header = value; } }
 		internal Asn1OctetString EncryptedData { get { return body; } set { body = value; } }
-		internal EmptyExtension H { get { return header; } set { header = value; } }
-		internal Asn1OctetString j { get { return body; } set { body = value; } }
 	}
 }

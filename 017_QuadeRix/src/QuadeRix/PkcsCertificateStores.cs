@@ -520,9 +520,9 @@ namespace QuadeRix
 			byte[] privateKeyEncoded = null;
             if (privateKeyInfo != null)
 			{
-				var oidAlgo = privateKeyInfo.H.ObjectId.Oid;
-				var parametersAlgorithm = privateKeyInfo.H.Parameters;
-				privateKeyEncoded = this.DecryptContent (privateKeyInfo.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
+				var oidAlgo = privateKeyInfo.EncryptionAlgorithm.ObjectId.Oid;
+				var parametersAlgorithm = privateKeyInfo.EncryptionAlgorithm.Parameters;
+				privateKeyEncoded = this.DecryptContent (privateKeyInfo.EncryptedData.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 			}
 
             // The decrypted bytes are parsed as a PrivateKeyInfo, which sets the algorithm field
@@ -584,9 +584,9 @@ namespace QuadeRix
 				var key = ((KeyEntry)this.entries.l.PeekAt(0)).PrivateKey;
                 
                 byte[] keyBytes = null;
-				var oidAlgo = key.H.ObjectId.Oid;
-				var parametersAlgorithm = key.H.Parameters;
-				keyBytes = this.DecryptContent (key.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
+				var oidAlgo = key.EncryptionAlgorithm.ObjectId.Oid;
+				var parametersAlgorithm = key.EncryptionAlgorithm.Parameters;
+				keyBytes = this.DecryptContent (key.EncryptedData.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 
                 Asn1Element privateKeyAsn = new BagAttributesSequence();
                 (privateKeyAsn as BagAttributesSequence).ReadFrom((byte[])keyBytes);
@@ -623,9 +623,9 @@ namespace QuadeRix
                 byte[] k = null;
                 if ( (key as KeyEntry).PrivateKey != null)
 				{
-					var oidAlgo = (key as KeyEntry).PrivateKey.H.ObjectId.Oid;
-					var parametersAlgorithm = (key as KeyEntry).PrivateKey.H.Parameters;
-                    k = this.DecryptContent((key as KeyEntry).PrivateKey.j.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
+					var oidAlgo = (key as KeyEntry).PrivateKey.EncryptionAlgorithm.ObjectId.Oid;
+					var parametersAlgorithm = (key as KeyEntry).PrivateKey.EncryptionAlgorithm.Parameters;
+                    k = this.DecryptContent((key as KeyEntry).PrivateKey.EncryptedData.Bytes, (string)oidAlgo, parametersAlgorithm as Asn1Element);
 				}
 
                 Asn1Element privateKeyAsn = new BagAttributesSequence();
