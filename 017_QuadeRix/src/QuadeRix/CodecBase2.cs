@@ -970,9 +970,9 @@ namespace QuadeRix
 		internal int childCount;
 
 		// The parent and previous sibling of a tree node.
-		internal TreeNode2 h;
+		internal TreeNode2 ParentNode;
 
-		internal NodeBase2 y;
+		internal NodeBase2 PreviousSibling;
 
 		public virtual object Clone()
 		{

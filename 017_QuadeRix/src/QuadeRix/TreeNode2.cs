@@ -40,7 +40,7 @@ namespace QuadeRix
 			base.nodeName = "";
 			this.position = 0;
 			base.nodeName = eName;
-			base.h = par;
+			base.ParentNode = par;
 			this.index = max;
 		}
 		public string GetName()
@@ -69,9 +69,9 @@ namespace QuadeRix
 		public string GetPath()
 		{
 			object param = "";
-			if (base.h != null)
+			if (base.ParentNode != null)
 			{
-				param = base.h.GetPath();
+				param = base.ParentNode.GetPath();
 			}
 			object path = TransferPump.ReplaceText<string, string, string>(param as string, "/", this.GetPathSegment(), '˞', '˕');
 			return path as string;
@@ -98,12 +98,12 @@ namespace QuadeRix
 		}
 		public new TreeNode2 GetPreviousSibling()
 		{
-			NodeBase2 wp = base.y;
+			NodeBase2 wp = base.PreviousSibling;
 			return wp as TreeNode2;
 		}
 		public new TreeNode2 GetParent()
 		{
-			object obj = base.h;
+			object obj = base.ParentNode;
 			return obj as TreeNode2;
 		}
 		public int GetSize()
@@ -129,11 +129,11 @@ namespace QuadeRix
 		public int GetSiblingCount(string a)
 		{
 			int c;
-			if (base.h != null)
+			if (base.ParentNode != null)
 			{
 				// The count covers every child of the parent regardless of name, so the argument
 				// does not narrow it.
-				c = base.h.links.Count;
+				c = base.ParentNode.links.Count;
 			}
 			else
 			{
@@ -171,7 +171,7 @@ namespace QuadeRix
 			}
 			else if (TextHelper2.Matches<string, string>(obj as string, "..", 441, 398))
 			{
-				wp = base.h;
+				wp = base.ParentNode;
 			}
 			else
 			{
@@ -249,14 +249,14 @@ namespace QuadeRix
 						wp = this.links.Secondary;
 						// The stored position is the whole child count minus the offset, not the
 						// match's index among same-named children.
-						int num4 = (((NodeBase2)(wp as TreeNode2)).h.links.Count - num3);
+						int num4 = (((NodeBase2)(wp as TreeNode2)).ParentNode.links.Count - num3);
 						while (wp != null)
 						{
 							if ((wp as TreeNode2).MatchesName(obj as string) && num3-- <= 0)
 							{
 								break;
 							}
-							wp = ((NodeBase2)(TreeNode2)wp).y;
+							wp = ((NodeBase2)(TreeNode2)wp).PreviousSibling;
 						}
 						if (wp != null)
 						{
@@ -342,7 +342,7 @@ namespace QuadeRix
 		}
 		public void AddChild(TreeNode2 A_1)
 		{
-			((NodeBase2)A_1).h = this;
+			((NodeBase2)A_1).ParentNode = this;
 			this.InsertAfter(this.links.Secondary, A_1);
 		}
 		private void InsertAfter(TreeNode2 A_1, TreeNode2 A_2)
@@ -361,7 +361,7 @@ namespace QuadeRix
 			{
 				object obj = A_1.links.Primary;
 				A_1.links.Primary = (A_2 as TreeNode2);
-				((NodeBase2)A_2).y = A_1;
+				((NodeBase2)A_2).PreviousSibling = A_1;
 				A_2.links.Primary = (TreeNode2)(obj as TreeNode2);
 				if (!(obj as TreeNode2 != null))
 				{
@@ -369,7 +369,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					((NodeBase2)(obj as TreeNode2)).y = A_2;
+					((NodeBase2)(obj as TreeNode2)).PreviousSibling = A_2;
 				}
 			}
 		}
@@ -380,12 +380,12 @@ namespace QuadeRix
 			{
 				this.firstChild = (this.links.Secondary = (A_1 as TreeNode2));
 				(A_1 as TreeNode2).links.Primary = null;
-				((NodeBase2)A_1).y =null;
+				((NodeBase2)A_1).PreviousSibling =null;
 			}
 			else
 			{
 				A_1.links.Primary = (TreeNode2)this.firstChild;
-				((NodeBase2)this.firstChild).y = A_1;
+				((NodeBase2)this.firstChild).PreviousSibling = A_1;
 				this.firstChild = A_1;
 			}
 		}
@@ -398,13 +398,13 @@ namespace QuadeRix
 		{
 			// Nodes that belong to another parent, or null, are ignored so that the count and
 			// links stay consistent.
-			if (A_1 == null || ((NodeBase2)A_1).h != this)
+			if (A_1 == null || ((NodeBase2)A_1).ParentNode != this)
 			{
 				return;
 			}
 			int num = this.links.Count - 1;
 			this.links.Count = num;
-			object obj = ((NodeBase2)A_1).y;
+			object obj = ((NodeBase2)A_1).PreviousSibling;
 			object obj2 = A_1.links.Primary;
 			if (!(obj as TreeNode2 != null))
 			{
@@ -420,7 +420,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				((NodeBase2)(obj2 as TreeNode2)).y = obj as TreeNode2;
+				((NodeBase2)(obj2 as TreeNode2)).PreviousSibling = obj as TreeNode2;
 			}
 		}
 		public void RemoveAt(int aPos)
@@ -457,7 +457,7 @@ namespace QuadeRix
 		public void InsertAt(TreeNode2 NewItem, int aPos)
 		{
 			// The new node goes after the child at aPos.
-			((NodeBase2)NewItem).h = this;
+			((NodeBase2)NewItem).ParentNode = this;
 			object obj = this.GetChildAt(aPos);
 			InsertAfter((obj as TreeNode2), NewItem);
 		}
