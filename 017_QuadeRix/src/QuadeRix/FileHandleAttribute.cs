@@ -19,7 +19,5 @@ namespace QuadeRix
 		}
 		internal SequenceEncoder AttributeType { get { return first; } set { first = value; } }
 		internal AttributeSetEncoder Values { get { return second; } set { second = value; } }
-		internal SequenceEncoder j { get { return first; } set { first = value; } }
-		internal AttributeSetEncoder i { get { return second; } set { second = value; } }
 	}
 }

@@ -292,10 +292,10 @@ namespace QuadeRix
 			for (int x = 0; x < attributes.CountItems (); x ++)
 			{
 				FileHandleAttribute attribute = (FileHandleAttribute)attributes.PeekAt(x);
-				if (string.Equals(attribute.j.Oid, attributeName) == true)
+				if (string.Equals(attribute.AttributeType.Oid, attributeName) == true)
 				{
 					// Only the first value of the attribute's value set is used.
-					Asn1Element attValue = attribute.i.Attributes.PeekAt(0) as Asn1Element;
+					Asn1Element attValue = attribute.Values.Attributes.PeekAt(0) as Asn1Element;
 					byte[] value = attValue.Content;
 					// The local key ID is returned as the decimal text of its octet string read as
 					// an integer. For example, bytes 01 00 give "256" if ReadInt32 reads them
