@@ -69,66 +69,66 @@ namespace QuadeRix
 
 		// The fields, under the names the wrappers call.
 		public string GetAttendees() { return attendees; }
-		public void L(string value) { attendees = EncodingHelper.NullToEmptyString(value); }
+		public void SetAttendees(string value) { attendees = EncodingHelper.NullToEmptyString(value); }
 		public string GetCategories() { return categories; }
-		public void sc(string value) { categories = EncodingHelper.NullToEmptyString(value); }
+		public void SetCategories(string value) { categories = EncodingHelper.NullToEmptyString(value); }
 		public string GetClass() { return classification; }
 		public new void PutResource(string value) { classification = EncodingHelper.NullToEmptyString(value); }
 		public string GetCompleted() { return completed; }
-		public void sD(string value) { completed = EncodingHelper.NullToEmptyString(value); }
+		public void SetCompleted(string value) { completed = EncodingHelper.NullToEmptyString(value); }
 		public string GetCreated() { return created; }
-		public void sp(string value) { created = EncodingHelper.NullToEmptyString(value); }
+		public void SetCreated(string value) { created = EncodingHelper.NullToEmptyString(value); }
 		public string GetDescription() { return description; }
-		public void sq(string value) { description = EncodingHelper.NullToEmptyString(value); }
-		public string A() { return displayName; }
-		public void X(string value) { displayName = EncodingHelper.NullToEmptyString(value); }
+		public void SetDescription(string value) { description = EncodingHelper.NullToEmptyString(value); }
+		public string GetDisplayName() { return displayName; }
+		public void SetDisplayName(string value) { displayName = EncodingHelper.NullToEmptyString(value); }
 		public string GetDuration() { return dueDate; }
-		public void sn(string value) { dueDate = EncodingHelper.NullToEmptyString(value); }
+		public void SetDueDate(string value) { dueDate = EncodingHelper.NullToEmptyString(value); }
 		public string GetDtEnd() { return duration; }
 		public new void MakeCollection(string value) { duration = EncodingHelper.NullToEmptyString(value); }
 		public string GetTimeRangeStart() { return endDate; }
-		public void sk(string value) { endDate = EncodingHelper.NullToEmptyString(value); }
+		public void SetEndDate(string value) { endDate = EncodingHelper.NullToEmptyString(value); }
 		public string GetLastModified() { return lastModified; }
-		public void sG(string value) { lastModified = EncodingHelper.NullToEmptyString(value); }
+		public void SetLastModified(string value) { lastModified = EncodingHelper.NullToEmptyString(value); }
 		public string GetLocation() { return location; }
-		public void sW(string value) { location = EncodingHelper.NullToEmptyString(value); }
+		public void SetLocation(string value) { location = EncodingHelper.NullToEmptyString(value); }
 		public string GetOrganizer() { return organizer; }
-		public void sX(string value) { organizer = EncodingHelper.NullToEmptyString(value); }
+		public void SetOrganizer(string value) { organizer = EncodingHelper.NullToEmptyString(value); }
 		public string GetDtStart() { return startDate; }
-		public void sA(string value) { startDate = EncodingHelper.NullToEmptyString(value); }
+		public void SetStartDate(string value) { startDate = EncodingHelper.NullToEmptyString(value); }
 		public string GetStatus() { return status; }
-		public void sr(string value) { status = EncodingHelper.NullToEmptyString(value); }
+		public void SetStatus(string value) { status = EncodingHelper.NullToEmptyString(value); }
 		public string GetSummary() { return summary; }
-		public void su(string value) { summary = EncodingHelper.NullToEmptyString(value); }
+		public void SetSummary(string value) { summary = EncodingHelper.NullToEmptyString(value); }
 		public string GetDtStamp() { return timestamp; }
 		public new void PatchProperties(string value) { timestamp = EncodingHelper.NullToEmptyString(value); }
 		public string GetTransparency() { return transparency; }
 		public new void Lock(string value) { transparency = EncodingHelper.NullToEmptyString(value); }
 		public string GetUid() { return uid; }
-		public void sf(string value) { uid = EncodingHelper.NullToEmptyString(value); }
+		public void SetUid(string value) { uid = EncodingHelper.NullToEmptyString(value); }
 		public string GetUrlValue() { return itemUrl; }
-		public int r() { return eventType; }
-		public void r(int value) { eventType = value; }
+		public int GetEventType() { return eventType; }
+		public void SetEventType(int value) { eventType = value; }
 
 		// The request settings (the user, password, depth, principal URL and lock are DavConnection's).
-		public int k() { return bufferSize; }
+		public int GetBufferSize() { return bufferSize; }
 		public void k(int value) { bufferSize = value; }
 		public new int GetSourcePath() { return timeout; }
 		public void I(int value) { timeout = value; }
 
 		// The parts of the item and of the reports.
-		public ArrayList P() { return alarms; }
+		public ArrayList GetAlarms() { return alarms; }
 		public new ArrayList GetDepth() { return customProperties; }
-		public ArrayList n() { return freeBusy; }
-		public ServerSettings b() { return lockSettings; }
-		public void c(ServerSettings value) { lockSettings = value; value.Apply(this); }
+		public ArrayList GetFreeBusy() { return freeBusy; }
+		public ServerSettings GetLockSettings() { return lockSettings; }
+		public void SetLockSettings(ServerSettings value) { lockSettings = value; value.Apply(this); }
 		public new ConnectionInfo3 GetLockOwner() { return recurrence; }
-		public void q(ConnectionInfo3 value) { recurrence = value; }
+		public void SetRecurrence(ConnectionInfo3 value) { recurrence = value; }
 		public new EventRecord GetNamespaceList() { return reportFilter; }
-		public void D(EventRecord value) { reportFilter = value; }
+		public void SetReportFilter(EventRecord value) { reportFilter = value; }
 		public new TimeZoneComponent U() { return timeZone; }
-		public void n(TimeZoneComponent value) { timeZone = value; }
-		public void L(string name, string value) { customProperties.Add(new CalendarField(name, value)); }
+		public void SetTimeZone(TimeZoneComponent value) { timeZone = value; }
+		public void AddCustomProperty(string name, string value) { customProperties.Add(new CalendarField(name, value)); }
 
 		/// <summary>Clears the item, its parts and the request settings.</summary>
 		public new void Reset()

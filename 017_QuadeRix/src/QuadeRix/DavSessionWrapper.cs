@@ -75,36 +75,36 @@ namespace QuadeRix {
 				// write values through the IValueWriter2 this class implements. The Notify methods
 				// at the bottom are where those events arrive.
 				connection.target = new CalDavConnection(this, this);
-				connection.target.L("");
+				connection.target.SetAttendees("");
 				connection.target.QL("");
 				connection.target.Qc(0);
-				connection.target.sc("");
+				connection.target.SetCategories("");
 				connection.target.PutResource("");
-				connection.target.sD("");
-				connection.target.sp("");
+				connection.target.SetCompleted("");
+				connection.target.SetCreated("");
 				connection.target.SetDepth(0);
-				connection.target.sq("");
-				connection.target.X("");
-				connection.target.sn("");
+				connection.target.SetDescription("");
+				connection.target.SetDisplayName("");
+				connection.target.SetDueDate("");
 				connection.target.MakeCollection("");
-				connection.target.sk("");
-				connection.target.r(0);
+				connection.target.SetEndDate("");
+				connection.target.SetEventType(0);
 				connection.target.QK(0);
-				connection.target.sG("");
-				connection.target.sW("");
-				connection.target.sX("");
+				connection.target.SetLastModified("");
+				connection.target.SetLocation("");
+				connection.target.SetOrganizer("");
 				connection.target.SetOwnerText("");
 				connection.target.I(0);
 				connection.target.k(0);
-				connection.target.sA("");
-				connection.target.sr("");
-				connection.target.su("");
+				connection.target.SetStartDate("");
+				connection.target.SetStatus("");
+				connection.target.SetSummary("");
 				// The only non-zero default. After construction GetRetryLimit reads back whatever
 				// uu stored, starting from 60.
 				connection.target.uu(60);
 				connection.target.PatchProperties("");
 				connection.target.Lock("");
-				connection.target.sf("");
+				connection.target.SetUid("");
 				connection.target.SetSourcePath("");
 			}
 			catch (ConnectionException) {
@@ -137,12 +137,12 @@ namespace QuadeRix {
 		/// </summary>
 		public void RemoveEntry(int index)
 		{
-			BusException.RemoveItemAt<ArrayList>(connection.target.P(), index, 'Š', 'Ħ');
+			BusException.RemoveItemAt<ArrayList>(connection.target.GetAlarms(), index, 'Š', 'Ħ');
 		}
 
 		public void ClearEntries()
 		{
-			ListClearer.ClearList<ArrayList>(connection.target.P(), 'ξ', 'ϭ');
+			ListClearer.ClearList<ArrayList>(connection.target.GetAlarms(), 'ξ', 'ϭ');
 		}
 
 		/// <summary>
@@ -151,22 +151,22 @@ namespace QuadeRix {
 		/// </summary>
 		public void AddEntry()
 		{
-			SessionHandler.CollectState<ArrayList, object>(connection.target.P(), new CalendarAlarm(), 351, 314);
+			SessionHandler.CollectState<ArrayList, object>(connection.target.GetAlarms(), new CalendarAlarm(), 351, 314);
 		}
 
 		public void AddNamedEntry(string name, int value)
 		{
-			SessionHandler.CollectState<ArrayList, object>(connection.target.P(), new CalendarAlarm(name, value), 537, 636);
+			SessionHandler.CollectState<ArrayList, object>(connection.target.GetAlarms(), new CalendarAlarm(name, value), 537, 636);
 		}
 
 		public int CountEntries()
 		{
-			return Pop3Connection.CountItems<ArrayList>(connection.target.P(), 148, 'Ø');
+			return Pop3Connection.CountItems<ArrayList>(connection.target.GetAlarms(), 148, 'Ø');
 		}
 
 		public int GetEntryRank(int index)
 		{
-			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'Ĭ', 285)).GetAction();
+			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'Ĭ', 285)).GetAction();
 		}
 
 		public void SetEntryRank(int index, int value)
@@ -174,7 +174,7 @@ namespace QuadeRix {
 			// The cast assumes the list at P() holds only CalendarAlarm items, which AddEntry and
 			// AddNamedEntry guarantee for items added through this class.
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'Ǉ', 502)).SetAction(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'Ǉ', 502)).SetAction(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -183,13 +183,13 @@ namespace QuadeRix {
 
 		public string GetEntryName(int index)
 		{
-			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ɵ', 580)).GetAttachment();
+			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ɵ', 580)).GetAttachment();
 		}
 
 		public void SetEntryDetail(int index, string value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'Φ', 919)).SetAttachment(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'Φ', 919)).SetAttachment(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -198,13 +198,13 @@ namespace QuadeRix {
 
 		public string GetEntryDetail(int index)
 		{
-			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ɧ', 598)).GetFormatType();
+			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ɧ', 598)).GetFormatType();
 		}
 
 		public void SetEntryAlias(int index, string value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, '±', 128)).SetFormatType(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, '±', 128)).SetFormatType(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -213,13 +213,13 @@ namespace QuadeRix {
 
 		public string GetEntryAlias(int index)
 		{
-			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ư', 385)).GetDuration();
+			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ư', 385)).GetDuration();
 		}
 
 		public void SetEntryOwner(int index, string value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'Ǚ', 488)).SetDuration(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'Ǚ', 488)).SetDuration(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -228,13 +228,13 @@ namespace QuadeRix {
 
 		public string GetEntryOwner(int index)
 		{
-			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ș', 552)).GetDescription();
+			return (string)((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ș', 552)).GetDescription();
 		}
 
 		public void SetEntryNotes(int index, string value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'π', 1009)).SetDescription(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'π', 1009)).SetDescription(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -243,13 +243,13 @@ namespace QuadeRix {
 
 		public string GetEntryNotes(int index)
 		{
-			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ʐ', 673)).GetAttendee() as string;
+			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ʐ', 673)).GetAttendee() as string;
 		}
 
 		public void SetEntryTitle(int index, string value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'N', 127)).SetAttendee(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'N', 127)).SetAttendee(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -258,13 +258,13 @@ namespace QuadeRix {
 
 		public int GetEntryOrder(int index)
 		{
-			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ǭ', 476)).GetRepeatCount();
+			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ǭ', 476)).GetRepeatCount();
 		}
 
 		public void SetEntryOrder(int index, int value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ɑ', 608)).SetRepeatCount(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ɑ', 608)).SetRepeatCount(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -273,13 +273,13 @@ namespace QuadeRix {
 
 		public string GetEntryState(int index)
 		{
-			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'B', 115)).GetSummary() as string;
+			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'B', 115)).GetSummary() as string;
 		}
 
 		public void SetEntryState(int index, string value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'ȴ', 517)).SetSummary(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'ȴ', 517)).SetSummary(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -288,13 +288,13 @@ namespace QuadeRix {
 
 		public string GetEntryRegion(int index)
 		{
-			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'q', 64)).GetTrigger() as string;
+			return ((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'q', 64)).GetTrigger() as string;
 		}
 
 		public void SetEntryRegion(int index, string value)
 		{
 			try {
-				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.P(), index, 'Ɍ', 637)).SetTrigger(value);
+				((CalendarAlarm)ListItemGetter.x<ArrayList>(connection.target.GetAlarms(), index, 'Ɍ', 637)).SetTrigger(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -309,7 +309,7 @@ namespace QuadeRix {
 		public void ChangeDirectory(string value)
 		{
 			try {
-				connection.target.L(value);
+				connection.target.SetAttendees(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -454,7 +454,7 @@ namespace QuadeRix {
 		public void SetUserName(string value)
 		{
 			try {
-				connection.target.sc(value);
+				connection.target.SetCategories(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -484,7 +484,7 @@ namespace QuadeRix {
 		public void SetDomain(string value)
 		{
 			try {
-				connection.target.sD(value);
+				connection.target.SetCompleted(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -589,7 +589,7 @@ namespace QuadeRix {
 		public void SetAttachmentFilter(string value)
 		{
 			try {
-				connection.target.sp(value);
+				connection.target.SetCreated(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -761,7 +761,7 @@ namespace QuadeRix {
 		public void SetBaseUrl(string value)
 		{
 			try {
-				connection.target.sq(value);
+				connection.target.SetDescription(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -770,13 +770,13 @@ namespace QuadeRix {
 
 		public string GetContentType()
 		{
-			return (string)connection.target.A();
+			return (string)connection.target.GetDisplayName();
 		}
 
 		public void SetContentType(string value)
 		{
 			try {
-				connection.target.X(value);
+				connection.target.SetDisplayName(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -791,7 +791,7 @@ namespace QuadeRix {
 		public void SetEtag(string value)
 		{
 			try {
-				connection.target.sn(value);
+				connection.target.SetDueDate(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -821,7 +821,7 @@ namespace QuadeRix {
 		public void SetCollectionName(string value)
 		{
 			try {
-				connection.target.sk(value);
+				connection.target.SetEndDate(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -830,7 +830,7 @@ namespace QuadeRix {
 
 		public int GetComponentKind()
 		{
-			return connection.target.r();
+			return connection.target.GetEventType();
 		}
 
 		public string GetComponentName()
@@ -858,7 +858,7 @@ namespace QuadeRix {
 		public void SetComponentKind(int value)
 		{
 			try {
-				connection.target.r(value);
+				connection.target.SetEventType(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1135,17 +1135,17 @@ namespace QuadeRix {
 		/// </summary>
 		public int CountReminders()
 		{
-			return Pop3Connection.CountItems<ArrayList>(connection.target.n(), 406, 'ǚ');
+			return Pop3Connection.CountItems<ArrayList>(connection.target.GetFreeBusy(), 406, 'ǚ');
 		}
 
 		public string GetReminderTrigger(int index)
 		{
-			return ((ValuePair)ListItemGetter.x<ArrayList>(connection.target.n(), index, '̚', 811)).GetSecondValue() as string;
+			return ((ValuePair)ListItemGetter.x<ArrayList>(connection.target.GetFreeBusy(), index, '̚', 811)).GetSecondValue() as string;
 		}
 
 		public string GetReminderOffset(int index)
 		{
-			return (string)((ValuePair)ListItemGetter.x<ArrayList>(connection.target.n(), index, 'p', 65)).GetFirstValue();
+			return (string)((ValuePair)ListItemGetter.x<ArrayList>(connection.target.GetFreeBusy(), index, 'p', 65)).GetFirstValue();
 		}
 
 		public bool GetSyncEnabled()
@@ -1161,7 +1161,7 @@ namespace QuadeRix {
 		public void SetRemoteName(string value)
 		{
 			try {
-				connection.target.sG(value);
+				connection.target.SetLastModified(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1191,7 +1191,7 @@ namespace QuadeRix {
 		public void SetDisplayName(string value)
 		{
 			try {
-				connection.target.sW(value);
+				connection.target.SetLocation(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1205,7 +1205,7 @@ namespace QuadeRix {
 		public void ResetFilter()
 		{
 			try {
-				connection.target.c(new ServerSettings());
+				connection.target.SetLockSettings(new ServerSettings());
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1214,13 +1214,13 @@ namespace QuadeRix {
 
 		public string GetFilterQuery()
 		{
-			return (string)connection.target.b().GetHint();
+			return (string)connection.target.GetLockSettings().GetHint();
 		}
 
 		public void SetFilterQuery(string value)
 		{
 			try {
-				connection.target.b().SetHint(value);
+				connection.target.GetLockSettings().SetHint(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1229,13 +1229,13 @@ namespace QuadeRix {
 
 		public string GetFilterName()
 		{
-			return (string)connection.target.b().GetLabel();
+			return (string)connection.target.GetLockSettings().GetLabel();
 		}
 
 		public void SetFilterName(string value)
 		{
 			try {
-				connection.target.b().SetLabel(value);
+				connection.target.GetLockSettings().SetLabel(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1244,13 +1244,13 @@ namespace QuadeRix {
 
 		public string GetFilterValue()
 		{
-			return (string)connection.target.b().GetSecondText();
+			return (string)connection.target.GetLockSettings().GetSecondText();
 		}
 
 		public void SetFilterValue(string value)
 		{
 			try {
-				connection.target.b().SetSecondText(value);
+				connection.target.GetLockSettings().SetSecondText(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1259,13 +1259,13 @@ namespace QuadeRix {
 
 		public int GetFilterIndex()
 		{
-			return connection.target.b().GetCount();
+			return connection.target.GetLockSettings().GetCount();
 		}
 
 		public void SetFilterIndex(int value)
 		{
 			try {
-				connection.target.b().SetCount(value);
+				connection.target.GetLockSettings().SetCount(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1274,13 +1274,13 @@ namespace QuadeRix {
 
 		public string GetFilterLabel()
 		{
-			return connection.target.b().GetFirstText() as string;
+			return connection.target.GetLockSettings().GetFirstText() as string;
 		}
 
 		public void SetFilterLabel(string value)
 		{
 			try {
-				connection.target.b().SetFirstText(value);
+				connection.target.GetLockSettings().SetFirstText(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1295,7 +1295,7 @@ namespace QuadeRix {
 		public void SetCalendarHome(string value)
 		{
 			try {
-				connection.target.sX(value);
+				connection.target.SetOrganizer(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1594,7 +1594,7 @@ namespace QuadeRix {
 		public void ResetHolds()
 		{
 			try {
-				connection.target.q(new ConnectionInfo3());
+				connection.target.SetRecurrence(new ConnectionInfo3());
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1683,7 +1683,7 @@ namespace QuadeRix {
 		public void ResetPending()
 		{
 			try {
-				connection.target.D(new EventRecord());
+				connection.target.SetReportFilter(new EventRecord());
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1921,7 +1921,7 @@ namespace QuadeRix {
 
 		public int GetRetryCount()
 		{
-			return connection.target.k();
+			return connection.target.GetBufferSize();
 		}
 
 		public void SetRetryCount(int value)
@@ -1942,7 +1942,7 @@ namespace QuadeRix {
 		public void SetRetryReason(string value)
 		{
 			try {
-				connection.target.sA(value);
+				connection.target.SetStartDate(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1957,7 +1957,7 @@ namespace QuadeRix {
 		public void SetRetryStamp(string value)
 		{
 			try {
-				connection.target.sr(value);
+				connection.target.SetStatus(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1977,7 +1977,7 @@ namespace QuadeRix {
 		public void SetRetryTargetName(string value)
 		{
 			try {
-				connection.target.su(value);
+				connection.target.SetSummary(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -2022,7 +2022,7 @@ namespace QuadeRix {
 		public void ResetRetries()
 		{
 			try {
-				connection.target.n(new TimeZoneComponent());
+				connection.target.SetTimeZone(new TimeZoneComponent());
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -2247,7 +2247,7 @@ namespace QuadeRix {
 		public void SetBackupLabel(string value)
 		{
 			try {
-				connection.target.sf(value);
+				connection.target.SetUid(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -2291,7 +2291,7 @@ namespace QuadeRix {
 		public void AddQueryParam(string name, string value)
 		{
 			try {
-				connection.target.L(name, value);
+				connection.target.AddCustomProperty(name, value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);

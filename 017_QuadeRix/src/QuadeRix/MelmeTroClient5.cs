@@ -76,35 +76,35 @@ namespace QuadeRix{
             state.handle = new StreamAdapter(this, this);
             // Puts every writable setting into a known starting state: empty strings, zero
             // indexes, and 60 for the request timeout set through uu.
-            state.handle.L("");
+            state.handle.SetAttendees("");
             state.handle.QL("");
             state.handle.Qc(0);
-            state.handle.sc("");
+            state.handle.SetCategories("");
             state.handle.PutResource("");
-            state.handle.sD("");
-            state.handle.sp("");
+            state.handle.SetCompleted("");
+            state.handle.SetCreated("");
             state.handle.SetDepth(0);
-            state.handle.sq("");
-            state.handle.X("");
-            state.handle.sn("");
+            state.handle.SetDescription("");
+            state.handle.SetDisplayName("");
+            state.handle.SetDueDate("");
             state.handle.MakeCollection("");
-            state.handle.sk("");
-            state.handle.r(0);
+            state.handle.SetEndDate("");
+            state.handle.SetEventType(0);
             state.handle.QK(0);
-            state.handle.sG("");
-            state.handle.sW("");
-            state.handle.sX("");
+            state.handle.SetLastModified("");
+            state.handle.SetLocation("");
+            state.handle.SetOrganizer("");
             state.handle.SetOwnerText("");
             state.handle.I(0);
             state.handle.k(0);
-            state.handle.sA("");
-            state.handle.sr("");
-            state.handle.su("");
+            state.handle.SetStartDate("");
+            state.handle.SetStatus("");
+            state.handle.SetSummary("");
             // 60 is the starting value; GetRequestTimeout reads it back through Is.
             state.handle.uu(60);
             state.handle.PatchProperties("");
             state.handle.Lock("");
-            state.handle.sf("");
+            state.handle.SetUid("");
             state.handle.SetSourcePath("");
          }
          catch (ConnectionException)
@@ -135,29 +135,29 @@ namespace QuadeRix{
       /// the alarm methods work on.
       /// </summary>
       public void SetOption(int index)
-          { BusException.RemoveItemAt<ArrayList> (state.handle.P(), index, '͗', '̑'); }
+          { BusException.RemoveItemAt<ArrayList> (state.handle.GetAlarms(), index, '͗', '̑'); }
       
       /// <summary>
       /// Empties the list that P returns.
       /// </summary>
       public void Reset()
-          { ListClearer.ClearList<ArrayList> (state.handle.P(), 'Ő', 'ă'); }
+          { ListClearer.ClearList<ArrayList> (state.handle.GetAlarms(), 'Ő', 'ă'); }
       
       /// <summary>
       /// Appends a new alarm with default values. Its index is GetAlarmCount() - 1 after the call.
       /// </summary>
       public void AddAlarm()
-          { SessionHandler.CollectState<ArrayList,object> (state.handle.P(), new CalendarAlarm(), 352, 261); }
+          { SessionHandler.CollectState<ArrayList,object> (state.handle.GetAlarms(), new CalendarAlarm(), 352, 261); }
       
       public void AddAlarm(string text, int code)
-          { SessionHandler.CollectState<ArrayList,object> (state.handle.P(), new CalendarAlarm(text, code), 817, 852); }
+          { SessionHandler.CollectState<ArrayList,object> (state.handle.GetAlarms(), new CalendarAlarm(text, code), 817, 852); }
       
       /// <summary>
       /// The Alarm getters and setters take indexes that must lie between 0 and this count - 1.
       /// </summary>
       public int GetAlarmCount()
           {
-         int count = Pop3Connection.CountItems<ArrayList> (state.handle.P(), 105, '%');
+         int count = Pop3Connection.CountItems<ArrayList> (state.handle.GetAlarms(), 105, '%');
          return count;
           }
       
@@ -165,7 +165,7 @@ namespace QuadeRix{
           {
          // The entry is cast to CalendarAlarm. An entry of another type in the list makes this
          // throw InvalidCastException.
-         int value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'ˀ', 753)).GetAction();
+         int value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'ˀ', 753)).GetAction();
          return value;
           }
       
@@ -177,7 +177,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'o', 94)).SetAction(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'o', 94)).SetAction(value);
          }
          catch (ConnectionException ex)
          {
@@ -188,7 +188,7 @@ namespace QuadeRix{
       
       public string GetAlarmAttachment(int index)
           {
-         ICloneable value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'Û', 234)).GetAttachment();
+         ICloneable value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'Û', 234)).GetAttachment();
          // The "as string" conversion yields null when the stored value is null or is not a
          // string, rather than throwing.
          return (value as string);
@@ -198,7 +198,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, '\u0096', 167)).SetAttachment(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, '\u0096', 167)).SetAttachment(value);
          }
          catch (ConnectionException ex)
          {
@@ -209,7 +209,7 @@ namespace QuadeRix{
       
       public string GetAlarmFormatType(int index)
           {
-         object value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, '=', 12)).GetFormatType();
+         object value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, '=', 12)).GetFormatType();
          return (value as string);
           }
       
@@ -217,7 +217,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'ǲ', 451)).SetFormatType(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'ǲ', 451)).SetFormatType(value);
          }
          catch (ConnectionException ex)
          {
@@ -228,7 +228,7 @@ namespace QuadeRix{
       
       public string GetAlarmDuration(int index)
           {
-         IComparable value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'ƍ', 444)).GetDuration();
+         IComparable value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'ƍ', 444)).GetDuration();
          return (value as string);
           }
       
@@ -236,7 +236,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'Ɯ', 429)).SetDuration(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'Ɯ', 429)).SetDuration(value);
          }
          catch (ConnectionException ex)
          {
@@ -247,7 +247,7 @@ namespace QuadeRix{
       
       public string GetAlarmDescription(int index)
           {
-         IEnumerable<char> value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, '\u0382', 947)).GetDescription();
+         IEnumerable<char> value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, '\u0382', 947)).GetDescription();
          return (value as string);
           }
       
@@ -255,7 +255,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'Ί', 955)).SetDescription(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'Ί', 955)).SetDescription(value);
          }
          catch (ConnectionException ex)
          {
@@ -266,7 +266,7 @@ namespace QuadeRix{
       
       public string GetAlarmAttendee(int index)
           {
-         IEnumerable<char> value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'ˮ', 735)).GetAttendee();
+         IEnumerable<char> value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'ˮ', 735)).GetAttendee();
          return (value as string);
           }
       
@@ -274,7 +274,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'ϓ', 994)).SetAttendee(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'ϓ', 994)).SetAttendee(value);
          }
          catch (ConnectionException ex)
          {
@@ -285,7 +285,7 @@ namespace QuadeRix{
       
       public int GetAlarmRepeatCount(int index)
           {
-         int value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'ɮ', 607)).GetRepeatCount();
+         int value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'ɮ', 607)).GetRepeatCount();
          return value;
           }
       
@@ -293,7 +293,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'Β', 931)).SetRepeatCount(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'Β', 931)).SetRepeatCount(value);
          }
          catch (ConnectionException ex)
          {
@@ -304,7 +304,7 @@ namespace QuadeRix{
       
       public string GetAlarmSummary(int index)
           {
-         object value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, 'δ', 901)).GetSummary();
+         object value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, 'δ', 901)).GetSummary();
          return (value as string);
           }
       
@@ -312,7 +312,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, '\u0380', 945)).SetSummary(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, '\u0380', 945)).SetSummary(value);
          }
          catch (ConnectionException ex)
          {
@@ -323,7 +323,7 @@ namespace QuadeRix{
       
       public string GetAlarmTrigger(int index)
           {
-         object value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, ',', 29)).GetTrigger();
+         object value = ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, ',', 29)).GetTrigger();
          return (value as string);
           }
       
@@ -331,7 +331,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.P(), index, '0', 1)).SetTrigger(value);
+            ((CalendarAlarm)ListItemGetter.x<ArrayList>(state.handle.GetAlarms(), index, '0', 1)).SetTrigger(value);
          }
          catch (ConnectionException ex)
          {
@@ -354,7 +354,7 @@ namespace QuadeRix{
       public void SetAttendees(string value)
           {
          try
-         {    state.handle.L(value); }
+         {    state.handle.SetAttendees(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -526,7 +526,7 @@ namespace QuadeRix{
       public void SetCategories(string value)
           {
          try
-         {    state.handle.sc(value); }
+         {    state.handle.SetCategories(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -560,7 +560,7 @@ namespace QuadeRix{
       public void SetCompleted(string value)
           {
          try
-         {    state.handle.sD(value); }
+         {    state.handle.SetCompleted(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -691,7 +691,7 @@ namespace QuadeRix{
       public void SetCreated(string value)
           {
          try
-         {    state.handle.sp(value); }
+         {    state.handle.SetCreated(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -916,7 +916,7 @@ namespace QuadeRix{
       public void SetDescription(string value)
           {
          try
-         {    state.handle.sq(value); }
+         {    state.handle.SetDescription(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -926,14 +926,14 @@ namespace QuadeRix{
       
       public string GetDisplayName()
           {
-         object value = state.handle.A();
+         object value = state.handle.GetDisplayName();
          return (value as string);
           }
       
       public void SetDisplayName(string value)
           {
          try
-         {    state.handle.X(value); }
+         {    state.handle.SetDisplayName(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -950,7 +950,7 @@ namespace QuadeRix{
       public void SetDueDate(string value)
           {
          try
-         {    state.handle.sn(value); }
+         {    state.handle.SetDueDate(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -984,7 +984,7 @@ namespace QuadeRix{
       public void SetEndDate(string value)
           {
          try
-         {    state.handle.sk(value); }
+         {    state.handle.SetEndDate(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -997,7 +997,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetEventTypeIndex()
           {
-         int value = state.handle.r();
+         int value = state.handle.GetEventType();
          return value;
           }
       
@@ -1038,7 +1038,7 @@ namespace QuadeRix{
       public void SetEventTypeIndex(int value)
           {
          try
-         {    state.handle.r(value); }
+         {    state.handle.SetEventType(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1416,7 +1416,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetFreeBusyCount()
           {
-         int count = Pop3Connection.CountItems<ArrayList> (state.handle.n(), 935, 'ϫ');
+         int count = Pop3Connection.CountItems<ArrayList> (state.handle.GetFreeBusy(), 935, 'ϫ');
          return count;
           }
       
@@ -1424,13 +1424,13 @@ namespace QuadeRix{
           {
          // Each entry is a ValuePair. The type is taken from its second value, and the range below
          // from its first.
-         object value = ((ValuePair)ListItemGetter.x<ArrayList>(state.handle.n(), index, '̐', 801)).GetSecondValue();
+         object value = ((ValuePair)ListItemGetter.x<ArrayList>(state.handle.GetFreeBusy(), index, '̐', 801)).GetSecondValue();
          return (value as string);
           }
       
       public string GetFreeBusyRange(int index)
           {
-         IEnumerable<char> value = ((ValuePair)ListItemGetter.x<ArrayList>(state.handle.n(), index, 'ǵ', 452)).GetFirstValue();
+         IEnumerable<char> value = ((ValuePair)ListItemGetter.x<ArrayList>(state.handle.GetFreeBusy(), index, 'ǵ', 452)).GetFirstValue();
          return (value as string);
           }
       
@@ -1449,7 +1449,7 @@ namespace QuadeRix{
       public void SetLastModified(string value)
           {
          try
-         {    state.handle.sG(value); }
+         {    state.handle.SetLastModified(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1483,7 +1483,7 @@ namespace QuadeRix{
       public void SetLocation(string value)
           {
          try
-         {    state.handle.sW(value); }
+         {    state.handle.SetLocation(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1498,7 +1498,7 @@ namespace QuadeRix{
       public void ResetLock()
           {
          try
-         {    state.handle.c(new ServerSettings()); }
+         {    state.handle.SetLockSettings(new ServerSettings()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1508,14 +1508,14 @@ namespace QuadeRix{
       
       public string GetLockType()
           {
-         ICloneable value = state.handle.b().GetHint();
+         ICloneable value = state.handle.GetLockSettings().GetHint();
          return (value as string);
           }
       
       public void SetLockType(string value)
           {
          try
-         {    state.handle.b().SetHint(value); }
+         {    state.handle.GetLockSettings().SetHint(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1525,14 +1525,14 @@ namespace QuadeRix{
       
       public string GetLockOwner()
           {
-         IEnumerable<char> value = state.handle.b().GetLabel();
+         IEnumerable<char> value = state.handle.GetLockSettings().GetLabel();
          return (value as string);
           }
       
       public void SetLockOwner(string value)
           {
          try
-         {    state.handle.b().SetLabel(value); }
+         {    state.handle.GetLockSettings().SetLabel(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1542,14 +1542,14 @@ namespace QuadeRix{
       
       public string GetLockScope()
           {
-         IEnumerable value = state.handle.b().GetSecondText();
+         IEnumerable value = state.handle.GetLockSettings().GetSecondText();
          return (value as string);
           }
       
       public void SetLockScope(string value)
           {
          try
-         {    state.handle.b().SetSecondText(value); }
+         {    state.handle.GetLockSettings().SetSecondText(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1563,14 +1563,14 @@ namespace QuadeRix{
       /// </summary>
       public int GetLockTimeout()
           {
-         int value = state.handle.b().GetCount();
+         int value = state.handle.GetLockSettings().GetCount();
          return value;
           }
       
       public void SetLockTimeout(int value)
           {
          try
-         {    state.handle.b().SetCount(value); }
+         {    state.handle.GetLockSettings().SetCount(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1580,14 +1580,14 @@ namespace QuadeRix{
       
       public string GetLockToken()
           {
-         object value = state.handle.b().GetFirstText();
+         object value = state.handle.GetLockSettings().GetFirstText();
          return (value as string);
           }
       
       public void SetLockToken(string value)
           {
          try
-         {    state.handle.b().SetFirstText(value); }
+         {    state.handle.GetLockSettings().SetFirstText(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1604,7 +1604,7 @@ namespace QuadeRix{
       public void SetOrganizer(string value)
           {
          try
-         {    state.handle.sX(value); }
+         {    state.handle.SetOrganizer(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2076,7 +2076,7 @@ namespace QuadeRix{
       public void ResetRecurrence()
           {
          try
-         {    state.handle.q(new ConnectionInfo3()); }
+         {    state.handle.SetRecurrence(new ConnectionInfo3()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2176,7 +2176,7 @@ namespace QuadeRix{
       public void ResetReportFilter()
           {
          try
-         {    state.handle.D(new EventRecord()); }
+         {    state.handle.SetReportFilter(new EventRecord()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2475,7 +2475,7 @@ namespace QuadeRix{
       
       public int GetBufferSize()
           {
-         int value = state.handle.k();
+         int value = state.handle.GetBufferSize();
          return value;
           }
       
@@ -4156,7 +4156,7 @@ namespace QuadeRix{
       public void SetStartDate(string value)
           {
          try
-         {    state.handle.sA(value); }
+         {    state.handle.SetStartDate(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4173,7 +4173,7 @@ namespace QuadeRix{
       public void SetStatus(string value)
           {
          try
-         {    state.handle.sr(value); }
+         {    state.handle.SetStatus(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4196,7 +4196,7 @@ namespace QuadeRix{
       public void SetSummary(string value)
           {
          try
-         {    state.handle.su(value); }
+         {    state.handle.SetSummary(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4248,7 +4248,7 @@ namespace QuadeRix{
       public void ResetTimeZone()
           {
          try
-         {    state.handle.n(new TimeZoneComponent()); }
+         {    state.handle.SetTimeZone(new TimeZoneComponent()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4503,7 +4503,7 @@ namespace QuadeRix{
       public void SetUid(string value)
           {
          try
-         {    state.handle.sf(value); }
+         {    state.handle.SetUid(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4548,7 +4548,7 @@ namespace QuadeRix{
       public void AddCustomProperty(string name, string value)
           {
          try
-         {    state.handle.L(name, value); }
+         {    state.handle.AddCustomProperty(name, value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
