@@ -144,7 +144,7 @@ namespace MelmeTro
 				}
 				bool wf = false;
 				QuadeRix.FileInfoWrapper lup = new QuadeRix.FileInfoWrapper(LocalPath);
-				if(lup.RZ())
+				if(lup.IsFile())
 				{
 					wf = true;
 				}

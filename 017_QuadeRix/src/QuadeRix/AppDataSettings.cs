@@ -119,7 +119,7 @@ namespace QuadeRix
 
         private static void InitApiPath(RSBContext context)
         {
-            apipath = new FileInfoWrapper(context.MapPath("~/api/")).Rf();
+            apipath = new FileInfoWrapper(context.MapPath("~/api/")).GetPath();
         }
 
         private static void InitDbPath(RSBContext context)

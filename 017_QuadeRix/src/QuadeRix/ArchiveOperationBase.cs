@@ -74,14 +74,14 @@ namespace QuadeRix {
 				// Unless containsPath is set, the caller's checkIsDir is ignored and replaced by
 				// the value from f.
 				if (!containsPath) {
-					checkIsDir = f.RV();
+					checkIsDir = f.IsDirectory();
 				}
 				
 				if (checkIsDir != false) {
 					result |= 16; //Directory.
 				}
 				
-				FileAttributes fa = File.GetAttributes(f.Rx());
+				FileAttributes fa = File.GetAttributes(f.GetFullPath());
 				if ((fa & FileAttributes.Hidden) == FileAttributes.Hidden) {
 					result |= 2; //Hidden.
 				}
@@ -105,7 +105,7 @@ namespace QuadeRix {
 			protected internal void SetFileAttributes(FileInfoWrapper f, int attrs) {
 				// The flag values 1, 2, 4, 16 and 32 equal the FileAttributes values, so the cast
 				// maps them back directly.
-				File.SetAttributes(f.Rx(), (FileAttributes)attrs);
+				File.SetAttributes(f.GetFullPath(), (FileAttributes)attrs);
 			}
 			
 			public bool Restart() {
@@ -254,7 +254,7 @@ namespace QuadeRix {
 				bool success = false;
 				IComparable fileToCheck = nameRef[0];
 				FileInfoWrapper f = new FileInfoWrapper(nameRef[0]);
-				if (!f.Re()) {
+				if (!f.Exists()) {
 					success = true;
 				}
 				else {
@@ -270,13 +270,13 @@ namespace QuadeRix {
 				// The name may have been changed by the callback, so the file is looked up again
 				// under the current name.
 				f = new FileInfoWrapper(nameRef[0]);
-				if (f.Re() && success) {
+				if (f.Exists() && success) {
 					object test1 = new FileInfo(nameRef[0]);
 					if ((((FileInfo)test1).Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {
 						if (this.OverwriteReadonlyFiles) {
 							FileInfo file2 = (FileInfo)test1;
 							file2.Attributes = file2.Attributes & ~FileAttributes.ReadOnly;
-							f.Rg(); // Delete the file.
+							f.Delete(); // Delete the file.
 						}
 						else {
 							success = false;
@@ -351,7 +351,7 @@ namespace QuadeRix {
 				}
 				else {
 					object parentPathTest = new FileInfoWrapper((string)parentPath);
-					if (!(parentPathTest as FileInfoWrapper).Re()) {
+					if (!(parentPathTest as FileInfoWrapper).Exists()) {
 						bool newDirectoryCreated = CreateDirectories((object)parentPath as string);
 						if (!newDirectoryCreated) {
 							ThrowError(113, "Failed to create necessary directories.");
@@ -362,7 +362,7 @@ namespace QuadeRix {
 			
 			private bool CreateDirectories(string parentPath) {
 				try	{
-					IComparable fullPath = new FileInfoWrapper(parentPath).Rx();
+					IComparable fullPath = new FileInfoWrapper(parentPath).GetFullPath();
 					BreakOutsideLoopException.EnsureDirectory<string>(RfcConnection2.BuildPath<string>(fullPath as string, 'Έ', 934), ProviderBase.ErrorDataTruncated, '˹');
 				}
 				catch (Exception) {
@@ -389,7 +389,7 @@ namespace QuadeRix {
 					if (WriteToFile) {
 						// The archive itself may not be the target file.
 						if (!string.Equals(ArchivePath, "")) {
-							if (new FileInfoWrapper(archiveFile).Rx() == new FileInfoWrapper(ArchivePath).Rx()) {
+							if (new FileInfoWrapper(archiveFile).GetFullPath() == new FileInfoWrapper(ArchivePath).GetFullPath()) {
 								throw new IOException("Archive may not be overwritten when decompressing.");
 							}
 						}
@@ -517,14 +517,14 @@ namespace QuadeRix {
 					// code 128.
 					if (this.HasFailed && this.DeleteOnAbort) {
 						try	{
-							new FileInfoWrapper(archiveFile).Rg(); // Delete the file.
+							new FileInfoWrapper(archiveFile).Delete(); // Delete the file.
 						}
 						catch (Exception) {
 						} // Don't care about exceptions in this case.
 					}
 					else {
 						try	{
-							bool dateSet = new FileInfoWrapper(archiveFile).y(fileDate);
+							bool dateSet = new FileInfoWrapper(archiveFile).SetLastModified(fileDate);
 							if (!dateSet) {
 								ReportFailure("Unable to set file date.", 128, action, archiveFile);
 							}
@@ -709,7 +709,7 @@ namespace QuadeRix {
 			}
 			/// <summary>The default buffer size to use.</summary>
 			protected internal static int BufferSize = 4096;
-			protected internal static char SeparatorChar = FileInfoWrapper.o;
+			protected internal static char SeparatorChar = FileInfoWrapper.DirectorySeparatorChar;
 			/// <summary>
 			/// Computed once when the type is initialized from SeparatorChar.
 			/// </summary>

@@ -7,11 +7,11 @@ namespace QuadeRix
 
     internal sealed class ArchiveWriter2 : InputStream
     {
-        internal ArchiveWriter2(FileInfoWrapper file) : this(file.Rx(), false)
+        internal ArchiveWriter2(FileInfoWrapper file) : this(file.GetFullPath(), false)
         {
         }
 
-        internal ArchiveWriter2(FileInfoWrapper file, bool append) : this(file.Rf(), append)
+        internal ArchiveWriter2(FileInfoWrapper file, bool append) : this(file.GetPath(), append)
         {
         }
 
@@ -29,7 +29,7 @@ namespace QuadeRix
             {
                 // Append keeps existing content and writes at the end; Create truncates an
                 // existing file or makes a new one.
-                H = FileInfoWrapper.P(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write, share);
+                H = FileInfoWrapper.OpenStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write, share);
             }
             catch (Exception ex)
             {

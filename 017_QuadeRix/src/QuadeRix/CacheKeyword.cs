@@ -355,7 +355,7 @@ namespace QuadeRix
                 // Serve from the cache file only when it exists, is still fresh (newest dependency
                 // older than the file, or now before file time plus duration), and the script
                 // itself was modified before the cache file was written.
-                if (hasCacheFile && latestTime < limitTime && script.Ra() < cacheModified)
+                if (hasCacheFile && latestTime < limitTime && script.GetLastModified() < cacheModified)
                 {
                     if (SendCacheHeaders(a, fileName, cacheModified))
                     {

@@ -564,7 +564,7 @@ namespace QuadeRix
 			if (start == -1)
 			{
 				FileInfoWrapper file = new FileInfoWrapper(DecodeDefault(data));
-				if (file.Re())
+				if (file.Exists())
 				{
 					FileReader reader = null;
 					try

@@ -21,7 +21,7 @@ namespace QuadeRix
 		/// </summary>
 		public static SqlDatabase Open(string path)
 		{
-			if (path != null && new FileInfoWrapper(path).RV())
+			if (path != null && new FileInfoWrapper(path).IsDirectory())
 			{
 				if (!path.EndsWith(FileInfoWrapper.d))
 				{

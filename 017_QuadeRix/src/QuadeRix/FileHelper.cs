@@ -34,8 +34,8 @@ namespace QuadeRix {
         public static void MoveFile(string source, string destination, bool overwrite) {
             FileHelper.CopyFileSafe(source, destination, overwrite);
             FileInfoWrapper file = new FileInfoWrapper(source);
-            if (!file.Rg()) {
-                FileHelper.ThrowError("The specified file \"" + file.Rf() + "\" could not be deleted.");
+            if (!file.Delete()) {
+                FileHelper.ThrowError("The specified file \"" + file.GetPath() + "\" could not be deleted.");
             }
         }
 

@@ -10,7 +10,7 @@ namespace QuadeRix
 	/// </summary>
 	public class FileInfoWrapper
 	{
-		public static readonly char o = System.IO.Path.DirectorySeparatorChar;
+		public static readonly char DirectorySeparatorChar = System.IO.Path.DirectorySeparatorChar;
 
 		public static readonly string d = System.IO.Path.DirectorySeparatorChar.ToString();
 
@@ -32,29 +32,19 @@ namespace QuadeRix
 		}
 
 		/// <summary>A new empty file in the temporary folder, named prefix, a number and suffix (".tmp" when null).</summary>
-		public static FileInfoWrapper w(string prefix, string suffix)
+		public static FileInfoWrapper CreateTempFile(string prefix, string suffix)
 		{
 			string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N") + (suffix ?? ".tmp"));
 			File.Create(name).Close();
 			return new FileInfoWrapper(name);
 		}
 
-		public static FileInfoWrapper CreateTempFile(string prefix, string suffix)
-		{
-			return w(prefix, suffix);
-		}
-
-		public static Stream P(string path, FileMode mode, FileAccess access, FileShare share)
+		public static Stream OpenStream(string path, FileMode mode, FileAccess access, FileShare share)
 		{
 			return new FileStream(path, mode, access, share);
 		}
 
 		// Path and name
-
-		public string Rf()
-		{
-			return path;
-		}
 
 		public string GetPath()
 		{
@@ -66,101 +56,66 @@ namespace QuadeRix
 			return path;
 		}
 
-		public string Rx()
+		public string GetFullPath()
 		{
 			return System.IO.Path.GetFullPath(path);
 		}
 
-		public string GetFullPath()
-		{
-			return Rx();
-		}
-
 		public string GetFullName()
 		{
-			return Rx();
+			return GetFullPath();
 		}
 
 		public string RealPath()
 		{
-			return Rx();
+			return GetFullPath();
 		}
 
 		public string Dir()
 		{
-			return Rx();
+			return GetFullPath();
 		}
 
-		public FileInfoWrapper RR()
+		public FileInfoWrapper GetAbsoluteFile()
 		{
-			return new FileInfoWrapper(Rx());
-		}
-
-		public string RN()
-		{
-			return System.IO.Path.GetFileName(path.TrimEnd(o));
+			return new FileInfoWrapper(GetFullPath());
 		}
 
 		public string GetName()
 		{
-			return RN();
-		}
-
-		public string RC()
-		{
-			return System.IO.Path.GetDirectoryName(Rx());
+			return System.IO.Path.GetFileName(path.TrimEnd(DirectorySeparatorChar));
 		}
 
 		public string GetParent()
 		{
-			return RC();
-		}
-
-		public bool fi()
-		{
-			return System.IO.Path.IsPathRooted(path);
+			return System.IO.Path.GetDirectoryName(GetFullPath());
 		}
 
 		public bool IsRooted()
 		{
-			return fi();
+			return System.IO.Path.IsPathRooted(path);
 		}
 
 		// Tests
 
-		public bool Re()
+		public bool Exists()
 		{
 			return File.Exists(path) || Directory.Exists(path);
 		}
 
-		public bool Exists()
-		{
-			return Re();
-		}
-
-		public bool RV()
+		public bool IsDirectory()
 		{
 			return Directory.Exists(path);
 		}
 
-		public bool IsDirectory()
-		{
-			return RV();
-		}
-
-		public bool RZ()
+		public bool IsFile()
 		{
 			return File.Exists(path);
 		}
 
-		public bool IsFile()
-		{
-			return RZ();
-		}
-
 		public long R
 		{
-			get { return RZ() ? new FileInfo(path).Length : 0L; }
+			get { return IsFile() ? new FileInfo(path).Length : 0L; }
 		}
 
 		public long Length
@@ -179,18 +134,13 @@ namespace QuadeRix
 		}
 
 		/// <summary>The last write time in milliseconds since 1970-01-01 UTC, or 0 when the file does not exist.</summary>
-		public long Ra()
-		{
-			return Re() ? UnixTime.ToUnixMillis(File.GetLastWriteTime(path).Ticks) : 0L;
-		}
-
 		public long GetLastModified()
 		{
-			return Ra();
+			return Exists() ? UnixTime.ToUnixMillis(File.GetLastWriteTime(path).Ticks) : 0L;
 		}
 
 		/// <summary>Sets the last write time from milliseconds since 1970-01-01 UTC; false when there is no such file.</summary>
-		public bool y(long millis)
+		public bool SetLastModified(long millis)
 		{
 			if (!File.Exists(path) && !Directory.Exists(path))
 			{
@@ -202,15 +152,15 @@ namespace QuadeRix
 
 		// Listing
 
-		public string[] fQ()
+		public string[] List()
 		{
-			return L(null);
+			return List(null);
 		}
 
 		/// <summary>The names in the folder that the filter accepts (all when it is null), or null when this is no folder.</summary>
-		internal string[] L(ICutoffChecker filter)
+		internal string[] List(ICutoffChecker filter)
 		{
-			if (!RV())
+			if (!IsDirectory())
 			{
 				return null;
 			}
@@ -226,11 +176,6 @@ namespace QuadeRix
 			return names.ToArray();
 		}
 
-		internal string[] List(ICutoffChecker filter)
-		{
-			return L(filter);
-		}
-
 		// Changes
 
 		public void Create()
@@ -242,7 +187,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				if (Re())
+				if (Exists())
 				{
 					return false;
 				}
@@ -262,7 +207,7 @@ namespace QuadeRix
 
 		// Makes the folder and its parents; one that exists already is no failure (the file
 		// service's "f" opens make the parent folder of the file they write).
-		public bool fu()
+		public bool MakeDirectories()
 		{
 			try
 			{
@@ -275,19 +220,14 @@ namespace QuadeRix
 			}
 		}
 
-		public bool MakeDirectories()
+		public bool Delete()
 		{
-			return fu();
-		}
-
-		public bool Rg()
-		{
-			if (RV())
+			if (IsDirectory())
 			{
 				Directory.Delete(path);
 				return true;
 			}
-			if (RZ())
+			if (IsFile())
 			{
 				File.Delete(path);
 				return true;
@@ -295,16 +235,11 @@ namespace QuadeRix
 			return false;
 		}
 
-		public bool Delete()
-		{
-			return Rg();
-		}
-
-		public bool q(FileInfoWrapper target)
+		public bool RenameTo(FileInfoWrapper target)
 		{
 			try
 			{
-				if (RV())
+				if (IsDirectory())
 				{
 					Directory.Move(path, target.path);
 				}
@@ -318,11 +253,6 @@ namespace QuadeRix
 			{
 				return false;
 			}
-		}
-
-		public bool RenameTo(FileInfoWrapper target)
-		{
-			return q(target);
 		}
 
 		public override string ToString()

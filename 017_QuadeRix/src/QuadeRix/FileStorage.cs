@@ -38,7 +38,7 @@ namespace QuadeRix
 			// The file's timestamp serves as the value, or -1 when the file does not exist yet.
 			if (FileUtils.FileExists(filePath))
 			{
-				result = new FileInfoWrapper(filePath).Ra();
+				result = new FileInfoWrapper(filePath).GetLastModified();
 			}
 			else
 			{

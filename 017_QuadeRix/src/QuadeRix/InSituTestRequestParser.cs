@@ -460,8 +460,8 @@ namespace QuadeRix
 			foreach (string folder in new string[] { ((Port2)port).GetSendFolder(), ((Port2)port).GetPendingFolder() })
 			{
 				FileInfoWrapper info = new FileInfoWrapper(folder);
-				if (info.Re())
-					foreach (string name in info.fQ())
+				if (info.Exists())
+					foreach (string name in info.List())
 						MoveFileSafely(FileUtils.CombineRelativePath(folder, name), GetPayloadPath(), true);
 			}
 			if (mdnRequested && mdnReceivePlan != null)

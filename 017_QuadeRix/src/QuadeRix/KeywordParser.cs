@@ -553,7 +553,7 @@ namespace QuadeRix
 			{
 				// When the file is missing, a precompiled class named after the resolved app path
 				// is tried before falling back to loading the script file.
-				if (new FileInfoWrapper(state.Names[0]).Re())
+				if (new FileInfoWrapper(state.Names[0]).Exists())
 				{
 					if (RsbUtilities.IsNullOrEmpty(charSet))
 					{

@@ -40,7 +40,7 @@ namespace QuadeRix {
             if (!absent) {
                 // CreateDir throws when the directory cannot be created, so an "f" open fails
                 // before the file is touched if the parent cannot be made.
-                string directory = new FileInfoWrapper(ResolvePath(path)).RC(); CreateDir(directory);
+                string directory = new FileInfoWrapper(ResolvePath(path)).GetParent(); CreateDir(directory);
             }
 
             object opened = FileOpenerBase.OpenFileStream<string>(ResolvePath(path), fileMode, access, share, '̳', 844);
@@ -56,38 +56,38 @@ namespace QuadeRix {
         }
         public void Move(string path, string target){ // Move
             FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path));
-            bool moved = file.q(new FileInfoWrapper(ResolvePath(target)));
+            bool moved = file.RenameTo(new FileInfoWrapper(ResolvePath(target)));
             if (!moved) {
                 throw new RSBException("file:FileService","The specified file could not be moved.");
             }
         }
         public void Delete(string path){ // Delete
             FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path));
-            bool deleted = file.Rg();
+            bool deleted = file.Delete();
             if (!deleted) {
                 throw new RSBException("file:FileService","The specified file could not be deleted.");
             }
         }
         public void CreateDir(string path){ // CreateDir
             FileInfoWrapper directory = new FileInfoWrapper(ResolvePath(path));
-            bool created = directory.fu();
+            bool created = directory.MakeDirectories();
             if (!created) {
                 throw new RSBException("file:FileService","The specified directory could not be created.");
             }
         }
         public string GetFileName(string path) { // GetFileName
             FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path));
-            object name = file.RN();
+            object name = file.GetName();
             return (string)name;
         }
         public long GetLastModified(string path) { // GetLastModified
             FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path));
             long modified;
-            bool exists = file.Re();
+            bool exists = file.Exists();
             if (!exists) {
                 throw new RSBException("file:FileService","The specified file does not exist.");
             }
-            modified = file.Ra();
+            modified = file.GetLastModified();
             return modified;
         }
         public void CopyFile(string path, string target, string options){
@@ -136,7 +136,7 @@ namespace QuadeRix {
         }
         public void MoveFile(string path, string target, string options){
             // Move
-            FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path)), destination = new FileInfoWrapper(ResolvePath(target)); bool moved = file.q(destination);
+            FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path)), destination = new FileInfoWrapper(ResolvePath(target)); bool moved = file.RenameTo(destination);
             if (!moved) {
                 throw new RSBException("file:FileService","The specified file could not be moved.");
             }
@@ -144,7 +144,7 @@ namespace QuadeRix {
         public void DeleteFile(string path, string options){
             // Delete
             FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path));
-            bool deleted = file.Rg();
+            bool deleted = file.Delete();
             if (!deleted) {
                 throw new RSBException("file:FileService","The specified file could not be deleted.");
             }
@@ -153,12 +153,12 @@ namespace QuadeRix {
             // CreateDir
             FileInfoWrapper directory = new FileInfoWrapper(ResolvePath(path));
             // Nothing is done when the directory already exists, so repeated calls succeed.
-            bool missing = !directory.RV();
+            bool missing = !directory.IsDirectory();
             if (missing) {
-                string parent = directory.RC();
+                string parent = directory.GetParent();
                 bool parentExists = false;
                 if (parent != null) {
-                    parentExists = new FileInfoWrapper(parent).Re();
+                    parentExists = new FileInfoWrapper(parent).Exists();
                 }
                 // Without the "f" option, creation is refused unless the parent directory already
                 // exists. With "f", CreateDir is left to build the path.
@@ -176,13 +176,13 @@ namespace QuadeRix {
             // The type must be "file", "dir", "all" or empty. Any other value leaves names null,
             // so the method returns null rather than an empty array.
             if (TextHelper2.Matches<string, string>(type, "file", 193, 246)) {
-                names = directory.L(new WildcardFilter(pattern));
+                names = directory.List(new WildcardFilter(pattern));
             } else {
                 if (TextHelper2.Matches<string, string>(type, "dir", 623, 600)) {
-                    names = directory.L(new PatternFilter(pattern));
+                    names = directory.List(new PatternFilter(pattern));
                 } else {
                     if (TextHelper2.Matches<string, string>(type, "all", 18, 37) || TextHelper2.Matches<string, string>(type, "", 552, 543)) {
-                        names = directory.fQ();
+                        names = directory.List();
                     }
                 }
             }
@@ -199,8 +199,8 @@ namespace QuadeRix {
                     // Each entry reuses the request fields: Address holds the name, Username the
                     // full path, Query, Fragment and Header hold timestamps in sortable "s"
                     // format, and Body holds the attribute flags.
-                    entries[i].EndTicks = file.Ra();
-                    entries[i].Username = file.Rx();
+                    entries[i].EndTicks = file.GetLastModified();
+                    entries[i].Username = file.GetFullPath();
                     FileInfo info = new FileInfo(entries[i].Username);
                     RequestInfo entry = entries[i];
                     DateTime time = Atan2Function.FileTimestamp<FileSystemInfo>(info, 'ʚ', 'ˣ');
@@ -223,13 +223,13 @@ namespace QuadeRix {
                     parts[6] = " IsSystem:";
                     parts[7] = system;
                     entry.Body = MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(parts, 332, 'ď');
-                    if (file.RZ()) {
+                    if (file.IsFile()) {
                         entry.Method = "file";
                         // StartTicks is set only for files. Directory entries keep the default
                         // value.
                         entry.StartTicks = file.R;
                     } else {
-                        if (file.RV()) {
+                        if (file.IsDirectory()) {
                             entry.Method = "dir";
                         } else {
                             entry.Method = "unknown";
@@ -243,15 +243,15 @@ namespace QuadeRix {
             return result;
         }
         public bool FileExists(string path, string options){ // Exists
-            bool exists = new FileInfoWrapper(ResolvePath(path)).Re();
+            bool exists = new FileInfoWrapper(ResolvePath(path)).Exists();
             return exists;
         }
         public string GetFileType(string path, string options) {
             FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path)); string type;
-            if (file.RZ()) {
+            if (file.IsFile()) {
                 type = "file";
             } else {
-                if (file.RV()) {
+                if (file.IsDirectory()) {
                     type = "dir";
                 } else {
                     type = "unknown";
@@ -264,7 +264,7 @@ namespace QuadeRix {
             FileInfoWrapper file = new FileInfoWrapper(ResolvePath(path));
             // Only paths that are files are rewritten. A directory or missing path is returned
             // unchanged.
-            if (file.RZ()) {
+            if (file.IsFile()) {
                 path = MelmeTro.includes.uploadCertModal_rst.GetDirectoryOf<string>(path, 859, 'ͧ');
                 path = RfcConnection2.BuildPath<string>(path, 'ɀ', 622);
             }

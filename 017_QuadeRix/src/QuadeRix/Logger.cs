@@ -58,7 +58,7 @@ namespace QuadeRix {
       // Empty or null messages are never sent, even when the type is "error".
       if (message != null && message.Length > 0) {
         // If we opened a local file, strip off the local file information.
-        if (new FileInfoWrapper(script).Re()) {
+        if (new FileInfoWrapper(script).Exists()) {
           script = RsbUtilities.ResolveAppPath(script);
           script = script.Replace("\\", "/");
           if (script.StartsWith("/")) {

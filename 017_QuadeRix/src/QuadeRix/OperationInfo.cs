@@ -611,7 +611,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			try
 			{
 				FileInfoWrapper xs = new FileInfoWrapper(infoStr);
-				if (xs.Re())
+				if (xs.Exists())
 				{
 					rsbRuntime.Parser.ParseString(infoStr); // this is xml
 					return;

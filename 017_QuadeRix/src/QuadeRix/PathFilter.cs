@@ -19,8 +19,8 @@ namespace QuadeRix
 
 		public bool IsBeforeCutoff(FileInfoWrapper file, string name)
 		{
-			FileInfoWrapper entry = new FileInfoWrapper(file.Rf(), name);
-			return entry.RZ() && RsbUtilities.EqualsInvariant(name, pattern.Value);
+			FileInfoWrapper entry = new FileInfoWrapper(file.GetPath(), name);
+			return entry.IsFile() && RsbUtilities.EqualsInvariant(name, pattern.Value);
 		}
 	}
 }

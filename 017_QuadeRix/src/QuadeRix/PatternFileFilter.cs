@@ -23,8 +23,8 @@ namespace QuadeRix {
         /// "*" matches only an entry literally named "*".
         /// </summary>
         public bool IsBeforeCutoff(FileInfoWrapper file, string name) {
-            FileInfoWrapper entry = new FileInfoWrapper(file.Rf(), name);
-            bool matches = entry.RV() && RsbUtilities.EqualsInvariant(name, this.filter.Value);
+            FileInfoWrapper entry = new FileInfoWrapper(file.GetPath(), name);
+            bool matches = entry.IsDirectory() && RsbUtilities.EqualsInvariant(name, this.filter.Value);
             return matches;
         }
     }

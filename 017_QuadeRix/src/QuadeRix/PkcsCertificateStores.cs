@@ -26,8 +26,8 @@ namespace QuadeRix
 				// the bytes as the PKCS7 blob itself.
 				FileInfoWrapper f = new FileInfoWrapper (DataCodec.DecodeDefault (store));
 
-				if (!f.Re ())
-					throw new ProtocolException (ErrorInvalidParameter, "Could not open file (" + f.RN () + ").");
+				if (!f.Exists ())
+					throw new ProtocolException (ErrorInvalidParameter, "Could not open file (" + f.GetName () + ").");
 
 				ByteBuffer6 ms = new ByteBuffer6 ();
 				byte[] block = new byte[ProviderBase.MaxBufferSize];
@@ -45,7 +45,7 @@ namespace QuadeRix
 				}
 				catch (Exception)
 				{
-					throw new ProtocolException (ErrorAuthFailed, "Could not read file (" + f.RN () + ").");
+					throw new ProtocolException (ErrorAuthFailed, "Could not read file (" + f.GetName () + ").");
 				}
 
 				store = ms.ToArray ();
@@ -187,7 +187,7 @@ namespace QuadeRix
 			{
 				FileInfoWrapper f = new FileInfoWrapper (DataCodec.DecodeDefault (store));
 
-				if (!f.Re ())
+				if (!f.Exists ())
 					return;
 
 				ByteBuffer6 ms = new ByteBuffer6 ();
@@ -204,7 +204,7 @@ namespace QuadeRix
 				}
 				catch (Exception)
 				{
-					throw new ProtocolException (ErrorAuthFailed, "Could not read file (" + f.RN () + ").");
+					throw new ProtocolException (ErrorAuthFailed, "Could not read file (" + f.GetName () + ").");
 				}
 				
 				store = ms.ToArray ();

@@ -81,7 +81,7 @@ namespace QuadeRix {
                 if (profile == null) {
                     profile = new ObjectTable();
                     // A missing or unset config file yields an empty profile rather than an error.
-                    bool unavailable = FileUtils.IsNullOrEmpty(settings.Value) || !new FileInfoWrapper(settings.Value).Re();
+                    bool unavailable = FileUtils.IsNullOrEmpty(settings.Value) || !new FileInfoWrapper(settings.Value).Exists();
                     if (!unavailable) {
                         XmlStreamParser parser = new XmlStreamParser(this, this);
                         parser.SetTreeEnabled(true);

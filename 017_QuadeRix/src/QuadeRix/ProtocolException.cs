@@ -309,7 +309,7 @@ namespace QuadeRix {
          if (SocketSupport.IndexOfChar<System.String>(address, '\0', 948, 1010) >= 0) {
             return false;
          }
-         bool result = new FileInfoWrapper(address).Re();
+         bool result = new FileInfoWrapper(address).Exists();
          return result;
       }
 

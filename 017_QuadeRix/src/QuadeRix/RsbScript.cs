@@ -361,11 +361,11 @@ namespace QuadeRix
 				}
 
 				FileInfoWrapper cacheFileInfo = new FileInfoWrapper(CacheFile);
-				if (cacheFileInfo.Re())
+				if (cacheFileInfo.Exists())
 				{
 					// The cache date comes from the cache file's timestamp value, not from the
 					// rsb:cached_date stored in the file.
-					CachedDate = new System.DateTime(UnixTime.FromUnixMillis(cacheFileInfo.Ra())).ToString("r");
+					CachedDate = new System.DateTime(UnixTime.FromUnixMillis(cacheFileInfo.GetLastModified())).ToString("r");
 
 					try
 					{

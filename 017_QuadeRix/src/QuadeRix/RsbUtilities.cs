@@ -555,7 +555,7 @@ namespace QuadeRix
 
 			try {
 				if (fileService.FileExists(path, "") == false) {
-					if (new FileInfoWrapper(path).fi() == false) {
+					if (new FileInfoWrapper(path).IsRooted() == false) {
 						path = RsbUtilities.ResolveFullPath(context, path);
 					}
 
@@ -1234,7 +1234,7 @@ namespace QuadeRix
 		{
 			UntypedList result = new UntypedList();
 			FileInfoWrapper fileInfo = new FileInfoWrapper(path);
-			string[] names = fileInfo.fQ() as string[];
+			string[] names = fileInfo.List() as string[];
 			if (names != null) {
 				for (int i = 0; i < names.Length; i++)
 				{
@@ -1891,7 +1891,7 @@ namespace QuadeRix
 						context.SetOutput("infoxml", info.BuildInfoXml());
 					}
 					context.SetOutput("url", url);
-					context.SetOutput("mdate", PathAndCryptoSupport.JoinPaths<string, string>("", RsbUtilities.FormatTicksTimestamp(fileInfo.Ra()), 390, 417));
+					context.SetOutput("mdate", PathAndCryptoSupport.JoinPaths<string, string>("", RsbUtilities.FormatTicksTimestamp(fileInfo.GetLastModified()), 390, 417));
 					context.SetOutput("infourl", TransferPump.ReplaceText<string, string, string>(url, "?@", isPhone ? "phoneinfo" : "infoxml", '̙', '̒'));
 					context.SetOutput("filename", RsbUtilities.MapVirtualPath(path));
 					if (TextHelper2.Matches<string, string>(info.Title, "", 283, 300) == false)
@@ -1900,7 +1900,7 @@ namespace QuadeRix
 					}
 					else
 					{
-						context.SetOutput("rss:title", fileInfo.RN());
+						context.SetOutput("rss:title", fileInfo.GetName());
 					}
 
 					if (hasParameters == true)

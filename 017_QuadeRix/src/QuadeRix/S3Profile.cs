@@ -472,9 +472,9 @@ public class CreateTestFiles : RSBOperation
 				FileUtils.WriteText(context, content as string, (string)destination, false);
 				object sourceInfo = new FileInfoWrapper(((string[])files)[index]);
 				object destinationInfo = new FileInfoWrapper((string)destination);
-				(destinationInfo as FileInfoWrapper).y((sourceInfo as FileInfoWrapper).Ra());
-				context.SetOutput("sourcefile", (sourceInfo as FileInfoWrapper).Rf());
-				context.SetOutput("destinationfile", (destinationInfo as FileInfoWrapper).Rf());
+				(destinationInfo as FileInfoWrapper).SetLastModified((sourceInfo as FileInfoWrapper).GetLastModified());
+				context.SetOutput("sourcefile", (sourceInfo as FileInfoWrapper).GetPath());
+				context.SetOutput("destinationfile", (destinationInfo as FileInfoWrapper).GetPath());
 				context.PushItem();
 			}
 		}

@@ -79,7 +79,7 @@ namespace QuadeRix
 				// file share a session; sink URLs are kept as given.
 				if (path != null && path.IndexOf(SinkPrefix) != 0)
 				{
-					path = new FileInfoWrapper(logUrl).Rf();
+					path = new FileInfoWrapper(logUrl).GetPath();
 				}
 
 				if (path != null && path.Length > 0)
@@ -126,7 +126,7 @@ namespace QuadeRix
 				string path = logUrl;
 				if (path != null && path.IndexOf(SinkPrefix) != 0)
 				{
-					path = new FileInfoWrapper(logUrl).Rf();
+					path = new FileInfoWrapper(logUrl).GetPath();
 				}
 
 				if (path != null && path.Length > 0)

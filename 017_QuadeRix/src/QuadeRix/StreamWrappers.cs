@@ -97,7 +97,7 @@ namespace QuadeRix
 		}
 		internal DataFile(FileInfoWrapper part, String mode)
 		{
-			this.Construct(part.Rx(), mode);
+			this.Construct(part.GetFullPath(), mode);
 		}
 		internal DataFile(String name,String mode)
 		{

@@ -268,7 +268,7 @@ namespace QuadeRix
                     return (long)this.defaultSize;
             }
             
-            if(new FileInfoWrapper(this.path).Re())
+            if(new FileInfoWrapper(this.path).Exists())
             {
                     return (long)new FileInfoWrapper(this.path).R;
             }

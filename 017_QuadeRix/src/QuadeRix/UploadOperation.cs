@@ -72,14 +72,14 @@ namespace QuadeRix {
 					UntypedList files = new UntypedList();
 					FileInfoWrapper source = new FileInfoWrapper(localPath);
 					bool singleFile = false;
-					if (source.Re())
+					if (source.Exists())
 					{
-						if (source.RZ())
+						if (source.IsFile())
 						{
-							files.Add(source.Rf());
+							files.Add(source.GetPath());
 							singleFile = true;
 						}
-						else if (source.RV())
+						else if (source.IsDirectory())
 						{
 							files = SplitPaths(localPath, recurse) as UntypedList;
 						}
@@ -387,9 +387,9 @@ namespace QuadeRix {
 		private static bool IsFileStable(string path, int seconds)
 		{
 			FileInfoWrapper info = new FileInfoWrapper(path);
-			if (info.Re() && info.RZ())
+			if (info.Exists() && info.IsFile())
 			{
-				DateTime ready = FileUtils.AddSeconds(new DateTime(UnixTime.FromUnixMillis(info.Ra())), seconds);
+				DateTime ready = FileUtils.AddSeconds(new DateTime(UnixTime.FromUnixMillis(info.GetLastModified())), seconds);
 				if (ready.CompareTo(FileUtils.GetUtcNow()) <= 0)
 				{
 					return true;
@@ -418,15 +418,15 @@ namespace QuadeRix {
 					return false;
 				}
 				FileInfoWrapper info = new FileInfoWrapper(path);
-				if (info.Re() && info.RZ())
+				if (info.Exists() && info.IsFile())
 				{
-					DateTime nextAttempt = FileUtils.AddSeconds(new DateTime(UnixTime.FromUnixMillis(info.Ra())), intervalSeconds);
+					DateTime nextAttempt = FileUtils.AddSeconds(new DateTime(UnixTime.FromUnixMillis(info.GetLastModified())), intervalSeconds);
 					if (nextAttempt.CompareTo(FileUtils.GetUtcNow()) <= 0)
 					{
 						DateTime now = FileUtils.GetUtcNow();
 						// Resets the modified time to now, so the next retry waits a full interval
 						// from this attempt.
-						info.y(UnixTime.ToUnixMillis(now.Ticks));
+						info.SetLastModified(UnixTime.ToUnixMillis(now.Ticks));
 						return true;
 					}
 				}

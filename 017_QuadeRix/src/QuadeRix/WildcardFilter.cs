@@ -19,10 +19,10 @@ namespace QuadeRix {
 
         public bool IsBeforeCutoff(FileInfoWrapper directory, string name) // Accept
         {
-            FileInfoWrapper file = new FileInfoWrapper(directory.Rf(), name);
+            FileInfoWrapper file = new FileInfoWrapper(directory.GetPath(), name);
             // The name is compared to the pattern as a whole string. With the default "*", only an
             // entry literally named "*" would match.
-            bool accepted = file.RZ() && RsbUtilities.EqualsInvariant(name, pattern);
+            bool accepted = file.IsFile() && RsbUtilities.EqualsInvariant(name, pattern);
             return accepted;
         }
     }

@@ -160,9 +160,9 @@ namespace QuadeRix
 
     public bool IsBeforeCutoff(FileInfoWrapper file, string name)
     {
-      FileInfoWrapper info = new FileInfoWrapper(file.Rf(), name);
+      FileInfoWrapper info = new FileInfoWrapper(file.GetPath(), name);
       // Both the wrapper check RV and a name comparison with the pattern must pass.
-      return info.RV() && RsbUtilities.EqualsInvariant(name, this.pattern.Value);
+      return info.IsDirectory() && RsbUtilities.EqualsInvariant(name, this.pattern.Value);
     }
 
     /// <summary>

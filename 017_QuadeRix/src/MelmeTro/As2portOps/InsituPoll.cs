@@ -41,7 +41,7 @@ namespace MelmeTro.As2portOps
             string[] processedFiles = null;
             string[] requestFiles = null;
             FileInfoWrapper requestFolder = new FileInfoWrapper(this.GetRequestPath());
-            requestFiles = requestFolder.L(new TemplateMatcher(".xml"));
+            requestFiles = requestFolder.List(new TemplateMatcher(".xml"));
             try
             {
                 // A missing or unreadable record file leaves processedFiles null, which makes
@@ -287,7 +287,7 @@ namespace MelmeTro.As2portOps
                     condition = (TextCodec.EqualsIgnoreCase(payloadName, "dgi200MB.dat") || TextCodec.EqualsIgnoreCase(payloadName, "dgi512MB.dat") || TextCodec.EqualsIgnoreCase(payloadName, "dgi1GB.dat"));
                     if (condition)
                     {
-                        request.CopyFile(payloadFile, FileUtils.CombineRelativePath(sendFolder, new FileInfoWrapper(request.GetOutputFileName()).RN()));
+                        request.CopyFile(payloadFile, FileUtils.CombineRelativePath(sendFolder, new FileInfoWrapper(request.GetOutputFileName()).GetName()));
                     }
                     else
                     {
@@ -320,7 +320,7 @@ namespace MelmeTro.As2portOps
                 string oldPath = this.GetOldPath();
                 FileUtils.EnsureDirectory(oldPath);
                 FileInfoWrapper requestFolder = new FileInfoWrapper(requestPath);
-                string[] killFiles = requestFolder.L(new TemplateMatcher(".kill"));
+                string[] killFiles = requestFolder.List(new TemplateMatcher(".kill"));
                 for (int index = 0; index < killFiles.Length; index++)
                 {
                     // The .kill file names the test request by sharing its base name with the .xml
@@ -342,7 +342,7 @@ namespace MelmeTro.As2portOps
                         string sendFolder = ((Port2)port).GetSendFolder();
                         string pendingFolder = ((Port2)port).GetPendingFolder();
                         FileInfoWrapper sendInfo = new FileInfoWrapper(sendFolder);
-                        string[] sendFiles = sendInfo.fQ();
+                        string[] sendFiles = sendInfo.List();
                         for (int fileIndex = 0; fileIndex < sendFiles.Length; fileIndex++)
                         {
                             FileUtils.CopyFileIfNewer(FileUtils.CombineRelativePath(sendFolder, sendFiles[fileIndex]), this.GetPayloadPath());
@@ -350,10 +350,10 @@ namespace MelmeTro.As2portOps
                         FileInfoWrapper pendingInfo = new FileInfoWrapper(pendingFolder);
                         // The pending folder may not exist, unlike the send folder, which is
                         // listed unconditionally.
-                        condition = pendingInfo.Re();
+                        condition = pendingInfo.Exists();
                         if (condition)
                         {
-                            string[] pendingFiles = pendingInfo.fQ();
+                            string[] pendingFiles = pendingInfo.List();
                             for (int fileIndex = 0; fileIndex < pendingFiles.Length; fileIndex++)
                             {
                                 FileUtils.CopyFileIfNewer(FileUtils.CombineRelativePath(pendingFolder, pendingFiles[fileIndex]), this.GetPayloadPath());

@@ -105,7 +105,7 @@ namespace MelmeTro.As2portOps
 				pendingInfo = new FileInfoWrapper(FileUtils.CombineRelativePath(port.GetPendingInfoFolder(), mdnMessageId));
 				// An MDN is accepted only if a pending-info file exists for its message id;
 				// anything else fails with error 901.
-				if(!pendingInfo.Re())
+				if(!pendingInfo.Exists())
 				{
 					SelectedIndex = 901;
 					throw As2Helper.CreateException("receivemdn", "The MDN received for the message Id " + receiveHandler.GetMessageId() + " was not expected");
@@ -172,7 +172,7 @@ namespace MelmeTro.As2portOps
 					response.Flush();
 					// The pending-info marker is removed only after the reply is sent, so a
 					// repeated MDN for the same id is rejected as unexpected (901).
-					pendingInfo.Rg();
+					pendingInfo.Delete();
 				}
 			}
 			catch (System.Exception ex)

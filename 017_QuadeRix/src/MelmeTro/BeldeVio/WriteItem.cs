@@ -15,7 +15,7 @@ namespace MelmeTro.BeldeVio {
             // A file that already exists is rejected only when overwrite parses as false.
             bool overwrite = ReadOnlyItemException.ParseBool<string>(context.GetInput("overwrite"), 360, 304);
             FileInfoWrapper info = new FileInfoWrapper(file);
-            if (info.Re() && !overwrite) {
+            if (info.Exists() && !overwrite) {
                 throw new RSBException("mirorel:write", "File exists and overwrite is set to false.");
             }
             ContentWriter content = ContentWriter.b(context);

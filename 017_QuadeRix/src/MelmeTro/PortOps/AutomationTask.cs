@@ -117,7 +117,7 @@ namespace MelmeTro.PortOps
             for (int j = 0; j < paths.CountItems(); j++)
             {
                 var dir = paths.PeekAt(j);
-                var files = new FileInfoWrapper(dir as string).L(aa);
+                var files = new FileInfoWrapper(dir as string).List(aa);
                 if (files == null) continue;
 
                 var td = FileUtils.CombineRelativePath(archdir, FileUtils.GetPathName(dir as string));
@@ -137,7 +137,7 @@ namespace MelmeTro.PortOps
             for (int j = 0; j < paths.CountItems(); j++)
             {
                 var dir = paths.PeekAt(j);                
-                var files = new FileInfoWrapper(dir as string).L(aa);
+                var files = new FileInfoWrapper(dir as string).List(aa);
                 if (files == null) continue;
 
                 for (int i = 0; i < files.Length; i++)
@@ -177,7 +177,7 @@ namespace MelmeTro.PortOps
 
             public bool IsBeforeCutoff(FileInfoWrapper dps, string path)
             {
-                var fi = UnixTime.FromUnixMillis((new FileInfoWrapper(dps.Rf(), path)).Ra());
+                var fi = UnixTime.FromUnixMillis((new FileInfoWrapper(dps.GetPath(), path)).GetLastModified());
 
                 // An entry stamped exactly at the cutoff still counts as old; only strictly later
                 // ones are kept.

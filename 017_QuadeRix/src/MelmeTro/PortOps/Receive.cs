@@ -118,7 +118,7 @@ namespace MelmeTro.PortOps {
 		// ---------------------------------------------
 		private static string SaveBodyToTempFile(QuadeRix.MimeMessage3 file)
 		{
-			QuadeRix.FileInfoWrapper d = QuadeRix.FileInfoWrapper.w("MelmeTro", null);
+			QuadeRix.FileInfoWrapper d = QuadeRix.FileInfoWrapper.CreateTempFile("MelmeTro", null);
 			Stream b = file.GetBodyStream() as Stream;
 
 			using (Stream buffer = new QuadeRix.BufferedStream(new QuadeRix.ArchiveWriter2(d, false)))
@@ -144,7 +144,7 @@ namespace MelmeTro.PortOps {
 				}
 			}
 
-			return (string)d.Rf();
+			return (string)d.GetPath();
 		}
 
 		private string messageSavePath = null;

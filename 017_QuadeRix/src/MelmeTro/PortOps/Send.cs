@@ -178,7 +178,7 @@ namespace MelmeTro.PortOps
 
 		private static string SaveBodyToTempFile(QuadeRix.MimeMessage3 message)
 		{
-			QuadeRix.FileInfoWrapper tempFile = QuadeRix.FileInfoWrapper.w("MelmeTro", null);
+			QuadeRix.FileInfoWrapper tempFile = QuadeRix.FileInfoWrapper.CreateTempFile("MelmeTro", null);
 			Stream body = message.GetBodyStream() as Stream;
 
 			using (Stream buffer = new QuadeRix.BufferedStream(new QuadeRix.ArchiveWriter2(tempFile, false)))
@@ -204,7 +204,7 @@ namespace MelmeTro.PortOps
 				}
 			}
 
-			return (string)tempFile.Rf();
+			return (string)tempFile.GetPath();
 		}
 		
 		private string messageSavePath = null;

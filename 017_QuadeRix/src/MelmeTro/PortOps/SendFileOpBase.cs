@@ -50,7 +50,7 @@ namespace MelmeTro.PortOps
 				fileName = portInfo.GetSendFolder();
 			}
 			else
-				if (!new FileInfoWrapper((string)fileName).fi())
+				if (!new FileInfoWrapper((string)fileName).IsRooted())
 				{
 					object inputName = fileName;
 					// A relative name is joined to the port folder and must stay inside it, so a

@@ -238,7 +238,7 @@ namespace MelmeTro.ScriptportOps
 		/// </summary>
 		private string CopyToTempFile(MimeMessage3 rc)
 		{
-            object TMP1   = FileInfoWrapper.w("MelmeTro", null);
+            object TMP1   = FileInfoWrapper.CreateTempFile("MelmeTro", null);
             object data  = rc.GetBodyStream();
             System.IDisposable output  = new QuadeRix.BufferedStream(new ArchiveWriter2(TMP1 as FileInfoWrapper, false));
             byte[]   buffer;
@@ -267,7 +267,7 @@ namespace MelmeTro.ScriptportOps
                 }
             }
             
-			return ((FileInfoWrapper)TMP1).Rf() as string;
+			return ((FileInfoWrapper)TMP1).GetPath() as string;
 		}
 		
 		/// <summary>

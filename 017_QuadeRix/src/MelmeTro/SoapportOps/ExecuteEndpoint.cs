@@ -16,7 +16,7 @@ namespace MelmeTro.SoapportOps
         {
             // Stops silently when the public folder check fails rather than raising an error.
             var ctx = EndpointPaths.GetPublicRoot(context);
-            if (!ctx.Re())
+            if (!ctx.Exists())
             {
                 return;
             }
@@ -30,7 +30,7 @@ namespace MelmeTro.SoapportOps
 
             // The endpoint name is already sanitized, so it cannot climb out of the public folder
             // through separators.
-            var epname = FileUtils.CombineRelativePath(ctx.Rf(), session as string + ".rsb");
+            var epname = FileUtils.CombineRelativePath(ctx.GetPath(), session as string + ".rsb");
             if (!FileUtils.FileExists(epname))
             {
                 throw new RSBException("ExecuteEndpoint", "The Soap endpoint [" + session + "] does not exist.");

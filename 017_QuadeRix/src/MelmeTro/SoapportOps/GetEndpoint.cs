@@ -19,13 +19,13 @@ namespace MelmeTro.SoapportOps
         public void Exec(RSBContext context)
         {
             var ctx = EndpointPaths.GetPublicRoot(context);
-            if (!ctx.Re())
+            if (!ctx.Exists())
             {
                 return;
             }
 
             // Sanitizing the name keeps the read inside the public folder.
-            var epname = FileUtils.CombineRelativePath(ctx.Rf(), EndpointPaths.SanitizePath(context.GetInput("Name")) + ".rsb");
+            var epname = FileUtils.CombineRelativePath(ctx.GetPath(), EndpointPaths.SanitizePath(context.GetInput("Name")) + ".rsb");
             if (!FileUtils.FileExists(epname))
             {
                 return;

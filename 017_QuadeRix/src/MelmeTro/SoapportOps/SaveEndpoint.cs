@@ -29,8 +29,8 @@ namespace MelmeTro.SoapportOps
                 throw new RSBException("SaveEndpoint", "The endpoint name should not be Receive or ReceiveMDN.");
             }
 
-            FileUtils.EnsureDirectory((ctx as FileInfoWrapper).Rf());
-            var file = FileUtils.CombineRelativePath(ctx.Rf(), name as string + ".rsb");
+            FileUtils.EnsureDirectory((ctx as FileInfoWrapper).GetPath());
+            var file = FileUtils.CombineRelativePath(ctx.GetPath(), name as string + ".rsb");
             // Without Overwrite an existing script is kept and its current content returned, so
             // callers can detect the clash.
             if (FileUtils.FileExists(file) && !FileUtils.ParseBool(context.GetInput("Overwrite"), false))

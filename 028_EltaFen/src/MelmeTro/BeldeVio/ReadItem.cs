@@ -28,7 +28,7 @@ namespace MelmeTro.BeldeVio
             }
 
             FileInfoWrapper file = new FileInfoWrapper(filepath);
-            if (!file.Re())
+            if (!file.Exists())
             {
                 throw new RSBException("rsb:read", "Unable to find the file specified.");
             }
