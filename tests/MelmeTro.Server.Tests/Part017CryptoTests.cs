@@ -13,21 +13,21 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void BigNumberRsaKnownAnswerAsRsaOaepProviderComputesIt()
         {
-            BigNumber p = BigNumber.o(61), q = BigNumber.o(53), e = BigNumber.o(17);
-            BigNumber n = p.v(q);
-            BigNumber pMinusOne = p.n(BigNumber.D), qMinusOne = q.n(BigNumber.D);
-            BigNumber d = e.L(pMinusOne.v(qMinusOne));
+            BigNumber p = BigNumber.ValueOf(61), q = BigNumber.ValueOf(53), e = BigNumber.ValueOf(17);
+            BigNumber n = p.Multiply(q);
+            BigNumber pMinusOne = p.Subtract(BigNumber.One), qMinusOne = q.Subtract(BigNumber.One);
+            BigNumber d = e.ModInverse(pMinusOne.Multiply(qMinusOne));
             Assert.Equal("2753", d.ToString());
 
-            BigNumber cipher = BigNumber.o(65).Y(e, n);
+            BigNumber cipher = BigNumber.ValueOf(65).ModPow(e, n);
             Assert.Equal("2790", cipher.ToString());
 
             // The CRT private operation of RsaOaepProvider.PrivateKeyOperation.
-            BigNumber resultP = cipher.Y(e.L(pMinusOne), p);
-            BigNumber resultQ = cipher.Y(e.L(qMinusOne), q);
-            BigNumber factor = resultP.n(resultQ).v(q.L(p)).q(p);
-            Assert.Equal("65", resultQ.R(q.v(factor)).ToString());
-            Assert.Equal(12, n.v());
+            BigNumber resultP = cipher.ModPow(e.ModInverse(pMinusOne), p);
+            BigNumber resultQ = cipher.ModPow(e.ModInverse(qMinusOne), q);
+            BigNumber factor = resultP.Subtract(resultQ).Multiply(q.ModInverse(p)).Mod(p);
+            Assert.Equal("65", resultQ.Add(q.Multiply(factor)).ToString());
+            Assert.Equal(12, n.BitLength());
         }
 
         // A subject alternative name list of a directoryName (form 4) and a dNSName "a.b".
@@ -50,7 +50,7 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(new byte[] { 0x0A, 0xE6 }, new BigIntegerValue(1, new byte[] { 65 }).c(e, n).A());
             Assert.Equal(-1, e.wN(n));
             BigNumber asBigNumber = e;
-            Assert.Equal(BigNumber.o(17), asBigNumber);
+            Assert.Equal(BigNumber.ValueOf(17), asBigNumber);
         }
 
         // A key imported without DP and DQ, then signing a SHA-512 hash: the exported CRT
@@ -105,25 +105,25 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void MultiWordModPowAndPrimalityOfMersenne127()
         {
-            BigNumber m127 = BigNumber.o(2).w(127).n(BigNumber.D);
+            BigNumber m127 = BigNumber.ValueOf(2).Pow(127).Subtract(BigNumber.One);
             Assert.Equal("170141183460469231731687303715884105727", m127.ToString());
-            Assert.Equal("7fffffffffffffffffffffffffffffff", m127.ds(16));
-            Assert.Equal(BigNumber.D, new BigNumber("123456789123456789", 10).Y(m127.n(BigNumber.D), m127));
-            Assert.True(m127.da(20));
-            Assert.False(m127.R(BigNumber.o(2)).da(20));
-            Assert.Equal(BigNumber.o(3), m127.R(BigNumber.o(2)).x(BigNumber.o(3)));
+            Assert.Equal("7fffffffffffffffffffffffffffffff", m127.ToString(16));
+            Assert.Equal(BigNumber.One, new BigNumber("123456789123456789", 10).ModPow(m127.Subtract(BigNumber.One), m127));
+            Assert.True(m127.IsProbablePrime(20));
+            Assert.False(m127.Add(BigNumber.ValueOf(2)).IsProbablePrime(20));
+            Assert.Equal(BigNumber.ValueOf(3), m127.Add(BigNumber.ValueOf(2)).Gcd(BigNumber.ValueOf(3)));
         }
 
         [Fact]
         public void ByteFormsFollowAsn1IntegerRules()
         {
             // Sign and magnitude: 0x80 needs a leading zero byte to stay positive.
-            Assert.Equal(new byte[] { 0x00, 0x80 }, new BigNumber(1, new byte[] { 0x80 }).b());
+            Assert.Equal(new byte[] { 0x00, 0x80 }, new BigNumber(1, new byte[] { 0x80 }).ToByteArray());
             // Two's complement: 0xFF is -1, and a negative exponent raises the inverse.
             Assert.Equal("-1", new BigNumber(new byte[] { 0xFF }).ToString());
-            Assert.Equal("3", BigNumber.o(5).Y(new BigNumber(new byte[] { 0xFF }), BigNumber.o(7)).ToString());
+            Assert.Equal("3", BigNumber.ValueOf(5).ModPow(new BigNumber(new byte[] { 0xFF }), BigNumber.ValueOf(7)).ToString());
             Assert.Equal("255", new BigNumber("ff", 16).ToString());
-            Assert.Throws<ArithmeticException>(() => BigNumber.o(6).L(BigNumber.o(9)));
+            Assert.Throws<ArithmeticException>(() => BigNumber.ValueOf(6).ModInverse(BigNumber.ValueOf(9)));
             Assert.Throws<FormatException>(() => new BigNumber("12x4"));
         }
 

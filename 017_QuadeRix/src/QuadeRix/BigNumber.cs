@@ -9,10 +9,10 @@ namespace QuadeRix
 	internal sealed class BigNumber
 	{
 		/// <summary>Zero.</summary>
-		internal static readonly BigNumber awg = new BigNumber(Numeric.Zero);
+		internal static readonly BigNumber Zero = new BigNumber(Numeric.Zero);
 
 		/// <summary>One.</summary>
-		internal static readonly BigNumber D = new BigNumber(Numeric.One);
+		internal static readonly BigNumber One = new BigNumber(Numeric.One);
 
 		private readonly Numeric value;
 
@@ -54,120 +54,105 @@ namespace QuadeRix
 		}
 
 		/// <summary>ValueOf.</summary>
-		internal static BigNumber o(long value)
+		internal static BigNumber ValueOf(long value)
 		{
 			return new BigNumber(new Numeric(value));
 		}
 
 		/// <summary>Add.</summary>
-		internal BigNumber R(BigNumber other)
+		internal BigNumber Add(BigNumber other)
 		{
 			return new BigNumber(this.value + other.value);
 		}
 
 		/// <summary>Subtract.</summary>
-		internal BigNumber n(BigNumber other)
+		internal BigNumber Subtract(BigNumber other)
 		{
 			return new BigNumber(this.value - other.value);
 		}
 
 		/// <summary>Multiply.</summary>
-		internal BigNumber v(BigNumber other)
+		internal BigNumber Multiply(BigNumber other)
 		{
 			return new BigNumber(this.value * other.value);
 		}
 
 		/// <summary>Mod: the least non-negative residue.</summary>
-		internal BigNumber q(BigNumber modulus)
+		internal BigNumber Mod(BigNumber modulus)
 		{
 			return new BigNumber(BigIntegerMath.Mod(this.value, modulus.value));
 		}
 
 		/// <summary>ModPow.</summary>
-		internal BigNumber Y(BigNumber exponent, BigNumber modulus)
+		internal BigNumber ModPow(BigNumber exponent, BigNumber modulus)
 		{
 			return new BigNumber(BigIntegerMath.ModPow(this.value, exponent.value, modulus.value));
 		}
 
 		/// <summary>ModInverse.</summary>
-		internal BigNumber L(BigNumber modulus)
+		internal BigNumber ModInverse(BigNumber modulus)
 		{
 			return new BigNumber(BigIntegerMath.ModInverse(this.value, modulus.value));
 		}
 
-		internal BigNumber ModInverse(BigNumber modulus)
-		{
-			return L(modulus);
-		}
-
 		/// <summary>Pow.</summary>
-		internal BigNumber w(int exponent)
+		internal BigNumber Pow(int exponent)
 		{
 			return new BigNumber(Numeric.Pow(this.value, exponent));
 		}
 
 		/// <summary>ShiftLeft.</summary>
-		internal BigNumber P(int bits)
+		internal BigNumber ShiftLeft(int bits)
 		{
 			return new BigNumber(this.value << bits);
 		}
 
 		/// <summary>Gcd.</summary>
-		internal BigNumber x(BigNumber other)
+		internal BigNumber Gcd(BigNumber other)
 		{
 			return new BigNumber(Numeric.GreatestCommonDivisor(this.value, other.value));
 		}
 
 		/// <summary>IntValue: the low 32 bits.</summary>
-		internal int x()
+		internal int IntValue()
 		{
 			return unchecked((int)(uint)(this.value & uint.MaxValue));
 		}
 
 		/// <summary>BitLength, without the sign bit.</summary>
-		internal int v()
+		internal int BitLength()
 		{
 			return BigIntegerMath.BitLength(this.value);
 		}
 
-		internal int BitLength()
-		{
-			return v();
-		}
-
 		/// <summary>CompareTo: -1, 0 or 1.</summary>
-		internal int dh(BigNumber other)
+		internal int CompareTo(BigNumber other)
 		{
 			return this.value.CompareTo(other.value);
 		}
 
 		/// <summary>TestBit.</summary>
-		internal bool dR(int bit)
+		internal bool TestBit(int bit)
 		{
 			return !((this.value >> bit) & Numeric.One).IsZero;
 		}
 
 		/// <summary>IsProbablePrime.</summary>
-		internal bool da(int certainty)
+		internal bool IsProbablePrime(int certainty)
 		{
 			return BigIntegerMath.IsProbablePrime(this.value, certainty, new Random());
 		}
 
 		/// <summary>ToString in a radix.</summary>
-		internal string ds(int radix)
+		internal string ToString(int radix)
 		{
 			return BigIntegerMath.ToString(this.value, radix);
 		}
 
 		/// <summary>ToByteArray: big-endian two's complement.</summary>
-		internal byte[] b()
+		internal byte[] ToByteArray()
 		{
 			return BigIntegerMath.ToTwosComplement(this.value);
-		}
-
-		public byte[] ToByteArray()
-		{
-			return b();
 		}
 
 		internal Numeric ToNumeric()

@@ -22,10 +22,10 @@ namespace QuadeRix
 		/// <summary>The next candidate, or null once past high.</summary>
 		internal BigNumber g()
 		{
-			while (this.next.dh(this.high) <= 0)
+			while (this.next.CompareTo(this.high) <= 0)
 			{
 				BigNumber candidate = this.next;
-				this.next = this.next.R(this.step);
+				this.next = this.next.Add(this.step);
 				if (!HasSmallFactor(candidate))
 				{
 					return candidate;
@@ -38,8 +38,8 @@ namespace QuadeRix
 		{
 			foreach (int prime in smallPrimes)
 			{
-				BigNumber divisor = BigNumber.o(prime);
-				if (value.dh(divisor) > 0 && value.q(divisor).Equals(BigNumber.awg))
+				BigNumber divisor = BigNumber.ValueOf(prime);
+				if (value.CompareTo(divisor) > 0 && value.Mod(divisor).Equals(BigNumber.Zero))
 				{
 					return true;
 				}

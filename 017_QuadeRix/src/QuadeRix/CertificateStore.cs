@@ -713,8 +713,8 @@ internal sealed class CertificateStore: SessionBase
 					RsaKeyExporter.ExportRsaParameters<System.Security.Cryptography.RSA>(
 					rsa, false, 'ɮ', 596);
 				RsaPublicKeyParser publicKey = new RsaPublicKeyParser();
-				publicKey.Modulus.i = new BigNumber(1, rsaParameters.Modulus).b();
-				publicKey.Exponent.i = new BigNumber(1, rsaParameters.Exponent).b();
+				publicKey.Modulus.i = new BigNumber(1, rsaParameters.Modulus).ToByteArray();
+				publicKey.Exponent.i = new BigNumber(1, rsaParameters.Exponent).ToByteArray();
 				byte[] encodedKey = (byte[])publicKey.Encode();
 				byte[] keyBits = new byte[encodedKey.Length + 1];
 				ArrayCopier.o<System.Array, System.Array>(encodedKey, 0, keyBits, 1, encodedKey.Length, 657, '˴'

@@ -360,8 +360,8 @@ namespace QuadeRix
 					// The serial is read as an unsigned value so leading zero bytes or a sign byte
 					// do not affect the comparison. The hex form is padded to an even length for
 					// reporting, e.g. "ABC" becomes "0ABC".
-					byte[] ks = new BigNumber(1, serialBytes).b();
-					string ksHexStr = new BigNumber(1, serialBytes).ds(16).Trim();
+					byte[] ks = new BigNumber(1, serialBytes).ToByteArray();
+					string ksHexStr = new BigNumber(1, serialBytes).ToString(16).Trim();
 					if (ksHexStr.Length % 2 == 1)
 					{
 						ksHexStr = "0" + ksHexStr;
@@ -372,7 +372,7 @@ namespace QuadeRix
 					bool foundSerial = false;
 					bool foundRecipient = false;
 
-					if (serialNumber != null && ByteArraysEqual(ks, serialNumber.b()))
+					if (serialNumber != null && ByteArraysEqual(ks, serialNumber.ToByteArray()))
 					{
 						foundSerial = true;
 						foundRecipient = MatchIssuerName(issuerName, info.SignedAlgorithm, OidNameMap, arr);
@@ -390,7 +390,7 @@ namespace QuadeRix
 							if (!String.IsNullOrEmpty(recInfoSerial))
 							{
 								serialNumber = new BigNumber(recInfoSerial, 16);
-								if (ByteArraysEqual(ks, serialNumber.b()))
+								if (ByteArraysEqual(ks, serialNumber.ToByteArray()))
 								{
 									foundSerial = true;
 									recipientIndex = index;

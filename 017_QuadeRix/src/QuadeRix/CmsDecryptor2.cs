@@ -102,7 +102,7 @@ namespace QuadeRix
                     for (int i = 0; i < envelope.EncryptedAttributes.GetChildCount(); i++)
                     {
                         byte[] array = ((SignedInfoCodec)envelope.EncryptedAttributes.GetChild(i)).SignedAlgorithm.l.i;
-                        string asString = EnumParser.TrimText<string>(new BigNumber(1, array).ds(16), 680, 673);
+                        string asString = EnumParser.TrimText<string>(new BigNumber(1, array).ToString(16), 680, 673);
                         // Hex from the serial's big integer has no leading zero, so an odd-length
                         // string gets one prepended to keep whole byte pairs; for example a serial
                         // of 0x0ABC gives "ABC", reported as "0ABC".

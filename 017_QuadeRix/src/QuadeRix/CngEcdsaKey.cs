@@ -352,7 +352,7 @@ namespace QuadeRix
 
 		public override void ImportParameters(HashFinalizer z)
 		{
-			bool flag = z.q == null || new BigNumber(1, z.q).x() == 0 || z.D == null || new BigNumber(1, z.D).x() == 0;
+			bool flag = z.q == null || new BigNumber(1, z.q).IntValue() == 0 || z.D == null || new BigNumber(1, z.D).IntValue() == 0;
 			if (flag)
 			{
 				throw new CryptographicException("Specified ECC parameters are invalid.");

@@ -508,7 +508,7 @@ namespace QuadeRix
 
 		public static byte[] ToUnsignedBytes(BigNumber Value)
 		{
-			return CryptoHelper.StripLeadingZero(Value.b());
+			return CryptoHelper.StripLeadingZero(Value.ToByteArray());
 		}
 
 		/// <summary>
@@ -529,7 +529,7 @@ namespace QuadeRix
 
 		public static byte[] ToSignedBytes(BigNumber Value)
 		{
-			return CryptoHelper.AddLeadingZero(Value.b());
+			return CryptoHelper.AddLeadingZero(Value.ToByteArray());
 		}
 
 		/// <summary>
@@ -728,23 +728,23 @@ namespace QuadeRix
 		/// </summary>
 		private static BigNumber FindCandidate(BigNumber aLow, BigNumber aHigh, BigNumber aBase, BigNumber aModulus)
 		{
-			BigNumber remainder = aBase.x(aModulus);
-			BigNumber two = BigNumber.o(2L);
+			BigNumber remainder = aBase.Gcd(aModulus);
+			BigNumber two = BigNumber.ValueOf(2L);
 			// A nonzero remainder is accepted directly when it lies within [aLow, aHigh].
-			if (!object.Equals(remainder, BigNumber.D))
+			if (!object.Equals(remainder, BigNumber.One))
 			{
-				if (aLow.dh(remainder) > 0 || remainder.dh(aHigh) > 0)
+				if (aLow.CompareTo(remainder) > 0 || remainder.CompareTo(aHigh) > 0)
 				{
 					return null;
 				}
 				return remainder;
 			}
-			if (aModulus.dR(0))
+			if (aModulus.TestBit(0))
 			{
-				return CryptoHelper.FindCandidate(aLow, aHigh, BigNumber.D.n(aBase).v(aModulus).q(two).R(aBase), aModulus.v(two));
+				return CryptoHelper.FindCandidate(aLow, aHigh, BigNumber.One.Subtract(aBase).Multiply(aModulus).Mod(two).Add(aBase), aModulus.Multiply(two));
 			}
-			aLow = aBase.n(aLow).q(aModulus).R(aLow);
-			if (aLow.dh(aHigh) == 1)
+			aLow = aBase.Subtract(aLow).Mod(aModulus).Add(aLow);
+			if (aLow.CompareTo(aHigh) == 1)
 			{
 				return null;
 			}
@@ -754,7 +754,7 @@ namespace QuadeRix
 			{
 				// Candidates come from CandidateGenerator and are tested by da(20). The first one
 				// that passes is returned.
-				if (candidate.da(20))
+				if (candidate.IsProbablePrime(20))
 				{
 					return candidate;
 				}
@@ -785,17 +785,17 @@ namespace QuadeRix
 						return candidate;
 					}
 				}
-				BigNumber range = aHigh.n(aLow);
+				BigNumber range = aHigh.Subtract(aLow);
 				BigNumber random;
 				do
 				{
-					random = new BigNumber(range.v(), rnd);
+					random = new BigNumber(range.BitLength(), rnd);
 				}
-				while (random.dh(range) > 0);
-				random = random.R(aLow);
-				BigNumber upper = random.R(aModulus.v(BigNumber.o((long)aHigh.v())));
+				while (random.CompareTo(range) > 0);
+				random = random.Add(aLow);
+				BigNumber upper = random.Add(aModulus.Multiply(BigNumber.ValueOf((long)aHigh.BitLength())));
 				// The window is capped at aHigh.
-				if (upper.dh(aHigh) > 0)
+				if (upper.CompareTo(aHigh) > 0)
 				{
 					upper = aHigh;
 				}

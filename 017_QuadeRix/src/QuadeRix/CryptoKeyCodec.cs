@@ -547,7 +547,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = value.b();
+				result = value.ToByteArray();
 			}
 			return result;
 		}
@@ -1002,7 +1002,7 @@ namespace QuadeRix
 			version.y = 2;
 			ContentSequenceParser certificate = new ContentSequenceParser();
 			certificate.SignedData.l.inner = version;
-			certificate.SignedData.i.i = new BigNumber(1, EncodingHelper.GetBytesInt32(serialNumber)).b();
+			certificate.SignedData.i.i = new BigNumber(1, EncodingHelper.GetBytesInt32(serialNumber)).ToByteArray();
 			if (issuer == null)
 			{
 				certificate.SignedData.q.q = CryptoKeyCodec.ParseKeyValueList(subject);

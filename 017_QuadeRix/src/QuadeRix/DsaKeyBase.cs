@@ -37,7 +37,7 @@ namespace QuadeRix
             // both key objects.
             if (this.PublicValue == null)
             {
-                this.PublicValue = Generator.Y(this.PrivateValue, Prime);
+                this.PublicValue = Generator.ModPow(this.PrivateValue, Prime);
             }
             // Factory failures are collapsed into one validation error.
             try
@@ -66,7 +66,7 @@ namespace QuadeRix
         /// </summary>
         public override int GetKeySize()
         {
-            return (Prime == null) ? 0 : Prime.v();
+            return (Prime == null) ? 0 : Prime.BitLength();
         }
 
         [StructLayout(LayoutKind.Auto)]

@@ -108,15 +108,15 @@ namespace QuadeRix {
 			// Prime, generator and public key are required, and the prime must not read as zero.
 			// The private key is optional, so an imported public-only key can encrypt but not
 			// decrypt.
-			if ((!(parameters.Prime == null) && new BigNumber(1, parameters.Prime).x() != 0) && !(parameters.Generator == null) && !(parameters.PublicKey == null)) {
+			if ((!(parameters.Prime == null) && new BigNumber(1, parameters.Prime).IntValue() != 0) && !(parameters.Generator == null) && !(parameters.PublicKey == null)) {
 				rg1 = new BigNumber(1, parameters.Prime);
 			} else {
 				throw new CryptographicException("Specified ElGamal parameters are invalid.");
 			}
-			if (!((validateKeySize == false) || (CryptoHelper.IsValidKeySize(LegalKeySizesValue, rg1.v())))) {
+			if (!((validateKeySize == false) || (CryptoHelper.IsValidKeySize(LegalKeySizesValue, rg1.BitLength())))) {
 				CryptoHelper.ThrowInvalidKeySize(LegalKeySizesValue);
 			}
-			KeySizeValue = rg1.v();
+			KeySizeValue = rg1.BitLength();
 			keyParameters.InsertCommand = new BigNumber(1, parameters.Prime);
 			keyParameters.UpdateCommand = new BigNumber(1, parameters.Generator);
 			if (!(parameters.PublicKey == null)) {
@@ -167,11 +167,11 @@ namespace QuadeRix {
 			// type no higher than 2. The first zero after it must come at position 9 or later,
 			// giving at least 8 padding bytes, and that zero must exist. Everything after it is
 			// returned.
-			int v = (keyParameters.InsertCommand.v() + 7) / 8;
+			int v = (keyParameters.InsertCommand.BitLength() + 7) / 8;
 			BigNumber rg1 = new BigNumber(1, b[0]);
 			BigNumber rg2 = new BigNumber(1, b[1]);
-			BigNumber rg3 = (rg1.Y(keyParameters.InsertCommand.n(BigNumber.D).n(PrivateKey), keyParameters.InsertCommand) as BigNumber).v(rg2).q(keyParameters.InsertCommand) as BigNumber;
-			byte[] rg4 = rg3.b();
+			BigNumber rg3 = (rg1.ModPow(keyParameters.InsertCommand.Subtract(BigNumber.One).Subtract(PrivateKey), keyParameters.InsertCommand) as BigNumber).Multiply(rg2).Mod(keyParameters.InsertCommand) as BigNumber;
+			byte[] rg4 = rg3.ToByteArray();
 			if (rg4.Length > v) {
 				throw new CryptographicException("Invalid cipher text length.");
 			}
@@ -203,7 +203,7 @@ namespace QuadeRix {
 			// v is the prime length in bytes. The block is laid out as 0x00, 0x02, nonzero random
 			// bytes, 0x00, then the message. Reserving 11 bytes leaves at least 8 random bytes.
 			// Example: a 1024-bit prime gives v=128, so at most 117 message bytes.
-			int v = (keyParameters.InsertCommand.v() + 7) / 8;
+			int v = (keyParameters.InsertCommand.BitLength() + 7) / 8;
 			if (b.Length > (v - 11)) {
 				throw new CryptographicException("Message too long.");
 			}
@@ -220,13 +220,13 @@ namespace QuadeRix {
 			ArrayCopier.o<Array, Array>(b, 0, rg3, (v - b.Length), b.Length, 920, '\u03FD');
 			BigNumber rg4 = new BigNumber(1, rg3);
 			BigNumber rg5 = new BigNumber(1, CryptoHelper.GenerateRandomBytes((KeySizeValue - 1)));
-			if (rg5.dh(keyParameters.InsertCommand.n(BigNumber.D)) > 0) {
+			if (rg5.CompareTo(keyParameters.InsertCommand.Subtract(BigNumber.One)) > 0) {
 				rg5 = new BigNumber(1, CryptoHelper.GenerateRandomBytes((KeySizeValue - 1)));
 			}
 			byte[][] rg0 = new byte[2][];
-			rg0[0] = keyParameters.UpdateCommand.Y(rg5, keyParameters.InsertCommand).b();
-			BigNumber rg6 = keyParameters.DeleteCommand.Y(rg5, keyParameters.InsertCommand) as BigNumber;
-			rg0[1] = (rg4.v(rg6)).q(keyParameters.InsertCommand).b();
+			rg0[0] = keyParameters.UpdateCommand.ModPow(rg5, keyParameters.InsertCommand).ToByteArray();
+			BigNumber rg6 = keyParameters.DeleteCommand.ModPow(rg5, keyParameters.InsertCommand) as BigNumber;
+			rg0[1] = (rg4.Multiply(rg6)).Mod(keyParameters.InsertCommand).ToByteArray();
 			byte[][] rg7 = rg0;
 			return rg7;
 		}
@@ -256,13 +256,13 @@ namespace QuadeRix {
 			BigNumber rg3;
 			do {
 				keyParameters.UpdateCommand = new BigNumber((KeySizeValue / 2), r);
-				rg2 = keyParameters.UpdateCommand.Y(new BigNumber(2, r), keyParameters.InsertCommand) as BigNumber;
-				rg3 = keyParameters.UpdateCommand.Y(rg1, keyParameters.InsertCommand) as BigNumber;
-			} while (rg2.x() == 1 || rg3.x() == 1);
+				rg2 = keyParameters.UpdateCommand.ModPow(new BigNumber(2, r), keyParameters.InsertCommand) as BigNumber;
+				rg3 = keyParameters.UpdateCommand.ModPow(rg1, keyParameters.InsertCommand) as BigNumber;
+			} while (rg2.IntValue() == 1 || rg3.IntValue() == 1);
 			do {
 				PrivateKey = new BigNumber(KeySizeValue, r);
-			} while (PrivateKey.dh(keyParameters.InsertCommand.n(BigNumber.D)) >= 0);
-			keyParameters.DeleteCommand = keyParameters.UpdateCommand.Y(PrivateKey, keyParameters.InsertCommand) as BigNumber;
+			} while (PrivateKey.CompareTo(keyParameters.InsertCommand.Subtract(BigNumber.One)) >= 0);
+			keyParameters.DeleteCommand = keyParameters.UpdateCommand.ModPow(PrivateKey, keyParameters.InsertCommand) as BigNumber;
 		}
 
 		/// <summary>

@@ -57,7 +57,7 @@ namespace QuadeRix
 
         public byte[] GetGeneratorBytes()
         {
-            return (byte[]) this.Generator.b();
+            return (byte[]) this.Generator.ToByteArray();
         }
 
         public void SetGenerator(byte[] c)
@@ -67,7 +67,7 @@ namespace QuadeRix
 
         public byte[] GetPrimeBytes()
         {
-            return (byte[]) this.Prime.b();
+            return (byte[]) this.Prime.ToByteArray();
         }
 
         public void SetPrime(byte[] c)
@@ -89,7 +89,7 @@ namespace QuadeRix
         public void SetPrivateExponent(QuadeRix.BigNumber c)
         {
             this.PrivateExponent = c;
-            this.StoreDerivedValue(this.Generator.Y(this.PrivateExponent, this.Prime));
+            this.StoreDerivedValue(this.Generator.ModPow(this.PrivateExponent, this.Prime));
         }
 
         public void ReceiveRemoteBytes(byte[] c)
@@ -131,7 +131,7 @@ namespace QuadeRix
             {
                 this.ComputeSharedSecret();
             }
-            return (byte[]) this.SharedSecret.b();
+            return (byte[]) this.SharedSecret.ToByteArray();
         }
 
         public int GetKeyBits()
@@ -153,8 +153,8 @@ namespace QuadeRix
 
         private static void CheckPeerValue(QuadeRix.BigNumber value, QuadeRix.BigNumber prime)
         {
-            byte[] y = TrimLeadingZeros((byte[]) value.b());
-            byte[] limit = (byte[]) ((byte[]) prime.b()).Clone();
+            byte[] y = TrimLeadingZeros((byte[]) value.ToByteArray());
+            byte[] limit = (byte[]) ((byte[]) prime.ToByteArray()).Clone();
             for (int i = limit.Length - 1; i >= 0 && limit[i]-- == 0; i--)
             {
             }
@@ -199,12 +199,12 @@ namespace QuadeRix
             public override void ComputeSharedSecret()
             {
                 CheckPeerValue(base.LocalValue, base.Prime);
-                base.SharedSecret = base.LocalValue.Y(base.PrivateExponent, base.Prime);
+                base.SharedSecret = base.LocalValue.ModPow(base.PrivateExponent, base.Prime);
             }
 
             public override byte[] ExportPublicValue()
             {
-                return (byte[]) base.PeerValue.b();
+                return (byte[]) base.PeerValue.ToByteArray();
             }
         }
 
@@ -227,12 +227,12 @@ namespace QuadeRix
             public override void ComputeSharedSecret()
             {
                 CheckPeerValue(base.PeerValue, base.Prime);
-                base.SharedSecret = base.PeerValue.Y(base.PrivateExponent, base.Prime);
+                base.SharedSecret = base.PeerValue.ModPow(base.PrivateExponent, base.Prime);
             }
 
             public override byte[] ExportPublicValue()
             {
-                return (byte[]) base.LocalValue.b();
+                return (byte[]) base.LocalValue.ToByteArray();
             }
         }
     }

@@ -700,7 +700,7 @@ namespace QuadeRix
 		{
 			// Rounds the bit length up to a whole byte. For example, 2047 bits gives (2047+7)/8*8
 			// = 2048.
-			int bits = new BigNumber (value).v ();
+			int bits = new BigNumber (value).BitLength ();
 			int size = (bits + 7) / 8 * 8;
 			return size;
 		}
@@ -708,7 +708,7 @@ namespace QuadeRix
 		protected internal string GetSerialNumber (CertificateChoice choice)
 		{
 			byte[] serial = choice.Certificate.SignedData.i.i;
-			string hex = EnumParser.TrimText<string> (new BigNumber (1, serial).ds (16), 627, 634);
+			string hex = EnumParser.TrimText<string> (new BigNumber (1, serial).ToString (16), 627, 634);
 			// Pads with leading zeros to two hex digits per serial byte. For example, serial bytes
 			// 00 0A give "A", which becomes "000A".
 			for (int length = EncodeStream.GetStringLength<string> (hex, 994, 981); length < serial.Length * 2; length++) {

@@ -442,7 +442,7 @@ namespace QuadeRix
 
 
 				byte[] serialBytes = signerInfo.SignerIdentifier.l.i;
-				string signerSerialNumber = new BigNumber(1, serialBytes).ds(16).Trim();
+				string signerSerialNumber = new BigNumber(1, serialBytes).ToString(16).Trim();
 				for (int count = signerSerialNumber.Length; count < serialBytes.Length * 2; ++count)
 				{
 					signerSerialNumber = "0" + signerSerialNumber;

@@ -62,17 +62,17 @@ namespace QuadeRix
                         {
                             // Missing CRT exponents are derived from the private exponent and each
                             // prime, as d mod (p-1) and d mod (q-1).
-                            this.Exponent1 = this.PrivateExponent.q(this.Prime1.n(BigNumber.D));
+                            this.Exponent1 = this.PrivateExponent.Mod(this.Prime1.Subtract(BigNumber.One));
                         }
                         if (this.Exponent2 == null)
                         {
-                            this.Exponent2 = this.PrivateExponent.q(this.Prime2.n(BigNumber.D));
+                            this.Exponent2 = this.PrivateExponent.Mod(this.Prime2.Subtract(BigNumber.One));
                         }
                         if (this.Coefficient == null)
                         {
                             // A missing coefficient is derived from both primes, the CRT value
                             // q^-1 mod p.
-                            this.Coefficient = this.Prime2.L(this.Prime1);
+                            this.Coefficient = this.Prime2.ModInverse(this.Prime1);
                         }
                         crtSpec = new RsaPrivateCrtKeySpec(this.Modulus, this.PublicExponent, this.PrivateExponent, this.Prime1, this.Prime2, this.Exponent1, this.Exponent2, this.Coefficient);
                         this.NativeKey = factory.GeneratePrivate(crtSpec);
@@ -96,7 +96,7 @@ namespace QuadeRix
         /// </summary>
         public override int GetKeySize()
         {
-            return (this.Modulus == null) ? 0 : this.Modulus.v();
+            return (this.Modulus == null) ? 0 : this.Modulus.BitLength();
         }
     }
 }

@@ -211,7 +211,7 @@ namespace QuadeRix
                 throw new CryptographicException("RSA parameters not set (public key data missing).");
             }
             BigNumber value = new BigNumber(1, h);
-            byte[] src = CryptoHelper.ToUnsignedBytes(value.Y(this.publicExponent, this.modulus));
+            byte[] src = CryptoHelper.ToUnsignedBytes(value.ModPow(this.publicExponent, this.modulus));
             if (src.Length < (this.KeySizeValue / 8))
             {
                 byte[] dst = new byte[this.KeySizeValue / 8];
@@ -237,17 +237,17 @@ namespace QuadeRix
                 {
                     throw new CryptographicException("RSA parameters not set (private key data missing).");
                 }
-                bytes = value.Y(this.privateExponent, this.modulus).b();
+                bytes = value.ModPow(this.privateExponent, this.modulus).ToByteArray();
             }
             else
             {
-                BigNumber resultP = value.Y(this.exponentP, this.primeP);
-                BigNumber resultQ = value.Y(this.keyParts.DeleteCommand, this.keyParts.InsertCommand);
-                BigNumber difference = resultP.n(resultQ);
-                BigNumber factor = difference.v(this.keyParts.UpdateCommand).q(this.primeP);
-                BigNumber product = this.keyParts.InsertCommand.v(factor);
-                BigNumber result = resultQ.R(product);
-                bytes = result.b();
+                BigNumber resultP = value.ModPow(this.exponentP, this.primeP);
+                BigNumber resultQ = value.ModPow(this.keyParts.DeleteCommand, this.keyParts.InsertCommand);
+                BigNumber difference = resultP.Subtract(resultQ);
+                BigNumber factor = difference.Multiply(this.keyParts.UpdateCommand).Mod(this.primeP);
+                BigNumber product = this.keyParts.InsertCommand.Multiply(factor);
+                BigNumber result = resultQ.Add(product);
+                bytes = result.ToByteArray();
             }
             if (bytes[0] == 0)
             {
@@ -276,7 +276,7 @@ namespace QuadeRix
                 halg = GetHashAlgorithm(n);
                 hashLength = CryptoHelper.GetHashSize(halg) / 8;
             }
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             if (keyLength < ((2 * hashLength) + 2))
             {
                 throw new CryptographicException("RSA key too short.");
@@ -386,7 +386,7 @@ namespace QuadeRix
             {
                 throw new CryptographicException("RSA parameters not set.");
             }
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             if (keyLength < 11)
             {
                 throw new CryptographicException("RSA key too short to decrypt message.");
@@ -454,7 +454,7 @@ namespace QuadeRix
                 halg = GetHashAlgorithm(s);
                 hashLength = CryptoHelper.GetHashSize(halg) / 8;
             }
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             if (h.Length > (((keyLength - (2 * hashLength)) - 2)))
             {
                 throw new CryptographicException("Message too long.");
@@ -555,7 +555,7 @@ namespace QuadeRix
             {
                 throw new CryptographicException("RSA parameters not set.");
             }
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             if (h.Length > (keyLength - 11))
             {
                 throw new CryptographicException("Message too long.");
@@ -644,7 +644,7 @@ namespace QuadeRix
                 throw new CryptographicException("Missing RSA parameter: Modulus.");
             }
             newModulus = new BigNumber(1, h.Modulus);
-            if (ConnectionFacade5.ValuesEqual<object, object>(newModulus, BigNumber.awg, 945, 1000))
+            if (ConnectionFacade5.ValuesEqual<object, object>(newModulus, BigNumber.Zero, 945, 1000))
             {
                 throw new CryptographicException("Invalid RSA parameter: Modulus cannot be zero.");
             }
@@ -655,7 +655,7 @@ namespace QuadeRix
             if (h.Exponent != null)
             {
                 newExponent = new BigNumber(1, h.Exponent);
-                if (ConnectionFacade5.ValuesEqual<object, object>(newExponent, BigNumber.awg, 558, 631))
+                if (ConnectionFacade5.ValuesEqual<object, object>(newExponent, BigNumber.Zero, 558, 631))
                 {
                     throw new CryptographicException("Invalid RSA parameter: Exponent cannot be zero.");
                 }
@@ -663,16 +663,16 @@ namespace QuadeRix
             if (h.D != null)
             {
                 newPrivateExponent = new BigNumber(1, h.D);
-                if (ConnectionFacade5.ValuesEqual<object, object>(newPrivateExponent, BigNumber.awg, 467, 394))
+                if (ConnectionFacade5.ValuesEqual<object, object>(newPrivateExponent, BigNumber.Zero, 467, 394))
                 {
                     throw new CryptographicException("Invalid RSA paramete: D cannot be zero.");
                 }
             }
-            if ((this.enforceKeySizes == true) && (CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, newModulus.v()) == false))
+            if ((this.enforceKeySizes == true) && (CryptoHelper.IsValidKeySize(this.LegalKeySizesValue, newModulus.BitLength()) == false))
             {
                 CryptoHelper.ThrowInvalidKeySize(this.LegalKeySizesValue);
             }
-            this.KeySizeValue = newModulus.v();
+            this.KeySizeValue = newModulus.BitLength();
             this.modulus = newModulus;
             this.publicExponent = newExponent;
             this.privateExponent = newPrivateExponent;
@@ -692,7 +692,7 @@ namespace QuadeRix
             }
             else if ((this.privateExponent != null) && (null != this.primeP))
             {
-                this.exponentP = this.privateExponent.q(this.primeP.n(BigNumber.D));
+                this.exponentP = this.privateExponent.Mod(this.primeP.Subtract(BigNumber.One));
             }
 
             if ((h.DQ != null) && (h.DQ.Length > 0))
@@ -701,7 +701,7 @@ namespace QuadeRix
             }
             else if ((null != this.privateExponent) && (null != this.keyParts.InsertCommand))
             {
-                this.keyParts.DeleteCommand = this.privateExponent.q(this.keyParts.InsertCommand.n(BigNumber.D));
+                this.keyParts.DeleteCommand = this.privateExponent.Mod(this.keyParts.InsertCommand.Subtract(BigNumber.One));
             }
             if ((h.InverseQ != null) && (h.InverseQ.Length > 0))
             {
@@ -709,7 +709,7 @@ namespace QuadeRix
             }
             else if ((null != this.primeP) && (null != this.keyParts.InsertCommand))
             {
-                this.keyParts.UpdateCommand = this.keyParts.InsertCommand.L(this.primeP);
+                this.keyParts.UpdateCommand = this.keyParts.InsertCommand.ModInverse(this.primeP);
             }
         }
 
@@ -727,7 +727,7 @@ namespace QuadeRix
             {
                 throw new CryptographicException("RSA parameters not set.");
             }
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             if (keyLength < (((k.Length + h.Length) + 11)))
             {
                 throw new CryptographicException("RSA key too short to sign message.");
@@ -789,9 +789,9 @@ namespace QuadeRix
             {
                 throw new CryptographicException("RSA parameters not set.");
             }
-            byte[] src = this.EncodePss(h, k, n, this.modulus.v() - 1, r, s);
+            byte[] src = this.EncodePss(h, k, n, this.modulus.BitLength() - 1, r, s);
             byte[] signature = this.PrivateKeyOperation(src);
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             byte[] dst = this.PadToLength(signature, keyLength);
             return dst;
         }
@@ -835,7 +835,7 @@ namespace QuadeRix
             {
                 dataBlock[i] = (byte)(dataBlock[i] ^ blockMask[i]);
             }
-            int usedBits = (this.modulus.v() - 1) & 7;
+            int usedBits = (this.modulus.BitLength() - 1) & 7;
             if (usedBits > 0)
             {
                 dataBlock[0] = (byte)(dataBlock[0] & (0xff >> (8 - usedBits)));
@@ -932,13 +932,13 @@ namespace QuadeRix
             {
                 throw new CryptographicException("RSA parameters not set.");
             }
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             if (r.Length != keyLength)
             {
                 throw new CryptographicException("Invalid signature.");
             }
             byte[] src = this.PublicKeyOperation(r);
-            bool flag = this.VerifyPss(h, PadToLength(src, keyLength), k, n, this.modulus.v() - 1, s);
+            bool flag = this.VerifyPss(h, PadToLength(src, keyLength), k, n, this.modulus.BitLength() - 1, s);
             return flag;
         }
         private bool VerifyPss(byte[] h, byte[] k, object n, string r, int s, int t)
@@ -958,7 +958,7 @@ namespace QuadeRix
             {
                 return false;
             }
-            int usedBits = (this.modulus.v() - 1) & 7;
+            int usedBits = (this.modulus.BitLength() - 1) & 7;
             if ((k[0] & (0xff << usedBits)) != 0)
             {
                 return false;
@@ -1036,7 +1036,7 @@ namespace QuadeRix
             {
                 throw new CryptographicException("RSA parameters not set.");
             }
-            int keyLength = (this.modulus.v() + 7) / 8;
+            int keyLength = (this.modulus.BitLength() + 7) / 8;
             if (keyLength < (((k.Length + h.Length) + 11)))
             {
                 throw new CryptographicException("RSA key too short to decrypt message.");
@@ -1151,30 +1151,30 @@ namespace QuadeRix
         {
             this.publicExponent = new BigNumber("65537");
             Random random = new SecureRandom();
-            BigNumber two = BigNumber.o(2L);
-            BigNumber lowerBase = BigNumber.o(182L);
-            BigNumber lowerBound = lowerBase.P(this.KeySizeValue / 2 - 8);
-            BigNumber upperBound = two.w(this.KeySizeValue / 2).n(BigNumber.D);
-            this.primeP = CryptoHelper.GenerateCandidate(lowerBound, upperBound, BigNumber.awg, BigNumber.D, random);
+            BigNumber two = BigNumber.ValueOf(2L);
+            BigNumber lowerBase = BigNumber.ValueOf(182L);
+            BigNumber lowerBound = lowerBase.ShiftLeft(this.KeySizeValue / 2 - 8);
+            BigNumber upperBound = two.Pow(this.KeySizeValue / 2).Subtract(BigNumber.One);
+            this.primeP = CryptoHelper.GenerateCandidate(lowerBound, upperBound, BigNumber.Zero, BigNumber.One, random);
             do
             {
                 this.keyParts.InsertCommand = new BigNumber(this.KeySizeValue / 2, 100, random);
-                if (this.primeP.dh(this.keyParts.InsertCommand) < 0)
+                if (this.primeP.CompareTo(this.keyParts.InsertCommand) < 0)
                 {
                     BigNumber swap = this.primeP;
                     this.primeP = this.keyParts.InsertCommand;
                     this.keyParts.InsertCommand = swap;
                 }
-                this.modulus = this.primeP.v(this.keyParts.InsertCommand);
+                this.modulus = this.primeP.Multiply(this.keyParts.InsertCommand);
             }
-            while (this.modulus.v() != this.KeySizeValue);
-            BigNumber pMinusOne = this.primeP.n(BigNumber.D);
-            BigNumber qMinusOne = this.keyParts.InsertCommand.n(BigNumber.D);
-            BigNumber phi = pMinusOne.v(qMinusOne);
-            this.privateExponent = this.publicExponent.L(phi);
-            this.exponentP = this.publicExponent.L(pMinusOne);
-            this.keyParts.DeleteCommand = this.publicExponent.L(qMinusOne);
-            this.keyParts.UpdateCommand = this.keyParts.InsertCommand.L(this.primeP);
+            while (this.modulus.BitLength() != this.KeySizeValue);
+            BigNumber pMinusOne = this.primeP.Subtract(BigNumber.One);
+            BigNumber qMinusOne = this.keyParts.InsertCommand.Subtract(BigNumber.One);
+            BigNumber phi = pMinusOne.Multiply(qMinusOne);
+            this.privateExponent = this.publicExponent.ModInverse(phi);
+            this.exponentP = this.publicExponent.ModInverse(pMinusOne);
+            this.keyParts.DeleteCommand = this.publicExponent.ModInverse(qMinusOne);
+            this.keyParts.UpdateCommand = this.keyParts.InsertCommand.ModInverse(this.primeP);
         }
 
         private void GenerateKey()
@@ -1185,23 +1185,23 @@ namespace QuadeRix
             {
                 this.primeP = new BigNumber(this.KeySizeValue / 2, 100, random);
                 this.keyParts.InsertCommand = new BigNumber(this.KeySizeValue / 2, 100, random);
-                if (this.primeP.dh(this.keyParts.InsertCommand) < 0)
+                if (this.primeP.CompareTo(this.keyParts.InsertCommand) < 0)
                 {
                     BigNumber swap = this.primeP;
                     this.primeP = this.keyParts.InsertCommand;
                     this.keyParts.InsertCommand = swap;
                 }
-                this.modulus = this.primeP.v(this.keyParts.InsertCommand);
-                if (this.modulus.v() == this.KeySizeValue)
+                this.modulus = this.primeP.Multiply(this.keyParts.InsertCommand);
+                if (this.modulus.BitLength() == this.KeySizeValue)
                 {
-                    BigNumber pMinusOne = this.primeP.n(BigNumber.D);
-                    BigNumber qMinusOne = this.keyParts.InsertCommand.n(BigNumber.D);
-                    BigNumber phi = pMinusOne.v(qMinusOne);
-                    this.privateExponent = this.publicExponent.L(phi);
-                    this.exponentP = this.publicExponent.L(pMinusOne);
-                    this.keyParts.DeleteCommand = this.publicExponent.L(qMinusOne);
-                    this.keyParts.UpdateCommand = this.keyParts.InsertCommand.L(this.primeP);
-                    if ((((this.privateExponent.v() + 7) / 8) == (this.KeySizeValue / 8)))
+                    BigNumber pMinusOne = this.primeP.Subtract(BigNumber.One);
+                    BigNumber qMinusOne = this.keyParts.InsertCommand.Subtract(BigNumber.One);
+                    BigNumber phi = pMinusOne.Multiply(qMinusOne);
+                    this.privateExponent = this.publicExponent.ModInverse(phi);
+                    this.exponentP = this.publicExponent.ModInverse(pMinusOne);
+                    this.keyParts.DeleteCommand = this.publicExponent.ModInverse(qMinusOne);
+                    this.keyParts.UpdateCommand = this.keyParts.InsertCommand.ModInverse(this.primeP);
+                    if ((((this.privateExponent.BitLength() + 7) / 8) == (this.KeySizeValue / 8)))
                     {
                         break;
                     }

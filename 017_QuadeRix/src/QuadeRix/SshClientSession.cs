@@ -662,7 +662,7 @@ namespace QuadeRix
 
 		public override void ResetExchangeState()
 		{
-			this.DhPeerPublic = this.serverKexValue.Y(this.DhLocalPublic, this.DhPrime);
+			this.DhPeerPublic = this.serverKexValue.ModPow(this.DhLocalPublic, this.DhPrime);
 		}
 
 		public override void SendLocalVersion(string aa)

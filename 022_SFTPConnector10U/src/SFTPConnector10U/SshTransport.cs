@@ -1262,7 +1262,7 @@ namespace QuadeRix
         public void SetDhKey(BigNumber value)
         {
             DhLocalPublic = value;
-            SendDhInit(DhGenerator.Y(DhLocalPublic, DhPrime));
+            SendDhInit(DhGenerator.ModPow(DhLocalPublic, DhPrime));
         }
 
         protected internal virtual void ReadAlgorithmList(PacketBuffer2 packet)
