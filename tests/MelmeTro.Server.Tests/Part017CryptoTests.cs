@@ -44,11 +44,11 @@ namespace MelmeTro.Server.Tests
         public void BigIntegerValueRsaKnownAnswerAsCustomRsaProviderComputesIt()
         {
             BigIntegerValue n = new BigIntegerValue("3233"), e = new BigIntegerValue("17");
-            BigIntegerValue phi = new BigIntegerValue("60").o(new BigIntegerValue("52"));
-            Assert.Equal("2753", e.wj(phi).ToString());
+            BigIntegerValue phi = new BigIntegerValue("60").Multiply(new BigIntegerValue("52"));
+            Assert.Equal("2753", e.ModInverse(phi).ToString());
             // 2790 = 0x0AE6: big-endian bytes, no sign byte needed.
-            Assert.Equal(new byte[] { 0x0A, 0xE6 }, new BigIntegerValue(1, new byte[] { 65 }).c(e, n).A());
-            Assert.Equal(-1, e.wN(n));
+            Assert.Equal(new byte[] { 0x0A, 0xE6 }, new BigIntegerValue(1, new byte[] { 65 }).ModPow(e, n).ToByteArray());
+            Assert.Equal(-1, e.CompareTo(n));
             BigNumber asBigNumber = e;
             Assert.Equal(BigNumber.ValueOf(17), asBigNumber);
         }
@@ -142,9 +142,9 @@ namespace MelmeTro.Server.Tests
         {
             Random random = new Random(17);
             BigIntegerValue prime = new BigIntegerValue(128, 100, random);
-            Assert.Equal(128, prime.v());
-            Assert.True(prime.v(100, random));
-            Assert.False(prime.o(new BigIntegerValue("3")).v(100, random));
+            Assert.Equal(128, prime.BitLength());
+            Assert.True(prime.IsProbablePrime(100, random));
+            Assert.False(prime.Multiply(new BigIntegerValue("3")).IsProbablePrime(100, random));
         }
             private static string Hex(byte[] bytes)
         {

@@ -10,10 +10,10 @@ namespace QuadeRix
 	internal sealed class BigIntegerValue
 	{
 		/// <summary>Zero.</summary>
-		internal static readonly BigIntegerValue V = new BigIntegerValue(Numeric.Zero);
+		internal static readonly BigIntegerValue Zero = new BigIntegerValue(Numeric.Zero);
 
 		/// <summary>One.</summary>
-		internal static readonly BigIntegerValue kda = new BigIntegerValue(Numeric.One);
+		internal static readonly BigIntegerValue One = new BigIntegerValue(Numeric.One);
 
 		private readonly Numeric value;
 
@@ -58,62 +58,51 @@ namespace QuadeRix
 		}
 
 		/// <summary>ValueOf.</summary>
-		internal static BigIntegerValue o(long value)
+		internal static BigIntegerValue ValueOf(long value)
 		{
 			return new BigIntegerValue(new Numeric(value));
 		}
 
 		/// <summary>Add.</summary>
-		internal BigIntegerValue R(BigIntegerValue other)
+		internal BigIntegerValue Add(BigIntegerValue other)
 		{
 			return new BigIntegerValue(this.value + other.value);
 		}
 
-		/// <summary>Add.</summary>
-		internal BigIntegerValue v(BigIntegerValue other)
-		{
-			return R(other);
-		}
-
 		/// <summary>Subtract.</summary>
-		internal BigIntegerValue D(BigIntegerValue other)
+		internal BigIntegerValue Subtract(BigIntegerValue other)
 		{
 			return new BigIntegerValue(this.value - other.value);
 		}
 
 		/// <summary>Multiply.</summary>
-		internal BigIntegerValue o(BigIntegerValue other)
+		internal BigIntegerValue Multiply(BigIntegerValue other)
 		{
 			return new BigIntegerValue(this.value * other.value);
 		}
 
 		/// <summary>Mod: the least non-negative residue.</summary>
-		internal BigIntegerValue q(BigIntegerValue modulus)
+		internal BigIntegerValue Mod(BigIntegerValue modulus)
 		{
 			return new BigIntegerValue(BigIntegerMath.Mod(this.value, modulus.value));
 		}
 
 		/// <summary>ModPow.</summary>
-		internal BigIntegerValue c(BigIntegerValue exponent, BigIntegerValue modulus)
+		internal BigIntegerValue ModPow(BigIntegerValue exponent, BigIntegerValue modulus)
 		{
 			return new BigIntegerValue(BigIntegerMath.ModPow(this.value, exponent.value, modulus.value));
 		}
 
 		/// <summary>ModInverse.</summary>
-		internal BigIntegerValue wj(BigIntegerValue modulus)
+		internal BigIntegerValue ModInverse(BigIntegerValue modulus)
 		{
 			return new BigIntegerValue(BigIntegerMath.ModInverse(this.value, modulus.value));
 		}
 
 		/// <summary>BitLength, without the sign bit.</summary>
-		internal int v()
-		{
-			return BigIntegerMath.BitLength(this.value);
-		}
-
 		internal int BitLength()
 		{
-			return v();
+			return BigIntegerMath.BitLength(this.value);
 		}
 
 		/// <summary>The low 32 bits.</summary>
@@ -123,37 +112,27 @@ namespace QuadeRix
 		}
 
 		/// <summary>Probable-prime test to the given certainty.</summary>
-		internal bool v(int certainty, Random random)
+		internal bool IsProbablePrime(int certainty, Random random)
 		{
 			return BigIntegerMath.IsProbablePrime(this.value, certainty, random);
 		}
 
 		/// <summary>CompareTo: -1, 0 or 1.</summary>
-		internal int wN(BigIntegerValue other)
+		internal int CompareTo(BigIntegerValue other)
 		{
 			return this.value.CompareTo(other.value);
 		}
 
 		/// <summary>ToString in a radix.</summary>
-		internal string wq(int radix)
+		internal string ToString(int radix)
 		{
 			return BigIntegerMath.ToString(this.value, radix);
 		}
 
 		/// <summary>ToByteArray: big-endian two's complement.</summary>
-		internal byte[] A()
+		internal byte[] ToByteArray()
 		{
 			return BigIntegerMath.ToTwosComplement(this.value);
-		}
-
-		internal byte[] b()
-		{
-			return A();
-		}
-
-		public byte[] ToByteArray()
-		{
-			return A();
 		}
 
 		/// <summary>BigNumber is the same integer under another name in other files.</summary>

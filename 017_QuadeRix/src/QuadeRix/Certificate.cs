@@ -736,12 +736,12 @@ namespace QuadeRix
 
 		public byte[] GetRsaModulus()
 		{
-			return (byte[])this.GetRsaPrivateKey().GetPublicExponent().A();
+			return (byte[])this.GetRsaPrivateKey().GetPublicExponent().ToByteArray();
 		}
 
 		public byte[] GetRsaExponent()
 		{
-			return (byte[])this.GetRsaPrivateKey().GetModulus().A();
+			return (byte[])this.GetRsaPrivateKey().GetModulus().ToByteArray();
 		}
 
 		public IntPtr GetStoreHandle()
@@ -792,8 +792,8 @@ namespace QuadeRix
 						if (rsaKey != null)
 						{
 							packet.WriteString("ssh-rsa");
-							packet.WriteArray(rsaKey.GetPublicExponent().A());
-							packet.WriteArray(rsaKey.GetModulus().A());
+							packet.WriteArray(rsaKey.GetPublicExponent().ToByteArray());
+							packet.WriteArray(rsaKey.GetModulus().ToByteArray());
 						}
 					}
 					else if (this.GetKeyUsage() == 2)
@@ -802,10 +802,10 @@ namespace QuadeRix
 						if (dsaKey != null)
 						{
 							packet.WriteString("");
-							packet.WriteArray(dsaKey.GetParameters().GetPrimeP().A());
-							packet.WriteArray(dsaKey.GetParameters().GetSubprimeQ().A());
-							packet.WriteArray(dsaKey.GetParameters().GetGeneratorG().A());
-							packet.WriteArray(dsaKey.GetPublicValue().A());
+							packet.WriteArray(dsaKey.GetParameters().GetPrimeP().ToByteArray());
+							packet.WriteArray(dsaKey.GetParameters().GetSubprimeQ().ToByteArray());
+							packet.WriteArray(dsaKey.GetParameters().GetGeneratorG().ToByteArray());
+							packet.WriteArray(dsaKey.GetPublicValue().ToByteArray());
 						}
 					}
 				}

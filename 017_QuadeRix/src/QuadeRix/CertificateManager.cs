@@ -293,17 +293,17 @@ namespace QuadeRix
         {
           keyBlob.WriteString("ssh-rsa");
           IEntryAccessor rsaKey = (IEntryAccessor)this.certificate.GetKeyAlgorithmInfo();
-          keyBlob.WriteArray(rsaKey.GetPublicExponent().A());
-          keyBlob.WriteArray(rsaKey.GetModulus().A());
+          keyBlob.WriteArray(rsaKey.GetPublicExponent().ToByteArray());
+          keyBlob.WriteArray(rsaKey.GetModulus().ToByteArray());
         }
         else if (this.certificate.GetKeyUsage() == 2)
         {
           keyBlob.WriteString("");
           IEntryUpdater dsaKey = (IEntryUpdater)this.certificate.GetKeyAlgorithmInfo();
-          keyBlob.WriteArray(dsaKey.GetParameters().GetPrimeP().A());
-          keyBlob.WriteArray(dsaKey.GetParameters().GetSubprimeQ().A());
-          keyBlob.WriteArray(dsaKey.GetParameters().GetGeneratorG().A());
-          keyBlob.WriteArray(dsaKey.GetPublicValue().A());
+          keyBlob.WriteArray(dsaKey.GetParameters().GetPrimeP().ToByteArray());
+          keyBlob.WriteArray(dsaKey.GetParameters().GetSubprimeQ().ToByteArray());
+          keyBlob.WriteArray(dsaKey.GetParameters().GetGeneratorG().ToByteArray());
+          keyBlob.WriteArray(dsaKey.GetPublicValue().ToByteArray());
         }
         if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(outputFormat, "SSH2PublicKey", 'Ĳ', 'ď'))
         {
@@ -574,8 +574,8 @@ namespace QuadeRix
         RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(cspParams);
         RSAParameters rsaParameters = RsaKeyExporter.ExportRsaParameters<RSA>(rsa, false, '˒', 744);
         RsaPublicKeyInfo publicKeyInfo = new RsaPublicKeyInfo();
-        publicKeyInfo.ModulusField.Magnitude = new BigIntegerValue(1, rsaParameters.Modulus).A();
-        publicKeyInfo.ExponentField.Magnitude = new BigIntegerValue(1, rsaParameters.Exponent).A();
+        publicKeyInfo.ModulusField.Magnitude = new BigIntegerValue(1, rsaParameters.Modulus).ToByteArray();
+        publicKeyInfo.ExponentField.Magnitude = new BigIntegerValue(1, rsaParameters.Exponent).ToByteArray();
         byte[] source = publicKeyInfo.Encode2();
         byte[] array = new byte[source.Length + 1];
         ArrayCopier.o<Array, Array>(source, 0, array, 1, source.Length, 235, '\u008E');

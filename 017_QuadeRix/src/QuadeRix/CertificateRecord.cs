@@ -1245,7 +1245,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public Byte[] GetRsaModulus () {
         {
-            Object modulus = this.GetRsaPrivateKey().GetReader().b();
+            Object modulus = this.GetRsaPrivateKey().GetReader().ToByteArray();
             return modulus as Byte[];
         }
     }
@@ -1253,7 +1253,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public Byte[] GetRsaExponent () {
         {
-            Object exponent = this.GetRsaPrivateKey().GetPrivateExponent().b();
+            Object exponent = this.GetRsaPrivateKey().GetPrivateExponent().ToByteArray();
             return exponent as Byte[];
         }
     }
@@ -1308,8 +1308,8 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                         flag = rsaKey is IRsaPublicKeyParts;
                         if (flag) {
                             (buffer as PacketBuffer2).WriteString("ssh-rsa");
-                            (buffer as PacketBuffer2).WriteFrame(((IRsaPublicKeyParts)rsaKey).GetPublicExponent().b());
-                            (buffer as PacketBuffer2).WriteFrame(((IRsaPublicKeyParts)rsaKey).GetReader().b());
+                            (buffer as PacketBuffer2).WriteFrame(((IRsaPublicKeyParts)rsaKey).GetPublicExponent().ToByteArray());
+                            (buffer as PacketBuffer2).WriteFrame(((IRsaPublicKeyParts)rsaKey).GetReader().ToByteArray());
                         }
                     } else {
                         flag = this.GetKeyKind() == 2;
@@ -1318,10 +1318,10 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                             flag = dsaKey is IDsaPublicKeyParts;
                             if (flag) {
                                 (buffer as PacketBuffer2).WriteString("");
-                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetP().b());
-                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetQ().b());
-                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetG().b());
-                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetY().b());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetP().ToByteArray());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetQ().ToByteArray());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetG().ToByteArray());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetY().ToByteArray());
                             }
                         }
                     }

@@ -375,17 +375,17 @@ internal sealed class CertificateStore: SessionBase
 							{
 								buffer.WriteString("ssh-rsa");
 								IRsaPublicKeyParts rsaKey = (IRsaPublicKeyParts)(object)this.details.Owner.GetPublicKey();
-								buffer.WriteFrame(rsaKey.GetPublicExponent().b());
-								buffer.WriteFrame(rsaKey.GetReader().b());
+								buffer.WriteFrame(rsaKey.GetPublicExponent().ToByteArray());
+								buffer.WriteFrame(rsaKey.GetReader().ToByteArray());
 							}
 							else if (this.details.Owner.GetKeyKind() == 2)
 							{
 								buffer.WriteString("");
 								IDsaPublicKeyParts dsaKey = (IDsaPublicKeyParts)(object)this.details.Owner.GetPublicKey();
-								buffer.WriteFrame(dsaKey.GetParameters().GetP().b());
-								buffer.WriteFrame(dsaKey.GetParameters().GetQ().b());
-								buffer.WriteFrame(dsaKey.GetParameters().GetG().b());
-								buffer.WriteFrame(dsaKey.GetY().b());
+								buffer.WriteFrame(dsaKey.GetParameters().GetP().ToByteArray());
+								buffer.WriteFrame(dsaKey.GetParameters().GetQ().ToByteArray());
+								buffer.WriteFrame(dsaKey.GetParameters().GetG().ToByteArray());
+								buffer.WriteFrame(dsaKey.GetY().ToByteArray());
 							}
 							if (format == "SSH2PublicKey")
 							{

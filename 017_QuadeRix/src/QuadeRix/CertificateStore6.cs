@@ -391,7 +391,7 @@ namespace QuadeRix {
     }
 
     private int GetRoundedBitLength(byte[] value) {
-      int bits = new BigIntegerValue(value).v();
+      int bits = new BigIntegerValue(value).BitLength();
       // Bit length is rounded up to a whole byte, so 1023 becomes 1024 and 2047 becomes 2048.
       int rounded = (bits + 7) / 8 * 8;
       return rounded;
@@ -401,7 +401,7 @@ namespace QuadeRix {
       byte[] serial = certificate.ExtendedCertificateField.CertificateField.SerialNumber.Magnitude;
       // The serial is hex, left-padded with zeros to two digits per magnitude byte; for example
       // bytes 00 0A give "000a".
-      string result = (string)EnumParser.TrimText<string>(new BigIntegerValue(1, serial).wq(16), 806, 815);
+      string result = (string)EnumParser.TrimText<string>(new BigIntegerValue(1, serial).ToString(16), 806, 815);
       for(int index = EncodeStream.GetStringLength(result, 435, 388); index < serial.Length * 2; ++index) {
         result = (string)PathAndCryptoSupport.JoinPaths("0", result, 747, 716);
       }

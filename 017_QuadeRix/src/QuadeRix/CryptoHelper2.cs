@@ -475,7 +475,7 @@ namespace QuadeRix
 
         public static byte[] GetUnsignedBytes(BigIntegerValue value)
         {
-            Array bytes = StripLeadingZero(value.A());
+            Array bytes = StripLeadingZero(value.ToByteArray());
             return (byte[]) bytes;
         }
 
@@ -496,7 +496,7 @@ namespace QuadeRix
 
         public static byte[] GetSignedBytes(BigIntegerValue value)
         {
-            object bytes = AddLeadingZero(value.A());
+            object bytes = AddLeadingZero(value.ToByteArray());
             return bytes as byte[];
         }
 

@@ -178,7 +178,7 @@ namespace QuadeRix
 				throw new CryptographicException("RSA parameters not set (public key data missing).");
 			}
 			BigIntegerValue input = new BigIntegerValue(1, data);
-			return input.c(this.exponent, this.modulus).A();
+			return input.ModPow(this.exponent, this.modulus).ToByteArray();
 		}
 
 		private byte[] DecryptRaw(byte[] data)
@@ -191,16 +191,16 @@ namespace QuadeRix
 			byte[] result = null;
 			if (this.privateExponent != null && this.modulus != null)
 			{
-				result = input.c(this.privateExponent, this.modulus).A();
+				result = input.ModPow(this.privateExponent, this.modulus).ToByteArray();
 			}
 			else
 			{
-				BigIntegerValue partP = input.c(this.keyHolder.x, this.keyHolder.A);
-				BigIntegerValue partQ = input.c(this.exponentQ, this.primeQ);
-				BigIntegerValue difference = partP.D(partQ);
-				BigIntegerValue factor = difference.o(this.inverseQ).q(this.keyHolder.A);
-				BigIntegerValue product = this.primeQ.o(factor);
-				result = partQ.v(product).A();
+				BigIntegerValue partP = input.ModPow(this.keyHolder.x, this.keyHolder.A);
+				BigIntegerValue partQ = input.ModPow(this.exponentQ, this.primeQ);
+				BigIntegerValue difference = partP.Subtract(partQ);
+				BigIntegerValue factor = difference.Multiply(this.inverseQ).Mod(this.keyHolder.A);
+				BigIntegerValue product = this.primeQ.Multiply(factor);
+				result = partQ.Add(product).ToByteArray();
 			}
 			if (result[0] == 0)
 			{
@@ -221,7 +221,7 @@ namespace QuadeRix
 			{
 				throw new CryptographicException("RSA parameters not set.");
 			}
-			int keySize = (this.modulus.v() + 7) / 8;
+			int keySize = (this.modulus.BitLength() + 7) / 8;
 			if (keySize < 42)
 			{
 				throw new CryptographicException("RSA key too short.");
@@ -278,7 +278,7 @@ namespace QuadeRix
 			{
 				throw new CryptographicException("RSA parameters not set.");
 			}
-			int keySize = (this.modulus.v() + 7) / 8;
+			int keySize = (this.modulus.BitLength() + 7) / 8;
 			if (keySize < 11)
 			{
 				throw new CryptographicException("RSA key too short to decrypt message.");
@@ -336,7 +336,7 @@ namespace QuadeRix
 			{
 				throw new CryptographicException("RSA parameters not set.");
 			}
-			int keySize = (this.modulus.v() + 7) / 8;
+			int keySize = (this.modulus.BitLength() + 7) / 8;
 			if (rgb.Length > keySize - 40 - 2)
 			{
 				throw new CryptographicException("Message too long.");
@@ -388,7 +388,7 @@ namespace QuadeRix
 			{
 				throw new CryptographicException("RSA parameters not set.");
 			}
-			int keySize = (this.modulus.v() + 7) / 8;
+			int keySize = (this.modulus.BitLength() + 7) / 8;
 			if (rgb.Length > keySize - 11)
 			{
 				throw new CryptographicException("Message too long.");
@@ -427,23 +427,23 @@ namespace QuadeRix
 				Random random = new SecureRandom();
 				this.keyHolder.A = new BigIntegerValue(base.KeySizeValue / 2, 100, random);
 				this.primeQ = new BigIntegerValue(base.KeySizeValue / 2, 100, random);
-				this.modulus = this.keyHolder.A.o(this.primeQ);
-				while (this.modulus.v() != base.KeySizeValue)
+				this.modulus = this.keyHolder.A.Multiply(this.primeQ);
+				while (this.modulus.BitLength() != base.KeySizeValue)
 				{
-					if (this.keyHolder.A.wN(this.primeQ) < 0)
+					if (this.keyHolder.A.CompareTo(this.primeQ) < 0)
 					{
 						this.keyHolder.A = this.primeQ;
 					}
 					this.primeQ = new BigIntegerValue(base.KeySizeValue / 2, 100, random);
-					this.modulus = this.keyHolder.A.o(this.primeQ);
+					this.modulus = this.keyHolder.A.Multiply(this.primeQ);
 				}
-				BigIntegerValue pMinusOne = this.keyHolder.A.D(BigIntegerValue.kda);
-				BigIntegerValue qMinusOne = this.primeQ.D(BigIntegerValue.kda);
-				BigIntegerValue phi = pMinusOne.o(qMinusOne);
-				this.privateExponent = this.exponent.wj(phi);
-				this.keyHolder.x = this.exponent.wj(pMinusOne);
-				this.exponentQ = this.exponent.wj(qMinusOne);
-				this.inverseQ = this.primeQ.wj(this.keyHolder.A);
+				BigIntegerValue pMinusOne = this.keyHolder.A.Subtract(BigIntegerValue.One);
+				BigIntegerValue qMinusOne = this.primeQ.Subtract(BigIntegerValue.One);
+				BigIntegerValue phi = pMinusOne.Multiply(qMinusOne);
+				this.privateExponent = this.exponent.ModInverse(phi);
+				this.keyHolder.x = this.exponent.ModInverse(pMinusOne);
+				this.exponentQ = this.exponent.ModInverse(qMinusOne);
+				this.inverseQ = this.primeQ.ModInverse(this.keyHolder.A);
 			}
 			RSAParameters parameters = default(RSAParameters);
 			parameters.Modulus = CryptoHelper2.GetUnsignedBytes(this.modulus);
@@ -470,7 +470,7 @@ namespace QuadeRix
 				throw new CryptographicException("Missing RSA parameter: Modulus.");
 			}
 			newModulus = new BigIntegerValue(1, parameters.Modulus);
-			if (newModulus.Equals(BigIntegerValue.V))
+			if (newModulus.Equals(BigIntegerValue.Zero))
 			{
 				throw new CryptographicException("Invalid RSA parameter: Modulus cannot be zero.");
 			}
@@ -481,7 +481,7 @@ namespace QuadeRix
 			if (parameters.Exponent != null)
 			{
 				newExponent = new BigIntegerValue(1, parameters.Exponent);
-				if (newExponent.Equals(BigIntegerValue.V))
+				if (newExponent.Equals(BigIntegerValue.Zero))
 				{
 					throw new CryptographicException("Invalid RSA parameter: Exponent cannot be zero.");
 				}
@@ -489,12 +489,12 @@ namespace QuadeRix
 			if (parameters.D != null)
 			{
 				newPrivateExponent = new BigIntegerValue(1, parameters.D);
-				if (newPrivateExponent.Equals(BigIntegerValue.V))
+				if (newPrivateExponent.Equals(BigIntegerValue.Zero))
 				{
 					throw new CryptographicException("Invalid RSA paramete: D cannot be zero.");
 				}
 			}
-			if (this.enforceKeySizes && !CryptoHelper2.IsValidKeySize(base.LegalKeySizesValue, newModulus.v()))
+			if (this.enforceKeySizes && !CryptoHelper2.IsValidKeySize(base.LegalKeySizesValue, newModulus.BitLength()))
 			{
 				CryptoHelper2.ThrowInvalidKeySize(base.LegalKeySizesValue);
 			}
@@ -518,7 +518,7 @@ namespace QuadeRix
 			{
 				if (this.privateExponent != null && this.keyHolder.A != null)
 				{
-					this.keyHolder.x = this.privateExponent.q(this.keyHolder.A.D(BigIntegerValue.kda));
+					this.keyHolder.x = this.privateExponent.Mod(this.keyHolder.A.Subtract(BigIntegerValue.One));
 				}
 			}
 			if (parameters.DQ != null)
@@ -529,7 +529,7 @@ namespace QuadeRix
 			{
 				if (this.privateExponent != null && this.primeQ != null)
 				{
-					this.exponentQ = this.privateExponent.q(this.primeQ.D(BigIntegerValue.kda));
+					this.exponentQ = this.privateExponent.Mod(this.primeQ.Subtract(BigIntegerValue.One));
 				}
 			}
 			if (parameters.InverseQ != null)
@@ -539,7 +539,7 @@ namespace QuadeRix
 			}
 			if (this.keyHolder.A != null && this.primeQ != null)
 			{
-				this.inverseQ = this.primeQ.wj(this.keyHolder.A);
+				this.inverseQ = this.primeQ.ModInverse(this.keyHolder.A);
 			}
 		}
 
@@ -557,7 +557,7 @@ namespace QuadeRix
 			{
 				throw new CryptographicException("RSA parameters not set.");
 			}
-			int keySize = (this.modulus.v() + 7) / 8;
+			int keySize = (this.modulus.BitLength() + 7) / 8;
 			if (keySize < prefix.Length + rgbHash.Length + 11)
 			{
 				throw new CryptographicException("RSA key too short to sign message.");
@@ -643,7 +643,7 @@ namespace QuadeRix
 			{
 				throw new CryptographicException("RSA parameters not set.");
 			}
-			int keySize = (this.modulus.v() + 7) / 8;
+			int keySize = (this.modulus.BitLength() + 7) / 8;
 			if (keySize < prefix.Length + rgbHash.Length + 11)
 			{
 				throw new CryptographicException("RSA key too short to decrypt message.");

@@ -46,7 +46,7 @@ namespace QuadeRix
 			flag = (this.PublicValue == null);
 			if (flag)
 			{
-				this.PublicValue = this.Generator.c(this.PrivateValue, this.Prime);
+				this.PublicValue = this.Generator.ModPow(this.PrivateValue, this.Prime);
 			}
 			try
 			{

@@ -84,9 +84,9 @@ namespace QuadeRix {
 			{
 				BerCodec codec = new BerCodec();
 
-				codec.WriteBytesTagged(parameters.GetP().b(), 2);
-				codec.WriteBytesTagged(parameters.GetQ().b(), 2);
-				codec.WriteBytesTagged(parameters.GetG().b(), 2);
+				codec.WriteBytesTagged(parameters.GetP().ToByteArray(), 2);
+				codec.WriteBytesTagged(parameters.GetQ().ToByteArray(), 2);
+				codec.WriteBytesTagged(parameters.GetG().ToByteArray(), 2);
 
 				byte[] parameterBytes = codec.GetEncodedBytes();
 				codec = new BerCodec();
@@ -96,7 +96,7 @@ namespace QuadeRix {
 				byte[] algorithmId = codec.GetEncodedBytes();
 				codec = new BerCodec();
 
-                codec.WriteBytesTagged(yHolder.Server.b(), 2);
+                codec.WriteBytesTagged(yHolder.Server.ToByteArray(), 2);
 
 				byte[] keyBytes = codec.GetEncodedBytes();
 				// One leading byte is kept for the BIT STRING unused-bits count. The array starts
@@ -178,9 +178,9 @@ namespace QuadeRix {
 			public byte[] GetPayload()
 			{
 				BerCodec codec = new BerCodec();
-				codec.WriteBytesTagged(this.parameters.GetP().b(), 2);
-				codec.WriteBytesTagged(this.parameters.GetQ().b(), 2);
-				codec.WriteBytesTagged(this.parameters.GetG().b(), 2);
+				codec.WriteBytesTagged(this.parameters.GetP().ToByteArray(), 2);
+				codec.WriteBytesTagged(this.parameters.GetQ().ToByteArray(), 2);
+				codec.WriteBytesTagged(this.parameters.GetG().ToByteArray(), 2);
 
 				byte[] parameterBytes = codec.GetEncodedBytes();
 				codec = new BerCodec();
@@ -189,7 +189,7 @@ namespace QuadeRix {
 
 				byte[] algorithmId = codec.GetEncodedBytes();
 				codec = new BerCodec();
-				codec.WriteBytesTagged(xHolder.Server.b(), 2);
+				codec.WriteBytesTagged(xHolder.Server.ToByteArray(), 2);
 
 				byte[] keyBytes = codec.GetEncodedBytes();
 				codec = new BerCodec();

@@ -87,16 +87,16 @@ namespace QuadeRix
 			public byte[] GetEncoded()
 			{
 				BerCodec2 encoder = new BerCodec2();
-				encoder.WriteBytesWithTag(this.parameterHolder.H.GetPrimeP().A(), 2);
-				encoder.WriteBytesWithTag(this.parameterHolder.H.GetSubprimeQ().A(), 2);
-				encoder.WriteBytesWithTag(this.parameterHolder.H.GetGeneratorG().A(), 2);
+				encoder.WriteBytesWithTag(this.parameterHolder.H.GetPrimeP().ToByteArray(), 2);
+				encoder.WriteBytesWithTag(this.parameterHolder.H.GetSubprimeQ().ToByteArray(), 2);
+				encoder.WriteBytesWithTag(this.parameterHolder.H.GetGeneratorG().ToByteArray(), 2);
 				object object2 = encoder.BuildEncodedValue();
 				encoder = new BerCodec2();
 				encoder.WriteObjectIdentifier("1.2.840.10040.4.1");
 				encoder.WriteBytesWithTag((byte[])object2, 48);
 				object object3 = encoder.BuildEncodedValue();
 				encoder = new BerCodec2();
-				encoder.WriteBytesWithTag(this.publicValue.A(), 2);
+				encoder.WriteBytesWithTag(this.publicValue.ToByteArray(), 2);
 				object object4 = encoder.BuildEncodedValue();
 				// The buffer is one byte longer than the encoded INTEGER. Index 0 is reserved for
 				// the BIT STRING's unused-bit count.
@@ -174,16 +174,16 @@ namespace QuadeRix
 			public byte[] GetEncoded()
 			{
 				BerCodec2 encoder = new BerCodec2();
-				encoder.WriteBytesWithTag(this.parameterHolder.H.GetPrimeP().A(), 2);
-				encoder.WriteBytesWithTag(this.parameterHolder.H.GetSubprimeQ().A(), 2);
-				encoder.WriteBytesWithTag(this.parameterHolder.H.GetGeneratorG().A(), 2);
+				encoder.WriteBytesWithTag(this.parameterHolder.H.GetPrimeP().ToByteArray(), 2);
+				encoder.WriteBytesWithTag(this.parameterHolder.H.GetSubprimeQ().ToByteArray(), 2);
+				encoder.WriteBytesWithTag(this.parameterHolder.H.GetGeneratorG().ToByteArray(), 2);
 				object object2 = encoder.BuildEncodedValue();
 				encoder = new BerCodec2();
 				encoder.WriteObjectIdentifier("1.2.840.10040.4.1");
 				encoder.WriteBytesWithTag((byte[])object2, 48);
 				object object3 = encoder.BuildEncodedValue();
 				encoder = new BerCodec2();
-				encoder.WriteBytesWithTag(this.privateValue.A(), 2);
+				encoder.WriteBytesWithTag(this.privateValue.ToByteArray(), 2);
 				object object4 = encoder.BuildEncodedValue();
 				encoder = new BerCodec2();
 				encoder.WriteInteger(0);

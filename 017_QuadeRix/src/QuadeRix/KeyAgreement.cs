@@ -31,7 +31,7 @@ namespace QuadeRix
 		{
 			public override byte[] GetPublicValue()
 			{
-				object a = FirstResult.A();
+				object a = FirstResult.ToByteArray();
 				return (byte[])a;
 			}
 
@@ -47,7 +47,7 @@ namespace QuadeRix
 
 			public override void ComputeSharedSecret()
 			{
-				SharedSecret = SecondResult.c(PeerValue, Modulus);
+				SharedSecret = SecondResult.ModPow(PeerValue, Modulus);
 			}
 		}
 
@@ -55,7 +55,7 @@ namespace QuadeRix
 		{
 			public override byte[] GetPublicValue()
 			{
-				object a = SecondResult.A();
+				object a = SecondResult.ToByteArray();
 				return a as byte[];
 			}
 
@@ -71,13 +71,13 @@ namespace QuadeRix
 
 			public override void ComputeSharedSecret()
 			{
-				SharedSecret = FirstResult.c(PeerValue, Modulus);
+				SharedSecret = FirstResult.ModPow(PeerValue, Modulus);
 			}
 		}
 
 		public byte[] GetExponent()
 		{
-		    object a = Exponent.A();
+		    object a = Exponent.ToByteArray();
 			return (byte[])a;
 		}
 
@@ -88,7 +88,7 @@ namespace QuadeRix
 
 		public byte[] GetModulus()
 		{
-		    System.Array a = Modulus.A();
+		    System.Array a = Modulus.ToByteArray();
 			return a as byte[];
 		}
 
@@ -113,7 +113,7 @@ namespace QuadeRix
 		public void SetPeerValue(BigIntegerValue A_0)
 		{
 			PeerValue = A_0;
-		    SetFirstResult(Exponent.c(PeerValue, Modulus));
+		    SetFirstResult(Exponent.ModPow(PeerValue, Modulus));
 		}
 
 		public void SetSecondResultBytes(byte[] A_0)
@@ -149,7 +149,7 @@ namespace QuadeRix
             {
                 ComputeSharedSecret();
             }
-            return (byte[])SharedSecret.A();
+            return (byte[])SharedSecret.ToByteArray();
         }
 
 		public int GetKeySize()

@@ -182,9 +182,9 @@ namespace QuadeRix {
                 {
                     if ((bits & 1L) == 1L)
                     {
-                        BigIntegerValue candidate = baseValue.R(BigIntegerValue.o((long)offset));
+                        BigIntegerValue candidate = baseValue.Add(BigIntegerValue.ValueOf((long)offset));
 
-                        if (((BigIntegerValue)candidate).v(certainty, random))
+                        if (((BigIntegerValue)candidate).IsProbablePrime(certainty, random))
                         {
                             return ((BigIntegerValue)candidate);
                         }

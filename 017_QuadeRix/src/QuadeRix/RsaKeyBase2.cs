@@ -75,19 +75,19 @@ namespace QuadeRix
 						{
 							// CRT exponents are d mod (p-1) and d mod (q-1); for example d=7, p=5
 							// gives 7 mod 4 = 3.
-							this.Exponent1 = this.PrivateExponent.q(this.Prime1.D(BigIntegerValue.kda));
+							this.Exponent1 = this.PrivateExponent.Mod(this.Prime1.Subtract(BigIntegerValue.One));
 						}
 						flag2 = (this.Exponent2 == null);
 						if (flag2)
 						{
-							this.Exponent2 = this.PrivateExponent.q(this.Prime2.D(BigIntegerValue.kda));
+							this.Exponent2 = this.PrivateExponent.Mod(this.Prime2.Subtract(BigIntegerValue.One));
 						}
 						flag2 = (this.Coefficient == null);
 						if (flag2)
 						{
 							// The coefficient is derived only when the input did not supply one,
 							// so supplied values are kept as they are.
-							this.Coefficient = this.Prime2.wj(this.Prime1);
+							this.Coefficient = this.Prime2.ModInverse(this.Prime1);
 						}
 						this.KeyParameters = ((AsymmetricKey2)obj2).CreateKeyAgreement(new RsaPrivateCrtKeySpec2(this.Modulus, this.PublicExponent, this.PrivateExponent, this.Prime1, this.Prime2, this.Exponent1, this.Exponent2, this.Coefficient));
 					}

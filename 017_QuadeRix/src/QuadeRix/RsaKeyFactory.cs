@@ -48,8 +48,8 @@ namespace QuadeRix {
                 byte[] algorithmId = codec.GetEncodedBytes();
                 codec = new BerCodec();
 
-                codec.WriteBytesTagged(modulus.b(), 2);
-                codec.WriteBytesTagged(exponentHolder.Server.b(), 2);
+                codec.WriteBytesTagged(modulus.ToByteArray(), 2);
+                codec.WriteBytesTagged(exponentHolder.Server.ToByteArray(), 2);
                 codec.BeginSequence();
 
                 byte[] keyBytes = codec.GetEncodedBytes();
@@ -241,14 +241,14 @@ namespace QuadeRix {
                 // RSAPrivateKey order is fixed by the format: version, n, e, d, p, q, d mod (p-1),
                 // d mod (q-1), q^-1 mod p. Reordering breaks readers.
                 codec.WriteInteger(0);
-                codec.WriteBytesTagged(fields.Source.b(), 2);
-                codec.WriteBytesTagged(fields.Buffer.b(), 2);
-                codec.WriteBytesTagged(fields.Target.b(), 2);
-                codec.WriteBytesTagged(fields.Cursor.b(), 2);
-                codec.WriteBytesTagged(prime2.b(), 2);
-                codec.WriteBytesTagged(fields.Marker.b(), 2);
-                codec.WriteBytesTagged(fields.Anchor.b(), 2);
-                codec.WriteBytesTagged(fields.Sentinel.b(), 2);
+                codec.WriteBytesTagged(fields.Source.ToByteArray(), 2);
+                codec.WriteBytesTagged(fields.Buffer.ToByteArray(), 2);
+                codec.WriteBytesTagged(fields.Target.ToByteArray(), 2);
+                codec.WriteBytesTagged(fields.Cursor.ToByteArray(), 2);
+                codec.WriteBytesTagged(prime2.ToByteArray(), 2);
+                codec.WriteBytesTagged(fields.Marker.ToByteArray(), 2);
+                codec.WriteBytesTagged(fields.Anchor.ToByteArray(), 2);
+                codec.WriteBytesTagged(fields.Sentinel.ToByteArray(), 2);
                 codec.BeginSequence();
 
                 byte[] keyBytes = codec.GetEncodedBytes();

@@ -49,8 +49,8 @@ namespace QuadeRix
 				((BerCodec2)@object).WriteNull();
 				object object2 = ((BerCodec2)@object).BuildEncodedValue();
 				@object = new BerCodec2();
-				((BerCodec2)@object).WriteBytesWithTag(this.modulus.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.publicExponent.A(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.modulus.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.publicExponent.ToByteArray(), 2);
 				((BerCodec2)@object).BeginSequence();
 				object object3 = ((BerCodec2)@object).BuildEncodedValue();
 				// A BIT STRING's content starts with the unused-bit count, here 0. For example, a
@@ -255,14 +255,14 @@ namespace QuadeRix
 				object object2 = ((BerCodec2)@object).BuildEncodedValue();
 				@object = new BerCodec2();
 				((BerCodec2)@object).WriteInteger(0);
-				((BerCodec2)@object).WriteBytesWithTag(this.modulus.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.values.First.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.publicExponent.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.primeP.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.values.Second.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.primeExponentP.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.values.Third.A(), 2);
-				((BerCodec2)@object).WriteBytesWithTag(this.values.Fourth.A(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.modulus.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.values.First.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.publicExponent.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.primeP.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.values.Second.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.primeExponentP.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.values.Third.ToByteArray(), 2);
+				((BerCodec2)@object).WriteBytesWithTag(this.values.Fourth.ToByteArray(), 2);
 				((BerCodec2)@object).BeginSequence();
 				object object3 = ((BerCodec2)@object).BuildEncodedValue();
 				@object = new BerCodec2();

@@ -9,14 +9,14 @@ namespace QuadeRix {
 		}
 
 		private static byte[] DecryptBlock(byte[] data, BigIntegerValue modulus, BigIntegerValue exponent) {
-			int blockLength = (modulus.v() + 7) / 8;
+			int blockLength = (modulus.BitLength() + 7) / 8;
 			BigIntegerValue value = new BigIntegerValue(1, data);
 
-			if (value.wN(modulus) != -1) {
+			if (value.CompareTo(modulus) != -1) {
 				throw new ProtocolException(220, "RSA Error: Encrypted data is greater than modulus.");
 			}
 
-			byte[] block = (value.c(exponent, modulus)).A();
+			byte[] block = (value.ModPow(exponent, modulus)).ToByteArray();
 
 			if (block.Length != blockLength - 1) {
 				if (block.Length > blockLength - 11) {
@@ -58,7 +58,7 @@ namespace QuadeRix {
 		}
 
 		private static byte[] EncryptBlock(byte[] data, BigIntegerValue modulus, BigIntegerValue exponent, bool privateKey) {
-			int blockLength = (modulus.v() + 7) / 8;
+			int blockLength = (modulus.BitLength() + 7) / 8;
 			int padLength = blockLength - 3 - data.Length;
 
 			if (padLength < 8) {
@@ -86,8 +86,8 @@ namespace QuadeRix {
 			block[2 + padLength] = 0;
 			ArrayUtil.A(data, 0, block, 3 + padLength, data.Length);
 			BigIntegerValue value = new BigIntegerValue(1, block);
-			BigIntegerValue result = value.c(exponent, modulus);
-			byte[] array = result.A();
+			BigIntegerValue result = value.ModPow(exponent, modulus);
+			byte[] array = result.ToByteArray();
 
 			if (array.Length == blockLength + 1) {
 				if (array[0] == 0) {

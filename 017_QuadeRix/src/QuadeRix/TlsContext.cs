@@ -75,7 +75,7 @@ namespace QuadeRix
 				try
 				{
 					a = IsClient ? GetPublicRsaParameters(LocalCertificate!) : GetPrivateRsaParameters(RemoteCertificate!);
-					d = new BigIntegerValue(a.Modulus).v();
+					d = new BigIntegerValue(a.Modulus).BitLength();
 				}
 				catch (Exception)
 				{
@@ -183,7 +183,7 @@ namespace QuadeRix
 					try
 					{
 						a = GetPrivateRsaParameters(RemoteCertificate!);
-						d = new BigIntegerValue(a.Modulus).v() > 512;
+						d = new BigIntegerValue(a.Modulus).BitLength() > 512;
 					}
 					catch (System.Security.Cryptography.CryptographicException)
 					{
@@ -662,7 +662,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				c = new BigIntegerValue(1, a!.A()).A();
+				c = new BigIntegerValue(1, a!.ToByteArray()).ToByteArray();
 			}
 
 			return (c as byte[])!;
