@@ -16,7 +16,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// If path is non-null and RV() holds, FileInfoWrapper.d is added when missing, then
+		/// If path is non-null and IsDirectory() holds, FileInfoWrapper.d is added when missing, then
 		/// cache.db; otherwise path is used unchanged.
 		/// </summary>
 		public static SqlDatabase Open(string path)

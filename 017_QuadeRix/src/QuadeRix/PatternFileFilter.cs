@@ -19,7 +19,7 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// True only when the named entry passes RV() and its name equals the pattern exactly, so
+        /// True only when the named entry passes IsDirectory() and its name equals the pattern exactly, so
         /// "*" matches only an entry literally named "*".
         /// </summary>
         public bool IsBeforeCutoff(FileInfoWrapper file, string name) {
