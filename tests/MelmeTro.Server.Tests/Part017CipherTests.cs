@@ -231,27 +231,27 @@ namespace MelmeTro.Server.Tests
         {
             DsaAlgorithm dsa = new DsaAlgorithm { KeySize = 512 };
             byte[] data = Encoding.ASCII.GetBytes("certificate body");
-            byte[] signature = dsa.f(data);
+            byte[] signature = dsa.SignWithDefaultHash(data);
             Assert.Equal(40, signature.Length);
-            Assert.True(dsa.D(data, signature));
+            Assert.True(dsa.VerifyWithDefaultHash(data, signature));
 
             byte[] hash = SHA1.Create().ComputeHash(data);
             DSACryptoServiceProvider framework = new DSACryptoServiceProvider();
-            framework.ImportParameters(dsa.N(false));
+            framework.ImportParameters(dsa.ExportKey(false));
             Assert.True(framework.VerifyHash(hash, "SHA1", signature));
 
             DSACryptoServiceProvider signer = new DSACryptoServiceProvider(512);
             DsaAlgorithm verifier = new DsaAlgorithm();
-            verifier.l(signer.ExportParameters(false));
+            verifier.ImportKey(signer.ExportParameters(false));
             byte[] frameworkSignature = signer.SignHash(hash, "SHA1");
-            Assert.True(verifier.U(hash, "SHA1", frameworkSignature));
+            Assert.True(verifier.VerifyHash(hash, "SHA1", frameworkSignature));
             frameworkSignature[5] ^= 1;
-            Assert.False(verifier.U(hash, "SHA1", frameworkSignature));
+            Assert.False(verifier.VerifyHash(hash, "SHA1", frameworkSignature));
 
-            dsa.q(1);
-            byte[] der = dsa.q(hash, "SHA1");
+            dsa.SetSignatureFormat(1);
+            byte[] der = dsa.SignHash(hash, "SHA1");
             Assert.Equal(0x30, der[0]);
-            Assert.True(dsa.U(hash, "SHA1", der));
+            Assert.True(dsa.VerifyHash(hash, "SHA1", der));
         }
     }
 }

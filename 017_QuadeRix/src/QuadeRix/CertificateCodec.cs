@@ -533,7 +533,7 @@ internal sealed class CertificateCodec
 		{
 			provider = new DsaAlgorithm();
 			MelmeTro.src.databaseListMetadata_rsb.ApplyKeySize<AsymmetricAlgorithm>(provider, keySize, 85, 110);
-			DSAParameters dsaParameters = ((DsaAlgorithm)provider).N(true);
+			DSAParameters dsaParameters = ((DsaAlgorithm)provider).ExportKey(true);
 			privateKey = EncodeDsaPrivateKey(dsaParameters);
 		}
 		TaggedSequence pbeParameters = new TaggedSequence();
@@ -608,7 +608,7 @@ internal sealed class CertificateCodec
 		}
 		else if (TextHelper2.Matches(keyAlgorithm, "1.2.840.10040.4.1", 725, 738))
 		{
-			DSAParameters publicParameters = ((DsaAlgorithm)provider).N(false);
+			DSAParameters publicParameters = ((DsaAlgorithm)provider).ExportKey(false);
 			PublicKeyInfo domain = new PublicKeyInfo();
 			domain.PublicKey.Magnitude = ToUnsignedInteger(publicParameters.G);
 			domain.Algorithm.Magnitude = ToUnsignedInteger(publicParameters.P);
@@ -654,8 +654,8 @@ internal sealed class CertificateCodec
 				certificate.AlgorithmField.ObjectId.Oid = signatureOid;
 				DSAParameters issuerParameters = (DSAParameters)ToDsaParameters(issuer);
 				DsaAlgorithm signer = new DsaAlgorithm();
-				signer.l(issuerParameters);
-				byte[] signature = signer.f(certificate.CertificateField.Encode2()) as byte[];
+				signer.ImportKey(issuerParameters);
+				byte[] signature = signer.SignWithDefaultHash(certificate.CertificateField.Encode2()) as byte[];
 				ModulusExponent signatureValue = new ModulusExponent();
 				signatureValue.Modulus.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 0, 20));
 				signatureValue.Exponent.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 20, 20));
@@ -670,7 +670,7 @@ internal sealed class CertificateCodec
 		else if (TextHelper2.Matches(keyAlgorithm, "1.2.840.10040.4.1", 385, 438))
 		{
 			certificate.AlgorithmField.ObjectId.Oid = signatureOid;
-			byte[] signature = ((DsaAlgorithm)provider).f(certificate.CertificateField.Encode2()) as byte[];
+			byte[] signature = ((DsaAlgorithm)provider).SignWithDefaultHash(certificate.CertificateField.Encode2()) as byte[];
 			ModulusExponent signatureValue = new ModulusExponent();
 			signatureValue.Modulus.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 0, 20));
 			signatureValue.Exponent.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 20, 20));

@@ -345,8 +345,8 @@ namespace QuadeRix
 					else
 					{
 						DsaAlgorithm asymmetricAlgorithm3 = (DsaAlgorithm)(object)asymmetricAlgorithm;
-						asymmetricAlgorithm3.l((DSAParameters)aData);
-						result = asymmetricAlgorithm3.q(aBuffer, aOid);
+						asymmetricAlgorithm3.ImportKey((DSAParameters)aData);
+						result = asymmetricAlgorithm3.SignHash(aBuffer, aOid);
 					}
 				}
 				else
@@ -419,8 +419,8 @@ namespace QuadeRix
 					else
 					{
 						DsaAlgorithm asymmetricAlgorithm3 = (DsaAlgorithm)(object)asymmetricAlgorithm;
-						asymmetricAlgorithm3.l((DSAParameters)aData);
-						result = asymmetricAlgorithm3.U(aSignData, aOid, aBuffer);
+						asymmetricAlgorithm3.ImportKey((DSAParameters)aData);
+						result = asymmetricAlgorithm3.VerifyHash(aSignData, aOid, aBuffer);
 					}
 				}
 			}

@@ -330,8 +330,8 @@ namespace QuadeRix
                 else
                 {
                     DsaAlgorithm provider = (DsaAlgorithm) (object) dsa;
-                    provider.l((DSAParameters) keyParameters);
-                    signature = provider.q(data, hashAlgorithm);
+                    provider.ImportKey((DSAParameters) keyParameters);
+                    signature = provider.SignHash(data, hashAlgorithm);
                 }
             }
             else
@@ -395,8 +395,8 @@ namespace QuadeRix
                     else
                     {
                         DsaAlgorithm provider = (DsaAlgorithm) (object) dsa;
-                        provider.l((DSAParameters) keyParameters);
-                        valid = provider.U(data, hashAlgorithm, signature);
+                        provider.ImportKey((DSAParameters) keyParameters);
+                        valid = provider.VerifyHash(data, hashAlgorithm, signature);
                     }
                 }
             }

@@ -902,7 +902,7 @@ namespace QuadeRix
 				{
 					asymmetricAlgorithm = new DsaAlgorithm();
 					MelmeTro.src.databaseListMetadata_rsb.ApplyKeySize(asymmetricAlgorithm, keySize, 957, 902);
-					DSAParameters dsaParameters = ((DsaAlgorithm)asymmetricAlgorithm).N(true);
+					DSAParameters dsaParameters = ((DsaAlgorithm)asymmetricAlgorithm).ExportKey(true);
 					privateKeyInfo = CryptoKeyCodec.BuildDsaPrivateKeyInfo(dsaParameters);
 					key = dsaParameters;
 				}
@@ -1096,8 +1096,8 @@ namespace QuadeRix
 						certificate.DigestAlgorithm.i.b = text2;
 						DSAParameters issuerKey2 = (DSAParameters)CryptoKeyCodec.ExportDsaPrivateKey(issuer);
 						DsaAlgorithm dsa = new DsaAlgorithm();
-						dsa.l(issuerKey2);
-						byte[] signature = (byte[])dsa.f(certificate.SignedData.Encode());
+						dsa.ImportKey(issuerKey2);
+						byte[] signature = (byte[])dsa.SignWithDefaultHash(certificate.SignedData.Encode());
 						TimeZoneSequence dsaSignature = new TimeZoneSequence();
 						dsaSignature.Start.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature, 0, 20));
 						dsaSignature.End.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature, 20, 20));
@@ -1120,8 +1120,8 @@ namespace QuadeRix
 					{
 						certificate.DigestAlgorithm.i.b = text2;
 						DsaAlgorithm dsa2 = new DsaAlgorithm();
-						dsa2.l((DSAParameters)key);
-						byte[] signature2 = (byte[])dsa2.f(certificate.SignedData.Encode());
+						dsa2.ImportKey((DSAParameters)key);
+						byte[] signature2 = (byte[])dsa2.SignWithDefaultHash(certificate.SignedData.Encode());
 						TimeZoneSequence dsaSignature2 = new TimeZoneSequence();
 						dsaSignature2.Start.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature2, 0, 20));
 						dsaSignature2.End.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature2, 20, 20));
@@ -1157,13 +1157,13 @@ namespace QuadeRix
 				{
 					DSAParameters key2 = (DSAParameters)CryptoKeyCodec.ExportDsaPrivateKey(issuer);
 					DsaAlgorithm dsa = new DsaAlgorithm();
-					dsa.l(key2);
+					dsa.ImportKey(key2);
 					TimeZoneSequence signature = new TimeZoneSequence();
 					signature.Decode(certificate.SignatureValue.i, 1);
 					byte[] array = new byte[signature.Start.i.Length + signature.End.i.Length];
 					UtilityHelpers.CopyArray(signature.Start.i, 0, array, 0, signature.Start.i.Length);
 					UtilityHelpers.CopyArray(signature.End.i, 0, array, signature.Start.i.Length, signature.End.i.Length);
-					result = dsa.D(certificate.SignedData.Encode(), array);
+					result = dsa.VerifyWithDefaultHash(certificate.SignedData.Encode(), array);
 				}
 				else
 				{

@@ -110,25 +110,25 @@ namespace QuadeRix
 		}
 
 		/// <summary>Exports the key (ExportParameters), making one first if there is none.</summary>
-		internal DSAParameters N(bool includePrivate)
+		internal DSAParameters ExportKey(bool includePrivate)
 		{
 			return ExportParameters(includePrivate);
 		}
 
 		/// <summary>Exports the key; the second argument is not used.</summary>
-		internal DSAParameters H(bool includePrivate, bool option)
+		internal DSAParameters ExportKey(bool includePrivate, bool option)
 		{
 			return ExportParameters(includePrivate);
 		}
 
 		/// <summary>Imports a key (ImportParameters).</summary>
-		internal void l(DSAParameters parameters)
+		internal void ImportKey(DSAParameters parameters)
 		{
 			ImportParameters(parameters);
 		}
 
 		/// <summary>Drops the key, so the next use makes a new one of the key size.</summary>
-		internal void D()
+		internal void ResetKey()
 		{
 			domain = null;
 			y = null;
@@ -136,32 +136,32 @@ namespace QuadeRix
 		}
 
 		/// <summary>Sets the signature format: 0 r and s side by side, 1 a DER sequence.</summary>
-		internal void q(int format)
+		internal void SetSignatureFormat(int format)
 		{
 			this.format = format;
 		}
 
 		/// <summary>Signs a hash made with the named hash algorithm.</summary>
-		internal byte[] q(byte[] hash, string hashName)
+		internal byte[] SignHash(byte[] hash, string hashName)
 		{
 			return CreateSignature(hash);
 		}
 
 		/// <summary>Verifies the signature of a hash made with the named hash algorithm.</summary>
-		internal bool U(byte[] hash, string hashName, byte[] signature)
+		internal bool VerifyHash(byte[] hash, string hashName, byte[] signature)
 		{
 			return VerifySignature(hash, signature);
 		}
 
 		/// <summary>Signs data: SHA-1 for a 160-bit q, else SHA-256.</summary>
-		internal byte[] f(byte[] data)
+		internal byte[] SignWithDefaultHash(byte[] data)
 		{
 			EnsureKey();
 			return CreateSignature(HashData(data));
 		}
 
-		/// <summary>Verifies the signature of data, hashed as f hashes it.</summary>
-		internal bool D(byte[] data, byte[] signature)
+		/// <summary>Verifies the signature of data, hashed as SignWithDefaultHash hashes it.</summary>
+		internal bool VerifyWithDefaultHash(byte[] data, byte[] signature)
 		{
 			EnsureKey();
 			return VerifySignature(HashData(data), signature);

@@ -566,14 +566,14 @@ namespace QuadeRix {
          // A DSACryptoServiceProvider is replaced by a new instance with the stored key size. Any
          // other algorithm is reset in place.
          if (!(this.keyInfo.Algorithm is DSACryptoServiceProvider)) {
-            (this.keyInfo.Algorithm as DsaAlgorithm).D();
+            (this.keyInfo.Algorithm as DsaAlgorithm).ResetKey();
          } else {
             this.keyInfo.Algorithm = new DSACryptoServiceProvider(this.keyInfo.KeySize);
          }
       }
       public void ImportParameters(DSAParameters parameters) {
          if (!(this.keyInfo.Algorithm is DSACryptoServiceProvider)) {
-            (this.keyInfo.Algorithm as DsaAlgorithm).l(parameters);
+            (this.keyInfo.Algorithm as DsaAlgorithm).ImportKey(parameters);
          } else {
             MelmeTro.includes.as4ProfileSettingsForm_rst.ImportDsaParameters<DSA>((DSACryptoServiceProvider)this.keyInfo.Algorithm, parameters, 403, 408);
          }
@@ -585,7 +585,7 @@ namespace QuadeRix {
       public DSAParameters ExportKey(bool includePrivate, bool option) {
          DSAParameters parameters;
          if (!(this.keyInfo.Algorithm is DSACryptoServiceProvider)) {
-            parameters = (this.keyInfo.Algorithm as DsaAlgorithm).H(includePrivate, option);
+            parameters = (this.keyInfo.Algorithm as DsaAlgorithm).ExportKey(includePrivate, option);
          } else {
             parameters = PathAndCryptoSupport.ExportDsaParameters<DSA>((DSACryptoServiceProvider)this.keyInfo.Algorithm, includePrivate, 762, 758);
          }
@@ -594,8 +594,8 @@ namespace QuadeRix {
       public byte[] SignData(byte[] hash, string hashName, int format) {
          object signature;
          if (!(this.keyInfo.Algorithm is DSACryptoServiceProvider)) {
-            (this.keyInfo.Algorithm as DsaAlgorithm).q(format);
-            byte[] result = (this.keyInfo.Algorithm as DsaAlgorithm).q(hash, hashName);
+            (this.keyInfo.Algorithm as DsaAlgorithm).SetSignatureFormat(format);
+            byte[] result = (this.keyInfo.Algorithm as DsaAlgorithm).SignHash(hash, hashName);
             signature = result;
          } else {
             signature = YearFunction.h<DSACryptoServiceProvider, string>((DSACryptoServiceProvider)this.keyInfo.Algorithm, hash, hashName, 'ƙ', 398);
@@ -605,7 +605,7 @@ namespace QuadeRix {
       public bool VerifyData(byte[] hash, string hashName, byte[] signature) {
          bool valid;
          if (!(this.keyInfo.Algorithm is DSACryptoServiceProvider)) {
-            valid = (this.keyInfo.Algorithm as DsaAlgorithm).U(hash, hashName, signature);
+            valid = (this.keyInfo.Algorithm as DsaAlgorithm).VerifyHash(hash, hashName, signature);
          } else {
             valid = MelmeTro.help.mft.pg_op_excelupdate_rst.a<DSACryptoServiceProvider, string>((DSACryptoServiceProvider)this.keyInfo.Algorithm, hash, hashName, signature, 456, 447);
          }

@@ -748,7 +748,7 @@ namespace QuadeRix
 				{
 					AsymmetricAlgorithm asymmetricAlgorithm = (DsaAlgorithm)CryptoHelper.CreateAsymmetricAlgorithm("DSA");
 					MelmeTro.src.databaseListMetadata_rsb.ApplyKeySize<AsymmetricAlgorithm>((DsaAlgorithm)asymmetricAlgorithm, keySize, 71, 124);
-					obj = (asymmetricAlgorithm as DsaAlgorithm).N(true);
+					obj = (asymmetricAlgorithm as DsaAlgorithm).ExportKey(true);
 				}
 				else
 				{
