@@ -152,7 +152,7 @@ namespace QuadeRix
                 // the formatted POST headers.
                 encoder.WriteHeaders(headers);
                 SetRequestHeaders(headers.GetText());
-                encoder.ParseMultipartContent(ya("POST"));
+                encoder.ParseMultipartContent(BuildRequestHead("POST"));
                 // Without streaming, the whole body is encoded into memory first. With streaming,
                 // the encoder's stream is handed over directly.
                 if (BufferRequest)
@@ -160,11 +160,11 @@ namespace QuadeRix
                     MemoryBufferStream body = new MemoryBufferStream();
                     encoder.SetOutputStream(body);
                     encoder.Encode();
-                    yQ(new ByteArrayStream(body.ToArray2()));
+                    SetUploadStream(new ByteArrayStream(body.ToArray2()));
                 }
                 else
                 {
-                    yQ(encoder.GetEncodedStream());
+                    SetUploadStream(encoder.GetEncodedStream());
                 }
                 // In processing mode 1 the root part is kept, so a later asynchronous receipt can
                 // be matched to it.
@@ -191,20 +191,20 @@ namespace QuadeRix
             if (option.IsNamed("AuthScheme"))
             {
                 if (option.IsQuery())
-                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(Ul(), "", 443, 438) as string;
-                Qc(option.GetInt());
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(GetRequestAuthScheme(), "", 443, 438) as string;
+                SetRequestAuthScheme(option.GetInt());
             }
             else if (option.IsNamed("User"))
             {
                 if (option.IsQuery())
-                    return PathAndCryptoSupport.JoinPaths<string, string>(Ue(), "", 357, 322) as string;
-                Qa(option.GetText());
+                    return PathAndCryptoSupport.JoinPaths<string, string>(GetRequestUser(), "", 357, 322) as string;
+                SetRequestUser(option.GetText());
             }
             else if (option.IsNamed("Password"))
             {
                 if (option.IsQuery())
-                    return PathAndCryptoSupport.JoinPaths<string, string>(Ur(), "", 840, 879) as string;
-                Qp(option.GetText());
+                    return PathAndCryptoSupport.JoinPaths<string, string>(GetRequestPassword(), "", 840, 879) as string;
+                SetRequestPassword(option.GetText());
             }
             else
             {
@@ -298,7 +298,7 @@ namespace QuadeRix
             }
         }
 
-        public override void uK(int flag)
+        public override void OnTransferStart(int flag)
         {
             if (target.Buffer != null)
             {

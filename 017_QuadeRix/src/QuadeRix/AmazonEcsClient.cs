@@ -419,13 +419,13 @@ namespace QuadeRix
                 signer.V("AssociateTag", associateTag.y());
             }
             signer.w(this.state.Container);
-            Qs(0L);
+            SetStartOffset(0L);
             base.ResetRequest();
             this.state.Provider.Reset();
             this.SendRequestAndHandleErrors();
             // The reply is parsed even after SendRequestAndHandleErrors handled a failure. With
             // throwOnError off, a service error is only reported and processing continues.
-            this.state.Provider.AppendXPath(EncodingHelper.DecodePlatformText(fj()));
+            this.state.Provider.AppendXPath(EncodingHelper.DecodePlatformText(GetReceivedBytes()));
             if (state.Provider.HasError())
             {
                 TextBuffer2 message = new TextBuffer2();
@@ -487,14 +487,14 @@ namespace QuadeRix
             {
                 TextBuffer2 request = new TextBuffer2();
                 signer.j(this.GetUrl(), request);
-                this.up(request.y());
+                this.DoGet(request.y());
             }
             catch (ConnectionException)
             {
                 // After a transport failure, a reply body is parsed for a service error. If there
                 // is no body, the original exception is rethrown.
                 TextBuffer2 response = new TextBuffer2();
-                response.P(fj());
+                response.P(GetReceivedBytes());
                 if (response.j() != 0)
                 {
                     this.state.Provider.AppendXPath(response.y());
@@ -520,7 +520,7 @@ namespace QuadeRix
         }
         public string GetSignedUrl()
         {
-            return EncodingHelper.DecodeBytesToText(fj());
+            return EncodingHelper.DecodeBytesToText(GetReceivedBytes());
         }
         /// <summary>
         /// Gets the web service endpoint for current request.

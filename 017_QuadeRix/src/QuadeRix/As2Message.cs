@@ -12,7 +12,7 @@ namespace QuadeRix {
       public CertificateRecord GetFallbackCertificate() { return ug(); }
       public void SetFallbackCertificate(CertificateRecord certificate) { uC(certificate); }
       public CertificateRecord GetBackupCertificate() { return Hw(); }
-      public System.Collections.ArrayList GetCookieList() { return fX(); }
+      public System.Collections.ArrayList GetCookieList() { return GetRequestCookies(); }
       private const int HandlingStandard = 0;
       private const int HandlingAs2 = 1;
       private const int HandlingRnif = 2;
@@ -360,7 +360,7 @@ public As2Message(object owner, object options) : base (owner, options) {
       this.message.SetMimeBoundary(value);
    }
    public void SetSubject(string value) {
-      this.yf(value);
+      this.SetTargetUrl(value);
    }
    /// <summary>
    /// Passing null clears the certificate. A non-null certificate without a private key throws 223
@@ -554,7 +554,7 @@ public As2Message(object owner, object options) : base (owner, options) {
          result = this.message.ApplyConfigProperty(option);
          return (string)(result);
       } else if (option.H("HTTPStatusLine") && option.D()) {
-         result = this.fp();
+         result = this.GetStatusLine();
          return (string)(result);
       } else if (option.H("ContentIdWithBrackets")) {
          if (option.D()) {
@@ -589,22 +589,22 @@ public As2Message(object owner, object options) : base (owner, options) {
          }
       } else if (option.H("AuthScheme")) {
          if (option.D()) {
-            result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.Ul(), 363, 358);
+            result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetRequestAuthScheme(), 363, 358);
             return (string)(result);
          }
-         this.Qc(option.y());
+         this.SetRequestAuthScheme(option.y());
       } else if (option.H("Password")) {
          if (option.D()) {
-            result = this.Ur();
+            result = this.GetRequestPassword();
             return (string)(result);
          }
-         this.Qp(option.w());
+         this.SetRequestPassword(option.w());
       } else if (option.H("User")) {
          if (option.D()) {
-            result = this.Ue();
+            result = this.GetRequestUser();
             return (string)(result);
          }
-         this.Qa(option.w());
+         this.SetRequestUser(option.w());
       } else if (option.H("ApplyBase64Encoding")) {
          if (option.D()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.message.IsSigned(), 845, 832);
@@ -708,16 +708,16 @@ public void WriteHeaders() {
    this.message.BuildRequest();
    // The header block from BuildHeaderString is joined with the algorithm name. This means every
    // AddHeader call must happen before this point to be sent.
-   this.Qj(PathAndCryptoSupport.JoinPaths<string, string>(this.BuildHeaderString(),this.message.GetAlgorithmName(),751,712));
-   this.Qy(this.message.GetContentBytes());
+   this.SetExtraHeaders(PathAndCryptoSupport.JoinPaths<string, string>(this.BuildHeaderString(),this.message.GetAlgorithmName(),751,712));
+   this.SetRequestPostData(this.message.GetContentBytes());
    // The response parser is reset on every send. This keeps state from an earlier exchange out of
    // this one.
    this.state.Source.ResetState();
-   base.ut(this.Up());
+   base.DoPost(this.GetTargetUrl());
    // The reply is only parsed for version 1. Version 0 leaves the parser reset and unused.
    if (this.rnifVersion == 1) {
-      this.state.Source.SetAlgorithmName(this.fg());
-      this.state.Source.SetContentBytes(this.fj());
+      this.state.Source.SetAlgorithmName(this.GetResponseHeaderText());
+      this.state.Source.SetContentBytes(this.GetReceivedBytes());
       this.state.Source.SetSigningCertificate(this.state.Settings);
       // The decryption certificate is the local certificate when one is set. Otherwise it falls
       // back to the recipient certificate.
@@ -738,12 +738,12 @@ public void WriteHeaders() {
 }
 public string GetMessageBodyText() {
       object result;
-      result = this.fg();
+      result = this.GetResponseHeaderText();
       return (string)(result);
    }
    public byte[] GetMessageBodyBytes() {
       object result;
-      result = this.fj();
+      result = this.GetReceivedBytes();
       // A result that is not a byte array comes back as null.
       return result as byte[];
    }

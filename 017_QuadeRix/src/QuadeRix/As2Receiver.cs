@@ -622,10 +622,10 @@ namespace QuadeRix {
             return firewall;
         }
         public void SetProxy(ProxySettings2 proxy) {
-            state.d.QH(proxy);
+            state.d.SetRequestProxy(proxy);
         }
         public ProxySettings2 GetProxy() {
-            return (ProxySettings2)state.d.UX();
+            return (ProxySettings2)state.d.GetRequestProxy();
         }
         public string GetLogFilename() {
             return state.W;
@@ -1320,27 +1320,27 @@ namespace QuadeRix {
                     ((ProxyClient)state.d).hasListener = true;
                     // Credentials are applied only when a user name is set.
                     if (state.S != null && !EncodingHelper.EqualsIgnoreCaseText(state.S, "")) {
-                        state.d.Qc(matchIndex);
-                        state.d.Qa(state.S);
-                        state.d.Qp(state.t);
+                        state.d.SetRequestAuthScheme(matchIndex);
+                        state.d.SetRequestUser(state.S);
+                        state.d.SetRequestPassword(state.t);
                     }
-                    state.d.UD(acceptAnyServerCert);
+                    state.d.SetAcceptAnyServerCertificate(acceptAnyServerCert);
                     state.d.Uf(sslAcceptServerCert);
                     state.d.uC(state.N);
-                    state.d.Us(firewall);
+                    state.d.ApplyFirewallSettings(firewall);
                     try {
                         // A Date header is appended to the receipt headers. A failure to format it
                         // is ignored, and the receipt is sent without it.
                         headers = headers + "Date: " + As2Sender2.GetHttpDate() + SessionBase.NewLine;
                     } catch (Exception) {
                     }
-                    state.d.Qj(headers);
-                    state.d.Qy(data);
+                    state.d.SetExtraHeaders(headers);
+                    state.d.SetRequestPostData(data);
                 } catch (Exception ex) {
                     throw new ConnectionException(762, "Could not configure asynchronous post: " + ConnectionException.GetExceptionText(ex));
                 }
                 try {
-                    state.d.ut(url);
+                    state.d.DoPost(url);
                 } catch (Exception ex) {
                     throw new ConnectionException(762, "Unable to post asynchronous receipt: " + ConnectionException.GetExceptionText(ex));
                 }

@@ -180,8 +180,8 @@ namespace QuadeRix
 			GenerateMessageId();
 			BuildHeaderNames();
 			((ProxyClient)this).hasListener = true;
-			Qf("1.1");
-			QM("EDI Integrator Component - www.vendor.example");
+			SetHttpVersion("1.1");
+			SetUserAgent("EDI Integrator Component - www.vendor.example");
 			SetReceiveBufferSize(262144);
 		}
 
@@ -216,7 +216,7 @@ namespace QuadeRix
 
 		public virtual void ResetState()
 		{
-			base.o();
+			base.ResetRequest();
 
 			InSituTest = null;
 
@@ -963,7 +963,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void uK(int aa)
+		public override void OnTransferStart(int aa)
 		{
 			if (base.Logger != null)
 			{
@@ -974,7 +974,7 @@ namespace QuadeRix
 		// The same two events under the names of the writer interfaces (IRowWriter2, IBulkWriter) that MessageSender implements.
 		public void RemoveColumn(int aa) { OnFinished(aa); }
 
-		public void ClearRow(int aa) { uK(aa); }
+		public void ClearRow(int aa) { OnTransferStart(aa); }
 
 		public override void OnTransfer(int aa, long ac, int ad, byte[] ae)
 		{
@@ -1219,7 +1219,7 @@ namespace QuadeRix
 
 			if ((ac as ProfileManager).GetUrl() != null)
 			{
-				yf(((ProfileManager)ac).GetUrl());
+				SetTargetUrl(((ProfileManager)ac).GetUrl());
 			}
 
 			if ((ac as ProfileManager).GetPendingInfoFile() != null)
@@ -1234,22 +1234,22 @@ namespace QuadeRix
 
 			if ((aa = FindCustomHeaderIndex("Accept")) != -1)
 			{
-				QR((string)requestState.Context.GetAt(aa));
+				SetRequestAccept((string)requestState.Context.GetAt(aa));
 			}
 
 			if ((aa = FindCustomHeaderIndex("From")) != -1)
 			{
-				Qt((string)requestState.Context.GetAt(aa));
+				SetFrom((string)requestState.Context.GetAt(aa));
 			}
 
 			if ((aa = FindCustomHeaderIndex("Referer")) != -1)
 			{
-				Qw((string)requestState.Context.GetAt(aa));
+				SetRequestReferer((string)requestState.Context.GetAt(aa));
 			}
 
 			if ((aa = FindCustomHeaderIndex("Pragma")) != -1)
 			{
-				QV((string)requestState.Context.GetAt(aa));
+				SetPragma((string)requestState.Context.GetAt(aa));
 			}
 		}
 
@@ -2179,7 +2179,7 @@ namespace QuadeRix
 				}
 			}
 
-			string ah = SmimeMessage.FindHeaderValue(bgc, "Received-Content-MIC");
+			string ah = SmimeMessage.FindHeaderValue(ResponseHeaderList, "Received-Content-MIC");
 
 			if (ah == "")
 			{
@@ -2319,9 +2319,9 @@ namespace QuadeRix
 		{
 			if (ShouldLog(LogStatus))
 			{
-				if (Up() != "")
+				if (GetTargetUrl() != "")
 				{
-					Logger2.WriteText(".log", "OUTGOING TRANSMISSION TO " + Up() + SessionBase.NewLine);
+					Logger2.WriteText(".log", "OUTGOING TRANSMISSION TO " + GetTargetUrl() + SessionBase.NewLine);
 				}
 
 				Logger2.WriteText(".log", "Originator: " + GetFromName() + SessionBase.NewLine);
@@ -2389,10 +2389,10 @@ namespace QuadeRix
 			{
 				if (aa.D())
 				{
-					return "" + this.Ul();
+					return "" + this.GetRequestAuthScheme();
 				}
 
-				Qc(aa.y());
+				SetRequestAuthScheme(aa.y());
 			}
 			else if (aa.H("BinarySignature"))
 			{
@@ -2424,19 +2424,19 @@ namespace QuadeRix
 			{
 				if (aa.D())
 				{
-					return "" + fw();
+					return "" + GetRedirectPolicy();
 				}
 
-				QK(aa.y());
+				SetRedirectPolicy(aa.y());
 			}
 			else if (aa.H("From"))
 			{
 				if (aa.D())
 				{
-					return UB();
+					return GetFrom();
 				}
 
-				Qt(aa.w());
+				SetFrom(aa.w());
 			}
 			else if (aa.H("GetSSLUrl"))
 			{
@@ -2445,7 +2445,7 @@ namespace QuadeRix
 					return "";
 				}
 
-				up(aa.w());
+				DoGet(aa.w());
 			}
 			else if (aa.H("InSitu-Archive-Dir"))
 			{
@@ -2516,10 +2516,10 @@ namespace QuadeRix
 			{
 				if (aa.D())
 				{
-					return Ur();
+					return GetRequestPassword();
 				}
 
-				Qp(aa.w());
+				SetRequestPassword(aa.w());
 			}
 			else if (aa.H("PostToFile"))
 			{
@@ -2591,19 +2591,19 @@ namespace QuadeRix
 			{
 				if (aa.D())
 				{
-					return Ue();
+					return GetRequestUser();
 				}
 
-				Qa(aa.w());
+				SetRequestUser(aa.w());
 			}
 			else if (aa.H("UserAgent"))
 			{
 				if (aa.D())
 				{
-					return Uz();
+					return GetUserAgent();
 				}
 
-				QM(aa.w());
+				SetUserAgent(aa.w());
 			}
 			else if (aa.H("EncodedMessageId"))
 			{
@@ -3067,7 +3067,7 @@ namespace QuadeRix
 			DebugInfo = DebugInfo + "[ --- CAS2Sender --- ]\r\n";
 			DebugInfo = DebugInfo + " AS2From = " + As2From + SessionBase.NewLine;
 			DebugInfo = DebugInfo + " AS2To = " + As2To + SessionBase.NewLine;
-			DebugInfo = DebugInfo + " URL: " + Up() + SessionBase.NewLine;
+			DebugInfo = DebugInfo + " URL: " + GetTargetUrl() + SessionBase.NewLine;
 
 			if (MessageFilePath != "")
 			{
@@ -3146,8 +3146,8 @@ namespace QuadeRix
 			ResolveMicAlgorithmDefault();
 			SelectMicKind();
 
-			Qy(null);
-			Qs(0L);
+			SetRequestPostData(null);
+			SetStartOffset(0L);
 
 			if (base.Password == MessageId)
 			{
@@ -3337,8 +3337,8 @@ namespace QuadeRix
 				if (requestState.IsPending)
 				{
 					ac = BufferStream(ac);
-					Qj("Content-Length: " + base.LastActivityTicks + SessionBase.NewLine + OutgoingHeaders);
-					ad.Write(yp("POST"));
+					SetExtraHeaders("Content-Length: " + base.LastActivityTicks + SessionBase.NewLine + OutgoingHeaders);
+					ad.Write(BuildRequestHeadBytes("POST"));
 					byte[] af = new byte[4096];
 					int aj = 0;
 
@@ -3359,8 +3359,8 @@ namespace QuadeRix
 						ah = ah + ag;
 					}
 
-					Qj("Content-Length: " + ah + SessionBase.NewLine + OutgoingHeaders);
-					this.Token = ya("POST");
+					SetExtraHeaders("Content-Length: " + ah + SessionBase.NewLine + OutgoingHeaders);
+					this.Token = BuildRequestHead("POST");
 				}
 			}
 			catch (Exception ak)
@@ -3468,7 +3468,7 @@ namespace QuadeRix
 					aa = OutgoingHeaders;
 					aj.Write(EncodingHelper.EncodePlatformText(aa));
 					al = new FileWriteStream(ad);
-					al.Write(EncodingHelper.EncodePlatformText(Up()));
+					al.Write(EncodingHelper.EncodePlatformText(GetTargetUrl()));
 
 					if (ExpectedMic == null)
 					{
@@ -3699,7 +3699,7 @@ namespace QuadeRix
 
 					aa = br.DecodeAll();
 
-					if (Up().Length == 0)
+					if (GetTargetUrl().Length == 0)
 					{
 						bp = new FileReadStream(DataDir + (DomainName + ".url"));
 						br.ResetCapacity();
@@ -3709,7 +3709,7 @@ namespace QuadeRix
 							br.AppendRange(bs, 0, bt);
 						}
 
-						yf(br.DecodeAll());
+						SetTargetUrl(br.DecodeAll());
 					}
 				}
 				catch (Exception dm)
@@ -3743,23 +3743,23 @@ namespace QuadeRix
 			}
 
 			aa = SmimeMessage.FormatError("Etag", "\"" + DomainName + "\"") + aa;
-			Qj(aa);
+			SetExtraHeaders(aa);
 
-			bool bu = Ug();
-			Qn(false);
+			bool bu = GetSslEnabled();
+			SetSslEnabled(false);
 
 			try
 			{
-				z(Up());
+				DoHead(GetTargetUrl());
 			}
 			finally
 			{
-				Qn(bu);
+				SetSslEnabled(bu);
 			}
 
 			ElementList bv = new ElementList();
 
-			MessageParser2.ParseLines(bv, fg());
+			MessageParser2.ParseLines(bv, GetResponseHeaderText());
 
 			long bw = 0;
 			object ca = SmimeMessage.FindHeaderValue(bv, "Content-Length");
@@ -3872,16 +3872,16 @@ namespace QuadeRix
 			{
 				if (UH())
 				{
-					G(aa);
+					SetRequestStream(aa);
 				}
 				else
 				{
 					aa = BufferStream(aa);
-					G(aa);
+					SetRequestStream(aa);
 				}
 
-				Qj(OutgoingHeaders);
-				ut(Up());
+				SetExtraHeaders(OutgoingHeaders);
+				DoPost(GetTargetUrl());
 
 				if (!((DataDir.Length != 0 && base.Port != 1 && base.Port != 2) || ExpectedMic != null))
 				{
@@ -3904,7 +3904,7 @@ namespace QuadeRix
 					}
 				}
 
-				ReceivedMdn = new MdnReport(fg(), fj());
+				ReceivedMdn = new MdnReport(GetResponseHeaderText(), GetReceivedBytes());
 				VerifyReceivedMdn(false);
 
 				if (Logger2.IsPathSet())
@@ -3918,7 +3918,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				G(null);
+				SetRequestStream(null);
 
 				if (aa != null)
 				{

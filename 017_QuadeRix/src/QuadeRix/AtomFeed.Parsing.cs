@@ -100,8 +100,8 @@ namespace QuadeRix
         {
             ApplySlugHeader();
             Qd(context.Source);
-            up(url);
-            data = fj();
+            DoGet(url);
+            data = GetReceivedBytes();
             ParseBytes(data);
         }
 

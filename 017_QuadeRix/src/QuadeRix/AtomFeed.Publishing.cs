@@ -58,15 +58,15 @@ namespace QuadeRix
             {
                 headers.AppendString(TransferPump.ReplaceText<string, string, string>("Slug: ", slug, SessionBase.NewLine, '˗', '˜'));
             }
-            Qj(headers.ToText());
+            SetExtraHeaders(headers.ToText());
         }
 
         public void Publish(string url)
         {
             ApplySlugHeader();
             Qd(context.Source);
-            Qy(SessionBase.emptyBytes);
-            j(url);
+            SetRequestPostData(SessionBase.emptyBytes);
+            DoDelete(url);
         }
 
         /// <summary>
@@ -76,17 +76,17 @@ namespace QuadeRix
         {
             ApplySlugHeader();
             Qd(context.Source);
-            up(url);
-            data = fj();
+            DoGet(url);
+            data = GetReceivedBytes();
 
-            for (int i = 0; i < bgc.GetCount(); i++)
+            for (int i = 0; i < ResponseHeaderList.GetCount(); i++)
             {
-                TextAccumulator2 header = (TextAccumulator2)bgc.GetAt(i);
+                TextAccumulator2 header = (TextAccumulator2)ResponseHeaderList.GetAt(i);
                 if (header != null && EncodingHelper.EqualsIgnoreCaseText(header.GetFrameworkLabel(), "content-type"))
                 {
                     if (EncodingHelper.EqualsIgnoreCaseText(header.GetBuffer(), "application/atom+xml"))
                     {
-                        ParseBytes(fj());
+                        ParseBytes(GetReceivedBytes());
                     }
                 }
             }
@@ -157,8 +157,8 @@ namespace QuadeRix
                     throw new ConnectionException(SessionBase.CodeRecordError, TransferPump.ReplaceText<string, string, string>("Cannot find file \"", filePath, "\".", '\u008F', '\u0084'));
                 }
                 D(filePath);
-                Qy(SessionBase.emptyBytes);
-                ut(url);
+                SetRequestPostData(SessionBase.emptyBytes);
+                DoPost(url);
                 D("");
             }
             else
@@ -167,15 +167,15 @@ namespace QuadeRix
                 context.Operands.SetNamespaceDecls((ElementList)CollectionFactory.M<ArrayList>(context.Left, 727, 'ˬ'));
                 ByteBuffer5 body = new ByteBuffer5();
                 context.Operands.WriteEntry(body);
-                Qy(body.ToArray());
-                ut(url);
+                SetRequestPostData(body.ToArray());
+                DoPost(url);
 
-                writer.AppendXPath(timeoutWaiter.DecodeBytes(fj()));
+                writer.AppendXPath(timeoutWaiter.DecodeBytes(GetReceivedBytes()));
                 context.Operands = new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner());
                 ListClearer.j<ArrayList>(entries, 'Í', '\u009E');
                 entries.Add(new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner()));
             }
-            data = fj();
+            data = GetReceivedBytes();
         }
 
         /// <summary>
@@ -193,8 +193,8 @@ namespace QuadeRix
                     throw new ConnectionException(SessionBase.CodeRecordError, TransferPump.ReplaceText<string, string, string>("Cannot find file \"", filePath, "\".", 'Ȇ', 'ȍ'));
                 }
                 D(filePath);
-                Qy(SessionBase.emptyBytes);
-                ux(url);
+                SetRequestPostData(SessionBase.emptyBytes);
+                DoPut(url);
                 D("");
             }
             else
@@ -203,15 +203,15 @@ namespace QuadeRix
                 context.Operands.SetNamespaceDecls((ElementList)CollectionFactory.M<ArrayList>(context.Left, 134, '½'));
                 ByteBuffer5 body = new ByteBuffer5();
                 context.Operands.WriteEntry(body);
-                Qy(body.ToArray());
-                ux(url);
+                SetRequestPostData(body.ToArray());
+                DoPut(url);
 
-                writer.AppendXPath(timeoutWaiter.DecodeBytes(fj()));
+                writer.AppendXPath(timeoutWaiter.DecodeBytes(GetReceivedBytes()));
                 context.Operands = new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner());
                 ListClearer.j<ArrayList>(entries, '\u0088', 'Û');
                 entries.Add(new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner()));
             }
-            data = fj();
+            data = GetReceivedBytes();
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace QuadeRix
             }
         }
 
-        public override void uK(int index)
+        public override void OnTransferStart(int index)
         {
             if (listener != null)
             {

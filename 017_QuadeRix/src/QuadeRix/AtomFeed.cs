@@ -59,7 +59,7 @@ namespace QuadeRix
             {
                 listener = (IColumnWriter)owner;
             }
-            Qs(0L);
+            SetStartOffset(0L);
             reader = new XmlParser(this, config);
             writer = new XmlParser(this, config);
 
@@ -232,12 +232,12 @@ namespace QuadeRix
 
         protected internal void WriteToken(string value)
         {
-            Qj(value);
+            SetExtraHeaders(value);
         }
 
         protected internal string ReadToken()
         {
-            return fD() as string;
+            return GetExtraHeaders() as string;
         }
 
         public string GetSlug()
@@ -294,26 +294,26 @@ namespace QuadeRix
 
         // The request settings and results under the names BusConnection7 calls.
         private long transferredDataLimit = 65536;
-        public string GetAccept() { return UT(); }
-        public void SetAccept(string value) { QR(value); }
-        public string GetAuthorization() { return Uk(); }
-        public int GetAuthScheme() { return Ul(); }
-        public void SetAuthScheme(int value) { Qc(value); }
-        public string GetIfModifiedSince() { return fq(); }
-        public void SetIfModifiedSince(string value) { Qe(value); }
-        public ArrayList GetParsedHeaders() { return bgc; }
-        public string GetPassword() { return Ur(); }
-        public void SetPassword(string value) { Qp(value); }
-        public string GetReferer() { return fU(); }
-        public void SetReferer(string value) { Qw(value); }
-        public string GetUser() { return Ue(); }
-        public void SetUser(string value) { Qa(value); }
-        public ArrayList GetCookies() { return fX(); }
-        public void AddCookie(string name, string value) { fX().Add(new Cookie(name, value)); }
-        public byte[] GetTransferredData() { return fj(); }
-        public string GetTransferredHeaders() { return fg(); }
+        public string GetAccept() { return GetRequestAccept(); }
+        public void SetAccept(string value) { SetRequestAccept(value); }
+        public string GetAuthorization() { return GetRequestAuthorization(); }
+        public int GetAuthScheme() { return GetRequestAuthScheme(); }
+        public void SetAuthScheme(int value) { SetRequestAuthScheme(value); }
+        public string GetIfModifiedSince() { return GetRequestIfModifiedSince(); }
+        public void SetIfModifiedSince(string value) { SetRequestIfModifiedSince(value); }
+        public ArrayList GetParsedHeaders() { return ResponseHeaderList; }
+        public string GetPassword() { return GetRequestPassword(); }
+        public void SetPassword(string value) { SetRequestPassword(value); }
+        public string GetReferer() { return GetRequestReferer(); }
+        public void SetReferer(string value) { SetRequestReferer(value); }
+        public string GetUser() { return GetRequestUser(); }
+        public void SetUser(string value) { SetRequestUser(value); }
+        public ArrayList GetCookies() { return GetRequestCookies(); }
+        public void AddCookie(string name, string value) { GetRequestCookies().Add(new Cookie(name, value)); }
+        public byte[] GetTransferredData() { return GetReceivedBytes(); }
+        public string GetTransferredHeaders() { return GetResponseHeaderText(); }
         public long GetTransferredDataLimit() { return transferredDataLimit; }
-        public void SetTransferredDataLimit(long value) { transferredDataLimit = value; uh((int)value); }
+        public void SetTransferredDataLimit(long value) { transferredDataLimit = value; SetResponseKeepLimit((int)value); }
         /// <summary>Puts the file, or the selected entry, to the url, as SaveAsFile does.</summary>
         public void PutResource(string url) { SaveAsFile(url); }
     }

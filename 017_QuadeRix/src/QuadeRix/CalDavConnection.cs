@@ -384,9 +384,9 @@ namespace QuadeRix
 		public void sY(string url)
 		{
 			PushState();
-			Qj(CreateRequestWriter().ToText());
-			up(url);
-			SetCalendarText(EncodingHelper.DecodeBytesToText(fj()));
+			SetExtraHeaders(CreateRequestWriter().ToText());
+			DoGet(url);
+			SetCalendarText(EncodingHelper.DecodeBytesToText(GetReceivedBytes()));
 			itemUrl = url;
 		}
 
@@ -399,16 +399,16 @@ namespace QuadeRix
 			{
 				headers.AppendString("If: (<").AppendString(GetLockToken()).AppendString(">)\r\n");
 			}
-			Qj(headers.ToText());
+			SetExtraHeaders(headers.ToText());
 			Qd("text/calendar; charset=utf-8");
-			Qy(Encoding.UTF8.GetBytes(ExportCalendar()));
+			SetRequestPostData(Encoding.UTF8.GetBytes(ExportCalendar()));
 			try
 			{
-				ux(url);
+				DoPut(url);
 			}
 			finally
 			{
-				Qy(SessionBase.emptyBytes);
+				SetRequestPostData(SessionBase.emptyBytes);
 			}
 		}
 
@@ -432,15 +432,15 @@ namespace QuadeRix
 		public void RequestOptions(string url)
 		{
 			PushState();
-			Qj(CreateRequestWriter().ToText());
-			dd("OPTIONS");
+			SetExtraHeaders(CreateRequestWriter().ToText());
+			SetHttpMethod("OPTIONS");
 			try
 			{
-				up(url);
+				DoGet(url);
 			}
 			finally
 			{
-				dd("");
+				SetHttpMethod("");
 			}
 		}
 
@@ -473,7 +473,7 @@ namespace QuadeRix
 			string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><C:free-busy-query xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><C:time-range start=\""
 				+ reportFilter.GetNote() + "\" end=\"" + reportFilter.GetFirstLine() + "\"/></C:free-busy-query>";
 			SendDavRequest(url, "REPORT", body);
-			SetCalendarText(EncodingHelper.DecodeBytesToText(fj()));
+			SetCalendarText(EncodingHelper.DecodeBytesToText(GetReceivedBytes()));
 		}
 
 		/// <summary>Locks the URL with the lock settings (DavConnection's LOCK).</summary>
@@ -503,7 +503,7 @@ namespace QuadeRix
 		/// <summary>Reads the first calendar-data of a multistatus response.</summary>
 		private void ReadFirstCalendarData()
 		{
-			string response = EncodingHelper.DecodeBytesToText(fj());
+			string response = EncodingHelper.DecodeBytesToText(GetReceivedBytes());
 			int begin = response.IndexOf("BEGIN:VCALENDAR", StringComparison.Ordinal);
 			int end = response.IndexOf("END:VCALENDAR", StringComparison.Ordinal);
 			if (begin < 0 || end < begin)

@@ -42,7 +42,7 @@ namespace QuadeRix
 			sink = f;
 			// Pushes the starting values into the engine: empty identifiers, compression 0,
 			// profile 0, receipt mode 0, token password type 0, the "3DES" and "sha256" algorithm
-			// names, the two AS4 service and action URIs, and 60 through uu, which is the same
+			// names, the two AS4 service and action URIs, and 60 through SetTimeoutValue, which is the same
 			// call SetTimeout uses.
 			try
 			{
@@ -68,7 +68,7 @@ namespace QuadeRix
 				holder.Handle.SetTokenPassword("");
 				holder.Handle.SetTokenPasswordType(0);
 				holder.Handle.SetTokenUser("");
-				((ISoapClientEngine)holder.Handle).yf("");
+				((ISoapClientEngine)holder.Handle).SetTargetUrl("");
 			}
 			catch (ConnectionException)
 			{
@@ -833,28 +833,28 @@ namespace QuadeRix
 			}
 		}
 		/// <summary>
-		/// The cookie list comes from fX(). Removal, count, add and clear go through shared
+		/// The cookie list comes from GetRequestCookies(). Removal, count, add and clear go through shared
 		/// helpers, and the index rules are whatever those helpers enforce.
 		/// </summary>
 		public void RemoveCookieAt(int index)
 		{
-			BusException.RemoveItemAt<ArrayList>(holder.Handle.fX(), index, 's', '5');
+			BusException.RemoveItemAt<ArrayList>(holder.Handle.GetRequestCookies(), index, 's', '5');
 		}
 		public void ClearCookies()
 		{
-			ListClearer.ClearList<ArrayList>(holder.Handle.fX(), 'ɹ', 'Ȫ');
+			ListClearer.ClearList<ArrayList>(holder.Handle.GetRequestCookies(), 'ɹ', 'Ȫ');
 		}
 		public void AddCookie()
 		{
-			SessionHandler.AddToList<ArrayList, object>(holder.Handle.fX(), new Cookie(), 175, 202);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetRequestCookies(), new Cookie(), 175, 202);
 		}
 		public void AddCookie(string name, string value)
 		{
-			SessionHandler.AddToList<ArrayList, object>(holder.Handle.fX(), new Cookie(name, value), 365, 264);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetRequestCookies(), new Cookie(name, value), 365, 264);
 		}
 		public int GetCookieCount()
 		{
-			return Pop3Connection.CountItems<ArrayList>(holder.Handle.fX(), 42, 'f');
+			return Pop3Connection.CountItems<ArrayList>(holder.Handle.GetRequestCookies(), 42, 'f');
 		}
 		/// <summary>
 		/// The indexed cookie accessors cast the list item to Cookie. An item of another type in
@@ -862,21 +862,21 @@ namespace QuadeRix
 		/// </summary>
 		public string GetCookieDomain(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, 'Ȇ', 567)).GetDomain() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, 'Ȇ', 567)).GetDomain() as string;
 		}
 		public string GetCookieExpires(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, 'Ά', 951)).GetExpires() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, 'Ά', 951)).GetExpires() as string;
 		}
 		public string GetCookieName(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, 'Ȏ', 575)).GetName() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, 'Ȏ', 575)).GetName() as string;
 		}
 		public void SetCookieName(int index, string value)
 		{
 			try
 			{
-				((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, 'Ͻ', 972)).SetName(value);
+				((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, 'Ͻ', 972)).SetName(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -885,21 +885,21 @@ namespace QuadeRix
 		}
 		public string GetCookiePath(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, 'X', 105)).GetFrameworkLabel() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, 'X', 105)).GetFrameworkLabel() as string;
 		}
 		public bool IsCookieSecure(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, 'Ǐ', 510)).GetSecure();
+			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, 'Ǐ', 510)).GetSecure();
 		}
 		public string GetCookieValue(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, 'Ƹ', 393)).GetValue() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, 'Ƹ', 393)).GetValue() as string;
 		}
 		public void SetCookieValue(int index, string value)
 		{
 			try
 			{
-				((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.fX(), index, '͆', 887)).SetValue(value);
+				((Cookie)ListItemGetter.x<ArrayList>(holder.Handle.GetRequestCookies(), index, '͆', 887)).SetValue(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1771,13 +1771,13 @@ namespace QuadeRix
 		}
 		/// <summary>
 		/// Replaces the whole proxy configuration. Later field setters edit the object returned by
-		/// UX().
+		/// GetRequestProxy().
 		/// </summary>
 		public void ResetProxy()
 		{
 			try
 			{
-				holder.Handle.QH(new ProxySettings2());
+				holder.Handle.SetRequestProxy(new ProxySettings2());
 			}
 			catch (ConnectionException e)
 			{
@@ -1788,7 +1788,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.QH(new ProxySettings2(server, port));
+				holder.Handle.SetRequestProxy(new ProxySettings2(server, port));
 			}
 			catch (ConnectionException e)
 			{
@@ -1799,7 +1799,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.QH(new ProxySettings2(server, port, user, password));
+				holder.Handle.SetRequestProxy(new ProxySettings2(server, port, user, password));
 			}
 			catch (ConnectionException e)
 			{
@@ -1808,7 +1808,7 @@ namespace QuadeRix
 		}
 		public int GetProxyAuthScheme()
 		{
-			return holder.Handle.UX().GetFrameworkLabel();
+			return holder.Handle.GetRequestProxy().GetFrameworkLabel();
 		}
 		/// <summary>
 		/// In this enum NONE is 3 and BASIC is 0, so the default numeric value is not "no
@@ -1839,7 +1839,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.UX().SetStatus(value);
+				holder.Handle.GetRequestProxy().SetStatus(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1884,13 +1884,13 @@ namespace QuadeRix
 		}
 		public bool GetProxyAutoDetect()
 		{
-			return holder.Handle.UX().IsEnabled();
+			return holder.Handle.GetRequestProxy().IsEnabled();
 		}
 		public void SetProxyAutoDetect(bool value)
 		{
 			try
 			{
-				holder.Handle.UX().SetEnabled(value);
+				holder.Handle.GetRequestProxy().SetEnabled(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1899,13 +1899,13 @@ namespace QuadeRix
 		}
 		public string GetProxyPassword()
 		{
-			return holder.Handle.UX().GetPassword() as string;
+			return holder.Handle.GetRequestProxy().GetPassword() as string;
 		}
 		public void SetProxyPassword(string value)
 		{
 			try
 			{
-				holder.Handle.UX().SetPassword(value);
+				holder.Handle.GetRequestProxy().SetPassword(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1914,13 +1914,13 @@ namespace QuadeRix
 		}
 		public int GetProxyPort()
 		{
-			return holder.Handle.UX().GetPort();
+			return holder.Handle.GetRequestProxy().GetPort();
 		}
 		public void SetProxyPort(int value)
 		{
 			try
 			{
-				holder.Handle.UX().SetPort(value);
+				holder.Handle.GetRequestProxy().SetPort(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1929,13 +1929,13 @@ namespace QuadeRix
 		}
 		public string GetProxyServer()
 		{
-			return holder.Handle.UX().GetServerUrl() as string;
+			return holder.Handle.GetRequestProxy().GetServerUrl() as string;
 		}
 		public void SetProxyServer(string value)
 		{
 			try
 			{
-				holder.Handle.UX().SetServerUrl(value);
+				holder.Handle.GetRequestProxy().SetServerUrl(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1944,7 +1944,7 @@ namespace QuadeRix
 		}
 		public int GetProxySsl()
 		{
-			return holder.Handle.UX().GetMode();
+			return holder.Handle.GetRequestProxy().GetMode();
 		}
 		/// <summary>
 		/// Proxy SSL modes are 0 AUTOMATIC, 1 ALWAYS, 2 NEVER and 3 TUNNEL.
@@ -1972,7 +1972,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.UX().SetMode(value);
+				holder.Handle.GetRequestProxy().SetMode(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2020,13 +2020,13 @@ namespace QuadeRix
 		}
 		public string GetProxyUser()
 		{
-			return holder.Handle.UX().GetUserName() as string;
+			return holder.Handle.GetRequestProxy().GetUserName() as string;
 		}
 		public void SetProxyUser(string value)
 		{
 			try
 			{
-				holder.Handle.UX().SetUserName(value);
+				holder.Handle.GetRequestProxy().SetUserName(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4558,13 +4558,13 @@ namespace QuadeRix
 		}
 		public string GetUrl()
 		{
-			return holder.Handle.Up() as string;
+			return holder.Handle.GetTargetUrl() as string;
 		}
 		public void SetUrl(string value)
 		{
 			try
 			{
-				((ISoapClientEngine)holder.Handle).yf(value);
+				((ISoapClientEngine)holder.Handle).SetTargetUrl(value);
 			}
 			catch (ConnectionException e)
 			{

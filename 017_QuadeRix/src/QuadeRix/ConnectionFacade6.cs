@@ -41,11 +41,11 @@ namespace QuadeRix
 			try
 			{
 				this.connection = new DavConnection(this, this);
-				this.connection.QR("");
-				this.connection.QL("");
-				this.connection.Qc(0);
+				this.connection.SetRequestAccept("");
+				this.connection.SetRequestAuthorization("");
+				this.connection.SetRequestAuthScheme(0);
 				this.connection.SetDepth(0);
-				this.connection.QK(0);
+				this.connection.SetRedirectPolicy(0);
 				this.connection.SetRequestContent("");
 				this.connection.SetLockOwner("");
 				this.connection.SetLockScope("");
@@ -53,8 +53,8 @@ namespace QuadeRix
 				this.connection.SetLockToken("");
 				this.connection.SetLockType("write");
 				this.connection.SetOwnerText("");
-				this.connection.uu(60);
-				this.connection.Qs(0L);
+				this.connection.SetTimeoutSetting(60);
+				this.connection.SetStartOffset(0L);
 				this.connection.SetSourcePath("");
 			}
 			catch (ConnectionException)
@@ -79,14 +79,14 @@ namespace QuadeRix
 
 		public string GetHost()
 		{
-			return (string)this.connection.UT();
+			return (string)this.connection.GetRequestAccept();
 		}
 
 		public void SetHost(string a)
 		{
 			try
 			{
-				this.connection.QR(a);
+				this.connection.SetRequestAccept(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -97,14 +97,14 @@ namespace QuadeRix
 
 		public string GetPort()
 		{
-			return (string)this.connection.Uk();
+			return (string)this.connection.GetRequestAuthorization();
 		}
 
 		public void SetUserName(string a)
 		{
 			try
 			{
-				this.connection.QL(a);
+				this.connection.SetRequestAuthorization(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -115,7 +115,7 @@ namespace QuadeRix
 
 		public int GetAuthMethodCode()
 		{
-			int result = this.connection.Ul();
+			int result = this.connection.GetRequestAuthScheme();
 			return result;
 		}
 
@@ -172,7 +172,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.Qc(a);
+				this.connection.SetRequestAuthScheme(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -257,7 +257,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.Uj(a);
+				this.connection.SetRequestConnected(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -268,55 +268,55 @@ namespace QuadeRix
 
 		public void RemoveParameterAt(int a)
 		{
-			BusException.RemoveItemAt<System.Collections.ArrayList>(this.connection.fX(), a, 'Ȑ', 'ɖ');
+			BusException.RemoveItemAt<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'Ȑ', 'ɖ');
 		}
 
 		public void ClearParameters()
 		{
-			ListClearer.ClearList<System.Collections.ArrayList>(this.connection.fX(), 'ȗ', 'Ʉ');
+			ListClearer.ClearList<System.Collections.ArrayList>(this.connection.GetRequestCookies(), 'ȗ', 'Ʉ');
 		}
 
 		
 		
 		public void AddParameter()
 		{
-			SessionHandler.CollectState<System.Collections.ArrayList, object>(this.connection.fX(),  new Cookie(), 136, 237);
+			SessionHandler.CollectState<System.Collections.ArrayList, object>(this.connection.GetRequestCookies(),  new Cookie(), 136, 237);
 		}
 
 		
 		
 		public void AddParameterValue(string a, string f)
 		{
-			SessionHandler.CollectState<System.Collections.ArrayList, object>(this.connection.fX(),  new Cookie(a, f), 925, 1016);
+			SessionHandler.CollectState<System.Collections.ArrayList, object>(this.connection.GetRequestCookies(),  new Cookie(a, f), 925, 1016);
 		}
 
 		public int GetParameterCount()
 		{
-			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(this.connection.fX(), 240, '¼');
+			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(this.connection.GetRequestCookies(), 240, '¼');
 			return result;
 		}
 
 		public string GetParameterName(int a)
 		{
-			object obj = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, 'È', 249)).GetDomain();
+			object obj = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'È', 249)).GetDomain();
 			return obj as string;
 		}
 
 		public string GetParameterKind(int a)
 		{
-			return (string)((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, 'ͯ', 862)).GetExpires();
+			return (string)((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'ͯ', 862)).GetExpires();
 		}
 
 		public string GetParameterLabel(int a)
 		{
-			return (string)((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, 'Ń', 370)).GetName();
+			return (string)((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'Ń', 370)).GetName();
 		}
 
 		public void SetParameterLabel(int a, string f)
 		{
 			try
 			{
-				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, '\u00A0', 145)).SetName(f);
+				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, '\u00A0', 145)).SetName(f);
 			}
 			catch (ConnectionException ex)
 			{
@@ -327,26 +327,26 @@ namespace QuadeRix
 
 		public string GetParameterTag(int a)
 		{
-			object obj = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, 'å', 212)).GetFrameworkLabel();
+			object obj = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'å', 212)).GetFrameworkLabel();
 			return obj as string;
 		}
 
 		public bool IsParameterEnabled(int a)
 		{
-			bool result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, 'ȓ', 546)).GetSecure();
+			bool result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'ȓ', 546)).GetSecure();
 			return result;
 		}
 
 		public string GetParameterDescription(int a)
 		{
-			return (string)((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, 'ȣ', 530)).GetValue();
+			return (string)((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'ȣ', 530)).GetValue();
 		}
 
 		public void SetParameterDescription(int a, string f)
 		{
 			try
 			{
-				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fX(), a, 'ʚ', 683)).SetValue(f);
+				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetRequestCookies(), a, 'ʚ', 683)).SetValue(f);
 			}
 			catch (ConnectionException ex)
 			{
@@ -462,7 +462,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.Us(new FirewallSettings());
+				this.connection.ApplyFirewallSettings(new FirewallSettings());
 			}
 			catch (ConnectionException ex)
 			{
@@ -672,7 +672,7 @@ namespace QuadeRix
 
 		public int GetRedirectCode()
 		{
-			int result = this.connection.fw();
+			int result = this.connection.GetRedirectPolicy();
 			return result;
 		}
 
@@ -715,7 +715,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.QK(a);
+				this.connection.SetRedirectPolicy(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -764,7 +764,7 @@ namespace QuadeRix
 
 		public bool IsKeepAlive()
 		{
-			bool result = this.connection.UD();
+			bool result = this.connection.IsRequestIdle();
 			return result;
 		}
 
@@ -789,7 +789,7 @@ namespace QuadeRix
 
 		public string GetAccept()
 		{
-			object obj = this.connection.uK();
+			object obj = this.connection.GetRangeHeader();
 			return obj as string;
 		}
 
@@ -797,7 +797,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.uM(a);
+				this.connection.SetRangeHeader(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -988,13 +988,13 @@ namespace QuadeRix
 
 		public int GetRouteCount()
 		{
-			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(this.connection.fo(), 292, 'Ũ');
+			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(this.connection.GetParameters(), 292, 'Ũ');
 			return result;
 		}
 
 		public string GetRouteName(int a)
 		{
-			object obj = ((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fo(), a, 'ʤ', 661)).GetFrameworkLabel();
+			object obj = ((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetParameters(), a, 'ʤ', 661)).GetFrameworkLabel();
 			return obj as string;
 		}
 
@@ -1002,7 +1002,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fo(), a, 'ƃ', 434)).SetText(f);
+				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetParameters(), a, 'ƃ', 434)).SetText(f);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1013,14 +1013,14 @@ namespace QuadeRix
 
 		public string GetRouteKind(int a)
 		{
-			return (string)((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fo(), a, '-', 28)).GetBuffer();
+			return (string)((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetParameters(), a, '-', 28)).GetBuffer();
 		}
 
 		public void SetRouteKind(int a, string f)
 		{
 			try
 			{
-				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.fo(), a, 'ƺ', 395)).SetBuffer(f);
+				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(this.connection.GetParameters(), a, 'ƺ', 395)).SetBuffer(f);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1182,7 +1182,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.QH(new ProxySettings2());
+				this.connection.SetRequestProxy(new ProxySettings2());
 			}
 			catch (ConnectionException ex)
 			{
@@ -1195,7 +1195,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.QH(new ProxySettings2(a, f));
+				this.connection.SetRequestProxy(new ProxySettings2(a, f));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1208,7 +1208,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.QH(new ProxySettings2(a, f, h, i));
+				this.connection.SetRequestProxy(new ProxySettings2(a, f, h, i));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1219,7 +1219,7 @@ namespace QuadeRix
 
 		public int GetCredentialAuthCode()
 		{
-			int result = this.connection.UX().GetFrameworkLabel();
+			int result = this.connection.GetRequestProxy().GetFrameworkLabel();
 			return result;
 		}
 
@@ -1273,7 +1273,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.UX().SetStatus(a);
+				this.connection.GetRequestProxy().SetStatus(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1345,7 +1345,7 @@ namespace QuadeRix
 
 		public bool IsCredentialEnabled()
 		{
-			bool result = this.connection.UX().IsEnabled();
+			bool result = this.connection.GetRequestProxy().IsEnabled();
 			return result;
 		}
 
@@ -1353,7 +1353,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.UX().SetEnabled(a);
+				this.connection.GetRequestProxy().SetEnabled(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1364,7 +1364,7 @@ namespace QuadeRix
 
 		public string GetCredentialRealm()
 		{
-			object obj = this.connection.UX().GetPassword();
+			object obj = this.connection.GetRequestProxy().GetPassword();
 			return obj as string;
 		}
 
@@ -1372,7 +1372,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.UX().SetPassword(a);
+				this.connection.GetRequestProxy().SetPassword(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1383,7 +1383,7 @@ namespace QuadeRix
 
 		public int GetCredentialPort()
 		{
-			int result = this.connection.UX().GetPort();
+			int result = this.connection.GetRequestProxy().GetPort();
 			return result;
 		}
 
@@ -1391,7 +1391,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.UX().SetPort(a);
+				this.connection.GetRequestProxy().SetPort(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1402,7 +1402,7 @@ namespace QuadeRix
 
 		public string GetCredentialUser()
 		{
-			object obj = this.connection.UX().GetServerUrl();
+			object obj = this.connection.GetRequestProxy().GetServerUrl();
 			return obj as string;
 		}
 
@@ -1410,7 +1410,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.UX().SetServerUrl(a);
+				this.connection.GetRequestProxy().SetServerUrl(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1421,14 +1421,14 @@ namespace QuadeRix
 
 		public string GetCredentialPassword()
 		{
-			return (string)this.connection.UX().GetUserName();
+			return (string)this.connection.GetRequestProxy().GetUserName();
 		}
 
 		public void SetCredentialPassword(string a)
 		{
 			try
 			{
-				this.connection.UX().SetUserName(a);
+				this.connection.GetRequestProxy().SetUserName(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1439,7 +1439,7 @@ namespace QuadeRix
 
 		public string GetCertificatePath()
 		{
-			object obj = this.connection.fU();
+			object obj = this.connection.GetRequestReferer();
 			return obj as string;
 		}
 
@@ -1447,7 +1447,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.Qw(a);
+				this.connection.SetRequestReferer(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1496,12 +1496,12 @@ namespace QuadeRix
 
 		public string GetServerBanner()
 		{
-			return (string)this.connection.fp();
+			return (string)this.connection.GetStatusLine();
 		}
 
 		public int GetRetryCount()
 		{
-			int result = this.connection.Is();
+			int result = this.connection.GetTimeoutSetting();
 			return result;
 		}
 
@@ -1509,7 +1509,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.uu(a);
+				this.connection.SetTimeoutSetting(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1520,13 +1520,13 @@ namespace QuadeRix
 
 		public byte[] GetPayload()
 		{
-			object obj = this.connection.fj();
+			object obj = this.connection.GetReceivedBytes();
 			return obj as byte[];
 		}
 
 		public long GetSizeLimit()
 		{
-			long result = this.connection.fa();
+			long result = this.connection.GetStartOffset();
 			return result;
 		}
 
@@ -1534,7 +1534,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.Qs(a);
+				this.connection.SetStartOffset(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1545,7 +1545,7 @@ namespace QuadeRix
 
 		public string GetEncoding()
 		{
-			object obj = this.connection.fg();
+			object obj = this.connection.GetResponseHeaderText();
 			return obj as string;
 		}
 
@@ -1639,7 +1639,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.Ih();
+				this.connection.ProcessEvents();
 			}
 			catch (ConnectionException ex)
 			{
@@ -1706,7 +1706,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.uB();
+				this.connection.Interrupt();
 			}
 			catch (ConnectionException ex)
 			{

@@ -110,7 +110,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Us(new FirewallSettings());
+                this.context.Context.ApplyFirewallSettings(new FirewallSettings());
             }
             catch (ConnectionException e)
             {
@@ -334,14 +334,14 @@ namespace QuadeRix
 
         public string GetWorkingDirectory()
         {
-            return this.context.Context.uK();
+            return this.context.Context.GetRangeHeader();
         }
 
         public void SetWorkingDirectory(string value)
         {
             try
             {
-                this.context.Context.uM(value);
+                this.context.Context.SetRangeHeader(value);
             }
             catch (ConnectionException e)
             {
@@ -350,14 +350,14 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Each Add* call builds a new ProxySettings2 and passes it to QH. The three overloads
+        /// Each Add* call builds a new ProxySettings2 and passes it to SetRequestProxy. The three overloads
         /// differ only in which constructor they use.
         /// </summary>
         public void AddDefaultEntry()
         {
             try
             {
-                this.context.Context.QH(new ProxySettings2());
+                this.context.Context.SetRequestProxy(new ProxySettings2());
             }
             catch (ConnectionException e)
             {
@@ -369,7 +369,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.QH(new ProxySettings2(Host, Port));
+                this.context.Context.SetRequestProxy(new ProxySettings2(Host, Port));
             }
             catch (ConnectionException e)
             {
@@ -381,7 +381,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.QH(new ProxySettings2(Host, Port, Subject, BookMark));
+                this.context.Context.SetRequestProxy(new ProxySettings2(Host, Port, Subject, BookMark));
             }
             catch (ConnectionException e)
             {
@@ -391,7 +391,7 @@ namespace QuadeRix
 
         public int GetAuthSchemeValue()
         {
-            return this.context.Context.UX().GetFrameworkLabel();
+            return this.context.Context.GetRequestProxy().GetFrameworkLabel();
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.UX().SetStatus(value);
+                this.context.Context.GetRequestProxy().SetStatus(value);
             }
             catch (ConnectionException e)
             {
@@ -505,14 +505,14 @@ namespace QuadeRix
 
         public bool GetAuthEnabled()
         {
-            return this.context.Context.UX().IsEnabled();
+            return this.context.Context.GetRequestProxy().IsEnabled();
         }
 
         public void SetAuthEnabled(System.Boolean value)
         {
             try
             {
-                this.context.Context.UX().SetEnabled(value);
+                this.context.Context.GetRequestProxy().SetEnabled(value);
             }
             catch (ConnectionException e)
             {
@@ -522,14 +522,14 @@ namespace QuadeRix
 
         public string GetAuthUser()
         {
-            return this.context.Context.UX().GetPassword();
+            return this.context.Context.GetRequestProxy().GetPassword();
         }
 
         public void SetAuthUser(string value)
         {
             try
             {
-                this.context.Context.UX().SetPassword(value);
+                this.context.Context.GetRequestProxy().SetPassword(value);
             }
             catch (ConnectionException e)
             {
@@ -539,14 +539,14 @@ namespace QuadeRix
 
         public int GetAuthRetryCount()
         {
-            return this.context.Context.UX().GetPort();
+            return this.context.Context.GetRequestProxy().GetPort();
         }
 
         public void SetAuthRetryCount(int value)
         {
             try
             {
-                this.context.Context.UX().SetPort(value);
+                this.context.Context.GetRequestProxy().SetPort(value);
             }
             catch (ConnectionException e)
             {
@@ -556,14 +556,14 @@ namespace QuadeRix
 
         public string GetAuthRealm()
         {
-            return this.context.Context.UX().GetServerUrl();
+            return this.context.Context.GetRequestProxy().GetServerUrl();
         }
 
         public void SetAuthRealm(string value)
         {
             try
             {
-                this.context.Context.UX().SetServerUrl(value);
+                this.context.Context.GetRequestProxy().SetServerUrl(value);
             }
             catch (ConnectionException e)
             {
@@ -573,7 +573,7 @@ namespace QuadeRix
 
         public int GetAutoDetectValue()
         {
-            return this.context.Context.UX().GetMode();
+            return this.context.Context.GetRequestProxy().GetMode();
         }
 
         /// <summary>
@@ -610,7 +610,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.UX().SetMode(value);
+                this.context.Context.GetRequestProxy().SetMode(value);
             }
             catch (ConnectionException e)
             {
@@ -668,14 +668,14 @@ namespace QuadeRix
 
         public string GetAuthPassword()
         {
-            return this.context.Context.UX().GetUserName();
+            return this.context.Context.GetRequestProxy().GetUserName();
         }
 
         public void SetAuthPassword(string value)
         {
             try
             {
-                this.context.Context.UX().SetUserName(value);
+                this.context.Context.GetRequestProxy().SetUserName(value);
             }
             catch (ConnectionException e)
             {
@@ -2485,7 +2485,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Ih();
+                this.context.Context.ProcessEvents();
             }
             catch (ConnectionException e)
             {
@@ -2521,7 +2521,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.uB();
+                this.context.Context.Interrupt();
             }
             catch (ConnectionException e)
             {

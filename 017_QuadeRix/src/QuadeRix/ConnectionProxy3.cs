@@ -46,11 +46,11 @@ namespace QuadeRix
             this.listener = listener;
             try {
                 holder.Scope = new SocketSupport(this, this);
-                holder.Scope.QR("");
-                holder.Scope.QL("");
-                holder.Scope.Qc(0);
+                holder.Scope.SetRequestAccept("");
+                holder.Scope.SetRequestAuthorization("");
+                holder.Scope.SetRequestAuthScheme(0);
                 holder.Scope.SetDepth(0);
-                holder.Scope.QK(0);
+                holder.Scope.SetRedirectPolicy(0);
                 holder.Scope.SetRequestContent("");
                 holder.Scope.SetLockOwner("");
                 holder.Scope.SetLockScope("");
@@ -58,8 +58,8 @@ namespace QuadeRix
                 holder.Scope.SetLockToken("");
                 holder.Scope.SetLockType("write");
                 holder.Scope.SetOwnerText("");
-                holder.Scope.uu(60);
-                holder.Scope.Qs(0L);
+                holder.Scope.SetTimeoutSetting(60);
+                holder.Scope.SetStartOffset(0L);
                 holder.Scope.SetSourcePath("");
             } catch (ConnectionException) {
             }
@@ -75,32 +75,32 @@ namespace QuadeRix
             this.listener = listener;
         }
         public string GetHost() {
-            IComparable<string> result = holder.Scope.UT();
+            IComparable<string> result = holder.Scope.GetRequestAccept();
             return result as string;
         }
         public void SetHost(string value) {
             try {
-                holder.Scope.QR(value);
+                holder.Scope.SetRequestAccept(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public string GetUser() {
-            IComparable result = holder.Scope.Uk();
+            IComparable result = holder.Scope.GetRequestAuthorization();
             return result as string;
         }
 
         public void SetUser(string value) {
             try {
-                holder.Scope.QL(value);
+                holder.Scope.SetRequestAuthorization(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public int GetAuthScheme() {
-            int result = holder.Scope.Ul();
+            int result = holder.Scope.GetRequestAuthScheme();
             return result;
         }
 
@@ -136,7 +136,7 @@ namespace QuadeRix
 
         public void SetAuthScheme(int scheme) {
             try {
-                holder.Scope.Qc(scheme);
+                holder.Scope.SetRequestAuthScheme(scheme);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -184,61 +184,61 @@ namespace QuadeRix
 
         public void SetAuthEnabled(bool value) {
             try {
-                holder.Scope.Uj((bool) value);
+                holder.Scope.SetRequestConnected((bool) value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void RemoveHeader(int index) {
-            holder.Scope.fX().RemoveAt(index);
+            holder.Scope.GetRequestCookies().RemoveAt(index);
         }
         public void ClearHeaders() {
-            holder.Scope.fX().Clear();
+            holder.Scope.GetRequestCookies().Clear();
         }
         public void AddHeader() {
-            holder.Scope.fX().Add(new Cookie());
+            holder.Scope.GetRequestCookies().Add(new Cookie());
         }
         public void AddHeaderValue(string name, string value) {
-            holder.Scope.fX().Add(new Cookie(name, value));
+            holder.Scope.GetRequestCookies().Add(new Cookie(name, value));
         }
         public int GetHeaderCount() {
-            int count = holder.Scope.fX().Count;
+            int count = holder.Scope.GetRequestCookies().Count;
             return count;
         }
         public string GetHeaderName(int index) {
-            IEnumerable result = ((Cookie) holder.Scope.fX()[index]).GetDomain();
+            IEnumerable result = ((Cookie) holder.Scope.GetRequestCookies()[index]).GetDomain();
             return result as string;
         }
         public string GetHeaderValue(int index) {
-            IComparable<string> result = ((Cookie) holder.Scope.fX()[index]).GetExpires();
+            IComparable<string> result = ((Cookie) holder.Scope.GetRequestCookies()[index]).GetExpires();
             return result as string;
         }
         public string GetHeaderAlias(int index) {
-            IConvertible result = ((Cookie) holder.Scope.fX()[index]).GetName();
+            IConvertible result = ((Cookie) holder.Scope.GetRequestCookies()[index]).GetName();
             return result as string;
         }
         public void SetHeaderName(int index, string value) {
             try {
-                ((Cookie) holder.Scope.fX()[index]).SetName(value);
+                ((Cookie) holder.Scope.GetRequestCookies()[index]).SetName(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetHeaderKind(int index) {
-            IEnumerable result = ((Cookie) holder.Scope.fX()[index]).GetFrameworkLabel();
+            IEnumerable result = ((Cookie) holder.Scope.GetRequestCookies()[index]).GetFrameworkLabel();
             return result as string;
         }
         public bool IsHeaderEnabled(int index) {
-            bool result = ((Cookie) holder.Scope.fX()[index]).GetSecure();
+            bool result = ((Cookie) holder.Scope.GetRequestCookies()[index]).GetSecure();
             return result;
         }
         public string GetHeaderLabel(int index) {
-            object result = ((Cookie) holder.Scope.fX()[index]).GetValue();
+            object result = ((Cookie) holder.Scope.GetRequestCookies()[index]).GetValue();
             return result as string;
         }
         public void SetHeaderLabel(int index, string value) {
             try {
-                ((Cookie) holder.Scope.fX()[index]).SetValue(value);
+                ((Cookie) holder.Scope.GetRequestCookies()[index]).SetValue(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -315,7 +315,7 @@ namespace QuadeRix
 
         public void ResetSession() {
             try {
-                holder.Scope.Us(new FirewallSettings());
+                holder.Scope.ApplyFirewallSettings(new FirewallSettings());
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -456,7 +456,7 @@ namespace QuadeRix
         }
         
         public int GetRedirectMode() {
-            int result = holder.Scope.fw();
+            int result = holder.Scope.GetRedirectPolicy();
             return result;
         }
         
@@ -484,7 +484,7 @@ namespace QuadeRix
 
         public void SetRedirectMode(int mode) {
             try {
-                holder.Scope.QK(mode);
+                holder.Scope.SetRedirectPolicy(mode);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -519,7 +519,7 @@ namespace QuadeRix
         }
 
         public bool IsAutoRedirect() {
-            bool result = holder.Scope.UD();
+            bool result = holder.Scope.IsRequestIdle();
             return result;
         }
 
@@ -537,13 +537,13 @@ namespace QuadeRix
         }
 
         public string GetReferer() {
-            IComparable<string> result = holder.Scope.uK();
+            IComparable<string> result = holder.Scope.GetRangeHeader();
             return result as string;
         }
 
         public void SetReferer(string value) {
             try {
-                holder.Scope.uM(value);
+                holder.Scope.SetRangeHeader(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -666,31 +666,31 @@ namespace QuadeRix
         }
         
         public int GetFileCount() {
-            int count = holder.Scope.fo().Count;
+            int count = holder.Scope.GetParameters().Count;
             return count;
         }
         
         public string GetFileName(int index) {
-            ICloneable result = ((TextAccumulator2) holder.Scope.fo()[index]).GetFrameworkLabel();
+            ICloneable result = ((TextAccumulator2) holder.Scope.GetParameters()[index]).GetFrameworkLabel();
             return result as string;
         }
         
         public void SetFileName(int index, string value) {
             try {
-                ((TextAccumulator2) holder.Scope.fo()[index]).SetText(value);
+                ((TextAccumulator2) holder.Scope.GetParameters()[index]).SetText(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         
         public string GetFilePath(int index) {
-            ICloneable result = ((TextAccumulator2) holder.Scope.fo()[index]).GetBuffer();
+            ICloneable result = ((TextAccumulator2) holder.Scope.GetParameters()[index]).GetBuffer();
             return result as string;
         }
         
         public void SetFilePath(int index, string value) {
             try {
-                ((TextAccumulator2) holder.Scope.fo()[index]).SetBuffer(value);
+                ((TextAccumulator2) holder.Scope.GetParameters()[index]).SetBuffer(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -786,7 +786,7 @@ namespace QuadeRix
         
         public void AddCookie() {
             try {
-                holder.Scope.QH(new ProxySettings2());
+                holder.Scope.SetRequestProxy(new ProxySettings2());
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -794,7 +794,7 @@ namespace QuadeRix
         
         public void AddCookieWithExpiry(string host, int port) {
             try {
-                holder.Scope.QH(new ProxySettings2(host, (int) port));
+                holder.Scope.SetRequestProxy(new ProxySettings2(host, (int) port));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -802,14 +802,14 @@ namespace QuadeRix
         
         public void AddCookieFull(string host, int port, string user, string password) {
             try {
-                holder.Scope.QH(new ProxySettings2(host, (int) port, user, password));
+                holder.Scope.SetRequestProxy(new ProxySettings2(host, (int) port, user, password));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         
         public int GetProxyAuthScheme() {
-            int result = holder.Scope.UX().GetFrameworkLabel();
+            int result = holder.Scope.GetRequestProxy().GetFrameworkLabel();
             return result;
         }
         
@@ -843,7 +843,7 @@ namespace QuadeRix
 
         public void SetProxyAuthScheme(int scheme) {
             try {
-                holder.Scope.UX().SetStatus(scheme);
+                holder.Scope.GetRequestProxy().SetStatus(scheme);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -882,59 +882,59 @@ namespace QuadeRix
         }
 
         public bool IsProxyAuthPreemptive() {
-            bool result = holder.Scope.UX().IsEnabled();
+            bool result = holder.Scope.GetRequestProxy().IsEnabled();
             return result;
         }
 
         public void SetProxyAuthPreemptive(bool value) {
             try {
-                holder.Scope.UX().SetEnabled((bool) value);
+                holder.Scope.GetRequestProxy().SetEnabled((bool) value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public string GetProxyUser() {
-            IConvertible result = holder.Scope.UX().GetPassword();
+            IConvertible result = holder.Scope.GetRequestProxy().GetPassword();
             return result as string;
         }
 
         public void SetProxyUser(string value) {
             try {
-                holder.Scope.UX().SetPassword(value);
+                holder.Scope.GetRequestProxy().SetPassword(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public int GetProxyPort() {
-            int result = holder.Scope.UX().GetPort();
+            int result = holder.Scope.GetRequestProxy().GetPort();
             return result;
         }
 
         public void SetProxyPort(int port) {
             try {
-                holder.Scope.UX().SetPort(port);
+                holder.Scope.GetRequestProxy().SetPort(port);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public string GetProxyPassword() {
-            IEnumerable result = holder.Scope.UX().GetServerUrl();
+            IEnumerable result = holder.Scope.GetRequestProxy().GetServerUrl();
             return result as string;
         }
 
         public void SetProxyPassword(string value) {
             try {
-                holder.Scope.UX().SetServerUrl(value);
+                holder.Scope.GetRequestProxy().SetServerUrl(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public int GetProxyMode() {
-            int result = holder.Scope.UX().GetMode();
+            int result = holder.Scope.GetRequestProxy().GetMode();
             return result;
         }
 
@@ -964,7 +964,7 @@ namespace QuadeRix
 
         public void SetProxyMode(int mode) {
             try {
-                holder.Scope.UX().SetMode(mode);
+                holder.Scope.GetRequestProxy().SetMode(mode);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -1003,26 +1003,26 @@ namespace QuadeRix
         }
 
         public string GetProxyDomain() {
-            IEnumerable result = holder.Scope.UX().GetUserName();
+            IEnumerable result = holder.Scope.GetRequestProxy().GetUserName();
             return result as string;
         }
 
         public void SetProxyDomain(string value) {
             try {
-                holder.Scope.UX().SetUserName(value);
+                holder.Scope.GetRequestProxy().SetUserName(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public string GetServerRealm() {
-            object result = holder.Scope.fU();
+            object result = holder.Scope.GetRequestReferer();
             return result as string;
         }
 
         public void SetServerRealm(string value) {
             try {
-                holder.Scope.Qw(value);
+                holder.Scope.SetRequestReferer(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -2071,37 +2071,37 @@ namespace QuadeRix
             return result as string;
         }
         public string GetLocalCertificateName() {
-            IConvertible result = holder.Scope.fp();
+            IConvertible result = holder.Scope.GetStatusLine();
             return result as string;
         }
         public int GetLocalCertificateFlags() {
-            int result = holder.Scope.Is();
+            int result = holder.Scope.GetTimeoutSetting();
             return result;
         }
         public void SetLocalCertificateFlags(int flags) {
             try {
-                holder.Scope.uu(flags);
+                holder.Scope.SetTimeoutSetting(flags);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public byte[] GetLocalCertificateBytes() {
-            object result = holder.Scope.fj();
+            object result = holder.Scope.GetReceivedBytes();
             return result as byte[];
         }
         public long GetLocalCertificateSize() {
-            long result = holder.Scope.fa();
+            long result = holder.Scope.GetStartOffset();
             return result;
         }
         public void SetLocalCertificateSize(long size) {
             try {
-                holder.Scope.Qs((Int64) size);
+                holder.Scope.SetStartOffset((Int64) size);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetLocalCertificateLabel() {
-            ICloneable result = holder.Scope.fg();
+            ICloneable result = holder.Scope.GetResponseHeaderText();
             return result as string;
         }
         public string GetLocalCertificateText() {
@@ -2153,7 +2153,7 @@ namespace QuadeRix
         }
         public void ConnectLocal() {
             try {
-                holder.Scope.Ih();
+                holder.Scope.ProcessEvents();
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -2189,7 +2189,7 @@ namespace QuadeRix
         }
         public void DisconnectLocal() {
             try {
-                holder.Scope.uB();
+                holder.Scope.Interrupt();
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }

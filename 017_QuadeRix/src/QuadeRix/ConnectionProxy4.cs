@@ -82,24 +82,24 @@ namespace QuadeRix
 				// The engine is created with this instance in both positions. The Relay methods
 				// depend on that wiring.
 				_impl.Key = (ISoapClientEngine)( new ISoapClientEngine(this, this) );
-				_impl.Key.QR("");
+				_impl.Key.SetRequestAccept("");
 				_impl.Key.y("");
-				_impl.Key.QL("");
-				_impl.Key.Qc(0);
-				_impl.Key.QK(0);
+				_impl.Key.SetRequestAuthorization("");
+				_impl.Key.SetRequestAuthScheme(0);
+				_impl.Key.SetRedirectPolicy(0);
 				((TransferConnection)_impl.Key).SetTargetFilePath("");
 				_impl.Key.q("");
 				_impl.Key.E("");
-				_impl.Key.Qp("");
+				_impl.Key.SetRequestPassword("");
 				_impl.Key.I("http://schemas.xmlsoap.org/soap/encoding/");
-				// uu is the call SetMaxRetries writes through, so GetMaxRetries starts at 60.
-				_impl.Key.uu(60);
-				// Qs is the call SetContentLength writes through, so the content length starts at
+				// SetTimeoutValue is the call SetMaxRetries writes through, so GetMaxRetries starts at 60.
+				_impl.Key.SetTimeoutSetting(60);
+				// SetStartOffset is the call SetContentLength writes through, so the content length starts at
 				// 0.
-				_impl.Key.Qs(0);
-				_impl.Key.yf("");
-				_impl.Key.Qa("");
-				_impl.Key.Wq("");
+				_impl.Key.SetStartOffset(0);
+				_impl.Key.SetTargetUrl("");
+				_impl.Key.SetRequestUser("");
+				_impl.Key.SetXPath("");
 			}
 			catch (ConnectionException ) {
 			}
@@ -141,7 +141,7 @@ namespace QuadeRix
 		/// </summary>
 		public String GetRealm()
 		{
-			Object propResult = _impl.Key.UT();
+			Object propResult = _impl.Key.GetRequestAccept();
 			return ((String) propResult);
 		}
 
@@ -149,7 +149,7 @@ namespace QuadeRix
 		public void SetRealm(String prop)
 		{
 			try {
-				_impl.Key.QR(prop);
+				_impl.Key.SetRequestAccept(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -181,7 +181,7 @@ namespace QuadeRix
 
 		public String GetDomain()
 		{
-			System.ICloneable propResult = _impl.Key.Uk();
+			System.ICloneable propResult = _impl.Key.GetRequestAuthorization();
 			return (String) propResult;
 		}
 
@@ -189,7 +189,7 @@ namespace QuadeRix
 		public void SetDomain(String prop)
 		{
 			try {
-				_impl.Key.QL(prop);
+				_impl.Key.SetRequestAuthorization(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -201,7 +201,7 @@ namespace QuadeRix
 
 		public int GetAuthType()
 		{
-			int propResult = _impl.Key.Ul();
+			int propResult = _impl.Key.GetRequestAuthScheme();
 			return propResult;
 		}
 
@@ -244,7 +244,7 @@ namespace QuadeRix
 		public void SetAuthType(int prop)
 		{
 			try {
-				_impl.Key.Qc(prop);
+				_impl.Key.SetRequestAuthScheme(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -334,7 +334,7 @@ namespace QuadeRix
 		public void SetTraceEnabled(bool prop)
 		{
 			try {
-				_impl.Key.Uj(prop);
+				_impl.Key.SetRequestConnected(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -372,7 +372,7 @@ namespace QuadeRix
 		/// </summary>
 		public void RemoveSoapHeaderAt(int arrayIndex)
 		{
-			((System.Collections.ArrayList)_impl.Key.fX()).RemoveAt(arrayIndex);
+			((System.Collections.ArrayList)_impl.Key.GetRequestCookies()).RemoveAt(arrayIndex);
 		}
 
 
@@ -380,7 +380,7 @@ namespace QuadeRix
 
 		public void ClearSoapHeaders()
 		{
-			((System.Collections.ArrayList)_impl.Key.fX()).Clear();
+			((System.Collections.ArrayList)_impl.Key.GetRequestCookies()).Clear();
 		}
 
 
@@ -390,7 +390,7 @@ namespace QuadeRix
 		/// </summary>
 		public void AddEmptySoapHeader()
 		{
-			((System.Collections.ArrayList)_impl.Key.fX()).Add(new Cookie());
+			((System.Collections.ArrayList)_impl.Key.GetRequestCookies()).Add(new Cookie());
 		}
 
 
@@ -399,7 +399,7 @@ namespace QuadeRix
 		/// </summary>
 		public void AddSoapHeaderValue(String pSender, String pReferer)
 		{
-			((System.Collections.ArrayList)_impl.Key.fX()).Add(new Cookie(pSender, pReferer));
+			((System.Collections.ArrayList)_impl.Key.GetRequestCookies()).Add(new Cookie(pSender, pReferer));
 		}
 
 
@@ -407,7 +407,7 @@ namespace QuadeRix
 
 		public int GetSoapHeaderCount()
 		{
-			int tmpInt = ((System.Collections.ArrayList)_impl.Key.fX()).Count;
+			int tmpInt = ((System.Collections.ArrayList)_impl.Key.GetRequestCookies()).Count;
 			return tmpInt;
 		}
 
@@ -416,21 +416,21 @@ namespace QuadeRix
 		{
 			// The list is cast to ArrayList and each element to Cookie. Any other element type
 			// throws InvalidCastException.
-			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).GetDomain();
+			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).GetDomain();
 			return tmpString;
 		}
 
 
 		public String GetSoapHeaderText(int arrayIndex)
 		{
-			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).GetExpires();
+			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).GetExpires();
 			return tmpString;
 		}
 
 
 		public String GetSoapHeaderLabel(int arrayIndex)
 		{
-			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).GetName();
+			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).GetName();
 			return tmpString;
 		}
 
@@ -438,7 +438,7 @@ namespace QuadeRix
 		public void SetSoapHeaderName(int arrayIndex, String prop)
 		{
 			try {
-				((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).SetName(prop);
+				((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).SetName(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -448,21 +448,21 @@ namespace QuadeRix
 
 		public String GetSoapHeaderMustUnderstand(int arrayIndex)
 		{
-			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).GetFrameworkLabel();
+			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).GetFrameworkLabel();
 			return tmpString;
 		}
 
 
 		public bool IsSoapHeaderRequired(int arrayIndex)
 		{
-			bool tmpBoolean = ((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).GetSecure();
+			bool tmpBoolean = ((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).GetSecure();
 			return tmpBoolean;
 		}
 
 
 		public String GetSoapHeaderActor(int arrayIndex)
 		{
-			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).GetValue();
+			String tmpString = (String) ((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).GetValue();
 			return tmpString;
 		}
 
@@ -470,7 +470,7 @@ namespace QuadeRix
 		public void SetSoapHeaderActor(int arrayIndex, String prop)
 		{
 			try {
-				((Cookie) ((System.Collections.ArrayList)_impl.Key.fX())[arrayIndex]).SetValue(prop);
+				((Cookie) ((System.Collections.ArrayList)_impl.Key.GetRequestCookies())[arrayIndex]).SetValue(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -482,7 +482,7 @@ namespace QuadeRix
 
 		public String GetHostName()
 		{
-			Object propResult = _impl.Key.EE();
+			Object propResult = _impl.Key.GetFaultActor();
 			return (String) propResult;
 		}
 
@@ -491,7 +491,7 @@ namespace QuadeRix
 
 		public String GetCookieHeader()
 		{
-			Object propResult = _impl.Key.Ek();
+			Object propResult = _impl.Key.GetFaultCode();
 			return (String) propResult;
 		}
 
@@ -500,7 +500,7 @@ namespace QuadeRix
 
 		public String GetContentType()
 		{
-			System.Collections.IEnumerable propResult = _impl.Key.EV();
+			System.Collections.IEnumerable propResult = _impl.Key.GetFaultString();
 			return (String) propResult;
 		}
 
@@ -508,13 +508,13 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// Each call passes a new FirewallSettings to the engine through Us. What Us does with it
+		/// Each call passes a new FirewallSettings to the engine through ApplyFirewallSettings. What ApplyFirewallSettings does with it
 		/// is up to the engine.
 		/// </summary>
 		public void AddEmptyCookie()
 		{
 			try {
-				_impl.Key.Us(new FirewallSettings());
+				_impl.Key.ApplyFirewallSettings(new FirewallSettings());
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -722,7 +722,7 @@ namespace QuadeRix
 
 		public int GetRedirectMode()
 		{
-			int propResult = _impl.Key.fw();
+			int propResult = _impl.Key.GetRedirectPolicy();
 			return propResult;
 		}
 
@@ -753,7 +753,7 @@ namespace QuadeRix
 		public void SetRedirectMode(int prop)
 		{
 			try {
-				_impl.Key.QK(prop);
+				_impl.Key.SetRedirectPolicy(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -796,7 +796,7 @@ namespace QuadeRix
 
 		public bool IsKeepAlive()
 		{
-			bool propResult = _impl.Key.UD();
+			bool propResult = _impl.Key.IsRequestIdle();
 			return propResult;
 		}
 
@@ -805,7 +805,7 @@ namespace QuadeRix
 
 		public String GetAgent()
 		{
-			System.IComparable propResult = _impl.Key.fq();
+			System.IComparable propResult = _impl.Key.GetRequestIfModifiedSince();
 			return (String) propResult;
 		}
 
@@ -813,7 +813,7 @@ namespace QuadeRix
 		public void SetAgent(String prop)
 		{
 			try {
-				_impl.Key.Qe(prop);
+				_impl.Key.SetRequestIfModifiedSince(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -848,7 +848,7 @@ namespace QuadeRix
 
 		public String GetAcceptHeader()
 		{
-			System.Collections.IEnumerable propResult = _impl.Key.uK();
+			System.Collections.IEnumerable propResult = _impl.Key.GetRangeHeader();
 			return (String) propResult;
 		}
 
@@ -856,7 +856,7 @@ namespace QuadeRix
 		public void SetAcceptHeader(String prop)
 		{
 			try {
-				_impl.Key.uM(prop);
+				_impl.Key.SetRangeHeader(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -909,7 +909,7 @@ namespace QuadeRix
 
 		public void RemoveHeaderAt(int arrayIndex)
 		{
-			((System.Collections.ArrayList)_impl.Key.Vk()).RemoveAt(arrayIndex);
+			((System.Collections.ArrayList)_impl.Key.GetHeaders()).RemoveAt(arrayIndex);
 		}
 
 
@@ -917,23 +917,23 @@ namespace QuadeRix
 
 		public void ClearHeaders()
 		{
-			((System.Collections.ArrayList)_impl.Key.Vk()).Clear();
+			((System.Collections.ArrayList)_impl.Key.GetHeaders()).Clear();
 		}
 
 
 		/// <summary>
-		/// Adds an XmlAttribute built with its default constructor to the engine's Vk list. The
+		/// Adds an XmlAttribute built with its default constructor to the engine's GetHeaders list. The
 		/// indexed setters fill it in later.
 		/// </summary>
 		public void AddHeader()
 		{
-			((System.Collections.ArrayList)_impl.Key.Vk()).Add(new XmlAttribute());
+			((System.Collections.ArrayList)_impl.Key.GetHeaders()).Add(new XmlAttribute());
 		}
 
 
 		public void AddNamedHeader(String pCookieName, String pCookieValue)
 		{
-			((System.Collections.ArrayList)_impl.Key.Vk()).Add(new XmlAttribute(pCookieName, pCookieValue));
+			((System.Collections.ArrayList)_impl.Key.GetHeaders()).Add(new XmlAttribute(pCookieName, pCookieValue));
 		}
 
 
@@ -941,14 +941,14 @@ namespace QuadeRix
 
 		public int GetHeaderCount()
 		{
-			int tmpInt = ((System.Collections.ArrayList)_impl.Key.Vk()).Count;
+			int tmpInt = ((System.Collections.ArrayList)_impl.Key.GetHeaders()).Count;
 			return tmpInt;
 		}
 
 
 		public String GetHeaderName(int arrayIndex)
 		{
-			String tmpString = (String) ((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.Vk())[arrayIndex]).GetName();
+			String tmpString = (String) ((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.GetHeaders())[arrayIndex]).GetName();
 			return tmpString;
 		}
 
@@ -956,7 +956,7 @@ namespace QuadeRix
 		public void SetHeaderName(int arrayIndex, String prop)
 		{
 			try {
-				((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.Vk())[arrayIndex]).SetName(prop);
+				((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.GetHeaders())[arrayIndex]).SetName(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -966,7 +966,7 @@ namespace QuadeRix
 
 		public String GetHeaderValue(int arrayIndex)
 		{
-			String tmpString = (String) ((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.Vk())[arrayIndex]).GetValue();
+			String tmpString = (String) ((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.GetHeaders())[arrayIndex]).GetValue();
 			return tmpString;
 		}
 
@@ -974,7 +974,7 @@ namespace QuadeRix
 		public void SetHeaderValue(int arrayIndex, String prop)
 		{
 			try {
-				((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.Vk())[arrayIndex]).SetValue(prop);
+				((XmlAttribute) ((System.Collections.ArrayList)_impl.Key.GetHeaders())[arrayIndex]).SetValue(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -986,7 +986,7 @@ namespace QuadeRix
 
 		public String GetVersion()
 		{
-			Object propResult = _impl.Key.fD();
+			Object propResult = _impl.Key.GetExtraHeaders();
 			return (String) propResult;
 		}
 
@@ -994,7 +994,7 @@ namespace QuadeRix
 		public void SetVersion(String prop)
 		{
 			try {
-				_impl.Key.Qj(prop);
+				_impl.Key.SetExtraHeaders(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1007,7 +1007,7 @@ namespace QuadeRix
 
 		public void RemoveAttachmentAt(int arrayIndex)
 		{
-			((System.Collections.ArrayList)_impl.Key.VE()).RemoveAt(arrayIndex);
+			((System.Collections.ArrayList)_impl.Key.GetRequestAttachments()).RemoveAt(arrayIndex);
 		}
 
 
@@ -1015,22 +1015,22 @@ namespace QuadeRix
 
 		public void ClearAttachments()
 		{
-			((System.Collections.ArrayList)_impl.Key.VE()).Clear();
+			((System.Collections.ArrayList)_impl.Key.GetRequestAttachments()).Clear();
 		}
 
 
 		/// <summary>
-		/// Adds an SmsMessage built with its default constructor to the VE list.
+		/// Adds an SmsMessage built with its default constructor to the GetAttachments list.
 		/// </summary>
 		public void AddAttachment()
 		{
-			((System.Collections.ArrayList)_impl.Key.VE()).Add(new SmsMessage());
+			((System.Collections.ArrayList)_impl.Key.GetRequestAttachments()).Add(new SmsMessage());
 		}
 
 
 		public void AddNamedAttachment(String pHeader, String pValue)
 		{
-			((System.Collections.ArrayList)_impl.Key.VE()).Add(new SmsMessage(pHeader, pValue));
+			((System.Collections.ArrayList)_impl.Key.GetRequestAttachments()).Add(new SmsMessage(pHeader, pValue));
 		}
 
 
@@ -1038,7 +1038,7 @@ namespace QuadeRix
 
 		public int GetAttachmentCount()
 		{
-			int tmpInt = ((System.Collections.ArrayList)_impl.Key.VE()).Count;
+			int tmpInt = ((System.Collections.ArrayList)_impl.Key.GetRequestAttachments()).Count;
 			return tmpInt;
 		}
 
@@ -1049,7 +1049,7 @@ namespace QuadeRix
 		/// </summary>
 		public String GetAttachmentName(int arrayIndex)
 		{
-			String tmpString = (String) ((SmsMessage) ((System.Collections.ArrayList)_impl.Key.VE())[arrayIndex]).GetOsMajorVersion();
+			String tmpString = (String) ((SmsMessage) ((System.Collections.ArrayList)_impl.Key.GetRequestAttachments())[arrayIndex]).GetOsMajorVersion();
 			return tmpString;
 		}
 
@@ -1057,7 +1057,7 @@ namespace QuadeRix
 		public void SetAttachmentName(int arrayIndex, String prop)
 		{
 			try {
-				((SmsMessage) ((System.Collections.ArrayList)_impl.Key.VE())[arrayIndex]).SetTag(prop);
+				((SmsMessage) ((System.Collections.ArrayList)_impl.Key.GetRequestAttachments())[arrayIndex]).SetTag(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1067,7 +1067,7 @@ namespace QuadeRix
 
 		public String GetAttachmentType(int arrayIndex)
 		{
-			String tmpString = (String) ((SmsMessage) ((System.Collections.ArrayList)_impl.Key.VE())[arrayIndex]).GetLookupText();
+			String tmpString = (String) ((SmsMessage) ((System.Collections.ArrayList)_impl.Key.GetRequestAttachments())[arrayIndex]).GetLookupText();
 			return tmpString;
 		}
 
@@ -1075,7 +1075,7 @@ namespace QuadeRix
 		public void SetAttachmentType(int arrayIndex, String prop)
 		{
 			try {
-				((SmsMessage) ((System.Collections.ArrayList)_impl.Key.VE())[arrayIndex]).SetName(prop);
+				((SmsMessage) ((System.Collections.ArrayList)_impl.Key.GetRequestAttachments())[arrayIndex]).SetName(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1085,7 +1085,7 @@ namespace QuadeRix
 
 		public String GetAttachmentId(int arrayIndex)
 		{
-			String tmpString = (String) ((SmsMessage) ((System.Collections.ArrayList)_impl.Key.VE())[arrayIndex]).GetDotNetLabelText();
+			String tmpString = (String) ((SmsMessage) ((System.Collections.ArrayList)_impl.Key.GetRequestAttachments())[arrayIndex]).GetDotNetLabelText();
 			return tmpString;
 		}
 
@@ -1093,7 +1093,7 @@ namespace QuadeRix
 		public void SetAttachmentId(int arrayIndex, String prop)
 		{
 			try {
-				((SmsMessage) ((System.Collections.ArrayList)_impl.Key.VE())[arrayIndex]).AppendText(prop);
+				((SmsMessage) ((System.Collections.ArrayList)_impl.Key.GetRequestAttachments())[arrayIndex]).AppendText(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1105,14 +1105,14 @@ namespace QuadeRix
 
 		public int GetParamCount()
 		{
-			int tmpInt = ((System.Collections.ArrayList)_impl.Key.fo()).Count;
+			int tmpInt = ((System.Collections.ArrayList)_impl.Key.GetParameters()).Count;
 			return tmpInt;
 		}
 
 
 		public String GetParamName(int arrayIndex)
 		{
-			String tmpString = (String) ((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.fo())[arrayIndex]).GetFrameworkLabel();
+			String tmpString = (String) ((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.GetParameters())[arrayIndex]).GetFrameworkLabel();
 			return tmpString;
 		}
 
@@ -1120,7 +1120,7 @@ namespace QuadeRix
 		public void SetParamName(int arrayIndex, String prop)
 		{
 			try {
-				((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.fo())[arrayIndex]).SetText(prop);
+				((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.GetParameters())[arrayIndex]).SetText(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1130,7 +1130,7 @@ namespace QuadeRix
 
 		public String GetParamValue(int arrayIndex)
 		{
-			String tmpString = (String) ((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.fo())[arrayIndex]).GetBuffer();
+			String tmpString = (String) ((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.GetParameters())[arrayIndex]).GetBuffer();
 			return tmpString;
 		}
 
@@ -1138,7 +1138,7 @@ namespace QuadeRix
 		public void SetParamValue(int arrayIndex, String prop)
 		{
 			try {
-				((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.fo())[arrayIndex]).SetBuffer(prop);
+				((TextAccumulator2) ((System.Collections.ArrayList)_impl.Key.GetParameters())[arrayIndex]).SetBuffer(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1150,7 +1150,7 @@ namespace QuadeRix
 
 		public String GetBodyText()
 		{
-			Object propResult = _impl.Key.Ur();
+			Object propResult = _impl.Key.GetRequestPassword();
 			return (String) propResult;
 		}
 
@@ -1158,7 +1158,7 @@ namespace QuadeRix
 		public void SetBodyText(String prop)
 		{
 			try {
-				_impl.Key.Qp(prop);
+				_impl.Key.SetRequestPassword(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1170,7 +1170,7 @@ namespace QuadeRix
 
 		public String GetBodyXml()
 		{
-			Object propResult = _impl.Key.ff();
+			Object propResult = _impl.Key.GetPragma();
 			return (String) propResult;
 		}
 
@@ -1178,7 +1178,7 @@ namespace QuadeRix
 		public void SetBodyXml(String prop)
 		{
 			try {
-				_impl.Key.QV(prop);
+				_impl.Key.SetPragma(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1189,12 +1189,12 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// Each Add method hands a new ProxySettings2 to the engine through QH.
+		/// Each Add method hands a new ProxySettings2 to the engine through SetRequestProxy.
 		/// </summary>
 		public void AddEmptyPart()
 		{
 			try {
-				_impl.Key.QH(new ProxySettings2());
+				_impl.Key.SetRequestProxy(new ProxySettings2());
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1205,7 +1205,7 @@ namespace QuadeRix
 		public void AddPart(String pSocksHostname, int pSocksPort)
 		{
 			try {
-				_impl.Key.QH(new ProxySettings2(pSocksHostname, pSocksPort));
+				_impl.Key.SetRequestProxy(new ProxySettings2(pSocksHostname, pSocksPort));
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1216,7 +1216,7 @@ namespace QuadeRix
 		public void AddPartFull(String pSocksHostname, int pSocksPort, String pSocksUsername, String pSocksPassword)
 		{
 			try {
-				_impl.Key.QH(new ProxySettings2(pSocksHostname, pSocksPort, pSocksUsername, pSocksPassword));
+				_impl.Key.SetRequestProxy(new ProxySettings2(pSocksHostname, pSocksPort, pSocksUsername, pSocksPassword));
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1228,7 +1228,7 @@ namespace QuadeRix
 
 		public int GetFormat()
 		{
-			int propResult = _impl.Key.UX().GetFrameworkLabel();
+			int propResult = _impl.Key.GetRequestProxy().GetFrameworkLabel();
 			return propResult;
 		}
 
@@ -1269,7 +1269,7 @@ namespace QuadeRix
 		public void SetFormat(int prop)
 		{
 			try {
-				_impl.Key.UX().SetStatus(prop);
+				_impl.Key.GetRequestProxy().SetStatus(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1337,7 +1337,7 @@ namespace QuadeRix
 
 		public bool IsCompressed()
 		{
-			bool propResult = _impl.Key.UX().IsEnabled();
+			bool propResult = _impl.Key.GetRequestProxy().IsEnabled();
 			return propResult;
 		}
 
@@ -1346,7 +1346,7 @@ namespace QuadeRix
 		public void SetCompressed(bool prop)
 		{
 			try {
-				_impl.Key.UX().SetEnabled(prop);
+				_impl.Key.GetRequestProxy().SetEnabled(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1358,7 +1358,7 @@ namespace QuadeRix
 
 		public String GetCompression()
 		{
-			System.Collections.Generic.IEnumerable<char> propResult = _impl.Key.UX().GetPassword();
+			System.Collections.Generic.IEnumerable<char> propResult = _impl.Key.GetRequestProxy().GetPassword();
 			return (String) propResult;
 		}
 
@@ -1366,7 +1366,7 @@ namespace QuadeRix
 		public void SetCompression(String prop)
 		{
 			try {
-				_impl.Key.UX().SetPassword(prop);
+				_impl.Key.GetRequestProxy().SetPassword(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1377,12 +1377,12 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// Reads and writes UX().GetPort and UX().SetPort, the same object that holds the format,
+		/// Reads and writes GetRequestProxy().GetPort and GetRequestProxy().SetPort, the same object that holds the format,
 		/// compression flag and locale.
 		/// </summary>
 		public int GetTimeout()
 		{
-			int propResult = _impl.Key.UX().GetPort();
+			int propResult = _impl.Key.GetRequestProxy().GetPort();
 			return propResult;
 		}
 
@@ -1390,7 +1390,7 @@ namespace QuadeRix
 		public void SetTimeout(int prop)
 		{
 			try {
-				_impl.Key.UX().SetPort(prop);
+				_impl.Key.GetRequestProxy().SetPort(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1402,7 +1402,7 @@ namespace QuadeRix
 
 		public String GetEncodingName()
 		{
-			System.IConvertible propResult = _impl.Key.UX().GetServerUrl();
+			System.IConvertible propResult = _impl.Key.GetRequestProxy().GetServerUrl();
 			return (String) propResult;
 		}
 
@@ -1410,7 +1410,7 @@ namespace QuadeRix
 		public void SetEncodingName(String prop)
 		{
 			try {
-				_impl.Key.UX().SetServerUrl(prop);
+				_impl.Key.GetRequestProxy().SetServerUrl(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1422,7 +1422,7 @@ namespace QuadeRix
 
 		public String GetLocale()
 		{
-			Object propResult = _impl.Key.UX().GetUserName();
+			Object propResult = _impl.Key.GetRequestProxy().GetUserName();
 			return (String) propResult;
 		}
 
@@ -1430,7 +1430,7 @@ namespace QuadeRix
 		public void SetLocale(String prop)
 		{
 			try {
-				_impl.Key.UX().SetUserName(prop);
+				_impl.Key.GetRequestProxy().SetUserName(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1442,7 +1442,7 @@ namespace QuadeRix
 
 		public String GetMimeType()
 		{
-			System.Collections.IEnumerable propResult = _impl.Key.fU();
+			System.Collections.IEnumerable propResult = _impl.Key.GetRequestReferer();
 			return (String) propResult;
 		}
 
@@ -1450,7 +1450,7 @@ namespace QuadeRix
 		public void SetMimeType(String prop)
 		{
 			try {
-				_impl.Key.Qw(prop);
+				_impl.Key.SetRequestReferer(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1462,7 +1462,7 @@ namespace QuadeRix
 
 		public String GetCulture()
 		{
-			System.Collections.IEnumerable propResult = _impl.Key.Vj();
+			System.Collections.IEnumerable propResult = _impl.Key.GetReturnValue();
 			return (String) propResult;
 		}
 
@@ -1531,7 +1531,7 @@ namespace QuadeRix
 
 		public String GetAcceptLanguage()
 		{
-			System.IConvertible propResult = _impl.Key.fp();
+			System.IConvertible propResult = _impl.Key.GetStatusLine();
 			return (String) propResult;
 		}
 
@@ -1539,11 +1539,11 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// This is the value the constructor sets to 60 through uu.
+		/// This is the value the constructor sets to 60 through SetTimeoutValue.
 		/// </summary>
 		public int GetMaxRetries()
 		{
-			int propResult = _impl.Key.Is();
+			int propResult = _impl.Key.GetTimeoutSetting();
 			return propResult;
 		}
 
@@ -1551,7 +1551,7 @@ namespace QuadeRix
 		public void SetMaxRetries(int prop)
 		{
 			try {
-				_impl.Key.uu(prop);
+				_impl.Key.SetTimeoutSetting(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1566,7 +1566,7 @@ namespace QuadeRix
 		/// </summary>
 		public Byte[] GetPayloadBytes()
 		{
-			Object propResult = _impl.Key.fj();
+			Object propResult = _impl.Key.GetReceivedBytes();
 			return (byte[]) propResult;
 		}
 
@@ -1575,7 +1575,7 @@ namespace QuadeRix
 
 		public long GetContentLength()
 		{
-			long propResult = _impl.Key.fa();
+			long propResult = _impl.Key.GetStartOffset();
 			return propResult;
 		}
 
@@ -1583,7 +1583,7 @@ namespace QuadeRix
 		public void SetContentLength(long prop)
 		{
 			try {
-				_impl.Key.Qs(prop);
+				_impl.Key.SetStartOffset(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1595,7 +1595,7 @@ namespace QuadeRix
 
 		public String GetEtag()
 		{
-			System.IComparable<String> propResult = _impl.Key.fg();
+			System.IComparable<String> propResult = _impl.Key.GetResponseHeaderText();
 			return (String) propResult;
 		}
 
@@ -1604,7 +1604,7 @@ namespace QuadeRix
 
 		public String GetLastModified()
 		{
-			System.IComparable<String> propResult = _impl.Key.Up();
+			System.IComparable<String> propResult = _impl.Key.GetTargetUrl();
 			return (String) propResult;
 		}
 
@@ -1612,7 +1612,7 @@ namespace QuadeRix
 		public void SetLastModified(String prop)
 		{
 			try {
-				_impl.Key.yf(prop);
+				_impl.Key.SetTargetUrl(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1624,7 +1624,7 @@ namespace QuadeRix
 
 		public String GetCacheControl()
 		{
-			System.ICloneable propResult = _impl.Key.Ue();
+			System.ICloneable propResult = _impl.Key.GetRequestUser();
 			return (String) propResult;
 		}
 
@@ -1632,7 +1632,7 @@ namespace QuadeRix
 		public void SetCacheControl(String prop)
 		{
 			try {
-				_impl.Key.Qa(prop);
+				_impl.Key.SetRequestUser(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1722,35 +1722,35 @@ namespace QuadeRix
 		/// </summary>
 		public int GetChunkCount()
 		{
-			int tmpInt = ((System.Collections.ArrayList)_impl.Key.Vu()).Count;
+			int tmpInt = ((System.Collections.ArrayList)_impl.Key.GetXPathEntries()).Count;
 			return tmpInt;
 		}
 
 
 		public String GetChunkText(int arrayIndex)
 		{
-			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.Vu())[arrayIndex]).GetKey();
+			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.GetXPathEntries())[arrayIndex]).GetKey();
 			return tmpString;
 		}
 
 
 		public String GetChunkLabel(int arrayIndex)
 		{
-			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.Vu())[arrayIndex]).GetValue();
+			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.GetXPathEntries())[arrayIndex]).GetValue();
 			return tmpString;
 		}
 
 
 		public String GetChunkData(int arrayIndex)
 		{
-			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.Vu())[arrayIndex]).GetPrefix();
+			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.GetXPathEntries())[arrayIndex]).GetPrefix();
 			return tmpString;
 		}
 
 
 		public String GetChunkSize(int arrayIndex)
 		{
-			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.Vu())[arrayIndex]).GetContent();
+			String tmpString = (String) ((PropertyEntry) ((System.Collections.ArrayList)_impl.Key.GetXPathEntries())[arrayIndex]).GetContent();
 			return tmpString;
 		}
 
@@ -1759,7 +1759,7 @@ namespace QuadeRix
 
 		public int GetAttempts()
 		{
-			int propResult = _impl.Key.Vo();
+			int propResult = _impl.Key.GetXChildCount();
 			return propResult;
 		}
 
@@ -1768,7 +1768,7 @@ namespace QuadeRix
 
 		public String GetSessionId()
 		{
-			System.IConvertible propResult = _impl.Key.Vf();
+			System.IConvertible propResult = _impl.Key.GetXElementName();
 			return (String) propResult;
 		}
 
@@ -1777,7 +1777,7 @@ namespace QuadeRix
 
 		public String GetSessionKey()
 		{
-			System.IComparable propResult = _impl.Key.Vg();
+			System.IComparable propResult = _impl.Key.GetXNamespace();
 			return (String) propResult;
 		}
 
@@ -1786,7 +1786,7 @@ namespace QuadeRix
 
 		public String GetSessionToken()
 		{
-			Object propResult = _impl.Key.VH();
+			Object propResult = _impl.Key.GetXParentName();
 			return (String) propResult;
 		}
 
@@ -1795,7 +1795,7 @@ namespace QuadeRix
 
 		public String GetSessionState()
 		{
-			System.IConvertible propResult = _impl.Key.VL();
+			System.IConvertible propResult = _impl.Key.GetXPath();
 			return (String) propResult;
 		}
 
@@ -1803,7 +1803,7 @@ namespace QuadeRix
 		public void SetSessionState(String prop)
 		{
 			try {
-				_impl.Key.Wq(prop);
+				_impl.Key.SetXPath(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1815,7 +1815,7 @@ namespace QuadeRix
 
 		public String GetSessionCookie()
 		{
-			System.IComparable<String> propResult = _impl.Key.VD();
+			System.IComparable<String> propResult = _impl.Key.GetXSubtree();
 			return (String) propResult;
 		}
 
@@ -1824,7 +1824,7 @@ namespace QuadeRix
 
 		public String GetSessionName()
 		{
-			System.IComparable<String> propResult = _impl.Key.Vc();
+			System.IComparable<String> propResult = _impl.Key.GetXText();
 			return (String) propResult;
 		}
 
@@ -1883,7 +1883,7 @@ namespace QuadeRix
 		public void Reset()
 		{
 			try {
-				_impl.Key.E();
+				_impl.Key.BuildPacket();
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1905,7 +1905,7 @@ namespace QuadeRix
 		public void Flush()
 		{
 			try {
-				_impl.Key.Ih();
+				_impl.Key.ProcessEvents();
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1916,7 +1916,7 @@ namespace QuadeRix
 		public void Close()
 		{
 			try {
-				_impl.Key.j();
+				_impl.Key.EvaluatePacket();
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1960,7 +1960,7 @@ namespace QuadeRix
 		public void Begin()
 		{
 			try {
-				_impl.Key.b();
+				_impl.Key.SendPacket();
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -1971,7 +1971,7 @@ namespace QuadeRix
 		public void Finish()
 		{
 			try {
-				_impl.Key.o();
+				_impl.Key.ResetRequest();
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);

@@ -2448,7 +2448,7 @@ namespace QuadeRix
 
         public string GetSessionLabel()
         {
-            return state.Handle.fp();
+            return state.Handle.GetStatusLine();
         }
 
         public int GetIdleTimeout()

@@ -35,16 +35,16 @@ namespace QuadeRix {
 			listener = writer;
 			try {
 				session = new PathAndCryptoSupport(this, this);
-				session.QR("");
-				session.QL("");
-				session.Qc(0);
-				session.QK(0);
+				session.SetRequestAccept("");
+				session.SetRequestAuthorization("");
+				session.SetRequestAuthScheme(0);
+				session.SetRedirectPolicy(0);
 				((TransferConnection)session).SetTargetFilePath("");
-				session.Qp("");
+				session.SetRequestPassword("");
 				session.SetTimeout(60);
-				session.Qs(0);
-				session.yf("");
-				session.Qa("");
+				session.SetStartOffset(0);
+				session.SetTargetUrl("");
+				session.SetRequestUser("");
 				
 			} catch (ConnectionException) {
 				
@@ -63,33 +63,33 @@ namespace QuadeRix {
 		}
 		
 		public string GetHost() {
-			object result = session.UT();
+			object result = session.GetRequestAccept();
 			return (string)result;
 		}
 		
 		public void SetHost(string value) {
 			try {
-				session.QR((string)value);
+				session.SetRequestAccept((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetUser() {
-			object result = session.Uk();
+			object result = session.GetRequestAuthorization();
 			return (string)result;
 		}
 		
 		public void SetUser(string value) {
 			try {
-				session.QL((string)value);
+				session.SetRequestAuthorization((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetAuthScheme() {
-			int result = session.Ul();
+			int result = session.GetRequestAuthScheme();
 			return result;
 		}
 		
@@ -130,7 +130,7 @@ namespace QuadeRix {
 		
 		public void SetAuthScheme(int value) {
 			try {
-				session.Qc((int)value);
+				session.SetRequestAuthScheme((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -195,7 +195,7 @@ namespace QuadeRix {
 		
 		public void SetEnabled(bool value) {
 			try {
-				session.Uj((bool)value);
+				session.SetRequestConnected((bool)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -215,67 +215,67 @@ namespace QuadeRix {
 		}
 		
 		public void RemoveHeaderAt(int index) {
-			((ArrayList)session.fX()).RemoveAt((int)index);
+			((ArrayList)session.GetRequestCookies()).RemoveAt((int)index);
 		}
 		
 		public void ClearHeaders() {
-			((ArrayList)session.fX()).Clear();
+			((ArrayList)session.GetRequestCookies()).Clear();
 		}
 		
 		public void AddEmptyHeader() {
-			((ArrayList)session.fX()).Add((object)new Cookie());
+			((ArrayList)session.GetRequestCookies()).Add((object)new Cookie());
 		}
 		
 		public void AddHeader(string name, string value) {
-			((ArrayList)session.fX()).Add((object)new Cookie(name, value));
+			((ArrayList)session.GetRequestCookies()).Add((object)new Cookie(name, value));
 		}
 		
 		public int GetHeaderCount() {
-			int result = ((ArrayList)session.fX()).Count;
+			int result = ((ArrayList)session.GetRequestCookies()).Count;
 			return result;
 		}
 		
 		public string GetHeaderName(int index) {
-			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetDomain();
+			object result = (string)((Cookie)((ArrayList)session.GetRequestCookies())[index]).GetDomain();
 			return (string)result;
 		}
 		
 		public string GetHeaderValue(int index) {
-			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetExpires();
+			object result = (string)((Cookie)((ArrayList)session.GetRequestCookies())[index]).GetExpires();
 			return (string)result;
 		}
 		
 		public string GetHeaderText(int index) {
-			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetName();
+			object result = (string)((Cookie)((ArrayList)session.GetRequestCookies())[index]).GetName();
 			return (string)result;
 		}
 		
 		public void SetHeaderText(int index, string value) {
 			try {
-				((Cookie)((ArrayList)session.fX())[index]).SetName((string)value);
+				((Cookie)((ArrayList)session.GetRequestCookies())[index]).SetName((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetHeaderKey(int index) {
-			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetFrameworkLabel();
+			object result = (string)((Cookie)((ArrayList)session.GetRequestCookies())[index]).GetFrameworkLabel();
 			return (string)result;
 		}
 		
 		public bool IsHeaderFlagged(int index) {
-			bool result = ((Cookie)((ArrayList)session.fX())[index]).GetSecure();
+			bool result = ((Cookie)((ArrayList)session.GetRequestCookies())[index]).GetSecure();
 			return result;
 		}
 		
 		public string GetHeaderLabel(int index) {
-			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetValue();
+			object result = (string)((Cookie)((ArrayList)session.GetRequestCookies())[index]).GetValue();
 			return (string)result;
 		}
 		
 		public void SetHeaderLabel(int index, string value) {
 			try {
-				((Cookie)((ArrayList)session.fX())[index]).SetValue((string)value);
+				((Cookie)((ArrayList)session.GetRequestCookies())[index]).SetValue((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -388,7 +388,7 @@ namespace QuadeRix {
 		
 		public void ResetRequestState() {
 			try {
-				session.Us(new FirewallSettings());
+				session.ApplyFirewallSettings(new FirewallSettings());
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -528,7 +528,7 @@ namespace QuadeRix {
 		}
 		
 		public int GetRedirectPolicy() {
-			int result = session.fw();
+			int result = session.GetRedirectPolicy();
 			return result;
 		}
 		
@@ -557,7 +557,7 @@ namespace QuadeRix {
 		
 		public void SetRedirectPolicy(int value) {
 			try {
-				session.QK((int)value);
+				session.SetRedirectPolicy((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -637,20 +637,20 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionName() {
-			object result = session.UB();
+			object result = session.GetFrom();
 			return (string)result;
 		}
 		
 		public void SetBaseUrl(string value) {
 			try {
-				session.Qt((string)value);
+				session.SetFrom((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public bool IsRetryEnabled() {
-			bool result = session.UD();
+			bool result = session.IsRequestIdle();
 			return result;
 		}
 		
@@ -668,70 +668,70 @@ namespace QuadeRix {
 		}
 		
 		public string GetUrl() {
-			object result = session.uK();
+			object result = session.GetRangeHeader();
 			return (string)result;
 		}
 		
 		public void SetUrl(string value) {
 			try {
-				session.uM((string)value);
+				session.SetRangeHeader((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetAgent() {
-			object result = session.fD();
+			object result = session.GetExtraHeaders();
 			return (string)result;
 		}
 		
 		public void SetAgent(string value) {
 			try {
-				session.Qj((string)value);
+				session.SetExtraHeaders((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetRequestHeaderCount() {
-			int result = ((ArrayList)session.fo()).Count;
+			int result = ((ArrayList)session.GetParameters()).Count;
 			return result;
 		}
 		
 		public string GetRequestHeaderName(int index) {
-			object result = (string)((TextAccumulator2)((ArrayList)session.fo())[index]).GetFrameworkLabel();
+			object result = (string)((TextAccumulator2)((ArrayList)session.GetParameters())[index]).GetFrameworkLabel();
 			return (string)result;
 		}
 		
 		public void SetRequestHeaderName(int index, string value) {
 			try {
-				((TextAccumulator2)((ArrayList)session.fo())[index]).SetText((string)value);
+				((TextAccumulator2)((ArrayList)session.GetParameters())[index]).SetText((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetRequestHeaderValue(int index) {
-			object result = (string)((TextAccumulator2)((ArrayList)session.fo())[index]).GetBuffer();
+			object result = (string)((TextAccumulator2)((ArrayList)session.GetParameters())[index]).GetBuffer();
 			return (string)result;
 		}
 		
 		public void SetRequestHeaderValue(int index, string value) {
 			try {
-				((TextAccumulator2)((ArrayList)session.fo())[index]).SetBuffer((string)value);
+				((TextAccumulator2)((ArrayList)session.GetParameters())[index]).SetBuffer((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetRequestBody() {
-			object result = session.Ur();
+			object result = session.GetRequestPassword();
 			return (string)result;
 		}
 		
 		public void SetRequestBody(string value) {
 			try {
-				session.Qp((string)value);
+				session.SetRequestPassword((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -739,7 +739,7 @@ namespace QuadeRix {
 		
 		public void AddDefaultEndpoint() {
 			try {
-				session.QH(new ProxySettings2());
+				session.SetRequestProxy(new ProxySettings2());
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -747,7 +747,7 @@ namespace QuadeRix {
 		
 		public void AddEndpoint(string host, int port) {
 			try {
-				session.QH(new ProxySettings2((string)host, port));
+				session.SetRequestProxy(new ProxySettings2((string)host, port));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -755,14 +755,14 @@ namespace QuadeRix {
 		
 		public void AddEndpointWithCredentials(string host, int port, string user, string password) {
 			try {
-				session.QH(new ProxySettings2((string)host, port, (string)user, (string)password));
+				session.SetRequestProxy(new ProxySettings2((string)host, port, (string)user, (string)password));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetEndpointKind() {
-			int result = session.UX().GetFrameworkLabel();
+			int result = session.GetRequestProxy().GetFrameworkLabel();
 			return result;
 		}
 		
@@ -800,7 +800,7 @@ namespace QuadeRix {
 		
 		public void SetEndpointKind(int value) {
 			try {
-				session.UX().SetStatus((int)value);
+				session.GetRequestProxy().SetStatus((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -855,59 +855,59 @@ namespace QuadeRix {
 		}
 		
 		public bool IsEndpointFlagged() {
-			bool result = session.UX().IsEnabled();
+			bool result = session.GetRequestProxy().IsEnabled();
 			return result;
 		}
 		
 		public void SetEndpointFlag(bool value) {
 			try {
-				session.UX().SetEnabled((bool)value);
+				session.GetRequestProxy().SetEnabled((bool)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetEndpointName() {
-			object result = session.UX().GetPassword();
+			object result = session.GetRequestProxy().GetPassword();
 			return (string)result;
 		}
 		
 		public void SetEndpointName(string value) {
 			try {
-				session.UX().SetPassword((string)value);
+				session.GetRequestProxy().SetPassword((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetEndpointPort() {
-			int result = session.UX().GetPort();
+			int result = session.GetRequestProxy().GetPort();
 			return result;
 		}
 		
 		public void SetEndpointPort(int value) {
 			try {
-				session.UX().SetPort((int)value);
+				session.GetRequestProxy().SetPort((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetEndpointHost() {
-			object result = session.UX().GetServerUrl();
+			object result = session.GetRequestProxy().GetServerUrl();
 			return (string)result;
 		}
 		
 		public void SetEndpointHost(string value) {
 			try {
-				session.UX().SetServerUrl((string)value);
+				session.GetRequestProxy().SetServerUrl((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetEndpointMode() {
-			int result = session.UX().GetMode();
+			int result = session.GetRequestProxy().GetMode();
 			return result;
 		}
 		
@@ -939,7 +939,7 @@ namespace QuadeRix {
 		
 		public void SetEndpointMode(int value) {
 			try {
-				session.UX().SetMode((int)value);
+				session.GetRequestProxy().SetMode((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -975,26 +975,26 @@ namespace QuadeRix {
 		}
 		
 		public string GetEndpointTag() {
-			object result = session.UX().GetUserName();
+			object result = session.GetRequestProxy().GetUserName();
 			return (string)result;
 		}
 		
 		public void SetEndpointTag(string value) {
 			try {
-				session.UX().SetUserName((string)value);
+				session.GetRequestProxy().SetUserName((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetEndpointData() {
-			object result = session.fU();
+			object result = session.GetRequestReferer();
 			return (string)result;
 		}
 		
 		public void SetEndpointData(string value) {
 			try {
-				session.Qw((string)value);
+				session.SetRequestReferer((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -2277,7 +2277,7 @@ namespace QuadeRix {
 		}
 		
 		public string GetRawValue() {
-			object result = session.fp();
+			object result = session.GetStatusLine();
 			return (string)result;
 		}
 		
@@ -2295,49 +2295,49 @@ namespace QuadeRix {
 		}
 		
 		public byte[] GetRawData() {
-			object result = (byte[])session.fj();
+			object result = (byte[])session.GetReceivedBytes();
 			return (byte[])result;
 		}
 		
 		public long GetRawLong() {
-			long result = session.fa();
+			long result = session.GetStartOffset();
 			return result;
 		}
 		
 		public void SetRawLong(long value) {
 			try {
-				session.Qs((long)value);
+				session.SetStartOffset((long)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetRawName() {
-			object result = session.fg();
+			object result = session.GetResponseHeaderText();
 			return (string)result;
 		}
 		
 		public string GetRawText() {
-			object result = session.Up();
+			object result = session.GetTargetUrl();
 			return (string)result;
 		}
 		
 		public void SetRawText(string value) {
 			try {
-				session.yf((string)value);
+				session.SetTargetUrl((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetRawTag() {
-			object result = session.Ue();
+			object result = session.GetRequestUser();
 			return (string)result;
 		}
 		
 		public void SetRawTag(string value) {
 			try {
-				session.Qa((string)value);
+				session.SetRequestUser((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}

@@ -491,13 +491,13 @@ namespace QuadeRix {
 		}
 
 		public string GetSslCertificate() {
-			string s = _module.UB();
+			string s = _module.GetFrom();
 			return s;
 		}
 
 		public void SetSslCertificate(string value) {
 			try {
-				_module.Qt(value);
+				_module.SetFrom(value);
 			} catch (ConnectionException e) {
 				ConnectionException cause = e;
 				MelmeTroException wrapped = new MelmeTroException(cause);
@@ -2504,7 +2504,7 @@ namespace QuadeRix {
 
 		public void SetNamedEntry(string id) {
 			try {
-				_module.j(id);
+				_module.DoDelete(id);
 			} catch (ConnectionException e) {
 				throw new MelmeTroException(e);
 			}
@@ -2520,7 +2520,7 @@ namespace QuadeRix {
 
 		public void SetConnectionTarget(string id) {
 			try {
-				_module.up(id);
+				_module.DoGet(id);
 			} catch (ConnectionException e) {
 				throw new MelmeTroException(e);
 			}
@@ -2544,7 +2544,7 @@ namespace QuadeRix {
 
 		public void SetStateName(string id) {
 			try {
-				_module.ut(id);
+				_module.DoPost(id);
 			} catch (ConnectionException e) {
 				throw new MelmeTroException(e);
 			}
@@ -2552,7 +2552,7 @@ namespace QuadeRix {
 
 		public void SetStateValue(string id) {
 			try {
-				_module.ux(id);
+				_module.DoPut(id);
 			} catch (ConnectionException e) {
 				ConnectionException cause = e;
 				MelmeTroException wrapped = new MelmeTroException(cause);

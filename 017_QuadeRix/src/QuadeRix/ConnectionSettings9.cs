@@ -46,17 +46,17 @@ namespace QuadeRix
 			try
 			{
 				request = new UrlEncodedFormRequest(this, this);
-				request.QR("");
-				request.QL("");
-				request.Qc(0);
+				request.SetRequestAccept("");
+				request.SetRequestAuthorization("");
+				request.SetRequestAuthScheme(0);
 				request.SetEncoding(0);
-				request.QK(0);
+				request.SetRedirectPolicy(0);
 				((TransferConnection)request).SetTargetFilePath("");
-				request.Qp("");
+				request.SetRequestPassword("");
 				request.SetTimeout(60);
-				request.Qs(0L);
-				request.yf("");
-				request.Qa("");
+				request.SetStartOffset(0L);
+				request.SetTargetUrl("");
+				request.SetRequestUser("");
 			}
 			catch (ConnectionException)
 			{
@@ -79,7 +79,7 @@ namespace QuadeRix
 
 		public string GetUser()
 		{
-			object result = request.UT();
+			object result = request.GetRequestAccept();
 			return result as string;
 		}
 
@@ -87,7 +87,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.QR(user);
+				request.SetRequestAccept(user);
 			}
 			catch (ConnectionException ex)
 			{
@@ -98,7 +98,7 @@ namespace QuadeRix
 
 		public string GetPassword()
 		{
-			object result = request.Uk();
+			object result = request.GetRequestAuthorization();
 			return (string)result;
 		}
 
@@ -106,7 +106,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.QL(password);
+				request.SetRequestAuthorization(password);
 			}
 			catch (ConnectionException ex)
 			{
@@ -117,7 +117,7 @@ namespace QuadeRix
 
 		public int GetAuthSchemeValue()
 		{
-			int result = request.Ul();
+			int result = request.GetRequestAuthScheme();
 			return result;
 		}
 
@@ -157,7 +157,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Qc(value);
+				request.SetRequestAuthScheme(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -218,7 +218,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Uj(value);
+				request.SetRequestConnected(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -248,45 +248,45 @@ namespace QuadeRix
 
 		public void AddOption(int index)
 		{
-			BusException.RemoveItemAt<System.Collections.ArrayList>(request.fX(), index, 'Ñ', '\u0097');
+			BusException.RemoveItemAt<System.Collections.ArrayList>(request.GetRequestCookies(), index, 'Ñ', '\u0097');
 		}
 
 		public void ClearOptions()
 		{
-			ListClearer.ClearList<System.Collections.ArrayList>(request.fX(), '\u001E', 'M');
+			ListClearer.ClearList<System.Collections.ArrayList>(request.GetRequestCookies(), '\u001E', 'M');
 		}
 
 		public void AddEmptyOption()
 		{
-			SessionHandler.CollectState<System.Collections.ArrayList, object>(request.fX(), new Cookie(), 69, 32);
+			SessionHandler.CollectState<System.Collections.ArrayList, object>(request.GetRequestCookies(), new Cookie(), 69, 32);
 		}
 
 		public void AddOptionPair(string name, string value)
 		{
-			SessionHandler.CollectState<System.Collections.ArrayList, object>(request.fX(), new Cookie(name, value), 832, 805);
+			SessionHandler.CollectState<System.Collections.ArrayList, object>(request.GetRequestCookies(), new Cookie(name, value), 832, 805);
 		}
 
 		public int GetOptionCount()
 		{
-			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(request.fX(), 863, '̓');
+			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(request.GetRequestCookies(), 863, '̓');
 			return result;
 		}
 
 		public string GetOptionName(int index)
 		{
-			System.Collections.Generic.IEnumerable<char> enumerable = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, '+', 26)).GetDomain();
+			System.Collections.Generic.IEnumerable<char> enumerable = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, '+', 26)).GetDomain();
 			return (string)enumerable;
 		}
 
 		public string GetOptionValue(int index)
 		{
-			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, '˵', 708)).GetExpires();
+			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, '˵', 708)).GetExpires();
 			return result as string;
 		}
 
 		public string GetOptionKey(int index)
 		{
-			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, 'ϻ', 970)).GetName();
+			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, 'ϻ', 970)).GetName();
 			return (string)result;
 		}
 
@@ -294,7 +294,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, 'Ƴ', 386)).SetName(value);
+				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, 'Ƴ', 386)).SetName(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -305,19 +305,19 @@ namespace QuadeRix
 
 		public string GetOptionLabel(int index)
 		{
-			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, 'φ', 1015)).GetFrameworkLabel();
+			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, 'φ', 1015)).GetFrameworkLabel();
 			return result as string;
 		}
 
 		public bool GetOptionFlag(int index)
 		{
-			bool result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, 'ü', 205)).GetSecure();
+			bool result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, 'ü', 205)).GetSecure();
 			return result;
 		}
 
 		public string GetOptionText(int index)
 		{
-			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, 'ś', 362)).GetValue();
+			object result = ((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, 'ś', 362)).GetValue();
 			return result as string;
 		}
 
@@ -325,7 +325,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.fX(), index, 'Ϙ', 1001)).SetValue(value);
+				((Cookie)ListItemGetter.x<System.Collections.ArrayList>(request.GetRequestCookies(), index, 'Ϙ', 1001)).SetValue(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -422,7 +422,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Us(new FirewallSettings());
+				request.ApplyFirewallSettings(new FirewallSettings());
 			}
 			catch (ConnectionException ex)
 			{
@@ -620,7 +620,7 @@ namespace QuadeRix
 
 		public int GetRedirectPolicyValue()
 		{
-			int result = request.fw();
+			int result = request.GetRedirectPolicy();
 			return result;
 		}
 
@@ -657,7 +657,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.QK(value);
+				request.SetRedirectPolicy(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -768,7 +768,7 @@ namespace QuadeRix
 
 		public string GetCookieString()
 		{
-			object result = request.UB();
+			object result = request.GetFrom();
 			return (string)result;
 		}
 
@@ -776,7 +776,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Qt(value);
+				request.SetFrom(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -787,7 +787,7 @@ namespace QuadeRix
 
 		public bool GetCookieEnabled()
 		{
-			bool result = request.UD();
+			bool result = request.IsRequestIdle();
 			return result;
 		}
 
@@ -831,7 +831,7 @@ namespace QuadeRix
 
 		public string GetCacheName()
 		{
-			object result = request.fD();
+			object result = request.GetExtraHeaders();
 			return (string)result;
 		}
 
@@ -839,7 +839,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Qj(value);
+				request.SetExtraHeaders(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -850,13 +850,13 @@ namespace QuadeRix
 
 		public int GetFormFieldCount()
 		{
-			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(request.fo(), 178, 'þ');
+			int result = Pop3Connection.CountItems<System.Collections.ArrayList>(request.GetParameters(), 178, 'þ');
 			return result;
 		}
 
 		public string GetFormFieldName(int index)
 		{
-			object result = ((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.fo(), index, 'Ͷ', 839)).GetFrameworkLabel();
+			object result = ((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.GetParameters(), index, 'Ͷ', 839)).GetFrameworkLabel();
 			return result as string;
 		}
 
@@ -864,7 +864,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.fo(), index, 'ǡ', 464)).SetText(value);
+				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.GetParameters(), index, 'ǡ', 464)).SetText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -875,7 +875,7 @@ namespace QuadeRix
 
 		public string GetFormFieldValue(int index)
 		{
-			object result = ((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.fo(), index, '̗', 806)).GetBuffer();
+			object result = ((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.GetParameters(), index, '̗', 806)).GetBuffer();
 			return (string)result;
 		}
 
@@ -883,7 +883,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.fo(), index, 'ɺ', 587)).SetBuffer(value);
+				((TextAccumulator2)ListItemGetter.x<System.Collections.ArrayList>(request.GetParameters(), index, 'ɺ', 587)).SetBuffer(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -894,7 +894,7 @@ namespace QuadeRix
 
 		public string GetLocale()
 		{
-			object result = request.Ur();
+			object result = request.GetRequestPassword();
 			return (string)result;
 		}
 
@@ -902,7 +902,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Qp(value);
+				request.SetRequestPassword(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -915,7 +915,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.QH(new ProxySettings2());
+				request.SetRequestProxy(new ProxySettings2());
 			}
 			catch (ConnectionException ex)
 			{
@@ -928,7 +928,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.QH(new ProxySettings2(name, port));
+				request.SetRequestProxy(new ProxySettings2(name, port));
 			}
 			catch (ConnectionException ex)
 			{
@@ -941,7 +941,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.QH(new ProxySettings2(name, port, user, password));
+				request.SetRequestProxy(new ProxySettings2(name, port, user, password));
 			}
 			catch (ConnectionException ex)
 			{
@@ -952,7 +952,7 @@ namespace QuadeRix
 
 		public int GetFirewallTypeValue()
 		{
-			int result = request.UX().GetFrameworkLabel();
+			int result = request.GetRequestProxy().GetFrameworkLabel();
 			return result;
 		}
 
@@ -998,7 +998,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.UX().SetStatus(value);
+				request.GetRequestProxy().SetStatus(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1048,7 +1048,7 @@ namespace QuadeRix
 
 		public bool GetFirewallEnabled()
 		{
-			bool result = request.UX().IsEnabled();
+			bool result = request.GetRequestProxy().IsEnabled();
 			return result;
 		}
 
@@ -1056,7 +1056,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.UX().SetEnabled(value);
+				request.GetRequestProxy().SetEnabled(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1067,7 +1067,7 @@ namespace QuadeRix
 
 		public string GetFirewallHost()
 		{
-			object result = request.UX().GetPassword();
+			object result = request.GetRequestProxy().GetPassword();
 			return result as string;
 		}
 
@@ -1075,7 +1075,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.UX().SetPassword(value);
+				request.GetRequestProxy().SetPassword(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1086,7 +1086,7 @@ namespace QuadeRix
 
 		public int GetFirewallPort()
 		{
-			int result = request.UX().GetPort();
+			int result = request.GetRequestProxy().GetPort();
 			return result;
 		}
 
@@ -1094,7 +1094,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.UX().SetPort(value);
+				request.GetRequestProxy().SetPort(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1105,7 +1105,7 @@ namespace QuadeRix
 
 		public string GetFirewallUser()
 		{
-			object result = request.UX().GetServerUrl();
+			object result = request.GetRequestProxy().GetServerUrl();
 			return (string)result;
 		}
 
@@ -1113,7 +1113,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.UX().SetServerUrl(value);
+				request.GetRequestProxy().SetServerUrl(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1124,7 +1124,7 @@ namespace QuadeRix
 
 		public string GetFirewallPassword()
 		{
-			object result = request.UX().GetUserName();
+			object result = request.GetRequestProxy().GetUserName();
 			return result as string;
 		}
 
@@ -1132,7 +1132,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.UX().SetUserName(value);
+				request.GetRequestProxy().SetUserName(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1143,7 +1143,7 @@ namespace QuadeRix
 
 		public string GetUserAgent()
 		{
-			object result = request.fU();
+			object result = request.GetRequestReferer();
 			return result as string;
 		}
 
@@ -1151,7 +1151,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Qw(value);
+				request.SetRequestReferer(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1162,7 +1162,7 @@ namespace QuadeRix
 
 		public string GetReferer()
 		{
-			object result = request.fp();
+			object result = request.GetStatusLine();
 			return (string)result;
 		}
 
@@ -1187,13 +1187,13 @@ namespace QuadeRix
 
 		public byte[] GetCertificateBytes()
 		{
-			object result = request.fj();
+			object result = request.GetReceivedBytes();
 			return result as byte[];
 		}
 
 		public long GetMaxSize()
 		{
-			long result = request.fa();
+			long result = request.GetStartOffset();
 			return result;
 		}
 
@@ -1201,7 +1201,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Qs(value);
+				request.SetStartOffset(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1212,13 +1212,13 @@ namespace QuadeRix
 
 		public string GetAccept()
 		{
-			object result = request.fg();
+			object result = request.GetResponseHeaderText();
 			return result as string;
 		}
 
 		public string GetAcceptLanguage()
 		{
-			object result = request.Up();
+			object result = request.GetTargetUrl();
 			return (string)result;
 		}
 
@@ -1226,7 +1226,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.yf(value);
+				request.SetTargetUrl(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1237,7 +1237,7 @@ namespace QuadeRix
 
 		public string GetContentType()
 		{
-			object result = request.Ue();
+			object result = request.GetRequestUser();
 			return (string)result;
 		}
 
@@ -1245,7 +1245,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.Qa(value);
+				request.SetRequestUser(value);
 			}
 			catch (ConnectionException ex)
 			{

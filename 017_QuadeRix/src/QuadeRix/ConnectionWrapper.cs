@@ -3397,7 +3397,7 @@ namespace QuadeRix
 		public System.String GetTimeout()
 		{
 			System.String result;
-			result = holder.Connection.fp() as string;
+			result = holder.Connection.GetStatusLine() as string;
 			return result;
 		}
 		/// <summary>

@@ -124,11 +124,11 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 			// These calls write the client's initial defaults: an empty authorization, auth scheme
 			// code 0 (Basic), an empty password, a timeout of 60, an empty user and an empty path.
 			// They run after the client exists because each call goes through it.
-			this._session.First.QL("");
-			this._session.First.Qc(0);
-			this._session.First.Qp("");
-			this._session.First.uu(60);
-			this._session.First.Qa("");
+			this._session.First.SetRequestAuthorization("");
+			this._session.First.SetRequestAuthScheme(0);
+			this._session.First.SetRequestPassword("");
+			this._session.First.SetTimeoutSetting(60);
+			this._session.First.SetRequestUser("");
 			this._session.First.AppendPathSegment("");
 		}
 		catch(ConnectionException) {
@@ -164,19 +164,19 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 
 	#region Authorization
 	public string getAuthorization() {
-		string returnValue = this._session.First.Uk();
+		string returnValue = this._session.First.GetRequestAuthorization();
 		return returnValue;
 	}
 	public void setAuthorization(string sValue) {
 		try {
-			this._session.First.QL(sValue);
+			this._session.First.SetRequestAuthorization(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getAuthSchemeCode() {
-		int returnValue = this._session.First.Ul();
+		int returnValue = this._session.First.GetRequestAuthScheme();
 		return returnValue;
 	}
 	/// <summary>
@@ -212,7 +212,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setAuthSchemeCode(int value) {
 		try {
-			this._session.First.Qc(value);
+			this._session.First.SetRequestAuthScheme(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -756,43 +756,43 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// RemoveItemAt on the client's cookie list, so value acts as a position in that list.
 	/// </summary>
 	public void setCookieCount(int value) {
-		BusException.RemoveItemAt<ArrayList>(this._session.First.fX(), value, ')', 'o');
+		BusException.RemoveItemAt<ArrayList>(this._session.First.GetRequestCookies(), value, ')', 'o');
 	}
 	public void clearCookies() {
-		ListClearer.ClearList<ArrayList>(this._session.First.fX(), '̆', '͕');
+		ListClearer.ClearList<ArrayList>(this._session.First.GetRequestCookies(), '̆', '͕');
 	}
 	public void addCookie() {
 		// Appends a blank Cookie to the client's own cookie list. Indexes of the cookies already
 		// present stay the same.
-		SessionHandler.CollectState<ArrayList, object>(this._session.First.fX(), new Cookie(), 336, 309);
+		SessionHandler.CollectState<ArrayList, object>(this._session.First.GetRequestCookies(), new Cookie(), 336, 309);
 	}
 	public void addCookie(string cookieName, string cookieValue) {
-		SessionHandler.CollectState<ArrayList, object>(this._session.First.fX(), new Cookie(cookieName, cookieValue), 213, 176);
+		SessionHandler.CollectState<ArrayList, object>(this._session.First.GetRequestCookies(), new Cookie(cookieName, cookieValue), 213, 176);
 	}
 	public int getCookieCount() {
 		// Counts the live list on each call. The count changes as soon as cookies are added or
 		// removed.
-		int returnValue = Pop3Connection.CountItems<ArrayList>(this._session.First.fX(), 37, 'i');
+		int returnValue = Pop3Connection.CountItems<ArrayList>(this._session.First.GetRequestCookies(), 37, 'i');
 		return returnValue;
 	}
 	public string getCookieDomain(int columnIndex) {
 		// Indexed cookie getters fetch the element at columnIndex and cast it to Cookie. An
 		// out-of-range index fails inside ListItemGetter, and these getters do not wrap that
 		// failure.
-		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, 'ș', 552)).GetDomain();
+		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, 'ș', 552)).GetDomain();
 		return returnValue;
 	}
 	public string getCookieExpiration(int columnIndex) {
-		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, '\u0018', 41)).GetExpires();
+		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, '\u0018', 41)).GetExpires();
 		return returnValue;
 	}
 	public string getCookieName(int columnIndex) {
-		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, 'ȼ', 525)).GetName();
+		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, 'ȼ', 525)).GetName();
 		return returnValue;
 	}
 	public void setCookieName(int columnIndex, string value) {
 		try {
-			((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, '̔', 805)).SetName(value);
+			((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, '̔', 805)).SetName(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -800,20 +800,20 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public string getCookiePath(int columnIndex) {
 		// The cookie path is read through GetFrameworkLabel.
-		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, 'Ζ', 935)).GetFrameworkLabel();
+		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, 'Ζ', 935)).GetFrameworkLabel();
 		return returnValue;
 	}
 	public bool getCookieSecure(int columnIndex) {
-		bool returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, 'ˉ', 760)).GetSecure();
+		bool returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, 'ˉ', 760)).GetSecure();
 		return returnValue;
 	}
 	public string getCookieValue(int columnIndex) {
-		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, 'i', 88)).GetValue();
+		string returnValue = ((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, 'i', 88)).GetValue();
 		return returnValue;
 	}
 	public void setCookieValue(int columnIndex, string value) {
 		try {
-			((Cookie)ListItemGetter.x<ArrayList>(this._session.First.fX(), columnIndex, 'é', 216)).SetValue(value);
+			((Cookie)ListItemGetter.x<ArrayList>(this._session.First.GetRequestCookies(), columnIndex, 'é', 216)).SetValue(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1044,7 +1044,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// </summary>
 	public void resetFirewall() {
 		try {
-			this._session.First.Us(new FirewallSettings());
+			this._session.First.ApplyFirewallSettings(new FirewallSettings());
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1182,16 +1182,16 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 
 	#region Connection
 	public bool getIdle() {
-		bool returnValue = this._session.First.UD();
+		bool returnValue = this._session.First.IsRequestIdle();
 		return returnValue;
 	}
 	public string getLocalHost() {
-		string returnValue = this._session.First.uK();
+		string returnValue = this._session.First.GetRangeHeader();
 		return returnValue;
 	}
 	public void setLocalHost(string sValue) {
 		try {
-			this._session.First.uM(sValue);
+			this._session.First.SetRangeHeader(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1224,40 +1224,40 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	public int getHeaderCount() {
 		// Header entries are TextAccumulator2 objects: the field name is the label or text, and
 		// the value is the buffer.
-		int returnValue = Pop3Connection.CountItems<ArrayList>(this._session.First.fo(), 95, '\u0013');
+		int returnValue = Pop3Connection.CountItems<ArrayList>(this._session.First.GetParameters(), 95, '\u0013');
 		return returnValue;
 	}
 	public string getHeaderField(int columnIndex) {
-		object returnValue = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.fo(), columnIndex, 'Ϳ', 846)).GetFrameworkLabel();
+		object returnValue = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.GetParameters(), columnIndex, 'Ϳ', 846)).GetFrameworkLabel();
 		return returnValue as string;
 	}
 	public void setHeaderField(int columnIndex, string value) {
 		try {
-			((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.fo(), columnIndex, 'Υ', 916)).SetText(value);
+			((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.GetParameters(), columnIndex, 'Υ', 916)).SetText(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getHeaderValue(int columnIndex) {
-		string returnValue = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.fo(), columnIndex, 'ê', 219)).GetBuffer();
+		string returnValue = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.GetParameters(), columnIndex, 'ê', 219)).GetBuffer();
 		return returnValue;
 	}
 	public void setHeaderValue(int columnIndex, string value) {
 		try {
-			((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.fo(), columnIndex, '-', 28)).SetBuffer(value);
+			((TextAccumulator2)ListItemGetter.x<ArrayList>(this._session.First.GetParameters(), columnIndex, '-', 28)).SetBuffer(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getPassword() {
-		string returnValue = this._session.First.Ur();
+		string returnValue = this._session.First.GetRequestPassword();
 		return returnValue;
 	}
 	public void setPassword(string sValue) {
 		try {
-			this._session.First.Qp(sValue);
+			this._session.First.SetRequestPassword(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1270,7 +1270,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		try {
 			// A fresh ProxySettings2 clears every proxy field. The two setProxy overloads below
 			// likewise replace the whole object instead of editing the current one.
-			this._session.First.QH(new ProxySettings2());
+			this._session.First.SetRequestProxy(new ProxySettings2());
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1278,7 +1278,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setProxy(string server, int port) {
 		try {
-			this._session.First.QH(new ProxySettings2(server, port));
+			this._session.First.SetRequestProxy(new ProxySettings2(server, port));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1286,7 +1286,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setProxy(string server, int port, string user, string password) {
 		try {
-			this._session.First.QH(new ProxySettings2(server, port, user, password));
+			this._session.First.SetRequestProxy(new ProxySettings2(server, port, user, password));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1294,7 +1294,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public int getProxyAuthSchemeCode() {
 		// The proxy scheme code is read through GetFrameworkLabel and written through SetStatus.
-		int returnValue = this._session.First.UX().GetFrameworkLabel();
+		int returnValue = this._session.First.GetRequestProxy().GetFrameworkLabel();
 		return returnValue;
 	}
 	/// <summary>
@@ -1327,7 +1327,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setProxyAuthSchemeCode(int value) {
 		try {
-			this._session.First.UX().SetStatus(value);
+			this._session.First.GetRequestProxy().SetStatus(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1375,48 +1375,48 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public bool getProxyAutoDetect() {
-		bool returnValue = this._session.First.UX().IsEnabled();
+		bool returnValue = this._session.First.GetRequestProxy().IsEnabled();
 		return returnValue;
 	}
 	public void setProxyAutoDetect(bool value) {
 		try {
-			this._session.First.UX().SetEnabled(value);
+			this._session.First.GetRequestProxy().SetEnabled(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getProxyPassword() {
-		string returnValue = this._session.First.UX().GetPassword();
+		string returnValue = this._session.First.GetRequestProxy().GetPassword();
 		return returnValue;
 	}
 	public void setProxyPassword(string sValue) {
 		try {
-			this._session.First.UX().SetPassword(sValue);
+			this._session.First.GetRequestProxy().SetPassword(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getProxyPort() {
-		int returnValue = this._session.First.UX().GetPort();
+		int returnValue = this._session.First.GetRequestProxy().GetPort();
 		return returnValue;
 	}
 	public void setProxyPort(int value) {
 		try {
-			this._session.First.UX().SetPort(value);
+			this._session.First.GetRequestProxy().SetPort(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getProxyServer() {
-		string returnValue = this._session.First.UX().GetServerUrl();
+		string returnValue = this._session.First.GetRequestProxy().GetServerUrl();
 		return returnValue;
 	}
 	public void setProxyServer(string sValue) {
 		try {
-			this._session.First.UX().SetServerUrl(sValue);
+			this._session.First.GetRequestProxy().SetServerUrl(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1424,7 +1424,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public int getUseProxyCode() {
 		// Proxy usage mode codes run from 0 to 3, matching the UseProxy values.
-		int returnValue = this._session.First.UX().GetMode();
+		int returnValue = this._session.First.GetRequestProxy().GetMode();
 		return returnValue;
 	}
 	public string getUseProxy() {
@@ -1449,7 +1449,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setUseProxyCode(int value) {
 		try {
-			this._session.First.UX().SetMode(value);
+			this._session.First.GetRequestProxy().SetMode(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1486,12 +1486,12 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getProxyUser() {
-		string returnValue = this._session.First.UX().GetUserName();
+		string returnValue = this._session.First.GetRequestProxy().GetUserName();
 		return returnValue;
 	}
 	public void setProxyUser(string sValue) {
 		try {
-			this._session.First.UX().SetUserName(sValue);
+			this._session.First.GetRequestProxy().SetUserName(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2900,14 +2900,14 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 
 	#region Timeout, transfer and user
 	public int getTimeout() {
-		int returnValue = this._session.First.Is();
+		int returnValue = this._session.First.GetTimeoutSetting();
 		return returnValue;
 	}
 	public void setTimeout(int value) {
 		try {
 			// The constructor sets 60 as the default timeout. This replaces that value with no
 			// range check here.
-			this._session.First.uu(value);
+			this._session.First.SetTimeoutSetting(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2915,16 +2915,16 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public byte[] getTransferredData() {
 		// Read-only. A non-byte-array result becomes null through "as".
-		object returnValue = this._session.First.fj();
+		object returnValue = this._session.First.GetReceivedBytes();
 		return returnValue as byte[];
 	}
 	public string getUser() {
-		object returnValue = this._session.First.Ue();
+		object returnValue = this._session.First.GetRequestUser();
 		return returnValue as string;
 	}
 	public void setUser(string sValue) {
 		try {
-			this._session.First.Qa(sValue);
+			this._session.First.SetRequestUser(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);

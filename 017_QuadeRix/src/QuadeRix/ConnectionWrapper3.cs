@@ -48,7 +48,7 @@ namespace QuadeRix
                 context.Target.SetSecretKey("");
                 // SetTimeout passes its seconds to this same call, so the starting timeout is 60
                 // seconds unless the caller changes it.
-                context.Target.uu(60);
+                context.Target.SetTimeoutSetting(60);
                 // The visibility timeout starts at -1. SetVisibilityTimeout passes any later value
                 // to the client as it is.
                 context.Target.SetVisibilityTimeout(-1);
@@ -129,7 +129,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Us(new FirewallSettings());
+                context.Target.ApplyFirewallSettings(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -331,14 +331,14 @@ namespace QuadeRix
 
         public string GetLocalHost()
         {
-            return context.Target.uK() as string;
+            return context.Target.GetRangeHeader() as string;
         }
 
         public void SetLocalHost(string host)
         {
             try
             {
-                context.Target.uM(host);
+                context.Target.SetRangeHeader(host);
             }
             catch (ConnectionException ex)
             {
@@ -397,14 +397,14 @@ namespace QuadeRix
 
         public string GetOtherSettings()
         {
-            return (string)context.Target.fD();
+            return (string)context.Target.GetExtraHeaders();
         }
 
         public void SetOtherSettings(string settings)
         {
             try
             {
-                context.Target.Qj(settings);
+                context.Target.SetExtraHeaders(settings);
             }
             catch (ConnectionException ex)
             {
@@ -419,7 +419,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.QH(new ProxySettings2());
+                context.Target.SetRequestProxy(new ProxySettings2());
             }
             catch (ConnectionException ex)
             {
@@ -435,7 +435,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.QH(new ProxySettings2(server, port));
+                context.Target.SetRequestProxy(new ProxySettings2(server, port));
             }
             catch (ConnectionException ex)
             {
@@ -447,7 +447,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.QH(new ProxySettings2(server, port, user, password));
+                context.Target.SetRequestProxy(new ProxySettings2(server, port, user, password));
             }
             catch (ConnectionException ex)
             {
@@ -457,7 +457,7 @@ namespace QuadeRix
 
         public int GetAuthSchemeCode()
         {
-            return context.Target.UX().GetFrameworkLabel();
+            return context.Target.GetRequestProxy().GetFrameworkLabel();
         }
 
         /// <summary>
@@ -501,7 +501,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.UX().SetStatus(scheme);
+                context.Target.GetRequestProxy().SetStatus(scheme);
             }
             catch (ConnectionException ex)
             {
@@ -603,14 +603,14 @@ namespace QuadeRix
 
         public bool GetProxyEnabled()
         {
-            return context.Target.UX().IsEnabled();
+            return context.Target.GetRequestProxy().IsEnabled();
         }
 
         public void SetProxyEnabled(bool enabled)
         {
             try
             {
-                context.Target.UX().SetEnabled(enabled);
+                context.Target.GetRequestProxy().SetEnabled(enabled);
             }
             catch (ConnectionException ex)
             {
@@ -620,14 +620,14 @@ namespace QuadeRix
 
         public string GetProxyPassword()
         {
-            return context.Target.UX().GetPassword() as string;
+            return context.Target.GetRequestProxy().GetPassword() as string;
         }
 
         public void SetProxyPassword(string password)
         {
             try
             {
-                context.Target.UX().SetPassword(password);
+                context.Target.GetRequestProxy().SetPassword(password);
             }
             catch (ConnectionException ex)
             {
@@ -637,14 +637,14 @@ namespace QuadeRix
 
         public int GetProxyPort()
         {
-            return context.Target.UX().GetPort();
+            return context.Target.GetRequestProxy().GetPort();
         }
 
         public void SetProxyPort(int port)
         {
             try
             {
-                context.Target.UX().SetPort(port);
+                context.Target.GetRequestProxy().SetPort(port);
             }
             catch (ConnectionException ex)
             {
@@ -654,14 +654,14 @@ namespace QuadeRix
 
         public string GetProxyServer()
         {
-            return context.Target.UX().GetServerUrl() as string;
+            return context.Target.GetRequestProxy().GetServerUrl() as string;
         }
 
         public void SetProxyServer(string server)
         {
             try
             {
-                context.Target.UX().SetServerUrl(server);
+                context.Target.GetRequestProxy().SetServerUrl(server);
             }
             catch (ConnectionException ex)
             {
@@ -671,7 +671,7 @@ namespace QuadeRix
 
         public int GetSslModeCode()
         {
-            return context.Target.UX().GetMode();
+            return context.Target.GetRequestProxy().GetMode();
         }
 
         /// <summary>
@@ -710,7 +710,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.UX().SetMode(mode);
+                context.Target.GetRequestProxy().SetMode(mode);
             }
             catch (ConnectionException ex)
             {
@@ -771,14 +771,14 @@ namespace QuadeRix
 
         public string GetProxyUser()
         {
-            return context.Target.UX().GetUserName() as string;
+            return context.Target.GetRequestProxy().GetUserName() as string;
         }
 
         public void SetProxyUser(string user)
         {
             try
             {
-                context.Target.UX().SetUserName(user);
+                context.Target.GetRequestProxy().SetUserName(user);
             }
             catch (ConnectionException ex)
             {
@@ -823,14 +823,14 @@ namespace QuadeRix
 
         public string GetServiceSetting()
         {
-            return context.Target.fU() as string;
+            return context.Target.GetRequestReferer() as string;
         }
 
         public void SetServiceSetting(string value)
         {
             try
             {
-                context.Target.Qw(value);
+                context.Target.SetRequestReferer(value);
             }
             catch (ConnectionException ex)
             {
@@ -2576,12 +2576,12 @@ namespace QuadeRix
 
         public string GetStatusText()
         {
-            return context.Target.fp() as string;
+            return context.Target.GetStatusLine() as string;
         }
 
         public int GetTimeout()
         {
-            return context.Target.Is();
+            return context.Target.GetTimeoutSetting();
         }
 
         /// <summary>
@@ -2591,7 +2591,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uu(seconds);
+                context.Target.SetTimeoutSetting(seconds);
             }
             catch (ConnectionException ex)
             {
@@ -2722,7 +2722,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Ih();
+                context.Target.ProcessEvents();
             }
             catch (ConnectionException ex)
             {
@@ -2762,7 +2762,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uB();
+                context.Target.Interrupt();
             }
             catch (ConnectionException ex)
             {

@@ -23,18 +23,18 @@ namespace QuadeRix {
       state.Config = listener;
       try {
         state.Session = new ISoapClientEngine(this, this);
-        state.Session.QR("");
-        state.Session.Qn(false);
-        state.Session.QL("");
-        state.Session.Qc(0);
-        state.Session.QK(0);
+        state.Session.SetRequestAccept("");
+        state.Session.SetSslEnabled(false);
+        state.Session.SetRequestAuthorization("");
+        state.Session.SetRequestAuthScheme(0);
+        state.Session.SetRedirectPolicy(0);
         ((TransferConnection) state.Session).SetTargetFilePath("");
-        state.Session.Qp("");
+        state.Session.SetRequestPassword("");
         state.Session.y("");
-        state.Session.uu(60);
-        state.Session.Qs(0L);
-        state.Session.yf("");
-        state.Session.Qa("");
+        state.Session.SetTimeoutSetting(60);
+        state.Session.SetStartOffset(0L);
+        state.Session.SetTargetUrl("");
+        state.Session.SetRequestUser("");
       }
       catch (ConnectionException) { }
     }
@@ -48,22 +48,22 @@ namespace QuadeRix {
       state.Config = listener;
     }
     public string GetLastResponse() {
-      return (string) state.Session.UT();
+      return (string) state.Session.GetRequestAccept();
     }
     public void SetUsername(string value) {
       try {
-        state.Session.QR(value);
+        state.Session.SetRequestAccept(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public bool IsConnected() {
-      return state.Session.Ug();
+      return state.Session.GetSslEnabled();
     }
     public void SetSecure(bool value) {
       try {
-        state.Session.Qn(value);
+        state.Session.SetSslEnabled(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -81,18 +81,18 @@ namespace QuadeRix {
       }
     }
     public string GetContent() {
-      return (string) state.Session.Uk();
+      return (string) state.Session.GetRequestAuthorization();
     }
     public void SetHost(string value) {
       try {
-        state.Session.QL(value);
+        state.Session.SetRequestAuthorization(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public int GetAuthType() {
-      return state.Session.Ul();
+      return state.Session.GetRequestAuthScheme();
     }
     public string GetAuthTypeName() {
       int authType;
@@ -116,7 +116,7 @@ namespace QuadeRix {
     }
     public void SetAuthType(int value) {
       try {
-        state.Session.Qc(value);
+        state.Session.SetRequestAuthScheme(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -184,7 +184,7 @@ namespace QuadeRix {
     }
     public void SetKeepAlive(bool value) {
       try {
-        state.Session.Uj(value);
+        state.Session.SetRequestConnected(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -202,49 +202,49 @@ namespace QuadeRix {
       }
     }
     public void RemoveHeader(int index) {
-      BusException.RemoveItemAt<ArrayList>(state.Session.fX(), index, '̇', '́');
+      BusException.RemoveItemAt<ArrayList>(state.Session.GetRequestCookies(), index, '̇', '́');
     }
     public void ClearHeaders() {
-      ListClearer.ClearList<ArrayList>(state.Session.fX(), ' ', 's');
+      ListClearer.ClearList<ArrayList>(state.Session.GetRequestCookies(), ' ', 's');
     }
     public void AppendEmptyHeader() {
-      SessionHandler.CollectState<ArrayList, object>(state.Session.fX(), new Cookie(), 720, 693);
+      SessionHandler.CollectState<ArrayList, object>(state.Session.GetRequestCookies(), new Cookie(), 720, 693);
     }
     public void AddHeader(string name, string value) {
-      SessionHandler.CollectState<ArrayList, object>(state.Session.fX(), new Cookie(name, value), 369, 276);
+      SessionHandler.CollectState<ArrayList, object>(state.Session.GetRequestCookies(), new Cookie(name, value), 369, 276);
     }
     public int GetHeaderCount() {
-      return Pop3Connection.CountItems<ArrayList>(state.Session.fX(), 644, 'ˈ');
+      return Pop3Connection.CountItems<ArrayList>(state.Session.GetRequestCookies(), 644, 'ˈ');
     }
     public string GetHeaderName(int index) {
-      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ȟ', 558)).GetDomain();
+      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, 'ȟ', 558)).GetDomain();
     }
     public string GetHeaderValue(int index) {
-      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'V', 103)).GetExpires() as string;
+      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, 'V', 103)).GetExpires() as string;
     }
     public string GetHeaderText(int index) {
-      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ɿ', 590)).GetName();
+      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, 'ɿ', 590)).GetName();
     }
     public void SetHeaderValue(int index, string value) {
       try {
-        ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ź', 331)).SetName(value);
+        ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, 'ź', 331)).SetName(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetHeaderRaw(int index) {
-      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, '̄', 821)).GetFrameworkLabel() as string;
+      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, '̄', 821)).GetFrameworkLabel() as string;
     }
     public bool IsHeaderSet(int index) {
-      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ǡ', 464)).GetSecure();
+      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, 'ǡ', 464)).GetSecure();
     }
     public string GetHeaderTag(int index) {
-      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, '̵', 772)).GetValue();
+      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, '̵', 772)).GetValue();
     }
     public void SetHeaderName(int index, string value) {
       try {
-        ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'æ', 215)).SetValue(value);
+        ((Cookie) ListItemGetter.x<ArrayList>(state.Session.GetRequestCookies(), index, 'æ', 215)).SetValue(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -252,7 +252,7 @@ namespace QuadeRix {
     }
     public void ResetSession() {
       try {
-        state.Session.Us(new FirewallSettings());
+        state.Session.ApplyFirewallSettings(new FirewallSettings());
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -371,7 +371,7 @@ namespace QuadeRix {
       }
     }
     public int GetRedirectPolicy() {
-      return state.Session.fw();
+      return state.Session.GetRedirectPolicy();
     }
     public string GetRedirectPolicyName() {
       int policy;
@@ -391,7 +391,7 @@ namespace QuadeRix {
     }
     public void SetRedirectPolicy(int value) {
       try {
-        state.Session.QK(value);
+        state.Session.SetRedirectPolicy(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -423,36 +423,36 @@ namespace QuadeRix {
       }
     }
     public string GetProxyBypass() {
-      return state.Session.UB() as string;
+      return state.Session.GetFrom() as string;
     }
     public void SetProxyBypass(string value) {
       try {
-        state.Session.Qt(value);
+        state.Session.SetFrom(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetCertificate() {
-      return state.Session.fc() as string;
+      return state.Session.GetHttpMethod() as string;
     }
     public void SetCertificate(string value) {
       try {
-        state.Session.dd(value);
+        state.Session.SetHttpMethod(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public bool IsCompressed() {
-      return state.Session.UD();
+      return state.Session.IsRequestIdle();
     }
     public string GetCharset() {
-      return state.Session.fq() as string;
+      return state.Session.GetRequestIfModifiedSince() as string;
     }
     public void SetCharset(string value) {
       try {
-        state.Session.Qe(value);
+        state.Session.SetRequestIfModifiedSince(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -470,69 +470,69 @@ namespace QuadeRix {
       }
     }
     public string GetReferer() {
-      return (string) state.Session.uK();
+      return (string) state.Session.GetRangeHeader();
     }
     public void SetReferer(string value) {
       try {
-        state.Session.uM(value);
+        state.Session.SetRangeHeader(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetAcceptLanguage() {
-      return (string) state.Session.fD();
+      return (string) state.Session.GetExtraHeaders();
     }
     public void SetAcceptLanguage(string value) {
       try {
-        state.Session.Qj(value);
+        state.Session.SetExtraHeaders(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public int GetCookieCount() {
-      return Pop3Connection.CountItems<ArrayList>(state.Session.fo(), 252, '°');
+      return Pop3Connection.CountItems<ArrayList>(state.Session.GetParameters(), 252, '°');
     }
     public string GetCookieValue(int index) {
-      return (string) ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, '̷', 774)).GetFrameworkLabel();
+      return (string) ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.GetParameters(), index, '̷', 774)).GetFrameworkLabel();
     }
     public void SetCookieValue(int index, string value) {
       try {
-        ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, 'Â', 243)).SetText(value);
+        ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.GetParameters(), index, 'Â', 243)).SetText(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetCookieName(int index) {
-      return ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, '˹', 712)).GetBuffer() as string;
+      return ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.GetParameters(), index, '˹', 712)).GetBuffer() as string;
     }
     public void SetCookieName(int index, string value) {
       try {
-        ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, 'Ɔ', 439)).SetBuffer(value);
+        ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.GetParameters(), index, 'Ɔ', 439)).SetBuffer(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetOrigin() {
-      return state.Session.Ur() as string;
+      return state.Session.GetRequestPassword() as string;
     }
     public void SetOrigin(string value) {
       try {
-        state.Session.Qp(value);
+        state.Session.SetRequestPassword(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public byte[] GetBodyBytes() {
-      return state.Session.Us() as byte[];
+      return state.Session.GetRequestPostData() as byte[];
     }
     public void SetBodyBytes(byte[] value) {
       try {
-        state.Session.Qy(value);
+        state.Session.SetRequestPostData(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -540,7 +540,7 @@ namespace QuadeRix {
     }
     public void SetBodyBytesRange(byte[] value, int offset, int length) {
       try {
-        state.Session.Qy(EncodingHelper.SliceBytes(value, offset, length));
+        state.Session.SetRequestPostData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -548,18 +548,18 @@ namespace QuadeRix {
     }
     public void SetBodyText(string value) {
       try {
-        state.Session.Qy(EncodingHelper.EncodeDefault(value));
+        state.Session.SetRequestPostData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetFormData() {
-      return state.Session.ff() as string;
+      return state.Session.GetPragma() as string;
     }
     public void SetFormData(string value) {
       try {
-        state.Session.QV(value);
+        state.Session.SetPragma(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -567,7 +567,7 @@ namespace QuadeRix {
     }
     public void ClearFormFields() {
       try {
-        state.Session.QH(new ProxySettings2());
+        state.Session.SetRequestProxy(new ProxySettings2());
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -575,7 +575,7 @@ namespace QuadeRix {
     }
     public void AddFormField(string name, int port) {
       try {
-        state.Session.QH(new ProxySettings2(name, port));
+        state.Session.SetRequestProxy(new ProxySettings2(name, port));
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -583,14 +583,14 @@ namespace QuadeRix {
     }
     public void AddFormFieldDetailed(string name, int port, string user, string password) {
       try {
-        state.Session.QH(new ProxySettings2(name, port, user, password));
+        state.Session.SetRequestProxy(new ProxySettings2(name, port, user, password));
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public int GetSslVersion() {
-      return state.Session.UX().GetFrameworkLabel();
+      return state.Session.GetRequestProxy().GetFrameworkLabel();
     }
     public string GetSslVersionName() {
       int version;
@@ -613,7 +613,7 @@ namespace QuadeRix {
     }
     public void SetSslVersion(int value) {
       try {
-        state.Session.UX().SetStatus(value);
+        state.Session.GetRequestProxy().SetStatus(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -672,55 +672,55 @@ namespace QuadeRix {
       }
     }
     public bool IsSslVerify() {
-      return state.Session.UX().IsEnabled();
+      return state.Session.GetRequestProxy().IsEnabled();
     }
     public void SetSslVerify(bool value) {
       try {
-        state.Session.UX().SetEnabled(value);
+        state.Session.GetRequestProxy().SetEnabled(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetSslCertPath() {
-      return state.Session.UX().GetPassword() as string;
+      return state.Session.GetRequestProxy().GetPassword() as string;
     }
     public void SetSslCertPath(string value) {
       try {
-        state.Session.UX().SetPassword(value);
+        state.Session.GetRequestProxy().SetPassword(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public int GetSslPort() {
-      return state.Session.UX().GetPort();
+      return state.Session.GetRequestProxy().GetPort();
     }
     public void SetSslPort(int value) {
       try {
-        state.Session.UX().SetPort(value);
+        state.Session.GetRequestProxy().SetPort(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetSslKeyPath() {
-      return (string) state.Session.UX().GetServerUrl();
+      return (string) state.Session.GetRequestProxy().GetServerUrl();
     }
     public void SetSslKeyPath(string value) {
       try {
-        state.Session.UX().SetServerUrl(value);
+        state.Session.GetRequestProxy().SetServerUrl(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetSslKeyPassword() {
-      return (string) state.Session.UX().GetUserName();
+      return (string) state.Session.GetRequestProxy().GetUserName();
     }
     public void SetSslKeyPassword(string value) {
       try {
-        state.Session.UX().SetUserName(value);
+        state.Session.GetRequestProxy().SetUserName(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -738,53 +738,53 @@ namespace QuadeRix {
       }
     }
     public string GetSslCiphers() {
-      return state.Session.fU() as string;
+      return state.Session.GetRequestReferer() as string;
     }
     public void SetSslCiphers(string value) {
       try {
-        state.Session.Qw(value);
+        state.Session.SetRequestReferer(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetSslCaPath() {
-      return state.Session.fp() as string;
+      return state.Session.GetStatusLine() as string;
     }
     public int GetTimeout() {
-      return state.Session.Is();
+      return state.Session.GetTimeoutSetting();
     }
     public void SetTimeout(int value) {
       try {
-        state.Session.uu(value);
+        state.Session.SetTimeoutSetting(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public byte[] GetSslCaBytes() {
-      return state.Session.fj() as byte[];
+      return state.Session.GetReceivedBytes() as byte[];
     }
     public long GetMaxSize() {
-      return state.Session.fa();
+      return state.Session.GetStartOffset();
     }
     public void SetMaxSize(long value) {
       try {
-        state.Session.Qs(value);
+        state.Session.SetStartOffset(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetBlockSize() {
-      return state.Session.fg() as string;
+      return state.Session.GetResponseHeaderText() as string;
     }
     public string GetIdentity() {
-      return state.Session.Up() as string;
+      return state.Session.GetTargetUrl() as string;
     }
     public void SetIdentity(string value) {
       try {
-        state.Session.yf(value);
+        state.Session.SetTargetUrl(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -802,44 +802,44 @@ namespace QuadeRix {
       }
     }
     public int GetBufferSize() {
-      return state.Session.Uw();
+      return state.Session.GetRequestBufferSize();
     }
     public void SetBufferSize(int value) {
       try {
-        state.Session.yu(value);
+        state.Session.SetRequestBufferSize(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetLocalAddress() {
-      return state.Session.Un() as string;
+      return state.Session.GetLocalAddress() as string;
     }
     public void SetLocalAddress(string value) {
       try {
-        state.Session.yK(value);
+        state.Session.SetLocalAddress(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetRemoteAddress() {
-      return state.Session.UV() as string;
+      return state.Session.GetPeerAddress() as string;
     }
     public void SetRemoteAddress(string value) {
       try {
-        state.Session.ys(value);
+        state.Session.SetRemoteAddress(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetDescription() {
-      return (string) state.Session.Ue();
+      return (string) state.Session.GetRequestUser();
     }
     public void SetDescription(string value) {
       try {
-        state.Session.Qa(value);
+        state.Session.SetRequestUser(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -863,7 +863,7 @@ namespace QuadeRix {
     }
     public void SetExtra(string value) {
       try {
-        state.Session.j(value);
+        state.Session.DoDelete(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -871,7 +871,7 @@ namespace QuadeRix {
     }
     public void Connect() {
       try {
-        state.Session.Ih();
+        state.Session.ProcessEvents();
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -879,7 +879,7 @@ namespace QuadeRix {
     }
     public void SetProtocol(string value) {
       try {
-        state.Session.up(value);
+        state.Session.DoGet(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -887,7 +887,7 @@ namespace QuadeRix {
     }
     public void SetPath(string value) {
       try {
-        state.Session.z(value);
+        state.Session.DoHead(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -895,7 +895,7 @@ namespace QuadeRix {
     }
     public void Disconnect() {
       try {
-        state.Session.uB();
+        state.Session.Interrupt();
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -903,7 +903,7 @@ namespace QuadeRix {
     }
     public void SetStreamName(string value) {
       try {
-        state.Session.ut(value);
+        state.Session.DoPost(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -911,7 +911,7 @@ namespace QuadeRix {
     }
     public void SetUrl(string value) {
       try {
-        state.Session.ux(value);
+        state.Session.DoPut(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -919,7 +919,7 @@ namespace QuadeRix {
     }
     public void Close() {
       try {
-        state.Session.o();
+        state.Session.ResetRequest();
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -927,7 +927,7 @@ namespace QuadeRix {
     }
     public void UploadStream(System.IO.Stream stream) {
       try {
-        state.Session.yQ((StreamWrapper) stream);
+        state.Session.SetUploadStream((StreamWrapper) stream);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -935,7 +935,7 @@ namespace QuadeRix {
     }
     public void DownloadStream(System.IO.Stream stream) {
       try {
-        state.Session.yy((StreamWrapper) stream);
+        state.Session.SetDownloadStream((StreamWrapper) stream);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);

@@ -53,15 +53,15 @@ namespace QuadeRix
         session.Context.SetCaching(true);
         // Same call as SetSslModeValue(0), so the SSL mode starts as "NEVER" in the mapping used
         // by GetSslModeName.
-        session.Context.QK(0);
+        session.Context.SetRedirectPolicy(0);
         ((TransferConnection)session.Context).SetTargetFilePath("");
         session.Context.SetSecretKey("");
         // Starts at 60. GetTimeoutSeconds and SetTimeoutSeconds read and change the same setting
         // later.
         session.Context.SetTimeout(60);
         // Same call SetBytesTransferred uses, so the counter starts at 0.
-        session.Context.Qs(0L);
-        session.Context.yf("");
+        session.Context.SetStartOffset(0L);
+        session.Context.SetTargetUrl("");
         session.Context.SetFlag(true);
         ((MelmeTroSession)session.Context).SetStateValue("");
         session.Context.Store("");
@@ -174,7 +174,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uj(value);
+        session.Context.SetRequestConnected(value);
       }
       catch (ConnectionException e)
       {
@@ -203,12 +203,12 @@ namespace QuadeRix
     {
       // Removes the cookie at index from the same list that AddCookie appends to. Later cookies
       // shift down one position, so indexes held by the caller move too.
-      BusException.RemoveItemAt<ArrayList>(session.Context.fX(), index, '\u0303', '\u0345');
+      BusException.RemoveItemAt<ArrayList>(session.Context.GetRequestCookies(), index, '\u0303', '\u0345');
     }
 
     public void ClearCookies()
     {
-      ListClearer.j<ArrayList>(session.Context.fX(), '\u038D', 'Ϟ');
+      ListClearer.j<ArrayList>(session.Context.GetRequestCookies(), '\u038D', 'Ϟ');
     }
 
     /// <summary>
@@ -217,17 +217,17 @@ namespace QuadeRix
     /// </summary>
     public void AddCookie()
     {
-      SessionHandler.CollectState<ArrayList, object>(session.Context.fX(), new Cookie(), 760, 669);
+      SessionHandler.CollectState<ArrayList, object>(session.Context.GetRequestCookies(), new Cookie(), 760, 669);
     }
 
     public void AddCookie(string name, string value)
     {
-      SessionHandler.CollectState<ArrayList, object>(session.Context.fX(), new Cookie(name, value), 409, 508);
+      SessionHandler.CollectState<ArrayList, object>(session.Context.GetRequestCookies(), new Cookie(name, value), 409, 508);
     }
 
     public int GetCookieCount()
     {
-      return Pop3Connection.CountItems<ArrayList>(session.Context.fX(), 170, 'æ');
+      return Pop3Connection.CountItems<ArrayList>(session.Context.GetRequestCookies(), 170, 'æ');
     }
 
     /// <summary>
@@ -236,24 +236,24 @@ namespace QuadeRix
     /// </summary>
     public string GetCookieDomain(int index)
     {
-      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, 'Ǟ', 495)).GetDomain();
+      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, 'Ǟ', 495)).GetDomain();
     }
 
     public string GetCookieExpiration(int index)
     {
-      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, 'Ȱ', 513)).GetExpires();
+      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, 'Ȱ', 513)).GetExpires();
     }
 
     public string GetCookieName(int index)
     {
-      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, 'ů', 350)).GetName();
+      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, 'ů', 350)).GetName();
     }
 
     public void SetCookieName(int index, string value)
     {
       try
       {
-        ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, 'Ť', 341)).SetName(value);
+        ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, 'Ť', 341)).SetName(value);
       }
       catch (ConnectionException e)
       {
@@ -263,24 +263,24 @@ namespace QuadeRix
 
     public string GetCookiePath(int index)
     {
-      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, 'Ž', 332)).GetFrameworkLabel();
+      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, 'Ž', 332)).GetFrameworkLabel();
     }
 
     public bool GetCookieSecure(int index)
     {
-      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, 'ʌ', 701)).GetSecure();
+      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, 'ʌ', 701)).GetSecure();
     }
 
     public string GetCookieValue(int index)
     {
-      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, 'ɪ', 603)).GetValue();
+      return ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, 'ɪ', 603)).GetValue();
     }
 
     public void SetCookieValue(int index, string value)
     {
       try
       {
-        ((Cookie)ListItemGetter.x<ArrayList>(session.Context.fX(), index, '´', 133)).SetValue(value);
+        ((Cookie)ListItemGetter.x<ArrayList>(session.Context.GetRequestCookies(), index, '´', 133)).SetValue(value);
       }
       catch (ConnectionException e)
       {
@@ -292,7 +292,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Us(new FirewallSettings());
+        session.Context.ApplyFirewallSettings(new FirewallSettings());
       }
       catch (ConnectionException e)
       {
@@ -487,7 +487,7 @@ namespace QuadeRix
 
     public int GetSslModeValue()
     {
-      return session.Context.fw();
+      return session.Context.GetRedirectPolicy();
     }
 
     /// <summary>
@@ -521,7 +521,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.QK(value);
+        session.Context.SetRedirectPolicy(value);
       }
       catch (ConnectionException e)
       {
@@ -570,7 +570,7 @@ namespace QuadeRix
 
     public bool IsIdle()
     {
-      return session.Context.UD();
+      return session.Context.IsRequestIdle();
     }
 
     public string GetTargetFilePath()
@@ -703,19 +703,19 @@ namespace QuadeRix
 
     public int GetResponseCount()
     {
-      return Pop3Connection.CountItems<ArrayList>(session.Context.fo(), 330, 'Ć');
+      return Pop3Connection.CountItems<ArrayList>(session.Context.GetParameters(), 330, 'Ć');
     }
 
     public string GetPartName(int index)
     {
-      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.fo(), index, '?', 14)).GetFrameworkLabel();
+      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.GetParameters(), index, '?', 14)).GetFrameworkLabel();
     }
 
     public void SetPartName(int index, string value)
     {
       try
       {
-        ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.fo(), index, 'þ', 207)).SetText(value);
+        ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.GetParameters(), index, 'þ', 207)).SetText(value);
       }
       catch (ConnectionException e)
       {
@@ -725,14 +725,14 @@ namespace QuadeRix
 
     public string GetPartValue(int index)
     {
-      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.fo(), index, 'Ǩ', 473)).GetBuffer();
+      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.GetParameters(), index, 'Ǩ', 473)).GetBuffer();
     }
 
     public void SetPartValue(int index, string value)
     {
       try
       {
-        ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.fo(), index, 'ȥ', 532)).SetBuffer(value);
+        ((TextAccumulator2)ListItemGetter.x<ArrayList>(session.Context.GetParameters(), index, 'ȥ', 532)).SetBuffer(value);
       }
       catch (ConnectionException e)
       {
@@ -742,14 +742,14 @@ namespace QuadeRix
 
     public byte[] GetRawCertificate()
     {
-      return session.Context.Us();
+      return session.Context.GetRequestPostData();
     }
 
     public void SetRawCertificate(byte[] value)
     {
       try
       {
-        session.Context.Qy(value);
+        session.Context.SetRequestPostData(value);
       }
       catch (ConnectionException e)
       {
@@ -765,7 +765,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Qy(EncodingHelper.SliceBytes(value, offset, count));
+        session.Context.SetRequestPostData(EncodingHelper.SliceBytes(value, offset, count));
       }
       catch (ConnectionException e)
       {
@@ -780,7 +780,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Qy(EncodingHelper.EncodeDefault(value));
+        session.Context.SetRequestPostData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException e)
       {
@@ -792,7 +792,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.QH(new ProxySettings2());
+        session.Context.SetRequestProxy(new ProxySettings2());
       }
       catch (ConnectionException e)
       {
@@ -804,7 +804,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.QH(new ProxySettings2(server, port));
+        session.Context.SetRequestProxy(new ProxySettings2(server, port));
       }
       catch (ConnectionException e)
       {
@@ -816,7 +816,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.QH(new ProxySettings2(server, port, user, password));
+        session.Context.SetRequestProxy(new ProxySettings2(server, port, user, password));
       }
       catch (ConnectionException e)
       {
@@ -826,7 +826,7 @@ namespace QuadeRix
 
     public int GetAuthMethod()
     {
-      return session.Context.UX().GetFrameworkLabel();
+      return session.Context.GetRequestProxy().GetFrameworkLabel();
     }
 
     /// <summary>
@@ -866,7 +866,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.UX().SetStatus(value);
+        session.Context.GetRequestProxy().SetStatus(value);
       }
       catch (ConnectionException e)
       {
@@ -932,14 +932,14 @@ namespace QuadeRix
 
     public bool GetIsAnonymous()
     {
-      return session.Context.UX().IsEnabled();
+      return session.Context.GetRequestProxy().IsEnabled();
     }
 
     public void SetIsAnonymous(bool value)
     {
       try
       {
-        session.Context.UX().SetEnabled(value);
+        session.Context.GetRequestProxy().SetEnabled(value);
       }
       catch (ConnectionException e)
       {
@@ -949,14 +949,14 @@ namespace QuadeRix
 
     public string GetCertificateSubject()
     {
-      return session.Context.UX().GetPassword();
+      return session.Context.GetRequestProxy().GetPassword();
     }
 
     public void SetCertificateSubject(string value)
     {
       try
       {
-        session.Context.UX().SetPassword(value);
+        session.Context.GetRequestProxy().SetPassword(value);
       }
       catch (ConnectionException e)
       {
@@ -966,14 +966,14 @@ namespace QuadeRix
 
     public int GetProtocolVersion()
     {
-      return session.Context.UX().GetPort();
+      return session.Context.GetRequestProxy().GetPort();
     }
 
     public void SetProtocolVersion(int value)
     {
       try
       {
-        session.Context.UX().SetPort(value);
+        session.Context.GetRequestProxy().SetPort(value);
       }
       catch (ConnectionException e)
       {
@@ -983,14 +983,14 @@ namespace QuadeRix
 
     public string GetSshKeyName()
     {
-      return session.Context.UX().GetServerUrl();
+      return session.Context.GetRequestProxy().GetServerUrl();
     }
 
     public void SetSshKeyName(string value)
     {
       try
       {
-        session.Context.UX().SetServerUrl(value);
+        session.Context.GetRequestProxy().SetServerUrl(value);
       }
       catch (ConnectionException e)
       {
@@ -1003,7 +1003,7 @@ namespace QuadeRix
     /// </summary>
     public int GetKeepAliveInterval()
     {
-      return session.Context.UX().GetMode();
+      return session.Context.GetRequestProxy().GetMode();
     }
 
     /// <summary>
@@ -1039,7 +1039,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.UX().SetMode(value);
+        session.Context.GetRequestProxy().SetMode(value);
       }
       catch (ConnectionException e)
       {
@@ -1093,14 +1093,14 @@ namespace QuadeRix
 
     public string GetSshPassphrase()
     {
-      return session.Context.UX().GetUserName();
+      return session.Context.GetRequestProxy().GetUserName();
     }
 
     public void SetSshPassphrase(string value)
     {
       try
       {
-        session.Context.UX().SetUserName(value);
+        session.Context.GetRequestProxy().SetUserName(value);
       }
       catch (ConnectionException e)
       {
@@ -2515,7 +2515,7 @@ namespace QuadeRix
 
     public string GetResponseStatus()
     {
-      return session.Context.fp();
+      return session.Context.GetStatusLine();
     }
 
     public int GetTimeoutSeconds()
@@ -2537,12 +2537,12 @@ namespace QuadeRix
 
     public byte[] GetTransferredData()
     {
-      return session.Context.fj();
+      return session.Context.GetReceivedBytes();
     }
 
     public long GetBytesTransferred()
     {
-      return session.Context.fa();
+      return session.Context.GetStartOffset();
     }
 
     /// <summary>
@@ -2552,7 +2552,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Qs(value);
+        session.Context.SetStartOffset(value);
       }
       catch (ConnectionException e)
       {
@@ -2562,19 +2562,19 @@ namespace QuadeRix
 
     public string GetCurrentDirectory()
     {
-      return session.Context.fg();
+      return session.Context.GetResponseHeaderText();
     }
 
     public string GetUserAgent()
     {
-      return session.Context.Up();
+      return session.Context.GetTargetUrl();
     }
 
     public void SetUserAgent(string value)
     {
       try
       {
-        session.Context.yf(value);
+        session.Context.SetTargetUrl(value);
       }
       catch (ConnectionException e)
       {
@@ -2772,7 +2772,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.up(url);
+        session.Context.DoGet(url);
       }
       catch (ConnectionException e)
       {
@@ -2808,7 +2808,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.o();
+        session.Context.ResetRequest();
       }
       catch (ConnectionException e)
       {

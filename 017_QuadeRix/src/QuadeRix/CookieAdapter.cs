@@ -14,19 +14,19 @@ namespace QuadeRix {
         base(first, second) {
         }
 
-        public void Uk(byte[] data) { Qy(data); }
-        public void UT(string user) { Qa(user); }
-        public void UB(string password) { Qp(password); }
-        public void fq(int scheme) { Qc(scheme); }
-        public void Dq(string method) { dd(method); }
-        public void fy(string headers) { Qj(headers); }
-        public void uOg(int seconds) { uu(seconds); }
-        public void fk(long limit) { uh((int)System.Math.Max(System.Math.Min(limit, int.MaxValue), -1L)); }
-        public void fH(int follow) { QK(follow); }
+        public void Uk(byte[] data) { SetRequestPostData(data); }
+        public void UT(string user) { SetRequestUser(user); }
+        public void UB(string password) { SetRequestPassword(password); }
+        public void fq(int scheme) { SetRequestAuthScheme(scheme); }
+        public void Dq(string method) { SetHttpMethod(method); }
+        public void fy(string headers) { SetExtraHeaders(headers); }
+        public void uOg(int seconds) { SetTimeoutSetting(seconds); }
+        public void fk(long limit) { SetResponseKeepLimit((int)System.Math.Max(System.Math.Min(limit, int.MaxValue), -1L)); }
+        public void fH(int follow) { SetRedirectPolicy(follow); }
         public void UI(string contentType) { Qd(contentType); }
-        public new void y(string url) { ut(url); }
-        public void X(string url) { up(url); }
-        public byte[] gA() { return fj(); }
+        public new void y(string url) { DoPost(url); }
+        public void X(string url) { DoGet(url); }
+        public byte[] gA() { return GetReceivedBytes(); }
 
         /// <summary>
         /// The proxy, as ProxySettings3 holds it: GetPassword the server, GetHost the user, GetUser
@@ -38,7 +38,7 @@ namespace QuadeRix {
             if (proxy.GetState() == 2) {
                 value.SetAuthHeader(proxy.GetAuthHeader());
             }
-            QH(value);
+            SetRequestProxy(value);
         }
 
         /// <summary>The firewall, as FirewallSettings2 holds it (GetNamespaceUri is the type).</summary>
@@ -50,7 +50,7 @@ namespace QuadeRix {
             value.SetFirewallType(firewall.GetNamespaceUri());
             value.SetUser(firewall.GetUser());
             value.SetPassword(firewall.GetPassword());
-            Us(value);
+            ApplyFirewallSettings(value);
         }
 
         /// <summary>The charset of the response body: y sets it, D reads it, A decodes a body by it.</summary>

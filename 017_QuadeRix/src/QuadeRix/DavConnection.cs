@@ -78,7 +78,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Starts with no lock token, lock type "write", depth code 0 (no Depth header), no
 		/// resource limit (-1) and overwrite off. The reader is made last, after Initialize and
-		/// Qs(0L), so it is attached to an instance whose state is already set.
+		/// SetStartOffset(0L), so it is attached to an instance whose state is already set.
 		/// </summary>
 		public DavConnection(object owner, object context) : base(owner, context) 
 		{
@@ -117,7 +117,7 @@ namespace QuadeRix
 			catch(ConnectionException)
 			{
 			}
-			Qs(0L);
+			SetStartOffset(0L);
 			mMultiStatusReader = new MultiStatusReader(this, context);
 		}
 
@@ -141,7 +141,7 @@ namespace QuadeRix
 		}
 		protected internal void WriteRequestBody(string body)
 		{
-			Qj(body);
+			SetExtraHeaders(body);
 		}
 		public string GetBaseUrl()
 		{
@@ -216,18 +216,18 @@ namespace QuadeRix
 		/// </summary>
 		public void AssignResource(StreamWrapper stream)
 		{
-			yQ(stream);
+			SetUploadStream(stream);
 			if (stream != null) {
 				requestContent = "";
 			}
 		}
 		/// <summary>
-		/// Here the clearing depends on OutputStream being set after yy runs, not on the argument
+		/// Here the clearing depends on OutputStream being set after SetDownloadStream runs, not on the argument
 		/// being non-null.
 		/// </summary>
 		public void AssignStream(StreamWrapper stream)
 		{
-			yy(stream);
+			SetDownloadStream(stream);
 			if (OutputStream != null) {
 				requestContent = "";
 			}
@@ -552,7 +552,7 @@ namespace QuadeRix
 		/// </summary>
 		protected internal void ResetToDefaults()
 		{
-			base.ux();
+			base.ResetAll();
 			mInfo.Path						= "";
 			mInfo.Kind						= "";
 			mInfo.Title						= DAV_LOCKTYPE_WRITE;
@@ -593,31 +593,31 @@ namespace QuadeRix
 				buffer.AppendString("If: (<").AppendString(mInfo.Label).AppendString(">)\r\n");
 			}
 			this.PushState();
-			this.yf(url);
-			this.dd("LOCK");
-			this.Qj(buffer.ToText());
+			this.SetTargetUrl(url);
+			this.SetHttpMethod("LOCK");
+			this.SetExtraHeaders(buffer.ToText());
 			if(EncodeStream.GetStringLength<string>(mInfo.Label, 586, 637) == 0) 
 			{
-				this.Qy(EncodingHelper.EncodePlatformText(this.BuildLockInfo()));
+				this.SetRequestPostData(EncodingHelper.EncodePlatformText(this.BuildLockInfo()));
 			}
 			// The method and body are reset in finally so that a failed send does not leak into
 			// the next request.
 			try 
 			{
-				this.yj(2);
+				this.RunRequestAction(2);
 			}
 			finally 
 			{
-				this.dd("");
-				this.Qy(SessionBase.emptyBytes);
+				this.SetHttpMethod("");
+				this.SetRequestPostData(SessionBase.emptyBytes);
 			}
 			// Only a "200" status is parsed. The lock type, scope, owner and timeout are
 			// overwritten from the activelock element, or cleared when it is absent. A missing
 			// lock token throws 476.
-			if(TextHelper2.Matches<string, string>(this.yt(this.fp()), "200", 355, 340))
+			if(TextHelper2.Matches<string, string>(this.GetStatusCode(this.GetStatusLine()), "200", 355, 340))
 			{
 				parser = new XmlParser(null, this.syncObject);
-				parser.Parse(timeoutWaiter.DecodeBytes(this.fj()), true);
+				parser.Parse(timeoutWaiter.DecodeBytes(this.GetReceivedBytes()), true);
 				if(parser.ExistsNode("/prop/lockdiscovery/activelock/locktype/[1]"))  
 				{
 					parser.ValidateXPath("/prop/lockdiscovery/activelock/locktype/[1]");
@@ -666,7 +666,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				throw new ConnectionException(UnknownResponseCode, "Unknown server response: " + this.fp() + ".");
+				throw new ConnectionException(UnknownResponseCode, "Unknown server response: " + this.GetStatusLine() + ".");
 			}
 		}
 		/// <summary>
@@ -681,37 +681,37 @@ namespace QuadeRix
 				buffer.AppendString("Lock-Token: <").AppendString(mInfo.Label).AppendString(">\r\n");
 			}
 			this.PushState();
-			this.Qj(buffer.ToText());
-			this.yf(url);
-			this.dd("UNLOCK");
+			this.SetExtraHeaders(buffer.ToText());
+			this.SetTargetUrl(url);
+			this.SetHttpMethod("UNLOCK");
 			try 
 			{
-				this.yj(2);
+				this.RunRequestAction(2);
 			}
 			finally
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
 		}
 		public void MakeCollection(string url)
 		{
 			this.PushState();
-			this.Qj(this.CreateRequestWriter().ToText());
-			this.yf(url);
-			this.dd("MKCOL");
+			this.SetExtraHeaders(this.CreateRequestWriter().ToText());
+			this.SetTargetUrl(url);
+			this.SetHttpMethod("MKCOL");
 			try 
 			{
-				this.yj(2);
+				this.RunRequestAction(2);
 			}
 			finally 
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
 			// MKCOL and DELETE treat a 207 multistatus as a failure, because some members failed.
 			// The status is raised as ServerErrorCode (471).
-			if(TextHelper2.Matches<string, string>(this.yt(this.fp()), "207", 43, 28))
+			if(TextHelper2.Matches<string, string>(this.GetStatusCode(this.GetStatusLine()), "207", 43, 28))
 			{
-				throw new ConnectionException(ServerErrorCode, PathAndCryptoSupport.JoinPaths<string, string>("Server error: ", this.fp(), 470, 497));
+				throw new ConnectionException(ServerErrorCode, PathAndCryptoSupport.JoinPaths<string, string>("Server error: ", this.GetStatusLine(), 470, 497));
 			}
 		}
 		/// <summary>
@@ -724,9 +724,9 @@ namespace QuadeRix
 			{
 				this.PushState();
 				this.SetTargetFilePath(requestContent);
-				this.Qj(this.CreateRequestWriter().ToText());
-				this.yf(url);
-				this.yj(1);
+				this.SetExtraHeaders(this.CreateRequestWriter().ToText());
+				this.SetTargetUrl(url);
+				this.RunRequestAction(1);
 			}
 			finally 
 			{
@@ -736,15 +736,15 @@ namespace QuadeRix
 		public void UploadContent(string url, byte[] content)
 		{
 			this.PushState();
-			this.Qy(content);
-			this.Qj(this.CreateRequestWriter().ToText());
+			this.SetRequestPostData(content);
+			this.SetExtraHeaders(this.CreateRequestWriter().ToText());
 			try 
 			{
-				base.ut(url);
+				base.DoPost(url);
 			}
 			finally
 			{
-				this.Qy(SessionBase.emptyBytes);
+				this.SetRequestPostData(SessionBase.emptyBytes);
 			}
 		}
 		/// <summary>
@@ -756,8 +756,8 @@ namespace QuadeRix
 			{
 				this.PushState();
 				this.SetLocalFilePath(this.requestContent);
-				this.Qj(this.CreateRequestWriter().ToText());
-				base.ux(url);
+				this.SetExtraHeaders(this.CreateRequestWriter().ToText());
+				base.DoPut(url);
 			}
 			finally 
 			{
@@ -775,20 +775,20 @@ namespace QuadeRix
 		public void DeleteResource(string url)
 		{
 			this.PushState();
-			this.Qj(this.CreateRequestWriter().ToText());
-			this.yf(url);
-			this.dd("DELETE");
+			this.SetExtraHeaders(this.CreateRequestWriter().ToText());
+			this.SetTargetUrl(url);
+			this.SetHttpMethod("DELETE");
 			try 
 			{
-				this.yj(2);
+				this.RunRequestAction(2);
 			}
 			finally 
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
-			if(TextHelper2.Matches<string, string>(this.yt(this.fp()), "207", 178, 133))
+			if(TextHelper2.Matches<string, string>(this.GetStatusCode(this.GetStatusLine()), "207", 178, 133))
 			{
-				throw new ConnectionException(ServerErrorCode, PathAndCryptoSupport.JoinPaths<string, string>("Server error: ", this.fp(), 650, 685));
+				throw new ConnectionException(ServerErrorCode, PathAndCryptoSupport.JoinPaths<string, string>("Server error: ", this.GetStatusLine(), 650, 685));
 			}
 		}
 		public void ListPropertyNames(string url)
@@ -827,7 +827,7 @@ namespace QuadeRix
 		{
 			TextBuffer3 buffer;
 			buffer = new TextBuffer3(this.mBaseUrl);
-			if(EncodeStream.GetStringLength<string>(this.UX().GetServerUrl(), 710, 753) > 0) 
+			if(EncodeStream.GetStringLength<string>(this.GetRequestProxy().GetServerUrl(), 710, 753) > 0) 
 			{
 				buffer.AppendString("Cache-Control: no-cache\r\n");
 			}
@@ -853,23 +853,23 @@ namespace QuadeRix
 			}
 			if(EncodeStream.GetStringLength<string>(this.mDestPath, 614, 593) > 0) 
 			{
-				this.Qy(EncodingHelper.EncodePlatformText(this.mDestPath));
+				this.SetRequestPostData(EncodingHelper.EncodePlatformText(this.mDestPath));
 			}
 			this.PushState();
-			this.dd(method);
-			this.yf(source);
-			this.Qj(buffer.ToText());
+			this.SetHttpMethod(method);
+			this.SetTargetUrl(source);
+			this.SetExtraHeaders(buffer.ToText());
 			try 
 			{
-				this.yj(2);
+				this.RunRequestAction(2);
 			}
 			finally 
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
-			if(TextHelper2.Matches<string, string>(this.yt(this.fp()), "207", 949, 898)) 
+			if(TextHelper2.Matches<string, string>(this.GetStatusCode(this.GetStatusLine()), "207", 949, 898)) 
 			{
-				throw new ConnectionException(ServerErrorCode, "Server error: " + this.fp());
+				throw new ConnectionException(ServerErrorCode, "Server error: " + this.GetStatusLine());
 			}
 		}
 		private string BuildLockInfo()
@@ -1041,23 +1041,23 @@ namespace QuadeRix
 			this.PushState();
 			TextBuffer3 buffer = this.CreateRequestWriter();
 			this.AppendDepthHeader(buffer);
-			Qj(buffer.ToText());
+			SetExtraHeaders(buffer.ToText());
 			Qd("text/xml; charset=\"utf-8\"");
-			this.dd(method);
-			yf(url);
-			Qy(EncodingHelper.EncodePlatformText(body));
+			this.SetHttpMethod(method);
+			SetTargetUrl(url);
+			SetRequestPostData(EncodingHelper.EncodePlatformText(body));
 			mResponseState			= 1;
 			mProperties.TrimTo(0);
 			ListClearer.ClearList<ArrayList>(namespaceDeclarations, '̂', '͑');
 			mMultiStatusReader.FinalizeParser();
 			try 
 			{
-				yj(2);
+				RunRequestAction(2);
 			}
 			finally 
 			{
-				Qy(SessionBase.emptyBytes);
-				this.dd("");
+				SetRequestPostData(SessionBase.emptyBytes);
+				this.SetHttpMethod("");
 				mResponseState = 0;
 			}
 		}
@@ -1071,18 +1071,18 @@ namespace QuadeRix
 			string savedValue = base.D();
 			try 
 			{
-				backupData = (ProxySettings2) this.UX().Clone();
+				backupData = (ProxySettings2) this.GetRequestProxy().Clone();
 			}
 			catch(Exception) 
 			{
 			}
-			base.ux();
+			base.ResetAll();
 			n(savedValue);
-			Qa(this.mSourcePath);
-			Qp(mInfo.Note);
+			SetRequestUser(this.mSourcePath);
+			SetRequestPassword(mInfo.Note);
 			if(backupData != null) 
 			{
-				QH(backupData);
+				SetRequestProxy(backupData);
 			}
 		}	
 		#endregion
@@ -1099,7 +1099,7 @@ namespace QuadeRix
 					// Only chunk 1 with a 2xx status is passed to the multistatus reader, and only
 					// during SendDavRequest. Reader errors go to k rather than stopping the
 					// transfer.
-					if(index == 1 && this.mResponseState == 1 && TextHelper2.Matches<string, string>(this.yt(this.fp()), "2", 582, 638)) 
+					if(index == 1 && this.mResponseState == 1 && TextHelper2.Matches<string, string>(this.GetStatusCode(this.GetStatusLine()), "2", 582, 638)) 
 					{
 						try 
 						{
@@ -1170,7 +1170,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void uK(int value)
+		public override void OnTransferStart(int value)
 		{
 			if(this.mEvents != null) 
 			{

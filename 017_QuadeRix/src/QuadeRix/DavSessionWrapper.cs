@@ -64,7 +64,7 @@ namespace QuadeRix {
 			connection = new ConnectionWrapper7.ConnectionHolder();
 			connection.target = null;
 			listener = eventListener;
-			// Each setter below gets a neutral starting value (empty text or zero, and 60 for uu)
+			// Each setter below gets a neutral starting value (empty text or zero, and 60 for SetTimeoutValue)
 			// so the session starts from a known state. A ConnectionException here is swallowed,
 			// so construction still succeeds. If the failure came after the connection was built,
 			// connection.target stays set but later settings are left unapplied. If the
@@ -76,8 +76,8 @@ namespace QuadeRix {
 				// at the bottom are where those events arrive.
 				connection.target = new CalDavConnection(this, this);
 				connection.target.SetAttendees("");
-				connection.target.QL("");
-				connection.target.Qc(0);
+				connection.target.SetRequestAuthorization("");
+				connection.target.SetRequestAuthScheme(0);
 				connection.target.SetCategories("");
 				connection.target.PutResource("");
 				connection.target.SetCompleted("");
@@ -89,7 +89,7 @@ namespace QuadeRix {
 				connection.target.MakeCollection("");
 				connection.target.SetEndDate("");
 				connection.target.SetEventType(0);
-				connection.target.QK(0);
+				connection.target.SetRedirectPolicy(0);
 				connection.target.SetLastModified("");
 				connection.target.SetLocation("");
 				connection.target.SetOrganizer("");
@@ -100,8 +100,8 @@ namespace QuadeRix {
 				connection.target.SetStatus("");
 				connection.target.SetSummary("");
 				// The only non-zero default. After construction GetRetryLimit reads back whatever
-				// uu stored, starting from 60.
-				connection.target.uu(60);
+				// SetTimeoutValue stored, starting from 60.
+				connection.target.SetTimeoutSetting(60);
 				connection.target.PatchProperties("");
 				connection.target.Lock("");
 				connection.target.SetUid("");
@@ -318,13 +318,13 @@ namespace QuadeRix {
 
 		public string GetHost()
 		{
-			return connection.target.Uk() as string;
+			return connection.target.GetRequestAuthorization() as string;
 		}
 
 		public void SetHost(string value)
 		{
 			try {
-				connection.target.QL(value);
+				connection.target.SetRequestAuthorization(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -333,7 +333,7 @@ namespace QuadeRix {
 
 		public int GetAuthMethod()
 		{
-			return connection.target.Ul();
+			return connection.target.GetRequestAuthScheme();
 		}
 
 		/// <summary>
@@ -372,7 +372,7 @@ namespace QuadeRix {
 		public void SetAuthMethod(int value)
 		{
 			try {
-				connection.target.Qc(value);
+				connection.target.SetRequestAuthScheme(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -499,7 +499,7 @@ namespace QuadeRix {
 		public void SetIgnoreCertErrors(bool value)
 		{
 			try {
-				connection.target.Uj(value);
+				connection.target.SetRequestConnected(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -508,48 +508,48 @@ namespace QuadeRix {
 
 		public void RemoveAttachment(int index)
 		{
-			BusException.RemoveItemAt<ArrayList>(connection.target.fX(), index, 'ū', 'ĭ');
+			BusException.RemoveItemAt<ArrayList>(connection.target.GetRequestCookies(), index, 'ū', 'ĭ');
 		}
 
 		public void ClearAttachments()
 		{
-			ListClearer.ClearList<ArrayList>(connection.target.fX(), 'ƕ', 'ǆ');
+			ListClearer.ClearList<ArrayList>(connection.target.GetRequestCookies(), 'ƕ', 'ǆ');
 		}
 
 		public void AddAttachment()
 		{
-			SessionHandler.CollectState<ArrayList, object>(connection.target.fX(), new Cookie(), 27, 126);
+			SessionHandler.CollectState<ArrayList, object>(connection.target.GetRequestCookies(), new Cookie(), 27, 126);
 		}
 
 		public void AddNamedAttachment(string name, string value)
 		{
-			SessionHandler.CollectState<ArrayList, object>(connection.target.fX(), new Cookie(name, value), 387, 486);
+			SessionHandler.CollectState<ArrayList, object>(connection.target.GetRequestCookies(), new Cookie(name, value), 387, 486);
 		}
 
 		public int CountAttachments()
 		{
-			return Pop3Connection.CountItems<ArrayList>(connection.target.fX(), 221, '\u0091');
+			return Pop3Connection.CountItems<ArrayList>(connection.target.GetRequestCookies(), 221, '\u0091');
 		}
 
 		public string GetAttachmentLink(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, 'ɾ', 591)).GetDomain() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, 'ɾ', 591)).GetDomain() as string;
 		}
 
 		public string GetAttachmentKind(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, '·', 134)).GetExpires() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, '·', 134)).GetExpires() as string;
 		}
 
 		public string GetAttachmentSize(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, 'ȕ', 548)).GetName() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, 'ȕ', 548)).GetName() as string;
 		}
 
 		public void SetAttachmentLink(int index, string value)
 		{
 			try {
-				((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, 'ɾ', 591)).SetName(value);
+				((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, 'ɾ', 591)).SetName(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -558,23 +558,23 @@ namespace QuadeRix {
 
 		public string GetAttachmentLabel(int index)
 		{
-			return (string)((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, 'Ł', 368)).GetFrameworkLabel();
+			return (string)((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, 'Ł', 368)).GetFrameworkLabel();
 		}
 
 		public bool GetAttachmentFlag(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, '¤', 149)).GetSecure();
+			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, '¤', 149)).GetSecure();
 		}
 
 		public string GetAttachmentType(int index)
 		{
-			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, 'ʑ', 672)).GetValue() as string;
+			return ((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, 'ʑ', 672)).GetValue() as string;
 		}
 
 		public void SetAttachmentType(int index, string value)
 		{
 			try {
-				((Cookie)ListItemGetter.x<ArrayList>(connection.target.fX(), index, 'ǩ', 472)).SetValue(value);
+				((Cookie)ListItemGetter.x<ArrayList>(connection.target.GetRequestCookies(), index, 'ǩ', 472)).SetValue(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -898,13 +898,13 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// Replaces the whole object given to Us with a fresh FirewallSettings, so every value set
+		/// Replaces the whole object given to ApplyFirewallSettings with a fresh FirewallSettings, so every value set
 		/// on the previous one is discarded at once.
 		/// </summary>
 		public void ClearSyncFilters()
 		{
 			try {
-				connection.target.Us(new FirewallSettings());
+				connection.target.ApplyFirewallSettings(new FirewallSettings());
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1064,7 +1064,7 @@ namespace QuadeRix {
 
 		public int GetRedirectPolicy()
 		{
-			return connection.target.fw();
+			return connection.target.GetRedirectPolicy();
 		}
 
 		/// <summary>
@@ -1094,7 +1094,7 @@ namespace QuadeRix {
 		public void SetRedirectPolicy(int value)
 		{
 			try {
-				connection.target.QK(value);
+				connection.target.SetRedirectPolicy(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1150,7 +1150,7 @@ namespace QuadeRix {
 
 		public bool GetSyncEnabled()
 		{
-			return connection.target.UD();
+			return connection.target.IsRequestIdle();
 		}
 
 		public string GetRemoteName()
@@ -1170,13 +1170,13 @@ namespace QuadeRix {
 
 		public string GetLocalName()
 		{
-			return (string)connection.target.uK();
+			return (string)connection.target.GetRangeHeader();
 		}
 
 		public void SetLocalName(string value)
 		{
 			try {
-				connection.target.uM(value);
+				connection.target.SetRangeHeader(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1319,18 +1319,18 @@ namespace QuadeRix {
 
 		public int CountPropertyItems()
 		{
-			return Pop3Connection.CountItems<ArrayList>(connection.target.fo(), 135, 'Ë');
+			return Pop3Connection.CountItems<ArrayList>(connection.target.GetParameters(), 135, 'Ë');
 		}
 
 		public string GetPropertyValue(int index)
 		{
-			return (string)((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.fo(), index, 'ͩ', 856)).GetFrameworkLabel();
+			return (string)((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.GetParameters(), index, 'ͩ', 856)).GetFrameworkLabel();
 		}
 
 		public void SetPropertyValue(int index, string value)
 		{
 			try {
-				((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.fo(), index, 'Ǚ', 488)).SetText(value);
+				((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.GetParameters(), index, 'Ǚ', 488)).SetText(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1339,13 +1339,13 @@ namespace QuadeRix {
 
 		public string GetPropertyKind(int index)
 		{
-			return ((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.fo(), index, '\u0019', 40)).GetBuffer() as string;
+			return ((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.GetParameters(), index, '\u0019', 40)).GetBuffer() as string;
 		}
 
 		public void SetPropertyKind(int index, string value)
 		{
 			try {
-				((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.fo(), index, '˝', 748)).SetBuffer(value);
+				((TextAccumulator2)ListItemGetter.x<ArrayList>(connection.target.GetParameters(), index, '˝', 748)).SetBuffer(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1384,12 +1384,12 @@ namespace QuadeRix {
 
 		/// <summary>
 		/// The three overloads differ only in which ProxySettings2 constructor runs. Each passes a
-		/// freshly built object to QH.
+		/// freshly built object to SetRequestProxy.
 		/// </summary>
 		public void AddNewEvent()
 		{
 			try {
-				connection.target.QH(new ProxySettings2());
+				connection.target.SetRequestProxy(new ProxySettings2());
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1399,7 +1399,7 @@ namespace QuadeRix {
 		public void AddEventWithPriority(string name, int priority)
 		{
 			try {
-				connection.target.QH(new ProxySettings2(name, priority));
+				connection.target.SetRequestProxy(new ProxySettings2(name, priority));
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1409,7 +1409,7 @@ namespace QuadeRix {
 		public void AddFullEvent(string name, int priority, string user, string password)
 		{
 			try {
-				connection.target.QH(new ProxySettings2(name, priority, user, password));
+				connection.target.SetRequestProxy(new ProxySettings2(name, priority, user, password));
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1418,7 +1418,7 @@ namespace QuadeRix {
 
 		public int GetHoldCount()
 		{
-			return connection.target.UX().GetFrameworkLabel();
+			return connection.target.GetRequestProxy().GetFrameworkLabel();
 		}
 
 		/// <summary>
@@ -1454,7 +1454,7 @@ namespace QuadeRix {
 		public void SetHoldCount(int value)
 		{
 			try {
-				connection.target.UX().SetStatus(value);
+				connection.target.GetRequestProxy().SetStatus(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1514,13 +1514,13 @@ namespace QuadeRix {
 
 		public bool IsHoldActive()
 		{
-			return connection.target.UX().IsEnabled();
+			return connection.target.GetRequestProxy().IsEnabled();
 		}
 
 		public void SetHoldActive(bool value)
 		{
 			try {
-				connection.target.UX().SetEnabled(value);
+				connection.target.GetRequestProxy().SetEnabled(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1529,13 +1529,13 @@ namespace QuadeRix {
 
 		public string GetHoldLabel()
 		{
-			return (string)connection.target.UX().GetPassword();
+			return (string)connection.target.GetRequestProxy().GetPassword();
 		}
 
 		public void SetHoldLabel(string value)
 		{
 			try {
-				connection.target.UX().SetPassword(value);
+				connection.target.GetRequestProxy().SetPassword(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1544,13 +1544,13 @@ namespace QuadeRix {
 
 		public int GetHoldSlot()
 		{
-			return connection.target.UX().GetPort();
+			return connection.target.GetRequestProxy().GetPort();
 		}
 
 		public void SetHoldSlot(int value)
 		{
 			try {
-				connection.target.UX().SetPort(value);
+				connection.target.GetRequestProxy().SetPort(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1559,13 +1559,13 @@ namespace QuadeRix {
 
 		public string GetHoldNote()
 		{
-			return (string)connection.target.UX().GetServerUrl();
+			return (string)connection.target.GetRequestProxy().GetServerUrl();
 		}
 
 		public void SetHoldNote(string value)
 		{
 			try {
-				connection.target.UX().SetServerUrl(value);
+				connection.target.GetRequestProxy().SetServerUrl(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1574,13 +1574,13 @@ namespace QuadeRix {
 
 		public string GetHoldTag()
 		{
-			return connection.target.UX().GetUserName() as string;
+			return connection.target.GetRequestProxy().GetUserName() as string;
 		}
 
 		public void SetHoldTag(string value)
 		{
 			try {
-				connection.target.UX().SetUserName(value);
+				connection.target.GetRequestProxy().SetUserName(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1588,7 +1588,7 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// Replaces the object behind UX() with a new ConnectionInfo3. All hold values return to
+		/// Replaces the object behind GetRequestProxy() with a new ConnectionInfo3. All hold values return to
 		/// that object's initial state.
 		/// </summary>
 		public void ResetHolds()
@@ -1966,7 +1966,7 @@ namespace QuadeRix {
 
 		public string GetRetryTarget()
 		{
-			return connection.target.fp() as string;
+			return connection.target.GetStatusLine() as string;
 		}
 
 		public string GetRetryTargetName()
@@ -1986,13 +1986,13 @@ namespace QuadeRix {
 
 		public int GetRetryLimit()
 		{
-			return connection.target.Is();
+			return connection.target.GetTimeoutSetting();
 		}
 
 		public void SetRetryLimit(int value)
 		{
 			try {
-				connection.target.uu(value);
+				connection.target.SetTimeoutSetting(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -2345,7 +2345,7 @@ namespace QuadeRix {
 		public void ResetCache()
 		{
 			try {
-				connection.target.Ih();
+				connection.target.ProcessEvents();
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -2419,7 +2419,7 @@ namespace QuadeRix {
 		public void ClearCache()
 		{
 			try {
-				connection.target.uB();
+				connection.target.Interrupt();
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);

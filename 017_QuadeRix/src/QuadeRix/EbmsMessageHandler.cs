@@ -222,8 +222,8 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
     messageProcessor = new SoapSecurityEncoder(this, syncRoot);
     messageProcessor.SetMessageLogger(logger);
     ((ProxyClient)this).hasListener = true;
-    this.Qf("1.1");
-    this.QM("EDI Integrator Component - www.nsoftware.com");
+    this.SetHttpVersion("1.1");
+    this.SetUserAgent("EDI Integrator Component - www.nsoftware.com");
     this.SetReceiveBufferSize(262144);
     this.SetBufferSize(262144);
     Profile = 0;
@@ -895,7 +895,7 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
   }
 
   protected internal virtual void ResetState() {
-    base.ux();
+    base.ResetAll();
     this.ParseState = 0;
     this.inputStream = null;
     this.connectionOptions.Data = SessionBase.emptyBytes;

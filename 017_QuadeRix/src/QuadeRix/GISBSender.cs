@@ -110,8 +110,8 @@ namespace QuadeRix
                 this._owner = (ComponentBase)parent;
             }
             this.hasListener = true;
-            this.Qf("1.1");
-            this.QM("EDI Integrator Component - www.component-vendor.example");
+            this.SetHttpVersion("1.1");
+            this.SetUserAgent("EDI Integrator Component - www.component-vendor.example");
         }
 
 
@@ -122,7 +122,7 @@ namespace QuadeRix
         /// </summary>
         public void ResetState()
         {
-            base.o();
+            base.ResetRequest();
             this.Document = new EdiSession();
             this.Document.ParseMimeType("X12");
             this.DataFrom = "";
@@ -242,11 +242,11 @@ namespace QuadeRix
             {
                 if (options.D())
                 {
-                    tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.Ul(), 875, 870);
+                    tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetRequestAuthScheme(), 875, 870);
                 }
                 else
                 {
-                    this.Qc(options.y());
+                    this.SetRequestAuthScheme(options.y());
                     tmpObj = "";
                 }
 
@@ -255,11 +255,11 @@ namespace QuadeRix
             {
                 if (options.D())
                 {
-                    tmpObj = this.Ur();
+                    tmpObj = this.GetRequestPassword();
                 }
                 else
                 {
-                    this.Qp(options.w());
+                    this.SetRequestPassword(options.w());
                     tmpObj = "";
                 }
 
@@ -268,11 +268,11 @@ namespace QuadeRix
             {
                 if (options.D())
                 {
-                    tmpObj = this.Ue();
+                    tmpObj = this.GetRequestUser();
                 }
                 else
                 {
-                    this.Qa(options.w());
+                    this.SetRequestUser(options.w());
                     tmpObj = "";
                 }
 
@@ -673,17 +673,17 @@ namespace QuadeRix
 
         public string GetAgentName()
         {
-            return this.Uz();
+            return this.GetUserAgent();
         }
 
         public void SetAgentName(string value)
         {
-            this.QM(value);
+            this.SetUserAgent(value);
         }
 
         public ArrayList GetCookies()
         {
-            return this.fX();
+            return this.GetRequestCookies();
         }
 
         /// <summary>
@@ -769,9 +769,9 @@ namespace QuadeRix
         /// At the start of the request (direction 0), the request marker and request bytes go to
         /// the log. Log write errors are swallowed so logging can't stop the transfer.
         /// </summary>
-        public override void uK(int direction)
+        public override void OnTransferStart(int direction)
         {
-            base.uK(direction);
+            base.OnTransferStart(direction);
             if (this.Log.IsPathSet())
             {
                 if (direction == 0)
@@ -779,7 +779,7 @@ namespace QuadeRix
                     try
                     {
                         this.Log.WriteText(".log", "---BEGIN REQUEST---\r\n");
-                        this.Log.WriteBytes(".log", bfy);
+                        this.Log.WriteBytes(".log", SentHeaders);
                     }
                     catch (Exception)
                     {
@@ -805,11 +805,11 @@ namespace QuadeRix
                     }
                     else if (this._extractResponse)
                     {
-                        this.Log.WriteText(".log", this.fp());
+                        this.Log.WriteText(".log", this.GetStatusLine());
                         this.Log.WriteText(".log", SessionBase.NewLine);
-                        this.Log.WriteText(".log", this.fg());
+                        this.Log.WriteText(".log", this.GetResponseHeaderText());
                         this.Log.WriteText(".log", SessionBase.NewLine);
-                        this.Log.WriteBytes(".log", this.fj());
+                        this.Log.WriteBytes(".log", this.GetReceivedBytes());
                     }
                 }
                 catch (Exception)
@@ -914,19 +914,19 @@ namespace QuadeRix
             int requestHeaderIndex;
             if ((-1) != (requestHeaderIndex = this.FindHeaderIndex("Accept")))
             {
-                this.QR((string)base.Config.GetAt(requestHeaderIndex));
+                this.SetRequestAccept((string)base.Config.GetAt(requestHeaderIndex));
             }
             if ((-1) != (requestHeaderIndex = this.FindHeaderIndex("From")))
             {
-                this.Qt((string)base.Config.GetAt(requestHeaderIndex));
+                this.SetFrom((string)base.Config.GetAt(requestHeaderIndex));
             }
             if ((-1) != (requestHeaderIndex = this.FindHeaderIndex("Referer")))
             {
-                this.Qw((string)base.Config.GetAt(requestHeaderIndex));
+                this.SetRequestReferer((string)base.Config.GetAt(requestHeaderIndex));
             }
             if ((-1) != (requestHeaderIndex = this.FindHeaderIndex("Pragma")))
             {
-                this.QV((string)base.Config.GetAt(requestHeaderIndex));
+                this.SetPragma((string)base.Config.GetAt(requestHeaderIndex));
             }
         }
 
@@ -955,10 +955,10 @@ namespace QuadeRix
         /// </summary>
         private void LogTransmission()
         {
-            // The destination line is written only when Up() is non-empty.
-            if (!TextHelper2.Contains2<string, string>(this.Up(), "", 679, 656))
+            // The destination line is written only when GetTargetUrl() is non-empty.
+            if (!TextHelper2.Contains2<string, string>(this.GetTargetUrl(), "", 679, 656))
             {
-                this.Log.WriteText(".log", TransferPump.FormatMessage<string, string, string>("OUTGOING TRANSMISSION TO ", this.Up(), SessionBase.NewLine, 'ȫ', 'Ƞ'));
+                this.Log.WriteText(".log", TransferPump.FormatMessage<string, string, string>("OUTGOING TRANSMISSION TO ", this.GetTargetUrl(), SessionBase.NewLine, 'ȫ', 'Ƞ'));
             }
             this.Log.WriteText(".log", TransferPump.FormatMessage<string, string, string>("Originator: ", this.GetDataFrom(), SessionBase.NewLine, 'ɹ', 'ɲ'));
             this.Log.WriteText(".log", TransferPump.FormatMessage<string, string, string>("Recipient: ", this.GetDataTo(), SessionBase.NewLine, '\u001B', '\u0010'));
@@ -1168,11 +1168,11 @@ namespace QuadeRix
             // the parts.
             if (this._dontQuoteBoundary)
             {
-                this.Qj("Content-Type: multipart/form-data; boundary=" + multiPartForm.GetContentType());
+                this.SetExtraHeaders("Content-Type: multipart/form-data; boundary=" + multiPartForm.GetContentType());
             }
             else
             {
-                this.Qj("Content-Type: multipart/form-data; boundary=\"" + multiPartForm.GetContentType() + "\"");
+                this.SetExtraHeaders("Content-Type: multipart/form-data; boundary=\"" + multiPartForm.GetContentType() + "\"");
             }
         }
 
@@ -1211,8 +1211,8 @@ namespace QuadeRix
             }
             // Reset the request body and length before building. A failed build then leaves no
             // stale body from an earlier post.
-            this.Qy(null);
-            this.Qs(0L);
+            this.SetRequestPostData(null);
+            this.SetStartOffset(0L);
             // Request headers are applied before the body is built, so they are set when the post
             // is sent.
             this.ApplyRequestHeaders();
@@ -1353,13 +1353,13 @@ namespace QuadeRix
             this.PostDocument();
             try
             {
-                this.Qy(this.MultipartBody);
-                this.ut(this.Up());
+                this.SetRequestPostData(this.MultipartBody);
+                this.DoPost(this.GetTargetUrl());
                 this.Log.WriteText(".log", "\r\n---END RESPONSE---\r\n");
                 // The response headers and body are copied before ParseResponse, which reads and
                 // rewrites both fields.
-                this.ReceiptPayload = this.fg();
-                this.ReceiptBytes = this.fj();
+                this.ReceiptPayload = this.GetResponseHeaderText();
+                this.ReceiptBytes = this.GetReceivedBytes();
                 this.ParseResponse();
                 if (this.Log.IsPathSet())
                 {

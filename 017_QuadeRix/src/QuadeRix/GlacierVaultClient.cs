@@ -483,7 +483,7 @@ namespace QuadeRix
 
     void StoreResponseData(TextBuffer2 dest)
     {
-      dest.SetData(this.fj());
+      dest.SetData(this.GetReceivedBytes());
     }
 
     /// <summary>
@@ -2424,9 +2424,9 @@ namespace QuadeRix
       }
     }
 
-    public override void uK(int value)
+    public override void OnTransferStart(int value)
     {
-      base.uK(value);
+      base.OnTransferStart(value);
       // Call the callback if it is set.
       if (this.writer != null)
       {

@@ -41,7 +41,7 @@ namespace QuadeRix {
 				((SignedQueryRequest)this.client).SetSecretKey("");
 				// This is the same call that SetTimeout makes, so 60 is the starting value of the
 				// setting that GetTimeout reads back.
-				this.client.uu(60);
+				this.client.SetTimeoutSetting(60);
 			} catch ( ConnectionException ) {
 			}
 		}
@@ -148,7 +148,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void Reset() {
 			try {
-				this.client.Us(new FirewallSettings());
+				this.client.ApplyFirewallSettings(new FirewallSettings());
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -290,7 +290,7 @@ namespace QuadeRix {
 		}
 
 		public bool IsConnected() {
-			bool value = this.client.UD();
+			bool value = this.client.IsRequestIdle();
 			return value;
 		}
 
@@ -408,12 +408,12 @@ namespace QuadeRix {
 			}
 		}
 		public string GetItemText() {
-			object value = this.client.uK();
+			object value = this.client.GetRangeHeader();
 			return value as string;
 		}
 		public void SetItemText(string value) {
 			try {
-				this.client.uM(value);
+				this.client.SetRangeHeader(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -641,7 +641,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void ClearItemsAll() {
 			try {
-				this.client.QH(new ProxySettings2());
+				this.client.SetRequestProxy(new ProxySettings2());
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -653,7 +653,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetProxySettings(string server, int port) {
 			try {
-				this.client.QH(new ProxySettings2(server, port));
+				this.client.SetRequestProxy(new ProxySettings2(server, port));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -661,13 +661,13 @@ namespace QuadeRix {
 
 		public void SetProxySettings(string server, int port, string user, string password) {
 			try {
-				this.client.QH(new ProxySettings2(server, port, user, password));
+				this.client.SetRequestProxy(new ProxySettings2(server, port, user, password));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
 		}
 		public int GetAuthType() {
-			int value = this.client.UX().GetFrameworkLabel();
+			int value = this.client.GetRequestProxy().GetFrameworkLabel();
 			return value;
 		}
 		/// <summary>
@@ -694,7 +694,7 @@ namespace QuadeRix {
 
 		public void SetAuthType(int value) {
 			try {
-				this.client.UX().SetStatus(value);
+				this.client.GetRequestProxy().SetStatus(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -739,51 +739,51 @@ namespace QuadeRix {
 			}
 		}
 		public bool GetAuthEnabled() {
-			bool value = this.client.UX().IsEnabled();
+			bool value = this.client.GetRequestProxy().IsEnabled();
 			return value;
 		}
 		public void SetAuthEnabled(bool value) {
 			try {
-				this.client.UX().SetEnabled(value);
+				this.client.GetRequestProxy().SetEnabled(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetAuthPassword() {
-			object value = this.client.UX().GetPassword();
+			object value = this.client.GetRequestProxy().GetPassword();
 			return value as string;
 		}
 		public void SetAuthPassword(string value) {
 			try {
-				this.client.UX().SetPassword(value);
+				this.client.GetRequestProxy().SetPassword(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetAuthTimeout() {
-			int value = this.client.UX().GetPort();
+			int value = this.client.GetRequestProxy().GetPort();
 			return value;
 		}
 		public void SetAuthTimeout(int value) {
 			try {
-				this.client.UX().SetPort(value);
+				this.client.GetRequestProxy().SetPort(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetAuthUser() {
-			object value = this.client.UX().GetServerUrl();
+			object value = this.client.GetRequestProxy().GetServerUrl();
 			return value as string;
 		}
 		public void SetAuthUser(string value) {
 			try {
-				this.client.UX().SetServerUrl(value);
+				this.client.GetRequestProxy().SetServerUrl(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetAuthScheme() {
-			int value = this.client.UX().GetMode();
+			int value = this.client.GetRequestProxy().GetMode();
 			return value;
 		}
 		/// <summary>
@@ -807,7 +807,7 @@ namespace QuadeRix {
 		}
 		public void SetAuthMode(int value) {
 			try {
-				this.client.UX().SetMode(value);
+				this.client.GetRequestProxy().SetMode(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -845,12 +845,12 @@ namespace QuadeRix {
 			}
 		}
 		public string GetAuthUserName() {
-			object value = this.client.UX().GetUserName();
+			object value = this.client.GetRequestProxy().GetUserName();
 			return value as string;
 		}
 		public void SetAuthUserName(string value) {
 			try {
-				this.client.UX().SetUserName(value);
+				this.client.GetRequestProxy().SetUserName(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1928,7 +1928,7 @@ namespace QuadeRix {
 		/// Reads the setting that SetTimeout and the constructor write.
 		/// </summary>
 		public int GetTimeout() {
-			int value = this.client.Is();
+			int value = this.client.GetTimeoutSetting();
 			return value;
 		}
 		/// <summary>
@@ -1936,7 +1936,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetTimeout(int value) {
 			try {
-				this.client.uu(value);
+				this.client.SetTimeoutSetting(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -2087,7 +2087,7 @@ namespace QuadeRix {
 		}
 		public void ProcessEvents() {
 			try {
-				this.client.Ih();
+				this.client.ProcessEvents();
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -2122,7 +2122,7 @@ namespace QuadeRix {
 		}
 		public void Interrupt() {
 			try {
-				this.client.uB();
+				this.client.Interrupt();
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}

@@ -32,18 +32,18 @@ namespace QuadeRix
             try
             {
                 state.engine = new ISoapClientEngine(this, this);
-                state.engine.QR("");
-                state.engine.Qn(false);
-                state.engine.QL("");
-                state.engine.Qc(0);
-                state.engine.QK(0);
+                state.engine.SetRequestAccept("");
+                state.engine.SetSslEnabled(false);
+                state.engine.SetRequestAuthorization("");
+                state.engine.SetRequestAuthScheme(0);
+                state.engine.SetRedirectPolicy(0);
                 ((TransferConnection)state.engine).SetTargetFilePath("");
-                state.engine.Qp("");
+                state.engine.SetRequestPassword("");
                 state.engine.y("");
-                state.engine.uu(60);
-                state.engine.Qs(0L);
-                state.engine.yf("");
-                state.engine.Qa("");
+                state.engine.SetTimeoutSetting(60);
+                state.engine.SetStartOffset(0L);
+                state.engine.SetTargetUrl("");
+                state.engine.SetRequestUser("");
             }
             catch (ConnectionException)
             {
@@ -66,14 +66,14 @@ namespace QuadeRix
 
         public string GetUser()
         {
-            return state.engine.UT();
+            return state.engine.GetRequestAccept();
         }
 
         public void SetUser(string user)
         {
             try
             {
-                state.engine.QR(user);
+                state.engine.SetRequestAccept(user);
             }
             catch (ConnectionException ex)
             {
@@ -83,14 +83,14 @@ namespace QuadeRix
 
         public bool IsReady()
         {
-            return state.engine.Ug();
+            return state.engine.GetSslEnabled();
         }
 
         public void SetSslEnabled(bool enabled)
         {
             try
             {
-                state.engine.Qn(enabled);
+                state.engine.SetSslEnabled(enabled);
             }
             catch (ConnectionException ex)
             {
@@ -117,14 +117,14 @@ namespace QuadeRix
 
         public string GetSessionToken()
         {
-            return state.engine.Uk();
+            return state.engine.GetRequestAuthorization();
         }
 
         public void SetAccount(string account)
         {
             try
             {
-                state.engine.QL(account);
+                state.engine.SetRequestAuthorization(account);
             }
             catch (ConnectionException ex)
             {
@@ -134,7 +134,7 @@ namespace QuadeRix
 
         public int GetAuthScheme()
         {
-            return state.engine.Ul();
+            return state.engine.GetRequestAuthScheme();
         }
 
         public string GetAuthSchemeName()
@@ -172,7 +172,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Qc(scheme);
+                state.engine.SetRequestAuthScheme(scheme);
             }
             catch (ConnectionException ex)
             {
@@ -228,7 +228,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uj(enabled);
+                state.engine.SetRequestConnected(enabled);
             }
             catch (ConnectionException ex)
             {
@@ -255,49 +255,49 @@ namespace QuadeRix
 
         public void RemoveEntry(int index)
         {
-            BusException.RemoveItemAt<ArrayList>(state.engine.fX(), index, '\u0270', '\u0236');
+            BusException.RemoveItemAt<ArrayList>(state.engine.GetRequestCookies(), index, '\u0270', '\u0236');
         }
 
         public void ClearEntries()
         {
-            ListClearer.ClearList<ArrayList>(state.engine.fX(), '\u02C5', '\u0296');
+            ListClearer.ClearList<ArrayList>(state.engine.GetRequestCookies(), '\u02C5', '\u0296');
         }
 
         public void AddEmptyEntry()
         {
-            SessionHandler.CollectState<ArrayList, object>(state.engine.fX(), new Cookie(), 523, 622);
+            SessionHandler.CollectState<ArrayList, object>(state.engine.GetRequestCookies(), new Cookie(), 523, 622);
         }
 
         public void AddEntry(string name, string value)
         {
-            SessionHandler.CollectState<ArrayList, object>(state.engine.fX(), new Cookie(name, value), 436, 465);
+            SessionHandler.CollectState<ArrayList, object>(state.engine.GetRequestCookies(), new Cookie(name, value), 436, 465);
         }
 
         public int GetEntryCount()
         {
-            return Pop3Connection.CountItems<ArrayList>(state.engine.fX(), 192, '\u008C');
+            return Pop3Connection.CountItems<ArrayList>(state.engine.GetRequestCookies(), 192, '\u008C');
         }
 
         public string GetEntryText(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u035A', 875)).GetDomain();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u035A', 875)).GetDomain();
         }
 
         public string GetEntryName(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u014C', 381)).GetExpires();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u014C', 381)).GetExpires();
         }
 
         public string GetEntryData(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u001F', 46)).GetName();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u001F', 46)).GetName();
         }
 
         public void SetEntryData(int index, string value)
         {
             try
             {
-                ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u0271', 576)).SetName(value);
+                ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u0271', 576)).SetName(value);
             }
             catch (ConnectionException ex)
             {
@@ -307,24 +307,24 @@ namespace QuadeRix
 
         public string GetEntryKind(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u01B8', 393)).GetFrameworkLabel();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u01B8', 393)).GetFrameworkLabel();
         }
 
         public bool IsEntryEnabled(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u03CA', 1019)).GetSecure();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u03CA', 1019)).GetSecure();
         }
 
         public string GetEntryLabel(int index)
         {
-            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u02F8', 713)).GetValue();
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u02F8', 713)).GetValue();
         }
 
         public void SetEntryLabel(int index, string value)
         {
             try
             {
-                ((Cookie)ListItemGetter.x<ArrayList>(state.engine.fX(), index, '\u0391', 928)).SetValue(value);
+                ((Cookie)ListItemGetter.x<ArrayList>(state.engine.GetRequestCookies(), index, '\u0391', 928)).SetValue(value);
             }
             catch (ConnectionException ex)
             {
@@ -336,7 +336,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Us(new FirewallSettings());
+                state.engine.ApplyFirewallSettings(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -513,7 +513,7 @@ namespace QuadeRix
 
         public int GetRedirectPolicy()
         {
-            return state.engine.fw();
+            return state.engine.GetRedirectPolicy();
         }
 
         public string GetRedirectPolicyName()
@@ -543,7 +543,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.QK(policy);
+                state.engine.SetRedirectPolicy(policy);
             }
             catch (ConnectionException ex)
             {
@@ -588,14 +588,14 @@ namespace QuadeRix
 
         public string GetCookie()
         {
-            return state.engine.UB();
+            return state.engine.GetFrom();
         }
 
         public void SetCookie(string cookie)
         {
             try
             {
-                state.engine.Qt(cookie);
+                state.engine.SetFrom(cookie);
             }
             catch (ConnectionException ex)
             {
@@ -605,14 +605,14 @@ namespace QuadeRix
 
         public string GetContentType()
         {
-            return state.engine.fc();
+            return state.engine.GetHttpMethod();
         }
 
         public void SetContentType(string contentType)
         {
             try
             {
-                state.engine.dd(contentType);
+                state.engine.SetHttpMethod(contentType);
             }
             catch (ConnectionException ex)
             {
@@ -622,19 +622,19 @@ namespace QuadeRix
 
         public bool IsSecure()
         {
-            return state.engine.UD();
+            return state.engine.IsRequestIdle();
         }
 
         public string GetLocale()
         {
-            return state.engine.fq();
+            return state.engine.GetRequestIfModifiedSince();
         }
 
         public void SetLocale(string locale)
         {
             try
             {
-                state.engine.Qe(locale);
+                state.engine.SetRequestIfModifiedSince(locale);
             }
             catch (ConnectionException ex)
             {
@@ -661,14 +661,14 @@ namespace QuadeRix
 
         public string GetBody()
         {
-            return state.engine.uK();
+            return state.engine.GetRangeHeader();
         }
 
         public void SetBody(string body)
         {
             try
             {
-                state.engine.uM(body);
+                state.engine.SetRangeHeader(body);
             }
             catch (ConnectionException ex)
             {
@@ -678,14 +678,14 @@ namespace QuadeRix
 
         public string GetHeader()
         {
-            return state.engine.fD();
+            return state.engine.GetExtraHeaders();
         }
 
         public void SetHeader(string header)
         {
             try
             {
-                state.engine.Qj(header);
+                state.engine.SetExtraHeaders(header);
             }
             catch (ConnectionException ex)
             {
@@ -695,19 +695,19 @@ namespace QuadeRix
 
         public int GetFieldCount()
         {
-            return Pop3Connection.CountItems<ArrayList>(state.engine.fo(), 19, '_');
+            return Pop3Connection.CountItems<ArrayList>(state.engine.GetParameters(), 19, '_');
         }
 
         public string GetFieldName(int index)
         {
-            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, '\u0394', 933)).GetFrameworkLabel();
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.GetParameters(), index, '\u0394', 933)).GetFrameworkLabel();
         }
 
         public void SetFieldName(int index, string name)
         {
             try
             {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, '2', 3)).SetText(name);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.GetParameters(), index, '2', 3)).SetText(name);
             }
             catch (ConnectionException ex)
             {
@@ -717,14 +717,14 @@ namespace QuadeRix
 
         public string GetFieldValue(int index)
         {
-            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, 'A', 112)).GetBuffer();
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.GetParameters(), index, 'A', 112)).GetBuffer();
         }
 
         public void SetFieldValue(int index, string value)
         {
             try
             {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.fo(), index, '\u039C', 941)).SetBuffer(value);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.engine.GetParameters(), index, '\u039C', 941)).SetBuffer(value);
             }
             catch (ConnectionException ex)
             {
@@ -734,14 +734,14 @@ namespace QuadeRix
 
         public string GetTarget()
         {
-            return state.engine.Ur();
+            return state.engine.GetRequestPassword();
         }
 
         public void SetTarget(string target)
         {
             try
             {
-                state.engine.Qp(target);
+                state.engine.SetRequestPassword(target);
             }
             catch (ConnectionException ex)
             {
@@ -751,14 +751,14 @@ namespace QuadeRix
 
         public byte[] GetPayload()
         {
-            return state.engine.Us();
+            return state.engine.GetRequestPostData();
         }
 
         public void SetPayload(byte[] payload)
         {
             try
             {
-                state.engine.Qy(payload);
+                state.engine.SetRequestPostData(payload);
             }
             catch (ConnectionException ex)
             {
@@ -770,7 +770,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Qy(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.SetRequestPostData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -782,7 +782,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Qy(EncodingHelper.EncodeDefault(text));
+                state.engine.SetRequestPostData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -792,14 +792,14 @@ namespace QuadeRix
 
         public string GetFormData()
         {
-            return state.engine.ff();
+            return state.engine.GetPragma();
         }
 
         public void SetFormData(string formData)
         {
             try
             {
-                state.engine.QV(formData);
+                state.engine.SetPragma(formData);
             }
             catch (ConnectionException ex)
             {
@@ -811,7 +811,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.QH(new ProxySettings2());
+                state.engine.SetRequestProxy(new ProxySettings2());
             }
             catch (ConnectionException ex)
             {
@@ -823,7 +823,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.QH(new ProxySettings2(name, value));
+                state.engine.SetRequestProxy(new ProxySettings2(name, value));
             }
             catch (ConnectionException ex)
             {
@@ -835,7 +835,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.QH(new ProxySettings2(name, value, user, password));
+                state.engine.SetRequestProxy(new ProxySettings2(name, value, user, password));
             }
             catch (ConnectionException ex)
             {
@@ -845,7 +845,7 @@ namespace QuadeRix
 
         public int GetTimeout()
         {
-            return state.engine.UX().GetFrameworkLabel();
+            return state.engine.GetRequestProxy().GetFrameworkLabel();
         }
 
         public string GetTimeoutName()
@@ -881,7 +881,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.UX().SetStatus(timeout);
+                state.engine.GetRequestProxy().SetStatus(timeout);
             }
             catch (ConnectionException ex)
             {
@@ -929,14 +929,14 @@ namespace QuadeRix
 
         public bool IsVerified()
         {
-            return state.engine.UX().IsEnabled();
+            return state.engine.GetRequestProxy().IsEnabled();
         }
 
         public void SetVerified(bool verified)
         {
             try
             {
-                state.engine.UX().SetEnabled(verified);
+                state.engine.GetRequestProxy().SetEnabled(verified);
             }
             catch (ConnectionException ex)
             {
@@ -946,14 +946,14 @@ namespace QuadeRix
 
         public string GetVersion()
         {
-            return state.engine.UX().GetPassword();
+            return state.engine.GetRequestProxy().GetPassword();
         }
 
         public void SetVersion(string version)
         {
             try
             {
-                state.engine.UX().SetPassword(version);
+                state.engine.GetRequestProxy().SetPassword(version);
             }
             catch (ConnectionException ex)
             {
@@ -963,14 +963,14 @@ namespace QuadeRix
 
         public int GetMaxRetries()
         {
-            return state.engine.UX().GetPort();
+            return state.engine.GetRequestProxy().GetPort();
         }
 
         public void SetMaxRetries(int retries)
         {
             try
             {
-                state.engine.UX().SetPort(retries);
+                state.engine.GetRequestProxy().SetPort(retries);
             }
             catch (ConnectionException ex)
             {
@@ -980,14 +980,14 @@ namespace QuadeRix
 
         public string GetStatus()
         {
-            return state.engine.UX().GetServerUrl();
+            return state.engine.GetRequestProxy().GetServerUrl();
         }
 
         public void SetStatus(string status)
         {
             try
             {
-                state.engine.UX().SetServerUrl(status);
+                state.engine.GetRequestProxy().SetServerUrl(status);
             }
             catch (ConnectionException ex)
             {
@@ -997,7 +997,7 @@ namespace QuadeRix
 
         public int GetMode()
         {
-            return state.engine.UX().GetMode();
+            return state.engine.GetRequestProxy().GetMode();
         }
 
         public string GetModeName()
@@ -1029,7 +1029,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.UX().SetMode(mode);
+                state.engine.GetRequestProxy().SetMode(mode);
             }
             catch (ConnectionException ex)
             {
@@ -1079,14 +1079,14 @@ namespace QuadeRix
 
         public string GetKeyStore()
         {
-            return state.engine.UX().GetUserName();
+            return state.engine.GetRequestProxy().GetUserName();
         }
 
         public void SetKeyStore(string keyStore)
         {
             try
             {
-                state.engine.UX().SetUserName(keyStore);
+                state.engine.GetRequestProxy().SetUserName(keyStore);
             }
             catch (ConnectionException ex)
             {
@@ -1113,14 +1113,14 @@ namespace QuadeRix
 
         public string GetStorePassword()
         {
-            return state.engine.fU();
+            return state.engine.GetRequestReferer();
         }
 
         public void SetStorePassword(string password)
         {
             try
             {
-                state.engine.Qw(password);
+                state.engine.SetRequestReferer(password);
             }
             catch (ConnectionException ex)
             {
@@ -2435,19 +2435,19 @@ namespace QuadeRix
 
         public string GetSignatureComment()
         {
-            return state.engine.fp();
+            return state.engine.GetStatusLine();
         }
 
         public int GetResponseCode()
         {
-            return state.engine.Is();
+            return state.engine.GetTimeoutSetting();
         }
 
         public void SetResponseCode(int code)
         {
             try
             {
-                state.engine.uu(code);
+                state.engine.SetTimeoutSetting(code);
             }
             catch (ConnectionException ex)
             {
@@ -2457,19 +2457,19 @@ namespace QuadeRix
 
         public byte[] GetResponseBody()
         {
-            return state.engine.fj();
+            return state.engine.GetReceivedBytes();
         }
 
         public long GetContentLength()
         {
-            return state.engine.fa();
+            return state.engine.GetStartOffset();
         }
 
         public void SetContentLength(long length)
         {
             try
             {
-                state.engine.Qs(length);
+                state.engine.SetStartOffset(length);
             }
             catch (ConnectionException ex)
             {
@@ -2479,19 +2479,19 @@ namespace QuadeRix
 
         public string GetContentEncoding()
         {
-            return state.engine.fg();
+            return state.engine.GetResponseHeaderText();
         }
 
         public string GetUserAgent()
         {
-            return state.engine.Up();
+            return state.engine.GetTargetUrl();
         }
 
         public void SetUserAgent(string userAgent)
         {
             try
             {
-                state.engine.yf(userAgent);
+                state.engine.SetTargetUrl(userAgent);
             }
             catch (ConnectionException ex)
             {
@@ -2518,14 +2518,14 @@ namespace QuadeRix
 
         public int GetAttempts()
         {
-            return state.engine.Uw();
+            return state.engine.GetRequestBufferSize();
         }
 
         public void SetAttempts(int attempts)
         {
             try
             {
-                state.engine.yu(attempts);
+                state.engine.SetRequestBufferSize(attempts);
             }
             catch (ConnectionException ex)
             {
@@ -2535,14 +2535,14 @@ namespace QuadeRix
 
         public string GetAccept()
         {
-            return state.engine.Un();
+            return state.engine.GetLocalAddress();
         }
 
         public void SetAccept(string accept)
         {
             try
             {
-                state.engine.yK(accept);
+                state.engine.SetLocalAddress(accept);
             }
             catch (ConnectionException ex)
             {
@@ -2552,14 +2552,14 @@ namespace QuadeRix
 
         public string GetAcceptEncoding()
         {
-            return state.engine.UV();
+            return state.engine.GetPeerAddress();
         }
 
         public void SetAcceptEncoding(string encoding)
         {
             try
             {
-                state.engine.ys(encoding);
+                state.engine.SetRemoteAddress(encoding);
             }
             catch (ConnectionException ex)
             {
@@ -2569,14 +2569,14 @@ namespace QuadeRix
 
         public string GetAcceptLanguage()
         {
-            return state.engine.Ue();
+            return state.engine.GetRequestUser();
         }
 
         public void SetAcceptLanguage(string language)
         {
             try
             {
-                state.engine.Qa(language);
+                state.engine.SetRequestUser(language);
             }
             catch (ConnectionException ex)
             {
@@ -2614,7 +2614,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.j(name);
+                state.engine.DoDelete(name);
             }
             catch (ConnectionException ex)
             {
@@ -2626,7 +2626,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Ih();
+                state.engine.ProcessEvents();
             }
             catch (ConnectionException ex)
             {
@@ -2638,7 +2638,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.up(key);
+                state.engine.DoGet(key);
             }
             catch (ConnectionException ex)
             {
@@ -2650,7 +2650,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.z(token);
+                state.engine.DoHead(token);
             }
             catch (ConnectionException ex)
             {
@@ -2662,7 +2662,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.uB();
+                state.engine.Interrupt();
             }
             catch (ConnectionException ex)
             {
@@ -2674,7 +2674,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.ut(name);
+                state.engine.DoPost(name);
             }
             catch (ConnectionException ex)
             {
@@ -2686,7 +2686,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.ux(value);
+                state.engine.DoPut(value);
             }
             catch (ConnectionException ex)
             {
@@ -2698,7 +2698,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.o();
+                state.engine.ResetRequest();
             }
             catch (ConnectionException ex)
             {
@@ -2710,7 +2710,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.yQ((StreamWrapper)stream);
+                state.engine.SetUploadStream((StreamWrapper)stream);
             }
             catch (ConnectionException ex)
             {
@@ -2722,7 +2722,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.yy((StreamWrapper)stream);
+                state.engine.SetDownloadStream((StreamWrapper)stream);
             }
             catch (ConnectionException ex)
             {

@@ -37,22 +37,22 @@ namespace QuadeRix
 		protected internal TextBuffer2 ReplyChannel;
 		protected internal TextBuffer2 CloseChannel;
 
-		/// <summary>The HTTP proxy the requests go through: UX reads it, QH replaces it.</summary>
+		/// <summary>The HTTP proxy the requests go through: GetRequestProxy reads it, SetRequestProxy replaces it.</summary>
 		private ProxySettings2 proxy = new ProxySettings2();
 
-		/// <summary>The cookies sent with the requests (fX), a list of Cookie.</summary>
+		/// <summary>The cookies sent with the requests (GetRequestCookies), a list of Cookie.</summary>
 		private System.Collections.ArrayList cookies = new System.Collections.ArrayList();
 
-		/// <summary>The other request headers (Vk), a list of XmlAttribute name and value pairs.</summary>
+		/// <summary>The other request headers (GetHeaders), a list of XmlAttribute name and value pairs.</summary>
 		private System.Collections.ArrayList headers = new System.Collections.ArrayList();
 
-		/// <summary>The named values (TextAccumulator2) the wrappers list as parameters (fo).</summary>
+		/// <summary>The named values (TextAccumulator2) the wrappers list as parameters (GetParameters).</summary>
 		private System.Collections.ArrayList parameters = new System.Collections.ArrayList();
 
-		/// <summary>The key and value pairs (PropertyEntry) the wrappers read back (Vu).</summary>
+		/// <summary>The key and value pairs (PropertyEntry) the wrappers read back (GetXPathEntries).</summary>
 		private System.Collections.ArrayList entries = new System.Collections.ArrayList();
 
-		/// <summary>The attachments sent with the request (VE).</summary>
+		/// <summary>The attachments sent with the request (GetAttachments).</summary>
 		private System.Collections.ArrayList attachments = new System.Collections.ArrayList();
 
 		public ISoapClientEngine(object owner, object context) : base(owner, context)
@@ -64,40 +64,40 @@ namespace QuadeRix
 		// The SSL client certificate and the proxy, under the names the components' wrappers call.
 		public CertificateRecord GetClientCertificate() { return ug(); }
 		public void SetClientCertificate(CertificateRecord certificate) { uC(certificate); }
-		public ProxySettings2 GetProxy() { return UX(); }
-		public void SetProxy(ProxySettings2 value) { QH(value); }
+		public ProxySettings2 GetProxy() { return GetRequestProxy(); }
+		public void SetProxy(ProxySettings2 value) { SetRequestProxy(value); }
 
-		public ProxySettings2 UX()
+		public ProxySettings2 GetRequestProxy()
 		{
 			return proxy;
 		}
 
-		public void QH(ProxySettings2 value)
+		public void SetRequestProxy(ProxySettings2 value)
 		{
 			proxy = value;
 		}
 
-		public System.Collections.ArrayList fX()
+		public System.Collections.ArrayList GetRequestCookies()
 		{
 			return cookies;
 		}
 
-		public System.Collections.ArrayList Vk()
+		public System.Collections.ArrayList GetHeaders()
 		{
 			return headers;
 		}
 
-		public System.Collections.ArrayList fo()
+		public System.Collections.ArrayList GetParameters()
 		{
 			return parameters;
 		}
 
-		public System.Collections.ArrayList Vu()
+		public System.Collections.ArrayList GetXPathEntries()
 		{
 			return entries;
 		}
 
-		public System.Collections.ArrayList VE()
+		public System.Collections.ArrayList GetRequestAttachments()
 		{
 			return attachments;
 		}
@@ -134,15 +134,15 @@ namespace QuadeRix
 		private HttpWebRequest activeRequest;
 
 		/// <summary>The headers of the last response, one TextAccumulator2 (name, value) each.</summary>
-		protected internal ElementList bgc = new ElementList();
+		protected internal ElementList ResponseHeaderList = new ElementList();
 
 		/// <summary>The request header bytes the last request sent (the SentHeaders setting).</summary>
-		protected internal byte[] bfy = SessionBase.emptyBytes;
+		protected internal byte[] SentHeaders = SessionBase.emptyBytes;
 
-		/// <summary>The request body the last request sent (with bfy, the FullRequest setting).</summary>
-		protected internal byte[] bfz = SessionBase.emptyBytes;
+		/// <summary>The request body the last request sent (with SentHeaders, the FullRequest setting).</summary>
+		protected internal byte[] SentBody = SessionBase.emptyBytes;
 
-		/// <summary>The actions of yj: 1 GET, 2 POST, 3 HEAD, 4 reset, 5 PUT, 6 DELETE.</summary>
+		/// <summary>The actions of RunRequestAction: 1 GET, 2 POST, 3 HEAD, 4 reset, 5 PUT, 6 DELETE.</summary>
 		protected internal const int ActionGet = 1;
 		protected internal const int ActionPost = 2;
 		protected internal const int ActionHead = 3;
@@ -153,64 +153,64 @@ namespace QuadeRix
 		/// <summary>The error a request raises when the server answers with an error status.</summary>
 		protected internal const int ProtocolErrorCode = 151;
 
-		public string UT() { return accept; }
-		public void QR(string value) { accept = EncodingHelper.NullToEmptyString(value); }
-		public string Uk() { return authorization; }
-		public void QL(string value) { authorization = EncodingHelper.NullToEmptyString(value); }
-		public int Ul() { return authScheme; }
-		public void Qc(int value) { authScheme = value; }
+		public string GetRequestAccept() { return accept; }
+		public void SetRequestAccept(string value) { accept = EncodingHelper.NullToEmptyString(value); }
+		public string GetRequestAuthorization() { return authorization; }
+		public void SetRequestAuthorization(string value) { authorization = EncodingHelper.NullToEmptyString(value); }
+		public int GetRequestAuthScheme() { return authScheme; }
+		public void SetRequestAuthScheme(int value) { authScheme = value; }
 		public string Uo() { return contentType; }
 		public void Qd(string value) { contentType = EncodingHelper.NullToEmptyString(value); }
-		public int fw() { return followRedirects; }
-		public void QK(int value) { followRedirects = value; }
-		public string UB() { return from; }
-		public void Qt(string value) { from = EncodingHelper.NullToEmptyString(value); }
-		public string fc() { return httpMethod; }
-		public void dd(string value) { httpMethod = EncodingHelper.NullToEmptyString(value); }
-		public string fD() { return otherHeaders; }
-		public void Qj(string value) { otherHeaders = EncodingHelper.NullToEmptyString(value); }
-		public string Ur() { return password; }
-		public void Qp(string value) { password = EncodingHelper.NullToEmptyString(value); }
-		public string Ue() { return user; }
-		public void Qa(string value) { user = EncodingHelper.NullToEmptyString(value); }
-		public byte[] Us() { return postData; }
-		public void Qy(byte[] value) { postData = value ?? SessionBase.emptyBytes; }
-		public string ff() { return pragma; }
-		public void QV(string value) { pragma = EncodingHelper.NullToEmptyString(value); }
-		public string fU() { return referer; }
-		public void Qw(string value) { referer = EncodingHelper.NullToEmptyString(value); }
-		public string Up() { return url; }
-		public void yf(string value) { url = EncodingHelper.NullToEmptyString(value); }
-		public long fa() { return startByte; }
-		public void Qs(long value) { startByte = value; }
+		public int GetRedirectPolicy() { return followRedirects; }
+		public void SetRedirectPolicy(int value) { followRedirects = value; }
+		public string GetFrom() { return from; }
+		public void SetFrom(string value) { from = EncodingHelper.NullToEmptyString(value); }
+		public string GetHttpMethod() { return httpMethod; }
+		public void SetHttpMethod(string value) { httpMethod = EncodingHelper.NullToEmptyString(value); }
+		public string GetExtraHeaders() { return otherHeaders; }
+		public void SetExtraHeaders(string value) { otherHeaders = EncodingHelper.NullToEmptyString(value); }
+		public string GetRequestPassword() { return password; }
+		public void SetRequestPassword(string value) { password = EncodingHelper.NullToEmptyString(value); }
+		public string GetRequestUser() { return user; }
+		public void SetRequestUser(string value) { user = EncodingHelper.NullToEmptyString(value); }
+		public byte[] GetRequestPostData() { return postData; }
+		public void SetRequestPostData(byte[] value) { postData = value ?? SessionBase.emptyBytes; }
+		public string GetPragma() { return pragma; }
+		public void SetPragma(string value) { pragma = EncodingHelper.NullToEmptyString(value); }
+		public string GetRequestReferer() { return referer; }
+		public void SetRequestReferer(string value) { referer = EncodingHelper.NullToEmptyString(value); }
+		public string GetTargetUrl() { return url; }
+		public void SetTargetUrl(string value) { url = EncodingHelper.NullToEmptyString(value); }
+		public long GetStartOffset() { return startByte; }
+		public void SetStartOffset(long value) { startByte = value; }
 
 		/// <summary>Whether the response body goes on the end of the target file (a resumed download) rather than replacing it.</summary>
 		private bool appendToTarget;
-		public void w(bool value) { appendToTarget = value; }
-		public int Is() { return GetTimeoutSeconds(); }
-		public void uu(int value) { SetTimeout(value); }
-		public string Uz() { return userAgent; }
-		public void QM(string value) { userAgent = EncodingHelper.NullToEmptyString(value); }
-		public void Qf(string value) { httpVersion = EncodingHelper.NullToEmptyString(value); }
-		public string fq() { return ifModifiedSince; }
-		public void Qe(string value) { ifModifiedSince = EncodingHelper.NullToEmptyString(value); }
-		public string uK() { return range; }
-		public void uM(string value) { range = EncodingHelper.NullToEmptyString(value); }
-		public void uh(int value) { transferredDataLimit = value; }
-		public bool Uc() { return transferredRequest; }
-		public void Us(FirewallSettings value) { SetFirewall(value); }
+		public void SetAppendToTarget(bool value) { appendToTarget = value; }
+		public int GetTimeoutSetting() { return GetTimeoutSeconds(); }
+		public void SetTimeoutSetting(int value) { SetTimeout(value); }
+		public string GetUserAgent() { return userAgent; }
+		public void SetUserAgent(string value) { userAgent = EncodingHelper.NullToEmptyString(value); }
+		public void SetHttpVersion(string value) { httpVersion = EncodingHelper.NullToEmptyString(value); }
+		public string GetRequestIfModifiedSince() { return ifModifiedSince; }
+		public void SetRequestIfModifiedSince(string value) { ifModifiedSince = EncodingHelper.NullToEmptyString(value); }
+		public string GetRangeHeader() { return range; }
+		public void SetRangeHeader(string value) { range = EncodingHelper.NullToEmptyString(value); }
+		public void SetResponseKeepLimit(int value) { transferredDataLimit = value; }
+		public bool GetTransferredRequest() { return transferredRequest; }
+		public void ApplyFirewallSettings(FirewallSettings value) { SetFirewall(value); }
 
 		/// <summary>The status line, the response headers and the body of the last response.</summary>
-		public string fp() { return statusLine; }
-		public string fg() { return transferredHeaders; }
-		public byte[] fj() { return transferredData; }
-		public string Uy() { return returnedContentType; }
+		public string GetStatusLine() { return statusLine; }
+		public string GetResponseHeaderText() { return transferredHeaders; }
+		public byte[] GetReceivedBytes() { return transferredData; }
+		public string GetReturnedContentType() { return returnedContentType; }
 
 		/// <summary>
 		/// URL-encodes a value as UTF-8: letters, digits and "-_.~" stay, so does "/" in a path
 		/// (query false) and "=" in a query (query true); every other byte becomes %XX.
 		/// </summary>
-		protected internal string V(string value, bool query)
+		protected internal string UrlEncode(string value, bool query)
 		{
 			System.Text.StringBuilder encoded = new System.Text.StringBuilder();
 			foreach (byte b in System.Text.Encoding.UTF8.GetBytes(EncodingHelper.NullToEmptyString(value)))
@@ -230,28 +230,28 @@ namespace QuadeRix
 		}
 
 		/// <summary>The status code of a status line ("HTTP/1.1 207 Multi-Status" gives "207").</summary>
-		public string yt(string line)
+		public string GetStatusCode(string line)
 		{
 			string[] parts = EncodingHelper.NullToEmptyString(line).Split(new char[] { ' ' }, 3);
 			return parts.Length > 1 ? parts[1] : "";
 		}
 
-		// The streams a request sends from (yQ, G) and receives into (yy).
-		public void yQ(StreamWrapper stream) { uploadStream = stream; }
-		public void G(StreamWrapper stream) { uploadStream = stream; }
-		public void yy(StreamWrapper stream) { SetOutputStream(stream); }
+		// The streams a request sends from (SetUploadStream, SetRequestStream) and receives into (SetDownloadStream).
+		public void SetUploadStream(StreamWrapper stream) { uploadStream = stream; }
+		public void SetRequestStream(StreamWrapper stream) { uploadStream = stream; }
+		public void SetDownloadStream(StreamWrapper stream) { SetOutputStream(stream); }
 
 		// The requests, by verb.
-		public virtual void up(string value) { yf(value); yj(ActionGet); }
-		public virtual void ut(string value) { yf(value); yj(ActionPost); }
-		public virtual void ux(string value) { yf(value); yj(ActionPut); }
-		public void j(string value) { yf(value); yj(ActionDelete); }
-		public void z(string value) { yf(value); yj(ActionHead); }
+		public virtual void DoGet(string value) { SetTargetUrl(value); RunRequestAction(ActionGet); }
+		public virtual void DoPost(string value) { SetTargetUrl(value); RunRequestAction(ActionPost); }
+		public virtual void DoPut(string value) { SetTargetUrl(value); RunRequestAction(ActionPut); }
+		public void DoDelete(string value) { SetTargetUrl(value); RunRequestAction(ActionDelete); }
+		public void DoHead(string value) { SetTargetUrl(value); RunRequestAction(ActionHead); }
 
 		/// <summary>Resets every request property (the proxy, cookies and lists too) and clears the last response.</summary>
-		public void ux()
+		public void ResetAll()
 		{
-			yj(ActionReset);
+			RunRequestAction(ActionReset);
 			user = "";
 			password = "";
 			authorization = "";
@@ -268,7 +268,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Clears the request headers and the body, and the last response.</summary>
-		public void o()
+		public void ResetRequest()
 		{
 			accept = "";
 			contentType = "";
@@ -288,7 +288,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Interrupts the request in progress, if any.</summary>
-		public void uB()
+		public void Interrupt()
 		{
 			HttpWebRequest request = activeRequest;
 			if (request != null)
@@ -298,27 +298,27 @@ namespace QuadeRix
 		}
 
 		/// <summary>Called as a transfer starts (direction 0 the request, 1 the response).</summary>
-		public virtual void uK(int direction)
+		public virtual void OnTransferStart(int direction)
 		{
 		}
 
 
 		/// <summary>
-		/// Runs one action: a request with the verb of the action (or the HTTPMethod set by dd),
+		/// Runs one action: a request with the verb of the action (or the HTTPMethod set by SetHttpMethod),
 		/// the headers and body set on this component. The response's status line, headers and
-		/// body are kept (fp, fg, fj); the body goes to the output stream or the target file when
+		/// body are kept (GetStatusLine, GetResponseHeaderText, GetReceivedBytes); the body goes to the output stream or the target file when
 		/// one is set. An error status raises ProtocolErrorCode once the response is kept.
 		/// </summary>
-		public void yj(int action)
+		public void RunRequestAction(int action)
 		{
 			if (action == 0)
 			{
-				uB();
+				Interrupt();
 				return;
 			}
 			if (action == ActionReset)
 			{
-				o();
+				ResetRequest();
 				return;
 			}
 			string verb = httpMethod.Length > 0 ? httpMethod
@@ -380,7 +380,7 @@ namespace QuadeRix
 				request.Timeout = GetTimeoutSeconds() * 1000;
 				request.ReadWriteTimeout = request.Timeout;
 			}
-			ProxySettings2 proxySettings = UX();
+			ProxySettings2 proxySettings = GetRequestProxy();
 			if (proxySettings != null && EncodingHelper.NullToEmptyString(proxySettings.GetServerUrl()).Length > 0)
 			{
 				WebProxy webProxy = new WebProxy(proxySettings.GetServerUrl(), proxySettings.GetPort());
@@ -423,9 +423,9 @@ namespace QuadeRix
 				{
 					request.ContentLength = body.Length;
 				}
-				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
-				bfz = sendsBody ? body : SessionBase.emptyBytes;
-				uK(0);
+				SentHeaders = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
+				SentBody = sendsBody ? body : SessionBase.emptyBytes;
+				OnTransferStart(0);
 				try
 				{
 					if (sendsBody)
@@ -450,7 +450,7 @@ namespace QuadeRix
 					throw new ConnectionException(ProtocolErrorCode, ex.Message);
 				}
 				OnFinished(0);
-				uK(1);
+				OnTransferStart(1);
 				OnStatus("HTTP/" + response.ProtocolVersion, (int)response.StatusCode, response.StatusDescription);
 				ReadResponse(response, verb);
 				OnFinished(1);
@@ -511,9 +511,9 @@ namespace QuadeRix
 		/// <summary>
 		/// The head of a request with the verb to the URL as it would be sent (request line, Host,
 		/// the Content-Length set among the other headers, then the headers), for a request written
-		/// to a file rather than sent: ya as text, yp as bytes.
+		/// to a file rather than sent: BuildRequestHead as text, BuildRequestHeadBytes as bytes.
 		/// </summary>
-		public string ya(string verb)
+		public string BuildRequestHead(string verb)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.Method = verb;
@@ -526,9 +526,9 @@ namespace QuadeRix
 			return verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\nHost: " + request.RequestUri.Authority + "\r\n" + length + request.Headers.ToString();
 		}
 
-		public byte[] yp(string verb)
+		public byte[] BuildRequestHeadBytes(string verb)
 		{
-			return EncodingHelper.EncodeDefault(ya(verb));
+			return EncodingHelper.EncodeDefault(BuildRequestHead(verb));
 		}
 
 		private void ApplyRequestHeaders(HttpWebRequest request)
@@ -638,11 +638,11 @@ namespace QuadeRix
 		{
 			statusLine = "HTTP/" + response.ProtocolVersion + " " + (int)response.StatusCode + " " + response.StatusDescription;
 			System.Text.StringBuilder headerText = new System.Text.StringBuilder();
-			bgc.Clear();
+			ResponseHeaderList.Clear();
 			foreach (string name in response.Headers.AllKeys)
 			{
 				headerText.Append(name).Append(": ").Append(response.Headers[name]).Append("\r\n");
-				bgc.Add(new TextAccumulator2(name, response.Headers[name]));
+				ResponseHeaderList.Add(new TextAccumulator2(name, response.Headers[name]));
 				OnHeader(name, response.Headers[name]);
 			}
 			foreach (System.Net.Cookie cookie in ReadCookies(response))
@@ -733,26 +733,26 @@ namespace QuadeRix
 		/// ProxyClient's), so setting it false interrupts the request in progress and true does
 		/// nothing until the next request.
 		/// </summary>
-		public void Uj(bool value)
+		public void SetRequestConnected(bool value)
 		{
 			if (!value)
 			{
-				uB();
+				Interrupt();
 			}
 		}
-		public bool Ug() { return useSsl; }
-		public void Qn(bool value) { useSsl = value; }
+		public bool GetSslEnabled() { return useSsl; }
+		public void SetSslEnabled(bool value) { useSsl = value; }
 		/// <summary>Idle: no request is in progress.</summary>
-		public bool UD() { return activeRequest == null; }
+		public bool IsRequestIdle() { return activeRequest == null; }
 
 		/// <summary>Accepts any server certificate on an SSL request (else the platform's checks apply).</summary>
-		public void UD(bool value) { acceptAnyServerCertificate = value; }
-		public int Uw() { return bufferSize; }
-		public void yu(int value) { bufferSize = value; }
-		public string Un() { return localAddress; }
-		public void yK(string value) { localAddress = EncodingHelper.NullToEmptyString(value); }
-		public string UV() { return remoteAddress; }
-		public void ys(string value) { remoteAddress = EncodingHelper.NullToEmptyString(value); }
+		public void SetAcceptAnyServerCertificate(bool value) { acceptAnyServerCertificate = value; }
+		public int GetRequestBufferSize() { return bufferSize; }
+		public void SetRequestBufferSize(int value) { bufferSize = value; }
+		public string GetLocalAddress() { return localAddress; }
+		public void SetLocalAddress(string value) { localAddress = EncodingHelper.NullToEmptyString(value); }
+		public string GetPeerAddress() { return remoteAddress; }
+		public void SetRemoteAddress(string value) { remoteAddress = EncodingHelper.NullToEmptyString(value); }
 		public string Ua() { return statusHint; }
 		public void yz(string value) { statusHint = EncodingHelper.NullToEmptyString(value); }
 		public string L() { return sslCipher; }
@@ -781,16 +781,16 @@ namespace QuadeRix
 				{
 					return userAgent;
 				}
-				QM(option.w());
+				SetUserAgent(option.w());
 				return "";
 			}
 			return base.ApplyConfigProperty(option);
 		}
 
-		public string VL() { return sessionState; }
+		public string GetXPath() { return sessionState; }
 
-		/// <summary>Sets the XPath; with a response at hand, Vu then lists the children of its element.</summary>
-		public void Wq(string value)
+		/// <summary>Sets the XPath; with a response at hand, GetXPathEntries then lists the children of its element.</summary>
+		public void SetXPath(string value)
 		{
 			sessionState = EncodingHelper.NullToEmptyString(value);
 			entries.Clear();
@@ -806,22 +806,22 @@ namespace QuadeRix
 			}
 		}
 
-		// The response read as a SOAP response: the fault's actor (EE), code (Ek) and string (EV),
-		// the return value (Vj), and the element at the XPath set by Wq ("/" the root element, steps
+		// The response read as a SOAP response: the fault's actor (GetFaultActor), code (GetFaultCode) and string (GetFaultString),
+		// the return value (GetReturnValue), and the element at the XPath set by SetXPath ("/" the root element, steps
 		// by name or local name, "name[2]" the second of them, "*" any, ".." the parent): its count
-		// of child elements (Vo), name (Vf), namespace (Vg), parent's name (VH), subtree (VD) and
-		// text (Vc).
-		public string EE() { return FaultPart("faultactor"); }
-		public string Ek() { return FaultPart("faultcode"); }
-		public string EV() { return FaultPart("faultstring"); }
-		public int Vo() { return XNode().SelectNodes("*").Count; }
-		public string Vf() { return XNode().Name; }
-		public string Vg() { return XNode().NamespaceURI; }
-		public string VH() { System.Xml.XmlNode parent = XNode().ParentNode; return parent is System.Xml.XmlElement ? parent.Name : ""; }
-		public string VD() { return XNode().OuterXml; }
-		public string Vc() { return XNode().InnerText; }
+		// of child elements (GetXChildCount), name (GetXElementName), namespace (GetXNamespace), parent's name (GetXParentName), subtree (GetXSubtree) and
+		// text (GetXText).
+		public string GetFaultActor() { return FaultPart("faultactor"); }
+		public string GetFaultCode() { return FaultPart("faultcode"); }
+		public string GetFaultString() { return FaultPart("faultstring"); }
+		public int GetXChildCount() { return XNode().SelectNodes("*").Count; }
+		public string GetXElementName() { return XNode().Name; }
+		public string GetXNamespace() { return XNode().NamespaceURI; }
+		public string GetXParentName() { System.Xml.XmlNode parent = XNode().ParentNode; return parent is System.Xml.XmlElement ? parent.Name : ""; }
+		public string GetXSubtree() { return XNode().OuterXml; }
+		public string GetXText() { return XNode().InnerText; }
 
-		public string Vj()
+		public string GetReturnValue()
 		{
 			System.Xml.XmlNode result = ResponseElement();
 			result = result == null ? null : result.SelectSingleNode("*");
@@ -842,12 +842,12 @@ namespace QuadeRix
 		}
 
 		// The SOAP request, as the SOAP components' wrappers (ConnectionProxy4) and RfcConnection2
-		// call it: E builds the packet (the method D in the namespace c, with the parameters fo,
-		// name and value each), b sends it (with SOAPAction L, to the URL Up), j evaluates the
-		// response, where a fault raises error 173 with its code and string (Ek, EV).
+		// call it: BuildPacket builds the packet (the method D in the namespace c, with the parameters GetParameters,
+		// name and value each), SendPacket sends it (with SOAPAction L, to the URL GetTargetUrl), EvaluatePacket evaluates the
+		// response, where a fault raises error 173 with its code and string (GetFaultCode, GetFaultString).
 		private byte[] soapPacket = SessionBase.emptyBytes;
 
-		public void E()
+		public void BuildPacket()
 		{
 			System.Text.StringBuilder packet = new System.Text.StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><m:");
 			packet.Append(D()).Append(" xmlns:m=\"").Append(System.Security.SecurityElement.Escape(c())).Append("\">");
@@ -860,20 +860,20 @@ namespace QuadeRix
 			soapPacket = System.Text.Encoding.UTF8.GetBytes(packet.ToString());
 		}
 
-		public void b()
+		public void SendPacket()
 		{
-			string headers = fD();
+			string headers = GetExtraHeaders();
 			string action = "SOAPAction: \"" + L() + "\"";
-			Qy(soapPacket);
+			SetRequestPostData(soapPacket);
 			Qd("text/xml; charset=\"utf-8\"");
-			Qj(headers.Length > 0 ? headers + "\r\n" + action : action);
+			SetExtraHeaders(headers.Length > 0 ? headers + "\r\n" + action : action);
 			try
 			{
-				yj(ActionPost);
+				RunRequestAction(ActionPost);
 			}
 			catch (ConnectionException)
 			{
-				// A fault comes with an error status; j reports it.
+				// A fault comes with an error status; EvaluatePacket reports it.
 				if (!HasFault())
 				{
 					throw;
@@ -881,15 +881,15 @@ namespace QuadeRix
 			}
 			finally
 			{
-				Qj(headers);
+				SetExtraHeaders(headers);
 			}
 		}
 
-		public void j()
+		public void EvaluatePacket()
 		{
 			if (HasFault())
 			{
-				throw new ConnectionException(173, Ek() + ": " + EV());
+				throw new ConnectionException(173, GetFaultCode() + ": " + GetFaultString());
 			}
 		}
 
@@ -897,7 +897,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				return Ek().Length > 0;
+				return GetFaultCode().Length > 0;
 			}
 			catch (ConnectionException)
 			{
@@ -1004,53 +1004,53 @@ namespace QuadeRix
 		}
 
 		// The names some components call these members by.
-		public void SetPostData(byte[] value) { Qy(value); }
-		public byte[] GetPostData() { return Us(); }
+		public void SetPostData(byte[] value) { SetRequestPostData(value); }
+		public byte[] GetPostData() { return GetRequestPostData(); }
 		public void SetContentType(string value) { Qd(value); }
 		public string GetContentType() { return Uo(); }
-		public void SetOtherHeaders(string value) { Qj(value); }
-		public void SetAuthorization(string value) { QL(value); }
-		public void SetStartByte(long value) { Qs(value); }
-		public void SetFollowRedirects(int value) { QK(value); }
-		public int GetFollowRedirects() { return fw(); }
-		public void SetUrl(string value) { yf(value); }
-		public void Post(string value) { ut(value); }
-		public void PostUrl(string value) { ut(value); }
-		public void GetUrl(string value) { up(value); }
-		public string GetUrl() { return Up(); }
-		public byte[] GetReceivedData() { return fj(); }
-		public string GetResponseContentType() { return Uy(); }
-		public string GetResponseStatus() { return fp(); }
-		public string GetResponseHeaders() { return fg(); }
-		public void Reset() { ux(); }
+		public void SetOtherHeaders(string value) { SetExtraHeaders(value); }
+		public void SetAuthorization(string value) { SetRequestAuthorization(value); }
+		public void SetStartByte(long value) { SetStartOffset(value); }
+		public void SetFollowRedirects(int value) { SetRedirectPolicy(value); }
+		public int GetFollowRedirects() { return GetRedirectPolicy(); }
+		public void SetUrl(string value) { SetTargetUrl(value); }
+		public void Post(string value) { DoPost(value); }
+		public void PostUrl(string value) { DoPost(value); }
+		public void GetUrl(string value) { DoGet(value); }
+		public string GetUrl() { return GetTargetUrl(); }
+		public byte[] GetReceivedData() { return GetReceivedBytes(); }
+		public string GetResponseContentType() { return GetReturnedContentType(); }
+		public string GetResponseStatus() { return GetStatusLine(); }
+		public string GetResponseHeaders() { return GetResponseHeaderText(); }
+		public void Reset() { ResetAll(); }
 		// I resets and q interrupts, as RfcConnection2 and ConnectionProxy4 call them.
-		public void I() { ux(); }
-		public void q() { uB(); }
-		public int GetRedirectMode() { return fw(); }
-		public void SetRedirectMode(int value) { QK(value); }
+		public void I() { ResetAll(); }
+		public void q() { Interrupt(); }
+		public int GetRedirectMode() { return GetRedirectPolicy(); }
+		public void SetRedirectMode(int value) { SetRedirectPolicy(value); }
 		public bool GetFlag() { return TH(); }
-		public void SetFlag(bool value) { Uj(value); }
-		public bool IsIdle() { return UD(); }
-		public string GetStatusText() { return fp(); }
-		public int GetTimeout() { return Is(); }
-		public void DoEvents() { Ih(); }
-		public void ResetHeaders() { o(); }
-		public string GetRange() { return uK(); }
-		public void SetRange(string value) { uM(value); }
-		public System.Collections.ArrayList GetEntries() { return fo(); }
-		public byte[] GetResponseBody() { return fj(); }
-		public bool IsTransferredRequest() { return Uc(); }
-		public void DoRequest(int action) { yj(action); }
-		protected internal byte[] sentHeaderBytes { get { return bfy; } }
+		public void SetFlag(bool value) { SetRequestConnected(value); }
+		public bool IsIdle() { return IsRequestIdle(); }
+		public string GetStatusText() { return GetStatusLine(); }
+		public int GetTimeout() { return GetTimeoutSetting(); }
+		public void DoEvents() { ProcessEvents(); }
+		public void ResetHeaders() { ResetRequest(); }
+		public string GetRange() { return GetRangeHeader(); }
+		public void SetRange(string value) { SetRangeHeader(value); }
+		public System.Collections.ArrayList GetEntries() { return GetParameters(); }
+		public byte[] GetResponseBody() { return GetReceivedBytes(); }
+		public bool IsTransferredRequest() { return GetTransferredRequest(); }
+		public void DoRequest(int action) { RunRequestAction(action); }
+		protected internal byte[] sentHeaderBytes { get { return SentHeaders; } }
 
-		/// <summary>The host of the URL (yf), or "" when it is not a valid absolute URL.</summary>
+		/// <summary>The host of the URL (SetTargetUrl), or "" when it is not a valid absolute URL.</summary>
 		public string GetHost()
 		{
 			Uri parsed;
 			return Uri.TryCreate(url, UriKind.Absolute, out parsed) ? parsed.Host : "";
 		}
 
-		/// <summary>The path and query of the URL (yf), or "" when it is not a valid absolute URL.</summary>
+		/// <summary>The path and query of the URL (SetTargetUrl), or "" when it is not a valid absolute URL.</summary>
 		public string GetPath()
 		{
 			Uri parsed;
@@ -1061,9 +1061,9 @@ namespace QuadeRix
 		/// Processes the events that wait (DoEvents): a request raises its events as it runs, so
 		/// none are left waiting when it returns.
 		/// </summary>
-		public void Ih()
+		public void ProcessEvents()
 		{
 		}
-		public virtual void Cancel() { uB(); }
+		public virtual void Cancel() { Interrupt(); }
 	}
 }

@@ -75,10 +75,10 @@ namespace QuadeRix{
             // from it therefore come back through the Notify/On methods below.
             state.handle = new StreamAdapter(this, this);
             // Puts every writable setting into a known starting state: empty strings, zero
-            // indexes, and 60 for the request timeout set through uu.
+            // indexes, and 60 for the request timeout set through SetTimeoutValue.
             state.handle.SetAttendees("");
-            state.handle.QL("");
-            state.handle.Qc(0);
+            state.handle.SetRequestAuthorization("");
+            state.handle.SetRequestAuthScheme(0);
             state.handle.SetCategories("");
             state.handle.PutResource("");
             state.handle.SetCompleted("");
@@ -90,7 +90,7 @@ namespace QuadeRix{
             state.handle.MakeCollection("");
             state.handle.SetEndDate("");
             state.handle.SetEventType(0);
-            state.handle.QK(0);
+            state.handle.SetRedirectPolicy(0);
             state.handle.SetLastModified("");
             state.handle.SetLocation("");
             state.handle.SetOrganizer("");
@@ -100,8 +100,8 @@ namespace QuadeRix{
             state.handle.SetStartDate("");
             state.handle.SetStatus("");
             state.handle.SetSummary("");
-            // 60 is the starting value; GetRequestTimeout reads it back through Is.
-            state.handle.uu(60);
+            // 60 is the starting value; GetRequestTimeout reads it back through GetTimeoutValue.
+            state.handle.SetTimeoutSetting(60);
             state.handle.PatchProperties("");
             state.handle.Lock("");
             state.handle.SetUid("");
@@ -364,14 +364,14 @@ namespace QuadeRix{
       
       public string GetAuthorization()
           {
-         IEnumerable<char> value = state.handle.Uk();
+         IEnumerable<char> value = state.handle.GetRequestAuthorization();
          return (value as string);
           }
       
       public void SetAuthorization(string value)
           {
          try
-         {    state.handle.QL(value); }
+         {    state.handle.SetRequestAuthorization(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -384,7 +384,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetAuthTypeIndex()
           {
-         int value = state.handle.Ul();
+         int value = state.handle.GetRequestAuthScheme();
          return value;
           }
       
@@ -441,7 +441,7 @@ namespace QuadeRix{
       public void SetAuthTypeIndex(int value)
           {
          try
-         {    state.handle.Qc(value); }
+         {    state.handle.SetRequestAuthScheme(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -578,13 +578,13 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// Passing true or false asks the handle to connect or disconnect through Uj. Failures
+      /// Passing true or false asks the handle to connect or disconnect through SetConnected. Failures
       /// surface as MelmeTroException.
       /// </summary>
       public void SetConnected(bool value)
           {
          try
-         {    state.handle.Uj(value); }
+         {    state.handle.SetRequestConnected(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -593,48 +593,48 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// The cookie methods all work on the list that fX returns. Indexes run from 0 to
+      /// The cookie methods all work on the list that GetRequestCookies returns. Indexes run from 0 to
       /// GetCookieCount() - 1.
       /// </summary>
       public void RemoveCookie(int index)
           {
-         BusException.RemoveItemAt<ArrayList> (state.handle.fX(), index, 'N', '\u0008'); }
+         BusException.RemoveItemAt<ArrayList> (state.handle.GetRequestCookies(), index, 'N', '\u0008'); }
       
       public void ClearCookies()
-          { ListClearer.ClearList<ArrayList> (state.handle.fX(), 'ƚ', 'ǉ'); }
+          { ListClearer.ClearList<ArrayList> (state.handle.GetRequestCookies(), 'ƚ', 'ǉ'); }
       
       /// <summary>
       /// Appends a cookie with default values at the end of the list.
       /// </summary>
       public void AddCookieEntry()
-          { SessionHandler.CollectState<ArrayList,object> (state.handle.fX(), new Cookie(), 207, 170); }
+          { SessionHandler.CollectState<ArrayList,object> (state.handle.GetRequestCookies(), new Cookie(), 207, 170); }
       
       public void AddCookieEntry(string name, string value)
           {
-         SessionHandler.CollectState<ArrayList,object> (state.handle.fX(), new Cookie(name, value), 769, 868); }
+         SessionHandler.CollectState<ArrayList,object> (state.handle.GetRequestCookies(), new Cookie(name, value), 769, 868); }
       
       public int GetCookieCount()
           {
-         int count = Pop3Connection.CountItems<ArrayList> (state.handle.fX(), 926, 'ϒ');
+         int count = Pop3Connection.CountItems<ArrayList> (state.handle.GetRequestCookies(), 926, 'ϒ');
          return count;
           }
       
       public string GetCookieDomain(int index)
           {
-         // The cast assumes every entry in fX's list is a Cookie.
-         IComparable value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, '̔', 805)).GetDomain();
+         // The cast assumes every entry in GetRequestCookies's list is a Cookie.
+         IComparable value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, '̔', 805)).GetDomain();
          return (value as string);
           }
       
       public string GetCookieExpires(int index)
           {
-         IEnumerable<char> value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, 'Λ', 938)).GetExpires();
+         IEnumerable<char> value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, 'Λ', 938)).GetExpires();
          return (value as string);
           }
       
       public string GetCookieName(int index)
           {
-         IComparable<string> value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, 'Ŷ', 327)).GetName();
+         IComparable<string> value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, 'Ŷ', 327)).GetName();
          return (value as string);
           }
       
@@ -642,7 +642,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, '͔', 869)).SetName(value);
+            ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, '͔', 869)).SetName(value);
          }
          catch (ConnectionException ex)
          {
@@ -653,19 +653,19 @@ namespace QuadeRix{
       
       public string GetCookiePath(int index)
           {
-         IComparable value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, 'Α', 928)).GetFrameworkLabel();
+         IComparable value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, 'Α', 928)).GetFrameworkLabel();
          return (value as string);
           }
       
       public bool GetCookieSecure(int index)
           {
-         bool value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, 'Ι', 936)).GetSecure();
+         bool value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, 'Ι', 936)).GetSecure();
          return value;
           }
       
       public string GetCookieValue(int index)
           {
-         IEquatable<string> value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, 'ˀ', 753)).GetValue();
+         IEquatable<string> value = ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, 'ˀ', 753)).GetValue();
          return (value as string);
           }
       
@@ -673,7 +673,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((Cookie)ListItemGetter.x<ArrayList>(state.handle.fX(), index, '͈', 889)).SetValue(value);
+            ((Cookie)ListItemGetter.x<ArrayList>(state.handle.GetRequestCookies(), index, '͈', 889)).SetValue(value);
          }
          catch (ConnectionException ex)
          {
@@ -1105,7 +1105,7 @@ namespace QuadeRix{
       public void ResetProxy()
           {
          try
-         {    state.handle.Us(new FirewallSettings()); }
+         {    state.handle.ApplyFirewallSettings(new FirewallSettings()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1316,7 +1316,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetRedirectPolicyIndex()
           {
-         int value = state.handle.fw();
+         int value = state.handle.GetRedirectPolicy();
          return value;
           }
       
@@ -1357,7 +1357,7 @@ namespace QuadeRix{
       public void SetRedirectPolicyIndex(int value)
           {
          try
-         {    state.handle.QK(value); }
+         {    state.handle.SetRedirectPolicy(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1436,7 +1436,7 @@ namespace QuadeRix{
       
       public bool GetUseSsl()
           {
-         bool value = state.handle.UD();
+         bool value = state.handle.IsRequestIdle();
          return value;
           }
       
@@ -1459,14 +1459,14 @@ namespace QuadeRix{
       
       public string GetLocalHost()
           {
-         IComparable value = state.handle.uK();
+         IComparable value = state.handle.GetRangeHeader();
          return (value as string);
           }
       
       public void SetLocalHost(string value)
           {
          try
-         {    state.handle.uM(value); }
+         {    state.handle.SetRangeHeader(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1630,12 +1630,12 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// The header methods all use the list that fo() returns. Indexes run from 0 to this count -
+      /// The header methods all use the list that GetParameters() returns. Indexes run from 0 to this count -
       /// 1.
       /// </summary>
       public int GetHeaderCount()
           {
-         int count = Pop3Connection.CountItems<ArrayList> (state.handle.fo(), 206, '\u0082');
+         int count = Pop3Connection.CountItems<ArrayList> (state.handle.GetParameters(), 206, '\u0082');
          return count;
           }
       
@@ -1643,7 +1643,7 @@ namespace QuadeRix{
           {
          // Field and value are stored in separate slots of the same entry. The field is read
          // through GetFrameworkLabel and written through SetText.
-         IEnumerable value = ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.fo(), index, 'ƍ', 444)).GetFrameworkLabel();
+         IEnumerable value = ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.GetParameters(), index, 'ƍ', 444)).GetFrameworkLabel();
          return (value as string);
           }
       
@@ -1651,7 +1651,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.fo(), index, 'ɨ', 601)).SetText(value);
+            ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.GetParameters(), index, 'ɨ', 601)).SetText(value);
          }
          catch (ConnectionException ex)
          {
@@ -1662,7 +1662,7 @@ namespace QuadeRix{
       
       public string GetHeaderValue(int index)
           {
-         IComparable<string> value = ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.fo(), index, '\u0003', 50)).GetBuffer();
+         IComparable<string> value = ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.GetParameters(), index, '\u0003', 50)).GetBuffer();
          return (value as string);
           }
       
@@ -1670,7 +1670,7 @@ namespace QuadeRix{
           {
          try
          {
-            ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.fo(), index, 'ǈ', 505)).SetBuffer(value);
+            ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.handle.GetParameters(), index, 'ǈ', 505)).SetBuffer(value);
          }
          catch (ConnectionException ex)
          {
@@ -1720,7 +1720,7 @@ namespace QuadeRix{
       public void ResetProxyServer()
           {
          try
-         {    state.handle.QH(new ProxySettings2()); }
+         {    state.handle.SetRequestProxy(new ProxySettings2()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1730,12 +1730,12 @@ namespace QuadeRix{
       
       /// <summary>
       /// Replaces the whole proxy object at once, rather than changing host and port on the current
-      /// one. Values set earlier through UX() are lost.
+      /// one. Values set earlier through GetRequestProxy() are lost.
       /// </summary>
       public void SetProxyServer(string host, int port)
           {
          try
-         {    state.handle.QH(new ProxySettings2(host, port)); }
+         {    state.handle.SetRequestProxy(new ProxySettings2(host, port)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1746,7 +1746,7 @@ namespace QuadeRix{
       public void SetProxyServer(string host, int port, string user, string password)
           {
          try
-         {    state.handle.QH(new ProxySettings2(host, port, user, password)); }
+         {    state.handle.SetRequestProxy(new ProxySettings2(host, port, user, password)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1759,7 +1759,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetAuthMethodIndex()
           {
-         int value = state.handle.UX().GetFrameworkLabel();
+         int value = state.handle.GetRequestProxy().GetFrameworkLabel();
          return value;
           }
       
@@ -1810,7 +1810,7 @@ namespace QuadeRix{
       public void SetAuthMethodIndex(int value)
           {
          try
-         {    state.handle.UX().SetStatus(value); }
+         {    state.handle.GetRequestProxy().SetStatus(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1878,14 +1878,14 @@ namespace QuadeRix{
       
       public bool GetProxyAutoDetect()
           {
-         bool value = state.handle.UX().IsEnabled();
+         bool value = state.handle.GetRequestProxy().IsEnabled();
          return value;
           }
       
       public void SetProxyAutoDetect(bool value)
           {
          try
-         {    state.handle.UX().SetEnabled(value); }
+         {    state.handle.GetRequestProxy().SetEnabled(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1895,14 +1895,14 @@ namespace QuadeRix{
       
       public string GetProxyPassword()
           {
-         IComparable value = state.handle.UX().GetPassword();
+         IComparable value = state.handle.GetRequestProxy().GetPassword();
          return (value as string);
           }
       
       public void SetProxyPassword(string value)
           {
          try
-         {    state.handle.UX().SetPassword(value); }
+         {    state.handle.GetRequestProxy().SetPassword(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1912,14 +1912,14 @@ namespace QuadeRix{
       
       public int GetProxyServerPort()
           {
-         int value = state.handle.UX().GetPort();
+         int value = state.handle.GetRequestProxy().GetPort();
          return value;
           }
       
       public void SetProxyServerPort(int value)
           {
          try
-         {    state.handle.UX().SetPort(value); }
+         {    state.handle.GetRequestProxy().SetPort(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1929,14 +1929,14 @@ namespace QuadeRix{
       
       public string GetProxyServerName()
           {
-         object value = state.handle.UX().GetServerUrl();
+         object value = state.handle.GetRequestProxy().GetServerUrl();
          return (value as string);
           }
       
       public void SetProxyServerName(string value)
           {
          try
-         {    state.handle.UX().SetServerUrl(value); }
+         {    state.handle.GetRequestProxy().SetServerUrl(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1949,7 +1949,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetAuthScheme()
           {
-         int value = state.handle.UX().GetMode();
+         int value = state.handle.GetRequestProxy().GetMode();
          return value;
           }
       
@@ -1993,7 +1993,7 @@ namespace QuadeRix{
       public void SetAuthSchemeIndex(int value)
           {
          try
-         {    state.handle.UX().SetMode(value); }
+         {    state.handle.GetRequestProxy().SetMode(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2054,14 +2054,14 @@ namespace QuadeRix{
       
       public string GetProxyUser()
           {
-         ICloneable value = state.handle.UX().GetUserName();
+         ICloneable value = state.handle.GetRequestProxy().GetUserName();
          return (value as string);
           }
       
       public void SetProxyUser(string value)
           {
          try
-         {    state.handle.UX().SetUserName(value); }
+         {    state.handle.GetRequestProxy().SetUserName(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4183,7 +4183,7 @@ namespace QuadeRix{
       
       public string GetEntityTag()
           {
-         IEquatable<string> value = state.handle.fp();
+         IEquatable<string> value = state.handle.GetStatusLine();
          return (value as string);
           }
       
@@ -4205,18 +4205,18 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// Reads the value that uu sets. The constructor starts it at 60.
+      /// Reads the value that SetTimeoutValue sets. The constructor starts it at 60.
       /// </summary>
       public int GetRequestTimeout()
           {
-         int value = state.handle.Is();
+         int value = state.handle.GetTimeoutSetting();
          return value;
           }
       
       public void SetRequestTimeout(int value)
           {
          try
-         {    state.handle.uu(value); }
+         {    state.handle.SetTimeoutSetting(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4611,7 +4611,7 @@ namespace QuadeRix{
       public void DoEvents()
           {
          try
-         {    state.handle.Ih(); }
+         {    state.handle.ProcessEvents(); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4689,12 +4689,12 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// Calls uB on the handle; a ConnectionException from it is wrapped like the others.
+      /// Calls Interrupt on the handle; a ConnectionException from it is wrapped like the others.
       /// </summary>
       public void Interrupt()
           {
          try
-         {    state.handle.uB(); }
+         {    state.handle.Interrupt(); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;

@@ -39,8 +39,8 @@ namespace QuadeRix
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet options) {
             if(options.H("From")) {
-                if(options.D()) return UB();
-                Qt(options.X());
+                if(options.D()) return GetFrom();
+                SetFrom(options.X());
             } else if(options.H("CacheContent")) {
                 if(options.D()) return memoryStore.IsTextCapture().ToString();
                 memoryStore.SetTextCapture(options.o());
@@ -57,21 +57,21 @@ namespace QuadeRix
         /// "text/xml" content type. Both parsers are cleared too.
         /// </summary>
         public virtual void Initialize() {
-            Qs(-1);
+            SetStartOffset(-1);
             errorPathInfo.Value = "";
-            Qy(SessionBase.emptyBytes);
-            yj(4);
+            SetRequestPostData(SessionBase.emptyBytes);
+            RunRequestAction(4);
             Qd("text/xml");
             memoryStore.ResetParser();
             jsonParser.Reset();
         }
-        public override void up(string text) {
+        public override void DoGet(string text) {
             ProcessResponse(text, 1);
         }
-        public override void ut(string text) {
+        public override void DoPost(string text) {
             ProcessResponse(text, 2);
         }
-        public override void ux(string text) {
+        public override void DoPut(string text) {
             ProcessResponse(text, 5);
         }
         /// <summary>
@@ -82,18 +82,18 @@ namespace QuadeRix
         /// </summary>
         void ProcessResponse(string text, int state) {
             Exception firstError = null;
-            yf(text);
+            SetTargetUrl(text);
             try {
-                yj(state);
+                RunRequestAction(state);
             } catch(ConnectionException ex) {
                 firstError = ex;
             }
             try {
                 // The content type is matched as a substring, so a type containing both "xml" and
                 // "json" is parsed as XML.
-                if(Uy().IndexOf("xml") >= 0) CommitMemory();
-                else if(Uy().IndexOf("json") >= 0) ParseJson();
-                else SendBytes(fj());
+                if(GetReturnedContentType().IndexOf("xml") >= 0) CommitMemory();
+                else if(GetReturnedContentType().IndexOf("json") >= 0) ParseJson();
+                else SendBytes(GetReceivedBytes());
             } catch(ConnectionException ex) {
                 if(firstError == null) throw ex;
             }
@@ -108,7 +108,7 @@ namespace QuadeRix
             // Set before parsing, so the accessors read from the XML store even if parsing throws.
             useMemoryStore = true;
             memoryStore.ResetParser();
-            memoryStore.AppendXPath(EncodingHelper.DecodeBytesToText(fj()));
+            memoryStore.AppendXPath(EncodingHelper.DecodeBytesToText(GetReceivedBytes()));
             if(errorPathInfo.Value.Length > 0) {
                 if(memoryStore.ExistsNode(errorPathInfo.Value)) {
                     memoryStore.ValidateXPath(errorPathInfo.Value);
@@ -123,7 +123,7 @@ namespace QuadeRix
         void ParseJson() {
             useMemoryStore = false;
             jsonParser.Reset();
-            jsonParser.WriteString(EncodingHelper.DecodeBytesToText(fj()));
+            jsonParser.WriteString(EncodingHelper.DecodeBytesToText(GetReceivedBytes()));
             if(errorPathInfo.Value.Length > 0) {
                 if(jsonParser.AddSignedElementId(errorPathInfo.Value)) {
                     jsonParser.ValidatePath(errorPathInfo.Value);

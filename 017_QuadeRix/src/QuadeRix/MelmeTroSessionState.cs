@@ -14,48 +14,48 @@ namespace QuadeRix
         public CertificateRecord GetSecondaryCertificate() { return ug(); }
         public void SetSecondaryCertificate(CertificateRecord certificate) { uC(certificate); }
         public CertificateRecord GetTertiaryCertificate() { return Hw(); }
-        public ProxySettings2 GetProxySettings() { return UX(); }
-        public System.Collections.ArrayList GetCookieList() { return fo(); }
-        public System.Collections.ArrayList GetListEntries() { return fX(); }
+        public ProxySettings2 GetProxySettings() { return GetRequestProxy(); }
+        public System.Collections.ArrayList GetCookieList() { return GetParameters(); }
+        public System.Collections.ArrayList GetListEntries() { return GetRequestCookies(); }
         // The other settings ConnectionSettings6 reads and sets, under its names (in the order of
         // ConnectionWrapper6's calls to the same engine).
-        public string GetStringValue() { return UT(); }
-        public void SetStringValue(string value) { QR(value); }
-        public string GetNameValue() { return Uk(); }
-        public void SetNameValue(string value) { QL(value); }
-        public int GetAuthType() { return Ul(); }
-        public void SetAuthType(int value) { Qc(value); }
+        public string GetStringValue() { return GetRequestAccept(); }
+        public void SetStringValue(string value) { SetRequestAccept(value); }
+        public string GetNameValue() { return GetRequestAuthorization(); }
+        public void SetNameValue(string value) { SetRequestAuthorization(value); }
+        public int GetAuthType() { return GetRequestAuthScheme(); }
+        public void SetAuthType(int value) { SetRequestAuthScheme(value); }
         public bool GetBoolValue() { return TH(); }
-        public void SetBoolValue(bool value) { Uj(value); }
+        public void SetBoolValue(bool value) { SetRequestConnected(value); }
         public string GetSecondaryName() { return Uo(); }
         public void SetSecondaryName(string value) { Qd(value); }
-        public int GetSslMode() { return fw(); }
-        public void SetSslMode(int value) { QK(value); }
-        public string GetSslKeyPath() { return fc(); }
-        public void SetSslKeyPath(string value) { dd(value); }
-        public bool GetSslValidate() { return UD(); }
-        public string GetSslServerName() { return fq(); }
-        public void SetSslServerName(string value) { Qe(value); }
+        public int GetSslMode() { return GetRedirectPolicy(); }
+        public void SetSslMode(int value) { SetRedirectPolicy(value); }
+        public string GetSslKeyPath() { return GetHttpMethod(); }
+        public void SetSslKeyPath(string value) { SetHttpMethod(value); }
+        public bool GetSslValidate() { return IsRequestIdle(); }
+        public string GetSslServerName() { return GetRequestIfModifiedSince(); }
+        public void SetSslServerName(string value) { SetRequestIfModifiedSince(value); }
         public string GetUserAgent() { return GetLocalHost(); }
         public void SetUserAgent(string value) { SetLocalHost(value); }
-        public string GetCustomData() { return fD(); }
-        public void SetCustomData(string value) { Qj(value); }
-        public string GetRequestBody() { return Ur(); }
-        public void SetRequestBody(string value) { Qp(value); }
-        public byte[] GetRawBody() { return Us(); }
-        public void SetRawBody(byte[] value) { Qy(value); }
-        public void SetProxySettings(ProxySettings2 value) { QH(value); }
-        public string GetAuthDomain() { return fU(); }
-        public void SetAuthDomain(string value) { Qw(value); }
-        public string GetTimeoutText() { return fp(); }
-        public byte[] GetTimeoutBytes() { return fj(); }
-        public long GetTimeoutLong() { return fa(); }
-        public void SetTimeoutLong(long value) { Qs(value); }
-        public string GetRetryText() { return fg(); }
-        public string GetRetryValue() { return Up(); }
-        public void SetRetryValue(string value) { yf(value); }
-        public string GetRetryName() { return Ue(); }
-        public void SetRetryName(string value) { Qa(value); }
+        public string GetCustomData() { return GetExtraHeaders(); }
+        public void SetCustomData(string value) { SetExtraHeaders(value); }
+        public string GetRequestBody() { return GetRequestPassword(); }
+        public void SetRequestBody(string value) { SetRequestPassword(value); }
+        public byte[] GetRawBody() { return GetRequestPostData(); }
+        public void SetRawBody(byte[] value) { SetRequestPostData(value); }
+        public void SetProxySettings(ProxySettings2 value) { SetRequestProxy(value); }
+        public string GetAuthDomain() { return GetRequestReferer(); }
+        public void SetAuthDomain(string value) { SetRequestReferer(value); }
+        public string GetTimeoutText() { return GetStatusLine(); }
+        public byte[] GetTimeoutBytes() { return GetReceivedBytes(); }
+        public long GetTimeoutLong() { return GetStartOffset(); }
+        public void SetTimeoutLong(long value) { SetStartOffset(value); }
+        public string GetRetryText() { return GetResponseHeaderText(); }
+        public string GetRetryValue() { return GetTargetUrl(); }
+        public void SetRetryValue(string value) { SetTargetUrl(value); }
+        public string GetRetryName() { return GetRequestUser(); }
+        public void SetRetryName(string value) { SetRequestUser(value); }
         public void SetDefaultPair(string name, string value) { h(name, value); }
 
         internal IDocumentWriter connection;

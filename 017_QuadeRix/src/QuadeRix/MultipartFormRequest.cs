@@ -149,7 +149,7 @@ namespace QuadeRix
 
         public void SendToUrl(string aa)
         {
-            yf(aa);
+            SetTargetUrl(aa);
             RunAction(1);
         }
 
@@ -337,14 +337,14 @@ namespace QuadeRix
                 obj = null;
                 try
                 {
-                    // Action 2 clears the form list and runs file-count handling before yj(4).
+                    // Action 2 clears the form list and runs file-count handling before RunRequestAction(4).
                     // Action 1 builds the multipart body.
                     switch (aa)
                     {
                         case 2:
                             SetFormVarCount(0);
                             SetFileVarCount(0);
-                            yj(4);
+                            RunRequestAction(4);
                             break;
                         case 1:
                             {
@@ -414,7 +414,7 @@ namespace QuadeRix
                                     Qd(TransferPump.ReplaceText<string, string, string>("multipart/form-data; boundary=\"", bodyWriter.GetContentType(), "\"", '\u00DD', '\u00D6'));
                                     SetLocalFilePath((obj as FileWrapper).GetFullPath());
                                 }
-                                yj(2);
+                                RunRequestAction(2);
                                 break;
                             }
                     }

@@ -178,7 +178,7 @@ namespace QuadeRix {
 
 			m_sWebServerFailedResponse = "<html><body><h3 style='color:red;margin:30px'>OAuth Get Authorization Failed!</h3></body></html>";
 
-			QK(1);
+			SetRedirectPolicy(1);
 
 			ResetState();
 		}
@@ -631,25 +631,25 @@ namespace QuadeRix {
 		void DiscoverOffice365Service() {
 			ConnectionException pException = null;
 
-			string accessToken = Uk();
+			string accessToken = GetRequestAuthorization();
 			string resourceId = null;
 			try {
 				try {
-					o();
+					ResetRequest();
 
-					QL(PathAndCryptoSupport.JoinPaths<string, string>("Bearer ", EncodingHelper.DecodeNumberText(3, m_sAccessToken), 669, 698));
+					SetRequestAuthorization(PathAndCryptoSupport.JoinPaths<string, string>("Bearer ", EncodingHelper.DecodeNumberText(3, m_sAccessToken), 669, 698));
 
-					yf(Office365DiscoveryServicesUrl);
+					SetTargetUrl(Office365DiscoveryServicesUrl);
 
-					yj(1);
+					RunRequestAction(1);
 				} catch (ConnectionException ex) {
 					pException = ex;
 				}
 			} finally {
-				QL(accessToken);
+				SetRequestAuthorization(accessToken);
 			}
 
-			string deviceResources = timeoutWaiter.DecodeBytes(fj());
+			string deviceResources = timeoutWaiter.DecodeBytes(GetReceivedBytes());
 
 			if (pException != null && IsEmpty(deviceResources)) {
 				throw pException;
@@ -716,18 +716,18 @@ namespace QuadeRix {
 		void PostForm(string url, string respBody, bool checkForError) {
 			ConnectionException pHttpEx = null;
 			try {
-				Qy(EncodingHelper.EncodeAsciiText(respBody));
+				SetRequestPostData(EncodingHelper.EncodeAsciiText(respBody));
 
 				Qd("application/x-www-form-urlencoded");
 
-				yf(url);
+				SetTargetUrl(url);
 
-				yj(2);
+				RunRequestAction(2);
 			} catch (ConnectionException ex) {
 				pHttpEx = ex;
 			}
 
-			String respData = timeoutWaiter.DecodeBytes(fj());
+			String respData = timeoutWaiter.DecodeBytes(GetReceivedBytes());
 
 			if (pHttpEx != null && IsEmpty(respData)) {
 				throw pHttpEx;
@@ -1173,8 +1173,8 @@ namespace QuadeRix {
 		public void ReInitialize() {
 			ResetState();
 
-			Qy(SessionBase.emptyBytes);
-			yj(4);
+			SetRequestPostData(SessionBase.emptyBytes);
+			RunRequestAction(4);
 		}
 
 		public override void Cancel() {
@@ -1189,14 +1189,14 @@ namespace QuadeRix {
 
 			ConnectionException pHttpEx = null;
 			try {
-				Qy(SessionBase.emptyBytes);
-				yf(TransferPump.ReplaceText<string, string, string>(m_sTokenInfoURL, "?access_token=", GetAccessToken(), '̙', '̒'));
-				yj(1);
+				SetRequestPostData(SessionBase.emptyBytes);
+				SetTargetUrl(TransferPump.ReplaceText<string, string, string>(m_sTokenInfoURL, "?access_token=", GetAccessToken(), '̙', '̒'));
+				RunRequestAction(1);
 			} catch (ConnectionException ex) {
 				pHttpEx = ex;
 			}
 
-			string respData = timeoutWaiter.DecodeBytes(fj());
+			string respData = timeoutWaiter.DecodeBytes(GetReceivedBytes());
 			if (pHttpEx != null && IsEmpty(respData)) {
 				throw pHttpEx;
 			}
@@ -1260,48 +1260,48 @@ namespace QuadeRix {
 		// Idle, IfModifiedSince, LocalHost, OtherHeaders, the parsed headers, Pragma, the proxy,
 		// Range, Referer, the accepted server and SSL client certificates, Timeout, the
 		// transferred data, its limit and headers; SetOption adds a cookie, GetOption reads a setting.
-		public string GetUserName() { return UT(); }
-		public void SetUserName(string value) { QR(value); }
-		public bool GetUseSsl() { return Ug(); }
-		public void SetUseSsl(bool value) { Qn(value); }
+		public string GetUserName() { return GetRequestAccept(); }
+		public void SetUserName(string value) { SetRequestAccept(value); }
+		public bool GetUseSsl() { return GetSslEnabled(); }
+		public void SetUseSsl(bool value) { SetSslEnabled(value); }
 		public bool GetUseTimeout() { return TH(); }
-		public void SetUseTimeout(bool value) { Uj(value); }
+		public void SetUseTimeout(bool value) { SetRequestConnected(value); }
 		public string GetTimeoutText() { return Uo(); }
 		public void SetTimeoutText(string value) { Qd(value); }
-		public ArrayList GetCookies() { return fX(); }
+		public ArrayList GetCookies() { return GetRequestCookies(); }
 		public FirewallSettings GetFirewallSettings() { return HK(); }
-		public void SetFirewallSettings(FirewallSettings value) { Us(value); }
-		public int GetProxyAutoAuthMode() { return fw(); }
-		public void SetProxyAutoAuthMode(int value) { QK(value); }
-		public string GetProxySslType() { return UB(); }
-		public void SetProxySslType(string value) { Qt(value); }
-		public string GetFirewallHost() { return fc(); }
-		public void SetFirewallHost(string value) { dd(value); }
-		public bool GetUseFirewall() { return UD(); }
-		public string GetFirewallUser() { return fq(); }
-		public void SetFirewallUser(string value) { Qe(value); }
+		public void SetFirewallSettings(FirewallSettings value) { ApplyFirewallSettings(value); }
+		public int GetProxyAutoAuthMode() { return GetRedirectPolicy(); }
+		public void SetProxyAutoAuthMode(int value) { SetRedirectPolicy(value); }
+		public string GetProxySslType() { return GetFrom(); }
+		public void SetProxySslType(string value) { SetFrom(value); }
+		public string GetFirewallHost() { return GetHttpMethod(); }
+		public void SetFirewallHost(string value) { SetHttpMethod(value); }
+		public bool GetUseFirewall() { return IsRequestIdle(); }
+		public string GetFirewallUser() { return GetRequestIfModifiedSince(); }
+		public void SetFirewallUser(string value) { SetRequestIfModifiedSince(value); }
 		public string GetFirewallPassword() { return GetLocalHost(); }
 		public void SetFirewallPassword(string value) { SetLocalHost(value); }
-		public string GetFirewallType() { return fD(); }
-		public void SetFirewallType(string value) { Qj(value); }
-		public ArrayList GetTextItems() { return fo(); }
-		public string GetCustomText() { return ff(); }
-		public void SetCustomText(string value) { QV(value); }
-		public ProxySettings2 GetProxySettings() { return UX(); }
-		public void SetProxySettings(ProxySettings2 value) { QH(value); }
+		public string GetFirewallType() { return GetExtraHeaders(); }
+		public void SetFirewallType(string value) { SetExtraHeaders(value); }
+		public ArrayList GetTextItems() { return GetParameters(); }
+		public string GetCustomText() { return GetPragma(); }
+		public void SetCustomText(string value) { SetPragma(value); }
+		public ProxySettings2 GetProxySettings() { return GetRequestProxy(); }
+		public void SetProxySettings(ProxySettings2 value) { SetRequestProxy(value); }
 		public string GetFileName() { return U(); }
 		public void SetFileName(string value) { y(value); }
-		public string GetFileDirectory() { return fU(); }
-		public void SetFileDirectory(string value) { Qw(value); }
+		public string GetFileDirectory() { return GetRequestReferer(); }
+		public void SetFileDirectory(string value) { SetRequestReferer(value); }
 		public CertificateRecord GetCertificate() { return HM(); }
 		public void SetCertificate(CertificateRecord value) { Uf(value); }
 		public CertificateRecord GetSshKey() { return ug(); }
-		public void SetTimeoutSeconds(int value) { uu(value); }
-		public byte[] GetPayloadBytes() { return fj(); }
-		public long GetPayloadLength() { return fa(); }
-		public void SetPayloadLength(long value) { Qs(value); }
-		public string GetPayloadName() { return fg(); }
-		public void SetOption(string name, string value) { fX().Add(new Cookie(name, value)); }
+		public void SetTimeoutSeconds(int value) { SetTimeoutSetting(value); }
+		public byte[] GetPayloadBytes() { return GetReceivedBytes(); }
+		public long GetPayloadLength() { return GetStartOffset(); }
+		public void SetPayloadLength(long value) { SetStartOffset(value); }
+		public string GetPayloadName() { return GetResponseHeaderText(); }
+		public void SetOption(string name, string value) { GetRequestCookies().Add(new Cookie(name, value)); }
 		public string GetOption(string name) { return GetConfigValue(name); }
 
 		protected internal override string ApplyConfigProperty(OptionSet settingName) {
@@ -1678,7 +1678,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void uK(int value) {
+		public override void OnTransferStart(int value) {
 			if (value == 1) {
 				if (m_oEvents != null) {
 					m_oEvents.OnCountReceived(value);

@@ -653,7 +653,7 @@ namespace QuadeRix
             this.parser.ResetParser();
             this.totalCount = 0;
             this.state.a = true;
-            this.o();
+            this.ResetRequest();
         }
 
         internal static bool IsNullOrEmpty(string text)
@@ -686,7 +686,7 @@ namespace QuadeRix
             }
             if (encode)
             {
-                segment = this.V(segment, false);
+                segment = this.UrlEncode(segment, false);
             }
             return basePath + (basePath.EndsWith("/") ? "" : "/") + segment;
         }
@@ -724,16 +724,16 @@ namespace QuadeRix
         private void SendRequest(int verb, string url, byte[] body)
         {
             ConnectionException error = null;
-            this.QK(1);
-            this.yf(url);
-            this.Qy(body);
+            this.SetRedirectPolicy(1);
+            this.SetTargetUrl(url);
+            this.SetRequestPostData(body);
             if (this.GetQuery().Length > 0)
             {
-                this.Qj(this.fD() + this.GetQuery());
+                this.SetExtraHeaders(this.GetExtraHeaders() + this.GetQuery());
             }
             try
             {
-                this.yj(verb);
+                this.RunRequestAction(verb);
             }
             catch (ConnectionException ex)
             {
@@ -742,8 +742,8 @@ namespace QuadeRix
             // Clears the extra header text after every request, success or failure. An If-Match
             // line or query header added for one call therefore never carries over into the next
             // request.
-            this.Qj("");
-            byte[] response = this.fj();
+            this.SetExtraHeaders("");
+            byte[] response = this.GetReceivedBytes();
             string text;
             // Drops the leading Utf8Bom bytes before decoding. If they stay, the text no longer
             // starts at the root element.
@@ -761,7 +761,7 @@ namespace QuadeRix
             // feed or entry.
             if (error != null)
             {
-                if (IsNullOrEmpty(text) || (error.ReadErrorCode() == 151 && this.yt(this.fp()).Contains("4")))
+                if (IsNullOrEmpty(text) || (error.ReadErrorCode() == 151 && this.GetStatusCode(this.GetStatusLine()).Contains("4")))
                 {
                     throw error;
                 }
@@ -905,9 +905,9 @@ namespace QuadeRix
         /// </summary>
         private string FindEtagHeader()
         {
-            for (int i = 0; i < this.bgc.GetCount(); i++)
+            for (int i = 0; i < this.ResponseHeaderList.GetCount(); i++)
             {
-                TextAccumulator2 header = (TextAccumulator2) this.bgc.GetAt(i);
+                TextAccumulator2 header = (TextAccumulator2) this.ResponseHeaderList.GetAt(i);
                 if (EqualsIgnoreCase(header.GetFrameworkLabel(), "etag"))
                 {
                     return (string) header.GetBuffer();
@@ -1183,12 +1183,12 @@ namespace QuadeRix
             }
             else if (EqualsIgnoreCase(method, "MERGE"))
             {
-                this.dd(method);
+                this.SetHttpMethod(method);
                 verb = 5;
             }
             else
             {
-                this.dd(method);
+                this.SetHttpMethod(method);
             }
             this.SendRequest(verb, url, body);
         }
@@ -1201,7 +1201,7 @@ namespace QuadeRix
         {
             if (!IsNullOrEmpty(this.GetEtag()) && !this.HasHeader("If-Match"))
             {
-                this.Qj("If-Match:" + this.GetEtag() + SessionBase.NewLine + this.fD());
+                this.SetExtraHeaders("If-Match:" + this.GetEtag() + SessionBase.NewLine + this.GetExtraHeaders());
             }
             string url = this.state.N;
             url = this.AppendPath(url, this.currentPath, this.IsEnabled());
@@ -1222,7 +1222,7 @@ namespace QuadeRix
         /// </summary>
         private bool HasHeader(string name)
         {
-            string headers = this.fD() + this.otherHeaders;
+            string headers = this.GetExtraHeaders() + this.otherHeaders;
             if (IsNullOrEmpty(headers))
             {
                 return false;
@@ -1290,27 +1290,27 @@ namespace QuadeRix
             url = this.AppendQuery(url, this.state.F);
             if (!IsNullOrEmpty(this.bgl))
             {
-                url = this.AppendQuery(url, "$filter=" + this.V(this.bgl, true));
+                url = this.AppendQuery(url, "$filter=" + this.UrlEncode(this.bgl, true));
             }
             if (!IsNullOrEmpty(this.state.c))
             {
-                url = this.AppendQuery(url, "$orderby=" + this.V(this.state.c, true));
+                url = this.AppendQuery(url, "$orderby=" + this.UrlEncode(this.state.c, true));
             }
             if (!IsNullOrEmpty(this.state.J))
             {
-                url = this.AppendQuery(url, "$select=" + this.V(this.state.J, true));
+                url = this.AppendQuery(url, "$select=" + this.UrlEncode(this.state.J, true));
             }
             if (!IsNullOrEmpty(this.skip))
             {
-                url = this.AppendQuery(url, "$skip=" + this.V(this.skip, true));
+                url = this.AppendQuery(url, "$skip=" + this.UrlEncode(this.skip, true));
             }
             if (!IsNullOrEmpty(this.state.t))
             {
-                url = this.AppendQuery(url, "$top=" + this.V(this.state.t, true));
+                url = this.AppendQuery(url, "$top=" + this.UrlEncode(this.state.t, true));
             }
             if (!IsNullOrEmpty(this.state.W))
             {
-                url = this.AppendQuery(url, "$skiptoken=" + this.V(this.state.W, true));
+                url = this.AppendQuery(url, "$skiptoken=" + this.UrlEncode(this.state.W, true));
             }
             this.SendRequest(1, url, "");
         }
@@ -1370,7 +1370,7 @@ namespace QuadeRix
             AtomEntry entry = this.GetCurrentEntry();
             if (!IsNullOrEmpty(this.GetEtag()) && !this.HasHeader("If-Match"))
             {
-                this.Qj("If-Match:" + this.GetEtag() + SessionBase.NewLine + this.fD());
+                this.SetExtraHeaders("If-Match:" + this.GetEtag() + SessionBase.NewLine + this.GetExtraHeaders());
             }
             string url = this.state.N;
             url = this.AppendPath(url, this.currentPath, this.IsEnabled());
@@ -1421,7 +1421,7 @@ namespace QuadeRix
             this.Qd("application/xml");
             if (!IsNullOrEmpty(this.GetEtag()) && !this.HasHeader("If-Match"))
             {
-                this.Qj("If-Match:" + this.GetEtag() + SessionBase.NewLine + this.fD());
+                this.SetExtraHeaders("If-Match:" + this.GetEtag() + SessionBase.NewLine + this.GetExtraHeaders());
             }
             this.SendRequest(5, url, writer.IsDeliveryMode());
             this.SetPropertyValue(path, value);
@@ -1448,7 +1448,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return this.fg();
+                    return this.GetResponseHeaderText();
                 }
             }
             else if (option.H("ReadFile") && !option.D())
@@ -1593,7 +1593,7 @@ namespace QuadeRix
         /// <summary>
         /// Only direction 1 is forwarded. Other directions are ignored.
         /// </summary>
-        public override void uK(int direction)
+        public override void OnTransferStart(int direction)
         {
             if (direction == 1)
             {

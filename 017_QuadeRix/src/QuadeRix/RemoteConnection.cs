@@ -61,17 +61,17 @@ namespace QuadeRix
 			try {
 				state.Owner = new SessionAdapter(this, this);
 			
-				state.Owner.QR("");
-				state.Owner.QL("");
-				state.Owner.Qc(0);
+				state.Owner.SetRequestAccept("");
+				state.Owner.SetRequestAuthorization("");
+				state.Owner.SetRequestAuthScheme(0);
 				state.Owner.c(true);
-				state.Owner.QK(0);
+				state.Owner.SetRedirectPolicy(0);
 				((TransferConnection)state.Owner).SetTargetFilePath("");
-				state.Owner.Qp("");
-				state.Owner.uu(60);
-				state.Owner.Qs(0);
-				state.Owner.yf("");
-				state.Owner.Qa("");
+				state.Owner.SetRequestPassword("");
+				state.Owner.SetTimeoutSetting(60);
+				state.Owner.SetStartOffset(0);
+				state.Owner.SetTargetUrl("");
+				state.Owner.SetRequestUser("");
 				state.Owner.j("");
 				state.Owner.w("");
 			}
@@ -98,12 +98,12 @@ namespace QuadeRix
 		}
 
 		public string GetUserName() {
-			return (string)state.Owner.UT();
+			return (string)state.Owner.GetRequestAccept();
 		}
 
 		public void SetUserName(string value) {
 			try {
-				state.Owner.QR(value);
+				state.Owner.SetRequestAccept(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -111,12 +111,12 @@ namespace QuadeRix
 		}
 
 		public string GetPassword() {
-			return (string)state.Owner.Uk();
+			return (string)state.Owner.GetRequestAuthorization();
 		}
 
 		public void SetPassword(string value) {
 			try {
-				state.Owner.QL(value);
+				state.Owner.SetRequestAuthorization(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -124,7 +124,7 @@ namespace QuadeRix
 		}
 
 		public int GetAuthMethod() {
-			return (int)state.Owner.Ul();
+			return (int)state.Owner.GetRequestAuthScheme();
 		}
 
 		/// <summary>
@@ -160,7 +160,7 @@ namespace QuadeRix
 
 		public void SetAuthMethod(int value) {
 			try {
-				state.Owner.Qc(value);
+				state.Owner.SetRequestAuthScheme(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -230,7 +230,7 @@ namespace QuadeRix
 
 		public void SetVerbose(bool value) {
 			try {
-				state.Owner.Uj(value);
+				state.Owner.SetRequestConnected(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -251,50 +251,50 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// RemoveItem, ClearItems, AddItem and AddEntry all work on the same list from fX(). The
+		/// RemoveItem, ClearItems, AddItem and AddEntry all work on the same list from GetRequestCookies(). The
 		/// indexed Item getters and setters below read that list by position.
 		/// </summary>
 		public void RemoveItem(int index) {
-			BusException.RemoveItemAt(state.Owner.fX(), index, 'Ɵ', 'Ǚ');
+			BusException.RemoveItemAt(state.Owner.GetRequestCookies(), index, 'Ɵ', 'Ǚ');
 		}
 
 		public void ClearItems() {
-			ListClearer.ClearList(state.Owner.fX(), 'J', '\u0019');
+			ListClearer.ClearList(state.Owner.GetRequestCookies(), 'J', '\u0019');
 		}
 
 		public void AddItem() {
 			// Adds a Cookie built with its default constructor. AddEntry adds one built from a
 			// name and a value.
-			SessionHandler.AddToList<ArrayList, object>(state.Owner.fX(), new Cookie(), 733, 696);
+			SessionHandler.AddToList<ArrayList, object>(state.Owner.GetRequestCookies(), new Cookie(), 733, 696);
 		}
 
 		public void AddEntry(string CustomHeaderName, string CustomHeaderValue) {
-			SessionHandler.AddToList<ArrayList, object>(state.Owner.fX(), new Cookie(CustomHeaderName, CustomHeaderValue), 577, 548);
+			SessionHandler.AddToList<ArrayList, object>(state.Owner.GetRequestCookies(), new Cookie(CustomHeaderName, CustomHeaderValue), 577, 548);
 		}
 
 		public int GetItemCount() {
-			return Pop3Connection.CountItems(state.Owner.fX(), 651, 'ˇ');
+			return Pop3Connection.CountItems(state.Owner.GetRequestCookies(), 651, 'ˇ');
 		}
 
 		/// <summary>
-		/// Each indexed accessor fetches element i of the fX() list and casts it to Cookie. An
+		/// Each indexed accessor fetches element i of the GetRequestCookies() list and casts it to Cookie. An
 		/// element of any other type fails the cast.
 		/// </summary>
 		public string GetItemName(int i) {
-			return (string)((Cookie)ListItemGetter.x(state.Owner.fX(), i, 'Ÿ', 329)).GetDomain();
+			return (string)((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, 'Ÿ', 329)).GetDomain();
 		}
 
 		public string GetItemValue(int i) {
-			return (string)((Cookie)ListItemGetter.x(state.Owner.fX(), i, 'ɍ', 636)).GetExpires();
+			return (string)((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, 'ɍ', 636)).GetExpires();
 		}
 
 		public string GetItemPath(int i) {
-			return (string)((Cookie)ListItemGetter.x(state.Owner.fX(), i, 'ɂ', 627)).GetName();
+			return (string)((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, 'ɂ', 627)).GetName();
 		}
 
 		public void SetItemPath(int i, string value) {
 			try {
-				((Cookie)ListItemGetter.x(state.Owner.fX(), i, '̸', 777)).SetName(value);
+				((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, '̸', 777)).SetName(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -302,20 +302,20 @@ namespace QuadeRix
 		}
 
 		public string GetItemTitle(int i) {
-			return (string)((Cookie)ListItemGetter.x(state.Owner.fX(), i, 'Æ', 247)).GetFrameworkLabel();
+			return (string)((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, 'Æ', 247)).GetFrameworkLabel();
 		}
 
 		public bool IsItemEnabled(int i) {
-			return (bool)((Cookie)ListItemGetter.x(state.Owner.fX(), i, 'Ǌ', 507)).GetSecure();
+			return (bool)((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, 'Ǌ', 507)).GetSecure();
 		}
 
 		public string GetItemDescription(int i) {
-			return (string)((Cookie)ListItemGetter.x(state.Owner.fX(), i, 'Ο', 942)).GetValue();
+			return (string)((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, 'Ο', 942)).GetValue();
 		}
 
 		public void SetItemDescription(int i, string value) {
 			try {
-				((Cookie)ListItemGetter.x(state.Owner.fX(), i, '\u0380', 945)).SetValue(value);
+				((Cookie)ListItemGetter.x(state.Owner.GetRequestCookies(), i, '\u0380', 945)).SetValue(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -324,7 +324,7 @@ namespace QuadeRix
 
 		public void SendEmptyRequest() {
 			try {
-				state.Owner.Us(new FirewallSettings());
+				state.Owner.ApplyFirewallSettings(new FirewallSettings());
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -465,7 +465,7 @@ namespace QuadeRix
 		}
 
 		public int GetSslMode() {
-			return (int)state.Owner.fw();
+			return (int)state.Owner.GetRedirectPolicy();
 		}
 
 		/// <summary>
@@ -492,7 +492,7 @@ namespace QuadeRix
 
 		public void SetSslMode(int value) {
 			try {
-				state.Owner.QK(value);
+				state.Owner.SetRedirectPolicy(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -528,12 +528,12 @@ namespace QuadeRix
 		}
 
 		public string GetStartupPath() {
-			return (string)state.Owner.UB();
+			return (string)state.Owner.GetFrom();
 		}
 
 		public void SetStartupPath(string value) {
 			try {
-				state.Owner.Qt(value);
+				state.Owner.SetFrom(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -541,12 +541,12 @@ namespace QuadeRix
 		}
 
 		public string GetRemotePath() {
-			return (string)state.Owner.fc();
+			return (string)state.Owner.GetHttpMethod();
 		}
 
 		public void SetRemotePath(string value) {
 			try {
-				state.Owner.dd(value);
+				state.Owner.SetHttpMethod(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -554,16 +554,16 @@ namespace QuadeRix
 		}
 
 		public bool IsRecursive() {
-			return (bool)state.Owner.UD();
+			return (bool)state.Owner.IsRequestIdle();
 		}
 
 		public string GetLocalPath() {
-			return (string)state.Owner.fq();
+			return (string)state.Owner.GetRequestIfModifiedSince();
 		}
 
 		public void SetLocalPath(string value) {
 			try {
-				state.Owner.Qe(value);
+				state.Owner.SetRequestIfModifiedSince(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -584,12 +584,12 @@ namespace QuadeRix
 		}
 
 		public string GetComment() {
-			return (string)state.Owner.uK();
+			return (string)state.Owner.GetRangeHeader();
 		}
 
 		public void SetComment(string value) {
 			try {
-				state.Owner.uM(value);
+				state.Owner.SetRangeHeader(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -597,12 +597,12 @@ namespace QuadeRix
 		}
 
 		public string GetOwner() {
-			return (string)state.Owner.fD();
+			return (string)state.Owner.GetExtraHeaders();
 		}
 
 		public void SetOwner(string value) {
 			try {
-				state.Owner.Qj(value);
+				state.Owner.SetExtraHeaders(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -610,20 +610,20 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The Option accessors read the fo() list by position and cast each element to
+		/// The Option accessors read the GetParameters() list by position and cast each element to
 		/// TextAccumulator2.
 		/// </summary>
 		public int GetOptionCount() {
-			return Pop3Connection.CountItems(state.Owner.fo(), 261, 'ŉ');
+			return Pop3Connection.CountItems(state.Owner.GetParameters(), 261, 'ŉ');
 		}
 
 		public string GetOptionName(int i) {
-			return (string)((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'Τ', 917)).GetFrameworkLabel();
+			return (string)((TextAccumulator2)ListItemGetter.x(state.Owner.GetParameters(), i, 'Τ', 917)).GetFrameworkLabel();
 		}
 
 		public void SetOptionValue(int i, string value) {
 			try {
-				((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'Ɏ', 639)).SetBuffer(value);
+				((TextAccumulator2)ListItemGetter.x(state.Owner.GetParameters(), i, 'Ɏ', 639)).SetBuffer(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -631,12 +631,12 @@ namespace QuadeRix
 		}
 
 		public string GetOptionValue(int i) {
-			return (string)((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'ʊ', 699)).GetBuffer();
+			return (string)((TextAccumulator2)ListItemGetter.x(state.Owner.GetParameters(), i, 'ʊ', 699)).GetBuffer();
 		}
 
 		public void SetOptionName(int i, string value) {
 			try {
-				((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'Ϝ', 1005)).SetText(value);
+				((TextAccumulator2)ListItemGetter.x(state.Owner.GetParameters(), i, 'Ϝ', 1005)).SetText(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -644,12 +644,12 @@ namespace QuadeRix
 		}
 
 		public string GetVersion() {
-			return (string)state.Owner.Ur();
+			return (string)state.Owner.GetRequestPassword();
 		}
 
 		public void SetVersion(string value) {
 			try {
-				state.Owner.Qp(value);
+				state.Owner.SetRequestPassword(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -657,12 +657,12 @@ namespace QuadeRix
 		}
 
 		public byte[] GetPayload() {
-			return (byte[])state.Owner.Us();
+			return (byte[])state.Owner.GetRequestPostData();
 		}
 
 		public void SetPayload(byte[] value) {
 			try {
-				state.Owner.Qy(value);
+				state.Owner.SetRequestPostData(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -675,7 +675,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetPayloadSegment(byte[] arr, int startIndex, int count) {
 			try {
-				state.Owner.Qy(EncodingHelper.SliceBytes(arr, startIndex, count));
+				state.Owner.SetRequestPostData(EncodingHelper.SliceBytes(arr, startIndex, count));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -688,7 +688,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetPayloadText(string value) {
 			try {
-				state.Owner.Qy(EncodingHelper.EncodeDefault(value));
+				state.Owner.SetRequestPostData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -701,7 +701,7 @@ namespace QuadeRix
 		/// </summary>
 		public void ResetHostEndpoint() {
 			try {
-				state.Owner.QH(new ProxySettings2());
+				state.Owner.SetRequestProxy(new ProxySettings2());
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -710,7 +710,7 @@ namespace QuadeRix
 
 		public void SetHostEndpoint(string host, int port) {
 			try {
-				state.Owner.QH(new ProxySettings2(host, port));
+				state.Owner.SetRequestProxy(new ProxySettings2(host, port));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -719,7 +719,7 @@ namespace QuadeRix
 
 		public void SetHostCredentials(string host, int port, string username, string password) {
 			try {
-				state.Owner.QH(new ProxySettings2(host, port, username, password));
+				state.Owner.SetRequestProxy(new ProxySettings2(host, port, username, password));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -727,7 +727,7 @@ namespace QuadeRix
 		}
 
 		public int GetAuthenticationType() {
-			return (int)state.Owner.UX().GetFrameworkLabel();
+			return (int)state.Owner.GetRequestProxy().GetFrameworkLabel();
 		}
 
 		/// <summary>
@@ -761,7 +761,7 @@ namespace QuadeRix
 
 		public void SetAuthenticationType(int value) {
 			try {
-				state.Owner.UX().SetStatus(value);
+				state.Owner.GetRequestProxy().SetStatus(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -809,12 +809,12 @@ namespace QuadeRix
 		}
 
 		public bool IsAuthenticationEnabled() {
-			return (bool)state.Owner.UX().IsEnabled();
+			return (bool)state.Owner.GetRequestProxy().IsEnabled();
 		}
 
 		public void SetAuthenticationEnabled(bool value) {
 			try {
-				state.Owner.UX().SetEnabled(value);
+				state.Owner.GetRequestProxy().SetEnabled(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -822,12 +822,12 @@ namespace QuadeRix
 		}
 
 		public string GetAuthenticationLabel() {
-			return (string)state.Owner.UX().GetPassword();
+			return (string)state.Owner.GetRequestProxy().GetPassword();
 		}
 
 		public void SetAuthenticationLabel(string value) {
 			try {
-				state.Owner.UX().SetPassword(value);
+				state.Owner.GetRequestProxy().SetPassword(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -835,12 +835,12 @@ namespace QuadeRix
 		}
 
 		public int GetAuthenticationBufferSize() {
-			return (int)state.Owner.UX().GetPort();
+			return (int)state.Owner.GetRequestProxy().GetPort();
 		}
 
 		public void SetAuthenticationBufferSize(int value) {
 			try {
-				state.Owner.UX().SetPort(value);
+				state.Owner.GetRequestProxy().SetPort(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -848,12 +848,12 @@ namespace QuadeRix
 		}
 
 		public string GetAuthenticationSource() {
-			return (string)state.Owner.UX().GetServerUrl();
+			return (string)state.Owner.GetRequestProxy().GetServerUrl();
 		}
 
 		public void SetAuthenticationSource(string value) {
 			try {
-				state.Owner.UX().SetServerUrl(value);
+				state.Owner.GetRequestProxy().SetServerUrl(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -861,7 +861,7 @@ namespace QuadeRix
 		}
 
 		public int GetSslVerifyMode() {
-			return (int)state.Owner.UX().GetMode();
+			return (int)state.Owner.GetRequestProxy().GetMode();
 		}
 
 		/// <summary>
@@ -890,7 +890,7 @@ namespace QuadeRix
 
 		public void SetSslVerifyMode(int value) {
 			try {
-				state.Owner.UX().SetMode(value);
+				state.Owner.GetRequestProxy().SetMode(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -928,12 +928,12 @@ namespace QuadeRix
 		}
 
 		public string GetAuthRealm() {
-			return (string)state.Owner.UX().GetUserName();
+			return (string)state.Owner.GetRequestProxy().GetUserName();
 		}
 
 		public void SetAuthRealm(string value) {
 			try {
-				state.Owner.UX().SetUserName(value);
+				state.Owner.GetRequestProxy().SetUserName(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -941,12 +941,12 @@ namespace QuadeRix
 		}
 
 		public string GetAuthDomain() {
-			return (string)state.Owner.fU();
+			return (string)state.Owner.GetRequestReferer();
 		}
 
 		public void SetAuthDomain(string value) {
 			try {
-				state.Owner.Qw(value);
+				state.Owner.SetRequestReferer(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2128,11 +2128,11 @@ namespace QuadeRix
 		}
 
 		public string GetServerName() {
-			return (string)state.Owner.fp();
+			return (string)state.Owner.GetStatusLine();
 		}
 
 		public int GetReconnectCount() {
-			return (int)state.Owner.Is();
+			return (int)state.Owner.GetTimeoutSetting();
 		}
 
 		/// <summary>
@@ -2140,7 +2140,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetTimeout(int value) {
 			try {
-				state.Owner.uu(value);
+				state.Owner.SetTimeoutSetting(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2148,7 +2148,7 @@ namespace QuadeRix
 		}
 
 		public byte[] GetFrameData() {
-			return (byte[])state.Owner.fj();
+			return (byte[])state.Owner.GetReceivedBytes();
 		}
 
 		public void SetFrameData(byte[] value) {
@@ -2179,12 +2179,12 @@ namespace QuadeRix
 		}
 
 		public long GetByteOffset() {
-			return (long)state.Owner.fa();
+			return (long)state.Owner.GetStartOffset();
 		}
 
 		public void SetByteOffset(long value) {
 			try {
-				state.Owner.Qs(value);
+				state.Owner.SetStartOffset(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2192,16 +2192,16 @@ namespace QuadeRix
 		}
 
 		public string GetBookmark() {
-			return (string)state.Owner.fg();
+			return (string)state.Owner.GetResponseHeaderText();
 		}
 
 		public string GetPrefix() {
-			return (string)state.Owner.Up();
+			return (string)state.Owner.GetTargetUrl();
 		}
 
 		public void SetPrefix(string value) {
 			try {
-				state.Owner.yf(value);
+				state.Owner.SetTargetUrl(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2209,12 +2209,12 @@ namespace QuadeRix
 		}
 
 		public string GetSuffix() {
-			return (string)state.Owner.Ue();
+			return (string)state.Owner.GetRequestUser();
 		}
 
 		public void SetSuffix(string value) {
 			try {
-				state.Owner.Qa(value);
+				state.Owner.SetRequestUser(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2302,7 +2302,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SendLine(string value) {
 			try {
-				((ISoapClientEngine)state.Owner).j(value);
+				((ISoapClientEngine)state.Owner).DoDelete(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2311,7 +2311,7 @@ namespace QuadeRix
 
 		public void Connect() {
 			try {
-				state.Owner.Ih();
+				state.Owner.ProcessEvents();
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2320,7 +2320,7 @@ namespace QuadeRix
 
 		public void SetKnownHost(string path) {
 			try {
-				state.Owner.up(path);
+				state.Owner.DoGet(path);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2347,7 +2347,7 @@ namespace QuadeRix
 
 		public void Flush() {
 			try {
-				state.Owner.uB();
+				state.Owner.Interrupt();
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2365,7 +2365,7 @@ namespace QuadeRix
 
 		public void Upload(string user) {
 			try {
-				state.Owner.ut(user);
+				state.Owner.DoPost(user);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2374,7 +2374,7 @@ namespace QuadeRix
 
 		public void Download(string path) {
 			try {
-				state.Owner.ux(path);
+				state.Owner.DoPut(path);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);

@@ -153,10 +153,10 @@ namespace QuadeRix
 
         public void Initialize()
         {
-            Qs(-1L);
+            SetStartOffset(-1L);
             pendingText = "";
-            Qy(SessionBase.emptyBytes);
-            yj(4);
+            SetRequestPostData(SessionBase.emptyBytes);
+            RunRequestAction(4);
             // The reader starts out with a text/xml content type, a cleared pending path and a
             // reset parser.
             Qd("text/xml");
@@ -221,17 +221,17 @@ namespace QuadeRix
             }
         }
 
-        public override void up(string text)
+        public override void DoGet(string text)
         {
             HandleResponse(1, text);
         }
 
-        public override void ut(string text)
+        public override void DoPost(string text)
         {
             HandleResponse(2, text);
         }
 
-        public override void ux(string text)
+        public override void DoPut(string text)
         {
             HandleResponse(5, text);
         }
@@ -247,21 +247,21 @@ namespace QuadeRix
         /// </summary>
         private void HandleResponse(int code, string text)
         {
-            yf(text);
-            yj(code);
+            SetTargetUrl(text);
+            RunRequestAction(code);
             if (IsBuffering())
             {
                 // When RequireJSONContentType is on, any content type that does not contain "json"
                 // fails with error 10232 before the body is parsed.
-                if (ConnectionHandlerBase2.FindTextIndex<string, string>(Uy(), "json", 877, 773) < 0)
+                if (ConnectionHandlerBase2.FindTextIndex<string, string>(GetReturnedContentType(), "json", 877, 773) < 0)
                 {
                     string message = TransferPump.ReplaceText<string, string, string>(
-                        "Server returned unexpected content type \"", Uy(), "\".", 'ϐ', 'ϛ');
+                        "Server returned unexpected content type \"", GetReturnedContentType(), "\".", 'ϐ', 'ϛ');
                     throw new ConnectionException(10232, message);
                 }
             }
 
-            Parse(timeoutWaiter.DecodeBytes(fj()), true);
+            Parse(timeoutWaiter.DecodeBytes(GetReceivedBytes()), true);
         }
 
         private void Parse(string text, bool reset)

@@ -132,7 +132,7 @@ namespace QuadeRix
 		public override void SetTimeout(int timeout)
 		{
 			if(IsRfcMode())
-                ((NetworkAdapterReader.AdapterEntry) state).Info.uu(timeout);
+                ((NetworkAdapterReader.AdapterEntry) state).Info.SetTimeoutSetting(timeout);
 			else
 				SetTimeout(timeout, false);
 		}
@@ -141,7 +141,7 @@ namespace QuadeRix
         {
 			int rv;
 			if(IsRfcMode())
-				rv = ((NetworkAdapterReader.AdapterEntry) state).Info.Is();
+				rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetTimeoutSetting();
 			else
 				rv = this.GetTimeoutSeconds();
 			return rv;
@@ -243,10 +243,10 @@ namespace QuadeRix
 			// The order matters: base.Reset runs before the timeout is pushed to the SOAP engine,
 			// so the engine receives the timeout value as it stands after the base reset.
 			functionName.L();
-			((NetworkAdapterReader.AdapterEntry) state).Info.ux();
+			((NetworkAdapterReader.AdapterEntry) state).Info.ResetAll();
 			((NetworkAdapterReader.AdapterEntry) state).Info.b("PreserveWhitespace=True");
 			base.Reset();
-			((NetworkAdapterReader.AdapterEntry) state).Info.uu(this.GetTimeoutSeconds());
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetTimeoutSetting(this.GetTimeoutSeconds());
 			return rv;
 		}
 
@@ -366,9 +366,9 @@ namespace QuadeRix
 			else if(option.H("ProxyAutoDetect"))
 			{
 				if(!option.D())
-					((NetworkAdapterReader.AdapterEntry) state).Info.UX().yH(option.o());
+					((NetworkAdapterReader.AdapterEntry) state).Info.GetRequestProxy().yH(option.o());
 				else
-					rv = ((NetworkAdapterReader.AdapterEntry) state).Info.UX().X() ? "True" : "False";
+					rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetRequestProxy().X() ? "True" : "False";
 
            }
 			else if(option.H("ProxyAuthorization") || option.H("ProxyAuthScheme")
@@ -383,9 +383,9 @@ namespace QuadeRix
 			else if(option.H("LocalHost"))
 			{
 				if(!option.D())
-					((NetworkAdapterReader.AdapterEntry) state).Info.uM(option.w());
+					((NetworkAdapterReader.AdapterEntry) state).Info.SetRangeHeader(option.w());
 				else
-					rv = ((NetworkAdapterReader.AdapterEntry) state).Info.uK();
+					rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetRangeHeader();
 			}
 			else if(option.H("SOAPFireTableRow"))
 			{
@@ -1027,13 +1027,13 @@ namespace QuadeRix
 				(url as TextBuffer2).o(Settings.GetClient());
 			}
 
-			((NetworkAdapterReader.AdapterEntry) state).Info.yf((url as TextBuffer2).y());
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetTargetUrl((url as TextBuffer2).y());
             // Credentials are applied when either the user or the password setting is non-empty.
             if (AddSignedElementId(Settings.GetUser()) > 0 || AddSignedElementId(Settings.GetPassword()) > 0)
             {
                 ((NetworkAdapterReader.AdapterEntry) state).Info.SetAuthScheme(0);
-                ((NetworkAdapterReader.AdapterEntry) state).Info.Qa(Settings.GetUser());
-                ((NetworkAdapterReader.AdapterEntry) state).Info.Qp(Settings.GetPassword());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.SetRequestUser(Settings.GetUser());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.SetRequestPassword(Settings.GetPassword());
             }
 
             return rv;

@@ -97,7 +97,7 @@ namespace QuadeRix
 			if (container__ is IResultWriter)
 				comp = (IResultWriter)container__;
 
-			Qs(0L);
+			SetStartOffset(0L);
 			jiReceiveStream = new XmlParser(this, config__);
 			timeoutWaiter.TryParseInt("UTF-8");
 			jcAttacher = new OpmlReader(this, config__);
@@ -633,7 +633,7 @@ namespace QuadeRix
 				comp.OnEntryChanged(code__, text__);
 		}
 
-		public override void uK(int code__) {
+		public override void OnTransferStart(int code__) {
 			if (comp != null)
 				comp.OnCodeReported(code__);
 		}

@@ -777,7 +777,7 @@ namespace QuadeRix
 			*/
 			TextBuffer2 response = new TextBuffer2();
 			TextBuffer2 message = new TextBuffer2();
-			response.P(fj());
+			response.P(GetReceivedBytes());
 			if (response.j() != 0)
 			{
 				try
@@ -839,8 +839,8 @@ namespace QuadeRix
 			IndexOfEndpoint("");
 			state.StartMonth.L();
 			SetUseHttps(false);
-			yj(4);
-			Qs(0L);
+			RunRequestAction(4);
+			SetStartOffset(0L);
 			SetReceiveBufferSize(64000);
 			ClearMetadata();
 			ListClearer.ClearList<ArrayList>(state.Header, 'ˣ', 'ʰ');
@@ -1047,7 +1047,7 @@ namespace QuadeRix
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			RewindContent(true);
-			this.dd("PUT");
+			this.SetHttpMethod("PUT");
 			Qd(Marker.y());
 			bool deleteTempFile = false;
 			TextBuffer2 tempFile = new TextBuffer2();
@@ -1068,7 +1068,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					Qy(state.EndMonth.A());
+					SetRequestPostData(state.EndMonth.A());
 					HashBodyPayload();
 				}
 				if (sendFile)
@@ -1077,14 +1077,14 @@ namespace QuadeRix
 					{
 						TextBuffer2 content = new TextBuffer2();
 						ReadContentInto(content);
-						Qy(content.A());
+						SetRequestPostData(content.A());
 						HashBodyPayload();
 					}
 					else
 					{
 						if (contentStream != null)
 						{
-							yy(contentStream);
+							SetDownloadStream(contentStream);
 						}
 						else
 						{
@@ -1108,7 +1108,7 @@ namespace QuadeRix
 				deleteTempFile = true;
 				LoadTempFileInto(tempFile);
 				RunCipher(tempFile.y(), true, state.EndMonth.A(), state.EndMonth.j(), contentStream);
-				base.yy(null);
+				base.SetDownloadStream(null);
 				SetLocalFilePath(tempFile.y());
 				if (IsSigV4())
 				{
@@ -1164,7 +1164,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				G(null);
+				SetRequestStream(null);
 				//Delete the encrypted temporary file
 				if (deleteTempFile)
 				{
@@ -1411,7 +1411,7 @@ namespace QuadeRix
 
 		public void SetContentStreamAndClose(StreamWrapper value)
 		{
-			yQ(value);
+			SetUploadStream(value);
 			if (value != null)
 			{
 				localFile.S();
@@ -1459,7 +1459,7 @@ namespace QuadeRix
 				state.Result.o("-\r\n");
 			}
 			RewindContent(false);
-			this.dd("GET");
+			this.SetHttpMethod("GET");
 			base.SetCulture(state.Tally.y());
 			if (state.EndDay.j() > 0)
 			{
@@ -1492,7 +1492,7 @@ namespace QuadeRix
 						target = new FileWriteStream(IsConnected2());
 					}
 					EncryptingStream decryptingStream = new EncryptingStream((StreamWrapper)target, decryptor);
-					yQ(decryptingStream);
+					SetUploadStream(decryptingStream);
 				}
 				catch (Exception)
 				{
@@ -1516,7 +1516,7 @@ namespace QuadeRix
 				try
 				{
 					TextBuffer2 requestUrl = new TextBuffer2();
-					w(resume);
+					SetAppendToTarget(resume);
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
@@ -1543,7 +1543,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				w(false);
+				SetAppendToTarget(false);
 				//Closing the decrypting stream completes the decryption
 				if (OutputStream != null && OutputStream is EncryptingStream && !closeStreamAfterTransfer)
 				{
@@ -1556,7 +1556,7 @@ namespace QuadeRix
 						throw new ConnectionException(2801, "Error during decryption.");
 					}
 				}
-				state.EndMonth.P(fj());
+				state.EndMonth.P(GetReceivedBytes());
 				if (Chunks[1].total == 0L && localFile.F() > 0)
 				{
 					this.OpenTargetFile(0L);
@@ -1567,11 +1567,11 @@ namespace QuadeRix
 			}
 			if (downloadTempFile.j() == 0 && state.Options.j() == 0 && OutputStream == null)
 			{
-				state.EndMonth.P(fj());
+				state.EndMonth.P(GetReceivedBytes());
 			}
 			TextBuffer2 responseHeaders = new TextBuffer2();
-			responseHeaders.L(fg());
-			yQ(null);
+			responseHeaders.L(GetResponseHeaderText());
+			SetUploadStream(null);
 			TextBuffer2 etag = new TextBuffer2();
 			etag.L(responseHeaders.y());
 			int start = etag.dq("ETag:");
@@ -1636,7 +1636,7 @@ namespace QuadeRix
 			TextBuffer2 destination = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("PUT");
+			this.SetHttpMethod("PUT");
 			source.L("/");
 			source.bs(state.StartDate.y());
 			source.z('/');
@@ -1685,7 +1685,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("GET");
+			this.SetHttpMethod("GET");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -1725,7 +1725,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				state.EndMonth.P(fj());
+				state.EndMonth.P(GetReceivedBytes());
 				SetTargetFilePath("");
 			}
 			return 0;
@@ -1741,7 +1741,7 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("GET");
+			this.SetHttpMethod("GET");
 			path.L("/");
 			path.bs(state.StartDate.y());
 			path.o("/");
@@ -1918,7 +1918,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("PUT");
+			this.SetHttpMethod("PUT");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("?acl");
@@ -1961,7 +1961,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("PUT");
+			this.SetHttpMethod("PUT");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -2008,7 +2008,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("GET");
+			this.SetHttpMethod("GET");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/?location");
@@ -2051,7 +2051,7 @@ namespace QuadeRix
 			state.Position = ActionListBuckets;
 			state.Result.L();
 			RewindContent(true);
-			this.dd("GET");
+			this.SetHttpMethod("GET");
 			ListClearer.ClearList<ArrayList>(state.Header, 'ͱ', '̢');
 			BuildAuthorization(state.Result, "GET", "/");
 			try
@@ -2102,7 +2102,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("");
+			this.SetHttpMethod("");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2111,7 +2111,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					this.dd("DELETE");
+					this.SetHttpMethod("DELETE");
 					TextBuffer2 requestUrl = new TextBuffer2();
 					if (state.IsStart)
 					{
@@ -2137,7 +2137,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
 			return 0;
 		}
@@ -2152,7 +2152,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("DELETE");
+			this.SetHttpMethod("DELETE");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -2189,7 +2189,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
 			return 0;
 		}
@@ -2349,7 +2349,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("PUT");
+			this.SetHttpMethod("PUT");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2360,7 +2360,7 @@ namespace QuadeRix
 				configuration.L("<CreateBucketConfiguration>\r\n\t<LocationConstraint>");
 				configuration.o(bucketLocation.y());
 				configuration.o("</LocationConstraint>\r\n</CreateBucketConfiguration>");
-				Qy(configuration.A());
+				SetRequestPostData(configuration.A());
 			}
 			try
 			{
@@ -2400,7 +2400,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("HEAD");
+			this.SetHttpMethod("HEAD");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -2460,7 +2460,7 @@ namespace QuadeRix
 			metadataValues.w();
 			queryHeaders.L();
 			localFile.S();
-			((ISoapClientEngine)this).o();
+			((ISoapClientEngine)this).ResetRequest();
 		}
 
 		public int AbortMultipartUpload(string objectName, string uploadId)
@@ -2473,7 +2473,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("");
+			this.SetHttpMethod("");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2485,7 +2485,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					this.dd("DELETE");
+					this.SetHttpMethod("DELETE");
 					TextBuffer2 requestUrl = new TextBuffer2();
 					if (state.IsStart)
 					{
@@ -2515,7 +2515,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
 			return 0;
 		}
@@ -2534,7 +2534,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("");
+			this.SetHttpMethod("");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2557,12 +2557,12 @@ namespace QuadeRix
 				body.o("</Part>");
 			}
 			body.o("</CompleteMultipartUpload>\n");
-			Qy(body.A());
+			SetRequestPostData(body.A());
 			try
 			{
 				try
 				{
-					this.dd("POST");
+					this.SetHttpMethod("POST");
 					TextBuffer2 requestUrl = new TextBuffer2();
 					if (state.IsStart)
 					{
@@ -2592,7 +2592,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.dd("");
+				this.SetHttpMethod("");
 			}
 			//The service can report an error inside a successful response
 			TextBuffer2 responseError = new TextBuffer2();
@@ -2614,7 +2614,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("POST");
+			this.SetHttpMethod("POST");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2667,7 +2667,7 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("GET");
+			this.SetHttpMethod("GET");
 			path.L("/");
 			path.bs(state.StartDate.y());
 			path.o("/?uploads");
@@ -2793,7 +2793,7 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("GET");
+			this.SetHttpMethod("GET");
 			path.L("/");
 			path.bs(state.StartDate.y());
 			path.o("/");
@@ -2928,7 +2928,7 @@ namespace QuadeRix
 				throw new ConnectionException(ErrNotSupported, "Encryption is not supported for multipart uploads.");
 			}
 			RewindContent(true);
-			this.dd("PUT");
+			this.SetHttpMethod("PUT");
 			bool sendFile = false;
 			if (contentStream != null)
 			{
@@ -2944,7 +2944,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				Qy(state.EndMonth.A());
+				SetRequestPostData(state.EndMonth.A());
 				HashBodyPayload();
 			}
 			bool deleteTempFile = false;
@@ -2955,14 +2955,14 @@ namespace QuadeRix
 				{
 					TextBuffer2 content = new TextBuffer2();
 					ReadContentInto(content);
-					Qy(content.A());
+					SetRequestPostData(content.A());
 					HashBodyPayload();
 				}
 				else
 				{
 					if (contentStream != null)
 					{
-						yy(contentStream);
+						SetDownloadStream(contentStream);
 					}
 					else
 					{
@@ -3036,14 +3036,14 @@ namespace QuadeRix
 			}
 			finally
 			{
-				G(null);
+				SetRequestStream(null);
 				if (deleteTempFile)
 				{
 					DeleteFile(tempFile.y());
 				}
 			}
 			TextBuffer2 responseHeaders = new TextBuffer2();
-			responseHeaders.L(fg());
+			responseHeaders.L(GetResponseHeaderText());
 			TextBuffer2 etag = new TextBuffer2();
 			etag.L(responseHeaders.y());
 			int start = etag.dq("ETag:");
@@ -3073,7 +3073,7 @@ namespace QuadeRix
 			TextBuffer2 destination = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.dd("PUT");
+			this.SetHttpMethod("PUT");
 			source.L("/");
 			source.bs(state.StartDate.y());
 			source.z('/');
@@ -3169,9 +3169,9 @@ namespace QuadeRix
 
 		private void ComputeContentMd5(TextBuffer2 result)
 		{
-			if (Us().Length > 0)
+			if (GetRequestPostData().Length > 0)
 			{
-				ComputeMd5(Us(), result);
+				ComputeMd5(GetRequestPostData(), result);
 			}
 		}
 
@@ -3361,23 +3361,23 @@ namespace QuadeRix
 			}
 			else if (method.dn("DELETE"))
 			{
-				((ISoapClientEngine)this).j(requestUrl);
+				((ISoapClientEngine)this).DoDelete(requestUrl);
 			}
 			else if (method.dn("GET"))
 			{
-				up(requestUrl);
+				DoGet(requestUrl);
 			}
 			else if (method.dn("HEAD"))
 			{
-				base.z(requestUrl);
+				base.DoHead(requestUrl);
 			}
 			else if (method.dn("POST"))
 			{
-				ut(requestUrl);
+				DoPost(requestUrl);
 			}
 			else if (method.dn("PUT"))
 			{
-				ux(requestUrl);
+				DoPut(requestUrl);
 			}
 		}
 
@@ -3428,7 +3428,7 @@ namespace QuadeRix
 						}
 					}
 				}
-				G(null);
+				SetRequestStream(null);
 				SetLocalFilePath(file.y());
 			}
 			SecureHashProcessor hasher = new SecureHashProcessor(this, syncObject);
@@ -3451,7 +3451,7 @@ namespace QuadeRix
 			if (IsSigV4())
 			{
 				TextBuffer2 body = new TextBuffer2();
-				body.P(Us());
+				body.P(GetRequestPostData());
 				this.Etag.L();
 				HashSha256(body, this.Etag);
 				this.AddHeader("x-amz-content-sha256", this.Etag.y());
@@ -3933,7 +3933,7 @@ namespace QuadeRix
 				TextBuffer2 signedUrl = new TextBuffer2();
 				string verb = HttpMethod.j() > 0 ? HttpMethod.y() : "GET";
 				RewindContent(true);
-				this.dd(verb);
+				this.SetHttpMethod(verb);
 				Qd(Marker.y());
 				this.ParseCustomUrl(requestUrl, path, query, signedUrl);
 				parameters.lK(query.y(), "&");
@@ -4010,7 +4010,7 @@ namespace QuadeRix
 					}
 					string verb = HttpMethod.j() > 0 ? HttpMethod.y() : "PUT";
 					RewindContent(true);
-					this.dd(verb);
+					this.SetHttpMethod(verb);
 					Qd(Marker.y());
 					this.ParseCustomUrl(requestUrl, path, query, signedUrl);
 					if (query.j() > 0)
@@ -4042,7 +4042,7 @@ namespace QuadeRix
 					throw new ConnectionException(601, error.y());
 				}
 			}
-			return EncodingHelper.DecodePlatformText(fj());
+			return EncodingHelper.DecodePlatformText(GetReceivedBytes());
 		}
 
 		protected internal int RewindContent(bool reset)
@@ -4050,28 +4050,28 @@ namespace QuadeRix
 			if (((ISoapClientEngine)this).TH())
 			{
 				SetLocalFilePath("");
-				Qy(null);
+				SetRequestPostData(null);
 				return 0;
 			}
 			ProxySettings2 proxy = null;
 			try
 			{
-				proxy = (ProxySettings2)UX().Clone();
+				proxy = (ProxySettings2)GetRequestProxy().Clone();
 			}
 			catch (Exception)
 			{
 			}
 			if (reset)
 			{
-				yj(4);
+				RunRequestAction(4);
 			}
 			else
 			{
-				base.ux();
+				base.ResetAll();
 			}
 			if (proxy != null)
 			{
-				QH(proxy);
+				SetRequestProxy(proxy);
 			}
 			return 0;
 		}
@@ -4439,7 +4439,7 @@ namespace QuadeRix
 
 		private string GetResponseXml()
 		{
-			byte[] response = fj();
+			byte[] response = GetReceivedBytes();
 			if (timeoutWaiter.GetValue() != null && EncodeStream.GetStringLength<string>(timeoutWaiter.GetValue(), 91, 108) != 0)
 			{
 				//Skip a UTF-8 byte order mark
@@ -4528,9 +4528,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void uK(int count)
+		public override void OnTransferStart(int count)
 		{
-			base.uK(count);
+			base.OnTransferStart(count);
 			if (listener != null)
 			{
 				listener.EndEntry(count);

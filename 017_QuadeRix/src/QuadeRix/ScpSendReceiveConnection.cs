@@ -49,16 +49,16 @@ namespace QuadeRix
             try
             {
                 this.adapter = new RequestAdapter(this, this);
-                this.adapter.QR("");
-                this.adapter.QL("");
-                this.adapter.Qc(0);
-                this.adapter.QK(0);
+                this.adapter.SetRequestAccept("");
+                this.adapter.SetRequestAuthorization("");
+                this.adapter.SetRequestAuthScheme(0);
+                this.adapter.SetRedirectPolicy(0);
                 ((TransferConnection)this.adapter).SetTargetFilePath("");
-                this.adapter.Qp("");
+                this.adapter.SetRequestPassword("");
                 this.adapter.SetVersion(3);
                 this.adapter.SetTimeout(60);
-                this.adapter.Qs(0L);
-                this.adapter.Qa("");
+                this.adapter.SetStartOffset(0L);
+                this.adapter.SetRequestUser("");
             }
             catch (ConnectionException )
             {
@@ -81,7 +81,7 @@ namespace QuadeRix
         
         public string GetHostName()
         {
-            System.IComparable<string> value = this.adapter.UT();
+            System.IComparable<string> value = this.adapter.GetRequestAccept();
             return ((string)(value));
         }
         
@@ -89,7 +89,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.QR(value);
+                this.adapter.SetRequestAccept(value);
             }
             catch (ConnectionException ex)
             {
@@ -100,7 +100,7 @@ namespace QuadeRix
         
         public string GetUserName()
         {
-            System.IComparable value = this.adapter.Uk();
+            System.IComparable value = this.adapter.GetRequestAuthorization();
             return ((string)(value));
         }
         
@@ -108,7 +108,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.QL(value);
+                this.adapter.SetRequestAuthorization(value);
             }
             catch (ConnectionException ex)
             {
@@ -119,7 +119,7 @@ namespace QuadeRix
         
         public int GetAuthType()
         {
-            int value = this.adapter.Ul();
+            int value = this.adapter.GetRequestAuthScheme();
             return value;
         }
         
@@ -160,7 +160,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Qc(value);
+                this.adapter.SetRequestAuthScheme(value);
             }
             catch (ConnectionException ex)
             {
@@ -687,7 +687,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uj(value);
+                this.adapter.SetRequestConnected(value);
             }
             catch (ConnectionException ex)
             {
@@ -698,45 +698,45 @@ namespace QuadeRix
         
         public void RemoveEntry(int index)
         {
-            BusException.RemoveItemAt<ArrayList>(this.adapter.fX(), index, 'Ŵ', 'Ĳ');
+            BusException.RemoveItemAt<ArrayList>(this.adapter.GetRequestCookies(), index, 'Ŵ', 'Ĳ');
         }
         
         public void ClearEntries()
         {
-            ListClearer.ClearList<ArrayList>(this.adapter.fX(), '\u00AD', 'þ');
+            ListClearer.ClearList<ArrayList>(this.adapter.GetRequestCookies(), '\u00AD', 'þ');
         }
         
         public void AddDefaultEntry()
         {
-            SessionHandler.CollectState<ArrayList, object>(this.adapter.fX(), new Cookie(), 684, 713);
+            SessionHandler.CollectState<ArrayList, object>(this.adapter.GetRequestCookies(), new Cookie(), 684, 713);
         }
         
         public void AddEntry(string name, string value)
         {
-            SessionHandler.CollectState<ArrayList, object>(this.adapter.fX(), new Cookie(name, value), 146, 247);
+            SessionHandler.CollectState<ArrayList, object>(this.adapter.GetRequestCookies(), new Cookie(name, value), 146, 247);
         }
         
         public int GetEntryCount()
         {
-            int value = Pop3Connection.CountItems<ArrayList>(this.adapter.fX(), 142, 'Â');
+            int value = Pop3Connection.CountItems<ArrayList>(this.adapter.GetRequestCookies(), 142, 'Â');
             return value;
         }
         
         public string GetEntryName(int index)
         {
-            System.Collections.IEnumerable value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, 'ä', 213))).GetDomain();
+            System.Collections.IEnumerable value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, 'ä', 213))).GetDomain();
             return ((string)(value));
         }
         
         public string GetEntryValue(int index)
         {
-            System.Collections.Generic.IEnumerable<char> value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, 'ȥ', 532))).GetExpires();
+            System.Collections.Generic.IEnumerable<char> value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, 'ȥ', 532))).GetExpires();
             return ((string)(value));
         }
         
         public string GetEntryDescription(int index)
         {
-            System.Collections.Generic.IEnumerable<char> value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, 'Ĺ', 264))).GetName();
+            System.Collections.Generic.IEnumerable<char> value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, 'Ĺ', 264))).GetName();
             return ((string)(value));
         }
         
@@ -744,7 +744,7 @@ namespace QuadeRix
         {
             try
             {
-                ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, 'ȯ', 542))).SetName(value);
+                ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, 'ȯ', 542))).SetName(value);
             }
             catch (ConnectionException ex)
             {
@@ -755,19 +755,19 @@ namespace QuadeRix
         
         public string GetEntryKind(int index)
         {
-            object value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, '\u0346', 887))).GetFrameworkLabel();
+            object value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, '\u0346', 887))).GetFrameworkLabel();
             return ((string)(value));
         }
         
         public bool IsEntryEnabled(int index)
         {
-            bool value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, 'Ű', 321))).GetSecure();
+            bool value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, 'Ű', 321))).GetSecure();
             return value;
         }
         
         public string GetEntryTag(int index)
         {
-            System.IConvertible value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, 'þ', 207))).GetValue();
+            System.IConvertible value = ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, 'þ', 207))).GetValue();
             return ((string)(value));
         }
         
@@ -775,7 +775,7 @@ namespace QuadeRix
         {
             try
             {
-                ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.fX(), index, 'Ϛ', 1003))).SetValue(value);
+                ((Cookie)(ListItemGetter.x<ArrayList>(this.adapter.GetRequestCookies(), index, 'Ϛ', 1003))).SetValue(value);
             }
             catch (ConnectionException ex)
             {
@@ -788,7 +788,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Us(new FirewallSettings());
+                this.adapter.ApplyFirewallSettings(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -992,7 +992,7 @@ namespace QuadeRix
         
         public int GetRedirectPolicy()
         {
-            int value = this.adapter.fw();
+            int value = this.adapter.GetRedirectPolicy();
             return value;
         }
         
@@ -1025,7 +1025,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.QK(value);
+                this.adapter.SetRedirectPolicy(value);
             }
             catch (ConnectionException ex)
             {
@@ -1080,13 +1080,13 @@ namespace QuadeRix
         
         public bool IsAutoRedirect()
         {
-            bool value = this.adapter.UD();
+            bool value = this.adapter.IsRequestIdle();
             return value;
         }
         
         public string GetRedirectUrl()
         {
-            System.IComparable<string> value = this.adapter.fq();
+            System.IComparable<string> value = this.adapter.GetRequestIfModifiedSince();
             return ((string)(value));
         }
         
@@ -1094,7 +1094,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Qe(value);
+                this.adapter.SetRequestIfModifiedSince(value);
             }
             catch (ConnectionException ex)
             {
@@ -1537,7 +1537,7 @@ namespace QuadeRix
         
         public string GetConnectionAlias()
         {
-            System.IComparable<string> value = this.adapter.fD();
+            System.IComparable<string> value = this.adapter.GetExtraHeaders();
             return ((string)(value));
         }
         
@@ -1545,7 +1545,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Qj(value);
+                this.adapter.SetExtraHeaders(value);
             }
             catch (ConnectionException ex)
             {
@@ -1556,13 +1556,13 @@ namespace QuadeRix
         
         public int GetConnectionSlotCount()
         {
-            int value = Pop3Connection.CountItems<ArrayList>(this.adapter.fo(), 720, 'ʜ');
+            int value = Pop3Connection.CountItems<ArrayList>(this.adapter.GetParameters(), 720, 'ʜ');
             return value;
         }
         
         public string GetConnectionSlotName(int index)
         {
-            System.Collections.Generic.IEnumerable<char> value = ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.fo(), index, '¡', 144))).GetFrameworkLabel();
+            System.Collections.Generic.IEnumerable<char> value = ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.GetParameters(), index, '¡', 144))).GetFrameworkLabel();
             return ((string)(value));
         }
         
@@ -1570,7 +1570,7 @@ namespace QuadeRix
         {
             try
             {
-                ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.fo(), index, '\u0083', 178))).SetText(value);
+                ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.GetParameters(), index, '\u0083', 178))).SetText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1581,7 +1581,7 @@ namespace QuadeRix
         
         public string GetConnectionSlotValue(int index)
         {
-            System.IConvertible value = ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.fo(), index, 'ƴ', 389))).GetBuffer();
+            System.IConvertible value = ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.GetParameters(), index, 'ƴ', 389))).GetBuffer();
             return ((string)(value));
         }
         
@@ -1589,7 +1589,7 @@ namespace QuadeRix
         {
             try
             {
-                ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.fo(), index, 'ŭ', 348))).SetBuffer(value);
+                ((TextAccumulator2)(ListItemGetter.x<ArrayList>(this.adapter.GetParameters(), index, 'ŭ', 348))).SetBuffer(value);
             }
             catch (ConnectionException ex)
             {
@@ -1600,7 +1600,7 @@ namespace QuadeRix
         
         public string GetLocalAddress()
         {
-            System.IConvertible value = this.adapter.Ur();
+            System.IConvertible value = this.adapter.GetRequestPassword();
             return ((string)(value));
         }
         
@@ -1608,7 +1608,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Qp(value);
+                this.adapter.SetRequestPassword(value);
             }
             catch (ConnectionException ex)
             {
@@ -1621,7 +1621,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.QH(new ProxySettings2());
+                this.adapter.SetRequestProxy(new ProxySettings2());
             }
             catch (ConnectionException ex)
             {
@@ -1634,7 +1634,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.QH(new ProxySettings2(server, port));
+                this.adapter.SetRequestProxy(new ProxySettings2(server, port));
             }
             catch (ConnectionException ex)
             {
@@ -1647,7 +1647,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.QH(new ProxySettings2(server, port, user, password));
+                this.adapter.SetRequestProxy(new ProxySettings2(server, port, user, password));
             }
             catch (ConnectionException ex)
             {
@@ -1658,7 +1658,7 @@ namespace QuadeRix
         
         public int GetProxyAuthType()
         {
-            int value = this.adapter.UX().GetFrameworkLabel();
+            int value = this.adapter.GetRequestProxy().GetFrameworkLabel();
             return value;
         }
         
@@ -1697,7 +1697,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.UX().SetStatus(value);
+                this.adapter.GetRequestProxy().SetStatus(value);
             }
             catch (ConnectionException ex)
             {
@@ -1768,7 +1768,7 @@ namespace QuadeRix
         
         public bool IsProxyAuthEnabled()
         {
-            bool value = this.adapter.UX().IsEnabled();
+            bool value = this.adapter.GetRequestProxy().IsEnabled();
             return value;
         }
         
@@ -1776,7 +1776,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.UX().SetEnabled(value);
+                this.adapter.GetRequestProxy().SetEnabled(value);
             }
             catch (ConnectionException ex)
             {
@@ -1787,7 +1787,7 @@ namespace QuadeRix
         
         public string GetProxyAuthUser()
         {
-            System.IEquatable<string> value = this.adapter.UX().GetPassword();
+            System.IEquatable<string> value = this.adapter.GetRequestProxy().GetPassword();
             return ((string)(value));
         }
         
@@ -1795,7 +1795,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.UX().SetPassword(value);
+                this.adapter.GetRequestProxy().SetPassword(value);
             }
             catch (ConnectionException ex)
             {
@@ -1806,7 +1806,7 @@ namespace QuadeRix
         
         public int GetProxyPort()
         {
-            int value = this.adapter.UX().GetPort();
+            int value = this.adapter.GetRequestProxy().GetPort();
             return value;
         }
         
@@ -1814,7 +1814,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.UX().SetPort(value);
+                this.adapter.GetRequestProxy().SetPort(value);
             }
             catch (ConnectionException ex)
             {
@@ -1825,7 +1825,7 @@ namespace QuadeRix
         
         public string GetProxyHostName()
         {
-            object value = this.adapter.UX().GetServerUrl();
+            object value = this.adapter.GetRequestProxy().GetServerUrl();
             return ((string)(value));
         }
         
@@ -1833,7 +1833,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.UX().SetServerUrl(value);
+                this.adapter.GetRequestProxy().SetServerUrl(value);
             }
             catch (ConnectionException ex)
             {
@@ -1844,7 +1844,7 @@ namespace QuadeRix
         
         public int GetProxyType()
         {
-            int value = this.adapter.UX().GetMode();
+            int value = this.adapter.GetRequestProxy().GetMode();
             return value;
         }
         
@@ -1879,7 +1879,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.UX().SetMode(value);
+                this.adapter.GetRequestProxy().SetMode(value);
             }
             catch (ConnectionException ex)
             {
@@ -1942,7 +1942,7 @@ namespace QuadeRix
         
         public string GetProxyBypassList()
         {
-            System.ICloneable value = this.adapter.UX().GetUserName();
+            System.ICloneable value = this.adapter.GetRequestProxy().GetUserName();
             return ((string)(value));
         }
         
@@ -1950,7 +1950,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.UX().SetUserName(value);
+                this.adapter.GetRequestProxy().SetUserName(value);
             }
             catch (ConnectionException ex)
             {
@@ -1961,7 +1961,7 @@ namespace QuadeRix
         
         public string GetProxyScript()
         {
-            System.IComparable value = this.adapter.fU();
+            System.IComparable value = this.adapter.GetRequestReferer();
             return ((string)(value));
         }
         
@@ -1969,7 +1969,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Qw(value);
+                this.adapter.SetRequestReferer(value);
             }
             catch (ConnectionException ex)
             {
@@ -3726,13 +3726,13 @@ namespace QuadeRix
         
         public byte[] GetKeepAliveData()
         {
-            System.Array value = this.adapter.fj();
+            System.Array value = this.adapter.GetReceivedBytes();
             return ((byte[])(value));
         }
         
         public long GetMaxBytes()
         {
-            long value = this.adapter.fa();
+            long value = this.adapter.GetStartOffset();
             return value;
         }
         
@@ -3740,7 +3740,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Qs(value);
+                this.adapter.SetStartOffset(value);
             }
             catch (ConnectionException ex)
             {
@@ -3751,13 +3751,13 @@ namespace QuadeRix
         
         public string GetKeepAliveInterval()
         {
-            System.IComparable<string> value = this.adapter.fg();
+            System.IComparable<string> value = this.adapter.GetResponseHeaderText();
             return ((string)(value));
         }
         
         public string GetCommandLine()
         {
-            System.Collections.Generic.IEnumerable<char> value = this.adapter.Ue();
+            System.Collections.Generic.IEnumerable<char> value = this.adapter.GetRequestUser();
             return ((string)(value));
         }
         
@@ -3765,7 +3765,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Qa(value);
+                this.adapter.SetRequestUser(value);
             }
             catch (ConnectionException ex)
             {

@@ -244,7 +244,7 @@ namespace QuadeRix
 
 		private void ApplyHeaders(string p_string)
 		{
-			Qj(p_string);
+			SetExtraHeaders(p_string);
 		}
 
 		/// <summary>
@@ -440,8 +440,8 @@ namespace QuadeRix
 					AppendTimestamp(query);
 					break;
 			}
-			Qy(query.A());
-			// Signing runs after Qy sets the body and just before the send, so the timestamp is
+			SetRequestPostData(query.A());
+			// Signing runs after SetRequestPostData sets the body and just before the send, so the timestamp is
 			// fresh.
 			this.SignRequestHeaders();
 			SendRequest("POST", false, false);

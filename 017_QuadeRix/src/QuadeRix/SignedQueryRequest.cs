@@ -208,12 +208,12 @@ namespace QuadeRix
 		protected internal int ResetRequest()
 		{
 			Qd("");
-			yj(4);
-			Qs(0L);
-			uh(64000);
-			QK(1);
-			this.dd("GET");
-			base.o();
+			RunRequestAction(4);
+			SetStartOffset(0L);
+			SetResponseKeepLimit(64000);
+			SetRedirectPolicy(1);
+			this.SetHttpMethod("GET");
+			base.ResetRequest();
 			cache.FinalizeParser();
 			cache.SetBuildDom(true);
 			base.Transport.Reinitialize();
@@ -371,30 +371,30 @@ namespace QuadeRix
 				verb.L(method);
 				if (verb.dn("GET"))
 				{
-					up(requestUrl.y());
+					DoGet(requestUrl.y());
 				}
 				else if (verb.dn("POST"))
 				{
-					ut(requestUrl.y());
+					DoPost(requestUrl.y());
 				}
 				else if (verb.dn("PUT"))
 				{
-					ux(requestUrl.y());
+					DoPut(requestUrl.y());
 				}
 				else if (verb.dn("DELETE"))
 				{
-					((ISoapClientEngine)this).j(requestUrl.y());
+					((ISoapClientEngine)this).DoDelete(requestUrl.y());
 				}
 				else if (verb.dn("HEAD"))
 				{
-					z(requestUrl.y());
+					DoHead(requestUrl.y());
 				}
 			}
 			catch (ConnectionException ex)
 			{
 				TextBuffer2 response = new TextBuffer2();
 				TextBuffer2 message = new TextBuffer2();
-				response.P(fj());
+				response.P(GetReceivedBytes());
 				if (response.j() != 0)
 				{
 					state.IsJson = IsJsonContent();
@@ -437,24 +437,24 @@ namespace QuadeRix
 			state.IsJson = IsJsonContent();
 			if (state.IsJson)
 			{
-				base.Transport.WriteString(EncodingHelper.DecodeAsciiText(fj()));
+				base.Transport.WriteString(EncodingHelper.DecodeAsciiText(GetReceivedBytes()));
 			}
 			else
 			{
-				cache.AppendXPath(EncodingHelper.DecodeAsciiText(fj()));
+				cache.AppendXPath(EncodingHelper.DecodeAsciiText(GetReceivedBytes()));
 			}
 			return 0;
 		}
 
 		protected internal int ParseResponseText(string text)
 		{
-			Qy(EncodingHelper.EncodePlatformText(text));
+			SetRequestPostData(EncodingHelper.EncodePlatformText(text));
 			return 0;
 		}
 
 		protected internal int ParseResponseStream(TextBuffer2 text)
 		{
-			Qy(EncodingHelper.EncodePlatformText(text.y()));
+			SetRequestPostData(EncodingHelper.EncodePlatformText(text.y()));
 			return 0;
 		}
 
@@ -486,7 +486,7 @@ namespace QuadeRix
 		{
 			if (headers != null)
 			{
-				Qj(headers);
+				SetExtraHeaders(headers);
 			}
 			if (requestData != null && ((SessionBase)this).AddSignedElementId(requestData) > 0)
 			{
@@ -499,7 +499,7 @@ namespace QuadeRix
 				ParseResponseText(requestData);
 				if (!(HttpMethod.j() != 0 && DispatchMethod(HttpMethod, url)))
 				{
-					ux(url);
+					DoPut(url);
 				}
 			}
 			else
@@ -516,10 +516,10 @@ namespace QuadeRix
 				}
 				if (!(HttpMethod.j() != 0 && DispatchMethod(HttpMethod, url)))
 				{
-					up(url);
+					DoGet(url);
 				}
 			}
-			return EncodingHelper.DecodeAsciiText(fj());
+			return EncodingHelper.DecodeAsciiText(GetReceivedBytes());
 		}
 
 		/// <summary>
@@ -554,7 +554,7 @@ namespace QuadeRix
 				}
 			}
 			SendGetRequest();
-			return EncodingHelper.DecodeAsciiText(fj());
+			return EncodingHelper.DecodeAsciiText(GetReceivedBytes());
 		}
 
 		/// <summary>
@@ -611,10 +611,10 @@ namespace QuadeRix
 			// as hex.
 			HashSha256(payload, payloadHash);
 			AddHeader("x-amz-content-sha256", payloadHash.y());
-			// The custom headers are read and then cleared through Qj(""), so they are sent once,
+			// The custom headers are read and then cleared through SetExtraHeaders(""), so they are sent once,
 			// as signed headers, and not also as raw text.
-			customHeaders.L(fD());
-			Qj("");
+			customHeaders.L(GetExtraHeaders());
+			SetExtraHeaders("");
 			if (customHeaders.j() > 0)
 			{
 				StringList names = new StringList();
@@ -627,7 +627,7 @@ namespace QuadeRix
 			}
 			ApplySigV4Headers(payloadHash.y());
 			BuildQueryUrl();
-			return EncodingHelper.DecodeAsciiText(fj());
+			return EncodingHelper.DecodeAsciiText(GetReceivedBytes());
 		}
 
 		protected internal void ParseQueryString(string query)
@@ -692,7 +692,7 @@ namespace QuadeRix
 		public string GetResponseHeader(string path)
 		{
 			cache.SetBuildDom(true);
-			cache.AppendXPath(EncodingHelper.DecodeAsciiText(fj()));
+			cache.AppendXPath(EncodingHelper.DecodeAsciiText(GetReceivedBytes()));
 			if (cache.ExistsNode(path))
 			{
 				cache.ValidateXPath(path);
@@ -705,27 +705,27 @@ namespace QuadeRix
 		{
 			if (method.dn("DELETE"))
 			{
-				((ISoapClientEngine)this).j(url);
+				((ISoapClientEngine)this).DoDelete(url);
 				return true;
 			}
 			if (method.dn("GET"))
 			{
-				up(url);
+				DoGet(url);
 				return true;
 			}
 			if (method.dn("HEAD"))
 			{
-				z(url);
+				DoHead(url);
 				return true;
 			}
 			if (method.dn("POST"))
 			{
-				ut(url);
+				DoPost(url);
 				return true;
 			}
 			if (method.dn("PUT"))
 			{
-				ux(url);
+				DoPut(url);
 				return true;
 			}
 			return false;
@@ -737,7 +737,7 @@ namespace QuadeRix
 			{
 				if (option.D())
 				{
-					return EncodingHelper.DecodeAsciiText(fj());
+					return EncodingHelper.DecodeAsciiText(GetReceivedBytes());
 				}
 				return "";
 			}
@@ -745,7 +745,7 @@ namespace QuadeRix
 			{
 				if (option.D())
 				{
-					return fg();
+					return GetResponseHeaderText();
 				}
 			}
 			else if (option.H("SignCustomRequest"))
@@ -768,13 +768,13 @@ namespace QuadeRix
 			}
 			else if (option.H("SentHeaders"))
 			{
-				if (!Uc())
+				if (!GetTransferredRequest())
 				{
 					throw new ConnectionException(601, "You must set TransferredRequest to On first.");
 				}
 				if (option.D())
 				{
-					return EncodingHelper.DecodePlatformText(bfy);
+					return EncodingHelper.DecodePlatformText(SentHeaders);
 				}
 				return "";
 			}
@@ -789,13 +789,13 @@ namespace QuadeRix
 			}
 			else if (option.H("FullRequest"))
 			{
-				if (!Uc())
+				if (!GetTransferredRequest())
 				{
 					throw new ConnectionException(601, "You must set TransferredRequest to On first.");
 				}
 				if (option.D())
 				{
-					return PathAndCryptoSupport.JoinPaths<string, string>(EncodingHelper.DecodePlatformText(bfy), EncodingHelper.DecodePlatformText(bfz), 228, 195);
+					return PathAndCryptoSupport.JoinPaths<string, string>(EncodingHelper.DecodePlatformText(SentHeaders), EncodingHelper.DecodePlatformText(SentBody), 228, 195);
 				}
 				return "";
 			}
@@ -804,11 +804,11 @@ namespace QuadeRix
 				if (option.D())
 				{
 					string[] parts = new string[5];
-					parts[0] = fp();
+					parts[0] = GetStatusLine();
 					parts[1] = SessionBase.NewLine;
-					parts[2] = fg();
+					parts[2] = GetResponseHeaderText();
 					parts[3] = SessionBase.NewLine;
-					parts[4] = EncodingHelper.DecodeAsciiText(fj());
+					parts[4] = EncodingHelper.DecodeAsciiText(GetReceivedBytes());
 					return MelmeTro.ScpportOps.DownloadFile.JoinStrings(parts, 224, 223);
 				}
 				return "";
@@ -845,7 +845,7 @@ namespace QuadeRix
 
 		public bool IsConnected2()
 		{
-			return base.Ug();
+			return base.GetSslEnabled();
 		}
 
 		public string GetServiceName()
@@ -870,9 +870,9 @@ namespace QuadeRix
 
 		public void SetSecure(bool secure)
 		{
-			if (base.Ug() != secure)
+			if (base.GetSslEnabled() != secure)
 			{
-				base.Qn(secure);
+				base.SetSslEnabled(secure);
 				UpdateEndpoint();
 			}
 		}
@@ -948,7 +948,7 @@ namespace QuadeRix
 		private void UpdateEndpoint()
 		{
 			TextBuffer2 url = new TextBuffer2();
-			url.o(base.Ug() ? "https://" : "http://");
+			url.o(base.GetSslEnabled() ? "https://" : "http://");
 			url.o(state.ServiceName.y());
 			url.o(".");
 			url.o(state.Region.y());
@@ -1171,7 +1171,7 @@ namespace QuadeRix
 			TextBuffer2 headers = new TextBuffer2();
 			prefix.L(name);
 			prefix.o(": ");
-			headers.L(fg());
+			headers.L(GetResponseHeaderText());
 			int start = headers.dq(prefix.y());
 			if (start >= 0)
 			{

@@ -345,7 +345,7 @@ namespace QuadeRix
 		/// handled, then thrown again. XML replies are checked for service errors, and any other
 		/// body goes to the writer.
 		/// </summary>
-		public override void up(string aa)
+		public override void DoGet(string aa)
 		{
 			object ac = new TextBuffer2();
 			object ad = new TextBuffer2();
@@ -1083,7 +1083,7 @@ namespace QuadeRix
 								ad = !aa.IsSet();
 								if (!ad) 
 								{
-									ac = PathAndCryptoSupport.Concat2<string, string>(EncodingHelper.DecodePlatformText(this.sentHeaderBytes), EncodingHelper.DecodePlatformText(this.Us()), 219, 252);
+									ac = PathAndCryptoSupport.Concat2<string, string>(EncodingHelper.DecodePlatformText(this.sentHeaderBytes), EncodingHelper.DecodePlatformText(this.GetRequestPostData()), 219, 252);
 								}
 								else 
 								{

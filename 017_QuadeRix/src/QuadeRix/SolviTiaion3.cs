@@ -48,17 +48,17 @@ namespace QuadeRix {
             this.context.Target = eventSink;
             try {
                 this.adapter = new ChannelAdapter(this, this);
-                this.adapter.QR("");
-                this.adapter.QL("");
-                this.adapter.Qc(0);
-                this.adapter.QK(0);
+                this.adapter.SetRequestAccept("");
+                this.adapter.SetRequestAuthorization("");
+                this.adapter.SetRequestAuthScheme(0);
+                this.adapter.SetRedirectPolicy(0);
                 ((TransferConnection)this.adapter).SetTargetFilePath("");
-                this.adapter.Qp("");
+                this.adapter.SetRequestPassword("");
                 this.adapter.SetSlug("");
                 this.adapter.SetTimeout(60);
-                this.adapter.Qs(0L);
+                this.adapter.SetStartOffset(0L);
                 this.adapter.SetFilePath("");
-                this.adapter.Qa("");
+                this.adapter.SetRequestUser("");
             }
             catch (ConnectionException) {
             }
@@ -84,12 +84,12 @@ namespace QuadeRix {
         }
         
         public String GetUserName() {
-            return adapter.UT() as string;
+            return adapter.GetRequestAccept() as string;
         }
         
         public void SetUserName(String value) {
             try {
-                adapter.QR(value);
+                adapter.SetRequestAccept(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -128,12 +128,12 @@ namespace QuadeRix {
         }
         
         public String GetTextData() {
-            return adapter.Uk() as string;
+            return adapter.GetRequestAuthorization() as string;
         }
         
         public void SetTextData(String value) {
             try {
-                adapter.QL(value);
+                adapter.SetRequestAuthorization(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -141,7 +141,7 @@ namespace QuadeRix {
         }
         
         public int GetAuthSchemeValue() {
-            return adapter.Ul();
+            return adapter.GetRequestAuthScheme();
         }
         
         public String GetAuthScheme() {
@@ -173,7 +173,7 @@ namespace QuadeRix {
         
         public void SetAuthSchemeValue(int value) {
             try {
-                adapter.Qc(value);
+                adapter.SetRequestAuthScheme(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -684,7 +684,7 @@ namespace QuadeRix {
         
         public void SetConnected(bool value) {
             try {
-                adapter.Uj(value);
+                adapter.SetRequestConnected(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -705,40 +705,40 @@ namespace QuadeRix {
         }
         
         public void RemoveCookie(int index) {
-            BusException.RemoveItemAt<ArrayList>(adapter.fX(), index, '͋', '̍');
+            BusException.RemoveItemAt<ArrayList>(adapter.GetRequestCookies(), index, '͋', '̍');
         }
         
         public void ClearHeaders() {
-            ListClearer.ClearList<ArrayList>(adapter.fX(), 'Ğ', 'ō');
+            ListClearer.ClearList<ArrayList>(adapter.GetRequestCookies(), 'Ğ', 'ō');
         }
         
         public void AddCookie() {
-            SessionHandler.CollectState<ArrayList, object>(adapter.fX(), new Cookie(), 695, 722);
+            SessionHandler.CollectState<ArrayList, object>(adapter.GetRequestCookies(), new Cookie(), 695, 722);
         }
         
         public void AddCookie(string name, string value) {
-            SessionHandler.CollectState<ArrayList, object>(adapter.fX(), new Cookie(name, value), 737, 644);
+            SessionHandler.CollectState<ArrayList, object>(adapter.GetRequestCookies(), new Cookie(name, value), 737, 644);
         }
         
         public int GetHeaderCount() {
-            return Pop3Connection.CountItems<ArrayList>(adapter.fX(), 782, '͂');
+            return Pop3Connection.CountItems<ArrayList>(adapter.GetRequestCookies(), 782, '͂');
         }
         
         public String GetCookieDomain(int index) {
-            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, '̕', 804)).GetDomain() as string;
+            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, '̕', 804)).GetDomain() as string;
         }
         
         public String GetCookieExpiration(int index) {
-            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, 'ɉ', 632)).GetExpires() as string;
+            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, 'ɉ', 632)).GetExpires() as string;
         }
         
         public String GetCookieName(int index) {
-            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, 'ʇ', 694)).GetName() as string;
+            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, 'ʇ', 694)).GetName() as string;
         }
         
         public void SetCookieName(int index, string value) {
             try {
-                ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, 'Ƥ', 405)).SetName(value);
+                ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, 'Ƥ', 405)).SetName(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -746,20 +746,20 @@ namespace QuadeRix {
         }
         
         public String GetCookiePath(int index) {
-            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, 'β', 899)).GetFrameworkLabel() as string;
+            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, 'β', 899)).GetFrameworkLabel() as string;
         }
         
         public bool GetCookieSecure(int index) {
-            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, '\u001C', 45)).GetSecure();
+            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, '\u001C', 45)).GetSecure();
         }
         
         public String GetCookieValue(int index) {
-            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, 'Ĳ', 259)).GetValue() as string;
+            return ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, 'Ĳ', 259)).GetValue() as string;
         }
         
         public void SetCookieValue(int index, string value) {
             try {
-                ((Cookie)ListItemGetter.x<ArrayList>(adapter.fX(), index, 'Ǩ', 473)).SetValue(value);
+                ((Cookie)ListItemGetter.x<ArrayList>(adapter.GetRequestCookies(), index, 'Ǩ', 473)).SetValue(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1216,7 +1216,7 @@ namespace QuadeRix {
         
         public void ClearCertificates() {
             try {
-                adapter.Us(new FirewallSettings());
+                adapter.ApplyFirewallSettings(new FirewallSettings());
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1354,7 +1354,7 @@ namespace QuadeRix {
         }
         
         public int GetSessionMode() {
-            return adapter.fw();
+            return adapter.GetRedirectPolicy();
         }
         
         public String GetSessionModeName() {
@@ -1378,7 +1378,7 @@ namespace QuadeRix {
         
         public void SetSessionMode(int value) {
             try {
-                adapter.QK(value);
+                adapter.SetRedirectPolicy(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1413,16 +1413,16 @@ namespace QuadeRix {
         }
         
         public bool GetFlag() {
-            return adapter.UD();
+            return adapter.IsRequestIdle();
         }
         
         public String GetIfModifiedSince() {
-            return adapter.fq() as string;
+            return adapter.GetRequestIfModifiedSince() as string;
         }
         
         public void SetIfModifiedSince(String value) {
             try {
-                adapter.Qe(value);
+                adapter.SetRequestIfModifiedSince(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1515,16 +1515,16 @@ namespace QuadeRix {
         }
         
         public int GetParsedHeaderCount() {
-            return Pop3Connection.CountItems<ArrayList>(adapter.fo(), 157, 'Ñ');
+            return Pop3Connection.CountItems<ArrayList>(adapter.GetParameters(), 157, 'Ñ');
         }
         
         public String GetParsedHeaderField(int index) {
-            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.fo(), index, '\u000B', 58)).GetFrameworkLabel() as string;
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.GetParameters(), index, '\u000B', 58)).GetFrameworkLabel() as string;
         }
         
         public void SetParsedHeaderField(int index, string value) {
             try {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.fo(), index, '̂', 819)).SetText(value);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.GetParameters(), index, '̂', 819)).SetText(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1532,12 +1532,12 @@ namespace QuadeRix {
         }
         
         public String GetParsedHeaderValue(int index) {
-            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.fo(), index, '\u0002', 51)).GetBuffer() as string;
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.GetParameters(), index, '\u0002', 51)).GetBuffer() as string;
         }
         
         public void SetParsedHeaderValue(int index, string value) {
             try {
-                ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.fo(), index, 'ɍ', 636)).SetBuffer(value);
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(adapter.GetParameters(), index, 'ɍ', 636)).SetBuffer(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1545,12 +1545,12 @@ namespace QuadeRix {
         }
         
         public String GetPassword() {
-            return adapter.Ur() as string;
+            return adapter.GetRequestPassword() as string;
         }
         
         public void SetPassword(String value) {
             try {
-                adapter.Qp(value);
+                adapter.SetRequestPassword(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1559,7 +1559,7 @@ namespace QuadeRix {
         
         public void ClearRequest() {
             try {
-                adapter.QH(new ProxySettings2());
+                adapter.SetRequestProxy(new ProxySettings2());
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1568,7 +1568,7 @@ namespace QuadeRix {
         
         public void SetProxySettings(string server, int port) {
             try {
-                adapter.QH(new ProxySettings2(server, port));
+                adapter.SetRequestProxy(new ProxySettings2(server, port));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1577,7 +1577,7 @@ namespace QuadeRix {
         
         public void SetProxySettings(string server, int port, string user, string password) {
             try {
-                adapter.QH(new ProxySettings2(server, port, user, password));
+                adapter.SetRequestProxy(new ProxySettings2(server, port, user, password));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1585,7 +1585,7 @@ namespace QuadeRix {
         }
         
         public int GetAuthIndex() {
-            return adapter.UX().GetFrameworkLabel();
+            return adapter.GetRequestProxy().GetFrameworkLabel();
         }
         
         public String GetAuthName() {
@@ -1615,7 +1615,7 @@ namespace QuadeRix {
         
         public void SetAuthIndex(int value) {
             try {
-                adapter.UX().SetStatus(value);
+                adapter.GetRequestProxy().SetStatus(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1653,12 +1653,12 @@ namespace QuadeRix {
         }
         
         public bool GetProxyAutoDetect() {
-            return adapter.UX().IsEnabled();
+            return adapter.GetRequestProxy().IsEnabled();
         }
         
         public void SetProxyAutoDetect(bool value) {
             try {
-                adapter.UX().SetEnabled(value);
+                adapter.GetRequestProxy().SetEnabled(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1666,12 +1666,12 @@ namespace QuadeRix {
         }
         
         public String GetProxyPassword() {
-            return adapter.UX().GetPassword() as string;
+            return adapter.GetRequestProxy().GetPassword() as string;
         }
         
         public void SetProxyPassword(String value) {
             try {
-                adapter.UX().SetPassword(value);
+                adapter.GetRequestProxy().SetPassword(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1679,12 +1679,12 @@ namespace QuadeRix {
         }
         
         public int GetProxyPort() {
-            return adapter.UX().GetPort();
+            return adapter.GetRequestProxy().GetPort();
         }
         
         public void SetProxyPort(int value) {
             try {
-                adapter.UX().SetPort(value);
+                adapter.GetRequestProxy().SetPort(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1692,12 +1692,12 @@ namespace QuadeRix {
         }
         
         public String GetProxyServer() {
-            return adapter.UX().GetServerUrl() as string;
+            return adapter.GetRequestProxy().GetServerUrl() as string;
         }
         
         public void SetProxyServer(String value) {
             try {
-                adapter.UX().SetServerUrl(value);
+                adapter.GetRequestProxy().SetServerUrl(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1705,7 +1705,7 @@ namespace QuadeRix {
         }
         
         public int GetAuthIndexAlt() {
-            return adapter.UX().GetMode();
+            return adapter.GetRequestProxy().GetMode();
         }
         
         public String GetAuthNameAlt() {
@@ -1731,7 +1731,7 @@ namespace QuadeRix {
         
         public void SetAuthIndexAlt(int value) {
             try {
-                adapter.UX().SetMode(value);
+                adapter.GetRequestProxy().SetMode(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1770,12 +1770,12 @@ namespace QuadeRix {
         }
         
         public String GetProxyUser() {
-            return adapter.UX().GetUserName() as string;
+            return adapter.GetRequestProxy().GetUserName() as string;
         }
         
         public void SetProxyUser(String value) {
             try {
-                adapter.UX().SetUserName(value);
+                adapter.GetRequestProxy().SetUserName(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1783,12 +1783,12 @@ namespace QuadeRix {
         }
         
         public String GetReferer() {
-            return adapter.fU() as string;
+            return adapter.GetRequestReferer() as string;
         }
         
         public void SetReferer(String value) {
             try {
-                adapter.Qw(value);
+                adapter.SetRequestReferer(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2695,16 +2695,16 @@ namespace QuadeRix {
         }
         
         public byte[] GetTransferredData() {
-            return adapter.fj() as byte[];
+            return adapter.GetReceivedBytes() as byte[];
         }
         
         public long GetMaxSize() {
-            return adapter.fa();
+            return adapter.GetStartOffset();
         }
         
         public void SetMaxSize(long value) {
             try {
-                adapter.Qs(value);
+                adapter.SetStartOffset(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2712,7 +2712,7 @@ namespace QuadeRix {
         }
         
         public String GetTransferredHeaders() {
-            return adapter.fg() as string;
+            return adapter.GetResponseHeaderText() as string;
         }
         
         public void ClearHeadersInternal() {
@@ -3341,12 +3341,12 @@ namespace QuadeRix {
         }
         
         public String GetUser() {
-            return adapter.Ue() as string;
+            return adapter.GetRequestUser() as string;
         }
         
         public void SetUser(String value) {
             try {
-                adapter.Qa(value);
+                adapter.SetRequestUser(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -3445,7 +3445,7 @@ namespace QuadeRix {
         
         public void LoadFile(String value) {
             try {
-                adapter.ux(value);
+                adapter.DoPut(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);

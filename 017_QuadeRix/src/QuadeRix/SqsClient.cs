@@ -431,7 +431,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 	}
 
 	public void CheckInterrupted () {
-		((ISoapClientEngine)this).o();
+		((ISoapClientEngine)this).ResetRequest();
 	}
 
 	private int SendAction (string queuePath) {
@@ -1076,8 +1076,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void uK (int value) {
-		base.uK(value);
+	public override void OnTransferStart (int value) {
+		base.OnTransferStart(value);
 		if (settings.Signature != null)
 		{
 			settings.Signature.OnStarted(value);

@@ -64,7 +64,7 @@ namespace QuadeRix
 			methodUri = "";
 			method = "";
 			soapParameters.Clear();
-			Qy(null);
+			SetRequestPostData(null);
 			ClearReply();
 		}
 
@@ -110,7 +110,7 @@ namespace QuadeRix
 		/// <summary>The HTTP authentication scheme (0 basic).</summary>
 		public void SetAuthScheme(int scheme)
 		{
-			Qc(scheme);
+			SetRequestAuthScheme(scheme);
 		}
 
 		/// <summary>A proxy or firewall setting of the HTTP engine.</summary>
@@ -131,7 +131,7 @@ namespace QuadeRix
 				body.Append('<').Append(parameter[0]).Append('>').Append(parameter[1]).Append("</").Append(parameter[0]).Append('>');
 			}
 			body.Append("</m:").Append(method).Append("></SOAP-ENV:Body></SOAP-ENV:Envelope>");
-			Qy(System.Text.Encoding.UTF8.GetBytes(body.ToString()));
+			SetRequestPostData(System.Text.Encoding.UTF8.GetBytes(body.ToString()));
 		}
 
 		/// <summary>
@@ -142,17 +142,17 @@ namespace QuadeRix
 		{
 			ClearReply();
 			Qd("text/xml; charset=utf-8");
-			Qj("SOAPAction: \"" + soapAction + "\"");
+			SetExtraHeaders("SOAPAction: \"" + soapAction + "\"");
 			ConnectionException httpError = null;
 			try
 			{
-				yj(ActionPost);
+				RunRequestAction(ActionPost);
 			}
 			catch (ConnectionException ex)
 			{
 				httpError = ex;
 			}
-			byte[] data = fj();
+			byte[] data = GetReceivedBytes();
 			if (data != null && data.Length > 0)
 			{
 				try

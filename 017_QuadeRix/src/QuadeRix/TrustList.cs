@@ -155,9 +155,9 @@ internal sealed class TrustList {
 	private static string DownloadText(string url, string charset, int timeout) {
 		ISoapClientEngine client = new ISoapClientEngine(null, new object());
 		client.hasListener = true;
-		client.QK(timeout);
-		client.up(url);
-		byte[] data = client.fj();
+		client.SetRedirectPolicy(timeout);
+		client.DoGet(url);
+		byte[] data = client.GetReceivedBytes();
 		string text = Encoding.GetEncoding(charset).GetString(data, 0, data.Length);
 		return text;
 	}

@@ -87,7 +87,7 @@ namespace QuadeRix
 
         public void SendToUrl(string aa)
         {
-            yf(aa);
+            SetTargetUrl(aa);
             RunAction(1);
         }
 
@@ -185,15 +185,15 @@ namespace QuadeRix
                     {
                         ListClearer.ClearList<ArrayList>(formVars, '\u01EE', '\u01BD');
                         formWriter.RunAction(5);
-                        yj(4);
+                        RunRequestAction(4);
                         SetEncoding(0);
                         return;
                     }
                     switch (encoding)
                     {
                         case 0:
-                            Qy(EncodingHelper.EncodeDefault(EncodeFormVars()));
-                            yj(2);
+                            SetRequestPostData(EncodingHelper.EncodeDefault(EncodeFormVars()));
+                            RunRequestAction(2);
                             break;
                         case 1:
                             formWriter.RunAction(5);
@@ -210,14 +210,14 @@ namespace QuadeRix
                             }
                             formWriter.RunAction(4);
                             Qd(TransferPump.ReplaceText<string, string, string>("multipart/form-data; boundary=\"", formWriter.GetContentType(), "\"", '\u01B9', '\u01B2'));
-                            Qy(formWriter.GetBody());
-                            yj(2);
+                            SetRequestPostData(formWriter.GetBody());
+                            RunRequestAction(2);
                             break;
                         case 2:
                             // Encoding 2 sends no body: the encoded fields are added to the URL
                             // after "?". Example: url plus a=1 gives url?a=1.
-                            yf(TransferPump.ReplaceText<string, string, string>(Up(), "?", EncodeFormVars(), 'P', '['));
-                            yj(1);
+                            SetTargetUrl(TransferPump.ReplaceText<string, string, string>(GetTargetUrl(), "?", EncodeFormVars(), 'P', '['));
+                            RunRequestAction(1);
                             break;
                     }
                 }
