@@ -7,11 +7,11 @@ namespace QuadeRix {
            internal ISessionCloseSink Session;
        }
       // The accepted, SSL client and server certificates and the cookies, as the wrapper calls them.
-      public CertificateRecord GetExtendedCertificate() { return HM(); }
-      public void SetExtendedCertificate(CertificateRecord certificate) { Uf(certificate); }
-      public CertificateRecord GetFallbackCertificate() { return ug(); }
-      public void SetFallbackCertificate(CertificateRecord certificate) { uC(certificate); }
-      public CertificateRecord GetBackupCertificate() { return Hw(); }
+      public CertificateRecord GetExtendedCertificate() { return GetTrustedServerCertificate(); }
+      public void SetExtendedCertificate(CertificateRecord certificate) { SetTrustedServerCertificate(certificate); }
+      public CertificateRecord GetFallbackCertificate() { return GetSslClientCertificate(); }
+      public void SetFallbackCertificate(CertificateRecord certificate) { SetSslClientCertificate(certificate); }
+      public CertificateRecord GetBackupCertificate() { return GetPeerCertificate(); }
       public System.Collections.ArrayList GetCookieList() { return GetRequestCookies(); }
       private const int HandlingStandard = 0;
       private const int HandlingAs2 = 1;

@@ -1325,8 +1325,8 @@ namespace QuadeRix {
                         state.d.SetRequestPassword(state.t);
                     }
                     state.d.SetAcceptAnyServerCertificate(acceptAnyServerCert);
-                    state.d.Uf(sslAcceptServerCert);
-                    state.d.uC(state.N);
+                    state.d.SetTrustedServerCertificate(sslAcceptServerCert);
+                    state.d.SetSslClientCertificate(state.N);
                     state.d.ApplyFirewallSettings(firewall);
                     try {
                         // A Date header is appended to the receipt headers. A failure to format it

@@ -618,14 +618,14 @@ namespace QuadeRix
 			}
 			else
 			{
-				Uf(aa);
+				SetTrustedServerCertificate(aa);
 			}
 		}
 
 		public CertificateRecord GetPartnerCert()
 		{
 			object aa;
-			aa = base.RetryCount == 1 ? (object)localCertificate : HM();
+			aa = base.RetryCount == 1 ? (object)localCertificate : GetTrustedServerCertificate();
 			return aa as CertificateRecord;
 		}
 
@@ -1016,7 +1016,7 @@ namespace QuadeRix
 
 				if (ac)
 				{
-					this.RequestBuffer.Append(this.TN());
+					this.RequestBuffer.Append(this.GetLineEnd());
 				}
 			}
 
@@ -1090,7 +1090,7 @@ namespace QuadeRix
 					throw new ConnectionException(618, ad);
 				}
 
-				uC(((ProfileManager)aa).GetSslCert());
+				SetSslClientCertificate(((ProfileManager)aa).GetSslCert());
 			}
 
 			if (((ProfileManager)ac).GetLogsDir() != null)

@@ -41,9 +41,9 @@ namespace QuadeRix
         public void SetAuthentication(ProxySettings2 value) { SetRequestProxy(value); }
         public string GetBodyText() { return GetRequestReferer(); }
         public void SetBodyText(string value) { SetRequestReferer(value); }
-        public void SetBodyContent(CertificateRecord value) { Uf(value); }
-        public void SetClientCertificateBody(CertificateRecord value) { uC(value); }
-        public new CertificateRecord GetSigningCertificate() { return Hw(); }
+        public void SetBodyContent(CertificateRecord value) { SetTrustedServerCertificate(value); }
+        public void SetClientCertificateBody(CertificateRecord value) { SetSslClientCertificate(value); }
+        public new CertificateRecord GetSigningCertificate() { return GetPeerCertificate(); }
         public string GetTimeoutSetting() { return GetStatusLine(); }
         public int GetRetryCount() { return GetTimeoutSeconds(); }
         public byte[] GetResponseData() { return GetReceivedBytes(); }

@@ -319,7 +319,7 @@ namespace QuadeRix
 		/// <summary>
 		/// The main certificate, together with the signer, accepted-server, SSL and client
 		/// certificates, has the same set of overloads. Each passes a new CertificateRecord to its
-		/// own engine setter: k, yO, w, Uf and uC.
+		/// own engine setter: k, yO, w, SetTrustedServerCertificate and uC.
 		/// </summary>
 		public void ResetCertificate()
 		{
@@ -1350,7 +1350,7 @@ namespace QuadeRix
 		}
 		/// <summary>
 		/// Replaces all firewall settings with a new FirewallSettings. The individual accessors
-		/// below then edit the object returned by HK().
+		/// below then edit the object returned by GetFirewallConfig().
 		/// </summary>
 		public void ResetFirewall()
 		{
@@ -1365,13 +1365,13 @@ namespace QuadeRix
 		}
 		public bool GetFirewallAutoDetect()
 		{
-			return holder.Handle.HK().GetFrameworkLabel();
+			return holder.Handle.GetFirewallConfig().GetFrameworkLabel();
 		}
 		public void SetFirewallAutoDetect(bool value)
 		{
 			try
 			{
-				holder.Handle.HK().SetAutoDetect(value);
+				holder.Handle.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1380,7 +1380,7 @@ namespace QuadeRix
 		}
 		public int GetFirewallType()
 		{
-			return holder.Handle.HK().GetFirewallType();
+			return holder.Handle.GetFirewallConfig().GetFirewallType();
 		}
 		/// <summary>
 		/// Firewall types are 0 NONE, 1 TUNNEL, 2 SOCKS4 and 3 SOCKS5. SetFirewallTypeName must
@@ -1409,7 +1409,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.HK().SetFirewallType(value);
+				holder.Handle.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1459,13 +1459,13 @@ namespace QuadeRix
 		}
 		public string GetFirewallHost()
 		{
-			return holder.Handle.HK().GetHost() as string;
+			return holder.Handle.GetFirewallConfig().GetHost() as string;
 		}
 		public void SetFirewallHost(string value)
 		{
 			try
 			{
-				holder.Handle.HK().SetHost(value);
+				holder.Handle.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1474,13 +1474,13 @@ namespace QuadeRix
 		}
 		public string GetFirewallPassword()
 		{
-			return holder.Handle.HK().GetPassword() as string;
+			return holder.Handle.GetFirewallConfig().GetPassword() as string;
 		}
 		public void SetFirewallPassword(string value)
 		{
 			try
 			{
-				holder.Handle.HK().SetPassword(value);
+				holder.Handle.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1489,13 +1489,13 @@ namespace QuadeRix
 		}
 		public int GetFirewallPort()
 		{
-			return holder.Handle.HK().GetPort();
+			return holder.Handle.GetFirewallConfig().GetPort();
 		}
 		public void SetFirewallPort(int value)
 		{
 			try
 			{
-				holder.Handle.HK().SetPort(value);
+				holder.Handle.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1504,13 +1504,13 @@ namespace QuadeRix
 		}
 		public string GetFirewallUser()
 		{
-			return holder.Handle.HK().GetUser() as string;
+			return holder.Handle.GetFirewallConfig().GetUser() as string;
 		}
 		public void SetFirewallUser(string value)
 		{
 			try
 			{
-				holder.Handle.HK().SetUser(value);
+				holder.Handle.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3320,7 +3320,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Uf(new CertificateRecord());
+				holder.Handle.SetTrustedServerCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e)
 			{
@@ -3331,7 +3331,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Uf(new CertificateRecord(subject));
+				holder.Handle.SetTrustedServerCertificate(new CertificateRecord(subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -3342,7 +3342,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Uf(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 710, 'ˋ') : null));
+				holder.Handle.SetTrustedServerCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 710, 'ˋ') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -3353,7 +3353,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Uf(new CertificateRecord(storeType, store, password, subject));
+				holder.Handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -3364,7 +3364,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Uf(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 247, 'ú') : null));
+				holder.Handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 247, 'ú') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -3375,7 +3375,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 989, 'ϐ') : null, password, subject));
+				holder.Handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 989, 'ϐ') : null, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -3386,7 +3386,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 316, 'ı') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 720, '˝') : null));
+				holder.Handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 316, 'ı') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 720, '˝') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -3395,17 +3395,17 @@ namespace QuadeRix
 		}
 		public string GetSslCertValidFrom()
 		{
-			return holder.Handle.HM().GetValidFromText() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetValidFromText() as string;
 		}
 		public byte[] GetSslCertData()
 		{
-			return holder.Handle.HM().GetExportData() as byte[];
+			return holder.Handle.GetTrustedServerCertificate().GetExportData() as byte[];
 		}
 		public void SetSslCertData(byte[] value)
 		{
 			try
 			{
-				holder.Handle.HM().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 908, '\u0381') : null);
+				holder.Handle.GetTrustedServerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 908, '\u0381') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -3416,7 +3416,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.HM().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -3427,7 +3427,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -3436,17 +3436,17 @@ namespace QuadeRix
 		}
 		public string GetSslCertValidTo()
 		{
-			return holder.Handle.HM().GetValidToText() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetValidToText() as string;
 		}
 		public string GetSslCertEnhancedKeyUsage()
 		{
-			return holder.Handle.HM().GetEnhancedKeyUsage() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetEnhancedKeyUsage() as string;
 		}
 		public void SetSslCertEnhancedKeyUsage(string value)
 		{
 			try
 			{
-				holder.Handle.HM().SetEnhancedKeyUsage(value);
+				holder.Handle.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3455,37 +3455,37 @@ namespace QuadeRix
 		}
 		public string GetSslCertSshPublicKey()
 		{
-			return holder.Handle.HM().GetSshPublicKey() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetSshPublicKey() as string;
 		}
 		public string GetSslCertSerialNumber()
 		{
-			return holder.Handle.HM().GetSerialNumber() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetSerialNumber() as string;
 		}
 		public string GetSslCertTextData()
 		{
-			return holder.Handle.HM().GetTextData() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetTextData() as string;
 		}
 		public bool SslCertHasPrivateKey()
 		{
-			return holder.Handle.HM().HasPrivateKey();
+			return holder.Handle.GetTrustedServerCertificate().HasPrivateKey();
 		}
 		public string GetSslCertKeyContainer()
 		{
-			return holder.Handle.HM().GetKeyContainer() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetKeyContainer() as string;
 		}
 		public string GetSslCertCharData()
 		{
-			return holder.Handle.HM().GetCharData() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetCharData() as string;
 		}
 		public string GetSslCertKeyAlgorithm()
 		{
-			return holder.Handle.HM().GetKeyAlgorithmName() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetKeyAlgorithmName() as string;
 		}
 		public void SetSslCertKeyAlgorithm(string value)
 		{
 			try
 			{
-				holder.Handle.HM().SetKeyAlgorithm(value);
+				holder.Handle.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3494,25 +3494,25 @@ namespace QuadeRix
 		}
 		public int GetSslCertVersion()
 		{
-			return holder.Handle.HM().GetVersion();
+			return holder.Handle.GetTrustedServerCertificate().GetVersion();
 		}
 		public string GetSslCertFriendlyName()
 		{
-			return holder.Handle.HM().GetFriendlyName() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetFriendlyName() as string;
 		}
 		public string GetSslCertSubjectSummary()
 		{
-			return holder.Handle.HM().GetSubjectSummary() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetSubjectSummary() as string;
 		}
 		public byte[] GetSslCertStore()
 		{
-			return holder.Handle.HM().GetStoreBytes() as byte[];
+			return holder.Handle.GetTrustedServerCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetSslCertStore(byte[] value)
 		{
 			try
 			{
-				holder.Handle.HM().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 460, 'ǁ') : null);
+				holder.Handle.GetTrustedServerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 460, 'ǁ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -3523,7 +3523,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.HM().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -3534,7 +3534,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -3543,13 +3543,13 @@ namespace QuadeRix
 		}
 		public string GetSslCertStorePath()
 		{
-			return holder.Handle.HM().GetDotNetLabelText() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetDotNetLabelText() as string;
 		}
 		public void SetSslCertStorePath(string value)
 		{
 			try
 			{
-				holder.Handle.HM().SetStorePath(value);
+				holder.Handle.GetTrustedServerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3558,7 +3558,7 @@ namespace QuadeRix
 		}
 		public int GetSslCertStoreType()
 		{
-			return holder.Handle.HM().GetStoreType();
+			return holder.Handle.GetTrustedServerCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// This switch and LookupTable082 must match the other store-type lists.
@@ -3600,7 +3600,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.HM().SetStoreType(value);
+				holder.Handle.GetTrustedServerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3657,13 +3657,13 @@ namespace QuadeRix
 		}
 		public string GetSslCertSubject()
 		{
-			return holder.Handle.HM().GetSubjectName() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetSubjectName() as string;
 		}
 		public void SetSslCertSubject(string value)
 		{
 			try
 			{
-				holder.Handle.HM().LoadBySubject(value);
+				holder.Handle.GetTrustedServerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3672,25 +3672,25 @@ namespace QuadeRix
 		}
 		public string GetSslCertSubjectAltNames()
 		{
-			return holder.Handle.HM().GetSubjectAltNameText() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetSubjectAltNameText() as string;
 		}
 		public string GetSslCertThumbprint()
 		{
-			return holder.Handle.HM().GetThumbprintText() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetThumbprintText() as string;
 		}
 		public string GetSslCertIssuer()
 		{
-			return holder.Handle.HM().GetIssuerText() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetIssuerText() as string;
 		}
 		public string GetSslCertUsage()
 		{
-			return holder.Handle.HM().GetKeyUsageText() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetKeyUsageText() as string;
 		}
 		public void SetSslCertUsage(string value)
 		{
 			try
 			{
-				holder.Handle.HM().SetKeyUsageText(value);
+				holder.Handle.GetTrustedServerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3699,13 +3699,13 @@ namespace QuadeRix
 		}
 		public int GetSslCertUsageFlags()
 		{
-			return holder.Handle.HM().GetKeyUsageFlags();
+			return holder.Handle.GetTrustedServerCertificate().GetKeyUsageFlags();
 		}
 		public void SetSslCertUsageFlags(int value)
 		{
 			try
 			{
-				holder.Handle.HM().SetKeyUsageFlags(value);
+				holder.Handle.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3714,13 +3714,13 @@ namespace QuadeRix
 		}
 		public string GetSslCertPrivateKeyName()
 		{
-			return holder.Handle.HM().GetPrivateKeyName() as string;
+			return holder.Handle.GetTrustedServerCertificate().GetPrivateKeyName() as string;
 		}
 		public void ResetClientCert()
 		{
 			try
 			{
-				holder.Handle.uC(new CertificateRecord());
+				holder.Handle.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e)
 			{
@@ -3731,7 +3731,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uC(new CertificateRecord(subject));
+				holder.Handle.SetSslClientCertificate(new CertificateRecord(subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -3742,7 +3742,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uC(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 816, '̽') : null));
+				holder.Handle.SetSslClientCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 816, '̽') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -3753,7 +3753,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uC(new CertificateRecord(storeType, store, password, subject));
+				holder.Handle.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -3764,7 +3764,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uC(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 497, 'Ǽ') : null));
+				holder.Handle.SetSslClientCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 497, 'Ǽ') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -3775,7 +3775,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 230, 'ë') : null, password, subject));
+				holder.Handle.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 230, 'ë') : null, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -3786,7 +3786,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 118, '{') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 964, 'ω') : null));
+				holder.Handle.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 118, '{') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 964, 'ω') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -3795,17 +3795,17 @@ namespace QuadeRix
 		}
 		public string GetClientCertValidFrom()
 		{
-			return holder.Handle.ug().GetValidFromText() as string;
+			return holder.Handle.GetSslClientCertificate().GetValidFromText() as string;
 		}
 		public byte[] GetClientCertData()
 		{
-			return holder.Handle.ug().GetExportData() as byte[];
+			return holder.Handle.GetSslClientCertificate().GetExportData() as byte[];
 		}
 		public void SetClientCertData(byte[] value)
 		{
 			try
 			{
-				holder.Handle.ug().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 140, '\u0081') : null);
+				holder.Handle.GetSslClientCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 140, '\u0081') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -3816,7 +3816,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.ug().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -3827,7 +3827,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -3836,17 +3836,17 @@ namespace QuadeRix
 		}
 		public string GetClientCertValidTo()
 		{
-			return holder.Handle.ug().GetValidToText() as string;
+			return holder.Handle.GetSslClientCertificate().GetValidToText() as string;
 		}
 		public string GetClientCertEnhancedKeyUsage()
 		{
-			return holder.Handle.ug().GetEnhancedKeyUsage() as string;
+			return holder.Handle.GetSslClientCertificate().GetEnhancedKeyUsage() as string;
 		}
 		public void SetClientCertEnhancedKeyUsage(string value)
 		{
 			try
 			{
-				holder.Handle.ug().SetEnhancedKeyUsage(value);
+				holder.Handle.GetSslClientCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3855,37 +3855,37 @@ namespace QuadeRix
 		}
 		public string GetClientCertSshPublicKey()
 		{
-			return holder.Handle.ug().GetSshPublicKey() as string;
+			return holder.Handle.GetSslClientCertificate().GetSshPublicKey() as string;
 		}
 		public string GetClientCertSerialNumber()
 		{
-			return holder.Handle.ug().GetSerialNumber() as string;
+			return holder.Handle.GetSslClientCertificate().GetSerialNumber() as string;
 		}
 		public string GetClientCertTextData()
 		{
-			return holder.Handle.ug().GetTextData() as string;
+			return holder.Handle.GetSslClientCertificate().GetTextData() as string;
 		}
 		public bool ClientCertHasPrivateKey()
 		{
-			return holder.Handle.ug().HasPrivateKey();
+			return holder.Handle.GetSslClientCertificate().HasPrivateKey();
 		}
 		public string GetClientCertKeyContainer()
 		{
-			return holder.Handle.ug().GetKeyContainer() as string;
+			return holder.Handle.GetSslClientCertificate().GetKeyContainer() as string;
 		}
 		public string GetClientCertCharData()
 		{
-			return holder.Handle.ug().GetCharData() as string;
+			return holder.Handle.GetSslClientCertificate().GetCharData() as string;
 		}
 		public string GetClientCertKeyAlgorithm()
 		{
-			return holder.Handle.ug().GetKeyAlgorithmName() as string;
+			return holder.Handle.GetSslClientCertificate().GetKeyAlgorithmName() as string;
 		}
 		public void SetClientCertKeyAlgorithm(string value)
 		{
 			try
 			{
-				holder.Handle.ug().SetKeyAlgorithm(value);
+				holder.Handle.GetSslClientCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3894,25 +3894,25 @@ namespace QuadeRix
 		}
 		public int GetClientCertVersion()
 		{
-			return holder.Handle.ug().GetVersion();
+			return holder.Handle.GetSslClientCertificate().GetVersion();
 		}
 		public string GetClientCertFriendlyName()
 		{
-			return holder.Handle.ug().GetFriendlyName() as string;
+			return holder.Handle.GetSslClientCertificate().GetFriendlyName() as string;
 		}
 		public string GetClientCertSubjectSummary()
 		{
-			return holder.Handle.ug().GetSubjectSummary() as string;
+			return holder.Handle.GetSslClientCertificate().GetSubjectSummary() as string;
 		}
 		public byte[] GetClientCertStore()
 		{
-			return holder.Handle.ug().GetStoreBytes() as byte[];
+			return holder.Handle.GetSslClientCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetClientCertStore(byte[] value)
 		{
 			try
 			{
-				holder.Handle.ug().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 919, 'Κ') : null);
+				holder.Handle.GetSslClientCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 919, 'Κ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -3923,7 +3923,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.ug().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -3934,7 +3934,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -3943,13 +3943,13 @@ namespace QuadeRix
 		}
 		public string GetClientCertStorePath()
 		{
-			return holder.Handle.ug().GetDotNetLabelText() as string;
+			return holder.Handle.GetSslClientCertificate().GetDotNetLabelText() as string;
 		}
 		public void SetClientCertStorePath(string value)
 		{
 			try
 			{
-				holder.Handle.ug().SetStorePath(value);
+				holder.Handle.GetSslClientCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3958,7 +3958,7 @@ namespace QuadeRix
 		}
 		public int GetClientCertStoreType()
 		{
-			return holder.Handle.ug().GetStoreType();
+			return holder.Handle.GetSslClientCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// This switch and LookupTable083 must match the other store-type lists.
@@ -4000,7 +4000,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.ug().SetStoreType(value);
+				holder.Handle.GetSslClientCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4057,13 +4057,13 @@ namespace QuadeRix
 		}
 		public string GetClientCertSubject()
 		{
-			return holder.Handle.ug().GetSubjectName() as string;
+			return holder.Handle.GetSslClientCertificate().GetSubjectName() as string;
 		}
 		public void SetClientCertSubject(string value)
 		{
 			try
 			{
-				holder.Handle.ug().LoadBySubject(value);
+				holder.Handle.GetSslClientCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4072,25 +4072,25 @@ namespace QuadeRix
 		}
 		public string GetClientCertSubjectAltNames()
 		{
-			return holder.Handle.ug().GetSubjectAltNameText() as string;
+			return holder.Handle.GetSslClientCertificate().GetSubjectAltNameText() as string;
 		}
 		public string GetClientCertThumbprint()
 		{
-			return holder.Handle.ug().GetThumbprintText() as string;
+			return holder.Handle.GetSslClientCertificate().GetThumbprintText() as string;
 		}
 		public string GetClientCertIssuer()
 		{
-			return holder.Handle.ug().GetIssuerText() as string;
+			return holder.Handle.GetSslClientCertificate().GetIssuerText() as string;
 		}
 		public string GetClientCertUsage()
 		{
-			return holder.Handle.ug().GetKeyUsageText() as string;
+			return holder.Handle.GetSslClientCertificate().GetKeyUsageText() as string;
 		}
 		public void SetClientCertUsage(string value)
 		{
 			try
 			{
-				holder.Handle.ug().SetKeyUsageText(value);
+				holder.Handle.GetSslClientCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4099,13 +4099,13 @@ namespace QuadeRix
 		}
 		public int GetClientCertUsageFlags()
 		{
-			return holder.Handle.ug().GetKeyUsageFlags();
+			return holder.Handle.GetSslClientCertificate().GetKeyUsageFlags();
 		}
 		public void SetClientCertUsageFlags(int value)
 		{
 			try
 			{
-				holder.Handle.ug().SetKeyUsageFlags(value);
+				holder.Handle.GetSslClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4114,25 +4114,25 @@ namespace QuadeRix
 		}
 		public string GetClientCertPrivateKeyName()
 		{
-			return holder.Handle.ug().GetPrivateKeyName() as string;
+			return holder.Handle.GetSslClientCertificate().GetPrivateKeyName() as string;
 		}
 		/// <summary>
 		/// The server certificate has no Set or Reset overloads taking a whole record. It is edited
-		/// only in place through Hw().
+		/// only in place through GetPeerCertificate().
 		/// </summary>
 		public string GetServerCertValidFrom()
 		{
-			return holder.Handle.Hw().GetValidFromText() as string;
+			return holder.Handle.GetPeerCertificate().GetValidFromText() as string;
 		}
 		public byte[] GetServerCertData()
 		{
-			return holder.Handle.Hw().GetExportData() as byte[];
+			return holder.Handle.GetPeerCertificate().GetExportData() as byte[];
 		}
 		public void SetServerCertData(byte[] value)
 		{
 			try
 			{
-				holder.Handle.Hw().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 721, '˜') : null);
+				holder.Handle.GetPeerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 721, '˜') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -4143,7 +4143,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Hw().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -4154,7 +4154,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -4163,17 +4163,17 @@ namespace QuadeRix
 		}
 		public string GetServerCertValidTo()
 		{
-			return holder.Handle.Hw().GetValidToText() as string;
+			return holder.Handle.GetPeerCertificate().GetValidToText() as string;
 		}
 		public string GetServerCertEnhancedKeyUsage()
 		{
-			return holder.Handle.Hw().GetEnhancedKeyUsage() as string;
+			return holder.Handle.GetPeerCertificate().GetEnhancedKeyUsage() as string;
 		}
 		public void SetServerCertEnhancedKeyUsage(string value)
 		{
 			try
 			{
-				holder.Handle.Hw().SetEnhancedKeyUsage(value);
+				holder.Handle.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4182,37 +4182,37 @@ namespace QuadeRix
 		}
 		public string GetServerCertSshPublicKey()
 		{
-			return holder.Handle.Hw().GetSshPublicKey() as string;
+			return holder.Handle.GetPeerCertificate().GetSshPublicKey() as string;
 		}
 		public string GetServerCertSerialNumber()
 		{
-			return holder.Handle.Hw().GetSerialNumber() as string;
+			return holder.Handle.GetPeerCertificate().GetSerialNumber() as string;
 		}
 		public string GetServerCertTextData()
 		{
-			return holder.Handle.Hw().GetTextData() as string;
+			return holder.Handle.GetPeerCertificate().GetTextData() as string;
 		}
 		public bool ServerCertHasPrivateKey()
 		{
-			return holder.Handle.Hw().HasPrivateKey();
+			return holder.Handle.GetPeerCertificate().HasPrivateKey();
 		}
 		public string GetServerCertKeyContainer()
 		{
-			return holder.Handle.Hw().GetKeyContainer() as string;
+			return holder.Handle.GetPeerCertificate().GetKeyContainer() as string;
 		}
 		public string GetServerCertCharData()
 		{
-			return holder.Handle.Hw().GetCharData() as string;
+			return holder.Handle.GetPeerCertificate().GetCharData() as string;
 		}
 		public string GetServerCertKeyAlgorithm()
 		{
-			return holder.Handle.Hw().GetKeyAlgorithmName() as string;
+			return holder.Handle.GetPeerCertificate().GetKeyAlgorithmName() as string;
 		}
 		public void SetServerCertKeyAlgorithm(string value)
 		{
 			try
 			{
-				holder.Handle.Hw().SetKeyAlgorithm(value);
+				holder.Handle.GetPeerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4221,25 +4221,25 @@ namespace QuadeRix
 		}
 		public int GetServerCertVersion()
 		{
-			return holder.Handle.Hw().GetVersion();
+			return holder.Handle.GetPeerCertificate().GetVersion();
 		}
 		public string GetServerCertFriendlyName()
 		{
-			return holder.Handle.Hw().GetFriendlyName() as string;
+			return holder.Handle.GetPeerCertificate().GetFriendlyName() as string;
 		}
 		public string GetServerCertSubjectSummary()
 		{
-			return holder.Handle.Hw().GetSubjectSummary() as string;
+			return holder.Handle.GetPeerCertificate().GetSubjectSummary() as string;
 		}
 		public byte[] GetServerCertStore()
 		{
-			return holder.Handle.Hw().GetStoreBytes() as byte[];
+			return holder.Handle.GetPeerCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetServerCertStore(byte[] value)
 		{
 			try
 			{
-				holder.Handle.Hw().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 55, ':') : null);
+				holder.Handle.GetPeerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 55, ':') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -4250,7 +4250,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Hw().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -4261,7 +4261,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -4270,13 +4270,13 @@ namespace QuadeRix
 		}
 		public string GetServerCertStorePath()
 		{
-			return holder.Handle.Hw().GetDotNetLabelText() as string;
+			return holder.Handle.GetPeerCertificate().GetDotNetLabelText() as string;
 		}
 		public void SetServerCertStorePath(string value)
 		{
 			try
 			{
-				holder.Handle.Hw().SetStorePath(value);
+				holder.Handle.GetPeerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4285,7 +4285,7 @@ namespace QuadeRix
 		}
 		public int GetServerCertStoreType()
 		{
-			return holder.Handle.Hw().GetStoreType();
+			return holder.Handle.GetPeerCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// This switch and LookupTable084 must match the other store-type lists.
@@ -4327,7 +4327,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Hw().SetStoreType(value);
+				holder.Handle.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4384,13 +4384,13 @@ namespace QuadeRix
 		}
 		public string GetServerCertSubject()
 		{
-			return holder.Handle.Hw().GetSubjectName() as string;
+			return holder.Handle.GetPeerCertificate().GetSubjectName() as string;
 		}
 		public void SetServerCertSubject(string value)
 		{
 			try
 			{
-				holder.Handle.Hw().LoadBySubject(value);
+				holder.Handle.GetPeerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4399,25 +4399,25 @@ namespace QuadeRix
 		}
 		public string GetServerCertSubjectAltNames()
 		{
-			return holder.Handle.Hw().GetSubjectAltNameText() as string;
+			return holder.Handle.GetPeerCertificate().GetSubjectAltNameText() as string;
 		}
 		public string GetServerCertThumbprint()
 		{
-			return holder.Handle.Hw().GetThumbprintText() as string;
+			return holder.Handle.GetPeerCertificate().GetThumbprintText() as string;
 		}
 		public string GetServerCertIssuer()
 		{
-			return holder.Handle.Hw().GetIssuerText() as string;
+			return holder.Handle.GetPeerCertificate().GetIssuerText() as string;
 		}
 		public string GetServerCertUsage()
 		{
-			return holder.Handle.Hw().GetKeyUsageText() as string;
+			return holder.Handle.GetPeerCertificate().GetKeyUsageText() as string;
 		}
 		public void SetServerCertUsage(string value)
 		{
 			try
 			{
-				holder.Handle.Hw().SetKeyUsageText(value);
+				holder.Handle.GetPeerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4426,13 +4426,13 @@ namespace QuadeRix
 		}
 		public int GetServerCertUsageFlags()
 		{
-			return holder.Handle.Hw().GetKeyUsageFlags();
+			return holder.Handle.GetPeerCertificate().GetKeyUsageFlags();
 		}
 		public void SetServerCertUsageFlags(int value)
 		{
 			try
 			{
-				holder.Handle.Hw().SetKeyUsageFlags(value);
+				holder.Handle.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4441,7 +4441,7 @@ namespace QuadeRix
 		}
 		public string GetServerCertPrivateKeyName()
 		{
-			return holder.Handle.Hw().GetPrivateKeyName() as string;
+			return holder.Handle.GetPeerCertificate().GetPrivateKeyName() as string;
 		}
 		/// <summary>
 		/// Starts at 60, from the constructor. The unit is defined by the engine.

@@ -141,7 +141,7 @@ namespace QuadeRix {
 
         public bool IsSessionOpen()
         {
-            return this.pair.First.TH();
+            return this.pair.First.IsSessionConnected();
         }
 
         public void SetSecureMode(bool value)
@@ -209,7 +209,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Us(new FirewallSettings());
+                this.pair.First.ChangeFirewall(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -219,14 +219,14 @@ namespace QuadeRix {
 
         public bool IsEnabled()
         {
-            return this.pair.First.HK().GetFrameworkLabel();
+            return this.pair.First.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetEnabled(bool value)
         {
             try
             {
-                this.pair.First.HK().SetAutoDetect(value);
+                this.pair.First.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException ex)
             {
@@ -236,7 +236,7 @@ namespace QuadeRix {
 
         public int GetProxyType()
         {
-            return this.pair.First.HK().GetFirewallType();
+            return this.pair.First.GetFirewallConfig().GetFirewallType();
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.HK().SetFirewallType(value);
+                this.pair.First.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException ex)
             {
@@ -335,14 +335,14 @@ namespace QuadeRix {
 
         public string GetProxyHost()
         {
-            return (object)this.pair.First.HK().GetHost() as string;
+            return (object)this.pair.First.GetFirewallConfig().GetHost() as string;
         }
 
         public void SetProxyHost(string value)
         {
             try
             {
-                this.pair.First.HK().SetHost(value);
+                this.pair.First.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException ex)
             {
@@ -352,14 +352,14 @@ namespace QuadeRix {
 
         public string GetProxyUser()
         {
-            return (object)this.pair.First.HK().GetPassword() as string;
+            return (object)this.pair.First.GetFirewallConfig().GetPassword() as string;
         }
 
         public void SetProxyUser(string value)
         {
             try
             {
-                this.pair.First.HK().SetPassword(value);
+                this.pair.First.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException ex)
             {
@@ -369,14 +369,14 @@ namespace QuadeRix {
 
         public int GetProxyPort()
         {
-            return this.pair.First.HK().GetPort();
+            return this.pair.First.GetFirewallConfig().GetPort();
         }
 
         public void SetProxyPort(int value)
         {
             try
             {
-                this.pair.First.HK().SetPort(value);
+                this.pair.First.GetFirewallConfig().SetPort(value);
             }
             catch (ConnectionException ex)
             {
@@ -386,14 +386,14 @@ namespace QuadeRix {
 
         public string GetProxyPassword()
         {
-            return (object)this.pair.First.HK().GetUser() as string;
+            return (object)this.pair.First.GetFirewallConfig().GetUser() as string;
         }
 
         public void SetProxyPassword(string value)
         {
             try
             {
-                this.pair.First.HK().SetUser(value);
+                this.pair.First.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException ex)
             {
@@ -515,7 +515,7 @@ namespace QuadeRix {
 
         public string GetHostFingerprint()
         {
-            return (string)(object)this.pair.First.Hx();
+            return (string)(object)this.pair.First.GetRemoteHostText();
         }
 
         public void SetHostFingerprint(string value)
@@ -549,14 +549,14 @@ namespace QuadeRix {
 
         public int GetTimeout()
         {
-            return this.pair.First.Hi();
+            return this.pair.First.GetPortNumber();
         }
 
         public void SetTimeout(int value)
         {
             try
             {
-                this.pair.First.Uc(value);
+                this.pair.First.SetPortNumber(value);
             }
             catch (ConnectionException ex)
             {
@@ -568,7 +568,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Uf(new CertificateRecord());
+                this.pair.First.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -580,7 +580,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Uf(new CertificateRecord(value));
+                this.pair.First.SetTrustedServerCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException ex)
             {
@@ -594,7 +594,7 @@ namespace QuadeRix {
             {
                 // Null passes through as null and is not cloned. This null check is repeated in
                 // every byte-array setter below.
-                this.pair.First.Uf(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 462, 'ǃ') : null));
+                this.pair.First.SetTrustedServerCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 462, 'ǃ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -610,7 +610,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Uf(new CertificateRecord(storeType, store, password, subject));
+                this.pair.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -622,7 +622,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Uf(new CertificateRecord(storeType, store, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 269, 'Ā') : null));
+                this.pair.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 269, 'Ā') : null));
             }
             catch (ConnectionException ex)
             {
@@ -634,7 +634,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 416, 'ƭ') : null, password, subject));
+                this.pair.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 416, 'ƭ') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -646,7 +646,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 753, '˼') : null, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 91, 'V') : null));
+                this.pair.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 753, '˼') : null, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 91, 'V') : null));
             }
             catch (ConnectionException ex)
             {
@@ -656,19 +656,19 @@ namespace QuadeRix {
 
         public string GetCertificateSubject()
         {
-            return (string)(object)this.pair.First.HM().GetValidFromText();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetValidFromText();
         }
 
         public byte[] GetCertificateData()
         {
-            return (byte[])(object)this.pair.First.HM().GetExportData();
+            return (byte[])(object)this.pair.First.GetTrustedServerCertificate().GetExportData();
         }
 
         public void SetCertificateData(byte[] value)
         {
             try
             {
-                this.pair.First.HM().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 697, 'ʴ') : null);
+                this.pair.First.GetTrustedServerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 697, 'ʴ') : null);
             }
             catch (ConnectionException ex)
             {
@@ -684,7 +684,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                this.pair.First.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -700,7 +700,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.pair.First.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -710,19 +710,19 @@ namespace QuadeRix {
 
         public string GetCertificateIssuer()
         {
-            return (string)(object)this.pair.First.HM().GetValidToText();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetValidToText();
         }
 
         public string GetCertificateSerial()
         {
-            return (object)this.pair.First.HM().GetEnhancedKeyUsage() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetEnhancedKeyUsage() as string;
         }
 
         public void SetCertificateAlias(string value)
         {
             try
             {
-                this.pair.First.HM().SetEnhancedKeyUsage(value);
+                this.pair.First.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -732,44 +732,44 @@ namespace QuadeRix {
 
         public string GetCertificateThumbprint()
         {
-            return (object)this.pair.First.HM().GetSshPublicKey() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetSshPublicKey() as string;
         }
 
         public string GetCertificatePath()
         {
-            return (string)(object)this.pair.First.HM().GetSerialNumber();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetSerialNumber();
         }
 
         public string GetCertificateChain()
         {
-            return (object)this.pair.First.HM().GetTextData() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetTextData() as string;
         }
 
         public bool IsCertificateValid()
         {
-            return this.pair.First.HM().HasPrivateKey();
+            return this.pair.First.GetTrustedServerCertificate().HasPrivateKey();
         }
 
         public string GetCertificateExpiry()
         {
-            return (object)this.pair.First.HM().GetKeyContainer() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetKeyContainer() as string;
         }
 
         public string GetCertificateKeyName()
         {
-            return (object)this.pair.First.HM().GetCharData() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetCharData() as string;
         }
 
         public string GetCertificateFormat()
         {
-            return (string)(object)this.pair.First.HM().GetKeyAlgorithmName();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetCertificateFormat(string value)
         {
             try
             {
-                this.pair.First.HM().SetKeyAlgorithm(value);
+                this.pair.First.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -779,29 +779,29 @@ namespace QuadeRix {
 
         public int GetCertificateVersion()
         {
-            return this.pair.First.HM().GetVersion();
+            return this.pair.First.GetTrustedServerCertificate().GetVersion();
         }
 
         public string GetCertificateStore()
         {
-            return (string)(object)this.pair.First.HM().GetFriendlyName();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetFriendlyName();
         }
 
         public string GetCertificateSource()
         {
-            return (object)this.pair.First.HM().GetSubjectSummary() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetSubjectSummary() as string;
         }
 
         public byte[] GetCertificateRaw()
         {
-            return (object)this.pair.First.HM().GetStoreBytes() as byte[];
+            return (object)this.pair.First.GetTrustedServerCertificate().GetStoreBytes() as byte[];
         }
 
         public void SetCertificateRaw(byte[] value)
         {
             try
             {
-                this.pair.First.HM().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 114, '\u007F') : null);
+                this.pair.First.GetTrustedServerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 114, '\u007F') : null);
             }
             catch (ConnectionException ex)
             {
@@ -813,7 +813,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                this.pair.First.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -825,7 +825,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.pair.First.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -835,14 +835,14 @@ namespace QuadeRix {
 
         public string GetCertificateOwner()
         {
-            return (string)(object)this.pair.First.HM().GetDotNetLabelText();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetDotNetLabelText();
         }
 
         public void SetCertificateOwner(string value)
         {
             try
             {
-                this.pair.First.HM().SetStorePath(value);
+                this.pair.First.GetTrustedServerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -852,7 +852,7 @@ namespace QuadeRix {
 
         public int GetStoreType()
         {
-            return this.pair.First.HM().GetStoreType();
+            return this.pair.First.GetTrustedServerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -938,7 +938,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.HM().SetStoreType(value);
+                this.pair.First.GetTrustedServerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1008,14 +1008,14 @@ namespace QuadeRix {
 
         public string GetStoreLabel()
         {
-            return (object)this.pair.First.HM().GetSubjectName() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetSubjectName() as string;
         }
 
         public void SetStoreLabel(string value)
         {
             try
             {
-                this.pair.First.HM().LoadBySubject(value);
+                this.pair.First.GetTrustedServerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1025,29 +1025,29 @@ namespace QuadeRix {
 
         public string GetStoreAlias()
         {
-            return (object)this.pair.First.HM().GetSubjectAltNameText() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetSubjectAltNameText() as string;
         }
 
         public string GetStorePath()
         {
-            return (object)this.pair.First.HM().GetThumbprintText() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetThumbprintText() as string;
         }
 
         public string GetStoreFilter()
         {
-            return (string)(object)this.pair.First.HM().GetIssuerText();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetIssuerText();
         }
 
         public string GetStoreSource()
         {
-            return (string)(object)this.pair.First.HM().GetKeyUsageText();
+            return (string)(object)this.pair.First.GetTrustedServerCertificate().GetKeyUsageText();
         }
 
         public void SetStoreFilter(string value)
         {
             try
             {
-                this.pair.First.HM().SetKeyUsageText(value);
+                this.pair.First.GetTrustedServerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1057,14 +1057,14 @@ namespace QuadeRix {
 
         public int GetStoreFlags()
         {
-            return this.pair.First.HM().GetKeyUsageFlags();
+            return this.pair.First.GetTrustedServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetStoreFlags(int value)
         {
             try
             {
-                this.pair.First.HM().SetKeyUsageFlags(value);
+                this.pair.First.GetTrustedServerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1074,7 +1074,7 @@ namespace QuadeRix {
 
         public string GetStoreVersion()
         {
-            return (object)this.pair.First.HM().GetPrivateKeyName() as string;
+            return (object)this.pair.First.GetTrustedServerCertificate().GetPrivateKeyName() as string;
         }
 
         /// <summary>
@@ -1085,7 +1085,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.uC(new CertificateRecord());
+                this.pair.First.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1097,7 +1097,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.uC(new CertificateRecord(value));
+                this.pair.First.SetSslClientCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException ex)
             {
@@ -1109,7 +1109,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.uC(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 29, '\u0010') : null));
+                this.pair.First.SetSslClientCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 29, '\u0010') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1121,7 +1121,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.uC(new CertificateRecord(storeType, store, password, subject));
+                this.pair.First.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1133,7 +1133,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.uC(new CertificateRecord(storeType, store, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 374, 'Ż') : null));
+                this.pair.First.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 374, 'Ż') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1145,7 +1145,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 633, 'ɴ') : null, password, subject));
+                this.pair.First.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 633, 'ɴ') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1157,7 +1157,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 132, '\u0089') : null, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 825, '̴') : null));
+                this.pair.First.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 132, '\u0089') : null, password, subjectData != null ? (byte[])SinkBase.CloneObject<Array>(subjectData, 825, '̴') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1167,23 +1167,23 @@ namespace QuadeRix {
 
         /// <summary>
         /// The Alt* members mirror the first-slot certificate members, but act on the slot returned
-        /// by ug().
+        /// by GetSslClientCertificate().
         /// </summary>
         public string GetAltCertificateSubject()
         {
-            return (string)(object)this.pair.First.ug().GetValidFromText();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetValidFromText();
         }
 
         public byte[] GetAltCertificateData()
         {
-            return (object)this.pair.First.ug().GetExportData() as byte[];
+            return (object)this.pair.First.GetSslClientCertificate().GetExportData() as byte[];
         }
 
         public void SetAltCertificateData(byte[] value)
         {
             try
             {
-                this.pair.First.ug().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 596, 'ə') : null);
+                this.pair.First.GetSslClientCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 596, 'ə') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1195,7 +1195,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                this.pair.First.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1207,7 +1207,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.pair.First.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1217,19 +1217,19 @@ namespace QuadeRix {
 
         public string GetAltCertificateIssuer()
         {
-            return (string)(object)this.pair.First.ug().GetValidToText();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetValidToText();
         }
 
         public string GetAltCertificateSerial()
         {
-            return (string)(object)this.pair.First.ug().GetEnhancedKeyUsage();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetAltCertificateAlias(string value)
         {
             try
             {
-                this.pair.First.ug().SetEnhancedKeyUsage(value);
+                this.pair.First.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1239,44 +1239,44 @@ namespace QuadeRix {
 
         public string GetAltCertificateThumbprint()
         {
-            return (string)(object)this.pair.First.ug().GetSshPublicKey();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetSshPublicKey();
         }
 
         public string GetAltCertificatePath()
         {
-            return (string)(object)this.pair.First.ug().GetSerialNumber();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetSerialNumber();
         }
 
         public string GetAltCertificateChain()
         {
-            return (string)(object)this.pair.First.ug().GetTextData();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetTextData();
         }
 
         public bool IsAltCertificateValid()
         {
-            return this.pair.First.ug().HasPrivateKey();
+            return this.pair.First.GetSslClientCertificate().HasPrivateKey();
         }
 
         public string GetAltCertificateExpiry()
         {
-            return (object)this.pair.First.ug().GetKeyContainer() as string;
+            return (object)this.pair.First.GetSslClientCertificate().GetKeyContainer() as string;
         }
 
         public string GetAltCertificateKeyName()
         {
-            return (string)(object)this.pair.First.ug().GetCharData();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetCharData();
         }
 
         public string GetAltCertificateFormat()
         {
-            return (object)this.pair.First.ug().GetKeyAlgorithmName() as string;
+            return (object)this.pair.First.GetSslClientCertificate().GetKeyAlgorithmName() as string;
         }
 
         public void SetAltCertificateFormat(string value)
         {
             try
             {
-                this.pair.First.ug().SetKeyAlgorithm(value);
+                this.pair.First.GetSslClientCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1286,29 +1286,29 @@ namespace QuadeRix {
 
         public int GetAltCertificateVersion()
         {
-            return this.pair.First.ug().GetVersion();
+            return this.pair.First.GetSslClientCertificate().GetVersion();
         }
 
         public string GetAltCertificateStore()
         {
-            return (string)(object)this.pair.First.ug().GetFriendlyName();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetFriendlyName();
         }
 
         public string GetAltCertificateSource()
         {
-            return (string)(object)this.pair.First.ug().GetSubjectSummary();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetSubjectSummary();
         }
 
         public byte[] GetAltCertificateRaw()
         {
-            return (object)this.pair.First.ug().GetStoreBytes() as byte[];
+            return (object)this.pair.First.GetSslClientCertificate().GetStoreBytes() as byte[];
         }
 
         public void SetAltCertificateRaw(byte[] value)
         {
             try
             {
-                this.pair.First.ug().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 987, 'ϖ') : null);
+                this.pair.First.GetSslClientCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 987, 'ϖ') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1320,7 +1320,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                this.pair.First.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1332,7 +1332,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.pair.First.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1342,14 +1342,14 @@ namespace QuadeRix {
 
         public string GetAltCertificateOwner()
         {
-            return (string)(object)this.pair.First.ug().GetDotNetLabelText();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetDotNetLabelText();
         }
 
         public void SetAltCertificateOwner(string value)
         {
             try
             {
-                this.pair.First.ug().SetStorePath(value);
+                this.pair.First.GetSslClientCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1359,7 +1359,7 @@ namespace QuadeRix {
 
         public int GetAltStoreType()
         {
-            return this.pair.First.ug().GetStoreType();
+            return this.pair.First.GetSslClientCertificate().GetStoreType();
         }
 
         public string GetAltStoreTypeName()
@@ -1440,7 +1440,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.ug().SetStoreType(value);
+                this.pair.First.GetSslClientCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1501,14 +1501,14 @@ namespace QuadeRix {
 
         public string GetAltStoreLabel()
         {
-            return (object)this.pair.First.ug().GetSubjectName() as string;
+            return (object)this.pair.First.GetSslClientCertificate().GetSubjectName() as string;
         }
 
         public void SetAltStoreLabel(string value)
         {
             try
             {
-                this.pair.First.ug().LoadBySubject(value);
+                this.pair.First.GetSslClientCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1518,29 +1518,29 @@ namespace QuadeRix {
 
         public string GetAltStoreAlias()
         {
-            return (string)(object)this.pair.First.ug().GetSubjectAltNameText();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetSubjectAltNameText();
         }
 
         public string GetAltStorePath()
         {
-            return (string)(object)this.pair.First.ug().GetThumbprintText();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetThumbprintText();
         }
 
         public string GetAltStoreFilter()
         {
-            return (string)(object)this.pair.First.ug().GetIssuerText();
+            return (string)(object)this.pair.First.GetSslClientCertificate().GetIssuerText();
         }
 
         public string GetAltStoreSource()
         {
-            return (object)this.pair.First.ug().GetKeyUsageText() as string;
+            return (object)this.pair.First.GetSslClientCertificate().GetKeyUsageText() as string;
         }
 
         public void SetAltStoreFilter(string value)
         {
             try
             {
-                this.pair.First.ug().SetKeyUsageText(value);
+                this.pair.First.GetSslClientCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1550,14 +1550,14 @@ namespace QuadeRix {
 
         public int GetAltStoreFlags()
         {
-            return this.pair.First.ug().GetKeyUsageFlags();
+            return this.pair.First.GetSslClientCertificate().GetKeyUsageFlags();
         }
 
         public void SetAltStoreFlags(int value)
         {
             try
             {
-                this.pair.First.ug().SetKeyUsageFlags(value);
+                this.pair.First.GetSslClientCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1567,28 +1567,28 @@ namespace QuadeRix {
 
         public string GetAltStoreVersion()
         {
-            return (object)this.pair.First.ug().GetPrivateKeyName() as string;
+            return (object)this.pair.First.GetSslClientCertificate().GetPrivateKeyName() as string;
         }
 
         /// <summary>
         /// The Third* members mirror the first-slot certificate members, but act on the slot
-        /// returned by Hw().
+        /// returned by GetPeerCertificate().
         /// </summary>
         public string GetThirdCertificateSubject()
         {
-            return (object)this.pair.First.Hw().GetValidFromText() as string;
+            return (object)this.pair.First.GetPeerCertificate().GetValidFromText() as string;
         }
 
         public byte[] GetThirdCertificateData()
         {
-            return (object)this.pair.First.Hw().GetExportData() as byte[];
+            return (object)this.pair.First.GetPeerCertificate().GetExportData() as byte[];
         }
 
         public void SetThirdCertificateData(byte[] value)
         {
             try
             {
-                this.pair.First.Hw().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 598, 'ɛ') : null);
+                this.pair.First.GetPeerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 598, 'ɛ') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1600,7 +1600,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                this.pair.First.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1612,7 +1612,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.pair.First.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1622,19 +1622,19 @@ namespace QuadeRix {
 
         public string GetThirdCertificateIssuer()
         {
-            return (object)this.pair.First.Hw().GetValidToText() as string;
+            return (object)this.pair.First.GetPeerCertificate().GetValidToText() as string;
         }
 
         public string GetThirdCertificateSerial()
         {
-            return (string)(object)this.pair.First.Hw().GetEnhancedKeyUsage();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetThirdCertificateAlias(string value)
         {
             try
             {
-                this.pair.First.Hw().SetEnhancedKeyUsage(value);
+                this.pair.First.GetPeerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1644,44 +1644,44 @@ namespace QuadeRix {
 
         public string GetThirdCertificateThumbprint()
         {
-            return (object)this.pair.First.Hw().GetSshPublicKey() as string;
+            return (object)this.pair.First.GetPeerCertificate().GetSshPublicKey() as string;
         }
 
         public string GetThirdCertificatePath()
         {
-            return (string)(object)this.pair.First.Hw().GetSerialNumber();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetSerialNumber();
         }
 
         public string GetThirdCertificateChain()
         {
-            return (string)(object)this.pair.First.Hw().GetTextData();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetTextData();
         }
 
         public bool IsThirdCertificateValid()
         {
-            return this.pair.First.Hw().HasPrivateKey();
+            return this.pair.First.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetThirdCertificateExpiry()
         {
-            return (string)(object)this.pair.First.Hw().GetKeyContainer();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetKeyContainer();
         }
 
         public string GetThirdCertificateKeyName()
         {
-            return (object)this.pair.First.Hw().GetCharData() as string;
+            return (object)this.pair.First.GetPeerCertificate().GetCharData() as string;
         }
 
         public string GetThirdCertificateFormat()
         {
-            return (string)(object)this.pair.First.Hw().GetKeyAlgorithmName();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetThirdCertificateFormat(string value)
         {
             try
             {
-                this.pair.First.Hw().SetKeyAlgorithm(value);
+                this.pair.First.GetPeerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1691,29 +1691,29 @@ namespace QuadeRix {
 
         public int GetThirdCertificateVersion()
         {
-            return this.pair.First.Hw().GetVersion();
+            return this.pair.First.GetPeerCertificate().GetVersion();
         }
 
         public string GetThirdCertificateStore()
         {
-            return (string)(object)this.pair.First.Hw().GetFriendlyName();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetFriendlyName();
         }
 
         public string GetThirdCertificateSource()
         {
-            return (object)this.pair.First.Hw().GetSubjectSummary() as string;
+            return (object)this.pair.First.GetPeerCertificate().GetSubjectSummary() as string;
         }
 
         public byte[] GetThirdCertificateRaw()
         {
-            return (object)this.pair.First.Hw().GetStoreBytes() as byte[];
+            return (object)this.pair.First.GetPeerCertificate().GetStoreBytes() as byte[];
         }
 
         public void SetThirdCertificateRaw(byte[] value)
         {
             try
             {
-                this.pair.First.Hw().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 915, 'Ξ') : null);
+                this.pair.First.GetPeerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 915, 'Ξ') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1725,7 +1725,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                this.pair.First.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1737,7 +1737,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.pair.First.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1747,14 +1747,14 @@ namespace QuadeRix {
 
         public string GetThirdCertificateOwner()
         {
-            return (object)this.pair.First.Hw().GetDotNetLabelText() as string;
+            return (object)this.pair.First.GetPeerCertificate().GetDotNetLabelText() as string;
         }
 
         public void SetThirdCertificateOwner(string value)
         {
             try
             {
-                this.pair.First.Hw().SetStorePath(value);
+                this.pair.First.GetPeerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1764,7 +1764,7 @@ namespace QuadeRix {
 
         public int GetThirdStoreType()
         {
-            return this.pair.First.Hw().GetStoreType();
+            return this.pair.First.GetPeerCertificate().GetStoreType();
         }
 
         public string GetThirdStoreTypeName()
@@ -1845,7 +1845,7 @@ namespace QuadeRix {
         {
             try
             {
-                this.pair.First.Hw().SetStoreType(value);
+                this.pair.First.GetPeerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1906,14 +1906,14 @@ namespace QuadeRix {
 
         public string GetThirdStoreLabel()
         {
-            return (string)(object)this.pair.First.Hw().GetSubjectName();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetSubjectName();
         }
 
         public void SetThirdStoreLabel(string value)
         {
             try
             {
-                this.pair.First.Hw().LoadBySubject(value);
+                this.pair.First.GetPeerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1923,29 +1923,29 @@ namespace QuadeRix {
 
         public string GetThirdStoreAlias()
         {
-            return (string)(object)this.pair.First.Hw().GetSubjectAltNameText();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetSubjectAltNameText();
         }
 
         public string GetThirdStorePath()
         {
-            return (string)(object)this.pair.First.Hw().GetThumbprintText();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetThumbprintText();
         }
 
         public string GetThirdStoreFilter()
         {
-            return (string)(object)this.pair.First.Hw().GetIssuerText();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetIssuerText();
         }
 
         public string GetThirdStoreSource()
         {
-            return (string)(object)this.pair.First.Hw().GetKeyUsageText();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetKeyUsageText();
         }
 
         public void SetThirdStoreFilter(string value)
         {
             try
             {
-                this.pair.First.Hw().SetKeyUsageText(value);
+                this.pair.First.GetPeerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1955,14 +1955,14 @@ namespace QuadeRix {
 
         public int GetThirdStoreFlags()
         {
-            return this.pair.First.Hw().GetKeyUsageFlags();
+            return this.pair.First.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetThirdStoreFlags(int value)
         {
             try
             {
-                this.pair.First.Hw().SetKeyUsageFlags(value);
+                this.pair.First.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1972,12 +1972,12 @@ namespace QuadeRix {
 
         public string GetThirdStoreVersion()
         {
-            return (string)(object)this.pair.First.Hw().GetPrivateKeyName();
+            return (string)(object)this.pair.First.GetPeerCertificate().GetPrivateKeyName();
         }
 
         public int GetLogLevel()
         {
-            return this.pair.First.HN();
+            return this.pair.First.GetStartMode();
         }
 
         /// <summary>
@@ -2249,7 +2249,7 @@ namespace QuadeRix {
             object result;
             try
             {
-                result = this.pair.First.b(value);
+                result = this.pair.First.GetSetting(value);
             }
             catch (ConnectionException ex)
             {

@@ -261,14 +261,14 @@ namespace QuadeRix
 		}
 		public bool GetEnabledFlag()
 		{
-			bool result = this.session.TH();
+			bool result = this.session.IsSessionConnected();
 			return result;
 		}
 		public void SetEnabledFlag(bool useConnectionSharing)
 		{
 			try
 			{
-				this.session.Uj(useConnectionSharing);
+				this.session.ToggleConnection(useConnectionSharing);
 			}
 			catch (ConnectionException value)
 			{
@@ -283,7 +283,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Us(new FirewallSettings());
+				this.session.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException value)
 			{
@@ -291,19 +291,19 @@ namespace QuadeRix
 			}
 		}
 		/// <summary>
-		/// All proxy members read and write the object returned by session.HK(). After ResetOptions
+		/// All proxy members read and write the object returned by session.GetFirewallConfig(). After ResetOptions
 		/// they refer to the new settings object.
 		/// </summary>
 		public bool GetProxyFlag()
 		{
-			bool result = this.session.HK().GetFrameworkLabel();
+			bool result = this.session.GetFirewallConfig().GetFrameworkLabel();
 			return result;
 		}
 		public void SetProxyFlag(bool value)
 		{
 			try
 			{
-				this.session.HK().SetAutoDetect(value);
+				this.session.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -312,7 +312,7 @@ namespace QuadeRix
 		}
 		public int GetProxyType()
 		{
-			int result = this.session.HK().GetFirewallType();
+			int result = this.session.GetFirewallConfig().GetFirewallType();
 			return result;
 		}
 		/// <summary>
@@ -353,7 +353,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.HK().SetFirewallType(proxyAutoDetectMode);
+				this.session.GetFirewallConfig().SetFirewallType(proxyAutoDetectMode);
 			}
 			catch (ConnectionException value)
 			{
@@ -406,14 +406,14 @@ namespace QuadeRix
 		}
 		public string GetProxyHost()
 		{
-			string result = this.session.HK().GetHost();
+			string result = this.session.GetFirewallConfig().GetHost();
 			return result;
 		}
 		public void SetProxyHost(string value)
 		{
 			try
 			{
-				this.session.HK().SetHost(value);
+				this.session.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -426,14 +426,14 @@ namespace QuadeRix
 		/// </summary>
 		public string GetProxyUser()
 		{
-			string result = this.session.HK().GetPassword();
+			string result = this.session.GetFirewallConfig().GetPassword();
 			return result;
 		}
 		public void SetProxyUser(string value)
 		{
 			try
 			{
-				this.session.HK().SetPassword(value);
+				this.session.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -442,14 +442,14 @@ namespace QuadeRix
 		}
 		public int GetProxyPort()
 		{
-			int result = this.session.HK().GetPort();
+			int result = this.session.GetFirewallConfig().GetPort();
 			return result;
 		}
 		public void SetProxyPort(int value)
 		{
 			try
 			{
-				this.session.HK().SetPort(value);
+				this.session.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -462,14 +462,14 @@ namespace QuadeRix
 		/// </summary>
 		public string GetProxyPassword()
 		{
-			string result = this.session.HK().GetUser();
+			string result = this.session.GetFirewallConfig().GetUser();
 			return result;
 		}
 		public void SetProxyPassword(string value)
 		{
 			try
 			{
-				this.session.HK().SetUser(value);
+				this.session.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -827,14 +827,14 @@ namespace QuadeRix
 			}
 		}
 		/// <summary>
-		/// Installs an empty CertificateRecord through Uf, which replaces any record set by the
-		/// other Uf-based setters.
+		/// Installs an empty CertificateRecord through SetTrustedServerCertificate, which replaces any record set by the
+		/// other SetTrustedServerCertificate-based setters.
 		/// </summary>
 		public void ResetServerTarget()
 		{
 			try
 			{
-				this.session.Uf(new CertificateRecord());
+				this.session.SetTrustedServerCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException value)
 			{
@@ -842,7 +842,7 @@ namespace QuadeRix
 			}
 		}
 		/// <summary>
-		/// The Uf setters differ only in the CertificateRecord constructor they use: a file path,
+		/// The SetTrustedServerCertificate setters differ only in the CertificateRecord constructor they use: a file path,
 		/// raw bytes, or a store type with path or data, plus a subject and either a signing name
 		/// or hashed bytes.
 		/// </summary>
@@ -850,7 +850,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Uf(new CertificateRecord(filePath));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(filePath));
 			}
 			catch (ConnectionException value)
 			{
@@ -870,7 +870,7 @@ namespace QuadeRix
 				{
 					fileData2 = (byte[])SinkBase.CloneObject<Array>(fileData, 794, '\u0317');
 				}
-				this.session.Uf(new CertificateRecord(fileData2));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(fileData2));
 			}
 			catch (ConnectionException value)
 			{
@@ -881,7 +881,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Uf(new CertificateRecord(certStoreType, storePath, subjectCN, signingAlg));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(certStoreType, storePath, subjectCN, signingAlg));
 			}
 			catch (ConnectionException value)
 			{
@@ -901,7 +901,7 @@ namespace QuadeRix
 				{
 					hashedData2 = (byte[])SinkBase.CloneObject<Array>(hashedData, 112, '}');
 				}
-				this.session.Uf(new CertificateRecord(certStoreType, storePath, subjectCN, hashedData2));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(certStoreType, storePath, subjectCN, hashedData2));
 			}
 			catch (ConnectionException value)
 			{
@@ -917,7 +917,7 @@ namespace QuadeRix
 				{
 					storeData2 = (byte[])SinkBase.CloneObject<Array>(storeData, 135, '\u008A');
 				}
-				this.session.Uf(new CertificateRecord(certStoreType, storeData2, subjectCN, signingAlg));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(certStoreType, storeData2, subjectCN, signingAlg));
 			}
 			catch (ConnectionException value)
 			{
@@ -941,7 +941,7 @@ namespace QuadeRix
 				{
 					hashedData2 = (byte[])SinkBase.CloneObject<Array>(hashedData, 473, 'ǔ');
 				}
-				this.session.Uf(new CertificateRecord(certStoreType, storeData2, subjectCN, hashedData2));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(certStoreType, storeData2, subjectCN, hashedData2));
 			}
 			catch (ConnectionException value)
 			{
@@ -950,17 +950,17 @@ namespace QuadeRix
 		}
 		/// <summary>
 		/// Members named Source, Store, Key and Vault up to GetBackupHost read three separate
-		/// certificate objects. Source and Store use HM(), Key and Vault paths use ug(), and Vault
-		/// data and Backup use Hw(). Changes through one object do not show in the others.
+		/// certificate objects. Source and Store use GetTrustedServerCertificate(), Key and Vault paths use GetSslClientCertificate(), and Vault
+		/// data and Backup use GetPeerCertificate(). Changes through one object do not show in the others.
 		/// </summary>
 		public string GetSourceName()
 		{
-			string result = this.session.HM().GetValidFromText();
+			string result = this.session.GetTrustedServerCertificate().GetValidFromText();
 			return result;
 		}
 		public byte[] GetSourceBytes()
 		{
-			byte[] result = this.session.HM().GetExportData();
+			byte[] result = this.session.GetTrustedServerCertificate().GetExportData();
 			return result;
 		}
 		/// <summary>
@@ -976,7 +976,7 @@ namespace QuadeRix
 				{
 					value3 = (byte[])SinkBase.CloneObject<Array>(value, 25, '\u0014');
 				}
-				this.session.HM().LoadFromData(value3);
+				this.session.GetTrustedServerCertificate().LoadFromData(value3);
 			}
 			catch (ConnectionException value2)
 			{
@@ -991,7 +991,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.HM().LoadFromData(EncodingHelper.SliceBytes(value, index, length));
+				this.session.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, index, length));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1006,7 +1006,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+				this.session.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1015,19 +1015,19 @@ namespace QuadeRix
 		}
 		public string GetSourceLabel()
 		{
-			string result = this.session.HM().GetValidToText();
+			string result = this.session.GetTrustedServerCertificate().GetValidToText();
 			return result;
 		}
 		public string GetSourceTag()
 		{
-			string result = this.session.HM().GetEnhancedKeyUsage();
+			string result = this.session.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 			return result;
 		}
 		public void SetSourceKey(string value)
 		{
 			try
 			{
-				this.session.HM().SetEnhancedKeyUsage(value);
+				this.session.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1036,44 +1036,44 @@ namespace QuadeRix
 		}
 		public string GetSourceAlias()
 		{
-			string result = this.session.HM().GetSshPublicKey();
+			string result = this.session.GetTrustedServerCertificate().GetSshPublicKey();
 			return result;
 		}
 		public string GetSourceValue()
 		{
-			string result = this.session.HM().GetSerialNumber();
+			string result = this.session.GetTrustedServerCertificate().GetSerialNumber();
 			return result;
 		}
 		public string GetSourceMeta()
 		{
-			string result = this.session.HM().GetTextData();
+			string result = this.session.GetTrustedServerCertificate().GetTextData();
 			return result;
 		}
 		public bool IsSourceEnabled()
 		{
-			bool result = this.session.HM().HasPrivateKey();
+			bool result = this.session.GetTrustedServerCertificate().HasPrivateKey();
 			return result;
 		}
 		public string GetSourceRegion()
 		{
-			string result = this.session.HM().GetKeyContainer();
+			string result = this.session.GetTrustedServerCertificate().GetKeyContainer();
 			return result;
 		}
 		public string GetSourceHeader()
 		{
-			string result = this.session.HM().GetCharData();
+			string result = this.session.GetTrustedServerCertificate().GetCharData();
 			return result;
 		}
 		public string GetSourceFooter()
 		{
-			string result = this.session.HM().GetKeyAlgorithmName();
+			string result = this.session.GetTrustedServerCertificate().GetKeyAlgorithmName();
 			return result;
 		}
 		public void SetSourceHeader(string value)
 		{
 			try
 			{
-				this.session.HM().SetKeyAlgorithm(value);
+				this.session.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1082,22 +1082,22 @@ namespace QuadeRix
 		}
 		public int GetSourceIndex()
 		{
-			int result = this.session.HM().GetVersion();
+			int result = this.session.GetTrustedServerCertificate().GetVersion();
 			return result;
 		}
 		public string GetSourceLocation()
 		{
-			string result = this.session.HM().GetFriendlyName();
+			string result = this.session.GetTrustedServerCertificate().GetFriendlyName();
 			return result;
 		}
 		public string GetSourceRoot()
 		{
-			string result = this.session.HM().GetSubjectSummary();
+			string result = this.session.GetTrustedServerCertificate().GetSubjectSummary();
 			return result;
 		}
 		public byte[] GetSourceData()
 		{
-			byte[] result = this.session.HM().GetStoreBytes();
+			byte[] result = this.session.GetTrustedServerCertificate().GetStoreBytes();
 			return result;
 		}
 		/// <summary>
@@ -1113,7 +1113,7 @@ namespace QuadeRix
 				{
 					value3 = (byte[])SinkBase.CloneObject<Array>(value, 733, 'ː');
 				}
-				this.session.HM().SetStoreData(value3);
+				this.session.GetTrustedServerCertificate().SetStoreData(value3);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1124,7 +1124,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.HM().SetStoreData(EncodingHelper.SliceBytes(value, index, length));
+				this.session.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, index, length));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1135,7 +1135,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+				this.session.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1144,14 +1144,14 @@ namespace QuadeRix
 		}
 		public string GetSourcePrefix()
 		{
-			string result = this.session.HM().GetDotNetLabelText();
+			string result = this.session.GetTrustedServerCertificate().GetDotNetLabelText();
 			return result;
 		}
 		public void SetSourcePrefix(string value)
 		{
 			try
 			{
-				this.session.HM().SetStorePath(value);
+				this.session.GetTrustedServerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1160,7 +1160,7 @@ namespace QuadeRix
 		}
 		public int GetStoreTypeIndex()
 		{
-			int result = this.session.HM().GetStoreType();
+			int result = this.session.GetTrustedServerCertificate().GetStoreType();
 			return result;
 		}
 		/// <summary>
@@ -1244,7 +1244,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.HM().SetStoreType(authMode);
+				this.session.GetTrustedServerCertificate().SetStoreType(authMode);
 			}
 			catch (ConnectionException value)
 			{
@@ -1361,7 +1361,7 @@ namespace QuadeRix
 		}
 		public string GetStorePath()
 		{
-			string result = this.session.HM().GetSubjectName();
+			string result = this.session.GetTrustedServerCertificate().GetSubjectName();
 			return result;
 		}
 		/// <summary>
@@ -1372,7 +1372,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.HM().LoadBySubject(value);
+				this.session.GetTrustedServerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1381,29 +1381,29 @@ namespace QuadeRix
 		}
 		public string GetStorePassword()
 		{
-			string result = this.session.HM().GetSubjectAltNameText();
+			string result = this.session.GetTrustedServerCertificate().GetSubjectAltNameText();
 			return result;
 		}
 		public string GetStoreKey()
 		{
-			string result = this.session.HM().GetThumbprintText();
+			string result = this.session.GetTrustedServerCertificate().GetThumbprintText();
 			return result;
 		}
 		public string GetStoreUser()
 		{
-			string result = this.session.HM().GetIssuerText();
+			string result = this.session.GetTrustedServerCertificate().GetIssuerText();
 			return result;
 		}
 		public string GetStoreSecret()
 		{
-			string result = this.session.HM().GetKeyUsageText();
+			string result = this.session.GetTrustedServerCertificate().GetKeyUsageText();
 			return result;
 		}
 		public void SetStoreSecret(string value)
 		{
 			try
 			{
-				this.session.HM().SetKeyUsageText(value);
+				this.session.GetTrustedServerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1412,14 +1412,14 @@ namespace QuadeRix
 		}
 		public int GetStoreFlags()
 		{
-			int result = this.session.HM().GetKeyUsageFlags();
+			int result = this.session.GetTrustedServerCertificate().GetKeyUsageFlags();
 			return result;
 		}
 		public void SetStoreFlags(int value)
 		{
 			try
 			{
-				this.session.HM().SetKeyUsageFlags(value);
+				this.session.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1428,18 +1428,18 @@ namespace QuadeRix
 		}
 		public string GetStoreHost()
 		{
-			string result = this.session.HM().GetPrivateKeyName();
+			string result = this.session.GetTrustedServerCertificate().GetPrivateKeyName();
 			return result;
 		}
 		/// <summary>
 		/// Installs an empty CertificateRecord through uC. This is the uC counterpart of
-		/// ResetServerTarget and does not touch the record set through Uf.
+		/// ResetServerTarget and does not touch the record set through SetTrustedServerCertificate.
 		/// </summary>
 		public void ResetStoreTarget()
 		{
 			try
 			{
-				this.session.uC(new CertificateRecord());
+				this.session.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException value)
 			{
@@ -1450,7 +1450,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.uC(new CertificateRecord(filePath));
+				this.session.SetSslClientCertificate(new CertificateRecord(filePath));
 			}
 			catch (ConnectionException value)
 			{
@@ -1466,7 +1466,7 @@ namespace QuadeRix
 				{
 					fileData2 = (byte[])SinkBase.CloneObject<Array>(fileData, 589, 'ɀ');
 				}
-				this.session.uC(new CertificateRecord(fileData2));
+				this.session.SetSslClientCertificate(new CertificateRecord(fileData2));
 			}
 			catch (ConnectionException value)
 			{
@@ -1477,7 +1477,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.uC(new CertificateRecord(certStoreType, storePath, subjectCN, signingAlg));
+				this.session.SetSslClientCertificate(new CertificateRecord(certStoreType, storePath, subjectCN, signingAlg));
 			}
 			catch (ConnectionException value)
 			{
@@ -1493,7 +1493,7 @@ namespace QuadeRix
 				{
 					hashedData2 = (byte[])SinkBase.CloneObject<Array>(hashedData, 578, 'ɏ');
 				}
-				this.session.uC(new CertificateRecord(certStoreType, storePath, subjectCN, hashedData2));
+				this.session.SetSslClientCertificate(new CertificateRecord(certStoreType, storePath, subjectCN, hashedData2));
 			}
 			catch (ConnectionException value)
 			{
@@ -1509,7 +1509,7 @@ namespace QuadeRix
 				{
 					storeData2 = (byte[])SinkBase.CloneObject<Array>(storeData, 824, '\u0335');
 				}
-				this.session.uC(new CertificateRecord(certStoreType, storeData2, subjectCN, signingAlg));
+				this.session.SetSslClientCertificate(new CertificateRecord(certStoreType, storeData2, subjectCN, signingAlg));
 			}
 			catch (ConnectionException value)
 			{
@@ -1530,7 +1530,7 @@ namespace QuadeRix
 				{
 					hashedData2 = (byte[])SinkBase.CloneObject<Array>(hashedData, 458, 'Ǉ');
 				}
-				this.session.uC(new CertificateRecord(certStoreType, storeData2, subjectCN, hashedData2));
+				this.session.SetSslClientCertificate(new CertificateRecord(certStoreType, storeData2, subjectCN, hashedData2));
 			}
 			catch (ConnectionException value)
 			{
@@ -1539,12 +1539,12 @@ namespace QuadeRix
 		}
 		public string GetKeyName()
 		{
-			string result = this.session.ug().GetValidFromText();
+			string result = this.session.GetSslClientCertificate().GetValidFromText();
 			return result;
 		}
 		public byte[] GetKeyBytes()
 		{
-			byte[] result = this.session.ug().GetExportData();
+			byte[] result = this.session.GetSslClientCertificate().GetExportData();
 			return result;
 		}
 		public void SetKeyBytes(byte[] value)
@@ -1556,7 +1556,7 @@ namespace QuadeRix
 				{
 					value3 = (byte[])SinkBase.CloneObject<Array>(value, 927, 'Β');
 				}
-				this.session.ug().LoadFromData(value3);
+				this.session.GetSslClientCertificate().LoadFromData(value3);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1567,7 +1567,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.ug().LoadFromData(EncodingHelper.SliceBytes(value, index, length));
+				this.session.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, index, length));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1578,7 +1578,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+				this.session.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1587,19 +1587,19 @@ namespace QuadeRix
 		}
 		public string GetKeyLabel()
 		{
-			string result = this.session.ug().GetValidToText();
+			string result = this.session.GetSslClientCertificate().GetValidToText();
 			return result;
 		}
 		public string GetKeyTag()
 		{
-			string result = this.session.ug().GetEnhancedKeyUsage();
+			string result = this.session.GetSslClientCertificate().GetEnhancedKeyUsage();
 			return result;
 		}
 		public void SetKeyPassphrase(string value)
 		{
 			try
 			{
-				this.session.ug().SetEnhancedKeyUsage(value);
+				this.session.GetSslClientCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1608,44 +1608,44 @@ namespace QuadeRix
 		}
 		public string GetKeyAlias()
 		{
-			string result = this.session.ug().GetSshPublicKey();
+			string result = this.session.GetSslClientCertificate().GetSshPublicKey();
 			return result;
 		}
 		public string GetKeyValue()
 		{
-			string result = this.session.ug().GetSerialNumber();
+			string result = this.session.GetSslClientCertificate().GetSerialNumber();
 			return result;
 		}
 		public string GetKeyMeta()
 		{
-			string result = this.session.ug().GetTextData();
+			string result = this.session.GetSslClientCertificate().GetTextData();
 			return result;
 		}
 		public bool IsKeyEnabled()
 		{
-			bool result = this.session.ug().HasPrivateKey();
+			bool result = this.session.GetSslClientCertificate().HasPrivateKey();
 			return result;
 		}
 		public string GetKeyRegion()
 		{
-			string result = this.session.ug().GetKeyContainer();
+			string result = this.session.GetSslClientCertificate().GetKeyContainer();
 			return result;
 		}
 		public string GetKeyHeader()
 		{
-			string result = this.session.ug().GetCharData();
+			string result = this.session.GetSslClientCertificate().GetCharData();
 			return result;
 		}
 		public string GetKeyFooter()
 		{
-			string result = this.session.ug().GetKeyAlgorithmName();
+			string result = this.session.GetSslClientCertificate().GetKeyAlgorithmName();
 			return result;
 		}
 		public void SetKeyHeader(string value)
 		{
 			try
 			{
-				this.session.ug().SetKeyAlgorithm(value);
+				this.session.GetSslClientCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1654,22 +1654,22 @@ namespace QuadeRix
 		}
 		public int GetKeyIndex()
 		{
-			int result = this.session.ug().GetVersion();
+			int result = this.session.GetSslClientCertificate().GetVersion();
 			return result;
 		}
 		public string GetKeyLocation()
 		{
-			string result = this.session.ug().GetFriendlyName();
+			string result = this.session.GetSslClientCertificate().GetFriendlyName();
 			return result;
 		}
 		public string GetKeyRoot()
 		{
-			string result = this.session.ug().GetSubjectSummary();
+			string result = this.session.GetSslClientCertificate().GetSubjectSummary();
 			return result;
 		}
 		public byte[] GetKeyData()
 		{
-			byte[] result = this.session.ug().GetStoreBytes();
+			byte[] result = this.session.GetSslClientCertificate().GetStoreBytes();
 			return result;
 		}
 		public void SetKeyData(byte[] value)
@@ -1681,7 +1681,7 @@ namespace QuadeRix
 				{
 					value3 = (byte[])SinkBase.CloneObject<Array>(value, 896, '\u038D');
 				}
-				this.session.ug().SetStoreData(value3);
+				this.session.GetSslClientCertificate().SetStoreData(value3);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1692,7 +1692,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.ug().SetStoreData(EncodingHelper.SliceBytes(value, index, length));
+				this.session.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, index, length));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1703,7 +1703,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+				this.session.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException value2)
 			{
@@ -1712,14 +1712,14 @@ namespace QuadeRix
 		}
 		public string GetKeyPrefix()
 		{
-			string result = this.session.ug().GetDotNetLabelText();
+			string result = this.session.GetSslClientCertificate().GetDotNetLabelText();
 			return result;
 		}
 		public void SetKeyPrefix(string value)
 		{
 			try
 			{
-				this.session.ug().SetStorePath(value);
+				this.session.GetSslClientCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1728,7 +1728,7 @@ namespace QuadeRix
 		}
 		public int GetKeyTypeIndex()
 		{
-			int result = this.session.ug().GetStoreType();
+			int result = this.session.GetSslClientCertificate().GetStoreType();
 			return result;
 		}
 		public string GetKeyType()
@@ -1808,7 +1808,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.ug().SetStoreType(authMode);
+				this.session.GetSslClientCertificate().SetStoreType(authMode);
 			}
 			catch (ConnectionException value)
 			{
@@ -1816,7 +1816,7 @@ namespace QuadeRix
 			}
 		}
 		/// <summary>
-		/// Same matching as SetStoreTypeName, but the result goes to the ug() certificate object
+		/// Same matching as SetStoreTypeName, but the result goes to the GetSslClientCertificate() certificate object
 		/// and the table lives in LookupTable111.
 		/// </summary>
 		public void SetKeyTypeName(string authMode)
@@ -1924,14 +1924,14 @@ namespace QuadeRix
 		}
 		public string GetVaultPath()
 		{
-			string result = this.session.ug().GetSubjectName();
+			string result = this.session.GetSslClientCertificate().GetSubjectName();
 			return result;
 		}
 		public void SetVaultPath(string value)
 		{
 			try
 			{
-				this.session.ug().LoadBySubject(value);
+				this.session.GetSslClientCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1940,29 +1940,29 @@ namespace QuadeRix
 		}
 		public string GetVaultPassword()
 		{
-			string result = this.session.ug().GetSubjectAltNameText();
+			string result = this.session.GetSslClientCertificate().GetSubjectAltNameText();
 			return result;
 		}
 		public string GetVaultAlias()
 		{
-			string result = this.session.ug().GetThumbprintText();
+			string result = this.session.GetSslClientCertificate().GetThumbprintText();
 			return result;
 		}
 		public string GetVaultUser()
 		{
-			string result = this.session.ug().GetIssuerText();
+			string result = this.session.GetSslClientCertificate().GetIssuerText();
 			return result;
 		}
 		public string GetVaultSecret()
 		{
-			string result = this.session.ug().GetKeyUsageText();
+			string result = this.session.GetSslClientCertificate().GetKeyUsageText();
 			return result;
 		}
 		public void SetVaultSecret(string value)
 		{
 			try
 			{
-				this.session.ug().SetKeyUsageText(value);
+				this.session.GetSslClientCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1971,14 +1971,14 @@ namespace QuadeRix
 		}
 		public int GetVaultFlags()
 		{
-			int result = this.session.ug().GetKeyUsageFlags();
+			int result = this.session.GetSslClientCertificate().GetKeyUsageFlags();
 			return result;
 		}
 		public void SetVaultFlags(int value)
 		{
 			try
 			{
-				this.session.ug().SetKeyUsageFlags(value);
+				this.session.GetSslClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -1987,17 +1987,17 @@ namespace QuadeRix
 		}
 		public string GetVaultHost()
 		{
-			string result = this.session.ug().GetPrivateKeyName();
+			string result = this.session.GetSslClientCertificate().GetPrivateKeyName();
 			return result;
 		}
 		public string GetVaultName()
 		{
-			string result = this.session.Hw().GetValidFromText();
+			string result = this.session.GetPeerCertificate().GetValidFromText();
 			return result;
 		}
 		public byte[] GetVaultBytes()
 		{
-			byte[] result = this.session.Hw().GetExportData();
+			byte[] result = this.session.GetPeerCertificate().GetExportData();
 			return result;
 		}
 		public void SetVaultBytes(byte[] value)
@@ -2009,7 +2009,7 @@ namespace QuadeRix
 				{
 					value3 = (byte[])SinkBase.CloneObject<Array>(value, 683, 'ʦ');
 				}
-				this.session.Hw().LoadFromData(value3);
+				this.session.GetPeerCertificate().LoadFromData(value3);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2020,7 +2020,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Hw().LoadFromData(EncodingHelper.SliceBytes(value, index, length));
+				this.session.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, index, length));
 			}
 			catch (ConnectionException value2)
 			{
@@ -2031,7 +2031,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+				this.session.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException value2)
 			{
@@ -2040,19 +2040,19 @@ namespace QuadeRix
 		}
 		public string GetVaultLabel()
 		{
-			string result = this.session.Hw().GetValidToText();
+			string result = this.session.GetPeerCertificate().GetValidToText();
 			return result;
 		}
 		public string GetVaultTag()
 		{
-			string result = this.session.Hw().GetEnhancedKeyUsage();
+			string result = this.session.GetPeerCertificate().GetEnhancedKeyUsage();
 			return result;
 		}
 		public void SetVaultKey(string value)
 		{
 			try
 			{
-				this.session.Hw().SetEnhancedKeyUsage(value);
+				this.session.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2061,44 +2061,44 @@ namespace QuadeRix
 		}
 		public string GetVaultSubject()
 		{
-			string result = this.session.Hw().GetSshPublicKey();
+			string result = this.session.GetPeerCertificate().GetSshPublicKey();
 			return result;
 		}
 		public string GetVaultValue()
 		{
-			string result = this.session.Hw().GetSerialNumber();
+			string result = this.session.GetPeerCertificate().GetSerialNumber();
 			return result;
 		}
 		public string GetVaultMeta()
 		{
-			string result = this.session.Hw().GetTextData();
+			string result = this.session.GetPeerCertificate().GetTextData();
 			return result;
 		}
 		public bool IsVaultEnabled()
 		{
-			bool result = this.session.Hw().HasPrivateKey();
+			bool result = this.session.GetPeerCertificate().HasPrivateKey();
 			return result;
 		}
 		public string GetVaultRegion()
 		{
-			string result = this.session.Hw().GetKeyContainer();
+			string result = this.session.GetPeerCertificate().GetKeyContainer();
 			return result;
 		}
 		public string GetVaultHeader()
 		{
-			string result = this.session.Hw().GetCharData();
+			string result = this.session.GetPeerCertificate().GetCharData();
 			return result;
 		}
 		public string GetVaultFooter()
 		{
-			string result = this.session.Hw().GetKeyAlgorithmName();
+			string result = this.session.GetPeerCertificate().GetKeyAlgorithmName();
 			return result;
 		}
 		public void SetVaultHeaderText(string value)
 		{
 			try
 			{
-				this.session.Hw().SetKeyAlgorithm(value);
+				this.session.GetPeerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2107,22 +2107,22 @@ namespace QuadeRix
 		}
 		public int GetVaultIndex()
 		{
-			int result = this.session.Hw().GetVersion();
+			int result = this.session.GetPeerCertificate().GetVersion();
 			return result;
 		}
 		public string GetVaultLocation()
 		{
-			string result = this.session.Hw().GetFriendlyName();
+			string result = this.session.GetPeerCertificate().GetFriendlyName();
 			return result;
 		}
 		public string GetVaultRoot()
 		{
-			string result = this.session.Hw().GetSubjectSummary();
+			string result = this.session.GetPeerCertificate().GetSubjectSummary();
 			return result;
 		}
 		public byte[] GetVaultData()
 		{
-			byte[] result = this.session.Hw().GetStoreBytes();
+			byte[] result = this.session.GetPeerCertificate().GetStoreBytes();
 			return result;
 		}
 		public void SetVaultDataBytes(byte[] value)
@@ -2134,7 +2134,7 @@ namespace QuadeRix
 				{
 					value3 = (byte[])SinkBase.CloneObject<Array>(value, 192, 'Í');
 				}
-				this.session.Hw().SetStoreData(value3);
+				this.session.GetPeerCertificate().SetStoreData(value3);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2145,7 +2145,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Hw().SetStoreData(EncodingHelper.SliceBytes(value, index, length));
+				this.session.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, index, length));
 			}
 			catch (ConnectionException value2)
 			{
@@ -2156,7 +2156,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+				this.session.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException value2)
 			{
@@ -2165,14 +2165,14 @@ namespace QuadeRix
 		}
 		public string GetVaultPrefix()
 		{
-			string result = this.session.Hw().GetDotNetLabelText();
+			string result = this.session.GetPeerCertificate().GetDotNetLabelText();
 			return result;
 		}
 		public void SetVaultPrefix(string value)
 		{
 			try
 			{
-				this.session.Hw().SetStorePath(value);
+				this.session.GetPeerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2181,7 +2181,7 @@ namespace QuadeRix
 		}
 		public int GetVaultTypeIndex()
 		{
-			int result = this.session.Hw().GetStoreType();
+			int result = this.session.GetPeerCertificate().GetStoreType();
 			return result;
 		}
 		public string GetVaultType()
@@ -2261,7 +2261,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Hw().SetStoreType(authMode);
+				this.session.GetPeerCertificate().SetStoreType(authMode);
 			}
 			catch (ConnectionException value)
 			{
@@ -2269,7 +2269,7 @@ namespace QuadeRix
 			}
 		}
 		/// <summary>
-		/// Same matching as SetStoreTypeName, but for the Hw() certificate object, with its table
+		/// Same matching as SetStoreTypeName, but for the GetPeerCertificate() certificate object, with its table
 		/// in LookupTable112.
 		/// </summary>
 		public void SetVaultTypeName(string authMode)
@@ -2377,14 +2377,14 @@ namespace QuadeRix
 		}
 		public string GetBackupPath()
 		{
-			string result = this.session.Hw().GetSubjectName();
+			string result = this.session.GetPeerCertificate().GetSubjectName();
 			return result;
 		}
 		public void SetBackupPath(string value)
 		{
 			try
 			{
-				this.session.Hw().LoadBySubject(value);
+				this.session.GetPeerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2393,29 +2393,29 @@ namespace QuadeRix
 		}
 		public string GetBackupPassword()
 		{
-			string result = this.session.Hw().GetSubjectAltNameText();
+			string result = this.session.GetPeerCertificate().GetSubjectAltNameText();
 			return result;
 		}
 		public string GetBackupAlias()
 		{
-			string result = this.session.Hw().GetThumbprintText();
+			string result = this.session.GetPeerCertificate().GetThumbprintText();
 			return result;
 		}
 		public string GetBackupUser()
 		{
-			string result = this.session.Hw().GetIssuerText();
+			string result = this.session.GetPeerCertificate().GetIssuerText();
 			return result;
 		}
 		public string GetBackupSecret()
 		{
-			string result = this.session.Hw().GetKeyUsageText();
+			string result = this.session.GetPeerCertificate().GetKeyUsageText();
 			return result;
 		}
 		public void SetBackupSecret(string value)
 		{
 			try
 			{
-				this.session.Hw().SetKeyUsageText(value);
+				this.session.GetPeerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2424,14 +2424,14 @@ namespace QuadeRix
 		}
 		public int GetBackupFlags()
 		{
-			int result = this.session.Hw().GetKeyUsageFlags();
+			int result = this.session.GetPeerCertificate().GetKeyUsageFlags();
 			return result;
 		}
 		public void SetBackupFlags(int value)
 		{
 			try
 			{
-				this.session.Hw().SetKeyUsageFlags(value);
+				this.session.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException value2)
 			{
@@ -2440,12 +2440,12 @@ namespace QuadeRix
 		}
 		public string GetBackupHost()
 		{
-			string result = this.session.Hw().GetPrivateKeyName();
+			string result = this.session.GetPeerCertificate().GetPrivateKeyName();
 			return result;
 		}
 		public int GetPolicyIndex()
 		{
-			int result = this.session.HN();
+			int result = this.session.GetStartMode();
 			return result;
 		}
 		/// <summary>

@@ -249,7 +249,7 @@ namespace QuadeRix
 
 		public bool IsSecure()
 		{
-			bool result = this.connection.TH();
+			bool result = this.connection.IsSessionConnected();
 			return result;
 		}
 
@@ -473,7 +473,7 @@ namespace QuadeRix
 
 		public bool IsProxyEnabled()
 		{
-			bool result = this.connection.HK().GetFrameworkLabel();
+			bool result = this.connection.GetFirewallConfig().GetFrameworkLabel();
 			return result;
 		}
 
@@ -481,7 +481,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.HK().SetAutoDetect(a);
+				this.connection.GetFirewallConfig().SetAutoDetect(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -492,7 +492,7 @@ namespace QuadeRix
 
 		public int GetProxyType()
 		{
-			int result = this.connection.HK().GetFirewallType();
+			int result = this.connection.GetFirewallConfig().GetFirewallType();
 			return result;
 		}
 
@@ -542,7 +542,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.HK().SetFirewallType(a);
+				this.connection.GetFirewallConfig().SetFirewallType(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -596,7 +596,7 @@ namespace QuadeRix
 
 		public string GetProxyHost()
 		{
-			object obj = this.connection.HK().GetHost();
+			object obj = this.connection.GetFirewallConfig().GetHost();
 			return obj as string;
 		}
 
@@ -604,7 +604,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.HK().SetHost(a);
+				this.connection.GetFirewallConfig().SetHost(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -615,7 +615,7 @@ namespace QuadeRix
 
 		public string GetProxyUser()
 		{
-			object obj = this.connection.HK().GetPassword();
+			object obj = this.connection.GetFirewallConfig().GetPassword();
 			return obj as string;
 		}
 
@@ -623,7 +623,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.HK().SetPassword(a);
+				this.connection.GetFirewallConfig().SetPassword(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -634,7 +634,7 @@ namespace QuadeRix
 
 		public int GetProxyPort()
 		{
-			int result = this.connection.HK().GetPort();
+			int result = this.connection.GetFirewallConfig().GetPort();
 			return result;
 		}
 
@@ -642,7 +642,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.HK().SetPort(a);
+				this.connection.GetFirewallConfig().SetPort(a);
 			}
 			catch (ConnectionException ex)
 			{
@@ -653,7 +653,7 @@ namespace QuadeRix
 
 		public string GetProxyPassword()
 		{
-			object obj = this.connection.HK().GetUser();
+			object obj = this.connection.GetFirewallConfig().GetUser();
 			return obj as string;
 		}
 
@@ -661,7 +661,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.connection.HK().SetUser(a);
+				this.connection.GetFirewallConfig().SetUser(a);
 			}
 			catch (ConnectionException ex)
 			{

@@ -120,14 +120,14 @@ namespace QuadeRix
 
         public bool GetProxyEnabled()
         {
-            return this.context.Context.HK().GetFrameworkLabel();
+            return this.context.Context.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetProxyEnabled(System.Boolean value)
         {
             try
             {
-                this.context.Context.HK().SetAutoDetect(value);
+                this.context.Context.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException e)
             {
@@ -137,7 +137,7 @@ namespace QuadeRix
 
         public int GetProxyType()
         {
-            return this.context.Context.HK().GetFirewallType();
+            return this.context.Context.GetFirewallConfig().GetFirewallType();
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.HK().SetFirewallType(value);
+                this.context.Context.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException e)
             {
@@ -240,14 +240,14 @@ namespace QuadeRix
 
         public string GetProxyHost()
         {
-            return this.context.Context.HK().GetHost();
+            return this.context.Context.GetFirewallConfig().GetHost();
         }
 
         public void SetProxyHost(string value)
         {
             try
             {
-                this.context.Context.HK().SetHost(value);
+                this.context.Context.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException e)
             {
@@ -262,14 +262,14 @@ namespace QuadeRix
         /// </summary>
         public string GetProxyUser()
         {
-            return this.context.Context.HK().GetPassword();
+            return this.context.Context.GetFirewallConfig().GetPassword();
         }
 
         public void SetProxyUser(string value)
         {
             try
             {
-                this.context.Context.HK().SetPassword(value);
+                this.context.Context.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException e)
             {
@@ -279,14 +279,14 @@ namespace QuadeRix
 
         public int GetProxyPort()
         {
-            return this.context.Context.HK().GetPort();
+            return this.context.Context.GetFirewallConfig().GetPort();
         }
 
         public void SetProxyPort(int value)
         {
             try
             {
-                this.context.Context.HK().SetPort(value);
+                this.context.Context.GetFirewallConfig().SetPort(value);
             }
             catch (ConnectionException e)
             {
@@ -296,14 +296,14 @@ namespace QuadeRix
 
         public string GetProxyPassword()
         {
-            return this.context.Context.HK().GetUser();
+            return this.context.Context.GetFirewallConfig().GetUser();
         }
 
         public void SetProxyPassword(string value)
         {
             try
             {
-                this.context.Context.HK().SetUser(value);
+                this.context.Context.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException e)
             {
@@ -725,7 +725,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Uf(new CertificateRecord());
+                this.context.Context.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException e)
             {
@@ -737,7 +737,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Uf(new CertificateRecord(MessageText));
+                this.context.Context.SetTrustedServerCertificate(new CertificateRecord(MessageText));
             }
             catch (ConnectionException e)
             {
@@ -753,7 +753,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Uf(new CertificateRecord((MessageData == null) ? null : ((byte[])(MessageData.Clone()))));
+                this.context.Context.SetTrustedServerCertificate(new CertificateRecord((MessageData == null) ? null : ((byte[])(MessageData.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -769,7 +769,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Uf(new CertificateRecord(_part, _filename, _subject, _bookmark));
+                this.context.Context.SetTrustedServerCertificate(new CertificateRecord(_part, _filename, _subject, _bookmark));
             }
             catch (ConnectionException e)
             {
@@ -781,7 +781,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Uf(new CertificateRecord(_part, _filename, _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
+                this.context.Context.SetTrustedServerCertificate(new CertificateRecord(_part, _filename, _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -793,7 +793,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Uf(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, _bookmark));
+                this.context.Context.SetTrustedServerCertificate(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, _bookmark));
             }
             catch (ConnectionException e)
             {
@@ -805,7 +805,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Uf(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
+                this.context.Context.SetTrustedServerCertificate(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -815,12 +815,12 @@ namespace QuadeRix
 
         public string GetSslCertName()
         {
-            return this.context.Context.HM().GetValidFromText();
+            return this.context.Context.GetTrustedServerCertificate().GetValidFromText();
         }
 
         public byte[] GetSslCertData()
         {
-            return ((byte[])(this.context.Context.HM().GetExportData()));
+            return ((byte[])(this.context.Context.GetTrustedServerCertificate().GetExportData()));
         }
 
         /// <summary>
@@ -831,7 +831,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.HM().LoadFromData(((value == null) ? null : ((byte[])(value.Clone()))));
+                this.context.Context.GetTrustedServerCertificate().LoadFromData(((value == null) ? null : ((byte[])(value.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -847,7 +847,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.HM().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+                this.context.Context.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
             }
             catch (ConnectionException e)
             {
@@ -863,7 +863,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.context.Context.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e)
             {
@@ -873,19 +873,19 @@ namespace QuadeRix
 
         public string GetSslCertStore()
         {
-            return this.context.Context.HM().GetValidToText();
+            return this.context.Context.GetTrustedServerCertificate().GetValidToText();
         }
 
         public string GetSslCertFile()
         {
-            return this.context.Context.HM().GetEnhancedKeyUsage();
+            return this.context.Context.GetTrustedServerCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetSslCertFile(string value)
         {
             try
             {
-                this.context.Context.HM().SetEnhancedKeyUsage(value);
+                this.context.Context.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException e)
             {
@@ -895,44 +895,44 @@ namespace QuadeRix
 
         public string GetSslCertKey()
         {
-            return this.context.Context.HM().GetSshPublicKey();
+            return this.context.Context.GetTrustedServerCertificate().GetSshPublicKey();
         }
 
         public string GetSslCertAlias()
         {
-            return this.context.Context.HM().GetSerialNumber();
+            return this.context.Context.GetTrustedServerCertificate().GetSerialNumber();
         }
 
         public string GetSslCertSerial()
         {
-            return this.context.Context.HM().GetTextData();
+            return this.context.Context.GetTrustedServerCertificate().GetTextData();
         }
 
         public bool GetSslCertUseCache()
         {
-            return this.context.Context.HM().HasPrivateKey();
+            return this.context.Context.GetTrustedServerCertificate().HasPrivateKey();
         }
 
         public string GetSslCertThumbprint()
         {
-            return this.context.Context.HM().GetKeyContainer();
+            return this.context.Context.GetTrustedServerCertificate().GetKeyContainer();
         }
 
         public string GetSslCertIssuer()
         {
-            return this.context.Context.HM().GetCharData();
+            return this.context.Context.GetTrustedServerCertificate().GetCharData();
         }
 
         public string GetSslCertSubjectAlt()
         {
-            return this.context.Context.HM().GetKeyAlgorithmName();
+            return this.context.Context.GetTrustedServerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetSslCertThumbprint(string value)
         {
             try
             {
-                this.context.Context.HM().SetKeyAlgorithm(value);
+                this.context.Context.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException e)
             {
@@ -942,29 +942,29 @@ namespace QuadeRix
 
         public int GetSslCertStoreValue()
         {
-            return this.context.Context.HM().GetVersion();
+            return this.context.Context.GetTrustedServerCertificate().GetVersion();
         }
 
         public string GetSslCertPath()
         {
-            return this.context.Context.HM().GetFriendlyName();
+            return this.context.Context.GetTrustedServerCertificate().GetFriendlyName();
         }
 
         public string GetSslCertPassword()
         {
-            return this.context.Context.HM().GetSubjectSummary();
+            return this.context.Context.GetTrustedServerCertificate().GetSubjectSummary();
         }
 
         public byte[] GetSslCertBytes()
         {
-            return ((byte[])(this.context.Context.HM().GetStoreBytes()));
+            return ((byte[])(this.context.Context.GetTrustedServerCertificate().GetStoreBytes()));
         }
 
         public void SetSslCertBytes(System.Byte[] value)
         {
             try
             {
-                this.context.Context.HM().SetStoreData(((value == null) ? null : ((byte[])(value.Clone()))));
+                this.context.Context.GetTrustedServerCertificate().SetStoreData(((value == null) ? null : ((byte[])(value.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -976,7 +976,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.HM().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+                this.context.Context.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
             }
             catch (ConnectionException e)
             {
@@ -988,7 +988,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.context.Context.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e)
             {
@@ -998,14 +998,14 @@ namespace QuadeRix
 
         public string GetSslCertSubject()
         {
-            return this.context.Context.HM().GetDotNetLabelText();
+            return this.context.Context.GetTrustedServerCertificate().GetDotNetLabelText();
         }
 
         public void SetSslCertSubject(string value)
         {
             try
             {
-                this.context.Context.HM().SetStorePath(value);
+                this.context.Context.GetTrustedServerCertificate().SetStorePath(value);
             }
             catch (ConnectionException e)
             {
@@ -1015,7 +1015,7 @@ namespace QuadeRix
 
         public int GetSslCertStoreType()
         {
-            return this.context.Context.HM().GetStoreType();
+            return this.context.Context.GetTrustedServerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -1082,7 +1082,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.HM().SetStoreType(value);
+                this.context.Context.GetTrustedServerCertificate().SetStoreType(value);
             }
             catch (ConnectionException e)
             {
@@ -1238,14 +1238,14 @@ namespace QuadeRix
 
         public string GetSslCertIdentity()
         {
-            return this.context.Context.HM().GetSubjectName();
+            return this.context.Context.GetTrustedServerCertificate().GetSubjectName();
         }
 
         public void SetSslCertIdentity(string value)
         {
             try
             {
-                this.context.Context.HM().LoadBySubject(value);
+                this.context.Context.GetTrustedServerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException e)
             {
@@ -1255,29 +1255,29 @@ namespace QuadeRix
 
         public string GetSslCertDomain()
         {
-            return this.context.Context.HM().GetSubjectAltNameText();
+            return this.context.Context.GetTrustedServerCertificate().GetSubjectAltNameText();
         }
 
         public string GetSslCertHost()
         {
-            return this.context.Context.HM().GetThumbprintText();
+            return this.context.Context.GetTrustedServerCertificate().GetThumbprintText();
         }
 
         public string GetSslCertRealm()
         {
-            return this.context.Context.HM().GetIssuerText();
+            return this.context.Context.GetTrustedServerCertificate().GetIssuerText();
         }
 
         public string GetSslCertOwner()
         {
-            return this.context.Context.HM().GetKeyUsageText();
+            return this.context.Context.GetTrustedServerCertificate().GetKeyUsageText();
         }
 
         public void SetSslCertOwner(string value)
         {
             try
             {
-                this.context.Context.HM().SetKeyUsageText(value);
+                this.context.Context.GetTrustedServerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException e)
             {
@@ -1287,14 +1287,14 @@ namespace QuadeRix
 
         public int GetSslCertFlags()
         {
-            return this.context.Context.HM().GetKeyUsageFlags();
+            return this.context.Context.GetTrustedServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetSslCertFlags(int value)
         {
             try
             {
-                this.context.Context.HM().SetKeyUsageFlags(value);
+                this.context.Context.GetTrustedServerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException e)
             {
@@ -1304,18 +1304,18 @@ namespace QuadeRix
 
         public string GetSslCertLabel()
         {
-            return this.context.Context.HM().GetPrivateKeyName();
+            return this.context.Context.GetTrustedServerCertificate().GetPrivateKeyName();
         }
 
         /// <summary>
         /// Same pattern as the Set*Certificate family above, but the record is passed to uC instead
-        /// of Uf.
+        /// of SetTrustedServerCertificate.
         /// </summary>
         public void ResetClientCertificate()
         {
             try
             {
-                this.context.Context.uC(new CertificateRecord());
+                this.context.Context.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException e)
             {
@@ -1327,7 +1327,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.uC(new CertificateRecord(MessageText));
+                this.context.Context.SetSslClientCertificate(new CertificateRecord(MessageText));
             }
             catch (ConnectionException e)
             {
@@ -1339,7 +1339,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.uC(new CertificateRecord((MessageData == null) ? null : ((byte[])(MessageData.Clone()))));
+                this.context.Context.SetSslClientCertificate(new CertificateRecord((MessageData == null) ? null : ((byte[])(MessageData.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -1351,7 +1351,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.uC(new CertificateRecord(_part, _filename, _subject, _bookmark));
+                this.context.Context.SetSslClientCertificate(new CertificateRecord(_part, _filename, _subject, _bookmark));
             }
             catch (ConnectionException e)
             {
@@ -1363,7 +1363,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.uC(new CertificateRecord(_part, _filename, _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
+                this.context.Context.SetSslClientCertificate(new CertificateRecord(_part, _filename, _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -1375,7 +1375,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.uC(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, _bookmark));
+                this.context.Context.SetSslClientCertificate(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, _bookmark));
             }
             catch (ConnectionException e)
             {
@@ -1387,7 +1387,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.uC(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
+                this.context.Context.SetSslClientCertificate(new CertificateRecord(_part, (_filename == null) ? null : ((byte[])(_filename.Clone())), _subject, (_bookmark == null) ? null : ((byte[])(_bookmark.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -1397,23 +1397,23 @@ namespace QuadeRix
 
         /// <summary>
         /// The signing certificate members mirror the SslCert members one for one, but read from
-        /// ug() instead of HM().
+        /// GetSslClientCertificate() instead of GetTrustedServerCertificate().
         /// </summary>
         public string GetSigningCertName()
         {
-            return this.context.Context.ug().GetValidFromText();
+            return this.context.Context.GetSslClientCertificate().GetValidFromText();
         }
 
         public byte[] GetSigningCertData()
         {
-            return ((byte[])(this.context.Context.ug().GetExportData()));
+            return ((byte[])(this.context.Context.GetSslClientCertificate().GetExportData()));
         }
 
         public void SetSigningCertData(System.Byte[] value)
         {
             try
             {
-                this.context.Context.ug().LoadFromData(((value == null) ? null : ((byte[])(value.Clone()))));
+                this.context.Context.GetSslClientCertificate().LoadFromData(((value == null) ? null : ((byte[])(value.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -1425,7 +1425,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.ug().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+                this.context.Context.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
             }
             catch (ConnectionException e)
             {
@@ -1437,7 +1437,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.context.Context.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e)
             {
@@ -1447,19 +1447,19 @@ namespace QuadeRix
 
         public string GetSigningCertStore()
         {
-            return this.context.Context.ug().GetValidToText();
+            return this.context.Context.GetSslClientCertificate().GetValidToText();
         }
 
         public string GetSigningCertFile()
         {
-            return this.context.Context.ug().GetEnhancedKeyUsage();
+            return this.context.Context.GetSslClientCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetSigningCertFile(string value)
         {
             try
             {
-                this.context.Context.ug().SetEnhancedKeyUsage(value);
+                this.context.Context.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException e)
             {
@@ -1469,44 +1469,44 @@ namespace QuadeRix
 
         public string GetSigningCertKey()
         {
-            return this.context.Context.ug().GetSshPublicKey();
+            return this.context.Context.GetSslClientCertificate().GetSshPublicKey();
         }
 
         public string GetSigningCertAlias()
         {
-            return this.context.Context.ug().GetSerialNumber();
+            return this.context.Context.GetSslClientCertificate().GetSerialNumber();
         }
 
         public string GetSigningCertSerial()
         {
-            return this.context.Context.ug().GetTextData();
+            return this.context.Context.GetSslClientCertificate().GetTextData();
         }
 
         public bool GetSigningCertUseCache()
         {
-            return this.context.Context.ug().HasPrivateKey();
+            return this.context.Context.GetSslClientCertificate().HasPrivateKey();
         }
 
         public string GetSigningCertThumbprint()
         {
-            return this.context.Context.ug().GetKeyContainer();
+            return this.context.Context.GetSslClientCertificate().GetKeyContainer();
         }
 
         public string GetSigningCertIssuer()
         {
-            return this.context.Context.ug().GetCharData();
+            return this.context.Context.GetSslClientCertificate().GetCharData();
         }
 
         public string GetSigningCertSubjectAlt()
         {
-            return this.context.Context.ug().GetKeyAlgorithmName();
+            return this.context.Context.GetSslClientCertificate().GetKeyAlgorithmName();
         }
 
         public void SetSigningCertThumbprint(string value)
         {
             try
             {
-                this.context.Context.ug().SetKeyAlgorithm(value);
+                this.context.Context.GetSslClientCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException e)
             {
@@ -1516,29 +1516,29 @@ namespace QuadeRix
 
         public int GetSigningCertStoreValue()
         {
-            return this.context.Context.ug().GetVersion();
+            return this.context.Context.GetSslClientCertificate().GetVersion();
         }
 
         public string GetSigningCertPath()
         {
-            return this.context.Context.ug().GetFriendlyName();
+            return this.context.Context.GetSslClientCertificate().GetFriendlyName();
         }
 
         public string GetSigningCertPassword()
         {
-            return this.context.Context.ug().GetSubjectSummary();
+            return this.context.Context.GetSslClientCertificate().GetSubjectSummary();
         }
 
         public byte[] GetSigningCertBytes()
         {
-            return ((byte[])(this.context.Context.ug().GetStoreBytes()));
+            return ((byte[])(this.context.Context.GetSslClientCertificate().GetStoreBytes()));
         }
 
         public void SetSigningCertBytes(System.Byte[] value)
         {
             try
             {
-                this.context.Context.ug().SetStoreData(((value == null) ? null : ((byte[])(value.Clone()))));
+                this.context.Context.GetSslClientCertificate().SetStoreData(((value == null) ? null : ((byte[])(value.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -1550,7 +1550,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.ug().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+                this.context.Context.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
             }
             catch (ConnectionException e)
             {
@@ -1562,7 +1562,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.context.Context.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e)
             {
@@ -1572,14 +1572,14 @@ namespace QuadeRix
 
         public string GetSigningCertSubject()
         {
-            return this.context.Context.ug().GetDotNetLabelText();
+            return this.context.Context.GetSslClientCertificate().GetDotNetLabelText();
         }
 
         public void SetSigningCertSubject(string value)
         {
             try
             {
-                this.context.Context.ug().SetStorePath(value);
+                this.context.Context.GetSslClientCertificate().SetStorePath(value);
             }
             catch (ConnectionException e)
             {
@@ -1589,7 +1589,7 @@ namespace QuadeRix
 
         public int GetSigningCertStoreType()
         {
-            return this.context.Context.ug().GetStoreType();
+            return this.context.Context.GetSslClientCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -1653,7 +1653,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.ug().SetStoreType(value);
+                this.context.Context.GetSslClientCertificate().SetStoreType(value);
             }
             catch (ConnectionException e)
             {
@@ -1809,14 +1809,14 @@ namespace QuadeRix
 
         public string GetSigningCertIdentity()
         {
-            return this.context.Context.ug().GetSubjectName();
+            return this.context.Context.GetSslClientCertificate().GetSubjectName();
         }
 
         public void SetSigningCertIdentity(string value)
         {
             try
             {
-                this.context.Context.ug().LoadBySubject(value);
+                this.context.Context.GetSslClientCertificate().LoadBySubject(value);
             }
             catch (ConnectionException e)
             {
@@ -1826,29 +1826,29 @@ namespace QuadeRix
 
         public string GetSigningCertDomain()
         {
-            return this.context.Context.ug().GetSubjectAltNameText();
+            return this.context.Context.GetSslClientCertificate().GetSubjectAltNameText();
         }
 
         public string GetSigningCertHost()
         {
-            return this.context.Context.ug().GetThumbprintText();
+            return this.context.Context.GetSslClientCertificate().GetThumbprintText();
         }
 
         public string GetSigningCertRealm()
         {
-            return this.context.Context.ug().GetIssuerText();
+            return this.context.Context.GetSslClientCertificate().GetIssuerText();
         }
 
         public string GetSigningCertOwner()
         {
-            return this.context.Context.ug().GetKeyUsageText();
+            return this.context.Context.GetSslClientCertificate().GetKeyUsageText();
         }
 
         public void SetSigningCertOwner(string value)
         {
             try
             {
-                this.context.Context.ug().SetKeyUsageText(value);
+                this.context.Context.GetSslClientCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException e)
             {
@@ -1858,14 +1858,14 @@ namespace QuadeRix
 
         public int GetSigningCertFlags()
         {
-            return this.context.Context.ug().GetKeyUsageFlags();
+            return this.context.Context.GetSslClientCertificate().GetKeyUsageFlags();
         }
 
         public void SetSigningCertFlags(int value)
         {
             try
             {
-                this.context.Context.ug().SetKeyUsageFlags(value);
+                this.context.Context.GetSslClientCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException e)
             {
@@ -1875,27 +1875,27 @@ namespace QuadeRix
 
         public string GetSigningCertLabel()
         {
-            return this.context.Context.ug().GetPrivateKeyName();
+            return this.context.Context.GetSslClientCertificate().GetPrivateKeyName();
         }
 
         /// <summary>
-        /// The server certificate members mirror the SslCert members but use Hw().
+        /// The server certificate members mirror the SslCert members but use GetPeerCertificate().
         /// </summary>
         public string GetServerCertName()
         {
-            return this.context.Context.Hw().GetValidFromText();
+            return this.context.Context.GetPeerCertificate().GetValidFromText();
         }
 
         public byte[] GetServerCertData()
         {
-            return ((byte[])(this.context.Context.Hw().GetExportData()));
+            return ((byte[])(this.context.Context.GetPeerCertificate().GetExportData()));
         }
 
         public void SetServerCertData(System.Byte[] value)
         {
             try
             {
-                this.context.Context.Hw().LoadFromData(((value == null) ? null : ((byte[])(value.Clone()))));
+                this.context.Context.GetPeerCertificate().LoadFromData(((value == null) ? null : ((byte[])(value.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -1907,7 +1907,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Hw().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+                this.context.Context.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
             }
             catch (ConnectionException e)
             {
@@ -1919,7 +1919,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.context.Context.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e)
             {
@@ -1929,19 +1929,19 @@ namespace QuadeRix
 
         public string GetServerCertStore()
         {
-            return this.context.Context.Hw().GetValidToText();
+            return this.context.Context.GetPeerCertificate().GetValidToText();
         }
 
         public string GetServerCertFile()
         {
-            return this.context.Context.Hw().GetEnhancedKeyUsage();
+            return this.context.Context.GetPeerCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetServerCertFile(string value)
         {
             try
             {
-                this.context.Context.Hw().SetEnhancedKeyUsage(value);
+                this.context.Context.GetPeerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException e)
             {
@@ -1951,37 +1951,37 @@ namespace QuadeRix
 
         public string GetServerCertKey()
         {
-            return this.context.Context.Hw().GetSshPublicKey();
+            return this.context.Context.GetPeerCertificate().GetSshPublicKey();
         }
 
         public string GetServerCertAlias()
         {
-            return this.context.Context.Hw().GetSerialNumber();
+            return this.context.Context.GetPeerCertificate().GetSerialNumber();
         }
 
         public string GetServerCertSerial()
         {
-            return this.context.Context.Hw().GetTextData();
+            return this.context.Context.GetPeerCertificate().GetTextData();
         }
 
         public bool GetServerCertUseCache()
         {
-            return this.context.Context.Hw().HasPrivateKey();
+            return this.context.Context.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetServerCertThumbprint()
         {
-            return this.context.Context.Hw().GetKeyContainer();
+            return this.context.Context.GetPeerCertificate().GetKeyContainer();
         }
 
         public string GetServerCertIssuer()
         {
-            return this.context.Context.Hw().GetCharData();
+            return this.context.Context.GetPeerCertificate().GetCharData();
         }
 
         public string GetServerCertSubjectAlt()
         {
-            return this.context.Context.Hw().GetKeyAlgorithmName();
+            return this.context.Context.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
         /// <summary>
@@ -1992,7 +1992,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Hw().SetKeyAlgorithm(value);
+                this.context.Context.GetPeerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException e)
             {
@@ -2002,29 +2002,29 @@ namespace QuadeRix
 
         public int GetServerCertStoreValue()
         {
-            return this.context.Context.Hw().GetVersion();
+            return this.context.Context.GetPeerCertificate().GetVersion();
         }
 
         public string GetServerCertPath()
         {
-            return this.context.Context.Hw().GetFriendlyName();
+            return this.context.Context.GetPeerCertificate().GetFriendlyName();
         }
 
         public string GetServerCertPassword()
         {
-            return this.context.Context.Hw().GetSubjectSummary();
+            return this.context.Context.GetPeerCertificate().GetSubjectSummary();
         }
 
         public byte[] GetServerCertBytes()
         {
-            return ((byte[])(this.context.Context.Hw().GetStoreBytes()));
+            return ((byte[])(this.context.Context.GetPeerCertificate().GetStoreBytes()));
         }
 
         public void SetServerCertBytes(System.Byte[] value)
         {
             try
             {
-                this.context.Context.Hw().SetStoreData(((value == null) ? null : ((byte[])(value.Clone()))));
+                this.context.Context.GetPeerCertificate().SetStoreData(((value == null) ? null : ((byte[])(value.Clone()))));
             }
             catch (ConnectionException e)
             {
@@ -2036,7 +2036,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Hw().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+                this.context.Context.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
             }
             catch (ConnectionException e)
             {
@@ -2048,7 +2048,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.context.Context.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e)
             {
@@ -2058,14 +2058,14 @@ namespace QuadeRix
 
         public string GetServerCertSubject()
         {
-            return this.context.Context.Hw().GetDotNetLabelText();
+            return this.context.Context.GetPeerCertificate().GetDotNetLabelText();
         }
 
         public void SetServerCertSubject(string value)
         {
             try
             {
-                this.context.Context.Hw().SetStorePath(value);
+                this.context.Context.GetPeerCertificate().SetStorePath(value);
             }
             catch (ConnectionException e)
             {
@@ -2075,7 +2075,7 @@ namespace QuadeRix
 
         public int GetServerCertStoreType()
         {
-            return this.context.Context.Hw().GetStoreType();
+            return this.context.Context.GetPeerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2139,7 +2139,7 @@ namespace QuadeRix
         {
             try
             {
-                this.context.Context.Hw().SetStoreType(value);
+                this.context.Context.GetPeerCertificate().SetStoreType(value);
             }
             catch (ConnectionException e)
             {
@@ -2296,14 +2296,14 @@ namespace QuadeRix
 
         public string GetServerCertIdentity()
         {
-            return this.context.Context.Hw().GetSubjectName();
+            return this.context.Context.GetPeerCertificate().GetSubjectName();
         }
 
         public void SetServerCertIdentity(string value)
         {
             try
             {
-                this.context.Context.Hw().LoadBySubject(value);
+                this.context.Context.GetPeerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException e)
             {
@@ -2313,29 +2313,29 @@ namespace QuadeRix
 
         public string GetServerCertDomain()
         {
-            return this.context.Context.Hw().GetSubjectAltNameText();
+            return this.context.Context.GetPeerCertificate().GetSubjectAltNameText();
         }
 
         public string GetServerCertHost()
         {
-            return this.context.Context.Hw().GetThumbprintText();
+            return this.context.Context.GetPeerCertificate().GetThumbprintText();
         }
 
         public string GetServerCertRealm()
         {
-            return this.context.Context.Hw().GetIssuerText();
+            return this.context.Context.GetPeerCertificate().GetIssuerText();
         }
 
         public string GetServerCertOwner()
         {
-            return this.context.Context.Hw().GetKeyUsageText();
+            return this.context.Context.GetPeerCertificate().GetKeyUsageText();
         }
 
         public void SetServerCertOwner(string value)
         {
             try
             {
-                this.context.Context.Hw().SetKeyUsageText(value);
+                this.context.Context.GetPeerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException e)
             {
@@ -2345,14 +2345,14 @@ namespace QuadeRix
 
         public int GetServerCertFlags()
         {
-            return this.context.Context.Hw().GetKeyUsageFlags();
+            return this.context.Context.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetServerCertFlags(int value)
         {
             try
             {
-                this.context.Context.Hw().SetKeyUsageFlags(value);
+                this.context.Context.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException e)
             {
@@ -2362,7 +2362,7 @@ namespace QuadeRix
 
         public string GetServerCertLabel()
         {
-            return this.context.Context.Hw().GetPrivateKeyName();
+            return this.context.Context.GetPeerCertificate().GetPrivateKeyName();
         }
 
         /// <summary>

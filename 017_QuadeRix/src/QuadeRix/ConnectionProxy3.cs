@@ -178,7 +178,7 @@ namespace QuadeRix
         }
 
         public bool IsAuthEnabled() {
-            bool result = holder.Scope.TH();
+            bool result = holder.Scope.IsSessionConnected();
             return result;
         }
 
@@ -322,20 +322,20 @@ namespace QuadeRix
         }
 
         public bool IsRecursive() {
-            bool result = holder.Scope.HK().GetFrameworkLabel();
+            bool result = holder.Scope.GetFirewallConfig().GetFrameworkLabel();
             return result;
         }
 
         public void SetRecursive(bool value) {
             try {
-                holder.Scope.HK().SetAutoDetect((bool) value);
+                holder.Scope.GetFirewallConfig().SetAutoDetect((bool) value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public int GetFirewallType() {
-            int result = holder.Scope.HK().GetFirewallType();
+            int result = holder.Scope.GetFirewallConfig().GetFirewallType();
             return result;
         }
 
@@ -365,7 +365,7 @@ namespace QuadeRix
 
         public void SetFirewallType(int type) {
             try {
-                holder.Scope.HK().SetFirewallType(type);
+                holder.Scope.GetFirewallConfig().SetFirewallType(type);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -404,52 +404,52 @@ namespace QuadeRix
         }
 
         public string GetFirewallHost() {
-            IComparable result = holder.Scope.HK().GetHost();
+            IComparable result = holder.Scope.GetFirewallConfig().GetHost();
             return result as string;
         }
 
         public void SetFirewallHost(string value) {
             try {
-                holder.Scope.HK().SetHost(value);
+                holder.Scope.GetFirewallConfig().SetHost(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public string GetFirewallUser() {
-            IConvertible result = holder.Scope.HK().GetPassword();
+            IConvertible result = holder.Scope.GetFirewallConfig().GetPassword();
             return result as string;
         }
 
         public void SetFirewallUser(string value) {
             try {
-                holder.Scope.HK().SetPassword(value);
+                holder.Scope.GetFirewallConfig().SetPassword(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public int GetFirewallPort() {
-            int result = holder.Scope.HK().GetPort();
+            int result = holder.Scope.GetFirewallConfig().GetPort();
             return result;
         }
 
         public void SetFirewallPort(int port) {
             try {
-                holder.Scope.HK().SetPort(port);
+                holder.Scope.GetFirewallConfig().SetPort(port);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
 
         public string GetFirewallPassword() {
-            IEnumerable result = holder.Scope.HK().GetUser();
+            IEnumerable result = holder.Scope.GetFirewallConfig().GetUser();
             return result as string;
         }
 
         public void SetFirewallPassword(string value) {
             try {
-                holder.Scope.HK().SetUser(value);
+                holder.Scope.GetFirewallConfig().SetUser(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -1057,184 +1057,184 @@ namespace QuadeRix
         }
         public void AddCertificate() {
             try {
-                holder.Scope.Uf(new CertificateRecord());
+                holder.Scope.SetTrustedServerCertificate(new CertificateRecord());
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddCertificateFile(string encoded) {
             try {
-                holder.Scope.Uf(new CertificateRecord(encoded));
+                holder.Scope.SetTrustedServerCertificate(new CertificateRecord(encoded));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddCertificateBytes(byte[] encoded) {
             try {
-                holder.Scope.Uf(new CertificateRecord((byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
+                holder.Scope.SetTrustedServerCertificate(new CertificateRecord((byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddCertificateFull(int storeType, string store, string password, string subject) {
             try {
-                holder.Scope.Uf(new CertificateRecord((int) storeType, store, password, subject));
+                holder.Scope.SetTrustedServerCertificate(new CertificateRecord((int) storeType, store, password, subject));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddCertificateFullBytes(int storeType, string store, string password, byte[] encoded) {
             try {
-                holder.Scope.Uf(new CertificateRecord((int) storeType, store, password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
+                holder.Scope.SetTrustedServerCertificate(new CertificateRecord((int) storeType, store, password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddCertificateBytesFull(int storeType, byte[] store, string password, string subject) {
             try {
-                holder.Scope.Uf(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, subject));
+                holder.Scope.SetTrustedServerCertificate(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, subject));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddCertificateAllBytes(int storeType, byte[] store, string password, byte[] encoded) {
             try {
-                holder.Scope.Uf(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
+                holder.Scope.SetTrustedServerCertificate(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetPrimaryKeyFingerprint() {
-            IEquatable<string> result = holder.Scope.HM().GetValidFromText();
+            IEquatable<string> result = holder.Scope.GetTrustedServerCertificate().GetValidFromText();
             return result as string;
         }
         public byte[] GetPrimaryKeyBytes() {
-            Array result = holder.Scope.HM().GetExportData();
+            Array result = holder.Scope.GetTrustedServerCertificate().GetExportData();
             if (result == null)
                 return null;
             return result as byte[];
         }
         public void SetPrimaryKeyBytes(byte[] value) {
             try {
-                holder.Scope.HM().LoadFromData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
+                holder.Scope.GetTrustedServerCertificate().LoadFromData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetPrimaryKeyRange(byte[] data, int offset, int length) {
             try {
-                holder.Scope.HM().LoadFromData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
+                holder.Scope.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetPrimaryKeyString(string value) {
             try {
-                holder.Scope.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                holder.Scope.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetPrimaryKeyAlgorithm() {
-            IEnumerable result = holder.Scope.HM().GetValidToText();
+            IEnumerable result = holder.Scope.GetTrustedServerCertificate().GetValidToText();
             return result as string;
         }
         public string GetPrimaryKeyComment() {
-            IComparable<string> result = holder.Scope.HM().GetEnhancedKeyUsage();
+            IComparable<string> result = holder.Scope.GetTrustedServerCertificate().GetEnhancedKeyUsage();
             return result as string;
         }
         public void SetPrimaryKeyComment(string value) {
             try {
-                holder.Scope.HM().SetEnhancedKeyUsage(value);
+                holder.Scope.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetPrimaryKeyType() {
-            IComparable result = holder.Scope.HM().GetSshPublicKey();
+            IComparable result = holder.Scope.GetTrustedServerCertificate().GetSshPublicKey();
             return result as string;
         }
         public string GetPrimaryKeyData() {
-            object result = holder.Scope.HM().GetSerialNumber();
+            object result = holder.Scope.GetTrustedServerCertificate().GetSerialNumber();
             return result as string;
         }
         public string GetPrimaryKeyFormat() {
-            IConvertible result = holder.Scope.HM().GetTextData();
+            IConvertible result = holder.Scope.GetTrustedServerCertificate().GetTextData();
             return result as string;
         }
         public bool IsPrimaryKeyPrivate() {
-            bool result = holder.Scope.HM().HasPrivateKey();
+            bool result = holder.Scope.GetTrustedServerCertificate().HasPrivateKey();
             return result;
         }
         public string GetPrimaryKeyName() {
-            IEquatable<string> result = holder.Scope.HM().GetKeyContainer();
+            IEquatable<string> result = holder.Scope.GetTrustedServerCertificate().GetKeyContainer();
             return result as string;
         }
         public string GetPrimaryKeyPath() {
-            object result = holder.Scope.HM().GetCharData();
+            object result = holder.Scope.GetTrustedServerCertificate().GetCharData();
             return result as string;
         }
         public string GetPrimaryKeyHash() {
-            object result = holder.Scope.HM().GetKeyAlgorithmName();
+            object result = holder.Scope.GetTrustedServerCertificate().GetKeyAlgorithmName();
             return result as string;
         }
         public void SetPrimaryKeyPath(string value) {
             try {
-                holder.Scope.HM().SetKeyAlgorithm(value);
+                holder.Scope.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetPrimaryKeyLength() {
-            int result = holder.Scope.HM().GetVersion();
+            int result = holder.Scope.GetTrustedServerCertificate().GetVersion();
             return result;
         }
         public string GetPrimaryKeyId() {
-            IEquatable<string> result = holder.Scope.HM().GetFriendlyName();
+            IEquatable<string> result = holder.Scope.GetTrustedServerCertificate().GetFriendlyName();
             return result as string;
         }
         public string GetPrimaryKeyUser() {
-            IComparable<string> result = holder.Scope.HM().GetSubjectSummary();
+            IComparable<string> result = holder.Scope.GetTrustedServerCertificate().GetSubjectSummary();
             return result as string;
         }
         public byte[] GetPrimaryKeyBlob() {
-            object result = holder.Scope.HM().GetStoreBytes();
+            object result = holder.Scope.GetTrustedServerCertificate().GetStoreBytes();
             return result as byte[];
         }
         public void SetPrimaryKeyBlob(byte[] value) {
             try {
-                holder.Scope.HM().SetStoreData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
+                holder.Scope.GetTrustedServerCertificate().SetStoreData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetPrimaryKeyBlobRange(byte[] data, int offset, int length) {
             try {
-                holder.Scope.HM().SetStoreData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
+                holder.Scope.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetPrimaryKeyBlobString(string value) {
             try {
-                holder.Scope.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                holder.Scope.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetPrimaryKeyPassword() {
-            object result = holder.Scope.HM().GetDotNetLabelText();
+            object result = holder.Scope.GetTrustedServerCertificate().GetDotNetLabelText();
             return result as string;
         }
         public void SetPrimaryKeyPassword(string value) {
             try {
-                holder.Scope.HM().SetStorePath(value);
+                holder.Scope.GetTrustedServerCertificate().SetStorePath(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetPrimaryKeyStoreType() {
-            int result = holder.Scope.HM().GetStoreType();
+            int result = holder.Scope.GetTrustedServerCertificate().GetStoreType();
             return result;
         }
         public string GetPrimaryKeyStoreTypeName() {
@@ -1290,7 +1290,7 @@ namespace QuadeRix
         }
         public void SetPrimaryKeyStoreType(int storeType) {
             try {
-                holder.Scope.HM().SetStoreType(storeType);
+                holder.Scope.GetTrustedServerCertificate().SetStoreType(storeType);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -1363,232 +1363,232 @@ namespace QuadeRix
             }
         }
         public string GetPrimaryKeyStore() {
-            IEnumerable result = holder.Scope.HM().GetSubjectName();
+            IEnumerable result = holder.Scope.GetTrustedServerCertificate().GetSubjectName();
             return result as string;
         }
         public void SetPrimaryKeyStore(string value) {
             try {
-                holder.Scope.HM().LoadBySubject(value);
+                holder.Scope.GetTrustedServerCertificate().LoadBySubject(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetPrimaryKeyStorePath() {
-            object result = holder.Scope.HM().GetSubjectAltNameText();
+            object result = holder.Scope.GetTrustedServerCertificate().GetSubjectAltNameText();
             return result as string;
         }
         public string GetPrimaryKeyStoreAlias() {
-            ICloneable result = holder.Scope.HM().GetThumbprintText();
+            ICloneable result = holder.Scope.GetTrustedServerCertificate().GetThumbprintText();
             return result as string;
         }
         public string GetPrimaryKeyStoreSubject() {
-            IEnumerable result = holder.Scope.HM().GetIssuerText();
+            IEnumerable result = holder.Scope.GetTrustedServerCertificate().GetIssuerText();
             return result as string;
         }
         public string GetPrimaryKeyStoreThumbprint() {
-            IComparable<string> result = holder.Scope.HM().GetKeyUsageText();
+            IComparable<string> result = holder.Scope.GetTrustedServerCertificate().GetKeyUsageText();
             return result as string;
         }
         public void SetPrimaryKeyStoreAlias(string value) {
             try {
-                holder.Scope.HM().SetKeyUsageText(value);
+                holder.Scope.GetTrustedServerCertificate().SetKeyUsageText(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetPrimaryKeyStoreIndex() {
-            int result = holder.Scope.HM().GetKeyUsageFlags();
+            int result = holder.Scope.GetTrustedServerCertificate().GetKeyUsageFlags();
             return result;
         }
         public void SetPrimaryKeyStoreIndex(int flags) {
             try {
-                holder.Scope.HM().SetKeyUsageFlags(flags);
+                holder.Scope.GetTrustedServerCertificate().SetKeyUsageFlags(flags);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetPrimaryKeyStoreName() {
-            IEquatable<string> result = holder.Scope.HM().GetPrivateKeyName();
+            IEquatable<string> result = holder.Scope.GetTrustedServerCertificate().GetPrivateKeyName();
             return result as string;
         }
         public void AddPrimaryStoreCertificate() {
             try {
-                holder.Scope.uC(new CertificateRecord());
+                holder.Scope.SetSslClientCertificate(new CertificateRecord());
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddPrimaryStoreCertificateFile(string encoded) {
             try {
-                holder.Scope.uC(new CertificateRecord(encoded));
+                holder.Scope.SetSslClientCertificate(new CertificateRecord(encoded));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddPrimaryStoreCertificateBytes(byte[] encoded) {
             try {
-                holder.Scope.uC(new CertificateRecord((byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
+                holder.Scope.SetSslClientCertificate(new CertificateRecord((byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddPrimaryStoreCertificateFull(int storeType, string store, string password, string subject) {
             try {
-                holder.Scope.uC(new CertificateRecord((int) storeType, store, password, subject));
+                holder.Scope.SetSslClientCertificate(new CertificateRecord((int) storeType, store, password, subject));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddPrimaryStoreCertificateFullBytes(int storeType, string store, string password, byte[] encoded) {
             try {
-                holder.Scope.uC(new CertificateRecord((int) storeType, store, password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
+                holder.Scope.SetSslClientCertificate(new CertificateRecord((int) storeType, store, password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddPrimaryStoreCertificateBytesFull(int storeType, byte[] store, string password, string subject) {
             try {
-                holder.Scope.uC(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, subject));
+                holder.Scope.SetSslClientCertificate(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, subject));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void AddPrimaryStoreCertificateAllBytes(int storeType, byte[] store, string password, byte[] encoded) {
             try {
-                holder.Scope.uC(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
+                holder.Scope.SetSslClientCertificate(new CertificateRecord((int) storeType, (byte[]) ((store != null) ? (byte[]) store.Clone() : null), password, (byte[]) ((encoded != null) ? (byte[]) encoded.Clone() : null)));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetSecondaryKeyFingerprint() {
-            IConvertible result = holder.Scope.ug().GetValidFromText();
+            IConvertible result = holder.Scope.GetSslClientCertificate().GetValidFromText();
             return result as string;
         }
         public byte[] GetSecondaryKeyBytes() {
-            Array result = holder.Scope.ug().GetExportData();
+            Array result = holder.Scope.GetSslClientCertificate().GetExportData();
             return result as byte[];
         }
         public void SetSecondaryKeyBytes(byte[] value) {
             try {
-                holder.Scope.ug().LoadFromData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
+                holder.Scope.GetSslClientCertificate().LoadFromData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetSecondaryKeyRange(byte[] data, int offset, int length) {
             try {
-                holder.Scope.ug().LoadFromData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
+                holder.Scope.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetSecondaryKeyString(string value) {
             try {
-                holder.Scope.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                holder.Scope.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetSecondaryKeyAlgorithm() {
-            IComparable result = holder.Scope.ug().GetValidToText();
+            IComparable result = holder.Scope.GetSslClientCertificate().GetValidToText();
             return result as string;
         }
         public string GetSecondaryKeyComment() {
-            IComparable<string> result = holder.Scope.ug().GetEnhancedKeyUsage();
+            IComparable<string> result = holder.Scope.GetSslClientCertificate().GetEnhancedKeyUsage();
             return result as string;
         }
         public void SetSecondaryKeyComment(string value) {
             try {
-                holder.Scope.ug().SetEnhancedKeyUsage(value);
+                holder.Scope.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetSecondaryKeyType() {
-            IComparable<string> result = holder.Scope.ug().GetSshPublicKey();
+            IComparable<string> result = holder.Scope.GetSslClientCertificate().GetSshPublicKey();
             return result as string;
         }
         public string GetSecondaryKeyData() {
-            object result = holder.Scope.ug().GetSerialNumber();
+            object result = holder.Scope.GetSslClientCertificate().GetSerialNumber();
             return result as string;
         }
         public string GetSecondaryKeyFormat() {
-            IEquatable<string> result = holder.Scope.ug().GetTextData();
+            IEquatable<string> result = holder.Scope.GetSslClientCertificate().GetTextData();
             return result as string;
         }
         public bool IsSecondaryKeyPrivate() {
-            bool result = holder.Scope.ug().HasPrivateKey();
+            bool result = holder.Scope.GetSslClientCertificate().HasPrivateKey();
             return result;
         }
         public string GetSecondaryKeyName() {
-            IEnumerable result = holder.Scope.ug().GetKeyContainer();
+            IEnumerable result = holder.Scope.GetSslClientCertificate().GetKeyContainer();
             return result as string;
         }
         public string GetSecondaryKeyPath() {
-            IEquatable<string> result = holder.Scope.ug().GetCharData();
+            IEquatable<string> result = holder.Scope.GetSslClientCertificate().GetCharData();
             return result as string;
         }
         public string GetSecondaryKeyHash() {
-            object result = holder.Scope.ug().GetKeyAlgorithmName();
+            object result = holder.Scope.GetSslClientCertificate().GetKeyAlgorithmName();
             return result as string;
         }
         public void SetSecondaryKeyPath(string value) {
             try {
-                holder.Scope.ug().SetKeyAlgorithm(value);
+                holder.Scope.GetSslClientCertificate().SetKeyAlgorithm(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetSecondaryKeyLength() {
-            int result = holder.Scope.ug().GetVersion();
+            int result = holder.Scope.GetSslClientCertificate().GetVersion();
             return result;
         }
         public string GetSecondaryKeyId() {
-            IEnumerable<char> result = holder.Scope.ug().GetFriendlyName();
+            IEnumerable<char> result = holder.Scope.GetSslClientCertificate().GetFriendlyName();
             return result as string;
         }
         public string GetSecondaryKeyUser() {
-            IConvertible result = holder.Scope.ug().GetSubjectSummary();
+            IConvertible result = holder.Scope.GetSslClientCertificate().GetSubjectSummary();
             return result as string;
         }
         public byte[] GetSecondaryKeyBlob() {
-            object result = holder.Scope.ug().GetStoreBytes();
+            object result = holder.Scope.GetSslClientCertificate().GetStoreBytes();
             return result as byte[];
         }
         public void SetSecondaryKeyBlob(byte[] value) {
             try {
-                holder.Scope.ug().SetStoreData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
+                holder.Scope.GetSslClientCertificate().SetStoreData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetSecondaryKeyBlobRange(byte[] data, int offset, int length) {
             try {
-                holder.Scope.ug().SetStoreData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
+                holder.Scope.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetSecondaryKeyBlobString(string value) {
             try {
-                holder.Scope.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                holder.Scope.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetSecondaryKeyPassword() {
-            object result = holder.Scope.ug().GetDotNetLabelText();
+            object result = holder.Scope.GetSslClientCertificate().GetDotNetLabelText();
             return result as string;
         }
         public void SetSecondaryKeyPassword(string value) {
             try {
-                holder.Scope.ug().SetStorePath(value);
+                holder.Scope.GetSslClientCertificate().SetStorePath(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetSecondaryKeyStoreType() {
-            int result = holder.Scope.ug().GetStoreType();
+            int result = holder.Scope.GetSslClientCertificate().GetStoreType();
             return result;
         }
         public string GetSecondaryKeyStoreTypeName() {
@@ -1644,7 +1644,7 @@ namespace QuadeRix
         }
         public void SetSecondaryKeyStoreType(int storeType) {
             try {
-                holder.Scope.ug().SetStoreType(storeType);
+                holder.Scope.GetSslClientCertificate().SetStoreType(storeType);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -1717,183 +1717,183 @@ namespace QuadeRix
             }
         }
         public string GetSecondaryKeyStore() {
-            IConvertible result = holder.Scope.ug().GetSubjectName();
+            IConvertible result = holder.Scope.GetSslClientCertificate().GetSubjectName();
             return result as string;
         }
         public void SetSecondaryKeyStore(string value) {
             try {
-                holder.Scope.ug().LoadBySubject(value);
+                holder.Scope.GetSslClientCertificate().LoadBySubject(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetSecondaryKeyStorePath() {
-            IComparable<string> result = holder.Scope.ug().GetSubjectAltNameText();
+            IComparable<string> result = holder.Scope.GetSslClientCertificate().GetSubjectAltNameText();
             return result as string;
         }
         public string GetSecondaryKeyStoreAlias() {
-            IComparable result = holder.Scope.ug().GetThumbprintText();
+            IComparable result = holder.Scope.GetSslClientCertificate().GetThumbprintText();
             return result as string;
         }
         public string GetSecondaryKeyStoreSubject() {
-            IConvertible result = holder.Scope.ug().GetIssuerText();
+            IConvertible result = holder.Scope.GetSslClientCertificate().GetIssuerText();
             return result as string;
         }
         public string GetSecondaryKeyStoreThumbprint() {
-            IEnumerable result = holder.Scope.ug().GetKeyUsageText();
+            IEnumerable result = holder.Scope.GetSslClientCertificate().GetKeyUsageText();
             return result as string;
         }
         public void SetSecondaryKeyStoreAlias(string value) {
             try {
-                holder.Scope.ug().SetKeyUsageText(value);
+                holder.Scope.GetSslClientCertificate().SetKeyUsageText(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetSecondaryKeyStoreIndex() {
-            int result = holder.Scope.ug().GetKeyUsageFlags();
+            int result = holder.Scope.GetSslClientCertificate().GetKeyUsageFlags();
             return result;
         }
         public void SetSecondaryKeyStoreIndex(int flags) {
             try {
-                holder.Scope.ug().SetKeyUsageFlags(flags);
+                holder.Scope.GetSslClientCertificate().SetKeyUsageFlags(flags);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetSecondaryKeyStoreName() {
-            ICloneable result = holder.Scope.ug().GetPrivateKeyName();
+            ICloneable result = holder.Scope.GetSslClientCertificate().GetPrivateKeyName();
             return result as string;
         }
         public string GetTertiaryKeyFingerprint() {
-            IComparable<string> result = holder.Scope.Hw().GetValidFromText();
+            IComparable<string> result = holder.Scope.GetPeerCertificate().GetValidFromText();
             return result as string;
         }
         public byte[] GetTertiaryKeyBytes() {
-            object result = holder.Scope.Hw().GetExportData();
+            object result = holder.Scope.GetPeerCertificate().GetExportData();
             return result as byte[];
         }
         public void SetTertiaryKeyBytes(byte[] value) {
             try {
-                holder.Scope.Hw().LoadFromData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
+                holder.Scope.GetPeerCertificate().LoadFromData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetTertiaryKeyRange(byte[] data, int offset, int length) {
             try {
-                holder.Scope.Hw().LoadFromData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
+                holder.Scope.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetTertiaryKeyString(string value) {
             try {
-                holder.Scope.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                holder.Scope.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetTertiaryKeyAlgorithm() {
-            IEquatable<string> result = holder.Scope.Hw().GetValidToText();
+            IEquatable<string> result = holder.Scope.GetPeerCertificate().GetValidToText();
             return result as string;
         }
         public string GetTertiaryKeyComment() {
-            IEnumerable<char> result = holder.Scope.Hw().GetEnhancedKeyUsage();
+            IEnumerable<char> result = holder.Scope.GetPeerCertificate().GetEnhancedKeyUsage();
             return result as string;
         }
         public void SetTertiaryKeyComment(string value) {
             try {
-                holder.Scope.Hw().SetEnhancedKeyUsage(value);
+                holder.Scope.GetPeerCertificate().SetEnhancedKeyUsage(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetTertiaryKeyType() {
-            object result = holder.Scope.Hw().GetSshPublicKey();
+            object result = holder.Scope.GetPeerCertificate().GetSshPublicKey();
             return result as string;
         }
         public string GetTertiaryKeyData() {
-            IComparable<string> result = holder.Scope.Hw().GetSerialNumber();
+            IComparable<string> result = holder.Scope.GetPeerCertificate().GetSerialNumber();
             return result as string;
         }
         public string GetTertiaryKeyFormat() {
-            IConvertible result = holder.Scope.Hw().GetTextData();
+            IConvertible result = holder.Scope.GetPeerCertificate().GetTextData();
             return result as string;
         }
         public bool IsTertiaryKeyPrivate() {
-            bool result = holder.Scope.Hw().HasPrivateKey();
+            bool result = holder.Scope.GetPeerCertificate().HasPrivateKey();
             return result;
         }
         public string GetTertiaryKeyName() {
-            IEnumerable result = holder.Scope.Hw().GetKeyContainer();
+            IEnumerable result = holder.Scope.GetPeerCertificate().GetKeyContainer();
             return result as string;
         }
         public string GetTertiaryKeyPath() {
-            ICloneable result = holder.Scope.Hw().GetCharData();
+            ICloneable result = holder.Scope.GetPeerCertificate().GetCharData();
             return result as string;
         }
         public string GetTertiaryKeyHash() {
-            IConvertible result = holder.Scope.Hw().GetKeyAlgorithmName();
+            IConvertible result = holder.Scope.GetPeerCertificate().GetKeyAlgorithmName();
             return result as string;
         }
         public void SetTertiaryKeyPath(string value) {
             try {
-                holder.Scope.Hw().SetKeyAlgorithm(value);
+                holder.Scope.GetPeerCertificate().SetKeyAlgorithm(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetTertiaryKeyLength() {
-            int result = holder.Scope.Hw().GetVersion();
+            int result = holder.Scope.GetPeerCertificate().GetVersion();
             return result;
         }
         public string GetTertiaryKeyId() {
-            IEnumerable<char> result = holder.Scope.Hw().GetFriendlyName();
+            IEnumerable<char> result = holder.Scope.GetPeerCertificate().GetFriendlyName();
             return result as string;
         }
         public string GetTertiaryKeyUser() {
-            IEnumerable result = holder.Scope.Hw().GetSubjectSummary();
+            IEnumerable result = holder.Scope.GetPeerCertificate().GetSubjectSummary();
             return result as string;
         }
         public byte[] GetTertiaryKeyBlob() {
-            Array result = holder.Scope.Hw().GetStoreBytes();
+            Array result = holder.Scope.GetPeerCertificate().GetStoreBytes();
             return result as byte[];
         }
         public void SetTertiaryKeyBlob(byte[] value) {
             try {
-                holder.Scope.Hw().SetStoreData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
+                holder.Scope.GetPeerCertificate().SetStoreData((byte[]) ((value != null) ? (byte[]) value.Clone() : null));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetTertiaryKeyBlobRange(byte[] data, int offset, int length) {
             try {
-                holder.Scope.Hw().SetStoreData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
+                holder.Scope.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, (int) offset, (int) length));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public void SetTertiaryKeyBlobString(string value) {
             try {
-                holder.Scope.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                holder.Scope.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetTertiaryKeyPassword() {
-            IEquatable<string> result = holder.Scope.Hw().GetDotNetLabelText();
+            IEquatable<string> result = holder.Scope.GetPeerCertificate().GetDotNetLabelText();
             return result as string;
         }
         public void SetTertiaryKeyPassword(string value) {
             try {
-                holder.Scope.Hw().SetStorePath(value);
+                holder.Scope.GetPeerCertificate().SetStorePath(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetTertiaryKeyStoreType() {
-            int result = holder.Scope.Hw().GetStoreType();
+            int result = holder.Scope.GetPeerCertificate().GetStoreType();
             return result;
         }
         public string GetTertiaryKeyStoreTypeName() {
@@ -1949,7 +1949,7 @@ namespace QuadeRix
         }
         public void SetTertiaryKeyStoreType(int storeType) {
             try {
-                holder.Scope.Hw().SetStoreType(storeType);
+                holder.Scope.GetPeerCertificate().SetStoreType(storeType);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
@@ -2022,52 +2022,52 @@ namespace QuadeRix
             }
         }
         public string GetTertiaryKeyStore() {
-            IEnumerable<char> result = holder.Scope.Hw().GetSubjectName();
+            IEnumerable<char> result = holder.Scope.GetPeerCertificate().GetSubjectName();
             return result as string;
         }
         public void SetTertiaryKeyStore(string value) {
             try {
-                holder.Scope.Hw().LoadBySubject(value);
+                holder.Scope.GetPeerCertificate().LoadBySubject(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetTertiaryKeyStorePath() {
-            object result = holder.Scope.Hw().GetSubjectAltNameText();
+            object result = holder.Scope.GetPeerCertificate().GetSubjectAltNameText();
             return result as string;
         }
         public string GetTertiaryKeyStoreAlias() {
-            IComparable result = holder.Scope.Hw().GetThumbprintText();
+            IComparable result = holder.Scope.GetPeerCertificate().GetThumbprintText();
             return result as string;
         }
         public string GetTertiaryKeyStoreSubject() {
-            IEnumerable<char> result = holder.Scope.Hw().GetIssuerText();
+            IEnumerable<char> result = holder.Scope.GetPeerCertificate().GetIssuerText();
             return result as string;
         }
         public string GetTertiaryKeyStoreThumbprint() {
-            object result = holder.Scope.Hw().GetKeyUsageText();
+            object result = holder.Scope.GetPeerCertificate().GetKeyUsageText();
             return result as string;
         }
         public void SetTertiaryKeyStoreAlias(string value) {
             try {
-                holder.Scope.Hw().SetKeyUsageText(value);
+                holder.Scope.GetPeerCertificate().SetKeyUsageText(value);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public int GetTertiaryKeyStoreIndex() {
-            int result = holder.Scope.Hw().GetKeyUsageFlags();
+            int result = holder.Scope.GetPeerCertificate().GetKeyUsageFlags();
             return result;
         }
         public void SetTertiaryKeyStoreIndex(int flags) {
             try {
-                holder.Scope.Hw().SetKeyUsageFlags(flags);
+                holder.Scope.GetPeerCertificate().SetKeyUsageFlags(flags);
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
             }
         }
         public string GetTertiaryKeyStoreName() {
-            object result = holder.Scope.Hw().GetPrivateKeyName();
+            object result = holder.Scope.GetPeerCertificate().GetPrivateKeyName();
             return result as string;
         }
         public string GetLocalCertificateName() {

@@ -326,7 +326,7 @@ namespace QuadeRix
 
 		public bool IsTraceEnabled()
 		{
-			bool propResult = _impl.Key.TH();
+			bool propResult = _impl.Key.IsSessionConnected();
 			return propResult;
 		}
 
@@ -524,12 +524,12 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// The flag is read from, and written to, the same HK() object that holds the proxy host,
+		/// The flag is read from, and written to, the same GetFirewallConfig() object that holds the proxy host,
 		/// port, user and type.
 		/// </summary>
 		public bool IsProxyEnabled()
 		{
-			bool propResult = _impl.Key.HK().GetFrameworkLabel();
+			bool propResult = _impl.Key.GetFirewallConfig().GetFrameworkLabel();
 			return propResult;
 		}
 
@@ -538,7 +538,7 @@ namespace QuadeRix
 		public void SetProxyEnabled(bool prop)
 		{
 			try {
-				_impl.Key.HK().SetAutoDetect(prop);
+				_impl.Key.GetFirewallConfig().SetAutoDetect(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -550,7 +550,7 @@ namespace QuadeRix
 
 		public int GetProxyType()
 		{
-			int propResult = _impl.Key.HK().GetFirewallType();
+			int propResult = _impl.Key.GetFirewallConfig().GetFirewallType();
 			return propResult;
 		}
 
@@ -587,7 +587,7 @@ namespace QuadeRix
 		public void SetProxyType(int prop)
 		{
 			try {
-				_impl.Key.HK().SetFirewallType(prop);
+				_impl.Key.GetFirewallConfig().SetFirewallType(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -634,7 +634,7 @@ namespace QuadeRix
 
 		public String GetProxyHost()
 		{
-			System.IEquatable<String> propResult = _impl.Key.HK().GetHost();
+			System.IEquatable<String> propResult = _impl.Key.GetFirewallConfig().GetHost();
 			return (String) propResult;
 		}
 
@@ -642,7 +642,7 @@ namespace QuadeRix
 		public void SetProxyHost(String prop)
 		{
 			try {
-				_impl.Key.HK().SetHost(prop);
+				_impl.Key.GetFirewallConfig().SetHost(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -653,12 +653,12 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// This getter reads HK().GetPassword, and SetProxyUser writes HK().SetPassword. The pair
+		/// This getter reads GetFirewallConfig().GetPassword, and SetProxyUser writes GetFirewallConfig().SetPassword. The pair
 		/// stays consistent as long as both are changed together.
 		/// </summary>
 		public String GetProxyUser()
 		{
-			System.Collections.Generic.IEnumerable<char> propResult = _impl.Key.HK().GetPassword();
+			System.Collections.Generic.IEnumerable<char> propResult = _impl.Key.GetFirewallConfig().GetPassword();
 			return (String) propResult;
 		}
 
@@ -666,7 +666,7 @@ namespace QuadeRix
 		public void SetProxyUser(String prop)
 		{
 			try {
-				_impl.Key.HK().SetPassword(prop);
+				_impl.Key.GetFirewallConfig().SetPassword(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -678,7 +678,7 @@ namespace QuadeRix
 
 		public int GetProxyPort()
 		{
-			int propResult = _impl.Key.HK().GetPort();
+			int propResult = _impl.Key.GetFirewallConfig().GetPort();
 			return propResult;
 		}
 
@@ -686,7 +686,7 @@ namespace QuadeRix
 		public void SetProxyPort(int prop)
 		{
 			try {
-				_impl.Key.HK().SetPort(prop);
+				_impl.Key.GetFirewallConfig().SetPort(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
@@ -697,12 +697,12 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// This getter reads HK().GetUser, and SetProxyPassword writes HK().SetUser, so the pair
+		/// This getter reads GetFirewallConfig().GetUser, and SetProxyPassword writes GetFirewallConfig().SetUser, so the pair
 		/// matches.
 		/// </summary>
 		public String GetProxyPassword()
 		{
-			System.IComparable propResult = _impl.Key.HK().GetUser();
+			System.IComparable propResult = _impl.Key.GetFirewallConfig().GetUser();
 			return (String) propResult;
 		}
 
@@ -710,7 +710,7 @@ namespace QuadeRix
 		public void SetProxyPassword(String prop)
 		{
 			try {
-				_impl.Key.HK().SetUser(prop);
+				_impl.Key.GetFirewallConfig().SetUser(prop);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);

@@ -189,7 +189,7 @@ namespace QuadeRix {
 		}
 		
 		public bool IsEnabled() {
-			bool result = session.TH();
+			bool result = session.IsSessionConnected();
 			return result;
 		}
 		
@@ -395,20 +395,20 @@ namespace QuadeRix {
 		}
 		
 		public bool IsProxyEnabled() {
-			bool result = session.HK().GetFrameworkLabel();
+			bool result = session.GetFirewallConfig().GetFrameworkLabel();
 			return result;
 		}
 		
 		public void SetProxyEnabled(bool value) {
 			try {
-				session.HK().SetAutoDetect((bool)value);
+				session.GetFirewallConfig().SetAutoDetect((bool)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetProxyType() {
-			int result = session.HK().GetFirewallType();
+			int result = session.GetFirewallConfig().GetFirewallType();
 			return result;
 		}
 		
@@ -440,7 +440,7 @@ namespace QuadeRix {
 		
 		public void SetProxyType(int value) {
 			try {
-				session.HK().SetFirewallType((int)value);
+				session.GetFirewallConfig().SetFirewallType((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -476,52 +476,52 @@ namespace QuadeRix {
 		}
 		
 		public string GetProxyHost() {
-			object result = session.HK().GetHost();
+			object result = session.GetFirewallConfig().GetHost();
 			return (string)result;
 		}
 		
 		public void SetProxyHost(string value) {
 			try {
-				session.HK().SetHost((string)value);
+				session.GetFirewallConfig().SetHost((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetProxyUser() {
-			object result = session.HK().GetPassword();
+			object result = session.GetFirewallConfig().GetPassword();
 			return (string)result;
 		}
 		
 		public void SetProxyUser(string value) {
 			try {
-				session.HK().SetPassword((string)value);
+				session.GetFirewallConfig().SetPassword((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetProxyPort() {
-			int result = session.HK().GetPort();
+			int result = session.GetFirewallConfig().GetPort();
 			return result;
 		}
 		
 		public void SetProxyPort(int value) {
 			try {
-				session.HK().SetPort((int)value);
+				session.GetFirewallConfig().SetPort((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetProxyPassword() {
-			object result = session.HK().GetUser();
+			object result = session.GetFirewallConfig().GetUser();
 			return (string)result;
 		}
 		
 		public void SetProxyPassword(string value) {
 			try {
-				session.HK().SetUser((string)value);
+				session.GetFirewallConfig().SetUser((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1002,7 +1002,7 @@ namespace QuadeRix {
 		
 		public void AddEmptyCertificate() {
 			try {
-				session.Uf(new CertificateRecord());
+				session.SetTrustedServerCertificate(new CertificateRecord());
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1010,7 +1010,7 @@ namespace QuadeRix {
 		
 		public void AddCertificateFile(string path) {
 			try {
-				session.Uf(new CertificateRecord((string)path));
+				session.SetTrustedServerCertificate(new CertificateRecord((string)path));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1018,7 +1018,7 @@ namespace QuadeRix {
 		
 		public void AddCertificateBytes(byte[] data) {
 			try {
-				session.Uf(new CertificateRecord(data != null ? (byte[])data.Clone() : null));
+				session.SetTrustedServerCertificate(new CertificateRecord(data != null ? (byte[])data.Clone() : null));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1026,7 +1026,7 @@ namespace QuadeRix {
 		
 		public void AddCertificate(int storeType, string store, string password, string subject) {
 			try {
-				session.Uf(new CertificateRecord((int)storeType, (string)store, (string)password, (string)subject));
+				session.SetTrustedServerCertificate(new CertificateRecord((int)storeType, (string)store, (string)password, (string)subject));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1034,7 +1034,7 @@ namespace QuadeRix {
 		
 		public void AddCertificateWithBytes(int storeType, string store, string password, byte[] data) {
 			try {
-				session.Uf(new CertificateRecord((int)storeType, (string)store, (string)password, data != null ? (byte[])data.Clone() : null));
+				session.SetTrustedServerCertificate(new CertificateRecord((int)storeType, (string)store, (string)password, data != null ? (byte[])data.Clone() : null));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1042,7 +1042,7 @@ namespace QuadeRix {
 		
 		public void AddCertificateFromBytes(int storeType, byte[] store, string password, string subject) {
 			try {
-				session.Uf(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, (string)subject));
+				session.SetTrustedServerCertificate(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, (string)subject));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1050,25 +1050,25 @@ namespace QuadeRix {
 		
 		public void AddCertificateBytePair(int storeType, byte[] store, string password, byte[] data) {
 			try {
-				session.Uf(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, data != null ? (byte[])data.Clone() : null));
+				session.SetTrustedServerCertificate(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, data != null ? (byte[])data.Clone() : null));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetCertificateSubject() {
-			object result = session.HM().GetValidFromText();
+			object result = session.GetTrustedServerCertificate().GetValidFromText();
 			return (string)result;
 		}
 		
 		public byte[] GetCertificateData() {
-			object result = (byte[])session.HM().GetExportData();
+			object result = (byte[])session.GetTrustedServerCertificate().GetExportData();
 			return (byte[])result;
 		}
 		
 		public void SetCertificateData(byte[] data) {
 			try {
-				session.HM().LoadFromData(data != null ? (byte[])data.Clone() : null);
+				session.GetTrustedServerCertificate().LoadFromData(data != null ? (byte[])data.Clone() : null);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1076,7 +1076,7 @@ namespace QuadeRix {
 		
 		public void SetCertificateDataRange(byte[] data, int offset, int length) {
 			try {
-				session.HM().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+				session.GetTrustedServerCertificate().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1084,96 +1084,96 @@ namespace QuadeRix {
 		
 		public void SetCertificateDataText(string value) {
 			try {
-				session.HM().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
+				session.GetTrustedServerCertificate().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetCertificatePassword() {
-			object result = session.HM().GetValidToText();
+			object result = session.GetTrustedServerCertificate().GetValidToText();
 			return (string)result;
 		}
 		
 		public string GetCertificateAlias() {
-			object result = session.HM().GetEnhancedKeyUsage();
+			object result = session.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 			return (string)result;
 		}
 		
 		public void SetCertificatePassword(string value) {
 			try {
-				session.HM().SetEnhancedKeyUsage((string)value);
+				session.GetTrustedServerCertificate().SetEnhancedKeyUsage((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetCertificateUser() {
-			object result = session.HM().GetSshPublicKey();
+			object result = session.GetTrustedServerCertificate().GetSshPublicKey();
 			return (string)result;
 		}
 		
 		public string GetCertificateDomain() {
-			object result = session.HM().GetSerialNumber();
+			object result = session.GetTrustedServerCertificate().GetSerialNumber();
 			return (string)result;
 		}
 		
 		public string GetCertificateThumbprint() {
-			object result = session.HM().GetTextData();
+			object result = session.GetTrustedServerCertificate().GetTextData();
 			return (string)result;
 		}
 		
 		public bool IsCertificateValid() {
-			bool result = session.HM().HasPrivateKey();
+			bool result = session.GetTrustedServerCertificate().HasPrivateKey();
 			return result;
 		}
 		
 		public string GetCertificateIssuer() {
-			object result = session.HM().GetKeyContainer();
+			object result = session.GetTrustedServerCertificate().GetKeyContainer();
 			return (string)result;
 		}
 		
 		public string GetCertificateSerial() {
-			object result = session.HM().GetCharData();
+			object result = session.GetTrustedServerCertificate().GetCharData();
 			return (string)result;
 		}
 		
 		public string GetCertificateFriendlyName() {
-			object result = session.HM().GetKeyAlgorithmName();
+			object result = session.GetTrustedServerCertificate().GetKeyAlgorithmName();
 			return (string)result;
 		}
 		
 		public void SetCertificateFriendlyName(string value) {
 			try {
-				session.HM().SetKeyAlgorithm((string)value);
+				session.GetTrustedServerCertificate().SetKeyAlgorithm((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetCertificateVersion() {
-			int result = session.HM().GetVersion();
+			int result = session.GetTrustedServerCertificate().GetVersion();
 			return result;
 		}
 		
 		public string GetCertificateKeyName() {
-			object result = session.HM().GetFriendlyName();
+			object result = session.GetTrustedServerCertificate().GetFriendlyName();
 			return (string)result;
 		}
 		
 		public string GetCertificateExpiry() {
-			object result = session.HM().GetSubjectSummary();
+			object result = session.GetTrustedServerCertificate().GetSubjectSummary();
 			return (string)result;
 		}
 		
 		public byte[] GetCertificateRawData() {
-			object result = (byte[])session.HM().GetStoreBytes();
+			object result = (byte[])session.GetTrustedServerCertificate().GetStoreBytes();
 			return (byte[])result;
 		}
 		
 		public void SetCertificateRawData(byte[] data) {
 			try {
-				session.HM().SetStoreData(data != null ? (byte[])data.Clone() : null);
+				session.GetTrustedServerCertificate().SetStoreData(data != null ? (byte[])data.Clone() : null);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1181,7 +1181,7 @@ namespace QuadeRix {
 		
 		public void SetCertificateRawDataRange(byte[] data, int offset, int length) {
 			try {
-				session.HM().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+				session.GetTrustedServerCertificate().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1189,27 +1189,27 @@ namespace QuadeRix {
 		
 		public void SetCertificateRawText(string value) {
 			try {
-				session.HM().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
+				session.GetTrustedServerCertificate().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetCertificateSource() {
-			object result = session.HM().GetDotNetLabelText();
+			object result = session.GetTrustedServerCertificate().GetDotNetLabelText();
 			return (string)result;
 		}
 		
 		public void SetCertificateSource(string value) {
 			try {
-				session.HM().SetStorePath((string)value);
+				session.GetTrustedServerCertificate().SetStorePath((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetCertificateStoreKind() {
-			int result = session.HM().GetStoreType();
+			int result = session.GetTrustedServerCertificate().GetStoreType();
 			return result;
 		}
 		
@@ -1283,7 +1283,7 @@ namespace QuadeRix {
 		
 		public void SetCertificateStoreKind(int value) {
 			try {
-				session.HM().SetStoreType((int)value);
+				session.GetTrustedServerCertificate().SetStoreType((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1386,67 +1386,67 @@ namespace QuadeRix {
 		}
 		
 		public string GetCertificateLocation() {
-			object result = session.HM().GetSubjectName();
+			object result = session.GetTrustedServerCertificate().GetSubjectName();
 			return (string)result;
 		}
 		
 		public void SetCertificateLocation(string value) {
 			try {
-				session.HM().LoadBySubject((string)value);
+				session.GetTrustedServerCertificate().LoadBySubject((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetCertificateAuthority() {
-			object result = session.HM().GetSubjectAltNameText();
+			object result = session.GetTrustedServerCertificate().GetSubjectAltNameText();
 			return (string)result;
 		}
 		
 		public string GetCertificateIdentity() {
-			object result = session.HM().GetThumbprintText();
+			object result = session.GetTrustedServerCertificate().GetThumbprintText();
 			return (string)result;
 		}
 		
 		public string GetCertificateKeyId() {
-			object result = session.HM().GetIssuerText();
+			object result = session.GetTrustedServerCertificate().GetIssuerText();
 			return (string)result;
 		}
 		
 		public string GetCertificateOwner() {
-			object result = session.HM().GetKeyUsageText();
+			object result = session.GetTrustedServerCertificate().GetKeyUsageText();
 			return (string)result;
 		}
 		
 		public void SetCertificateOwner(string value) {
 			try {
-				session.HM().SetKeyUsageText((string)value);
+				session.GetTrustedServerCertificate().SetKeyUsageText((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetCertificateMaxLength() {
-			int result = session.HM().GetKeyUsageFlags();
+			int result = session.GetTrustedServerCertificate().GetKeyUsageFlags();
 			return result;
 		}
 		
 		public void SetCertificateMaxLength(int value) {
 			try {
-				session.HM().SetKeyUsageFlags((int)value);
+				session.GetTrustedServerCertificate().SetKeyUsageFlags((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetCertificateFormat() {
-			object result = session.HM().GetPrivateKeyName();
+			object result = session.GetTrustedServerCertificate().GetPrivateKeyName();
 			return (string)result;
 		}
 		
 		public void AddEmptyKeyStore() {
 			try {
-				session.uC(new CertificateRecord());
+				session.SetSslClientCertificate(new CertificateRecord());
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1454,7 +1454,7 @@ namespace QuadeRix {
 		
 		public void AddKeyStoreFile(string path) {
 			try {
-				session.uC(new CertificateRecord((string)path));
+				session.SetSslClientCertificate(new CertificateRecord((string)path));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1462,7 +1462,7 @@ namespace QuadeRix {
 		
 		public void AddKeyStoreBytes(byte[] data) {
 			try {
-				session.uC(new CertificateRecord(data != null ? (byte[])data.Clone() : null));
+				session.SetSslClientCertificate(new CertificateRecord(data != null ? (byte[])data.Clone() : null));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1470,7 +1470,7 @@ namespace QuadeRix {
 		
 		public void AddKeyStore(int storeType, string store, string password, string subject) {
 			try {
-				session.uC(new CertificateRecord((int)storeType, (string)store, (string)password, (string)subject));
+				session.SetSslClientCertificate(new CertificateRecord((int)storeType, (string)store, (string)password, (string)subject));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1478,7 +1478,7 @@ namespace QuadeRix {
 		
 		public void AddKeyStoreWithBytes(int storeType, string store, string password, byte[] data) {
 			try {
-				session.uC(new CertificateRecord((int)storeType, (string)store, (string)password, data != null ? (byte[])data.Clone() : null));
+				session.SetSslClientCertificate(new CertificateRecord((int)storeType, (string)store, (string)password, data != null ? (byte[])data.Clone() : null));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1486,7 +1486,7 @@ namespace QuadeRix {
 		
 		public void AddKeyStoreFromBytes(int storeType, byte[] store, string password, string subject) {
 			try {
-				session.uC(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, (string)subject));
+				session.SetSslClientCertificate(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, (string)subject));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1494,25 +1494,25 @@ namespace QuadeRix {
 		
 		public void AddKeyStoreBytePair(int storeType, byte[] store, string password, byte[] data) {
 			try {
-				session.uC(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, data != null ? (byte[])data.Clone() : null));
+				session.SetSslClientCertificate(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, data != null ? (byte[])data.Clone() : null));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetSecondaryCertificateSubject() {
-			object result = session.ug().GetValidFromText();
+			object result = session.GetSslClientCertificate().GetValidFromText();
 			return (string)result;
 		}
 		
 		public byte[] GetSecondaryCertificateData() {
-			object result = (byte[])session.ug().GetExportData();
+			object result = (byte[])session.GetSslClientCertificate().GetExportData();
 			return (byte[])result;
 		}
 		
 		public void SetSecondaryCertificateData(byte[] data) {
 			try {
-				session.ug().LoadFromData(data != null ? (byte[])data.Clone() : null);
+				session.GetSslClientCertificate().LoadFromData(data != null ? (byte[])data.Clone() : null);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1520,7 +1520,7 @@ namespace QuadeRix {
 		
 		public void SetSecondaryCertificateDataRange(byte[] data, int offset, int length) {
 			try {
-				session.ug().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+				session.GetSslClientCertificate().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1528,96 +1528,96 @@ namespace QuadeRix {
 		
 		public void SetSecondaryCertificateDataText(string value) {
 			try {
-				session.ug().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
+				session.GetSslClientCertificate().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetSecondaryCertificatePassword() {
-			object result = session.ug().GetValidToText();
+			object result = session.GetSslClientCertificate().GetValidToText();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateAlias() {
-			object result = session.ug().GetEnhancedKeyUsage();
+			object result = session.GetSslClientCertificate().GetEnhancedKeyUsage();
 			return (string)result;
 		}
 		
 		public void SetSecondaryCertificatePassword(string value) {
 			try {
-				session.ug().SetEnhancedKeyUsage((string)value);
+				session.GetSslClientCertificate().SetEnhancedKeyUsage((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetSecondaryCertificateUser() {
-			object result = session.ug().GetSshPublicKey();
+			object result = session.GetSslClientCertificate().GetSshPublicKey();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateDomain() {
-			object result = session.ug().GetSerialNumber();
+			object result = session.GetSslClientCertificate().GetSerialNumber();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateThumbprint() {
-			object result = session.ug().GetTextData();
+			object result = session.GetSslClientCertificate().GetTextData();
 			return (string)result;
 		}
 		
 		public bool IsSecondaryCertificateValid() {
-			bool result = session.ug().HasPrivateKey();
+			bool result = session.GetSslClientCertificate().HasPrivateKey();
 			return result;
 		}
 		
 		public string GetSecondaryCertificateIssuer() {
-			object result = session.ug().GetKeyContainer();
+			object result = session.GetSslClientCertificate().GetKeyContainer();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateSerial() {
-			object result = session.ug().GetCharData();
+			object result = session.GetSslClientCertificate().GetCharData();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateFriendlyName() {
-			object result = session.ug().GetKeyAlgorithmName();
+			object result = session.GetSslClientCertificate().GetKeyAlgorithmName();
 			return (string)result;
 		}
 		
 		public void SetSecondaryCertificateFriendlyName(string value) {
 			try {
-				session.ug().SetKeyAlgorithm((string)value);
+				session.GetSslClientCertificate().SetKeyAlgorithm((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetSecondaryCertificateVersion() {
-			int result = session.ug().GetVersion();
+			int result = session.GetSslClientCertificate().GetVersion();
 			return result;
 		}
 		
 		public string GetSecondaryCertificateKeyName() {
-			object result = session.ug().GetFriendlyName();
+			object result = session.GetSslClientCertificate().GetFriendlyName();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateExpiry() {
-			object result = session.ug().GetSubjectSummary();
+			object result = session.GetSslClientCertificate().GetSubjectSummary();
 			return (string)result;
 		}
 		
 		public byte[] GetSecondaryCertificateRawData() {
-			object result = (byte[])session.ug().GetStoreBytes();
+			object result = (byte[])session.GetSslClientCertificate().GetStoreBytes();
 			return (byte[])result;
 		}
 		
 		public void SetSecondaryCertificateRawData(byte[] data) {
 			try {
-				session.ug().SetStoreData(data != null ? (byte[])data.Clone() : null);
+				session.GetSslClientCertificate().SetStoreData(data != null ? (byte[])data.Clone() : null);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1625,7 +1625,7 @@ namespace QuadeRix {
 		
 		public void SetSecondaryCertificateRawDataRange(byte[] data, int offset, int length) {
 			try {
-				session.ug().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+				session.GetSslClientCertificate().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1633,27 +1633,27 @@ namespace QuadeRix {
 		
 		public void SetSecondaryCertificateRawText(string value) {
 			try {
-				session.ug().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
+				session.GetSslClientCertificate().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetSecondaryCertificateSource() {
-			object result = session.ug().GetDotNetLabelText();
+			object result = session.GetSslClientCertificate().GetDotNetLabelText();
 			return (string)result;
 		}
 		
 		public void SetSecondaryCertificateSource(string value) {
 			try {
-				session.ug().SetStorePath((string)value);
+				session.GetSslClientCertificate().SetStorePath((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetSecondaryCertificateStoreKind() {
-			int result = session.ug().GetStoreType();
+			int result = session.GetSslClientCertificate().GetStoreType();
 			return result;
 		}
 		
@@ -1727,7 +1727,7 @@ namespace QuadeRix {
 		
 		public void SetSecondaryCertificateStoreKind(int value) {
 			try {
-				session.ug().SetStoreType((int)value);
+				session.GetSslClientCertificate().SetStoreType((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1830,77 +1830,77 @@ namespace QuadeRix {
 		}
 		
 		public string GetSecondaryCertificateLocation() {
-			object result = session.ug().GetSubjectName();
+			object result = session.GetSslClientCertificate().GetSubjectName();
 			return (string)result;
 		}
 		
 		public void SetSecondaryCertificateLocation(string value) {
 			try {
-				session.ug().LoadBySubject((string)value);
+				session.GetSslClientCertificate().LoadBySubject((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetSecondaryCertificateAuthority() {
-			object result = session.ug().GetSubjectAltNameText();
+			object result = session.GetSslClientCertificate().GetSubjectAltNameText();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateIdentity() {
-			object result = session.ug().GetThumbprintText();
+			object result = session.GetSslClientCertificate().GetThumbprintText();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateKeyId() {
-			object result = session.ug().GetIssuerText();
+			object result = session.GetSslClientCertificate().GetIssuerText();
 			return (string)result;
 		}
 		
 		public string GetSecondaryCertificateOwner() {
-			object result = session.ug().GetKeyUsageText();
+			object result = session.GetSslClientCertificate().GetKeyUsageText();
 			return (string)result;
 		}
 		
 		public void SetSecondaryCertificateOwner(string value) {
 			try {
-				session.ug().SetKeyUsageText((string)value);
+				session.GetSslClientCertificate().SetKeyUsageText((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetSecondaryCertificateMaxLength() {
-			int result = session.ug().GetKeyUsageFlags();
+			int result = session.GetSslClientCertificate().GetKeyUsageFlags();
 			return result;
 		}
 		
 		public void SetSecondaryCertificateMaxLength(int value) {
 			try {
-				session.ug().SetKeyUsageFlags((int)value);
+				session.GetSslClientCertificate().SetKeyUsageFlags((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetSecondaryCertificateFormat() {
-			object result = session.ug().GetPrivateKeyName();
+			object result = session.GetSslClientCertificate().GetPrivateKeyName();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateSubject() {
-			object result = session.Hw().GetValidFromText();
+			object result = session.GetPeerCertificate().GetValidFromText();
 			return (string)result;
 		}
 		
 		public byte[] GetTertiaryCertificateData() {
-			object result = (byte[])session.Hw().GetExportData();
+			object result = (byte[])session.GetPeerCertificate().GetExportData();
 			return (byte[])result;
 		}
 		
 		public void SetTertiaryCertificateData(byte[] data) {
 			try {
-				session.Hw().LoadFromData(data != null ? (byte[])data.Clone() : null);
+				session.GetPeerCertificate().LoadFromData(data != null ? (byte[])data.Clone() : null);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1908,7 +1908,7 @@ namespace QuadeRix {
 		
 		public void SetTertiaryCertificateDataRange(byte[] data, int offset, int length) {
 			try {
-				session.Hw().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+				session.GetPeerCertificate().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -1916,96 +1916,96 @@ namespace QuadeRix {
 		
 		public void SetTertiaryCertificateDataText(string value) {
 			try {
-				session.Hw().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
+				session.GetPeerCertificate().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetTertiaryCertificatePassword() {
-			object result = session.Hw().GetValidToText();
+			object result = session.GetPeerCertificate().GetValidToText();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateAlias() {
-			object result = session.Hw().GetEnhancedKeyUsage();
+			object result = session.GetPeerCertificate().GetEnhancedKeyUsage();
 			return (string)result;
 		}
 		
 		public void SetTertiaryCertificatePassword(string value) {
 			try {
-				session.Hw().SetEnhancedKeyUsage((string)value);
+				session.GetPeerCertificate().SetEnhancedKeyUsage((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetTertiaryCertificateUser() {
-			object result = session.Hw().GetSshPublicKey();
+			object result = session.GetPeerCertificate().GetSshPublicKey();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateDomain() {
-			object result = session.Hw().GetSerialNumber();
+			object result = session.GetPeerCertificate().GetSerialNumber();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateThumbprint() {
-			object result = session.Hw().GetTextData();
+			object result = session.GetPeerCertificate().GetTextData();
 			return (string)result;
 		}
 		
 		public bool IsTertiaryCertificateValid() {
-			bool result = session.Hw().HasPrivateKey();
+			bool result = session.GetPeerCertificate().HasPrivateKey();
 			return result;
 		}
 		
 		public string GetTertiaryCertificateIssuer() {
-			object result = session.Hw().GetKeyContainer();
+			object result = session.GetPeerCertificate().GetKeyContainer();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateSerial() {
-			object result = session.Hw().GetCharData();
+			object result = session.GetPeerCertificate().GetCharData();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateFriendlyName() {
-			object result = session.Hw().GetKeyAlgorithmName();
+			object result = session.GetPeerCertificate().GetKeyAlgorithmName();
 			return (string)result;
 		}
 		
 		public void SetTertiaryCertificateFriendlyName(string value) {
 			try {
-				session.Hw().SetKeyAlgorithm((string)value);
+				session.GetPeerCertificate().SetKeyAlgorithm((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetTertiaryCertificateVersion() {
-			int result = session.Hw().GetVersion();
+			int result = session.GetPeerCertificate().GetVersion();
 			return result;
 		}
 		
 		public string GetTertiaryCertificateKeyName() {
-			object result = session.Hw().GetFriendlyName();
+			object result = session.GetPeerCertificate().GetFriendlyName();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateExpiry() {
-			object result = session.Hw().GetSubjectSummary();
+			object result = session.GetPeerCertificate().GetSubjectSummary();
 			return (string)result;
 		}
 		
 		public byte[] GetTertiaryCertificateRawData() {
-			object result = (byte[])session.Hw().GetStoreBytes();
+			object result = (byte[])session.GetPeerCertificate().GetStoreBytes();
 			return (byte[])result;
 		}
 		
 		public void SetTertiaryCertificateRawData(byte[] data) {
 			try {
-				session.Hw().SetStoreData(data != null ? (byte[])data.Clone() : null);
+				session.GetPeerCertificate().SetStoreData(data != null ? (byte[])data.Clone() : null);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -2013,7 +2013,7 @@ namespace QuadeRix {
 		
 		public void SetTertiaryCertificateRawDataRange(byte[] data, int offset, int length) {
 			try {
-				session.Hw().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+				session.GetPeerCertificate().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -2021,27 +2021,27 @@ namespace QuadeRix {
 		
 		public void SetTertiaryCertificateRawText(string value) {
 			try {
-				session.Hw().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
+				session.GetPeerCertificate().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetTertiaryCertificateSource() {
-			object result = session.Hw().GetDotNetLabelText();
+			object result = session.GetPeerCertificate().GetDotNetLabelText();
 			return (string)result;
 		}
 		
 		public void SetTertiaryCertificateSource(string value) {
 			try {
-				session.Hw().SetStorePath((string)value);
+				session.GetPeerCertificate().SetStorePath((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetTertiaryCertificateStoreKind() {
-			int result = session.Hw().GetStoreType();
+			int result = session.GetPeerCertificate().GetStoreType();
 			return result;
 		}
 		
@@ -2115,7 +2115,7 @@ namespace QuadeRix {
 		
 		public void SetTertiaryCertificateStoreKind(int value) {
 			try {
-				session.Hw().SetStoreType((int)value);
+				session.GetPeerCertificate().SetStoreType((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -2218,61 +2218,61 @@ namespace QuadeRix {
 		}
 		
 		public string GetTertiaryCertificateLocation() {
-			object result = session.Hw().GetSubjectName();
+			object result = session.GetPeerCertificate().GetSubjectName();
 			return (string)result;
 		}
 		
 		public void SetTertiaryCertificateLocation(string value) {
 			try {
-				session.Hw().LoadBySubject((string)value);
+				session.GetPeerCertificate().LoadBySubject((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetTertiaryCertificateAuthority() {
-			object result = session.Hw().GetSubjectAltNameText();
+			object result = session.GetPeerCertificate().GetSubjectAltNameText();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateIdentity() {
-			object result = session.Hw().GetThumbprintText();
+			object result = session.GetPeerCertificate().GetThumbprintText();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateKeyId() {
-			object result = session.Hw().GetIssuerText();
+			object result = session.GetPeerCertificate().GetIssuerText();
 			return (string)result;
 		}
 		
 		public string GetTertiaryCertificateOwner() {
-			object result = session.Hw().GetKeyUsageText();
+			object result = session.GetPeerCertificate().GetKeyUsageText();
 			return (string)result;
 		}
 		
 		public void SetTertiaryCertificateOwner(string value) {
 			try {
-				session.Hw().SetKeyUsageText((string)value);
+				session.GetPeerCertificate().SetKeyUsageText((string)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public int GetTertiaryCertificateMaxLength() {
-			int result = session.Hw().GetKeyUsageFlags();
+			int result = session.GetPeerCertificate().GetKeyUsageFlags();
 			return result;
 		}
 		
 		public void SetTertiaryCertificateMaxLength(int value) {
 			try {
-				session.Hw().SetKeyUsageFlags((int)value);
+				session.GetPeerCertificate().SetKeyUsageFlags((int)value);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
 		}
 		
 		public string GetTertiaryCertificateFormat() {
-			object result = session.Hw().GetPrivateKeyName();
+			object result = session.GetPeerCertificate().GetPrivateKeyName();
 			return (string)result;
 		}
 		

@@ -314,7 +314,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public bool GetUseSsl()
   {
-    bool result = processor.TH();
+    bool result = processor.IsSessionConnected();
     return result;
   }
 
@@ -322,7 +322,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uj(value);
+      processor.ToggleConnection(value);
     }
     catch (ConnectionException ex)
     {
@@ -373,7 +373,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Us(new FirewallSettings());
+      processor.ChangeFirewall(new FirewallSettings());
     }
     catch (ConnectionException ex)
     {
@@ -384,7 +384,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public bool IsKeepAlive()
   {
-    bool result = processor.HK().GetFrameworkLabel();
+    bool result = processor.GetFirewallConfig().GetFrameworkLabel();
     return result;
   }
 
@@ -392,7 +392,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HK().SetAutoDetect(value);
+      processor.GetFirewallConfig().SetAutoDetect(value);
     }
     catch (ConnectionException ex)
     {
@@ -403,7 +403,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetRetryCount()
   {
-    int result = processor.HK().GetFirewallType();
+    int result = processor.GetFirewallConfig().GetFirewallType();
     return result;
   }
 
@@ -443,7 +443,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HK().SetFirewallType(value);
+      processor.GetFirewallConfig().SetFirewallType(value);
     }
     catch (ConnectionException ex)
     {
@@ -495,7 +495,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetProxyHost()
   {
-    System.Collections.Generic.IEnumerable<char> value = processor.HK().GetHost();
+    System.Collections.Generic.IEnumerable<char> value = processor.GetFirewallConfig().GetHost();
     return (string)(object)value;
   }
 
@@ -503,7 +503,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HK().SetHost(value);
+      processor.GetFirewallConfig().SetHost(value);
     }
     catch (ConnectionException ex)
     {
@@ -514,7 +514,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetProxyUser()
   {
-    System.IComparable value = processor.HK().GetPassword();
+    System.IComparable value = processor.GetFirewallConfig().GetPassword();
     return (string)(object)value;
   }
 
@@ -522,7 +522,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HK().SetPassword(value);
+      processor.GetFirewallConfig().SetPassword(value);
     }
     catch (ConnectionException ex)
     {
@@ -533,7 +533,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetProxyPort()
   {
-    int result = processor.HK().GetPort();
+    int result = processor.GetFirewallConfig().GetPort();
     return result;
   }
 
@@ -541,7 +541,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HK().SetPort(value);
+      processor.GetFirewallConfig().SetPort(value);
     }
     catch (ConnectionException ex)
     {
@@ -552,7 +552,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetProxyPassword()
   {
-    System.ICloneable value = processor.HK().GetUser();
+    System.ICloneable value = processor.GetFirewallConfig().GetUser();
     return (object)value as string;
   }
 
@@ -560,7 +560,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HK().SetUser(value);
+      processor.GetFirewallConfig().SetUser(value);
     }
     catch (ConnectionException ex)
     {
@@ -1763,7 +1763,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uf(new CertificateRecord());
+      processor.SetTrustedServerCertificate(new CertificateRecord());
     }
     catch (ConnectionException ex)
     {
@@ -1776,7 +1776,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uf(new CertificateRecord(subject));
+      processor.SetTrustedServerCertificate(new CertificateRecord(subject));
     }
     catch (ConnectionException ex)
     {
@@ -1789,7 +1789,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uf(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 733, 'ː') : null));
+      processor.SetTrustedServerCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 733, 'ː') : null));
     }
     catch (ConnectionException ex)
     {
@@ -1802,7 +1802,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uf(new CertificateRecord(storeType, store, password, subject));
+      processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
     }
     catch (ConnectionException ex)
     {
@@ -1815,7 +1815,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uf(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 41, '$') : null));
+      processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 41, '$') : null));
     }
     catch (ConnectionException ex)
     {
@@ -1828,7 +1828,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 807, '̪') : null, password, subject));
+      processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 807, '̪') : null, password, subject));
     }
     catch (ConnectionException ex)
     {
@@ -1841,7 +1841,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 203, 'Æ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 376, 'ŵ') : null));
+      processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 203, 'Æ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 376, 'ŵ') : null));
     }
     catch (ConnectionException ex)
     {
@@ -1852,13 +1852,13 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetSignerName()
   {
-    System.IConvertible value = processor.HM().GetValidFromText();
+    System.IConvertible value = processor.GetTrustedServerCertificate().GetValidFromText();
     return (string)(object)value;
   }
 
   public byte[] GetSignerData()
   {
-    object value = processor.HM().GetExportData();
+    object value = processor.GetTrustedServerCertificate().GetExportData();
     return (byte[])value;
   }
 
@@ -1866,7 +1866,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 342, 'ś') : null);
+      processor.GetTrustedServerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 342, 'ś') : null);
     }
     catch (ConnectionException ex)
     {
@@ -1879,7 +1879,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+      processor.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
     }
     catch (ConnectionException ex)
     {
@@ -1892,7 +1892,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().LoadFromData(EncodingHelper.EncodeDefault(text));
+      processor.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
     }
     catch (ConnectionException ex)
     {
@@ -1903,13 +1903,13 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetSignerEmail()
   {
-    System.IConvertible value = processor.HM().GetValidToText();
+    System.IConvertible value = processor.GetTrustedServerCertificate().GetValidToText();
     return (object)value as string;
   }
 
   public string GetSignerPhone()
   {
-    System.IConvertible value = processor.HM().GetEnhancedKeyUsage();
+    System.IConvertible value = processor.GetTrustedServerCertificate().GetEnhancedKeyUsage();
     return (object)value as string;
   }
 
@@ -1917,7 +1917,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetEnhancedKeyUsage(value);
+      processor.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
     }
     catch (ConnectionException ex)
     {
@@ -1928,43 +1928,43 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetSignerAddress()
   {
-    System.Collections.IEnumerable value = processor.HM().GetSshPublicKey();
+    System.Collections.IEnumerable value = processor.GetTrustedServerCertificate().GetSshPublicKey();
     return (object)value as string;
   }
 
   public string GetSignerCompany()
   {
-    System.IComparable<string> value = processor.HM().GetSerialNumber();
+    System.IComparable<string> value = processor.GetTrustedServerCertificate().GetSerialNumber();
     return (string)(object)value;
   }
 
   public string GetSignerTitle()
   {
-    System.Collections.Generic.IEnumerable<char> value = processor.HM().GetTextData();
+    System.Collections.Generic.IEnumerable<char> value = processor.GetTrustedServerCertificate().GetTextData();
     return (object)value as string;
   }
 
   public bool IsSignerValid()
   {
-    bool result = processor.HM().HasPrivateKey();
+    bool result = processor.GetTrustedServerCertificate().HasPrivateKey();
     return result;
   }
 
   public string GetSignerCertificate()
   {
-    System.ICloneable value = processor.HM().GetKeyContainer();
+    System.ICloneable value = processor.GetTrustedServerCertificate().GetKeyContainer();
     return (object)value as string;
   }
 
   public string GetSignerKey()
   {
-    object value = processor.HM().GetCharData();
+    object value = processor.GetTrustedServerCertificate().GetCharData();
     return value as string;
   }
 
   public string GetSignerPassword()
   {
-    object value = processor.HM().GetKeyAlgorithmName();
+    object value = processor.GetTrustedServerCertificate().GetKeyAlgorithmName();
     return (string)value;
   }
 
@@ -1972,7 +1972,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetKeyAlgorithm(value);
+      processor.GetTrustedServerCertificate().SetKeyAlgorithm(value);
     }
     catch (ConnectionException ex)
     {
@@ -1983,25 +1983,25 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetSignerKeyType()
   {
-    int result = processor.HM().GetVersion();
+    int result = processor.GetTrustedServerCertificate().GetVersion();
     return result;
   }
 
   public string GetSignerKeyId()
   {
-    object value = processor.HM().GetFriendlyName();
+    object value = processor.GetTrustedServerCertificate().GetFriendlyName();
     return (string)value;
   }
 
   public string GetSignerDigest()
   {
-    object value = processor.HM().GetSubjectSummary();
+    object value = processor.GetTrustedServerCertificate().GetSubjectSummary();
     return value as string;
   }
 
   public byte[] GetSignerBytes()
   {
-    object value = processor.HM().GetStoreBytes();
+    object value = processor.GetTrustedServerCertificate().GetStoreBytes();
     return (byte[])value;
   }
 
@@ -2009,7 +2009,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 935, 'Ϊ') : null);
+      processor.GetTrustedServerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 935, 'Ϊ') : null);
     }
     catch (ConnectionException ex)
     {
@@ -2022,7 +2022,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+      processor.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
     }
     catch (ConnectionException ex)
     {
@@ -2035,7 +2035,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetStoreData(EncodingHelper.EncodeDefault(text));
+      processor.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
     }
     catch (ConnectionException ex)
     {
@@ -2046,7 +2046,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetSignerSerial()
   {
-    System.IConvertible value = processor.HM().GetDotNetLabelText();
+    System.IConvertible value = processor.GetTrustedServerCertificate().GetDotNetLabelText();
     return (object)value as string;
   }
 
@@ -2054,7 +2054,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetStorePath(value);
+      processor.GetTrustedServerCertificate().SetStorePath(value);
     }
     catch (ConnectionException ex)
     {
@@ -2065,7 +2065,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetSignerStoreType()
   {
-    int result = processor.HM().GetStoreType();
+    int result = processor.GetTrustedServerCertificate().GetStoreType();
     return result;
   }
 
@@ -2147,7 +2147,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetStoreType(value);
+      processor.GetTrustedServerCertificate().SetStoreType(value);
     }
     catch (ConnectionException ex)
     {
@@ -2265,7 +2265,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetSignerAlias()
   {
-    System.IConvertible value = processor.HM().GetSubjectName();
+    System.IConvertible value = processor.GetTrustedServerCertificate().GetSubjectName();
     return (string)(object)value;
   }
 
@@ -2273,7 +2273,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().LoadBySubject(value);
+      processor.GetTrustedServerCertificate().LoadBySubject(value);
     }
     catch (ConnectionException ex)
     {
@@ -2284,25 +2284,25 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetSignerHash()
   {
-    System.IComparable value = processor.HM().GetSubjectAltNameText();
+    System.IComparable value = processor.GetTrustedServerCertificate().GetSubjectAltNameText();
     return (string)(object)value;
   }
 
   public string GetSignerFormat()
   {
-    System.ICloneable value = processor.HM().GetThumbprintText();
+    System.ICloneable value = processor.GetTrustedServerCertificate().GetThumbprintText();
     return (object)value as string;
   }
 
   public string GetSignerAlgorithm()
   {
-    System.IEquatable<string> value = processor.HM().GetIssuerText();
+    System.IEquatable<string> value = processor.GetTrustedServerCertificate().GetIssuerText();
     return (object)value as string;
   }
 
   public string GetSignerIssuer()
   {
-    System.IConvertible value = processor.HM().GetKeyUsageText();
+    System.IConvertible value = processor.GetTrustedServerCertificate().GetKeyUsageText();
     return (string)(object)value;
   }
 
@@ -2310,7 +2310,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetKeyUsageText(value);
+      processor.GetTrustedServerCertificate().SetKeyUsageText(value);
     }
     catch (ConnectionException ex)
     {
@@ -2321,7 +2321,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetSignerKeyLength()
   {
-    int result = processor.HM().GetKeyUsageFlags();
+    int result = processor.GetTrustedServerCertificate().GetKeyUsageFlags();
     return result;
   }
 
@@ -2329,7 +2329,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.HM().SetKeyUsageFlags(value);
+      processor.GetTrustedServerCertificate().SetKeyUsageFlags(value);
     }
     catch (ConnectionException ex)
     {
@@ -2340,7 +2340,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetSignerSubject()
   {
-    System.Collections.IEnumerable value = processor.HM().GetPrivateKeyName();
+    System.Collections.IEnumerable value = processor.GetTrustedServerCertificate().GetPrivateKeyName();
     return (string)(object)value;
   }
 
@@ -2348,7 +2348,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.uC(new CertificateRecord());
+      processor.SetSslClientCertificate(new CertificateRecord());
     }
     catch (ConnectionException ex)
     {
@@ -2361,7 +2361,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.uC(new CertificateRecord(subject));
+      processor.SetSslClientCertificate(new CertificateRecord(subject));
     }
     catch (ConnectionException ex)
     {
@@ -2374,7 +2374,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.uC(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 543, 'Ȓ') : null));
+      processor.SetSslClientCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 543, 'Ȓ') : null));
     }
     catch (ConnectionException ex)
     {
@@ -2387,7 +2387,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.uC(new CertificateRecord(storeType, store, password, subject));
+      processor.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
     }
     catch (ConnectionException ex)
     {
@@ -2400,7 +2400,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.uC(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 820, '̹') : null));
+      processor.SetSslClientCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 820, '̹') : null));
     }
     catch (ConnectionException ex)
     {
@@ -2413,7 +2413,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 892, 'ͱ') : null, password, subject));
+      processor.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 892, 'ͱ') : null, password, subject));
     }
     catch (ConnectionException ex)
     {
@@ -2426,7 +2426,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 488, 'ǥ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 411, 'Ɩ') : null));
+      processor.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 488, 'ǥ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 411, 'Ɩ') : null));
     }
     catch (ConnectionException ex)
     {
@@ -2437,13 +2437,13 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetClientCertificateName()
   {
-    System.IComparable value = processor.ug().GetValidFromText();
+    System.IComparable value = processor.GetSslClientCertificate().GetValidFromText();
     return (object)value as string;
   }
 
   public byte[] GetClientCertificateData()
   {
-    object value = processor.ug().GetExportData();
+    object value = processor.GetSslClientCertificate().GetExportData();
     return (byte[])value;
   }
 
@@ -2451,7 +2451,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 340, 'ř') : null);
+      processor.GetSslClientCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 340, 'ř') : null);
     }
     catch (ConnectionException ex)
     {
@@ -2464,7 +2464,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+      processor.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
     }
     catch (ConnectionException ex)
     {
@@ -2477,7 +2477,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().LoadFromData(EncodingHelper.EncodeDefault(text));
+      processor.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
     }
     catch (ConnectionException ex)
     {
@@ -2488,13 +2488,13 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetClientCertificateEmail()
   {
-    object value = processor.ug().GetValidToText();
+    object value = processor.GetSslClientCertificate().GetValidToText();
     return value as string;
   }
 
   public string GetClientCertificatePhone()
   {
-    System.IEquatable<string> value = processor.ug().GetEnhancedKeyUsage();
+    System.IEquatable<string> value = processor.GetSslClientCertificate().GetEnhancedKeyUsage();
     return (string)(object)value;
   }
 
@@ -2502,7 +2502,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetEnhancedKeyUsage(value);
+      processor.GetSslClientCertificate().SetEnhancedKeyUsage(value);
     }
     catch (ConnectionException ex)
     {
@@ -2513,43 +2513,43 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetClientCertificateAddress()
   {
-    System.IConvertible value = processor.ug().GetSshPublicKey();
+    System.IConvertible value = processor.GetSslClientCertificate().GetSshPublicKey();
     return (string)(object)value;
   }
 
   public string GetClientCertificateCompany()
   {
-    System.IEquatable<string> value = processor.ug().GetSerialNumber();
+    System.IEquatable<string> value = processor.GetSslClientCertificate().GetSerialNumber();
     return (object)value as string;
   }
 
   public string GetClientCertificateTitle()
   {
-    System.Collections.IEnumerable value = processor.ug().GetTextData();
+    System.Collections.IEnumerable value = processor.GetSslClientCertificate().GetTextData();
     return (string)(object)value;
   }
 
   public bool IsClientCertificateValid()
   {
-    bool result = processor.ug().HasPrivateKey();
+    bool result = processor.GetSslClientCertificate().HasPrivateKey();
     return result;
   }
 
   public string GetClientCertificateKey()
   {
-    System.IComparable value = processor.ug().GetKeyContainer();
+    System.IComparable value = processor.GetSslClientCertificate().GetKeyContainer();
     return (object)value as string;
   }
 
   public string GetClientCertificatePassword()
   {
-    System.IComparable value = processor.ug().GetCharData();
+    System.IComparable value = processor.GetSslClientCertificate().GetCharData();
     return (object)value as string;
   }
 
   public string GetClientCertificateStore()
   {
-    System.IEquatable<string> value = processor.ug().GetKeyAlgorithmName();
+    System.IEquatable<string> value = processor.GetSslClientCertificate().GetKeyAlgorithmName();
     return (object)value as string;
   }
 
@@ -2557,7 +2557,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetKeyAlgorithm(value);
+      processor.GetSslClientCertificate().SetKeyAlgorithm(value);
     }
     catch (ConnectionException ex)
     {
@@ -2568,25 +2568,25 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetClientCertificateKeyType()
   {
-    int result = processor.ug().GetVersion();
+    int result = processor.GetSslClientCertificate().GetVersion();
     return result;
   }
 
   public string GetClientCertificateKeyId()
   {
-    object value = processor.ug().GetFriendlyName();
+    object value = processor.GetSslClientCertificate().GetFriendlyName();
     return value as string;
   }
 
   public string GetClientCertificateDigest()
   {
-    System.IComparable value = processor.ug().GetSubjectSummary();
+    System.IComparable value = processor.GetSslClientCertificate().GetSubjectSummary();
     return (object)value as string;
   }
 
   public byte[] GetClientCertificateBytes()
   {
-    System.Array value = processor.ug().GetStoreBytes();
+    System.Array value = processor.GetSslClientCertificate().GetStoreBytes();
     return (object)value as byte[];
   }
 
@@ -2594,7 +2594,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 999, 'Ϫ') : null);
+      processor.GetSslClientCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 999, 'Ϫ') : null);
     }
     catch (ConnectionException ex)
     {
@@ -2607,7 +2607,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+      processor.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
     }
     catch (ConnectionException ex)
     {
@@ -2620,7 +2620,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetStoreData(EncodingHelper.EncodeDefault(text));
+      processor.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
     }
     catch (ConnectionException ex)
     {
@@ -2631,7 +2631,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetClientCertificateSerial()
   {
-    object value = processor.ug().GetDotNetLabelText();
+    object value = processor.GetSslClientCertificate().GetDotNetLabelText();
     return (string)value;
   }
 
@@ -2639,7 +2639,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetStorePath(value);
+      processor.GetSslClientCertificate().SetStorePath(value);
     }
     catch (ConnectionException ex)
     {
@@ -2650,7 +2650,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetClientCertificateStoreType()
   {
-    int result = processor.ug().GetStoreType();
+    int result = processor.GetSslClientCertificate().GetStoreType();
     return result;
   }
 
@@ -2732,7 +2732,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetStoreType(value);
+      processor.GetSslClientCertificate().SetStoreType(value);
     }
     catch (ConnectionException ex)
     {
@@ -2850,7 +2850,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetClientCertificateAlias()
   {
-    System.IComparable value = processor.ug().GetSubjectName();
+    System.IComparable value = processor.GetSslClientCertificate().GetSubjectName();
     return (string)(object)value;
   }
 
@@ -2858,7 +2858,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().LoadBySubject(value);
+      processor.GetSslClientCertificate().LoadBySubject(value);
     }
     catch (ConnectionException ex)
     {
@@ -2869,25 +2869,25 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetClientCertificateHash()
   {
-    System.IComparable value = processor.ug().GetSubjectAltNameText();
+    System.IComparable value = processor.GetSslClientCertificate().GetSubjectAltNameText();
     return (object)value as string;
   }
 
   public string GetClientCertificateFormat()
   {
-    System.IComparable<string> value = processor.ug().GetThumbprintText();
+    System.IComparable<string> value = processor.GetSslClientCertificate().GetThumbprintText();
     return (string)(object)value;
   }
 
   public string GetClientCertificateAlgorithm()
   {
-    object value = processor.ug().GetIssuerText();
+    object value = processor.GetSslClientCertificate().GetIssuerText();
     return value as string;
   }
 
   public string GetClientCertificateIssuer()
   {
-    object value = processor.ug().GetKeyUsageText();
+    object value = processor.GetSslClientCertificate().GetKeyUsageText();
     return value as string;
   }
 
@@ -2895,7 +2895,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetKeyUsageText(value);
+      processor.GetSslClientCertificate().SetKeyUsageText(value);
     }
     catch (ConnectionException ex)
     {
@@ -2906,7 +2906,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetClientCertificateKeyLength()
   {
-    int result = processor.ug().GetKeyUsageFlags();
+    int result = processor.GetSslClientCertificate().GetKeyUsageFlags();
     return result;
   }
 
@@ -2914,7 +2914,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.ug().SetKeyUsageFlags(value);
+      processor.GetSslClientCertificate().SetKeyUsageFlags(value);
     }
     catch (ConnectionException ex)
     {
@@ -2925,19 +2925,19 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetClientCertificateSubject()
   {
-    System.Collections.IEnumerable value = processor.ug().GetPrivateKeyName();
+    System.Collections.IEnumerable value = processor.GetSslClientCertificate().GetPrivateKeyName();
     return (object)value as string;
   }
 
   public string GetServerCertificateName()
   {
-    System.ICloneable value = processor.Hw().GetValidFromText();
+    System.ICloneable value = processor.GetPeerCertificate().GetValidFromText();
     return (string)(object)value;
   }
 
   public byte[] GetServerCertificateData()
   {
-    object value = processor.Hw().GetExportData();
+    object value = processor.GetPeerCertificate().GetExportData();
     return value as byte[];
   }
 
@@ -2945,7 +2945,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 785, '̜') : null);
+      processor.GetPeerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 785, '̜') : null);
     }
     catch (ConnectionException ex)
     {
@@ -2958,7 +2958,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+      processor.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
     }
     catch (ConnectionException ex)
     {
@@ -2971,7 +2971,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().LoadFromData(EncodingHelper.EncodeDefault(text));
+      processor.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
     }
     catch (ConnectionException ex)
     {
@@ -2982,13 +2982,13 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetServerCertificatePhone()
   {
-    System.IComparable value = processor.Hw().GetValidToText();
+    System.IComparable value = processor.GetPeerCertificate().GetValidToText();
     return (string)(object)value;
   }
 
   public string GetServerCertificateEmail()
   {
-    System.Collections.IEnumerable value = processor.Hw().GetEnhancedKeyUsage();
+    System.Collections.IEnumerable value = processor.GetPeerCertificate().GetEnhancedKeyUsage();
     return (object)value as string;
   }
 
@@ -2996,7 +2996,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetEnhancedKeyUsage(value);
+      processor.GetPeerCertificate().SetEnhancedKeyUsage(value);
     }
     catch (ConnectionException ex)
     {
@@ -3007,43 +3007,43 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetServerCertificateAddress()
   {
-    object value = processor.Hw().GetSshPublicKey();
+    object value = processor.GetPeerCertificate().GetSshPublicKey();
     return (string)value;
   }
 
   public string GetServerCertificateCompany()
   {
-    System.Collections.IEnumerable value = processor.Hw().GetSerialNumber();
+    System.Collections.IEnumerable value = processor.GetPeerCertificate().GetSerialNumber();
     return (string)(object)value;
   }
 
   public string GetServerCertificateTitle()
   {
-    System.IComparable value = processor.Hw().GetTextData();
+    System.IComparable value = processor.GetPeerCertificate().GetTextData();
     return (string)(object)value;
   }
 
   public bool IsServerCertificateValid()
   {
-    bool result = processor.Hw().HasPrivateKey();
+    bool result = processor.GetPeerCertificate().HasPrivateKey();
     return result;
   }
 
   public string GetServerCertificateKey()
   {
-    System.IComparable<string> value = processor.Hw().GetKeyContainer();
+    System.IComparable<string> value = processor.GetPeerCertificate().GetKeyContainer();
     return (object)value as string;
   }
 
   public string GetServerCertificatePassword()
   {
-    System.IEquatable<string> value = processor.Hw().GetCharData();
+    System.IEquatable<string> value = processor.GetPeerCertificate().GetCharData();
     return (object)value as string;
   }
 
   public string GetServerCertificateStore()
   {
-    object value = processor.Hw().GetKeyAlgorithmName();
+    object value = processor.GetPeerCertificate().GetKeyAlgorithmName();
     return value as string;
   }
 
@@ -3051,7 +3051,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetKeyAlgorithm(value);
+      processor.GetPeerCertificate().SetKeyAlgorithm(value);
     }
     catch (ConnectionException ex)
     {
@@ -3062,25 +3062,25 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetServerCertificateKeyType()
   {
-    int result = processor.Hw().GetVersion();
+    int result = processor.GetPeerCertificate().GetVersion();
     return result;
   }
 
   public string GetServerCertificateKeyId()
   {
-    System.Collections.Generic.IEnumerable<char> value = processor.Hw().GetFriendlyName();
+    System.Collections.Generic.IEnumerable<char> value = processor.GetPeerCertificate().GetFriendlyName();
     return (object)value as string;
   }
 
   public string GetServerCertificateDigest()
   {
-    System.IComparable<string> value = processor.Hw().GetSubjectSummary();
+    System.IComparable<string> value = processor.GetPeerCertificate().GetSubjectSummary();
     return (object)value as string;
   }
 
   public byte[] GetServerCertificateBytes()
   {
-    object value = processor.Hw().GetStoreBytes();
+    object value = processor.GetPeerCertificate().GetStoreBytes();
     return (byte[])value;
   }
 
@@ -3088,7 +3088,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 46, '#') : null);
+      processor.GetPeerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 46, '#') : null);
     }
     catch (ConnectionException ex)
     {
@@ -3101,7 +3101,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+      processor.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
     }
     catch (ConnectionException ex)
     {
@@ -3114,7 +3114,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetStoreData(EncodingHelper.EncodeDefault(text));
+      processor.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
     }
     catch (ConnectionException ex)
     {
@@ -3125,7 +3125,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetServerCertificateSerial()
   {
-    System.IComparable value = processor.Hw().GetDotNetLabelText();
+    System.IComparable value = processor.GetPeerCertificate().GetDotNetLabelText();
     return (string)(object)value;
   }
 
@@ -3133,7 +3133,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetStorePath(value);
+      processor.GetPeerCertificate().SetStorePath(value);
     }
     catch (ConnectionException ex)
     {
@@ -3144,7 +3144,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetServerCertificateStoreType()
   {
-    int result = processor.Hw().GetStoreType();
+    int result = processor.GetPeerCertificate().GetStoreType();
     return result;
   }
 
@@ -3226,7 +3226,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetStoreType(value);
+      processor.GetPeerCertificate().SetStoreType(value);
     }
     catch (ConnectionException ex)
     {
@@ -3344,7 +3344,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetServerCertificateAlias()
   {
-    System.ICloneable value = processor.Hw().GetSubjectName();
+    System.ICloneable value = processor.GetPeerCertificate().GetSubjectName();
     return (string)(object)value;
   }
 
@@ -3352,7 +3352,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().LoadBySubject(value);
+      processor.GetPeerCertificate().LoadBySubject(value);
     }
     catch (ConnectionException ex)
     {
@@ -3363,25 +3363,25 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetServerCertificateHash()
   {
-    object value = processor.Hw().GetSubjectAltNameText();
+    object value = processor.GetPeerCertificate().GetSubjectAltNameText();
     return value as string;
   }
 
   public string GetServerCertificateFormat()
   {
-    System.Collections.IEnumerable value = processor.Hw().GetThumbprintText();
+    System.Collections.IEnumerable value = processor.GetPeerCertificate().GetThumbprintText();
     return (object)value as string;
   }
 
   public string GetServerCertificateAlgorithm()
   {
-    System.IComparable value = processor.Hw().GetIssuerText();
+    System.IComparable value = processor.GetPeerCertificate().GetIssuerText();
     return (object)value as string;
   }
 
   public string GetServerCertificateIssuer()
   {
-    System.ICloneable value = processor.Hw().GetKeyUsageText();
+    System.ICloneable value = processor.GetPeerCertificate().GetKeyUsageText();
     return (string)(object)value;
   }
 
@@ -3389,7 +3389,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetKeyUsageText(value);
+      processor.GetPeerCertificate().SetKeyUsageText(value);
     }
     catch (ConnectionException ex)
     {
@@ -3400,7 +3400,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public int GetServerCertificateKeyLength()
   {
-    int result = processor.Hw().GetKeyUsageFlags();
+    int result = processor.GetPeerCertificate().GetKeyUsageFlags();
     return result;
   }
 
@@ -3408,7 +3408,7 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
   {
     try
     {
-      processor.Hw().SetKeyUsageFlags(value);
+      processor.GetPeerCertificate().SetKeyUsageFlags(value);
     }
     catch (ConnectionException ex)
     {
@@ -3419,13 +3419,13 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
 
   public string GetServerCertificateSubject()
   {
-    System.ICloneable value = processor.Hw().GetPrivateKeyName();
+    System.ICloneable value = processor.GetPeerCertificate().GetPrivateKeyName();
     return (string)(object)value;
   }
 
   public int GetLogLevel()
   {
-    int result = processor.HN();
+    int result = processor.GetStartMode();
     return result;
   }
 

@@ -210,7 +210,7 @@ namespace QuadeRix
 
 		public bool GetUseCookies()
 		{
-			bool result = request.TH();
+			bool result = request.IsSessionConnected();
 			return result;
 		}
 
@@ -433,7 +433,7 @@ namespace QuadeRix
 
 		public bool GetProxyEnabled()
 		{
-			bool result = request.HK().GetFrameworkLabel();
+			bool result = request.GetFirewallConfig().GetFrameworkLabel();
 			return result;
 		}
 
@@ -441,7 +441,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.HK().SetAutoDetect(value);
+				request.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -452,7 +452,7 @@ namespace QuadeRix
 
 		public int GetProxyTypeValue()
 		{
-			int result = request.HK().GetFirewallType();
+			int result = request.GetFirewallConfig().GetFirewallType();
 			return result;
 		}
 
@@ -492,7 +492,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.HK().SetFirewallType(value);
+				request.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -544,7 +544,7 @@ namespace QuadeRix
 
 		public string GetProxyAddress()
 		{
-			object result = request.HK().GetHost();
+			object result = request.GetFirewallConfig().GetHost();
 			return result as string;
 		}
 
@@ -552,7 +552,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.HK().SetHost(value);
+				request.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -563,7 +563,7 @@ namespace QuadeRix
 
 		public string GetProxyHost()
 		{
-			object result = request.HK().GetPassword();
+			object result = request.GetFirewallConfig().GetPassword();
 			return (string)result;
 		}
 
@@ -571,7 +571,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.HK().SetPassword(value);
+				request.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -582,7 +582,7 @@ namespace QuadeRix
 
 		public int GetProxyPort()
 		{
-			int result = request.HK().GetPort();
+			int result = request.GetFirewallConfig().GetPort();
 			return result;
 		}
 
@@ -590,7 +590,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.HK().SetPort(value);
+				request.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -601,7 +601,7 @@ namespace QuadeRix
 
 		public string GetProxyServer()
 		{
-			object result = request.HK().GetUser();
+			object result = request.GetFirewallConfig().GetUser();
 			return (string)result;
 		}
 
@@ -609,7 +609,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				request.HK().SetUser(value);
+				request.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException ex)
 			{

@@ -2281,7 +2281,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.uC(new CertificateRecord());
+				holder.Connection.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException ex)
 			{
@@ -2297,7 +2297,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.uC(new CertificateRecord(value));
+				holder.Connection.SetSslClientCertificate(new CertificateRecord(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2313,7 +2313,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.uC(new CertificateRecord(value == null ? null : (System.Byte[])
+				holder.Connection.SetSslClientCertificate(new CertificateRecord(value == null ? null : (System.Byte[])
 				(value.Clone())));
 			}
 			catch (ConnectionException ex)
@@ -2327,7 +2327,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.uC(new CertificateRecord(storeType, store, password, subject));
+				holder.Connection.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2340,7 +2340,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.uC(new CertificateRecord(storeType, store, password, data == null ? null : (System.Byte[])
+				holder.Connection.SetSslClientCertificate(new CertificateRecord(storeType, store, password, data == null ? null : (System.Byte[])
 				(data.Clone())));
 			}
 			catch (ConnectionException ex)
@@ -2354,7 +2354,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.uC(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
+				holder.Connection.SetSslClientCertificate(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
 				(store.Clone()), password, subject));
 			}
 			catch (ConnectionException ex)
@@ -2368,7 +2368,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.uC(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
+				holder.Connection.SetSslClientCertificate(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
 				(store.Clone()), password, data == null ? null : (System.Byte[])
 				(data.Clone())));
 			}
@@ -2890,20 +2890,20 @@ namespace QuadeRix
 		public System.String GetSslCertificateText()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetValidFromText();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetValidFromText();
 			return result;
 		}
 		public System.Byte[] GetSslCertificateBytes()
 		{
 			System.Byte[] result;
-			result = (System.Byte[])holder.Connection.Hw().GetExportData();
+			result = (System.Byte[])holder.Connection.GetPeerCertificate().GetExportData();
 			return result;
 		}
 		public void SetSslCertificateBytes(System.Byte[] value)
 		{
 			try
 			{
-				holder.Connection.Hw().LoadFromData(value == null ? null : (System.Byte[])
+				holder.Connection.GetPeerCertificate().LoadFromData(value == null ? null : (System.Byte[])
 				(value.Clone()));
 			}
 			catch (ConnectionException ex)
@@ -2917,7 +2917,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.Hw().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Connection.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2930,7 +2930,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Connection.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2942,20 +2942,20 @@ namespace QuadeRix
 		public System.String GetSslCertificateName()
 		{
 			System.String result;
-			result = holder.Connection.Hw().GetValidToText() as string;
+			result = holder.Connection.GetPeerCertificate().GetValidToText() as string;
 			return result;
 		}
 		public System.String GetSslCertificateType()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetEnhancedKeyUsage();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetEnhancedKeyUsage();
 			return result;
 		}
 		public void SetSslCertificatePath(System.String value)
 		{
 			try
 			{
-				holder.Connection.Hw().SetEnhancedKeyUsage(value);
+				holder.Connection.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2967,50 +2967,50 @@ namespace QuadeRix
 		public System.String GetSslCertificateSubject()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetSshPublicKey();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetSshPublicKey();
 			return result;
 		}
 		public System.String GetSslCertificateAlias()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetSerialNumber();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetSerialNumber();
 			return result;
 		}
 		public System.String GetSslCertificateLabel()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetTextData();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetTextData();
 			return result;
 		}
 		public System.Boolean GetSslCertificateEncrypted()
 		{
 			System.Boolean result;
-			result = holder.Connection.Hw().HasPrivateKey();
+			result = holder.Connection.GetPeerCertificate().HasPrivateKey();
 			return result;
 		}
 		public System.String GetSslCertificateIssuer()
 		{
 			System.String result;
-			result = holder.Connection.Hw().GetKeyContainer() as string;
+			result = holder.Connection.GetPeerCertificate().GetKeyContainer() as string;
 			return result;
 		}
 		public System.String GetSslCertificateSerial()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetCharData();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetCharData();
 			return result;
 		}
 		public System.String GetSslCertificateKey()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetKeyAlgorithmName();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetKeyAlgorithmName();
 			return result;
 		}
 		public void SetSslCertificateKey(System.String value)
 		{
 			try
 			{
-				holder.Connection.Hw().SetKeyAlgorithm(value);
+				holder.Connection.GetPeerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3022,33 +3022,33 @@ namespace QuadeRix
 		public System.Int32 GetSslCertificateKeyBits()
 		{
 			System.Int32 result;
-			result = holder.Connection.Hw().GetVersion();
+			result = holder.Connection.GetPeerCertificate().GetVersion();
 			return result;
 		}
 		public System.String GetSslCertificateStore()
 		{
 			System.String result;
-			result = holder.Connection.Hw().GetFriendlyName() as string;
+			result = holder.Connection.GetPeerCertificate().GetFriendlyName() as string;
 			return result;
 		}
 		public System.String GetSslCertificateStorePassword()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetSubjectSummary();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetSubjectSummary();
 			return result;
 		}
 
 		public System.Byte[] GetSslCertificateStoreBytes()
 		{
 			System.Byte[] result;
-			result = (System.Byte[])holder.Connection.Hw().GetStoreBytes();
+			result = (System.Byte[])holder.Connection.GetPeerCertificate().GetStoreBytes();
 			return result;
 		}
 		public void SetSslCertificateStoreBytes(System.Byte[] value)
 		{
 			try
 			{
-				holder.Connection.Hw().SetStoreData(value == null ? null : (System.Byte[])
+				holder.Connection.GetPeerCertificate().SetStoreData(value == null ? null : (System.Byte[])
 				(value.Clone()));
 			}
 			catch (ConnectionException ex)
@@ -3062,7 +3062,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.Hw().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Connection.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -3075,7 +3075,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Connection.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -3087,14 +3087,14 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreName()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetDotNetLabelText();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetDotNetLabelText();
 			return result;
 		}
 		public void SetSslCertificateStoreName(System.String value)
 		{
 			try
 			{
-				holder.Connection.Hw().SetStorePath(value);
+				holder.Connection.GetPeerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3106,7 +3106,7 @@ namespace QuadeRix
 		public System.Int32 GetSslCertificateStoreType()
 		{
 			System.Int32 result;
-			result = holder.Connection.Hw().GetStoreType();
+			result = holder.Connection.GetPeerCertificate().GetStoreType();
 			return result;
 		}
 		public System.String GetSslCertificateStoreTypeName()
@@ -3188,7 +3188,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.Hw().SetStoreType(value);
+				holder.Connection.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3316,14 +3316,14 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreSubject()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetSubjectName();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetSubjectName();
 			return result;
 		}
 		public void SetSslCertificateStoreSubject(System.String value)
 		{
 			try
 			{
-				holder.Connection.Hw().LoadBySubject(value);
+				holder.Connection.GetPeerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3335,32 +3335,32 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreAlias()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetSubjectAltNameText();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetSubjectAltNameText();
 			return result;
 		}
 		public System.String GetSslCertificateStoreIssuer()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetThumbprintText();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetThumbprintText();
 			return result;
 		}
 		public System.String GetSslCertificateStoreSerial()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetIssuerText();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetIssuerText();
 			return result;
 		}
 		public System.String GetSslCertificateStoreKeyType()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.Hw().GetKeyUsageText();
+			result = (System.String)holder.Connection.GetPeerCertificate().GetKeyUsageText();
 			return result;
 		}
 		public void SetSslCertificateStoreKeyType(System.String value)
 		{
 			try
 			{
-				holder.Connection.Hw().SetKeyUsageText(value);
+				holder.Connection.GetPeerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3372,14 +3372,14 @@ namespace QuadeRix
 		public System.Int32 GetSslCertificateStoreKeyBits()
 		{
 			System.Int32 result;
-			result = holder.Connection.Hw().GetKeyUsageFlags();
+			result = holder.Connection.GetPeerCertificate().GetKeyUsageFlags();
 			return result;
 		}
 		public void SetSslCertificateStoreKeyBits(System.Int32 value)
 		{
 			try
 			{
-				holder.Connection.Hw().SetKeyUsageFlags(value);
+				holder.Connection.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3391,7 +3391,7 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreFingerprint()
 		{
 			System.String result;
-			result = holder.Connection.Hw().GetPrivateKeyName() as string;
+			result = holder.Connection.GetPeerCertificate().GetPrivateKeyName() as string;
 			return result;
 		}
 		public System.String GetTimeout()

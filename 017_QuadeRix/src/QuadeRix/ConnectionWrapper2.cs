@@ -1053,19 +1053,19 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	public bool getFirewallAutoDetect() {
 		// Firewall auto-detect is read through GetFrameworkLabel and written through
 		// SetAutoDetect.
-		bool returnValue = this._session.First.HK().GetFrameworkLabel();
+		bool returnValue = this._session.First.GetFirewallConfig().GetFrameworkLabel();
 		return returnValue;
 	}
 	public void setFirewallAutoDetect(bool value) {
 		try {
-			this._session.First.HK().SetAutoDetect(value);
+			this._session.First.GetFirewallConfig().SetAutoDetect(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getFirewallTypeCode() {
-		int returnValue = this._session.First.HK().GetFirewallType();
+		int returnValue = this._session.First.GetFirewallConfig().GetFirewallType();
 		return returnValue;
 	}
 	/// <summary>
@@ -1094,7 +1094,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setFirewallTypeCode(int value) {
 		try {
-			this._session.First.HK().SetFirewallType(value);
+			this._session.First.GetFirewallConfig().SetFirewallType(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1131,48 +1131,48 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getFirewallHost() {
-		string returnValue = this._session.First.HK().GetHost();
+		string returnValue = this._session.First.GetFirewallConfig().GetHost();
 		return returnValue;
 	}
 	public void setFirewallHost(string sValue) {
 		try {
-			this._session.First.HK().SetHost(sValue);
+			this._session.First.GetFirewallConfig().SetHost(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getFirewallPassword() {
-		string returnValue = this._session.First.HK().GetPassword();
+		string returnValue = this._session.First.GetFirewallConfig().GetPassword();
 		return returnValue;
 	}
 	public void setFirewallPassword(string sValue) {
 		try {
-			this._session.First.HK().SetPassword(sValue);
+			this._session.First.GetFirewallConfig().SetPassword(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getFirewallPort() {
-		int returnValue = this._session.First.HK().GetPort();
+		int returnValue = this._session.First.GetFirewallConfig().GetPort();
 		return returnValue;
 	}
 	public void setFirewallPort(int value) {
 		try {
-			this._session.First.HK().SetPort(value);
+			this._session.First.GetFirewallConfig().SetPort(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getFirewallUser() {
-		object returnValue = this._session.First.HK().GetUser();
+		object returnValue = this._session.First.GetFirewallConfig().GetUser();
 		return returnValue as string;
 	}
 	public void setFirewallUser(string sValue) {
 		try {
-			this._session.First.HK().SetUser(sValue);
+			this._session.First.GetFirewallConfig().SetUser(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1880,7 +1880,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// </summary>
 	public void resetSslAcceptServerCert() {
 		try {
-			this._session.First.Uf(new CertificateRecord());
+			this._session.First.SetTrustedServerCertificate(new CertificateRecord());
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1888,7 +1888,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslAcceptServerCert(string certificate) {
 		try {
-			this._session.First.Uf(new CertificateRecord(certificate));
+			this._session.First.SetTrustedServerCertificate(new CertificateRecord(certificate));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1899,7 +1899,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 			// A non-null byte array is cloned before it is handed over. Later changes to the
 			// caller's array therefore do not reach the stored certificate, and a null array is
 			// passed through as null.
-			this._session.First.Uf(new CertificateRecord(certificate != null ? (byte[])SinkBase.CloneObject<Array>(certificate, 583, 'Ɋ') : null));
+			this._session.First.SetTrustedServerCertificate(new CertificateRecord(certificate != null ? (byte[])SinkBase.CloneObject<Array>(certificate, 583, 'Ɋ') : null));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1910,7 +1910,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// </summary>
 	public void setSslAcceptServerCert(int storeType, string store, string storePassword, string subject) {
 		try {
-			this._session.First.Uf(new CertificateRecord(storeType, store, storePassword, subject));
+			this._session.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store, storePassword, subject));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1918,7 +1918,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslAcceptServerCert(int storeType, string store, string storePassword, byte[] encoded) {
 		try {
-			this._session.First.Uf(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 1010, 'Ͽ') : null));
+			this._session.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 1010, 'Ͽ') : null));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1926,7 +1926,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslAcceptServerCert(int storeType, byte[] store, string storePassword, string subject) {
 		try {
-			this._session.First.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 266, 'ć') : null, storePassword, subject));
+			this._session.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 266, 'ć') : null, storePassword, subject));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1934,23 +1934,23 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslAcceptServerCert(int storeType, byte[] store, string storePassword, byte[] encoded) {
 		try {
-			this._session.First.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 940, 'Ρ') : null, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 94, 'S') : null));
+			this._session.First.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 940, 'Ρ') : null, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 94, 'S') : null));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslAcceptServerCertValidFrom() {
-		string returnValue = this._session.First.HM().GetValidFromText();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetValidFromText();
 		return returnValue;
 	}
 	public byte[] getSslAcceptServerCertEncoded() {
-		Array returnValue = this._session.First.HM().GetExportData();
+		Array returnValue = this._session.First.GetTrustedServerCertificate().GetExportData();
 		return returnValue as byte[];
 	}
 	public void setSslAcceptServerCertEncoded(byte[] value) {
 		try {
-			this._session.First.HM().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 996, 'ϩ') : null);
+			this._session.First.GetTrustedServerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 996, 'ϩ') : null);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1962,7 +1962,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// </summary>
 	public void setSslAcceptServerCertEncoded(byte[] buffer, int startIndex, int length) {
 		try {
-			this._session.First.HM().LoadFromData(EncodingHelper.SliceBytes(buffer, startIndex, length));
+			this._session.First.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, startIndex, length));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -1972,83 +1972,83 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		try {
 			// String input is turned into bytes with EncodingHelper's default encoding before
 			// loading.
-			this._session.First.HM().LoadFromData(EncodingHelper.EncodeDefault(sValue));
+			this._session.First.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(sValue));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslAcceptServerCertValidTo() {
-		string returnValue = this._session.First.HM().GetValidToText();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetValidToText();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertEnhancedKeyUsage() {
-		string returnValue = this._session.First.HM().GetEnhancedKeyUsage();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 		return returnValue;
 	}
 	public void setSslAcceptServerCertEnhancedKeyUsage(string sValue) {
 		try {
-			this._session.First.HM().SetEnhancedKeyUsage(sValue);
+			this._session.First.GetTrustedServerCertificate().SetEnhancedKeyUsage(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslAcceptServerCertSshPublicKey() {
-		string returnValue = this._session.First.HM().GetSshPublicKey();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetSshPublicKey();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertSerialNumber() {
-		string returnValue = this._session.First.HM().GetSerialNumber();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetSerialNumber();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertTextData() {
-		string returnValue = this._session.First.HM().GetTextData();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetTextData();
 		return returnValue;
 	}
 	public bool getSslAcceptServerCertHasPrivateKey() {
-		bool returnValue = this._session.First.HM().HasPrivateKey();
+		bool returnValue = this._session.First.GetTrustedServerCertificate().HasPrivateKey();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertKeyContainer() {
-		string returnValue = this._session.First.HM().GetKeyContainer();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetKeyContainer();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertCharData() {
-		object returnValue = this._session.First.HM().GetCharData();
+		object returnValue = this._session.First.GetTrustedServerCertificate().GetCharData();
 		return (string) returnValue;
 	}
 	public string getSslAcceptServerCertKeyAlgorithm() {
-		string returnValue = this._session.First.HM().GetKeyAlgorithmName();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetKeyAlgorithmName();
 		return returnValue;
 	}
 	public void setSslAcceptServerCertKeyAlgorithm(string sValue) {
 		try {
-			this._session.First.HM().SetKeyAlgorithm(sValue);
+			this._session.First.GetTrustedServerCertificate().SetKeyAlgorithm(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslAcceptServerCertVersion() {
-		int returnValue = this._session.First.HM().GetVersion();
+		int returnValue = this._session.First.GetTrustedServerCertificate().GetVersion();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertFriendlyName() {
-		object returnValue = this._session.First.HM().GetFriendlyName();
+		object returnValue = this._session.First.GetTrustedServerCertificate().GetFriendlyName();
 		return returnValue as string;
 	}
 	public string getSslAcceptServerCertSubjectSummary() {
-		string returnValue = this._session.First.HM().GetSubjectSummary();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetSubjectSummary();
 		return returnValue;
 	}
 	public byte[] getSslAcceptServerCertStore() {
-		Array returnValue = this._session.First.HM().GetStoreBytes();
+		Array returnValue = this._session.First.GetTrustedServerCertificate().GetStoreBytes();
 		return (byte[]) returnValue;
 	}
 	public void setSslAcceptServerCertStore(byte[] value) {
 		try {
-			this._session.First.HM().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 716, 'ˁ') : null);
+			this._session.First.GetTrustedServerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 716, 'ˁ') : null);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2056,7 +2056,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslAcceptServerCertStore(byte[] buffer, int startIndex, int length) {
 		try {
-			this._session.First.HM().SetStoreData(EncodingHelper.SliceBytes(buffer, startIndex, length));
+			this._session.First.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, startIndex, length));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2064,26 +2064,26 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslAcceptServerCertStore(string sValue) {
 		try {
-			this._session.First.HM().SetStoreData(EncodingHelper.EncodeDefault(sValue));
+			this._session.First.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(sValue));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslAcceptServerCertStorePath() {
-		string returnValue = this._session.First.HM().GetDotNetLabelText();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetDotNetLabelText();
 		return returnValue;
 	}
 	public void setSslAcceptServerCertStorePath(string sValue) {
 		try {
-			this._session.First.HM().SetStorePath(sValue);
+			this._session.First.GetTrustedServerCertificate().SetStorePath(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslAcceptServerCertStoreTypeCode() {
-		int returnValue = this._session.First.HM().GetStoreType();
+		int returnValue = this._session.First.GetTrustedServerCertificate().GetStoreType();
 		return returnValue;
 	}
 	/// <summary>
@@ -2122,7 +2122,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslAcceptServerCertStoreTypeCode(int value) {
 		try {
-			this._session.First.HM().SetStoreType(value);
+			this._session.First.GetTrustedServerCertificate().SetStoreType(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2193,55 +2193,55 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getSslAcceptServerCertSubject() {
-		string returnValue = this._session.First.HM().GetSubjectName();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetSubjectName();
 		return returnValue;
 	}
 	public void setSslAcceptServerCertSubject(string sValue) {
 		try {
-			this._session.First.HM().LoadBySubject(sValue);
+			this._session.First.GetTrustedServerCertificate().LoadBySubject(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslAcceptServerCertSubjectAltNames() {
-		string returnValue = this._session.First.HM().GetSubjectAltNameText();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetSubjectAltNameText();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertThumbprint() {
-		string returnValue = this._session.First.HM().GetThumbprintText();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetThumbprintText();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertIssuer() {
-		string returnValue = this._session.First.HM().GetIssuerText();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetIssuerText();
 		return returnValue;
 	}
 	public string getSslAcceptServerCertKeyUsage() {
-		string returnValue = this._session.First.HM().GetKeyUsageText();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetKeyUsageText();
 		return returnValue;
 	}
 	public void setSslAcceptServerCertKeyUsage(string sValue) {
 		try {
-			this._session.First.HM().SetKeyUsageText(sValue);
+			this._session.First.GetTrustedServerCertificate().SetKeyUsageText(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslAcceptServerCertKeyUsageFlags() {
-		int returnValue = this._session.First.HM().GetKeyUsageFlags();
+		int returnValue = this._session.First.GetTrustedServerCertificate().GetKeyUsageFlags();
 		return returnValue;
 	}
 	public void setSslAcceptServerCertKeyUsageFlags(int value) {
 		try {
-			this._session.First.HM().SetKeyUsageFlags(value);
+			this._session.First.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslAcceptServerCertPrivateKeyName() {
-		string returnValue = this._session.First.HM().GetPrivateKeyName();
+		string returnValue = this._session.First.GetTrustedServerCertificate().GetPrivateKeyName();
 		return returnValue;
 	}
 	#endregion
@@ -2249,11 +2249,11 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	#region SSLCert
 	/// <summary>
 	/// The client certificate slot behaves like the accepted server certificate slot above, but
-	/// writes through uC and reads through ug.
+	/// writes through uC and reads through GetSslClientCertificate.
 	/// </summary>
 	public void resetSslCert() {
 		try {
-			this._session.First.uC(new CertificateRecord());
+			this._session.First.SetSslClientCertificate(new CertificateRecord());
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2261,7 +2261,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCert(string certificate) {
 		try {
-			this._session.First.uC(new CertificateRecord(certificate));
+			this._session.First.SetSslClientCertificate(new CertificateRecord(certificate));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2269,7 +2269,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCert(byte[] certificate) {
 		try {
-			this._session.First.uC(new CertificateRecord(certificate != null ? (byte[])SinkBase.CloneObject<Array>(certificate, 276, 'ę') : null));
+			this._session.First.SetSslClientCertificate(new CertificateRecord(certificate != null ? (byte[])SinkBase.CloneObject<Array>(certificate, 276, 'ę') : null));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2277,7 +2277,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCert(int storeType, string store, string storePassword, string subject) {
 		try {
-			this._session.First.uC(new CertificateRecord(storeType, store, storePassword, subject));
+			this._session.First.SetSslClientCertificate(new CertificateRecord(storeType, store, storePassword, subject));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2285,7 +2285,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCert(int storeType, string store, string storePassword, byte[] encoded) {
 		try {
-			this._session.First.uC(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 631, 'ɺ') : null));
+			this._session.First.SetSslClientCertificate(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 631, 'ɺ') : null));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2293,7 +2293,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCert(int storeType, byte[] store, string storePassword, string subject) {
 		try {
-			this._session.First.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 349, 'Ő') : null, storePassword, subject));
+			this._session.First.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 349, 'Ő') : null, storePassword, subject));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2301,23 +2301,23 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCert(int storeType, byte[] store, string storePassword, byte[] encoded) {
 		try {
-			this._session.First.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 151, '\u009A') : null, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 350, 'œ') : null));
+			this._session.First.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 151, '\u009A') : null, storePassword, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 350, 'œ') : null));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslCertValidFrom() {
-		string returnValue = this._session.First.ug().GetValidFromText();
+		string returnValue = this._session.First.GetSslClientCertificate().GetValidFromText();
 		return returnValue;
 	}
 	public byte[] getSslCertEncoded() {
-		Array returnValue = this._session.First.ug().GetExportData();
+		Array returnValue = this._session.First.GetSslClientCertificate().GetExportData();
 		return returnValue as byte[];
 	}
 	public void setSslCertEncoded(byte[] value) {
 		try {
-			this._session.First.ug().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 654, 'ʃ') : null);
+			this._session.First.GetSslClientCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 654, 'ʃ') : null);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2325,7 +2325,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCertEncoded(byte[] buffer, int startIndex, int length) {
 		try {
-			this._session.First.ug().LoadFromData(EncodingHelper.SliceBytes(buffer, startIndex, length));
+			this._session.First.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, startIndex, length));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2333,83 +2333,83 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCertEncoded(string sValue) {
 		try {
-			this._session.First.ug().LoadFromData(EncodingHelper.EncodeDefault(sValue));
+			this._session.First.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(sValue));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslCertValidTo() {
-		string returnValue = this._session.First.ug().GetValidToText();
+		string returnValue = this._session.First.GetSslClientCertificate().GetValidToText();
 		return returnValue;
 	}
 	public string getSslCertEnhancedKeyUsage() {
-		string returnValue = this._session.First.ug().GetEnhancedKeyUsage();
+		string returnValue = this._session.First.GetSslClientCertificate().GetEnhancedKeyUsage();
 		return returnValue;
 	}
 	public void setSslCertEnhancedKeyUsage(string sValue) {
 		try {
-			this._session.First.ug().SetEnhancedKeyUsage(sValue);
+			this._session.First.GetSslClientCertificate().SetEnhancedKeyUsage(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslCertSshPublicKey() {
-		string returnValue = this._session.First.ug().GetSshPublicKey();
+		string returnValue = this._session.First.GetSslClientCertificate().GetSshPublicKey();
 		return returnValue;
 	}
 	public string getSslCertSerialNumber() {
-		string returnValue = this._session.First.ug().GetSerialNumber();
+		string returnValue = this._session.First.GetSslClientCertificate().GetSerialNumber();
 		return returnValue;
 	}
 	public string getSslCertTextData() {
-		object returnValue = this._session.First.ug().GetTextData();
+		object returnValue = this._session.First.GetSslClientCertificate().GetTextData();
 		return (string) returnValue;
 	}
 	public bool getSslCertHasPrivateKey() {
-		bool returnValue = this._session.First.ug().HasPrivateKey();
+		bool returnValue = this._session.First.GetSslClientCertificate().HasPrivateKey();
 		return returnValue;
 	}
 	public string getSslCertKeyContainer() {
-		string returnValue = this._session.First.ug().GetKeyContainer();
+		string returnValue = this._session.First.GetSslClientCertificate().GetKeyContainer();
 		return returnValue;
 	}
 	public string getSslCertCharData() {
-		string returnValue = this._session.First.ug().GetCharData();
+		string returnValue = this._session.First.GetSslClientCertificate().GetCharData();
 		return returnValue;
 	}
 	public string getSslCertKeyAlgorithm() {
-		string returnValue = this._session.First.ug().GetKeyAlgorithmName();
+		string returnValue = this._session.First.GetSslClientCertificate().GetKeyAlgorithmName();
 		return returnValue;
 	}
 	public void setSslCertKeyAlgorithm(string sValue) {
 		try {
-			this._session.First.ug().SetKeyAlgorithm(sValue);
+			this._session.First.GetSslClientCertificate().SetKeyAlgorithm(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslCertVersion() {
-		int returnValue = this._session.First.ug().GetVersion();
+		int returnValue = this._session.First.GetSslClientCertificate().GetVersion();
 		return returnValue;
 	}
 	public string getSslCertFriendlyName() {
-		string returnValue = this._session.First.ug().GetFriendlyName();
+		string returnValue = this._session.First.GetSslClientCertificate().GetFriendlyName();
 		return returnValue;
 	}
 	public string getSslCertSubjectSummary() {
-		object returnValue = this._session.First.ug().GetSubjectSummary();
+		object returnValue = this._session.First.GetSslClientCertificate().GetSubjectSummary();
 		return returnValue as string;
 	}
 	public byte[] getSslCertStore() {
-		object returnValue = this._session.First.ug().GetStoreBytes();
+		object returnValue = this._session.First.GetSslClientCertificate().GetStoreBytes();
 		return (byte[]) returnValue;
 	}
 	public void setSslCertStore(byte[] value) {
 		try {
-			this._session.First.ug().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 929, 'ά') : null);
+			this._session.First.GetSslClientCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 929, 'ά') : null);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2417,7 +2417,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCertStore(byte[] buffer, int startIndex, int length) {
 		try {
-			this._session.First.ug().SetStoreData(EncodingHelper.SliceBytes(buffer, startIndex, length));
+			this._session.First.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, startIndex, length));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2425,26 +2425,26 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCertStore(string sValue) {
 		try {
-			this._session.First.ug().SetStoreData(EncodingHelper.EncodeDefault(sValue));
+			this._session.First.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(sValue));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslCertStorePath() {
-		object returnValue = this._session.First.ug().GetDotNetLabelText();
+		object returnValue = this._session.First.GetSslClientCertificate().GetDotNetLabelText();
 		return (string) returnValue;
 	}
 	public void setSslCertStorePath(string sValue) {
 		try {
-			this._session.First.ug().SetStorePath(sValue);
+			this._session.First.GetSslClientCertificate().SetStorePath(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslCertStoreTypeCode() {
-		int returnValue = this._session.First.ug().GetStoreType();
+		int returnValue = this._session.First.GetSslClientCertificate().GetStoreType();
 		return returnValue;
 	}
 	public string getSslCertStoreType() {
@@ -2479,7 +2479,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslCertStoreTypeCode(int value) {
 		try {
-			this._session.First.ug().SetStoreType(value);
+			this._session.First.GetSslClientCertificate().SetStoreType(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2547,55 +2547,55 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getSslCertSubject() {
-		string returnValue = this._session.First.ug().GetSubjectName();
+		string returnValue = this._session.First.GetSslClientCertificate().GetSubjectName();
 		return returnValue;
 	}
 	public void setSslCertSubject(string sValue) {
 		try {
-			this._session.First.ug().LoadBySubject(sValue);
+			this._session.First.GetSslClientCertificate().LoadBySubject(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslCertSubjectAltNames() {
-		string returnValue = this._session.First.ug().GetSubjectAltNameText();
+		string returnValue = this._session.First.GetSslClientCertificate().GetSubjectAltNameText();
 		return returnValue;
 	}
 	public string getSslCertThumbprint() {
-		object returnValue = this._session.First.ug().GetThumbprintText();
+		object returnValue = this._session.First.GetSslClientCertificate().GetThumbprintText();
 		return (string) returnValue;
 	}
 	public string getSslCertIssuer() {
-		string returnValue = this._session.First.ug().GetIssuerText();
+		string returnValue = this._session.First.GetSslClientCertificate().GetIssuerText();
 		return returnValue;
 	}
 	public string getSslCertKeyUsage() {
-		string returnValue = this._session.First.ug().GetKeyUsageText();
+		string returnValue = this._session.First.GetSslClientCertificate().GetKeyUsageText();
 		return returnValue;
 	}
 	public void setSslCertKeyUsage(string sValue) {
 		try {
-			this._session.First.ug().SetKeyUsageText(sValue);
+			this._session.First.GetSslClientCertificate().SetKeyUsageText(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslCertKeyUsageFlags() {
-		int returnValue = this._session.First.ug().GetKeyUsageFlags();
+		int returnValue = this._session.First.GetSslClientCertificate().GetKeyUsageFlags();
 		return returnValue;
 	}
 	public void setSslCertKeyUsageFlags(int value) {
 		try {
-			this._session.First.ug().SetKeyUsageFlags(value);
+			this._session.First.GetSslClientCertificate().SetKeyUsageFlags(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslCertPrivateKeyName() {
-		string returnValue = this._session.First.ug().GetPrivateKeyName();
+		string returnValue = this._session.First.GetSslClientCertificate().GetPrivateKeyName();
 		return returnValue;
 	}
 	#endregion
@@ -2606,16 +2606,16 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// one at a time on the object the client returns.
 	/// </summary>
 	public string getSslServerCertValidFrom() {
-		string returnValue = this._session.First.Hw().GetValidFromText();
+		string returnValue = this._session.First.GetPeerCertificate().GetValidFromText();
 		return returnValue;
 	}
 	public byte[] getSslServerCertEncoded() {
-		Array returnValue = this._session.First.Hw().GetExportData();
+		Array returnValue = this._session.First.GetPeerCertificate().GetExportData();
 		return (byte[]) returnValue;
 	}
 	public void setSslServerCertEncoded(byte[] value) {
 		try {
-			this._session.First.Hw().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 24, '\u0015') : null);
+			this._session.First.GetPeerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 24, '\u0015') : null);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2623,7 +2623,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslServerCertEncoded(byte[] buffer, int startIndex, int length) {
 		try {
-			this._session.First.Hw().LoadFromData(EncodingHelper.SliceBytes(buffer, startIndex, length));
+			this._session.First.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, startIndex, length));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2631,83 +2631,83 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslServerCertEncoded(string sValue) {
 		try {
-			this._session.First.Hw().LoadFromData(EncodingHelper.EncodeDefault(sValue));
+			this._session.First.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(sValue));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslServerCertValidTo() {
-		string returnValue = this._session.First.Hw().GetValidToText();
+		string returnValue = this._session.First.GetPeerCertificate().GetValidToText();
 		return returnValue;
 	}
 	public string getSslServerCertEnhancedKeyUsage() {
-		string returnValue = this._session.First.Hw().GetEnhancedKeyUsage();
+		string returnValue = this._session.First.GetPeerCertificate().GetEnhancedKeyUsage();
 		return returnValue;
 	}
 	public void setSslServerCertEnhancedKeyUsage(string sValue) {
 		try {
-			this._session.First.Hw().SetEnhancedKeyUsage(sValue);
+			this._session.First.GetPeerCertificate().SetEnhancedKeyUsage(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslServerCertSshPublicKey() {
-		string returnValue = this._session.First.Hw().GetSshPublicKey();
+		string returnValue = this._session.First.GetPeerCertificate().GetSshPublicKey();
 		return returnValue;
 	}
 	public string getSslServerCertSerialNumber() {
-		string returnValue = this._session.First.Hw().GetSerialNumber();
+		string returnValue = this._session.First.GetPeerCertificate().GetSerialNumber();
 		return returnValue;
 	}
 	public string getSslServerCertTextData() {
-		string returnValue = this._session.First.Hw().GetTextData();
+		string returnValue = this._session.First.GetPeerCertificate().GetTextData();
 		return returnValue;
 	}
 	public bool getSslServerCertHasPrivateKey() {
-		bool returnValue = this._session.First.Hw().HasPrivateKey();
+		bool returnValue = this._session.First.GetPeerCertificate().HasPrivateKey();
 		return returnValue;
 	}
 	public string getSslServerCertKeyContainer() {
-		object returnValue = this._session.First.Hw().GetKeyContainer();
+		object returnValue = this._session.First.GetPeerCertificate().GetKeyContainer();
 		return (string) returnValue;
 	}
 	public string getSslServerCertCharData() {
-		string returnValue = this._session.First.Hw().GetCharData();
+		string returnValue = this._session.First.GetPeerCertificate().GetCharData();
 		return returnValue;
 	}
 	public string getSslServerCertKeyAlgorithm() {
-		object returnValue = this._session.First.Hw().GetKeyAlgorithmName();
+		object returnValue = this._session.First.GetPeerCertificate().GetKeyAlgorithmName();
 		return (string) returnValue;
 	}
 	public void setSslServerCertKeyAlgorithm(string sValue) {
 		try {
-			this._session.First.Hw().SetKeyAlgorithm(sValue);
+			this._session.First.GetPeerCertificate().SetKeyAlgorithm(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslServerCertVersion() {
-		int returnValue = this._session.First.Hw().GetVersion();
+		int returnValue = this._session.First.GetPeerCertificate().GetVersion();
 		return returnValue;
 	}
 	public string getSslServerCertFriendlyName() {
-		object returnValue = this._session.First.Hw().GetFriendlyName();
+		object returnValue = this._session.First.GetPeerCertificate().GetFriendlyName();
 		return (string) returnValue;
 	}
 	public string getSslServerCertSubjectSummary() {
-		string returnValue = this._session.First.Hw().GetSubjectSummary();
+		string returnValue = this._session.First.GetPeerCertificate().GetSubjectSummary();
 		return returnValue;
 	}
 	public byte[] getSslServerCertStore() {
-		object returnValue = this._session.First.Hw().GetStoreBytes();
+		object returnValue = this._session.First.GetPeerCertificate().GetStoreBytes();
 		return (byte[]) returnValue;
 	}
 	public void setSslServerCertStore(byte[] value) {
 		try {
-			this._session.First.Hw().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 609, 'ɬ') : null);
+			this._session.First.GetPeerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 609, 'ɬ') : null);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2715,7 +2715,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslServerCertStore(byte[] buffer, int startIndex, int length) {
 		try {
-			this._session.First.Hw().SetStoreData(EncodingHelper.SliceBytes(buffer, startIndex, length));
+			this._session.First.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, startIndex, length));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2723,26 +2723,26 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslServerCertStore(string sValue) {
 		try {
-			this._session.First.Hw().SetStoreData(EncodingHelper.EncodeDefault(sValue));
+			this._session.First.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(sValue));
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslServerCertStorePath() {
-		string returnValue = this._session.First.Hw().GetDotNetLabelText();
+		string returnValue = this._session.First.GetPeerCertificate().GetDotNetLabelText();
 		return returnValue;
 	}
 	public void setSslServerCertStorePath(string sValue) {
 		try {
-			this._session.First.Hw().SetStorePath(sValue);
+			this._session.First.GetPeerCertificate().SetStorePath(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslServerCertStoreTypeCode() {
-		int returnValue = this._session.First.Hw().GetStoreType();
+		int returnValue = this._session.First.GetPeerCertificate().GetStoreType();
 		return returnValue;
 	}
 	public string getSslServerCertStoreType() {
@@ -2777,7 +2777,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	}
 	public void setSslServerCertStoreTypeCode(int value) {
 		try {
-			this._session.First.Hw().SetStoreType(value);
+			this._session.First.GetPeerCertificate().SetStoreType(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
@@ -2845,55 +2845,55 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getSslServerCertSubject() {
-		object returnValue = this._session.First.Hw().GetSubjectName();
+		object returnValue = this._session.First.GetPeerCertificate().GetSubjectName();
 		return returnValue as string;
 	}
 	public void setSslServerCertSubject(string sValue) {
 		try {
-			this._session.First.Hw().LoadBySubject(sValue);
+			this._session.First.GetPeerCertificate().LoadBySubject(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslServerCertSubjectAltNames() {
-		string returnValue = this._session.First.Hw().GetSubjectAltNameText();
+		string returnValue = this._session.First.GetPeerCertificate().GetSubjectAltNameText();
 		return returnValue;
 	}
 	public string getSslServerCertThumbprint() {
-		string returnValue = this._session.First.Hw().GetThumbprintText();
+		string returnValue = this._session.First.GetPeerCertificate().GetThumbprintText();
 		return returnValue;
 	}
 	public string getSslServerCertIssuer() {
-		string returnValue = this._session.First.Hw().GetIssuerText();
+		string returnValue = this._session.First.GetPeerCertificate().GetIssuerText();
 		return returnValue;
 	}
 	public string getSslServerCertKeyUsage() {
-		string returnValue = this._session.First.Hw().GetKeyUsageText();
+		string returnValue = this._session.First.GetPeerCertificate().GetKeyUsageText();
 		return returnValue;
 	}
 	public void setSslServerCertKeyUsage(string sValue) {
 		try {
-			this._session.First.Hw().SetKeyUsageText(sValue);
+			this._session.First.GetPeerCertificate().SetKeyUsageText(sValue);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public int getSslServerCertKeyUsageFlags() {
-		int returnValue = this._session.First.Hw().GetKeyUsageFlags();
+		int returnValue = this._session.First.GetPeerCertificate().GetKeyUsageFlags();
 		return returnValue;
 	}
 	public void setSslServerCertKeyUsageFlags(int value) {
 		try {
-			this._session.First.Hw().SetKeyUsageFlags(value);
+			this._session.First.GetPeerCertificate().SetKeyUsageFlags(value);
 		}
 		catch(ConnectionException ex) {
 			throw new MelmeTroException(ex);
 		}
 	}
 	public string getSslServerCertPrivateKeyName() {
-		string returnValue = this._session.First.Hw().GetPrivateKeyName();
+		string returnValue = this._session.First.GetPeerCertificate().GetPrivateKeyName();
 		return returnValue;
 	}
 	#endregion

@@ -139,14 +139,14 @@ namespace QuadeRix
 
         public bool GetFirewallAutoDetect()
         {
-            return context.Target.HK().GetFrameworkLabel();
+            return context.Target.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetFirewallAutoDetect(bool autoDetect)
         {
             try
             {
-                context.Target.HK().SetAutoDetect(autoDetect);
+                context.Target.GetFirewallConfig().SetAutoDetect(autoDetect);
             }
             catch (ConnectionException ex)
             {
@@ -156,7 +156,7 @@ namespace QuadeRix
 
         public int GetProxyTypeCode()
         {
-            return context.Target.HK().GetFirewallType();
+            return context.Target.GetFirewallConfig().GetFirewallType();
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.HK().SetFirewallType(type);
+                context.Target.GetFirewallConfig().SetFirewallType(type);
             }
             catch (ConnectionException ex)
             {
@@ -263,14 +263,14 @@ namespace QuadeRix
 
         public string GetFirewallHost()
         {
-            return context.Target.HK().GetHost() as string;
+            return context.Target.GetFirewallConfig().GetHost() as string;
         }
 
         public void SetFirewallHost(string host)
         {
             try
             {
-                context.Target.HK().SetHost(host);
+                context.Target.GetFirewallConfig().SetHost(host);
             }
             catch (ConnectionException ex)
             {
@@ -280,14 +280,14 @@ namespace QuadeRix
 
         public string GetFirewallPassword()
         {
-            return context.Target.HK().GetPassword() as string;
+            return context.Target.GetFirewallConfig().GetPassword() as string;
         }
 
         public void SetFirewallPassword(string password)
         {
             try
             {
-                context.Target.HK().SetPassword(password);
+                context.Target.GetFirewallConfig().SetPassword(password);
             }
             catch (ConnectionException ex)
             {
@@ -297,14 +297,14 @@ namespace QuadeRix
 
         public int GetFirewallPort()
         {
-            return context.Target.HK().GetPort();
+            return context.Target.GetFirewallConfig().GetPort();
         }
 
         public void SetFirewallPort(int port)
         {
             try
             {
-                context.Target.HK().SetPort(port);
+                context.Target.GetFirewallConfig().SetPort(port);
             }
             catch (ConnectionException ex)
             {
@@ -314,14 +314,14 @@ namespace QuadeRix
 
         public string GetFirewallUser()
         {
-            return context.Target.HK().GetUser() as string;
+            return context.Target.GetFirewallConfig().GetUser() as string;
         }
 
         public void SetFirewallUser(string user)
         {
             try
             {
-                context.Target.HK().SetUser(user);
+                context.Target.GetFirewallConfig().SetUser(user);
             }
             catch (ConnectionException ex)
             {
@@ -866,7 +866,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Uf(new CertificateRecord());
+                context.Target.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -878,7 +878,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Uf(new CertificateRecord(encoded));
+                context.Target.SetTrustedServerCertificate(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -896,7 +896,7 @@ namespace QuadeRix
                 // A non-null array is passed through SinkBase.CloneObject before the record is
                 // built. Null is passed on as null, so the record constructor decides how to
                 // handle it.
-                context.Target.Uf(new CertificateRecord((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 683, 'ʦ') : null)));
+                context.Target.SetTrustedServerCertificate(new CertificateRecord((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 683, 'ʦ') : null)));
             }
             catch (ConnectionException ex)
             {
@@ -912,7 +912,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Uf(new CertificateRecord(storeType, store, password, subject));
+                context.Target.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -924,7 +924,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Uf(new CertificateRecord(storeType, store, password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 501, 'Ǹ') : null)));
+                context.Target.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 501, 'Ǹ') : null)));
             }
             catch (ConnectionException ex)
             {
@@ -936,7 +936,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Uf(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 868, 'ͩ') : null), password, subject));
+                context.Target.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 868, 'ͩ') : null), password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -950,7 +950,7 @@ namespace QuadeRix
             {
                 // Each array is checked for null on its own, so a null store with non-null encoded
                 // bytes is passed on unchanged.
-                context.Target.Uf(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 29, '\u0010') : null), password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 144, '\u009D') : null)));
+                context.Target.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 29, '\u0010') : null), password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 144, '\u009D') : null)));
             }
             catch (ConnectionException ex)
             {
@@ -960,12 +960,12 @@ namespace QuadeRix
 
         public string GetKeyCertificateValidFrom()
         {
-            return context.Target.HM().GetValidFromText() as string;
+            return context.Target.GetTrustedServerCertificate().GetValidFromText() as string;
         }
 
         public byte[] GetKeyCertificateEncoded()
         {
-            return context.Target.HM().GetExportData() as byte[];
+            return context.Target.GetTrustedServerCertificate().GetExportData() as byte[];
         }
 
         public void SetKeyCertificateEncoded(byte[] encoded)
@@ -974,7 +974,7 @@ namespace QuadeRix
             {
                 // A non-null array goes through SinkBase.CloneObject before loading. Null is
                 // passed through.
-                context.Target.HM().LoadFromData((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 759, '˺') : null));
+                context.Target.GetTrustedServerCertificate().LoadFromData((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 759, '˺') : null));
             }
             catch (ConnectionException ex)
             {
@@ -990,7 +990,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.HM().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, length));
+                context.Target.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1006,7 +1006,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.HM().LoadFromData(EncodingHelper.EncodeDefault(encoded));
+                context.Target.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -1016,19 +1016,19 @@ namespace QuadeRix
 
         public string GetKeyCertificateValidTo()
         {
-            return context.Target.HM().GetValidToText() as string;
+            return context.Target.GetTrustedServerCertificate().GetValidToText() as string;
         }
 
         public string GetKeyCertificateExtendedKeyUsage()
         {
-            return context.Target.HM().GetEnhancedKeyUsage() as string;
+            return context.Target.GetTrustedServerCertificate().GetEnhancedKeyUsage() as string;
         }
 
         public void SetKeyCertificateExtendedKeyUsage(string usage)
         {
             try
             {
-                context.Target.HM().SetEnhancedKeyUsage(usage);
+                context.Target.GetTrustedServerCertificate().SetEnhancedKeyUsage(usage);
             }
             catch (ConnectionException ex)
             {
@@ -1038,44 +1038,44 @@ namespace QuadeRix
 
         public string GetKeyCertificateSshPublicKey()
         {
-            return context.Target.HM().GetSshPublicKey() as string;
+            return context.Target.GetTrustedServerCertificate().GetSshPublicKey() as string;
         }
 
         public string GetKeyCertificateSerialNumber()
         {
-            return context.Target.HM().GetSerialNumber() as string;
+            return context.Target.GetTrustedServerCertificate().GetSerialNumber() as string;
         }
 
         public string GetKeyCertificateText()
         {
-            return context.Target.HM().GetTextData() as string;
+            return context.Target.GetTrustedServerCertificate().GetTextData() as string;
         }
 
         public bool GetKeyCertificateHasPrivateKey()
         {
-            return context.Target.HM().HasPrivateKey();
+            return context.Target.GetTrustedServerCertificate().HasPrivateKey();
         }
 
         public string GetKeyCertificateKeyContainer()
         {
-            return context.Target.HM().GetKeyContainer() as string;
+            return context.Target.GetTrustedServerCertificate().GetKeyContainer() as string;
         }
 
         public string GetKeyCertificateCharData()
         {
-            return context.Target.HM().GetCharData() as string;
+            return context.Target.GetTrustedServerCertificate().GetCharData() as string;
         }
 
         public string GetKeyCertificateKeyAlgorithm()
         {
-            return context.Target.HM().GetKeyAlgorithmName() as string;
+            return context.Target.GetTrustedServerCertificate().GetKeyAlgorithmName() as string;
         }
 
         public void SetKeyCertificateKeyAlgorithm(string algorithm)
         {
             try
             {
-                context.Target.HM().SetKeyAlgorithm(algorithm);
+                context.Target.GetTrustedServerCertificate().SetKeyAlgorithm(algorithm);
             }
             catch (ConnectionException ex)
             {
@@ -1085,29 +1085,29 @@ namespace QuadeRix
 
         public int GetKeyCertificateVersion()
         {
-            return context.Target.HM().GetVersion();
+            return context.Target.GetTrustedServerCertificate().GetVersion();
         }
 
         public string GetKeyCertificateFriendlyName()
         {
-            return context.Target.HM().GetFriendlyName() as string;
+            return context.Target.GetTrustedServerCertificate().GetFriendlyName() as string;
         }
 
         public string GetKeyCertificateSubjectSummary()
         {
-            return context.Target.HM().GetSubjectSummary() as string;
+            return context.Target.GetTrustedServerCertificate().GetSubjectSummary() as string;
         }
 
         public byte[] GetKeyStore()
         {
-            return context.Target.HM().GetStoreBytes() as byte[];
+            return context.Target.GetTrustedServerCertificate().GetStoreBytes() as byte[];
         }
 
         public void SetKeyStore(byte[] store)
         {
             try
             {
-                context.Target.HM().SetStoreData((byte[])((store != null) ? SinkBase.CloneObject(store, 913, 'Μ') : null));
+                context.Target.GetTrustedServerCertificate().SetStoreData((byte[])((store != null) ? SinkBase.CloneObject(store, 913, 'Μ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1119,7 +1119,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.HM().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, length));
+                context.Target.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1131,7 +1131,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.HM().SetStoreData(EncodingHelper.EncodeDefault(store));
+                context.Target.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
             }
             catch (ConnectionException ex)
             {
@@ -1141,14 +1141,14 @@ namespace QuadeRix
 
         public string GetKeyStorePath()
         {
-            return context.Target.HM().GetDotNetLabelText() as string;
+            return context.Target.GetTrustedServerCertificate().GetDotNetLabelText() as string;
         }
 
         public void SetKeyStorePath(string path)
         {
             try
             {
-                context.Target.HM().SetStorePath(path);
+                context.Target.GetTrustedServerCertificate().SetStorePath(path);
             }
             catch (ConnectionException ex)
             {
@@ -1158,7 +1158,7 @@ namespace QuadeRix
 
         public int GetKeyStoreTypeCode()
         {
-            return context.Target.HM().GetStoreType();
+            return context.Target.GetTrustedServerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -1225,7 +1225,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.HM().SetStoreType(type);
+                context.Target.GetTrustedServerCertificate().SetStoreType(type);
             }
             catch (ConnectionException ex)
             {
@@ -1407,14 +1407,14 @@ namespace QuadeRix
 
         public string GetKeyCertificateSubject()
         {
-            return context.Target.HM().GetSubjectName() as string;
+            return context.Target.GetTrustedServerCertificate().GetSubjectName() as string;
         }
 
         public void SetKeyCertificateSubject(string subject)
         {
             try
             {
-                context.Target.HM().LoadBySubject(subject);
+                context.Target.GetTrustedServerCertificate().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -1424,29 +1424,29 @@ namespace QuadeRix
 
         public string GetKeyCertificateSubjectAltNames()
         {
-            return context.Target.HM().GetSubjectAltNameText() as string;
+            return context.Target.GetTrustedServerCertificate().GetSubjectAltNameText() as string;
         }
 
         public string GetKeyCertificateThumbprint()
         {
-            return context.Target.HM().GetThumbprintText() as string;
+            return context.Target.GetTrustedServerCertificate().GetThumbprintText() as string;
         }
 
         public string GetKeyCertificateIssuer()
         {
-            return context.Target.HM().GetIssuerText() as string;
+            return context.Target.GetTrustedServerCertificate().GetIssuerText() as string;
         }
 
         public string GetKeyCertificateUsage()
         {
-            return context.Target.HM().GetKeyUsageText() as string;
+            return context.Target.GetTrustedServerCertificate().GetKeyUsageText() as string;
         }
 
         public void SetKeyCertificateUsage(string usage)
         {
             try
             {
-                context.Target.HM().SetKeyUsageText(usage);
+                context.Target.GetTrustedServerCertificate().SetKeyUsageText(usage);
             }
             catch (ConnectionException ex)
             {
@@ -1456,14 +1456,14 @@ namespace QuadeRix
 
         public int GetKeyCertificateUsageFlags()
         {
-            return context.Target.HM().GetKeyUsageFlags();
+            return context.Target.GetTrustedServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetKeyCertificateUsageFlags(int flags)
         {
             try
             {
-                context.Target.HM().SetKeyUsageFlags(flags);
+                context.Target.GetTrustedServerCertificate().SetKeyUsageFlags(flags);
             }
             catch (ConnectionException ex)
             {
@@ -1473,7 +1473,7 @@ namespace QuadeRix
 
         public string GetKeyCertificatePrivateKeyName()
         {
-            return context.Target.HM().GetPrivateKeyName() as string;
+            return context.Target.GetTrustedServerCertificate().GetPrivateKeyName() as string;
         }
 
         /// <summary>
@@ -1483,7 +1483,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uC(new CertificateRecord());
+                context.Target.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1495,7 +1495,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uC(new CertificateRecord(encoded));
+                context.Target.SetSslClientCertificate(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -1507,7 +1507,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uC(new CertificateRecord((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 401, 'Ɯ') : null)));
+                context.Target.SetSslClientCertificate(new CertificateRecord((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 401, 'Ɯ') : null)));
             }
             catch (ConnectionException ex)
             {
@@ -1522,7 +1522,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uC(new CertificateRecord(storeType, store, password, subject));
+                context.Target.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1534,7 +1534,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uC(new CertificateRecord(storeType, store, password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 100, 'i') : null)));
+                context.Target.SetSslClientCertificate(new CertificateRecord(storeType, store, password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 100, 'i') : null)));
             }
             catch (ConnectionException ex)
             {
@@ -1546,7 +1546,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uC(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 439, 'ƺ') : null), password, subject));
+                context.Target.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 439, 'ƺ') : null), password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1558,7 +1558,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.uC(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 616, 'ɥ') : null), password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 376, 'ŵ') : null)));
+                context.Target.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])((store != null) ? SinkBase.CloneObject(store, 616, 'ɥ') : null), password, (byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 376, 'ŵ') : null)));
             }
             catch (ConnectionException ex)
             {
@@ -1568,12 +1568,12 @@ namespace QuadeRix
 
         public string GetClientCertificateValidFrom()
         {
-            return context.Target.ug().GetValidFromText() as string;
+            return context.Target.GetSslClientCertificate().GetValidFromText() as string;
         }
 
         public byte[] GetClientCertificateEncoded()
         {
-            return context.Target.ug().GetExportData() as byte[];
+            return context.Target.GetSslClientCertificate().GetExportData() as byte[];
         }
 
         /// <summary>
@@ -1584,7 +1584,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.ug().LoadFromData((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 157, '\u0090') : null));
+                context.Target.GetSslClientCertificate().LoadFromData((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 157, '\u0090') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1596,7 +1596,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.ug().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, length));
+                context.Target.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1608,7 +1608,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.ug().LoadFromData(EncodingHelper.EncodeDefault(encoded));
+                context.Target.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -1618,19 +1618,19 @@ namespace QuadeRix
 
         public string GetClientCertificateValidTo()
         {
-            return context.Target.ug().GetValidToText() as string;
+            return context.Target.GetSslClientCertificate().GetValidToText() as string;
         }
 
         public string GetClientCertificateExtendedKeyUsage()
         {
-            return context.Target.ug().GetEnhancedKeyUsage() as string;
+            return context.Target.GetSslClientCertificate().GetEnhancedKeyUsage() as string;
         }
 
         public void SetClientCertificateExtendedKeyUsage(string usage)
         {
             try
             {
-                context.Target.ug().SetEnhancedKeyUsage(usage);
+                context.Target.GetSslClientCertificate().SetEnhancedKeyUsage(usage);
             }
             catch (ConnectionException ex)
             {
@@ -1640,44 +1640,44 @@ namespace QuadeRix
 
         public string GetClientCertificateSshPublicKey()
         {
-            return context.Target.ug().GetSshPublicKey() as string;
+            return context.Target.GetSslClientCertificate().GetSshPublicKey() as string;
         }
 
         public string GetClientCertificateSerialNumber()
         {
-            return context.Target.ug().GetSerialNumber() as string;
+            return context.Target.GetSslClientCertificate().GetSerialNumber() as string;
         }
 
         public string GetClientCertificateText()
         {
-            return context.Target.ug().GetTextData() as string;
+            return context.Target.GetSslClientCertificate().GetTextData() as string;
         }
 
         public bool GetClientCertificateHasPrivateKey()
         {
-            return context.Target.ug().HasPrivateKey();
+            return context.Target.GetSslClientCertificate().HasPrivateKey();
         }
 
         public string GetClientCertificateKeyContainer()
         {
-            return context.Target.ug().GetKeyContainer() as string;
+            return context.Target.GetSslClientCertificate().GetKeyContainer() as string;
         }
 
         public string GetClientCertificateCharData()
         {
-            return context.Target.ug().GetCharData() as string;
+            return context.Target.GetSslClientCertificate().GetCharData() as string;
         }
 
         public string GetClientCertificateKeyAlgorithm()
         {
-            return context.Target.ug().GetKeyAlgorithmName() as string;
+            return context.Target.GetSslClientCertificate().GetKeyAlgorithmName() as string;
         }
 
         public void SetClientCertificateKeyAlgorithm(string algorithm)
         {
             try
             {
-                context.Target.ug().SetKeyAlgorithm(algorithm);
+                context.Target.GetSslClientCertificate().SetKeyAlgorithm(algorithm);
             }
             catch (ConnectionException ex)
             {
@@ -1687,29 +1687,29 @@ namespace QuadeRix
 
         public int GetClientCertificateVersion()
         {
-            return context.Target.ug().GetVersion();
+            return context.Target.GetSslClientCertificate().GetVersion();
         }
 
         public string GetClientCertificateFriendlyName()
         {
-            return context.Target.ug().GetFriendlyName() as string;
+            return context.Target.GetSslClientCertificate().GetFriendlyName() as string;
         }
 
         public string GetClientCertificateSubjectSummary()
         {
-            return context.Target.ug().GetSubjectSummary() as string;
+            return context.Target.GetSslClientCertificate().GetSubjectSummary() as string;
         }
 
         public byte[] GetClientStore()
         {
-            return context.Target.ug().GetStoreBytes() as byte[];
+            return context.Target.GetSslClientCertificate().GetStoreBytes() as byte[];
         }
 
         public void SetClientStore(byte[] store)
         {
             try
             {
-                context.Target.ug().SetStoreData((byte[])((store != null) ? SinkBase.CloneObject(store, 869, 'ͨ') : null));
+                context.Target.GetSslClientCertificate().SetStoreData((byte[])((store != null) ? SinkBase.CloneObject(store, 869, 'ͨ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1721,7 +1721,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.ug().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, length));
+                context.Target.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1733,7 +1733,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.ug().SetStoreData(EncodingHelper.EncodeDefault(store));
+                context.Target.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
             }
             catch (ConnectionException ex)
             {
@@ -1743,14 +1743,14 @@ namespace QuadeRix
 
         public string GetClientStorePath()
         {
-            return context.Target.ug().GetDotNetLabelText() as string;
+            return context.Target.GetSslClientCertificate().GetDotNetLabelText() as string;
         }
 
         public void SetClientStorePath(string path)
         {
             try
             {
-                context.Target.ug().SetStorePath(path);
+                context.Target.GetSslClientCertificate().SetStorePath(path);
             }
             catch (ConnectionException ex)
             {
@@ -1760,7 +1760,7 @@ namespace QuadeRix
 
         public int GetClientStoreTypeCode()
         {
-            return context.Target.ug().GetStoreType();
+            return context.Target.GetSslClientCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -1823,7 +1823,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.ug().SetStoreType(type);
+                context.Target.GetSslClientCertificate().SetStoreType(type);
             }
             catch (ConnectionException ex)
             {
@@ -2000,14 +2000,14 @@ namespace QuadeRix
 
         public string GetClientCertificateSubject()
         {
-            return context.Target.ug().GetSubjectName() as string;
+            return context.Target.GetSslClientCertificate().GetSubjectName() as string;
         }
 
         public void SetClientCertificateSubject(string subject)
         {
             try
             {
-                context.Target.ug().LoadBySubject(subject);
+                context.Target.GetSslClientCertificate().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -2017,29 +2017,29 @@ namespace QuadeRix
 
         public string GetClientCertificateSubjectAltNames()
         {
-            return context.Target.ug().GetSubjectAltNameText() as string;
+            return context.Target.GetSslClientCertificate().GetSubjectAltNameText() as string;
         }
 
         public string GetClientCertificateThumbprint()
         {
-            return context.Target.ug().GetThumbprintText() as string;
+            return context.Target.GetSslClientCertificate().GetThumbprintText() as string;
         }
 
         public string GetClientCertificateIssuer()
         {
-            return context.Target.ug().GetIssuerText() as string;
+            return context.Target.GetSslClientCertificate().GetIssuerText() as string;
         }
 
         public string GetClientCertificateUsage()
         {
-            return context.Target.ug().GetKeyUsageText() as string;
+            return context.Target.GetSslClientCertificate().GetKeyUsageText() as string;
         }
 
         public void SetClientCertificateUsage(string usage)
         {
             try
             {
-                context.Target.ug().SetKeyUsageText(usage);
+                context.Target.GetSslClientCertificate().SetKeyUsageText(usage);
             }
             catch (ConnectionException ex)
             {
@@ -2049,14 +2049,14 @@ namespace QuadeRix
 
         public int GetClientCertificateUsageFlags()
         {
-            return context.Target.ug().GetKeyUsageFlags();
+            return context.Target.GetSslClientCertificate().GetKeyUsageFlags();
         }
 
         public void SetClientCertificateUsageFlags(int flags)
         {
             try
             {
-                context.Target.ug().SetKeyUsageFlags(flags);
+                context.Target.GetSslClientCertificate().SetKeyUsageFlags(flags);
             }
             catch (ConnectionException ex)
             {
@@ -2066,17 +2066,17 @@ namespace QuadeRix
 
         public string GetClientCertificatePrivateKeyName()
         {
-            return context.Target.ug().GetPrivateKeyName() as string;
+            return context.Target.GetSslClientCertificate().GetPrivateKeyName() as string;
         }
 
         public string GetServerCertificateValidFrom()
         {
-            return context.Target.Hw().GetValidFromText() as string;
+            return context.Target.GetPeerCertificate().GetValidFromText() as string;
         }
 
         public byte[] GetServerCertificateEncoded()
         {
-            return context.Target.Hw().GetExportData() as byte[];
+            return context.Target.GetPeerCertificate().GetExportData() as byte[];
         }
 
         /// <summary>
@@ -2087,7 +2087,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Hw().LoadFromData((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 115, '~') : null));
+                context.Target.GetPeerCertificate().LoadFromData((byte[])((encoded != null) ? SinkBase.CloneObject(encoded, 115, '~') : null));
             }
             catch (ConnectionException ex)
             {
@@ -2102,7 +2102,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Hw().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, length));
+                context.Target.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2114,7 +2114,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Hw().LoadFromData(EncodingHelper.EncodeDefault(encoded));
+                context.Target.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -2124,19 +2124,19 @@ namespace QuadeRix
 
         public string GetServerCertificateValidTo()
         {
-            return context.Target.Hw().GetValidToText() as string;
+            return context.Target.GetPeerCertificate().GetValidToText() as string;
         }
 
         public string GetServerCertificateExtendedKeyUsage()
         {
-            return context.Target.Hw().GetEnhancedKeyUsage() as string;
+            return context.Target.GetPeerCertificate().GetEnhancedKeyUsage() as string;
         }
 
         public void SetServerCertificateExtendedKeyUsage(string usage)
         {
             try
             {
-                context.Target.Hw().SetEnhancedKeyUsage(usage);
+                context.Target.GetPeerCertificate().SetEnhancedKeyUsage(usage);
             }
             catch (ConnectionException ex)
             {
@@ -2146,44 +2146,44 @@ namespace QuadeRix
 
         public string GetServerCertificateSshPublicKey()
         {
-            return context.Target.Hw().GetSshPublicKey() as string;
+            return context.Target.GetPeerCertificate().GetSshPublicKey() as string;
         }
 
         public string GetServerCertificateSerialNumber()
         {
-            return context.Target.Hw().GetSerialNumber() as string;
+            return context.Target.GetPeerCertificate().GetSerialNumber() as string;
         }
 
         public string GetServerCertificateText()
         {
-            return context.Target.Hw().GetTextData() as string;
+            return context.Target.GetPeerCertificate().GetTextData() as string;
         }
 
         public bool GetServerCertificateHasPrivateKey()
         {
-            return context.Target.Hw().HasPrivateKey();
+            return context.Target.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetServerCertificateKeyContainer()
         {
-            return context.Target.Hw().GetKeyContainer() as string;
+            return context.Target.GetPeerCertificate().GetKeyContainer() as string;
         }
 
         public string GetServerCertificateCharData()
         {
-            return context.Target.Hw().GetCharData() as string;
+            return context.Target.GetPeerCertificate().GetCharData() as string;
         }
 
         public string GetServerCertificateKeyAlgorithm()
         {
-            return context.Target.Hw().GetKeyAlgorithmName() as string;
+            return context.Target.GetPeerCertificate().GetKeyAlgorithmName() as string;
         }
 
         public void SetServerCertificateKeyAlgorithm(string algorithm)
         {
             try
             {
-                context.Target.Hw().SetKeyAlgorithm(algorithm);
+                context.Target.GetPeerCertificate().SetKeyAlgorithm(algorithm);
             }
             catch (ConnectionException ex)
             {
@@ -2193,29 +2193,29 @@ namespace QuadeRix
 
         public int GetServerCertificateVersion()
         {
-            return context.Target.Hw().GetVersion();
+            return context.Target.GetPeerCertificate().GetVersion();
         }
 
         public string GetServerCertificateFriendlyName()
         {
-            return context.Target.Hw().GetFriendlyName() as string;
+            return context.Target.GetPeerCertificate().GetFriendlyName() as string;
         }
 
         public string GetServerCertificateSubjectSummary()
         {
-            return context.Target.Hw().GetSubjectSummary() as string;
+            return context.Target.GetPeerCertificate().GetSubjectSummary() as string;
         }
 
         public byte[] GetServerStore()
         {
-            return context.Target.Hw().GetStoreBytes() as byte[];
+            return context.Target.GetPeerCertificate().GetStoreBytes() as byte[];
         }
 
         public void SetServerStore(byte[] store)
         {
             try
             {
-                context.Target.Hw().SetStoreData((byte[])((store != null) ? SinkBase.CloneObject(store, 1017, 'ϴ') : null));
+                context.Target.GetPeerCertificate().SetStoreData((byte[])((store != null) ? SinkBase.CloneObject(store, 1017, 'ϴ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -2227,7 +2227,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Hw().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, length));
+                context.Target.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2239,7 +2239,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Hw().SetStoreData(EncodingHelper.EncodeDefault(store));
+                context.Target.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
             }
             catch (ConnectionException ex)
             {
@@ -2249,14 +2249,14 @@ namespace QuadeRix
 
         public string GetServerStorePath()
         {
-            return context.Target.Hw().GetDotNetLabelText() as string;
+            return context.Target.GetPeerCertificate().GetDotNetLabelText() as string;
         }
 
         public void SetServerStorePath(string path)
         {
             try
             {
-                context.Target.Hw().SetStorePath(path);
+                context.Target.GetPeerCertificate().SetStorePath(path);
             }
             catch (ConnectionException ex)
             {
@@ -2266,7 +2266,7 @@ namespace QuadeRix
 
         public int GetServerStoreTypeCode()
         {
-            return context.Target.Hw().GetStoreType();
+            return context.Target.GetPeerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2329,7 +2329,7 @@ namespace QuadeRix
         {
             try
             {
-                context.Target.Hw().SetStoreType(type);
+                context.Target.GetPeerCertificate().SetStoreType(type);
             }
             catch (ConnectionException ex)
             {
@@ -2505,14 +2505,14 @@ namespace QuadeRix
 
         public string GetServerCertificateSubject()
         {
-            return context.Target.Hw().GetSubjectName() as string;
+            return context.Target.GetPeerCertificate().GetSubjectName() as string;
         }
 
         public void SetServerCertificateSubject(string subject)
         {
             try
             {
-                context.Target.Hw().LoadBySubject(subject);
+                context.Target.GetPeerCertificate().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -2522,29 +2522,29 @@ namespace QuadeRix
 
         public string GetServerCertificateSubjectAltNames()
         {
-            return context.Target.Hw().GetSubjectAltNameText() as string;
+            return context.Target.GetPeerCertificate().GetSubjectAltNameText() as string;
         }
 
         public string GetServerCertificateThumbprint()
         {
-            return context.Target.Hw().GetThumbprintText() as string;
+            return context.Target.GetPeerCertificate().GetThumbprintText() as string;
         }
 
         public string GetServerCertificateIssuer()
         {
-            return context.Target.Hw().GetIssuerText() as string;
+            return context.Target.GetPeerCertificate().GetIssuerText() as string;
         }
 
         public string GetServerCertificateUsage()
         {
-            return context.Target.Hw().GetKeyUsageText() as string;
+            return context.Target.GetPeerCertificate().GetKeyUsageText() as string;
         }
 
         public void SetServerCertificateUsage(string usage)
         {
             try
             {
-                context.Target.Hw().SetKeyUsageText(usage);
+                context.Target.GetPeerCertificate().SetKeyUsageText(usage);
             }
             catch (ConnectionException ex)
             {
@@ -2554,14 +2554,14 @@ namespace QuadeRix
 
         public int GetServerCertificateUsageFlags()
         {
-            return context.Target.Hw().GetKeyUsageFlags();
+            return context.Target.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetServerCertificateUsageFlags(int flags)
         {
             try
             {
-                context.Target.Hw().SetKeyUsageFlags(flags);
+                context.Target.GetPeerCertificate().SetKeyUsageFlags(flags);
             }
             catch (ConnectionException ex)
             {
@@ -2571,7 +2571,7 @@ namespace QuadeRix
 
         public string GetServerCertificatePrivateKeyName()
         {
-            return context.Target.Hw().GetPrivateKeyName() as string;
+            return context.Target.GetPeerCertificate().GetPrivateKeyName() as string;
         }
 
         public string GetStatusText()

@@ -180,7 +180,7 @@ namespace QuadeRix {
       }
     }
     public bool IsAuthenticated() {
-      return state.Session.TH();
+      return state.Session.IsSessionConnected();
     }
     public void SetKeepAlive(bool value) {
       try {
@@ -259,18 +259,18 @@ namespace QuadeRix {
       }
     }
     public bool IsProxyEnabled() {
-      return state.Session.HK().GetFrameworkLabel();
+      return state.Session.GetFirewallConfig().GetFrameworkLabel();
     }
     public void SetProxyEnabled(bool value) {
       try {
-        state.Session.HK().SetAutoDetect(value);
+        state.Session.GetFirewallConfig().SetAutoDetect(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public int GetProxyType() {
-      return state.Session.HK().GetFirewallType();
+      return state.Session.GetFirewallConfig().GetFirewallType();
     }
     public string GetProxyTypeName() {
       int proxyType;
@@ -291,7 +291,7 @@ namespace QuadeRix {
     }
     public void SetProxyType(int value) {
       try {
-        state.Session.HK().SetFirewallType(value);
+        state.Session.GetFirewallConfig().SetFirewallType(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
@@ -327,44 +327,44 @@ namespace QuadeRix {
       }
     }
     public string GetProxyServer() {
-      return state.Session.HK().GetHost() as string;
+      return state.Session.GetFirewallConfig().GetHost() as string;
     }
     public void SetProxyServer(string value) {
       try {
-        state.Session.HK().SetHost(value);
+        state.Session.GetFirewallConfig().SetHost(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetProxyUser() {
-      return state.Session.HK().GetPassword() as string;
+      return state.Session.GetFirewallConfig().GetPassword() as string;
     }
     public void SetProxyUser(string value) {
       try {
-        state.Session.HK().SetPassword(value);
+        state.Session.GetFirewallConfig().SetPassword(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public int GetProxyPort() {
-      return state.Session.HK().GetPort();
+      return state.Session.GetFirewallConfig().GetPort();
     }
     public void SetProxyPort(int value) {
       try {
-        state.Session.HK().SetPort(value);
+        state.Session.GetFirewallConfig().SetPort(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);
       }
     }
     public string GetProxyPassword() {
-      return state.Session.HK().GetUser() as string;
+      return state.Session.GetFirewallConfig().GetUser() as string;
     }
     public void SetProxyPassword(string value) {
       try {
-        state.Session.HK().SetUser(value);
+        state.Session.GetFirewallConfig().SetUser(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);

@@ -167,7 +167,7 @@ namespace QuadeRix
 
     public bool IsPassive()
     {
-      return session.Context.TH();
+      return session.Context.IsSessionConnected();
     }
 
     public void SetPassive(bool value)
@@ -302,14 +302,14 @@ namespace QuadeRix
 
     public bool GetFirewallAutoDetect()
     {
-      return session.Context.HK().GetFrameworkLabel();
+      return session.Context.GetFirewallConfig().GetFrameworkLabel();
     }
 
     public void SetFirewallAutoDetect(bool value)
     {
       try
       {
-        session.Context.HK().SetAutoDetect(value);
+        session.Context.GetFirewallConfig().SetAutoDetect(value);
       }
       catch (ConnectionException e)
       {
@@ -319,7 +319,7 @@ namespace QuadeRix
 
     public int GetProxyType()
     {
-      return session.Context.HK().GetFirewallType();
+      return session.Context.GetFirewallConfig().GetFirewallType();
     }
 
     /// <summary>
@@ -357,7 +357,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.HK().SetFirewallType(value);
+        session.Context.GetFirewallConfig().SetFirewallType(value);
       }
       catch (ConnectionException e)
       {
@@ -419,14 +419,14 @@ namespace QuadeRix
 
     public string GetFirewallHost()
     {
-      return session.Context.HK().GetHost();
+      return session.Context.GetFirewallConfig().GetHost();
     }
 
     public void SetFirewallHost(string value)
     {
       try
       {
-        session.Context.HK().SetHost(value);
+        session.Context.GetFirewallConfig().SetHost(value);
       }
       catch (ConnectionException e)
       {
@@ -436,14 +436,14 @@ namespace QuadeRix
 
     public string GetFirewallPassword()
     {
-      return session.Context.HK().GetPassword();
+      return session.Context.GetFirewallConfig().GetPassword();
     }
 
     public void SetFirewallPassword(string value)
     {
       try
       {
-        session.Context.HK().SetPassword(value);
+        session.Context.GetFirewallConfig().SetPassword(value);
       }
       catch (ConnectionException e)
       {
@@ -453,14 +453,14 @@ namespace QuadeRix
 
     public int GetFirewallPort()
     {
-      return session.Context.HK().GetPort();
+      return session.Context.GetFirewallConfig().GetPort();
     }
 
     public void SetFirewallPort(int value)
     {
       try
       {
-        session.Context.HK().SetPort(value);
+        session.Context.GetFirewallConfig().SetPort(value);
       }
       catch (ConnectionException e)
       {
@@ -470,14 +470,14 @@ namespace QuadeRix
 
     public string GetFirewallUser()
     {
-      return session.Context.HK().GetUser();
+      return session.Context.GetFirewallConfig().GetUser();
     }
 
     public void SetFirewallUser(string value)
     {
       try
       {
-        session.Context.HK().SetUser(value);
+        session.Context.GetFirewallConfig().SetUser(value);
       }
       catch (ConnectionException e)
       {
@@ -1129,7 +1129,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uf(new CertificateRecord());
+        session.Context.SetTrustedServerCertificate(new CertificateRecord());
       }
       catch (ConnectionException e)
       {
@@ -1141,7 +1141,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uf(new CertificateRecord(value));
+        session.Context.SetTrustedServerCertificate(new CertificateRecord(value));
       }
       catch (ConnectionException e)
       {
@@ -1157,7 +1157,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uf(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 411, 'Ɩ') : null));
+        session.Context.SetTrustedServerCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 411, 'Ɩ') : null));
       }
       catch (ConnectionException e)
       {
@@ -1173,7 +1173,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uf(new CertificateRecord(storeType, store, password, subject));
+        session.Context.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
       }
       catch (ConnectionException e)
       {
@@ -1185,7 +1185,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uf(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 216, 'Õ') : null));
+        session.Context.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 216, 'Õ') : null));
       }
       catch (ConnectionException e)
       {
@@ -1197,7 +1197,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 32, '-') : null, password, subject));
+        session.Context.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 32, '-') : null, password, subject));
       }
       catch (ConnectionException e)
       {
@@ -1213,7 +1213,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 815, '\u0322') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 249, 'ô') : null));
+        session.Context.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 815, '\u0322') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 249, 'ô') : null));
       }
       catch (ConnectionException e)
       {
@@ -1223,12 +1223,12 @@ namespace QuadeRix
 
     public string GetCertificateAlias()
     {
-      return session.Context.HM().GetValidFromText();
+      return session.Context.GetTrustedServerCertificate().GetValidFromText();
     }
 
     public byte[] GetCertificateData()
     {
-      return session.Context.HM().GetExportData();
+      return session.Context.GetTrustedServerCertificate().GetExportData();
     }
 
     /// <summary>
@@ -1239,7 +1239,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.HM().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 286, 'ē') : null);
+        session.Context.GetTrustedServerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 286, 'ē') : null);
       }
       catch (ConnectionException e)
       {
@@ -1251,7 +1251,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.HM().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+        session.Context.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
       }
       catch (ConnectionException e)
       {
@@ -1263,7 +1263,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+        session.Context.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException e)
       {
@@ -1273,19 +1273,19 @@ namespace QuadeRix
 
     public string GetCertificateValidTo()
     {
-      return session.Context.HM().GetValidToText();
+      return session.Context.GetTrustedServerCertificate().GetValidToText();
     }
 
     public string GetCertificateUsage()
     {
-      return session.Context.HM().GetEnhancedKeyUsage();
+      return session.Context.GetTrustedServerCertificate().GetEnhancedKeyUsage();
     }
 
     public void SetCertificateUsage(string value)
     {
       try
       {
-        session.Context.HM().SetEnhancedKeyUsage(value);
+        session.Context.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
       }
       catch (ConnectionException e)
       {
@@ -1295,44 +1295,44 @@ namespace QuadeRix
 
     public string GetCertificateFingerprint()
     {
-      return session.Context.HM().GetSshPublicKey();
+      return session.Context.GetTrustedServerCertificate().GetSshPublicKey();
     }
 
     public string GetCertificateSerialNumber()
     {
-      return session.Context.HM().GetSerialNumber();
+      return session.Context.GetTrustedServerCertificate().GetSerialNumber();
     }
 
     public string GetCertificateText()
     {
-      return session.Context.HM().GetTextData();
+      return session.Context.GetTrustedServerCertificate().GetTextData();
     }
 
     public bool GetCertificateHasPrivateKey()
     {
-      return session.Context.HM().HasPrivateKey();
+      return session.Context.GetTrustedServerCertificate().HasPrivateKey();
     }
 
     public string GetCertificateKeyContainer()
     {
-      return session.Context.HM().GetKeyContainer();
+      return session.Context.GetTrustedServerCertificate().GetKeyContainer();
     }
 
     public string GetCertificateCharData()
     {
-      return session.Context.HM().GetCharData();
+      return session.Context.GetTrustedServerCertificate().GetCharData();
     }
 
     public string GetCertificateKeyAlgorithm()
     {
-      return session.Context.HM().GetKeyAlgorithmName();
+      return session.Context.GetTrustedServerCertificate().GetKeyAlgorithmName();
     }
 
     public void SetCertificateKeyAlgorithm(string value)
     {
       try
       {
-        session.Context.HM().SetKeyAlgorithm(value);
+        session.Context.GetTrustedServerCertificate().SetKeyAlgorithm(value);
       }
       catch (ConnectionException e)
       {
@@ -1342,29 +1342,29 @@ namespace QuadeRix
 
     public int GetCertificateVersion()
     {
-      return session.Context.HM().GetVersion();
+      return session.Context.GetTrustedServerCertificate().GetVersion();
     }
 
     public string GetCertificateFriendlyName()
     {
-      return session.Context.HM().GetFriendlyName();
+      return session.Context.GetTrustedServerCertificate().GetFriendlyName();
     }
 
     public string GetCertificateSubjectSummary()
     {
-      return session.Context.HM().GetSubjectSummary();
+      return session.Context.GetTrustedServerCertificate().GetSubjectSummary();
     }
 
     public byte[] GetCertificateStoreBytes()
     {
-      return session.Context.HM().GetStoreBytes();
+      return session.Context.GetTrustedServerCertificate().GetStoreBytes();
     }
 
     public void SetCertificateStoreBytes(byte[] value)
     {
       try
       {
-        session.Context.HM().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 790, '\u031B') : null);
+        session.Context.GetTrustedServerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 790, '\u031B') : null);
       }
       catch (ConnectionException e)
       {
@@ -1376,7 +1376,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.HM().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+        session.Context.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
       }
       catch (ConnectionException e)
       {
@@ -1388,7 +1388,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+        session.Context.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException e)
       {
@@ -1398,14 +1398,14 @@ namespace QuadeRix
 
     public string GetCertificateStorePath()
     {
-      return session.Context.HM().GetDotNetLabelText();
+      return session.Context.GetTrustedServerCertificate().GetDotNetLabelText();
     }
 
     public void SetCertificateStorePath(string value)
     {
       try
       {
-        session.Context.HM().SetStorePath(value);
+        session.Context.GetTrustedServerCertificate().SetStorePath(value);
       }
       catch (ConnectionException e)
       {
@@ -1415,7 +1415,7 @@ namespace QuadeRix
 
     public int GetKeyStoreType()
     {
-      return session.Context.HM().GetStoreType();
+      return session.Context.GetTrustedServerCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -1479,7 +1479,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.HM().SetStoreType(value);
+        session.Context.GetTrustedServerCertificate().SetStoreType(value);
       }
       catch (ConnectionException e)
       {
@@ -1559,14 +1559,14 @@ namespace QuadeRix
 
     public string GetCertificateSubjectName()
     {
-      return session.Context.HM().GetSubjectName();
+      return session.Context.GetTrustedServerCertificate().GetSubjectName();
     }
 
     public void SetCertificateSubjectName(string value)
     {
       try
       {
-        session.Context.HM().LoadBySubject(value);
+        session.Context.GetTrustedServerCertificate().LoadBySubject(value);
       }
       catch (ConnectionException e)
       {
@@ -1576,29 +1576,29 @@ namespace QuadeRix
 
     public string GetCertificateAltName()
     {
-      return session.Context.HM().GetSubjectAltNameText();
+      return session.Context.GetTrustedServerCertificate().GetSubjectAltNameText();
     }
 
     public string GetCertificateThumbprint()
     {
-      return session.Context.HM().GetThumbprintText();
+      return session.Context.GetTrustedServerCertificate().GetThumbprintText();
     }
 
     public string GetCertificateIssuer()
     {
-      return session.Context.HM().GetIssuerText();
+      return session.Context.GetTrustedServerCertificate().GetIssuerText();
     }
 
     public string GetCertificateKeyUsage()
     {
-      return session.Context.HM().GetKeyUsageText();
+      return session.Context.GetTrustedServerCertificate().GetKeyUsageText();
     }
 
     public void SetCertificateKeyUsage(string value)
     {
       try
       {
-        session.Context.HM().SetKeyUsageText(value);
+        session.Context.GetTrustedServerCertificate().SetKeyUsageText(value);
       }
       catch (ConnectionException e)
       {
@@ -1608,14 +1608,14 @@ namespace QuadeRix
 
     public int GetCertificateKeyUsageFlags()
     {
-      return session.Context.HM().GetKeyUsageFlags();
+      return session.Context.GetTrustedServerCertificate().GetKeyUsageFlags();
     }
 
     public void SetCertificateKeyUsageFlags(int value)
     {
       try
       {
-        session.Context.HM().SetKeyUsageFlags(value);
+        session.Context.GetTrustedServerCertificate().SetKeyUsageFlags(value);
       }
       catch (ConnectionException e)
       {
@@ -1625,14 +1625,14 @@ namespace QuadeRix
 
     public string GetCertificatePrivateKeyName()
     {
-      return session.Context.HM().GetPrivateKeyName();
+      return session.Context.GetTrustedServerCertificate().GetPrivateKeyName();
     }
 
     public void ClearSigningCertificate()
     {
       try
       {
-        session.Context.uC(new CertificateRecord());
+        session.Context.SetSslClientCertificate(new CertificateRecord());
       }
       catch (ConnectionException e)
       {
@@ -1644,7 +1644,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.uC(new CertificateRecord(value));
+        session.Context.SetSslClientCertificate(new CertificateRecord(value));
       }
       catch (ConnectionException e)
       {
@@ -1656,7 +1656,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.uC(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 1000, 'ϥ') : null));
+        session.Context.SetSslClientCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 1000, 'ϥ') : null));
       }
       catch (ConnectionException e)
       {
@@ -1668,7 +1668,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.uC(new CertificateRecord(storeType, store, password, subject));
+        session.Context.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
       }
       catch (ConnectionException e)
       {
@@ -1680,7 +1680,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.uC(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 136, '\u0085') : null));
+        session.Context.SetSslClientCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 136, '\u0085') : null));
       }
       catch (ConnectionException e)
       {
@@ -1692,7 +1692,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 698, 'ʷ') : null, password, subject));
+        session.Context.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 698, 'ʷ') : null, password, subject));
       }
       catch (ConnectionException e)
       {
@@ -1704,7 +1704,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 40, '%') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 958, 'γ') : null));
+        session.Context.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 40, '%') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 958, 'γ') : null));
       }
       catch (ConnectionException e)
       {
@@ -1714,19 +1714,19 @@ namespace QuadeRix
 
     public string GetSigningCertificateValidFrom()
     {
-      return session.Context.ug().GetValidFromText();
+      return session.Context.GetSslClientCertificate().GetValidFromText();
     }
 
     public byte[] GetSigningCertificateData()
     {
-      return session.Context.ug().GetExportData();
+      return session.Context.GetSslClientCertificate().GetExportData();
     }
 
     public void SetSigningCertificateData(byte[] value)
     {
       try
       {
-        session.Context.ug().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 632, 'ɵ') : null);
+        session.Context.GetSslClientCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 632, 'ɵ') : null);
       }
       catch (ConnectionException e)
       {
@@ -1738,7 +1738,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.ug().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+        session.Context.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
       }
       catch (ConnectionException e)
       {
@@ -1750,7 +1750,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+        session.Context.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException e)
       {
@@ -1760,19 +1760,19 @@ namespace QuadeRix
 
     public string GetSigningCertificateValidTo()
     {
-      return session.Context.ug().GetValidToText();
+      return session.Context.GetSslClientCertificate().GetValidToText();
     }
 
     public string GetSigningCertificateUsage()
     {
-      return session.Context.ug().GetEnhancedKeyUsage();
+      return session.Context.GetSslClientCertificate().GetEnhancedKeyUsage();
     }
 
     public void SetSigningCertificateUsage(string value)
     {
       try
       {
-        session.Context.ug().SetEnhancedKeyUsage(value);
+        session.Context.GetSslClientCertificate().SetEnhancedKeyUsage(value);
       }
       catch (ConnectionException e)
       {
@@ -1782,44 +1782,44 @@ namespace QuadeRix
 
     public string GetSigningCertificateFingerprint()
     {
-      return session.Context.ug().GetSshPublicKey();
+      return session.Context.GetSslClientCertificate().GetSshPublicKey();
     }
 
     public string GetSigningCertificateSerialNumber()
     {
-      return session.Context.ug().GetSerialNumber();
+      return session.Context.GetSslClientCertificate().GetSerialNumber();
     }
 
     public string GetSigningCertificateText()
     {
-      return session.Context.ug().GetTextData();
+      return session.Context.GetSslClientCertificate().GetTextData();
     }
 
     public bool GetSigningCertificateHasPrivateKey()
     {
-      return session.Context.ug().HasPrivateKey();
+      return session.Context.GetSslClientCertificate().HasPrivateKey();
     }
 
     public string GetSigningCertificateKeyContainer()
     {
-      return session.Context.ug().GetKeyContainer();
+      return session.Context.GetSslClientCertificate().GetKeyContainer();
     }
 
     public string GetSigningCertificateCharData()
     {
-      return session.Context.ug().GetCharData();
+      return session.Context.GetSslClientCertificate().GetCharData();
     }
 
     public string GetSigningCertificateKeyAlgorithm()
     {
-      return session.Context.ug().GetKeyAlgorithmName();
+      return session.Context.GetSslClientCertificate().GetKeyAlgorithmName();
     }
 
     public void SetSigningCertificateKeyAlgorithm(string value)
     {
       try
       {
-        session.Context.ug().SetKeyAlgorithm(value);
+        session.Context.GetSslClientCertificate().SetKeyAlgorithm(value);
       }
       catch (ConnectionException e)
       {
@@ -1829,29 +1829,29 @@ namespace QuadeRix
 
     public int GetSigningCertificateVersion()
     {
-      return session.Context.ug().GetVersion();
+      return session.Context.GetSslClientCertificate().GetVersion();
     }
 
     public string GetSigningCertificateFriendlyName()
     {
-      return session.Context.ug().GetFriendlyName();
+      return session.Context.GetSslClientCertificate().GetFriendlyName();
     }
 
     public string GetSigningCertificateSubjectSummary()
     {
-      return session.Context.ug().GetSubjectSummary();
+      return session.Context.GetSslClientCertificate().GetSubjectSummary();
     }
 
     public byte[] GetSigningCertificateStoreBytes()
     {
-      return session.Context.ug().GetStoreBytes();
+      return session.Context.GetSslClientCertificate().GetStoreBytes();
     }
 
     public void SetSigningCertificateStoreBytes(byte[] value)
     {
       try
       {
-        session.Context.ug().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 185, '´') : null);
+        session.Context.GetSslClientCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 185, '´') : null);
       }
       catch (ConnectionException e)
       {
@@ -1863,7 +1863,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.ug().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+        session.Context.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
       }
       catch (ConnectionException e)
       {
@@ -1875,7 +1875,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+        session.Context.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException e)
       {
@@ -1885,14 +1885,14 @@ namespace QuadeRix
 
     public string GetSigningCertificateStorePath()
     {
-      return session.Context.ug().GetDotNetLabelText();
+      return session.Context.GetSslClientCertificate().GetDotNetLabelText();
     }
 
     public void SetSigningCertificateStorePath(string value)
     {
       try
       {
-        session.Context.ug().SetStorePath(value);
+        session.Context.GetSslClientCertificate().SetStorePath(value);
       }
       catch (ConnectionException e)
       {
@@ -1902,7 +1902,7 @@ namespace QuadeRix
 
     public int GetKeyStoreFormat()
     {
-      return session.Context.ug().GetStoreType();
+      return session.Context.GetSslClientCertificate().GetStoreType();
     }
 
     public string GetKeyStoreFormatName()
@@ -1962,7 +1962,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.ug().SetStoreType(value);
+        session.Context.GetSslClientCertificate().SetStoreType(value);
       }
       catch (ConnectionException e)
       {
@@ -2042,14 +2042,14 @@ namespace QuadeRix
 
     public string GetSigningCertificateSubjectName()
     {
-      return session.Context.ug().GetSubjectName();
+      return session.Context.GetSslClientCertificate().GetSubjectName();
     }
 
     public void SetSigningCertificateSubjectName(string value)
     {
       try
       {
-        session.Context.ug().LoadBySubject(value);
+        session.Context.GetSslClientCertificate().LoadBySubject(value);
       }
       catch (ConnectionException e)
       {
@@ -2059,29 +2059,29 @@ namespace QuadeRix
 
     public string GetSigningCertificateAltName()
     {
-      return session.Context.ug().GetSubjectAltNameText();
+      return session.Context.GetSslClientCertificate().GetSubjectAltNameText();
     }
 
     public string GetSigningCertificateThumbprint()
     {
-      return session.Context.ug().GetThumbprintText();
+      return session.Context.GetSslClientCertificate().GetThumbprintText();
     }
 
     public string GetSigningCertificateIssuer()
     {
-      return session.Context.ug().GetIssuerText();
+      return session.Context.GetSslClientCertificate().GetIssuerText();
     }
 
     public string GetSigningCertificateKeyUsage()
     {
-      return session.Context.ug().GetKeyUsageText();
+      return session.Context.GetSslClientCertificate().GetKeyUsageText();
     }
 
     public void SetSigningCertificateKeyUsage(string value)
     {
       try
       {
-        session.Context.ug().SetKeyUsageText(value);
+        session.Context.GetSslClientCertificate().SetKeyUsageText(value);
       }
       catch (ConnectionException e)
       {
@@ -2091,14 +2091,14 @@ namespace QuadeRix
 
     public int GetSigningCertificateKeyUsageFlags()
     {
-      return session.Context.ug().GetKeyUsageFlags();
+      return session.Context.GetSslClientCertificate().GetKeyUsageFlags();
     }
 
     public void SetSigningCertificateKeyUsageFlags(int value)
     {
       try
       {
-        session.Context.ug().SetKeyUsageFlags(value);
+        session.Context.GetSslClientCertificate().SetKeyUsageFlags(value);
       }
       catch (ConnectionException e)
       {
@@ -2108,24 +2108,24 @@ namespace QuadeRix
 
     public string GetSigningCertificatePrivateKeyName()
     {
-      return session.Context.ug().GetPrivateKeyName();
+      return session.Context.GetSslClientCertificate().GetPrivateKeyName();
     }
 
     public string GetServerCertificateValidFrom()
     {
-      return session.Context.Hw().GetValidFromText();
+      return session.Context.GetPeerCertificate().GetValidFromText();
     }
 
     public byte[] GetServerCertificateData()
     {
-      return session.Context.Hw().GetExportData();
+      return session.Context.GetPeerCertificate().GetExportData();
     }
 
     public void SetServerCertificateData(byte[] value)
     {
       try
       {
-        session.Context.Hw().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 535, 'Ț') : null);
+        session.Context.GetPeerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 535, 'Ț') : null);
       }
       catch (ConnectionException e)
       {
@@ -2137,7 +2137,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Hw().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+        session.Context.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
       }
       catch (ConnectionException e)
       {
@@ -2149,7 +2149,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+        session.Context.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException e)
       {
@@ -2159,19 +2159,19 @@ namespace QuadeRix
 
     public string GetServerCertificateValidTo()
     {
-      return session.Context.Hw().GetValidToText();
+      return session.Context.GetPeerCertificate().GetValidToText();
     }
 
     public string GetServerCertificateUsage()
     {
-      return session.Context.Hw().GetEnhancedKeyUsage();
+      return session.Context.GetPeerCertificate().GetEnhancedKeyUsage();
     }
 
     public void SetServerCertificateUsage(string value)
     {
       try
       {
-        session.Context.Hw().SetEnhancedKeyUsage(value);
+        session.Context.GetPeerCertificate().SetEnhancedKeyUsage(value);
       }
       catch (ConnectionException e)
       {
@@ -2181,44 +2181,44 @@ namespace QuadeRix
 
     public string GetServerCertificateFingerprint()
     {
-      return session.Context.Hw().GetSshPublicKey();
+      return session.Context.GetPeerCertificate().GetSshPublicKey();
     }
 
     public string GetServerCertificateSerialNumber()
     {
-      return session.Context.Hw().GetSerialNumber();
+      return session.Context.GetPeerCertificate().GetSerialNumber();
     }
 
     public string GetServerCertificateText()
     {
-      return session.Context.Hw().GetTextData();
+      return session.Context.GetPeerCertificate().GetTextData();
     }
 
     public bool GetServerCertificateHasPrivateKey()
     {
-      return session.Context.Hw().HasPrivateKey();
+      return session.Context.GetPeerCertificate().HasPrivateKey();
     }
 
     public string GetServerCertificateKeyContainer()
     {
-      return session.Context.Hw().GetKeyContainer();
+      return session.Context.GetPeerCertificate().GetKeyContainer();
     }
 
     public string GetServerCertificateCharData()
     {
-      return session.Context.Hw().GetCharData();
+      return session.Context.GetPeerCertificate().GetCharData();
     }
 
     public string GetServerCertificateKeyAlgorithm()
     {
-      return session.Context.Hw().GetKeyAlgorithmName();
+      return session.Context.GetPeerCertificate().GetKeyAlgorithmName();
     }
 
     public void SetServerCertificateKeyAlgorithm(string value)
     {
       try
       {
-        session.Context.Hw().SetKeyAlgorithm(value);
+        session.Context.GetPeerCertificate().SetKeyAlgorithm(value);
       }
       catch (ConnectionException e)
       {
@@ -2228,29 +2228,29 @@ namespace QuadeRix
 
     public int GetServerCertificateVersion()
     {
-      return session.Context.Hw().GetVersion();
+      return session.Context.GetPeerCertificate().GetVersion();
     }
 
     public string GetServerCertificateFriendlyName()
     {
-      return session.Context.Hw().GetFriendlyName();
+      return session.Context.GetPeerCertificate().GetFriendlyName();
     }
 
     public string GetServerCertificateSubjectSummary()
     {
-      return session.Context.Hw().GetSubjectSummary();
+      return session.Context.GetPeerCertificate().GetSubjectSummary();
     }
 
     public byte[] GetServerCertificateStoreBytes()
     {
-      return session.Context.Hw().GetStoreBytes();
+      return session.Context.GetPeerCertificate().GetStoreBytes();
     }
 
     public void SetServerCertificateStoreBytes(byte[] value)
     {
       try
       {
-        session.Context.Hw().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 880, 'ͽ') : null);
+        session.Context.GetPeerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 880, 'ͽ') : null);
       }
       catch (ConnectionException e)
       {
@@ -2262,7 +2262,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Hw().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+        session.Context.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
       }
       catch (ConnectionException e)
       {
@@ -2274,7 +2274,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+        session.Context.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException e)
       {
@@ -2284,14 +2284,14 @@ namespace QuadeRix
 
     public string GetServerCertificateStorePath()
     {
-      return session.Context.Hw().GetDotNetLabelText();
+      return session.Context.GetPeerCertificate().GetDotNetLabelText();
     }
 
     public void SetServerCertificateStorePath(string value)
     {
       try
       {
-        session.Context.Hw().SetStorePath(value);
+        session.Context.GetPeerCertificate().SetStorePath(value);
       }
       catch (ConnectionException e)
       {
@@ -2301,7 +2301,7 @@ namespace QuadeRix
 
     public int GetCertStoreType()
     {
-      return session.Context.Hw().GetStoreType();
+      return session.Context.GetPeerCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -2364,7 +2364,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.Hw().SetStoreType(value);
+        session.Context.GetPeerCertificate().SetStoreType(value);
       }
       catch (ConnectionException e)
       {
@@ -2444,14 +2444,14 @@ namespace QuadeRix
 
     public string GetServerCertificateSubjectName()
     {
-      return session.Context.Hw().GetSubjectName();
+      return session.Context.GetPeerCertificate().GetSubjectName();
     }
 
     public void SetServerCertificateSubjectName(string value)
     {
       try
       {
-        session.Context.Hw().LoadBySubject(value);
+        session.Context.GetPeerCertificate().LoadBySubject(value);
       }
       catch (ConnectionException e)
       {
@@ -2461,29 +2461,29 @@ namespace QuadeRix
 
     public string GetServerCertificateAltName()
     {
-      return session.Context.Hw().GetSubjectAltNameText();
+      return session.Context.GetPeerCertificate().GetSubjectAltNameText();
     }
 
     public string GetServerCertificateThumbprint()
     {
-      return session.Context.Hw().GetThumbprintText();
+      return session.Context.GetPeerCertificate().GetThumbprintText();
     }
 
     public string GetServerCertificateIssuer()
     {
-      return session.Context.Hw().GetIssuerText();
+      return session.Context.GetPeerCertificate().GetIssuerText();
     }
 
     public string GetServerCertificateKeyUsage()
     {
-      return session.Context.Hw().GetKeyUsageText();
+      return session.Context.GetPeerCertificate().GetKeyUsageText();
     }
 
     public void SetServerCertificateKeyUsage(string value)
     {
       try
       {
-        session.Context.Hw().SetKeyUsageText(value);
+        session.Context.GetPeerCertificate().SetKeyUsageText(value);
       }
       catch (ConnectionException e)
       {
@@ -2493,14 +2493,14 @@ namespace QuadeRix
 
     public int GetServerCertificateKeyUsageFlags()
     {
-      return session.Context.Hw().GetKeyUsageFlags();
+      return session.Context.GetPeerCertificate().GetKeyUsageFlags();
     }
 
     public void SetServerCertificateKeyUsageFlags(int value)
     {
       try
       {
-        session.Context.Hw().SetKeyUsageFlags(value);
+        session.Context.GetPeerCertificate().SetKeyUsageFlags(value);
       }
       catch (ConnectionException e)
       {
@@ -2510,7 +2510,7 @@ namespace QuadeRix
 
     public string GetServerCertificatePrivateKeyName()
     {
-      return session.Context.Hw().GetPrivateKeyName();
+      return session.Context.GetPeerCertificate().GetPrivateKeyName();
     }
 
     public string GetResponseStatus()

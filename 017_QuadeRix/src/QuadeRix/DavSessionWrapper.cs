@@ -493,7 +493,7 @@ namespace QuadeRix {
 
 		public bool GetIgnoreCertErrors()
 		{
-			return connection.target.TH();
+			return connection.target.IsSessionConnected();
 		}
 
 		public void SetIgnoreCertErrors(bool value)
@@ -912,18 +912,18 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// Reads from the object returned by HK(). After ClearSyncFilters these values reflect
+		/// Reads from the object returned by GetFirewallConfig(). After ClearSyncFilters these values reflect
 		/// whatever the new object starts with.
 		/// </summary>
 		public bool IsProxyEnabled()
 		{
-			return connection.target.HK().GetFrameworkLabel();
+			return connection.target.GetFirewallConfig().GetFrameworkLabel();
 		}
 
 		public void SetProxyEnabled(bool value)
 		{
 			try {
-				connection.target.HK().SetAutoDetect(value);
+				connection.target.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -932,7 +932,7 @@ namespace QuadeRix {
 
 		public int GetProxyKind()
 		{
-			return connection.target.HK().GetFirewallType();
+			return connection.target.GetFirewallConfig().GetFirewallType();
 		}
 
 		/// <summary>
@@ -963,7 +963,7 @@ namespace QuadeRix {
 		public void SetProxyKind(int value)
 		{
 			try {
-				connection.target.HK().SetFirewallType(value);
+				connection.target.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1004,13 +1004,13 @@ namespace QuadeRix {
 
 		public string GetProxyHost()
 		{
-			return connection.target.HK().GetHost() as string;
+			return connection.target.GetFirewallConfig().GetHost() as string;
 		}
 
 		public void SetProxyHost(string value)
 		{
 			try {
-				connection.target.HK().SetHost(value);
+				connection.target.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1019,13 +1019,13 @@ namespace QuadeRix {
 
 		public string GetProxyUser()
 		{
-			return connection.target.HK().GetPassword() as string;
+			return connection.target.GetFirewallConfig().GetPassword() as string;
 		}
 
 		public void SetProxyUser(string value)
 		{
 			try {
-				connection.target.HK().SetPassword(value);
+				connection.target.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1034,13 +1034,13 @@ namespace QuadeRix {
 
 		public int GetProxyPort()
 		{
-			return connection.target.HK().GetPort();
+			return connection.target.GetFirewallConfig().GetPort();
 		}
 
 		public void SetProxyPort(int value)
 		{
 			try {
-				connection.target.HK().SetPort(value);
+				connection.target.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);
@@ -1049,13 +1049,13 @@ namespace QuadeRix {
 
 		public string GetProxyPassword()
 		{
-			return connection.target.HK().GetUser() as string;
+			return connection.target.GetFirewallConfig().GetUser() as string;
 		}
 
 		public void SetProxyPassword(string value)
 		{
 			try {
-				connection.target.HK().SetUser(value);
+				connection.target.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException ex) {
 				throw new ErrorCodeException(ex);

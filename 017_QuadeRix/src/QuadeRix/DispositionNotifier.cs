@@ -259,7 +259,7 @@ namespace QuadeRix
 			{
 				if (attrlist.D())
 				{
-					return session.G.HN().ToString();
+					return session.G.GetStartMode().ToString();
 				}
 				((ProxyClient)session.G).GetRecipient(attrlist.y());
 				return "";
@@ -353,7 +353,7 @@ namespace QuadeRix
 		public void SetTimeout4(int value)
 		{
 			TransportSocket.@do(value);
-			if (TransportSocket.TH())
+			if (TransportSocket.IsSessionConnected())
 			{
 				TransportSocket.TryReadLine();
 			}
@@ -469,12 +469,12 @@ namespace QuadeRix
 
 		public bool IsActive()
 		{
-			return TransportSocket.TH();
+			return TransportSocket.IsSessionConnected();
 		}
 
 		public void SetCloseStream(bool value)
 		{
-			TransportSocket.Uj(value);
+			TransportSocket.ToggleConnection(value);
 		}
 
 		public void Close2()
@@ -568,9 +568,9 @@ namespace QuadeRix
 		public void SetCertificate(FirewallSettings body)
 		{
 			if (TransportSocket != null)
-				TransportSocket.Us(body);
+				TransportSocket.ChangeFirewall(body);
 			if (session.G != null)
-				session.G.Us(body);
+				session.G.ChangeFirewall(body);
 		}
 
 		public FirewallSettings GetCertificate()
@@ -578,32 +578,32 @@ namespace QuadeRix
 			FirewallSettings body = null;
 
 			if (TransportSocket != null)
-				body = TransportSocket.HK();
+				body = TransportSocket.GetFirewallConfig();
 			else if (session.G != null)
-				body = session.G.HK();
+				body = session.G.GetFirewallConfig();
 
 			return body;
 		}
 
 		public void SetCredential(CertificateRecord value)
 		{
-			TransportSocket.Uf(value);
-			session.G.Uf(value);
+			TransportSocket.SetTrustedServerCertificate(value);
+			session.G.SetTrustedServerCertificate(value);
 		}
 
 		public CertificateRecord GetSecureStream()
 		{
-			return TransportSocket.HM();
+			return TransportSocket.GetTrustedServerCertificate();
 		}
 
 		public CertificateRecord GetSecureSocket()
 		{
-			return TransportSocket.Hw();
+			return TransportSocket.GetPeerCertificate();
 		}
 
 		public int GetRetryLimit()
 		{
-			return TransportSocket.HN();
+			return TransportSocket.GetStartMode();
 		}
 
 		public void SetRetryLimit(int value)

@@ -182,7 +182,7 @@ namespace QuadeRix
         public void ThrowPendingErrors()
         {
             AbortInternal();
-            if (state.IsCached && tcpClient.TH())
+            if (state.IsCached && tcpClient.IsSessionConnected())
             {
                 tcpClient.Abort();
             }
@@ -199,12 +199,12 @@ namespace QuadeRix
             tcpClient.SetError(null);
             if (state.IsCached)
             {
-                if (!tcpClient.TH())
+                if (!tcpClient.IsSessionConnected())
                 {
                     tcpClient.SetTimeout(GetTimeoutSeconds());
                     tcpClient.SetHeaderText(this.GetRemoteHostName());
-                    tcpClient.Uc(GetRemotePort());
-                    tcpClient.c(true, true);
+                    tcpClient.SetPortNumber(GetRemotePort());
+                    tcpClient.SwitchConnection(true, true);
                 }
                 return;
             }
@@ -217,7 +217,7 @@ namespace QuadeRix
         private void Disconnect()
         {
             base.BoolToString(false);
-            tcpClient.c(false, true);
+            tcpClient.SwitchConnection(false, true);
         }
 
         private void SendQuery(string aa)
@@ -907,7 +907,7 @@ namespace QuadeRix
             message.AppendByte((byte)((a.Length >> 8) & 255));
             message.AppendByte((byte)(a.Length & 255));
             message.Append(a);
-            client.UT(message.ToArray());
+            client.SendData(message.ToArray());
         }
 
         public void NotifyStarted(int a, string c)
@@ -939,10 +939,10 @@ namespace QuadeRix
                 remaining -= a.Length;
                 if (remaining <= 0)
                 {
-                    context.Target.OnDataReceived(pending.ToArray(), client.Hx(), client.Hi());
+                    context.Target.OnDataReceived(pending.ToArray(), client.GetRemoteHostText(), client.GetPortNumber());
                     try
                     {
-                        client.c(false, false);
+                        client.SwitchConnection(false, false);
                     }
                     catch (ConnectionException)
                     {

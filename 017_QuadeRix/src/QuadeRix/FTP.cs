@@ -61,7 +61,7 @@ namespace QuadeRix
 			if (aa is IStoreClient)
 			{
 				Notifier = (IStoreClient)aa;
-				T(false);
+				SetClientMode(false);
 				base.hasListener = true;
 			}
 		}
@@ -78,33 +78,33 @@ namespace QuadeRix
 
 		public void SendMessage(object conid, string aa)
 		{
-			GetConnection(conid).UM(aa);
+			GetConnection(conid).SendText(aa);
 		}
 
 		public void SendPacket(object conid, StreamWrapper aa)
 		{
-			GetConnection(conid).Ur(aa);
+			GetConnection(conid).SendFromStream(aa);
 		}
 
 		public void SendBytes(object conid, byte[] aa)
 		{
-			GetConnection(conid).UT(aa);
+			GetConnection(conid).SendData(aa);
 		}
 
 		public void SendRequest(object conid, StreamWrapper aa)
 		{
-			GetConnection(conid).Ue(aa);
+			GetConnection(conid).ReceiveIntoStream(aa);
 		}
 
 		public void SendText(object conid, string aa)
 		{
 			// The text is sent with SessionBase.NewLine appended.
-			GetConnection(conid).UT(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(aa, SessionBase.NewLine, 801, 774)));
+			GetConnection(conid).SendData(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(aa, SessionBase.NewLine, 801, 774)));
 		}
 
 		public void CloseConnection(object conid)
 		{
-			GetConnection(conid).Uj(false);
+			GetConnection(conid).ToggleConnection(false);
 		}
 
 		public void SetResponseText(string aa)
@@ -158,7 +158,7 @@ namespace QuadeRix
 					// A key may already be gone from the live table by the time it is reached, so
 					// only keys still present are closed.
 					if (SumXMinusY2Function.HashtableContainsKey<System.Collections.Hashtable, object>(Connections, ac, 220, '\u0087'))
-						GetConnection(ac).c(false, false);
+						GetConnection(ac).SwitchConnection(false, false);
 				}
 
 				// Blocks until every connection has removed itself; this never returns while any
@@ -178,12 +178,12 @@ namespace QuadeRix
 		public void RestartConnection(object conid)
 		{
 			ChannelLoggerBase ac = GetConnection(conid);
-			((ProxyClient)(object)ac).UU(((ProxyClient)(object)ac).GetTimeoutSeconds());
+			((ProxyClient)(object)ac).BeginSslWithTimeout(((ProxyClient)(object)ac).GetTimeoutSeconds());
 		}
 
 		public void CompleteConnection(object conid)
 		{
-			GetConnection(conid).HV();
+			GetConnection(conid).StopNegotiation();
 		}
 
 		public override void SetActive(bool aa)
@@ -228,44 +228,44 @@ namespace QuadeRix
 			else if (func.H("SSLProvider"))
 			{
 				if (func.D())
-					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", uJ(), 821, 786);
-				uY(func.w());
+					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", GetSslProviderName(), 821, 786);
+				SetSslProviderName(func.w());
 			}
 			else if (func.H("SSLCipherStrength"))
 			{
 				if (func.D())
-					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)us(), 727, 730);
-				uB(func.y());
+					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetCipherStrength(), 727, 730);
+				SetCipherStrength(func.y());
 			}
 			else if (func.H("SSLEnabledProtocols"))
 			{
 				if (func.D())
-					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)uC(), 391, 394);
-				ud(func.y());
+					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetEnabledProtocols(), 391, 394);
+				SetEnabledProtocols(func.y());
 			}
 			else if (func.H("SSLSecurityFlags"))
 			{
 				if (func.D())
-					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)uN(), 628, 633);
-				uJ(func.y());
+					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetSecurityFlags(), 628, 633);
+				SetSecurityFlags(func.y());
 			}
 			else if (func.H("SSLClientMode"))
 			{
 				if (func.D())
-					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)uM(), 8, 5);
-				T(func.o());
+					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetClientMode(), 8, 5);
+				SetClientMode(func.o());
 			}
 			else if (func.H("KeepAlive"))
 			{
 				if (func.D())
-					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.TJ(), 360, 357);
-				fp(func.o());
+					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetKeepAlive(), 360, 357);
+				SetKeepAlive(func.o());
 			}
 			else if (func.H("Linger"))
 			{
 				if (func.D())
-					return string.Concat((object)"", (object)TG());
-				fq(func.o());
+					return string.Concat((object)"", (object)GetLingerOn());
+				SetLingerOn(func.o());
 			}
 			else
 				return base.ApplyConfigProperty(func);
@@ -353,36 +353,36 @@ namespace QuadeRix
 				// the table, so later changes on the host do not reach connections already open.
 				ftpconobj.SetReady(false);
 				ftpconobj.SetTimeout(GetDefaultHost());
-				ftpconobj.UI(GetBuffer());
+				ftpconobj.SetLineEnd(GetBuffer());
 				ftpconobj.SetOverwriteFlag(Stop());
 				ftpconobj.SetImportance(GetMaxLineLength());
-				ftpconobj.fq(TG());
-				ftpconobj.fD(Tw());
-				ftpconobj.fV(Tf());
-				ftpconobj.fn(this.TC());
-				ftpconobj.fp(this.TJ());
-				ftpconobj.SetReceiveBufferSize(this.TK());
-				ftpconobj.SetBufferSize(TQ());
-				ftpconobj.c(HasValidHeader());
-				ftpconobj.fw(this.TY());
+				ftpconobj.SetLingerOn(GetLingerOn());
+				ftpconobj.SetNoDelay(GetNoDelay());
+				ftpconobj.SetKeepAliveSeconds(GetKeepAliveSeconds());
+				ftpconobj.SetKeepAlivePeriod(this.GetKeepAlivePeriod());
+				ftpconobj.SetKeepAlive(this.GetKeepAlive());
+				ftpconobj.SetReceiveBufferSize(this.GetOutBufferLength());
+				ftpconobj.SetBufferSize(GetInBufferLength());
+				ftpconobj.SetCloseAfterTransfer(HasValidHeader());
+				ftpconobj.SetTransferRateLimit(this.GetTransferRateLimit());
 				ftpconobj.SetTimeoutValue(((SessionBase)this).GetTimeoutValue());
 				((SessionBase)ftpconobj).SetCulture(((SessionBase)this).GetSigningCertificate());
 				ftpconobj.WriteString(((ExpectSession)this).GetTimeoutValue());
 				ftpconobj.EnsureParentDirectory(((ExpectSession)this).GetEncryptionType());
 				ftpconobj.SetUseTempFile(GetState());
-				ftpconobj.uY(uJ());
-				ftpconobj.uB(us());
-				ftpconobj.SetToAddress(this.HJ());
-				ftpconobj.ud(uC());
-				ftpconobj.uJ(uN());
-				ftpconobj.SetCloseStream(Hu());
-				ftpconobj.GetRecipient(this.HN());
-				ftpconobj.uY(uJ());
-				ftpconobj.T(false);
-				ftpconobj.uC(ug());
+				ftpconobj.SetSslProviderName(GetSslProviderName());
+				ftpconobj.SetCipherStrength(GetCipherStrength());
+				ftpconobj.SetToAddress(this.GetSuites());
+				ftpconobj.SetEnabledProtocols(GetEnabledProtocols());
+				ftpconobj.SetSecurityFlags(GetSecurityFlags());
+				ftpconobj.SetCloseStream(GetReuseSsl());
+				ftpconobj.GetRecipient(this.GetStartMode());
+				ftpconobj.SetSslProviderName(GetSslProviderName());
+				ftpconobj.SetClientMode(false);
+				ftpconobj.SetSslClientCertificate(GetSslClientCertificate());
 				ftpconobj.SetActive(GetActive());
-				ftpconobj.SetIntermediateNotification(this.HT());
-				ftpconobj.z(HE());
+				ftpconobj.SetIntermediateNotification(this.GetIncludeChain());
+				ftpconobj.SetRenegotiation(GetRenegotiation());
 				ftpconobj.sslSessionSize = state.Retries;
 
 				// Stored in the table before the worker is queued, so the connection can be found
@@ -418,7 +418,7 @@ namespace QuadeRix
 			// and released in finally even if it throws.
 			MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(_l_object_aa = ad, '\u001C', 53);
 			try {
-				((SocketConnection)ac).c(true, false);
+				((SocketConnection)ac).SwitchConnection(true, false);
 			} finally {
 				System.Threading.Monitor.Exit(_l_object_aa);
 			}

@@ -350,7 +350,7 @@ namespace QuadeRix
             {
                 throw new ConnectionException(1002, "A response was not requested or MDNTo was not specified.");
             }
-            if (!protocol.TH())
+            if (!protocol.IsSessionConnected())
             {
                 throw new ConnectionException(0, "You must connect before.");
             }
@@ -559,7 +559,7 @@ namespace QuadeRix
 
         public bool IsConnected()
         {
-            return protocol.TH();
+            return protocol.IsSessionConnected();
         }
 
         public void SetSecure(bool value)
@@ -589,7 +589,7 @@ namespace QuadeRix
 
         public string GetHostName()
         {
-            return protocol.Hx();
+            return protocol.GetRemoteHostText();
         }
 
         public void SetPassword(string value)
@@ -599,12 +599,12 @@ namespace QuadeRix
 
         public int GetPort()
         {
-            return protocol.Hi();
+            return protocol.GetPortNumber();
         }
 
         public void SetPort(int value)
         {
-            protocol.Uc(value);
+            protocol.SetPortNumber(value);
         }
 
         public int GetTimeout()
@@ -677,13 +677,13 @@ namespace QuadeRix
         {
             if (protocol != null)
             {
-                protocol.Us(value);
+                protocol.ChangeFirewall(value);
             }
         }
 
         public FirewallSettings GetCertificate()
         {
-            return protocol.HK() as FirewallSettings;
+            return protocol.GetFirewallConfig() as FirewallSettings;
         }
 
         public void SetDebug(bool value)
@@ -701,27 +701,27 @@ namespace QuadeRix
 
         public void SetStream(CertificateRecord value)
         {
-            protocol.Uf(value);
+            protocol.SetTrustedServerCertificate(value);
         }
 
         public CertificateRecord GetStream()
         {
-            return protocol.HM() as CertificateRecord;
+            return protocol.GetTrustedServerCertificate() as CertificateRecord;
         }
 
         public void SetReader(CertificateRecord value)
         {
-            protocol.uC(value);
+            protocol.SetSslClientCertificate(value);
         }
 
         public CertificateRecord GetReader()
         {
-            return protocol.Hw() as CertificateRecord;
+            return protocol.GetPeerCertificate() as CertificateRecord;
         }
 
         public int GetBufferSize()
         {
-            return protocol.HN();
+            return protocol.GetStartMode();
         }
 
         public void SetBufferSize(int value)
@@ -795,7 +795,7 @@ namespace QuadeRix
                 throw new ConnectionException(901, "You must specify a filename.");
             }
             transfer.Adapter.iM(fileName);
-            if (!transfer.Adapter.TH())
+            if (!transfer.Adapter.IsSessionConnected())
             {
                 transfer.Adapter.Retr();
             }
@@ -894,7 +894,7 @@ namespace QuadeRix
                     }
                     // This connect runs only when the session is not connected and logging on is
                     // not deferred until after processing.
-                    if (!(transfer.Adapter.TH() || logonAfterProcessing))
+                    if (!(transfer.Adapter.IsSessionConnected() || logonAfterProcessing))
                     {
                         GetLogDirectory();
                     }
@@ -953,7 +953,7 @@ namespace QuadeRix
                     }
                     // This is the mirror of the check at 819: when logon was deferred, the connect
                     // happens now, after the temp file is written and before the upload.
-                    if (!(transfer.Adapter.TH() || !logonAfterProcessing))
+                    if (!(transfer.Adapter.IsSessionConnected() || !logonAfterProcessing))
                     {
                         GetLogDirectory();
                     }
@@ -1157,7 +1157,7 @@ namespace QuadeRix
 
         public bool GetOutgoingFile()
         {
-            return transfer.Adapter.TH();
+            return transfer.Adapter.IsSessionConnected();
         }
 
         public void SetConnection(bool value)
@@ -1187,7 +1187,7 @@ namespace QuadeRix
 
         public string GetRemoteHost()
         {
-            return transfer.Adapter.Hx();
+            return transfer.Adapter.GetRemoteHostText();
         }
 
         public void SetRemotePassword(string value)
@@ -1197,12 +1197,12 @@ namespace QuadeRix
 
         public int GetRemotePort()
         {
-            return transfer.Adapter.Hi();
+            return transfer.Adapter.GetPortNumber();
         }
 
         public void SetRemotePort(int value)
         {
-            transfer.Adapter.Uc(value);
+            transfer.Adapter.SetPortNumber(value);
         }
 
         public int GetRemoteTimeout()
@@ -1287,13 +1287,13 @@ namespace QuadeRix
         {
             if (transfer.Adapter != null)
             {
-                transfer.Adapter.Us(value);
+                transfer.Adapter.ChangeFirewall(value);
             }
         }
 
         public FirewallSettings GetFirewall()
         {
-            return (transfer.Adapter != null ? transfer.Adapter.HK() : null) as FirewallSettings;
+            return (transfer.Adapter != null ? transfer.Adapter.GetFirewallConfig() : null) as FirewallSettings;
         }
 
         public void SetDebugMode(bool value)
@@ -1311,27 +1311,27 @@ namespace QuadeRix
 
         public void SetTransferStream(CertificateRecord value)
         {
-            transfer.Adapter.Uf(value);
+            transfer.Adapter.SetTrustedServerCertificate(value);
         }
 
         public CertificateRecord GetTransferStream()
         {
-            return transfer.Adapter.HM() as CertificateRecord;
+            return transfer.Adapter.GetTrustedServerCertificate() as CertificateRecord;
         }
 
         public void SetTransferReader(CertificateRecord value)
         {
-            transfer.Adapter.uC(value);
+            transfer.Adapter.SetSslClientCertificate(value);
         }
 
         public CertificateRecord GetTransferReader()
         {
-            return transfer.Adapter.ug() as CertificateRecord;
+            return transfer.Adapter.GetSslClientCertificate() as CertificateRecord;
         }
 
         public int GetTransferBufferSize()
         {
-            return transfer.Adapter.HN();
+            return transfer.Adapter.GetStartMode();
         }
 
         public void SetTransferBufferSize(int value)

@@ -181,8 +181,8 @@ namespace QuadeRix
       base.localTransfer = new LocalFileTransfer(this, ((SessionBase) this).syncObject);
       base.localTransfer.SetBufferSize(262144);
       base.localTransfer.SetReceiveBufferSize(262144);
-      this.Uc(21);
-      this.UI(SessionBase.crLfBytes);
+      this.SetPortNumber(21);
+      this.SetLineEnd(SessionBase.crLfBytes);
       base.SetOverwriteFlag(true);
       this.BlockSize = 0;
       this.transferType = 0;
@@ -584,19 +584,19 @@ namespace QuadeRix
       else if (aa.H("DILinger"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.TG(), 136, 133);
-        base.localTransfer.fq(aa.o());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetLingerOn(), 136, 133);
+        base.localTransfer.SetLingerOn(aa.o());
       }
       else if (aa.H("DILingerTime"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.TM(), 753, 764);
-        base.localTransfer.fU(aa.y());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetLingerSeconds(), 753, 764);
+        base.localTransfer.SetLingerSeconds(aa.y());
       }
       else if (aa.H("DIMaxLineLength"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.Ts(), 202, 199);
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetLineLengthLimit(), 202, 199);
         base.localTransfer.SetImportance(aa.y());
       }
       else if (aa.H("RealTimeUpload"))
@@ -614,8 +614,8 @@ namespace QuadeRix
       else if (aa.H("MaxTransferRate"))
       {
         if (aa.D())
-          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.TY(), 328, 325);
-        base.localTransfer.fw(aa.c());
+          return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetTransferRateLimit(), 328, 325);
+        base.localTransfer.SetTransferRateLimit(aa.c());
       }
       else if (aa.H("AppendToLocalFile"))
       {
@@ -806,7 +806,7 @@ namespace QuadeRix
     /// <remarks>Logs on first when not connected. Errors count as not found.</remarks>
     public bool ReadResponseLoop()
     {
-      if (!this.TH())
+      if (!this.IsSessionConnected())
         this.Retr();
       int num1 = this.maxDirEntries;
       this.maxDirEntries = -1;
@@ -922,10 +922,10 @@ namespace QuadeRix
             break;
           case '4':
           case '5':
-            while (base.localTransfer.TP())
+            while (base.localTransfer.IsConnectPending())
               base.localTransfer.WaitRemaining();
-            base.localTransfer.c(false, false);
-            if (!base.localTransfer.TH())
+            base.localTransfer.SwitchConnection(false, false);
+            if (!base.localTransfer.IsSessionConnected())
               base.localTransfer.SetStage(0);
             string ad1 = EncodingHelper.Substring(this.ResponseText, 0, 3);
             if (EncodingHelper.ContainsItem(this.HeaderLines, (object) ad1))
@@ -995,7 +995,7 @@ namespace QuadeRix
       if (aa == null)
         aa = "";
       this.remotePath = aa;
-      if (!this.TH())
+      if (!this.IsSessionConnected())
         return;
       this.PerformAction(16);
     }
@@ -1023,7 +1023,7 @@ namespace QuadeRix
     public string ParseWorkingDirectory()
     {
       this.remotePath = "";
-      if (this.TH())
+      if (this.IsSessionConnected())
       {
         this.SendFtpCommand("PWD");
         int index1 = 0;
@@ -1131,7 +1131,7 @@ namespace QuadeRix
     /// <summary>The transfer type: 0 default, 1 ASCII, 2 binary.</summary>
     public void SetTransferType(int aa)
     {
-      if (this.TH())
+      if (this.IsSessionConnected())
       {
         if (aa == 1)
           this.PerformAction(14);
@@ -1151,7 +1151,7 @@ namespace QuadeRix
     /// <summary>TRUE if using MODE Z.</summary>
     public void SetModeZ(bool aa)
     {
-      if (this.TH())
+      if (this.IsSessionConnected())
         this.PerformAction(aa ? ActionModeZ : 21);
       base.modeZ = aa;
     }
@@ -1167,7 +1167,7 @@ namespace QuadeRix
     public void SetModeZCompressionLevel(int aa)
     {
       this.options.Index = aa;
-      if (!this.TH())
+      if (!this.IsSessionConnected())
         return;
       this.PerformAction(ActionModeZLevel);
     }
@@ -1193,30 +1193,30 @@ namespace QuadeRix
 
     private void OpenDataConnection()
     {
-      base.localTransfer.c(false, false);
-      while (!base.localTransfer.Hz())
+      base.localTransfer.SwitchConnection(false, false);
+      while (!base.localTransfer.IsConnectionDown())
       {
         this.WaitRemaining();
         base.localTransfer.WaitForMilliseconds(20);
       }
-      base.localTransfer.Hr();
-      if (this.HN() == 3 || this.clearDataChannel)
+      base.localTransfer.BeginOperation();
+      if (this.GetStartMode() == 3 || this.clearDataChannel)
       {
         base.localTransfer.GetRecipient(3);
       }
       else
       {
         base.localTransfer.GetRecipient(2);
-        base.localTransfer.uY(this.uJ());
-        base.localTransfer.uB(this.us());
-        base.localTransfer.ud(this.uC());
-        base.localTransfer.Uf(this.Hw());
-        base.localTransfer.uC(this.ug());
+        base.localTransfer.SetSslProviderName(this.GetSslProviderName());
+        base.localTransfer.SetCipherStrength(this.GetCipherStrength());
+        base.localTransfer.SetEnabledProtocols(this.GetEnabledProtocols());
+        base.localTransfer.SetTrustedServerCertificate(this.GetPeerCertificate());
+        base.localTransfer.SetSslClientCertificate(this.GetSslClientCertificate());
         base.localTransfer.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLIncludeCertChain=", this.GetConfigValue("SSLIncludeCertChain"), 908, 939));
         base.localTransfer.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLSecurityFlags=", this.GetConfigValue("SSLSecurityFlags"), 793, 830));
         base.localTransfer.GetConfigValue(PathAndCryptoSupport.JoinPaths<string, string>("SSLAlgorithmList=", this.GetConfigValue("SSLAlgorithmList"), 868, 835));
       }
-      base.localTransfer.T(true);
+      base.localTransfer.SetClientMode(true);
       base.localTransfer.SetAutoRetry(((ProxyClient) this).GetResponseText());
       bool flag1 = this.options.Multiple;
       bool flag2 = this.options.Selected;
@@ -1241,13 +1241,13 @@ namespace QuadeRix
           {
             if (((ProxyClient) this).firewallSettings == null)
             {
-              base.localTransfer.Us((FirewallSettings) null);
+              base.localTransfer.ChangeFirewall((FirewallSettings) null);
             }
             else
             {
               try
               {
-                base.localTransfer.Us((FirewallSettings) ((ProxyClient) this).firewallSettings.Clone());
+                base.localTransfer.ChangeFirewall((FirewallSettings) ((ProxyClient) this).firewallSettings.Clone());
               }
               catch (Exception ex)
               {
@@ -1277,7 +1277,7 @@ namespace QuadeRix
               if (EncodeStream.GetStringLength<string>(expressionResult[1], 811, 796) > 0)
                 str = expressionResult[2];
               else
-                str = this.Hx();
+                str = this.GetRemoteHostText();
               try
               {
                 port = NumberParser.ParseIntValue<string>(expressionResult[3], 773, 852);
@@ -1306,12 +1306,12 @@ namespace QuadeRix
                 throw new ConnectionException(141, (string) reason);
               }
               if (this.useRemoteHostAddressForPassive)
-                str = this.Hx();
+                str = this.GetRemoteHostText();
               else
                 str = EncodingHelper.JoinRange(".", expressionResult, 0, 4);
             }
             base.localTransfer.SetHeaderText((string) str);
-            base.localTransfer.Uc(port);
+            base.localTransfer.SetPortNumber(port);
             try
             {
               base.localTransfer.GenerateKeyParameters();
@@ -1324,7 +1324,7 @@ namespace QuadeRix
             }
             if (this.IsMultipart)
             {
-              while (!base.localTransfer.TH())
+              while (!base.localTransfer.IsSessionConnected())
                 this.WaitRemaining();
             }
           }
@@ -1428,19 +1428,19 @@ namespace QuadeRix
       base.GenerateKeyParameters();
       bool flag1 = false;
       bool flag2 = false;
-      int mode = this.HN();
+      int mode = this.GetStartMode();
       if (mode == 0)
-        mode = this.Hi() == 21 ? 2 : 1;
+        mode = this.GetPortNumber() == 21 ? 2 : 1;
       switch (mode)
       {
         case 1:
-          this.HG();
+          this.BeginSsl();
           break;
         case 2:
           this.ReadFtpReply(false);
           flag1 = true;
           this.SendFtpCommand("AUTH", this.authSsl ? "SSL" : "TLS");
-          this.HG();
+          this.BeginSsl();
           if (!this.authSsl)
           {
             if (!EncodingHelper.IsNullOrEmpty(this.Description))
@@ -1473,7 +1473,7 @@ namespace QuadeRix
         do
         {
           this.AwaitResponse();
-          this.Uk(false);
+          this.SetAcceptingData(false);
           this.OnMessage(1, this.ResponseText);
         }
         while (EncodeStream.GetStringLength<string>(this.ResponseText, 813, 794) == 0 || this.multilineBanner && !MelmeTro.ScpportOps.WebStart.IsDigitCheck(DotStuffedReader.CharAt<string>(this.ResponseText, 0, '˚', 714), 346, 271));
@@ -1513,16 +1513,16 @@ namespace QuadeRix
     {
       if (aa)
       {
-        if (this.TH())
+        if (this.IsSessionConnected())
           return;
         this.OnMessage(2, "Connecting to FTP server.");
-        this.fp(true);
+        this.SetKeepAlive(true);
         this.ConnectAndNegotiate();
       }
       else
       {
-        this.Uj(aa);
-        base.localTransfer.c(false, false);
+        this.ToggleConnection(aa);
+        base.localTransfer.SwitchConnection(false, false);
       }
     }
 
@@ -1597,7 +1597,7 @@ namespace QuadeRix
                 (byte) 242
               };
               this.SetTcpNoDelay(true);
-              this.Ul(aa2);
+              this.SendUrgentData(aa2);
               this.SendFtpCommandCore("ABOR", (string) null, false, false);
               flag = true;
             }
@@ -1610,7 +1610,7 @@ namespace QuadeRix
           if (aa == 0)
           {
             base.AbortInternal();
-            base.localTransfer.c(false, false);
+            base.localTransfer.SwitchConnection(false, false);
           }
           if (waitForIdle)
           {
@@ -1635,7 +1635,7 @@ namespace QuadeRix
       {
         ResponseWrapper.ReleaseLock<object>(aa1, 'æ', 225);
       }
-      if (!this.TH() && aa != 2 && aa != 3)
+      if (!this.IsSessionConnected() && aa != 2 && aa != 3)
         this.PerformAction(2);
       this.BlockSize = aa;
       StreamWrapper uploadStream = (StreamWrapper) null;
@@ -1674,7 +1674,7 @@ namespace QuadeRix
                 this.SendFtpCommand("PBSZ 0");
                 this.SendFtpCommand("PROT C");
               }
-              else if (this.useProtWhenImplicit && (this.HN() == 1 || this.HN() == 0 && this.Hi() != 21))
+              else if (this.useProtWhenImplicit && (this.GetStartMode() == 1 || this.GetStartMode() == 0 && this.GetPortNumber() != 21))
               {
                 this.SendFtpCommand("PBSZ 0");
                 this.SendFtpCommand("PROT P");
@@ -1700,7 +1700,7 @@ namespace QuadeRix
               this.ChangeToRemotePath();
               break;
             case 3:
-              if (this.TH())
+              if (this.IsSessionConnected())
               {
                 try
                 {
@@ -1915,9 +1915,9 @@ namespace QuadeRix
           MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(aa1 = ((SessionBase) this).syncObject, 'ș', 560);
           try
           {
-            while (base.localTransfer.TP())
+            while (base.localTransfer.IsConnectPending())
               this.WaitRemaining();
-            base.localTransfer.c(false, false);
+            base.localTransfer.SwitchConnection(false, false);
             base.localTransfer.HasPendingWrite();
             while (base.localTransfer.GetTimeoutValue() != 0)
               this.WaitRemaining();
@@ -1962,7 +1962,7 @@ namespace QuadeRix
           localFile.TryRemove();
         if (ex1.ReadErrorCode() == 301)
         {
-          string b = this.TH() ? "Interrupted." : "Timeout.";
+          string b = this.IsSessionConnected() ? "Interrupted." : "Timeout.";
           ex1 = new ConnectionException((Exception) ex1, ex1.ReadErrorCode(), b);
         }
       }
@@ -1971,7 +1971,7 @@ namespace QuadeRix
       this.SetError(null);
       try
       {
-        if (!this.options.ReadOnly && this.TH())
+        if (!this.options.ReadOnly && this.IsSessionConnected())
           this.ReadFtpReplyCore(false, ex1 == null);
       }
       catch (Exception ex2)
@@ -1986,7 +1986,7 @@ namespace QuadeRix
         base.localTransfer.SetStage(0);
         this.BlockSize = 0;
       }
-      if (ex1 != null && aa == 2 && this.TH())
+      if (ex1 != null && aa == 2 && this.IsSessionConnected())
         this.ConnectOrDisconnect(false);
       this.SetError(ex1);
       ((SessionBase) this).ThrowPendingErrors();

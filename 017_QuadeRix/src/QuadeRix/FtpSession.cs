@@ -35,8 +35,8 @@ namespace QuadeRix {
                 slot.session.SetBacklog(2048);
                 slot.session.SetClosing(false);
                 slot.session.SetTimeout2(0);
-                slot.session.fp(false);
-                slot.session.fq(true);
+                slot.session.SetKeepAlive(false);
+                slot.session.SetLingerOn(true);
                 slot.session.SetLocalPort(0);
             }
             catch (ConnectionException) {
@@ -96,12 +96,12 @@ namespace QuadeRix {
         /// dereference rather than an ErrorCodeException, because getters have no try block.
         /// </summary>
         public bool HasAttribute(object connectionId) {
-            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ģ', 328)).Tu();
+            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ģ', 328)).GetAcceptingData();
         }
 
         public void SetAttributeFlag(object connectionId, bool value) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'þ', 149)).Uk(value);
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'þ', 149)).SetAcceptingData(value);
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -109,16 +109,16 @@ namespace QuadeRix {
         }
 
         public int GetAttributeInt(object connectionId) {
-            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ǩ', 386)).TO();
+            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ǩ', 386)).GetLastSentCount();
         }
 
         public bool IsAttributeSet(object connectionId) {
-            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, '3', 88)).TH();
+            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, '3', 88)).IsSessionConnected();
         }
 
         public void SetAttributeState(object connectionId, bool value) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ȫ', 576)).Uj(value);
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ȫ', 576)).ToggleConnection(value);
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -135,7 +135,7 @@ namespace QuadeRix {
         /// </summary>
         public void SetAttributeBytes(object connectionId, byte[] data) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ɦ', 525)).UT(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 378, 'ŷ') : null);
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ɦ', 525)).SendData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 378, 'ŷ') : null);
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -147,7 +147,7 @@ namespace QuadeRix {
         /// </summary>
         public void WriteAttributeSegment(object connectionId, byte[] data, int offset, int length) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'Ķ', 349)).UT(EncodingHelper.SliceBytes(data, offset, length));
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'Ķ', 349)).SendData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -156,11 +156,11 @@ namespace QuadeRix {
 
         /// <summary>
         /// The text is turned into bytes by EncodingHelper.EncodeDefault before being stored,
-        /// through the same UT call as the byte overloads.
+        /// through the same SendData call as the byte overloads.
         /// </summary>
         public void SetAttributeString(object connectionId, string text) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ƃ', 488)).UT(EncodingHelper.EncodeDefault(text));
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ƃ', 488)).SendData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -168,15 +168,15 @@ namespace QuadeRix {
         }
 
         public byte[] GetAttributeBytes(object connectionId) {
-            return (byte[])((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ʾ', 725)).TN();
+            return (byte[])((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ʾ', 725)).GetLineEnd();
         }
 
         /// <summary>
-        /// Same cloning rule as SetAttributeBytes, but the data goes to UI instead of UT.
+        /// Same cloning rule as SetAttributeBytes, but the data goes to SetLineEnd instead of SendData.
         /// </summary>
         public void SetAttributeData(object connectionId, byte[] data) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ʂ', 745)).UI(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 802, '\u032F') : null);
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ʂ', 745)).SetLineEnd(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 802, '\u032F') : null);
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -185,7 +185,7 @@ namespace QuadeRix {
 
         public void SetAttributeSegment(object connectionId, byte[] data, int offset, int length) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ɨ', 515)).UI(EncodingHelper.SliceBytes(data, offset, length));
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ɨ', 515)).SetLineEnd(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -194,7 +194,7 @@ namespace QuadeRix {
 
         public void SetAttributeText(object connectionId, string text) {
             try {
-                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, '\u0322', 841)).UI(EncodingHelper.EncodeDefault(text));
+                ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, '\u0322', 841)).SetLineEnd(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex) {
                 throw new ErrorCodeException(ex);
@@ -206,7 +206,7 @@ namespace QuadeRix {
         }
 
         public int GetAttributeLength(object connectionId) {
-            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'Ο', 1012)).Ts();
+            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'Ο', 1012)).GetLineLengthLimit();
         }
 
         public void SetAttributeInt(object connectionId, int value) {
@@ -219,11 +219,11 @@ namespace QuadeRix {
         }
 
         public string GetAttributeValue(object connectionId) {
-            return (string)((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'Ȃ', 617)).Hx();
+            return (string)((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'Ȃ', 617)).GetRemoteHostText();
         }
 
         public int GetAttributeSize(object connectionId) {
-            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ɔ', 575)).Hi();
+            return ((SocketConnection)pg_advintro_rst.LookupHashtableItem<object, Hashtable>(slot.session.GetAttachments(), connectionId, 'ɔ', 575)).GetPortNumber();
         }
 
         public bool IsAttributeEmpty(object connectionId) {
@@ -343,12 +343,12 @@ namespace QuadeRix {
         }
 
         public bool IsConnected() {
-            return slot.session.TJ();
+            return slot.session.GetKeepAlive();
         }
 
         public void SetPassive(bool value) {
             try {
-                slot.session.fp(value);
+                slot.session.SetKeepAlive(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -356,12 +356,12 @@ namespace QuadeRix {
         }
 
         public bool IsSecure() {
-            return slot.session.TG();
+            return slot.session.GetLingerOn();
         }
 
         public void SetSecure(bool value) {
             try {
-                slot.session.fq(value);
+                slot.session.SetLingerOn(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -416,7 +416,7 @@ namespace QuadeRix {
         /// </summary>
         public string ComputeChecksum(string text) {
             try {
-                return (string)slot.session.b(text);
+                return (string)slot.session.GetSetting(text);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -438,7 +438,7 @@ namespace QuadeRix {
 
         public void Flush() {
             try {
-                slot.session.Ih();
+                slot.session.RunPendingEvents();
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);

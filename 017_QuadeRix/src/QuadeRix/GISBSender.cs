@@ -829,7 +829,7 @@ namespace QuadeRix
 
 
         /// <summary>
-        /// The formatter gets the extra bytes from TN() after the last chunk. The log gets the same
+        /// The formatter gets the extra bytes from GetLineEnd() after the last chunk. The log gets the same
         /// bytes when ExtractResponse is off.
         /// </summary>
         public override void OnDataReceived(byte[] payload, bool isComplete)
@@ -839,7 +839,7 @@ namespace QuadeRix
                 base.Formatter.Append(payload);
                 if (isComplete)
                 {
-                    base.Formatter.Append(this.TN());
+                    base.Formatter.Append(this.GetLineEnd());
                 }
             }
             if (!this._extractResponse)
@@ -851,7 +851,7 @@ namespace QuadeRix
                         this.Log.WriteBytes(".log", payload);
                         if (isComplete)
                         {
-                            this.Log.WriteBytes(".log", this.TN());
+                            this.Log.WriteBytes(".log", this.GetLineEnd());
                         }
                     }
                     catch (Exception)

@@ -155,20 +155,20 @@ namespace QuadeRix {
 		}
 
 		public bool GetFlag() {
-			bool value = this.client.HK().GetFrameworkLabel();
+			bool value = this.client.GetFirewallConfig().GetFrameworkLabel();
 			return value;
 		}
 
 		public void SetFlag(bool value) {
 			try {
-				this.client.HK().SetAutoDetect(value);
+				this.client.GetFirewallConfig().SetAutoDetect(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 
 		public int GetProxyType() {
-			int value = this.client.HK().GetFirewallType();
+			int value = this.client.GetFirewallConfig().GetFirewallType();
 			return value;
 		}
 		/// <summary>
@@ -196,7 +196,7 @@ namespace QuadeRix {
 
 		public void SetProxyType(int value) {
 			try {
-				this.client.HK().SetFirewallType(value);
+				this.client.GetFirewallConfig().SetFirewallType(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -241,49 +241,49 @@ namespace QuadeRix {
 			}
 		}
 		public string GetProxyServer() {
-			object value = this.client.HK().GetHost();
+			object value = this.client.GetFirewallConfig().GetHost();
 			return value as string;
 		}
 		public void SetProxyServer(string value) {
 			try {
-				this.client.HK().SetHost(value);
+				this.client.GetFirewallConfig().SetHost(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 
 		public string GetProxyUser() {
-			object value = this.client.HK().GetPassword();
+			object value = this.client.GetFirewallConfig().GetPassword();
 			return value as string;
 		}
 		public void SetProxyUser(string value) {
 			try {
-				this.client.HK().SetPassword(value);
+				this.client.GetFirewallConfig().SetPassword(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 
 		public int GetProxyPort() {
-			int value = this.client.HK().GetPort();
+			int value = this.client.GetFirewallConfig().GetPort();
 			return value;
 		}
 
 		public void SetProxyPort(int value) {
 			try {
-				this.client.HK().SetPort(value);
+				this.client.GetFirewallConfig().SetPort(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 
 		public string GetProxyPassword() {
-			object value = this.client.HK().GetUser();
+			object value = this.client.GetFirewallConfig().GetUser();
 			return value as string;
 		}
 		public void SetProxyPassword(string value) {
 			try {
-				this.client.HK().SetUser(value);
+				this.client.GetFirewallConfig().SetUser(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -871,7 +871,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void ClearAcceptCertificate() {
 			try {
-				this.client.Uf(new CertificateRecord());
+				this.client.SetTrustedServerCertificate(new CertificateRecord());
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -883,7 +883,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertificate(string encoded) {
 			try {
-				this.client.Uf(new CertificateRecord(encoded));
+				this.client.SetTrustedServerCertificate(new CertificateRecord(encoded));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -895,7 +895,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertificate(byte[] encoded) {
 			try {
-				this.client.Uf(new CertificateRecord((encoded != null)? (byte[])encoded.Clone():null));
+				this.client.SetTrustedServerCertificate(new CertificateRecord((encoded != null)? (byte[])encoded.Clone():null));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -906,7 +906,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertificate(int storeType, string store, string password, string subject) {
 			try {
-				this.client.Uf(new CertificateRecord(storeType, store, password, subject));
+				this.client.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -917,7 +917,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertificate(int storeType, string store, string password, byte[] encoded) {
 			try {
-				this.client.Uf(new CertificateRecord(storeType, store, password, (encoded != null)? (byte[])encoded.Clone():null));
+				this.client.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, (encoded != null)? (byte[])encoded.Clone():null));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -928,7 +928,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertificate(int storeType, byte[] store, string password, string subject) {
 			try {
-				this.client.Uf(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, subject));
+				this.client.SetTrustedServerCertificate(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, subject));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -939,17 +939,17 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertificate(int storeType, byte[] store, string password, byte[] encoded) {
 			try {
-				this.client.Uf(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, (encoded != null)? (byte[])encoded.Clone():null));
+				this.client.SetTrustedServerCertificate(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, (encoded != null)? (byte[])encoded.Clone():null));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
 		}
 		public string GetAcceptCertValidFrom() {
-			object value = this.client.HM().GetValidFromText();
+			object value = this.client.GetTrustedServerCertificate().GetValidFromText();
 			return value as string;
 		}
 		public byte[] GetAcceptCertExportData() {
-			object value = this.client.HM().GetExportData();
+			object value = this.client.GetTrustedServerCertificate().GetExportData();
 			return value as byte[];
 		}
 		/// <summary>
@@ -957,7 +957,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertData(byte[] data) {
 			try {
-				this.client.HM().LoadFromData((data != null)? (byte[])data.Clone():null);
+				this.client.GetTrustedServerCertificate().LoadFromData((data != null)? (byte[])data.Clone():null);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -969,7 +969,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertData(byte[] data, int offset, int length) {
 			try {
-				this.client.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				this.client.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -981,75 +981,75 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertDataString(string data) {
 			try {
-				this.client.HM().LoadFromData(EncodingHelper.EncodeDefault(data));
+				this.client.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(data));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetAcceptCertValidTo() {
-			object value = this.client.HM().GetValidToText();
+			object value = this.client.GetTrustedServerCertificate().GetValidToText();
 			return value as string;
 		}
 		public string GetAcceptCertEnhancedKeyUsage() {
-			object value = this.client.HM().GetEnhancedKeyUsage();
+			object value = this.client.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 			return value as string;
 		}
 		public void SetAcceptCertEnhancedKeyUsage(string value) {
 			try {
-				this.client.HM().SetEnhancedKeyUsage(value);
+				this.client.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetAcceptCertSshPublicKey() {
-			object value = this.client.HM().GetSshPublicKey();
+			object value = this.client.GetTrustedServerCertificate().GetSshPublicKey();
 			return value as string;
 		}
 		public string GetAcceptCertSerialNumber() {
-			object value = this.client.HM().GetSerialNumber();
+			object value = this.client.GetTrustedServerCertificate().GetSerialNumber();
 			return value as string;
 		}
 		public string GetAcceptCertTextData() {
-			object value = this.client.HM().GetTextData();
+			object value = this.client.GetTrustedServerCertificate().GetTextData();
 			return value as string;
 		}
 		public bool GetAcceptCertHasPrivateKey() {
-			bool value = this.client.HM().HasPrivateKey();
+			bool value = this.client.GetTrustedServerCertificate().HasPrivateKey();
 			return value;
 		}
 		public string GetAcceptCertKeyContainer() {
-			object value = this.client.HM().GetKeyContainer();
+			object value = this.client.GetTrustedServerCertificate().GetKeyContainer();
 			return value as string;
 		}
 		public string GetAcceptCertCharData() {
-			object value = this.client.HM().GetCharData();
+			object value = this.client.GetTrustedServerCertificate().GetCharData();
 			return value as string;
 		}
 		public string GetAcceptCertKeyAlgorithm() {
-			object value = this.client.HM().GetKeyAlgorithmName();
+			object value = this.client.GetTrustedServerCertificate().GetKeyAlgorithmName();
 			return value as string;
 		}
 		public void SetAcceptCertKeyAlgorithm(string value) {
 			try {
-				this.client.HM().SetKeyAlgorithm(value);
+				this.client.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetAcceptCertVersion() {
-			int value = this.client.HM().GetVersion();
+			int value = this.client.GetTrustedServerCertificate().GetVersion();
 			return value;
 		}
 		public string GetAcceptCertFriendlyName() {
-			object value = this.client.HM().GetFriendlyName();
+			object value = this.client.GetTrustedServerCertificate().GetFriendlyName();
 			return value as string;
 		}
 		public string GetAcceptCertSubjectSummary() {
-			object value = this.client.HM().GetSubjectSummary();
+			object value = this.client.GetTrustedServerCertificate().GetSubjectSummary();
 			return value as string;
 		}
 		public byte[] GetAcceptCertStoreBytes() {
-			object value = this.client.HM().GetStoreBytes();
+			object value = this.client.GetTrustedServerCertificate().GetStoreBytes();
 			return value as byte[];
 		}
 		/// <summary>
@@ -1057,7 +1057,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetAcceptCertStoreData(byte[] data) {
 			try {
-				this.client.HM().SetStoreData((data != null)? (byte[])data.Clone():null);
+				this.client.GetTrustedServerCertificate().SetStoreData((data != null)? (byte[])data.Clone():null);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1065,7 +1065,7 @@ namespace QuadeRix {
 
 		public void SetAcceptCertStoreData(byte[] data, int offset, int length) {
 			try {
-				this.client.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+				this.client.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1073,24 +1073,24 @@ namespace QuadeRix {
 
 		public void SetAcceptCertStoreDataString(string data) {
 			try {
-				this.client.HM().SetStoreData(EncodingHelper.EncodeDefault(data));
+				this.client.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(data));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetAcceptCertStorePath() {
-			object value = this.client.HM().GetDotNetLabelText();
+			object value = this.client.GetTrustedServerCertificate().GetDotNetLabelText();
 			return value as string;
 		}
 		public void SetAcceptCertStorePath(string value) {
 			try {
-				this.client.HM().SetStorePath(value);
+				this.client.GetTrustedServerCertificate().SetStorePath(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetAcceptCertStoreType() {
-			int value = this.client.HM().GetStoreType();
+			int value = this.client.GetTrustedServerCertificate().GetStoreType();
 			return value;
 		}
 		/// <summary>
@@ -1128,7 +1128,7 @@ namespace QuadeRix {
 		}
 		public void SetAcceptCertStoreType(int value) {
 			try {
-				this.client.HM().SetStoreType(value);
+				this.client.GetTrustedServerCertificate().SetStoreType(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1209,52 +1209,52 @@ namespace QuadeRix {
 			}
 		}
 		public string GetAcceptCertSubject() {
-			object value = this.client.HM().GetSubjectName();
+			object value = this.client.GetTrustedServerCertificate().GetSubjectName();
 			return value as string;
 		}
 		public void SetAcceptCertSubject(string value) {
 			try {
-				this.client.HM().LoadBySubject(value);
+				this.client.GetTrustedServerCertificate().LoadBySubject(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetAcceptCertSubjectAltNames() {
-			object value = this.client.HM().GetSubjectAltNameText();
+			object value = this.client.GetTrustedServerCertificate().GetSubjectAltNameText();
 			return value as string;
 		}
 		public string GetAcceptCertThumbprint() {
-			object value = this.client.HM().GetThumbprintText();
+			object value = this.client.GetTrustedServerCertificate().GetThumbprintText();
 			return value as string;
 		}
 		public string GetAcceptCertIssuer() {
-			object value = this.client.HM().GetIssuerText();
+			object value = this.client.GetTrustedServerCertificate().GetIssuerText();
 			return value as string;
 		}
 		public string GetAcceptCertKeyUsage() {
-			object value = this.client.HM().GetKeyUsageText();
+			object value = this.client.GetTrustedServerCertificate().GetKeyUsageText();
 			return value as string;
 		}
 		public void SetAcceptCertKeyUsage(string value) {
 			try {
-				this.client.HM().SetKeyUsageText(value);
+				this.client.GetTrustedServerCertificate().SetKeyUsageText(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetAcceptCertKeyUsageFlags() {
-			int value = this.client.HM().GetKeyUsageFlags();
+			int value = this.client.GetTrustedServerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 		public void SetAcceptCertKeyUsageFlags(int value) {
 			try {
-				this.client.HM().SetKeyUsageFlags(value);
+				this.client.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetAcceptCertPrivateKeyName() {
-			object value = this.client.HM().GetPrivateKeyName();
+			object value = this.client.GetTrustedServerCertificate().GetPrivateKeyName();
 			return value as string;
 		}
 		/// <summary>
@@ -1262,7 +1262,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void ClearClientCertificate() {
 			try {
-				this.client.uC(new CertificateRecord());
+				this.client.SetSslClientCertificate(new CertificateRecord());
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1270,7 +1270,7 @@ namespace QuadeRix {
 
 		public void SetClientCertificate(string encoded) {
 			try {
-				this.client.uC(new CertificateRecord(encoded));
+				this.client.SetSslClientCertificate(new CertificateRecord(encoded));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -1282,7 +1282,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetClientCertificate(byte[] encoded) {
 			try {
-				this.client.uC(new CertificateRecord((encoded != null)? (byte[])encoded.Clone():null));
+				this.client.SetSslClientCertificate(new CertificateRecord((encoded != null)? (byte[])encoded.Clone():null));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -1290,7 +1290,7 @@ namespace QuadeRix {
 
 		public void SetClientCertificate(int storeType, string store, string password, string subject) {
 			try {
-				this.client.uC(new CertificateRecord(storeType, store, password, subject));
+				this.client.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -1298,7 +1298,7 @@ namespace QuadeRix {
 
 		public void SetClientCertificate(int storeType, string store, string password, byte[] encoded) {
 			try {
-				this.client.uC(new CertificateRecord(storeType, store, password, (encoded != null)? (byte[])encoded.Clone():null));
+				this.client.SetSslClientCertificate(new CertificateRecord(storeType, store, password, (encoded != null)? (byte[])encoded.Clone():null));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -1306,7 +1306,7 @@ namespace QuadeRix {
 
 		public void SetClientCertificate(int storeType, byte[] store, string password, string subject) {
 			try {
-				this.client.uC(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, subject));
+				this.client.SetSslClientCertificate(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, subject));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
@@ -1314,17 +1314,17 @@ namespace QuadeRix {
 
 		public void SetClientCertificate(int storeType, byte[] store, string password, byte[] encoded) {
 			try {
-				this.client.uC(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, (encoded != null)? (byte[])encoded.Clone():null));
+				this.client.SetSslClientCertificate(new CertificateRecord(storeType, (store != null)? (byte[])store.Clone():null, password, (encoded != null)? (byte[])encoded.Clone():null));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}		  
 		}
 		public string GetClientCertValidFrom() {
-			object value = this.client.ug().GetValidFromText();
+			object value = this.client.GetSslClientCertificate().GetValidFromText();
 			return value as string;
 		}
 		public byte[] GetClientCertExportData() {
-			object value = this.client.ug().GetExportData();
+			object value = this.client.GetSslClientCertificate().GetExportData();
 			return value as byte[];
 		}
 		/// <summary>
@@ -1332,7 +1332,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetClientCertData(byte[] data) {
 			try {
-				this.client.ug().LoadFromData((data != null)? (byte[])data.Clone():null);
+				this.client.GetSslClientCertificate().LoadFromData((data != null)? (byte[])data.Clone():null);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1340,7 +1340,7 @@ namespace QuadeRix {
 
 		public void SetClientCertData(byte[] data, int offset, int length) {
 			try {
-				this.client.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				this.client.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1348,80 +1348,80 @@ namespace QuadeRix {
 
 		public void SetClientCertDataString(string data) {
 			try {
-				this.client.ug().LoadFromData(EncodingHelper.EncodeDefault(data));
+				this.client.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(data));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetClientCertValidTo() {
-			object value = this.client.ug().GetValidToText();
+			object value = this.client.GetSslClientCertificate().GetValidToText();
 			return value as string;
 		}
 		public string GetClientCertEnhancedKeyUsage() {
-			object value = this.client.ug().GetEnhancedKeyUsage();
+			object value = this.client.GetSslClientCertificate().GetEnhancedKeyUsage();
 			return value as string;
 		}
 		public void SetClientCertEnhancedKeyUsage(string value) {
 			try {
-				this.client.ug().SetEnhancedKeyUsage(value);
+				this.client.GetSslClientCertificate().SetEnhancedKeyUsage(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetClientCertSshPublicKey() {
-			object value = this.client.ug().GetSshPublicKey();
+			object value = this.client.GetSslClientCertificate().GetSshPublicKey();
 			return value as string;
 		}
 		public string GetClientCertSerialNumber() {
-			object value = this.client.ug().GetSerialNumber();
+			object value = this.client.GetSslClientCertificate().GetSerialNumber();
 			return value as string;
 		}
 		public string GetClientCertTextData() {
-			object value = this.client.ug().GetTextData();
+			object value = this.client.GetSslClientCertificate().GetTextData();
 			return value as string;
 		}
 		public bool GetClientCertHasPrivateKey() {
-			bool value = this.client.ug().HasPrivateKey();
+			bool value = this.client.GetSslClientCertificate().HasPrivateKey();
 			return value;
 		}
 		public string GetClientCertKeyContainer() {
-			object value = this.client.ug().GetKeyContainer();
+			object value = this.client.GetSslClientCertificate().GetKeyContainer();
 			return value as string;
 		}
 		public string GetClientCertCharData() {
-			object value = this.client.ug().GetCharData();
+			object value = this.client.GetSslClientCertificate().GetCharData();
 			return value as string;
 		}
 		public string GetClientCertKeyAlgorithm() {
-			object value = this.client.ug().GetKeyAlgorithmName();
+			object value = this.client.GetSslClientCertificate().GetKeyAlgorithmName();
 			return value as string;
 		}
 		public void SetClientCertKeyAlgorithm(string value) {
 			try {
-				this.client.ug().SetKeyAlgorithm(value);
+				this.client.GetSslClientCertificate().SetKeyAlgorithm(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetClientCertVersion() {
-			int value = this.client.ug().GetVersion();
+			int value = this.client.GetSslClientCertificate().GetVersion();
 			return value;
 		}
 		public string GetClientCertFriendlyName() {
-			object value = this.client.ug().GetFriendlyName();
+			object value = this.client.GetSslClientCertificate().GetFriendlyName();
 			return value as string;
 		}
 		public string GetClientCertSubjectSummary() {
-			object value = this.client.ug().GetSubjectSummary();
+			object value = this.client.GetSslClientCertificate().GetSubjectSummary();
 			return value as string;
 		}
 		public byte[] GetClientCertStoreBytes() {
-			object value = this.client.ug().GetStoreBytes();
+			object value = this.client.GetSslClientCertificate().GetStoreBytes();
 			return value as byte[];
 		}
 		public void SetClientCertStoreData(byte[] data) {
 			try {
-				this.client.ug().SetStoreData((data != null)? (byte[])data.Clone():null);
+				this.client.GetSslClientCertificate().SetStoreData((data != null)? (byte[])data.Clone():null);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1429,7 +1429,7 @@ namespace QuadeRix {
 
 		public void SetClientCertStoreData(byte[] data, int offset, int length) {
 			try {
-				this.client.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+				this.client.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1437,24 +1437,24 @@ namespace QuadeRix {
 
 		public void SetClientCertStoreDataString(string data) {
 			try {
-				this.client.ug().SetStoreData(EncodingHelper.EncodeDefault(data));
+				this.client.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(data));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetClientCertStorePath() {
-			object value = this.client.ug().GetDotNetLabelText();
+			object value = this.client.GetSslClientCertificate().GetDotNetLabelText();
 			return value as string;
 		}
 		public void SetClientCertStorePath(string value) {
 			try {
-				this.client.ug().SetStorePath(value);
+				this.client.GetSslClientCertificate().SetStorePath(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetClientCertStoreType() {
-			int value = this.client.ug().GetStoreType();
+			int value = this.client.GetSslClientCertificate().GetStoreType();
 			return value;
 		}
 		/// <summary>
@@ -1491,7 +1491,7 @@ namespace QuadeRix {
 		}
 		public void SetClientCertStoreType(int value) {
 			try {
-				this.client.ug().SetStoreType(value);
+				this.client.GetSslClientCertificate().SetStoreType(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1572,60 +1572,60 @@ namespace QuadeRix {
 			}
 		}
 		public string GetClientCertSubject() {
-			object value = this.client.ug().GetSubjectName();
+			object value = this.client.GetSslClientCertificate().GetSubjectName();
 			return value as string;
 		}
 		public void SetClientCertSubject(string value) {
 			try {
-				this.client.ug().LoadBySubject(value);
+				this.client.GetSslClientCertificate().LoadBySubject(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetClientCertSubjectAltNames() {
-			object value = this.client.ug().GetSubjectAltNameText();
+			object value = this.client.GetSslClientCertificate().GetSubjectAltNameText();
 			return value as string;
 		}
 		public string GetClientCertThumbprint() {
-			object value = this.client.ug().GetThumbprintText();
+			object value = this.client.GetSslClientCertificate().GetThumbprintText();
 			return value as string;
 		}
 		public string GetClientCertIssuer() {
-			object value = this.client.ug().GetIssuerText();
+			object value = this.client.GetSslClientCertificate().GetIssuerText();
 			return value as string;
 		}
 		public string GetClientCertKeyUsage() {
-			object value = this.client.ug().GetKeyUsageText();
+			object value = this.client.GetSslClientCertificate().GetKeyUsageText();
 			return value as string;
 		}
 		public void SetClientCertKeyUsage(string value) {
 			try {
-				this.client.ug().SetKeyUsageText(value);
+				this.client.GetSslClientCertificate().SetKeyUsageText(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetClientCertKeyUsageFlags() {
-			int value = this.client.ug().GetKeyUsageFlags();
+			int value = this.client.GetSslClientCertificate().GetKeyUsageFlags();
 			return value;
 		}
 		public void SetClientCertKeyUsageFlags(int value) {
 			try {
-				this.client.ug().SetKeyUsageFlags(value);
+				this.client.GetSslClientCertificate().SetKeyUsageFlags(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetClientCertPrivateKeyName() {
-			object value = this.client.ug().GetPrivateKeyName();
+			object value = this.client.GetSslClientCertificate().GetPrivateKeyName();
 			return value as string;
 		}
 		public string GetServerCertValidFrom() {
-			object value = this.client.Hw().GetValidFromText();
+			object value = this.client.GetPeerCertificate().GetValidFromText();
 			return value as string;
 		}
 		public byte[] GetServerCertExportData() {
-			object value = this.client.Hw().GetExportData();
+			object value = this.client.GetPeerCertificate().GetExportData();
 			return value as byte[];
 		}
 		/// <summary>
@@ -1633,7 +1633,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetServerCertData(byte[] data) {
 			try {
-				this.client.Hw().LoadFromData((data != null)? (byte[])data.Clone():null);
+				this.client.GetPeerCertificate().LoadFromData((data != null)? (byte[])data.Clone():null);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1641,7 +1641,7 @@ namespace QuadeRix {
 
 		public void SetServerCertData(byte[] data, int offset, int length) {
 			try {
-				this.client.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				this.client.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1649,75 +1649,75 @@ namespace QuadeRix {
 
 		public void SetServerCertDataString(string data) {
 			try {
-				this.client.Hw().LoadFromData(EncodingHelper.EncodeDefault(data));
+				this.client.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(data));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetServerCertValidTo() {
-			object value = this.client.Hw().GetValidToText();
+			object value = this.client.GetPeerCertificate().GetValidToText();
 			return value as string;
 		}
 		public string GetServerCertEnhancedKeyUsage() {
-			object value = this.client.Hw().GetEnhancedKeyUsage();
+			object value = this.client.GetPeerCertificate().GetEnhancedKeyUsage();
 			return value as string;
 		}
 		public void SetServerCertEnhancedKeyUsage(string value) {
 			try {
-				this.client.Hw().SetEnhancedKeyUsage(value);
+				this.client.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetServerCertSshPublicKey() {
-			object value = this.client.Hw().GetSshPublicKey();
+			object value = this.client.GetPeerCertificate().GetSshPublicKey();
 			return value as string;
 		}
 		public string GetServerCertSerialNumber() {
-			object value = this.client.Hw().GetSerialNumber();
+			object value = this.client.GetPeerCertificate().GetSerialNumber();
 			return value as string;
 		}
 		public string GetServerCertTextData() {
-			object value = this.client.Hw().GetTextData();
+			object value = this.client.GetPeerCertificate().GetTextData();
 			return value as string;
 		}
 		public bool GetServerCertHasPrivateKey() {
-			bool value = this.client.Hw().HasPrivateKey();
+			bool value = this.client.GetPeerCertificate().HasPrivateKey();
 			return value;
 		}
 		public string GetServerCertKeyContainer() {
-			object value = this.client.Hw().GetKeyContainer();
+			object value = this.client.GetPeerCertificate().GetKeyContainer();
 			return value as string;
 		}
 		public string GetServerCertCharData() {
-			object value = this.client.Hw().GetCharData();
+			object value = this.client.GetPeerCertificate().GetCharData();
 			return value as string;
 		}
 		public string GetServerCertKeyAlgorithm() {
-			object value = this.client.Hw().GetKeyAlgorithmName();
+			object value = this.client.GetPeerCertificate().GetKeyAlgorithmName();
 			return value as string;
 		}
 		public void SetServerCertKeyAlgorithm(string value) {
 			try {
-				this.client.Hw().SetKeyAlgorithm(value);
+				this.client.GetPeerCertificate().SetKeyAlgorithm(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetServerCertVersion() {
-			int value = this.client.Hw().GetVersion();
+			int value = this.client.GetPeerCertificate().GetVersion();
 			return value;
 		}
 		public string GetServerCertFriendlyName() {
-			object value = this.client.Hw().GetFriendlyName();
+			object value = this.client.GetPeerCertificate().GetFriendlyName();
 			return value as string;
 		}
 		public string GetServerCertSubjectSummary() {
-			object value = this.client.Hw().GetSubjectSummary();
+			object value = this.client.GetPeerCertificate().GetSubjectSummary();
 			return value as string;
 		}
 		public byte[] GetServerCertStoreBytes() {
-			object value = this.client.Hw().GetStoreBytes();
+			object value = this.client.GetPeerCertificate().GetStoreBytes();
 			return value as byte[];
 		}
 		/// <summary>
@@ -1725,7 +1725,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetServerCertStoreData(byte[] data) {
 			try {
-				this.client.Hw().SetStoreData((data != null)? (byte[])data.Clone():null);
+				this.client.GetPeerCertificate().SetStoreData((data != null)? (byte[])data.Clone():null);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1733,7 +1733,7 @@ namespace QuadeRix {
 
 		public void SetServerCertStoreData(byte[] data, int offset, int length) {
 			try {
-				this.client.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+				this.client.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1741,24 +1741,24 @@ namespace QuadeRix {
 
 		public void SetServerCertStoreDataString(string data) {
 			try {
-				this.client.Hw().SetStoreData(EncodingHelper.EncodeDefault(data));
+				this.client.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(data));
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetServerCertStorePath() {
-			object value = this.client.Hw().GetDotNetLabelText();
+			object value = this.client.GetPeerCertificate().GetDotNetLabelText();
 			return value as string;
 		}
 		public void SetServerCertStorePath(string value) {
 			try {
-				this.client.Hw().SetStorePath(value);
+				this.client.GetPeerCertificate().SetStorePath(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetServerCertStoreType() {
-			int value = this.client.Hw().GetStoreType();
+			int value = this.client.GetPeerCertificate().GetStoreType();
 			return value;
 		}
 		/// <summary>
@@ -1795,7 +1795,7 @@ namespace QuadeRix {
 		}
 		public void SetServerCertStoreType(int value) {
 			try {
-				this.client.Hw().SetStoreType(value);
+				this.client.GetPeerCertificate().SetStoreType(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
@@ -1876,52 +1876,52 @@ namespace QuadeRix {
 			}
 		}
 		public string GetServerCertSubject() {
-			object value = this.client.Hw().GetSubjectName();
+			object value = this.client.GetPeerCertificate().GetSubjectName();
 			return value as string;
 		}
 		public void SetServerCertSubject(string value) {
 			try {
-				this.client.Hw().LoadBySubject(value);
+				this.client.GetPeerCertificate().LoadBySubject(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetServerCertSubjectAltNames() {
-			object value = this.client.Hw().GetSubjectAltNameText();
+			object value = this.client.GetPeerCertificate().GetSubjectAltNameText();
 			return value as string;
 		}
 		public string GetServerCertThumbprint() {
-			object value = this.client.Hw().GetThumbprintText();
+			object value = this.client.GetPeerCertificate().GetThumbprintText();
 			return value as string;
 		}
 		public string GetServerCertIssuer() {
-			object value = this.client.Hw().GetIssuerText();
+			object value = this.client.GetPeerCertificate().GetIssuerText();
 			return value as string;
 		}
 		public string GetServerCertKeyUsage() {
-			object value = this.client.Hw().GetKeyUsageText();
+			object value = this.client.GetPeerCertificate().GetKeyUsageText();
 			return value as string;
 		}
 		public void SetServerCertKeyUsage(string value) {
 			try {
-				this.client.Hw().SetKeyUsageText(value);
+				this.client.GetPeerCertificate().SetKeyUsageText(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public int GetServerCertKeyUsageFlags() {
-			int value = this.client.Hw().GetKeyUsageFlags();
+			int value = this.client.GetPeerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 		public void SetServerCertKeyUsageFlags(int value) {
 			try {
-				this.client.Hw().SetKeyUsageFlags(value);
+				this.client.GetPeerCertificate().SetKeyUsageFlags(value);
 			} catch ( ConnectionException ex ) {
 				throw new ClientException(ex);
 			}
 		}
 		public string GetServerCertPrivateKeyName() {
-			object value = this.client.Hw().GetPrivateKeyName();
+			object value = this.client.GetPeerCertificate().GetPrivateKeyName();
 			return value as string;
 		}
 		/// <summary>

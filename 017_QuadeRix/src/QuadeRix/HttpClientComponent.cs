@@ -221,7 +221,7 @@ namespace QuadeRix
 
         public bool IsEnabled()
         {
-            return state.engine.TH();
+            return state.engine.IsSessionConnected();
         }
 
         public void SetLogEnabled(bool enabled)
@@ -346,14 +346,14 @@ namespace QuadeRix
 
         public bool IsCacheEnabled()
         {
-            return state.engine.HK().GetFrameworkLabel();
+            return state.engine.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetCacheEnabled(bool enabled)
         {
             try
             {
-                state.engine.HK().SetAutoDetect(enabled);
+                state.engine.GetFirewallConfig().SetAutoDetect(enabled);
             }
             catch (ConnectionException ex)
             {
@@ -363,7 +363,7 @@ namespace QuadeRix
 
         public int GetProxyType()
         {
-            return state.engine.HK().GetFirewallType();
+            return state.engine.GetFirewallConfig().GetFirewallType();
         }
 
         public string GetProxyTypeName()
@@ -395,7 +395,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.HK().SetFirewallType(type);
+                state.engine.GetFirewallConfig().SetFirewallType(type);
             }
             catch (ConnectionException ex)
             {
@@ -445,14 +445,14 @@ namespace QuadeRix
 
         public string GetProxyHost()
         {
-            return state.engine.HK().GetHost();
+            return state.engine.GetFirewallConfig().GetHost();
         }
 
         public void SetProxyHost(string host)
         {
             try
             {
-                state.engine.HK().SetHost(host);
+                state.engine.GetFirewallConfig().SetHost(host);
             }
             catch (ConnectionException ex)
             {
@@ -462,14 +462,14 @@ namespace QuadeRix
 
         public string GetProxyUser()
         {
-            return state.engine.HK().GetPassword();
+            return state.engine.GetFirewallConfig().GetPassword();
         }
 
         public void SetProxyUser(string user)
         {
             try
             {
-                state.engine.HK().SetPassword(user);
+                state.engine.GetFirewallConfig().SetPassword(user);
             }
             catch (ConnectionException ex)
             {
@@ -479,14 +479,14 @@ namespace QuadeRix
 
         public int GetProxyPort()
         {
-            return state.engine.HK().GetPort();
+            return state.engine.GetFirewallConfig().GetPort();
         }
 
         public void SetProxyPort(int port)
         {
             try
             {
-                state.engine.HK().SetPort(port);
+                state.engine.GetFirewallConfig().SetPort(port);
             }
             catch (ConnectionException ex)
             {
@@ -496,14 +496,14 @@ namespace QuadeRix
 
         public string GetProxyPassword()
         {
-            return state.engine.HK().GetUser();
+            return state.engine.GetFirewallConfig().GetUser();
         }
 
         public void SetProxyPassword(string password)
         {
             try
             {
-                state.engine.HK().SetUser(password);
+                state.engine.GetFirewallConfig().SetUser(password);
             }
             catch (ConnectionException ex)
             {
@@ -1132,7 +1132,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uf(new CertificateRecord());
+                state.engine.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1144,7 +1144,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uf(new CertificateRecord(subject));
+                state.engine.SetTrustedServerCertificate(new CertificateRecord(subject));
             }
             catch (ConnectionException ex)
             {
@@ -1156,7 +1156,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uf(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 401, '\u019C') : null));
+                state.engine.SetTrustedServerCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 401, '\u019C') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1168,7 +1168,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uf(new CertificateRecord(storeType, store, password, subject));
+                state.engine.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1180,7 +1180,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uf(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 105, 'd') : null));
+                state.engine.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 105, 'd') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1192,7 +1192,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 372, '\u0179') : null, password, subject));
+                state.engine.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 372, '\u0179') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1204,7 +1204,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 648, '\u0285') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 887, '\u037A') : null));
+                state.engine.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 648, '\u0285') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 887, '\u037A') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1214,19 +1214,19 @@ namespace QuadeRix
 
         public string GetCertSubject()
         {
-            return state.engine.HM().GetValidFromText();
+            return state.engine.GetTrustedServerCertificate().GetValidFromText();
         }
 
         public byte[] GetCertData()
         {
-            return state.engine.HM().GetExportData();
+            return state.engine.GetTrustedServerCertificate().GetExportData();
         }
 
         public void SetCertData(byte[] data)
         {
             try
             {
-                state.engine.HM().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 369, '\u017C') : null);
+                state.engine.GetTrustedServerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 369, '\u017C') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1238,7 +1238,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1250,7 +1250,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.HM().LoadFromData(EncodingHelper.EncodeDefault(text));
+                state.engine.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1260,19 +1260,19 @@ namespace QuadeRix
 
         public string GetCertIssuer()
         {
-            return state.engine.HM().GetValidToText();
+            return state.engine.GetTrustedServerCertificate().GetValidToText();
         }
 
         public string GetCertThumbprint()
         {
-            return state.engine.HM().GetEnhancedKeyUsage();
+            return state.engine.GetTrustedServerCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetCertThumbprint(string value)
         {
             try
             {
-                state.engine.HM().SetEnhancedKeyUsage(value);
+                state.engine.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1282,44 +1282,44 @@ namespace QuadeRix
 
         public string GetCertSerial()
         {
-            return state.engine.HM().GetSshPublicKey();
+            return state.engine.GetTrustedServerCertificate().GetSshPublicKey();
         }
 
         public string GetCertName()
         {
-            return state.engine.HM().GetSerialNumber();
+            return state.engine.GetTrustedServerCertificate().GetSerialNumber();
         }
 
         public string GetCertPath()
         {
-            return state.engine.HM().GetTextData();
+            return state.engine.GetTrustedServerCertificate().GetTextData();
         }
 
         public bool IsCertValid()
         {
-            return state.engine.HM().HasPrivateKey();
+            return state.engine.GetTrustedServerCertificate().HasPrivateKey();
         }
 
         public string GetCertKey()
         {
-            return state.engine.HM().GetKeyContainer();
+            return state.engine.GetTrustedServerCertificate().GetKeyContainer();
         }
 
         public string GetCertPassword()
         {
-            return state.engine.HM().GetCharData();
+            return state.engine.GetTrustedServerCertificate().GetCharData();
         }
 
         public string GetCertAlias()
         {
-            return state.engine.HM().GetKeyAlgorithmName();
+            return state.engine.GetTrustedServerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetCertAlias(string value)
         {
             try
             {
-                state.engine.HM().SetKeyAlgorithm(value);
+                state.engine.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1329,29 +1329,29 @@ namespace QuadeRix
 
         public int GetCertVersion()
         {
-            return state.engine.HM().GetVersion();
+            return state.engine.GetTrustedServerCertificate().GetVersion();
         }
 
         public string GetCertFingerprint()
         {
-            return state.engine.HM().GetFriendlyName();
+            return state.engine.GetTrustedServerCertificate().GetFriendlyName();
         }
 
         public string GetCertExpiry()
         {
-            return state.engine.HM().GetSubjectSummary();
+            return state.engine.GetTrustedServerCertificate().GetSubjectSummary();
         }
 
         public byte[] GetCertBytes()
         {
-            return state.engine.HM().GetStoreBytes();
+            return state.engine.GetTrustedServerCertificate().GetStoreBytes();
         }
 
         public void SetCertBytes(byte[] data)
         {
             try
             {
-                state.engine.HM().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 742, '\u02EB') : null);
+                state.engine.GetTrustedServerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 742, '\u02EB') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1363,7 +1363,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1375,7 +1375,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.HM().SetStoreData(EncodingHelper.EncodeDefault(text));
+                state.engine.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1385,14 +1385,14 @@ namespace QuadeRix
 
         public string GetCertBase()
         {
-            return state.engine.HM().GetDotNetLabelText();
+            return state.engine.GetTrustedServerCertificate().GetDotNetLabelText();
         }
 
         public void SetCertBase(string value)
         {
             try
             {
-                state.engine.HM().SetStorePath(value);
+                state.engine.GetTrustedServerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1402,7 +1402,7 @@ namespace QuadeRix
 
         public int GetKeyType()
         {
-            return state.engine.HM().GetStoreType();
+            return state.engine.GetTrustedServerCertificate().GetStoreType();
         }
 
         public string GetKeyTypeName()
@@ -1462,7 +1462,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.HM().SetStoreType(type);
+                state.engine.GetTrustedServerCertificate().SetStoreType(type);
             }
             catch (ConnectionException ex)
             {
@@ -1522,14 +1522,14 @@ namespace QuadeRix
 
         public string GetKeyAlias()
         {
-            return state.engine.HM().GetSubjectName();
+            return state.engine.GetTrustedServerCertificate().GetSubjectName();
         }
 
         public void SetKeyAlias(string subject)
         {
             try
             {
-                state.engine.HM().LoadBySubject(subject);
+                state.engine.GetTrustedServerCertificate().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -1539,29 +1539,29 @@ namespace QuadeRix
 
         public string GetKeyPassword()
         {
-            return state.engine.HM().GetSubjectAltNameText();
+            return state.engine.GetTrustedServerCertificate().GetSubjectAltNameText();
         }
 
         public string GetKeyHash()
         {
-            return state.engine.HM().GetThumbprintText();
+            return state.engine.GetTrustedServerCertificate().GetThumbprintText();
         }
 
         public string GetKeyHost()
         {
-            return state.engine.HM().GetIssuerText();
+            return state.engine.GetTrustedServerCertificate().GetIssuerText();
         }
 
         public string GetKeyUser()
         {
-            return state.engine.HM().GetKeyUsageText();
+            return state.engine.GetTrustedServerCertificate().GetKeyUsageText();
         }
 
         public void SetKeyUser(string value)
         {
             try
             {
-                state.engine.HM().SetKeyUsageText(value);
+                state.engine.GetTrustedServerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1571,14 +1571,14 @@ namespace QuadeRix
 
         public int GetKeyCount()
         {
-            return state.engine.HM().GetKeyUsageFlags();
+            return state.engine.GetTrustedServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetKeyCount(int value)
         {
             try
             {
-                state.engine.HM().SetKeyUsageFlags(value);
+                state.engine.GetTrustedServerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1588,14 +1588,14 @@ namespace QuadeRix
 
         public string GetKeyFile()
         {
-            return state.engine.HM().GetPrivateKeyName();
+            return state.engine.GetTrustedServerCertificate().GetPrivateKeyName();
         }
 
         public void ClearKeyFile()
         {
             try
             {
-                state.engine.uC(new CertificateRecord());
+                state.engine.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1607,7 +1607,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.uC(new CertificateRecord(subject));
+                state.engine.SetSslClientCertificate(new CertificateRecord(subject));
             }
             catch (ConnectionException ex)
             {
@@ -1619,7 +1619,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.uC(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 698, '\u02B7') : null));
+                state.engine.SetSslClientCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 698, '\u02B7') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1631,7 +1631,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.uC(new CertificateRecord(storeType, store, password, subject));
+                state.engine.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1643,7 +1643,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.uC(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 375, '\u017A') : null));
+                state.engine.SetSslClientCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 375, '\u017A') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1655,7 +1655,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 724, '\u02D9') : null, password, subject));
+                state.engine.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 724, '\u02D9') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1667,7 +1667,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 422, '\u01AB') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 360, '\u0165') : null));
+                state.engine.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 422, '\u01AB') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 360, '\u0165') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1677,19 +1677,19 @@ namespace QuadeRix
 
         public string GetSignature()
         {
-            return state.engine.ug().GetValidFromText();
+            return state.engine.GetSslClientCertificate().GetValidFromText();
         }
 
         public byte[] GetSignatureBytes()
         {
-            return state.engine.ug().GetExportData();
+            return state.engine.GetSslClientCertificate().GetExportData();
         }
 
         public void SetSignatureBytes(byte[] data)
         {
             try
             {
-                state.engine.ug().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 382, '\u0173') : null);
+                state.engine.GetSslClientCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 382, '\u0173') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1701,7 +1701,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1713,7 +1713,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.ug().LoadFromData(EncodingHelper.EncodeDefault(text));
+                state.engine.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1723,19 +1723,19 @@ namespace QuadeRix
 
         public string GetSignatureHash()
         {
-            return state.engine.ug().GetValidToText();
+            return state.engine.GetSslClientCertificate().GetValidToText();
         }
 
         public string GetSignatureName()
         {
-            return state.engine.ug().GetEnhancedKeyUsage();
+            return state.engine.GetSslClientCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetSignatureAlias(string value)
         {
             try
             {
-                state.engine.ug().SetEnhancedKeyUsage(value);
+                state.engine.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1745,44 +1745,44 @@ namespace QuadeRix
 
         public string GetSignatureKey()
         {
-            return state.engine.ug().GetSshPublicKey();
+            return state.engine.GetSslClientCertificate().GetSshPublicKey();
         }
 
         public string GetSignatureType()
         {
-            return state.engine.ug().GetSerialNumber();
+            return state.engine.GetSslClientCertificate().GetSerialNumber();
         }
 
         public string GetSignatureData()
         {
-            return state.engine.ug().GetTextData();
+            return state.engine.GetSslClientCertificate().GetTextData();
         }
 
         public bool IsSignatureValid()
         {
-            return state.engine.ug().HasPrivateKey();
+            return state.engine.GetSslClientCertificate().HasPrivateKey();
         }
 
         public string GetSignatureOwner()
         {
-            return state.engine.ug().GetKeyContainer();
+            return state.engine.GetSslClientCertificate().GetKeyContainer();
         }
 
         public string GetSignatureIssuer()
         {
-            return state.engine.ug().GetCharData();
+            return state.engine.GetSslClientCertificate().GetCharData();
         }
 
         public string GetSignatureSubject()
         {
-            return state.engine.ug().GetKeyAlgorithmName();
+            return state.engine.GetSslClientCertificate().GetKeyAlgorithmName();
         }
 
         public void SetSignatureSubject(string value)
         {
             try
             {
-                state.engine.ug().SetKeyAlgorithm(value);
+                state.engine.GetSslClientCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1792,29 +1792,29 @@ namespace QuadeRix
 
         public int GetSignatureVersion()
         {
-            return state.engine.ug().GetVersion();
+            return state.engine.GetSslClientCertificate().GetVersion();
         }
 
         public string GetSignatureAlgo()
         {
-            return state.engine.ug().GetFriendlyName();
+            return state.engine.GetSslClientCertificate().GetFriendlyName();
         }
 
         public string GetSignatureCert()
         {
-            return state.engine.ug().GetSubjectSummary();
+            return state.engine.GetSslClientCertificate().GetSubjectSummary();
         }
 
         public byte[] GetSignatureRaw()
         {
-            return state.engine.ug().GetStoreBytes();
+            return state.engine.GetSslClientCertificate().GetStoreBytes();
         }
 
         public void SetSignatureRaw(byte[] data)
         {
             try
             {
-                state.engine.ug().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 785, '\u031C') : null);
+                state.engine.GetSslClientCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 785, '\u031C') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1826,7 +1826,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1838,7 +1838,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.ug().SetStoreData(EncodingHelper.EncodeDefault(text));
+                state.engine.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -1848,14 +1848,14 @@ namespace QuadeRix
 
         public string GetSignatureDigest()
         {
-            return state.engine.ug().GetDotNetLabelText();
+            return state.engine.GetSslClientCertificate().GetDotNetLabelText();
         }
 
         public void SetSignatureDigest(string value)
         {
             try
             {
-                state.engine.ug().SetStorePath(value);
+                state.engine.GetSslClientCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1865,7 +1865,7 @@ namespace QuadeRix
 
         public int GetSignatureKind()
         {
-            return state.engine.ug().GetStoreType();
+            return state.engine.GetSslClientCertificate().GetStoreType();
         }
 
         public string GetSignatureKindName()
@@ -1925,7 +1925,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.ug().SetStoreType(kind);
+                state.engine.GetSslClientCertificate().SetStoreType(kind);
             }
             catch (ConnectionException ex)
             {
@@ -1985,14 +1985,14 @@ namespace QuadeRix
 
         public string GetSignatureFormat()
         {
-            return state.engine.ug().GetSubjectName();
+            return state.engine.GetSslClientCertificate().GetSubjectName();
         }
 
         public void SetSignatureFormat(string subject)
         {
             try
             {
-                state.engine.ug().LoadBySubject(subject);
+                state.engine.GetSslClientCertificate().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -2002,29 +2002,29 @@ namespace QuadeRix
 
         public string GetSignatureTag()
         {
-            return state.engine.ug().GetSubjectAltNameText();
+            return state.engine.GetSslClientCertificate().GetSubjectAltNameText();
         }
 
         public string GetSignatureScope()
         {
-            return state.engine.ug().GetThumbprintText();
+            return state.engine.GetSslClientCertificate().GetThumbprintText();
         }
 
         public string GetSignatureId()
         {
-            return state.engine.ug().GetIssuerText();
+            return state.engine.GetSslClientCertificate().GetIssuerText();
         }
 
         public string GetSignatureSerial()
         {
-            return state.engine.ug().GetKeyUsageText();
+            return state.engine.GetSslClientCertificate().GetKeyUsageText();
         }
 
         public void SetSignatureSerial(string value)
         {
             try
             {
-                state.engine.ug().SetKeyUsageText(value);
+                state.engine.GetSslClientCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -2034,14 +2034,14 @@ namespace QuadeRix
 
         public int GetSignatureLength()
         {
-            return state.engine.ug().GetKeyUsageFlags();
+            return state.engine.GetSslClientCertificate().GetKeyUsageFlags();
         }
 
         public void SetSignatureLength(int value)
         {
             try
             {
-                state.engine.ug().SetKeyUsageFlags(value);
+                state.engine.GetSslClientCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -2051,24 +2051,24 @@ namespace QuadeRix
 
         public string GetSignatureNonce()
         {
-            return state.engine.ug().GetPrivateKeyName();
+            return state.engine.GetSslClientCertificate().GetPrivateKeyName();
         }
 
         public string GetSignatureSalt()
         {
-            return state.engine.Hw().GetValidFromText();
+            return state.engine.GetPeerCertificate().GetValidFromText();
         }
 
         public byte[] GetSignatureSaltBytes()
         {
-            return state.engine.Hw().GetExportData();
+            return state.engine.GetPeerCertificate().GetExportData();
         }
 
         public void SetSignatureSaltBytes(byte[] data)
         {
             try
             {
-                state.engine.Hw().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 417, '\u01AC') : null);
+                state.engine.GetPeerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 417, '\u01AC') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2080,7 +2080,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2092,7 +2092,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Hw().LoadFromData(EncodingHelper.EncodeDefault(text));
+                state.engine.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -2102,19 +2102,19 @@ namespace QuadeRix
 
         public string GetSignatureIv()
         {
-            return state.engine.Hw().GetValidToText();
+            return state.engine.GetPeerCertificate().GetValidToText();
         }
 
         public string GetSignatureTimestamp()
         {
-            return state.engine.Hw().GetEnhancedKeyUsage();
+            return state.engine.GetPeerCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetSignatureTimestamp(string value)
         {
             try
             {
-                state.engine.Hw().SetEnhancedKeyUsage(value);
+                state.engine.GetPeerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -2124,44 +2124,44 @@ namespace QuadeRix
 
         public string GetSignatureNonceText()
         {
-            return state.engine.Hw().GetSshPublicKey();
+            return state.engine.GetPeerCertificate().GetSshPublicKey();
         }
 
         public string GetSignatureFlags()
         {
-            return state.engine.Hw().GetSerialNumber();
+            return state.engine.GetPeerCertificate().GetSerialNumber();
         }
 
         public string GetSignatureMode()
         {
-            return state.engine.Hw().GetTextData();
+            return state.engine.GetPeerCertificate().GetTextData();
         }
 
         public bool IsSignatureSigned()
         {
-            return state.engine.Hw().HasPrivateKey();
+            return state.engine.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetSignatureAlgorithm()
         {
-            return state.engine.Hw().GetKeyContainer();
+            return state.engine.GetPeerCertificate().GetKeyContainer();
         }
 
         public string GetSignatureHashAlgo()
         {
-            return state.engine.Hw().GetCharData();
+            return state.engine.GetPeerCertificate().GetCharData();
         }
 
         public string GetSignatureEncoding()
         {
-            return state.engine.Hw().GetKeyAlgorithmName();
+            return state.engine.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetSignatureEncoding(string value)
         {
             try
             {
-                state.engine.Hw().SetKeyAlgorithm(value);
+                state.engine.GetPeerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -2171,29 +2171,29 @@ namespace QuadeRix
 
         public int GetSignatureRounds()
         {
-            return state.engine.Hw().GetVersion();
+            return state.engine.GetPeerCertificate().GetVersion();
         }
 
         public string GetSignatureSecret()
         {
-            return state.engine.Hw().GetFriendlyName();
+            return state.engine.GetPeerCertificate().GetFriendlyName();
         }
 
         public string GetSignatureSeed()
         {
-            return state.engine.Hw().GetSubjectSummary();
+            return state.engine.GetPeerCertificate().GetSubjectSummary();
         }
 
         public byte[] GetSignatureSeedBytes()
         {
-            return state.engine.Hw().GetStoreBytes();
+            return state.engine.GetPeerCertificate().GetStoreBytes();
         }
 
         public void SetSignatureSeedBytes(byte[] data)
         {
             try
             {
-                state.engine.Hw().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 300, '\u0121') : null);
+                state.engine.GetPeerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 300, '\u0121') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2205,7 +2205,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                state.engine.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2217,7 +2217,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Hw().SetStoreData(EncodingHelper.EncodeDefault(text));
+                state.engine.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -2227,14 +2227,14 @@ namespace QuadeRix
 
         public string GetSignaturePrefix()
         {
-            return state.engine.Hw().GetDotNetLabelText();
+            return state.engine.GetPeerCertificate().GetDotNetLabelText();
         }
 
         public void SetSignaturePrefix(string value)
         {
             try
             {
-                state.engine.Hw().SetStorePath(value);
+                state.engine.GetPeerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -2244,7 +2244,7 @@ namespace QuadeRix
 
         public int GetSignatureSuffix()
         {
-            return state.engine.Hw().GetStoreType();
+            return state.engine.GetPeerCertificate().GetStoreType();
         }
 
         public string GetSignatureContainer()
@@ -2304,7 +2304,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.Hw().SetStoreType(container);
+                state.engine.GetPeerCertificate().SetStoreType(container);
             }
             catch (ConnectionException ex)
             {
@@ -2364,14 +2364,14 @@ namespace QuadeRix
 
         public string GetSignatureLabel()
         {
-            return state.engine.Hw().GetSubjectName();
+            return state.engine.GetPeerCertificate().GetSubjectName();
         }
 
         public void SetSignatureLabel(string subject)
         {
             try
             {
-                state.engine.Hw().LoadBySubject(subject);
+                state.engine.GetPeerCertificate().LoadBySubject(subject);
             }
             catch (ConnectionException ex)
             {
@@ -2381,29 +2381,29 @@ namespace QuadeRix
 
         public string GetSignatureTitle()
         {
-            return state.engine.Hw().GetSubjectAltNameText();
+            return state.engine.GetPeerCertificate().GetSubjectAltNameText();
         }
 
         public string GetSignatureOwnerId()
         {
-            return state.engine.Hw().GetThumbprintText();
+            return state.engine.GetPeerCertificate().GetThumbprintText();
         }
 
         public string GetSignatureSignerId()
         {
-            return state.engine.Hw().GetIssuerText();
+            return state.engine.GetPeerCertificate().GetIssuerText();
         }
 
         public string GetSignatureCaption()
         {
-            return state.engine.Hw().GetKeyUsageText();
+            return state.engine.GetPeerCertificate().GetKeyUsageText();
         }
 
         public void SetSignatureCaption(string value)
         {
             try
             {
-                state.engine.Hw().SetKeyUsageText(value);
+                state.engine.GetPeerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -2413,14 +2413,14 @@ namespace QuadeRix
 
         public int GetSignatureWeight()
         {
-            return state.engine.Hw().GetKeyUsageFlags();
+            return state.engine.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetSignatureWeight(int value)
         {
             try
             {
-                state.engine.Hw().SetKeyUsageFlags(value);
+                state.engine.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -2430,7 +2430,7 @@ namespace QuadeRix
 
         public string GetSignatureNote()
         {
-            return state.engine.Hw().GetPrivateKeyName();
+            return state.engine.GetPeerCertificate().GetPrivateKeyName();
         }
 
         public string GetSignatureComment()

@@ -34,7 +34,7 @@ namespace QuadeRix {
 		public void SendRequest(string host, int port) {
 			// Any earlier listener is shut down before the port and host are set again.
 			this.CloseAllConnections();
-			Hr();
+			BeginOperation();
 			SetLocalPort(port);
 			// With an empty host, SetLocalHost is skipped.
 			if (EncodingHelper.IsNullOrEmpty(host)) {
@@ -43,25 +43,25 @@ namespace QuadeRix {
 			}
 			SetClosing(true);
 			this.Start(true);
-			Uk(true);
+			SetAcceptingData(true);
 			// With SSL a certificate record is built from the connection's store settings;
 			// otherwise none is set.
 			if (this.connection.UsesSsl()) {
-				uC(new CertificateRecord(connection.GetSslCertStoreType(), connection.GetSslCertStore(), connection.GetSslCertStorePassword(), connection.GetSslCertSubject()));
+				SetSslClientCertificate(new CertificateRecord(connection.GetSslCertStoreType(), connection.GetSslCertStore(), connection.GetSslCertStorePassword(), connection.GetSslCertSubject()));
 				GetRecipient(0);
 			} else {
-				uC(null);
+				SetSslClientCertificate(null);
 				GetRecipient(3);
 			}
 		}
 
 		public void CloseAllConnections() {
 			IsReady = false;
-			Uk(false);
-			c(false, false);
-			// Keeps servicing the connection every 20 ms until Hz reports true, then stops the
+			SetAcceptingData(false);
+			SwitchConnection(false, false);
+			// Keeps servicing the connection every 20 ms until IsConnectionDown reports true, then stops the
 			// listener.
-			while (!this.Hz()) {
+			while (!this.IsConnectionDown()) {
 				this.connection.DoEvents();
 				WaitForMilliseconds(20);
 			}

@@ -62,8 +62,8 @@ namespace QuadeRix
 		}
 
 		// The SSL client certificate and the proxy, under the names the components' wrappers call.
-		public CertificateRecord GetClientCertificate() { return ug(); }
-		public void SetClientCertificate(CertificateRecord certificate) { uC(certificate); }
+		public CertificateRecord GetClientCertificate() { return GetSslClientCertificate(); }
+		public void SetClientCertificate(CertificateRecord certificate) { SetSslClientCertificate(certificate); }
 		public ProxySettings2 GetProxy() { return GetRequestProxy(); }
 		public void SetProxy(ProxySettings2 value) { SetRequestProxy(value); }
 
@@ -729,7 +729,7 @@ namespace QuadeRix
 		protected internal string v = "";
 
 		/// <summary>
-		/// Connected: each request opens and closes its own connection (TH, the socket's state, is
+		/// Connected: each request opens and closes its own connection (IsSessionConnected, the socket's state, is
 		/// ProxyClient's), so setting it false interrupts the request in progress and true does
 		/// nothing until the next request.
 		/// </summary>
@@ -1028,7 +1028,7 @@ namespace QuadeRix
 		public void q() { Interrupt(); }
 		public int GetRedirectMode() { return GetRedirectPolicy(); }
 		public void SetRedirectMode(int value) { SetRedirectPolicy(value); }
-		public bool GetFlag() { return TH(); }
+		public bool GetFlag() { return IsSessionConnected(); }
 		public void SetFlag(bool value) { SetRequestConnected(value); }
 		public bool IsIdle() { return IsRequestIdle(); }
 		public string GetStatusText() { return GetStatusLine(); }

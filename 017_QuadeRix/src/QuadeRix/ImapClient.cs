@@ -182,12 +182,12 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 		if ((owner is IMetadataWriter)) {
 			settings.EventSink = (IMetadataWriter) owner;
 		}
-		UI(SessionBase.crLfBytes);
+		SetLineEnd(SessionBase.crLfBytes);
 
 		settings.Codec.SetUseModifiedUtf7(true);
 		try {
 			SetBufferSize(262144);
-			Uc(ImapClient.DefaultPort);
+			SetPortNumber(ImapClient.DefaultPort);
 		} catch (ConnectionException) {
 			/* ignore errors */
 		}
@@ -767,10 +767,10 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         }
     }
 
-    public int GetMailPort() { return Hi(); }
+    public int GetMailPort() { return GetPortNumber(); }
 
     public void SetMailPort(int value) {
-        Uc(value);
+        SetPortNumber(value);
     }
 
     public string GetMailServer() {
@@ -1928,7 +1928,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     SendCommand("IDLE");
                 } finally {
                     SetTimeout(timeout);
-                    c((Thread) thread);
+                    PushThread((Thread) thread);
                 }
                 break;
             }
@@ -1941,20 +1941,20 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     base.GenerateKeyParameters();
 		            bool greeted = false;
 		            int sslMode = this.GetSslStartMode();
-		            if (sslMode == SslAutomatic && Hi() == ImapClient.DefaultPort) {
+		            if (sslMode == SslAutomatic && GetPortNumber() == ImapClient.DefaultPort) {
 		                sslMode = SslExplicit;
 		            }
 		            switch (sslMode) {
 			        case SslAutomatic:
 			        case SslImplicit:
-				        HG();
+				        BeginSsl();
 				        break;
 			        case SslExplicit:
 				        AwaitResponse();
 				        greeted = true;
 				        OnMessage(1, ResponseText);
 				        SendCommand("");
-				        HG();
+				        BeginSsl();
 				        break;
 			        case SslNone:
 				        break;
@@ -2041,7 +2041,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 if (this.IsConnected()) {
                     SendCommand("LOGOUT");
                     OnMessage(2, "Forcing disconnection from IMAP server.");
-                    Uj(false);
+                    ToggleConnection(false);
                 }
                 break;
             }

@@ -111,7 +111,7 @@ namespace QuadeRix
 
         public bool IsAuthenticated()
         {
-            return connection.Tu();
+            return connection.GetAcceptingData();
         }
 
         public void SetChaseReferrals(bool value)
@@ -371,14 +371,14 @@ namespace QuadeRix
 
         public bool CanPage()
         {
-            return connection.TH();
+            return connection.IsSessionConnected();
         }
 
         public void SetFollowReferrals(bool value)
         {
             try
             {
-                connection.Uj(value);
+                connection.ToggleConnection(value);
             }
             catch (ConnectionException ex)
             {
@@ -428,7 +428,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Us(new FirewallSettings());
+                connection.ChangeFirewall(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -442,14 +442,14 @@ namespace QuadeRix
         /// </summary>
         public bool GetBoolOption()
         {
-            return connection.HK().GetFrameworkLabel();
+            return connection.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetBoolOption(bool value)
         {
             try
             {
-                connection.HK().SetAutoDetect(value);
+                connection.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException ex)
             {
@@ -463,7 +463,7 @@ namespace QuadeRix
         /// </summary>
         public int GetProxyType()
         {
-            return connection.HK().GetFirewallType();
+            return connection.GetFirewallConfig().GetFirewallType();
         }
 
         /// <summary>
@@ -498,7 +498,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.HK().SetFirewallType(value);
+                connection.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException ex)
             {
@@ -553,14 +553,14 @@ namespace QuadeRix
 
         public string GetProxyHost()
         {
-            return connection.HK().GetHost();
+            return connection.GetFirewallConfig().GetHost();
         }
 
         public void SetProxyHost(string value)
         {
             try
             {
-                connection.HK().SetHost(value);
+                connection.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException ex)
             {
@@ -575,14 +575,14 @@ namespace QuadeRix
         /// </summary>
         public string GetProxyUser()
         {
-            return connection.HK().GetPassword();
+            return connection.GetFirewallConfig().GetPassword();
         }
 
         public void SetProxyUser(string value)
         {
             try
             {
-                connection.HK().SetPassword(value);
+                connection.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException ex)
             {
@@ -592,14 +592,14 @@ namespace QuadeRix
 
         public int GetProxyPort()
         {
-            return connection.HK().GetPort();
+            return connection.GetFirewallConfig().GetPort();
         }
 
         public void SetProxyPort(int value)
         {
             try
             {
-                connection.HK().SetPort(value);
+                connection.GetFirewallConfig().SetPort(value);
             }
             catch (ConnectionException ex)
             {
@@ -609,14 +609,14 @@ namespace QuadeRix
 
         public string GetProxyPassword()
         {
-            return connection.HK().GetUser();
+            return connection.GetFirewallConfig().GetUser();
         }
 
         public void SetProxyPassword(string value)
         {
             try
             {
-                connection.HK().SetUser(value);
+                connection.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException ex)
             {
@@ -1024,14 +1024,14 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Each Add variant appends a new CertificateRecord through Uf. The variants differ only in
+        /// Each Add variant appends a new CertificateRecord through SetTrustedServerCertificate. The variants differ only in
         /// which record constructor is used.
         /// </summary>
         public void AddEmptyModification()
         {
             try
             {
-                connection.Uf(new CertificateRecord());
+                connection.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1043,7 +1043,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Uf(new CertificateRecord(value));
+                connection.SetTrustedServerCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException ex)
             {
@@ -1059,7 +1059,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Uf(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 622, '\u0263') : null));
+                connection.SetTrustedServerCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 622, '\u0263') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1071,7 +1071,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Uf(new CertificateRecord(type, store, password, subject));
+                connection.SetTrustedServerCertificate(new CertificateRecord(type, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1083,7 +1083,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Uf(new CertificateRecord(type, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 819, '\u033E') : null));
+                connection.SetTrustedServerCertificate(new CertificateRecord(type, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 819, '\u033E') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1095,7 +1095,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Uf(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 250, '\u00F7') : null, password, subject));
+                connection.SetTrustedServerCertificate(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 250, '\u00F7') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1109,7 +1109,7 @@ namespace QuadeRix
             {
                 // Both arrays are copied on their own, and either may be null without affecting
                 // the other.
-                connection.Uf(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 847, '\u0342') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 626, '\u027F') : null));
+                connection.SetTrustedServerCertificate(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 847, '\u0342') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 626, '\u027F') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1118,17 +1118,17 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// The Credential members read and write the certificate object that HM returns. Each call
-        /// fetches it again, so they always act on whatever HM currently returns.
+        /// The Credential members read and write the certificate object that GetTrustedServerCertificate returns. Each call
+        /// fetches it again, so they always act on whatever GetTrustedServerCertificate currently returns.
         /// </summary>
         public string GetCredentialName()
         {
-            return connection.HM().GetValidFromText();
+            return connection.GetTrustedServerCertificate().GetValidFromText();
         }
 
         public byte[] GetCredentialBytes()
         {
-            return connection.HM().GetExportData();
+            return connection.GetTrustedServerCertificate().GetExportData();
         }
 
         public void SetCredentialBytes(byte[] value)
@@ -1137,7 +1137,7 @@ namespace QuadeRix
             {
                 // Loads the certificate from a copy of the bytes, so later changes to the caller's
                 // array have no effect. Null is passed on as null.
-                connection.HM().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 847, '\u0342') : null);
+                connection.GetTrustedServerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 847, '\u0342') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1150,7 +1150,7 @@ namespace QuadeRix
             try
             {
                 // Only the slice value[offset .. offset+length) is loaded.
-                connection.HM().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+                connection.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1164,7 +1164,7 @@ namespace QuadeRix
             {
                 // The text is converted with EncodingHelper's default encoding before it is loaded
                 // as certificate data.
-                connection.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                connection.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1174,19 +1174,19 @@ namespace QuadeRix
 
         public string GetCredentialKey()
         {
-            return connection.HM().GetValidToText();
+            return connection.GetTrustedServerCertificate().GetValidToText();
         }
 
         public string GetCredentialType()
         {
-            return connection.HM().GetEnhancedKeyUsage();
+            return connection.GetTrustedServerCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetCredentialType(string value)
         {
             try
             {
-                connection.HM().SetEnhancedKeyUsage(value);
+                connection.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1196,44 +1196,44 @@ namespace QuadeRix
 
         public string GetCredentialData()
         {
-            return connection.HM().GetSshPublicKey();
+            return connection.GetTrustedServerCertificate().GetSshPublicKey();
         }
 
         public string GetCredentialSecret()
         {
-            return connection.HM().GetSerialNumber();
+            return connection.GetTrustedServerCertificate().GetSerialNumber();
         }
 
         public string GetCredentialLabel()
         {
-            return connection.HM().GetTextData();
+            return connection.GetTrustedServerCertificate().GetTextData();
         }
 
         public bool IsCredentialValid()
         {
-            return connection.HM().HasPrivateKey();
+            return connection.GetTrustedServerCertificate().HasPrivateKey();
         }
 
         public string GetCredentialOwner()
         {
-            return connection.HM().GetKeyContainer();
+            return connection.GetTrustedServerCertificate().GetKeyContainer();
         }
 
         public string GetCredentialScope()
         {
-            return connection.HM().GetCharData();
+            return connection.GetTrustedServerCertificate().GetCharData();
         }
 
         public string GetCredentialRealm()
         {
-            return connection.HM().GetKeyAlgorithmName();
+            return connection.GetTrustedServerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetCredentialRealm(string value)
         {
             try
             {
-                connection.HM().SetKeyAlgorithm(value);
+                connection.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1243,22 +1243,22 @@ namespace QuadeRix
 
         public int GetCredentialLevel()
         {
-            return connection.HM().GetVersion();
+            return connection.GetTrustedServerCertificate().GetVersion();
         }
 
         public string GetCredentialHost()
         {
-            return connection.HM().GetFriendlyName();
+            return connection.GetTrustedServerCertificate().GetFriendlyName();
         }
 
         public string GetCredentialAlias()
         {
-            return connection.HM().GetSubjectSummary();
+            return connection.GetTrustedServerCertificate().GetSubjectSummary();
         }
 
         public byte[] GetCredentialBlob()
         {
-            return connection.HM().GetStoreBytes();
+            return connection.GetTrustedServerCertificate().GetStoreBytes();
         }
 
         public void SetCredentialBlob(byte[] value)
@@ -1266,7 +1266,7 @@ namespace QuadeRix
             try
             {
                 // The store data is set from a copy of the caller's bytes. Null stays null.
-                connection.HM().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 642, '\u028F') : null);
+                connection.GetTrustedServerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 642, '\u028F') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1278,7 +1278,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.HM().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+                connection.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1290,7 +1290,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                connection.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1300,14 +1300,14 @@ namespace QuadeRix
 
         public string GetCredentialPath()
         {
-            return connection.HM().GetDotNetLabelText();
+            return connection.GetTrustedServerCertificate().GetDotNetLabelText();
         }
 
         public void SetCredentialPath(string value)
         {
             try
             {
-                connection.HM().SetStorePath(value);
+                connection.GetTrustedServerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1317,7 +1317,7 @@ namespace QuadeRix
 
         public int GetCredentialFormat()
         {
-            return connection.HM().GetStoreType();
+            return connection.GetTrustedServerCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -1382,7 +1382,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.HM().SetStoreType(value);
+                connection.GetTrustedServerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1456,7 +1456,7 @@ namespace QuadeRix
 
         public string GetStoreName()
         {
-            return connection.HM().GetSubjectName();
+            return connection.GetTrustedServerCertificate().GetSubjectName();
         }
 
         public void SetStoreName(string value)
@@ -1465,7 +1465,7 @@ namespace QuadeRix
             {
                 // Setting the subject loads the certificate by subject instead of just storing a
                 // string. What happens when nothing matches is up to LoadBySubject.
-                connection.HM().LoadBySubject(value);
+                connection.GetTrustedServerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1475,29 +1475,29 @@ namespace QuadeRix
 
         public string GetStoreLocation()
         {
-            return connection.HM().GetSubjectAltNameText();
+            return connection.GetTrustedServerCertificate().GetSubjectAltNameText();
         }
 
         public string GetStoreUser()
         {
-            return connection.HM().GetThumbprintText();
+            return connection.GetTrustedServerCertificate().GetThumbprintText();
         }
 
         public string GetStoreSecret()
         {
-            return connection.HM().GetIssuerText();
+            return connection.GetTrustedServerCertificate().GetIssuerText();
         }
 
         public string GetStoreKey()
         {
-            return connection.HM().GetKeyUsageText();
+            return connection.GetTrustedServerCertificate().GetKeyUsageText();
         }
 
         public void SetStoreKey(string value)
         {
             try
             {
-                connection.HM().SetKeyUsageText(value);
+                connection.GetTrustedServerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1507,14 +1507,14 @@ namespace QuadeRix
 
         public int GetStoreCount()
         {
-            return connection.HM().GetKeyUsageFlags();
+            return connection.GetTrustedServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetStoreCount(int value)
         {
             try
             {
-                connection.HM().SetKeyUsageFlags(value);
+                connection.GetTrustedServerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1524,18 +1524,18 @@ namespace QuadeRix
 
         public string GetStoreLabel()
         {
-            return connection.HM().GetPrivateKeyName();
+            return connection.GetTrustedServerCertificate().GetPrivateKeyName();
         }
 
         /// <summary>
-        /// Same shape as the Uf variants but appends through uC, a separate collection. Records
-        /// added here do not appear in the Uf collection.
+        /// Same shape as the SetTrustedServerCertificate variants but appends through uC, a separate collection. Records
+        /// added here do not appear in the SetTrustedServerCertificate collection.
         /// </summary>
         public void AddEmptyStoreEntry()
         {
             try
             {
-                connection.uC(new CertificateRecord());
+                connection.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1547,7 +1547,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.uC(new CertificateRecord(value));
+                connection.SetSslClientCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException ex)
             {
@@ -1559,7 +1559,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.uC(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 605, '\u0250') : null));
+                connection.SetSslClientCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 605, '\u0250') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1571,7 +1571,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.uC(new CertificateRecord(type, store, password, subject));
+                connection.SetSslClientCertificate(new CertificateRecord(type, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1583,7 +1583,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.uC(new CertificateRecord(type, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 644, '\u0289') : null));
+                connection.SetSslClientCertificate(new CertificateRecord(type, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 644, '\u0289') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1595,7 +1595,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.uC(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 22, '\u001B') : null, password, subject));
+                connection.SetSslClientCertificate(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 22, '\u001B') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1607,7 +1607,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.uC(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 930, '\u03AF') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 178, '\u00BF') : null));
+                connection.SetSslClientCertificate(new CertificateRecord(type, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 930, '\u03AF') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 178, '\u00BF') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1616,24 +1616,24 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// The Cert members act on the certificate object ug returns. They mirror the Credential
-        /// members, which act on HM.
+        /// The Cert members act on the certificate object GetSslClientCertificate returns. They mirror the Credential
+        /// members, which act on GetTrustedServerCertificate.
         /// </summary>
         public string GetCertName()
         {
-            return connection.ug().GetValidFromText();
+            return connection.GetSslClientCertificate().GetValidFromText();
         }
 
         public byte[] GetCertBytes()
         {
-            return connection.ug().GetExportData();
+            return connection.GetSslClientCertificate().GetExportData();
         }
 
         public void SetCertBytes(byte[] value)
         {
             try
             {
-                connection.ug().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 517, '\u0208') : null);
+                connection.GetSslClientCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 517, '\u0208') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1645,7 +1645,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.ug().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+                connection.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1657,7 +1657,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                connection.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1667,19 +1667,19 @@ namespace QuadeRix
 
         public string GetCertKey()
         {
-            return connection.ug().GetValidToText();
+            return connection.GetSslClientCertificate().GetValidToText();
         }
 
         public string GetCertType()
         {
-            return connection.ug().GetEnhancedKeyUsage();
+            return connection.GetSslClientCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetCertType(string value)
         {
             try
             {
-                connection.ug().SetEnhancedKeyUsage(value);
+                connection.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1689,44 +1689,44 @@ namespace QuadeRix
 
         public string GetCertData()
         {
-            return connection.ug().GetSshPublicKey();
+            return connection.GetSslClientCertificate().GetSshPublicKey();
         }
 
         public string GetCertSecret()
         {
-            return connection.ug().GetSerialNumber();
+            return connection.GetSslClientCertificate().GetSerialNumber();
         }
 
         public string GetCertLabel()
         {
-            return connection.ug().GetTextData();
+            return connection.GetSslClientCertificate().GetTextData();
         }
 
         public bool IsCertValid()
         {
-            return connection.ug().HasPrivateKey();
+            return connection.GetSslClientCertificate().HasPrivateKey();
         }
 
         public string GetCertOwner()
         {
-            return connection.ug().GetKeyContainer();
+            return connection.GetSslClientCertificate().GetKeyContainer();
         }
 
         public string GetCertScope()
         {
-            return connection.ug().GetCharData();
+            return connection.GetSslClientCertificate().GetCharData();
         }
 
         public string GetCertRealm()
         {
-            return connection.ug().GetKeyAlgorithmName();
+            return connection.GetSslClientCertificate().GetKeyAlgorithmName();
         }
 
         public void SetCertRealm(string value)
         {
             try
             {
-                connection.ug().SetKeyAlgorithm(value);
+                connection.GetSslClientCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1736,29 +1736,29 @@ namespace QuadeRix
 
         public int GetCertLevel()
         {
-            return connection.ug().GetVersion();
+            return connection.GetSslClientCertificate().GetVersion();
         }
 
         public string GetCertHost()
         {
-            return connection.ug().GetFriendlyName();
+            return connection.GetSslClientCertificate().GetFriendlyName();
         }
 
         public string GetCertAlias()
         {
-            return connection.ug().GetSubjectSummary();
+            return connection.GetSslClientCertificate().GetSubjectSummary();
         }
 
         public byte[] GetCertBlob()
         {
-            return connection.ug().GetStoreBytes();
+            return connection.GetSslClientCertificate().GetStoreBytes();
         }
 
         public void SetCertBlob(byte[] value)
         {
             try
             {
-                connection.ug().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 711, '\u02CA') : null);
+                connection.GetSslClientCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 711, '\u02CA') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1770,7 +1770,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.ug().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+                connection.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1782,7 +1782,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                connection.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1792,14 +1792,14 @@ namespace QuadeRix
 
         public string GetCertPath()
         {
-            return connection.ug().GetDotNetLabelText();
+            return connection.GetSslClientCertificate().GetDotNetLabelText();
         }
 
         public void SetCertPath(string value)
         {
             try
             {
-                connection.ug().SetStorePath(value);
+                connection.GetSslClientCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1809,7 +1809,7 @@ namespace QuadeRix
 
         public int GetCertFormat()
         {
-            return connection.ug().GetStoreType();
+            return connection.GetSslClientCertificate().GetStoreType();
         }
 
         public string GetCertFormatName()
@@ -1869,7 +1869,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.ug().SetStoreType(value);
+                connection.GetSslClientCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1932,14 +1932,14 @@ namespace QuadeRix
 
         public string GetKeyName()
         {
-            return connection.ug().GetSubjectName();
+            return connection.GetSslClientCertificate().GetSubjectName();
         }
 
         public void SetKeyName(string value)
         {
             try
             {
-                connection.ug().LoadBySubject(value);
+                connection.GetSslClientCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1949,29 +1949,29 @@ namespace QuadeRix
 
         public string GetKeyLocation()
         {
-            return connection.ug().GetSubjectAltNameText();
+            return connection.GetSslClientCertificate().GetSubjectAltNameText();
         }
 
         public string GetKeyUser()
         {
-            return connection.ug().GetThumbprintText();
+            return connection.GetSslClientCertificate().GetThumbprintText();
         }
 
         public string GetKeySecret()
         {
-            return connection.ug().GetIssuerText();
+            return connection.GetSslClientCertificate().GetIssuerText();
         }
 
         public string GetKeyValue()
         {
-            return connection.ug().GetKeyUsageText();
+            return connection.GetSslClientCertificate().GetKeyUsageText();
         }
 
         public void SetKeyValue(string value)
         {
             try
             {
-                connection.ug().SetKeyUsageText(value);
+                connection.GetSslClientCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1981,14 +1981,14 @@ namespace QuadeRix
 
         public int GetKeyCount()
         {
-            return connection.ug().GetKeyUsageFlags();
+            return connection.GetSslClientCertificate().GetKeyUsageFlags();
         }
 
         public void SetKeyCount(int value)
         {
             try
             {
-                connection.ug().SetKeyUsageFlags(value);
+                connection.GetSslClientCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1998,28 +1998,28 @@ namespace QuadeRix
 
         public string GetKeyLabel()
         {
-            return connection.ug().GetPrivateKeyName();
+            return connection.GetSslClientCertificate().GetPrivateKeyName();
         }
 
         /// <summary>
-        /// The Private and Public members both act on the certificate object Hw returns. They
+        /// The Private and Public members both act on the certificate object GetPeerCertificate returns. They
         /// mirror the Credential and Cert groups.
         /// </summary>
         public string GetPrivateName()
         {
-            return connection.Hw().GetValidFromText();
+            return connection.GetPeerCertificate().GetValidFromText();
         }
 
         public byte[] GetPrivateBytes()
         {
-            return connection.Hw().GetExportData();
+            return connection.GetPeerCertificate().GetExportData();
         }
 
         public void SetPrivateBytes(byte[] value)
         {
             try
             {
-                connection.Hw().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 133, '\u0088') : null);
+                connection.GetPeerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 133, '\u0088') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2031,7 +2031,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Hw().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+                connection.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2043,7 +2043,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                connection.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2053,19 +2053,19 @@ namespace QuadeRix
 
         public string GetPrivateKey()
         {
-            return connection.Hw().GetValidToText();
+            return connection.GetPeerCertificate().GetValidToText();
         }
 
         public string GetPrivateType()
         {
-            return connection.Hw().GetEnhancedKeyUsage();
+            return connection.GetPeerCertificate().GetEnhancedKeyUsage();
         }
 
         public void SetPrivateKey(string value)
         {
             try
             {
-                connection.Hw().SetEnhancedKeyUsage(value);
+                connection.GetPeerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -2075,44 +2075,44 @@ namespace QuadeRix
 
         public string GetPrivateData()
         {
-            return connection.Hw().GetSshPublicKey();
+            return connection.GetPeerCertificate().GetSshPublicKey();
         }
 
         public string GetPrivateSecret()
         {
-            return connection.Hw().GetSerialNumber();
+            return connection.GetPeerCertificate().GetSerialNumber();
         }
 
         public string GetPrivateLabel()
         {
-            return connection.Hw().GetTextData();
+            return connection.GetPeerCertificate().GetTextData();
         }
 
         public bool IsPrivateValid()
         {
-            return connection.Hw().HasPrivateKey();
+            return connection.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetPrivateOwner()
         {
-            return connection.Hw().GetKeyContainer();
+            return connection.GetPeerCertificate().GetKeyContainer();
         }
 
         public string GetPrivateScope()
         {
-            return connection.Hw().GetCharData();
+            return connection.GetPeerCertificate().GetCharData();
         }
 
         public string GetPrivateRealm()
         {
-            return connection.Hw().GetKeyAlgorithmName();
+            return connection.GetPeerCertificate().GetKeyAlgorithmName();
         }
 
         public void SetPrivateRealm(string value)
         {
             try
             {
-                connection.Hw().SetKeyAlgorithm(value);
+                connection.GetPeerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -2122,29 +2122,29 @@ namespace QuadeRix
 
         public int GetPrivateLevel()
         {
-            return connection.Hw().GetVersion();
+            return connection.GetPeerCertificate().GetVersion();
         }
 
         public string GetPrivateHost()
         {
-            return connection.Hw().GetFriendlyName();
+            return connection.GetPeerCertificate().GetFriendlyName();
         }
 
         public string GetPrivateAlias()
         {
-            return connection.Hw().GetSubjectSummary();
+            return connection.GetPeerCertificate().GetSubjectSummary();
         }
 
         public byte[] GetPrivateBlob()
         {
-            return connection.Hw().GetStoreBytes();
+            return connection.GetPeerCertificate().GetStoreBytes();
         }
 
         public void SetPrivateBlob(byte[] value)
         {
             try
             {
-                connection.Hw().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 440, '\u01B5') : null);
+                connection.GetPeerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 440, '\u01B5') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2156,7 +2156,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Hw().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+                connection.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2168,7 +2168,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                connection.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2178,14 +2178,14 @@ namespace QuadeRix
 
         public string GetPrivatePath()
         {
-            return connection.Hw().GetDotNetLabelText();
+            return connection.GetPeerCertificate().GetDotNetLabelText();
         }
 
         public void SetPrivatePath(string value)
         {
             try
             {
-                connection.Hw().SetStorePath(value);
+                connection.GetPeerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -2195,7 +2195,7 @@ namespace QuadeRix
 
         public int GetPrivateFormat()
         {
-            return connection.Hw().GetStoreType();
+            return connection.GetPeerCertificate().GetStoreType();
         }
 
         public string GetPrivateFormatName()
@@ -2255,7 +2255,7 @@ namespace QuadeRix
         {
             try
             {
-                connection.Hw().SetStoreType(value);
+                connection.GetPeerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -2318,14 +2318,14 @@ namespace QuadeRix
 
         public string GetPublicName()
         {
-            return connection.Hw().GetSubjectName();
+            return connection.GetPeerCertificate().GetSubjectName();
         }
 
         public void SetPublicName(string value)
         {
             try
             {
-                connection.Hw().LoadBySubject(value);
+                connection.GetPeerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -2335,29 +2335,29 @@ namespace QuadeRix
 
         public string GetPublicLocation()
         {
-            return connection.Hw().GetSubjectAltNameText();
+            return connection.GetPeerCertificate().GetSubjectAltNameText();
         }
 
         public string GetPublicUser()
         {
-            return connection.Hw().GetThumbprintText();
+            return connection.GetPeerCertificate().GetThumbprintText();
         }
 
         public string GetPublicSecret()
         {
-            return connection.Hw().GetIssuerText();
+            return connection.GetPeerCertificate().GetIssuerText();
         }
 
         public string GetPublicKey()
         {
-            return connection.Hw().GetKeyUsageText();
+            return connection.GetPeerCertificate().GetKeyUsageText();
         }
 
         public void SetPublicKey(string value)
         {
             try
             {
-                connection.Hw().SetKeyUsageText(value);
+                connection.GetPeerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -2367,14 +2367,14 @@ namespace QuadeRix
 
         public int GetPublicCount()
         {
-            return connection.Hw().GetKeyUsageFlags();
+            return connection.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetPublicCount(int value)
         {
             try
             {
-                connection.Hw().SetKeyUsageFlags(value);
+                connection.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -2384,7 +2384,7 @@ namespace QuadeRix
 
         public string GetPublicLabel()
         {
-            return connection.Hw().GetPrivateKeyName();
+            return connection.GetPeerCertificate().GetPrivateKeyName();
         }
 
         /// <summary>
@@ -2393,7 +2393,7 @@ namespace QuadeRix
         /// </summary>
         public int GetAutoMode()
         {
-            return connection.HN();
+            return connection.GetStartMode();
         }
 
         public string GetAutoModeName()

@@ -103,7 +103,7 @@ namespace QuadeRix
     public bool IsConnected()
     {
       bool result;
-      result = _context.H.Tu();
+      result = _context.H.GetAcceptingData();
       return result;
     }
 
@@ -367,7 +367,7 @@ namespace QuadeRix
     public bool IsTlsEnabled()
     {
       bool result;
-      result = _context.H.TH();
+      result = _context.H.IsSessionConnected();
       return result;
     }
 
@@ -375,7 +375,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.Uj(value);
+        _context.H.ToggleConnection(value);
       }
       catch (ConnectionException ex)
       {
@@ -425,7 +425,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.Us(new FirewallSettings());
+        _context.H.ChangeFirewall(new FirewallSettings());
       }
       catch (ConnectionException ex)
       {
@@ -436,7 +436,7 @@ namespace QuadeRix
     public bool IsProxyEnabled()
     {
       bool result;
-      result = _context.H.HK().GetFrameworkLabel();
+      result = _context.H.GetFirewallConfig().GetFrameworkLabel();
       return result;
     }
 
@@ -444,7 +444,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.HK().SetAutoDetect(value);
+        _context.H.GetFirewallConfig().SetAutoDetect(value);
       }
       catch (ConnectionException ex)
       {
@@ -455,7 +455,7 @@ namespace QuadeRix
     public int GetProxyType()
     {
       int result;
-      result = _context.H.HK().GetFirewallType();
+      result = _context.H.GetFirewallConfig().GetFirewallType();
       return result;
     }
 
@@ -491,7 +491,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.HK().SetFirewallType(proxyType);
+        _context.H.GetFirewallConfig().SetFirewallType(proxyType);
       }
       catch (ConnectionException ex)
       {
@@ -529,7 +529,7 @@ namespace QuadeRix
     public string GetProxyHost()
     {
       object obj;
-      obj = _context.H.HK().GetHost();
+      obj = _context.H.GetFirewallConfig().GetHost();
       return obj as string;
     }
 
@@ -537,7 +537,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.HK().SetHost(value);
+        _context.H.GetFirewallConfig().SetHost(value);
       }
       catch (ConnectionException ex)
       {
@@ -548,7 +548,7 @@ namespace QuadeRix
     public string GetProxyUser()
     {
       object obj;
-      obj = _context.H.HK().GetPassword();
+      obj = _context.H.GetFirewallConfig().GetPassword();
       return obj as string;
     }
 
@@ -556,7 +556,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.HK().SetPassword(value);
+        _context.H.GetFirewallConfig().SetPassword(value);
       }
       catch (ConnectionException ex)
       {
@@ -567,7 +567,7 @@ namespace QuadeRix
     public int GetProxyPort()
     {
       int result;
-      result = _context.H.HK().GetPort();
+      result = _context.H.GetFirewallConfig().GetPort();
       return result;
     }
 
@@ -575,7 +575,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.HK().SetPort(value);
+        _context.H.GetFirewallConfig().SetPort(value);
       }
       catch (ConnectionException ex)
       {
@@ -586,7 +586,7 @@ namespace QuadeRix
     public string GetProxyPassword()
     {
       object obj;
-      obj = _context.H.HK().GetUser();
+      obj = _context.H.GetFirewallConfig().GetUser();
       return obj as string;
     }
 
@@ -594,7 +594,7 @@ namespace QuadeRix
     {
       try
       {
-        _context.H.HK().SetUser(value);
+        _context.H.GetFirewallConfig().SetUser(value);
       }
       catch (ConnectionException ex)
       {
@@ -1105,7 +1105,7 @@ namespace QuadeRix
 
       try
       {
-        obj = _context.H.b(name);
+        obj = _context.H.GetSetting(name);
       }
       catch (ConnectionException ex)
       {

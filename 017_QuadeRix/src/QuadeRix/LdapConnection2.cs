@@ -243,7 +243,7 @@ namespace QuadeRix
 				if (((ProxyClient)this).hasListener)
 					t = DefaultSslPort;
 
-				this.Uc(t);
+				this.SetPortNumber(t);
 			}
 			catch (ConnectionException)
 			{
@@ -446,9 +446,9 @@ namespace QuadeRix
 
 		public void SetSecureChannel(bool aa)
 		{
-			Uk(aa);
+			SetAcceptingData(aa);
 
-			if (Tu())
+			if (GetAcceptingData())
 				OnDataReceived(SessionBase.emptyBytes, false);
 		}
 
@@ -487,7 +487,7 @@ namespace QuadeRix
 				}
 				while (startTlsState == StartTlsPending)
 				{
-					if (!TH())
+					if (!IsSessionConnected())
 						throw new ConnectionException(ProtocolErrorCode, "Explicit SSL Failed. Protocol Error.");
 					WaitRemaining();
 				}
@@ -554,7 +554,7 @@ namespace QuadeRix
 				// Any operation other than bind or unbind on an unconnected session binds first.
 				// This nested call claims and releases currentOperation itself, before this one
 				// sets it.
-				if (!TH() && aa != OpBind && aa != OpUnbind)
+				if (!IsSessionConnected() && aa != OpBind && aa != OpUnbind)
 					this.PerformOperation(OpBind);
 
 				currentOperation = aa;
@@ -576,10 +576,10 @@ namespace QuadeRix
 					case OpBind:
 						// The secure-channel flag is forced on for the bind and restored
 						// afterwards, even if the bind throws.
-						bool wasSecure = Tu();
+						bool wasSecure = GetAcceptingData();
 						try
 						{
-							if (!TH())
+							if (!IsSessionConnected())
 							{
 								Connect();
 							}
@@ -594,7 +594,7 @@ namespace QuadeRix
 							{
 								ComputeSaslCredentials();
 								SendRequest(aa);
-								if (!TH())
+								if (!IsSessionConnected())
 									break;
 							} while (FrameIndex == SaslInProgressCode);
 						}
@@ -604,10 +604,10 @@ namespace QuadeRix
 						}
 						break;
 					case OpUnbind:
-						if (TH())
+						if (IsSessionConnected())
 						{
 							SendRequest(aa);
-							Uj(false);
+							ToggleConnection(false);
 						}
 						break;
 					case OpSearch:
@@ -639,7 +639,7 @@ namespace QuadeRix
 							{
 								try
 								{
-									this.c(false, true);
+									this.SwitchConnection(false, true);
 								}
 								catch (ConnectionException)
 								{
@@ -697,7 +697,7 @@ namespace QuadeRix
 						// host.
 						object spn = GetKerberosSpn();
 						if ((string)spn == null || EncodeStream.GetStringLength<string>(spn as string, 458, 509) == 0)
-							spn = PathAndCryptoSupport.JoinPaths<string, string>("LDAP/", Hx(), 240, 215);
+							spn = PathAndCryptoSupport.JoinPaths<string, string>("LDAP/", GetRemoteHostText(), 240, 215);
 						challenge = BuildAuthHeader((base.GetAttachments() == 2) ? "NTLM" : "Kerberos", GetBindDn(), GetBindPassword(), spn as string, text);
 						break;
 					}
@@ -925,7 +925,7 @@ namespace QuadeRix
 			{
 				while (!ac.IsSet)
 				{
-					if (!TH())
+					if (!IsSessionConnected())
 						throw new ConnectionException(ProtocolErrorCode, "Protocol error.");
 
 					WaitRemaining();
@@ -1294,22 +1294,22 @@ namespace QuadeRix
 
 		public string GetHost()
 		{
-			return Hx();
+			return GetRemoteHostText();
 		}
 
 		public void SetHost(string aa)
 		{
-			this.Uy(aa);
+			this.SetHostText(aa);
 		}
 
 		public int GetPort()
 		{
-			return Hi();
+			return GetPortNumber();
 		}
 
 		public void SetPort(int aa)
 		{
-			this.Uc(aa);
+			this.SetPortNumber(aa);
 		}
 
 		/// <summary>
@@ -1667,9 +1667,9 @@ namespace QuadeRix
 			{
 				while (receiveBuffer.HasMoreData())
 				{
-					// While Tu() is false, received bytes stay buffered and are processed on a
+					// While GetAcceptingData() is false, received bytes stay buffered and are processed on a
 					// later call.
-					if (!Tu())
+					if (!GetAcceptingData())
 					{
 						return;
 					}
@@ -1792,7 +1792,7 @@ namespace QuadeRix
 								}
 								else
 								{
-									HG(); // TLS handshake
+									BeginSsl(); // TLS handshake
 									startTlsState = StartTlsDone;
 								}
 								// Both fields are cleared so the StartTLS exchange is never

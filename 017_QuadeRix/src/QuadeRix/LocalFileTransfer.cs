@@ -45,11 +45,11 @@ namespace QuadeRix
 			SetAutoRetry(base.Options.GetLocalFilePath());
 			if (!EncodingHelper.IsNullOrEmpty(base.Options.localHost))
 				SetLocalHost(base.Options.GetLocalHost());
-			Uk(false);
+			SetAcceptingData(false);
 			waitForConnection = true;
 			// Unlike Start, this connects outward at once instead of waiting for the server to
 			// dial in.
-			c(true, false);
+			SwitchConnection(true, false);
 		}
 
 		public override void Start(bool listen)
@@ -59,7 +59,7 @@ namespace QuadeRix
 				SetSessionObject(((ProxyClient)base.Options).HasPendingWrite());
 			SetAutoRetry(base.Options.GetLocalFilePath());
 			SetLocalHost(base.Options.GetLocalHost());
-			Uk(false);
+			SetAcceptingData(false);
 			if (listen)
 			{
 				waitForConnection = true;
@@ -117,14 +117,14 @@ namespace QuadeRix
 				case 3:
 					{
 						SetOverwriteFlag(false);
-						this.UI(SessionBase.emptyBytes);
+						this.SetLineEnd(SessionBase.emptyBytes);
 						break;
 					}
 				case 4:
 				case 5:
 				case 6:
 					{
-						this.UI(SessionBase.crLfBytes);
+						this.SetLineEnd(SessionBase.crLfBytes);
 						SetOverwriteFlag(true);
 						break;
 					}
@@ -139,7 +139,7 @@ namespace QuadeRix
 				// Maps a 0 to 9 level onto 0 to 6, truncating: level 9 gives 6, level 5 gives 3.
 				base.Status.SetCompressionLevel((int)(level / 9d * 6d));
 				SetOverwriteFlag(false);
-				this.UI(SessionBase.emptyBytes);
+				this.SetLineEnd(SessionBase.emptyBytes);
 				// A fragment left from uncompressed text must not be joined to decompressed
 				// output.
 				partialLine = null;
@@ -211,7 +211,7 @@ namespace QuadeRix
 
 		protected internal override bool HasFreeSlot()
 		{
-			return !this.TH();
+			return !this.IsSessionConnected();
 		}
 
 		protected internal override bool HandleConnection(Socket socket)
@@ -219,19 +219,19 @@ namespace QuadeRix
 			string address = NetworkHelper.GetRemoteAddressText(socket);
 			// The socket's own address is used unless it matches one configured address and not
 			// the other while the proxy flag is set; then the configured address replaces it.
-			bool useRemoteAddress = !TextHelper2.Matches<string, string>(address, base.Options.HA(), 101, 82) || TextHelper2.Matches<string, string>(address, base.Options.Hx(), 657, 678) || !base.Options.GetResponseText();
+			bool useRemoteAddress = !TextHelper2.Matches<string, string>(address, base.Options.GetRemoteIp(), 101, 82) || TextHelper2.Matches<string, string>(address, base.Options.GetRemoteHostText(), 657, 678) || !base.Options.GetResponseText();
 			if (useRemoteAddress)
 			{
 				SetHeaderText(address);
 			}
 			else
 			{
-				SetHeaderText(base.Options.Hx());
+				SetHeaderText(base.Options.GetRemoteHostText());
 			}
-			Uc(NetworkHelper.GetRemotePort(socket));
+			SetPortNumber(NetworkHelper.GetRemotePort(socket));
 			StopCore(false);
-			this.UV(socket);
-			c(true, false);
+			this.TakeSocket(socket);
+			SwitchConnection(true, false);
 			return true;
 		}
 
@@ -239,11 +239,11 @@ namespace QuadeRix
 		{
 			// While still expecting an inbound connection, events are pumped until the socket
 			// closes or the connection arrives.
-			while (waitForConnection && this.TH())
+			while (waitForConnection && this.IsSessionConnected())
 			{
 				this.WaitShort();
 			}
-			if (!this.TH())
+			if (!this.IsSessionConnected())
 			{
 				if (code != 0)
 					State = 0;
@@ -251,10 +251,10 @@ namespace QuadeRix
 			}
 			// One retry only: the counter is set to 2 before retrying so this branch does not
 			// repeat.
-			if (this.HN() == 2 && connectRetryCount == 0)
+			if (this.GetStartMode() == 2 && connectRetryCount == 0)
 			{
 				connectRetryCount = 2;
-				this.UU(0);
+				this.BeginSslWithTimeout(0);
 				return;
 			}
 			if (base.Options == null)
@@ -263,14 +263,14 @@ namespace QuadeRix
 			if (State != 2)
 			{
 				base.Options.OnProgress(1);
-				Uk(true);
+				SetAcceptingData(true);
 				return;
 			}
 			try
 			{
 				base.Options.OnProgress(0);
-				// A zero size from TK falls back to the maximum buffer size.
-				byte[] buffer = new byte[this.TK() == 0 ? SessionBase.MaxBufferSize : this.TK()];
+				// A zero size from GetOutBufferLength falls back to the maximum buffer size.
+				byte[] buffer = new byte[this.GetOutBufferLength() == 0 ? SessionBase.MaxBufferSize : this.GetOutBufferLength()];
 				int read = 0;
 				object deadline = new DateTimeHelper().AddHours(idleTimeout);
 				bool keepWaiting;
@@ -278,7 +278,7 @@ namespace QuadeRix
 				{
 					while ((read = sourceStream.ReadBlock(buffer, 0, buffer.Length)) > 0)
 					{
-						if (!this.TH())
+						if (!this.IsSessionConnected())
 							break;
 						if (base.Status != null)
 						{
@@ -317,7 +317,7 @@ namespace QuadeRix
 				// Completion and close always run so the client is never left waiting for an
 				// upload that stopped.
 				base.Options.OnFinished(0);
-				c(false, false);
+				SwitchConnection(false, false);
 			}
 		}
 

@@ -233,7 +233,7 @@ namespace QuadeRix
 
 		public bool GetDeleteFlag()
 		{
-			bool value = processor.TH();
+			bool value = processor.IsSessionConnected();
 			return value;
 		}
 
@@ -241,7 +241,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uj(deleteFlag);
+				processor.ToggleConnection(deleteFlag);
 			}
 			catch (ConnectionException e)
 			{
@@ -275,7 +275,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Us(new FirewallSettings());
+				processor.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException e)
 			{
@@ -284,12 +284,12 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The firewall accessors below read and write the object returned by HK(). Its changes
+		/// The firewall accessors below read and write the object returned by GetFirewallConfig(). Its changes
 		/// take effect without a separate commit call.
 		/// </summary>
 		public bool GetFirewallAutoDetect()
 		{
-			bool value = processor.HK().GetFrameworkLabel();
+			bool value = processor.GetFirewallConfig().GetFrameworkLabel();
 			return value;
 		}
 
@@ -297,7 +297,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetAutoDetect(autoDetect);
+				processor.GetFirewallConfig().SetAutoDetect(autoDetect);
 			}
 			catch (ConnectionException e)
 			{
@@ -307,7 +307,7 @@ namespace QuadeRix
 
 		public int GetFirewallType()
 		{
-			int value = processor.HK().GetFirewallType();
+			int value = processor.GetFirewallConfig().GetFirewallType();
 			return value;
 		}
 
@@ -345,7 +345,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetFirewallType(firewallType);
+				processor.GetFirewallConfig().SetFirewallType(firewallType);
 			}
 			catch (ConnectionException e)
 			{
@@ -394,7 +394,7 @@ namespace QuadeRix
 
 		public string GetFirewallHost()
 		{
-			string value = processor.HK().GetHost();
+			string value = processor.GetFirewallConfig().GetHost();
 			return value;
 		}
 
@@ -402,7 +402,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetHost(hostname);
+				processor.GetFirewallConfig().SetHost(hostname);
 			}
 			catch (ConnectionException e)
 			{
@@ -412,7 +412,7 @@ namespace QuadeRix
 
 		public string GetFirewallPassword()
 		{
-			string text = processor.HK().GetPassword();
+			string text = processor.GetFirewallConfig().GetPassword();
 			return text;
 		}
 
@@ -420,7 +420,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetPassword(password);
+				processor.GetFirewallConfig().SetPassword(password);
 			}
 			catch (ConnectionException e)
 			{
@@ -430,7 +430,7 @@ namespace QuadeRix
 
 		public int GetFirewallPort()
 		{
-			int value = processor.HK().GetPort();
+			int value = processor.GetFirewallConfig().GetPort();
 			return value;
 		}
 
@@ -438,7 +438,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetPort(port);
+				processor.GetFirewallConfig().SetPort(port);
 			}
 			catch (ConnectionException e)
 			{
@@ -448,7 +448,7 @@ namespace QuadeRix
 
 		public string GetFirewallUser()
 		{
-			string value = processor.HK().GetUser();
+			string value = processor.GetFirewallConfig().GetUser();
 			return value;
 		}
 
@@ -456,7 +456,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetUser(user);
+				processor.GetFirewallConfig().SetUser(user);
 			}
 			catch (ConnectionException e)
 			{
@@ -1614,7 +1614,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord());
+				processor.SetTrustedServerCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e)
 			{
@@ -1626,7 +1626,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(certificate));
+				processor.SetTrustedServerCertificate(new CertificateRecord(certificate));
 			}
 			catch (ConnectionException e)
 			{
@@ -1641,7 +1641,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord((certificate != null) ? ((byte[])certificate.Clone()) : null));
+				processor.SetTrustedServerCertificate(new CertificateRecord((certificate != null) ? ((byte[])certificate.Clone()) : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -1657,7 +1657,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, store, password, subject));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -1669,7 +1669,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, store, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -1681,7 +1681,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -1696,7 +1696,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -1705,12 +1705,12 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The HM() accessors act on the trusted certificate that is loaded now. Loading another
+		/// The GetTrustedServerCertificate() accessors act on the trusted certificate that is loaded now. Loading another
 		/// one replaces what they return.
 		/// </summary>
 		public string GetTrustedCertValidFrom()
 		{
-			string text = processor.HM().GetValidFromText();
+			string text = processor.GetTrustedServerCertificate().GetValidFromText();
 			return text;
 		}
 
@@ -1720,7 +1720,7 @@ namespace QuadeRix
 		/// </summary>
 		public byte[] GetTrustedCertExportData()
 		{
-			byte[] result = processor.HM().GetExportData() as byte[];
+			byte[] result = processor.GetTrustedServerCertificate().GetExportData() as byte[];
 			return result;
 		}
 
@@ -1732,7 +1732,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadFromData((data != null) ? ((byte[])data.Clone()) : null);
+				processor.GetTrustedServerCertificate().LoadFromData((data != null) ? ((byte[])data.Clone()) : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -1744,7 +1744,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadFromData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
+				processor.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
 			}
 			catch (ConnectionException e)
 			{
@@ -1756,7 +1756,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadFromData(EncodingHelper.EncodeDefault(data));
+				processor.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(data));
 			}
 			catch (ConnectionException e)
 			{
@@ -1766,13 +1766,13 @@ namespace QuadeRix
 
 		public string GetTrustedCertValidTo()
 		{
-			var text = processor.HM().GetValidToText();
+			var text = processor.GetTrustedServerCertificate().GetValidToText();
 			return text as string;
 		}
 
 		public string GetTrustedCertEnhancedKeyUsage()
 		{
-			string value = processor.HM().GetEnhancedKeyUsage();
+			string value = processor.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 			return value;
 		}
 
@@ -1780,7 +1780,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetEnhancedKeyUsage(usage);
+				processor.GetTrustedServerCertificate().SetEnhancedKeyUsage(usage);
 			}
 			catch (ConnectionException e)
 			{
@@ -1790,43 +1790,43 @@ namespace QuadeRix
 
 		public string GetTrustedCertSshPublicKey()
 		{
-			string value = processor.HM().GetSshPublicKey();
+			string value = processor.GetTrustedServerCertificate().GetSshPublicKey();
 			return value;
 		}
 
 		public string GetTrustedCertSerialNumber()
 		{
-			string value = processor.HM().GetSerialNumber();
+			string value = processor.GetTrustedServerCertificate().GetSerialNumber();
 			return value;
 		}
 
 		public string GetTrustedCertTextData()
 		{
-			string value = processor.HM().GetTextData();
+			string value = processor.GetTrustedServerCertificate().GetTextData();
 			return value;
 		}
 
 		public bool TrustedCertHasPrivateKey()
 		{
-			bool value = processor.HM().HasPrivateKey();
+			bool value = processor.GetTrustedServerCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetTrustedCertKeyContainer()
 		{
-			string text = processor.HM().GetKeyContainer();
+			string text = processor.GetTrustedServerCertificate().GetKeyContainer();
 			return text;
 		}
 
 		public string GetTrustedCertCharData()
 		{
-			string value = processor.HM().GetCharData();
+			string value = processor.GetTrustedServerCertificate().GetCharData();
 			return value;
 		}
 
 		public string GetTrustedCertKeyAlgorithm()
 		{
-			string value = processor.HM().GetKeyAlgorithmName();
+			string value = processor.GetTrustedServerCertificate().GetKeyAlgorithmName();
 			return value;
 		}
 
@@ -1834,7 +1834,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetKeyAlgorithm(algorithm);
+				processor.GetTrustedServerCertificate().SetKeyAlgorithm(algorithm);
 			}
 			catch (ConnectionException e)
 			{
@@ -1844,25 +1844,25 @@ namespace QuadeRix
 
 		public int GetTrustedCertVersion()
 		{
-			int value = processor.HM().GetVersion();
+			int value = processor.GetTrustedServerCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetTrustedCertFriendlyName()
 		{
-			string value = processor.HM().GetFriendlyName();
+			string value = processor.GetTrustedServerCertificate().GetFriendlyName();
 			return value;
 		}
 
 		public string GetTrustedCertSubjectSummary()
 		{
-			string value = processor.HM().GetSubjectSummary();
+			string value = processor.GetTrustedServerCertificate().GetSubjectSummary();
 			return value;
 		}
 
 		public byte[] GetTrustedCertStoreBytes()
 		{
-			byte[] result = processor.HM().GetStoreBytes() as byte[];
+			byte[] result = processor.GetTrustedServerCertificate().GetStoreBytes() as byte[];
 			return result;
 		}
 
@@ -1873,7 +1873,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreData((store != null) ? ((byte[])store.Clone()) : null);
+				processor.GetTrustedServerCertificate().SetStoreData((store != null) ? ((byte[])store.Clone()) : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -1885,7 +1885,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
+				processor.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
 			}
 			catch (ConnectionException e)
 			{
@@ -1897,7 +1897,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreData(EncodingHelper.EncodeDefault(store));
+				processor.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
 			}
 			catch (ConnectionException e)
 			{
@@ -1907,7 +1907,7 @@ namespace QuadeRix
 
 		public string GetTrustedCertDotNetLabel()
 		{
-			var value = processor.HM().GetDotNetLabelText();
+			var value = processor.GetTrustedServerCertificate().GetDotNetLabelText();
 			return value as string;
 		}
 
@@ -1915,7 +1915,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStorePath(storePath);
+				processor.GetTrustedServerCertificate().SetStorePath(storePath);
 			}
 			catch (ConnectionException e)
 			{
@@ -1925,7 +1925,7 @@ namespace QuadeRix
 
 		public int GetTrustedCertStoreType()
 		{
-			int value = processor.HM().GetStoreType();
+			int value = processor.GetTrustedServerCertificate().GetStoreType();
 			return value;
 		}
 
@@ -1992,7 +1992,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreType(storeType);
+				processor.GetTrustedServerCertificate().SetStoreType(storeType);
 			}
 			catch (ConnectionException e)
 			{
@@ -2079,7 +2079,7 @@ namespace QuadeRix
 
 		public string GetTrustedCertSubjectName()
 		{
-			string value = processor.HM().GetSubjectName();
+			string value = processor.GetTrustedServerCertificate().GetSubjectName();
 			return value;
 		}
 
@@ -2087,7 +2087,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadBySubject(subject);
+				processor.GetTrustedServerCertificate().LoadBySubject(subject);
 			}
 			catch (ConnectionException e)
 			{
@@ -2097,25 +2097,25 @@ namespace QuadeRix
 
 		public string GetTrustedCertSubjectAltName()
 		{
-			string value = processor.HM().GetSubjectAltNameText();
+			string value = processor.GetTrustedServerCertificate().GetSubjectAltNameText();
 			return value;
 		}
 
 		public string GetTrustedCertThumbprint()
 		{
-			string value = processor.HM().GetThumbprintText();
+			string value = processor.GetTrustedServerCertificate().GetThumbprintText();
 			return value;
 		}
 
 		public string GetTrustedCertIssuer()
 		{
-			string text = processor.HM().GetIssuerText();
+			string text = processor.GetTrustedServerCertificate().GetIssuerText();
 			return text;
 		}
 
 		public string GetTrustedCertKeyUsageText()
 		{
-			string text = processor.HM().GetKeyUsageText();
+			string text = processor.GetTrustedServerCertificate().GetKeyUsageText();
 			return text;
 		}
 
@@ -2123,7 +2123,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetKeyUsageText(usage);
+				processor.GetTrustedServerCertificate().SetKeyUsageText(usage);
 			}
 			catch (ConnectionException e)
 			{
@@ -2133,7 +2133,7 @@ namespace QuadeRix
 
 		public int GetTrustedCertKeyUsageFlags()
 		{
-			int value = processor.HM().GetKeyUsageFlags();
+			int value = processor.GetTrustedServerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
@@ -2141,7 +2141,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetKeyUsageFlags(flags);
+				processor.GetTrustedServerCertificate().SetKeyUsageFlags(flags);
 			}
 			catch (ConnectionException e)
 			{
@@ -2151,19 +2151,19 @@ namespace QuadeRix
 
 		public string GetTrustedCertPrivateKeyName()
 		{
-			string value = processor.HM().GetPrivateKeyName();
+			string value = processor.GetTrustedServerCertificate().GetPrivateKeyName();
 			return value;
 		}
 
 		/// <summary>
-		/// Replaces the client certificate with a new CertificateRecord. ug() returns the record
+		/// Replaces the client certificate with a new CertificateRecord. GetSslClientCertificate() returns the record
 		/// that the client certificate accessors below use.
 		/// </summary>
 		public void ResetClientCert()
 		{
 			try
 			{
-				processor.uC(new CertificateRecord());
+				processor.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e)
 			{
@@ -2175,7 +2175,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(certificate));
+				processor.SetSslClientCertificate(new CertificateRecord(certificate));
 			}
 			catch (ConnectionException e)
 			{
@@ -2190,7 +2190,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord((certificate != null) ? ((byte[])certificate.Clone()) : null));
+				processor.SetSslClientCertificate(new CertificateRecord((certificate != null) ? ((byte[])certificate.Clone()) : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2202,7 +2202,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, store, password, subject));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2214,7 +2214,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, store, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, store, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2226,7 +2226,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2238,7 +2238,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, (store != null) ? ((byte[])store.Clone()) : null, password, (encoded != null) ? ((byte[])encoded.Clone()) : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2248,7 +2248,7 @@ namespace QuadeRix
 
 		public string GetClientCertValidFrom()
 		{
-			var value = processor.ug().GetValidFromText();
+			var value = processor.GetSslClientCertificate().GetValidFromText();
 			return value as string;
 		}
 
@@ -2258,7 +2258,7 @@ namespace QuadeRix
 		/// </summary>
 		public byte[] GetClientCertExportData()
 		{
-			var item = processor.ug().GetExportData();
+			var item = processor.GetSslClientCertificate().GetExportData();
 			return (byte[])item;
 		}
 
@@ -2266,7 +2266,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadFromData((data != null) ? ((byte[])data.Clone()) : null);
+				processor.GetSslClientCertificate().LoadFromData((data != null) ? ((byte[])data.Clone()) : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2278,7 +2278,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadFromData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
+				processor.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
 			}
 			catch (ConnectionException e)
 			{
@@ -2290,7 +2290,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadFromData(EncodingHelper.EncodeDefault(data));
+				processor.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(data));
 			}
 			catch (ConnectionException e)
 			{
@@ -2300,13 +2300,13 @@ namespace QuadeRix
 
 		public string GetClientCertValidTo()
 		{
-			string text = processor.ug().GetValidToText();
+			string text = processor.GetSslClientCertificate().GetValidToText();
 			return text;
 		}
 
 		public string GetClientCertEnhancedKeyUsage()
 		{
-			var value = processor.ug().GetEnhancedKeyUsage();
+			var value = processor.GetSslClientCertificate().GetEnhancedKeyUsage();
 			return value as string;
 		}
 
@@ -2314,7 +2314,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetEnhancedKeyUsage(usage);
+				processor.GetSslClientCertificate().SetEnhancedKeyUsage(usage);
 			}
 			catch (ConnectionException e)
 			{
@@ -2324,43 +2324,43 @@ namespace QuadeRix
 
 		public string GetClientCertSshPublicKey()
 		{
-			string text = processor.ug().GetSshPublicKey();
+			string text = processor.GetSslClientCertificate().GetSshPublicKey();
 			return text;
 		}
 
 		public string GetClientCertSerialNumber()
 		{
-			string text = processor.ug().GetSerialNumber();
+			string text = processor.GetSslClientCertificate().GetSerialNumber();
 			return text;
 		}
 
 		public string GetClientCertTextData()
 		{
-			var value = processor.ug().GetTextData();
+			var value = processor.GetSslClientCertificate().GetTextData();
 			return value as string;
 		}
 
 		public bool ClientCertHasPrivateKey()
 		{
-			bool value = processor.ug().HasPrivateKey();
+			bool value = processor.GetSslClientCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetClientCertKeyContainer()
 		{
-			string value = processor.ug().GetKeyContainer();
+			string value = processor.GetSslClientCertificate().GetKeyContainer();
 			return value;
 		}
 
 		public string GetClientCertCharData()
 		{
-			var text = processor.ug().GetCharData();
+			var text = processor.GetSslClientCertificate().GetCharData();
 			return text as string;
 		}
 
 		public string GetClientCertKeyAlgorithm()
 		{
-			var text = processor.ug().GetKeyAlgorithmName();
+			var text = processor.GetSslClientCertificate().GetKeyAlgorithmName();
 			return text as string;
 		}
 
@@ -2368,7 +2368,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetKeyAlgorithm(algorithm);
+				processor.GetSslClientCertificate().SetKeyAlgorithm(algorithm);
 			}
 			catch (ConnectionException e)
 			{
@@ -2378,25 +2378,25 @@ namespace QuadeRix
 
 		public int GetClientCertVersion()
 		{
-			int value = processor.ug().GetVersion();
+			int value = processor.GetSslClientCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetClientCertFriendlyName()
 		{
-			string value = processor.ug().GetFriendlyName();
+			string value = processor.GetSslClientCertificate().GetFriendlyName();
 			return value;
 		}
 
 		public string GetClientCertSubjectSummary()
 		{
-			string value = processor.ug().GetSubjectSummary();
+			string value = processor.GetSslClientCertificate().GetSubjectSummary();
 			return value;
 		}
 
 		public byte[] GetClientCertStoreBytes()
 		{
-			byte[] result = (byte[])processor.ug().GetStoreBytes();
+			byte[] result = (byte[])processor.GetSslClientCertificate().GetStoreBytes();
 			return result;
 		}
 
@@ -2404,7 +2404,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreData((store != null) ? ((byte[])store.Clone()) : null);
+				processor.GetSslClientCertificate().SetStoreData((store != null) ? ((byte[])store.Clone()) : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2416,7 +2416,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
+				processor.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
 			}
 			catch (ConnectionException e)
 			{
@@ -2428,7 +2428,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreData(EncodingHelper.EncodeDefault(store));
+				processor.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
 			}
 			catch (ConnectionException e)
 			{
@@ -2438,7 +2438,7 @@ namespace QuadeRix
 
 		public string GetClientCertDotNetLabel()
 		{
-			string value = processor.ug().GetDotNetLabelText();
+			string value = processor.GetSslClientCertificate().GetDotNetLabelText();
 			return value;
 		}
 
@@ -2446,7 +2446,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStorePath(storePath);
+				processor.GetSslClientCertificate().SetStorePath(storePath);
 			}
 			catch (ConnectionException e)
 			{
@@ -2456,7 +2456,7 @@ namespace QuadeRix
 
 		public int GetClientCertStoreType()
 		{
-			int value = processor.ug().GetStoreType();
+			int value = processor.GetSslClientCertificate().GetStoreType();
 			return value;
 		}
 
@@ -2522,7 +2522,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreType(storeType);
+				processor.GetSslClientCertificate().SetStoreType(storeType);
 			}
 			catch (ConnectionException e)
 			{
@@ -2608,7 +2608,7 @@ namespace QuadeRix
 
 		public string GetClientCertSubjectName()
 		{
-			string text = processor.ug().GetSubjectName();
+			string text = processor.GetSslClientCertificate().GetSubjectName();
 			return text;
 		}
 
@@ -2616,7 +2616,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadBySubject(subject);
+				processor.GetSslClientCertificate().LoadBySubject(subject);
 			}
 			catch (ConnectionException e)
 			{
@@ -2626,25 +2626,25 @@ namespace QuadeRix
 
 		public string GetClientCertSubjectAltName()
 		{
-			string value = processor.ug().GetSubjectAltNameText();
+			string value = processor.GetSslClientCertificate().GetSubjectAltNameText();
 			return value;
 		}
 
 		public string GetClientCertThumbprint()
 		{
-			object value = processor.ug().GetThumbprintText();
+			object value = processor.GetSslClientCertificate().GetThumbprintText();
 			return value as string;
 		}
 
 		public string GetClientCertIssuer()
 		{
-			var value = processor.ug().GetIssuerText();
+			var value = processor.GetSslClientCertificate().GetIssuerText();
 			return value as string;
 		}
 
 		public string GetClientCertKeyUsageText()
 		{
-			var value = processor.ug().GetKeyUsageText();
+			var value = processor.GetSslClientCertificate().GetKeyUsageText();
 			return value as string;
 		}
 
@@ -2652,7 +2652,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetKeyUsageText(usage);
+				processor.GetSslClientCertificate().SetKeyUsageText(usage);
 			}
 			catch (ConnectionException e)
 			{
@@ -2662,7 +2662,7 @@ namespace QuadeRix
 
 		public int GetClientCertKeyUsageFlags()
 		{
-			int value = processor.ug().GetKeyUsageFlags();
+			int value = processor.GetSslClientCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
@@ -2670,7 +2670,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetKeyUsageFlags(flags);
+				processor.GetSslClientCertificate().SetKeyUsageFlags(flags);
 			}
 			catch (ConnectionException e)
 			{
@@ -2680,23 +2680,23 @@ namespace QuadeRix
 
 		public string GetClientCertPrivateKeyName()
 		{
-			var value = processor.ug().GetPrivateKeyName();
+			var value = processor.GetSslClientCertificate().GetPrivateKeyName();
 			return value as string;
 		}
 
 		/// <summary>
-		/// Hw() gives the server certificate record. This class has no reset or load-by-store-type
+		/// GetPeerCertificate() gives the server certificate record. This class has no reset or load-by-store-type
 		/// overloads for it, only data, store and subject loaders.
 		/// </summary>
 		public string GetServerCertValidFrom()
 		{
-			string value = processor.Hw().GetValidFromText();
+			string value = processor.GetPeerCertificate().GetValidFromText();
 			return value;
 		}
 
 		public byte[] GetServerCertExportData()
 		{
-			var item = processor.Hw().GetExportData();
+			var item = processor.GetPeerCertificate().GetExportData();
 			return item as byte[];
 		}
 
@@ -2704,7 +2704,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadFromData((data != null) ? ((byte[])data.Clone()) : null);
+				processor.GetPeerCertificate().LoadFromData((data != null) ? ((byte[])data.Clone()) : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2716,7 +2716,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadFromData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
+				processor.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
 			}
 			catch (ConnectionException e)
 			{
@@ -2728,7 +2728,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadFromData(EncodingHelper.EncodeDefault(data));
+				processor.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(data));
 			}
 			catch (ConnectionException e)
 			{
@@ -2738,13 +2738,13 @@ namespace QuadeRix
 
 		public string GetServerCertValidTo()
 		{
-			string text = processor.Hw().GetValidToText();
+			string text = processor.GetPeerCertificate().GetValidToText();
 			return text;
 		}
 
 		public string GetServerCertEnhancedKeyUsage()
 		{
-			string text = processor.Hw().GetEnhancedKeyUsage();
+			string text = processor.GetPeerCertificate().GetEnhancedKeyUsage();
 			return text;
 		}
 
@@ -2752,7 +2752,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetEnhancedKeyUsage(usage);
+				processor.GetPeerCertificate().SetEnhancedKeyUsage(usage);
 			}
 			catch (ConnectionException e)
 			{
@@ -2762,43 +2762,43 @@ namespace QuadeRix
 
 		public string GetServerCertSshPublicKey()
 		{
-			string text = processor.Hw().GetSshPublicKey();
+			string text = processor.GetPeerCertificate().GetSshPublicKey();
 			return text;
 		}
 
 		public string GetServerCertSerialNumber()
 		{
-			string value = processor.Hw().GetSerialNumber();
+			string value = processor.GetPeerCertificate().GetSerialNumber();
 			return value;
 		}
 
 		public string GetServerCertTextData()
 		{
-			var text = processor.Hw().GetTextData();
+			var text = processor.GetPeerCertificate().GetTextData();
 			return text as string;
 		}
 
 		public bool ServerCertHasPrivateKey()
 		{
-			bool value = processor.Hw().HasPrivateKey();
+			bool value = processor.GetPeerCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetServerCertKeyContainer()
 		{
-			string value = processor.Hw().GetKeyContainer();
+			string value = processor.GetPeerCertificate().GetKeyContainer();
 			return value;
 		}
 
 		public string GetServerCertCharData()
 		{
-			var text = processor.Hw().GetCharData();
+			var text = processor.GetPeerCertificate().GetCharData();
 			return text as string;
 		}
 
 		public string GetServerCertKeyAlgorithm()
 		{
-			var text = processor.Hw().GetKeyAlgorithmName();
+			var text = processor.GetPeerCertificate().GetKeyAlgorithmName();
 			return text as string;
 		}
 
@@ -2806,7 +2806,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetKeyAlgorithm(algorithm);
+				processor.GetPeerCertificate().SetKeyAlgorithm(algorithm);
 			}
 			catch (ConnectionException e)
 			{
@@ -2816,19 +2816,19 @@ namespace QuadeRix
 
 		public int GetServerCertVersion()
 		{
-			int value = processor.Hw().GetVersion();
+			int value = processor.GetPeerCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetServerCertFriendlyName()
 		{
-			string text = processor.Hw().GetFriendlyName();
+			string text = processor.GetPeerCertificate().GetFriendlyName();
 			return text;
 		}
 
 		public string GetServerCertSubjectSummary()
 		{
-			string value = processor.Hw().GetSubjectSummary();
+			string value = processor.GetPeerCertificate().GetSubjectSummary();
 			return value;
 		}
 
@@ -2837,7 +2837,7 @@ namespace QuadeRix
 		/// </summary>
 		public byte[] GetServerCertStoreBytes()
 		{
-			byte[] result = (byte[])processor.Hw().GetStoreBytes();
+			byte[] result = (byte[])processor.GetPeerCertificate().GetStoreBytes();
 			return result;
 		}
 
@@ -2845,7 +2845,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreData((store != null) ? ((byte[])store.Clone()) : null);
+				processor.GetPeerCertificate().SetStoreData((store != null) ? ((byte[])store.Clone()) : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2857,7 +2857,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
+				processor.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
 			}
 			catch (ConnectionException e)
 			{
@@ -2869,7 +2869,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreData(EncodingHelper.EncodeDefault(store));
+				processor.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
 			}
 			catch (ConnectionException e)
 			{
@@ -2879,7 +2879,7 @@ namespace QuadeRix
 
 		public string GetServerCertDotNetLabel()
 		{
-			string text = processor.Hw().GetDotNetLabelText();
+			string text = processor.GetPeerCertificate().GetDotNetLabelText();
 			return text;
 		}
 
@@ -2887,7 +2887,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStorePath(storePath);
+				processor.GetPeerCertificate().SetStorePath(storePath);
 			}
 			catch (ConnectionException e)
 			{
@@ -2897,7 +2897,7 @@ namespace QuadeRix
 
 		public int GetServerCertStoreType()
 		{
-			int value = processor.Hw().GetStoreType();
+			int value = processor.GetPeerCertificate().GetStoreType();
 			return value;
 		}
 
@@ -2963,7 +2963,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreType(storeType);
+				processor.GetPeerCertificate().SetStoreType(storeType);
 			}
 			catch (ConnectionException e)
 			{
@@ -3049,7 +3049,7 @@ namespace QuadeRix
 
 		public string GetServerCertSubjectName()
 		{
-			string value = processor.Hw().GetSubjectName();
+			string value = processor.GetPeerCertificate().GetSubjectName();
 			return value;
 		}
 
@@ -3057,7 +3057,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadBySubject(subject);
+				processor.GetPeerCertificate().LoadBySubject(subject);
 			}
 			catch (ConnectionException e)
 			{
@@ -3067,25 +3067,25 @@ namespace QuadeRix
 
 		public string GetServerCertSubjectAltName()
 		{
-			string value = processor.Hw().GetSubjectAltNameText();
+			string value = processor.GetPeerCertificate().GetSubjectAltNameText();
 			return value;
 		}
 
 		public string GetServerCertThumbprint()
 		{
-			string value = processor.Hw().GetThumbprintText();
+			string value = processor.GetPeerCertificate().GetThumbprintText();
 			return value;
 		}
 
 		public string GetServerCertIssuer()
 		{
-			string value = processor.Hw().GetIssuerText();
+			string value = processor.GetPeerCertificate().GetIssuerText();
 			return value;
 		}
 
 		public string GetServerCertKeyUsageText()
 		{
-			var value = processor.Hw().GetKeyUsageText();
+			var value = processor.GetPeerCertificate().GetKeyUsageText();
 			return value as string;
 		}
 
@@ -3093,7 +3093,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetKeyUsageText(usage);
+				processor.GetPeerCertificate().SetKeyUsageText(usage);
 			}
 			catch (ConnectionException e)
 			{
@@ -3103,7 +3103,7 @@ namespace QuadeRix
 
 		public int GetServerCertKeyUsageFlags()
 		{
-			int value = processor.Hw().GetKeyUsageFlags();
+			int value = processor.GetPeerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
@@ -3111,7 +3111,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetKeyUsageFlags(flags);
+				processor.GetPeerCertificate().SetKeyUsageFlags(flags);
 			}
 			catch (ConnectionException e)
 			{
@@ -3121,7 +3121,7 @@ namespace QuadeRix
 
 		public string GetServerCertPrivateKeyName()
 		{
-			var value = processor.Hw().GetPrivateKeyName();
+			var value = processor.GetPeerCertificate().GetPrivateKeyName();
 			return value as string;
 		}
 
@@ -3130,7 +3130,7 @@ namespace QuadeRix
 		/// </summary>
 		public int GetSslStartMode()
 		{
-			int value = processor.HN();
+			int value = processor.GetStartMode();
 			return value;
 		}
 

@@ -354,13 +354,13 @@ namespace QuadeRix {
         }
 
         public bool GetRequireAuth() {
-            bool result = this.session.Session.TH();
+            bool result = this.session.Session.IsSessionConnected();
             return result;
         }
 
         public void SetRequireAuth(bool value) {
             try {
-                this.session.Session.Uj(value);
+                this.session.Session.ToggleConnection(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -394,7 +394,7 @@ namespace QuadeRix {
             try {
                 // This replaces the whole firewall settings object with a fresh default one, so
                 // host, port, user and type set earlier are lost.
-                this.session.Session.Us(new FirewallSettings());
+                this.session.Session.ChangeFirewall(new FirewallSettings());
             }
             catch (ConnectionException ex) {
                 {
@@ -405,15 +405,15 @@ namespace QuadeRix {
         }
 
         public bool IsProxyEnabled() {
-            // Every proxy accessor goes through the object returned by HK(), so the proxy settings
+            // Every proxy accessor goes through the object returned by GetFirewallConfig(), so the proxy settings
             // live on that object and not on this component.
-            bool result = this.session.Session.HK().GetFrameworkLabel();
+            bool result = this.session.Session.GetFirewallConfig().GetFrameworkLabel();
             return result;
         }
 
         public void SetProxyEnabled(bool value) {
             try {
-                this.session.Session.HK().SetAutoDetect(value);
+                this.session.Session.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -427,7 +427,7 @@ namespace QuadeRix {
         /// Returns the firewall type code.
         /// </summary>
         public int GetProxyCode() {
-            int result = this.session.Session.HK().GetFirewallType();
+            int result = this.session.Session.GetFirewallConfig().GetFirewallType();
             return result;
         }
 
@@ -467,7 +467,7 @@ namespace QuadeRix {
         /// </summary>
         public void SetProxyCode(int value) {
             try {
-                this.session.Session.HK().SetFirewallType(value);
+                this.session.Session.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -520,13 +520,13 @@ namespace QuadeRix {
         /// The host name or IP address of the firewall.
         /// </summary>
         public string GetProxyHost() {
-            IEquatable<string> result = this.session.Session.HK().GetHost();
+            IEquatable<string> result = this.session.Session.GetFirewallConfig().GetHost();
             return ((string)(result));
         }
 
         public void SetProxyHost(string value) {
             try {
-                this.session.Session.HK().SetHost(value);
+                this.session.Session.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -540,13 +540,13 @@ namespace QuadeRix {
         /// The password used to log into the firewall.
         /// </summary>
         public string GetProxyExtra() {
-            IEnumerable result = this.session.Session.HK().GetPassword();
+            IEnumerable result = this.session.Session.GetFirewallConfig().GetPassword();
             return ((string)(result));
         }
 
         public void SetProxyExtra(string value) {
             try {
-                this.session.Session.HK().SetPassword(value);
+                this.session.Session.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -560,13 +560,13 @@ namespace QuadeRix {
         /// The TCP port for the firewall.
         /// </summary>
         public int GetProxyPort() {
-            int result = this.session.Session.HK().GetPort();
+            int result = this.session.Session.GetFirewallConfig().GetPort();
             return result;
         }
 
         public void SetProxyPort(int value) {
             try {
-                this.session.Session.HK().SetPort(value);
+                this.session.Session.GetFirewallConfig().SetPort(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -580,13 +580,13 @@ namespace QuadeRix {
         /// The user ID for the firewall.
         /// </summary>
         public string GetProxyUser() {
-            IEquatable<string> result = this.session.Session.HK().GetUser();
+            IEquatable<string> result = this.session.Session.GetFirewallConfig().GetUser();
             return ((string)(result));
         }
 
         public void SetProxyUser(string value) {
             try {
-                this.session.Session.HK().SetUser(value);
+                this.session.Session.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1344,9 +1344,9 @@ namespace QuadeRix {
 
         public void SetEmptyFile() {
             try {
-                // Each SetFile overload replaces the certificate passed to Uf with a newly built
+                // Each SetFile overload replaces the certificate passed to SetTrustedServerCertificate with a newly built
                 // CertificateRecord.
-                this.session.Session.Uf(new CertificateRecord());
+                this.session.Session.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex) {
                 {
@@ -1358,7 +1358,7 @@ namespace QuadeRix {
 
         public void SetFileName(string value) {
             try {
-                this.session.Session.Uf(new CertificateRecord(value));
+                this.session.Session.SetTrustedServerCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1372,7 +1372,7 @@ namespace QuadeRix {
             try {
                 // A null array is passed on as null. Any other array goes through CloneObject, so
                 // the record is not built from the caller's array reference.
-                this.session.Session.Uf(new CertificateRecord(((byte[])(value != null
+                this.session.Session.SetTrustedServerCertificate(new CertificateRecord(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 965, 'ψ')))
                                     : null))));
             }
@@ -1386,7 +1386,7 @@ namespace QuadeRix {
 
         public void SetFileFull(int storeType, string store, string password, string subject) {
             try {
-                this.session.Session.Uf(new CertificateRecord(storeType, store, password, subject));
+                this.session.Session.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex) {
                 {
@@ -1400,7 +1400,7 @@ namespace QuadeRix {
             try {
                 // Only the byte arrays go through CloneObject. The strings and the store type are
                 // passed as given.
-                this.session.Session.Uf(new CertificateRecord(storeType, store, password, ((byte[])(data != null
+                this.session.Session.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 24, '\u0015')))
                                     : null))));
             }
@@ -1414,7 +1414,7 @@ namespace QuadeRix {
 
         public void SetFileMixedA(int storeType, byte[] store, string password, string subject) {
             try {
-                this.session.Session.Uf(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.SetTrustedServerCertificate(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 633, 'ɴ')))
                                     : null)), password, subject));
             }
@@ -1428,7 +1428,7 @@ namespace QuadeRix {
 
         public void SetFileMixedB(int storeType, byte[] store, string password, byte[] data) {
             try {
-                this.session.Session.Uf(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.SetTrustedServerCertificate(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 446, 'Ƴ')))
                                     : null)), password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 545, 'Ȭ')))
@@ -1443,21 +1443,21 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentName() {
-            // All Attachment accessors act on the certificate object returned by HM(). Setting a
+            // All Attachment accessors act on the certificate object returned by GetTrustedServerCertificate(). Setting a
             // field there changes that object directly.
-            IConvertible result = this.session.Session.HM().GetValidFromText();
+            IConvertible result = this.session.Session.GetTrustedServerCertificate().GetValidFromText();
             return ((string)(result));
         }
 
         public byte[] GetAttachmentBytes() {
-            Array result = this.session.Session.HM().GetExportData();
+            Array result = this.session.Session.GetTrustedServerCertificate().GetExportData();
             return ((byte[])(result));
         }
 
         public void SetAttachmentBytes(byte[] buf) {
             try {
                 // Data loaded this way goes through CloneObject. A null buffer is passed as null.
-                this.session.Session.HM().LoadFromData(((byte[])(buf != null
+                this.session.Session.GetTrustedServerCertificate().LoadFromData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 150, '\u009B')))
                                     : null)));
             }
@@ -1471,7 +1471,7 @@ namespace QuadeRix {
 
         public void SetAttachmentSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.Session.HM().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -1483,7 +1483,7 @@ namespace QuadeRix {
 
         public void SetAttachmentText(string value) {
             try {
-                this.session.Session.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1494,18 +1494,18 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentKey() {
-            IComparable result = this.session.Session.HM().GetValidToText();
+            IComparable result = this.session.Session.GetTrustedServerCertificate().GetValidToText();
             return ((string)(result));
         }
 
         public string GetAttachmentMime() {
-            IComparable result = this.session.Session.HM().GetEnhancedKeyUsage();
+            IComparable result = this.session.Session.GetTrustedServerCertificate().GetEnhancedKeyUsage();
             return ((string)(result));
         }
 
         public void SetAttachmentPath(string value) {
             try {
-                this.session.Session.HM().SetEnhancedKeyUsage(value);
+                this.session.Session.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1516,43 +1516,43 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentSource() {
-            object result = this.session.Session.HM().GetSshPublicKey();
+            object result = this.session.Session.GetTrustedServerCertificate().GetSshPublicKey();
             return ((string)(result));
         }
 
         public string GetAttachmentOwner() {
-            IEquatable<string> result = this.session.Session.HM().GetSerialNumber();
+            IEquatable<string> result = this.session.Session.GetTrustedServerCertificate().GetSerialNumber();
             return ((string)(result));
         }
 
         public string GetAttachmentLabel() {
-            IComparable result = this.session.Session.HM().GetTextData();
+            IComparable result = this.session.Session.GetTrustedServerCertificate().GetTextData();
             return ((string)(result));
         }
 
         public bool IsAttachmentInline() {
-            bool result = this.session.Session.HM().HasPrivateKey();
+            bool result = this.session.Session.GetTrustedServerCertificate().HasPrivateKey();
             return result;
         }
 
         public string GetAttachmentDescription() {
-            IEnumerable<char> result = this.session.Session.HM().GetKeyContainer();
+            IEnumerable<char> result = this.session.Session.GetTrustedServerCertificate().GetKeyContainer();
             return ((string)(result));
         }
 
         public string GetAttachmentTitle() {
-            IComparable result = this.session.Session.HM().GetCharData();
+            IComparable result = this.session.Session.GetTrustedServerCertificate().GetCharData();
             return ((string)(result));
         }
 
         public string GetAttachmentRef() {
-            object result = this.session.Session.HM().GetKeyAlgorithmName();
+            object result = this.session.Session.GetTrustedServerCertificate().GetKeyAlgorithmName();
             return ((string)(result));
         }
 
         public void SetAttachmentRef(string value) {
             try {
-                this.session.Session.HM().SetKeyAlgorithm(value);
+                this.session.Session.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1563,28 +1563,28 @@ namespace QuadeRix {
         }
 
         public int GetAttachmentCount() {
-            int result = this.session.Session.HM().GetVersion();
+            int result = this.session.Session.GetTrustedServerCertificate().GetVersion();
             return result;
         }
 
         public string GetAttachmentTag() {
-            object result = this.session.Session.HM().GetFriendlyName();
+            object result = this.session.Session.GetTrustedServerCertificate().GetFriendlyName();
             return ((string)(result));
         }
 
         public string GetAttachmentCode() {
-            IComparable result = this.session.Session.HM().GetSubjectSummary();
+            IComparable result = this.session.Session.GetTrustedServerCertificate().GetSubjectSummary();
             return ((string)(result));
         }
 
         public byte[] GetAttachmentRaw() {
-            object result = this.session.Session.HM().GetStoreBytes();
+            object result = this.session.Session.GetTrustedServerCertificate().GetStoreBytes();
             return ((byte[])(result));
         }
 
         public void SetAttachmentRaw(byte[] buf) {
             try {
-                this.session.Session.HM().SetStoreData(((byte[])(buf != null
+                this.session.Session.GetTrustedServerCertificate().SetStoreData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 407, 'ƚ')))
                                     : null)));
             }
@@ -1598,7 +1598,7 @@ namespace QuadeRix {
 
         public void SetAttachmentRawSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.Session.HM().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -1610,7 +1610,7 @@ namespace QuadeRix {
 
         public void SetAttachmentRawText(string value) {
             try {
-                this.session.Session.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1621,13 +1621,13 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentLink() {
-            IConvertible result = this.session.Session.HM().GetDotNetLabelText();
+            IConvertible result = this.session.Session.GetTrustedServerCertificate().GetDotNetLabelText();
             return ((string)(result));
         }
 
         public void SetAttachmentLink(string value) {
             try {
-                this.session.Session.HM().SetStorePath(value);
+                this.session.Session.GetTrustedServerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1641,7 +1641,7 @@ namespace QuadeRix {
         /// The certificate store type code.
         /// </summary>
         public int GetAttachmentKind() {
-            int result = this.session.Session.HM().GetStoreType();
+            int result = this.session.Session.GetTrustedServerCertificate().GetStoreType();
             return result;
         }
 
@@ -1706,7 +1706,7 @@ namespace QuadeRix {
 
         public void SetAttachmentKind(int value) {
             try {
-                this.session.Session.HM().SetStoreType(value);
+                this.session.Session.GetTrustedServerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1822,7 +1822,7 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentNote() {
-            IEnumerable result = this.session.Session.HM().GetSubjectName();
+            IEnumerable result = this.session.Session.GetTrustedServerCertificate().GetSubjectName();
             return ((string)(result));
         }
 
@@ -1830,7 +1830,7 @@ namespace QuadeRix {
             try {
                 // The certificate is loaded by subject rather than by storing the value as a
                 // field.
-                this.session.Session.HM().LoadBySubject(value);
+                this.session.Session.GetTrustedServerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1841,28 +1841,28 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentTag2() {
-            IEquatable<string> result = this.session.Session.HM().GetSubjectAltNameText();
+            IEquatable<string> result = this.session.Session.GetTrustedServerCertificate().GetSubjectAltNameText();
             return ((string)(result));
         }
 
         public string GetAttachmentSpan() {
-            object result = this.session.Session.HM().GetThumbprintText();
+            object result = this.session.Session.GetTrustedServerCertificate().GetThumbprintText();
             return ((string)(result));
         }
 
         public string GetAttachmentUnit() {
-            IEquatable<string> result = this.session.Session.HM().GetIssuerText();
+            IEquatable<string> result = this.session.Session.GetTrustedServerCertificate().GetIssuerText();
             return ((string)(result));
         }
 
         public string GetAttachmentOffset() {
-            object result = this.session.Session.HM().GetKeyUsageText();
+            object result = this.session.Session.GetTrustedServerCertificate().GetKeyUsageText();
             return ((string)(result));
         }
 
         public void SetAttachmentOffset(string value) {
             try {
-                this.session.Session.HM().SetKeyUsageText(value);
+                this.session.Session.GetTrustedServerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1873,13 +1873,13 @@ namespace QuadeRix {
         }
 
         public int GetAttachmentSize() {
-            int result = this.session.Session.HM().GetKeyUsageFlags();
+            int result = this.session.Session.GetTrustedServerCertificate().GetKeyUsageFlags();
             return result;
         }
 
         public void SetAttachmentSize(int value) {
             try {
-                this.session.Session.HM().SetKeyUsageFlags(value);
+                this.session.Session.GetTrustedServerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -1890,14 +1890,14 @@ namespace QuadeRix {
         }
 
         public string GetAttachmentFormat() {
-            IEnumerable result = this.session.Session.HM().GetPrivateKeyName();
+            IEnumerable result = this.session.Session.GetTrustedServerCertificate().GetPrivateKeyName();
             return ((string)(result));
         }
 
         public void AddEmptyAttachment() {
             try {
-                // The uC overloads add a certificate record, while Uf above replaces one.
-                this.session.Session.uC(new CertificateRecord());
+                // The uC overloads add a certificate record, while SetTrustedServerCertificate above replaces one.
+                this.session.Session.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex) {
                 {
@@ -1909,7 +1909,7 @@ namespace QuadeRix {
 
         public void AddNamedAttachment(string value) {
             try {
-                this.session.Session.uC(new CertificateRecord(value));
+                this.session.Session.SetSslClientCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -1921,7 +1921,7 @@ namespace QuadeRix {
 
         public void AddBytesAttachment(byte[] value) {
             try {
-                this.session.Session.uC(new CertificateRecord(((byte[])(value != null
+                this.session.Session.SetSslClientCertificate(new CertificateRecord(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 346, 'ŗ')))
                                     : null))));
             }
@@ -1935,7 +1935,7 @@ namespace QuadeRix {
 
         public void AddFullAttachment(int storeType, string store, string password, string subject) {
             try {
-                this.session.Session.uC(new CertificateRecord(storeType, store, password, subject));
+                this.session.Session.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex) {
                 {
@@ -1947,7 +1947,7 @@ namespace QuadeRix {
 
         public void AddFullAttachmentBytes(int storeType, string store, string password, byte[] data) {
             try {
-                this.session.Session.uC(new CertificateRecord(storeType, store, password, ((byte[])(data != null
+                this.session.Session.SetSslClientCertificate(new CertificateRecord(storeType, store, password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 268, 'ā')))
                                     : null))));
             }
@@ -1961,7 +1961,7 @@ namespace QuadeRix {
 
         public void AddMixedAttachment(int storeType, byte[] store, string password, string subject) {
             try {
-                this.session.Session.uC(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.SetSslClientCertificate(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 632, 'ɵ')))
                                     : null)), password, subject));
             }
@@ -1975,7 +1975,7 @@ namespace QuadeRix {
 
         public void AddMixedAttachmentBytes(int storeType, byte[] store, string password, byte[] data) {
             try {
-                this.session.Session.uC(new CertificateRecord(storeType, ((byte[])(store != null
+                this.session.Session.SetSslClientCertificate(new CertificateRecord(storeType, ((byte[])(store != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(store, 408, 'ƕ')))
                                     : null)), password, ((byte[])(data != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(data, 933, 'Ψ')))
@@ -1990,20 +1990,20 @@ namespace QuadeRix {
         }
 
         public string GetSpanName() {
-            // Span accessors act on the object returned by ug(), following the same pattern as the
+            // Span accessors act on the object returned by GetSslClientCertificate(), following the same pattern as the
             // Attachment ones.
-            IEnumerable<char> result = this.session.Session.ug().GetValidFromText();
+            IEnumerable<char> result = this.session.Session.GetSslClientCertificate().GetValidFromText();
             return ((string)(result));
         }
 
         public byte[] GetSpanBytes() {
-            Array result = this.session.Session.ug().GetExportData();
+            Array result = this.session.Session.GetSslClientCertificate().GetExportData();
             return ((byte[])(result));
         }
 
         public void SetSpanBytes(byte[] value) {
             try {
-                this.session.Session.ug().LoadFromData(((byte[])(value != null
+                this.session.Session.GetSslClientCertificate().LoadFromData(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 303, 'Ģ')))
                                     : null)));
             }
@@ -2017,7 +2017,7 @@ namespace QuadeRix {
 
         public void SetSpanSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.Session.ug().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2029,7 +2029,7 @@ namespace QuadeRix {
 
         public void SetSpanText(string value) {
             try {
-                this.session.Session.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2040,18 +2040,18 @@ namespace QuadeRix {
         }
 
         public string GetSpanKey() {
-            object result = this.session.Session.ug().GetValidToText();
+            object result = this.session.Session.GetSslClientCertificate().GetValidToText();
             return ((string)(result));
         }
 
         public string GetSpanMime() {
-            IEquatable<string> result = this.session.Session.ug().GetEnhancedKeyUsage();
+            IEquatable<string> result = this.session.Session.GetSslClientCertificate().GetEnhancedKeyUsage();
             return ((string)(result));
         }
 
         public void SetSpanPath(string value) {
             try {
-                this.session.Session.ug().SetEnhancedKeyUsage(value);
+                this.session.Session.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2062,43 +2062,43 @@ namespace QuadeRix {
         }
 
         public string GetSpanSource() {
-            IEquatable<string> result = this.session.Session.ug().GetSshPublicKey();
+            IEquatable<string> result = this.session.Session.GetSslClientCertificate().GetSshPublicKey();
             return ((string)(result));
         }
 
         public string GetSpanOwner() {
-            IEnumerable result = this.session.Session.ug().GetSerialNumber();
+            IEnumerable result = this.session.Session.GetSslClientCertificate().GetSerialNumber();
             return ((string)(result));
         }
 
         public string GetSpanLabel() {
-            object result = this.session.Session.ug().GetTextData();
+            object result = this.session.Session.GetSslClientCertificate().GetTextData();
             return ((string)(result));
         }
 
         public bool IsSpanInline() {
-            bool result = this.session.Session.ug().HasPrivateKey();
+            bool result = this.session.Session.GetSslClientCertificate().HasPrivateKey();
             return result;
         }
 
         public string GetSpanDescription() {
-            IEquatable<string> result = this.session.Session.ug().GetKeyContainer();
+            IEquatable<string> result = this.session.Session.GetSslClientCertificate().GetKeyContainer();
             return ((string)(result));
         }
 
         public string GetSpanTitle() {
-            IEnumerable<char> result = this.session.Session.ug().GetCharData();
+            IEnumerable<char> result = this.session.Session.GetSslClientCertificate().GetCharData();
             return ((string)(result));
         }
 
         public string GetSpanRef() {
-            IComparable<string> result = this.session.Session.ug().GetKeyAlgorithmName();
+            IComparable<string> result = this.session.Session.GetSslClientCertificate().GetKeyAlgorithmName();
             return ((string)(result));
         }
 
         public void SetSpanRef(string value) {
             try {
-                this.session.Session.ug().SetKeyAlgorithm(value);
+                this.session.Session.GetSslClientCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2109,28 +2109,28 @@ namespace QuadeRix {
         }
 
         public int GetSpanCount() {
-            int result = this.session.Session.ug().GetVersion();
+            int result = this.session.Session.GetSslClientCertificate().GetVersion();
             return result;
         }
 
         public string GetSpanTag() {
-            ICloneable result = this.session.Session.ug().GetFriendlyName();
+            ICloneable result = this.session.Session.GetSslClientCertificate().GetFriendlyName();
             return ((string)(result));
         }
 
         public string GetSpanCode() {
-            IEquatable<string> result = this.session.Session.ug().GetSubjectSummary();
+            IEquatable<string> result = this.session.Session.GetSslClientCertificate().GetSubjectSummary();
             return ((string)(result));
         }
 
         public byte[] GetSpanRaw() {
-            Array result = this.session.Session.ug().GetStoreBytes();
+            Array result = this.session.Session.GetSslClientCertificate().GetStoreBytes();
             return ((byte[])(result));
         }
 
         public void SetSpanRaw(byte[] buf) {
             try {
-                this.session.Session.ug().SetStoreData(((byte[])(buf != null
+                this.session.Session.GetSslClientCertificate().SetStoreData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 516, 'ȉ')))
                                     : null)));
             }
@@ -2144,7 +2144,7 @@ namespace QuadeRix {
 
         public void SetSpanRawSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.Session.ug().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2156,7 +2156,7 @@ namespace QuadeRix {
 
         public void SetSpanRawText(string value) {
             try {
-                this.session.Session.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2167,13 +2167,13 @@ namespace QuadeRix {
         }
 
         public string GetSpanLink() {
-            IEnumerable result = this.session.Session.ug().GetDotNetLabelText();
+            IEnumerable result = this.session.Session.GetSslClientCertificate().GetDotNetLabelText();
             return ((string)(result));
         }
 
         public void SetSpanLink(string value) {
             try {
-                this.session.Session.ug().SetStorePath(value);
+                this.session.Session.GetSslClientCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2184,7 +2184,7 @@ namespace QuadeRix {
         }
 
         public int GetSpanKind() {
-            int result = this.session.Session.ug().GetStoreType();
+            int result = this.session.Session.GetSslClientCertificate().GetStoreType();
             return result;
         }
 
@@ -2244,7 +2244,7 @@ namespace QuadeRix {
 
         public void SetSpanKind(int value) {
             try {
-                this.session.Session.ug().SetStoreType(value);
+                this.session.Session.GetSslClientCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2355,13 +2355,13 @@ namespace QuadeRix {
         }
 
         public string GetSpanNote() {
-            IComparable result = this.session.Session.ug().GetSubjectName();
+            IComparable result = this.session.Session.GetSslClientCertificate().GetSubjectName();
             return ((string)(result));
         }
 
         public void SetSpanNote(string value) {
             try {
-                this.session.Session.ug().LoadBySubject(value);
+                this.session.Session.GetSslClientCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2372,28 +2372,28 @@ namespace QuadeRix {
         }
 
         public string GetSpanTag2() {
-            IComparable<string> result = this.session.Session.ug().GetSubjectAltNameText();
+            IComparable<string> result = this.session.Session.GetSslClientCertificate().GetSubjectAltNameText();
             return ((string)(result));
         }
 
         public string GetSpanSpan() {
-            IComparable result = this.session.Session.ug().GetThumbprintText();
+            IComparable result = this.session.Session.GetSslClientCertificate().GetThumbprintText();
             return ((string)(result));
         }
 
         public string GetSpanUnit() {
-            object result = this.session.Session.ug().GetIssuerText();
+            object result = this.session.Session.GetSslClientCertificate().GetIssuerText();
             return ((string)(result));
         }
 
         public string GetSpanOffset() {
-            IEnumerable result = this.session.Session.ug().GetKeyUsageText();
+            IEnumerable result = this.session.Session.GetSslClientCertificate().GetKeyUsageText();
             return ((string)(result));
         }
 
         public void SetSpanOffset(string value) {
             try {
-                this.session.Session.ug().SetKeyUsageText(value);
+                this.session.Session.GetSslClientCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2404,13 +2404,13 @@ namespace QuadeRix {
         }
 
         public int GetSpanSize() {
-            int result = this.session.Session.ug().GetKeyUsageFlags();
+            int result = this.session.Session.GetSslClientCertificate().GetKeyUsageFlags();
             return result;
         }
 
         public void SetSpanSize(int value) {
             try {
-                this.session.Session.ug().SetKeyUsageFlags(value);
+                this.session.Session.GetSslClientCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2421,24 +2421,24 @@ namespace QuadeRix {
         }
 
         public string GetSpanFormat() {
-            IComparable result = this.session.Session.ug().GetPrivateKeyName();
+            IComparable result = this.session.Session.GetSslClientCertificate().GetPrivateKeyName();
             return ((string)(result));
         }
 
         public string GetSignatureName() {
-            // Signature accessors act on the object returned by Hw(), following the same pattern.
-            object result = this.session.Session.Hw().GetValidFromText();
+            // Signature accessors act on the object returned by GetPeerCertificate(), following the same pattern.
+            object result = this.session.Session.GetPeerCertificate().GetValidFromText();
             return ((string)(result));
         }
 
         public byte[] GetSignatureBytes() {
-            object result = this.session.Session.Hw().GetExportData();
+            object result = this.session.Session.GetPeerCertificate().GetExportData();
             return ((byte[])(result));
         }
 
         public void SetSignatureBytes(byte[] value) {
             try {
-                this.session.Session.Hw().LoadFromData(((byte[])(value != null
+                this.session.Session.GetPeerCertificate().LoadFromData(((byte[])(value != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(value, 115, '~')))
                                     : null)));
             }
@@ -2452,7 +2452,7 @@ namespace QuadeRix {
 
         public void SetSignatureSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.Session.Hw().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2464,7 +2464,7 @@ namespace QuadeRix {
 
         public void SetSignatureText(string value) {
             try {
-                this.session.Session.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2475,18 +2475,18 @@ namespace QuadeRix {
         }
 
         public string GetSignatureKey() {
-            IComparable result = this.session.Session.Hw().GetValidToText();
+            IComparable result = this.session.Session.GetPeerCertificate().GetValidToText();
             return ((string)(result));
         }
 
         public string GetSignatureMime() {
-            IEnumerable<char> result = this.session.Session.Hw().GetEnhancedKeyUsage();
+            IEnumerable<char> result = this.session.Session.GetPeerCertificate().GetEnhancedKeyUsage();
             return ((string)(result));
         }
 
         public void SetSignaturePath(string value) {
             try {
-                this.session.Session.Hw().SetEnhancedKeyUsage(value);
+                this.session.Session.GetPeerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2497,43 +2497,43 @@ namespace QuadeRix {
         }
 
         public string GetSignatureSource() {
-            object result = this.session.Session.Hw().GetSshPublicKey();
+            object result = this.session.Session.GetPeerCertificate().GetSshPublicKey();
             return ((string)(result));
         }
 
         public string GetSignatureOwner() {
-            IComparable result = this.session.Session.Hw().GetSerialNumber();
+            IComparable result = this.session.Session.GetPeerCertificate().GetSerialNumber();
             return ((string)(result));
         }
 
         public string GetSignatureLabel() {
-            IConvertible result = this.session.Session.Hw().GetTextData();
+            IConvertible result = this.session.Session.GetPeerCertificate().GetTextData();
             return ((string)(result));
         }
 
         public bool IsSignatureInline() {
-            bool result = this.session.Session.Hw().HasPrivateKey();
+            bool result = this.session.Session.GetPeerCertificate().HasPrivateKey();
             return result;
         }
 
         public string GetSignatureDescription() {
-            IComparable<string> result = this.session.Session.Hw().GetKeyContainer();
+            IComparable<string> result = this.session.Session.GetPeerCertificate().GetKeyContainer();
             return ((string)(result));
         }
 
         public string GetSignatureTitle() {
-            IEnumerable result = this.session.Session.Hw().GetCharData();
+            IEnumerable result = this.session.Session.GetPeerCertificate().GetCharData();
             return ((string)(result));
         }
 
         public string GetSignatureRef() {
-            IComparable result = this.session.Session.Hw().GetKeyAlgorithmName();
+            IComparable result = this.session.Session.GetPeerCertificate().GetKeyAlgorithmName();
             return ((string)(result));
         }
 
         public void SetSignatureRef(string value) {
             try {
-                this.session.Session.Hw().SetKeyAlgorithm(value);
+                this.session.Session.GetPeerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2544,28 +2544,28 @@ namespace QuadeRix {
         }
 
         public int GetSignatureCount() {
-            int result = this.session.Session.Hw().GetVersion();
+            int result = this.session.Session.GetPeerCertificate().GetVersion();
             return result;
         }
 
         public string GetSignatureTag() {
-            IComparable<string> result = this.session.Session.Hw().GetFriendlyName();
+            IComparable<string> result = this.session.Session.GetPeerCertificate().GetFriendlyName();
             return ((string)(result));
         }
 
         public string GetSignatureCode() {
-            object result = this.session.Session.Hw().GetSubjectSummary();
+            object result = this.session.Session.GetPeerCertificate().GetSubjectSummary();
             return ((string)(result));
         }
 
         public byte[] GetSignatureRaw() {
-            object result = this.session.Session.Hw().GetStoreBytes();
+            object result = this.session.Session.GetPeerCertificate().GetStoreBytes();
             return ((byte[])(result));
         }
 
         public void SetSignatureRaw(byte[] buf) {
             try {
-                this.session.Session.Hw().SetStoreData(((byte[])(buf != null
+                this.session.Session.GetPeerCertificate().SetStoreData(((byte[])(buf != null
                                     ? ((byte[])(SinkBase.CloneObject<Array>(buf, 400, 'Ɲ')))
                                     : null)));
             }
@@ -2579,7 +2579,7 @@ namespace QuadeRix {
 
         public void SetSignatureRawSlice(byte[] buf, int offset, int count) {
             try {
-                this.session.Session.Hw().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+                this.session.Session.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
             }
             catch (ConnectionException ex) {
                 {
@@ -2591,7 +2591,7 @@ namespace QuadeRix {
 
         public void SetSignatureRawText(string value) {
             try {
-                this.session.Session.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.session.Session.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex) {
                 {
@@ -2602,13 +2602,13 @@ namespace QuadeRix {
         }
 
         public string GetSignatureLink() {
-            IEquatable<string> result = this.session.Session.Hw().GetDotNetLabelText();
+            IEquatable<string> result = this.session.Session.GetPeerCertificate().GetDotNetLabelText();
             return ((string)(result));
         }
 
         public void SetSignatureLink(string value) {
             try {
-                this.session.Session.Hw().SetStorePath(value);
+                this.session.Session.GetPeerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2619,7 +2619,7 @@ namespace QuadeRix {
         }
 
         public int GetSignatureKind() {
-            int result = this.session.Session.Hw().GetStoreType();
+            int result = this.session.Session.GetPeerCertificate().GetStoreType();
             return result;
         }
 
@@ -2679,7 +2679,7 @@ namespace QuadeRix {
 
         public void SetSignatureKind(int value) {
             try {
-                this.session.Session.Hw().SetStoreType(value);
+                this.session.Session.GetPeerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2790,13 +2790,13 @@ namespace QuadeRix {
         }
 
         public string GetSignatureNote() {
-            IEnumerable result = this.session.Session.Hw().GetSubjectName();
+            IEnumerable result = this.session.Session.GetPeerCertificate().GetSubjectName();
             return ((string)(result));
         }
 
         public void SetSignatureNote(string value) {
             try {
-                this.session.Session.Hw().LoadBySubject(value);
+                this.session.Session.GetPeerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2807,28 +2807,28 @@ namespace QuadeRix {
         }
 
         public string GetSignatureTag2() {
-            object result = this.session.Session.Hw().GetSubjectAltNameText();
+            object result = this.session.Session.GetPeerCertificate().GetSubjectAltNameText();
             return ((string)(result));
         }
 
         public string GetSignatureSpan() {
-            object result = this.session.Session.Hw().GetThumbprintText();
+            object result = this.session.Session.GetPeerCertificate().GetThumbprintText();
             return ((string)(result));
         }
 
         public string GetSignatureUnit() {
-            IConvertible result = this.session.Session.Hw().GetIssuerText();
+            IConvertible result = this.session.Session.GetPeerCertificate().GetIssuerText();
             return ((string)(result));
         }
 
         public string GetSignatureOffset() {
-            IComparable<string> result = this.session.Session.Hw().GetKeyUsageText();
+            IComparable<string> result = this.session.Session.GetPeerCertificate().GetKeyUsageText();
             return ((string)(result));
         }
 
         public void SetSignatureOffset(string value) {
             try {
-                this.session.Session.Hw().SetKeyUsageText(value);
+                this.session.Session.GetPeerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2839,13 +2839,13 @@ namespace QuadeRix {
         }
 
         public int GetSignatureSize() {
-            int result = this.session.Session.Hw().GetKeyUsageFlags();
+            int result = this.session.Session.GetPeerCertificate().GetKeyUsageFlags();
             return result;
         }
 
         public void SetSignatureSize(int value) {
             try {
-                this.session.Session.Hw().SetKeyUsageFlags(value);
+                this.session.Session.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex) {
                 {
@@ -2856,7 +2856,7 @@ namespace QuadeRix {
         }
 
         public string GetSignatureFormat() {
-            IComparable<string> result = this.session.Session.Hw().GetPrivateKeyName();
+            IComparable<string> result = this.session.Session.GetPeerCertificate().GetPrivateKeyName();
             return ((string)(result));
         }
 
@@ -2873,7 +2873,7 @@ namespace QuadeRix {
         public int GetSslModeCode() {
             // Codes 0 to 3 follow the list above. The constructor writes 0 through
             // SetSslModeCode's path.
-            int result = this.session.Session.HN();
+            int result = this.session.Session.GetStartMode();
             return result;
         }
 

@@ -359,13 +359,13 @@ public void SetPassword(string value){
 /// </summary>
 public bool IsSslEnabled(){
 	bool returnValue = false;
-	returnValue = this.session.TH();
+	returnValue = this.session.IsSessionConnected();
 	return returnValue;
 }
 
 public void SetSslEnabled(bool value){
 	try {
-		this.session.Uj(value);
+		this.session.ToggleConnection(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -395,7 +395,7 @@ public void SetDomain(string value){
 /// </summary>
 public void ResetCertificateDefaults(){
 	try {
-		this.session.Us(new FirewallSettings());
+		this.session.ChangeFirewall(new FirewallSettings());
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -403,18 +403,18 @@ public void ResetCertificateDefaults(){
 }
 
 /// <summary>
-/// All Proxy* members act on the object that HK() returns, so the settings changed here are all
+/// All Proxy* members act on the object that GetFirewallConfig() returns, so the settings changed here are all
 /// read back from that same object.
 /// </summary>
 public bool IsProxyEnabled(){
 	bool returnValue = false;
-	returnValue = this.session.HK().GetFrameworkLabel();
+	returnValue = this.session.GetFirewallConfig().GetFrameworkLabel();
 	return returnValue;
 }
 
 public void SetProxyEnabled(bool value){
 	try {
-		this.session.HK().SetAutoDetect(value);
+		this.session.GetFirewallConfig().SetAutoDetect(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -423,7 +423,7 @@ public void SetProxyEnabled(bool value){
 
 public int GetProxyType(){
 	int returnValue = 0;
-	returnValue = this.session.HK().GetFirewallType();
+	returnValue = this.session.GetFirewallConfig().GetFirewallType();
 	return returnValue;
 }
 
@@ -458,7 +458,7 @@ public string GetProxyTypeName(){
 
 public void SetProxyType(int value){
 	try {
-		this.session.HK().SetFirewallType(value);
+		this.session.GetFirewallConfig().SetFirewallType(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -498,7 +498,7 @@ public void SetProxyTypeName(string value){
 
 public string GetProxyHost(){
 	string returnValue = null;
-	object temp_value = this.session.HK().GetHost();
+	object temp_value = this.session.GetFirewallConfig().GetHost();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -507,7 +507,7 @@ public string GetProxyHost(){
 
 public void SetProxyHost(string value){
 	try {
-		this.session.HK().SetHost(value);
+		this.session.GetFirewallConfig().SetHost(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -521,7 +521,7 @@ public void SetProxyHost(string value){
 /// </summary>
 public string GetProxyUser(){
 	string returnValue = null;
-	object temp_value = this.session.HK().GetPassword();
+	object temp_value = this.session.GetFirewallConfig().GetPassword();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -530,7 +530,7 @@ public string GetProxyUser(){
 
 public void SetProxyUser(string value){
 	try {
-		this.session.HK().SetPassword(value);
+		this.session.GetFirewallConfig().SetPassword(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -539,13 +539,13 @@ public void SetProxyUser(string value){
 
 public int GetProxyPort(){
 	int returnValue = 0;
-	returnValue = this.session.HK().GetPort();
+	returnValue = this.session.GetFirewallConfig().GetPort();
 	return returnValue;
 }
 
 public void SetProxyPort(int value){
 	try {
-		this.session.HK().SetPort(value);
+		this.session.GetFirewallConfig().SetPort(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -557,7 +557,7 @@ public void SetProxyPort(int value){
 /// </summary>
 public string GetProxyPassword(){
 	string returnValue = null;
-	object temp_value = this.session.HK().GetUser();
+	object temp_value = this.session.GetFirewallConfig().GetUser();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -566,7 +566,7 @@ public string GetProxyPassword(){
 
 public void SetProxyPassword(string value){
 	try {
-		this.session.HK().SetUser(value);
+		this.session.GetFirewallConfig().SetUser(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1151,7 +1151,7 @@ public void SetSecurityLevelName(string value){
 // Methods
 public void ClearCertificate(){
 	try {
-		this.session.Uf(new CertificateRecord());
+		this.session.SetTrustedServerCertificate(new CertificateRecord());
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1160,7 +1160,7 @@ public void ClearCertificate(){
 
 public void SetCertificateFile(string path){
 	try {
-		this.session.Uf(new CertificateRecord(path));
+		this.session.SetTrustedServerCertificate(new CertificateRecord(path));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1172,9 +1172,9 @@ public void SetCertificateData(byte[] data){
 		// A null array is passed on as null. A non-null array is copied first, so if the caller
 		// changes its array later, the stored certificate is not affected.
 		if (data == null) {
-			this.session.Uf(new CertificateRecord((byte[])null));
+			this.session.SetTrustedServerCertificate(new CertificateRecord((byte[])null));
 		} else {
-			this.session.Uf(new CertificateRecord((byte[])SinkBase.CloneObject<Array>(data, 472, 'Ǖ')));
+			this.session.SetTrustedServerCertificate(new CertificateRecord((byte[])SinkBase.CloneObject<Array>(data, 472, 'Ǖ')));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1184,7 +1184,7 @@ public void SetCertificateData(byte[] data){
 
 public void SetCertificateOptions(int storeType, string store, string password, string subject){
 	try {
-		this.session.Uf(new CertificateRecord(storeType, store, password, subject));
+		this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1194,9 +1194,9 @@ public void SetCertificateOptions(int storeType, string store, string password, 
 public void SetCertificateOptionsWithData(int storeType, string store, string password, byte[] data){
 	try {
 		if (data == null) {
-			this.session.Uf(new CertificateRecord(storeType, store, password, (byte[])null));
+			this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, (byte[])null));
 		} else {
-			this.session.Uf(new CertificateRecord(storeType, store, password, (byte[])SinkBase.CloneObject<Array>(data, 827, '̶')));
+			this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, (byte[])SinkBase.CloneObject<Array>(data, 827, '̶')));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1207,9 +1207,9 @@ public void SetCertificateOptionsWithData(int storeType, string store, string pa
 public void SetCertificateOptionsWithKey(int storeType, byte[] key, string password, string subject){
 	try {
 		if (key == null) {
-			this.session.Uf(new CertificateRecord(storeType, (byte[])null, password, subject));
+			this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])null, password, subject));
 		} else {
-			this.session.Uf(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 251, 'ö'), password, subject));
+			this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 251, 'ö'), password, subject));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1223,14 +1223,14 @@ public void SetCertificateOptionsWithKeyAndData(int storeType, byte[] key, strin
 		// gives the four combinations below.
 		if (key == null) {
 			if (data == null) {
-				this.session.Uf(new CertificateRecord(storeType, (byte[])null, password, (byte[])null));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])null, password, (byte[])null));
 			} else {
-				this.session.Uf(new CertificateRecord(storeType, (byte[])null, password, (byte[])SinkBase.CloneObject<Array>(data, 908, '\u0381')));
+				this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])null, password, (byte[])SinkBase.CloneObject<Array>(data, 908, '\u0381')));
 			}
 		} else if (data == null) {
-			this.session.Uf(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 451, 'ǎ'), password, (byte[])null));
+			this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 451, 'ǎ'), password, (byte[])null));
 		} else {
-			this.session.Uf(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 451, 'ǎ'), password, (byte[])SinkBase.CloneObject<Array>(data, 908, '\u0381')));
+			this.session.SetTrustedServerCertificate(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 451, 'ǎ'), password, (byte[])SinkBase.CloneObject<Array>(data, 908, '\u0381')));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1240,7 +1240,7 @@ public void SetCertificateOptionsWithKeyAndData(int storeType, byte[] key, strin
 
 public string GetCertificateFileName(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetValidFromText();
+	object temp_value = this.session.GetTrustedServerCertificate().GetValidFromText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1249,7 +1249,7 @@ public string GetCertificateFileName(){
 
 public byte[] GetCertificateBytes(){
 	byte[] returnValue = null;
-	Array temp_value = this.session.HM().GetExportData();
+	Array temp_value = this.session.GetTrustedServerCertificate().GetExportData();
 	// The result is cast directly, so a non-byte[] array throws here instead of giving null.
 	returnValue = (byte[])temp_value;
 	return returnValue;
@@ -1258,9 +1258,9 @@ public byte[] GetCertificateBytes(){
 public void SetCertificateBytes(byte[] data){
 	try {
 		if (data == null) {
-			this.session.HM().LoadFromData(null);
+			this.session.GetTrustedServerCertificate().LoadFromData(null);
 		} else {
-			this.session.HM().LoadFromData((byte[])SinkBase.CloneObject<Array>(data, 968, 'υ'));
+			this.session.GetTrustedServerCertificate().LoadFromData((byte[])SinkBase.CloneObject<Array>(data, 968, 'υ'));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1274,7 +1274,7 @@ public void SetCertificateBytes(byte[] data){
 /// </summary>
 public void SetCertificateSegment(byte[] data, int offset, int length){
 	try {
-		this.session.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+		this.session.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1284,7 +1284,7 @@ public void SetCertificateSegment(byte[] data, int offset, int length){
 public void SetCertificateText(string text){
 	try {
 		// The text is turned into bytes with EncodingHelper.EncodeDefault before it is loaded.
-		this.session.HM().LoadFromData(EncodingHelper.EncodeDefault(text));
+		this.session.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1293,7 +1293,7 @@ public void SetCertificateText(string text){
 
 public string GetCertificatePassword(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetValidToText();
+	object temp_value = this.session.GetTrustedServerCertificate().GetValidToText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1302,7 +1302,7 @@ public string GetCertificatePassword(){
 
 public string GetCertificateThumbprint(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetEnhancedKeyUsage();
+	object temp_value = this.session.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1311,7 +1311,7 @@ public string GetCertificateThumbprint(){
 
 public void SetCertificatePassword(string value){
 	try {
-		this.session.HM().SetEnhancedKeyUsage(value);
+		this.session.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1320,7 +1320,7 @@ public void SetCertificatePassword(string value){
 
 public string GetCertificateSubject(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetSshPublicKey();
+	object temp_value = this.session.GetTrustedServerCertificate().GetSshPublicKey();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1329,7 +1329,7 @@ public string GetCertificateSubject(){
 
 public string GetCertificateIssuer(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetSerialNumber();
+	object temp_value = this.session.GetTrustedServerCertificate().GetSerialNumber();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1338,7 +1338,7 @@ public string GetCertificateIssuer(){
 
 public string GetCertificateSerial(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetTextData();
+	object temp_value = this.session.GetTrustedServerCertificate().GetTextData();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1347,13 +1347,13 @@ public string GetCertificateSerial(){
 
 public bool IsCertificateValid(){
 	bool returnValue = false;
-	returnValue = this.session.HM().HasPrivateKey();
+	returnValue = this.session.GetTrustedServerCertificate().HasPrivateKey();
 	return returnValue;
 }
 
 public string GetCertificateAlias(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetKeyContainer();
+	object temp_value = this.session.GetTrustedServerCertificate().GetKeyContainer();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1362,7 +1362,7 @@ public string GetCertificateAlias(){
 
 public string GetCertificateStore(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetCharData();
+	object temp_value = this.session.GetTrustedServerCertificate().GetCharData();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1371,7 +1371,7 @@ public string GetCertificateStore(){
 
 public string GetCertificateKeyName(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetKeyAlgorithmName();
+	object temp_value = this.session.GetTrustedServerCertificate().GetKeyAlgorithmName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1380,7 +1380,7 @@ public string GetCertificateKeyName(){
 
 public void SetCertificateKeyName(string value){
 	try {
-		this.session.HM().SetKeyAlgorithm(value);
+		this.session.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1389,13 +1389,13 @@ public void SetCertificateKeyName(string value){
 
 public int GetCertificateIndex(){
 	int returnValue = 0;
-	returnValue = this.session.HM().GetVersion();
+	returnValue = this.session.GetTrustedServerCertificate().GetVersion();
 	return returnValue;
 }
 
 public string GetCertificateCaption(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetFriendlyName();
+	object temp_value = this.session.GetTrustedServerCertificate().GetFriendlyName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1404,7 +1404,7 @@ public string GetCertificateCaption(){
 
 public string GetCertificateOwner(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetSubjectSummary();
+	object temp_value = this.session.GetTrustedServerCertificate().GetSubjectSummary();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1413,7 +1413,7 @@ public string GetCertificateOwner(){
 
 public byte[] GetCertificateKey(){
 	byte[] returnValue = null;
-	Array temp_value = this.session.HM().GetStoreBytes();
+	Array temp_value = this.session.GetTrustedServerCertificate().GetStoreBytes();
 	returnValue = (byte[])temp_value;
 	return returnValue;
 }
@@ -1421,9 +1421,9 @@ public byte[] GetCertificateKey(){
 public void SetCertificateKey(byte[] data){
 	try {
 		if (data == null) {
-			this.session.HM().SetStoreData(null);
+			this.session.GetTrustedServerCertificate().SetStoreData(null);
 		} else {
-			this.session.HM().SetStoreData((byte[])SinkBase.CloneObject<Array>(data, 235, 'æ'));
+			this.session.GetTrustedServerCertificate().SetStoreData((byte[])SinkBase.CloneObject<Array>(data, 235, 'æ'));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1433,7 +1433,7 @@ public void SetCertificateKey(byte[] data){
 
 public void SetCertificateKeyRange(byte[] data, int offset, int length){
 	try {
-		this.session.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+		this.session.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1442,7 +1442,7 @@ public void SetCertificateKeyRange(byte[] data, int offset, int length){
 
 public void SetCertificateKeyText(string text){
 	try {
-		this.session.HM().SetStoreData(EncodingHelper.EncodeDefault(text));
+		this.session.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1451,7 +1451,7 @@ public void SetCertificateKeyText(string text){
 
 public string GetCertificateComment(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetDotNetLabelText();
+	object temp_value = this.session.GetTrustedServerCertificate().GetDotNetLabelText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1460,7 +1460,7 @@ public string GetCertificateComment(){
 
 public void SetCertificateComment(string value){
 	try {
-		this.session.HM().SetStorePath(value);
+		this.session.GetTrustedServerCertificate().SetStorePath(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1469,7 +1469,7 @@ public void SetCertificateComment(string value){
 
 public int GetCertificateKeyType(){
 	int returnValue = 0;
-	returnValue = this.session.HM().GetStoreType();
+	returnValue = this.session.GetTrustedServerCertificate().GetStoreType();
 	return returnValue;
 }
 
@@ -1547,7 +1547,7 @@ public string GetCertificateKeyTypeName(){
 
 public void SetCertificateKeyType(int value){
 	try {
-		this.session.HM().SetStoreType(value);
+		this.session.GetTrustedServerCertificate().SetStoreType(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1653,7 +1653,7 @@ public void SetCertificateKeyTypeName(string value){
 
 public string GetCertificateDescription(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetSubjectName();
+	object temp_value = this.session.GetTrustedServerCertificate().GetSubjectName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1662,7 +1662,7 @@ public string GetCertificateDescription(){
 
 public void SetCertificateDescription(string value){
 	try {
-		this.session.HM().LoadBySubject(value);
+		this.session.GetTrustedServerCertificate().LoadBySubject(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1671,7 +1671,7 @@ public void SetCertificateDescription(string value){
 
 public string GetCertificateFingerprint(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetSubjectAltNameText();
+	object temp_value = this.session.GetTrustedServerCertificate().GetSubjectAltNameText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1680,7 +1680,7 @@ public string GetCertificateFingerprint(){
 
 public string GetCertificateAuthority(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetThumbprintText();
+	object temp_value = this.session.GetTrustedServerCertificate().GetThumbprintText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1689,7 +1689,7 @@ public string GetCertificateAuthority(){
 
 public string GetCertificateUsage(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetIssuerText();
+	object temp_value = this.session.GetTrustedServerCertificate().GetIssuerText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1698,7 +1698,7 @@ public string GetCertificateUsage(){
 
 public string GetCertificateStoreName(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetKeyUsageText();
+	object temp_value = this.session.GetTrustedServerCertificate().GetKeyUsageText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1707,7 +1707,7 @@ public string GetCertificateStoreName(){
 
 public void SetCertificateStoreName(string value){
 	try {
-		this.session.HM().SetKeyUsageText(value);
+		this.session.GetTrustedServerCertificate().SetKeyUsageText(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1716,13 +1716,13 @@ public void SetCertificateStoreName(string value){
 
 public int GetCertificateFlags(){
 	int returnValue = 0;
-	returnValue = this.session.HM().GetKeyUsageFlags();
+	returnValue = this.session.GetTrustedServerCertificate().GetKeyUsageFlags();
 	return returnValue;
 }
 
 public void SetCertificateFlags(int value){
 	try {
-		this.session.HM().SetKeyUsageFlags(value);
+		this.session.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1731,7 +1731,7 @@ public void SetCertificateFlags(int value){
 
 public string GetCertificateNote(){
 	string returnValue = null;
-	object temp_value = this.session.HM().GetPrivateKeyName();
+	object temp_value = this.session.GetTrustedServerCertificate().GetPrivateKeyName();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1739,11 +1739,11 @@ public string GetCertificateNote(){
 }
 
 /// <summary>
-/// Same pattern as the Uf group above, but the records are handed to uC and read back through ug().
+/// Same pattern as the SetTrustedServerCertificate group above, but the records are handed to uC and read back through GetSslClientCertificate().
 /// </summary>
 public void ClearKeyCertificate(){
 	try {
-		this.session.uC(new CertificateRecord());
+		this.session.SetSslClientCertificate(new CertificateRecord());
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1752,7 +1752,7 @@ public void ClearKeyCertificate(){
 
 public void SetKeyCertificateFile(string path){
 	try {
-		this.session.uC(new CertificateRecord(path));
+		this.session.SetSslClientCertificate(new CertificateRecord(path));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1762,9 +1762,9 @@ public void SetKeyCertificateFile(string path){
 public void SetKeyCertificateData(byte[] data){
 	try {
 		if (data == null) {
-			this.session.uC(new CertificateRecord((byte[])null));
+			this.session.SetSslClientCertificate(new CertificateRecord((byte[])null));
 		} else {
-			this.session.uC(new CertificateRecord((byte[])SinkBase.CloneObject<Array>(data, 775, '̊')));
+			this.session.SetSslClientCertificate(new CertificateRecord((byte[])SinkBase.CloneObject<Array>(data, 775, '̊')));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1774,7 +1774,7 @@ public void SetKeyCertificateData(byte[] data){
 
 public void SetKeyCertificateOptions(int storeType, string store, string password, string subject){
 	try {
-		this.session.uC(new CertificateRecord(storeType, store, password, subject));
+		this.session.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1784,9 +1784,9 @@ public void SetKeyCertificateOptions(int storeType, string store, string passwor
 public void SetKeyCertificateOptionsWithData(int storeType, string store, string password, byte[] data){
 	try {
 		if (data == null) {
-			this.session.uC(new CertificateRecord(storeType, store, password, (byte[])null));
+			this.session.SetSslClientCertificate(new CertificateRecord(storeType, store, password, (byte[])null));
 		} else {
-			this.session.uC(new CertificateRecord(storeType, store, password, (byte[])SinkBase.CloneObject<Array>(data, 870, 'ͫ')));
+			this.session.SetSslClientCertificate(new CertificateRecord(storeType, store, password, (byte[])SinkBase.CloneObject<Array>(data, 870, 'ͫ')));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1797,9 +1797,9 @@ public void SetKeyCertificateOptionsWithData(int storeType, string store, string
 public void SetKeyCertificateOptionsWithKey(int storeType, byte[] key, string password, string subject){
 	try {
 		if (key == null) {
-			this.session.uC(new CertificateRecord(storeType, (byte[])null, password, subject));
+			this.session.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])null, password, subject));
 		} else {
-			this.session.uC(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 973, 'π'), password, subject));
+			this.session.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 973, 'π'), password, subject));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1811,14 +1811,14 @@ public void SetKeyCertificateOptionsWithKeyAndData(int storeType, byte[] key, st
 	try {
 		if (key == null) {
 			if (data == null) {
-				this.session.uC(new CertificateRecord(storeType, (byte[])null, password, (byte[])null));
+				this.session.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])null, password, (byte[])null));
 			} else {
-				this.session.uC(new CertificateRecord(storeType, (byte[])null, password, (byte[])SinkBase.CloneObject<Array>(data, 483, 'Ǯ')));
+				this.session.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])null, password, (byte[])SinkBase.CloneObject<Array>(data, 483, 'Ǯ')));
 			}
 		} else if (data == null) {
-			this.session.uC(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 190, '³'), password, (byte[])null));
+			this.session.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 190, '³'), password, (byte[])null));
 		} else {
-			this.session.uC(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 190, '³'), password, (byte[])SinkBase.CloneObject<Array>(data, 483, 'Ǯ')));
+			this.session.SetSslClientCertificate(new CertificateRecord(storeType, (byte[])SinkBase.CloneObject<Array>(key, 190, '³'), password, (byte[])SinkBase.CloneObject<Array>(data, 483, 'Ǯ')));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1828,7 +1828,7 @@ public void SetKeyCertificateOptionsWithKeyAndData(int storeType, byte[] key, st
 
 public string GetKeyCertificateFileName(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetValidFromText();
+	object temp_value = this.session.GetSslClientCertificate().GetValidFromText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1837,7 +1837,7 @@ public string GetKeyCertificateFileName(){
 
 public byte[] GetKeyCertificateBytes(){
 	byte[] returnValue = null;
-	Array temp_value = this.session.ug().GetExportData();
+	Array temp_value = this.session.GetSslClientCertificate().GetExportData();
 	// Unlike GetCertificateBytes, an array that is not a byte[] gives null instead of throwing.
 	if (temp_value is byte[]) {
 		returnValue = (byte[])temp_value;
@@ -1848,9 +1848,9 @@ public byte[] GetKeyCertificateBytes(){
 public void SetKeyCertificateBytes(byte[] data){
 	try {
 		if (data == null) {
-			this.session.ug().LoadFromData(null);
+			this.session.GetSslClientCertificate().LoadFromData(null);
 		} else {
-			this.session.ug().LoadFromData((byte[])SinkBase.CloneObject<Array>(data, 31, '\u0012'));
+			this.session.GetSslClientCertificate().LoadFromData((byte[])SinkBase.CloneObject<Array>(data, 31, '\u0012'));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -1860,7 +1860,7 @@ public void SetKeyCertificateBytes(byte[] data){
 
 public void SetKeyCertificateSegment(byte[] data, int offset, int length){
 	try {
-		this.session.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+		this.session.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1869,7 +1869,7 @@ public void SetKeyCertificateSegment(byte[] data, int offset, int length){
 
 public void SetKeyCertificateText(string text){
 	try {
-		this.session.ug().LoadFromData(EncodingHelper.EncodeDefault(text));
+		this.session.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1878,7 +1878,7 @@ public void SetKeyCertificateText(string text){
 
 public string GetKeyCertificatePassword(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetValidToText();
+	object temp_value = this.session.GetSslClientCertificate().GetValidToText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1887,7 +1887,7 @@ public string GetKeyCertificatePassword(){
 
 public string GetKeyCertificateThumbprint(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetEnhancedKeyUsage();
+	object temp_value = this.session.GetSslClientCertificate().GetEnhancedKeyUsage();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1896,7 +1896,7 @@ public string GetKeyCertificateThumbprint(){
 
 public void SetKeyCertificatePassword(string value){
 	try {
-		this.session.ug().SetEnhancedKeyUsage(value);
+		this.session.GetSslClientCertificate().SetEnhancedKeyUsage(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1905,7 +1905,7 @@ public void SetKeyCertificatePassword(string value){
 
 public string GetKeyCertificateSubject(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetSshPublicKey();
+	object temp_value = this.session.GetSslClientCertificate().GetSshPublicKey();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1914,7 +1914,7 @@ public string GetKeyCertificateSubject(){
 
 public string GetKeyCertificateIssuer(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetSerialNumber();
+	object temp_value = this.session.GetSslClientCertificate().GetSerialNumber();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1923,7 +1923,7 @@ public string GetKeyCertificateIssuer(){
 
 public string GetKeyCertificateSerial(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetTextData();
+	object temp_value = this.session.GetSslClientCertificate().GetTextData();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1932,13 +1932,13 @@ public string GetKeyCertificateSerial(){
 
 public bool IsKeyCertificateValid(){
 	bool returnValue = false;
-	returnValue = this.session.ug().HasPrivateKey();
+	returnValue = this.session.GetSslClientCertificate().HasPrivateKey();
 	return returnValue;
 }
 
 public string GetKeyCertificateAlias(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetKeyContainer();
+	object temp_value = this.session.GetSslClientCertificate().GetKeyContainer();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1947,7 +1947,7 @@ public string GetKeyCertificateAlias(){
 
 public string GetKeyCertificateStore(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetCharData();
+	object temp_value = this.session.GetSslClientCertificate().GetCharData();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1956,7 +1956,7 @@ public string GetKeyCertificateStore(){
 
 public string GetKeyCertificateKeyName(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetKeyAlgorithmName();
+	object temp_value = this.session.GetSslClientCertificate().GetKeyAlgorithmName();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1965,7 +1965,7 @@ public string GetKeyCertificateKeyName(){
 
 public void SetKeyCertificateKeyName(string value){
 	try {
-		this.session.ug().SetKeyAlgorithm(value);
+		this.session.GetSslClientCertificate().SetKeyAlgorithm(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -1974,13 +1974,13 @@ public void SetKeyCertificateKeyName(string value){
 
 public int GetKeyCertificateIndex(){
 	int returnValue = 0;
-	returnValue = this.session.ug().GetVersion();
+	returnValue = this.session.GetSslClientCertificate().GetVersion();
 	return returnValue;
 }
 
 public string GetKeyCertificateCaption(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetFriendlyName();
+	object temp_value = this.session.GetSslClientCertificate().GetFriendlyName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -1989,7 +1989,7 @@ public string GetKeyCertificateCaption(){
 
 public string GetKeyCertificateOwner(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetSubjectSummary();
+	object temp_value = this.session.GetSslClientCertificate().GetSubjectSummary();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -1998,7 +1998,7 @@ public string GetKeyCertificateOwner(){
 
 public byte[] GetKeyCertificateKey(){
 	byte[] returnValue = null;
-	Array temp_value = this.session.ug().GetStoreBytes();
+	Array temp_value = this.session.GetSslClientCertificate().GetStoreBytes();
 	if (temp_value is byte[]) {
 		returnValue = (byte[])temp_value;
 	}
@@ -2008,9 +2008,9 @@ public byte[] GetKeyCertificateKey(){
 public void SetKeyCertificateKey(byte[] data){
 	try {
 		if (data == null) {
-			this.session.ug().SetStoreData(null);
+			this.session.GetSslClientCertificate().SetStoreData(null);
 		} else {
-			this.session.ug().SetStoreData((byte[])SinkBase.CloneObject<Array>(data, 816, '̽'));
+			this.session.GetSslClientCertificate().SetStoreData((byte[])SinkBase.CloneObject<Array>(data, 816, '̽'));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -2020,7 +2020,7 @@ public void SetKeyCertificateKey(byte[] data){
 
 public void SetKeyCertificateKeyRange(byte[] data, int offset, int length){
 	try {
-		this.session.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+		this.session.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2029,7 +2029,7 @@ public void SetKeyCertificateKeyRange(byte[] data, int offset, int length){
 
 public void SetKeyCertificateKeyText(string text){
 	try {
-		this.session.ug().SetStoreData(EncodingHelper.EncodeDefault(text));
+		this.session.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2038,7 +2038,7 @@ public void SetKeyCertificateKeyText(string text){
 
 public string GetKeyCertificateComment(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetDotNetLabelText();
+	object temp_value = this.session.GetSslClientCertificate().GetDotNetLabelText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2047,7 +2047,7 @@ public string GetKeyCertificateComment(){
 
 public void SetKeyCertificateComment(string value){
 	try {
-		this.session.ug().SetStorePath(value);
+		this.session.GetSslClientCertificate().SetStorePath(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2056,7 +2056,7 @@ public void SetKeyCertificateComment(string value){
 
 public int GetKeyCertificateKeyType(){
 	int returnValue = 0;
-	returnValue = this.session.ug().GetStoreType();
+	returnValue = this.session.GetSslClientCertificate().GetStoreType();
 	return returnValue;
 }
 
@@ -2130,7 +2130,7 @@ public string GetKeyCertificateKeyTypeName(){
 
 public void SetKeyCertificateKeyType(int value){
 	try {
-		this.session.ug().SetStoreType(value);
+		this.session.GetSslClientCertificate().SetStoreType(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2234,7 +2234,7 @@ public void SetKeyCertificateKeyTypeName(string value){
 
 public string GetKeyCertificateDescription(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetSubjectName();
+	object temp_value = this.session.GetSslClientCertificate().GetSubjectName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2243,7 +2243,7 @@ public string GetKeyCertificateDescription(){
 
 public void SetKeyCertificateDescription(string value){
 	try {
-		this.session.ug().LoadBySubject(value);
+		this.session.GetSslClientCertificate().LoadBySubject(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2252,7 +2252,7 @@ public void SetKeyCertificateDescription(string value){
 
 public string GetKeyCertificateFingerprint(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetSubjectAltNameText();
+	object temp_value = this.session.GetSslClientCertificate().GetSubjectAltNameText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2261,7 +2261,7 @@ public string GetKeyCertificateFingerprint(){
 
 public string GetKeyCertificateAuthority(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetThumbprintText();
+	object temp_value = this.session.GetSslClientCertificate().GetThumbprintText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2270,7 +2270,7 @@ public string GetKeyCertificateAuthority(){
 
 public string GetKeyCertificateUsage(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetIssuerText();
+	object temp_value = this.session.GetSslClientCertificate().GetIssuerText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2279,7 +2279,7 @@ public string GetKeyCertificateUsage(){
 
 public string GetKeyCertificateStoreName(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetKeyUsageText();
+	object temp_value = this.session.GetSslClientCertificate().GetKeyUsageText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2288,7 +2288,7 @@ public string GetKeyCertificateStoreName(){
 
 public void SetKeyCertificateStoreName(string value){
 	try {
-		this.session.ug().SetKeyUsageText(value);
+		this.session.GetSslClientCertificate().SetKeyUsageText(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2297,13 +2297,13 @@ public void SetKeyCertificateStoreName(string value){
 
 public int GetKeyCertificateFlags(){
 	int returnValue = 0;
-	returnValue = this.session.ug().GetKeyUsageFlags();
+	returnValue = this.session.GetSslClientCertificate().GetKeyUsageFlags();
 	return returnValue;
 }
 
 public void SetKeyCertificateFlags(int value){
 	try {
-		this.session.ug().SetKeyUsageFlags(value);
+		this.session.GetSslClientCertificate().SetKeyUsageFlags(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2312,7 +2312,7 @@ public void SetKeyCertificateFlags(int value){
 
 public string GetKeyCertificateNote(){
 	string returnValue = null;
-	object temp_value = this.session.ug().GetPrivateKeyName();
+	object temp_value = this.session.GetSslClientCertificate().GetPrivateKeyName();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2320,12 +2320,12 @@ public string GetKeyCertificateNote(){
 }
 
 /// <summary>
-/// All KeyCertificateHost* members read and write the object that Hw() returns. No replace method
+/// All KeyCertificateHost* members read and write the object that GetPeerCertificate() returns. No replace method
 /// is shown for it, so these members change that object in place.
 /// </summary>
 public string GetKeyCertificateHost(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetValidFromText();
+	object temp_value = this.session.GetPeerCertificate().GetValidFromText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2334,7 +2334,7 @@ public string GetKeyCertificateHost(){
 
 public byte[] GetKeyCertificateHostBytes(){
 	byte[] returnValue = null;
-	object temp_value = this.session.Hw().GetExportData();
+	object temp_value = this.session.GetPeerCertificate().GetExportData();
 	if (temp_value is byte[]) {
 		returnValue = (byte[])temp_value;
 	}
@@ -2344,9 +2344,9 @@ public byte[] GetKeyCertificateHostBytes(){
 public void SetKeyCertificateHostBytes(byte[] data){
 	try {
 		if (data == null) {
-			this.session.Hw().LoadFromData(null);
+			this.session.GetPeerCertificate().LoadFromData(null);
 		} else {
-			this.session.Hw().LoadFromData((byte[])SinkBase.CloneObject<Array>(data, 825, '̴'));
+			this.session.GetPeerCertificate().LoadFromData((byte[])SinkBase.CloneObject<Array>(data, 825, '̴'));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -2356,7 +2356,7 @@ public void SetKeyCertificateHostBytes(byte[] data){
 
 public void SetKeyCertificateHostSegment(byte[] data, int offset, int length){
 	try {
-		this.session.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+		this.session.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2365,7 +2365,7 @@ public void SetKeyCertificateHostSegment(byte[] data, int offset, int length){
 
 public void SetKeyCertificateHostText(string text){
 	try {
-		this.session.Hw().LoadFromData(EncodingHelper.EncodeDefault(text));
+		this.session.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2374,7 +2374,7 @@ public void SetKeyCertificateHostText(string text){
 
 public string GetKeyCertificateHostPassword(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetValidToText();
+	object temp_value = this.session.GetPeerCertificate().GetValidToText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2383,7 +2383,7 @@ public string GetKeyCertificateHostPassword(){
 
 public string GetKeyCertificateHostThumbprint(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetEnhancedKeyUsage();
+	object temp_value = this.session.GetPeerCertificate().GetEnhancedKeyUsage();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2392,7 +2392,7 @@ public string GetKeyCertificateHostThumbprint(){
 
 public void SetKeyCertificateHostPassword(string value){
 	try {
-		this.session.Hw().SetEnhancedKeyUsage(value);
+		this.session.GetPeerCertificate().SetEnhancedKeyUsage(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2401,7 +2401,7 @@ public void SetKeyCertificateHostPassword(string value){
 
 public string GetKeyCertificateHostSubject(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetSshPublicKey();
+	object temp_value = this.session.GetPeerCertificate().GetSshPublicKey();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2410,7 +2410,7 @@ public string GetKeyCertificateHostSubject(){
 
 public string GetKeyCertificateHostIssuer(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetSerialNumber();
+	object temp_value = this.session.GetPeerCertificate().GetSerialNumber();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2419,7 +2419,7 @@ public string GetKeyCertificateHostIssuer(){
 
 public string GetKeyCertificateHostSerial(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetTextData();
+	object temp_value = this.session.GetPeerCertificate().GetTextData();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2428,13 +2428,13 @@ public string GetKeyCertificateHostSerial(){
 
 public bool IsKeyCertificateHostValid(){
 	bool returnValue = false;
-	returnValue = this.session.Hw().HasPrivateKey();
+	returnValue = this.session.GetPeerCertificate().HasPrivateKey();
 	return returnValue;
 }
 
 public string GetKeyCertificateHostAlias(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetKeyContainer();
+	object temp_value = this.session.GetPeerCertificate().GetKeyContainer();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2443,7 +2443,7 @@ public string GetKeyCertificateHostAlias(){
 
 public string GetKeyCertificateHostStore(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetCharData();
+	object temp_value = this.session.GetPeerCertificate().GetCharData();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2452,7 +2452,7 @@ public string GetKeyCertificateHostStore(){
 
 public string GetKeyCertificateHostKeyName(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetKeyAlgorithmName();
+	object temp_value = this.session.GetPeerCertificate().GetKeyAlgorithmName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2461,7 +2461,7 @@ public string GetKeyCertificateHostKeyName(){
 
 public void SetKeyCertificateHostKeyName(string value){
 	try {
-		this.session.Hw().SetKeyAlgorithm(value);
+		this.session.GetPeerCertificate().SetKeyAlgorithm(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2470,13 +2470,13 @@ public void SetKeyCertificateHostKeyName(string value){
 
 public int GetKeyCertificateHostIndex(){
 	int returnValue = 0;
-	returnValue = this.session.Hw().GetVersion();
+	returnValue = this.session.GetPeerCertificate().GetVersion();
 	return returnValue;
 }
 
 public string GetKeyCertificateHostCaption(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetFriendlyName();
+	object temp_value = this.session.GetPeerCertificate().GetFriendlyName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2485,7 +2485,7 @@ public string GetKeyCertificateHostCaption(){
 
 public string GetKeyCertificateHostOwner(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetSubjectSummary();
+	object temp_value = this.session.GetPeerCertificate().GetSubjectSummary();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2494,7 +2494,7 @@ public string GetKeyCertificateHostOwner(){
 
 public byte[] GetKeyCertificateHostKey(){
 	byte[] returnValue = null;
-	Array temp_value = this.session.Hw().GetStoreBytes();
+	Array temp_value = this.session.GetPeerCertificate().GetStoreBytes();
 	returnValue = (byte[])temp_value;
 	return returnValue;
 }
@@ -2502,9 +2502,9 @@ public byte[] GetKeyCertificateHostKey(){
 public void SetKeyCertificateHostKey(byte[] data){
 	try {
 		if (data == null) {
-			this.session.Hw().SetStoreData(null);
+			this.session.GetPeerCertificate().SetStoreData(null);
 		} else {
-			this.session.Hw().SetStoreData((byte[])SinkBase.CloneObject<Array>(data, 264, 'ą'));
+			this.session.GetPeerCertificate().SetStoreData((byte[])SinkBase.CloneObject<Array>(data, 264, 'ą'));
 		}
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
@@ -2514,7 +2514,7 @@ public void SetKeyCertificateHostKey(byte[] data){
 
 public void SetKeyCertificateHostKeyRange(byte[] data, int offset, int length){
 	try {
-		this.session.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+		this.session.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2523,7 +2523,7 @@ public void SetKeyCertificateHostKeyRange(byte[] data, int offset, int length){
 
 public void SetKeyCertificateHostKeyText(string text){
 	try {
-		this.session.Hw().SetStoreData(EncodingHelper.EncodeDefault(text));
+		this.session.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(text));
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2532,7 +2532,7 @@ public void SetKeyCertificateHostKeyText(string text){
 
 public string GetKeyCertificateHostComment(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetDotNetLabelText();
+	object temp_value = this.session.GetPeerCertificate().GetDotNetLabelText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2541,7 +2541,7 @@ public string GetKeyCertificateHostComment(){
 
 public void SetKeyCertificateHostComment(string value){
 	try {
-		this.session.Hw().SetStorePath(value);
+		this.session.GetPeerCertificate().SetStorePath(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2550,7 +2550,7 @@ public void SetKeyCertificateHostComment(string value){
 
 public int GetKeyCertificateHostKeyType(){
 	int returnValue = 0;
-	returnValue = this.session.Hw().GetStoreType();
+	returnValue = this.session.GetPeerCertificate().GetStoreType();
 	return returnValue;
 }
 
@@ -2624,7 +2624,7 @@ public string GetKeyCertificateHostKeyTypeName(){
 
 public void SetKeyCertificateHostKeyType(int value){
 	try {
-		this.session.Hw().SetStoreType(value);
+		this.session.GetPeerCertificate().SetStoreType(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2728,7 +2728,7 @@ public void SetKeyCertificateHostKeyTypeName(string value){
 
 public string GetKeyCertificateHostDescription(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetSubjectName();
+	object temp_value = this.session.GetPeerCertificate().GetSubjectName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2737,7 +2737,7 @@ public string GetKeyCertificateHostDescription(){
 
 public void SetKeyCertificateHostDescription(string value){
 	try {
-		this.session.Hw().LoadBySubject(value);
+		this.session.GetPeerCertificate().LoadBySubject(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2746,7 +2746,7 @@ public void SetKeyCertificateHostDescription(string value){
 
 public string GetKeyCertificateHostFingerprint(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetSubjectAltNameText();
+	object temp_value = this.session.GetPeerCertificate().GetSubjectAltNameText();
 	if ((temp_value is string) || (temp_value == null)) {
 		returnValue = (string)temp_value;
 	}
@@ -2755,7 +2755,7 @@ public string GetKeyCertificateHostFingerprint(){
 
 public string GetKeyCertificateHostAuthority(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetThumbprintText();
+	object temp_value = this.session.GetPeerCertificate().GetThumbprintText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2764,7 +2764,7 @@ public string GetKeyCertificateHostAuthority(){
 
 public string GetKeyCertificateHostUsage(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetIssuerText();
+	object temp_value = this.session.GetPeerCertificate().GetIssuerText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2773,7 +2773,7 @@ public string GetKeyCertificateHostUsage(){
 
 public string GetKeyCertificateHostStoreName(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetKeyUsageText();
+	object temp_value = this.session.GetPeerCertificate().GetKeyUsageText();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2782,7 +2782,7 @@ public string GetKeyCertificateHostStoreName(){
 
 public void SetKeyCertificateHostStoreName(string value){
 	try {
-		this.session.Hw().SetKeyUsageText(value);
+		this.session.GetPeerCertificate().SetKeyUsageText(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2791,13 +2791,13 @@ public void SetKeyCertificateHostStoreName(string value){
 
 public int GetKeyCertificateHostFlags(){
 	int returnValue = 0;
-	returnValue = this.session.Hw().GetKeyUsageFlags();
+	returnValue = this.session.GetPeerCertificate().GetKeyUsageFlags();
 	return returnValue;
 }
 
 public void SetKeyCertificateHostFlags(int value){
 	try {
-		this.session.Hw().SetKeyUsageFlags(value);
+		this.session.GetPeerCertificate().SetKeyUsageFlags(value);
 	} catch (ConnectionException exception) {
 		throw new MelmeTroException(exception);
 	}
@@ -2806,7 +2806,7 @@ public void SetKeyCertificateHostFlags(int value){
 
 public string GetKeyCertificateHostNote(){
 	string returnValue = null;
-	object temp_value = this.session.Hw().GetPrivateKeyName();
+	object temp_value = this.session.GetPeerCertificate().GetPrivateKeyName();
 	if (temp_value is string) {
 		returnValue = (string)temp_value;
 	}
@@ -2815,7 +2815,7 @@ public string GetKeyCertificateHostNote(){
 
 public int GetHostKeyPolicy(){
 	int returnValue = 0;
-	returnValue = this.session.HN();
+	returnValue = this.session.GetStartMode();
 	return returnValue;
 }
 

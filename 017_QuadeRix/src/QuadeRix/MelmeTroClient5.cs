@@ -569,11 +569,11 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// Reports the handle's connection state through TH. It does not attempt to connect.
+      /// Reports the handle's connection state through IsSessionConnected. It does not attempt to connect.
       /// </summary>
       public bool GetConnected()
           {
-         bool value = state.handle.TH();
+         bool value = state.handle.IsSessionConnected();
          return value;
           }
       
@@ -1099,8 +1099,8 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// Replaces the whole settings object behind HK with a fresh FirewallSettings. Every value
-      /// read through HK afterwards comes from the new object.
+      /// Replaces the whole settings object behind GetFirewallConfig with a fresh FirewallSettings. Every value
+      /// read through GetFirewallConfig afterwards comes from the new object.
       /// </summary>
       public void ResetProxy()
           {
@@ -1114,19 +1114,19 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// This and the following HK-based accessors read and write fields of the object that
+      /// This and the following GetFirewallConfig-based accessors read and write fields of the object that
       /// ResetProxy last installed.
       /// </summary>
       public bool GetProxyEnabled()
           {
-         bool value = state.handle.HK().GetFrameworkLabel();
+         bool value = state.handle.GetFirewallConfig().GetFrameworkLabel();
          return value;
           }
       
       public void SetProxyEnabled(bool value)
           {
          try
-         {    state.handle.HK().SetAutoDetect(value); }
+         {    state.handle.GetFirewallConfig().SetAutoDetect(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1139,7 +1139,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetProxyTypeIndex()
           {
-         int value = state.handle.HK().GetFirewallType();
+         int value = state.handle.GetFirewallConfig().GetFirewallType();
          return value;
           }
       
@@ -1183,7 +1183,7 @@ namespace QuadeRix{
       public void SetProxyTypeIndex(int value)
           {
          try
-         {    state.handle.HK().SetFirewallType(value); }
+         {    state.handle.GetFirewallConfig().SetFirewallType(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1245,14 +1245,14 @@ namespace QuadeRix{
       
       public string GetFirewallHost()
           {
-         IEquatable<string> value = state.handle.HK().GetHost();
+         IEquatable<string> value = state.handle.GetFirewallConfig().GetHost();
          return (value as string);
           }
       
       public void SetFirewallHost(string value)
           {
          try
-         {    state.handle.HK().SetHost(value); }
+         {    state.handle.GetFirewallConfig().SetHost(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1262,14 +1262,14 @@ namespace QuadeRix{
       
       public string GetFirewallPassword()
           {
-         IComparable<string> value = state.handle.HK().GetPassword();
+         IComparable<string> value = state.handle.GetFirewallConfig().GetPassword();
          return (value as string);
           }
       
       public void SetFirewallPassword(string value)
           {
          try
-         {    state.handle.HK().SetPassword(value); }
+         {    state.handle.GetFirewallConfig().SetPassword(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1279,14 +1279,14 @@ namespace QuadeRix{
       
       public int GetProxyPort()
           {
-         int value = state.handle.HK().GetPort();
+         int value = state.handle.GetFirewallConfig().GetPort();
          return value;
           }
       
       public void SetProxyPort(int value)
           {
          try
-         {    state.handle.HK().SetPort(value); }
+         {    state.handle.GetFirewallConfig().SetPort(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -1296,14 +1296,14 @@ namespace QuadeRix{
       
       public string GetFirewallUser()
           {
-         object value = state.handle.HK().GetUser();
+         object value = state.handle.GetFirewallConfig().GetUser();
          return (value as string);
           }
       
       public void SetProxyHost(string value)
           {
          try
-         {    state.handle.HK().SetUser(value); }
+         {    state.handle.GetFirewallConfig().SetUser(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2492,12 +2492,12 @@ namespace QuadeRix{
       
       /// <summary>
       /// Replaces the accepted-certificate record with an empty CertificateRecord. Every
-      /// AcceptedCert value read through HM() afterwards comes from that new record.
+      /// AcceptedCert value read through GetTrustedServerCertificate() afterwards comes from that new record.
       /// </summary>
       public void ResetAcceptedCert()
           {
          try
-         {    state.handle.Uf(new CertificateRecord()); }
+         {    state.handle.SetTrustedServerCertificate(new CertificateRecord()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2508,7 +2508,7 @@ namespace QuadeRix{
       public void SetAcceptedCert(string value)
           {
          try
-         {    state.handle.Uf(new CertificateRecord(value)); }
+         {    state.handle.SetTrustedServerCertificate(new CertificateRecord(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2523,7 +2523,7 @@ namespace QuadeRix{
       public void SetAcceptedCert(byte[] data)
           {
          try
-         {    state.handle.Uf(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 708, 'ˉ') : null)); }
+         {    state.handle.SetTrustedServerCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 708, 'ˉ') : null)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2538,7 +2538,7 @@ namespace QuadeRix{
       public void SetAcceptedCert(int storeType, string store, string password, string subject)
           {
          try
-         {    state.handle.Uf(new CertificateRecord(storeType, store, password, subject)); }
+         {    state.handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2549,7 +2549,7 @@ namespace QuadeRix{
       public void SetAcceptedCert(int storeType, string store, string password, byte[] data)
           {
          try
-         {    state.handle.Uf(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 724, '˙') : null)); }
+         {    state.handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 724, '˙') : null)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2560,7 +2560,7 @@ namespace QuadeRix{
       public void SetAcceptedCert(int storeType, byte[] store, string password, string subject)
           {
          try
-         {    state.handle.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 622, 'ɣ') : null, password, subject)); }
+         {    state.handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 622, 'ɣ') : null, password, subject)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2571,7 +2571,7 @@ namespace QuadeRix{
       public void SetAcceptedCert(int storeType, byte[] store, string password, byte[] data)
           {
          try
-         {    state.handle.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 450, 'Ǐ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 529, 'Ȝ') : null)); }
+         {    state.handle.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 450, 'Ǐ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 529, 'Ȝ') : null)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2581,7 +2581,7 @@ namespace QuadeRix{
       
       public string GetAcceptedCertValidFrom()
           {
-         object value = state.handle.HM().GetValidFromText();
+         object value = state.handle.GetTrustedServerCertificate().GetValidFromText();
          return (value as string);
           }
       
@@ -2590,14 +2590,14 @@ namespace QuadeRix{
       /// </summary>
       public byte[] GetAcceptedCertExportData()
           {
-         Array value = state.handle.HM().GetExportData();
+         Array value = state.handle.GetTrustedServerCertificate().GetExportData();
          return (value as byte[]);
           }
       
       public void SetAcceptedCertData(byte[] data)
           {
          try
-         {    state.handle.HM().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 766, '˳') : null); }
+         {    state.handle.GetTrustedServerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 766, '˳') : null); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2612,7 +2612,7 @@ namespace QuadeRix{
       public void SetAcceptedCertData(byte[] data, int offset, int length)
           {
          try
-         {    state.handle.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
+         {    state.handle.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2626,7 +2626,7 @@ namespace QuadeRix{
       public void SetAcceptedCertData(string value)
           {
          try
-         {    state.handle.HM().LoadFromData(EncodingHelper.EncodeDefault(value)); }
+         {    state.handle.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2636,20 +2636,20 @@ namespace QuadeRix{
       
       public string GetAcceptedCertValidTo()
           {
-         IComparable<string> value = state.handle.HM().GetValidToText();
+         IComparable<string> value = state.handle.GetTrustedServerCertificate().GetValidToText();
          return (value as string);
           }
       
       public string GetAcceptedCertEnhancedKeyUsage()
           {
-         object value = state.handle.HM().GetEnhancedKeyUsage();
+         object value = state.handle.GetTrustedServerCertificate().GetEnhancedKeyUsage();
          return (value as string);
           }
       
       public void SetAcceptedCertEnhancedKeyUsage(string value)
           {
          try
-         {    state.handle.HM().SetEnhancedKeyUsage(value); }
+         {    state.handle.GetTrustedServerCertificate().SetEnhancedKeyUsage(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2659,50 +2659,50 @@ namespace QuadeRix{
       
       public string GetAcceptedCertSshPublicKey()
           {
-         IComparable<string> value = state.handle.HM().GetSshPublicKey();
+         IComparable<string> value = state.handle.GetTrustedServerCertificate().GetSshPublicKey();
          return (value as string);
           }
       
       public string GetAcceptedCertSerialNumber()
           {
-         object value = state.handle.HM().GetSerialNumber();
+         object value = state.handle.GetTrustedServerCertificate().GetSerialNumber();
          return (value as string);
           }
       
       public string GetAcceptedCertTextData()
           {
-         IEnumerable<char> value = state.handle.HM().GetTextData();
+         IEnumerable<char> value = state.handle.GetTrustedServerCertificate().GetTextData();
          return (value as string);
           }
       
       public bool GetAcceptedCertHasPrivateKey()
           {
-         bool value = state.handle.HM().HasPrivateKey();
+         bool value = state.handle.GetTrustedServerCertificate().HasPrivateKey();
          return value;
           }
       
       public string GetAcceptedCertKeyContainer()
           {
-         object value = state.handle.HM().GetKeyContainer();
+         object value = state.handle.GetTrustedServerCertificate().GetKeyContainer();
          return (value as string);
           }
       
       public string GetAcceptedCertCharData()
           {
-         IEnumerable value = state.handle.HM().GetCharData();
+         IEnumerable value = state.handle.GetTrustedServerCertificate().GetCharData();
          return (value as string);
           }
       
       public string GetAcceptedCertKeyAlgorithm()
           {
-         object value = state.handle.HM().GetKeyAlgorithmName();
+         object value = state.handle.GetTrustedServerCertificate().GetKeyAlgorithmName();
          return (value as string);
           }
       
       public void SetAcceptedCertKeyAlgorithm(string value)
           {
          try
-         {    state.handle.HM().SetKeyAlgorithm(value); }
+         {    state.handle.GetTrustedServerCertificate().SetKeyAlgorithm(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2712,32 +2712,32 @@ namespace QuadeRix{
       
       public int GetAcceptedCertVersion()
           {
-         int value = state.handle.HM().GetVersion();
+         int value = state.handle.GetTrustedServerCertificate().GetVersion();
          return value;
           }
       
       public string GetAcceptedCertFriendlyName()
           {
-         IEnumerable value = state.handle.HM().GetFriendlyName();
+         IEnumerable value = state.handle.GetTrustedServerCertificate().GetFriendlyName();
          return (value as string);
           }
       
       public string GetAcceptedCertSubjectSummary()
           {
-         IEnumerable<char> value = state.handle.HM().GetSubjectSummary();
+         IEnumerable<char> value = state.handle.GetTrustedServerCertificate().GetSubjectSummary();
          return (value as string);
           }
       
       public byte[] GetAcceptedCertStore()
           {
-         Array value = state.handle.HM().GetStoreBytes();
+         Array value = state.handle.GetTrustedServerCertificate().GetStoreBytes();
          return (value as byte[]);
           }
       
       public void SetAcceptedCertStore(byte[] data)
           {
          try
-         {    state.handle.HM().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 1003, 'Ϧ') : null); }
+         {    state.handle.GetTrustedServerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 1003, 'Ϧ') : null); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2748,7 +2748,7 @@ namespace QuadeRix{
       public void SetAcceptedCertStore(byte[] data, int offset, int length)
           {
          try
-         {    state.handle.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
+         {    state.handle.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2759,7 +2759,7 @@ namespace QuadeRix{
       public void SetAcceptedCertStore(string value)
           {
          try
-         {    state.handle.HM().SetStoreData(EncodingHelper.EncodeDefault(value)); }
+         {    state.handle.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2769,14 +2769,14 @@ namespace QuadeRix{
       
       public string GetAcceptedCertStorePath()
           {
-         ICloneable value = state.handle.HM().GetDotNetLabelText();
+         ICloneable value = state.handle.GetTrustedServerCertificate().GetDotNetLabelText();
          return (value as string);
           }
       
       public void SetAcceptedCertStorePath(string value)
           {
          try
-         {    state.handle.HM().SetStorePath(value); }
+         {    state.handle.GetTrustedServerCertificate().SetStorePath(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -2789,7 +2789,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetCertStoreIndex()
           {
-         int value = state.handle.HM().GetStoreType();
+         int value = state.handle.GetTrustedServerCertificate().GetStoreType();
          return value;
           }
       
@@ -2876,7 +2876,7 @@ namespace QuadeRix{
       public void SetCertStoreIndex(int value)
           {
          try
-         {    state.handle.HM().SetStoreType(value); }
+         {    state.handle.GetTrustedServerCertificate().SetStoreType(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3005,7 +3005,7 @@ namespace QuadeRix{
       
       public string GetAcceptedCertSubject()
           {
-         ICloneable value = state.handle.HM().GetSubjectName();
+         ICloneable value = state.handle.GetTrustedServerCertificate().GetSubjectName();
          return (value as string);
           }
       
@@ -3016,7 +3016,7 @@ namespace QuadeRix{
       public void SetAcceptedCertSubject(string value)
           {
          try
-         {    state.handle.HM().LoadBySubject(value); }
+         {    state.handle.GetTrustedServerCertificate().LoadBySubject(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3026,32 +3026,32 @@ namespace QuadeRix{
       
       public string GetAcceptedCertSubjectAltNames()
           {
-         object value = state.handle.HM().GetSubjectAltNameText();
+         object value = state.handle.GetTrustedServerCertificate().GetSubjectAltNameText();
          return (value as string);
           }
       
       public string GetAcceptedCertThumbprint()
           {
-         IEnumerable value = state.handle.HM().GetThumbprintText();
+         IEnumerable value = state.handle.GetTrustedServerCertificate().GetThumbprintText();
          return (value as string);
           }
       
       public string GetAcceptedCertIssuer()
           {
-         ICloneable value = state.handle.HM().GetIssuerText();
+         ICloneable value = state.handle.GetTrustedServerCertificate().GetIssuerText();
          return (value as string);
           }
       
       public string GetAcceptedCertKeyUsage()
           {
-         ICloneable value = state.handle.HM().GetKeyUsageText();
+         ICloneable value = state.handle.GetTrustedServerCertificate().GetKeyUsageText();
          return (value as string);
           }
       
       public void SetAcceptedCertKeyUsage(string value)
           {
          try
-         {    state.handle.HM().SetKeyUsageText(value); }
+         {    state.handle.GetTrustedServerCertificate().SetKeyUsageText(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3061,14 +3061,14 @@ namespace QuadeRix{
       
       public int GetAcceptedCertKeyUsageFlags()
           {
-         int value = state.handle.HM().GetKeyUsageFlags();
+         int value = state.handle.GetTrustedServerCertificate().GetKeyUsageFlags();
          return value;
           }
       
       public void SetAcceptedCertKeyUsageFlags(int value)
           {
          try
-         {    state.handle.HM().SetKeyUsageFlags(value); }
+         {    state.handle.GetTrustedServerCertificate().SetKeyUsageFlags(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3078,18 +3078,18 @@ namespace QuadeRix{
       
       public string GetAcceptedCertPrivateKeyName()
           {
-         object value = state.handle.HM().GetPrivateKeyName();
+         object value = state.handle.GetTrustedServerCertificate().GetPrivateKeyName();
          return (value as string);
           }
       
       /// <summary>
       /// Same pattern as the accepted certificate, but applied to the client certificate through uC
-      /// and ug.
+      /// and GetSslClientCertificate.
       /// </summary>
       public void ResetClientCert()
           {
          try
-         {    state.handle.uC(new CertificateRecord()); }
+         {    state.handle.SetSslClientCertificate(new CertificateRecord()); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3100,7 +3100,7 @@ namespace QuadeRix{
       public void SetClientCert(string value)
           {
          try
-         {    state.handle.uC(new CertificateRecord(value)); }
+         {    state.handle.SetSslClientCertificate(new CertificateRecord(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3115,7 +3115,7 @@ namespace QuadeRix{
       public void SetClientCert(byte[] data)
           {
          try
-         {    state.handle.uC(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 681, 'ʤ') : null)); }
+         {    state.handle.SetSslClientCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 681, 'ʤ') : null)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3126,7 +3126,7 @@ namespace QuadeRix{
       public void SetClientCert(int storeType, string store, string password, string subject)
           {
          try
-         {    state.handle.uC(new CertificateRecord(storeType, store, password, subject)); }
+         {    state.handle.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3137,7 +3137,7 @@ namespace QuadeRix{
       public void SetClientCert(int storeType, string store, string password, byte[] data)
           {
          try
-         {    state.handle.uC(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 581, 'Ɉ') : null)); }
+         {    state.handle.SetSslClientCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 581, 'Ɉ') : null)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3148,7 +3148,7 @@ namespace QuadeRix{
       public void SetClientCert(int storeType, byte[] store, string password, string subject)
           {
          try
-         {    state.handle.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 240, 'ý') : null, password, subject)); }
+         {    state.handle.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 240, 'ý') : null, password, subject)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3159,7 +3159,7 @@ namespace QuadeRix{
       public void SetClientCert(int storeType, byte[] store, string password, byte[] data)
           {
          try
-         {    state.handle.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 4, '\t') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 147, '\u009E') : null)); }
+         {    state.handle.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 4, '\t') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 147, '\u009E') : null)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3169,20 +3169,20 @@ namespace QuadeRix{
       
       public string GetClientCertValidFrom()
           {
-         IEquatable<string> value = state.handle.ug().GetValidFromText();
+         IEquatable<string> value = state.handle.GetSslClientCertificate().GetValidFromText();
          return (value as string);
           }
       
       public byte[] GetClientCertExportData()
           {
-         Array value = state.handle.ug().GetExportData();
+         Array value = state.handle.GetSslClientCertificate().GetExportData();
          return (value as byte[]);
           }
       
       public void SetClientCertData(byte[] data)
           {
          try
-         {    state.handle.ug().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 511, 'ǲ') : null); }
+         {    state.handle.GetSslClientCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 511, 'ǲ') : null); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3193,7 +3193,7 @@ namespace QuadeRix{
       public void SetClientCertData(byte[] data, int offset, int length)
           {
          try
-         {    state.handle.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
+         {    state.handle.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3204,7 +3204,7 @@ namespace QuadeRix{
       public void SetClientCertData(string value)
           {
          try
-         {    state.handle.ug().LoadFromData(EncodingHelper.EncodeDefault(value)); }
+         {    state.handle.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3214,20 +3214,20 @@ namespace QuadeRix{
       
       public string GetClientCertValidTo()
           {
-         ICloneable value = state.handle.ug().GetValidToText();
+         ICloneable value = state.handle.GetSslClientCertificate().GetValidToText();
          return (value as string);
           }
       
       public string GetClientCertEnhancedKeyUsage()
           {
-         object value = state.handle.ug().GetEnhancedKeyUsage();
+         object value = state.handle.GetSslClientCertificate().GetEnhancedKeyUsage();
          return (value as string);
           }
       
       public void SetClientCertEnhancedKeyUsage(string value)
           {
          try
-         {    state.handle.ug().SetEnhancedKeyUsage(value); }
+         {    state.handle.GetSslClientCertificate().SetEnhancedKeyUsage(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3237,50 +3237,50 @@ namespace QuadeRix{
       
       public string GetClientCertSshPublicKey()
           {
-         object value = state.handle.ug().GetSshPublicKey();
+         object value = state.handle.GetSslClientCertificate().GetSshPublicKey();
          return (value as string);
           }
       
       public string GetClientCertSerialNumber()
           {
-         IConvertible value = state.handle.ug().GetSerialNumber();
+         IConvertible value = state.handle.GetSslClientCertificate().GetSerialNumber();
          return (value as string);
           }
       
       public string GetClientCertTextData()
           {
-         IConvertible value = state.handle.ug().GetTextData();
+         IConvertible value = state.handle.GetSslClientCertificate().GetTextData();
          return (value as string);
           }
       
       public bool GetClientCertHasPrivateKey()
           {
-         bool value = state.handle.ug().HasPrivateKey();
+         bool value = state.handle.GetSslClientCertificate().HasPrivateKey();
          return value;
           }
       
       public string GetClientCertKeyContainer()
           {
-         IConvertible value = state.handle.ug().GetKeyContainer();
+         IConvertible value = state.handle.GetSslClientCertificate().GetKeyContainer();
          return (value as string);
           }
       
       public string GetClientCertCharData()
           {
-         object value = state.handle.ug().GetCharData();
+         object value = state.handle.GetSslClientCertificate().GetCharData();
          return (value as string);
           }
       
       public string GetClientCertKeyAlgorithm()
           {
-         object value = state.handle.ug().GetKeyAlgorithmName();
+         object value = state.handle.GetSslClientCertificate().GetKeyAlgorithmName();
          return (value as string);
           }
       
       public void SetClientCertKeyAlgorithm(string value)
           {
          try
-         {    state.handle.ug().SetKeyAlgorithm(value); }
+         {    state.handle.GetSslClientCertificate().SetKeyAlgorithm(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3290,32 +3290,32 @@ namespace QuadeRix{
       
       public int GetClientCertVersion()
           {
-         int value = state.handle.ug().GetVersion();
+         int value = state.handle.GetSslClientCertificate().GetVersion();
          return value;
           }
       
       public string GetClientCertFriendlyName()
           {
-         IEnumerable<char> value = state.handle.ug().GetFriendlyName();
+         IEnumerable<char> value = state.handle.GetSslClientCertificate().GetFriendlyName();
          return (value as string);
           }
       
       public string GetClientCertSubjectSummary()
           {
-         ICloneable value = state.handle.ug().GetSubjectSummary();
+         ICloneable value = state.handle.GetSslClientCertificate().GetSubjectSummary();
          return (value as string);
           }
       
       public byte[] GetClientCertStore()
           {
-         object value = state.handle.ug().GetStoreBytes();
+         object value = state.handle.GetSslClientCertificate().GetStoreBytes();
          return (value as byte[]);
           }
       
       public void SetClientCertStore(byte[] data)
           {
          try
-         {    state.handle.ug().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 633, 'ɴ') : null); }
+         {    state.handle.GetSslClientCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 633, 'ɴ') : null); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3326,7 +3326,7 @@ namespace QuadeRix{
       public void SetClientCertStore(byte[] data, int offset, int length)
           {
          try
-         {    state.handle.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
+         {    state.handle.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3337,7 +3337,7 @@ namespace QuadeRix{
       public void SetClientCertStore(string value)
           {
          try
-         {    state.handle.ug().SetStoreData(EncodingHelper.EncodeDefault(value)); }
+         {    state.handle.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3347,14 +3347,14 @@ namespace QuadeRix{
       
       public string GetClientCertStorePath()
           {
-         IConvertible value = state.handle.ug().GetDotNetLabelText();
+         IConvertible value = state.handle.GetSslClientCertificate().GetDotNetLabelText();
          return (value as string);
           }
       
       public void SetClientCertStorePath(string value)
           {
          try
-         {    state.handle.ug().SetStorePath(value); }
+         {    state.handle.GetSslClientCertificate().SetStorePath(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3367,7 +3367,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetCertStoreIndexAlt()
           {
-         int value = state.handle.ug().GetStoreType();
+         int value = state.handle.GetSslClientCertificate().GetStoreType();
          return value;
           }
       
@@ -3453,7 +3453,7 @@ namespace QuadeRix{
       public void SetCertStoreIndexAlt(int value)
           {
          try
-         {    state.handle.ug().SetStoreType(value); }
+         {    state.handle.GetSslClientCertificate().SetStoreType(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3582,14 +3582,14 @@ namespace QuadeRix{
       
       public string GetClientCertSubject()
           {
-         IConvertible value = state.handle.ug().GetSubjectName();
+         IConvertible value = state.handle.GetSslClientCertificate().GetSubjectName();
          return (value as string);
           }
       
       public void SetClientCertSubject(string value)
           {
          try
-         {    state.handle.ug().LoadBySubject(value); }
+         {    state.handle.GetSslClientCertificate().LoadBySubject(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3599,32 +3599,32 @@ namespace QuadeRix{
       
       public string GetClientCertSubjectAltNames()
           {
-         IEnumerable<char> value = state.handle.ug().GetSubjectAltNameText();
+         IEnumerable<char> value = state.handle.GetSslClientCertificate().GetSubjectAltNameText();
          return (value as string);
           }
       
       public string GetClientCertThumbprint()
           {
-         object value = state.handle.ug().GetThumbprintText();
+         object value = state.handle.GetSslClientCertificate().GetThumbprintText();
          return (value as string);
           }
       
       public string GetClientCertIssuer()
           {
-         object value = state.handle.ug().GetIssuerText();
+         object value = state.handle.GetSslClientCertificate().GetIssuerText();
          return (value as string);
           }
       
       public string GetClientCertKeyUsage()
           {
-         IComparable value = state.handle.ug().GetKeyUsageText();
+         IComparable value = state.handle.GetSslClientCertificate().GetKeyUsageText();
          return (value as string);
           }
       
       public void SetClientCertKeyUsage(string value)
           {
          try
-         {    state.handle.ug().SetKeyUsageText(value); }
+         {    state.handle.GetSslClientCertificate().SetKeyUsageText(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3634,14 +3634,14 @@ namespace QuadeRix{
       
       public int GetClientCertKeyUsageFlags()
           {
-         int value = state.handle.ug().GetKeyUsageFlags();
+         int value = state.handle.GetSslClientCertificate().GetKeyUsageFlags();
          return value;
           }
       
       public void SetClientCertKeyUsageFlags(int value)
           {
          try
-         {    state.handle.ug().SetKeyUsageFlags(value); }
+         {    state.handle.GetSslClientCertificate().SetKeyUsageFlags(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3651,30 +3651,30 @@ namespace QuadeRix{
       
       public string GetClientCertPrivateKeyName()
           {
-         object value = state.handle.ug().GetPrivateKeyName();
+         object value = state.handle.GetSslClientCertificate().GetPrivateKeyName();
          return (value as string);
           }
       
       /// <summary>
-      /// The server-certificate accessors work on the record that Hw() returns. No method here
+      /// The server-certificate accessors work on the record that GetPeerCertificate() returns. No method here
       /// replaces that record as a whole.
       /// </summary>
       public string GetServerCertValidFrom()
           {
-         ICloneable value = state.handle.Hw().GetValidFromText();
+         ICloneable value = state.handle.GetPeerCertificate().GetValidFromText();
          return (value as string);
           }
       
       public byte[] GetServerCertExportData()
           {
-         object value = state.handle.Hw().GetExportData();
+         object value = state.handle.GetPeerCertificate().GetExportData();
          return (value as byte[]);
           }
       
       public void SetServerCertData(byte[] data)
           {
          try
-         {    state.handle.Hw().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 1006, 'ϣ') : null); }
+         {    state.handle.GetPeerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 1006, 'ϣ') : null); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3685,7 +3685,7 @@ namespace QuadeRix{
       public void SetServerCertData(byte[] data, int offset, int length)
           {
          try
-         {    state.handle.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
+         {    state.handle.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3696,7 +3696,7 @@ namespace QuadeRix{
       public void SetServerCertData(string value)
           {
          try
-         {    state.handle.Hw().LoadFromData(EncodingHelper.EncodeDefault(value)); }
+         {    state.handle.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3706,20 +3706,20 @@ namespace QuadeRix{
       
       public string GetServerCertValidTo()
           {
-         IEquatable<string> value = state.handle.Hw().GetValidToText();
+         IEquatable<string> value = state.handle.GetPeerCertificate().GetValidToText();
          return (value as string);
           }
       
       public string GetServerCertEnhancedKeyUsage()
           {
-         ICloneable value = state.handle.Hw().GetEnhancedKeyUsage();
+         ICloneable value = state.handle.GetPeerCertificate().GetEnhancedKeyUsage();
          return (value as string);
           }
       
       public void SetServerCertEnhancedKeyUsage(string value)
           {
          try
-         {    state.handle.Hw().SetEnhancedKeyUsage(value); }
+         {    state.handle.GetPeerCertificate().SetEnhancedKeyUsage(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3729,50 +3729,50 @@ namespace QuadeRix{
       
       public string GetServerCertSshPublicKey()
           {
-         ICloneable value = state.handle.Hw().GetSshPublicKey();
+         ICloneable value = state.handle.GetPeerCertificate().GetSshPublicKey();
          return (value as string);
           }
       
       public string GetServerCertSerialNumber()
           {
-         ICloneable value = state.handle.Hw().GetSerialNumber();
+         ICloneable value = state.handle.GetPeerCertificate().GetSerialNumber();
          return (value as string);
           }
       
       public string GetServerCertTextData()
           {
-         object value = state.handle.Hw().GetTextData();
+         object value = state.handle.GetPeerCertificate().GetTextData();
          return (value as string);
           }
       
       public bool GetServerCertHasPrivateKey()
           {
-         bool value = state.handle.Hw().HasPrivateKey();
+         bool value = state.handle.GetPeerCertificate().HasPrivateKey();
          return value;
           }
       
       public string GetServerCertKeyContainer()
           {
-         IConvertible value = state.handle.Hw().GetKeyContainer();
+         IConvertible value = state.handle.GetPeerCertificate().GetKeyContainer();
          return (value as string);
           }
       
       public string GetServerCertCharData()
           {
-         ICloneable value = state.handle.Hw().GetCharData();
+         ICloneable value = state.handle.GetPeerCertificate().GetCharData();
          return (value as string);
           }
       
       public string GetServerCertKeyAlgorithm()
           {
-         object value = state.handle.Hw().GetKeyAlgorithmName();
+         object value = state.handle.GetPeerCertificate().GetKeyAlgorithmName();
          return (value as string);
           }
       
       public void SetServerCertKeyAlgorithm(string value)
           {
          try
-         {    state.handle.Hw().SetKeyAlgorithm(value); }
+         {    state.handle.GetPeerCertificate().SetKeyAlgorithm(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3782,32 +3782,32 @@ namespace QuadeRix{
       
       public int GetCertStoreIndexThird()
           {
-         int value = state.handle.Hw().GetVersion();
+         int value = state.handle.GetPeerCertificate().GetVersion();
          return value;
           }
       
       public string GetHostNameList()
           {
-         IEnumerable value = state.handle.Hw().GetFriendlyName();
+         IEnumerable value = state.handle.GetPeerCertificate().GetFriendlyName();
          return (value as string);
           }
       
       public string GetServerCertSubjectSummary()
           {
-         IEnumerable<char> value = state.handle.Hw().GetSubjectSummary();
+         IEnumerable<char> value = state.handle.GetPeerCertificate().GetSubjectSummary();
          return (value as string);
           }
       
       public byte[] GetServerCertStore()
           {
-         object value = state.handle.Hw().GetStoreBytes();
+         object value = state.handle.GetPeerCertificate().GetStoreBytes();
          return (value as byte[]);
           }
       
       public void SetServerCertStore(byte[] data)
           {
          try
-         {    state.handle.Hw().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 701, 'ʰ') : null); }
+         {    state.handle.GetPeerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 701, 'ʰ') : null); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3818,7 +3818,7 @@ namespace QuadeRix{
       public void SetServerCertStore(byte[] data, int offset, int length)
           {
          try
-         {    state.handle.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
+         {    state.handle.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3829,7 +3829,7 @@ namespace QuadeRix{
       public void SetServerCertStore(string value)
           {
          try
-         {    state.handle.Hw().SetStoreData(EncodingHelper.EncodeDefault(value)); }
+         {    state.handle.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value)); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3839,14 +3839,14 @@ namespace QuadeRix{
       
       public string GetServerCertStorePath()
           {
-         object value = state.handle.Hw().GetDotNetLabelText();
+         object value = state.handle.GetPeerCertificate().GetDotNetLabelText();
          return (value as string);
           }
       
       public void SetServerCertStorePath(string value)
           {
          try
-         {    state.handle.Hw().SetStorePath(value); }
+         {    state.handle.GetPeerCertificate().SetStorePath(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -3859,7 +3859,7 @@ namespace QuadeRix{
       /// </summary>
       public int GetServerCertStoreTypeIndex()
           {
-         int value = state.handle.Hw().GetStoreType();
+         int value = state.handle.GetPeerCertificate().GetStoreType();
          return value;
           }
       
@@ -3945,7 +3945,7 @@ namespace QuadeRix{
       public void SetCertStoreIndexThird(int value)
           {
          try
-         {    state.handle.Hw().SetStoreType(value); }
+         {    state.handle.GetPeerCertificate().SetStoreType(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4074,14 +4074,14 @@ namespace QuadeRix{
       
       public string GetServerCertSubject()
           {
-         IComparable value = state.handle.Hw().GetSubjectName();
+         IComparable value = state.handle.GetPeerCertificate().GetSubjectName();
          return (value as string);
           }
       
       public void SetServerCertSubject(string value)
           {
          try
-         {    state.handle.Hw().LoadBySubject(value); }
+         {    state.handle.GetPeerCertificate().LoadBySubject(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4091,32 +4091,32 @@ namespace QuadeRix{
       
       public string GetServerCertSubjectAltNames()
           {
-         IComparable<string> value = state.handle.Hw().GetSubjectAltNameText();
+         IComparable<string> value = state.handle.GetPeerCertificate().GetSubjectAltNameText();
          return (value as string);
           }
       
       public string GetServerCertThumbprint()
           {
-         IConvertible value = state.handle.Hw().GetThumbprintText();
+         IConvertible value = state.handle.GetPeerCertificate().GetThumbprintText();
          return (value as string);
           }
       
       public string GetServerCertIssuer()
           {
-         IComparable<string> value = state.handle.Hw().GetIssuerText();
+         IComparable<string> value = state.handle.GetPeerCertificate().GetIssuerText();
          return (value as string);
           }
       
       public string GetServerCertKeyUsage()
           {
-         IEnumerable value = state.handle.Hw().GetKeyUsageText();
+         IEnumerable value = state.handle.GetPeerCertificate().GetKeyUsageText();
          return (value as string);
           }
       
       public void SetServerCertKeyUsage(string value)
           {
          try
-         {    state.handle.Hw().SetKeyUsageText(value); }
+         {    state.handle.GetPeerCertificate().SetKeyUsageText(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4126,14 +4126,14 @@ namespace QuadeRix{
       
       public int GetServerCertKeyUsageFlags()
           {
-         int value = state.handle.Hw().GetKeyUsageFlags();
+         int value = state.handle.GetPeerCertificate().GetKeyUsageFlags();
          return value;
           }
       
       public void SetServerCertKeyUsageFlags(int value)
           {
          try
-         {    state.handle.Hw().SetKeyUsageFlags(value); }
+         {    state.handle.GetPeerCertificate().SetKeyUsageFlags(value); }
          catch (ConnectionException ex)
          {
             ConnectionException error = ex;
@@ -4143,7 +4143,7 @@ namespace QuadeRix{
       
       public string GetServerCertPrivateKeyName()
           {
-         object value = state.handle.Hw().GetPrivateKeyName();
+         object value = state.handle.GetPeerCertificate().GetPrivateKeyName();
          return (value as string);
           }
       

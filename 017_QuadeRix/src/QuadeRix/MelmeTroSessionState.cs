@@ -9,11 +9,11 @@ namespace QuadeRix
     internal class MelmeTroSessionState : MelmeTroSession
     {
         // The accepted, SSL client and server certificates, the proxy, the parameters and the cookies, as the wrapper calls them.
-        public CertificateRecord GetPrimaryCertificate() { return HM(); }
-        public void SetPrimaryCertificate(CertificateRecord certificate) { Uf(certificate); }
-        public CertificateRecord GetSecondaryCertificate() { return ug(); }
-        public void SetSecondaryCertificate(CertificateRecord certificate) { uC(certificate); }
-        public CertificateRecord GetTertiaryCertificate() { return Hw(); }
+        public CertificateRecord GetPrimaryCertificate() { return GetTrustedServerCertificate(); }
+        public void SetPrimaryCertificate(CertificateRecord certificate) { SetTrustedServerCertificate(certificate); }
+        public CertificateRecord GetSecondaryCertificate() { return GetSslClientCertificate(); }
+        public void SetSecondaryCertificate(CertificateRecord certificate) { SetSslClientCertificate(certificate); }
+        public CertificateRecord GetTertiaryCertificate() { return GetPeerCertificate(); }
         public ProxySettings2 GetProxySettings() { return GetRequestProxy(); }
         public System.Collections.ArrayList GetCookieList() { return GetParameters(); }
         public System.Collections.ArrayList GetListEntries() { return GetRequestCookies(); }
@@ -25,7 +25,7 @@ namespace QuadeRix
         public void SetNameValue(string value) { SetRequestAuthorization(value); }
         public int GetAuthType() { return GetRequestAuthScheme(); }
         public void SetAuthType(int value) { SetRequestAuthScheme(value); }
-        public bool GetBoolValue() { return TH(); }
+        public bool GetBoolValue() { return IsSessionConnected(); }
         public void SetBoolValue(bool value) { SetRequestConnected(value); }
         public string GetSecondaryName() { return Uo(); }
         public void SetSecondaryName(string value) { Qd(value); }

@@ -367,7 +367,7 @@ namespace QuadeRix {
                                             if (!skip) {
                                                 skip = !(settings.D());
                                                 if (!skip) {
-                                                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.HN(), 419, 430);
+                                                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.GetStartMode(), 419, 430);
                                                     return ((string) result);
                                                 }
                                                 ((ProxyClient) (this.execState.Transaction)).GetRecipient(settings.y());
@@ -486,7 +486,7 @@ namespace QuadeRix {
 
         public void SetTimeout(int messageNumber) {
             this.execState.Provider.@do(messageNumber);
-            bool skip = !this.execState.Provider.TH();
+            bool skip = !this.execState.Provider.IsSessionConnected();
             if (!skip) {
                 this.execState.Provider.TryReadLine();
             }
@@ -576,12 +576,12 @@ namespace QuadeRix {
         }
 
         public bool IsAuthenticated() {
-            bool connected = (bool) this.execState.Provider.TH();
+            bool connected = (bool) this.execState.Provider.IsSessionConnected();
             return connected;
         }
 
         public void SetAutoRetry(bool value) {
-            this.execState.Provider.Uj(value);
+            this.execState.Provider.ToggleConnection(value);
         }
 
         public void FinishSession() {
@@ -710,12 +710,12 @@ namespace QuadeRix {
         public void SetCertificate(FirewallSettings settings) {
             bool missing = this.execState.Provider == null;
             if (!missing) {
-                this.execState.Provider.Us(settings);
+                this.execState.Provider.ChangeFirewall(settings);
             }
 
             missing = this.execState.Transaction == null;
             if (!missing) {
-                this.execState.Transaction.Us(settings);
+                this.execState.Transaction.ChangeFirewall(settings);
             }
         }
 
@@ -724,12 +724,12 @@ namespace QuadeRix {
 
             bool missing = this.execState.Provider == null;
             if (!missing) {
-                settings = this.execState.Provider.HK();
+                settings = this.execState.Provider.GetFirewallConfig();
             }
             else {
                 missing = this.execState.Transaction == null;
                 if (!missing) {
-                    settings = this.execState.Transaction.HK();
+                    settings = this.execState.Transaction.GetFirewallConfig();
                 }
                 else {
                     settings = null;
@@ -740,32 +740,32 @@ namespace QuadeRix {
         }
 
         public void AddRecipient(CertificateRecord certificate) {
-            this.execState.Provider.Uf(certificate);
-            this.execState.Transaction.Uf(certificate);
+            this.execState.Provider.SetTrustedServerCertificate(certificate);
+            this.execState.Transaction.SetTrustedServerCertificate(certificate);
         }
 
         public CertificateRecord GetRecipientSet() {
-            object certificate = this.execState.Provider.HM();
+            object certificate = this.execState.Provider.GetTrustedServerCertificate();
             return ((CertificateRecord) certificate);
         }
 
         public void RemoveRecipient(CertificateRecord certificate) {
-            this.execState.Transaction.uC(certificate);
-            this.execState.Provider.uC(certificate);
+            this.execState.Transaction.SetSslClientCertificate(certificate);
+            this.execState.Provider.SetSslClientCertificate(certificate);
         }
 
         public CertificateRecord GetActiveConnection() {
-            IDisposable certificate = this.execState.Provider.ug();
+            IDisposable certificate = this.execState.Provider.GetSslClientCertificate();
             return ((CertificateRecord) (certificate));
         }
 
         public CertificateRecord GetStatusRecord() {
-            IListReader certificate = this.execState.Provider.Hw();
+            IListReader certificate = this.execState.Provider.GetPeerCertificate();
             return certificate as CertificateRecord;
         }
 
         public int GetConnectionCount() {
-            int count = this.execState.Provider.HN();
+            int count = this.execState.Provider.GetStartMode();
             return count;
         }
 

@@ -312,7 +312,7 @@ namespace QuadeRix
             bool flag = aa != 0;
             if (!flag)
             {
-                ud();
+                AbortAction();
             }
             else
             {
@@ -450,7 +450,7 @@ namespace QuadeRix
                                 {
                                     try
                                     {
-                                        c(false, false);
+                                        SwitchConnection(false, false);
                                     }
                                     catch (ConnectionException)
                                     {

@@ -342,11 +342,11 @@ namespace QuadeRix
 		}
 		
 		/// <summary>
-		/// Connected state is read from TH and written with Uj, so the two must stay paired.
+		/// Connected state is read from IsSessionConnected and written with ToggleConnection, so the two must stay paired.
 		/// </summary>
 		public bool GetConnected()
 		{
-			bool p = data.Owner.TH();
+			bool p = data.Owner.IsSessionConnected();
 			return p;
 		}
 		
@@ -358,7 +358,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Uj(connected);
+				data.Owner.ToggleConnection(connected);
 			}
 			catch (ConnectionException ex)
 			{
@@ -412,7 +412,7 @@ namespace QuadeRix
 			{
 			    // A new FirewallSettings replaces the current one, so the type, host, port, user
 			    // and password all return to their defaults together.
-			    data.Owner.Us(new FirewallSettings());
+			    data.Owner.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException ex)
 			{
@@ -426,7 +426,7 @@ namespace QuadeRix
 		/// </summary>
 		public bool GetFirewallAutoDetect()
 		{
-			bool p = data.Owner.HK().GetFrameworkLabel();
+			bool p = data.Owner.GetFirewallConfig().GetFrameworkLabel();
 			return p;
 		}
 		
@@ -434,7 +434,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HK().SetAutoDetect(enabled);
+				data.Owner.GetFirewallConfig().SetAutoDetect(enabled);
 			}
 			catch (ConnectionException ex)
 			{
@@ -444,7 +444,7 @@ namespace QuadeRix
 		
 		public int GetFirewallType()
 		{
-			int p = data.Owner.HK().GetFirewallType();
+			int p = data.Owner.GetFirewallConfig().GetFirewallType();
 			return p;
 		}
 		
@@ -482,7 +482,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HK().SetFirewallType(firewallType);
+				data.Owner.GetFirewallConfig().SetFirewallType(firewallType);
 			}
 			catch (ConnectionException ex)
 			{
@@ -541,7 +541,7 @@ namespace QuadeRix
 		
 		public string GetFirewallHost()
 		{
-			string p = data.Owner.HK().GetHost();
+			string p = data.Owner.GetFirewallConfig().GetHost();
 			return p;
 		}
 		
@@ -549,7 +549,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HK().SetHost(firewallHost);
+				data.Owner.GetFirewallConfig().SetHost(firewallHost);
 			}
 			catch (ConnectionException ex)
 			{
@@ -559,7 +559,7 @@ namespace QuadeRix
 		
 		public string GetFirewallPassword()
 		{
-			string p = data.Owner.HK().GetPassword();
+			string p = data.Owner.GetFirewallConfig().GetPassword();
 			return p;
 		}
 		
@@ -567,7 +567,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HK().SetPassword(firewallPassword);
+				data.Owner.GetFirewallConfig().SetPassword(firewallPassword);
 			}
 			catch (ConnectionException ex)
 			{
@@ -577,7 +577,7 @@ namespace QuadeRix
 		
 		public int GetFirewallPort()
 		{
-			int p = data.Owner.HK().GetPort();
+			int p = data.Owner.GetFirewallConfig().GetPort();
 			return p;
 		}
 		
@@ -585,7 +585,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HK().SetPort(firewallPort);
+				data.Owner.GetFirewallConfig().SetPort(firewallPort);
 			}
 			catch (ConnectionException ex)
 			{
@@ -595,7 +595,7 @@ namespace QuadeRix
 		
 		public string GetFirewallUser()
 		{
-			string p = data.Owner.HK().GetUser();
+			string p = data.Owner.GetFirewallConfig().GetUser();
 			return p;
 		}
 		
@@ -603,7 +603,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HK().SetUser(firewallUser);
+				data.Owner.GetFirewallConfig().SetUser(firewallUser);
 			}
 			catch (ConnectionException ex)
 			{
@@ -967,7 +967,7 @@ namespace QuadeRix
 			{
 				// Passing an empty CertificateRecord replaces the trusted certificate setting,
 				// clearing any earlier one.
-				data.Owner.Uf(new CertificateRecord());
+				data.Owner.SetTrustedServerCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException ex)
 			{
@@ -979,7 +979,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Uf(new CertificateRecord(value));
+				data.Owner.SetTrustedServerCertificate(new CertificateRecord(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -995,7 +995,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Uf(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 68, 'I') : null));
+				data.Owner.SetTrustedServerCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 68, 'I') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1007,7 +1007,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Uf(new CertificateRecord(storeType, store, password, subject));
+				data.Owner.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1019,7 +1019,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Uf(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 447, 'Ʋ') : null));
+				data.Owner.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 447, 'Ʋ') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1031,7 +1031,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 553, 'Ȥ') : null, password, subject));
+				data.Owner.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 553, 'Ȥ') : null, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1045,7 +1045,7 @@ namespace QuadeRix
 			{
 				// The store and encoded arrays are each cloned separately, and either one may be
 				// null.
-				data.Owner.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 125, 'p') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 440, 'Ƶ') : null));
+				data.Owner.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 125, 'p') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 440, 'Ƶ') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1055,13 +1055,13 @@ namespace QuadeRix
 		
 		public string GetTrustedCertValidFrom()
 		{
-			string p = data.Owner.HM().GetValidFromText();
+			string p = data.Owner.GetTrustedServerCertificate().GetValidFromText();
 			return p;
 		}
 		
 		public byte[] GetTrustedCertExportData()
 		{
-			byte[] p = data.Owner.HM().GetExportData();
+			byte[] p = data.Owner.GetTrustedServerCertificate().GetExportData();
 			return p;
 		}
 		
@@ -1069,7 +1069,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 910, '\u0383') : null);
+				data.Owner.GetTrustedServerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 910, '\u0383') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1083,7 +1083,7 @@ namespace QuadeRix
 			{
 				// Only the byte range from offset, length bytes long, is passed on. Range checking
 				// is left to SliceBytes.
-				data.Owner.HM().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				data.Owner.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1097,7 +1097,7 @@ namespace QuadeRix
 			{
 				// The string is turned into bytes by EncodingHelper.EncodeDefault before loading,
 				// so the result depends on that encoding.
-				data.Owner.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+				data.Owner.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1107,13 +1107,13 @@ namespace QuadeRix
 		
 		public string GetTrustedCertValidTo()
 		{
-			string p = data.Owner.HM().GetValidToText();
+			string p = data.Owner.GetTrustedServerCertificate().GetValidToText();
 			return p;
 		}
 		
 		public string GetTrustedCertEnhancedKeyUsage()
 		{
-			string p = data.Owner.HM().GetEnhancedKeyUsage();
+			string p = data.Owner.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 			return p;
 		}
 		
@@ -1121,7 +1121,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetEnhancedKeyUsage(value);
+				data.Owner.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1131,43 +1131,43 @@ namespace QuadeRix
 		
 		public string GetTrustedCertSshPublicKey()
 		{
-			string p = data.Owner.HM().GetSshPublicKey();
+			string p = data.Owner.GetTrustedServerCertificate().GetSshPublicKey();
 			return p;
 		}
 		
 		public string GetTrustedCertSerialNumber()
 		{
-			string p = data.Owner.HM().GetSerialNumber();
+			string p = data.Owner.GetTrustedServerCertificate().GetSerialNumber();
 			return p;
 		}
 		
 		public string GetTrustedCertTextData()
 		{
-			string p = data.Owner.HM().GetTextData();
+			string p = data.Owner.GetTrustedServerCertificate().GetTextData();
 			return p;
 		}
 		
 		public bool TrustedCertHasPrivateKey()
 		{
-			bool p = data.Owner.HM().HasPrivateKey();
+			bool p = data.Owner.GetTrustedServerCertificate().HasPrivateKey();
 			return p;
 		}
 		
 		public string GetTrustedCertKeyContainer()
 		{
-			string p = data.Owner.HM().GetKeyContainer();
+			string p = data.Owner.GetTrustedServerCertificate().GetKeyContainer();
 			return p;
 		}
 		
 		public string GetTrustedCertCharData()
 		{
-			string p = data.Owner.HM().GetCharData();
+			string p = data.Owner.GetTrustedServerCertificate().GetCharData();
 			return p;
 		}
 		
 		public string GetTrustedCertKeyAlgorithm()
 		{
-			string p = data.Owner.HM().GetKeyAlgorithmName();
+			string p = data.Owner.GetTrustedServerCertificate().GetKeyAlgorithmName();
 			return p;
 		}
 		
@@ -1175,7 +1175,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetKeyAlgorithm(value);
+				data.Owner.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1185,25 +1185,25 @@ namespace QuadeRix
 		
 		public int GetTrustedCertVersion()
 		{
-			int p = data.Owner.HM().GetVersion();
+			int p = data.Owner.GetTrustedServerCertificate().GetVersion();
 			return p;
 		}
 		
 		public string GetTrustedCertFriendlyName()
 		{
-			string p = data.Owner.HM().GetFriendlyName();
+			string p = data.Owner.GetTrustedServerCertificate().GetFriendlyName();
 			return p;
 		}
 		
 		public string GetTrustedCertSubjectSummary()
 		{
-			string p = data.Owner.HM().GetSubjectSummary();
+			string p = data.Owner.GetTrustedServerCertificate().GetSubjectSummary();
 			return p;
 		}
 		
 		public byte[] GetTrustedCertStoreData()
 		{
-			byte[] p = data.Owner.HM().GetStoreBytes();
+			byte[] p = data.Owner.GetTrustedServerCertificate().GetStoreBytes();
 			return p;
 		}
 		
@@ -1211,7 +1211,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 903, 'Ί') : null);
+				data.Owner.GetTrustedServerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 903, 'Ί') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1223,7 +1223,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				data.Owner.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1235,7 +1235,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+				data.Owner.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1248,7 +1248,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetTrustedCertStorePath()
 		{
-			string p = data.Owner.HM().GetDotNetLabelText();
+			string p = data.Owner.GetTrustedServerCertificate().GetDotNetLabelText();
 			return p;
 		}
 		
@@ -1256,7 +1256,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetStorePath(value);
+				data.Owner.GetTrustedServerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1266,7 +1266,7 @@ namespace QuadeRix
 		
 		public int GetTrustedCertStoreType()
 		{
-			int p = data.Owner.HM().GetStoreType();
+			int p = data.Owner.GetTrustedServerCertificate().GetStoreType();
 			return p;
 		}
 		
@@ -1314,7 +1314,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetStoreType(storeType);
+				data.Owner.GetTrustedServerCertificate().SetStoreType(storeType);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1383,7 +1383,7 @@ namespace QuadeRix
 		
 		public string GetTrustedCertSubject()
 		{
-			string p = data.Owner.HM().GetSubjectName();
+			string p = data.Owner.GetTrustedServerCertificate().GetSubjectName();
 			return p;
 		}
 		
@@ -1395,7 +1395,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().LoadBySubject(value);
+				data.Owner.GetTrustedServerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1405,25 +1405,25 @@ namespace QuadeRix
 		
 		public string GetTrustedCertSubjectAltName()
 		{
-			string p = data.Owner.HM().GetSubjectAltNameText();
+			string p = data.Owner.GetTrustedServerCertificate().GetSubjectAltNameText();
 			return p;
 		}
 		
 		public string GetTrustedCertThumbprint()
 		{
-			string p = data.Owner.HM().GetThumbprintText();
+			string p = data.Owner.GetTrustedServerCertificate().GetThumbprintText();
 			return p;
 		}
 		
 		public string GetTrustedCertIssuer()
 		{
-			string p = data.Owner.HM().GetIssuerText();
+			string p = data.Owner.GetTrustedServerCertificate().GetIssuerText();
 			return p;
 		}
 		
 		public string GetTrustedCertKeyUsage()
 		{
-			string p = data.Owner.HM().GetKeyUsageText();
+			string p = data.Owner.GetTrustedServerCertificate().GetKeyUsageText();
 			return p;
 		}
 		
@@ -1431,7 +1431,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetKeyUsageText(value);
+				data.Owner.GetTrustedServerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1441,7 +1441,7 @@ namespace QuadeRix
 		
 		public int GetTrustedCertKeyUsageFlags()
 		{
-			int p = data.Owner.HM().GetKeyUsageFlags();
+			int p = data.Owner.GetTrustedServerCertificate().GetKeyUsageFlags();
 			return p;
 		}
 		
@@ -1449,7 +1449,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.HM().SetKeyUsageFlags(value);
+				data.Owner.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1459,7 +1459,7 @@ namespace QuadeRix
 		
 		public string GetTrustedCertPrivateKeyName()
 		{
-			string p = data.Owner.HM().GetPrivateKeyName();
+			string p = data.Owner.GetTrustedServerCertificate().GetPrivateKeyName();
 			return p;
 		}
 		
@@ -1473,7 +1473,7 @@ namespace QuadeRix
 			{
 				// Passing an empty CertificateRecord replaces the client certificate setting,
 				// clearing any earlier one.
-				data.Owner.uC(new CertificateRecord());
+				data.Owner.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException ex)
 			{
@@ -1485,7 +1485,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.uC(new CertificateRecord(value));
+				data.Owner.SetSslClientCertificate(new CertificateRecord(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1497,7 +1497,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.uC(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 699, 'ʶ') : null));
+				data.Owner.SetSslClientCertificate(new CertificateRecord(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 699, 'ʶ') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1509,7 +1509,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.uC(new CertificateRecord(storeType, store, password, subject));
+				data.Owner.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1521,7 +1521,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.uC(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 394, 'Ƈ') : null));
+				data.Owner.SetSslClientCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 394, 'Ƈ') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1533,7 +1533,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 1013, 'ϸ') : null, password, subject));
+				data.Owner.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 1013, 'ϸ') : null, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1545,7 +1545,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 397, 'ƀ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 63, '2') : null));
+				data.Owner.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 397, 'ƀ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 63, '2') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1555,13 +1555,13 @@ namespace QuadeRix
 		
 		public string GetClientCertValidFrom()
 		{
-			string p = data.Owner.ug().GetValidFromText();
+			string p = data.Owner.GetSslClientCertificate().GetValidFromText();
 			return p;
 		}
 		
 		public byte[] GetClientCertExportData()
 		{
-			byte[] p = data.Owner.ug().GetExportData();
+			byte[] p = data.Owner.GetSslClientCertificate().GetExportData();
 			return p;
 		}
 		
@@ -1569,7 +1569,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 147, '\u009E') : null);
+				data.Owner.GetSslClientCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 147, '\u009E') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1581,7 +1581,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				data.Owner.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1593,7 +1593,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+				data.Owner.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1603,13 +1603,13 @@ namespace QuadeRix
 		
 		public string GetClientCertValidTo()
 		{
-			string p = data.Owner.ug().GetValidToText();
+			string p = data.Owner.GetSslClientCertificate().GetValidToText();
 			return p;
 		}
 		
 		public string GetClientCertEnhancedKeyUsage()
 		{
-			string p = data.Owner.ug().GetEnhancedKeyUsage();
+			string p = data.Owner.GetSslClientCertificate().GetEnhancedKeyUsage();
 			return p;
 		}
 		
@@ -1617,7 +1617,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetEnhancedKeyUsage(value);
+				data.Owner.GetSslClientCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1627,43 +1627,43 @@ namespace QuadeRix
 		
 		public string GetClientCertSshPublicKey()
 		{
-			string p = data.Owner.ug().GetSshPublicKey();
+			string p = data.Owner.GetSslClientCertificate().GetSshPublicKey();
 			return p;
 		}
 		
 		public string GetClientCertSerialNumber()
 		{
-			string p = data.Owner.ug().GetSerialNumber();
+			string p = data.Owner.GetSslClientCertificate().GetSerialNumber();
 			return p;
 		}
 		
 		public string GetClientCertTextData()
 		{
-			string p = data.Owner.ug().GetTextData();
+			string p = data.Owner.GetSslClientCertificate().GetTextData();
 			return p;
 		}
 		
 		public bool ClientCertHasPrivateKey()
 		{
-			bool p = data.Owner.ug().HasPrivateKey();
+			bool p = data.Owner.GetSslClientCertificate().HasPrivateKey();
 			return p;
 		}
 		
 		public string GetClientCertKeyContainer()
 		{
-			string p = data.Owner.ug().GetKeyContainer();
+			string p = data.Owner.GetSslClientCertificate().GetKeyContainer();
 			return p;
 		}
 		
 		public string GetClientCertCharData()
 		{
-			string p = data.Owner.ug().GetCharData();
+			string p = data.Owner.GetSslClientCertificate().GetCharData();
 			return p;
 		}
 		
 		public string GetClientCertKeyAlgorithm()
 		{
-			string p = data.Owner.ug().GetKeyAlgorithmName();
+			string p = data.Owner.GetSslClientCertificate().GetKeyAlgorithmName();
 			return p;
 		}
 		
@@ -1671,7 +1671,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetKeyAlgorithm(value);
+				data.Owner.GetSslClientCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1681,25 +1681,25 @@ namespace QuadeRix
 		
 		public int GetClientCertVersion()
 		{
-			int p = data.Owner.ug().GetVersion();
+			int p = data.Owner.GetSslClientCertificate().GetVersion();
 			return p;
 		}
 		
 		public string GetClientCertFriendlyName()
 		{
-			string p = data.Owner.ug().GetFriendlyName();
+			string p = data.Owner.GetSslClientCertificate().GetFriendlyName();
 			return p;
 		}
 		
 		public string GetClientCertSubjectSummary()
 		{
-			string p = data.Owner.ug().GetSubjectSummary();
+			string p = data.Owner.GetSslClientCertificate().GetSubjectSummary();
 			return p;
 		}
 		
 		public byte[] GetClientCertStoreData()
 		{
-			byte[] p = data.Owner.ug().GetStoreBytes();
+			byte[] p = data.Owner.GetSslClientCertificate().GetStoreBytes();
 			return p;
 		}
 		
@@ -1707,7 +1707,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 9, '\u0004') : null);
+				data.Owner.GetSslClientCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 9, '\u0004') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1719,7 +1719,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				data.Owner.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1731,7 +1731,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+				data.Owner.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1741,7 +1741,7 @@ namespace QuadeRix
 		
 		public string GetClientCertStorePath()
 		{
-			string p = data.Owner.ug().GetDotNetLabelText();
+			string p = data.Owner.GetSslClientCertificate().GetDotNetLabelText();
 			return p;
 		}
 		
@@ -1749,7 +1749,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetStorePath(value);
+				data.Owner.GetSslClientCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1759,7 +1759,7 @@ namespace QuadeRix
 		
 		public int GetClientCertStoreType()
 		{
-			int p = data.Owner.ug().GetStoreType();
+			int p = data.Owner.GetSslClientCertificate().GetStoreType();
 			return p;
 		}
 		
@@ -1802,7 +1802,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetStoreType(storeType);
+				data.Owner.GetSslClientCertificate().SetStoreType(storeType);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1863,7 +1863,7 @@ namespace QuadeRix
 		
 		public string GetClientCertSubject()
 		{
-			string p = data.Owner.ug().GetSubjectName();
+			string p = data.Owner.GetSslClientCertificate().GetSubjectName();
 			return p;
 		}
 		
@@ -1871,7 +1871,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().LoadBySubject(value);
+				data.Owner.GetSslClientCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1881,25 +1881,25 @@ namespace QuadeRix
 		
 		public string GetClientCertSubjectAltName()
 		{
-			string p = data.Owner.ug().GetSubjectAltNameText();
+			string p = data.Owner.GetSslClientCertificate().GetSubjectAltNameText();
 			return p;
 		}
 		
 		public string GetClientCertThumbprint()
 		{
-			string p = data.Owner.ug().GetThumbprintText();
+			string p = data.Owner.GetSslClientCertificate().GetThumbprintText();
 			return p;
 		}
 		
 		public string GetClientCertIssuer()
 		{
-			string p = data.Owner.ug().GetIssuerText();
+			string p = data.Owner.GetSslClientCertificate().GetIssuerText();
 			return p;
 		}
 		
 		public string GetClientCertKeyUsage()
 		{
-			string p = data.Owner.ug().GetKeyUsageText();
+			string p = data.Owner.GetSslClientCertificate().GetKeyUsageText();
 			return p;
 		}
 		
@@ -1907,7 +1907,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetKeyUsageText(value);
+				data.Owner.GetSslClientCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1917,7 +1917,7 @@ namespace QuadeRix
 		
 		public int GetClientCertKeyUsageFlags()
 		{
-			int p = data.Owner.ug().GetKeyUsageFlags();
+			int p = data.Owner.GetSslClientCertificate().GetKeyUsageFlags();
 			return p;
 		}
 		
@@ -1925,7 +1925,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.ug().SetKeyUsageFlags(value);
+				data.Owner.GetSslClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1935,7 +1935,7 @@ namespace QuadeRix
 		
 		public string GetClientCertPrivateKeyName()
 		{
-			string p = data.Owner.ug().GetPrivateKeyName();
+			string p = data.Owner.GetSslClientCertificate().GetPrivateKeyName();
 			return p;
 		}
 		
@@ -1945,13 +1945,13 @@ namespace QuadeRix
 		
 		public string GetServerCertValidFrom()
 		{
-			string p = data.Owner.Hw().GetValidFromText();
+			string p = data.Owner.GetPeerCertificate().GetValidFromText();
 			return p;
 		}
 		
 		public byte[] GetServerCertExportData()
 		{
-			byte[] p = data.Owner.Hw().GetExportData();
+			byte[] p = data.Owner.GetPeerCertificate().GetExportData();
 			return p;
 		}
 		
@@ -1959,7 +1959,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 772, '\u0309') : null);
+				data.Owner.GetPeerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 772, '\u0309') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1971,7 +1971,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				data.Owner.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1983,7 +1983,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+				data.Owner.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1993,13 +1993,13 @@ namespace QuadeRix
 		
 		public string GetServerCertValidTo()
 		{
-			string p = data.Owner.Hw().GetValidToText();
+			string p = data.Owner.GetPeerCertificate().GetValidToText();
 			return p;
 		}
 		
 		public string GetServerCertEnhancedKeyUsage()
 		{
-			string p = data.Owner.Hw().GetEnhancedKeyUsage();
+			string p = data.Owner.GetPeerCertificate().GetEnhancedKeyUsage();
 			return p;
 		}
 		
@@ -2007,7 +2007,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetEnhancedKeyUsage(value);
+				data.Owner.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2017,43 +2017,43 @@ namespace QuadeRix
 		
 		public string GetServerCertSshPublicKey()
 		{
-			string p = data.Owner.Hw().GetSshPublicKey();
+			string p = data.Owner.GetPeerCertificate().GetSshPublicKey();
 			return p;
 		}
 		
 		public string GetServerCertSerialNumber()
 		{
-			string p = data.Owner.Hw().GetSerialNumber();
+			string p = data.Owner.GetPeerCertificate().GetSerialNumber();
 			return p;
 		}
 		
 		public string GetServerCertTextData()
 		{
-			string p = data.Owner.Hw().GetTextData();
+			string p = data.Owner.GetPeerCertificate().GetTextData();
 			return p;
 		}
 		
 		public bool ServerCertHasPrivateKey()
 		{
-			bool p = data.Owner.Hw().HasPrivateKey();
+			bool p = data.Owner.GetPeerCertificate().HasPrivateKey();
 			return p;
 		}
 		
 		public string GetServerCertKeyContainer()
 		{
-			string p = data.Owner.Hw().GetKeyContainer();
+			string p = data.Owner.GetPeerCertificate().GetKeyContainer();
 			return p;
 		}
 		
 		public string GetServerCertCharData()
 		{
-			string p = data.Owner.Hw().GetCharData();
+			string p = data.Owner.GetPeerCertificate().GetCharData();
 			return p;
 		}
 		
 		public string GetServerCertKeyAlgorithm()
 		{
-			string p = data.Owner.Hw().GetKeyAlgorithmName();
+			string p = data.Owner.GetPeerCertificate().GetKeyAlgorithmName();
 			return p;
 		}
 		
@@ -2061,7 +2061,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetKeyAlgorithm(value);
+				data.Owner.GetPeerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2071,25 +2071,25 @@ namespace QuadeRix
 		
 		public int GetServerCertVersion()
 		{
-			int p = data.Owner.Hw().GetVersion();
+			int p = data.Owner.GetPeerCertificate().GetVersion();
 			return p;
 		}
 		
 		public string GetServerCertFriendlyName()
 		{
-			string p = data.Owner.Hw().GetFriendlyName();
+			string p = data.Owner.GetPeerCertificate().GetFriendlyName();
 			return p;
 		}
 		
 		public string GetServerCertSubjectSummary()
 		{
-			string p = data.Owner.Hw().GetSubjectSummary();
+			string p = data.Owner.GetPeerCertificate().GetSubjectSummary();
 			return p;
 		}
 		
 		public byte[] GetServerCertStoreData()
 		{
-			byte[] p = data.Owner.Hw().GetStoreBytes();
+			byte[] p = data.Owner.GetPeerCertificate().GetStoreBytes();
 			return p;
 		}
 		
@@ -2097,7 +2097,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 342, 'ś') : null);
+				data.Owner.GetPeerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 342, 'ś') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2109,7 +2109,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				data.Owner.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2121,7 +2121,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+				data.Owner.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2131,7 +2131,7 @@ namespace QuadeRix
 		
 		public string GetServerCertStorePath()
 		{
-			string p = data.Owner.Hw().GetDotNetLabelText();
+			string p = data.Owner.GetPeerCertificate().GetDotNetLabelText();
 			return p;
 		}
 		
@@ -2139,7 +2139,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetStorePath(value);
+				data.Owner.GetPeerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2149,7 +2149,7 @@ namespace QuadeRix
 		
 		public int GetServerCertStoreType()
 		{
-			int p = data.Owner.Hw().GetStoreType();
+			int p = data.Owner.GetPeerCertificate().GetStoreType();
 			return p;
 		}
 		
@@ -2192,7 +2192,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetStoreType(storeType);
+				data.Owner.GetPeerCertificate().SetStoreType(storeType);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2253,7 +2253,7 @@ namespace QuadeRix
 		
 		public string GetServerCertSubject()
 		{
-			string p = data.Owner.Hw().GetSubjectName();
+			string p = data.Owner.GetPeerCertificate().GetSubjectName();
 			return p;
 		}
 		
@@ -2261,7 +2261,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().LoadBySubject(value);
+				data.Owner.GetPeerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2271,25 +2271,25 @@ namespace QuadeRix
 		
 		public string GetServerCertSubjectAltName()
 		{
-			string p = data.Owner.Hw().GetSubjectAltNameText();
+			string p = data.Owner.GetPeerCertificate().GetSubjectAltNameText();
 			return p;
 		}
 		
 		public string GetServerCertThumbprint()
 		{
-			string p = data.Owner.Hw().GetThumbprintText();
+			string p = data.Owner.GetPeerCertificate().GetThumbprintText();
 			return p;
 		}
 		
 		public string GetServerCertIssuer()
 		{
-			string p = data.Owner.Hw().GetIssuerText();
+			string p = data.Owner.GetPeerCertificate().GetIssuerText();
 			return p;
 		}
 		
 		public string GetServerCertKeyUsage()
 		{
-			string p = data.Owner.Hw().GetKeyUsageText();
+			string p = data.Owner.GetPeerCertificate().GetKeyUsageText();
 			return p;
 		}
 		
@@ -2297,7 +2297,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetKeyUsageText(value);
+				data.Owner.GetPeerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2307,7 +2307,7 @@ namespace QuadeRix
 		
 		public int GetServerCertKeyUsageFlags()
 		{
-			int p = data.Owner.Hw().GetKeyUsageFlags();
+			int p = data.Owner.GetPeerCertificate().GetKeyUsageFlags();
 			return p;
 		}
 		
@@ -2315,7 +2315,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				data.Owner.Hw().SetKeyUsageFlags(value);
+				data.Owner.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2325,7 +2325,7 @@ namespace QuadeRix
 		
 		public string GetServerCertPrivateKeyName()
 		{
-			string p = data.Owner.Hw().GetPrivateKeyName();
+			string p = data.Owner.GetPeerCertificate().GetPrivateKeyName();
 			return p;
 		}
 		
@@ -2335,7 +2335,7 @@ namespace QuadeRix
 		
 		public int GetSslStartMode()
 		{
-			int p = data.Owner.HN();
+			int p = data.Owner.GetStartMode();
 			return p;
 		}
 		

@@ -1264,12 +1264,12 @@ namespace QuadeRix {
 		public void SetUserName(string value) { SetRequestAccept(value); }
 		public bool GetUseSsl() { return GetSslEnabled(); }
 		public void SetUseSsl(bool value) { SetSslEnabled(value); }
-		public bool GetUseTimeout() { return TH(); }
+		public bool GetUseTimeout() { return IsSessionConnected(); }
 		public void SetUseTimeout(bool value) { SetRequestConnected(value); }
 		public string GetTimeoutText() { return Uo(); }
 		public void SetTimeoutText(string value) { Qd(value); }
 		public ArrayList GetCookies() { return GetRequestCookies(); }
-		public FirewallSettings GetFirewallSettings() { return HK(); }
+		public FirewallSettings GetFirewallSettings() { return GetFirewallConfig(); }
 		public void SetFirewallSettings(FirewallSettings value) { ApplyFirewallSettings(value); }
 		public int GetProxyAutoAuthMode() { return GetRedirectPolicy(); }
 		public void SetProxyAutoAuthMode(int value) { SetRedirectPolicy(value); }
@@ -1293,9 +1293,9 @@ namespace QuadeRix {
 		public void SetFileName(string value) { y(value); }
 		public string GetFileDirectory() { return GetRequestReferer(); }
 		public void SetFileDirectory(string value) { SetRequestReferer(value); }
-		public CertificateRecord GetCertificate() { return HM(); }
-		public void SetCertificate(CertificateRecord value) { Uf(value); }
-		public CertificateRecord GetSshKey() { return ug(); }
+		public CertificateRecord GetCertificate() { return GetTrustedServerCertificate(); }
+		public void SetCertificate(CertificateRecord value) { SetTrustedServerCertificate(value); }
+		public CertificateRecord GetSshKey() { return GetSslClientCertificate(); }
 		public void SetTimeoutSeconds(int value) { SetTimeoutSetting(value); }
 		public byte[] GetPayloadBytes() { return GetReceivedBytes(); }
 		public long GetPayloadLength() { return GetStartOffset(); }

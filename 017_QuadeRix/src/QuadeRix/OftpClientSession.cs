@@ -218,7 +218,7 @@ namespace QuadeRix
 			StateCode = 0;
 			this.server = server;
 			SetImportance(4);
-			Uc(DefaultPort);
+			SetPortNumber(DefaultPort);
 			ResetSessionState();
 		}
 		#endregion
@@ -606,12 +606,12 @@ namespace QuadeRix
 
 		public bool IsOftpVersionAtLeast3()
 		{
-			return HN() != 3;
+			return GetStartMode() != 3;
 		}
 
 		public void SetOftpSecurityMode(bool value)
 		{
-			Uc(value ? SecurePort : DefaultPort);
+			SetPortNumber(value ? SecurePort : DefaultPort);
 			GetRecipient(value ? 1 : 3);
 		}
 
@@ -791,12 +791,12 @@ namespace QuadeRix
 				transferState.IsRepeatable = true;
 				IsEncrypted = false;
 				ChangeState(StateSendData);
-				Uk(true);
+				SetAcceptingData(true);
 				while (transferState.IsRepeatable)
 				{
 					WaitRemaining();
 				}
-				Uk(false);
+				SetAcceptingData(false);
 				if (!IsEncrypted)
 				{
 					break;
@@ -999,8 +999,8 @@ namespace QuadeRix
 					AbortInternal();
 					return;
 				}
-				Hr();
-				if (!TH())
+				BeginOperation();
+				if (!IsSessionConnected())
 				{
 					return;
 				}
@@ -1035,7 +1035,7 @@ namespace QuadeRix
 							{
 								SendCommand(CommandChangeDirection);
 							}
-							if (!TH() || ReceiveBuffer[4] == CommandChangeDirection)
+							if (!IsSessionConnected() || ReceiveBuffer[4] == CommandChangeDirection)
 							{
 								transferState.IsRepeatable = false;
 							}
@@ -1118,7 +1118,7 @@ namespace QuadeRix
 						{
 							try
 							{
-								c(false, true);
+								SwitchConnection(false, true);
 							}
 							catch (ConnectionException)
 							{
@@ -1809,7 +1809,7 @@ namespace QuadeRix
 		{
 			if (IsOftpVersionAtLeast3())
 			{
-				HV();
+				StopNegotiation();
 			}
 			Disconnect();
 		}

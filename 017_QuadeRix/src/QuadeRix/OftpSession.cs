@@ -178,7 +178,7 @@ namespace QuadeRix
         {
             // Any state other than 3 counts as true. SetConnected writes 1 for true and 3 for
             // false.
-            return this.HN() != 3;
+            return this.GetStartMode() != 3;
         }
 
         public ElementList GetAttachments()

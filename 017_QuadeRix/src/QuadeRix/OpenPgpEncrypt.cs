@@ -62,8 +62,8 @@ namespace QuadeRix
 		public new int SendSend() { return attachments.Count; }
 		public Attachment GetAttachment(int index) { return (Attachment)attachments[index]; }
 		protected internal virtual bool IsMultipartEnabled() { return true; }
-		public bool GetUseSsl() { return TH(); }
-		public void SetUseSsl(bool value) { Uj(value); }
+		public bool GetUseSsl() { return IsSessionConnected(); }
+		public void SetUseSsl(bool value) { ToggleConnection(value); }
 		public bool dJ() { return IsIdle(); }
 		public void Abort2() { Abort(); }
 
@@ -674,8 +674,8 @@ namespace QuadeRix
 		public void Pf(bool value) { SetAutoDecodeParts(value); }
 		public void SetServerName(string command) { SendCustomCommand(command); }
 		public void c(string command) { SendCustomCommand(command); }
-		public bool IsAuthenticated() { return TH(); }
-		public void SetTraceEnabled(bool value) { Uj(value); }
+		public bool IsAuthenticated() { return IsSessionConnected(); }
+		public void SetTraceEnabled(bool value) { ToggleConnection(value); }
 		public long GetMaxMessageSize() { return GetEndByte(); }
 		public void SetMaxMessageSize(long value) { SetEndByte(value); }
 		public long sI() { return GetEndByte(); }
@@ -765,7 +765,7 @@ namespace QuadeRix
 		public string pq() { return GetSortCriteria(); }
 		public void SetVersion(string value) { SetSortCriteria(value); }
 		public void PN(string value) { SetSortCriteria(value); }
-		public int GetSecurityMode() { return HN(); }
+		public int GetSecurityMode() { return GetStartMode(); }
 		public long GetSequenceNumber() { return GetStartByte(); }
 		public long sf() { return GetStartByte(); }
 		public void SetSequenceNumber(long value) { SetStartByte(value); }
@@ -1020,8 +1020,8 @@ namespace QuadeRix
 		// and DispositionNotifier (second) call them; the wrappers take them in one order.
 		public void SetHostName(string command) { SendCustomCommand(command); }
 		public void dv(string command) { SendCustomCommand(command); }
-		public bool IsSecure() { return TH(); }
-		public void SetSecure(bool value) { Uj(value); }
+		public bool IsSecure() { return IsSessionConnected(); }
+		public void SetSecure(bool value) { ToggleConnection(value); }
 		public void SetKeepAlive(bool value) { SetAllowBody(value); }
 		public void dn(bool value) { SetAllowBody(value); }
 		public string GetConnectionText() { return GetTargetFilePath(); }
@@ -1044,8 +1044,8 @@ namespace QuadeRix
 		public void b(StreamWrapper value) { SetMessageStream(value); }
 		// The same under the names Pop3Connection calls (its certificate blocks: accepted, then client).
 		public void SetUser(string command) { SendCustomCommand(command); }
-		public bool IsAuthenticated() { return TH(); }
-		public void SetVerifySsl(bool value) { Uj(value); }
+		public bool IsAuthenticated() { return IsSessionConnected(); }
+		public void SetVerifySsl(bool value) { ToggleConnection(value); }
 		public CertificateRecord GetClientCertificate() { return GetTrustedCertificate(); }
 		public void SetClientCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
 		public void SetServerCertificate(CertificateRecord certificate) { SetSslCertificate(certificate); }

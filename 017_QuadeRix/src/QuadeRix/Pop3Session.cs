@@ -790,7 +790,7 @@ namespace QuadeRix
                             {
                                 try
                                 {
-                                    this.c(false, true);
+                                    this.SwitchConnection(false, true);
                                 }
                                 catch (ConnectionException bh)
                                 {

@@ -56,14 +56,14 @@ namespace QuadeRix {
                 if (hasListener)
                     bufferSize = AlternateMode;
                 // Errors from this call are swallowed so construction still completes.
-                Uc(bufferSize);
+                SetPortNumber(bufferSize);
             } catch (ConnectionException) { }
             this.ExpectedReply = DefaultMode;
         }
 
         public void SendText(string text) {
             SetHeaderText(text);
-            Uj(true);
+            ToggleConnection(true);
         }
 
         internal void GetState() {
@@ -72,7 +72,7 @@ namespace QuadeRix {
         }
 
         internal override void UpdateState() {
-            negotiationMode = this.HN();
+            negotiationMode = this.GetStartMode();
             if (negotiationMode == 0)
                 negotiationMode = 1;
         }
@@ -190,7 +190,7 @@ namespace QuadeRix {
             // Prefixes the two bytes with 255 to form one command; unlike the wrapped block, the
             // bytes are not escaped.
             byte[] arBytes = new byte[3] { 255, aiB1, aiB2 };
-            this.UT(arBytes);
+            this.SendData(arBytes);
         }
 
         public void SetBuffering(bool p) {
@@ -208,7 +208,7 @@ namespace QuadeRix {
         // send a command
         public void SendSingleByte(int aiB1) {
             byte[] arBytes = new byte[2] { (byte)255, (byte)aiB1 };
-            this.UT(arBytes);
+            this.SendData(arBytes);
         }
 
         public void SendIntCommand(int j) {
@@ -240,9 +240,9 @@ namespace QuadeRix {
         public void SendWrappedBlock(byte[] arBytes, int aiOffset, int aiSize) {
             // Frames the payload as 255 250, the payload, then 255 240. A 255 inside the payload
             // is sent as it stands by this method.
-            this.UT(new byte[2] { 255, 250 });
+            this.SendData(new byte[2] { 255, 250 });
             Send(arBytes, aiOffset, aiSize);
-            this.UT(new byte[2] { 255, 240 });
+            this.SendData(new byte[2] { 255, 240 });
         }
 
         // read the input packet

@@ -355,7 +355,7 @@ namespace QuadeRix
 
 		public bool IsConnected()
 		{
-			bool value = processor.TH();
+			bool value = processor.IsSessionConnected();
 			return value;
 		}
 
@@ -363,7 +363,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uj(value);
+				processor.ToggleConnection(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -411,7 +411,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Us(new FirewallSettings());
+				processor.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException ex)
 			{
@@ -421,7 +421,7 @@ namespace QuadeRix
 
 		public bool GetFirewallAutoDetect()
 		{
-			bool value = processor.HK().GetFrameworkLabel();
+			bool value = processor.GetFirewallConfig().GetFrameworkLabel();
 			return value;
 		}
 
@@ -429,7 +429,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetAutoDetect(value);
+				processor.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -439,7 +439,7 @@ namespace QuadeRix
 
 		public int GetProxyTypeValue()
 		{
-			int value = processor.HK().GetFirewallType();
+			int value = processor.GetFirewallConfig().GetFirewallType();
 			return value;
 		}
 
@@ -479,7 +479,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetFirewallType(value);
+				processor.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -530,7 +530,7 @@ namespace QuadeRix
 
 		public string GetFirewallHost()
 		{
-			System.IEquatable<string> value = processor.HK().GetHost();
+			System.IEquatable<string> value = processor.GetFirewallConfig().GetHost();
 			return (string) value;
 		}
 
@@ -538,7 +538,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetHost(value);
+				processor.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -548,7 +548,7 @@ namespace QuadeRix
 
 		public string GetFirewallPassword()
 		{
-			System.ICloneable value = processor.HK().GetPassword();
+			System.ICloneable value = processor.GetFirewallConfig().GetPassword();
 			return (string) value;
 		}
 
@@ -556,7 +556,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetPassword(value);
+				processor.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -566,7 +566,7 @@ namespace QuadeRix
 
 		public int GetFirewallPort()
 		{
-			int value = processor.HK().GetPort();
+			int value = processor.GetFirewallConfig().GetPort();
 			return value;
 		}
 
@@ -574,7 +574,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetPort(value);
+				processor.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -584,7 +584,7 @@ namespace QuadeRix
 
 		public string GetFirewallUser()
 		{
-			System.IComparable value = processor.HK().GetUser();
+			System.IComparable value = processor.GetFirewallConfig().GetUser();
 			return value as string;
 		}
 
@@ -592,7 +592,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HK().SetUser(value);
+				processor.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1648,7 +1648,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord());
+				processor.SetTrustedServerCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException ex)
 			{
@@ -1660,7 +1660,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(encoded));
+				processor.SetTrustedServerCertificate(new CertificateRecord(encoded));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1672,7 +1672,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 341, 'Ř') : null));
+				processor.SetTrustedServerCertificate(new CertificateRecord(encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 341, 'Ř') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1684,7 +1684,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, store, storePassword, subject));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store, storePassword, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1696,7 +1696,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 925, 'ΐ') : null));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 925, 'ΐ') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1708,7 +1708,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 966, 'ϋ') : null, storePassword, subject));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 966, 'ϋ') : null, storePassword, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1720,7 +1720,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Uf(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 878, 'ͣ') : null, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 241, 'ü') : null));
+				processor.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 878, 'ͣ') : null, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 241, 'ü') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1730,13 +1730,13 @@ namespace QuadeRix
 
 		public string GetAcceptedServerCertValidFrom()
 		{
-			System.Collections.IEnumerable value = processor.HM().GetValidFromText();
+			System.Collections.IEnumerable value = processor.GetTrustedServerCertificate().GetValidFromText();
 			return (string) value;
 		}
 
 		public byte[] GetAcceptedServerCertData()
 		{
-			System.Array value = processor.HM().GetExportData();
+			System.Array value = processor.GetTrustedServerCertificate().GetExportData();
 			return (byte[]) value;
 		}
 
@@ -1744,7 +1744,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadFromData(data != null ? (byte[]) SinkBase.CloneObject<System.Array>(data, 640, 'ʍ') : null);
+				processor.GetTrustedServerCertificate().LoadFromData(data != null ? (byte[]) SinkBase.CloneObject<System.Array>(data, 640, 'ʍ') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1756,7 +1756,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				processor.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1768,7 +1768,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadFromData(EncodingHelper.EncodeDefault(text));
+				processor.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1778,13 +1778,13 @@ namespace QuadeRix
 
 		public string GetAcceptedServerCertValidTo()
 		{
-			object value = processor.HM().GetValidToText();
+			object value = processor.GetTrustedServerCertificate().GetValidToText();
 			return (string) value;
 		}
 
 		public string GetAcceptedServerCertEnhancedKeyUsage()
 		{
-			System.Collections.Generic.IEnumerable<char> value = processor.HM().GetEnhancedKeyUsage();
+			System.Collections.Generic.IEnumerable<char> value = processor.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 			return (string) value;
 		}
 
@@ -1792,7 +1792,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetEnhancedKeyUsage(value);
+				processor.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1802,43 +1802,43 @@ namespace QuadeRix
 
 		public string GetAcceptedServerCertSshPublicKey()
 		{
-			System.Collections.IEnumerable value = processor.HM().GetSshPublicKey();
+			System.Collections.IEnumerable value = processor.GetTrustedServerCertificate().GetSshPublicKey();
 			return (object) value as string;
 		}
 
 		public string GetAcceptedServerCertSerialNumber()
 		{
-			System.IEquatable<string> value = processor.HM().GetSerialNumber();
+			System.IEquatable<string> value = processor.GetTrustedServerCertificate().GetSerialNumber();
 			return (object) value as string;
 		}
 
 		public string GetAcceptedServerCertTextData()
 		{
-			System.Collections.Generic.IEnumerable<char> value = processor.HM().GetTextData();
+			System.Collections.Generic.IEnumerable<char> value = processor.GetTrustedServerCertificate().GetTextData();
 			return (string) value;
 		}
 
 		public bool AcceptedServerCertHasPrivateKey()
 		{
-			bool value = processor.HM().HasPrivateKey();
+			bool value = processor.GetTrustedServerCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetAcceptedServerCertKeyContainer()
 		{
-			object value = processor.HM().GetKeyContainer();
+			object value = processor.GetTrustedServerCertificate().GetKeyContainer();
 			return (string) value;
 		}
 
 		public string GetAcceptedServerCertCharData()
 		{
-			System.IConvertible value = processor.HM().GetCharData();
+			System.IConvertible value = processor.GetTrustedServerCertificate().GetCharData();
 			return (string) value;
 		}
 
 		public string GetAcceptedServerCertKeyAlgorithm()
 		{
-			object value = processor.HM().GetKeyAlgorithmName();
+			object value = processor.GetTrustedServerCertificate().GetKeyAlgorithmName();
 			return value as string;
 		}
 
@@ -1846,7 +1846,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetKeyAlgorithm(value);
+				processor.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1856,25 +1856,25 @@ namespace QuadeRix
 
 		public int GetAcceptedServerCertVersion()
 		{
-			int value = processor.HM().GetVersion();
+			int value = processor.GetTrustedServerCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetAcceptedServerCertFriendlyName()
 		{
-			System.IEquatable<string> value = processor.HM().GetFriendlyName();
+			System.IEquatable<string> value = processor.GetTrustedServerCertificate().GetFriendlyName();
 			return (object) value as string;
 		}
 
 		public string GetAcceptedServerCertSubjectSummary()
 		{
-			System.Collections.Generic.IEnumerable<char> value = processor.HM().GetSubjectSummary();
+			System.Collections.Generic.IEnumerable<char> value = processor.GetTrustedServerCertificate().GetSubjectSummary();
 			return (object) value as string;
 		}
 
 		public byte[] GetAcceptedServerCertStore()
 		{
-			object value = processor.HM().GetStoreBytes();
+			object value = processor.GetTrustedServerCertificate().GetStoreBytes();
 			return (byte[]) value;
 		}
 
@@ -1882,7 +1882,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreData(store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 10, '\u0007') : null);
+				processor.GetTrustedServerCertificate().SetStoreData(store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 10, '\u0007') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1894,7 +1894,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreData(EncodingHelper.SliceBytes(store, offset, length));
+				processor.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(store, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1906,7 +1906,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreData(EncodingHelper.EncodeDefault(store));
+				processor.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1916,7 +1916,7 @@ namespace QuadeRix
 
 		public string GetAcceptedServerCertStorePath()
 		{
-			System.ICloneable value = processor.HM().GetDotNetLabelText();
+			System.ICloneable value = processor.GetTrustedServerCertificate().GetDotNetLabelText();
 			return (object) value as string;
 		}
 
@@ -1924,7 +1924,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStorePath(value);
+				processor.GetTrustedServerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1934,7 +1934,7 @@ namespace QuadeRix
 
 		public int GetKeyStoreTypeValue()
 		{
-			int value = processor.HM().GetStoreType();
+			int value = processor.GetTrustedServerCertificate().GetStoreType();
 			return value;
 		}
 
@@ -2016,7 +2016,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetStoreType(value);
+				processor.GetTrustedServerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2079,7 +2079,7 @@ namespace QuadeRix
 
 		public string GetAcceptedServerCertSubject()
 		{
-			System.IComparable value = processor.HM().GetSubjectName();
+			System.IComparable value = processor.GetTrustedServerCertificate().GetSubjectName();
 			return (string) value;
 		}
 
@@ -2087,7 +2087,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().LoadBySubject(value);
+				processor.GetTrustedServerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2097,25 +2097,25 @@ namespace QuadeRix
 
 		public string GetAcceptedServerCertSubjectAltNames()
 		{
-			System.IComparable value = processor.HM().GetSubjectAltNameText();
+			System.IComparable value = processor.GetTrustedServerCertificate().GetSubjectAltNameText();
 			return (object) value as string;
 		}
 
 		public string GetAcceptedServerCertThumbprint()
 		{
-			object value = processor.HM().GetThumbprintText();
+			object value = processor.GetTrustedServerCertificate().GetThumbprintText();
 			return value as string;
 		}
 
 		public string GetAcceptedServerCertIssuer()
 		{
-			System.ICloneable value = processor.HM().GetIssuerText();
+			System.ICloneable value = processor.GetTrustedServerCertificate().GetIssuerText();
 			return (string) value;
 		}
 
 		public string GetAcceptedServerCertKeyUsage()
 		{
-			System.IComparable<string> value = processor.HM().GetKeyUsageText();
+			System.IComparable<string> value = processor.GetTrustedServerCertificate().GetKeyUsageText();
 			return (object) value as string;
 		}
 
@@ -2123,7 +2123,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetKeyUsageText(value);
+				processor.GetTrustedServerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2133,7 +2133,7 @@ namespace QuadeRix
 
 		public int GetAcceptedServerCertKeyUsageFlags()
 		{
-			int value = processor.HM().GetKeyUsageFlags();
+			int value = processor.GetTrustedServerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
@@ -2141,7 +2141,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.HM().SetKeyUsageFlags(value);
+				processor.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2151,7 +2151,7 @@ namespace QuadeRix
 
 		public string GetAcceptedServerCertPrivateKeyName()
 		{
-			System.Collections.Generic.IEnumerable<char> value = processor.HM().GetPrivateKeyName();
+			System.Collections.Generic.IEnumerable<char> value = processor.GetTrustedServerCertificate().GetPrivateKeyName();
 			return (string) value;
 		}
 
@@ -2159,7 +2159,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord());
+				processor.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException ex)
 			{
@@ -2171,7 +2171,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(encoded));
+				processor.SetSslClientCertificate(new CertificateRecord(encoded));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2183,7 +2183,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 830, '̳') : null));
+				processor.SetSslClientCertificate(new CertificateRecord(encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 830, '̳') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2195,7 +2195,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, store, storePassword, subject));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, store, storePassword, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2207,7 +2207,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 460, 'ǁ') : null));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, store, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 460, 'ǁ') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2219,7 +2219,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 162, '¯') : null, storePassword, subject));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 162, '¯') : null, storePassword, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2231,7 +2231,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.uC(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 340, 'ř') : null, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 684, 'ʡ') : null));
+				processor.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 340, 'ř') : null, storePassword, encoded != null ? (byte[]) SinkBase.CloneObject<System.Array>(encoded, 684, 'ʡ') : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2241,13 +2241,13 @@ namespace QuadeRix
 
 		public string GetSslCertValidFrom()
 		{
-			System.ICloneable value = processor.ug().GetValidFromText();
+			System.ICloneable value = processor.GetSslClientCertificate().GetValidFromText();
 			return (object) value as string;
 		}
 
 		public byte[] GetSslCertData()
 		{
-			object value = processor.ug().GetExportData();
+			object value = processor.GetSslClientCertificate().GetExportData();
 			return value as byte[];
 		}
 
@@ -2255,7 +2255,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadFromData(data != null ? (byte[]) SinkBase.CloneObject<System.Array>(data, 961, 'ό') : null);
+				processor.GetSslClientCertificate().LoadFromData(data != null ? (byte[]) SinkBase.CloneObject<System.Array>(data, 961, 'ό') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2267,7 +2267,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				processor.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2279,7 +2279,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadFromData(EncodingHelper.EncodeDefault(text));
+				processor.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2289,13 +2289,13 @@ namespace QuadeRix
 
 		public string GetSslCertValidTo()
 		{
-			System.Collections.IEnumerable value = processor.ug().GetValidToText();
+			System.Collections.IEnumerable value = processor.GetSslClientCertificate().GetValidToText();
 			return (string) value;
 		}
 
 		public string GetSslCertEnhancedKeyUsage()
 		{
-			System.IEquatable<string> value = processor.ug().GetEnhancedKeyUsage();
+			System.IEquatable<string> value = processor.GetSslClientCertificate().GetEnhancedKeyUsage();
 			return (object) value as string;
 		}
 
@@ -2303,7 +2303,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetEnhancedKeyUsage(value);
+				processor.GetSslClientCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2313,43 +2313,43 @@ namespace QuadeRix
 
 		public string GetSslCertSshPublicKey()
 		{
-			System.IComparable value = processor.ug().GetSshPublicKey();
+			System.IComparable value = processor.GetSslClientCertificate().GetSshPublicKey();
 			return (string) value;
 		}
 
 		public string GetSslCertSerialNumber()
 		{
-			System.Collections.IEnumerable value = processor.ug().GetSerialNumber();
+			System.Collections.IEnumerable value = processor.GetSslClientCertificate().GetSerialNumber();
 			return (string) value;
 		}
 
 		public string GetSslCertTextData()
 		{
-			System.IConvertible value = processor.ug().GetTextData();
+			System.IConvertible value = processor.GetSslClientCertificate().GetTextData();
 			return (object) value as string;
 		}
 
 		public bool SslCertHasPrivateKey()
 		{
-			bool value = processor.ug().HasPrivateKey();
+			bool value = processor.GetSslClientCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetSslCertKeyContainer()
 		{
-			System.Collections.IEnumerable value = processor.ug().GetKeyContainer();
+			System.Collections.IEnumerable value = processor.GetSslClientCertificate().GetKeyContainer();
 			return (object) value as string;
 		}
 
 		public string GetSslCertCharData()
 		{
-			System.IComparable value = processor.ug().GetCharData();
+			System.IComparable value = processor.GetSslClientCertificate().GetCharData();
 			return (string) value;
 		}
 
 		public string GetSslCertKeyAlgorithm()
 		{
-			System.ICloneable value = processor.ug().GetKeyAlgorithmName();
+			System.ICloneable value = processor.GetSslClientCertificate().GetKeyAlgorithmName();
 			return (object) value as string;
 		}
 
@@ -2357,7 +2357,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetKeyAlgorithm(value);
+				processor.GetSslClientCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2367,25 +2367,25 @@ namespace QuadeRix
 
 		public int GetSslCertVersion()
 		{
-			int value = processor.ug().GetVersion();
+			int value = processor.GetSslClientCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetSslCertFriendlyName()
 		{
-			System.IEquatable<string> value = processor.ug().GetFriendlyName();
+			System.IEquatable<string> value = processor.GetSslClientCertificate().GetFriendlyName();
 			return (string) value;
 		}
 
 		public string GetSslCertSubjectSummary()
 		{
-			System.IConvertible value = processor.ug().GetSubjectSummary();
+			System.IConvertible value = processor.GetSslClientCertificate().GetSubjectSummary();
 			return (object) value as string;
 		}
 
 		public byte[] GetSslCertStore()
 		{
-			object value = processor.ug().GetStoreBytes();
+			object value = processor.GetSslClientCertificate().GetStoreBytes();
 			return value as byte[];
 		}
 
@@ -2393,7 +2393,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreData(store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 539, 'Ȗ') : null);
+				processor.GetSslClientCertificate().SetStoreData(store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 539, 'Ȗ') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2405,7 +2405,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreData(EncodingHelper.SliceBytes(store, offset, length));
+				processor.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(store, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2417,7 +2417,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreData(EncodingHelper.EncodeDefault(store));
+				processor.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2427,7 +2427,7 @@ namespace QuadeRix
 
 		public string GetSslCertStorePath()
 		{
-			System.Collections.IEnumerable value = processor.ug().GetDotNetLabelText();
+			System.Collections.IEnumerable value = processor.GetSslClientCertificate().GetDotNetLabelText();
 			return (string) value;
 		}
 
@@ -2435,7 +2435,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStorePath(value);
+				processor.GetSslClientCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2445,7 +2445,7 @@ namespace QuadeRix
 
 		public int GetSslCertStoreTypeValue()
 		{
-			int value = processor.ug().GetStoreType();
+			int value = processor.GetSslClientCertificate().GetStoreType();
 			return value;
 		}
 
@@ -2527,7 +2527,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetStoreType(value);
+				processor.GetSslClientCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2590,7 +2590,7 @@ namespace QuadeRix
 
 		public string GetSslCertSubject()
 		{
-			object value = processor.ug().GetSubjectName();
+			object value = processor.GetSslClientCertificate().GetSubjectName();
 			return value as string;
 		}
 
@@ -2598,7 +2598,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().LoadBySubject(value);
+				processor.GetSslClientCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2608,25 +2608,25 @@ namespace QuadeRix
 
 		public string GetSslCertSubjectAltNames()
 		{
-			System.IComparable<string> value = processor.ug().GetSubjectAltNameText();
+			System.IComparable<string> value = processor.GetSslClientCertificate().GetSubjectAltNameText();
 			return (string) value;
 		}
 
 		public string GetSslCertThumbprint()
 		{
-			System.IEquatable<string> value = processor.ug().GetThumbprintText();
+			System.IEquatable<string> value = processor.GetSslClientCertificate().GetThumbprintText();
 			return (object) value as string;
 		}
 
 		public string GetSslCertIssuer()
 		{
-			System.IEquatable<string> value = processor.ug().GetIssuerText();
+			System.IEquatable<string> value = processor.GetSslClientCertificate().GetIssuerText();
 			return (string) value;
 		}
 
 		public string GetSslCertKeyUsage()
 		{
-			object value = processor.ug().GetKeyUsageText();
+			object value = processor.GetSslClientCertificate().GetKeyUsageText();
 			return value as string;
 		}
 
@@ -2634,7 +2634,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetKeyUsageText(value);
+				processor.GetSslClientCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2644,7 +2644,7 @@ namespace QuadeRix
 
 		public int GetSslCertKeyUsageFlags()
 		{
-			int value = processor.ug().GetKeyUsageFlags();
+			int value = processor.GetSslClientCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
@@ -2652,7 +2652,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ug().SetKeyUsageFlags(value);
+				processor.GetSslClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2662,19 +2662,19 @@ namespace QuadeRix
 
 		public string GetSslCertPrivateKeyName()
 		{
-			System.Collections.Generic.IEnumerable<char> value = processor.ug().GetPrivateKeyName();
+			System.Collections.Generic.IEnumerable<char> value = processor.GetSslClientCertificate().GetPrivateKeyName();
 			return (string) value;
 		}
 
 		public string GetServerCertValidFrom()
 		{
-			System.IConvertible value = processor.Hw().GetValidFromText();
+			System.IConvertible value = processor.GetPeerCertificate().GetValidFromText();
 			return (string) value;
 		}
 
 		public byte[] GetServerCertData()
 		{
-			System.Array value = processor.Hw().GetExportData();
+			System.Array value = processor.GetPeerCertificate().GetExportData();
 			return value as byte[];
 		}
 
@@ -2682,7 +2682,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadFromData(data != null ? (byte[]) SinkBase.CloneObject<System.Array>(data, 57, '4') : null);
+				processor.GetPeerCertificate().LoadFromData(data != null ? (byte[]) SinkBase.CloneObject<System.Array>(data, 57, '4') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2694,7 +2694,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				processor.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2706,7 +2706,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadFromData(EncodingHelper.EncodeDefault(text));
+				processor.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(text));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2716,13 +2716,13 @@ namespace QuadeRix
 
 		public string GetServerCertValidTo()
 		{
-			System.IComparable<string> value = processor.Hw().GetValidToText();
+			System.IComparable<string> value = processor.GetPeerCertificate().GetValidToText();
 			return (object) value as string;
 		}
 
 		public string GetServerCertEnhancedKeyUsage()
 		{
-			object value = processor.Hw().GetEnhancedKeyUsage();
+			object value = processor.GetPeerCertificate().GetEnhancedKeyUsage();
 			return (string) value;
 		}
 
@@ -2730,7 +2730,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetEnhancedKeyUsage(value);
+				processor.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2740,43 +2740,43 @@ namespace QuadeRix
 
 		public string GetServerCertSshPublicKey()
 		{
-			System.Collections.IEnumerable value = processor.Hw().GetSshPublicKey();
+			System.Collections.IEnumerable value = processor.GetPeerCertificate().GetSshPublicKey();
 			return (string) value;
 		}
 
 		public string GetServerCertSerialNumber()
 		{
-			System.IComparable value = processor.Hw().GetSerialNumber();
+			System.IComparable value = processor.GetPeerCertificate().GetSerialNumber();
 			return (object) value as string;
 		}
 
 		public string GetServerCertTextData()
 		{
-			System.ICloneable value = processor.Hw().GetTextData();
+			System.ICloneable value = processor.GetPeerCertificate().GetTextData();
 			return (string) value;
 		}
 
 		public bool ServerCertHasPrivateKey()
 		{
-			bool value = processor.Hw().HasPrivateKey();
+			bool value = processor.GetPeerCertificate().HasPrivateKey();
 			return value;
 		}
 
 		public string GetServerCertKeyContainer()
 		{
-			object value = processor.Hw().GetKeyContainer();
+			object value = processor.GetPeerCertificate().GetKeyContainer();
 			return (string) value;
 		}
 
 		public string GetServerCertCharData()
 		{
-			System.Collections.Generic.IEnumerable<char> value = processor.Hw().GetCharData();
+			System.Collections.Generic.IEnumerable<char> value = processor.GetPeerCertificate().GetCharData();
 			return (string) value;
 		}
 
 		public string GetServerCertKeyAlgorithm()
 		{
-			System.IEquatable<string> value = processor.Hw().GetKeyAlgorithmName();
+			System.IEquatable<string> value = processor.GetPeerCertificate().GetKeyAlgorithmName();
 			return (string) value;
 		}
 
@@ -2784,7 +2784,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetKeyAlgorithm(value);
+				processor.GetPeerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2794,25 +2794,25 @@ namespace QuadeRix
 
 		public int GetServerCertVersion()
 		{
-			int value = processor.Hw().GetVersion();
+			int value = processor.GetPeerCertificate().GetVersion();
 			return value;
 		}
 
 		public string GetServerCertFriendlyName()
 		{
-			System.IComparable<string> value = processor.Hw().GetFriendlyName();
+			System.IComparable<string> value = processor.GetPeerCertificate().GetFriendlyName();
 			return (object) value as string;
 		}
 
 		public string GetServerCertSubjectSummary()
 		{
-			object value = processor.Hw().GetSubjectSummary();
+			object value = processor.GetPeerCertificate().GetSubjectSummary();
 			return (string) value;
 		}
 
 		public byte[] GetServerCertStore()
 		{
-			object value = processor.Hw().GetStoreBytes();
+			object value = processor.GetPeerCertificate().GetStoreBytes();
 			return (byte[]) value;
 		}
 
@@ -2820,7 +2820,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreData(store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 202, 'Ç') : null);
+				processor.GetPeerCertificate().SetStoreData(store != null ? (byte[]) SinkBase.CloneObject<System.Array>(store, 202, 'Ç') : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2832,7 +2832,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreData(EncodingHelper.SliceBytes(store, offset, length));
+				processor.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(store, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2844,7 +2844,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreData(EncodingHelper.EncodeDefault(store));
+				processor.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(store));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2854,7 +2854,7 @@ namespace QuadeRix
 
 		public string GetServerCertStorePath()
 		{
-			System.ICloneable value = processor.Hw().GetDotNetLabelText();
+			System.ICloneable value = processor.GetPeerCertificate().GetDotNetLabelText();
 			return (object) value as string;
 		}
 
@@ -2862,7 +2862,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStorePath(value);
+				processor.GetPeerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2872,7 +2872,7 @@ namespace QuadeRix
 
 		public int GetServerCertStoreTypeValue()
 		{
-			int value = processor.Hw().GetStoreType();
+			int value = processor.GetPeerCertificate().GetStoreType();
 			return value;
 		}
 
@@ -2954,7 +2954,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetStoreType(value);
+				processor.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3017,7 +3017,7 @@ namespace QuadeRix
 
 		public string GetServerCertSubject()
 		{
-			System.Collections.Generic.IEnumerable<char> value = processor.Hw().GetSubjectName();
+			System.Collections.Generic.IEnumerable<char> value = processor.GetPeerCertificate().GetSubjectName();
 			return (object) value as string;
 		}
 
@@ -3025,7 +3025,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().LoadBySubject(value);
+				processor.GetPeerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3035,25 +3035,25 @@ namespace QuadeRix
 
 		public string GetServerCertSubjectAltNames()
 		{
-			object value = processor.Hw().GetSubjectAltNameText();
+			object value = processor.GetPeerCertificate().GetSubjectAltNameText();
 			return (string) value;
 		}
 
 		public string GetServerCertThumbprint()
 		{
-			object value = processor.Hw().GetThumbprintText();
+			object value = processor.GetPeerCertificate().GetThumbprintText();
 			return value as string;
 		}
 
 		public string GetServerCertIssuer()
 		{
-			System.IComparable value = processor.Hw().GetIssuerText();
+			System.IComparable value = processor.GetPeerCertificate().GetIssuerText();
 			return (string) value;
 		}
 
 		public string GetServerCertKeyUsage()
 		{
-			object value = processor.Hw().GetKeyUsageText();
+			object value = processor.GetPeerCertificate().GetKeyUsageText();
 			return (string) value;
 		}
 
@@ -3061,7 +3061,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetKeyUsageText(value);
+				processor.GetPeerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3071,7 +3071,7 @@ namespace QuadeRix
 
 		public int GetServerCertKeyUsageFlags()
 		{
-			int value = processor.Hw().GetKeyUsageFlags();
+			int value = processor.GetPeerCertificate().GetKeyUsageFlags();
 			return value;
 		}
 
@@ -3079,7 +3079,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Hw().SetKeyUsageFlags(value);
+				processor.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3089,13 +3089,13 @@ namespace QuadeRix
 
 		public string GetServerCertPrivateKeyName()
 		{
-			System.IConvertible value = processor.Hw().GetPrivateKeyName();
+			System.IConvertible value = processor.GetPeerCertificate().GetPrivateKeyName();
 			return (object) value as string;
 		}
 
 		public int GetIntegrityModeValue()
 		{
-			int value = processor.HN();
+			int value = processor.GetStartMode();
 			return value;
 		}
 

@@ -156,10 +156,10 @@ namespace QuadeRix
     internal bool isClosing;
     internal long totalBytesRead;
     internal bool hasSessionStarted;
-    internal int cN;
-    internal int cV;
-    internal int cR;
-    internal bool M;
+    internal int expectedBodyLength;
+    internal int lineByteCount;
+    internal int recordLength;
+    internal bool sslNegotiating;
 
     public ProxyClient(object settings, object owner)
       : this(settings, null, owner)
@@ -193,7 +193,7 @@ namespace QuadeRix
       state.Context = new DigestCredentials();
       state.Source = new ByteBuffer5();
       proxyResponse = new ByteBuffer5();
-      cN = 0;
+      expectedBodyLength = 0;
       bodyBytesRead = 0;
       base.g = false;
       receiveBuffer = SessionBase.emptyBytes;
@@ -216,7 +216,7 @@ namespace QuadeRix
       state.FirstValue = null;
       state.SecondValue = null;
       sessionCache = null;
-      M = false;
+      sslNegotiating = false;
       signatureAlgorithms = "sha1-rsa,sha1-dsa,sha224-rsa,sha224-dsa,sha256-rsa,sha256-dsa,sha384-rsa,sha384-dsa,sha512-rsa,sha512-dsa";
       state.Label = "";
       base.e = false;
@@ -241,8 +241,8 @@ namespace QuadeRix
       hasListener = false;
       raiseProxyReadErrors = true;
       state.IsRoot = false;
-      cV = 0;
-      cR = 0;
+      lineByteCount = 0;
+      recordLength = 0;
       recordBuffer = new ByteBuffer5();
       state.Key = "UTF-8";
 
@@ -904,10 +904,10 @@ namespace QuadeRix
       {
         if (option.D())
         {
-          return string.Concat("", cR);
+          return string.Concat("", recordLength);
         }
         
-        cR = option.y();
+        recordLength = option.y();
       }
       else
       {
@@ -1233,117 +1233,117 @@ namespace QuadeRix
       sslCertificate = certificate;
     }
 
-    // The components call the three certificates under these names: HM and Uf the accepted
-    // (trusted) server certificate, ug and uC the SSL client certificate, Hw the server's.
-    public CertificateRecord HM() { return GetTrustedCertificate(); }
-    public void Uf(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
-    public CertificateRecord ug() { return GetSslCertificate(); }
-    public void uC(CertificateRecord certificate) { SetSslCertificate(certificate); }
-    public CertificateRecord Hw() { return GetServerCertificate(); }
-    // HK: the firewall (proxy) settings, which the components' wrappers read and edit.
-    public FirewallSettings HK() { return GetFirewall(); }
-    // TH: whether the session is connected, as the components call it.
-    public bool TH() { return IsConnected(); }
-    // TN: the end of line (GetEol), as the sessions and components read it.
-    public byte[] TN() { return GetEol(); }
+    // The components call the three certificates under these names: GetTrustedServerCertificate and SetTrustedServerCertificate the accepted
+    // (trusted) server certificate, GetSslClientCertificate and SetSslClientCertificate the SSL client certificate, GetPeerCertificate the server's.
+    public CertificateRecord GetTrustedServerCertificate() { return GetTrustedCertificate(); }
+    public void SetTrustedServerCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+    public CertificateRecord GetSslClientCertificate() { return GetSslCertificate(); }
+    public void SetSslClientCertificate(CertificateRecord certificate) { SetSslCertificate(certificate); }
+    public CertificateRecord GetPeerCertificate() { return GetServerCertificate(); }
+    // GetFirewallConfig: the firewall (proxy) settings, which the components' wrappers read and edit.
+    public FirewallSettings GetFirewallConfig() { return GetFirewall(); }
+    // IsSessionConnected: whether the session is connected, as the components call it.
+    public bool IsSessionConnected() { return IsConnected(); }
+    // GetLineEnd: the end of line (GetEol), as the sessions and components read it.
+    public byte[] GetLineEnd() { return GetEol(); }
     // SetConnectedState and SetLineTerminator: SetConnectionActive and SetEol, as the sessions built on this class call them.
     public void SetConnectedState(bool connect) { SetConnectionActive(connect); }
     public void SetLineTerminator(byte[] eol) { SetEol(eol); }
-    // The components also reach the connection under these names: UT sends data, Uj connects or
-    // disconnects, UI sets the end of line, Uc and Hi the remote port, Hx the remote host, Us the firewall.
-    public void UT(byte[] data) { Send(data); }
-    public void Uj(bool connect) { SetConnectionActive(connect); }
-    public void UI(byte[] eol) { SetEol(eol); }
-    public void Uc(int port) { SetRemotePort(port); }
-    public int Hi() { return GetRemotePort(); }
-    public string Hx() { return GetRemoteHost(); }
-    public void Us(FirewallSettings settings) { SetFirewall(settings); }
-    // k keeps an error for the next call to throw, as the sessions call SetPendingError after SetError.
-    public void k(ConnectionException error) { SetPendingError(error); }
-    // Tu and Uk read and set whether data is accepted, TO the bytes the last send wrote.
-    public bool Tu() { return GetAcceptData(); }
-    public void Uk(bool value) { SetAcceptData(value); }
-    public int TO() { return GetBytesSent(); }
-    // c: connect (true) or disconnect (false), blocking or not: ChangeConnection, as the components call it.
-    internal void c(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
-    // Hr: starts an operation (the timeout counts from now, the last error is cleared): CloseSession, as the components call it.
-    internal void Hr() { CloseSession(); }
+    // The components also reach the connection under these names: SendData sends data, ToggleConnection connects or
+    // disconnects, SetLineEnd sets the end of line, SetPortNumber and GetPortNumber the remote port, GetRemoteHostText the remote host, ChangeFirewall the firewall.
+    public void SendData(byte[] data) { Send(data); }
+    public void ToggleConnection(bool connect) { SetConnectionActive(connect); }
+    public void SetLineEnd(byte[] eol) { SetEol(eol); }
+    public void SetPortNumber(int port) { SetRemotePort(port); }
+    public int GetPortNumber() { return GetRemotePort(); }
+    public string GetRemoteHostText() { return GetRemoteHost(); }
+    public void ChangeFirewall(FirewallSettings settings) { SetFirewall(settings); }
+    // KeepPendingError keeps an error for the next call to throw, as the sessions call SetPendingError after SetError.
+    public void KeepPendingError(ConnectionException error) { SetPendingError(error); }
+    // GetAcceptingData and SetAcceptingData read and set whether data is accepted, GetLastSentCount the bytes the last send wrote.
+    public bool GetAcceptingData() { return GetAcceptData(); }
+    public void SetAcceptingData(bool value) { SetAcceptData(value); }
+    public int GetLastSentCount() { return GetBytesSent(); }
+    // SwitchConnection: connect (true) or disconnect (false), blocking or not: ChangeConnection, as the components call it.
+    internal void SwitchConnection(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
+    // BeginOperation: starts an operation (the timeout counts from now, the last error is cleared): CloseSession, as the components call it.
+    internal void BeginOperation() { CloseSession(); }
     // The socket and SSL settings as the FTP host and clients copy and configure them (their
     // configuration names: SSLProvider, SSLCipherStrength, SSLEnabledProtocols, SSLSecurityFlags,
     // SSLClientMode, KeepAlive, Linger, LingerTime, MaxLineLength, MaxTransferRate).
-    public string uJ() { return GetSslProvider(); }
-    public void uY(string provider) { SetSslProvider(provider); }
-    public int us() { return GetSslCipherStrength(); }
-    public void uB(int value) { SetSslCipherStrength(value); }
-    public int uC() { return GetSslEnabledProtocols(); }
-    public void ud(int value) { SetSslEnabledProtocols(value); }
-    // ud(): interrupts what the component is doing (action 0 of the request components), as Abort.
-    public void ud() { Abort(); }
-    public int uN() { return GetSslSecurityFlags(); }
-    public void uJ(int value) { SetSslSecurityFlags(value); }
-    public bool uM() { return GetSslClientMode(); }
-    public void T(bool value) { SetSslClientMode(value); }
-    public bool TJ() { return GetTcpKeepAlive(); }
-    public void fp(bool value) { SetTcpKeepAlive(value); }
-    public bool TG() { return GetLinger(); }
-    public void fq(bool value) { SetLinger(value); }
-    public int TM() { return GetLingerTime(); }
-    public void fU(int value) { SetLingerTime(value); }
-    public int Ts() { return GetMaxLineLength(); }
-    internal long TY() { return GetMaxTransferRate(); }
-    internal void fw(long rate) { SetMaxTransferRate(rate); }
-    public int TK() { return GetOutBufferSize(); }
-    // And the FTP clients' wrappers: b a configuration setting, Uy the remote host, r the SSL start
-    // mode, uK/uM the local host, Is the timeout in seconds, Ih a round of pending events.
-    public string b(string setting) { return GetConfigValue(setting); }
-    public void Uy(string host) { SetHeaderText(host); }
-    public void r(int mode) { GetRecipient(mode); }
-    public string uK() { return GetLocalHost(); }
-    public void uM(string host) { SetLocalHost(host); }
-    public int Is() { return GetTimeoutSeconds(); }
-    public void Ih() { WaitShort(); }
-    // HG starts SSL on the connection, Ul sends urgent (out-of-band) data, TP and Hz tell whether
+    public string GetSslProviderName() { return GetSslProvider(); }
+    public void SetSslProviderName(string provider) { SetSslProvider(provider); }
+    public int GetCipherStrength() { return GetSslCipherStrength(); }
+    public void SetCipherStrength(int value) { SetSslCipherStrength(value); }
+    public int GetEnabledProtocols() { return GetSslEnabledProtocols(); }
+    public void SetEnabledProtocols(int value) { SetSslEnabledProtocols(value); }
+    // AbortAction(): interrupts what the component is doing (action 0 of the request components), as Abort.
+    public void AbortAction() { Abort(); }
+    public int GetSecurityFlags() { return GetSslSecurityFlags(); }
+    public void SetSecurityFlags(int value) { SetSslSecurityFlags(value); }
+    public bool GetClientMode() { return GetSslClientMode(); }
+    public void SetClientMode(bool value) { SetSslClientMode(value); }
+    public bool GetKeepAlive() { return GetTcpKeepAlive(); }
+    public void SetKeepAlive(bool value) { SetTcpKeepAlive(value); }
+    public bool GetLingerOn() { return GetLinger(); }
+    public void SetLingerOn(bool value) { SetLinger(value); }
+    public int GetLingerSeconds() { return GetLingerTime(); }
+    public void SetLingerSeconds(int value) { SetLingerTime(value); }
+    public int GetLineLengthLimit() { return GetMaxLineLength(); }
+    internal long GetTransferRateLimit() { return GetMaxTransferRate(); }
+    internal void SetTransferRateLimit(long rate) { SetMaxTransferRate(rate); }
+    public int GetOutBufferLength() { return GetOutBufferSize(); }
+    // And the FTP clients' wrappers: GetSetting a configuration setting, SetHostText the remote host, SetStartMode the SSL start
+    // mode, GetLocalHostName/SetLocalHostName the local host, ReadTimeoutSeconds the timeout in seconds, RunPendingEvents a round of pending events.
+    public string GetSetting(string setting) { return GetConfigValue(setting); }
+    public void SetHostText(string host) { SetHeaderText(host); }
+    public void SetStartMode(int mode) { GetRecipient(mode); }
+    public string GetLocalHostName() { return GetLocalHost(); }
+    public void SetLocalHostName(string host) { SetLocalHost(host); }
+    public int ReadTimeoutSeconds() { return GetTimeoutSeconds(); }
+    public void RunPendingEvents() { WaitShort(); }
+    // BeginSsl starts SSL on the connection, SendUrgentData sends urgent (out-of-band) data, IsConnectPending and IsConnectionDown tell whether
     // a connect is in progress and whether the connection is down, as the FTP client calls them.
-    public void HG() { StartSsl(); }
-    public void HV() { CancelNegotiation(); }
-    public void Ul(byte[] data) { SendUrgent(data); }
-    public bool TP() { return IsConnecting(); }
-    public bool Hz() { return IsDisconnected(); }
-    // UV takes over an accepted socket, UU starts SSL with the given timeout, HA the remote address
+    public void BeginSsl() { StartSsl(); }
+    public void StopNegotiation() { CancelNegotiation(); }
+    public void SendUrgentData(byte[] data) { SendUrgent(data); }
+    public bool IsConnectPending() { return IsConnecting(); }
+    public bool IsConnectionDown() { return IsDisconnected(); }
+    // TakeSocket takes over an accepted socket, BeginSslWithTimeout starts SSL with the given timeout, GetRemoteIp the remote address
     // (the host's IP), as the FTP data connections call them.
-    public void UV(Socket socket) { AttachSocket(socket); }
-    internal void UU(int timeout) { StartSslWithTimeout(timeout); }
-    public string HA() { return GetRemoteAddress(); }
-    // As the TCP client wrappers call them: UM sends text as it is (no line end), b(host, port)
-    // connects, HC disconnects, Hf reads a line, Ur sends a stream, Ue sets the stream received
-    // data goes to; c(thread) makes the thread the master thread (the old one is pushed), c(value)
+    public void TakeSocket(Socket socket) { AttachSocket(socket); }
+    internal void BeginSslWithTimeout(int timeout) { StartSslWithTimeout(timeout); }
+    public string GetRemoteIp() { return GetRemoteAddress(); }
+    // As the TCP client wrappers call them: SendText sends text as it is (no line end), ConnectTo(host, port)
+    // connects, DisconnectNow disconnects, ReadLine reads a line, SendFromStream sends a stream, ReceiveIntoStream sets the stream received
+    // data goes to; PushThread(thread) makes the thread the master thread (the old one is pushed), SetCloseAfterTransfer(value)
     // sets whether a sent stream is closed after the transfer.
-    public void UM(string text) { Send(timeoutWaiter.EncodeString(text)); }
-    public void b(string host, int port) { Connect(host, port); }
-    public void HC() { Disconnect(); }
-    public string Hf() { return ReceiveLine(); }
-    public void Ur(StreamWrapper stream) { SendStream(stream); }
-    public void Ue(StreamWrapper stream) { SetOutputStream(stream); }
-    internal void c(System.Threading.Thread thread) { PushMasterThread(thread); }
-    public void c(bool value) { SetCloseStreamAfterTransfer(value); }
+    public void SendText(string text) { Send(timeoutWaiter.EncodeString(text)); }
+    public void ConnectTo(string host, int port) { Connect(host, port); }
+    public void DisconnectNow() { Disconnect(); }
+    public string ReadLine() { return ReceiveLine(); }
+    public void SendFromStream(StreamWrapper stream) { SendStream(stream); }
+    public void ReceiveIntoStream(StreamWrapper stream) { SetOutputStream(stream); }
+    internal void PushThread(System.Threading.Thread thread) { PushMasterThread(thread); }
+    public void SetCloseAfterTransfer(bool value) { SetCloseStreamAfterTransfer(value); }
     // The settings the FTP host copies onto each accepted connection, read and set under these
-    // names: TQ the InBufferSize, HJ the SSLEnabledCipherSuites, Hu ReuseSSLSession, HT
-    // SSLIncludeCertChain; Tw/fD TcpNoDelay, Tf/fV KeepAliveTime, TC/fn KeepAliveInterval and
-    // HE/z SSLEnableRenegotiation.
-    public int TQ() { return GetInBufferSize(); }
-    public string HJ() { return GetCipherSuites(); }
-    public bool Hu() { return GetReuseSslSession(); }
-    public bool HT() { return GetIncludeCertChain(); }
-    public bool Tw() { return GetTcpNoDelay(); }
-    public void fD(bool value) { SetTcpNoDelay(value); }
-    public int Tf() { return GetKeepAliveTime(); }
-    public void fV(int value) { SetKeepAliveTime(value); }
-    public int TC() { return GetKeepAliveInterval(); }
-    public void fn(int value) { SetKeepAliveInterval(value); }
-    public bool HE() { return GetRenegotiationAllowed(); }
-    public void z(bool value) { SetRenegotiationAllowed(value); }
-    // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
-    public int HN() { return GetSslStartMode(); }
+    // names: GetInBufferLength the InBufferSize, GetSuites the SSLEnabledCipherSuites, GetReuseSsl ReuseSSLSession, GetIncludeChain
+    // SSLIncludeCertChain; GetNoDelay/SetNoDelay TcpNoDelay, GetKeepAliveSeconds/SetKeepAliveSeconds KeepAliveTime, GetKeepAlivePeriod/SetKeepAlivePeriod KeepAliveInterval and
+    // GetRenegotiation/SetRenegotiation SSLEnableRenegotiation.
+    public int GetInBufferLength() { return GetInBufferSize(); }
+    public string GetSuites() { return GetCipherSuites(); }
+    public bool GetReuseSsl() { return GetReuseSslSession(); }
+    public bool GetIncludeChain() { return GetIncludeCertChain(); }
+    public bool GetNoDelay() { return GetTcpNoDelay(); }
+    public void SetNoDelay(bool value) { SetTcpNoDelay(value); }
+    public int GetKeepAliveSeconds() { return GetKeepAliveTime(); }
+    public void SetKeepAliveSeconds(int value) { SetKeepAliveTime(value); }
+    public int GetKeepAlivePeriod() { return GetKeepAliveInterval(); }
+    public void SetKeepAlivePeriod(int value) { SetKeepAliveInterval(value); }
+    public bool GetRenegotiation() { return GetRenegotiationAllowed(); }
+    public void SetRenegotiation(bool value) { SetRenegotiationAllowed(value); }
+    // GetStartMode: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
+    public int GetStartMode() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.
     public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
     public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
@@ -1507,7 +1507,7 @@ namespace QuadeRix
       
       // These per-read settings are cleared again once the line arrives, so later reads use the
       // default line mode.
-      cV = count;
+      lineByteCount = count;
       state.Path = charset;
       pendingResponse = null;
       
@@ -1525,7 +1525,7 @@ namespace QuadeRix
         WaitRemaining();
       }
       
-      cV = 0;
+      lineByteCount = 0;
       state.Path = null;
   
       return pendingResponse;
@@ -1846,10 +1846,10 @@ namespace QuadeRix
         
         if (writeOffset == 1)
         {
-          // A blocking call waits until a callback moves the state away from the one set above. M
+          // A blocking call waits until a callback moves the state away from the one set above. sslNegotiating
           // keeps the wait going while an SSL negotiation is in progress, even after the state has
           // changed.
-          while (startState == state.Flags || M)
+          while (startState == state.Flags || sslNegotiating)
           {
             try
             {
@@ -2733,7 +2733,7 @@ namespace QuadeRix
             socketWrapper.SetSecureFlag(false);
             socketWrapper.SetPendingData(SessionBase.emptyBytes);
             // An empty body leaves nothing to wait for, so the authorized request goes now.
-            if (cN == 0)
+            if (expectedBodyLength == 0)
             {
               readOffset2 = 4;
               goto case 4;
@@ -2745,7 +2745,7 @@ namespace QuadeRix
           
           if (EncodingHelper.EqualsIgnoreCaseText(headerName, "Content-Length"))
           {
-            cN = NumberParser.ParseIntValue<string>(headerValue, 307, 354);
+            expectedBodyLength = NumberParser.ParseIntValue<string>(headerValue, 307, 354);
             bodyBytesRead = 0;
             base.g = false;
           }
@@ -2769,12 +2769,12 @@ namespace QuadeRix
         case 7:
           try
           {
-            cN = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(state.Source.DecodeAll(), NumberStyles.HexNumber, 220, 169);
+            expectedBodyLength = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(state.Source.DecodeAll(), NumberStyles.HexNumber, 220, 169);
             bodyBytesRead = 0;
           
             // A zero-size chunk ends the chunked body, so the code goes straight to sending the
             // authorized CONNECT (state 4).
-            if (cN == 0)
+            if (expectedBodyLength == 0)
             {
               socketWrapper.SetSecureFlag(false);
               socketWrapper.SetPendingData(SessionBase.emptyBytes);
@@ -2795,16 +2795,16 @@ namespace QuadeRix
         case 3:
           bodyBytesRead += data.Length;
 
-          // For a fixed-length body, the code waits until cN bytes have been counted. For example,
+          // For a fixed-length body, the code waits until expectedBodyLength bytes have been counted. For example,
           // with Content-Length 120, chunks of 80 and 40 bytes finish on the second chunk.
-          if (!base.g && bodyBytesRead < cN)
+          if (!base.g && bodyBytesRead < expectedBodyLength)
           {
             break;
           }
 
           if (base.g)
           {
-            if (bodyBytesRead >= cN)
+            if (bodyBytesRead >= expectedBodyLength)
             {
               readOffset2 = 7;
             }
@@ -2911,7 +2911,7 @@ namespace QuadeRix
           
         if (EncodingHelper.EqualsIgnoreCaseText(headerName, "Content-Length"))
         {
-          cN = NumberParser.ParseIntValue<string>(headerValue, 509, 428);
+          expectedBodyLength = NumberParser.ParseIntValue<string>(headerValue, 509, 428);
           bodyBytesRead = 0;
         }
         else if (EncodingHelper.EqualsIgnoreCaseText(headerName, "Proxy-Authenticate"))
@@ -2945,7 +2945,7 @@ namespace QuadeRix
 
         // With no Content-Length, or Content-Length 0, there is no body to wait for, so the
         // authorized request is sent straight away.
-        if (readOffset2 == 3 && cN == 0)
+        if (readOffset2 == 3 && expectedBodyLength == 0)
         {
           goto case 3;
         }
@@ -2956,11 +2956,11 @@ namespace QuadeRix
         bodyBytesRead += data.Length + 2;
         state.Source.ResetCapacity();
 
-        if (bodyBytesRead >= cN)
+        if (bodyBytesRead >= expectedBodyLength)
         {
           // A chunked body that has more chunks goes back to reading the next hex size instead of
           // sending.
-          if (base.g && cN > 0)
+          if (base.g && expectedBodyLength > 0)
           {
             readOffset2 = 6;
             return;
@@ -2975,7 +2975,7 @@ namespace QuadeRix
           base.g = false;
           // The counters are cleared so that headers of the second response are not mixed with the
           // first.
-          bodyBytesRead = cN = 0;
+          bodyBytesRead = expectedBodyLength = 0;
           readOffset2 = 4;
         }
         
@@ -2984,7 +2984,7 @@ namespace QuadeRix
       case 6:
         if (state.Source.Length() > 0)
         {
-          cN = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(state.Source.DecodeAll(), NumberStyles.HexNumber, 822, 835);
+          expectedBodyLength = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(state.Source.DecodeAll(), NumberStyles.HexNumber, 822, 835);
           bodyBytesRead = 0;
           readOffset2 = 3;
         }
@@ -3564,10 +3564,10 @@ namespace QuadeRix
         {
           state.Source.SetOrAppend(data);
 
-          // The line is complete either at an end-of-line or, when cV is positive, once cV bytes
-          // are buffered. For example, with cV = 10, a 4-byte chunk followed by a 7-byte chunk
+          // The line is complete either at an end-of-line or, when lineByteCount is positive, once lineByteCount bytes
+          // are buffered. For example, with lineByteCount = 10, a 4-byte chunk followed by a 7-byte chunk
           // finishes the read with 11 bytes.
-          if (lineEnd || (cV > 0 && state.Source.Length() >= cV))
+          if (lineEnd || (lineByteCount > 0 && state.Source.Length() >= lineByteCount))
           {
             if (state.Path != null)
             {
@@ -3599,9 +3599,9 @@ namespace QuadeRix
           }
         }
 
-        // When cR is positive, the data is cut into fixed-size records instead of being passed on
+        // When recordLength is positive, the data is cut into fixed-size records instead of being passed on
         // chunk by chunk.
-        if (cR > 0)
+        if (recordLength > 0)
         {
           DeliverRecords(data, lineEnd);
         }
@@ -3744,9 +3744,9 @@ namespace QuadeRix
       {
         try
         {
-          // M is set for the whole negotiation, so ChangeConnection keeps waiting even after the
+          // sslNegotiating is set for the whole negotiation, so ChangeConnection keeps waiting even after the
           // state has changed. The finally block always clears it.
-          M = true;
+          sslNegotiating = true;
           IBinaryStream handler = null;
           
           if (!IsManagedTls())
@@ -3820,7 +3820,7 @@ namespace QuadeRix
         }
         finally
         {
-           M = false;
+           sslNegotiating = false;
         }
       }
       
@@ -3924,17 +3924,17 @@ namespace QuadeRix
     {
       recordBuffer.Append(data);
 
-      while (recordBuffer.Length() >= cR)
+      while (recordBuffer.Length() >= recordLength)
       {
-        // Whole records of cR bytes are handed out, and any remainder stays buffered for the next
-        // chunk. For example, with cR = 4, a 10-byte chunk delivers two records and keeps 2 bytes.
-        byte[] record = recordBuffer.GetRange(0, cR);
-        recordBuffer = recordBuffer.RemoveRange(0, cR);
+        // Whole records of recordLength bytes are handed out, and any remainder stays buffered for the next
+        // chunk. For example, with recordLength = 4, a 10-byte chunk delivers two records and keeps 2 bytes.
+        byte[] record = recordBuffer.GetRange(0, recordLength);
+        recordBuffer = recordBuffer.RemoveRange(0, recordLength);
         OnDataReceived(record, false);
 
-        // If a handler sets cR to 0 or below, the leftover bytes are flushed as one block and
+        // If a handler sets recordLength to 0 or below, the leftover bytes are flushed as one block and
         // record mode stops for this chunk.
-        if (cR <= 0)
+        if (recordLength <= 0)
         {
           data = recordBuffer.ToArray();
           recordBuffer.ResetCapacity();

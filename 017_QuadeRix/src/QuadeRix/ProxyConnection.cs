@@ -53,12 +53,12 @@ namespace QuadeRix {
                 // This instance is passed as both callback arguments, which routes the client's
                 // events into the Notify methods below.
                 host.Client = new ProxyClient(this, this);
-                host.Client.UI(new byte[0]);
-                host.Client.fp(false);
-                host.Client.fq(true);
+                host.Client.SetLineEnd(new byte[0]);
+                host.Client.SetKeepAlive(false);
+                host.Client.SetLingerOn(true);
                 host.Client.SetLocalPort(0);
                 host.Client.SetHeaderText("");
-                host.Client.Uc(0);
+                host.Client.SetPortNumber(0);
                 // SetTimeout(60) sets the value that GetRetries later reads through
                 // GetTimeoutSeconds.
                 host.Client.SetTimeout(60);
@@ -83,12 +83,12 @@ namespace QuadeRix {
         }
 
         public bool IsAvailable() {
-            return host.Client.Tu();
+            return host.Client.GetAcceptingData();
         }
 
         public void SetAutoClose(bool value) {
             try {
-                host.Client.Uk(value);
+                host.Client.SetAcceptingData(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -96,16 +96,16 @@ namespace QuadeRix {
         }
 
         public int GetLimit() {
-            return host.Client.TO();
+            return host.Client.GetLastSentCount();
         }
 
         public bool IsEnabled() {
-            return host.Client.TH();
+            return host.Client.IsSessionConnected();
         }
 
         public void SetVerbose(bool value) {
             try {
-                host.Client.Uj(value);
+                host.Client.ToggleConnection(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -114,7 +114,7 @@ namespace QuadeRix {
 
         public void WriteData(byte[] data) {
             try {
-                host.Client.UT(data);
+                host.Client.SendData(data);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -123,7 +123,7 @@ namespace QuadeRix {
 
         public void WriteSegment(byte[] data, int offset, int length) {
             try {
-                host.Client.UT(EncodingHelper.SliceBytes(data, offset, length));
+                host.Client.SendData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -132,7 +132,7 @@ namespace QuadeRix {
 
         public void WriteText(string text) {
             try {
-                host.Client.UT(EncodingHelper.EncodeDefault(text));
+                host.Client.SendData(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -140,12 +140,12 @@ namespace QuadeRix {
         }
 
         public byte[] ReadData() {
-            return (byte[])host.Client.TN();
+            return (byte[])host.Client.GetLineEnd();
         }
 
         public void SendData(byte[] data) {
             try {
-                host.Client.UI(data);
+                host.Client.SetLineEnd(data);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -154,7 +154,7 @@ namespace QuadeRix {
 
         public void SendSegment(byte[] data, int offset, int length) {
             try {
-                host.Client.UI(EncodingHelper.SliceBytes(data, offset, length));
+                host.Client.SetLineEnd(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -163,7 +163,7 @@ namespace QuadeRix {
 
         public void SendText(string text) {
             try {
-                host.Client.UI(EncodingHelper.EncodeDefault(text));
+                host.Client.SetLineEnd(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -176,7 +176,7 @@ namespace QuadeRix {
         /// </summary>
         public void SendDefault() {
             try {
-                host.Client.Us(new FirewallSettings());
+                host.Client.ChangeFirewall(new FirewallSettings());
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -184,16 +184,16 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// The firewall members act on the object returned by HK(), so they all read and change the
+        /// The firewall members act on the object returned by GetFirewallConfig(), so they all read and change the
         /// same settings.
         /// </summary>
         public bool IsOptionSet() {
-            return host.Client.HK().GetFrameworkLabel();
+            return host.Client.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetOptionFlag(bool value) {
             try {
-                host.Client.HK().SetAutoDetect(value);
+                host.Client.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -201,7 +201,7 @@ namespace QuadeRix {
         }
 
         public int GetOptionValue() {
-            return host.Client.HK().GetFirewallType();
+            return host.Client.GetFirewallConfig().GetFirewallType();
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace QuadeRix {
         /// </summary>
         public void SetProxyMode(int mode) {
             try {
-                host.Client.HK().SetFirewallType(mode);
+                host.Client.GetFirewallConfig().SetFirewallType(mode);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -286,12 +286,12 @@ namespace QuadeRix {
         /// user.
         /// </summary>
         public string GetProxyUser() {
-            return (string)host.Client.HK().GetHost();
+            return (string)host.Client.GetFirewallConfig().GetHost();
         }
 
         public void SetProxyHost(string value) {
             try {
-                host.Client.HK().SetHost(value);
+                host.Client.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -299,12 +299,12 @@ namespace QuadeRix {
         }
 
         public string GetProxyPassword() {
-            return (string)host.Client.HK().GetPassword();
+            return (string)host.Client.GetFirewallConfig().GetPassword();
         }
 
         public void SetProxyPassword(string value) {
             try {
-                host.Client.HK().SetPassword(value);
+                host.Client.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -312,12 +312,12 @@ namespace QuadeRix {
         }
 
         public int GetProxyPort() {
-            return host.Client.HK().GetPort();
+            return host.Client.GetFirewallConfig().GetPort();
         }
 
         public void SetProxyPort(int port) {
             try {
-                host.Client.HK().SetPort(port);
+                host.Client.GetFirewallConfig().SetPort(port);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -329,12 +329,12 @@ namespace QuadeRix {
         /// address; SetProxyAddress likewise calls SetUser.
         /// </summary>
         public string GetProxyAddress() {
-            return (string)host.Client.HK().GetUser();
+            return (string)host.Client.GetFirewallConfig().GetUser();
         }
 
         public void SetProxyAddress(string value) {
             try {
-                host.Client.HK().SetUser(value);
+                host.Client.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -342,12 +342,12 @@ namespace QuadeRix {
         }
 
         public bool IsAutoConnect() {
-            return host.Client.TJ();
+            return host.Client.GetKeepAlive();
         }
 
         public void SetAutoConnect(bool value) {
             try {
-                host.Client.fp(value);
+                host.Client.SetKeepAlive(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -355,12 +355,12 @@ namespace QuadeRix {
         }
 
         public bool IsSslEnabled() {
-            return host.Client.TG();
+            return host.Client.GetLingerOn();
         }
 
         public void SetSslEnabled(bool value) {
             try {
-                host.Client.fq(value);
+                host.Client.SetLingerOn(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -398,11 +398,11 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Reads Hx, while the setter writes through SetHeaderText; the constructor starts this
+        /// Reads GetRemoteHostText, while the setter writes through SetHeaderText; the constructor starts this
         /// value as an empty string.
         /// </summary>
         public string GetLogFile() {
-            return (string)host.Client.Hx();
+            return (string)host.Client.GetRemoteHostText();
         }
 
         public void SetLogFile(string path) {
@@ -415,12 +415,12 @@ namespace QuadeRix {
         }
 
         public int GetBufferLength() {
-            return host.Client.Hi();
+            return host.Client.GetPortNumber();
         }
 
         public void SetBufferLength(int length) {
             try {
-                host.Client.Uc(length);
+                host.Client.SetPortNumber(length);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -455,7 +455,7 @@ namespace QuadeRix {
 
         public string GetRemoteFile(string name) {
             try {
-                return (string)host.Client.b(name);
+                return (string)host.Client.GetSetting(name);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -464,7 +464,7 @@ namespace QuadeRix {
 
         public void SetRemoteFileInfo(string name, int value) {
             try {
-                host.Client.b(name, value);
+                host.Client.ConnectTo(name, value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -473,7 +473,7 @@ namespace QuadeRix {
 
         public void Reconnect() {
             try {
-                host.Client.HC();
+                host.Client.DisconnectNow();
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -491,7 +491,7 @@ namespace QuadeRix {
 
         public string GetServerBanner() {
             try {
-                return (string)host.Client.Hf();
+                return (string)host.Client.ReadLine();
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -518,7 +518,7 @@ namespace QuadeRix {
 
         public void WriteRawText(string text) {
             try {
-                host.Client.UM(text);
+                host.Client.SendText(text);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);

@@ -57,7 +57,7 @@ namespace QuadeRix
                 this.impl.Head.iD(true);
                 this.impl.Head.iV("");
                 this.impl.Head.iM("");
-                this.impl.Head.Uy("");
+                this.impl.Head.SetHostText("");
                 this.impl.Head.ig("");
                 // The default timeout is 60. SetTransferType(0) is the mode that GetModeName
                 // reports as "DEFAULT".
@@ -122,7 +122,7 @@ namespace QuadeRix
 
         public bool IsConnected()
         {
-            return this.impl.Head.TH();
+            return this.impl.Head.IsSessionConnected();
         }
 
         public void SetUseSsl(bool value)
@@ -194,7 +194,7 @@ namespace QuadeRix
         {
             try
             {
-                this.impl.Head.Us(new FirewallSettings());
+                this.impl.Head.ChangeFirewall(new FirewallSettings());
             }
             catch (ConnectionException exception1)
             {
@@ -204,14 +204,14 @@ namespace QuadeRix
 
         public bool GetFirewallEnabled()
         {
-            return this.impl.Head.HK().GetFrameworkLabel();
+            return this.impl.Head.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetFirewallEnabled(bool value)
         {
             try
             {
-                this.impl.Head.HK().SetAutoDetect(value);
+                this.impl.Head.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException exception1)
             {
@@ -221,7 +221,7 @@ namespace QuadeRix
 
         public int GetFirewallType()
         {
-            return this.impl.Head.HK().GetFirewallType();
+            return this.impl.Head.GetFirewallConfig().GetFirewallType();
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace QuadeRix
         {
             try
             {
-                this.impl.Head.HK().SetFirewallType(value);
+                this.impl.Head.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException exception1)
             {
@@ -325,14 +325,14 @@ namespace QuadeRix
 
         public string GetFirewallHost()
         {
-            return (string) this.impl.Head.HK().GetHost();
+            return (string) this.impl.Head.GetFirewallConfig().GetHost();
         }
 
         public void SetFirewallHost(string host)
         {
             try
             {
-                this.impl.Head.HK().SetHost(host);
+                this.impl.Head.GetFirewallConfig().SetHost(host);
             }
             catch (ConnectionException exception1)
             {
@@ -346,14 +346,14 @@ namespace QuadeRix
         /// </summary>
         public string GetFirewallUser()
         {
-            return (string) this.impl.Head.HK().GetPassword();
+            return (string) this.impl.Head.GetFirewallConfig().GetPassword();
         }
 
         public void SetFirewallUser(string user)
         {
             try
             {
-                this.impl.Head.HK().SetPassword(user);
+                this.impl.Head.GetFirewallConfig().SetPassword(user);
             }
             catch (ConnectionException exception1)
             {
@@ -363,14 +363,14 @@ namespace QuadeRix
 
         public int GetFirewallPort()
         {
-            return this.impl.Head.HK().GetPort();
+            return this.impl.Head.GetFirewallConfig().GetPort();
         }
 
         public void SetFirewallPort(int port)
         {
             try
             {
-                this.impl.Head.HK().SetPort(port);
+                this.impl.Head.GetFirewallConfig().SetPort(port);
             }
             catch (ConnectionException exception1)
             {
@@ -380,14 +380,14 @@ namespace QuadeRix
 
         public string GetFirewallPassword()
         {
-            return (string) this.impl.Head.HK().GetUser();
+            return (string) this.impl.Head.GetFirewallConfig().GetUser();
         }
 
         public void SetFirewallPassword(string password)
         {
             try
             {
-                this.impl.Head.HK().SetUser(password);
+                this.impl.Head.GetFirewallConfig().SetUser(password);
             }
             catch (ConnectionException exception1)
             {
@@ -426,14 +426,14 @@ namespace QuadeRix
 
         public string GetRemotePath()
         {
-            return (string) this.impl.Head.uK();
+            return (string) this.impl.Head.GetLocalHostName();
         }
 
         public void SetRemotePath(string path)
         {
             try
             {
-                this.impl.Head.uM(path);
+                this.impl.Head.SetLocalHostName(path);
             }
             catch (ConnectionException exception1)
             {
@@ -514,14 +514,14 @@ namespace QuadeRix
 
         public string GetSubject()
         {
-            return (string) this.impl.Head.Hx();
+            return (string) this.impl.Head.GetRemoteHostText();
         }
 
         public void SetSubject(string value)
         {
             try
             {
-                this.impl.Head.Uy(value);
+                this.impl.Head.SetHostText(value);
             }
             catch (ConnectionException exception1)
             {
@@ -548,14 +548,14 @@ namespace QuadeRix
 
         public int GetPriority()
         {
-            return this.impl.Head.Hi();
+            return this.impl.Head.GetPortNumber();
         }
 
         public void SetPriority(int value)
         {
             try
             {
-                this.impl.Head.Uc(value);
+                this.impl.Head.SetPortNumber(value);
             }
             catch (ConnectionException exception1)
             {
@@ -582,7 +582,7 @@ namespace QuadeRix
 
         public int GetTimeout()
         {
-            return this.impl.Head.Is();
+            return this.impl.Head.ReadTimeoutSeconds();
         }
 
         public void SetTimeout(int timeout)
@@ -730,7 +730,7 @@ namespace QuadeRix
         {
             try
             {
-                return (string) this.impl.Head.b(name);
+                return (string) this.impl.Head.GetSetting(name);
             }
             catch (ConnectionException exception1)
             {
@@ -754,7 +754,7 @@ namespace QuadeRix
         {
             try
             {
-                this.impl.Head.Ih();
+                this.impl.Head.RunPendingEvents();
             }
             catch (ConnectionException exception1)
             {

@@ -225,7 +225,7 @@ namespace QuadeRix
 		}
 
 		public bool IsPassive() {
-			return (bool)state.Owner.TH();
+			return (bool)state.Owner.IsSessionConnected();
 		}
 
 		public void SetVerbose(bool value) {
@@ -332,12 +332,12 @@ namespace QuadeRix
 		}
 
 		public bool IsProxyEnabled() {
-			return (bool)state.Owner.HK().GetFrameworkLabel();
+			return (bool)state.Owner.GetFirewallConfig().GetFrameworkLabel();
 		}
 
 		public void SetProxyEnabled(bool value) {
 			try {
-				state.Owner.HK().SetAutoDetect(value);
+				state.Owner.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -345,7 +345,7 @@ namespace QuadeRix
 		}
 
 		public int GetProxyType() {
-			return (int)state.Owner.HK().GetFirewallType();
+			return (int)state.Owner.GetFirewallConfig().GetFirewallType();
 		}
 
 		/// <summary>
@@ -374,7 +374,7 @@ namespace QuadeRix
 
 		public void SetProxyType(int value) {
 			try {
-				state.Owner.HK().SetFirewallType(value);
+				state.Owner.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -413,12 +413,12 @@ namespace QuadeRix
 		}
 
 		public string GetProxyHost() {
-			return (string)state.Owner.HK().GetHost();
+			return (string)state.Owner.GetFirewallConfig().GetHost();
 		}
 
 		public void SetProxyHost(string value) {
 			try {
-				state.Owner.HK().SetHost(value);
+				state.Owner.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -426,12 +426,12 @@ namespace QuadeRix
 		}
 
 		public string GetProxyUser() {
-			return (string)state.Owner.HK().GetPassword();
+			return (string)state.Owner.GetFirewallConfig().GetPassword();
 		}
 
 		public void SetProxyUser(string value) {
 			try {
-				state.Owner.HK().SetPassword(value);
+				state.Owner.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -439,12 +439,12 @@ namespace QuadeRix
 		}
 
 		public int GetProxyPort() {
-			return (int)state.Owner.HK().GetPort();
+			return (int)state.Owner.GetFirewallConfig().GetPort();
 		}
 
 		public void SetProxyPort(int value) {
 			try {
-				state.Owner.HK().SetPort(value);
+				state.Owner.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -452,12 +452,12 @@ namespace QuadeRix
 		}
 
 		public string GetProxyPassword() {
-			return (string)state.Owner.HK().GetUser();
+			return (string)state.Owner.GetFirewallConfig().GetUser();
 		}
 
 		public void SetProxyPassword(string value) {
 			try {
-				state.Owner.HK().SetUser(value);
+				state.Owner.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -959,7 +959,7 @@ namespace QuadeRix
 		/// </summary>
 		public void ResetCertificate() {
 			try {
-				state.Owner.Uf(new CertificateRecord());
+				state.Owner.SetTrustedServerCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -968,7 +968,7 @@ namespace QuadeRix
 
 		public void SetCertificateFile(string value) {
 			try {
-				state.Owner.Uf(new CertificateRecord(value));
+				state.Owner.SetTrustedServerCertificate(new CertificateRecord(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -981,7 +981,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetCertificateData(byte[] bblob) {
 			try {
-				state.Owner.Uf(new CertificateRecord(bblob !=null ? (byte[]) bblob.Clone() : null));
+				state.Owner.SetTrustedServerCertificate(new CertificateRecord(bblob !=null ? (byte[]) bblob.Clone() : null));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -990,7 +990,7 @@ namespace QuadeRix
 
 		public void SetCertificateFields(int algorithm, string kcont, string cipher, string kdef) {
 			try {
-				state.Owner.Uf(new CertificateRecord(algorithm, kcont, cipher, kdef));
+				state.Owner.SetTrustedServerCertificate(new CertificateRecord(algorithm, kcont, cipher, kdef));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1003,7 +1003,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetCertificateWithData(int algorithm, string kcont, string cipher, byte[] kdef) {
 			try {
-				state.Owner.Uf(new CertificateRecord(algorithm, kcont, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
+				state.Owner.SetTrustedServerCertificate(new CertificateRecord(algorithm, kcont, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1012,7 +1012,7 @@ namespace QuadeRix
 
 		public void SetCertificateWithBlob(int algorithm, byte[] kcont, string cipher, string kdef) {
 			try {
-				state.Owner.Uf(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef));
+				state.Owner.SetTrustedServerCertificate(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1021,7 +1021,7 @@ namespace QuadeRix
 
 		public void SetCertificatePair(int algorithm, byte[] kcont, string cipher, byte[] kdef) {
 			try {
-				state.Owner.Uf(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
+				state.Owner.SetTrustedServerCertificate(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1029,11 +1029,11 @@ namespace QuadeRix
 		}
 
 		public string GetKeyName() {
-			return (string)state.Owner.HM().GetValidFromText();
+			return (string)state.Owner.GetTrustedServerCertificate().GetValidFromText();
 		}
 
 		public byte[] GetKeyData() {
-			return (byte[])state.Owner.HM().GetExportData();
+			return (byte[])state.Owner.GetTrustedServerCertificate().GetExportData();
 		}
 
 		/// <summary>
@@ -1042,7 +1042,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetKeyData(byte[] value) {
 			try {
-				state.Owner.HM().LoadFromData(value !=null ? (byte[]) value.Clone() : null);
+				state.Owner.GetTrustedServerCertificate().LoadFromData(value !=null ? (byte[]) value.Clone() : null);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1055,7 +1055,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetKeyDataSegment(byte[] arr, int startIndex, int count) {
 			try {
-				state.Owner.HM().LoadFromData(EncodingHelper.SliceBytes(arr, startIndex, count));
+				state.Owner.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(arr, startIndex, count));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1064,7 +1064,7 @@ namespace QuadeRix
 
 		public void SetKeyText(string value) {
 			try {
-				state.Owner.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+				state.Owner.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1072,16 +1072,16 @@ namespace QuadeRix
 		}
 
 		public string GetKeyPassphrase() {
-			return (string)state.Owner.HM().GetValidToText();
+			return (string)state.Owner.GetTrustedServerCertificate().GetValidToText();
 		}
 
 		public string GetKeyAlias() {
-			return (string)state.Owner.HM().GetEnhancedKeyUsage();
+			return (string)state.Owner.GetTrustedServerCertificate().GetEnhancedKeyUsage();
 		}
 
 		public void SetKeyAlias(string value) {
 			try {
-				state.Owner.HM().SetEnhancedKeyUsage(value);
+				state.Owner.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1089,36 +1089,36 @@ namespace QuadeRix
 		}
 
 		public string GetKeyFormat() {
-			return (string)state.Owner.HM().GetSshPublicKey();
+			return (string)state.Owner.GetTrustedServerCertificate().GetSshPublicKey();
 		}
 
 		public string GetKeyIssuer() {
-			return (string)state.Owner.HM().GetSerialNumber();
+			return (string)state.Owner.GetTrustedServerCertificate().GetSerialNumber();
 		}
 
 		public string GetKeyComment() {
-			return (string)state.Owner.HM().GetTextData();
+			return (string)state.Owner.GetTrustedServerCertificate().GetTextData();
 		}
 
 		public bool IsKeyEncrypted() {
-			return (bool)state.Owner.HM().HasPrivateKey();
+			return (bool)state.Owner.GetTrustedServerCertificate().HasPrivateKey();
 		}
 
 		public string GetKeyFingerprint() {
-			return (string)state.Owner.HM().GetKeyContainer();
+			return (string)state.Owner.GetTrustedServerCertificate().GetKeyContainer();
 		}
 
 		public string GetKeyType() {
-			return (string)state.Owner.HM().GetCharData();
+			return (string)state.Owner.GetTrustedServerCertificate().GetCharData();
 		}
 
 		public string GetKeyLabel() {
-			return (string)state.Owner.HM().GetKeyAlgorithmName();
+			return (string)state.Owner.GetTrustedServerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetKeyLabel(string value) {
 			try {
-				state.Owner.HM().SetKeyAlgorithm(value);
+				state.Owner.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1126,24 +1126,24 @@ namespace QuadeRix
 		}
 
 		public int GetKeyLength() {
-			return (int)state.Owner.HM().GetVersion();
+			return (int)state.Owner.GetTrustedServerCertificate().GetVersion();
 		}
 
 		public string GetKeyUsage() {
-			return (string)state.Owner.HM().GetFriendlyName();
+			return (string)state.Owner.GetTrustedServerCertificate().GetFriendlyName();
 		}
 
 		public string GetKeyAlgorithm() {
-			return (string)state.Owner.HM().GetSubjectSummary();
+			return (string)state.Owner.GetTrustedServerCertificate().GetSubjectSummary();
 		}
 
 		public byte[] GetKeyBytes() {
-			return (byte[])state.Owner.HM().GetStoreBytes();
+			return (byte[])state.Owner.GetTrustedServerCertificate().GetStoreBytes();
 		}
 
 		public void SetKeyBytes(byte[] value) {
 			try {
-				state.Owner.HM().SetStoreData(value !=null ? (byte[]) value.Clone() : null);
+				state.Owner.GetTrustedServerCertificate().SetStoreData(value !=null ? (byte[]) value.Clone() : null);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1152,7 +1152,7 @@ namespace QuadeRix
 
 		public void SetKeyBytesSegment(byte[] arr, int startIndex, int count) {
 			try {
-				state.Owner.HM().SetStoreData(EncodingHelper.SliceBytes(arr, startIndex, count));
+				state.Owner.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(arr, startIndex, count));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1161,7 +1161,7 @@ namespace QuadeRix
 
 		public void SetKeyBytesFromText(string value) {
 			try {
-				state.Owner.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+				state.Owner.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1169,12 +1169,12 @@ namespace QuadeRix
 		}
 
 		public string GetKeyPath() {
-			return (string)state.Owner.HM().GetDotNetLabelText();
+			return (string)state.Owner.GetTrustedServerCertificate().GetDotNetLabelText();
 		}
 
 		public void SetKeyPath(string value) {
 			try {
-				state.Owner.HM().SetStorePath(value);
+				state.Owner.GetTrustedServerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1182,7 +1182,7 @@ namespace QuadeRix
 		}
 
 		public int GetKeyStoreType() {
-			return (int)state.Owner.HM().GetStoreType();
+			return (int)state.Owner.GetTrustedServerCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1240,7 +1240,7 @@ namespace QuadeRix
 
 		public void SetKeyStoreType(int value) {
 			try {
-				state.Owner.HM().SetStoreType(value);
+				state.Owner.GetTrustedServerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1324,16 +1324,16 @@ namespace QuadeRix
 		}
 
 		public string GetKeyStoreLocation() {
-			return (string)state.Owner.HM().GetSubjectName();
+			return (string)state.Owner.GetTrustedServerCertificate().GetSubjectName();
 		}
 
 		/// <summary>
-		/// Sets the location by calling LoadBySubject on the HM() record, which is not a plain
+		/// Sets the location by calling LoadBySubject on the GetTrustedServerCertificate() record, which is not a plain
 		/// field assignment.
 		/// </summary>
 		public void SetKeyStoreLocation(string value) {
 			try {
-				state.Owner.HM().LoadBySubject(value);
+				state.Owner.GetTrustedServerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1341,24 +1341,24 @@ namespace QuadeRix
 		}
 
 		public string GetKeyStorePassword() {
-			return (string)state.Owner.HM().GetSubjectAltNameText();
+			return (string)state.Owner.GetTrustedServerCertificate().GetSubjectAltNameText();
 		}
 
 		public string GetKeyStoreAlias() {
-			return (string)state.Owner.HM().GetThumbprintText();
+			return (string)state.Owner.GetTrustedServerCertificate().GetThumbprintText();
 		}
 
 		public string GetKeyStoreFile() {
-			return (string)state.Owner.HM().GetIssuerText();
+			return (string)state.Owner.GetTrustedServerCertificate().GetIssuerText();
 		}
 
 		public string GetKeyStoreName() {
-			return (string)state.Owner.HM().GetKeyUsageText();
+			return (string)state.Owner.GetTrustedServerCertificate().GetKeyUsageText();
 		}
 
 		public void SetKeyStoreName(string value) {
 			try {
-				state.Owner.HM().SetKeyUsageText(value);
+				state.Owner.GetTrustedServerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1366,12 +1366,12 @@ namespace QuadeRix
 		}
 
 		public int GetKeyStoreSize() {
-			return (int)state.Owner.HM().GetKeyUsageFlags();
+			return (int)state.Owner.GetTrustedServerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetKeyStoreSize(int value) {
 			try {
-				state.Owner.HM().SetKeyUsageFlags(value);
+				state.Owner.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1379,16 +1379,16 @@ namespace QuadeRix
 		}
 
 		public string GetKeyStoreDescription() {
-			return (string)state.Owner.HM().GetPrivateKeyName();
+			return (string)state.Owner.GetTrustedServerCertificate().GetPrivateKeyName();
 		}
 
 		/// <summary>
-		/// The private-key record is reached through uC and ug, the same way the certificate record
-		/// is reached through Uf and HM.
+		/// The private-key record is reached through uC and GetSslClientCertificate, the same way the certificate record
+		/// is reached through SetTrustedServerCertificate and GetTrustedServerCertificate.
 		/// </summary>
 		public void ResetPrivateKey() {
 			try {
-				state.Owner.uC(new CertificateRecord());
+				state.Owner.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1397,7 +1397,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyFile(string value) {
 			try {
-				state.Owner.uC(new CertificateRecord(value));
+				state.Owner.SetSslClientCertificate(new CertificateRecord(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1406,7 +1406,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyBlob(byte[] bblob) {
 			try {
-				state.Owner.uC(new CertificateRecord(bblob !=null ? (byte[]) bblob.Clone() : null));
+				state.Owner.SetSslClientCertificate(new CertificateRecord(bblob !=null ? (byte[]) bblob.Clone() : null));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1415,7 +1415,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyFields(int algorithm, string kcont, string cipher, string kdef) {
 			try {
-				state.Owner.uC(new CertificateRecord(algorithm, kcont, cipher, kdef));
+				state.Owner.SetSslClientCertificate(new CertificateRecord(algorithm, kcont, cipher, kdef));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1424,7 +1424,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyWithData(int algorithm, string kcont, string cipher, byte[] kdef) {
 			try {
-				state.Owner.uC(new CertificateRecord(algorithm, kcont, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
+				state.Owner.SetSslClientCertificate(new CertificateRecord(algorithm, kcont, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1433,7 +1433,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyWithBlob(int algorithm, byte[] kcont, string cipher, string kdef) {
 			try {
-				state.Owner.uC(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef));
+				state.Owner.SetSslClientCertificate(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1442,7 +1442,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyPair(int algorithm, byte[] kcont, string cipher, byte[] kdef) {
 			try {
-				state.Owner.uC(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
+				state.Owner.SetSslClientCertificate(new CertificateRecord(algorithm, kcont !=null ? (byte[]) kcont.Clone() : null, cipher, kdef !=null ? (byte[]) kdef.Clone() : null));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1450,16 +1450,16 @@ namespace QuadeRix
 		}
 
 		public string GetPrivateKeyName() {
-			return (string)state.Owner.ug().GetValidFromText();
+			return (string)state.Owner.GetSslClientCertificate().GetValidFromText();
 		}
 
 		public byte[] GetPrivateKeyData() {
-			return (byte[])state.Owner.ug().GetExportData();
+			return (byte[])state.Owner.GetSslClientCertificate().GetExportData();
 		}
 
 		public void SetPrivateKeyData(byte[] value) {
 			try {
-				state.Owner.ug().LoadFromData(value !=null ? (byte[]) value.Clone() : null);
+				state.Owner.GetSslClientCertificate().LoadFromData(value !=null ? (byte[]) value.Clone() : null);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1468,7 +1468,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyDataSegment(byte[] arr, int startIndex, int count) {
 			try {
-				state.Owner.ug().LoadFromData(EncodingHelper.SliceBytes(arr, startIndex, count));
+				state.Owner.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(arr, startIndex, count));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1477,7 +1477,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyText(string value) {
 			try {
-				state.Owner.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+				state.Owner.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1485,16 +1485,16 @@ namespace QuadeRix
 		}
 
 		public string GetPrivateKeyPassphrase() {
-			return (string)state.Owner.ug().GetValidToText();
+			return (string)state.Owner.GetSslClientCertificate().GetValidToText();
 		}
 
 		public string GetPrivateKeyAlias() {
-			return (string)state.Owner.ug().GetEnhancedKeyUsage();
+			return (string)state.Owner.GetSslClientCertificate().GetEnhancedKeyUsage();
 		}
 
 		public void SetPrivateKeyAlias(string value) {
 			try {
-				state.Owner.ug().SetEnhancedKeyUsage(value);
+				state.Owner.GetSslClientCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1502,36 +1502,36 @@ namespace QuadeRix
 		}
 
 		public string GetPrivateKeyFormat() {
-			return (string)state.Owner.ug().GetSshPublicKey();
+			return (string)state.Owner.GetSslClientCertificate().GetSshPublicKey();
 		}
 
 		public string GetPrivateKeyIssuer() {
-			return (string)state.Owner.ug().GetSerialNumber();
+			return (string)state.Owner.GetSslClientCertificate().GetSerialNumber();
 		}
 
 		public string GetPrivateKeyComment() {
-			return (string)state.Owner.ug().GetTextData();
+			return (string)state.Owner.GetSslClientCertificate().GetTextData();
 		}
 
 		public bool IsPrivateKeyEncrypted() {
-			return (bool)state.Owner.ug().HasPrivateKey();
+			return (bool)state.Owner.GetSslClientCertificate().HasPrivateKey();
 		}
 
 		public string GetPrivateKeyFingerprint() {
-			return (string)state.Owner.ug().GetKeyContainer();
+			return (string)state.Owner.GetSslClientCertificate().GetKeyContainer();
 		}
 
 		public string GetPrivateKeyType() {
-			return (string)state.Owner.ug().GetCharData();
+			return (string)state.Owner.GetSslClientCertificate().GetCharData();
 		}
 
 		public string GetPrivateKeyLabel() {
-			return (string)state.Owner.ug().GetKeyAlgorithmName();
+			return (string)state.Owner.GetSslClientCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetPrivateKeyLabel(string value) {
 			try {
-				state.Owner.ug().SetKeyAlgorithm(value);
+				state.Owner.GetSslClientCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1539,24 +1539,24 @@ namespace QuadeRix
 		}
 
 		public int GetPrivateKeyLength() {
-			return (int)state.Owner.ug().GetVersion();
+			return (int)state.Owner.GetSslClientCertificate().GetVersion();
 		}
 
 		public string GetPrivateKeyUsage() {
-			return (string)state.Owner.ug().GetFriendlyName();
+			return (string)state.Owner.GetSslClientCertificate().GetFriendlyName();
 		}
 
 		public string GetPrivateKeyAlgorithm() {
-			return (string)state.Owner.ug().GetSubjectSummary();
+			return (string)state.Owner.GetSslClientCertificate().GetSubjectSummary();
 		}
 
 		public byte[] GetPrivateKeyBytes() {
-			return (byte[])state.Owner.ug().GetStoreBytes();
+			return (byte[])state.Owner.GetSslClientCertificate().GetStoreBytes();
 		}
 
 		public void SetPrivateKeyBytes(byte[] value) {
 			try {
-				state.Owner.ug().SetStoreData(value !=null ? (byte[]) value.Clone() : null);
+				state.Owner.GetSslClientCertificate().SetStoreData(value !=null ? (byte[]) value.Clone() : null);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1565,7 +1565,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyBytesSegment(byte[] arr, int startIndex, int count) {
 			try {
-				state.Owner.ug().SetStoreData(EncodingHelper.SliceBytes(arr, startIndex, count));
+				state.Owner.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(arr, startIndex, count));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1574,7 +1574,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyBytesFromText(string value) {
 			try {
-				state.Owner.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+				state.Owner.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1582,12 +1582,12 @@ namespace QuadeRix
 		}
 
 		public string GetPrivateKeyPath() {
-			return (string)state.Owner.ug().GetDotNetLabelText();
+			return (string)state.Owner.GetSslClientCertificate().GetDotNetLabelText();
 		}
 
 		public void SetPrivateKeyPath(string value) {
 			try {
-				state.Owner.ug().SetStorePath(value);
+				state.Owner.GetSslClientCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1595,7 +1595,7 @@ namespace QuadeRix
 		}
 
 		public int GetPrivateKeyStoreType() {
-			return (int)state.Owner.ug().GetStoreType();
+			return (int)state.Owner.GetSslClientCertificate().GetStoreType();
 		}
 
 		public string GetPrivateKeyStoreTypeName() {
@@ -1649,7 +1649,7 @@ namespace QuadeRix
 
 		public void SetPrivateKeyStoreType(int value) {
 			try {
-				state.Owner.ug().SetStoreType(value);
+				state.Owner.GetSslClientCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1657,7 +1657,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The rules are the same as in SetKeyStoreTypeName, applied to the ug() record.
+		/// The rules are the same as in SetKeyStoreTypeName, applied to the GetSslClientCertificate() record.
 		/// </summary>
 		public void SetPrivateKeyStoreTypeName(string value) {
 			try {
@@ -1732,12 +1732,12 @@ namespace QuadeRix
 		}
 
 		public string GetPrivateKeyStoreLocation() {
-			return (string)state.Owner.ug().GetSubjectName();
+			return (string)state.Owner.GetSslClientCertificate().GetSubjectName();
 		}
 
 		public void SetPrivateKeyStoreLocation(string value) {
 			try {
-				state.Owner.ug().LoadBySubject(value);
+				state.Owner.GetSslClientCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1745,24 +1745,24 @@ namespace QuadeRix
 		}
 
 		public string GetPrivateKeyStorePassword() {
-			return (string)state.Owner.ug().GetSubjectAltNameText();
+			return (string)state.Owner.GetSslClientCertificate().GetSubjectAltNameText();
 		}
 
 		public string GetPrivateKeyStoreAlias() {
-			return (string)state.Owner.ug().GetThumbprintText();
+			return (string)state.Owner.GetSslClientCertificate().GetThumbprintText();
 		}
 
 		public string GetPrivateKeyStoreFile() {
-			return (string)state.Owner.ug().GetIssuerText();
+			return (string)state.Owner.GetSslClientCertificate().GetIssuerText();
 		}
 
 		public string GetPrivateKeyStoreName() {
-			return (string)state.Owner.ug().GetKeyUsageText();
+			return (string)state.Owner.GetSslClientCertificate().GetKeyUsageText();
 		}
 
 		public void SetPrivateKeyStoreName(string value) {
 			try {
-				state.Owner.ug().SetKeyUsageText(value);
+				state.Owner.GetSslClientCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1770,12 +1770,12 @@ namespace QuadeRix
 		}
 
 		public int GetPrivateKeyStoreSize() {
-			return (int)state.Owner.ug().GetKeyUsageFlags();
+			return (int)state.Owner.GetSslClientCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetPrivateKeyStoreSize(int value) {
 			try {
-				state.Owner.ug().SetKeyUsageFlags(value);
+				state.Owner.GetSslClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1783,24 +1783,24 @@ namespace QuadeRix
 		}
 
 		public string GetPrivateKeyStoreDescription() {
-			return (string)state.Owner.ug().GetPrivateKeyName();
+			return (string)state.Owner.GetSslClientCertificate().GetPrivateKeyName();
 		}
 
 		/// <summary>
-		/// The public-key accessors reach the Hw() record and follow the same layout as the HM()
-		/// and ug() groups.
+		/// The public-key accessors reach the GetPeerCertificate() record and follow the same layout as the GetTrustedServerCertificate()
+		/// and GetSslClientCertificate() groups.
 		/// </summary>
 		public string GetPublicKeyName() {
-			return (string)state.Owner.Hw().GetValidFromText();
+			return (string)state.Owner.GetPeerCertificate().GetValidFromText();
 		}
 
 		public byte[] GetPublicKeyData() {
-			return (byte[])state.Owner.Hw().GetExportData();
+			return (byte[])state.Owner.GetPeerCertificate().GetExportData();
 		}
 
 		public void SetPublicKeyData(byte[] value) {
 			try {
-				state.Owner.Hw().LoadFromData(value !=null ? (byte[]) value.Clone() : null);
+				state.Owner.GetPeerCertificate().LoadFromData(value !=null ? (byte[]) value.Clone() : null);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1809,7 +1809,7 @@ namespace QuadeRix
 
 		public void SetPublicKeyDataSegment(byte[] arr, int startIndex, int count) {
 			try {
-				state.Owner.Hw().LoadFromData(EncodingHelper.SliceBytes(arr, startIndex, count));
+				state.Owner.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(arr, startIndex, count));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1818,7 +1818,7 @@ namespace QuadeRix
 
 		public void SetPublicKeyText(string value) {
 			try {
-				state.Owner.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+				state.Owner.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1826,16 +1826,16 @@ namespace QuadeRix
 		}
 
 		public string GetPublicKeyPassphrase() {
-			return (string)state.Owner.Hw().GetValidToText();
+			return (string)state.Owner.GetPeerCertificate().GetValidToText();
 		}
 
 		public string GetPublicKeyAlias() {
-			return (string)state.Owner.Hw().GetEnhancedKeyUsage();
+			return (string)state.Owner.GetPeerCertificate().GetEnhancedKeyUsage();
 		}
 
 		public void SetPublicKeyAlias(string value) {
 			try {
-				state.Owner.Hw().SetEnhancedKeyUsage(value);
+				state.Owner.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1843,36 +1843,36 @@ namespace QuadeRix
 		}
 
 		public string GetPublicKeyFormat() {
-			return (string)state.Owner.Hw().GetSshPublicKey();
+			return (string)state.Owner.GetPeerCertificate().GetSshPublicKey();
 		}
 
 		public string GetPublicKeyIssuer() {
-			return (string)state.Owner.Hw().GetSerialNumber();
+			return (string)state.Owner.GetPeerCertificate().GetSerialNumber();
 		}
 
 		public string GetPublicKeyComment() {
-			return (string)state.Owner.Hw().GetTextData();
+			return (string)state.Owner.GetPeerCertificate().GetTextData();
 		}
 
 		public bool IsPublicKeyEncrypted() {
-			return (bool)state.Owner.Hw().HasPrivateKey();
+			return (bool)state.Owner.GetPeerCertificate().HasPrivateKey();
 		}
 
 		public string GetPublicKeyFingerprint() {
-			return (string)state.Owner.Hw().GetKeyContainer();
+			return (string)state.Owner.GetPeerCertificate().GetKeyContainer();
 		}
 
 		public string GetPublicKeyType() {
-			return (string)state.Owner.Hw().GetCharData();
+			return (string)state.Owner.GetPeerCertificate().GetCharData();
 		}
 
 		public string GetPublicKeyLabel() {
-			return (string)state.Owner.Hw().GetKeyAlgorithmName();
+			return (string)state.Owner.GetPeerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetPublicKeyLabel(string value) {
 			try {
-				state.Owner.Hw().SetKeyAlgorithm(value);
+				state.Owner.GetPeerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1880,24 +1880,24 @@ namespace QuadeRix
 		}
 
 		public int GetPublicKeyLength() {
-			return (int)state.Owner.Hw().GetVersion();
+			return (int)state.Owner.GetPeerCertificate().GetVersion();
 		}
 
 		public string GetPublicKeyUsage() {
-			return (string)state.Owner.Hw().GetFriendlyName();
+			return (string)state.Owner.GetPeerCertificate().GetFriendlyName();
 		}
 
 		public string GetPublicKeyAlgorithm() {
-			return (string)state.Owner.Hw().GetSubjectSummary();
+			return (string)state.Owner.GetPeerCertificate().GetSubjectSummary();
 		}
 
 		public byte[] GetPublicKeyBytes() {
-			return (byte[])state.Owner.Hw().GetStoreBytes();
+			return (byte[])state.Owner.GetPeerCertificate().GetStoreBytes();
 		}
 
 		public void SetPublicKeyBytes(byte[] value) {
 			try {
-				state.Owner.Hw().SetStoreData(value !=null ? (byte[]) value.Clone() : null);
+				state.Owner.GetPeerCertificate().SetStoreData(value !=null ? (byte[]) value.Clone() : null);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1906,7 +1906,7 @@ namespace QuadeRix
 
 		public void SetPublicKeyBytesSegment(byte[] arr, int startIndex, int count) {
 			try {
-				state.Owner.Hw().SetStoreData(EncodingHelper.SliceBytes(arr, startIndex, count));
+				state.Owner.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(arr, startIndex, count));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1915,7 +1915,7 @@ namespace QuadeRix
 
 		public void SetPublicKeyBytesFromText(string value) {
 			try {
-				state.Owner.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+				state.Owner.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1923,12 +1923,12 @@ namespace QuadeRix
 		}
 
 		public string GetPublicKeyPath() {
-			return (string)state.Owner.Hw().GetDotNetLabelText();
+			return (string)state.Owner.GetPeerCertificate().GetDotNetLabelText();
 		}
 
 		public void SetPublicKeyPath(string value) {
 			try {
-				state.Owner.Hw().SetStorePath(value);
+				state.Owner.GetPeerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1936,7 +1936,7 @@ namespace QuadeRix
 		}
 
 		public int GetPublicKeyStoreType() {
-			return (int)state.Owner.Hw().GetStoreType();
+			return (int)state.Owner.GetPeerCertificate().GetStoreType();
 		}
 
 		public string GetPublicKeyStoreTypeName() {
@@ -1990,7 +1990,7 @@ namespace QuadeRix
 
 		public void SetPublicKeyStoreType(int value) {
 			try {
-				state.Owner.Hw().SetStoreType(value);
+				state.Owner.GetPeerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -1998,7 +1998,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The rules are the same as in SetKeyStoreTypeName, applied to the Hw() record.
+		/// The rules are the same as in SetKeyStoreTypeName, applied to the GetPeerCertificate() record.
 		/// </summary>
 		public void SetPublicKeyStoreTypeName(string value) {
 			try {
@@ -2073,12 +2073,12 @@ namespace QuadeRix
 		}
 
 		public string GetPublicKeyStoreLocation() {
-			return (string)state.Owner.Hw().GetSubjectName();
+			return (string)state.Owner.GetPeerCertificate().GetSubjectName();
 		}
 
 		public void SetPublicKeyStoreLocation(string value) {
 			try {
-				state.Owner.Hw().LoadBySubject(value);
+				state.Owner.GetPeerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2086,24 +2086,24 @@ namespace QuadeRix
 		}
 
 		public string GetPublicKeyStorePassword() {
-			return (string)state.Owner.Hw().GetSubjectAltNameText();
+			return (string)state.Owner.GetPeerCertificate().GetSubjectAltNameText();
 		}
 
 		public string GetPublicKeyStoreAlias() {
-			return (string)state.Owner.Hw().GetThumbprintText();
+			return (string)state.Owner.GetPeerCertificate().GetThumbprintText();
 		}
 
 		public string GetPublicKeyStoreFile() {
-			return (string)state.Owner.Hw().GetIssuerText();
+			return (string)state.Owner.GetPeerCertificate().GetIssuerText();
 		}
 
 		public string GetPublicKeyStoreName() {
-			return (string)state.Owner.Hw().GetKeyUsageText();
+			return (string)state.Owner.GetPeerCertificate().GetKeyUsageText();
 		}
 
 		public void SetPublicKeyStoreName(string value) {
 			try {
-				state.Owner.Hw().SetKeyUsageText(value);
+				state.Owner.GetPeerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2111,12 +2111,12 @@ namespace QuadeRix
 		}
 
 		public int GetPublicKeyStoreSize() {
-			return (int)state.Owner.Hw().GetKeyUsageFlags();
+			return (int)state.Owner.GetPeerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetPublicKeyStoreSize(int value) {
 			try {
-				state.Owner.Hw().SetKeyUsageFlags(value);
+				state.Owner.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -2124,7 +2124,7 @@ namespace QuadeRix
 		}
 
 		public string GetPublicKeyStoreDescription() {
-			return (string)state.Owner.Hw().GetPrivateKeyName();
+			return (string)state.Owner.GetPeerCertificate().GetPrivateKeyName();
 		}
 
 		public string GetServerName() {

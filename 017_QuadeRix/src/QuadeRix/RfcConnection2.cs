@@ -85,31 +85,31 @@ namespace QuadeRix
 		public CertificateRecord GetEncryptionType()
 		{
 			EdiNodeBase rv;
-			rv = ((NetworkAdapterReader.AdapterEntry) state).Info.HM();
+			rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetTrustedServerCertificate();
 			return (CertificateRecord) (object) rv;
 		}
 
 		public void SetFunction(CertificateRecord rv)
 		{
-			((NetworkAdapterReader.AdapterEntry) state).Info.Uf(rv);
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetTrustedServerCertificate(rv);
 		}
 
 		public CertificateRecord GetAttachments()
 		{
 			IListReader rv;
-			rv = ((NetworkAdapterReader.AdapterEntry) state).Info.ug();
+			rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetSslClientCertificate();
 			return (object) rv as CertificateRecord;
 		}
 
 		public void SetCurrentFunction(CertificateRecord rv)
 		{
-			((NetworkAdapterReader.AdapterEntry) state).Info.uC(rv);
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetSslClientCertificate(rv);
 		}
 
 		public CertificateRecord GetSigningCertificate()
 		{
 			object rv;
-			rv = ((NetworkAdapterReader.AdapterEntry) state).Info.Hw();
+			rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetPeerCertificate();
 			return rv as CertificateRecord;
 		}
 
@@ -156,7 +156,7 @@ namespace QuadeRix
 		public override void Abort()
         {
 			if(IsRfcMode())
-				((NetworkAdapterReader.AdapterEntry) state).Info.ud();
+				((NetworkAdapterReader.AdapterEntry) state).Info.AbortAction();
 			else
 				base.Abort();
 		}

@@ -7,8 +7,8 @@ namespace QuadeRix
 	internal sealed class S3Connection : SignedQueryRequest
 	{
 		// The accepted server certificate, as the wrapper calls it.
-		public CertificateRecord GetAcceptedCertificate() { return HM(); }
-		public void SetAcceptedCertificate(CertificateRecord certificate) { Uf(certificate); }
+		public CertificateRecord GetAcceptedCertificate() { return GetTrustedServerCertificate(); }
+		public void SetAcceptedCertificate(CertificateRecord certificate) { SetTrustedServerCertificate(certificate); }
 
 		//300 and below are connection errors, 600 and above are other errors
 		private const int ErrInvalidBucketName = 603;
@@ -4047,7 +4047,7 @@ namespace QuadeRix
 
 		protected internal int RewindContent(bool reset)
 		{
-			if (((ISoapClientEngine)this).TH())
+			if (((ISoapClientEngine)this).IsSessionConnected())
 			{
 				SetLocalFilePath("");
 				SetRequestPostData(null);

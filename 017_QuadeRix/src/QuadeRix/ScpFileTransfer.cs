@@ -332,7 +332,7 @@ namespace QuadeRix
                     throw new ConnectionException(143, "Busy performing current action.");
 
 				// Connect first unless resetting.
-				if (aa != ActionReset && aa != ActionCheck && !TH()) {
+				if (aa != ActionReset && aa != ActionCheck && !IsSessionConnected()) {
 					RunAction2(ActionReset);
 				}
                 currentAction = aa;
@@ -343,14 +343,14 @@ namespace QuadeRix
             // -~-~- VALIDATION CODE ABOVE -~-~-
 			// -~-~- EXECUTION CODE BELOW -~-~-
 
-            Hr();
+            BeginOperation();
 
             try {
                 switch (aa) {
                     case ActionReset:
                         CloseSessionChannel();
                         base.ResetSession();
-                        Hr();
+                        BeginOperation();
                         break;
                     case ActionDownload:	// Start Download
                         Download();
@@ -531,7 +531,7 @@ namespace QuadeRix
                 // The loop sends at most af bytes; a stream that ends early stops on a negative
                 // read count.
                 while (an < af) {
-                    if (!TH()) {
+                    if (!IsSessionConnected()) {
                         string ao = "Encountered error while waiting for packet: server disconnected.";
                         throw new ConnectionException(1001, ao);
                     }
@@ -691,7 +691,7 @@ namespace QuadeRix
 
                     // Each pass handles one header: T, E, D or C, or an error reply; state from
                     // the last file is cleared at the top.
-                    while (TH() && scpState.ChannelOpen) {
+                    while (IsSessionConnected() && scpState.ChannelOpen) {
                         scpState.LocalPath = "";
                         currentFileName = "";
                         currentRemotePath = "";
@@ -883,7 +883,7 @@ namespace QuadeRix
                                 {
                                     WaitRemaining();
 
-                                    if (!TH()) {
+                                    if (!IsSessionConnected()) {
                                         string bj = "Encountered error while waiting for packet: server disconnected.";
                                         throw new ConnectionException(1001, bj);
                                     }
@@ -1030,7 +1030,7 @@ namespace QuadeRix
 				if (caa)
 					return cab;
 
-				if (!TH()) {
+				if (!IsSessionConnected()) {
 					string cag = "Encountered error while waiting for packet: server disconnected.";
 					throw new ConnectionException(1001, cag);
 				}

@@ -679,7 +679,7 @@ namespace QuadeRix
         
         public bool GetRequireTls()
         {
-            bool value = this.adapter.TH();
+            bool value = this.adapter.IsSessionConnected();
             return value;
         }
         
@@ -799,7 +799,7 @@ namespace QuadeRix
         
         public bool IsTraceEnabled()
         {
-            bool value = this.adapter.HK().GetFrameworkLabel();
+            bool value = this.adapter.GetFirewallConfig().GetFrameworkLabel();
             return value;
         }
         
@@ -807,7 +807,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HK().SetAutoDetect(value);
+                this.adapter.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException ex)
             {
@@ -818,7 +818,7 @@ namespace QuadeRix
         
         public int GetTraceLevel()
         {
-            int value = this.adapter.HK().GetFirewallType();
+            int value = this.adapter.GetFirewallConfig().GetFirewallType();
             return value;
         }
         
@@ -853,7 +853,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HK().SetFirewallType(value);
+                this.adapter.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException ex)
             {
@@ -916,7 +916,7 @@ namespace QuadeRix
         
         public string GetTraceFile()
         {
-            System.IEquatable<string> value = this.adapter.HK().GetHost();
+            System.IEquatable<string> value = this.adapter.GetFirewallConfig().GetHost();
             return ((string)(value));
         }
         
@@ -924,7 +924,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HK().SetHost(value);
+                this.adapter.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException ex)
             {
@@ -935,7 +935,7 @@ namespace QuadeRix
         
         public string GetTraceDirectory()
         {
-            System.IComparable value = this.adapter.HK().GetPassword();
+            System.IComparable value = this.adapter.GetFirewallConfig().GetPassword();
             return ((string)(value));
         }
         
@@ -943,7 +943,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HK().SetPassword(value);
+                this.adapter.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException ex)
             {
@@ -954,7 +954,7 @@ namespace QuadeRix
         
         public int GetTraceMaxSize()
         {
-            int value = this.adapter.HK().GetPort();
+            int value = this.adapter.GetFirewallConfig().GetPort();
             return value;
         }
         
@@ -962,7 +962,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HK().SetPort(value);
+                this.adapter.GetFirewallConfig().SetPort(value);
             }
             catch (ConnectionException ex)
             {
@@ -973,7 +973,7 @@ namespace QuadeRix
         
         public string GetTraceFormat()
         {
-            System.IEquatable<string> value = this.adapter.HK().GetUser();
+            System.IEquatable<string> value = this.adapter.GetFirewallConfig().GetUser();
             return ((string)(value));
         }
         
@@ -981,7 +981,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HK().SetUser(value);
+                this.adapter.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException ex)
             {
@@ -2099,7 +2099,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uf(new CertificateRecord());
+                this.adapter.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -2112,7 +2112,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uf(new CertificateRecord(encoded));
+                this.adapter.SetTrustedServerCertificate(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -2125,7 +2125,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uf(new CertificateRecord(encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 457, 'Ǆ'))) : null));
+                this.adapter.SetTrustedServerCertificate(new CertificateRecord(encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 457, 'Ǆ'))) : null));
             }
             catch (ConnectionException ex)
             {
@@ -2138,7 +2138,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uf(new CertificateRecord(storeType, store, password, subject));
+                this.adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2151,7 +2151,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uf(new CertificateRecord(storeType, store, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 254, 'ó'))) : null));
+                this.adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 254, 'ó'))) : null));
             }
             catch (ConnectionException ex)
             {
@@ -2164,7 +2164,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uf(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 209, 'Ü'))) : null, password, subject));
+                this.adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 209, 'Ü'))) : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2177,7 +2177,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Uf(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 989, 'ϐ'))) : null, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 682, 'ʧ'))) : null));
+                this.adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 989, 'ϐ'))) : null, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 682, 'ʧ'))) : null));
             }
             catch (ConnectionException ex)
             {
@@ -2188,13 +2188,13 @@ namespace QuadeRix
         
         public string GetBufferText()
         {
-            System.Collections.Generic.IEnumerable<char> value = this.adapter.HM().GetValidFromText();
+            System.Collections.Generic.IEnumerable<char> value = this.adapter.GetTrustedServerCertificate().GetValidFromText();
             return ((string)(value));
         }
         
         public byte[] GetBufferBytes()
         {
-            System.Array value = this.adapter.HM().GetExportData();
+            System.Array value = this.adapter.GetTrustedServerCertificate().GetExportData();
             return ((byte[])(value));
         }
         
@@ -2202,7 +2202,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().LoadFromData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 330, 'Ň'))) : null);
+                this.adapter.GetTrustedServerCertificate().LoadFromData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 330, 'Ň'))) : null);
             }
             catch (ConnectionException ex)
             {
@@ -2215,7 +2215,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
+                this.adapter.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException ex)
             {
@@ -2228,7 +2228,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.adapter.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2239,13 +2239,13 @@ namespace QuadeRix
         
         public string GetBufferName()
         {
-            System.Collections.IEnumerable value = this.adapter.HM().GetValidToText();
+            System.Collections.IEnumerable value = this.adapter.GetTrustedServerCertificate().GetValidToText();
             return ((string)(value));
         }
         
         public string GetBufferLabel()
         {
-            object value = this.adapter.HM().GetEnhancedKeyUsage();
+            object value = this.adapter.GetTrustedServerCertificate().GetEnhancedKeyUsage();
             return ((string)(value));
         }
         
@@ -2253,7 +2253,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetEnhancedKeyUsage(value);
+                this.adapter.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -2264,43 +2264,43 @@ namespace QuadeRix
         
         public string GetBufferTag()
         {
-            System.IEquatable<string> value = this.adapter.HM().GetSshPublicKey();
+            System.IEquatable<string> value = this.adapter.GetTrustedServerCertificate().GetSshPublicKey();
             return ((string)(value));
         }
         
         public string GetBufferEncoding()
         {
-            System.IConvertible value = this.adapter.HM().GetSerialNumber();
+            System.IConvertible value = this.adapter.GetTrustedServerCertificate().GetSerialNumber();
             return ((string)(value));
         }
         
         public string GetBufferMime()
         {
-            System.Collections.IEnumerable value = this.adapter.HM().GetTextData();
+            System.Collections.IEnumerable value = this.adapter.GetTrustedServerCertificate().GetTextData();
             return ((string)(value));
         }
         
         public bool IsBufferEmpty()
         {
-            bool value = this.adapter.HM().HasPrivateKey();
+            bool value = this.adapter.GetTrustedServerCertificate().HasPrivateKey();
             return value;
         }
         
         public string GetBufferHash()
         {
-            System.Collections.IEnumerable value = this.adapter.HM().GetKeyContainer();
+            System.Collections.IEnumerable value = this.adapter.GetTrustedServerCertificate().GetKeyContainer();
             return ((string)(value));
         }
         
         public string GetBufferChecksum()
         {
-            System.IEquatable<string> value = this.adapter.HM().GetCharData();
+            System.IEquatable<string> value = this.adapter.GetTrustedServerCertificate().GetCharData();
             return ((string)(value));
         }
         
         public string GetBufferPath()
         {
-            System.ICloneable value = this.adapter.HM().GetKeyAlgorithmName();
+            System.ICloneable value = this.adapter.GetTrustedServerCertificate().GetKeyAlgorithmName();
             return ((string)(value));
         }
         
@@ -2308,7 +2308,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetKeyAlgorithm(value);
+                this.adapter.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -2319,25 +2319,25 @@ namespace QuadeRix
         
         public int GetBufferLength()
         {
-            int value = this.adapter.HM().GetVersion();
+            int value = this.adapter.GetTrustedServerCertificate().GetVersion();
             return value;
         }
         
         public string GetBufferOwner()
         {
-            System.IComparable value = this.adapter.HM().GetFriendlyName();
+            System.IComparable value = this.adapter.GetTrustedServerCertificate().GetFriendlyName();
             return ((string)(value));
         }
         
         public string GetBufferTitle()
         {
-            System.ICloneable value = this.adapter.HM().GetSubjectSummary();
+            System.ICloneable value = this.adapter.GetTrustedServerCertificate().GetSubjectSummary();
             return ((string)(value));
         }
         
         public byte[] GetBufferData()
         {
-            System.Array value = this.adapter.HM().GetStoreBytes();
+            System.Array value = this.adapter.GetTrustedServerCertificate().GetStoreBytes();
             return ((byte[])(value));
         }
         
@@ -2345,7 +2345,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetStoreData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 281, 'Ĕ'))) : null);
+                this.adapter.GetTrustedServerCertificate().SetStoreData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 281, 'Ĕ'))) : null);
             }
             catch (ConnectionException ex)
             {
@@ -2358,7 +2358,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
+                this.adapter.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException ex)
             {
@@ -2371,7 +2371,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.adapter.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2382,7 +2382,7 @@ namespace QuadeRix
         
         public string GetBufferSource()
         {
-            object value = this.adapter.HM().GetDotNetLabelText();
+            object value = this.adapter.GetTrustedServerCertificate().GetDotNetLabelText();
             return ((string)(value));
         }
         
@@ -2390,7 +2390,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetStorePath(value);
+                this.adapter.GetTrustedServerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -2401,7 +2401,7 @@ namespace QuadeRix
         
         public int GetKeyStoreType()
         {
-            int value = this.adapter.HM().GetStoreType();
+            int value = this.adapter.GetTrustedServerCertificate().GetStoreType();
             return value;
         }
         
@@ -2464,7 +2464,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetStoreType(value);
+                this.adapter.GetTrustedServerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -2583,7 +2583,7 @@ namespace QuadeRix
         
         public string GetKeyStoreAlias()
         {
-            System.Collections.Generic.IEnumerable<char> value = this.adapter.HM().GetSubjectName();
+            System.Collections.Generic.IEnumerable<char> value = this.adapter.GetTrustedServerCertificate().GetSubjectName();
             return ((string)(value));
         }
         
@@ -2591,7 +2591,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().LoadBySubject(value);
+                this.adapter.GetTrustedServerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -2602,25 +2602,25 @@ namespace QuadeRix
         
         public string GetKeyStorePassword()
         {
-            object value = this.adapter.HM().GetSubjectAltNameText();
+            object value = this.adapter.GetTrustedServerCertificate().GetSubjectAltNameText();
             return ((string)(value));
         }
         
         public string GetKeyStoreLocation()
         {
-            System.ICloneable value = this.adapter.HM().GetThumbprintText();
+            System.ICloneable value = this.adapter.GetTrustedServerCertificate().GetThumbprintText();
             return ((string)(value));
         }
         
         public string GetKeyStoreSubject()
         {
-            System.IComparable value = this.adapter.HM().GetIssuerText();
+            System.IComparable value = this.adapter.GetTrustedServerCertificate().GetIssuerText();
             return ((string)(value));
         }
         
         public string GetKeyStoreIssuer()
         {
-            System.IEquatable<string> value = this.adapter.HM().GetKeyUsageText();
+            System.IEquatable<string> value = this.adapter.GetTrustedServerCertificate().GetKeyUsageText();
             return ((string)(value));
         }
         
@@ -2628,7 +2628,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetKeyUsageText(value);
+                this.adapter.GetTrustedServerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -2639,7 +2639,7 @@ namespace QuadeRix
         
         public int GetKeyStoreIndex()
         {
-            int value = this.adapter.HM().GetKeyUsageFlags();
+            int value = this.adapter.GetTrustedServerCertificate().GetKeyUsageFlags();
             return value;
         }
         
@@ -2647,7 +2647,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.HM().SetKeyUsageFlags(value);
+                this.adapter.GetTrustedServerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -2658,7 +2658,7 @@ namespace QuadeRix
         
         public string GetKeyStoreProfile()
         {
-            System.IConvertible value = this.adapter.HM().GetPrivateKeyName();
+            System.IConvertible value = this.adapter.GetTrustedServerCertificate().GetPrivateKeyName();
             return ((string)(value));
         }
         
@@ -2666,7 +2666,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.uC(new CertificateRecord());
+                this.adapter.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -2679,7 +2679,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.uC(new CertificateRecord(encoded));
+                this.adapter.SetSslClientCertificate(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -2692,7 +2692,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.uC(new CertificateRecord(encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 847, '\u0342'))) : null));
+                this.adapter.SetSslClientCertificate(new CertificateRecord(encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 847, '\u0342'))) : null));
             }
             catch (ConnectionException ex)
             {
@@ -2705,7 +2705,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.uC(new CertificateRecord(storeType, store, password, subject));
+                this.adapter.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2718,7 +2718,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.uC(new CertificateRecord(storeType, store, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 69, 'H'))) : null));
+                this.adapter.SetSslClientCertificate(new CertificateRecord(storeType, store, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 69, 'H'))) : null));
             }
             catch (ConnectionException ex)
             {
@@ -2731,7 +2731,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.uC(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 902, '\u038B'))) : null, password, subject));
+                this.adapter.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 902, '\u038B'))) : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2744,7 +2744,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.uC(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 57, '4'))) : null, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 518, 'ȋ'))) : null));
+                this.adapter.SetSslClientCertificate(new CertificateRecord(storeType, store != null ? ((byte[])(SinkBase.CloneObject<Array>(store, 57, '4'))) : null, password, encoded != null ? ((byte[])(SinkBase.CloneObject<Array>(encoded, 518, 'ȋ'))) : null));
             }
             catch (ConnectionException ex)
             {
@@ -2755,13 +2755,13 @@ namespace QuadeRix
         
         public string GetCertBuffer()
         {
-            System.IConvertible value = this.adapter.ug().GetValidFromText();
+            System.IConvertible value = this.adapter.GetSslClientCertificate().GetValidFromText();
             return ((string)(value));
         }
         
         public byte[] GetCertData()
         {
-            System.Array value = this.adapter.ug().GetExportData();
+            System.Array value = this.adapter.GetSslClientCertificate().GetExportData();
             return ((byte[])(value));
         }
         
@@ -2769,7 +2769,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().LoadFromData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 589, 'ɀ'))) : null);
+                this.adapter.GetSslClientCertificate().LoadFromData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 589, 'ɀ'))) : null);
             }
             catch (ConnectionException ex)
             {
@@ -2782,7 +2782,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
+                this.adapter.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException ex)
             {
@@ -2795,7 +2795,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.adapter.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2806,13 +2806,13 @@ namespace QuadeRix
         
         public string GetCertName()
         {
-            System.IEquatable<string> value = this.adapter.ug().GetValidToText();
+            System.IEquatable<string> value = this.adapter.GetSslClientCertificate().GetValidToText();
             return ((string)(value));
         }
         
         public string GetCertLabel()
         {
-            object value = this.adapter.ug().GetEnhancedKeyUsage();
+            object value = this.adapter.GetSslClientCertificate().GetEnhancedKeyUsage();
             return ((string)(value));
         }
         
@@ -2820,7 +2820,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetEnhancedKeyUsage(value);
+                this.adapter.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -2831,43 +2831,43 @@ namespace QuadeRix
         
         public string GetCertTag()
         {
-            System.ICloneable value = this.adapter.ug().GetSshPublicKey();
+            System.ICloneable value = this.adapter.GetSslClientCertificate().GetSshPublicKey();
             return ((string)(value));
         }
         
         public string GetCertEncoding()
         {
-            System.ICloneable value = this.adapter.ug().GetSerialNumber();
+            System.ICloneable value = this.adapter.GetSslClientCertificate().GetSerialNumber();
             return ((string)(value));
         }
         
         public string GetCertMime()
         {
-            System.ICloneable value = this.adapter.ug().GetTextData();
+            System.ICloneable value = this.adapter.GetSslClientCertificate().GetTextData();
             return ((string)(value));
         }
         
         public bool IsCertEmpty()
         {
-            bool value = this.adapter.ug().HasPrivateKey();
+            bool value = this.adapter.GetSslClientCertificate().HasPrivateKey();
             return value;
         }
         
         public string GetCertHash()
         {
-            System.IComparable<string> value = this.adapter.ug().GetKeyContainer();
+            System.IComparable<string> value = this.adapter.GetSslClientCertificate().GetKeyContainer();
             return ((string)(value));
         }
         
         public string GetCertChecksum()
         {
-            object value = this.adapter.ug().GetCharData();
+            object value = this.adapter.GetSslClientCertificate().GetCharData();
             return ((string)(value));
         }
         
         public string GetCertPath()
         {
-            object value = this.adapter.ug().GetKeyAlgorithmName();
+            object value = this.adapter.GetSslClientCertificate().GetKeyAlgorithmName();
             return ((string)(value));
         }
         
@@ -2875,7 +2875,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetKeyAlgorithm(value);
+                this.adapter.GetSslClientCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -2886,25 +2886,25 @@ namespace QuadeRix
         
         public int GetCertLength()
         {
-            int value = this.adapter.ug().GetVersion();
+            int value = this.adapter.GetSslClientCertificate().GetVersion();
             return value;
         }
         
         public string GetCertOwner()
         {
-            System.Collections.Generic.IEnumerable<char> value = this.adapter.ug().GetFriendlyName();
+            System.Collections.Generic.IEnumerable<char> value = this.adapter.GetSslClientCertificate().GetFriendlyName();
             return ((string)(value));
         }
         
         public string GetCertTitle()
         {
-            System.Collections.IEnumerable value = this.adapter.ug().GetSubjectSummary();
+            System.Collections.IEnumerable value = this.adapter.GetSslClientCertificate().GetSubjectSummary();
             return ((string)(value));
         }
         
         public byte[] GetCertBytes()
         {
-            System.Array value = this.adapter.ug().GetStoreBytes();
+            System.Array value = this.adapter.GetSslClientCertificate().GetStoreBytes();
             return ((byte[])(value));
         }
         
@@ -2912,7 +2912,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetStoreData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 683, 'ʦ'))) : null);
+                this.adapter.GetSslClientCertificate().SetStoreData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 683, 'ʦ'))) : null);
             }
             catch (ConnectionException ex)
             {
@@ -2925,7 +2925,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
+                this.adapter.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException ex)
             {
@@ -2938,7 +2938,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.adapter.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2949,7 +2949,7 @@ namespace QuadeRix
         
         public string GetCertSource()
         {
-            System.IComparable value = this.adapter.ug().GetDotNetLabelText();
+            System.IComparable value = this.adapter.GetSslClientCertificate().GetDotNetLabelText();
             return ((string)(value));
         }
         
@@ -2957,7 +2957,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetStorePath(value);
+                this.adapter.GetSslClientCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -2968,7 +2968,7 @@ namespace QuadeRix
         
         public int GetCertFormat()
         {
-            int value = this.adapter.ug().GetStoreType();
+            int value = this.adapter.GetSslClientCertificate().GetStoreType();
             return value;
         }
         
@@ -3031,7 +3031,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetStoreType(value);
+                this.adapter.GetSslClientCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -3150,7 +3150,7 @@ namespace QuadeRix
         
         public string GetCertAlias()
         {
-            System.IComparable<string> value = this.adapter.ug().GetSubjectName();
+            System.IComparable<string> value = this.adapter.GetSslClientCertificate().GetSubjectName();
             return ((string)(value));
         }
         
@@ -3158,7 +3158,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().LoadBySubject(value);
+                this.adapter.GetSslClientCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -3169,25 +3169,25 @@ namespace QuadeRix
         
         public string GetCertPassword()
         {
-            System.IConvertible value = this.adapter.ug().GetSubjectAltNameText();
+            System.IConvertible value = this.adapter.GetSslClientCertificate().GetSubjectAltNameText();
             return ((string)(value));
         }
         
         public string GetCertLocation()
         {
-            System.IConvertible value = this.adapter.ug().GetThumbprintText();
+            System.IConvertible value = this.adapter.GetSslClientCertificate().GetThumbprintText();
             return ((string)(value));
         }
         
         public string GetCertSubject()
         {
-            System.IComparable<string> value = this.adapter.ug().GetIssuerText();
+            System.IComparable<string> value = this.adapter.GetSslClientCertificate().GetIssuerText();
             return ((string)(value));
         }
         
         public string GetCertIssuer()
         {
-            System.Collections.IEnumerable value = this.adapter.ug().GetKeyUsageText();
+            System.Collections.IEnumerable value = this.adapter.GetSslClientCertificate().GetKeyUsageText();
             return ((string)(value));
         }
         
@@ -3195,7 +3195,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetKeyUsageText(value);
+                this.adapter.GetSslClientCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -3206,7 +3206,7 @@ namespace QuadeRix
         
         public int GetCertIndex()
         {
-            int value = this.adapter.ug().GetKeyUsageFlags();
+            int value = this.adapter.GetSslClientCertificate().GetKeyUsageFlags();
             return value;
         }
         
@@ -3214,7 +3214,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.ug().SetKeyUsageFlags(value);
+                this.adapter.GetSslClientCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -3225,19 +3225,19 @@ namespace QuadeRix
         
         public string GetCertProfile()
         {
-            System.Collections.Generic.IEnumerable<char> value = this.adapter.ug().GetPrivateKeyName();
+            System.Collections.Generic.IEnumerable<char> value = this.adapter.GetSslClientCertificate().GetPrivateKeyName();
             return ((string)(value));
         }
         
         public string GetKeyBuffer()
         {
-            System.IComparable<string> value = this.adapter.Hw().GetValidFromText();
+            System.IComparable<string> value = this.adapter.GetPeerCertificate().GetValidFromText();
             return ((string)(value));
         }
         
         public byte[] GetKeyBytes()
         {
-            object value = this.adapter.Hw().GetExportData();
+            object value = this.adapter.GetPeerCertificate().GetExportData();
             return ((byte[])(value));
         }
         
@@ -3245,7 +3245,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().LoadFromData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 809, '\u0324'))) : null);
+                this.adapter.GetPeerCertificate().LoadFromData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 809, '\u0324'))) : null);
             }
             catch (ConnectionException ex)
             {
@@ -3258,7 +3258,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
+                this.adapter.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException ex)
             {
@@ -3271,7 +3271,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.adapter.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -3282,13 +3282,13 @@ namespace QuadeRix
         
         public string GetKeyName()
         {
-            System.IComparable<string> value = this.adapter.Hw().GetValidToText();
+            System.IComparable<string> value = this.adapter.GetPeerCertificate().GetValidToText();
             return ((string)(value));
         }
         
         public string GetKeyLabel()
         {
-            object value = this.adapter.Hw().GetEnhancedKeyUsage();
+            object value = this.adapter.GetPeerCertificate().GetEnhancedKeyUsage();
             return ((string)(value));
         }
         
@@ -3296,7 +3296,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetEnhancedKeyUsage(value);
+                this.adapter.GetPeerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -3307,43 +3307,43 @@ namespace QuadeRix
         
         public string GetKeyTag()
         {
-            object value = this.adapter.Hw().GetSshPublicKey();
+            object value = this.adapter.GetPeerCertificate().GetSshPublicKey();
             return ((string)(value));
         }
         
         public string GetKeyEncoding()
         {
-            object value = this.adapter.Hw().GetSerialNumber();
+            object value = this.adapter.GetPeerCertificate().GetSerialNumber();
             return ((string)(value));
         }
         
         public string GetKeyMime()
         {
-            System.Collections.IEnumerable value = this.adapter.Hw().GetTextData();
+            System.Collections.IEnumerable value = this.adapter.GetPeerCertificate().GetTextData();
             return ((string)(value));
         }
         
         public bool IsKeyEmpty()
         {
-            bool value = this.adapter.Hw().HasPrivateKey();
+            bool value = this.adapter.GetPeerCertificate().HasPrivateKey();
             return value;
         }
         
         public string GetKeyHash()
         {
-            System.IEquatable<string> value = this.adapter.Hw().GetKeyContainer();
+            System.IEquatable<string> value = this.adapter.GetPeerCertificate().GetKeyContainer();
             return ((string)(value));
         }
         
         public string GetKeyChecksum()
         {
-            System.Collections.Generic.IEnumerable<char> value = this.adapter.Hw().GetCharData();
+            System.Collections.Generic.IEnumerable<char> value = this.adapter.GetPeerCertificate().GetCharData();
             return ((string)(value));
         }
         
         public string GetKeyPath()
         {
-            System.ICloneable value = this.adapter.Hw().GetKeyAlgorithmName();
+            System.ICloneable value = this.adapter.GetPeerCertificate().GetKeyAlgorithmName();
             return ((string)(value));
         }
         
@@ -3351,7 +3351,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetKeyAlgorithm(value);
+                this.adapter.GetPeerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -3362,25 +3362,25 @@ namespace QuadeRix
         
         public int GetKeyLength()
         {
-            int value = this.adapter.Hw().GetVersion();
+            int value = this.adapter.GetPeerCertificate().GetVersion();
             return value;
         }
         
         public string GetKeyOwner()
         {
-            object value = this.adapter.Hw().GetFriendlyName();
+            object value = this.adapter.GetPeerCertificate().GetFriendlyName();
             return ((string)(value));
         }
         
         public string GetKeyTitle()
         {
-            object value = this.adapter.Hw().GetSubjectSummary();
+            object value = this.adapter.GetPeerCertificate().GetSubjectSummary();
             return ((string)(value));
         }
         
         public byte[] GetKeyData()
         {
-            object value = this.adapter.Hw().GetStoreBytes();
+            object value = this.adapter.GetPeerCertificate().GetStoreBytes();
             return ((byte[])(value));
         }
         
@@ -3388,7 +3388,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetStoreData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 647, 'ʊ'))) : null);
+                this.adapter.GetPeerCertificate().SetStoreData(value != null ? ((byte[])(SinkBase.CloneObject<Array>(value, 647, 'ʊ'))) : null);
             }
             catch (ConnectionException ex)
             {
@@ -3401,7 +3401,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
+                this.adapter.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException ex)
             {
@@ -3414,7 +3414,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.adapter.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -3425,7 +3425,7 @@ namespace QuadeRix
         
         public string GetKeySource()
         {
-            System.IEquatable<string> value = this.adapter.Hw().GetDotNetLabelText();
+            System.IEquatable<string> value = this.adapter.GetPeerCertificate().GetDotNetLabelText();
             return ((string)(value));
         }
         
@@ -3433,7 +3433,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetStorePath(value);
+                this.adapter.GetPeerCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -3444,7 +3444,7 @@ namespace QuadeRix
         
         public int GetKeyFormat()
         {
-            int value = this.adapter.Hw().GetStoreType();
+            int value = this.adapter.GetPeerCertificate().GetStoreType();
             return value;
         }
         
@@ -3507,7 +3507,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetStoreType(value);
+                this.adapter.GetPeerCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -3626,7 +3626,7 @@ namespace QuadeRix
         
         public string GetKeyAlias()
         {
-            System.Collections.Generic.IEnumerable<char> value = this.adapter.Hw().GetSubjectName();
+            System.Collections.Generic.IEnumerable<char> value = this.adapter.GetPeerCertificate().GetSubjectName();
             return ((string)(value));
         }
         
@@ -3634,7 +3634,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().LoadBySubject(value);
+                this.adapter.GetPeerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -3645,25 +3645,25 @@ namespace QuadeRix
         
         public string GetKeyPassword()
         {
-            object value = this.adapter.Hw().GetSubjectAltNameText();
+            object value = this.adapter.GetPeerCertificate().GetSubjectAltNameText();
             return ((string)(value));
         }
         
         public string GetKeyLocation()
         {
-            object value = this.adapter.Hw().GetThumbprintText();
+            object value = this.adapter.GetPeerCertificate().GetThumbprintText();
             return ((string)(value));
         }
         
         public string GetKeySubject()
         {
-            System.IComparable value = this.adapter.Hw().GetIssuerText();
+            System.IComparable value = this.adapter.GetPeerCertificate().GetIssuerText();
             return ((string)(value));
         }
         
         public string GetKeyIssuer()
         {
-            object value = this.adapter.Hw().GetKeyUsageText();
+            object value = this.adapter.GetPeerCertificate().GetKeyUsageText();
             return ((string)(value));
         }
         
@@ -3671,7 +3671,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetKeyUsageText(value);
+                this.adapter.GetPeerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -3682,7 +3682,7 @@ namespace QuadeRix
         
         public int GetKeyIndex()
         {
-            int value = this.adapter.Hw().GetKeyUsageFlags();
+            int value = this.adapter.GetPeerCertificate().GetKeyUsageFlags();
             return value;
         }
         
@@ -3690,7 +3690,7 @@ namespace QuadeRix
         {
             try
             {
-                this.adapter.Hw().SetKeyUsageFlags(value);
+                this.adapter.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -3701,7 +3701,7 @@ namespace QuadeRix
         
         public string GetKeyProfile()
         {
-            object value = this.adapter.Hw().GetPrivateKeyName();
+            object value = this.adapter.GetPeerCertificate().GetPrivateKeyName();
             return ((string)(value));
         }
         

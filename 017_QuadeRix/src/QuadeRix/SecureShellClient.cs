@@ -72,7 +72,7 @@ namespace QuadeRix
 
 		public bool IsOpen()
 		{
-			bool functionReturnValue = this.transfer.TH();
+			bool functionReturnValue = this.transfer.IsSessionConnected();
 			return functionReturnValue;
 		}
 
@@ -112,7 +112,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.transfer.Us(new FirewallSettings());
+				this.transfer.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException exception)
 			{
@@ -123,7 +123,7 @@ namespace QuadeRix
 
 		public bool IsCompressionEnabled()
 		{
-			bool value = this.transfer.HK().GetFrameworkLabel();
+			bool value = this.transfer.GetFirewallConfig().GetFrameworkLabel();
 			return value;
 		}
 
@@ -131,7 +131,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.transfer.HK().SetAutoDetect(value);
+				this.transfer.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -142,7 +142,7 @@ namespace QuadeRix
 
 		public int GetProxyMode()
 		{
-			int value = this.transfer.HK().GetFirewallType();
+			int value = this.transfer.GetFirewallConfig().GetFirewallType();
 			return value;
 		}
 
@@ -183,7 +183,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.transfer.HK().SetFirewallType(value);
+				this.transfer.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -235,7 +235,7 @@ namespace QuadeRix
 
 		public string GetProxyHost()
 		{
-			object value = this.transfer.HK().GetHost();
+			object value = this.transfer.GetFirewallConfig().GetHost();
 			return value as string;
 		}
 
@@ -243,7 +243,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.transfer.HK().SetHost(value);
+				this.transfer.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -254,7 +254,7 @@ namespace QuadeRix
 
 		public string GetProxyUserName()
 		{
-			object value = this.transfer.HK().GetPassword();
+			object value = this.transfer.GetFirewallConfig().GetPassword();
 			return value as string;
 		}
 
@@ -262,7 +262,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.transfer.HK().SetPassword(value);
+				this.transfer.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -273,7 +273,7 @@ namespace QuadeRix
 
 		public int GetProxyPort()
 		{
-			int value = this.transfer.HK().GetPort();
+			int value = this.transfer.GetFirewallConfig().GetPort();
 			return value;
 		}
 
@@ -281,7 +281,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.transfer.HK().SetPort(value);
+				this.transfer.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -292,7 +292,7 @@ namespace QuadeRix
 
 		public string GetProxyPassword()
 		{
-			object value = this.transfer.HK().GetUser();
+			object value = this.transfer.GetFirewallConfig().GetUser();
 			return value as string;
 		}
 
@@ -300,7 +300,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.transfer.HK().SetUser(value);
+				this.transfer.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException exception)
 			{

@@ -73,9 +73,9 @@ namespace QuadeRix {
 				connector.iD(true);
 				connector.iV("");
 				connector.iM("");
-				connector.Uy("");
+				connector.SetHostText("");
 				connector.ig("");
-				connector.r(0);
+				connector.SetStartMode(0);
 				connector.SetTimeout(60);
 				connector.SetTransferType(0);
 				connector.ib("");
@@ -99,7 +99,7 @@ namespace QuadeRix {
 			try { connector.SetFileName((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public bool GetUseSsl(){	return (bool)(connector.TH()); }
+		public bool GetUseSsl(){	return (bool)(connector.IsSessionConnected()); }
 		public void SetUseSsl(bool value) { 
 			try { connector.ConnectOrDisconnect((bool)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
@@ -125,19 +125,19 @@ namespace QuadeRix {
 		public void SendEmptyPayload() { 
 			// Passes a newly constructed FirewallSettings to the adapter, so this call uses
 			// default settings rather than any values already configured.
-			try { connector.Us(new FirewallSettings());} 
+			try { connector.ChangeFirewall(new FirewallSettings());} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
-		/// The proxy getters and setters below all act on the object returned by HK(), so each
+		/// The proxy getters and setters below all act on the object returned by GetFirewallConfig(), so each
 		/// change applies to whatever that call returns at that moment.
 		/// </summary>
-		public bool GetProxyUseAuth(){	return (bool)(connector.HK().GetFrameworkLabel()); }
+		public bool GetProxyUseAuth(){	return (bool)(connector.GetFirewallConfig().GetFrameworkLabel()); }
 		public void SetProxyUseAuth(bool value) { 
-			try { connector.HK().SetAutoDetect((bool)value); } 
+			try { connector.GetFirewallConfig().SetAutoDetect((bool)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetProxyTypeValue(){	return (int)(connector.HK().GetFirewallType()); }
+		public int GetProxyTypeValue(){	return (int)(connector.GetFirewallConfig().GetFirewallType()); }
 		/// <summary>
 		/// Codes outside 0..3 throw, and the error is wrapped as MelmeTroException like the setters.
 		/// </summary>
@@ -155,7 +155,7 @@ namespace QuadeRix {
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetProxyType(int value) { 
-			try { connector.HK().SetFirewallType((int)value); } 
+			try { connector.GetFirewallConfig().SetFirewallType((int)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
@@ -180,24 +180,24 @@ namespace QuadeRix {
 				} else  throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetProxyServer(){	return (string)(connector.HK().GetHost()); }
+		public string GetProxyServer(){	return (string)(connector.GetFirewallConfig().GetHost()); }
 		public void SetProxyServer(string value) { 
-			try { connector.HK().SetHost((string)value); } 
+			try { connector.GetFirewallConfig().SetHost((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetProxyPassword(){	return (string)(connector.HK().GetPassword()); }
+		public string GetProxyPassword(){	return (string)(connector.GetFirewallConfig().GetPassword()); }
 		public void SetProxyPassword(string value) { 
-			try { connector.HK().SetPassword((string)value); } 
+			try { connector.GetFirewallConfig().SetPassword((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetProxyPort(){	return (int)(connector.HK().GetPort()); }
+		public int GetProxyPort(){	return (int)(connector.GetFirewallConfig().GetPort()); }
 		public void SetProxyPort(int value) { 
-			try { connector.HK().SetPort((int)value); } 
+			try { connector.GetFirewallConfig().SetPort((int)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetProxyUser(){	return (string)(connector.HK().GetUser()); }
+		public string GetProxyUser(){	return (string)(connector.GetFirewallConfig().GetUser()); }
 		public void SetProxyUser(string value) { 
-			try { connector.HK().SetUser((string)value); } 
+			try { connector.GetFirewallConfig().SetUser((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public bool IsIdle(){	return (bool)(connector.IsIdle()); }
@@ -211,9 +211,9 @@ namespace QuadeRix {
 			try { connector.SetUser((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetLocalHost(){	return (string)(connector.uK()); }
+		public string GetLocalHost(){	return (string)(connector.GetLocalHostName()); }
 		public void SetLocalHost(string value) { 
-			try { connector.uM((string)value); } 
+			try { connector.SetLocalHostName((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public bool GetConnectionFlag(){	return (bool)(connector.WN()); }
@@ -236,9 +236,9 @@ namespace QuadeRix {
 			try { connector.iM((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetHeaderText(){	return (string)(connector.Hx()); }
+		public string GetHeaderText(){	return (string)(connector.GetRemoteHostText()); }
 		public void SetHeaderText(string value) { 
-			try { connector.Uy((string)value); } 
+			try { connector.SetHostText((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public string GetWorkingDirectory(){	return (string)(connector.ParseWorkingDirectory()); }
@@ -246,20 +246,20 @@ namespace QuadeRix {
 			try { connector.ig((string)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetNumericOption(){	return (int)(connector.Hi()); }
+		public int GetNumericOption(){	return (int)(connector.GetPortNumber()); }
 		public void SetNumericOption(int value) { 
-			try { connector.Uc((int)value); } 
+			try { connector.SetPortNumber((int)value); } 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
 		/// Replaces the accepted-certificate slot with an empty CertificateRecord.
 		/// </summary>
 		public void SetAcceptedCert() { 
-			try { connector.Uf(new CertificateRecord());} 
+			try { connector.SetTrustedServerCertificate(new CertificateRecord());} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCert(string keystore) { 
-			try { connector.Uf(new CertificateRecord( (string)keystore));} 
+			try { connector.SetTrustedServerCertificate(new CertificateRecord( (string)keystore));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
@@ -268,37 +268,37 @@ namespace QuadeRix {
 		/// certificate slots do the same.
 		/// </summary>
 		public void SetAcceptedCert(byte[] keystore) { 
-			try { connector.Uf(new CertificateRecord( (byte[])((keystore == null) ? null : (byte[])keystore.Clone())));} 
+			try { connector.SetTrustedServerCertificate(new CertificateRecord( (byte[])((keystore == null) ? null : (byte[])keystore.Clone())));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCert(int keystoreType, string keystore, string store, string alias) { 
-			try { connector.Uf(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (string)alias));} 
+			try { connector.SetTrustedServerCertificate(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (string)alias));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCert(int keystoreType, string keystore, string store, byte[] alias) { 
-			try { connector.Uf(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
+			try { connector.SetTrustedServerCertificate(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCert(int keystoreType, byte[] keystore, string store, string alias) { 
-			try { connector.Uf(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (string)alias));} 
+			try { connector.SetTrustedServerCertificate(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (string)alias));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCert(int keystoreType, byte[] keystore, string store, byte[] alias) { 
-			try { connector.Uf(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
+			try { connector.SetTrustedServerCertificate(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
-		/// The accepted-certificate getters and setters below act on the object returned by HM().
+		/// The accepted-certificate getters and setters below act on the object returned by GetTrustedServerCertificate().
 		/// SetKeyStoreType and GetKeyStoreType also use that slot.
 		/// </summary>
-		public string GetAcceptedCertValidFrom(){	return (string)(connector.HM().GetValidFromText()); }
+		public string GetAcceptedCertValidFrom(){	return (string)(connector.GetTrustedServerCertificate().GetValidFromText()); }
 		/// <summary>
 		/// The array is returned as the certificate object gives it. It is not cloned here, unlike
 		/// the setters.
 		/// </summary>
-		public byte[] GetAcceptedCertEncoded(){	return (byte[])(connector.HM().GetExportData()); }
+		public byte[] GetAcceptedCertEncoded(){	return (byte[])(connector.GetTrustedServerCertificate().GetExportData()); }
 		public void SetAcceptedCertEncoded(byte[] value) { 
-			try { connector.HM().LoadFromData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
+			try { connector.GetTrustedServerCertificate().LoadFromData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
@@ -306,54 +306,54 @@ namespace QuadeRix {
 		/// value.
 		/// </summary>
 		public void SetAcceptedCertEncoded(byte[] value, int offset, int length) { 
-			try { connector.HM().LoadFromData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
+			try { connector.GetTrustedServerCertificate().LoadFromData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCertEncoded(string value) { 
 			// The string is turned into bytes by EncodingHelper.EncodeDefault before loading, so
 			// the result depends on that encoding.
-			try { connector.HM().LoadFromData((byte[])EncodingHelper.EncodeDefault(value));} 
+			try { connector.GetTrustedServerCertificate().LoadFromData((byte[])EncodingHelper.EncodeDefault(value));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetAcceptedCertValidTo(){	return (string)(connector.HM().GetValidToText()); }
-		public string GetAcceptedCertEnhancedKeyUsage(){	return (string)(connector.HM().GetEnhancedKeyUsage()); }
+		public string GetAcceptedCertValidTo(){	return (string)(connector.GetTrustedServerCertificate().GetValidToText()); }
+		public string GetAcceptedCertEnhancedKeyUsage(){	return (string)(connector.GetTrustedServerCertificate().GetEnhancedKeyUsage()); }
 		public void SetAcceptedCertEnhancedKeyUsage(string value) { 
-			try { connector.HM().SetEnhancedKeyUsage((string)value);} 
+			try { connector.GetTrustedServerCertificate().SetEnhancedKeyUsage((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetAcceptedCertSshPublicKey(){	return (string)(connector.HM().GetSshPublicKey()); }
-		public string GetAcceptedCertSerialNumber(){	return (string)(connector.HM().GetSerialNumber()); }
-		public string GetAcceptedCertTextData(){	return (string)(connector.HM().GetTextData()); }
-		public bool GetAcceptedCertHasPrivateKey(){	return (bool)(connector.HM().HasPrivateKey()); }
-		public string GetAcceptedCertKeyContainer(){	return (string)(connector.HM().GetKeyContainer()); }
-		public string GetAcceptedCertCharData(){	return (string)(connector.HM().GetCharData()); }
-		public string GetAcceptedCertKeyAlgorithm(){	return (string)(connector.HM().GetKeyAlgorithmName()); }
+		public string GetAcceptedCertSshPublicKey(){	return (string)(connector.GetTrustedServerCertificate().GetSshPublicKey()); }
+		public string GetAcceptedCertSerialNumber(){	return (string)(connector.GetTrustedServerCertificate().GetSerialNumber()); }
+		public string GetAcceptedCertTextData(){	return (string)(connector.GetTrustedServerCertificate().GetTextData()); }
+		public bool GetAcceptedCertHasPrivateKey(){	return (bool)(connector.GetTrustedServerCertificate().HasPrivateKey()); }
+		public string GetAcceptedCertKeyContainer(){	return (string)(connector.GetTrustedServerCertificate().GetKeyContainer()); }
+		public string GetAcceptedCertCharData(){	return (string)(connector.GetTrustedServerCertificate().GetCharData()); }
+		public string GetAcceptedCertKeyAlgorithm(){	return (string)(connector.GetTrustedServerCertificate().GetKeyAlgorithmName()); }
 		public void SetAcceptedCertKeyAlgorithm(string value) { 
-			try { connector.HM().SetKeyAlgorithm((string)value);} 
+			try { connector.GetTrustedServerCertificate().SetKeyAlgorithm((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetAcceptedCertVersion(){	return (int)(connector.HM().GetVersion()); }
-		public string GetAcceptedCertFriendlyName(){	return (string)(connector.HM().GetFriendlyName()); }
-		public string GetAcceptedCertSubjectSummary(){	return (string)(connector.HM().GetSubjectSummary()); }
-		public byte[] GetAcceptedCertStore(){	return (byte[])(connector.HM().GetStoreBytes()); }
+		public int GetAcceptedCertVersion(){	return (int)(connector.GetTrustedServerCertificate().GetVersion()); }
+		public string GetAcceptedCertFriendlyName(){	return (string)(connector.GetTrustedServerCertificate().GetFriendlyName()); }
+		public string GetAcceptedCertSubjectSummary(){	return (string)(connector.GetTrustedServerCertificate().GetSubjectSummary()); }
+		public byte[] GetAcceptedCertStore(){	return (byte[])(connector.GetTrustedServerCertificate().GetStoreBytes()); }
 		public void SetAcceptedCertStore(byte[] value) { 
-			try { connector.HM().SetStoreData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
+			try { connector.GetTrustedServerCertificate().SetStoreData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCertStore(byte[] value, int offset, int length) { 
-			try { connector.HM().SetStoreData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
+			try { connector.GetTrustedServerCertificate().SetStoreData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetAcceptedCertStore(string value) { 
-			try { connector.HM().SetStoreData((byte[])EncodingHelper.EncodeDefault(value));} 
+			try { connector.GetTrustedServerCertificate().SetStoreData((byte[])EncodingHelper.EncodeDefault(value));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetAcceptedCertStorePath(){	return (string)(connector.HM().GetDotNetLabelText()); }
+		public string GetAcceptedCertStorePath(){	return (string)(connector.GetTrustedServerCertificate().GetDotNetLabelText()); }
 		public void SetAcceptedCertStorePath(string value) { 
-			try { connector.HM().SetStorePath((string)value);} 
+			try { connector.GetTrustedServerCertificate().SetStorePath((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetKeyStoreType(){	return (int)(connector.HM().GetStoreType()); }
+		public int GetKeyStoreType(){	return (int)(connector.GetTrustedServerCertificate().GetStoreType()); }
 		/// <summary>
 		/// The code table 0..17 is shared by the three certificate slots, and each slot has its own
 		/// copy of this switch and of the string parser. A change to the table must be made in all
@@ -387,11 +387,11 @@ namespace QuadeRix {
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetKeyStoreType(int value) { 
-			try { connector.HM().SetStoreType((int)value);} 
+			try { connector.GetTrustedServerCertificate().SetStoreType((int)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
-		/// Acts on the accepted-certificate slot (HM()), the same slot as SetKeyStoreType.
+		/// Acts on the accepted-certificate slot (GetTrustedServerCertificate()), the same slot as SetKeyStoreType.
 		/// </summary>
 		public void SetKeyStoreTypeFromString(string value) { 
 			try { 
@@ -439,112 +439,112 @@ namespace QuadeRix {
 				} else  throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetAcceptedCertSubject(){	return (string)(connector.HM().GetSubjectName()); }
+		public string GetAcceptedCertSubject(){	return (string)(connector.GetTrustedServerCertificate().GetSubjectName()); }
 		public void SetAcceptedCertSubject(string value) { 
 			// Assigning a subject loads the certificate by that subject, rather than only renaming
 			// the loaded one.
-			try { connector.HM().LoadBySubject((string)value);} 
+			try { connector.GetTrustedServerCertificate().LoadBySubject((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetAcceptedCertSubjectAltName(){	return (string)(connector.HM().GetSubjectAltNameText()); }
-		public string GetAcceptedCertThumbprint(){	return (string)(connector.HM().GetThumbprintText()); }
-		public string GetAcceptedCertIssuer(){	return (string)(connector.HM().GetIssuerText()); }
-		public string GetAcceptedCertKeyUsageText(){	return (string)(connector.HM().GetKeyUsageText()); }
+		public string GetAcceptedCertSubjectAltName(){	return (string)(connector.GetTrustedServerCertificate().GetSubjectAltNameText()); }
+		public string GetAcceptedCertThumbprint(){	return (string)(connector.GetTrustedServerCertificate().GetThumbprintText()); }
+		public string GetAcceptedCertIssuer(){	return (string)(connector.GetTrustedServerCertificate().GetIssuerText()); }
+		public string GetAcceptedCertKeyUsageText(){	return (string)(connector.GetTrustedServerCertificate().GetKeyUsageText()); }
 		public void SetAcceptedCertKeyUsageText(string value) { 
-			try { connector.HM().SetKeyUsageText((string)value);} 
+			try { connector.GetTrustedServerCertificate().SetKeyUsageText((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetAcceptedCertKeyUsageFlags(){	return (int)(connector.HM().GetKeyUsageFlags()); }
+		public int GetAcceptedCertKeyUsageFlags(){	return (int)(connector.GetTrustedServerCertificate().GetKeyUsageFlags()); }
 		public void SetAcceptedCertKeyUsageFlags(int value) { 
-			try { connector.HM().SetKeyUsageFlags((int)value);} 
+			try { connector.GetTrustedServerCertificate().SetKeyUsageFlags((int)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetAcceptedCertPrivateKeyName(){	return (string)(connector.HM().GetPrivateKeyName()); }
+		public string GetAcceptedCertPrivateKeyName(){	return (string)(connector.GetTrustedServerCertificate().GetPrivateKeyName()); }
 		/// <summary>
 		/// The client-certificate members below mirror the accepted-certificate ones but act on the
-		/// object returned by ug().
+		/// object returned by GetSslClientCertificate().
 		/// </summary>
 		public void SetClientCert() { 
-			try { connector.uC(new CertificateRecord());} 
+			try { connector.SetSslClientCertificate(new CertificateRecord());} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCert(string keystore) { 
-			try { connector.uC(new CertificateRecord( (string)keystore));} 
+			try { connector.SetSslClientCertificate(new CertificateRecord( (string)keystore));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCert(byte[] keystore) { 
-			try { connector.uC(new CertificateRecord( (byte[])((keystore == null) ? null : (byte[])keystore.Clone())));} 
+			try { connector.SetSslClientCertificate(new CertificateRecord( (byte[])((keystore == null) ? null : (byte[])keystore.Clone())));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCert(int keystoreType, string keystore, string store, string alias) { 
-			try { connector.uC(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (string)alias));} 
+			try { connector.SetSslClientCertificate(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (string)alias));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCert(int keystoreType, string keystore, string store, byte[] alias) { 
-			try { connector.uC(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
+			try { connector.SetSslClientCertificate(new CertificateRecord( (int)keystoreType, (string)keystore, (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCert(int keystoreType, byte[] keystore, string store, string alias) { 
-			try { connector.uC(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (string)alias));} 
+			try { connector.SetSslClientCertificate(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (string)alias));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCert(int keystoreType, byte[] keystore, string store, byte[] alias) { 
-			try { connector.uC(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
+			try { connector.SetSslClientCertificate(new CertificateRecord( (int)keystoreType, (byte[])((keystore == null) ? null : (byte[])keystore.Clone()), (string)store, (byte[])((alias == null) ? null : (byte[])alias.Clone())));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetClientCertValidFrom(){	return (string)(connector.ug().GetValidFromText()); }
-		public byte[] GetClientCertEncoded(){	return (byte[])(connector.ug().GetExportData()); }
+		public string GetClientCertValidFrom(){	return (string)(connector.GetSslClientCertificate().GetValidFromText()); }
+		public byte[] GetClientCertEncoded(){	return (byte[])(connector.GetSslClientCertificate().GetExportData()); }
 		public void SetClientCertEncoded(byte[] value) { 
-			try { connector.ug().LoadFromData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
+			try { connector.GetSslClientCertificate().LoadFromData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCertEncoded(byte[] value, int offset, int length) { 
-			try { connector.ug().LoadFromData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
+			try { connector.GetSslClientCertificate().LoadFromData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCertEncoded(string value) { 
-			try { connector.ug().LoadFromData((byte[])EncodingHelper.EncodeDefault(value));} 
+			try { connector.GetSslClientCertificate().LoadFromData((byte[])EncodingHelper.EncodeDefault(value));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetClientCertValidTo(){	return (string)(connector.ug().GetValidToText()); }
-		public string GetClientCertEnhancedKeyUsage(){	return (string)(connector.ug().GetEnhancedKeyUsage()); }
+		public string GetClientCertValidTo(){	return (string)(connector.GetSslClientCertificate().GetValidToText()); }
+		public string GetClientCertEnhancedKeyUsage(){	return (string)(connector.GetSslClientCertificate().GetEnhancedKeyUsage()); }
 		public void SetClientCertEnhancedKeyUsage(string value) { 
-			try { connector.ug().SetEnhancedKeyUsage((string)value);} 
+			try { connector.GetSslClientCertificate().SetEnhancedKeyUsage((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetClientCertSshPublicKey(){	return (string)(connector.ug().GetSshPublicKey()); }
-		public string GetClientCertSerialNumber(){	return (string)(connector.ug().GetSerialNumber()); }
-		public string GetClientCertTextData(){	return (string)(connector.ug().GetTextData()); }
-		public bool GetClientCertHasPrivateKey(){	return (bool)(connector.ug().HasPrivateKey()); }
-		public string GetClientCertKeyContainer(){	return (string)(connector.ug().GetKeyContainer()); }
-		public string GetClientCertCharData(){	return (string)(connector.ug().GetCharData()); }
-		public string GetClientCertKeyAlgorithm(){	return (string)(connector.ug().GetKeyAlgorithmName()); }
+		public string GetClientCertSshPublicKey(){	return (string)(connector.GetSslClientCertificate().GetSshPublicKey()); }
+		public string GetClientCertSerialNumber(){	return (string)(connector.GetSslClientCertificate().GetSerialNumber()); }
+		public string GetClientCertTextData(){	return (string)(connector.GetSslClientCertificate().GetTextData()); }
+		public bool GetClientCertHasPrivateKey(){	return (bool)(connector.GetSslClientCertificate().HasPrivateKey()); }
+		public string GetClientCertKeyContainer(){	return (string)(connector.GetSslClientCertificate().GetKeyContainer()); }
+		public string GetClientCertCharData(){	return (string)(connector.GetSslClientCertificate().GetCharData()); }
+		public string GetClientCertKeyAlgorithm(){	return (string)(connector.GetSslClientCertificate().GetKeyAlgorithmName()); }
 		public void SetClientCertKeyAlgorithm(string value) { 
-			try { connector.ug().SetKeyAlgorithm((string)value);} 
+			try { connector.GetSslClientCertificate().SetKeyAlgorithm((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetClientCertVersion(){	return (int)(connector.ug().GetVersion()); }
-		public string GetClientCertFriendlyName(){	return (string)(connector.ug().GetFriendlyName()); }
-		public string GetClientCertSubjectSummary(){	return (string)(connector.ug().GetSubjectSummary()); }
-		public byte[] GetClientCertStore(){	return (byte[])(connector.ug().GetStoreBytes()); }
+		public int GetClientCertVersion(){	return (int)(connector.GetSslClientCertificate().GetVersion()); }
+		public string GetClientCertFriendlyName(){	return (string)(connector.GetSslClientCertificate().GetFriendlyName()); }
+		public string GetClientCertSubjectSummary(){	return (string)(connector.GetSslClientCertificate().GetSubjectSummary()); }
+		public byte[] GetClientCertStore(){	return (byte[])(connector.GetSslClientCertificate().GetStoreBytes()); }
 		public void SetClientCertStore(byte[] value) { 
-			try { connector.ug().SetStoreData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
+			try { connector.GetSslClientCertificate().SetStoreData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCertStore(byte[] value, int offset, int length) { 
-			try { connector.ug().SetStoreData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
+			try { connector.GetSslClientCertificate().SetStoreData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCertStore(string value) { 
-			try { connector.ug().SetStoreData((byte[])EncodingHelper.EncodeDefault(value));} 
+			try { connector.GetSslClientCertificate().SetStoreData((byte[])EncodingHelper.EncodeDefault(value));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetClientCertStorePath(){	return (string)(connector.ug().GetDotNetLabelText()); }
+		public string GetClientCertStorePath(){	return (string)(connector.GetSslClientCertificate().GetDotNetLabelText()); }
 		public void SetClientCertStorePath(string value) { 
-			try { connector.ug().SetStorePath((string)value);} 
+			try { connector.GetSslClientCertificate().SetStorePath((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetClientCertStoreType(){	return (int)(connector.ug().GetStoreType()); }
+		public int GetClientCertStoreType(){	return (int)(connector.GetSslClientCertificate().GetStoreType()); }
 		public string GetClientCertStoreTypeName(){	
 			try {
 				int value = this.GetClientCertStoreType();
@@ -573,7 +573,7 @@ namespace QuadeRix {
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCertStoreType(int value) { 
-			try { connector.ug().SetStoreType((int)value);} 
+			try { connector.GetSslClientCertificate().SetStoreType((int)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetClientCertStoreTypeFromString(string value) { 
@@ -622,82 +622,82 @@ namespace QuadeRix {
 				} else  throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetClientCertSubject(){	return (string)(connector.ug().GetSubjectName()); }
+		public string GetClientCertSubject(){	return (string)(connector.GetSslClientCertificate().GetSubjectName()); }
 		public void SetClientCertSubject(string value) { 
-			try { connector.ug().LoadBySubject((string)value);} 
+			try { connector.GetSslClientCertificate().LoadBySubject((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetClientCertSubjectAltName(){	return (string)(connector.ug().GetSubjectAltNameText()); }
-		public string GetClientCertThumbprint(){	return (string)(connector.ug().GetThumbprintText()); }
-		public string GetClientCertIssuer(){	return (string)(connector.ug().GetIssuerText()); }
-		public string GetClientCertKeyUsageText(){	return (string)(connector.ug().GetKeyUsageText()); }
+		public string GetClientCertSubjectAltName(){	return (string)(connector.GetSslClientCertificate().GetSubjectAltNameText()); }
+		public string GetClientCertThumbprint(){	return (string)(connector.GetSslClientCertificate().GetThumbprintText()); }
+		public string GetClientCertIssuer(){	return (string)(connector.GetSslClientCertificate().GetIssuerText()); }
+		public string GetClientCertKeyUsageText(){	return (string)(connector.GetSslClientCertificate().GetKeyUsageText()); }
 		public void SetClientCertKeyUsageText(string value) { 
-			try { connector.ug().SetKeyUsageText((string)value);} 
+			try { connector.GetSslClientCertificate().SetKeyUsageText((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetClientCertKeyUsageFlags(){	return (int)(connector.ug().GetKeyUsageFlags()); }
+		public int GetClientCertKeyUsageFlags(){	return (int)(connector.GetSslClientCertificate().GetKeyUsageFlags()); }
 		public void SetClientCertKeyUsageFlags(int value) { 
-			try { connector.ug().SetKeyUsageFlags((int)value);} 
+			try { connector.GetSslClientCertificate().SetKeyUsageFlags((int)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetClientCertPrivateKeyName(){	return (string)(connector.ug().GetPrivateKeyName()); }
+		public string GetClientCertPrivateKeyName(){	return (string)(connector.GetSslClientCertificate().GetPrivateKeyName()); }
 		/// <summary>
-		/// The server-certificate members act on the object returned by Hw(). This slot has no
+		/// The server-certificate members act on the object returned by GetPeerCertificate(). This slot has no
 		/// whole-record setter.
 		/// </summary>
-		public string GetServerCertValidFrom(){	return (string)(connector.Hw().GetValidFromText()); }
-		public byte[] GetServerCertEncoded(){	return (byte[])(connector.Hw().GetExportData()); }
+		public string GetServerCertValidFrom(){	return (string)(connector.GetPeerCertificate().GetValidFromText()); }
+		public byte[] GetServerCertEncoded(){	return (byte[])(connector.GetPeerCertificate().GetExportData()); }
 		public void SetServerCertEncoded(byte[] value) { 
-			try { connector.Hw().LoadFromData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
+			try { connector.GetPeerCertificate().LoadFromData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetServerCertEncoded(byte[] value, int offset, int length) { 
-			try { connector.Hw().LoadFromData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
+			try { connector.GetPeerCertificate().LoadFromData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetServerCertEncoded(string value) { 
-			try { connector.Hw().LoadFromData((byte[])EncodingHelper.EncodeDefault(value));} 
+			try { connector.GetPeerCertificate().LoadFromData((byte[])EncodingHelper.EncodeDefault(value));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetServerCertValidTo(){	return (string)(connector.Hw().GetValidToText()); }
-		public string GetServerCertEnhancedKeyUsage(){	return (string)(connector.Hw().GetEnhancedKeyUsage()); }
+		public string GetServerCertValidTo(){	return (string)(connector.GetPeerCertificate().GetValidToText()); }
+		public string GetServerCertEnhancedKeyUsage(){	return (string)(connector.GetPeerCertificate().GetEnhancedKeyUsage()); }
 		public void SetServerCertEnhancedKeyUsage(string value) { 
-			try { connector.Hw().SetEnhancedKeyUsage((string)value);} 
+			try { connector.GetPeerCertificate().SetEnhancedKeyUsage((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetServerCertSshPublicKey(){	return (string)(connector.Hw().GetSshPublicKey()); }
-		public string GetServerCertSerialNumber(){	return (string)(connector.Hw().GetSerialNumber()); }
-		public string GetServerCertTextData(){	return (string)(connector.Hw().GetTextData()); }
-		public bool GetServerCertHasPrivateKey(){	return (bool)(connector.Hw().HasPrivateKey()); }
-		public string GetServerCertKeyContainer(){	return (string)(connector.Hw().GetKeyContainer()); }
-		public string GetServerCertCharData(){	return (string)(connector.Hw().GetCharData()); }
-		public string GetServerCertKeyAlgorithm(){	return (string)(connector.Hw().GetKeyAlgorithmName()); }
+		public string GetServerCertSshPublicKey(){	return (string)(connector.GetPeerCertificate().GetSshPublicKey()); }
+		public string GetServerCertSerialNumber(){	return (string)(connector.GetPeerCertificate().GetSerialNumber()); }
+		public string GetServerCertTextData(){	return (string)(connector.GetPeerCertificate().GetTextData()); }
+		public bool GetServerCertHasPrivateKey(){	return (bool)(connector.GetPeerCertificate().HasPrivateKey()); }
+		public string GetServerCertKeyContainer(){	return (string)(connector.GetPeerCertificate().GetKeyContainer()); }
+		public string GetServerCertCharData(){	return (string)(connector.GetPeerCertificate().GetCharData()); }
+		public string GetServerCertKeyAlgorithm(){	return (string)(connector.GetPeerCertificate().GetKeyAlgorithmName()); }
 		public void SetServerCertKeyAlgorithm(string value) { 
-			try { connector.Hw().SetKeyAlgorithm((string)value);} 
+			try { connector.GetPeerCertificate().SetKeyAlgorithm((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetServerCertVersion(){	return (int)(connector.Hw().GetVersion()); }
-		public string GetServerCertFriendlyName(){	return (string)(connector.Hw().GetFriendlyName()); }
-		public string GetServerCertSubjectSummary(){	return (string)(connector.Hw().GetSubjectSummary()); }
-		public byte[] GetServerCertStore(){	return (byte[])(connector.Hw().GetStoreBytes()); }
+		public int GetServerCertVersion(){	return (int)(connector.GetPeerCertificate().GetVersion()); }
+		public string GetServerCertFriendlyName(){	return (string)(connector.GetPeerCertificate().GetFriendlyName()); }
+		public string GetServerCertSubjectSummary(){	return (string)(connector.GetPeerCertificate().GetSubjectSummary()); }
+		public byte[] GetServerCertStore(){	return (byte[])(connector.GetPeerCertificate().GetStoreBytes()); }
 		public void SetServerCertStore(byte[] value) { 
-			try { connector.Hw().SetStoreData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
+			try { connector.GetPeerCertificate().SetStoreData( (byte[])((value == null) ? null : (byte[])value.Clone()));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetServerCertStore(byte[] value, int offset, int length) { 
-			try { connector.Hw().SetStoreData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
+			try { connector.GetPeerCertificate().SetStoreData((byte[])EncodingHelper.SliceBytes(value, offset, length));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetServerCertStore(string value) { 
-			try { connector.Hw().SetStoreData((byte[])EncodingHelper.EncodeDefault(value));} 
+			try { connector.GetPeerCertificate().SetStoreData((byte[])EncodingHelper.EncodeDefault(value));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetServerCertStorePath(){	return (string)(connector.Hw().GetDotNetLabelText()); }
+		public string GetServerCertStorePath(){	return (string)(connector.GetPeerCertificate().GetDotNetLabelText()); }
 		public void SetServerCertStorePath(string value) { 
-			try { connector.Hw().SetStorePath((string)value);} 
+			try { connector.GetPeerCertificate().SetStorePath((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetServerCertStoreType(){	return (int)(connector.Hw().GetStoreType()); }
+		public int GetServerCertStoreType(){	return (int)(connector.GetPeerCertificate().GetStoreType()); }
 		public string GetServerCertStoreTypeName(){	
 			try {
 				int value = this.GetServerCertStoreType();
@@ -726,7 +726,7 @@ namespace QuadeRix {
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetServerCertStoreType(int value) { 
-			try { connector.Hw().SetStoreType((int)value);} 
+			try { connector.GetPeerCertificate().SetStoreType((int)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		/// <summary>
@@ -779,30 +779,30 @@ namespace QuadeRix {
 				} else  throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetServerCertSubject(){	return (string)(connector.Hw().GetSubjectName()); }
+		public string GetServerCertSubject(){	return (string)(connector.GetPeerCertificate().GetSubjectName()); }
 		public void SetServerCertSubject(string value) { 
-			try { connector.Hw().LoadBySubject((string)value);} 
+			try { connector.GetPeerCertificate().LoadBySubject((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetServerCertSubjectAltName(){	return (string)(connector.Hw().GetSubjectAltNameText()); }
-		public string GetServerCertThumbprint(){	return (string)(connector.Hw().GetThumbprintText()); }
-		public string GetServerCertIssuer(){	return (string)(connector.Hw().GetIssuerText()); }
-		public string GetServerCertKeyUsageText(){	return (string)(connector.Hw().GetKeyUsageText()); }
+		public string GetServerCertSubjectAltName(){	return (string)(connector.GetPeerCertificate().GetSubjectAltNameText()); }
+		public string GetServerCertThumbprint(){	return (string)(connector.GetPeerCertificate().GetThumbprintText()); }
+		public string GetServerCertIssuer(){	return (string)(connector.GetPeerCertificate().GetIssuerText()); }
+		public string GetServerCertKeyUsageText(){	return (string)(connector.GetPeerCertificate().GetKeyUsageText()); }
 		public void SetServerCertKeyUsageText(string value) { 
-			try { connector.Hw().SetKeyUsageText((string)value);} 
+			try { connector.GetPeerCertificate().SetKeyUsageText((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetServerCertKeyUsageFlags(){	return (int)(connector.Hw().GetKeyUsageFlags()); }
+		public int GetServerCertKeyUsageFlags(){	return (int)(connector.GetPeerCertificate().GetKeyUsageFlags()); }
 		public void SetServerCertKeyUsageFlags(int value) { 
-			try { connector.Hw().SetKeyUsageFlags((int)value);} 
+			try { connector.GetPeerCertificate().SetKeyUsageFlags((int)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public string GetServerCertPrivateKeyName(){	return (string)(connector.Hw().GetPrivateKeyName()); }
+		public string GetServerCertPrivateKeyName(){	return (string)(connector.GetPeerCertificate().GetPrivateKeyName()); }
 		/// <summary>
 		/// SSL mode codes: 0 AUTOMATIC, 1 IMPLICIT, 2 EXPLICIT, 3 NONE. SetSslMode passes the code
 		/// to the same call the constructor uses with 0.
 		/// </summary>
-		public int GetSslModeValue(){	return (int)(connector.HN()); }
+		public int GetSslModeValue(){	return (int)(connector.GetStartMode()); }
 		public string GetSslModeName(){	
 			try {
 				int value = this.GetSslModeValue();
@@ -817,7 +817,7 @@ namespace QuadeRix {
 			} catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetSslMode(int value) { 
-			try { connector.r((int)value);} 
+			try { connector.SetStartMode((int)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetSslModeFromString(string value) { 
@@ -843,7 +843,7 @@ namespace QuadeRix {
 			try { connector.SetStartByte((string)value);} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
-		public int GetTimeout(){	return (int)(connector.Is()); }
+		public int GetTimeout(){	return (int)(connector.ReadTimeoutSeconds()); }
 		/// <summary>
 		/// The same setter the constructor calls with 60.
 		/// </summary>
@@ -898,7 +898,7 @@ namespace QuadeRix {
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public string ApplySetting(string setting) { 
-			try { return (string)(connector.b( (string)setting));} 
+			try { return (string)(connector.GetSetting( (string)setting));} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void SetLocalFilePath(string path) { 
@@ -906,7 +906,7 @@ namespace QuadeRix {
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void Poll() { 
-			try { connector.Ih();} 
+			try { connector.RunPendingEvents();} 
 			catch(ConnectionException __ex__) { throw new MelmeTroException(__ex__);}
 		}
 		public void RequestFileSize() { 

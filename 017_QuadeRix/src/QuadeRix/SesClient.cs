@@ -10,8 +10,8 @@ namespace QuadeRix
 	internal sealed class SesClient : SignedQueryRequest
 	{
 		// The accepted server certificate, as the wrapper calls it.
-		public CertificateRecord GetCertificate() { return HM(); }
-		public void SetCertificate(CertificateRecord certificate) { Uf(certificate); }
+		public CertificateRecord GetCertificate() { return GetTrustedServerCertificate(); }
+		public void SetCertificate(CertificateRecord certificate) { SetTrustedServerCertificate(certificate); }
 
 		/// <summary>
 		/// Error codes 605 to 608 are thrown by the validation checks below; 603 and 604 are not

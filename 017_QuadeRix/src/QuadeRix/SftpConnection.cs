@@ -140,7 +140,7 @@ namespace QuadeRix
 		
 		public bool IsConnected()
 		{
-			bool retval_ = session.A.TH();
+			bool retval_ = session.A.IsSessionConnected();
 			return retval_;
 		}
 		
@@ -597,7 +597,7 @@ namespace QuadeRix
 			try
 			{
 				// Each call passes a new FirewallSettings instance.
-				session.A.Us(new FirewallSettings());
+				session.A.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException exception1)
 			{
@@ -609,7 +609,7 @@ namespace QuadeRix
 		
 		public bool GetCompressionFlag()
 		{
-			bool retval_ = session.A.HK().GetFrameworkLabel();
+			bool retval_ = session.A.GetFirewallConfig().GetFrameworkLabel();
 			return retval_;
 		}
 		
@@ -618,7 +618,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.HK().SetAutoDetect(value);
+				session.A.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -633,7 +633,7 @@ namespace QuadeRix
 		/// </summary>
 		public int GetProxyTypeCode()
 		{
-			int retval_ = session.A.HK().GetFirewallType();
+			int retval_ = session.A.GetFirewallConfig().GetFirewallType();
 			return retval_;
 		}
 		
@@ -677,7 +677,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.HK().SetFirewallType(value);
+				session.A.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -748,7 +748,7 @@ namespace QuadeRix
 		
 		public string GetProxyHost()
 		{
-			System.IConvertible retval_ = session.A.HK().GetHost();
+			System.IConvertible retval_ = session.A.GetFirewallConfig().GetHost();
 			return (string)(object)retval_;
 		}
 		
@@ -757,7 +757,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.HK().SetHost(value);
+				session.A.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -768,12 +768,12 @@ namespace QuadeRix
 		
 		
 		/// <summary>
-		/// This getter reads HK().GetPassword, and SetProxyUser writes SetPassword. The proxy
+		/// This getter reads GetFirewallConfig().GetPassword, and SetProxyUser writes SetPassword. The proxy
 		/// password accessors use GetUser and SetUser.
 		/// </summary>
 		public string GetProxyUser()
 		{
-			System.Collections.IEnumerable retval_ = session.A.HK().GetPassword();
+			System.Collections.IEnumerable retval_ = session.A.GetFirewallConfig().GetPassword();
 			return (string)(object)retval_;
 		}
 		
@@ -782,7 +782,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.HK().SetPassword(value);
+				session.A.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -794,7 +794,7 @@ namespace QuadeRix
 		
 		public int GetProxyPort()
 		{
-			int retval_ = session.A.HK().GetPort();
+			int retval_ = session.A.GetFirewallConfig().GetPort();
 			return retval_;
 		}
 		
@@ -803,7 +803,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.HK().SetPort(value);
+				session.A.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException exception1)
 			{
@@ -815,7 +815,7 @@ namespace QuadeRix
 		
 		public string GetProxyPassword()
 		{
-			System.IConvertible retval_ = session.A.HK().GetUser();
+			System.IConvertible retval_ = session.A.GetFirewallConfig().GetUser();
 			return (object)retval_ as string;
 		}
 		
@@ -824,7 +824,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.A.HK().SetUser(value);
+				session.A.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException exception1)
 			{

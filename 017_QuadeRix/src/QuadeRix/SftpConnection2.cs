@@ -105,7 +105,7 @@ namespace QuadeRix
 
 		public bool IsConnected()
 		{
-			return session.TH();
+			return session.IsSessionConnected();
 		}
 
 		public void SetKeepAlive(bool aConnected)
@@ -493,7 +493,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.Us(new FirewallSettings());
+				session.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException ex1)
 			{
@@ -503,7 +503,7 @@ namespace QuadeRix
 
 		public bool IsProxyEnabled()
 		{
-			bool useProxy = session.HK().GetFrameworkLabel();
+			bool useProxy = session.GetFirewallConfig().GetFrameworkLabel();
 			return useProxy;
 		}
 
@@ -511,7 +511,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.HK().SetAutoDetect(auseProxy);
+				session.GetFirewallConfig().SetAutoDetect(auseProxy);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -521,7 +521,7 @@ namespace QuadeRix
 
 		public int GetProxyType()
 		{
-			int proxyType = session.HK().GetFirewallType();
+			int proxyType = session.GetFirewallConfig().GetFirewallType();
 			return proxyType;
 		}
 
@@ -555,7 +555,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.HK().SetFirewallType(aproxyType);
+				session.GetFirewallConfig().SetFirewallType(aproxyType);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -611,7 +611,7 @@ namespace QuadeRix
 
 		public string GetProxyHost()
 		{
-			string proxyAutoDetect = (string)session.HK().GetHost();
+			string proxyAutoDetect = (string)session.GetFirewallConfig().GetHost();
 			return proxyAutoDetect;
 		}
 
@@ -619,7 +619,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.HK().SetHost(aproxyAutoDetect);
+				session.GetFirewallConfig().SetHost(aproxyAutoDetect);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -629,7 +629,7 @@ namespace QuadeRix
 
 		public string GetProxyUser()
 		{
-			string proxyDomain = (string)session.HK().GetPassword();
+			string proxyDomain = (string)session.GetFirewallConfig().GetPassword();
 			return proxyDomain;
 		}
 
@@ -637,7 +637,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.HK().SetPassword(aproxyDomain);
+				session.GetFirewallConfig().SetPassword(aproxyDomain);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -647,7 +647,7 @@ namespace QuadeRix
 
 		public int GetProxyPort()
 		{
-			int proxyPort = session.HK().GetPort();
+			int proxyPort = session.GetFirewallConfig().GetPort();
 			return proxyPort;
 		}
 
@@ -655,7 +655,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.HK().SetPort(aproxyPort);
+				session.GetFirewallConfig().SetPort(aproxyPort);
 			}
 			catch (ConnectionException ex1)
 			{
@@ -665,7 +665,7 @@ namespace QuadeRix
 
 		public string GetProxyPassword()
 		{
-			string proxyPassword = (string)session.HK().GetUser();
+			string proxyPassword = (string)session.GetFirewallConfig().GetUser();
 			return proxyPassword;
 		}
 
@@ -673,7 +673,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.HK().SetUser(aproxyPassword);
+				session.GetFirewallConfig().SetUser(aproxyPassword);
 			}
 			catch (ConnectionException ex1)
 			{

@@ -120,19 +120,19 @@ namespace QuadeRix
 
 		public bool IsSecureConnection()
 		{
-			return m_adapter.HK().GetFrameworkLabel ();
+			return m_adapter.GetFirewallConfig().GetFrameworkLabel ();
 		}
 		public void SetSecureConnection(bool value)
 		{
 			try {
-			 m_adapter.HK().SetAutoDetect (value);
+			 m_adapter.GetFirewallConfig().SetAutoDetect (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public int GetProxyType()
 		{
-			return m_adapter.HK().GetFirewallType ();
+			return m_adapter.GetFirewallConfig().GetFirewallType ();
 		}
 
 		
@@ -154,7 +154,7 @@ namespace QuadeRix
 		public void SetProxyType(int value)
 		{
 			try {
-			 m_adapter.HK().SetFirewallType (value);
+			 m_adapter.GetFirewallConfig().SetFirewallType (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -176,48 +176,48 @@ namespace QuadeRix
 
 		public string GetServerAddress()
 		{
-			return m_adapter.HK().GetHost () as string;
+			return m_adapter.GetFirewallConfig().GetHost () as string;
 		}
 		public void SetServerAddress(string value)
 		{
 			 try {
-			   m_adapter.HK().SetHost (value);
+			   m_adapter.GetFirewallConfig().SetHost (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetAccountName()
 		{
-			return m_adapter.HK().GetPassword () as string;
+			return m_adapter.GetFirewallConfig().GetPassword () as string;
 		}
 		public void SetAccountName(string value)
 		{
 			try {
-			 m_adapter.HK().SetPassword (value);
+			 m_adapter.GetFirewallConfig().SetPassword (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public int GetServerPort()
 		{
-			return m_adapter.HK().GetPort ();
+			return m_adapter.GetFirewallConfig().GetPort ();
 		}
 		public void SetServerPort(int value)
 		{
 			 try {
-			   m_adapter.HK().SetPort (value);
+			   m_adapter.GetFirewallConfig().SetPort (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 
 		public string GetPassword()
 		{
-			return m_adapter.HK().GetUser () as string;
+			return m_adapter.GetFirewallConfig().GetUser () as string;
 		}
 		public void SetPassword(string value)
 		{
 			try {
-			 m_adapter.HK().SetUser (value);
+			 m_adapter.GetFirewallConfig().SetUser (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
@@ -545,73 +545,73 @@ namespace QuadeRix
 		public void SubmitEmptyMessage()
 		{
 			try {
-			  m_adapter.Uf (new CertificateRecord());
+			  m_adapter.SetTrustedServerCertificate (new CertificateRecord());
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SubmitTextMessage(string FileName)
 		{
 			try {
-			  m_adapter.Uf (new CertificateRecord(FileName));
+			  m_adapter.SetTrustedServerCertificate (new CertificateRecord(FileName));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SubmitBinaryMessage(byte[] Blob)
 		{
 			try {
-			  m_adapter.Uf(new CertificateRecord(Blob != null ? (byte[])Blob.Clone() : null));
+			  m_adapter.SetTrustedServerCertificate(new CertificateRecord(Blob != null ? (byte[])Blob.Clone() : null));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SubmitAddressedTextMessage(int CertEncodedLen, string CertEncoded, string CertStore, string CertStorePassword)
 		{
 			try {
-			  m_adapter.Uf(new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword));
+			  m_adapter.SetTrustedServerCertificate(new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SubmitAddressedBinaryMessage(int CertEncodedLen, string CertEncoded, string CertStore, byte[] CertStorePassword)
 		{
 			try {
-			  m_adapter.Uf (new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
+			  m_adapter.SetTrustedServerCertificate (new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SubmitMixedMessage(int CertEncodedLen, byte[] CertEncoded, string CertStore, string CertStorePassword)
 		{
 			try {
-			  m_adapter.Uf(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword));
+			  m_adapter.SetTrustedServerCertificate(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SubmitBinaryMessagePair(int CertEncodedLen, byte[] CertEncoded, string CertStore, byte[] CertStorePassword)
 		{
 			try {
-			  m_adapter.Uf(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
+			  m_adapter.SetTrustedServerCertificate(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 
 		public string GetCertificateName()
 		{
-			return m_adapter.HM().GetValidFromText() as string;
+			return m_adapter.GetTrustedServerCertificate().GetValidFromText() as string;
 		}
 
 		public byte[] GetCertificateBytes()
 		{
-			return m_adapter.HM().GetExportData () as byte[];
+			return m_adapter.GetTrustedServerCertificate().GetExportData () as byte[];
 		}
 		public void SetCertificateBytes(byte[] value)
 		{
 			try {
-			  m_adapter.HM().LoadFromData(value != null ? (byte[])value.Clone() : null);
+			  m_adapter.GetTrustedServerCertificate().LoadFromData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SetCertificateSegment (byte[] value, int off, int len)
 		{
 			try {
-			  m_adapter.HM().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
+			  m_adapter.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -619,25 +619,25 @@ namespace QuadeRix
 		public void SetCertificateText(string value)
 		{
 			try {
-			  m_adapter.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+			  m_adapter.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetCertificatePath()
 		{
-			return m_adapter.HM().GetValidToText() as string;
+			return m_adapter.GetTrustedServerCertificate().GetValidToText() as string;
 		}
 
 		public string GetCertificateSubject()
 		{
-			return m_adapter.HM().GetEnhancedKeyUsage () as string;
+			return m_adapter.GetTrustedServerCertificate().GetEnhancedKeyUsage () as string;
 		}
 
 		public void SetCertificatePassword(string value)
 		{
 			try {
-			  m_adapter.HM().SetEnhancedKeyUsage (value);
+			  m_adapter.GetTrustedServerCertificate().SetEnhancedKeyUsage (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -645,47 +645,47 @@ namespace QuadeRix
 	
 		public string GetCertificateIssuer()
 		{
-			return m_adapter.HM().GetSshPublicKey () as string;
+			return m_adapter.GetTrustedServerCertificate().GetSshPublicKey () as string;
 		}
 
 		public string GetCertificateThumbprint()
 		{
-			return m_adapter.HM().GetSerialNumber () as string;
+			return m_adapter.GetTrustedServerCertificate().GetSerialNumber () as string;
 		}
 
     
 		public string GetCertificateSerial()
 		{
-			return m_adapter.HM().GetTextData() as string;
+			return m_adapter.GetTrustedServerCertificate().GetTextData() as string;
 		}
 
     
 		public bool HasCertificate()
 		{
-			return m_adapter.HM().HasPrivateKey();
+			return m_adapter.GetTrustedServerCertificate().HasPrivateKey();
 		}
 
     
 		public string GetCertificateAlias()
 		{
-			return m_adapter.HM().GetKeyContainer () as string;
+			return m_adapter.GetTrustedServerCertificate().GetKeyContainer () as string;
 		}
 
     
 		public string GetCertificateUsage()
 		{
-			return m_adapter.HM().GetCharData () as string;
+			return m_adapter.GetTrustedServerCertificate().GetCharData () as string;
 		}
 
     
 		public string GetCertificateExpiry()
 		{
-			return m_adapter.HM().GetKeyAlgorithmName () as string;
+			return m_adapter.GetTrustedServerCertificate().GetKeyAlgorithmName () as string;
 		}
 		public void SetCertificateAlias(string value)
 		{
 			try {
-			  m_adapter.HM().SetKeyAlgorithm(value);
+			  m_adapter.GetTrustedServerCertificate().SetKeyAlgorithm(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
@@ -693,37 +693,37 @@ namespace QuadeRix
     
 		public int GetCertificateLength()
 		{
-			return m_adapter.HM().GetVersion();
+			return m_adapter.GetTrustedServerCertificate().GetVersion();
 		}
 
     
 		public string GetCertificateAlgorithm()
 		{
-			return m_adapter.HM().GetFriendlyName() as string;
+			return m_adapter.GetTrustedServerCertificate().GetFriendlyName() as string;
 		}
 
     
 		public string GetCertificateFormat()
 		{
-			return m_adapter.HM().GetSubjectSummary () as string;
+			return m_adapter.GetTrustedServerCertificate().GetSubjectSummary () as string;
 		}
 
     
 		public byte[] GetCertificateData()
 		{
-			return m_adapter.HM().GetStoreBytes() as byte[];
+			return m_adapter.GetTrustedServerCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetCertificateData(byte[] value)
 		{
 			try {
-			  m_adapter.HM().SetStoreData(value != null ? (byte[])value.Clone() : null);
+			  m_adapter.GetTrustedServerCertificate().SetStoreData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SetCertificateDataSegment (byte[] value, int off, int len)
 		{
 			try {
-			  m_adapter.HM().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
+			  m_adapter.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -731,26 +731,26 @@ namespace QuadeRix
 		public void SetCertificateFilePath(string value)
 		{
 			try {
-			  m_adapter.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+			  m_adapter.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetCertificateKeyName()
 		{
-			return m_adapter.HM().GetDotNetLabelText () as string;
+			return m_adapter.GetTrustedServerCertificate().GetDotNetLabelText () as string;
 		}
 		public void SetCertificateKeyName(string value)
 		{
 			try {
-			  m_adapter.HM().SetStorePath (value);
+			  m_adapter.GetTrustedServerCertificate().SetStorePath (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public int GetCertificateStoreType()
 		{
-			return m_adapter.HM().GetStoreType ();
+			return m_adapter.GetTrustedServerCertificate().GetStoreType ();
 		}
 
 		public string GetCertificateStoreName ()
@@ -785,7 +785,7 @@ namespace QuadeRix
 		public void SetCertificateStoreType(int value)
 		{
 			 try {
-			  m_adapter.HM().SetStoreType(value);
+			  m_adapter.GetTrustedServerCertificate().SetStoreType(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -820,12 +820,12 @@ namespace QuadeRix
 		}
 		public string GetCertificateProvider()
 		{
-			return m_adapter.HM().GetSubjectName() as string;
+			return m_adapter.GetTrustedServerCertificate().GetSubjectName() as string;
 		}
 		public void SetCertificateProvider(string value)
 		{
 			try {
-			  m_adapter.HM().LoadBySubject (value);
+			  m_adapter.GetTrustedServerCertificate().LoadBySubject (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
@@ -833,29 +833,29 @@ namespace QuadeRix
     
 		public string GetCertificateSecret()
 		{
-			return m_adapter.HM().GetSubjectAltNameText() as string;
+			return m_adapter.GetTrustedServerCertificate().GetSubjectAltNameText() as string;
 		}
 
 	
 		public string GetCertificateSigner()
 		{
-			return m_adapter.HM().GetThumbprintText () as string;
+			return m_adapter.GetTrustedServerCertificate().GetThumbprintText () as string;
 		}
 
 		public string GetCertificateSource()
 		{
-			return m_adapter.HM().GetIssuerText() as string;
+			return m_adapter.GetTrustedServerCertificate().GetIssuerText() as string;
 		}
 
     
 		public string GetCertificateStatus()
 		{
-			return m_adapter.HM().GetKeyUsageText() as string;
+			return m_adapter.GetTrustedServerCertificate().GetKeyUsageText() as string;
 		}
 		public void SetCertificateStatus(string value)
 		{
 			try {
-			  m_adapter.HM().SetKeyUsageText (value);
+			  m_adapter.GetTrustedServerCertificate().SetKeyUsageText (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -863,12 +863,12 @@ namespace QuadeRix
     
 		public int GetCertificateKeySize()
 		{
-			return m_adapter.HM().GetKeyUsageFlags();
+			return m_adapter.GetTrustedServerCertificate().GetKeyUsageFlags();
 		}
 		public void SetCertificateKeySize(int value)
 		{
 			try {
-			  m_adapter.HM().SetKeyUsageFlags(value);
+			  m_adapter.GetTrustedServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -876,79 +876,79 @@ namespace QuadeRix
     
 		public string GetCertificateBackup()
 		{
-			return m_adapter.HM().GetPrivateKeyName() as string;
+			return m_adapter.GetTrustedServerCertificate().GetPrivateKeyName() as string;
 		}
 
 		public void SubmitEmptyRecord()
 		{
 			 try {
-			  m_adapter.uC(new CertificateRecord());
+			  m_adapter.SetSslClientCertificate(new CertificateRecord());
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SubmitRecordText(string FileName)
 		{
 			try {
-			    m_adapter.uC (new CertificateRecord(FileName));
+			    m_adapter.SetSslClientCertificate (new CertificateRecord(FileName));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 		public void SubmitRecordBytes(byte[] Blob)
 		{
 			try {
-			 	m_adapter.uC(new CertificateRecord(Blob != null ? (byte[])Blob.Clone() : null));
+			 	m_adapter.SetSslClientCertificate(new CertificateRecord(Blob != null ? (byte[])Blob.Clone() : null));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 		public void SubmitRecordDetails(int CertEncodedLen, string CertEncoded, string CertStore, string CertStorePassword)
 		{
 			try {
-			  m_adapter.uC(new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword));
+			  m_adapter.SetSslClientCertificate(new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 		public void SubmitRecordDetailsBinary(int CertEncodedLen, string CertEncoded, string CertStore, byte[] CertStorePassword)
 		{
 			try {
-			    m_adapter.uC(new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
+			    m_adapter.SetSslClientCertificate(new CertificateRecord(CertEncodedLen, CertEncoded, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 		public void SubmitRecordMixed(int CertEncodedLen, byte[] CertEncoded, string CertStore, string CertStorePassword)
 		{
 			try {
-			    m_adapter.uC(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword));
+			    m_adapter.SetSslClientCertificate(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 		public void SubmitRecordPair(int CertEncodedLen, byte[] CertEncoded, string CertStore, byte[] CertStorePassword)
 		{
 			try {
-			    m_adapter.uC(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
+			    m_adapter.SetSslClientCertificate(new CertificateRecord(CertEncodedLen, CertEncoded != null ? (byte[])CertEncoded.Clone() : null, CertStore, CertStorePassword != null ? (byte[])CertStorePassword.Clone() : null));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetPrivateKeyName()
 		{
-			return m_adapter.ug().GetValidFromText() as string;
+			return m_adapter.GetSslClientCertificate().GetValidFromText() as string;
 		}
 
 		public byte[] GetPrivateKeyBytes()
 		{
-			return m_adapter.ug().GetExportData () as byte[];
+			return m_adapter.GetSslClientCertificate().GetExportData () as byte[];
 		}
 		public void SetPrivateKeyBytes(byte[] value)
 		{
 			try {
-			  m_adapter.ug().LoadFromData(value != null ? (byte[])value.Clone() : null);
+			  m_adapter.GetSslClientCertificate().LoadFromData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SetPrivateKeySegment (byte[] value, int off, int len)
 		{
 			try {
-			  m_adapter.ug().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
+			  m_adapter.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -956,25 +956,25 @@ namespace QuadeRix
 		public void SetPrivateKeyText(string value)
 		{
 			try {
-			  m_adapter.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+			  m_adapter.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetPrivateKeyPath()
 		{
-			return m_adapter.ug().GetValidToText() as string;
+			return m_adapter.GetSslClientCertificate().GetValidToText() as string;
 		}
 
 		public string GetPrivateKeySubject()
 		{
-			return m_adapter.ug().GetEnhancedKeyUsage () as string;
+			return m_adapter.GetSslClientCertificate().GetEnhancedKeyUsage () as string;
 		}
 
 		public void SetPrivateKeyPassword(string value)
 		{
 			try {
-			  m_adapter.ug().SetEnhancedKeyUsage (value);
+			  m_adapter.GetSslClientCertificate().SetEnhancedKeyUsage (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
@@ -982,48 +982,48 @@ namespace QuadeRix
 
 		public string GetPrivateKeyIssuer()
 		{
-			return m_adapter.ug().GetSshPublicKey () as string;
+			return m_adapter.GetSslClientCertificate().GetSshPublicKey () as string;
 		}
 
 
 		public string GetPrivateKeyThumbprint()
 		{
-			return m_adapter.ug().GetSerialNumber() as string;
+			return m_adapter.GetSslClientCertificate().GetSerialNumber() as string;
 		}
 
 
 		public string GetPrivateKeySerial()
 		{
-			return m_adapter.ug().GetTextData () as string;
+			return m_adapter.GetSslClientCertificate().GetTextData () as string;
 		}
 
 
 		public bool HasPrivateKey()
 		{
-			return m_adapter.ug().HasPrivateKey();
+			return m_adapter.GetSslClientCertificate().HasPrivateKey();
 		}
 
 
 		public string GetPrivateKeyAlias()
 		{
-			return m_adapter.ug().GetKeyContainer() as string;
+			return m_adapter.GetSslClientCertificate().GetKeyContainer() as string;
 		}
 
 
 		public string GetPrivateKeyUsage()
 		{
-			return m_adapter.ug().GetCharData () as string;
+			return m_adapter.GetSslClientCertificate().GetCharData () as string;
 		}
 
 
 		public string GetPrivateKeyExpiry()
 		{
-			return m_adapter.ug().GetKeyAlgorithmName() as string;
+			return m_adapter.GetSslClientCertificate().GetKeyAlgorithmName() as string;
 		}
 		public void SetPrivateKeyAlias(string value)
 		{
 			try {
-			  m_adapter.ug().SetKeyAlgorithm(value);
+			  m_adapter.GetSslClientCertificate().SetKeyAlgorithm(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1031,37 +1031,37 @@ namespace QuadeRix
 
 		public int GetPrivateKeyLength()
 		{
-			return m_adapter.ug().GetVersion();
+			return m_adapter.GetSslClientCertificate().GetVersion();
 		}
 
 
 		public string GetPrivateKeyAlgorithm()
 		{
-			return m_adapter.ug().GetFriendlyName () as string;
+			return m_adapter.GetSslClientCertificate().GetFriendlyName () as string;
 		}
 
 
 		public string GetPrivateKeyFormat()
 		{
-			return m_adapter.ug().GetSubjectSummary () as string;
+			return m_adapter.GetSslClientCertificate().GetSubjectSummary () as string;
 		}
 
 
 		public byte[] GetPrivateKeyData()
 		{
-			return m_adapter.ug().GetStoreBytes() as byte[];
+			return m_adapter.GetSslClientCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetPrivateKeyDataBytes(byte[] value)
 		{
 			try {
-			  m_adapter.ug().SetStoreData(value != null ? (byte[])value.Clone() : null);
+			  m_adapter.GetSslClientCertificate().SetStoreData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SetPrivateKeyDataSegment (byte[] value, int off, int len)
 		{
 			try {
-			  m_adapter.ug().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
+			  m_adapter.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1069,26 +1069,26 @@ namespace QuadeRix
 		public void SetPrivateKeyPath(string value)
 		{
 			try {
-			  m_adapter.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+			  m_adapter.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetPrivateKeyKeyName()
 		{
-			return m_adapter.ug().GetDotNetLabelText() as string;
+			return m_adapter.GetSslClientCertificate().GetDotNetLabelText() as string;
 		}
 		public void SetPrivateKeyKeyName(string value)
 		{
 			try {
-			  m_adapter.ug().SetStorePath (value);
+			  m_adapter.GetSslClientCertificate().SetStorePath (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 
 		public int GetPrivateKeyStoreType()
 		{
-			return m_adapter.ug().GetStoreType ();
+			return m_adapter.GetSslClientCertificate().GetStoreType ();
 		}
 
 		public string GetPrivateKeyStoreName ()
@@ -1123,7 +1123,7 @@ namespace QuadeRix
 		public void SetPrivateKeyStoreType(int value)
 		{
 			 try {
-			  m_adapter.ug().SetStoreType(value);
+			  m_adapter.GetSslClientCertificate().SetStoreType(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1159,42 +1159,42 @@ namespace QuadeRix
 
 		public string GetPrivateKeyProvider()
 		{
-			return m_adapter.ug().GetSubjectName() as string;
+			return m_adapter.GetSslClientCertificate().GetSubjectName() as string;
 		}
 		public void SetPrivateKeyProvider(string value)
 		{
 			try {
-			  m_adapter.ug().LoadBySubject (value);
+			  m_adapter.GetSslClientCertificate().LoadBySubject (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 
 		public string GetPrivateKeySecret()
 		{
-			return m_adapter.ug().GetSubjectAltNameText() as string;
+			return m_adapter.GetSslClientCertificate().GetSubjectAltNameText() as string;
 		}
 
 
 		public string GetPrivateKeySigner()
 		{
-			return m_adapter.ug().GetThumbprintText() as string;
+			return m_adapter.GetSslClientCertificate().GetThumbprintText() as string;
 		}
 
 
 		public string GetPrivateKeySource()
 		{
-			return m_adapter.ug().GetIssuerText () as string;
+			return m_adapter.GetSslClientCertificate().GetIssuerText () as string;
 		}
 
 
 		public string GetPrivateKeyStatus()
 		{
-			return m_adapter.ug().GetKeyUsageText() as string;
+			return m_adapter.GetSslClientCertificate().GetKeyUsageText() as string;
 		}
 		public void SetPrivateKeyStatus(string value)
 		{
 			try {
-			  m_adapter.ug().SetKeyUsageText (value);
+			  m_adapter.GetSslClientCertificate().SetKeyUsageText (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
@@ -1202,12 +1202,12 @@ namespace QuadeRix
 
 		public int GetPrivateKeySize()
 		{
-			return m_adapter.ug().GetKeyUsageFlags();
+			return m_adapter.GetSslClientCertificate().GetKeyUsageFlags();
 		}
 		public void SetPrivateKeySize(int value)
 		{
 			try {
-			  m_adapter.ug().SetKeyUsageFlags(value);
+			  m_adapter.GetSslClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
@@ -1215,31 +1215,31 @@ namespace QuadeRix
 
 		public string GetPrivateKeyBackup()
 		{
-			return m_adapter.ug().GetPrivateKeyName() as string;
+			return m_adapter.GetSslClientCertificate().GetPrivateKeyName() as string;
 		}
 
 
 		public string GetCaCertificateName()
 		{
-			return m_adapter.Hw().GetValidFromText() as string;
+			return m_adapter.GetPeerCertificate().GetValidFromText() as string;
 		}
 
 
 		public byte[] GetCaCertificateBytes()
 		{
-			return m_adapter.Hw().GetExportData() as byte[];
+			return m_adapter.GetPeerCertificate().GetExportData() as byte[];
 		}
 		public void SetCaCertificateBytes(byte[] value)
 		{
 			try {
-			  m_adapter.Hw().LoadFromData(value != null ? (byte[])value.Clone() : null);
+			  m_adapter.GetPeerCertificate().LoadFromData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 		public void SetCaCertificateSegment (byte[] value, int off, int len)
 		{
 			try {
-			  m_adapter.Hw().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
+			  m_adapter.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
@@ -1247,26 +1247,26 @@ namespace QuadeRix
 		public void SetCaCertificateText(string value)
 		{
 			try {
-			  m_adapter.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+			  m_adapter.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetCaCertificatePath()
 		{
-			return m_adapter.Hw().GetValidToText() as string;
+			return m_adapter.GetPeerCertificate().GetValidToText() as string;
 		}
 
 
 		public string GetCaCertificateSubject()
 		{
-			return m_adapter.Hw().GetEnhancedKeyUsage() as string;
+			return m_adapter.GetPeerCertificate().GetEnhancedKeyUsage() as string;
 		}
 
 		public void SetCaCertificatePassword(string value)
 		{
 			try {
-			  m_adapter.Hw().SetEnhancedKeyUsage(value);
+			  m_adapter.GetPeerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1274,48 +1274,48 @@ namespace QuadeRix
 
 		public string GetCaCertificateIssuer()
 		{
-			return m_adapter.Hw().GetSshPublicKey () as string;
+			return m_adapter.GetPeerCertificate().GetSshPublicKey () as string;
 		}
 
 
 		public string GetCaCertificateThumbprint()
 		{
-			return m_adapter.Hw().GetSerialNumber () as string;
+			return m_adapter.GetPeerCertificate().GetSerialNumber () as string;
 		}
 
 
 		public string GetCaCertificateSerial()
 		{
-			return m_adapter.Hw().GetTextData () as string;
+			return m_adapter.GetPeerCertificate().GetTextData () as string;
 		}
 
 
 		public bool HasCaCertificate()
 		{
-			return m_adapter.Hw().HasPrivateKey();
+			return m_adapter.GetPeerCertificate().HasPrivateKey();
 		}
 
 
 		public string GetCaCertificateAlias()
 		{
-			return m_adapter.Hw().GetKeyContainer() as string;
+			return m_adapter.GetPeerCertificate().GetKeyContainer() as string;
 		}
 
 
 		public string GetCaCertificateUsage()
 		{
-			return m_adapter.Hw().GetCharData() as string;
+			return m_adapter.GetPeerCertificate().GetCharData() as string;
 		}
 
 
 		public string GetCaCertificateExpiry()
 		{
-			return m_adapter.Hw().GetKeyAlgorithmName () as string;
+			return m_adapter.GetPeerCertificate().GetKeyAlgorithmName () as string;
 		}
 		public void SetCaCertificateAlias(string value)
 		{
 			try {
-			  m_adapter.Hw().SetKeyAlgorithm (value);
+			  m_adapter.GetPeerCertificate().SetKeyAlgorithm (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1323,37 +1323,37 @@ namespace QuadeRix
 
 		public int GetCaCertificateLength()
 		{
-			return m_adapter.Hw().GetVersion();
+			return m_adapter.GetPeerCertificate().GetVersion();
 		}
 
 
 		public string GetCaCertificateAlgorithm()
 		{
-			return m_adapter.Hw().GetFriendlyName () as string;
+			return m_adapter.GetPeerCertificate().GetFriendlyName () as string;
 		}
 
 
 		public string GetCaCertificateFormat()
 		{
-			return m_adapter.Hw().GetSubjectSummary() as string;
+			return m_adapter.GetPeerCertificate().GetSubjectSummary() as string;
 		}
 
 
 		public byte[] GetCaCertificateData()
 		{
-			return m_adapter.Hw().GetStoreBytes() as byte[];
+			return m_adapter.GetPeerCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetCaCertificateDataBytes(byte[] value)
 		{
 			try {
-			  m_adapter.Hw().SetStoreData(value != null ? (byte[])value.Clone() : null);
+			  m_adapter.GetPeerCertificate().SetStoreData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
 		public void SetCaCertificateDataSegment (byte[] value, int off, int len)
 		{
 			try {
-			  m_adapter.Hw().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
+			  m_adapter.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1361,19 +1361,19 @@ namespace QuadeRix
 		public void SetCaCertificatePath(string value)
 		{
 			try {
-			  m_adapter.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+			  m_adapter.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetCaCertificateKeyName()
 		{
-			return m_adapter.Hw().GetDotNetLabelText () as string;
+			return m_adapter.GetPeerCertificate().GetDotNetLabelText () as string;
 		}
 		public void SetCaCertificateKeyName(string value)
 		{
 			try {
-			  m_adapter.Hw().SetStorePath (value);
+			  m_adapter.GetPeerCertificate().SetStorePath (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1381,7 +1381,7 @@ namespace QuadeRix
 
 		public int GetCaCertificateStoreType()
 		{
-			return m_adapter.Hw().GetStoreType();
+			return m_adapter.GetPeerCertificate().GetStoreType();
 		}
 
 
@@ -1417,7 +1417,7 @@ namespace QuadeRix
 		public void SetCaCertificateStoreType(int value)
 		{
 			 try {
-			  m_adapter.Hw().SetStoreType(value);
+			  m_adapter.GetPeerCertificate().SetStoreType(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1453,41 +1453,41 @@ namespace QuadeRix
 
 		public string GetCaCertificateProvider()
 		{
-			return m_adapter.Hw().GetSubjectName () as string;
+			return m_adapter.GetPeerCertificate().GetSubjectName () as string;
 		}
 		public void SetCaCertificateProvider(string value)
 		{
 			try {
-			  m_adapter.Hw().LoadBySubject (value);
+			  m_adapter.GetPeerCertificate().LoadBySubject (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e as ConnectionException);}
 		}
 
 		public string GetCaCertificateSecret()
 		{
-			return m_adapter.Hw().GetSubjectAltNameText () as string;
+			return m_adapter.GetPeerCertificate().GetSubjectAltNameText () as string;
 		}
 
 
 		public string GetCaCertificateSigner()
 		{
-			return m_adapter.Hw().GetThumbprintText() as string;
+			return m_adapter.GetPeerCertificate().GetThumbprintText() as string;
 		}
 
 		public string GetCaCertificateSource()
 		{
-			return m_adapter.Hw().GetIssuerText() as string;
+			return m_adapter.GetPeerCertificate().GetIssuerText() as string;
 		}
 
 
 		public string GetCaCertificateStatus()
 		{
-			return m_adapter.Hw().GetKeyUsageText () as string;
+			return m_adapter.GetPeerCertificate().GetKeyUsageText () as string;
 		}
 		public void SetCaCertificateStatus(string value)
 		{
 			try {
-			  m_adapter.Hw().SetKeyUsageText (value);
+			  m_adapter.GetPeerCertificate().SetKeyUsageText (value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1495,12 +1495,12 @@ namespace QuadeRix
 
 		public int GetCaCertificateSize()
 		{
-			return m_adapter.Hw().GetKeyUsageFlags();
+			return m_adapter.GetPeerCertificate().GetKeyUsageFlags();
 		}
 		public void SetCaCertificateSize(int value)
 		{
 			try {
-			  m_adapter.Hw().SetKeyUsageFlags(value);
+			  m_adapter.GetPeerCertificate().SetKeyUsageFlags(value);
 			}
 			catch(ConnectionException e) {throw new MelmeTroException(e);}
 		}
@@ -1508,7 +1508,7 @@ namespace QuadeRix
 
 		public string GetCaCertificateBackup()
 		{
-			return m_adapter.Hw().GetPrivateKeyName() as string;
+			return m_adapter.GetPeerCertificate().GetPrivateKeyName() as string;
 		}
 
 

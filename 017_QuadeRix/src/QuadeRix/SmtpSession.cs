@@ -109,7 +109,7 @@ namespace QuadeRix {
       try {
         SetBufferSize(4096);
         SetReceiveBufferSize(262144);
-        base.Uc(StatusIdle);
+        base.SetPortNumber(StatusIdle);
       } catch(ConnectionException) {
       }
       ResetMessageFields();
@@ -281,7 +281,7 @@ namespace QuadeRix {
           }
         }
 
-        byte[] buffer = new byte[TK() == 0 ? SessionBase.MaxBufferSize : TK()];
+        byte[] buffer = new byte[GetOutBufferLength() == 0 ? SessionBase.MaxBufferSize : GetOutBufferLength()];
         int read;
         OnProgress(0);
         while((read = reader.ReadBytes(buffer, 0, buffer.Length)) > 0){
@@ -734,7 +734,7 @@ namespace QuadeRix {
     }
 
     private void ConnectAndLogin() {
-      if(TH()){
+      if(IsSessionConnected()){
         return;
       }
 
@@ -748,23 +748,23 @@ namespace QuadeRix {
       GenerateKeyParameters();
       bool greeted = false;
       try {
-        int mode = HN();
-        if(mode == 0 && Hi() == StatusIdle){
+        int mode = GetStartMode();
+        if(mode == 0 && GetPortNumber() == StatusIdle){
           mode = 2;
         }
         switch(mode){
         case 0:
-          HG();
+          BeginSsl();
           break;
         case 2:
           SendCommand(null);
           greeted = true;
           SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("HELO ", hello, 26, 61));
           SendCommand("");
-          HG();
+          BeginSsl();
           break;
         case 1:
-          HG();
+          BeginSsl();
           break;
         case 3:
           break;
@@ -811,13 +811,13 @@ namespace QuadeRix {
           SendCredential(EncodingHelper.DecodePlatformText(ComputeSignature(EncodingHelper.EncodeDefault(challenge), authUser, state.Description)));
           break;
         case 2:
-          SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("AUTH NTLM ", BuildAuthHeader("NTLM", authUser, state.Description, Hx(), ""), 911, 936));
-          SendCommand(BuildAuthHeader("NTLM", authUser, state.Description, Hx(), EncodingHelper.SubstringFrom(ResponseText, ConnectionHandlerBase2.FindTextIndex<string, string>(ResponseText, " ", 442, 466))));
+          SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("AUTH NTLM ", BuildAuthHeader("NTLM", authUser, state.Description, GetRemoteHostText(), ""), 911, 936));
+          SendCommand(BuildAuthHeader("NTLM", authUser, state.Description, GetRemoteHostText(), EncodingHelper.SubstringFrom(ResponseText, ConnectionHandlerBase2.FindTextIndex<string, string>(ResponseText, " ", 442, 466))));
           break;
         case 6:
           string servicePrincipal = GetKerberosSpn();
           if(!(servicePrincipal != null && EncodeStream.GetStringLength<string>(servicePrincipal, 957, 906) != 0)){
-            servicePrincipal = PathAndCryptoSupport.JoinPaths<string, string>("SMTP/", Hx(), 903, 928);
+            servicePrincipal = PathAndCryptoSupport.JoinPaths<string, string>("SMTP/", GetRemoteHostText(), 903, 928);
           }
 
           SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("AUTH GSSAPI ", BuildAuthHeader("Kerberos", authUser, state.Description, servicePrincipal, ""), 530, 565));
@@ -853,7 +853,7 @@ namespace QuadeRix {
     }
 
     private void ForceDisconnect() {
-      if(!TH()){
+      if(!IsSessionConnected()){
         return;
       }
       try {
@@ -862,7 +862,7 @@ namespace QuadeRix {
       } catch(System.Exception) {
       }
       try {
-        Uj(false);
+        ToggleConnection(false);
       } catch(System.Exception) {
       }
     }
@@ -895,7 +895,7 @@ namespace QuadeRix {
         ResponseWrapper.ReleaseLock<object>(sync, '\u0107', 256);
       }
 
-      bool keepConnection = TH() || action == ActionConnect;
+      bool keepConnection = IsSessionConnected() || action == ActionConnect;
       try {
         switch(action){
         case ActionQuit:
@@ -942,7 +942,7 @@ namespace QuadeRix {
           try {
             if(error != null){
               if(error.ReadErrorCode() == 201){
-                Uj(false);
+                ToggleConnection(false);
               }
 
               throw error;
@@ -999,7 +999,7 @@ namespace QuadeRix {
     }
 
     public string GetHostName() {
-      return Hx();
+      return GetRemoteHostText();
     }
 
     public void SetHeaderTextChecked(string value) {
@@ -1007,11 +1007,11 @@ namespace QuadeRix {
     }
 
     public int GetConnectionState() {
-      return Hi();
+      return GetPortNumber();
     }
 
     public void SetTimeout5(int value) {
-      base.Uc(value);
+      base.SetPortNumber(value);
     }
 
     public string GetFrom() {

@@ -36,10 +36,10 @@ if (aa is INodeWriter)
 {
 this.pagerState.Writer = (INodeWriter) aa;
 }
-this.UI(SessionBase.crLfBytes);
+this.SetLineEnd(SessionBase.crLfBytes);
 SetOverwriteFlag(true);
 try {
-Uc(DefaultPort);
+SetPortNumber(DefaultPort);
 } catch (ConnectionException) {
 	}
 ResetFields();
@@ -169,7 +169,7 @@ pendingCommand = "";
 /// close error is dropped.
 /// </summary>
 private void ConnectToServer() {
-if (!this.TH())
+if (!this.IsSessionConnected())
 {
 OnMessage(2, "Connecting to SNPP server.");
 base.GenerateKeyParameters();
@@ -193,15 +193,15 @@ throw aa;
 }
 	}
 private void Disconnect() {
-bool aa = !(this.TH());
+bool aa = !(this.IsSessionConnected());
 if (!aa)
 {
 try {
 OnMessage(2, "Forcing disconnection from SNPP server.");
-// Uj(false) runs even when QUIT fails.
+// ToggleConnection(false) runs even when QUIT fails.
 this.SendCommand("QUIT");
 } finally {
-Uj(false);
+ToggleConnection(false);
 }
 }
 	}
@@ -220,7 +220,7 @@ private void RunAction(int aa) {
 bool ad = !(aa == 0);
 if (!ad)
 {
-ud();
+AbortAction();
 }
  else
 {
@@ -273,7 +273,7 @@ if (((SessionBase) this).lastError != null)
 if (((SessionBase) this).lastError.ReadErrorCode() == 201)
 {
 try {
-c(false, false);
+SwitchConnection(false, false);
 } catch (ConnectionException) {
 }
 }
@@ -295,23 +295,23 @@ int aa = actionState;
 		return aa;
 	}
 public string GetLocalFilePath() {
-string aa = this.Hx();
+string aa = this.GetRemoteHostText();
 		return aa;
 	}
 public void SendRaw(string aa) {
 try {
-Uy(aa);
+SetHostText(aa);
 } catch (ConnectionException ad) {
 Exception ac = ad;
 throw (ConnectionException) ac;
 }
 	}
 public int GetTargetFilePath() {
-int aa = Hi();
+int aa = GetPortNumber();
 		return aa;
 	}
 public void ConnectWithTimeout(int aa) {
-Uc(aa);
+SetPortNumber(aa);
 	}
 public string CloseStreams() {
 string aa = this.pagerState.Value;

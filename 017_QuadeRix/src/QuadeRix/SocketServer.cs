@@ -241,9 +241,9 @@ namespace QuadeRix
                 }
 
                 UpdateState();
-                // When hasListener is set and HN() is 1, a certificate from ug() is required
+                // When hasListener is set and GetStartMode() is 1, a certificate from GetSslClientCertificate() is required
                 // before any socket is created.
-                if (hasListener && this.HN() == 1 && ug() == null)
+                if (hasListener && this.GetStartMode() == 1 && GetSslClientCertificate() == null)
                 {
                     IEnumerable<char> obj = "A valid certificate is required before the server can be activated.";
                     throw new ConnectionException(282, (string)obj);

@@ -679,7 +679,7 @@ namespace QuadeRix {
         }
         
         public bool GetConnected() {
-            return adapter.TH();
+            return adapter.IsSessionConnected();
         }
         
         public void SetConnected(bool value) {
@@ -1224,12 +1224,12 @@ namespace QuadeRix {
         }
         
         public bool GetUseProxy() {
-            return adapter.HK().GetFrameworkLabel();
+            return adapter.GetFirewallConfig().GetFrameworkLabel();
         }
         
         public void SetUseProxy(bool value) {
             try {
-                adapter.HK().SetAutoDetect(value);
+                adapter.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1237,7 +1237,7 @@ namespace QuadeRix {
         }
         
         public int GetProxyType() {
-            return adapter.HK().GetFirewallType();
+            return adapter.GetFirewallConfig().GetFirewallType();
         }
         
         public String GetProxyTypeName() {
@@ -1263,7 +1263,7 @@ namespace QuadeRix {
         
         public void SetProxyType(int value) {
             try {
-                adapter.HK().SetFirewallType(value);
+                adapter.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1302,12 +1302,12 @@ namespace QuadeRix {
         }
         
         public String GetFirewallHost() {
-            return adapter.HK().GetHost() as string;
+            return adapter.GetFirewallConfig().GetHost() as string;
         }
         
         public void SetFirewallHost(String value) {
             try {
-                adapter.HK().SetHost(value);
+                adapter.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1315,12 +1315,12 @@ namespace QuadeRix {
         }
         
         public String GetFirewallPassword() {
-            return adapter.HK().GetPassword() as string;
+            return adapter.GetFirewallConfig().GetPassword() as string;
         }
         
         public void SetFirewallPassword(String value) {
             try {
-                adapter.HK().SetPassword(value);
+                adapter.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1328,12 +1328,12 @@ namespace QuadeRix {
         }
         
         public int GetFirewallPort() {
-            return adapter.HK().GetPort();
+            return adapter.GetFirewallConfig().GetPort();
         }
         
         public void SetFirewallPort(int value) {
             try {
-                adapter.HK().SetPort(value);
+                adapter.GetFirewallConfig().SetPort(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1341,12 +1341,12 @@ namespace QuadeRix {
         }
         
         public String GetFirewallUser() {
-            return adapter.HK().GetUser() as string;
+            return adapter.GetFirewallConfig().GetUser() as string;
         }
         
         public void SetFirewallUser(String value) {
             try {
-                adapter.HK().SetUser(value);
+                adapter.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1810,7 +1810,7 @@ namespace QuadeRix {
         
         public void ClearFiles() {
             try {
-                adapter.Uf(new CertificateRecord());
+                adapter.SetTrustedServerCertificate(new CertificateRecord());
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1819,7 +1819,7 @@ namespace QuadeRix {
         
         public void AddFile(string value) {
             try {
-                adapter.Uf(new CertificateRecord(value));
+                adapter.SetTrustedServerCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1828,7 +1828,7 @@ namespace QuadeRix {
         
         public void AddFileData(byte[] data) {
             try {
-                adapter.Uf(new CertificateRecord(((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 304, 'Ľ')) : null)));
+                adapter.SetTrustedServerCertificate(new CertificateRecord(((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 304, 'Ľ')) : null)));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1837,7 +1837,7 @@ namespace QuadeRix {
         
         public void AddFile(int storeType, string store, string password, string subject) {
             try {
-                adapter.Uf(new CertificateRecord(storeType, store, password, subject));
+                adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1846,7 +1846,7 @@ namespace QuadeRix {
         
         public void AddFile(int storeType, string store, string password, byte[] data) {
             try {
-                adapter.Uf(new CertificateRecord(storeType, store, password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 13, '\0')) : null)));
+                adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, store, password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 13, '\0')) : null)));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1855,7 +1855,7 @@ namespace QuadeRix {
         
         public void AddFileData(int storeType, byte[] store, string password, string subject) {
             try {
-                adapter.Uf(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 68, 'I')) : null), password, subject));
+                adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 68, 'I')) : null), password, subject));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1864,7 +1864,7 @@ namespace QuadeRix {
         
         public void AddFileData(int storeType, byte[] store, string password, byte[] data) {
             try {
-                adapter.Uf(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 825, '̴')) : null), password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 836, '͉')) : null)));
+                adapter.SetTrustedServerCertificate(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 825, '̴')) : null), password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 836, '͉')) : null)));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1872,16 +1872,16 @@ namespace QuadeRix {
         }
         
         public String GetAcceptCertValidFrom() {
-            return adapter.HM().GetValidFromText() as string;
+            return adapter.GetTrustedServerCertificate().GetValidFromText() as string;
         }
         
         public byte[] GetAcceptCertData() {
-            return adapter.HM().GetExportData() as byte[];
+            return adapter.GetTrustedServerCertificate().GetExportData() as byte[];
         }
         
         public void SetAcceptCertData(byte[] value) {
             try {
-                adapter.HM().LoadFromData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 609, 'ɬ')) : null));
+                adapter.GetTrustedServerCertificate().LoadFromData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 609, 'ɬ')) : null));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1890,7 +1890,7 @@ namespace QuadeRix {
         
         public void SetAcceptCertData(byte[] buffer, int offset, int count) {
             try {
-                adapter.HM().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
+                adapter.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1899,7 +1899,7 @@ namespace QuadeRix {
         
         public void SetAcceptCertDataText(String value) {
             try {
-                adapter.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+                adapter.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1907,16 +1907,16 @@ namespace QuadeRix {
         }
         
         public String GetAcceptCertValidTo() {
-            return adapter.HM().GetValidToText() as string;
+            return adapter.GetTrustedServerCertificate().GetValidToText() as string;
         }
         
         public String GetAcceptCertEnhancedKeyUsage() {
-            return adapter.HM().GetEnhancedKeyUsage() as string;
+            return adapter.GetTrustedServerCertificate().GetEnhancedKeyUsage() as string;
         }
         
         public void SetAcceptCertEnhancedKeyUsage(String value) {
             try {
-                adapter.HM().SetEnhancedKeyUsage(value);
+                adapter.GetTrustedServerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1924,36 +1924,36 @@ namespace QuadeRix {
         }
         
         public String GetAcceptCertSshPublicKey() {
-            return adapter.HM().GetSshPublicKey() as string;
+            return adapter.GetTrustedServerCertificate().GetSshPublicKey() as string;
         }
         
         public String GetAcceptCertSerialNumber() {
-            return adapter.HM().GetSerialNumber() as string;
+            return adapter.GetTrustedServerCertificate().GetSerialNumber() as string;
         }
         
         public String GetAcceptCertTextData() {
-            return adapter.HM().GetTextData() as string;
+            return adapter.GetTrustedServerCertificate().GetTextData() as string;
         }
         
         public bool GetAcceptCertHasPrivateKey() {
-            return adapter.HM().HasPrivateKey();
+            return adapter.GetTrustedServerCertificate().HasPrivateKey();
         }
         
         public String GetAcceptCertKeyContainer() {
-            return adapter.HM().GetKeyContainer() as string;
+            return adapter.GetTrustedServerCertificate().GetKeyContainer() as string;
         }
         
         public String GetAcceptCertCharData() {
-            return adapter.HM().GetCharData() as string;
+            return adapter.GetTrustedServerCertificate().GetCharData() as string;
         }
         
         public String GetAcceptCertKeyAlgorithm() {
-            return adapter.HM().GetKeyAlgorithmName() as string;
+            return adapter.GetTrustedServerCertificate().GetKeyAlgorithmName() as string;
         }
         
         public void SetAcceptCertKeyAlgorithm(String value) {
             try {
-                adapter.HM().SetKeyAlgorithm(value);
+                adapter.GetTrustedServerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1961,24 +1961,24 @@ namespace QuadeRix {
         }
         
         public int GetAcceptCertVersion() {
-            return adapter.HM().GetVersion();
+            return adapter.GetTrustedServerCertificate().GetVersion();
         }
         
         public String GetAcceptCertFriendlyName() {
-            return adapter.HM().GetFriendlyName() as string;
+            return adapter.GetTrustedServerCertificate().GetFriendlyName() as string;
         }
         
         public String GetAcceptCertSubjectSummary() {
-            return adapter.HM().GetSubjectSummary() as string;
+            return adapter.GetTrustedServerCertificate().GetSubjectSummary() as string;
         }
         
         public byte[] GetAcceptCertStore() {
-            return adapter.HM().GetStoreBytes() as byte[];
+            return adapter.GetTrustedServerCertificate().GetStoreBytes() as byte[];
         }
         
         public void SetAcceptCertStore(byte[] value) {
             try {
-                adapter.HM().SetStoreData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 851, '͞')) : null));
+                adapter.GetTrustedServerCertificate().SetStoreData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 851, '͞')) : null));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1987,7 +1987,7 @@ namespace QuadeRix {
         
         public void SetAcceptCertStore(byte[] buffer, int offset, int count) {
             try {
-                adapter.HM().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
+                adapter.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -1996,7 +1996,7 @@ namespace QuadeRix {
         
         public void SetAcceptCertStoreText(String value) {
             try {
-                adapter.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+                adapter.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2004,12 +2004,12 @@ namespace QuadeRix {
         }
         
         public String GetAcceptCertStorePath() {
-            return adapter.HM().GetDotNetLabelText() as string;
+            return adapter.GetTrustedServerCertificate().GetDotNetLabelText() as string;
         }
         
         public void SetAcceptCertStorePath(String value) {
             try {
-                adapter.HM().SetStorePath(value);
+                adapter.GetTrustedServerCertificate().SetStorePath(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2017,7 +2017,7 @@ namespace QuadeRix {
         }
         
         public int GetCertificateStoreIndex() {
-            return adapter.HM().GetStoreType();
+            return adapter.GetTrustedServerCertificate().GetStoreType();
         }
         
         public String GetCertificateStoreName() {
@@ -2035,7 +2035,7 @@ namespace QuadeRix {
         
         public void SetCertificateStoreIndex(int value) {
             try {
-                adapter.HM().SetStoreType(value);
+                adapter.GetTrustedServerCertificate().SetStoreType(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2066,12 +2066,12 @@ namespace QuadeRix {
         }
         
         public String GetCertificateStoreType() {
-            return adapter.HM().GetSubjectName() as string;
+            return adapter.GetTrustedServerCertificate().GetSubjectName() as string;
         }
         
         public void SetAcceptCertSubject(String value) {
             try {
-                adapter.HM().LoadBySubject(value);
+                adapter.GetTrustedServerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2079,24 +2079,24 @@ namespace QuadeRix {
         }
         
         public String GetAcceptCertSubjectAltNames() {
-            return adapter.HM().GetSubjectAltNameText() as string;
+            return adapter.GetTrustedServerCertificate().GetSubjectAltNameText() as string;
         }
         
         public String GetAcceptCertThumbprint() {
-            return adapter.HM().GetThumbprintText() as string;
+            return adapter.GetTrustedServerCertificate().GetThumbprintText() as string;
         }
         
         public String GetAcceptCertIssuer() {
-            return adapter.HM().GetIssuerText() as string;
+            return adapter.GetTrustedServerCertificate().GetIssuerText() as string;
         }
         
         public String GetAcceptCertKeyUsage() {
-            return adapter.HM().GetKeyUsageText() as string;
+            return adapter.GetTrustedServerCertificate().GetKeyUsageText() as string;
         }
         
         public void SetAcceptCertKeyUsage(String value) {
             try {
-                adapter.HM().SetKeyUsageText(value);
+                adapter.GetTrustedServerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2104,12 +2104,12 @@ namespace QuadeRix {
         }
         
         public int GetAcceptCertKeyUsageFlags() {
-            return adapter.HM().GetKeyUsageFlags();
+            return adapter.GetTrustedServerCertificate().GetKeyUsageFlags();
         }
         
         public void SetAcceptCertKeyUsageFlags(int value) {
             try {
-                adapter.HM().SetKeyUsageFlags(value);
+                adapter.GetTrustedServerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2117,12 +2117,12 @@ namespace QuadeRix {
         }
         
         public String GetAcceptCertPrivateKeyName() {
-            return adapter.HM().GetPrivateKeyName() as string;
+            return adapter.GetTrustedServerCertificate().GetPrivateKeyName() as string;
         }
         
         public void ClearFilesInternal() {
             try {
-                adapter.uC(new CertificateRecord());
+                adapter.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2131,7 +2131,7 @@ namespace QuadeRix {
         
         public void AddFileInternal(string value) {
             try {
-                adapter.uC(new CertificateRecord(value));
+                adapter.SetSslClientCertificate(new CertificateRecord(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2140,7 +2140,7 @@ namespace QuadeRix {
         
         public void AddFileInternalData(byte[] data) {
             try {
-                adapter.uC(new CertificateRecord(((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 435, 'ƾ')) : null)));
+                adapter.SetSslClientCertificate(new CertificateRecord(((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 435, 'ƾ')) : null)));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2149,7 +2149,7 @@ namespace QuadeRix {
         
         public void AddFileInternal(int storeType, string store, string password, string subject) {
             try {
-                adapter.uC(new CertificateRecord(storeType, store, password, subject));
+                adapter.SetSslClientCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2158,7 +2158,7 @@ namespace QuadeRix {
         
         public void AddFileInternal(int storeType, string store, string password, byte[] data) {
             try {
-                adapter.uC(new CertificateRecord(storeType, store, password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 761, '˴')) : null)));
+                adapter.SetSslClientCertificate(new CertificateRecord(storeType, store, password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 761, '˴')) : null)));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2167,7 +2167,7 @@ namespace QuadeRix {
         
         public void AddFileInternalData(int storeType, byte[] store, string password, string subject) {
             try {
-                adapter.uC(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 900, 'Ή')) : null), password, subject));
+                adapter.SetSslClientCertificate(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 900, 'Ή')) : null), password, subject));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2176,7 +2176,7 @@ namespace QuadeRix {
         
         public void AddFileInternalData(int storeType, byte[] store, string password, byte[] data) {
             try {
-                adapter.uC(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 103, 'j')) : null), password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 719, '˂')) : null)));
+                adapter.SetSslClientCertificate(new CertificateRecord(storeType, ((store != null) ? ((byte[])SinkBase.CloneObject<Array>(store, 103, 'j')) : null), password, ((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 719, '˂')) : null)));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2184,16 +2184,16 @@ namespace QuadeRix {
         }
         
         public String GetClientCertValidFrom() {
-            return adapter.ug().GetValidFromText() as string;
+            return adapter.GetSslClientCertificate().GetValidFromText() as string;
         }
         
         public byte[] GetClientCertData() {
-            return adapter.ug().GetExportData() as byte[];
+            return adapter.GetSslClientCertificate().GetExportData() as byte[];
         }
         
         public void SetClientCertData(byte[] value) {
             try {
-                adapter.ug().LoadFromData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 669, 'ʐ')) : null));
+                adapter.GetSslClientCertificate().LoadFromData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 669, 'ʐ')) : null));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2202,7 +2202,7 @@ namespace QuadeRix {
         
         public void SetClientCertData(byte[] buffer, int offset, int count) {
             try {
-                adapter.ug().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
+                adapter.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2211,7 +2211,7 @@ namespace QuadeRix {
         
         public void SetClientCertDataText(String value) {
             try {
-                adapter.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+                adapter.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2219,16 +2219,16 @@ namespace QuadeRix {
         }
         
         public String GetClientCertValidTo() {
-            return adapter.ug().GetValidToText() as string;
+            return adapter.GetSslClientCertificate().GetValidToText() as string;
         }
         
         public String GetClientCertEnhancedKeyUsage() {
-            return adapter.ug().GetEnhancedKeyUsage() as string;
+            return adapter.GetSslClientCertificate().GetEnhancedKeyUsage() as string;
         }
         
         public void SetClientCertEnhancedKeyUsage(String value) {
             try {
-                adapter.ug().SetEnhancedKeyUsage(value);
+                adapter.GetSslClientCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2236,36 +2236,36 @@ namespace QuadeRix {
         }
         
         public String GetClientCertSshPublicKey() {
-            return adapter.ug().GetSshPublicKey() as string;
+            return adapter.GetSslClientCertificate().GetSshPublicKey() as string;
         }
         
         public String GetClientCertSerialNumber() {
-            return adapter.ug().GetSerialNumber() as string;
+            return adapter.GetSslClientCertificate().GetSerialNumber() as string;
         }
         
         public String GetClientCertTextData() {
-            return adapter.ug().GetTextData() as string;
+            return adapter.GetSslClientCertificate().GetTextData() as string;
         }
         
         public bool GetClientCertHasPrivateKey() {
-            return adapter.ug().HasPrivateKey();
+            return adapter.GetSslClientCertificate().HasPrivateKey();
         }
         
         public String GetClientCertKeyContainer() {
-            return adapter.ug().GetKeyContainer() as string;
+            return adapter.GetSslClientCertificate().GetKeyContainer() as string;
         }
         
         public String GetClientCertCharData() {
-            return adapter.ug().GetCharData() as string;
+            return adapter.GetSslClientCertificate().GetCharData() as string;
         }
         
         public String GetClientCertKeyAlgorithm() {
-            return adapter.ug().GetKeyAlgorithmName() as string;
+            return adapter.GetSslClientCertificate().GetKeyAlgorithmName() as string;
         }
         
         public void SetClientCertKeyAlgorithm(String value) {
             try {
-                adapter.ug().SetKeyAlgorithm(value);
+                adapter.GetSslClientCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2273,24 +2273,24 @@ namespace QuadeRix {
         }
         
         public int GetClientCertVersion() {
-            return adapter.ug().GetVersion();
+            return adapter.GetSslClientCertificate().GetVersion();
         }
         
         public String GetClientCertFriendlyName() {
-            return adapter.ug().GetFriendlyName() as string;
+            return adapter.GetSslClientCertificate().GetFriendlyName() as string;
         }
         
         public String GetClientCertSubjectSummary() {
-            return adapter.ug().GetSubjectSummary() as string;
+            return adapter.GetSslClientCertificate().GetSubjectSummary() as string;
         }
         
         public byte[] GetClientCertStore() {
-            return adapter.ug().GetStoreBytes() as byte[];
+            return adapter.GetSslClientCertificate().GetStoreBytes() as byte[];
         }
         
         public void SetClientCertStore(byte[] value) {
             try {
-                adapter.ug().SetStoreData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 575, 'Ȳ')) : null));
+                adapter.GetSslClientCertificate().SetStoreData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 575, 'Ȳ')) : null));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2299,7 +2299,7 @@ namespace QuadeRix {
         
         public void SetClientCertStore(byte[] buffer, int offset, int count) {
             try {
-                adapter.ug().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
+                adapter.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2308,7 +2308,7 @@ namespace QuadeRix {
         
         public void SetClientCertStoreText(String value) {
             try {
-                adapter.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+                adapter.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2316,12 +2316,12 @@ namespace QuadeRix {
         }
         
         public String GetClientCertStorePath() {
-            return adapter.ug().GetDotNetLabelText() as string;
+            return adapter.GetSslClientCertificate().GetDotNetLabelText() as string;
         }
         
         public void SetClientCertStorePath(String value) {
             try {
-                adapter.ug().SetStorePath(value);
+                adapter.GetSslClientCertificate().SetStorePath(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2329,7 +2329,7 @@ namespace QuadeRix {
         }
         
         public int GetClientCertStoreTypeIndex() {
-            return adapter.ug().GetStoreType();
+            return adapter.GetSslClientCertificate().GetStoreType();
         }
         
         public String GetClientCertStoreTypeName() {
@@ -2347,7 +2347,7 @@ namespace QuadeRix {
         
         public void SetClientCertStoreTypeIndex(int value) {
             try {
-                adapter.ug().SetStoreType(value);
+                adapter.GetSslClientCertificate().SetStoreType(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2378,12 +2378,12 @@ namespace QuadeRix {
         }
         
         public String GetClientCertSubject() {
-            return adapter.ug().GetSubjectName() as string;
+            return adapter.GetSslClientCertificate().GetSubjectName() as string;
         }
         
         public void SetClientCertSubject(String value) {
             try {
-                adapter.ug().LoadBySubject(value);
+                adapter.GetSslClientCertificate().LoadBySubject(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2391,24 +2391,24 @@ namespace QuadeRix {
         }
         
         public String GetClientCertSubjectAltNames() {
-            return adapter.ug().GetSubjectAltNameText() as string;
+            return adapter.GetSslClientCertificate().GetSubjectAltNameText() as string;
         }
         
         public String GetClientCertThumbprint() {
-            return adapter.ug().GetThumbprintText() as string;
+            return adapter.GetSslClientCertificate().GetThumbprintText() as string;
         }
         
         public String GetClientCertIssuer() {
-            return adapter.ug().GetIssuerText() as string;
+            return adapter.GetSslClientCertificate().GetIssuerText() as string;
         }
         
         public String GetClientCertKeyUsage() {
-            return adapter.ug().GetKeyUsageText() as string;
+            return adapter.GetSslClientCertificate().GetKeyUsageText() as string;
         }
         
         public void SetClientCertKeyUsage(String value) {
             try {
-                adapter.ug().SetKeyUsageText(value);
+                adapter.GetSslClientCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2416,12 +2416,12 @@ namespace QuadeRix {
         }
         
         public int GetClientCertKeyUsageFlags() {
-            return adapter.ug().GetKeyUsageFlags();
+            return adapter.GetSslClientCertificate().GetKeyUsageFlags();
         }
         
         public void SetClientCertKeyUsageFlags(int value) {
             try {
-                adapter.ug().SetKeyUsageFlags(value);
+                adapter.GetSslClientCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2429,20 +2429,20 @@ namespace QuadeRix {
         }
         
         public String GetClientCertPrivateKeyName() {
-            return adapter.ug().GetPrivateKeyName() as string;
+            return adapter.GetSslClientCertificate().GetPrivateKeyName() as string;
         }
         
         public String GetServerCertValidFrom() {
-            return adapter.Hw().GetValidFromText() as string;
+            return adapter.GetPeerCertificate().GetValidFromText() as string;
         }
         
         public byte[] GetServerCertData() {
-            return adapter.Hw().GetExportData() as byte[];
+            return adapter.GetPeerCertificate().GetExportData() as byte[];
         }
         
         public void SetServerCertData(byte[] value) {
             try {
-                adapter.Hw().LoadFromData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 710, 'ˋ')) : null));
+                adapter.GetPeerCertificate().LoadFromData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 710, 'ˋ')) : null));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2451,7 +2451,7 @@ namespace QuadeRix {
         
         public void SetServerCertData(byte[] buffer, int offset, int count) {
             try {
-                adapter.Hw().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
+                adapter.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2460,7 +2460,7 @@ namespace QuadeRix {
         
         public void SetServerCertDataText(String value) {
             try {
-                adapter.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+                adapter.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2468,16 +2468,16 @@ namespace QuadeRix {
         }
         
         public String GetServerCertValidTo() {
-            return adapter.Hw().GetValidToText() as string;
+            return adapter.GetPeerCertificate().GetValidToText() as string;
         }
         
         public String GetServerCertEnhancedKeyUsage() {
-            return adapter.Hw().GetEnhancedKeyUsage() as string;
+            return adapter.GetPeerCertificate().GetEnhancedKeyUsage() as string;
         }
         
         public void SetServerCertEnhancedKeyUsage(String value) {
             try {
-                adapter.Hw().SetEnhancedKeyUsage(value);
+                adapter.GetPeerCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2485,36 +2485,36 @@ namespace QuadeRix {
         }
         
         public String GetServerCertSshPublicKey() {
-            return adapter.Hw().GetSshPublicKey() as string;
+            return adapter.GetPeerCertificate().GetSshPublicKey() as string;
         }
         
         public String GetServerCertSerialNumber() {
-            return adapter.Hw().GetSerialNumber() as string;
+            return adapter.GetPeerCertificate().GetSerialNumber() as string;
         }
         
         public String GetServerCertTextData() {
-            return adapter.Hw().GetTextData() as string;
+            return adapter.GetPeerCertificate().GetTextData() as string;
         }
         
         public bool GetServerCertHasPrivateKey() {
-            return adapter.Hw().HasPrivateKey();
+            return adapter.GetPeerCertificate().HasPrivateKey();
         }
         
         public String GetServerCertKeyContainer() {
-            return adapter.Hw().GetKeyContainer() as string;
+            return adapter.GetPeerCertificate().GetKeyContainer() as string;
         }
         
         public String GetServerCertCharData() {
-            return adapter.Hw().GetCharData() as string;
+            return adapter.GetPeerCertificate().GetCharData() as string;
         }
         
         public String GetServerCertKeyAlgorithm() {
-            return adapter.Hw().GetKeyAlgorithmName() as string;
+            return adapter.GetPeerCertificate().GetKeyAlgorithmName() as string;
         }
         
         public void SetServerCertKeyAlgorithm(String value) {
             try {
-                adapter.Hw().SetKeyAlgorithm(value);
+                adapter.GetPeerCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2522,24 +2522,24 @@ namespace QuadeRix {
         }
         
         public int GetServerCertVersion() {
-            return adapter.Hw().GetVersion();
+            return adapter.GetPeerCertificate().GetVersion();
         }
         
         public String GetServerCertFriendlyName() {
-            return adapter.Hw().GetFriendlyName() as string;
+            return adapter.GetPeerCertificate().GetFriendlyName() as string;
         }
         
         public String GetServerCertSubjectSummary() {
-            return adapter.Hw().GetSubjectSummary() as string;
+            return adapter.GetPeerCertificate().GetSubjectSummary() as string;
         }
         
         public byte[] GetServerCertStore() {
-            return adapter.Hw().GetStoreBytes() as byte[];
+            return adapter.GetPeerCertificate().GetStoreBytes() as byte[];
         }
         
         public void SetServerCertStore(byte[] value) {
             try {
-                adapter.Hw().SetStoreData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 221, 'Ð')) : null));
+                adapter.GetPeerCertificate().SetStoreData(((value != null) ? ((byte[])SinkBase.CloneObject<Array>(value, 221, 'Ð')) : null));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2548,7 +2548,7 @@ namespace QuadeRix {
         
         public void SetServerCertStore(byte[] buffer, int offset, int count) {
             try {
-                adapter.Hw().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
+                adapter.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(buffer, offset, count));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2557,7 +2557,7 @@ namespace QuadeRix {
         
         public void SetServerCertStoreText(String value) {
             try {
-                adapter.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+                adapter.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2565,12 +2565,12 @@ namespace QuadeRix {
         }
         
         public String GetServerCertStorePath() {
-            return adapter.Hw().GetDotNetLabelText() as string;
+            return adapter.GetPeerCertificate().GetDotNetLabelText() as string;
         }
         
         public void SetServerCertStorePath(String value) {
             try {
-                adapter.Hw().SetStorePath(value);
+                adapter.GetPeerCertificate().SetStorePath(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2578,7 +2578,7 @@ namespace QuadeRix {
         }
         
         public int GetServerCertStoreTypeIndex() {
-            return adapter.Hw().GetStoreType();
+            return adapter.GetPeerCertificate().GetStoreType();
         }
         
         public String GetServerCertStoreTypeName() {
@@ -2596,7 +2596,7 @@ namespace QuadeRix {
         
         public void SetServerCertStoreTypeIndex(int value) {
             try {
-                adapter.Hw().SetStoreType(value);
+                adapter.GetPeerCertificate().SetStoreType(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2627,12 +2627,12 @@ namespace QuadeRix {
         }
         
         public String GetServerCertSubject() {
-            return adapter.Hw().GetSubjectName() as string;
+            return adapter.GetPeerCertificate().GetSubjectName() as string;
         }
         
         public void SetServerCertSubject(String value) {
             try {
-                adapter.Hw().LoadBySubject(value);
+                adapter.GetPeerCertificate().LoadBySubject(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2640,24 +2640,24 @@ namespace QuadeRix {
         }
         
         public String GetServerCertSubjectAltNames() {
-            return adapter.Hw().GetSubjectAltNameText() as string;
+            return adapter.GetPeerCertificate().GetSubjectAltNameText() as string;
         }
         
         public String GetServerCertThumbprint() {
-            return adapter.Hw().GetThumbprintText() as string;
+            return adapter.GetPeerCertificate().GetThumbprintText() as string;
         }
         
         public String GetServerCertIssuer() {
-            return adapter.Hw().GetIssuerText() as string;
+            return adapter.GetPeerCertificate().GetIssuerText() as string;
         }
         
         public String GetServerCertKeyUsage() {
-            return adapter.Hw().GetKeyUsageText() as string;
+            return adapter.GetPeerCertificate().GetKeyUsageText() as string;
         }
         
         public void SetServerCertKeyUsage(String value) {
             try {
-                adapter.Hw().SetKeyUsageText(value);
+                adapter.GetPeerCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2665,12 +2665,12 @@ namespace QuadeRix {
         }
         
         public int GetServerCertKeyUsageFlags() {
-            return adapter.Hw().GetKeyUsageFlags();
+            return adapter.GetPeerCertificate().GetKeyUsageFlags();
         }
         
         public void SetServerCertKeyUsageFlags(int value) {
             try {
-                adapter.Hw().SetKeyUsageFlags(value);
+                adapter.GetPeerCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException e) {
                 throw new MelmeTroException(e);
@@ -2678,7 +2678,7 @@ namespace QuadeRix {
         }
         
         public String GetServerCertPrivateKeyName() {
-            return adapter.Hw().GetPrivateKeyName() as string;
+            return adapter.GetPeerCertificate().GetPrivateKeyName() as string;
         }
         
         public int GetTimeout() {

@@ -316,7 +316,7 @@ namespace QuadeRix
 		{
 			Command = "";
 			HasExited = false;
-			Hr();
+			BeginOperation();
 		}
 
 		/// <summary>

@@ -115,7 +115,7 @@ namespace QuadeRix
 
 		public bool IsConnected()
 		{
-			bool result = this.session.Key.TH();
+			bool result = this.session.Key.IsSessionConnected();
 			return result;
 		}
 
@@ -123,7 +123,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.Uj(value);
+				this.session.Key.ToggleConnection(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -147,7 +147,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.Us(new FirewallSettings());
+				this.session.Key.ChangeFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException e)
 			{
@@ -157,7 +157,7 @@ namespace QuadeRix
 
 		public bool IsFeatureEnabled()
 		{
-			bool result = this.session.Key.HK().GetFrameworkLabel();
+			bool result = this.session.Key.GetFirewallConfig().GetFrameworkLabel();
 			return result;
 		}
 
@@ -165,7 +165,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.HK().SetAutoDetect(value);
+				this.session.Key.GetFirewallConfig().SetAutoDetect(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -175,7 +175,7 @@ namespace QuadeRix
 
 		public int GetLevel()
 		{
-			int result = this.session.Key.HK().GetFirewallType();
+			int result = this.session.Key.GetFirewallConfig().GetFirewallType();
 			return result;
 		}
 
@@ -214,7 +214,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.HK().SetFirewallType(value);
+				this.session.Key.GetFirewallConfig().SetFirewallType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -271,13 +271,13 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The proxy getters and setters pair up the same accessor on the HK() object. For example,
+		/// The proxy getters and setters pair up the same accessor on the GetFirewallConfig() object. For example,
 		/// GetProxyUser reads GetHost and SetProxyUser writes SetHost, so a round trip through the
 		/// same pair is consistent.
 		/// </summary>
 		public string GetProxyUser()
 		{
-			string result = (string)this.session.Key.HK().GetHost();
+			string result = (string)this.session.Key.GetFirewallConfig().GetHost();
 			return result;
 		}
 
@@ -285,7 +285,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.HK().SetHost(value);
+				this.session.Key.GetFirewallConfig().SetHost(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -295,7 +295,7 @@ namespace QuadeRix
 
 		public string GetProxyPassword()
 		{
-			string result = (string)this.session.Key.HK().GetPassword();
+			string result = (string)this.session.Key.GetFirewallConfig().GetPassword();
 			return result;
 		}
 
@@ -303,7 +303,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.HK().SetPassword(value);
+				this.session.Key.GetFirewallConfig().SetPassword(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -313,7 +313,7 @@ namespace QuadeRix
 
 		public int GetProxyPort()
 		{
-			int result = this.session.Key.HK().GetPort();
+			int result = this.session.Key.GetFirewallConfig().GetPort();
 			return result;
 		}
 
@@ -321,7 +321,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.HK().SetPort(value);
+				this.session.Key.GetFirewallConfig().SetPort(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -331,7 +331,7 @@ namespace QuadeRix
 
 		public string GetProxyHost()
 		{
-			string result = this.session.Key.HK().GetUser() as string;
+			string result = this.session.Key.GetFirewallConfig().GetUser() as string;
 			return result;
 		}
 
@@ -339,7 +339,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.HK().SetUser(value);
+				this.session.Key.GetFirewallConfig().SetUser(value);
 			}
 			catch (ConnectionException e)
 			{

@@ -98,7 +98,7 @@ namespace QuadeRix
         /// </summary>
         public bool IsOpen()
         {
-            return (bool)state.context.TH();
+            return (bool)state.context.IsSessionConnected();
         }
         public void SetFlagEnabled(bool a)
         {
@@ -115,26 +115,26 @@ namespace QuadeRix
         public void ConnectDefault()
         {
             try {
-                state.context.Us(new FirewallSettings());
+                state.context.ChangeFirewall(new FirewallSettings());
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }
         }
         public bool GetBoolOption()
         {
-            return (bool)state.context.HK().GetFrameworkLabel();
+            return (bool)state.context.GetFirewallConfig().GetFrameworkLabel();
         }
         public void SetBoolOption(bool a)
         {
             try {
-                state.context.HK().SetAutoDetect(a);
+                state.context.GetFirewallConfig().SetAutoDetect(a);
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }
         }
         public int GetProxyType()
         {
-            return (int)state.context.HK().GetFirewallType();
+            return (int)state.context.GetFirewallConfig().GetFirewallType();
         }
         /// <summary>
         /// Maps the integer codes 0 to 3 to names. Any other code throws, and the exception is
@@ -180,7 +180,7 @@ namespace QuadeRix
         public void SetProxyType(int a)
         {
             try {
-                state.context.HK().SetFirewallType(a);
+                state.context.GetFirewallConfig().SetFirewallType(a);
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }
@@ -223,48 +223,48 @@ namespace QuadeRix
         }
         public string GetProxyHost()
         {
-            return (string)state.context.HK().GetHost();
+            return (string)state.context.GetFirewallConfig().GetHost();
         }
         public void SetProxyHost(string a)
         {
             try {
-                state.context.HK().SetHost(a);
+                state.context.GetFirewallConfig().SetHost(a);
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }
         }
         public string GetProxyUser()
         {
-            return (string)state.context.HK().GetPassword();
+            return (string)state.context.GetFirewallConfig().GetPassword();
         }
         public void SetProxyUser(string a)
         {
             try {
-                state.context.HK().SetPassword(a);
+                state.context.GetFirewallConfig().SetPassword(a);
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }
         }
         public int GetProxyPort()
         {
-            return (int)state.context.HK().GetPort();
+            return (int)state.context.GetFirewallConfig().GetPort();
         }
         public void SetProxyPort(int a)
         {
             try {
-                state.context.HK().SetPort(a);
+                state.context.GetFirewallConfig().SetPort(a);
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }
         }
         public string GetProxyPassword()
         {
-            return (string)state.context.HK().GetUser();
+            return (string)state.context.GetFirewallConfig().GetUser();
         }
         public void SetProxyPassword(string a)
         {
             try {
-                state.context.HK().SetUser(a);
+                state.context.GetFirewallConfig().SetUser(a);
             } catch (ConnectionException ex) {
                 throw new BusConnectException(ex);
             }

@@ -107,7 +107,7 @@ namespace QuadeRix
 			{
 				// When the connection is not already up and a timeout is set, the connection
 				// opened here is closed again in finally.
-				bool closeAfter = (!TH() && timeoutSeconds > 0);
+				bool closeAfter = (!IsSessionConnected() && timeoutSeconds > 0);
 				if (command != null && EncodeStream.GetStringLength(command, 1012, 963) > 0)
 				{
 					try
@@ -119,12 +119,12 @@ namespace QuadeRix
 							command = command + ReadIntSetting();
 						}
 						Command = command;
-						if (!TH())
+						if (!IsSessionConnected())
 						{
 							OpenConnection(true);
 						}
 						// Blocks until the connection is established before the channel is opened.
-						while (!TH())
+						while (!IsSessionConnected())
 						{
 							WaitRemaining();
 						}
@@ -184,7 +184,7 @@ namespace QuadeRix
 					// A disconnect before exit clears the channel and throws, so the loop cannot
 					// spin forever.
 					WaitRemaining();
-					if (!TH())
+					if (!IsSessionConnected())
 					{
 						Channel = null;
 						string message = "Command execution failed: server disconnected before the process exited.";

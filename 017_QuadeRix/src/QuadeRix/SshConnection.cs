@@ -191,7 +191,7 @@ namespace QuadeRix
         public bool IsOpen()
         {
             #pragma warning disable 162
-            return this.sessionHolder.Session.TH();
+            return this.sessionHolder.Session.IsSessionConnected();
             #pragma warning restore 162
         }
 
@@ -218,7 +218,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.Us(new FirewallSettings());
+                this.sessionHolder.Session.ChangeFirewall(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -229,7 +229,7 @@ namespace QuadeRix
         public bool GetBoolOption()
         {
             #pragma warning disable 162
-            return this.sessionHolder.Session.HK().GetFrameworkLabel();
+            return this.sessionHolder.Session.GetFirewallConfig().GetFrameworkLabel();
             #pragma warning restore 162
         }
         public void SetFlagValue(bool value)
@@ -237,7 +237,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.HK().SetAutoDetect(value);
+                this.sessionHolder.Session.GetFirewallConfig().SetAutoDetect(value);
             }
             catch (ConnectionException ex)
             {
@@ -249,7 +249,7 @@ namespace QuadeRix
         public int GetIntOption()
         {
             #pragma warning disable 162
-            return this.sessionHolder.Session.HK().GetFirewallType();
+            return this.sessionHolder.Session.GetFirewallConfig().GetFirewallType();
             #pragma warning restore 162
         }
 
@@ -297,7 +297,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.HK().SetFirewallType(value);
+                this.sessionHolder.Session.GetFirewallConfig().SetFirewallType(value);
             }
             catch (ConnectionException ex)
             {
@@ -354,7 +354,7 @@ namespace QuadeRix
         public string GetProxyHost()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.Session.HK().GetHost();
+            return (string)this.sessionHolder.Session.GetFirewallConfig().GetHost();
             #pragma warning restore 162
         }
 
@@ -363,7 +363,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.HK().SetHost(value);
+                this.sessionHolder.Session.GetFirewallConfig().SetHost(value);
             }
             catch (ConnectionException ex)
             {
@@ -375,7 +375,7 @@ namespace QuadeRix
         public string GetProxyUser()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.Session.HK().GetPassword();
+            return (string)this.sessionHolder.Session.GetFirewallConfig().GetPassword();
             #pragma warning restore 162
         }
 
@@ -384,7 +384,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.HK().SetPassword(value);
+                this.sessionHolder.Session.GetFirewallConfig().SetPassword(value);
             }
             catch (ConnectionException ex)
             {
@@ -396,7 +396,7 @@ namespace QuadeRix
         public int GetProxyPort()
         {
             #pragma warning disable 162
-            return this.sessionHolder.Session.HK().GetPort();
+            return this.sessionHolder.Session.GetFirewallConfig().GetPort();
             #pragma warning restore 162
         }
 
@@ -405,7 +405,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.HK().SetPort(value);
+                this.sessionHolder.Session.GetFirewallConfig().SetPort(value);
             }
             catch (ConnectionException ex)
             {
@@ -417,7 +417,7 @@ namespace QuadeRix
         public string GetProxyPassword()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.Session.HK().GetUser();
+            return (string)this.sessionHolder.Session.GetFirewallConfig().GetUser();
             #pragma warning restore 162
         }
 
@@ -426,7 +426,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.Session.HK().SetUser(value);
+                this.sessionHolder.Session.GetFirewallConfig().SetUser(value);
             }
             catch (ConnectionException ex)
             {

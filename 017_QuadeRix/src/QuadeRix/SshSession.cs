@@ -75,7 +75,7 @@ namespace QuadeRix {
 		///  true if the client has connected to a server or false otherwise.
 		/// </summary>
 		public bool IsConnected() {
-			return clientHolder.Value.TH();
+			return clientHolder.Value.IsSessionConnected();
 		}
 
 		public void SetCompressionEnabled(bool enabled) {
@@ -88,7 +88,7 @@ namespace QuadeRix {
 		
 		public void Connect() {
 			try {
-				clientHolder.Value.Us(new FirewallSettings());
+				clientHolder.Value.ChangeFirewall(new FirewallSettings());
 			} catch (ConnectionException ex) {
 				throw new BusConnectException(ex);
 			}
@@ -96,12 +96,12 @@ namespace QuadeRix {
 
 		
 		public bool IsKeepAliveEnabled() {
-			return clientHolder.Value.HK().GetFrameworkLabel();
+			return clientHolder.Value.GetFirewallConfig().GetFrameworkLabel();
 		}
 		
 		public void SetKeepAliveEnabled(bool enabled) {
 			try {
-				clientHolder.Value.HK().SetAutoDetect(enabled);
+				clientHolder.Value.GetFirewallConfig().SetAutoDetect(enabled);
 			} catch (ConnectionException ex) {
 				throw new BusConnectException(ex);
 			}
@@ -111,7 +111,7 @@ namespace QuadeRix {
 		///  Get the enum value for the property 'HttpProxyType'.
 		/// </summary>
 		public int GetProxyType() {
-			return clientHolder.Value.HK().GetFirewallType();
+			return clientHolder.Value.GetFirewallConfig().GetFirewallType();
 		}
 		
 		/// <summary>
@@ -147,7 +147,7 @@ namespace QuadeRix {
 		/// </summary>
 		public void SetProxyType(int value) {
 			try {
-				clientHolder.Value.HK().SetFirewallType(value);
+				clientHolder.Value.GetFirewallConfig().SetFirewallType(value);
 			} catch (ConnectionException ex) {
 				throw new BusConnectException(ex);
 			}
@@ -189,13 +189,13 @@ namespace QuadeRix {
 		}
 		
 		public string GetCipherList()  {
-			System.Collections.IEnumerable host = clientHolder.Value.HK().GetHost();
+			System.Collections.IEnumerable host = clientHolder.Value.GetFirewallConfig().GetHost();
 			return host as string;
 		}
 		
 		public void SetCipherList(string value) {
 			try {
-				clientHolder.Value.HK().SetHost(value);
+				clientHolder.Value.GetFirewallConfig().SetHost(value);
 			} catch (ConnectionException ex) {
 				throw new BusConnectException(ex);
 			}
@@ -203,13 +203,13 @@ namespace QuadeRix {
 
 		
 		public string GetMacList() {
-			System.Collections.IEnumerable password = clientHolder.Value.HK().GetPassword();
+			System.Collections.IEnumerable password = clientHolder.Value.GetFirewallConfig().GetPassword();
 			return (string)password;
 		}
 		
 		public void SetMacList(string value) {
 			try {
-				clientHolder.Value.HK().SetPassword(value);
+				clientHolder.Value.GetFirewallConfig().SetPassword(value);
 			} catch (ConnectionException ex) {
 				throw new BusConnectException(ex);
 			}
@@ -217,25 +217,25 @@ namespace QuadeRix {
 		
 		
 		public int GetPort() {
-			return clientHolder.Value.HK().GetPort();
+			return clientHolder.Value.GetFirewallConfig().GetPort();
 		}
 		
 		public void SetPort(int value) {
 			try {
-				clientHolder.Value.HK().SetPort(value);
+				clientHolder.Value.GetFirewallConfig().SetPort(value);
 			} catch (ConnectionException ex) {
 				throw new BusConnectException(ex);
 			}
 		}
 		
 		public string GetHostName() {
-			System.IComparable<string> user = clientHolder.Value.HK().GetUser();
+			System.IComparable<string> user = clientHolder.Value.GetFirewallConfig().GetUser();
 			return (string)user;
 		}
 		
 		public void SetHostName(string value) {
 			try {
-				clientHolder.Value.HK().SetUser(value);
+				clientHolder.Value.GetFirewallConfig().SetUser(value);
 			} catch (ConnectionException ex) {
 				throw new BusConnectException(ex);
 			}

@@ -68,13 +68,13 @@ namespace QuadeRix
 		public void SetRemotePath(string value)
 		{
 			value = value ?? "";
-			remotePath = value.Length == 0 ? "" : sftp != null && TH() ? RealPath(Full(value)) : Full(value);
+			remotePath = value.Length == 0 ? "" : sftp != null && IsSessionConnected() ? RealPath(Full(value)) : Full(value);
 		}
 
 		/// <summary>FileAttributes of RemoteFile, read from the server (STAT) the first time they are asked for.</summary>
 		public Attributes GetFileAttributes()
 		{
-			if (!attributes.loaded && remoteFile.Length > 0 && TH())
+			if (!attributes.loaded && remoteFile.Length > 0 && IsSessionConnected())
 			{
 				PacketBuffer2 request = Packet(Stat);
 				request.WriteEncodedString(Full(remoteFile), "UTF-8");
@@ -457,7 +457,7 @@ namespace QuadeRix
 							return new PacketBuffer2(body);
 						}
 					}
-					if (sftp == null || !TH())
+					if (sftp == null || !IsSessionConnected())
 					{
 						throw new ConnectionException(1001, "The server closed the SFTP session.");
 					}
@@ -469,7 +469,7 @@ namespace QuadeRix
 		/// <summary>Connects if needed, then opens the "sftp" subsystem and agrees on version 3 (INIT, VERSION).</summary>
 		private void Start()
 		{
-			if (!TH())
+			if (!IsSessionConnected())
 			{
 				OpenConnection(true);
 			}

@@ -10,8 +10,8 @@ namespace QuadeRix
 	internal class TraceWriterBase : ISoapClientEngine
 	{
 		// The accepted server certificate, the cookies and the attachments, as the wrapper calls them.
-		public CertificateRecord GetDataCertificate() { return HM(); }
-		public void SetDataCertificate(CertificateRecord certificate) { Uf(certificate); }
+		public CertificateRecord GetDataCertificate() { return GetTrustedServerCertificate(); }
+		public void SetDataCertificate(CertificateRecord certificate) { SetTrustedServerCertificate(certificate); }
 		public System.Collections.ArrayList GetParameterList() { return GetRequestCookies(); }
 		public System.Collections.ArrayList GetFormFieldList() { return GetRequestAttachments(); }
 		// The other settings ConnectionFacade reads and sets, under its names (in the order of its calls).
@@ -21,7 +21,7 @@ namespace QuadeRix
 		public void SetToken(string value) { SetRequestAuthorization(value); }
 		public int GetAuthSchemeCode() { return GetRequestAuthScheme(); }
 		public void SetAuthSchemeCode(int value) { SetRequestAuthScheme(value); }
-		public bool IsAuthRequired() { return TH(); }
+		public bool IsAuthRequired() { return IsSessionConnected(); }
 		public void SetAuthRequired(bool value) { SetRequestConnected(value); }
 		public string GetDomain() { return Uo(); }
 		public void SetDomain(string value) { Qd(value); }

@@ -275,12 +275,12 @@ internal class TransferConnection : ProxyClient
 
 	internal override void UpdateState()
 	{
-		negotiationMode = HN();
+		negotiationMode = GetStartMode();
 		if (negotiationMode == 0)
 		{
-			// When HN() gives no mode, the mode is 2 only if Hi() equals the reply code expected
+			// When GetStartMode() gives no mode, the mode is 2 only if GetPortNumber() equals the reply code expected
 			// for this command, and 1 otherwise.
-			negotiationMode = Hi() == ExpectedReply ? 2 : 1;
+			negotiationMode = GetPortNumber() == ExpectedReply ? 2 : 1;
 		}
 	}
 
@@ -352,7 +352,7 @@ internal class TransferConnection : ProxyClient
 
 	internal void MarkComplete()
 	{
-		Hr();
+		BeginOperation();
 		connectRetryCount = 1;
 	}
 
@@ -443,14 +443,14 @@ internal class TransferConnection : ProxyClient
 	{
 		lock (syncObject)
 		{
-			// Nothing is reset while TH() reports the connection still active.
-			if (TH())
+			// Nothing is reset while IsSessionConnected() reports the connection still active.
+			if (IsSessionConnected())
 			{
 				return;
 			}
-			Uk(false);
+			SetAcceptingData(false);
 			ReceiveBuffer.ResetCapacity();
-			c(true, true);
+			SwitchConnection(true, true);
 		}
 	}
 
@@ -459,13 +459,13 @@ internal class TransferConnection : ProxyClient
 
 		lock (syncObject)
 		{
-			Uk(true);
+			SetAcceptingData(true);
 
 			do
 			{
 				WaitRemaining();
 			}
-			while (TH());
+			while (IsSessionConnected());
 		}
 	}
 
@@ -763,9 +763,9 @@ internal class TransferConnection : ProxyClient
 
 	private void PumpStream(StreamWrapper aa, int ac, StreamWrapper ad)
 	{
-		// A TK() of 0 means no configured block size, so SessionBase.MaxBufferSize is used
+		// A GetOutBufferLength() of 0 means no configured block size, so SessionBase.MaxBufferSize is used
 		// instead.
-		byte[] bl = new byte[TK() == 0 ? SessionBase.MaxBufferSize : TK()];
+		byte[] bl = new byte[GetOutBufferLength() == 0 ? SessionBase.MaxBufferSize : GetOutBufferLength()];
 		while(true) {
 			int be;
 			try
@@ -795,9 +795,9 @@ internal class TransferConnection : ProxyClient
 	{
 		int ac = -1;
 		int ad = 0;
-		// TN() supplies the line terminator. With an empty terminator no line is ever found, and
+		// GetLineEnd() supplies the line terminator. With an empty terminator no line is ever found, and
 		// the method returns false.
-		byte[] be = TN();
+		byte[] be = GetLineEnd();
 		if (be.Length > 0)
 		{
 			ac = ReceiveBuffer.FindInContent(be);
@@ -819,14 +819,14 @@ internal class TransferConnection : ProxyClient
 		ResponseText = null;
 		// A complete line already buffered is consumed without waiting. Otherwise the loop runs
 		// until OnDataReceived sets ResponseText, and it throws the stored error (or "Connection
-		// closed.") once TH() reports the connection gone.
+		// closed.") once IsSessionConnected() reports the connection gone.
 		if (ReceiveBuffer.Length() <= 0 || TryReadLine() == false)
 		{
-			Uk(true);
+			SetAcceptingData(true);
 			WaitForMilliseconds(0);
 			while (ResponseText == null)
 			{
-				if (!TH())
+				if (!IsSessionConnected())
 				{
 					throw lastError == null ? new ConnectionException(ProxyClient.ErrConnectionClosed, "Connection closed.") : lastError;
 				}
@@ -849,9 +849,9 @@ internal class TransferConnection : ProxyClient
 					return;
 				}
 			}
-			Uk(true);
+			SetAcceptingData(true);
 			WaitRemaining();
-			Uk(false);
+			SetAcceptingData(false);
 		}
 	}
 
@@ -872,15 +872,15 @@ internal class TransferConnection : ProxyClient
 		{
 			ReceiveBuffer.SetOrAppend(aa);
 			if (ac)
-				ReceiveBuffer.AppendText(EncodingHelper.DecodeBytesToText(TN()));
-			// Without a complete line the receive wait stays armed; Uk(false) runs only once
+				ReceiveBuffer.AppendText(EncodingHelper.DecodeBytesToText(GetLineEnd()));
+			// Without a complete line the receive wait stays armed; SetAcceptingData(false) runs only once
 			// ResponseText has been set.
 			if (!TryReadLine())
 			{
 				return;
 			}
 		}
-		Uk(false);
+		SetAcceptingData(false);
 	}
 
 	public override void OnBlockReceived(int aa, byte[] ac)

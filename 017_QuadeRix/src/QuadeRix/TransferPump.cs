@@ -150,13 +150,13 @@ namespace QuadeRix {
 			System.Threading.Monitor.Enter(syncRoot);
 			try {
 				this.serverState.PrimaryHandler.Append(data);
-				// Same threshold on the input side; Uk(false) is skipped unless both TH() and Tu()
+				// Same threshold on the input side; SetAcceptingData(false) is skipped unless both IsSessionConnected() and GetAcceptingData()
 				// hold.
 				Boolean skip = this.serverState.PrimaryHandler.Length() < this.serverState.Port;
 				if (!(skip)) {
-					skip = !(this.TH()) || !(this.Tu());
+					skip = !(this.IsSessionConnected()) || !(this.GetAcceptingData());
 					if (!(skip)) {
-						this.Uk(false);
+						this.SetAcceptingData(false);
 					}
 				}
 			}
@@ -183,8 +183,8 @@ namespace QuadeRix {
 			finally {
 				System.Threading.Monitor.Exit(syncRoot);
 			}
-			// Nothing is sent unless TH() holds, output is queued and the side is still open.
-			skip = !(this.TH()) || this.serverState.SecondaryHandler.Length() <= 0 || !(this.isOpen);
+			// Nothing is sent unless IsSessionConnected() holds, output is queued and the side is still open.
+			skip = !(this.IsSessionConnected()) || this.serverState.SecondaryHandler.Length() <= 0 || !(this.isOpen);
 			if (!(skip)) {
 				syncRoot = this.syncObject;
 				System.Threading.Monitor.Enter(syncRoot);
@@ -201,14 +201,14 @@ namespace QuadeRix {
 					bufferLock = outputBuffer;
 					System.Threading.Monitor.Enter(bufferLock);
 					try {
-						// Sends a snapshot, so the buffer lock is not held during UT. Bytes
+						// Sends a snapshot, so the buffer lock is not held during SendData. Bytes
 						// appended meanwhile stay queued behind the snapshot.
 						data = this.serverState.SecondaryHandler.ToArray();
 					}
 					finally {
 						System.Threading.Monitor.Exit(bufferLock);
 					}
-					this.UT(data);
+					this.SendData(data);
 				}
 				catch (ConnectionException error) {
 					// Code 135 only marks this side closed and goes on to trim the buffer. Any
@@ -245,9 +245,9 @@ namespace QuadeRix {
 				finally {
 					System.Threading.Monitor.Exit(syncRoot);
 				}
-				// TO() may report fewer bytes than were queued. With 100 queued and 60 written,
+				// GetLastSentCount() may report fewer bytes than were queued. With 100 queued and 60 written,
 				// RemoveRange leaves 40 for the next flush.
-				written = this.TO();
+				written = this.GetLastSentCount();
 				ByteBuffer5 sentBuffer = this.serverState.SecondaryHandler;
 				bufferLock = sentBuffer;
 				System.Threading.Monitor.Enter(bufferLock);
@@ -329,11 +329,11 @@ namespace QuadeRix {
 						this.serverState.PrimaryHandler.RemoveRange(0, length);
 						skip = this.serverState.PrimaryHandler.Length() >= this.serverState.Port;
 						if (!(skip)) {
-							// Uk(true) resumes only when TH() holds and Tu() is false, the
+							// SetAcceptingData(true) resumes only when IsSessionConnected() holds and GetAcceptingData() is false, the
 							// opposite of the pause condition in QueueInput.
-							skip = !(this.TH()) || this.Tu();
+							skip = !(this.IsSessionConnected()) || this.GetAcceptingData();
 							if (!(skip)) {
-								this.Uk(true);
+								this.SetAcceptingData(true);
 							}
 						}
 					}
@@ -384,7 +384,7 @@ namespace QuadeRix {
 					skip = !(this.IsTimedOut());
 					if (!(skip)) {
 						// Waiting ends only by timeout, then notifies fileHelper on the next step.
-						this.Uj(false);
+						this.ToggleConnection(false);
 						this.SetState(StateNotifying);
 					}
 				}
@@ -398,10 +398,10 @@ namespace QuadeRix {
 				}
 				break;
 				case StateChecking: {
-					// Once TH() is false the output side is gone, so only the remaining input is
+					// Once IsSessionConnected() is false the output side is gone, so only the remaining input is
 					// drained. A closed channel switches to flushing the output instead. With both
 					// still up, one pump cycle runs in each direction.
-					skip = this.TH();
+					skip = this.IsSessionConnected();
 					if (!(skip)) {
 						this.SetState(StateDraining);
 					}
@@ -464,7 +464,7 @@ namespace QuadeRix {
 					finally {
 						System.Threading.Monitor.Exit(bufferLock);
 					}
-					skip = this.TH();
+					skip = this.IsSessionConnected();
 					if (!(skip)) {
 						this.SetState(StateCompleted);
 					}
@@ -475,7 +475,7 @@ namespace QuadeRix {
 						try {
 							skip = !(this.serverState.SecondaryHandler.Length() == 0);
 							if (!(skip)) {
-								this.Uj(false);
+								this.ToggleConnection(false);
 								this.SetState(StateCompleted);
 							}
 						}

@@ -156,7 +156,7 @@ namespace QuadeRix
             bool flag = aa != 0;
             if (!flag)
             {
-                ud();
+                AbortAction();
             }
             else
             {
@@ -169,7 +169,7 @@ namespace QuadeRix
                     {
                         throw new ConnectionException(143, "Busy performing other action.");
                     }
-                    Hr();
+                    BeginOperation();
                     busyState = aa;
                 }
                 finally

@@ -75,7 +75,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.Us(new FirewallSettings());
+      holder.Value.ChangeFirewall(new FirewallSettings());
     }
     catch (ConnectionException ex)
     {
@@ -85,7 +85,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
 
   public bool IsEnabled()
   {
-    bool rNum = holder.Value.HK().GetFrameworkLabel();
+    bool rNum = holder.Value.GetFirewallConfig().GetFrameworkLabel();
     return rNum;
   }
 
@@ -93,7 +93,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.HK().SetAutoDetect(enabled);
+      holder.Value.GetFirewallConfig().SetAutoDetect(enabled);
     }
     catch (ConnectionException ex)
     {
@@ -103,7 +103,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
 
   public int GetTimeout()
   {
-    int rNum = holder.Value.HK().GetFirewallType();
+    int rNum = holder.Value.GetFirewallConfig().GetFirewallType();
     return rNum;
   }
 
@@ -137,7 +137,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.HK().SetFirewallType(firewallType);
+      holder.Value.GetFirewallConfig().SetFirewallType(firewallType);
     }
     catch (ConnectionException ex)
     {
@@ -185,7 +185,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
 
   public string GetProxyPassword()
   {
-    string rNum = holder.Value.HK().GetHost() as string;
+    string rNum = holder.Value.GetFirewallConfig().GetHost() as string;
     return rNum;
   }
 
@@ -193,7 +193,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.HK().SetHost(value);
+      holder.Value.GetFirewallConfig().SetHost(value);
     }
     catch (ConnectionException ex)
     {
@@ -203,7 +203,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
 
   public string GetProxyUserName()
   {
-    string returnString = holder.Value.HK().GetPassword() as string;
+    string returnString = holder.Value.GetFirewallConfig().GetPassword() as string;
     return returnString;
   }
 
@@ -211,7 +211,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.HK().SetPassword(value);
+      holder.Value.GetFirewallConfig().SetPassword(value);
     }
     catch (ConnectionException ex)
     {
@@ -221,7 +221,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
 
   public int GetRemotePort()
   {
-    int rNum = holder.Value.HK().GetPort();
+    int rNum = holder.Value.GetFirewallConfig().GetPort();
     return rNum;
   }
 
@@ -229,7 +229,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.HK().SetPort(port);
+      holder.Value.GetFirewallConfig().SetPort(port);
     }
     catch (ConnectionException ex)
     {
@@ -239,7 +239,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
 
   public string GetFirewallUser()
   {
-    string returnString = holder.Value.HK().GetUser() as string;
+    string returnString = holder.Value.GetFirewallConfig().GetUser() as string;
     return returnString;
   }
 
@@ -247,7 +247,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.HK().SetUser(value);
+      holder.Value.GetFirewallConfig().SetUser(value);
     }
     catch (ConnectionException ex)
     {
@@ -317,7 +317,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
 
   public int GetRetryCount()
   {
-    int rNum = holder.Value.Is();
+    int rNum = holder.Value.ReadTimeoutSeconds();
     return rNum;
   }
 
@@ -350,7 +350,7 @@ internal class WhoisClient : ICursorHandler , IDisposable
   {
     try
     {
-      holder.Value.Ih();
+      holder.Value.RunPendingEvents();
     }
     catch (ConnectionException ex)
     {

@@ -77,7 +77,7 @@ namespace QuadeRix
                 flag = EncodeStream.GetStringLength<string>(aa, 77, 122) == 0;
                 if (flag)
                 {
-                    ud();
+                    AbortAction();
                 }
                 else
                 {
@@ -111,13 +111,13 @@ namespace QuadeRix
                             MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(obj2 = syncObject, '\u03C0', 1001);
                             try
                             {
-                                c(true, true);
+                                SwitchConnection(true, true);
                             }
                             finally
                             {
                                 ResponseWrapper.ReleaseLock<object>(obj2, '\u019A', 413);
                             }
-                            UT(EncodingHelper.EncodeDefault(TransferPump.ReplaceText<string, string, string>("domain ", aa, SessionBase.NewLine, '\u02ED', '\u02E6')));
+                            SendData(EncodingHelper.EncodeDefault(TransferPump.ReplaceText<string, string, string>("domain ", aa, SessionBase.NewLine, '\u02ED', '\u02E6')));
                             // Reads response lines until one holds "whois server:". The connection
                             // closing first ends the loop with an exception, so an empty registrar
                             // is never returned from this loop.
@@ -163,7 +163,7 @@ namespace QuadeRix
                             MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(obj2 = syncObject, ';', 855);
                             try
                             {
-                                c(false, true);
+                                SwitchConnection(false, true);
                             }
                             finally
                             {
@@ -175,10 +175,10 @@ namespace QuadeRix
                         this.state.item.SetCapacity(0);
                         SetHeaderText(registrarServer);
                         GenerateKeyParameters();
-                        UT(EncodingHelper.EncodeDefault(PathAndCryptoSupport.JoinPaths<string, string>(aa, SessionBase.NewLine, 903, 928)));
+                        SendData(EncodingHelper.EncodeDefault(PathAndCryptoSupport.JoinPaths<string, string>(aa, SessionBase.NewLine, 903, 928)));
                         try
                         {
-                            while (TH())
+                            while (IsSessionConnected())
                             {
                                 AwaitResponse();
                                 this.state.item.AppendString(ResponseText).AppendString(SessionBase.NewLine);
@@ -203,7 +203,7 @@ namespace QuadeRix
                         {
                             try
                             {
-                                c(false, true);
+                                SwitchConnection(false, true);
                             }
                             catch (ConnectionException)
                             {
@@ -293,13 +293,13 @@ namespace QuadeRix
 
         public int GetDefaultHost()
         {
-            int result = Hi();
+            int result = GetPortNumber();
             return result;
         }
 
         public void SetPort(int aa)
         {
-            Uc(aa);
+            SetPortNumber(aa);
         }
 
         public override void OnError(int aa, string ac)

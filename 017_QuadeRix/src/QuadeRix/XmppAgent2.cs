@@ -135,7 +135,7 @@ namespace QuadeRix
         }
 
         public bool IsConnected() {
-          return m_impl.TH();
+          return m_impl.IsSessionConnected();
         }
 
         public void SetActive(bool e) {
@@ -149,7 +149,7 @@ namespace QuadeRix
 
         public void Reset() {
           try {
-            m_impl.Us(new FirewallSettings());
+            m_impl.ChangeFirewall(new FirewallSettings());
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -157,12 +157,12 @@ namespace QuadeRix
         }
 
         public bool GetUseSsl() {
-          return m_impl.HK().GetFrameworkLabel();
+          return m_impl.GetFirewallConfig().GetFrameworkLabel();
         }
 
         public void SetUseSsl(bool e) {
           try {
-            m_impl.HK().SetAutoDetect(e);
+            m_impl.GetFirewallConfig().SetAutoDetect(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -170,7 +170,7 @@ namespace QuadeRix
         }
 
         public int GetProxyType() {
-          return m_impl.HK().GetFirewallType();
+          return m_impl.GetFirewallConfig().GetFirewallType();
         }
 
         public string GetProxyTypeName() {
@@ -197,7 +197,7 @@ namespace QuadeRix
 
         public void SetProxyType(int e) {
           try {
-            m_impl.HK().SetFirewallType(e);
+            m_impl.GetFirewallConfig().SetFirewallType(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -240,12 +240,12 @@ namespace QuadeRix
         }
 
         public string GetProxyHost() {
-          return ((System.Object)m_impl.HK().GetHost()) as string;
+          return ((System.Object)m_impl.GetFirewallConfig().GetHost()) as string;
         }
 
         public void SetProxyHost(string a) {
           try {
-            m_impl.HK().SetHost(a);
+            m_impl.GetFirewallConfig().SetHost(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -253,12 +253,12 @@ namespace QuadeRix
         }
 
         public string GetProxyUser() {
-          return ((System.Object)m_impl.HK().GetPassword()) as string;
+          return ((System.Object)m_impl.GetFirewallConfig().GetPassword()) as string;
         }
 
         public void SetProxyUser(string a) {
           try {
-            m_impl.HK().SetPassword(a);
+            m_impl.GetFirewallConfig().SetPassword(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -266,12 +266,12 @@ namespace QuadeRix
         }
 
         public int GetProxyPort() {
-          return m_impl.HK().GetPort();
+          return m_impl.GetFirewallConfig().GetPort();
         }
 
         public void SetProxyPort(int e) {
           try {
-            m_impl.HK().SetPort(e);
+            m_impl.GetFirewallConfig().SetPort(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -279,12 +279,12 @@ namespace QuadeRix
         }
 
         public string GetProxyPassword() {
-          return ((System.Object)m_impl.HK().GetUser()) as string;
+          return ((System.Object)m_impl.GetFirewallConfig().GetUser()) as string;
         }
 
         public void SetProxyPassword(string a) {
           try {
-            m_impl.HK().SetUser(a);
+            m_impl.GetFirewallConfig().SetUser(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -614,7 +614,7 @@ namespace QuadeRix
 
         public void ClearCustomData() {
           try {
-            m_impl.Uf(new CertificateRecord());
+            m_impl.SetTrustedServerCertificate(new CertificateRecord());
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -622,18 +622,18 @@ namespace QuadeRix
         }
 
         public void SetCustomDataText(string a) {
-          try{m_impl.Uf(new CertificateRecord(a));
+          try{m_impl.SetTrustedServerCertificate(new CertificateRecord(a));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetCustomDataBytes(byte[] a) {
-          try{m_impl.Uf(new CertificateRecord(a == null?null:((((byte[]) a).Clone() as byte[]))));
+          try{m_impl.SetTrustedServerCertificate(new CertificateRecord(a == null?null:((((byte[]) a).Clone() as byte[]))));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SendMessage(int e, string a, string t, string u) {
           try {
-            m_impl.Uf(new CertificateRecord(e, a, t, u));
+            m_impl.SetTrustedServerCertificate(new CertificateRecord(e, a, t, u));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -641,13 +641,13 @@ namespace QuadeRix
         }
 
         public void SendMessageBytes(int e, string a, string t, byte[] u) {
-          try{m_impl.Uf(new CertificateRecord(e, a, t, u == null?null:((((byte[]) u).Clone() as byte[]))));
+          try{m_impl.SetTrustedServerCertificate(new CertificateRecord(e, a, t, u == null?null:((((byte[]) u).Clone() as byte[]))));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SendFileBytes(int e, byte[] a, string t, string u) {
           try {
-            m_impl.Uf(new CertificateRecord(e, (a == null ? null: ((((byte[]) a).Clone() as byte[]))), t, u));
+            m_impl.SetTrustedServerCertificate(new CertificateRecord(e, (a == null ? null: ((((byte[]) a).Clone() as byte[]))), t, u));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -655,26 +655,26 @@ namespace QuadeRix
         }
 
         public void SendRawBytes(int e, byte[] a, string t, byte[] u) {
-          try{m_impl.Uf(new CertificateRecord(e, a == null?null:((((byte[]) a).Clone() as byte[])), t, u == null?null:((((byte[]) u).Clone() as byte[]))));
+          try{m_impl.SetTrustedServerCertificate(new CertificateRecord(e, a == null?null:((((byte[]) a).Clone() as byte[])), t, u == null?null:((((byte[]) u).Clone() as byte[]))));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public string GetCertificateSubject() {
-          return ((System.Object)m_impl.HM().GetValidFromText()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetValidFromText()) as string;
         }
 
         public byte[] GetCertificateData() {
-          return (byte[])((System.Object)m_impl.HM().GetExportData());
+          return (byte[])((System.Object)m_impl.GetTrustedServerCertificate().GetExportData());
         }
 
         public void SetCertificateData(byte[] a) {
-          try{m_impl.HM().LoadFromData(a == null?null:((((byte[]) a).Clone() as byte[])));
+          try{m_impl.GetTrustedServerCertificate().LoadFromData(a == null?null:((((byte[]) a).Clone() as byte[])));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetCertificateBuffer(byte[] a, int i, int n) {
           try {
-            m_impl.HM().LoadFromData(EncodingHelper.SliceBytes(a, i, n));
+            m_impl.GetTrustedServerCertificate().LoadFromData(EncodingHelper.SliceBytes(a, i, n));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -683,7 +683,7 @@ namespace QuadeRix
 
         public void SetCertificateText(string a) {
           try {
-            m_impl.HM().LoadFromData(EncodingHelper.EncodeDefault(a));
+            m_impl.GetTrustedServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(a));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -691,16 +691,16 @@ namespace QuadeRix
         }
 
         public string GetCertificateStore() {
-          return ((System.Object)m_impl.HM().GetValidToText()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetValidToText()) as string;
         }
 
         public string GetCertificatePath() {
-          return (string )((System.Object)m_impl.HM().GetEnhancedKeyUsage());
+          return (string )((System.Object)m_impl.GetTrustedServerCertificate().GetEnhancedKeyUsage());
         }
 
         public void SetCertificatePath(string a) {
           try {
-            m_impl.HM().SetEnhancedKeyUsage(a);
+            m_impl.GetTrustedServerCertificate().SetEnhancedKeyUsage(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -708,36 +708,36 @@ namespace QuadeRix
         }
 
         public string GetCertificatePassword() {
-          return ((System.Object)m_impl.HM().GetSshPublicKey()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetSshPublicKey()) as string;
         }
 
         public string GetCertificateAlias() {
-          return (string )((System.Object)m_impl.HM().GetSerialNumber());
+          return (string )((System.Object)m_impl.GetTrustedServerCertificate().GetSerialNumber());
         }
 
         public string GetCertificateIssuer() {
-          return (string )((System.Object)m_impl.HM().GetTextData());
+          return (string )((System.Object)m_impl.GetTrustedServerCertificate().GetTextData());
         }
 
         public bool IsCertificateValid() {
-          return m_impl.HM().HasPrivateKey();
+          return m_impl.GetTrustedServerCertificate().HasPrivateKey();
         }
 
         public string GetCertificateThumbprint() {
-          return ((System.Object)m_impl.HM().GetKeyContainer()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetKeyContainer()) as string;
         }
 
         public string GetCertificateKey() {
-          return ((System.Object)m_impl.HM().GetCharData()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetCharData()) as string;
         }
 
         public string GetCertificateSerial() {
-          return (string )((System.Object)m_impl.HM().GetKeyAlgorithmName());
+          return (string )((System.Object)m_impl.GetTrustedServerCertificate().GetKeyAlgorithmName());
         }
 
         public void SetCertificateSerial(string a) {
           try {
-            m_impl.HM().SetKeyAlgorithm(a);
+            m_impl.GetTrustedServerCertificate().SetKeyAlgorithm(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -745,29 +745,29 @@ namespace QuadeRix
         }
 
         public int GetCertificateKeyType() {
-          return m_impl.HM().GetVersion();
+          return m_impl.GetTrustedServerCertificate().GetVersion();
         }
 
         public string GetCertificateUsage() {
-          return ((System.Object)m_impl.HM().GetFriendlyName()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetFriendlyName()) as string;
         }
 
         public string GetCertificateFriendlyName() {
-          return (string )((System.Object)m_impl.HM().GetSubjectSummary());
+          return (string )((System.Object)m_impl.GetTrustedServerCertificate().GetSubjectSummary());
         }
 
         public byte[] GetCertificateRaw() {
-          return (((System.Object)m_impl.HM().GetStoreBytes()) as byte[]);
+          return (((System.Object)m_impl.GetTrustedServerCertificate().GetStoreBytes()) as byte[]);
         }
 
         public void SetCertificateRaw(byte[] a) {
-          try{m_impl.HM().SetStoreData(a == null?null:((((byte[]) a).Clone() as byte[])));
+          try{m_impl.GetTrustedServerCertificate().SetStoreData(a == null?null:((((byte[]) a).Clone() as byte[])));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetCertificateRawRange(byte[] a, int i, int n) {
           try {
-            m_impl.HM().SetStoreData(EncodingHelper.SliceBytes(a, i, n));
+            m_impl.GetTrustedServerCertificate().SetStoreData(EncodingHelper.SliceBytes(a, i, n));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -776,7 +776,7 @@ namespace QuadeRix
 
         public void SetCertificateFile(string a) {
           try {
-            m_impl.HM().SetStoreData(EncodingHelper.EncodeDefault(a));
+            m_impl.GetTrustedServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(a));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -784,12 +784,12 @@ namespace QuadeRix
         }
 
         public string GetCertificateFile() {
-          return ((System.Object)m_impl.HM().GetDotNetLabelText()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetDotNetLabelText()) as string;
         }
 
         public void SetCertificateFormat(string a) {
           try {
-            m_impl.HM().SetStorePath(a);
+            m_impl.GetTrustedServerCertificate().SetStorePath(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -797,7 +797,7 @@ namespace QuadeRix
         }
 
         public int GetCertificateFormat() {
-          return m_impl.HM().GetStoreType();
+          return m_impl.GetTrustedServerCertificate().GetStoreType();
         }
 
         public string GetCertificateFormatName() {
@@ -852,7 +852,7 @@ namespace QuadeRix
 
         public void SetCertificateFormatType(int e) {
           try {
-            m_impl.HM().SetStoreType(e);
+            m_impl.GetTrustedServerCertificate().SetStoreType(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -965,12 +965,12 @@ namespace QuadeRix
         }
 
         public string GetCertificateStoreName() {
-          return ((System.Object)m_impl.HM().GetSubjectName()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetSubjectName()) as string;
         }
 
         public void SetCertificateStoreName(string a) {
           try {
-            m_impl.HM().LoadBySubject(a);
+            m_impl.GetTrustedServerCertificate().LoadBySubject(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -978,24 +978,24 @@ namespace QuadeRix
         }
 
         public string GetCertificateOwner() {
-          return ((System.Object)m_impl.HM().GetSubjectAltNameText()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetSubjectAltNameText()) as string;
         }
 
         public string GetCertificateIssuerName() {
-          return ((System.Object)m_impl.HM().GetThumbprintText()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetThumbprintText()) as string;
         }
 
         public string GetCertificateSubjectName() {
-          return ((System.Object)m_impl.HM().GetIssuerText()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetIssuerText()) as string;
         }
 
         public string GetCertificateExtensions() {
-          return ((System.Object)m_impl.HM().GetKeyUsageText()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetKeyUsageText()) as string;
         }
 
         public void SetCertificateExtensions(string a) {
           try {
-            m_impl.HM().SetKeyUsageText(a);
+            m_impl.GetTrustedServerCertificate().SetKeyUsageText(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1003,12 +1003,12 @@ namespace QuadeRix
         }
 
         public int GetCertificateVersion() {
-          return m_impl.HM().GetKeyUsageFlags();
+          return m_impl.GetTrustedServerCertificate().GetKeyUsageFlags();
         }
 
         public void SetCertificateVersion(int e) {
           try {
-            m_impl.HM().SetKeyUsageFlags(e);
+            m_impl.GetTrustedServerCertificate().SetKeyUsageFlags(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1016,12 +1016,12 @@ namespace QuadeRix
         }
 
         public string GetCertificateHash() {
-          return ((System.Object)m_impl.HM().GetPrivateKeyName()) as string;
+          return ((System.Object)m_impl.GetTrustedServerCertificate().GetPrivateKeyName()) as string;
         }
 
         public void ClearCertificate() {
           try {
-            m_impl.uC(new CertificateRecord());
+            m_impl.SetSslClientCertificate(new CertificateRecord());
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1029,18 +1029,18 @@ namespace QuadeRix
         }
 
         public void SetCertificateData(string a) {
-          try{m_impl.uC(new CertificateRecord(a));
+          try{m_impl.SetSslClientCertificate(new CertificateRecord(a));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetCertificateBytes(byte[] a) {
-          try{m_impl.uC(new CertificateRecord(a == null?null:((((byte[]) a).Clone() as byte[]))));
+          try{m_impl.SetSslClientCertificate(new CertificateRecord(a == null?null:((((byte[]) a).Clone() as byte[]))));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SendCertificateMessage(int e, string a, string t, string u) {
           try {
-            m_impl.uC(new CertificateRecord(e, a, t, u));
+            m_impl.SetSslClientCertificate(new CertificateRecord(e, a, t, u));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1048,13 +1048,13 @@ namespace QuadeRix
         }
 
         public void SendCertificateBytes(int e, string a, string t, byte[] u) {
-          try{m_impl.uC(new CertificateRecord(e, a, t, u == null?null:((((byte[]) u).Clone() as byte[]))));
+          try{m_impl.SetSslClientCertificate(new CertificateRecord(e, a, t, u == null?null:((((byte[]) u).Clone() as byte[]))));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SendCertificateFile(int e, byte[] a, string t, string u) {
           try {
-            m_impl.uC(new CertificateRecord(e, (a == null ? null: ((((byte[]) a).Clone() as byte[]))), t, u));
+            m_impl.SetSslClientCertificate(new CertificateRecord(e, (a == null ? null: ((((byte[]) a).Clone() as byte[]))), t, u));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1062,26 +1062,26 @@ namespace QuadeRix
         }
 
         public void SendCertificateRaw(int e, byte[] a, string t, byte[] u) {
-          try{m_impl.uC(new CertificateRecord(e, a == null?null:((((byte[]) a).Clone() as byte[])), t, u == null?null:((((byte[]) u).Clone() as byte[]))));
+          try{m_impl.SetSslClientCertificate(new CertificateRecord(e, a == null?null:((((byte[]) a).Clone() as byte[])), t, u == null?null:((((byte[]) u).Clone() as byte[]))));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public string GetPrivateKeyName() {
-          return ((System.Object)m_impl.ug().GetValidFromText()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetValidFromText()) as string;
         }
 
         public byte[] GetPrivateKeyData() {
-          return (byte[])((System.Object)m_impl.ug().GetExportData());
+          return (byte[])((System.Object)m_impl.GetSslClientCertificate().GetExportData());
         }
 
         public void SetPrivateKeyData(byte[] a) {
-          try{m_impl.ug().LoadFromData(a == null?null:((((byte[]) a).Clone() as byte[])));
+          try{m_impl.GetSslClientCertificate().LoadFromData(a == null?null:((((byte[]) a).Clone() as byte[])));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetPrivateKeyRange(byte[] a, int i, int n) {
           try {
-            m_impl.ug().LoadFromData(EncodingHelper.SliceBytes(a, i, n));
+            m_impl.GetSslClientCertificate().LoadFromData(EncodingHelper.SliceBytes(a, i, n));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1090,7 +1090,7 @@ namespace QuadeRix
 
         public void SetPrivateKeyText(string a) {
           try {
-            m_impl.ug().LoadFromData(EncodingHelper.EncodeDefault(a));
+            m_impl.GetSslClientCertificate().LoadFromData(EncodingHelper.EncodeDefault(a));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1098,16 +1098,16 @@ namespace QuadeRix
         }
 
         public string GetPrivateKeyPath() {
-          return ((System.Object)m_impl.ug().GetValidToText()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetValidToText()) as string;
         }
 
         public string GetPrivateKeyPassword() {
-          return ((System.Object)m_impl.ug().GetEnhancedKeyUsage()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetEnhancedKeyUsage()) as string;
         }
 
         public void SetPrivateKeyPassword(string a) {
           try {
-            m_impl.ug().SetEnhancedKeyUsage(a);
+            m_impl.GetSslClientCertificate().SetEnhancedKeyUsage(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1115,36 +1115,36 @@ namespace QuadeRix
         }
 
         public string GetPrivateKeyFormat() {
-          return ((System.Object)m_impl.ug().GetSshPublicKey()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetSshPublicKey()) as string;
         }
 
         public string GetPrivateKeyAlias() {
-          return ((System.Object)m_impl.ug().GetSerialNumber()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetSerialNumber()) as string;
         }
 
         public string GetPrivateKeyType() {
-          return ((System.Object)m_impl.ug().GetTextData()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetTextData()) as string;
         }
 
         public bool IsPrivateKeyPresent() {
-          return m_impl.ug().HasPrivateKey();
+          return m_impl.GetSslClientCertificate().HasPrivateKey();
         }
 
         public string GetPrivateKeyOwner() {
-          return ((System.Object)m_impl.ug().GetKeyContainer()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetKeyContainer()) as string;
         }
 
         public string GetPrivateKeyUsage() {
-          return ((System.Object)m_impl.ug().GetCharData()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetCharData()) as string;
         }
 
         public string GetPrivateKeyHash() {
-          return (string )((System.Object)m_impl.ug().GetKeyAlgorithmName());
+          return (string )((System.Object)m_impl.GetSslClientCertificate().GetKeyAlgorithmName());
         }
 
         public void SetPrivateKeyHash(string a) {
           try {
-            m_impl.ug().SetKeyAlgorithm(a);
+            m_impl.GetSslClientCertificate().SetKeyAlgorithm(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1152,29 +1152,29 @@ namespace QuadeRix
         }
 
         public int GetPrivateKeySize() {
-          return m_impl.ug().GetVersion();
+          return m_impl.GetSslClientCertificate().GetVersion();
         }
 
         public string GetPrivateKeyFile() {
-          return ((System.Object)m_impl.ug().GetFriendlyName()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetFriendlyName()) as string;
         }
 
         public string GetPrivateKeyStore() {
-          return (string )((System.Object)m_impl.ug().GetSubjectSummary());
+          return (string )((System.Object)m_impl.GetSslClientCertificate().GetSubjectSummary());
         }
 
         public byte[] GetPrivateKeyBytes() {
-          return (byte[])((System.Object)m_impl.ug().GetStoreBytes());
+          return (byte[])((System.Object)m_impl.GetSslClientCertificate().GetStoreBytes());
         }
 
         public void SetPrivateKeyBytes(byte[] a) {
-          try{m_impl.ug().SetStoreData(a == null?null:((((byte[]) a).Clone() as byte[])));
+          try{m_impl.GetSslClientCertificate().SetStoreData(a == null?null:((((byte[]) a).Clone() as byte[])));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetPrivateKeyBuffer(byte[] a, int i, int n) {
           try {
-            m_impl.ug().SetStoreData(EncodingHelper.SliceBytes(a, i, n));
+            m_impl.GetSslClientCertificate().SetStoreData(EncodingHelper.SliceBytes(a, i, n));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1183,7 +1183,7 @@ namespace QuadeRix
 
         public void SetPrivateKeyFile(string a) {
           try {
-            m_impl.ug().SetStoreData(EncodingHelper.EncodeDefault(a));
+            m_impl.GetSslClientCertificate().SetStoreData(EncodingHelper.EncodeDefault(a));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1191,12 +1191,12 @@ namespace QuadeRix
         }
 
         public string GetPrivateKeyFormatName() {
-          return (string )((System.Object)m_impl.ug().GetDotNetLabelText());
+          return (string )((System.Object)m_impl.GetSslClientCertificate().GetDotNetLabelText());
         }
 
         public void SetPrivateKeyFormatName(string a) {
           try {
-            m_impl.ug().SetStorePath(a);
+            m_impl.GetSslClientCertificate().SetStorePath(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1204,7 +1204,7 @@ namespace QuadeRix
         }
 
         public int GetPrivateKeyFormat2() {
-          return m_impl.ug().GetStoreType();
+          return m_impl.GetSslClientCertificate().GetStoreType();
         }
 
         public string GetPrivateKeyFormatText() {
@@ -1259,7 +1259,7 @@ namespace QuadeRix
 
         public void SetPrivateKeyFormat(int e) {
           try {
-            m_impl.ug().SetStoreType(e);
+            m_impl.GetSslClientCertificate().SetStoreType(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1372,12 +1372,12 @@ namespace QuadeRix
         }
 
         public string GetPrivateKeyStoreName() {
-          return (string )((System.Object)m_impl.ug().GetSubjectName());
+          return (string )((System.Object)m_impl.GetSslClientCertificate().GetSubjectName());
         }
 
         public void SetPrivateKeyStoreName(string a) {
           try {
-            m_impl.ug().LoadBySubject(a);
+            m_impl.GetSslClientCertificate().LoadBySubject(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1385,24 +1385,24 @@ namespace QuadeRix
         }
 
         public string GetPrivateKeyOwnerName() {
-          return ((System.Object)m_impl.ug().GetSubjectAltNameText()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetSubjectAltNameText()) as string;
         }
 
         public string GetPrivateKeyIssuer() {
-          return ((System.Object)m_impl.ug().GetThumbprintText()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetThumbprintText()) as string;
         }
 
         public string GetPrivateKeySubject() {
-          return ((System.Object)m_impl.ug().GetIssuerText()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetIssuerText()) as string;
         }
 
         public string GetPrivateKeyExtensions() {
-          return ((System.Object)m_impl.ug().GetKeyUsageText()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetKeyUsageText()) as string;
         }
 
         public void SetPrivateKeyExtensions(string a) {
           try {
-            m_impl.ug().SetKeyUsageText(a);
+            m_impl.GetSslClientCertificate().SetKeyUsageText(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1410,12 +1410,12 @@ namespace QuadeRix
         }
 
         public int GetPrivateKeyVersion() {
-          return m_impl.ug().GetKeyUsageFlags();
+          return m_impl.GetSslClientCertificate().GetKeyUsageFlags();
         }
 
         public void SetPrivateKeyVersion(int e) {
           try {
-            m_impl.ug().SetKeyUsageFlags(e);
+            m_impl.GetSslClientCertificate().SetKeyUsageFlags(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1423,25 +1423,25 @@ namespace QuadeRix
         }
 
         public string GetPrivateKeyHashName() {
-          return ((System.Object)m_impl.ug().GetPrivateKeyName()) as string;
+          return ((System.Object)m_impl.GetSslClientCertificate().GetPrivateKeyName()) as string;
         }
 
         public string GetPublicKeyName() {
-          return ((System.Object)m_impl.Hw().GetValidFromText()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetValidFromText()) as string;
         }
 
         public byte[] GetPublicKeyData() {
-          return (byte[])((System.Object)m_impl.Hw().GetExportData());
+          return (byte[])((System.Object)m_impl.GetPeerCertificate().GetExportData());
         }
 
         public void SetPublicKeyData(byte[] a) {
-          try{m_impl.Hw().LoadFromData(a == null?null:((((byte[]) a).Clone() as byte[])));
+          try{m_impl.GetPeerCertificate().LoadFromData(a == null?null:((((byte[]) a).Clone() as byte[])));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetPublicKeyRange(byte[] a, int i, int n) {
           try {
-            m_impl.Hw().LoadFromData(EncodingHelper.SliceBytes(a, i, n));
+            m_impl.GetPeerCertificate().LoadFromData(EncodingHelper.SliceBytes(a, i, n));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1450,7 +1450,7 @@ namespace QuadeRix
 
         public void SetPublicKeyText(string a) {
           try {
-            m_impl.Hw().LoadFromData(EncodingHelper.EncodeDefault(a));
+            m_impl.GetPeerCertificate().LoadFromData(EncodingHelper.EncodeDefault(a));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1458,16 +1458,16 @@ namespace QuadeRix
         }
 
         public string GetPublicKeyPath() {
-          return (string )((System.Object)m_impl.Hw().GetValidToText());
+          return (string )((System.Object)m_impl.GetPeerCertificate().GetValidToText());
         }
 
         public string GetPublicKeyFormat() {
-          return ((System.Object)m_impl.Hw().GetEnhancedKeyUsage()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetEnhancedKeyUsage()) as string;
         }
 
         public void SetPublicKeyPath(string a) {
           try {
-            m_impl.Hw().SetEnhancedKeyUsage(a);
+            m_impl.GetPeerCertificate().SetEnhancedKeyUsage(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1475,36 +1475,36 @@ namespace QuadeRix
         }
 
         public string GetPublicKeyAlias() {
-          return ((System.Object)m_impl.Hw().GetSshPublicKey()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetSshPublicKey()) as string;
         }
 
         public string GetPublicKeyType() {
-          return ((System.Object)m_impl.Hw().GetSerialNumber()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetSerialNumber()) as string;
         }
 
         public string GetPublicKeyUsage() {
-          return ((System.Object)m_impl.Hw().GetTextData()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetTextData()) as string;
         }
 
         public bool IsPublicKeyPresent() {
-          return m_impl.Hw().HasPrivateKey();
+          return m_impl.GetPeerCertificate().HasPrivateKey();
         }
 
         public string GetPublicKeyOwner() {
-          return ((System.Object)m_impl.Hw().GetKeyContainer()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetKeyContainer()) as string;
         }
 
         public string GetPublicKeyHash() {
-          return ((System.Object)m_impl.Hw().GetCharData()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetCharData()) as string;
         }
 
         public string GetPublicKeySize() {
-          return ((System.Object)m_impl.Hw().GetKeyAlgorithmName()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetKeyAlgorithmName()) as string;
         }
 
         public void SetPublicKeyHash(string a) {
           try {
-            m_impl.Hw().SetKeyAlgorithm(a);
+            m_impl.GetPeerCertificate().SetKeyAlgorithm(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1512,29 +1512,29 @@ namespace QuadeRix
         }
 
         public int GetPublicKeyVersion() {
-          return m_impl.Hw().GetVersion();
+          return m_impl.GetPeerCertificate().GetVersion();
         }
 
         public string GetPublicKeyStore() {
-          return ((System.Object)m_impl.Hw().GetFriendlyName()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetFriendlyName()) as string;
         }
 
         public string GetPublicKeyIssuer() {
-          return (string )((System.Object)m_impl.Hw().GetSubjectSummary());
+          return (string )((System.Object)m_impl.GetPeerCertificate().GetSubjectSummary());
         }
 
         public byte[] GetPublicKeyBytes() {
-          return (((System.Object)m_impl.Hw().GetStoreBytes()) as byte[]);
+          return (((System.Object)m_impl.GetPeerCertificate().GetStoreBytes()) as byte[]);
         }
 
         public void SetPublicKeyBytes(byte[] a) {
-          try{m_impl.Hw().SetStoreData(a == null?null:((((byte[]) a).Clone() as byte[])));
+          try{m_impl.GetPeerCertificate().SetStoreData(a == null?null:((((byte[]) a).Clone() as byte[])));
           }catch(ConnectionException ex){throw new MelmeTroException(ex);}
         }
 
         public void SetPublicKeyBuffer(byte[] a, int i, int n) {
           try {
-            m_impl.Hw().SetStoreData(EncodingHelper.SliceBytes(a, i, n));
+            m_impl.GetPeerCertificate().SetStoreData(EncodingHelper.SliceBytes(a, i, n));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1543,7 +1543,7 @@ namespace QuadeRix
 
         public void SetPublicKeyFile(string a) {
           try {
-            m_impl.Hw().SetStoreData(EncodingHelper.EncodeDefault(a));
+            m_impl.GetPeerCertificate().SetStoreData(EncodingHelper.EncodeDefault(a));
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1551,12 +1551,12 @@ namespace QuadeRix
         }
 
         public string GetPublicKeyFile() {
-          return ((System.Object)m_impl.Hw().GetDotNetLabelText()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetDotNetLabelText()) as string;
         }
 
         public void SetPublicKeyFormat(string a) {
           try {
-            m_impl.Hw().SetStorePath(a);
+            m_impl.GetPeerCertificate().SetStorePath(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1564,7 +1564,7 @@ namespace QuadeRix
         }
 
         public int GetPublicKeyFormatType() {
-          return m_impl.Hw().GetStoreType();
+          return m_impl.GetPeerCertificate().GetStoreType();
         }
 
         public string GetPublicKeyFormatName() {
@@ -1619,7 +1619,7 @@ namespace QuadeRix
 
         public void SetPublicKeyFormatType(int e) {
           try {
-            m_impl.Hw().SetStoreType(e);
+            m_impl.GetPeerCertificate().SetStoreType(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1732,12 +1732,12 @@ namespace QuadeRix
         }
 
         public string GetPublicKeyOwnerName() {
-          return (string )((System.Object)m_impl.Hw().GetSubjectName());
+          return (string )((System.Object)m_impl.GetPeerCertificate().GetSubjectName());
         }
 
         public void SetPublicKeyOwnerName(string a) {
           try {
-            m_impl.Hw().LoadBySubject(a);
+            m_impl.GetPeerCertificate().LoadBySubject(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1745,24 +1745,24 @@ namespace QuadeRix
         }
 
         public string GetPublicKeyIssuerName() {
-          return ((System.Object)m_impl.Hw().GetSubjectAltNameText()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetSubjectAltNameText()) as string;
         }
 
         public string GetPublicKeySubjectName() {
-          return ((System.Object)m_impl.Hw().GetThumbprintText()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetThumbprintText()) as string;
         }
 
         public string GetPublicKeyUsageName() {
-          return (string )((System.Object)m_impl.Hw().GetIssuerText());
+          return (string )((System.Object)m_impl.GetPeerCertificate().GetIssuerText());
         }
 
         public string GetPublicKeyHashName() {
-          return ((System.Object)m_impl.Hw().GetKeyUsageText()) as string;
+          return ((System.Object)m_impl.GetPeerCertificate().GetKeyUsageText()) as string;
         }
 
         public void SetPublicKeyExtensions(string a) {
           try {
-            m_impl.Hw().SetKeyUsageText(a);
+            m_impl.GetPeerCertificate().SetKeyUsageText(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1770,12 +1770,12 @@ namespace QuadeRix
         }
 
         public int GetPublicKeyVersionNumber() {
-          return m_impl.Hw().GetKeyUsageFlags();
+          return m_impl.GetPeerCertificate().GetKeyUsageFlags();
         }
 
         public void SetPublicKeyVersionNumber(int e) {
           try {
-            m_impl.Hw().SetKeyUsageFlags(e);
+            m_impl.GetPeerCertificate().SetKeyUsageFlags(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1783,11 +1783,11 @@ namespace QuadeRix
         }
 
         public string GetPublicKeyStoreName() {
-          return (string )((System.Object)m_impl.Hw().GetPrivateKeyName());
+          return (string )((System.Object)m_impl.GetPeerCertificate().GetPrivateKeyName());
         }
 
         public int GetHostCount() {
-          return m_impl.HN();
+          return m_impl.GetStartMode();
         }
 
         public string GetTlsModeName() {

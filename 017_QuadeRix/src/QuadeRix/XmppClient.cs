@@ -381,7 +381,7 @@ namespace QuadeRix {
 		}
 		
 		public void SetUser(string value) {
-			if (TH()) {
+			if (IsSessionConnected()) {
 				throw new ConnectionException(602, "Cannot change User while connected.");
 			}
 			SetCredentialsAndConnect(value, GetSignatureAlgorithm(), GetResponseText());
@@ -431,7 +431,7 @@ namespace QuadeRix {
 		}
 		
 		public void SetResource(string value) {
-			if (TH()) {
+			if (IsSessionConnected()) {
 				throw new ConnectionException(602, "Cannot change Resource while connected.");
 			}
 			SetCredentialsAndConnect(IsDeliveryMode(), TryReadLine(), value);
@@ -463,7 +463,7 @@ namespace QuadeRix {
 		}
 		
 		public void SetAvailable(bool value) {
-			if (TH() && !state.IsEnabled) {
+			if (IsSessionConnected() && !state.IsEnabled) {
 				if (value) {
 					Send("<presence/>");
 					SetPresence(ErrorCode, state.Label);
@@ -505,7 +505,7 @@ namespace QuadeRix {
 		}
 		
 		public string GetServer() {
-			return Hx();
+			return GetRemoteHostText();
 		}
 		
 		public void SetServer(string value) {
@@ -520,11 +520,11 @@ namespace QuadeRix {
 		}
 		
 		public int GetPort() {
-			return Hi();
+			return GetPortNumber();
 		}
 		
 		public void SetPort(int value) {
-			Uc(value);
+			SetPortNumber(value);
 		}
 		
 		public string GetMessageOtherData() {
@@ -792,11 +792,11 @@ namespace QuadeRix {
 		
 		private void InitializeDefaults() {
 			SetResource("IP*Works! XMPP Agent");
-			fq(true);
+			SetLingerOn(true);
 			SetTimeout(20);
 			SetServer("");
 			GetRecipient(((ProxyClient)this).hasListener ? 2 : 3);
-			SetPort(((ProxyClient)this).hasListener && HN() == 1 ? 5223 : 5222);
+			SetPort(((ProxyClient)this).hasListener && GetStartMode() == 1 ? 5223 : 5222);
 			ResetSession();
 		}
 		
@@ -830,8 +830,8 @@ namespace QuadeRix {
 		public void SetPresenceEnabled(bool value) {
 			if (value) {
 				Login();
-			} else if (TH()) {
-				Uj(false);
+			} else if (IsSessionConnected()) {
+				ToggleConnection(false);
 			}
 		}
 		
@@ -843,15 +843,15 @@ namespace QuadeRix {
 					ResetSession();
 					connectRetryCount = 0;
 					OnMessage(2, "Connecting to server.");
-					c(true, true);
-					int sslMode = HN();
-					if (sslMode == 1 || (sslMode == 0 && Hi() != 5222)) {
-						HG();
+					SwitchConnection(true, true);
+					int sslMode = GetStartMode();
+					if (sslMode == 1 || (sslMode == 0 && GetPortNumber() != 5222)) {
+						BeginSsl();
 					}
 					OnMessage(2, "Opening XML streams.");
 					OpenStream();
-					sslMode = HN();
-					if (sslMode == 2 || (sslMode == 0 && Hi() == 5222)) {
+					sslMode = GetStartMode();
+					if (sslMode == 2 || (sslMode == 0 && GetPortNumber() == 5222)) {
 						if (state.IsVisible) {
 							StartTls();
 						} else {
@@ -888,7 +888,7 @@ namespace QuadeRix {
 			object sync;
 			MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(sync = ((SessionBase)this).syncObject, 'ȗ', 574);
 			try {
-				if (streamOpen && TH()) {
+				if (streamOpen && IsSessionConnected()) {
 					try {
 						UpdateTimestamp();
 						CancelTransfers();
@@ -896,7 +896,7 @@ namespace QuadeRix {
 						CloseStream();
 					} finally {
 						Disconnect();
-						while (TH()) {
+						while (IsSessionConnected()) {
 							WaitRemaining();
 						}
 						((ExpectSession)this).startTicks = 0L;
@@ -939,12 +939,12 @@ namespace QuadeRix {
 			object sync;
 			MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(sync = ((SessionBase)this).syncObject, 'ć', 302);
 			try {
-				bool wasDisconnected = !TH();
+				bool wasDisconnected = !IsSessionConnected();
 				if (wasDisconnected) {
 					ResetSession();
 					UpdateTimestamp();
 					SetServer(server);
-					c(true, true);
+					SwitchConnection(true, true);
 					OpenStream();
 				}
 				string request = PathAndCryptoSupport.JoinPaths<string, string>("<iq type='get' id='", NextId(), 42, 13);
@@ -990,12 +990,12 @@ namespace QuadeRix {
 			object sync;
 			MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(sync = ((SessionBase)this).syncObject, 'ͣ', 842);
 			try {
-				bool wasDisconnected = !TH();
+				bool wasDisconnected = !IsSessionConnected();
 				if (wasDisconnected) {
 					ResetSession();
 					UpdateTimestamp();
 					SetServer(server);
-					c(true, true);
+					SwitchConnection(true, true);
 					OpenStream();
 				}
 				Attribute user = GetOrAddRosterEntry("username", true);
@@ -1119,7 +1119,7 @@ namespace QuadeRix {
 			} else if (EncodingHelper.EqualsIgnoreCaseText(method, "SASL/GSSAPI")) {
 				object servicePrincipal = GetKerberosSpn();
 				if (!(servicePrincipal is string && EncodeStream.GetStringLength<string>((string)servicePrincipal, 289, 278) != 0)) {
-					servicePrincipal = PathAndCryptoSupport.JoinPaths<string, string>("XMPP/", Hx(), 332, 363);
+					servicePrincipal = PathAndCryptoSupport.JoinPaths<string, string>("XMPP/", GetRemoteHostText(), 332, 363);
 				}
 				string token = BuildAuthHeader("Kerberos", IsDeliveryMode(), GetSigningCertificate(), (string)servicePrincipal, "");
 				SendAndWait(TransferPump.ReplaceText<string, string, string>("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='GSSAPI'>", token, "</auth>", 'Ž', 'Ŷ'), "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
@@ -1231,7 +1231,7 @@ namespace QuadeRix {
 			string messageId;
 			MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(sync = ((SessionBase)this).syncObject, 'ʙ', 688);
 			try {
-				bool wasDisconnected = !TH();
+				bool wasDisconnected = !IsSessionConnected();
 				string to = TransferPump.ReplaceText<string, string, string>(" to='", ParseJid(recipient).FullJid, "'", 'Ȣ', 'ȩ');
 				string from = TransferPump.ReplaceText<string, string, string>(" from='", CloseStreams(), "'", 'Ƭ', 'Ƨ');
 				string type = TransferPump.ReplaceText<string, string, string>(" type='", MessageTypeNames[state.Position], "'", '\u001E', '\u0015');
@@ -1411,7 +1411,7 @@ namespace QuadeRix {
 		public void SetPresence(int status, string text) {
 			ErrorCode = status;
 			state.Label = text;
-			if (TH()) {
+			if (IsSessionConnected()) {
 				SendPresence();
 			}
 		}
@@ -1553,13 +1553,13 @@ namespace QuadeRix {
 			try {
 				ExpectElements(elements, namespaces);
 				Send(xml);
-				while (state.IsEscaped && TH()) {
+				while (state.IsEscaped && IsSessionConnected()) {
 					WaitRemaining();
 				}
 			} finally {
 				ResponseWrapper.ReleaseLock<object>(sync, 'y', 126);
 			}
-			if (!(TH() || elements == StreamErrorElements || namespaces == StreamErrorNamespaces)) {
+			if (!(IsSessionConnected() || elements == StreamErrorElements || namespaces == StreamErrorNamespaces)) {
 				ProgressHandlerRef.ValidateXPath("/");
 				if (IsElement("stream:error")) {
 					RaiseStreamError(true);
@@ -1589,13 +1589,13 @@ namespace QuadeRix {
 				} finally {
 					state.SourceReader.FinalizeParser();
 				}
-				if (TH()) {
+				if (IsSessionConnected()) {
 					OnMessage(0, xml);
 					ResponseText = "";
 					if (state.Formatter != null) {
-						UT(state.Formatter.Compress(timeoutWaiter.EncodeString(xml)));
+						SendData(state.Formatter.Compress(timeoutWaiter.EncodeString(xml)));
 					} else {
-						UT(timeoutWaiter.EncodeString(xml));
+						SendData(timeoutWaiter.EncodeString(xml));
 					}
 				}
 			} finally {
@@ -1693,11 +1693,11 @@ namespace QuadeRix {
 							if (!((ProxyClient)this).hasListener) {
 								throw new ConnectionException(605, "TLS required but component is operating in plaintext mode.");
 							}
-							if (HN() == 3) {
+							if (GetStartMode() == 3) {
 								throw new ConnectionException(605, "TLS required but SSL has been disabled.");
 							}
 						}
-						if (((ProxyClient)this).hasListener && HN() != 3) {
+						if (((ProxyClient)this).hasListener && GetStartMode() != 3) {
 							state.IsVisible = true;
 						}
 					} else if (IsElement("compression", "http://jabber.org/features/compress")) {
