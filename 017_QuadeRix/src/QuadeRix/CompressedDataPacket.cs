@@ -257,7 +257,7 @@ namespace QuadeRix
       {
         if (compressedData.j() <= 0)
         {
-          throw new ConnectionException(131, PgpUtil.Sy(131));
+          throw new ConnectionException(131, PgpUtil.PacketErrorText(131));
         }
 
         output.F(compressedData.A(), compressedData.j());
@@ -278,7 +278,7 @@ namespace QuadeRix
     {
       base.ToString();
       Builder.o("\r\n\tCompression Algorithm: ");
-      Builder.o(PgpUtil.Se(ToByteArray()));
+      Builder.o(PgpUtil.CompressionName(ToByteArray()));
       Builder.o("\r\n\tCompressed Data: ");
       if (base.ToByteArray() || base.HasSink())
       {
@@ -291,7 +291,7 @@ namespace QuadeRix
       }
       else
       {
-        PgpUtil.Xs(HasSink(), IsEncoding(), Builder);
+        PgpUtil.AddBase64(HasSink(), IsEncoding(), Builder);
       }
 
       return Builder.y() as string;

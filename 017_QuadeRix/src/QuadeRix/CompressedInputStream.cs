@@ -89,7 +89,7 @@ namespace QuadeRix
     {
       if (this.packet == null)
       {
-        throw new ConnectionException(105, PgpUtil.Sy(105));
+        throw new ConnectionException(105, PgpUtil.PacketErrorText(105));
       }
 
       ReadPos = 0;

@@ -86,7 +86,7 @@ namespace QuadeRix
     {
       if (owner.holder == null)
       {
-        throw new ConnectionException(106, PgpUtil.Sy(106));
+        throw new ConnectionException(106, PgpUtil.PacketErrorText(106));
       }
 
       // This may pass zero bytes when nothing is buffered; Feed still writes the header on its

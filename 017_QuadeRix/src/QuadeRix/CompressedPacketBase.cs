@@ -146,7 +146,7 @@ namespace QuadeRix
         }
 
         int chunk = count < WritePos - ReadPos ? count : WritePos - ReadPos;
-        PgpUtil.L(Buffer5, ReadPos, buffer, total, chunk);
+        PgpUtil.Copy(Buffer5, ReadPos, buffer, total, chunk);
         count -= chunk;
         ReadPos += chunk;
         total += chunk;
@@ -170,8 +170,8 @@ namespace QuadeRix
           Flush();
         }
 
-        int chunk = PgpUtil.T(count, 131072 - WritePos);
-        PgpUtil.L(data, offset, Buffer5, WritePos, chunk);
+        int chunk = PgpUtil.Smaller(count, 131072 - WritePos);
+        PgpUtil.Copy(data, offset, Buffer5, WritePos, chunk);
         WritePos += chunk;
         offset += chunk;
         count -= chunk;
@@ -226,12 +226,12 @@ namespace QuadeRix
       int read = -1;
       if (counters.source == null)
       {
-        throw new ConnectionException(105, PgpUtil.Sy(105));
+        throw new ConnectionException(105, PgpUtil.PacketErrorText(105));
       }
 
       if (Parse() >= 0)
       {
-        count = PgpUtil.T(count, Parse());
+        count = PgpUtil.Smaller(count, Parse());
       }
 
       if (count <= 0)
@@ -321,7 +321,7 @@ namespace QuadeRix
       int value = counters.source.ReadByte();
       if (value < 0)
       {
-        throw new ConnectionException(105, PgpUtil.Sy(105));
+        throw new ConnectionException(105, PgpUtil.PacketErrorText(105));
       }
 
       header[0] = (byte)value;
@@ -331,7 +331,7 @@ namespace QuadeRix
         value = counters.source.ReadByte();
         if (value < 0)
         {
-          throw new ConnectionException(105, PgpUtil.Sy(105));
+          throw new ConnectionException(105, PgpUtil.PacketErrorText(105));
         }
 
         header[index + 1] = (byte)value;

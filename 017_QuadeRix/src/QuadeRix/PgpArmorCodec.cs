@@ -54,7 +54,7 @@ namespace QuadeRix {
       state.Data = new byte[1572864];
       Reset();
       state.Origin.q("Version");
-      headerValues.q(PgpUtil.o());
+      headerValues.q(PgpUtil.GetVersionText());
       state.Index = 0;
       readLength = 0;
       linePos = 0;
@@ -148,7 +148,7 @@ namespace QuadeRix {
 
     public void DecodeFrom(TextBuffer2 input, bool partial) {
       if (input.j() <= 0)
-        throw new ConnectionException(101, PgpUtil.Sy(101));
+        throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
       Reset();
       TextBuffer2 line = new TextBuffer2();
       TextBuffer2 content = new TextBuffer2();
@@ -160,7 +160,7 @@ namespace QuadeRix {
         end = EventSinkBase6.FindIndexOf<string, string>(text, "\n", start, 994, 'Κ');
         end = end < 0 ? input.j() : end;
         line.L(EncodingHelper.Substring(text, start, end));
-        PgpUtil.So(line);
+        PgpUtil.StripLineEndings(line);
         content.L();
         ParseLine(line, content);
         switch (parseState) {
@@ -177,7 +177,7 @@ namespace QuadeRix {
             binaryData.iA();
             ComputeChecksum(binaryData, expected);
             if (!expected.dn(content.y()))
-              throw new ConnectionException(103, PgpUtil.Sy(103));
+              throw new ConnectionException(103, PgpUtil.PacketErrorText(103));
             break;
         }
         end++;
@@ -186,7 +186,7 @@ namespace QuadeRix {
       // A partial decode may also stop without having seen any BEGIN line; any other incomplete
       // state is an error.
       if (!(parseState == StateDone || partial && parseState == StateBegin))
-        throw new ConnectionException(101, PgpUtil.Sy(101));
+        throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
       // In partial mode the consumed text is removed, so the caller's buffer keeps only what
       // remains after this block.
       if (partial)
@@ -228,7 +228,7 @@ namespace QuadeRix {
     }
 
     public int FindHeaderIndex(string name) {
-      if (PgpUtil.SF(name))
+      if (PgpUtil.IsEmpty(name))
         return -1;
       for (int i = 0; i < GetHeaderCount(); i++) {
         if (TextHelper2.Matches<string, string>(name, GetHeaderName(i), 476, 491))
@@ -249,11 +249,11 @@ namespace QuadeRix {
       try {
         int count = inputStream.ReadBlock(first, 0, 1);
         if (!allowEmpty && count < 1)
-          throw new ConnectionException(141, PgpUtil.Sy(141));
+          throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
         ReportProgress(count);
         // If the first byte does not look like armor, the input is handled as raw data. That byte
         // is kept as the first buffered byte, and the type becomes NoBlock.
-        if (count < 1 || !PgpUtil.Su((byte)(first[0] & 0xff))) {
+        if (count < 1 || !PgpUtil.HighBitClear((byte)(first[0] & 0xff))) {
           if (count >= 1)
             state.Bytes[readLength++] = (byte)(first[0] & 0xff);
           blockType = NoBlock;
@@ -271,7 +271,7 @@ namespace QuadeRix {
       while (true) {
         int length = ReadLine(line);
         if (length < 0)
-          throw new ConnectionException(101, PgpUtil.Sy(101));
+          throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
         ParseLine(line, content);
         line.L();
         content.L();
@@ -302,7 +302,7 @@ namespace QuadeRix {
             return written;
         }
         int chunk = (length < (readLength - state.Index)) ? length : readLength - state.Index;
-        PgpUtil.L(state.Bytes, state.Index, buffer, written, chunk);
+        PgpUtil.Copy(state.Bytes, state.Index, buffer, written, chunk);
         length -= chunk;
         state.Index += chunk;
         written += chunk;
@@ -384,8 +384,8 @@ namespace QuadeRix {
         if ((clearText ? state.Total : readLength) >= 1572864)
           FlushEncoded(clearText);
 
-        int chunk = PgpUtil.T(length, 1572864 - (clearText ? state.Total : readLength));
-        PgpUtil.L(data, offset, clearText ? state.Data : state.Bytes, clearText ? state.Total : readLength, chunk);
+        int chunk = PgpUtil.Smaller(length, 1572864 - (clearText ? state.Total : readLength));
+        PgpUtil.Copy(data, offset, clearText ? state.Data : state.Bytes, clearText ? state.Total : readLength, chunk);
         if (clearText)
           state.Total += chunk;
         else
@@ -462,16 +462,16 @@ namespace QuadeRix {
         return;
       }
       if (inputStream == null)
-        throw new ConnectionException(101, PgpUtil.Sy(101));
+        throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
       // Leftover content from the previous call comes first. At most one full buffer (1572864
       // bytes) is copied, and the rest stays in Anchor for the next call.
       if (state.Anchor.j() >= 1572864) {
-        PgpUtil.L(state.Anchor.A(), 0, state.Bytes, readLength, 1572864);
+        PgpUtil.Copy(state.Anchor.A(), 0, state.Bytes, readLength, 1572864);
         readLength += 1572864;
         state.Anchor.bg(readLength);
       }
       else if (state.Anchor.j() > 0) {
-        PgpUtil.L(state.Anchor.A(), 0, state.Bytes, readLength, state.Anchor.j());
+        PgpUtil.Copy(state.Anchor.A(), 0, state.Bytes, readLength, state.Anchor.j());
         readLength += state.Anchor.j();
         state.Anchor.L();
       }
@@ -493,7 +493,7 @@ namespace QuadeRix {
         // truncated.
         if (length < 0) {
           if (parseState != StateDone)
-            throw new ConnectionException(101, PgpUtil.Sy(101));
+            throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
           break;
         }
         ParseLine(line, content);
@@ -506,7 +506,7 @@ namespace QuadeRix {
             state.Anchor.S(content.by(room), content.j() - room);
           else
             room = content.j();
-          PgpUtil.L(content.A(), 0, state.Bytes, readLength, room);
+          PgpUtil.Copy(content.A(), 0, state.Bytes, readLength, room);
           readLength += room;
         }
         else if (parseState == StateChecksum) {
@@ -521,7 +521,7 @@ namespace QuadeRix {
         decoded.S(state.Bytes, readLength);
         decoded.iA();
         state.Gap = UpdateCrc(decoded, state.Gap);
-        PgpUtil.L(decoded.A(), 0, state.Bytes, 0, decoded.j());
+        PgpUtil.Copy(decoded.A(), 0, state.Bytes, 0, decoded.j());
         readLength = decoded.j();
       }
 
@@ -531,7 +531,7 @@ namespace QuadeRix {
         TextBuffer2 expected = new TextBuffer2();
         EncodeCrc(state.Gap, expected);
         if (!checksum.dn(expected.y()))
-          throw new ConnectionException(103, PgpUtil.Sy(103));
+          throw new ConnectionException(103, PgpUtil.PacketErrorText(103));
       }
     }
 
@@ -543,7 +543,7 @@ namespace QuadeRix {
       int result = -1;
       while (true) {
         // The newline byte is appended before the check, so the line keeps its terminator until
-        // PgpUtil.So is applied.
+        // PgpUtil.StripLineEndings is applied.
         while (linePos < state.Total) {
           line.@do(state.Data[linePos]);
           if (state.Data[linePos] == 10)
@@ -553,7 +553,7 @@ namespace QuadeRix {
 
         if (linePos < state.Total) {
           linePos++;
-          PgpUtil.So(line);
+          PgpUtil.StripLineEndings(line);
           return line.j();
         }
 
@@ -586,8 +586,8 @@ namespace QuadeRix {
         case StateBegin:
           if (line.j() > 0) {
             if (!line.dE(BeginPrefix))
-              throw new ConnectionException(101, PgpUtil.Sy(101));
-            line.db(PgpUtil.SL(BeginPrefix));
+              throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
+            line.db(PgpUtil.LengthOf(BeginPrefix));
             blockType = Message;
             if (line.dE(GetBlockName(PartialMessage)))
               blockType = PartialMessage;
@@ -604,7 +604,7 @@ namespace QuadeRix {
               blockType++;
             }
             if (blockType >= Unused7)
-              throw new ConnectionException(102, PgpUtil.Sy(102));
+              throw new ConnectionException(102, PgpUtil.PacketErrorText(102));
             parseState = StateHeaders;
           }
           break;
@@ -615,7 +615,7 @@ namespace QuadeRix {
           else {
             int colon = line.dq(HeaderSeparator);
             if (colon < 0)
-              throw new ConnectionException(101, PgpUtil.Sy(101));
+              throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
             TextBuffer2 key = new TextBuffer2();
             TextBuffer2 value = new TextBuffer2();
             key.k(line.y(), colon);
@@ -624,7 +624,7 @@ namespace QuadeRix {
             // joined with commas into the hash header string.
             if (blockType == SignedMessage) {
               if (!key.dn(HashHeader))
-                throw new ConnectionException(104, PgpUtil.Sy(104));
+                throw new ConnectionException(104, PgpUtil.PacketErrorText(104));
               if (state.Delta.j() > 0)
                 state.Delta.o(",");
               state.Delta.o(value.y());
@@ -651,13 +651,13 @@ namespace QuadeRix {
 
         case StateClearText:
           if (blockType != SignedMessage)
-            throw new ConnectionException(101, PgpUtil.Sy(101));
+            throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
           // A BEGIN line inside clear text must open the signature block; it switches the type to
           // Signature and goes back to reading headers.
           if (line.dE(BeginPrefix)) {
-            line.db(PgpUtil.SL(BeginPrefix));
+            line.db(PgpUtil.LengthOf(BeginPrefix));
             if (!line.dE(GetBlockName(Signature)))
-              throw new ConnectionException(104, PgpUtil.Sy(104));
+              throw new ConnectionException(104, PgpUtil.PacketErrorText(104));
             blockType = Signature;
             parseState = StateHeaders;
           }
@@ -665,7 +665,7 @@ namespace QuadeRix {
             // Dash-escaped lines ("- ") are unescaped. The first line gets no leading newline, and
             // later lines are joined with one.
             if (line.dE(EscapePrefix))
-              line.db(PgpUtil.SL(EscapePrefix));
+              line.db(PgpUtil.LengthOf(EscapePrefix));
             if (state.IsFirst)
               state.IsFirst = false;
             else
@@ -689,10 +689,10 @@ namespace QuadeRix {
         case StateChecksum:
           if (line.j() > 0) {
             if (!line.dE(EndPrefix))
-              throw new ConnectionException(101, PgpUtil.Sy(101));
-            line.db(PgpUtil.SL(EndPrefix));
+              throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
+            line.db(PgpUtil.LengthOf(EndPrefix));
             if (!line.dE(GetBlockName(blockType)))
-              throw new ConnectionException(101, PgpUtil.Sy(101));
+              throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
             parseState = StateDone;
             // IsFirst is cleared only by clear text, so a signature that followed clear text is
             // reported back as SignedMessage.
@@ -726,13 +726,13 @@ namespace QuadeRix {
           // When wrapping is on, long header values are split so that each line holds key, ": "
           // and value within Flag characters. For example, with Flag 64 and key "Version", each
           // piece carries up to 55 value characters.
-          while (state.IsLast && value.j() + key.j() + PgpUtil.SL(HeaderSeparator) > Flag) {
+          while (state.IsLast && value.j() + key.j() + PgpUtil.LengthOf(HeaderSeparator) > Flag) {
             output.o(key.y());
             output.o(HeaderSeparator);
-            output.b(value.y(), Flag - key.j() - PgpUtil.SL(HeaderSeparator));
+            output.b(value.y(), Flag - key.j() - PgpUtil.LengthOf(HeaderSeparator));
             if (output.bu(output.j() - 1) != '\n')
               output.o(EdiConstants2.NewLine);
-            value.db(Flag - key.j() - PgpUtil.SL(HeaderSeparator));
+            value.db(Flag - key.j() - PgpUtil.LengthOf(HeaderSeparator));
           }
           output.o(key.y());
           output.o(HeaderSeparator);
@@ -822,7 +822,7 @@ namespace QuadeRix {
     }
 
     private void EscapeLine(TextBuffer2 line) {
-      PgpUtil.So(line);
+      PgpUtil.StripLineEndings(line);
       // Any clear-text line starting with "-" is escaped with "- ", so it cannot be taken for an
       // armor boundary.
       if (line.dE(Dash)) {
@@ -884,7 +884,7 @@ namespace QuadeRix {
         // Table-driven step: the top byte of the 24-bit register (bits 16..23) is combined with
         // the next data byte to index the table; bits above 24 accumulate and are discarded by the
         // mask in EncodeCrc.
-        result = (result << 8) ^ PgpUtil.fyc[((result >> 16) ^ data[i]) & 0xFF];
+        result = (result << 8) ^ PgpUtil.CrcValues[((result >> 16) ^ data[i]) & 0xFF];
       }
       return result;
     }
@@ -896,7 +896,7 @@ namespace QuadeRix {
       TextBuffer2 digits = new TextBuffer2();
       // Three bytes of CRC are encoded, which gives the four characters compared against the armor
       // checksum line.
-      PgpUtil.H(digits, (long)crc, 3);
+      PgpUtil.AddTimeBytes(digits, (long)crc, 3);
       output.L();
       output.ND(digits.A(), 3);
     }

@@ -68,7 +68,7 @@ namespace QuadeRix
             QuadeRix.EdiNodeBase tmp = this.LookupKey(pUid);
             if (tmp == null)
             {
-                throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.Sy(114));
+                throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.PacketErrorText(114));
             }
 
             this.CopyKeysFrom(tmp as QuadeRix.PgpKey);
@@ -82,7 +82,7 @@ namespace QuadeRix
             QuadeRix.EdiNodeBase tmp = this.LookupKey(pUid);
             if ((tmp as QuadeRix.PgpKey) == null)
             {
-                throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.Sy(114));
+                throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.PacketErrorText(114));
             }
 
             this.CopyKeysFrom((QuadeRix.PgpKey)tmp);
@@ -180,7 +180,7 @@ namespace QuadeRix
 
             QuadeRix.TextBuffer2 buf = new QuadeRix.TextBuffer2();
             this.GetCurrentKey(true).WriteRevokerId(buf);
-            QuadeRix.PgpUtil.o(buf);
+            QuadeRix.PgpUtil.Trim(buf);
             comment.b(buf.y(), buf.j());
         }
 
@@ -279,7 +279,7 @@ namespace QuadeRix
                 return;
             }
 
-            QuadeRix.PgpUtil.Uq(this.GetTrustLevel(), alg);
+            QuadeRix.PgpUtil.AddKeyFlags(this.GetTrustLevel(), alg);
         }
 
         public int GetTrustLevel()
@@ -341,7 +341,7 @@ namespace QuadeRix
                 tmp = this.LookupKey(uid);
                 if ((tmp as QuadeRix.PgpKey) == null)
                 {
-                    throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.Sy(114));
+                    throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.PacketErrorText(114));
                 }
 
                 this.CopyKeysFrom((QuadeRix.PgpKey)tmp);
@@ -436,7 +436,7 @@ namespace QuadeRix
             tmp = this.LookupKey("*");
             if ((tmp as QuadeRix.PgpKey) == null)
             {
-                throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.Sy(114));
+                throw new QuadeRix.ConnectionException(114, QuadeRix.PgpUtil.PacketErrorText(114));
             }
 
             this.CopyKeysFrom(tmp as QuadeRix.PgpKey);
@@ -690,13 +690,13 @@ namespace QuadeRix
                 fpr.L();
                 user_id.L();
 
-                QuadeRix.PgpUtil.Uq(sig.L(), user_id);
-                QuadeRix.PgpUtil.XX(sigCreatedTime, "dd-MMM-yyyy HH:mm:ss", sign_time);
-                QuadeRix.PgpUtil.XN(sig.GetLookupText(), sigCreatedTime, fpr);
+                QuadeRix.PgpUtil.AddKeyFlags(sig.L(), user_id);
+                QuadeRix.PgpUtil.AddFormattedDate(sigCreatedTime, "dd-MMM-yyyy HH:mm:ss", sign_time);
+                QuadeRix.PgpUtil.AddExpiration(sig.GetLookupText(), sigCreatedTime, fpr);
                 this.monitor.Configure(
                             sig.o(),
                             sig.F(),
-                            QuadeRix.PgpUtil.Sp(sig.y()),
+                            QuadeRix.PgpUtil.PublicKeyAlgorithmName(sig.y()),
                             sig.q(), sig.L(), user_id.y(), sign_time.y(), fpr.y(),
                             sig.v()
                         );
@@ -755,12 +755,12 @@ namespace QuadeRix
                 }
 
                 sign_time.L();
-                QuadeRix.PgpUtil.XX(userIdKey.E(), "dd-MMM-yyyy HH:mm:ss", sign_time);
+                QuadeRix.PgpUtil.AddFormattedDate(userIdKey.E(), "dd-MMM-yyyy HH:mm:ss", sign_time);
 
                 this.WriteFingerprint(fpr);
                 this.monitor.SendRequest(
-                            fpr.y(), user_id.y(), fpr.y(), QuadeRix.PgpUtil.Sp(userIdKey.I()),
-                            QuadeRix.PgpUtil.Si(userIdKey.F()), sign_time.y(), userIdKey.L(), userIdKey.GetRevocationState()
+                            fpr.y(), user_id.y(), fpr.y(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(userIdKey.I()),
+                            QuadeRix.PgpUtil.HashAlgorithmName(userIdKey.F()), sign_time.y(), userIdKey.L(), userIdKey.GetRevocationState()
                         );
             }
 
@@ -777,8 +777,8 @@ namespace QuadeRix
                     fpr.L();
                     this.WriteFingerprint(fpr);
                     sign_time.L();
-                    QuadeRix.PgpUtil.XX(uidEntry.X(), "dd-MMM-yyyy HH:mm:ss", sign_time);
-                    this.monitor.SendRequest(uidText, user_id.y(), fpr.y(), QuadeRix.PgpUtil.Sp(uidEntry.GetOsMajorVersion()), QuadeRix.PgpUtil.Si(uidEntry.b()), sign_time.y(), 19, 2);
+                    QuadeRix.PgpUtil.AddFormattedDate(uidEntry.X(), "dd-MMM-yyyy HH:mm:ss", sign_time);
+                    this.monitor.SendRequest(uidText, user_id.y(), fpr.y(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.GetOsMajorVersion()), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.b()), sign_time.y(), 19, 2);
                 }
 
                 for (int j = 0; j < uidEntry.GetLookupText(); j++)
@@ -815,10 +815,10 @@ namespace QuadeRix
                     }
 
                     sign_time.L();
-                    QuadeRix.PgpUtil.XX(uidEntry.q(j), "dd-MMM-yyyy HH:mm:ss", sign_time);
+                    QuadeRix.PgpUtil.AddFormattedDate(uidEntry.q(j), "dd-MMM-yyyy HH:mm:ss", sign_time);
                     this.monitor.SendRequest(
                                 uidText, uidEntry.L(j), uidEntry.I(j),
-                                QuadeRix.PgpUtil.Sp(uidEntry.wj(j)), QuadeRix.PgpUtil.Si(uidEntry.ww(j)),
+                                QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.wj(j)), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.ww(j)),
                                 sign_time.y(), uidEntry.c(j), uidEntry.F(j)
                             );
                 }
@@ -866,9 +866,9 @@ namespace QuadeRix
                 throw new QuadeRix.ConnectionException(114, "The secret key is not available in the current key.");
             }
 
-            if (!QuadeRix.PgpUtil.j(name))
+            if (!QuadeRix.PgpUtil.IsUserId(name))
             {
-                throw new QuadeRix.ConnectionException(121, QuadeRix.PgpUtil.Sy(121));
+                throw new QuadeRix.ConnectionException(121, QuadeRix.PgpUtil.PacketErrorText(121));
             }
 
             QuadeRix.TextBuffer2 passphrase = new QuadeRix.TextBuffer2();

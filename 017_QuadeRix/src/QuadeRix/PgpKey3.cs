@@ -74,7 +74,7 @@ namespace QuadeRix
         /// <param name="strTimeMsg">The timestamp string.</param>
         public void WriteCreationTime(TextBuffer2 strTimeMsg)
         {
-			PgpUtil.XX(m_parsedTags.m_SecretPacket.E(), "dd-MMM-yyyy HH:mm:ss", strTimeMsg);
+			PgpUtil.AddFormattedDate(m_parsedTags.m_SecretPacket.E(), "dd-MMM-yyyy HH:mm:ss", strTimeMsg);
         }
 
         /// <summary>
@@ -89,11 +89,11 @@ namespace QuadeRix
 			if (m_parsedTags.m_SecretPacket.P() == 4)
 			{
 				user = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-				PgpUtil.XN(user.D(), m_parsedTags.m_SecretPacket.E(), strTimeMsg);
+				PgpUtil.AddExpiration(user.D(), m_parsedTags.m_SecretPacket.E(), strTimeMsg);
 			}
 			else if (m_parsedTags.m_SecretPacket.P() == 3)
 			{
-				PgpUtil.XN(PgpUtil.F(m_parsedTags.m_SecretPacket.A()), m_parsedTags.m_SecretPacket.E(), strTimeMsg);
+				PgpUtil.AddExpiration(PgpUtil.ToSeconds(m_parsedTags.m_SecretPacket.A()), m_parsedTags.m_SecretPacket.E(), strTimeMsg);
 			}
 			else
 			{
@@ -118,7 +118,7 @@ namespace QuadeRix
 			else
 			{
 				m_parsedTags.m_SecretPacket.U(dQ);
-				PgpUtil.Xs(dQ.A(), dQ.j(), pFP);
+				PgpUtil.AddBase64(dQ.A(), dQ.j(), pFP);
 			}
 		}
 
@@ -138,7 +138,7 @@ namespace QuadeRix
 			else
 			{
 				m_parsedTags.m_SecretPacket.L(dQ);
-				PgpUtil.Xs(dQ.A(), dQ.j(), pFP);
+				PgpUtil.AddBase64(dQ.A(), dQ.j(), pFP);
 			}
 		}
 
@@ -163,11 +163,11 @@ namespace QuadeRix
 			// 255.
 			if (m_parsedTags.m_SecretPacket.P() > 3)
 			{
-				strText = PgpUtil.Sp(m_parsedTags.m_SecretPacket.X());
+				strText = PgpUtil.PublicKeyAlgorithmName(m_parsedTags.m_SecretPacket.X());
 			}
 			else
 			{
-				strText = PgpUtil.Sp(255);
+				strText = PgpUtil.PublicKeyAlgorithmName(255);
 			}
 			return strText as string;
 		}
@@ -284,7 +284,7 @@ namespace QuadeRix
 
 				var text = new TextBuffer2();
 				text.L(ds1.GetDotNetLabelText());
-				PgpUtil.o(text);
+				PgpUtil.Trim(text);
 				pUserInfo.o(text.y());
 			}
 		}
@@ -500,7 +500,7 @@ namespace QuadeRix
 
 			if (pSecretKey is null)
             {
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
             }
 
 			for (nLen = 0; nLen < m_parsedTags.m_UserIds.GetCount(); nLen++)
@@ -534,7 +534,7 @@ namespace QuadeRix
 
 			if (pSecretKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
             pSignture = new TextBuffer2();
@@ -565,7 +565,7 @@ namespace QuadeRix
 
 			if (pSecretKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
 			pSignPacket.n(0);
@@ -590,7 +590,7 @@ namespace QuadeRix
 
 			if (pPubKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
 			bVerify = pSigText.v(pPubKey, hashAlg);
@@ -608,7 +608,7 @@ namespace QuadeRix
 
 			if (pSecretKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
 			TextBuffer2 nFp = new TextBuffer2();
@@ -643,13 +643,13 @@ namespace QuadeRix
 			TextBuffer2 ds1 = new TextBuffer2();
 			// The 8-byte key id carried in the session key packet selects the decrypting key or
 			// subkey.
-			PgpUtil.Xs(sessionKey.j(), 8, ds1);
+			PgpUtil.AddBase64(sessionKey.j(), 8, ds1);
 			CheckNotRevoked(0);
 			SecretKeyPacket pSecretKey = (SecretKeyPacket) FindKeyPacket(ds1.y(), true, false);
 
 			if (pSecretKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
 			try
@@ -707,7 +707,7 @@ namespace QuadeRix
 
 			if (pSecKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
 			for (; nFirst < nEnd; nFirst++)
@@ -829,7 +829,7 @@ namespace QuadeRix
 
 			if (pSecKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
 			var pSig = new PgpVerifierKey();
@@ -946,7 +946,7 @@ namespace QuadeRix
 				throw new ConnectionException(508, "No secret key, should not happen!");
 			}
 
-			if (PgpUtil.SF(revokeAlg))
+			if (PgpUtil.IsEmpty(revokeAlg))
             {
                 throw new ConnectionException(508, "Revoker is empty, should not happen!");
             }
@@ -961,12 +961,12 @@ namespace QuadeRix
 
 			if (pSecKey is null)
 			{
-				throw new ConnectionException(128, PgpUtil.Sy(128));
+				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
 			pSig = new PgpVerifierKey();
 			var user = new TextBuffer2();
-			PgpUtil.z(revokeAlg, user);
+			PgpUtil.AddBase64Decoded(revokeAlg, user);
 			// Type 31 is a signature on the key packet itself. It carries the revoker's id
 			// converted by PgpUtil.z, and a sensitivity flag.
 			pSig.n(31);
@@ -994,7 +994,7 @@ namespace QuadeRix
         /// </returns>
         public bool IsRevokerPresent(string revoker)
 		{
-			if (PgpUtil.SF(revoker))
+			if (PgpUtil.IsEmpty(revoker))
 			{
 				return false;
 			}
@@ -1335,7 +1335,7 @@ namespace QuadeRix
         private int FindUserIdIndex(string revoker)
 		{
 			var pCur = new TextBuffer2();
-			if (PgpUtil.SF(revoker))
+			if (PgpUtil.IsEmpty(revoker))
 			{
 				return -1;
 			}
@@ -1371,7 +1371,7 @@ namespace QuadeRix
 		/// <returns>0 for the primary key, index + 1 of the sub key if found, -1 otherwise.</returns>
 		private int FindKeyIndex(string filter)
 		{
-			if (PgpUtil.SF(filter))
+			if (PgpUtil.IsEmpty(filter))
 			{
 				return -1;
 			}
@@ -1775,7 +1775,7 @@ namespace QuadeRix
 
 			key.m_parsedTags.m_SecretPacket = new SecretKeyPacket();
             object bMasterBi;
-			bMasterBi = PgpUtil.o((int)nType, nHmSize);
+			bMasterBi = PgpUtil.NewPublicKeyAlgorithm((int)nType, nHmSize);
             ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).SetKeyParameters(bMasterBi);
 
             ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).SetSymmetricAlgorithm((int)nEncAlg);
@@ -1785,7 +1785,7 @@ namespace QuadeRix
 			// create.
 			if (bPutKeyIdInPublicEntry)
 			{
-                ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).G(PgpUtil.y(nRevokeType));
+                ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).G(PgpUtil.ToDays(nRevokeType));
 			}
             ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).EncryptSecretData(pPass);
 
@@ -1799,7 +1799,7 @@ namespace QuadeRix
 
 				var pSecKey = new SecretSubkeyPacket();
 				var pSubKey = new PgpSubkey();
-				bMasterBi = PgpUtil.o(16, nSubElgKeysize);
+				bMasterBi = PgpUtil.NewPublicKeyAlgorithm(16, nSubElgKeysize);
 				pSecKey.SetKeyParameters(bMasterBi);
 				((KeyPacketBase)pSecKey).P((byte)16);
                 pSecKey.EncryptSecretData(pPass);

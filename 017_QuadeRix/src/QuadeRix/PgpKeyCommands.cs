@@ -103,7 +103,7 @@ namespace QuadeRix {
             // With an empty path and both keyring file names still at their defaults, nothing is
             // loaded and the current key becomes a blank key. In every other case both files are
             // read and the first matching key ("*") becomes current.
-            if (((PgpUtil.SF(path) == true) 
+            if (((PgpUtil.IsEmpty(path) == true) 
                         && ((this.keySettings.ProxyRef.dn("pubring.gpg") == true) 
                         && (this.Pending.dn("secring.gpg") == true))))
             {
@@ -330,37 +330,37 @@ namespace QuadeRix {
             {
                 if (option.D())
                 {
-                    return PgpUtil.o();
+                    return PgpUtil.GetVersionText();
                 }
-                PgpUtil.S(option.w());
+                PgpUtil.WriteLog(option.w());
             }
             else if (option.H("KeyIdLength"))
             {
                 if (option.D())
                 {
-                    return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", PgpUtil.fyb, 250, 247);
+                    return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", PgpUtil.SizeFactor, 250, 247);
                 }
                 // Any value other than 8 is stored as 4, so the key id length can only ever be 8
                 // or 4; setting 16, for example, yields 4.
-                PgpUtil.fyb = ((option.y() == 8) ? 8 : 4);
+                PgpUtil.SizeFactor = ((option.y() == 8) ? 8 : 4);
             }
             else if (option.H("KeyPreferredSymmetricAlgorithms") && option.D())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WritePrimaryKey(preferences);
-                return PgpUtil.UU(11, preferences.A());
+                return PgpUtil.AlgorithmListText(11, preferences.A());
             }
             else if (option.H("KeyPreferredHashAlgorithms") && option.D())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WriteSubkeyList(preferences);
-                return PgpUtil.UU(21, preferences.A());
+                return PgpUtil.AlgorithmListText(21, preferences.A());
             }
             else if (option.H("KeyPreferredCompressionAlgorithms") && option.D())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WriteUserIdList(preferences);
-                return PgpUtil.UU(22, preferences.A());
+                return PgpUtil.AlgorithmListText(22, preferences.A());
             }
             else if (option.H("LogLevel"))
             {
@@ -374,28 +374,28 @@ namespace QuadeRix {
             {
                 if (option.D())
                 {
-                    return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.b()));
+                    return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.ReadKeyBytes()));
                 }
                 byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.w()));
-                PgpUtil.q(algorithms, algorithms.Length);
+                PgpUtil.WriteKeyBytes(algorithms, algorithms.Length);
             }
             else if (option.H("PreferredHashAlgorithms"))
             {
                 if (option.D())
                 {
-                    return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.v()));
+                    return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.ReadIvBytes()));
                 }
                 byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.w()));
-                PgpUtil.U(algorithms, algorithms.Length);
+                PgpUtil.WriteIvBytes(algorithms, algorithms.Length);
             }
             else if (option.H("PreferredCompressionAlgorithms"))
             {
                 if (option.D())
                 {
-                    return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.E()));
+                    return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.ReadDataBytes()));
                 }
                 byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.w()));
-                PgpUtil.D(algorithms, algorithms.Length);
+                PgpUtil.WriteDataBytes(algorithms, algorithms.Length);
             }
             else if (option.H("AutoSelectDSASignatureHashAlgorithm"))
             {
@@ -432,13 +432,13 @@ namespace QuadeRix {
             {
                 if (option.D())
                 {
-                    return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", PgpUtil.q(), 363, 358);
+                    return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", PgpUtil.IsFipsMode(), 363, 358);
                 }
-                PgpUtil.w(option.o());
+                PgpUtil.UseFipsMode(option.o());
                 // Turning on the FIPS setting while the key encryption algorithm is CAST5 switches
                 // it to AES128. The check runs only when the setting is written, so CAST5 set
                 // after FIPS is left as it is.
-                if (((PgpUtil.q() == true) 
+                if (((PgpUtil.IsFipsMode() == true) 
                             && (this.Secondary.dv("CAST5") == true)))
                 {
                     this.Secondary.L("AES128");
@@ -649,7 +649,7 @@ namespace QuadeRix {
                         hashBits = 224;
                     }
                 }
-                hashAlgorithm.L(PgpUtil.Si(PgpUtil.q(this.Backup.y(), hashBits, PgpUtil.Sh(hashAlgorithm.y()))));
+                hashAlgorithm.L(PgpUtil.HashAlgorithmName(PgpUtil.ChooseHashAlgorithm(this.Backup.y(), hashBits, PgpUtil.HashAlgorithmId(hashAlgorithm.y()))));
                 // The message is logged only when the selected hash differs from the configured
                 // PublicKeySignatureHashAlgorithm.
                 if ((hashAlgorithm.dv(this.keySettings.TargetRef.y()) == false))
@@ -663,7 +663,7 @@ namespace QuadeRix {
             }
             // The validity time (default 365) goes through PgpUtil.F just as SetExpirationDate
             // does, so both take the same units.
-            object key = this.Transport.A(userId, passphrase, this.keySettings.CurrentHop, ((this.subkeyLength > 0) ? this.subkeyLength : this.keySettings.CurrentHop), this.keySettings.LastHop, hashAlgorithm.y(), this.Secondary.y(), this.Backup.y(), PgpUtil.F(this.keySettings.Attempts));
+            object key = this.Transport.A(userId, passphrase, this.keySettings.CurrentHop, ((this.subkeyLength > 0) ? this.subkeyLength : this.keySettings.CurrentHop), this.keySettings.LastHop, hashAlgorithm.y(), this.Secondary.y(), this.Backup.y(), PgpUtil.ToSeconds(this.keySettings.Attempts));
             this.SetCurrentKey(key as PgpKey);
         }
 
@@ -686,29 +686,29 @@ namespace QuadeRix {
             // validity, and is then checked against the 7-entry preferred hash list. Any hash
             // outside that list stops the operation with error 126. SignUserIdCore, RevokeKeyCore
             // and AddRevokerCore repeat this same sequence.
-            byte hashAlgorithm = PgpUtil.Sh(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
             if ((this.keySettings.Completed == true))
             {
-                byte selected = PgpUtil.q(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
+                byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
                     message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.Si(hashAlgorithm));
+                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                     message.o("\"");
                     this.Remove(message.y());
                 }
             }
             // The user id is validated only after the hash selection, so an invalid id still logs
             // any hash change before error 121 is thrown.
-            if ((PgpUtil.j(userId) == false))
+            if ((PgpUtil.IsUserId(userId) == false))
             {
-                throw new ConnectionException(121, PgpUtil.Sy(121));
+                throw new ConnectionException(121, PgpUtil.PacketErrorText(121));
             }
-            if ((PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
+            if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
                 message.L("Unsupported hash: ");
-                message.o(PgpUtil.Si(hashAlgorithm));
+                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                 message.o(".");
                 throw new ConnectionException(126, message.y());
             }
@@ -768,23 +768,23 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(114, "The key is empty.");
             }
-            byte hashAlgorithm = PgpUtil.Sh(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
             if ((this.keySettings.Completed == true))
             {
-                byte selected = PgpUtil.q(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
+                byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
                     message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.Si(hashAlgorithm));
+                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                     message.o("\"");
                     this.Remove(message.y());
                 }
             }
-            if ((PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
+            if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
                 message.L("Unsupported hash: ");
-                message.o(PgpUtil.Si(hashAlgorithm));
+                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                 message.o(".");
                 throw new ConnectionException(126, message.y());
             }
@@ -825,7 +825,7 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(114, "The secret key is not available in the current key.");
             }
-            this.Current.SetExpirationTime(PgpUtil.F(days));
+            this.Current.SetExpirationTime(PgpUtil.ToSeconds(days));
             this.Activate("Current key:");
             this.Apply(this.Current, true, true);
         }
@@ -833,9 +833,9 @@ namespace QuadeRix {
         private void ChangePassphraseCore(string passphrase)
         {
             // An empty passphrase is rejected with error 122 before the key is checked at all.
-            if ((PgpUtil.SF(passphrase) == true))
+            if ((PgpUtil.IsEmpty(passphrase) == true))
             {
-                throw new ConnectionException(122, PgpUtil.Sy(122));
+                throw new ConnectionException(122, PgpUtil.PacketErrorText(122));
             }
             if ((this.Current == null))
             {
@@ -948,23 +948,23 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(114, "The secret key is not available in the current key.");
             }
-            byte hashAlgorithm = PgpUtil.Sh(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
             if ((this.keySettings.Completed == true))
             {
-                byte selected = PgpUtil.q(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
+                byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
                     message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.Si(hashAlgorithm));
+                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                     message.o("\"");
                     this.Remove(message.y());
                 }
             }
-            if ((PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
+            if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
                 message.L("Unsupported hash: ");
-                message.o(PgpUtil.Si(hashAlgorithm));
+                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                 message.o(".");
                 throw new ConnectionException(126, message.y());
             }
@@ -1033,23 +1033,23 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(138, "You cannot appoint a key as its own designated revoker.");
             }
-            byte hashAlgorithm = PgpUtil.Sh(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
             if ((this.keySettings.Completed == true))
             {
-                byte selected = PgpUtil.q(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
+                byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
                     message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.Si(hashAlgorithm));
+                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                     message.o("\"");
                     this.Remove(message.y());
                 }
             }
-            if ((PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
+            if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
                 message.L("Unsupported hash: ");
-                message.o(PgpUtil.Si(hashAlgorithm));
+                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
                 message.o(".");
                 throw new ConnectionException(126, message.y());
             }
@@ -1184,8 +1184,8 @@ namespace QuadeRix {
             {
                 // The error is reported directly here, because this path does not go through
                 // Execute's handler.
-                this.ReportError(114, PgpUtil.Sy(114));
-                throw new ConnectionException(114, PgpUtil.Sy(114));
+                this.ReportError(114, PgpUtil.PacketErrorText(114));
+                throw new ConnectionException(114, PgpUtil.PacketErrorText(114));
             }
             this.Remove("Finished changing key");
             // The current key changes only after the lookup has succeeded, so a failed lookup
@@ -1322,7 +1322,7 @@ namespace QuadeRix {
             keyId.L(issuerKeyId);
             // The key id is reformatted by PgpUtil.o before the host sees it, while the log
             // message above shows the raw id.
-            PgpUtil.o(keyId);
+            PgpUtil.Trim(keyId);
             this.FireSignature(userId, keyId.y(), issuerUserId, algorithm, hashAlgorithm, creationTime, signatureClass, validity);
             fields.q(userId);
             fields.q(keyId.y());
@@ -1355,7 +1355,7 @@ namespace QuadeRix {
             message.o("\"");
             this.Activate(message.y());
             formattedKeyId.L(keyId);
-            PgpUtil.o(formattedKeyId);
+            PgpUtil.Trim(formattedKeyId);
             this.FireKey(userId, formattedKeyId.y(), fingerprint, hasSecretKey, algorithm, keyLength);
             fields.q(userId);
             fields.q(formattedKeyId.y());
@@ -1379,7 +1379,7 @@ namespace QuadeRix {
             message.o(")");
             this.Activate(message.y());
             formattedKeyId.L(keyId);
-            PgpUtil.o(formattedKeyId);
+            PgpUtil.Trim(formattedKeyId);
             this.FirePassphrase(userId, formattedKeyId.y(), passphrases);
         }
 
@@ -1409,7 +1409,7 @@ namespace QuadeRix {
             message.o("\"");
             this.Activate(message.y());
             formattedKeyId.L(keyId);
-            PgpUtil.o(formattedKeyId);
+            PgpUtil.Trim(formattedKeyId);
             this.FireSubkey(formattedKeyId.y(), fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
             fields.q(formattedKeyId.y());
             fields.q(fingerprint);

@@ -491,7 +491,7 @@ namespace QuadeRix
         public long GetCreationTime()
         {
             // Falls back to PgpUtil.j() when there is no self-signature.
-            long value = !KeyRingIo.H(this.signature) ? this.signature.yy() : PgpUtil.j();
+            long value = !KeyRingIo.H(this.signature) ? this.signature.yy() : PgpUtil.UnixTimeNow();
             return value;
         }
 
@@ -556,7 +556,7 @@ namespace QuadeRix
         {
             this.state.KeyIdBuffer.L();
             PgpVerifierKey certification = this.GetCertification(index);
-            PgpUtil.Xs(certification.yh(), 8, this.state.KeyIdBuffer);
+            PgpUtil.AddBase64(certification.yh(), 8, this.state.KeyIdBuffer);
             IEnumerable<char> enumerable = this.state.KeyIdBuffer.y();
             return enumerable as string;
         }
@@ -791,7 +791,7 @@ namespace QuadeRix
             this.keyIdBuffer.L();
             object buffer = new TextBuffer2();
             this.keyPacket.L(buffer as TextBuffer2);
-            PgpUtil.Xs((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.keyIdBuffer);
+            PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.keyIdBuffer);
             ICloneable cloneable = this.keyIdBuffer.y();
             return cloneable as string;
         }
@@ -801,7 +801,7 @@ namespace QuadeRix
             this.state.handle.L();
             object buffer = new TextBuffer2();
             this.keyPacket.U(buffer as TextBuffer2);
-            PgpUtil.Xs((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.state.handle);
+            PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.state.handle);
             object obj = this.state.handle.y();
             return obj as string;
         }
@@ -1098,7 +1098,7 @@ namespace QuadeRix
 
         public long GetCreationTime()
         {
-            long value = !KeyRingIo.H(this.signature) ? this.signature.yy() : PgpUtil.j();
+            long value = !KeyRingIo.H(this.signature) ? this.signature.yy() : PgpUtil.UnixTimeNow();
             return value;
         }
 
@@ -1126,7 +1126,7 @@ namespace QuadeRix
             this.attributes.Values.L();
             object buffer = new TextBuffer2();
             (buffer as TextBuffer2).P(this.signature.yJ());
-            PgpUtil.Xs((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.attributes.Values);
+            PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.attributes.Values);
             IComparable comparable = this.attributes.Values.y();
             return comparable as string;
         }
@@ -1145,7 +1145,7 @@ namespace QuadeRix
         public string GetIssuerKeyId()
         {
             this.issuerBuffer.L();
-            PgpUtil.Xs(this.signature.yh(), 8, this.issuerBuffer);
+            PgpUtil.AddBase64(this.signature.yh(), 8, this.issuerBuffer);
             object obj = this.issuerBuffer.y();
             return obj as string;
         }

@@ -19,7 +19,7 @@ internal sealed class PgpMessageTools {
   private static void VerifyAttachmentSignature(MimeMessage message, PgpProcessor processor, byte[] signatureData, TextBuffer2 signatureName) {
     bool found = false;
     TextBuffer2 targetName = new TextBuffer2();
-    PgpUtil.Xs(signatureData, signatureData.Length, targetName);
+    PgpUtil.AddBase64(signatureData, signatureData.Length, targetName);
     processor.wj(targetName.y());
     targetName.S(signatureName.A(), signatureName.j());
     // The target file name is the signature name minus its four-character suffix, so
@@ -230,8 +230,8 @@ internal sealed class PgpMessageTools {
     }
     // For binary data the first byte is read as a packet tag; an empty body is treated as
     // plaintext.
-    if (data.Length > 0 && PgpUtil.Su(data[0]) == false) {
-      int packetType = PgpUtil.Sw(data[0]);
+    if (data.Length > 0 && PgpUtil.HighBitClear(data[0]) == false) {
+      int packetType = PgpUtil.PacketLengthOf(data[0]);
       if (packetType == 2 && name.dy(".sig")) {
         return Detached2;
       } else if (packetType == 9 || packetType == 18 || packetType == 1 || packetType == 3) {

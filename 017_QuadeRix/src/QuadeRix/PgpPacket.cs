@@ -203,11 +203,11 @@ namespace QuadeRix
     {
       if (size < 1 || size > 4)
       {
-        throw new ConnectionException(105, PgpUtil.Sy(105));
+        throw new ConnectionException(105, PgpUtil.PacketErrorText(105));
       }
 
       EnsureAvailable(size);
-      int value = size == 1 ? body.A()[ReadOffset] & 255 : PgpUtil.o(body.A(), ReadOffset, size);
+      int value = size == 1 ? body.A()[ReadOffset] & 255 : PgpUtil.Crc24(body.A(), ReadOffset, size);
       ReadOffset += size;
       return value;
     }
@@ -216,7 +216,7 @@ namespace QuadeRix
     {
       if (size < 1 || size > 4)
       {
-        throw new ConnectionException(106, PgpUtil.Sy(106));
+        throw new ConnectionException(106, PgpUtil.PacketErrorText(106));
       }
 
       if (size == 1)
@@ -225,7 +225,7 @@ namespace QuadeRix
       }
       else
       {
-        PgpUtil.H(output, (long)value, size);
+        PgpUtil.AddTimeBytes(output, (long)value, size);
       }
     }
 
@@ -235,7 +235,7 @@ namespace QuadeRix
     protected internal long ReadTimestamp()
     {
       EnsureAvailable(4);
-      long seconds = PgpUtil.o(body.A(), ReadOffset, 4);
+      long seconds = PgpUtil.Crc24(body.A(), ReadOffset, 4);
       ReadOffset += 4;
       return seconds * 1000L;
     }
@@ -282,7 +282,7 @@ namespace QuadeRix
     {
       if (value == null)
       {
-        throw new ConnectionException(106, PgpUtil.Sy(106));
+        throw new ConnectionException(106, PgpUtil.PacketErrorText(106));
       }
 
       int bitLength = length * 8;
@@ -290,7 +290,7 @@ namespace QuadeRix
       int bit = -1;
       while (bit < 0 && index < length)
       {
-        for (bit = 7; bit >= 0 && !PgpUtil.r(value[index], bit); bit--)
+        for (bit = 7; bit >= 0 && !PgpUtil.BitSet(value[index], bit); bit--)
         {
           bitLength--;
         }
@@ -309,7 +309,7 @@ namespace QuadeRix
     {
       if (value == null)
       {
-        throw new ConnectionException(106, PgpUtil.Sy(106));
+        throw new ConnectionException(106, PgpUtil.PacketErrorText(106));
       }
 
       int bitLength = length * 8;
@@ -317,7 +317,7 @@ namespace QuadeRix
       int bit = -1;
       while (bit < 0 && index < length)
       {
-        for (bit = 7; bit >= 0 && !PgpUtil.r(value[index], bit); bit--)
+        for (bit = 7; bit >= 0 && !PgpUtil.BitSet(value[index], bit); bit--)
         {
           bitLength--;
         }
@@ -353,13 +353,13 @@ namespace QuadeRix
       }
 
       EnsureAvailable(length);
-      PgpUtil.w(output, body.A(), ReadOffset, length);
+      PgpUtil.AddBytes(output, body.A(), ReadOffset, length);
       ReadOffset += length;
     }
 
     protected internal static void WriteString(TextBuffer2 output, string value)
     {
-      PgpUtil.k(output, value);
+      PgpUtil.AddDecodedText(output, value);
     }
 
     protected internal void ReadEightBytes(TextBuffer2 output)
@@ -371,7 +371,7 @@ namespace QuadeRix
     {
       if (value == null || length != 8)
       {
-        throw new ConnectionException(106, PgpUtil.Sy(106));
+        throw new ConnectionException(106, PgpUtil.PacketErrorText(106));
       }
 
       output.F(value, length);
@@ -387,7 +387,7 @@ namespace QuadeRix
     {
       if (value == null)
       {
-        throw new ConnectionException(106, PgpUtil.Sy(106));
+        throw new ConnectionException(106, PgpUtil.PacketErrorText(106));
       }
 
       value.b(output);
@@ -397,7 +397,7 @@ namespace QuadeRix
     {
       if (ReadOffset + length > body.j())
       {
-        throw new ConnectionException(105, PgpUtil.Sy(105));
+        throw new ConnectionException(105, PgpUtil.PacketErrorText(105));
       }
     }
 
@@ -446,7 +446,7 @@ namespace QuadeRix
         }
         else if (first == 255)
         {
-          result = sizeOnly ? 4 : PgpUtil.o(header, 1, 4);
+          result = sizeOnly ? 4 : PgpUtil.Crc24(header, 1, 4);
         }
         else
         {
@@ -461,7 +461,7 @@ namespace QuadeRix
         if (lengthType < 3)
         {
           lengthType += lengthType == 2 ? 2 : 1;
-          result = sizeOnly ? lengthType : PgpUtil.o(header, 1, lengthType);
+          result = sizeOnly ? lengthType : PgpUtil.Crc24(header, 1, lengthType);
         }
         else
         {
@@ -485,7 +485,7 @@ namespace QuadeRix
       else if (length > 8383)
       {
         output.@do(255);
-        PgpUtil.H(output, (long)length, 4);
+        PgpUtil.AddTimeBytes(output, (long)length, 4);
       }
       else if (length >= 192)
       {
@@ -533,7 +533,7 @@ namespace QuadeRix
         Builder.o(",\t");
       }
 
-      Builder.o(packetState.IsReady ? PgpUtil.SB(packetState.Position) : PgpUtil.ST(packetState.Position));
+      Builder.o(packetState.IsReady ? PgpUtil.SubpacketName(packetState.Position) : PgpUtil.PacketTypeName(packetState.Position));
       Builder.o(",\tlen: ");
       Builder.v(data.j());
       return Builder.y() as string;

@@ -288,10 +288,10 @@ namespace QuadeRix
         public void SetDetachedSignatureData(string value)
         {
             options.Parent.L(value);
-            if (options.Parent.j() >= 2 && PgpUtil.Sq(options.Parent.bu(0)) && PgpUtil.Sq(options.Parent.bu(1)) && !PgpUtil.SR(options.Parent.y()))
+            if (options.Parent.j() >= 2 && PgpUtil.IsLetterOrDigit(options.Parent.bu(0)) && PgpUtil.IsLetterOrDigit(options.Parent.bu(1)) && !PgpUtil.LooksLikeFilePath(options.Parent.y()))
             {
                 options.Parent.L();
-                PgpUtil.z(value, options.Parent);
+                PgpUtil.AddBase64Decoded(value, options.Parent);
             }
         }
 
@@ -388,17 +388,17 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return PgpUtil.o();
+                    return PgpUtil.GetVersionText();
                 }
-                PgpUtil.S(option.w());
+                PgpUtil.WriteLog(option.w());
             }
             else if (option.H("KeyIdLength"))
             {
                 if (option.D())
                 {
-                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.fyb, 821, 824) as string;
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.SizeFactor, 821, 824) as string;
                 }
-                PgpUtil.fyb = option.y() == 8 ? 8 : 4;
+                PgpUtil.SizeFactor = option.y() == 8 ? 8 : 4;
             }
             else if (option.H("CloseInputStreamAfterProcess"))
             {
@@ -559,9 +559,9 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.q(), 883, 894) as string;
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.IsFipsMode(), 883, 894) as string;
                 }
-                PgpUtil.w(option.o());
+                PgpUtil.UseFipsMode(option.o());
             }
             else if (option.H("RecursiveDecryptMode"))
             {
@@ -606,7 +606,7 @@ namespace QuadeRix
         {
             if (base.keyLength != ModeNone)
             {
-                throw new ConnectionException(129, PgpUtil.Sy(129));
+                throw new ConnectionException(129, PgpUtil.PacketErrorText(129));
             }
             ConnectionException error = null;
             try
@@ -738,13 +738,13 @@ namespace QuadeRix
             creationTime = bytesProcessed = 0L;
             expirationTime = 0L;
             base.isVerified = false;
-            if (!writeToProgressEvent && this.outputStream == null && outputFile.j() > 0 && !base.canSign && PgpUtil.SR(outputFile.y()))
+            if (!writeToProgressEvent && this.outputStream == null && outputFile.j() > 0 && !base.canSign && PgpUtil.LooksLikeFilePath(outputFile.y()))
             {
                 throw new ConnectionException(135, "OutputFile already exists and Overwrite is False.");
             }
             if (pgpZipDir.j() > 0 && (base.keyLength == ModeEncrypt || base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt))
             {
-                if (base.keyIdBuffer.j() > 0 && !base.canSign && PgpUtil.SR(base.keyIdBuffer.y()))
+                if (base.keyIdBuffer.j() > 0 && !base.canSign && PgpUtil.LooksLikeFilePath(base.keyIdBuffer.y()))
                 {
                     throw new ConnectionException(135, "PGPZip temp file already exists and Overwrite is False.");
                 }
@@ -939,10 +939,10 @@ namespace QuadeRix
             selectedCompression.bo(options.Element);
             ownerBuffer.bo(base.emailBuffer);
             TextBuffer2 buffer = new TextBuffer2();
-            byte compression = PgpUtil.SC(GetDefaultAlgorithm());
+            byte compression = PgpUtil.CompressionAlgorithmId(GetDefaultAlgorithm());
             bool sign = base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt;
             bool encrypt = base.keyLength == ModeEncrypt || base.keyLength == ModeSignAndEncrypt;
-            if (encrypt && PgpUtil.Sv(GetDefaultCompression()) == 0)
+            if (encrypt && PgpUtil.SymmetricAlgorithmId(GetDefaultCompression()) == 0)
             {
                 encrypt = false;
             }
@@ -973,14 +973,14 @@ namespace QuadeRix
                     {
                         if (hash == 0)
                         {
-                            hash = PgpUtil.Sh(GetPassphraseHash());
+                            hash = PgpUtil.HashAlgorithmId(GetPassphraseHash());
                         }
-                        hash = PgpUtil.q(key.GetName(), key.GetValidityDays(), hash);
+                        hash = PgpUtil.ChooseHashAlgorithm(key.GetName(), key.GetValidityDays(), hash);
                     }
                 }
                 if (options.IsSegment || autoSelectMac)
                 {
-                    selectedHashAlgorithm.L(PgpUtil.Si(hash));
+                    selectedHashAlgorithm.L(PgpUtil.HashAlgorithmName(hash));
                     buffer.L("Automatically selected signature hash algorithm: \"");
                     buffer.o(selectedHashAlgorithm.y());
                     buffer.o("\"");
@@ -1020,7 +1020,7 @@ namespace QuadeRix
                 }
                 if (autoSelectCipher)
                 {
-                    ownerBuffer.L(PgpUtil.Sz(cipher));
+                    ownerBuffer.L(PgpUtil.SymmetricAlgorithmName(cipher));
                     buffer.L("Automatically selected encryption algorithm: \"");
                     buffer.o(ownerBuffer.y());
                     buffer.o("\"");
@@ -1029,7 +1029,7 @@ namespace QuadeRix
             }
             if (isSecret)
             {
-                selectedCompression.L(PgpUtil.Se(compression));
+                selectedCompression.L(PgpUtil.CompressionName(compression));
                 buffer.L("Automatically selected compression method: \"");
                 buffer.o(selectedCompression.y());
                 buffer.o("\"");
@@ -1047,7 +1047,7 @@ namespace QuadeRix
             {
                 detached = true;
                 LogInfo("Detached signature is present");
-                if (PgpUtil.SR(options.Parent.y()))
+                if (PgpUtil.LooksLikeFilePath(options.Parent.y()))
                 {
                     TextBuffer2 data = new TextBuffer2();
                     data.L("Read deatched signature data from: \"");
@@ -1055,11 +1055,11 @@ namespace QuadeRix
                     data.o("\"");
                     LogInfo(data.y());
                     data.L();
-                    PgpUtil.j(options.Parent.y(), data);
+                    PgpUtil.LoadKeyFile(options.Parent.y(), data);
                     options.Parent.bo(data);
                 }
                 LogVerbose("Checking if detached signature is ASCII armored or not");
-                if (PgpUtil.Su(options.Parent.A()[0]))
+                if (PgpUtil.HighBitClear(options.Parent.A()[0]))
                 {
                     LogVerbose("Detached signature is ASCII armored, starting to decode");
                     armor.DecodeFrom(options.Parent, false);
@@ -1192,8 +1192,8 @@ namespace QuadeRix
                             TextBuffer2 keyId = new TextBuffer2();
                             CipherWriter sessionKey = (CipherWriter)packet;
                             keyId.L();
-                            PgpUtil.Xs(sessionKey.j(), 8, keyId);
-                            this.OnRecipientInfo(keyId.y(), PgpUtil.Sp(sessionKey.y()));
+                            PgpUtil.AddBase64(sessionKey.j(), 8, keyId);
+                            this.OnRecipientInfo(keyId.y(), PgpUtil.PublicKeyAlgorithmName(sessionKey.y()));
                         }
                         else if (packet.GetTag() == 9 || packet.GetTag() == 18)
                         {
@@ -1239,7 +1239,7 @@ namespace QuadeRix
                                                 for (int i = 0; i < 7; i++)
                                                 {
                                                     state.Logger.@do(PgpConstants2.PreferredHashAlgorithms[i]);
-                                                    HashAlgorithm hash = PgpUtil.q((int)PgpConstants2.PreferredHashAlgorithms[i]);
+                                                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)PgpConstants2.PreferredHashAlgorithms[i]);
                                                     SessionHandler.CollectState<ArrayList, object>(state.Options3, hash, 441, 476);
                                                 }
                                             }
@@ -1247,7 +1247,7 @@ namespace QuadeRix
                                             {
                                                 for (int i = 0; i < state.Options3.GetCount(); i++)
                                                 {
-                                                    PgpUtil.U((HashAlgorithm)state.Options3.GetItem(i), buffer, 0, read);
+                                                    PgpUtil.UpdateHashRange((HashAlgorithm)state.Options3.GetItem(i), buffer, 0, read);
                                                 }
                                             }
                                             catch (CryptographicException ex)
@@ -1282,7 +1282,7 @@ namespace QuadeRix
                                 int hashId = signature.L();
                                 SessionHandler.CollectState<ArrayList, object>(signaturePackets, packet, 640, 741);
                                 state.Logger.@do((byte)(hashId & 255));
-                                HashAlgorithm hash = PgpUtil.q(hashId);
+                                HashAlgorithm hash = PgpUtil.NewHashAlgorithm(hashId);
                                 SessionHandler.CollectState<ArrayList, object>(state.Options3, hash, 566, 595);
                             }
                             else
@@ -1309,7 +1309,7 @@ namespace QuadeRix
                             state.RetryCount++;
                             DataWriter onePass = (DataWriter)packet;
                             state.Logger.@do((byte)(onePass.D() & 255));
-                            HashAlgorithm hash = PgpUtil.q(onePass.D());
+                            HashAlgorithm hash = PgpUtil.NewHashAlgorithm(onePass.D());
                             SessionHandler.CollectState<ArrayList, object>(state.Options3, hash, 277, 368);
                         }
                         packetState = StateNone;
@@ -1334,7 +1334,7 @@ namespace QuadeRix
                 {
                     CipherWriter encrypted = (CipherWriter)item;
                     keyId.L();
-                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpUtil.AddBase64(encrypted.j(), 8, keyId);
                     PgpKey key = this.FindDecryptionKey(keyId.y(), false);
                     if (key != null)
                     {
@@ -1346,7 +1346,7 @@ namespace QuadeRix
                 }
                 else if (item.GetTag() == 3)
                 {
-                    if (!PgpUtil.SF(GetInputFileName()))
+                    if (!PgpUtil.IsEmpty(GetInputFileName()))
                     {
                         SymmetricKeyEncSessionPacket symmetric = (SymmetricKeyEncSessionPacket)item;
                         symmetric.DecryptSessionKey(GetInputFileName(), sessionKey);
@@ -1356,7 +1356,7 @@ namespace QuadeRix
             }
             TextBuffer2 message = new TextBuffer2();
             message.L("Symmetric algorithm is: ");
-            message.o(PgpUtil.Sz(algorithm));
+            message.o(PgpUtil.SymmetricAlgorithmName(algorithm));
             LogInfo(message.y());
             for (int i = 0; sessionKey.j() <= 0 && i < packets.GetCount(); i++)
             {
@@ -1365,7 +1365,7 @@ namespace QuadeRix
                 {
                     CipherWriter encrypted = (CipherWriter)item;
                     keyId.L();
-                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpUtil.AddBase64(encrypted.j(), 8, keyId);
                     PgpKey key = this.FindDecryptionKey(keyId.y(), true);
                     if (key != null)
                     {
@@ -1380,11 +1380,11 @@ namespace QuadeRix
             {
                 throw new ConnectionException(130, "The required decryption key was not specified.");
             }
-            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
                 error.L("Unsupported symmetric algorithm: ");
-                error.o(PgpUtil.Sz(algorithm));
+                error.o(PgpUtil.SymmetricAlgorithmName(algorithm));
                 error.o(".");
                 throw new ConnectionException(125, error.y());
             }
@@ -1423,8 +1423,8 @@ namespace QuadeRix
                     end = end < 0 ? hashHeaders.j() : end;
                     name.k(hashHeaders.bv(start), end - start);
                     name.b();
-                    hashIds.@do(PgpUtil.Sh(name.y()));
-                    HashAlgorithm hash = PgpUtil.q((int)PgpUtil.Sh(name.y()));
+                    hashIds.@do(PgpUtil.HashAlgorithmId(name.y()));
+                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)PgpUtil.HashAlgorithmId(name.y()));
                     SessionHandler.CollectState<ArrayList, object>(hashes, hash, 149, 240);
                     end++;
                 } while (end <= hashHeaders.j());
@@ -1434,7 +1434,7 @@ namespace QuadeRix
                 for (int i = 0; i < 7; i++)
                 {
                     hashIds.@do(PgpConstants2.PreferredHashAlgorithms[i]);
-                    HashAlgorithm hash = PgpUtil.q((int)PgpConstants2.PreferredHashAlgorithms[i]);
+                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)PgpConstants2.PreferredHashAlgorithms[i]);
                     SessionHandler.CollectState<ArrayList, object>(hashes, hash, 17, 116);
                 }
             }
@@ -1450,22 +1450,22 @@ namespace QuadeRix
                     if (read > 0)
                     {
                         line.L();
-                        PgpUtil.o(buffer, read, false, line, pending);
+                        PgpUtil.SplitChunkIntoLines(buffer, read, false, line, pending);
                         for (int i = 0; i < hashes.GetCount(); i++)
                         {
-                            PgpUtil.U((HashAlgorithm)hashes.GetItem(i), line.A(), 0, line.j());
+                            PgpUtil.UpdateHashRange((HashAlgorithm)hashes.GetItem(i), line.A(), 0, line.j());
                         }
                         this.outputStream.WriteBlock(buffer, 0, read);
                     }
                     else
                     {
                         TextBuffer2 rest = new TextBuffer2();
-                        PgpUtil.H(pending, rest);
+                        PgpUtil.SplitIntoLines(pending, rest);
                         if (rest.j() > 0)
                         {
                             for (int i = 0; i < hashes.GetCount(); i++)
                             {
-                                PgpUtil.X((HashAlgorithm)hashes.GetItem(i), rest.A(), rest.j());
+                                PgpUtil.UpdateHash((HashAlgorithm)hashes.GetItem(i), rest.A(), rest.j());
                             }
                         }
                     }
@@ -1507,8 +1507,8 @@ namespace QuadeRix
         private void VerifySignature(PgpVerifierKey signature, HashAlgorithm hash)
         {
             TextBuffer2 keyId = new TextBuffer2();
-            PgpUtil.Xs(signature.yh(), 8, keyId);
-            OnSignatureInfo(keyId.y(), PgpUtil.Si(signature.L()), PgpUtil.Sp(signature.q()));
+            PgpUtil.AddBase64(signature.yh(), 8, keyId);
+            OnSignatureInfo(keyId.y(), PgpUtil.HashAlgorithmName(signature.L()), PgpUtil.PublicKeyAlgorithmName(signature.q()));
             int result = VerifyKeyNotFound;
             PgpKey key = FindVerifyingKey(keyId.y());
             if (key != null)
@@ -1545,7 +1545,7 @@ namespace QuadeRix
                 PgpPacket packet = (PgpPacket)packets.GetItem(i);
                 if (packet.GetTag() == 2)
                 {
-                    HashAlgorithm hash = PgpUtil.q(((PgpVerifierKey)packet).L());
+                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm(((PgpVerifierKey)packet).L());
                     SessionHandler.CollectState<ArrayList, object>(hashes, hash, 131, 230);
                 }
             }
@@ -1559,14 +1559,14 @@ namespace QuadeRix
                     hasData = true;
                     for (int i = 0; i < hashes.GetCount(); i++)
                     {
-                        PgpUtil.U((HashAlgorithm)hashes.GetItem(i), buffer, 0, read);
+                        PgpUtil.UpdateHashRange((HashAlgorithm)hashes.GetItem(i), buffer, 0, read);
                     }
                     this.outputStream.WriteBlock(buffer, 0, read);
                     UpdateProgress(read);
                 }
                 if (!base.isLocked && !hasData)
                 {
-                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                    throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
                 }
             }
             catch (IOException ex)
@@ -1597,7 +1597,7 @@ namespace QuadeRix
             {
                 detached = true;
                 LogInfo("Detached signature is present, starting to verify detached signature");
-                if (PgpUtil.SR(options.Parent.y()))
+                if (PgpUtil.LooksLikeFilePath(options.Parent.y()))
                 {
                     TextBuffer2 signature = new TextBuffer2();
                     signature.L("Read deatched signature data from: \"");
@@ -1605,7 +1605,7 @@ namespace QuadeRix
                     signature.o("\"");
                     LogInfo(signature.y());
                     signature.L();
-                    PgpUtil.j(options.Parent.y(), signature);
+                    PgpUtil.LoadKeyFile(options.Parent.y(), signature);
                     options.Parent.bo(signature);
                 }
                 data.bo(options.Parent);
@@ -1616,7 +1616,7 @@ namespace QuadeRix
                 ReadAll(inputStream, data);
                 if (!base.isLocked && data.j() <= 0)
                 {
-                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                    throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
                 }
             }
             if (data.j() <= 0)
@@ -1624,7 +1624,7 @@ namespace QuadeRix
                 return;
             }
             ListClearer.ClearList<ArrayList>(subkeys, 'þ', '\u00AD');
-            if (PgpUtil.Su(data.A()[0]))
+            if (PgpUtil.HighBitClear(data.A()[0]))
             {
                 PgpArmorCodec armor = new PgpArmorCodec();
                 LogInfo("Message is ASCII armored, starting to decode ASCII armor");
@@ -1882,7 +1882,7 @@ namespace QuadeRix
             {
                 if (signature.L() == (hashIds.bu(i) & 255))
                 {
-                    HashAlgorithm hash = PgpUtil.T((HashAlgorithm)hashes.GetItem(i));
+                    HashAlgorithm hash = PgpUtil.Unwrap((HashAlgorithm)hashes.GetItem(i));
                     this.VerifySignature(signature, hash);
                     return;
                 }
@@ -1892,10 +1892,10 @@ namespace QuadeRix
 
         private void VerifyLiteral(PgpVerifierKey signature, LiteralDataPacket literal)
         {
-            HashAlgorithm hash = PgpUtil.q(signature.L());
+            HashAlgorithm hash = PgpUtil.NewHashAlgorithm(signature.L());
             try
             {
-                PgpUtil.X(hash, literal.v(), literal.y());
+                PgpUtil.UpdateHash(hash, literal.v(), literal.y());
             }
             catch (CryptographicException ex)
             {
@@ -1908,7 +1908,7 @@ namespace QuadeRix
         {
             TextBuffer2 text = new TextBuffer2();
             TextBuffer2 message = new TextBuffer2();
-            PgpUtil.k(text, armorText);
+            PgpUtil.AddDecodedText(text, armorText);
             try
             {
                 this.outputStream.WriteBlock(text.A(), 0, text.j());
@@ -1925,7 +1925,7 @@ namespace QuadeRix
             LogPackets(packets);
             TextBuffer2 canonical = new TextBuffer2();
             LiteralDataPacket literal = new LiteralDataPacket();
-            PgpUtil.H(text, canonical);
+            PgpUtil.SplitIntoLines(text, canonical);
             literal.A(canonical.A(), canonical.j());
             literal.o(116);
             for (int i = 0; i < packets.GetCount(); i++)
@@ -1948,8 +1948,8 @@ namespace QuadeRix
                 {
                     CipherWriter encrypted = (CipherWriter)packet;
                     keyId.L();
-                    PgpUtil.Xs(encrypted.j(), 8, keyId);
-                    this.OnRecipientInfo(keyId.y(), PgpUtil.Sp(encrypted.y()));
+                    PgpUtil.AddBase64(encrypted.j(), 8, keyId);
+                    this.OnRecipientInfo(keyId.y(), PgpUtil.PublicKeyAlgorithmName(encrypted.y()));
                 }
             }
             if (decodeOnly)
@@ -1965,7 +1965,7 @@ namespace QuadeRix
                 {
                     CipherWriter encrypted = (CipherWriter)packet;
                     keyId.L();
-                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpUtil.AddBase64(encrypted.j(), 8, keyId);
                     PgpKey key = this.FindDecryptionKey(keyId.y(), false);
                     if (key != null)
                     {
@@ -1977,7 +1977,7 @@ namespace QuadeRix
                 }
                 else if (packet.GetTag() == 3)
                 {
-                    if (!PgpUtil.SF(GetInputFileName()))
+                    if (!PgpUtil.IsEmpty(GetInputFileName()))
                     {
                         SymmetricKeyEncSessionPacket symmetric = (SymmetricKeyEncSessionPacket)packet;
                         symmetric.DecryptSessionKey(GetInputFileName(), sessionKey);
@@ -1987,7 +1987,7 @@ namespace QuadeRix
             }
             TextBuffer2 message = new TextBuffer2();
             message.L("Symmetric algorithm is: ");
-            message.o(PgpUtil.Sz(algorithm));
+            message.o(PgpUtil.SymmetricAlgorithmName(algorithm));
             LogInfo(message.y());
             for (int i = start; sessionKey.j() <= 0 && i < end; i++)
             {
@@ -1996,7 +1996,7 @@ namespace QuadeRix
                 {
                     CipherWriter encrypted = (CipherWriter)packet;
                     keyId.L();
-                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpUtil.AddBase64(encrypted.j(), 8, keyId);
                     PgpKey key = this.FindDecryptionKey(keyId.y(), true);
                     if (key != null)
                     {
@@ -2011,11 +2011,11 @@ namespace QuadeRix
             {
                 throw new ConnectionException(130, "The required decryption key was not specified.");
             }
-            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
                 error.L("Unsupported symmetric algorithm: ");
-                error.o(PgpUtil.Sz(algorithm));
+                error.o(PgpUtil.SymmetricAlgorithmName(algorithm));
                 error.o(".");
                 throw new ConnectionException(125, error.y());
             }
@@ -2063,9 +2063,9 @@ namespace QuadeRix
             armor.SetWrapLines(options.HasChildren);
             armor.SetBlockType(GetTimeoutValue() ? 0 : 99);
             armor.BeginEncode(this.outputStream);
-            bool compress = PgpUtil.SC(GetEncryptionAlgorithm()) != 0;
+            bool compress = PgpUtil.CompressionAlgorithmId(GetEncryptionAlgorithm()) != 0;
             bool encrypt = base.keyLength == ModeEncrypt || base.keyLength == ModeSignAndEncrypt;
-            if (encrypt && PgpUtil.Sv(GetDefaultCompression()) == 0)
+            if (encrypt && PgpUtil.SymmetricAlgorithmId(GetDefaultCompression()) == 0)
             {
                 encrypt = false;
             }
@@ -2099,7 +2099,7 @@ namespace QuadeRix
                 LogInfo(message.y());
                 compressed.SetSink(target);
                 compressed.SetLevel(base.algorithmCode);
-                compressed.SetAlgorithm(PgpUtil.SC(GetEncryptionAlgorithm()));
+                compressed.SetAlgorithm(PgpUtil.CompressionAlgorithmId(GetEncryptionAlgorithm()));
                 LogPacket(compressed);
                 target = (IStreamControl)compressed;
             }
@@ -2110,8 +2110,8 @@ namespace QuadeRix
                 message.L("Starting one pass signature, signing algorithm is ");
                 message.o(GetSigningAlgorithm());
                 LogInfo(message.y());
-                byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
-                if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+                byte hashId = PgpUtil.HashAlgorithmId(GetSigningAlgorithm());
+                if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
                 {
                     TextBuffer2 error = new TextBuffer2();
                     error.L("Unsupported signing algorithm: ");
@@ -2121,7 +2121,7 @@ namespace QuadeRix
                 }
                 TextBuffer2 data = new TextBuffer2();
                 ElementList packets = new ElementList();
-                hash = PgpUtil.q((int)hashId);
+                hash = PgpUtil.NewHashAlgorithm((int)hashId);
                 AddSignaturePackets(hash, signers, packets, true, false);
                 LogPackets(packets);
                 KeyRingIo.m(packets, data);
@@ -2135,7 +2135,7 @@ namespace QuadeRix
             }
             else if (base.keyIdBuffer.j() > 0)
             {
-                PgpUtil.I(base.keyIdBuffer.y(), passphraseBuffer);
+                PgpUtil.AddLiteralText(base.keyIdBuffer.y(), passphraseBuffer);
                 literal.L(passphraseBuffer.y());
             }
             literal.SetSink(target);
@@ -2161,7 +2161,7 @@ namespace QuadeRix
                     {
                         try
                         {
-                            PgpUtil.X(hash, buffer, read);
+                            PgpUtil.UpdateHash(hash, buffer, read);
                         }
                         catch (CryptographicException ex)
                         {
@@ -2173,7 +2173,7 @@ namespace QuadeRix
             } while (read >= 0);
             if (!base.isLocked && !hasData)
             {
-                throw new ConnectionException(141, PgpUtil.Sy(141));
+                throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
             }
             literal.FinishEncode(false);
             LogInfo("Finished writing PGPLiteralDataPacket");
@@ -2203,12 +2203,12 @@ namespace QuadeRix
 
         private void WriteSessionKeys(IStreamControl target, CompressedPacketBase packet)
         {
-            byte algorithm = PgpUtil.Sv(GetCompressionAlgorithm());
+            byte algorithm = PgpUtil.SymmetricAlgorithmId(GetCompressionAlgorithm());
             if (algorithm == 0)
             {
                 return;
             }
-            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
                 error.L("Unsupported symmetric algorithm: ");
@@ -2235,8 +2235,8 @@ namespace QuadeRix
 
         private void ClearSignStreaming()
         {
-            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
-            if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+            byte hashId = PgpUtil.HashAlgorithmId(GetSigningAlgorithm());
+            if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
             {
                 TextBuffer2 error = new TextBuffer2();
                 error.L("Unsupported signing algorithm: ");
@@ -2248,7 +2248,7 @@ namespace QuadeRix
             AddHeaders(armor);
             armor.SetBlockType(6);
             armor.SetHashHeaders(GetSigningAlgorithm());
-            HashAlgorithm hash = PgpUtil.q((int)hashId);
+            HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)hashId);
             armor.BeginEncode(this.outputStream);
             LogInfo("Starting to write message");
             int read = 0;
@@ -2275,9 +2275,9 @@ namespace QuadeRix
                     {
                         canonical.L();
                         escaped.L();
-                        PgpUtil.b(buffer, read, escaped);
-                        PgpUtil.o(escaped.A(), escaped.j(), false, canonical, pending);
-                        PgpUtil.X(hash, canonical.A(), canonical.j());
+                        PgpUtil.NormalizeLineEndings(buffer, read, escaped);
+                        PgpUtil.SplitChunkIntoLines(escaped.A(), escaped.j(), false, canonical, pending);
+                        PgpUtil.UpdateHash(hash, canonical.A(), canonical.j());
                     }
                     catch (CryptographicException ex)
                     {
@@ -2288,13 +2288,13 @@ namespace QuadeRix
                 {
                     TextBuffer2 rest = new TextBuffer2();
                     escaped.L();
-                    PgpUtil.b(pending.A(), pending.j(), escaped);
-                    PgpUtil.H(escaped, rest);
+                    PgpUtil.NormalizeLineEndings(pending.A(), pending.j(), escaped);
+                    PgpUtil.SplitIntoLines(escaped, rest);
                     if (rest.j() > 0)
                     {
                         try
                         {
-                            PgpUtil.X(hash, rest.A(), rest.j());
+                            PgpUtil.UpdateHash(hash, rest.A(), rest.j());
                         }
                         catch (CryptographicException ex)
                         {
@@ -2306,7 +2306,7 @@ namespace QuadeRix
             } while (read >= 0);
             if (!base.isLocked && !hasData)
             {
-                throw new ConnectionException(141, PgpUtil.Sy(141));
+                throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
             }
             LogInfo("Finished writing message");
             TextBuffer2 message = new TextBuffer2();
@@ -2333,7 +2333,7 @@ namespace QuadeRix
             {
                 throw new ConnectionException(508, "Should not happen!");
             }
-            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
+            byte hashId = PgpUtil.HashAlgorithmId(GetSigningAlgorithm());
             int count = 0;
             for (int i = 0; i < signers.GetCount(); i++)
             {
@@ -2360,7 +2360,7 @@ namespace QuadeRix
                 if (signature)
                 {
                     PgpVerifierKey signaturePacket = new PgpVerifierKey();
-                    HashAlgorithm copy = PgpUtil.T(hash);
+                    HashAlgorithm copy = PgpUtil.Unwrap(hash);
                     key.SetKeyContext(this);
                     key.SignData(copy, hashId, signaturePacket);
                     SessionHandler.CollectState<ArrayList, object>(packets, signaturePacket, 3, 102);
@@ -2389,9 +2389,9 @@ namespace QuadeRix
             }
             else
             {
-                bool compress = PgpUtil.SC(GetEncryptionAlgorithm()) != 0;
+                bool compress = PgpUtil.CompressionAlgorithmId(GetEncryptionAlgorithm()) != 0;
                 bool encrypt = base.keyLength == ModeEncrypt || base.keyLength == ModeSignAndEncrypt;
-                if (encrypt && PgpUtil.Sv(GetDefaultCompression()) == 0)
+                if (encrypt && PgpUtil.SymmetricAlgorithmId(GetDefaultCompression()) == 0)
                 {
                     encrypt = false;
                 }
@@ -2401,7 +2401,7 @@ namespace QuadeRix
                 ReadAll(inputStream, data);
                 if (!base.isLocked && data.j() <= 0)
                 {
-                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                    throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
                 }
                 if (passphraseBuffer.j() > 0)
                 {
@@ -2409,7 +2409,7 @@ namespace QuadeRix
                 }
                 else if (base.keyIdBuffer.j() > 0)
                 {
-                    PgpUtil.I(base.keyIdBuffer.y(), passphraseBuffer);
+                    PgpUtil.AddLiteralText(base.keyIdBuffer.y(), passphraseBuffer);
                     literal.L(passphraseBuffer.y());
                 }
                 literal.A(data.A(), data.j());
@@ -2438,7 +2438,7 @@ namespace QuadeRix
                     CompressedDataPacket compressed = new CompressedDataPacket();
                     TextBuffer2 plain = new TextBuffer2();
                     compressed.SetLevel(base.algorithmCode);
-                    compressed.SetAlgorithm(PgpUtil.SC(GetEncryptionAlgorithm()));
+                    compressed.SetAlgorithm(PgpUtil.CompressionAlgorithmId(GetEncryptionAlgorithm()));
                     KeyRingIo.m(packets, plain);
                     compressed.Decompress(plain.A(), plain.j());
                     ListClearer.ClearList<ArrayList>(packets, 'ɬ', 'ȿ');
@@ -2504,8 +2504,8 @@ namespace QuadeRix
 
         private void CreateDetachedSignatures(ElementList packets)
         {
-            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
-            if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+            byte hashId = PgpUtil.HashAlgorithmId(GetSigningAlgorithm());
+            if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
             {
                 TextBuffer2 error = new TextBuffer2();
                 error.L("Unsupported signing algorithm: ");
@@ -2522,7 +2522,7 @@ namespace QuadeRix
                 PgpKey key = (PgpKey)signers.GetItem(i);
                 if (key.HasSecretKey())
                 {
-                    HashAlgorithm hash = PgpUtil.q((int)hashId);
+                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)hashId);
                     usable.@do(1);
                     SessionHandler.CollectState<ArrayList, object>(hashes, hash, 483, 390);
                     count++;
@@ -2549,14 +2549,14 @@ namespace QuadeRix
                     {
                         if (usable.bu(i) != 0 && hashes.GetItem(i) != null)
                         {
-                            PgpUtil.U((HashAlgorithm)hashes.GetItem(i), buffer, 0, read);
+                            PgpUtil.UpdateHashRange((HashAlgorithm)hashes.GetItem(i), buffer, 0, read);
                         }
                     }
                     UpdateProgress(read);
                 }
                 if (!base.isLocked && !hasData)
                 {
-                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                    throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
                 }
             }
             catch (IOException ex)
@@ -2587,11 +2587,11 @@ namespace QuadeRix
             TextBuffer2 escaped = new TextBuffer2();
             LiteralDataPacket literal = new LiteralDataPacket();
             ReadAll(inputStream, data);
-            PgpUtil.b(data.A(), data.j(), escaped);
-            PgpUtil.H(escaped, canonical);
+            PgpUtil.NormalizeLineEndings(data.A(), data.j(), escaped);
+            PgpUtil.SplitIntoLines(escaped, canonical);
             if (!base.isLocked && canonical.j() <= 0)
             {
-                throw new ConnectionException(141, PgpUtil.Sy(141));
+                throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
             }
             literal.A(canonical.A(), canonical.j());
             literal.o(116);
@@ -2611,7 +2611,7 @@ namespace QuadeRix
             TextBuffer2 output = new TextBuffer2();
             AddHeaders(armor);
             armor.SetBlockType(6);
-            PgpUtil.w(text, data.A(), 0, data.j());
+            PgpUtil.AddBytes(text, data.A(), 0, data.j());
             armor.SetArmorText(text.y());
             armor.SetHashHeaders(GetSigningAlgorithm());
             escaped.L();
@@ -2633,8 +2633,8 @@ namespace QuadeRix
 
         private void SignLiteral(LiteralDataPacket literal, ElementList packets)
         {
-            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
-            if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+            byte hashId = PgpUtil.HashAlgorithmId(GetSigningAlgorithm());
+            if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
             {
                 TextBuffer2 error = new TextBuffer2();
                 error.L("Unsupported signing algorithm: ");
@@ -2654,10 +2654,10 @@ namespace QuadeRix
                 }
                 DataWriter header = new DataWriter();
                 key.SetPreferredCipher(hashId, header);
-                HashAlgorithm hash = PgpUtil.q((int)hashId);
+                HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)hashId);
                 try
                 {
-                    PgpUtil.X(hash, literal.v(), literal.y());
+                    PgpUtil.UpdateHash(hash, literal.v(), literal.y());
                 }
                 catch (CryptographicException ex)
                 {
@@ -2690,12 +2690,12 @@ namespace QuadeRix
 
         private void EncryptPackets(ElementList packets)
         {
-            byte algorithm = PgpUtil.Sv(GetCompressionAlgorithm());
+            byte algorithm = PgpUtil.SymmetricAlgorithmId(GetCompressionAlgorithm());
             if (algorithm == 0)
             {
                 return;
             }
-            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
                 error.L("Unsupported symmetric algorithm: ");
@@ -2724,8 +2724,8 @@ namespace QuadeRix
 
         private void CreateSessionKeyPackets(ElementList packets, TextBuffer2 sessionKey)
         {
-            byte algorithm = PgpUtil.Sv(GetCompressionAlgorithm());
-            if (!PgpUtil.SF(GetInputFileName()))
+            byte algorithm = PgpUtil.SymmetricAlgorithmId(GetCompressionAlgorithm());
+            if (!PgpUtil.IsEmpty(GetInputFileName()))
             {
                 SymmetricKeyEncSessionPacket packet = new SymmetricKeyEncSessionPacket();
                 packet.SetSymmetricAlgorithm(algorithm);
@@ -2734,9 +2734,9 @@ namespace QuadeRix
             }
             else
             {
-                int keySize = PgpUtil.Sg(algorithm) / 8;
+                int keySize = PgpUtil.SymmetricKeySizeOf(algorithm) / 8;
                 sessionKey.L();
-                PgpUtil.y(sessionKey, keySize);
+                PgpUtil.AddRandomBytes(sessionKey, keySize);
                 ElementList recipients = recipientKeys;
                 int count = 0;
                 for (int i = 0; i < recipients.GetCount(); i++)
@@ -2943,7 +2943,7 @@ namespace QuadeRix
             message.o(")");
             LogVerbose(message.y());
             id.L(keyId);
-            PgpUtil.o(id);
+            PgpUtil.Trim(id);
             OnPassphrase(user, id.y(), passphrase);
         }
 
@@ -2958,7 +2958,7 @@ namespace QuadeRix
             message.o("\"");
             LogVerbose(message.y());
             id.L(keyId);
-            PgpUtil.o(id);
+            PgpUtil.Trim(id);
             OnRecipientKeyInfo(id.y(), algorithm);
         }
 
@@ -2975,7 +2975,7 @@ namespace QuadeRix
             message.o("\"");
             LogVerbose(message.y());
             id.L(keyId);
-            PgpUtil.o(id);
+            PgpUtil.Trim(id);
             this.OnSignatureKeyInfo(id.y(), hashAlgorithm, publicKeyAlgorithm);
         }
 
@@ -3000,7 +3000,7 @@ namespace QuadeRix
             }
             LogVerbose(message.y());
             id.L(keyId);
-            PgpUtil.o(id);
+            PgpUtil.Trim(id);
             OnSignatureStatus(id.y(), result);
         }
 

@@ -2131,86 +2131,86 @@ namespace QuadeRix
 	
 
 		// The names the packet, key and processor classes call these helpers by.
-		public static int fyb { get { return SizeLimitFactor; } set { SizeLimitFactor = value; } }
-		public static int[] fyc { get { return CrcTable; } }
-		public static string o() { return GetVersion(); }
-		public static void S(string text) { Log(text); }
-		public static byte[] b() { return GetKeyBytes(); }
-		public static void q(byte[] data, int length) { SetKeyBytes(data, length); }
-		public static byte[] v() { return GetIvBytes(); }
-		public static void U(byte[] data, int length) { SetIvBytes(data, length); }
-		public static byte[] E() { return GetDataBytes(); }
-		public static void D(byte[] data, int length) { SetDataBytes(data, length); }
-		public static bool q() { return GetFipsMode(); }
-		public static void w(bool value) { SetFipsMode(value); }
-		public static void o(TextBuffer2 buffer) { TrimBuffer(buffer); }
-		public static int F(int days) { return DaysToSeconds(days); }
-		public static int y(int seconds) { return SecondsToDays(seconds); }
-		public static void X(HashAlgorithm hash, byte[] data, int length) { HashBlock(hash, data, length); }
+		public static int SizeFactor { get { return SizeLimitFactor; } set { SizeLimitFactor = value; } }
+		public static int[] CrcValues { get { return CrcTable; } }
+		public static string GetVersionText() { return GetVersion(); }
+		public static void WriteLog(string text) { Log(text); }
+		public static byte[] ReadKeyBytes() { return GetKeyBytes(); }
+		public static void WriteKeyBytes(byte[] data, int length) { SetKeyBytes(data, length); }
+		public static byte[] ReadIvBytes() { return GetIvBytes(); }
+		public static void WriteIvBytes(byte[] data, int length) { SetIvBytes(data, length); }
+		public static byte[] ReadDataBytes() { return GetDataBytes(); }
+		public static void WriteDataBytes(byte[] data, int length) { SetDataBytes(data, length); }
+		public static bool IsFipsMode() { return GetFipsMode(); }
+		public static void UseFipsMode(bool value) { SetFipsMode(value); }
+		public static void Trim(TextBuffer2 buffer) { TrimBuffer(buffer); }
+		public static int ToSeconds(int days) { return DaysToSeconds(days); }
+		public static int ToDays(int seconds) { return SecondsToDays(seconds); }
+		public static void UpdateHash(HashAlgorithm hash, byte[] data, int length) { HashBlock(hash, data, length); }
 		public static void HashUpdate(HashAlgorithm hash, byte[] data, int length) { HashBlock(hash, data, length); }
-		public static void U(HashAlgorithm hash, byte[] data, int start, int end) { HashRange(hash, data, start, end); }
-		public static void G(HashAlgorithm hash, byte[] data, int length) { HashWithDefaults(hash, data, length); }
-		public static void n(HashAlgorithm hash, TextBuffer2 output) { AppendHashResult(hash, output); }
+		public static void UpdateHashRange(HashAlgorithm hash, byte[] data, int start, int end) { HashRange(hash, data, start, end); }
+		public static void UpdateHashWithDefaults(HashAlgorithm hash, byte[] data, int length) { HashWithDefaults(hash, data, length); }
+		public static void FinishHash(HashAlgorithm hash, TextBuffer2 output) { AppendHashResult(hash, output); }
 		public static void HashFinal(HashAlgorithm hash, TextBuffer2 output) { AppendHashResult(hash, output); }
-		public static HashAlgorithm q(int algorithm) { return CreateHashAlgorithm(algorithm); }
-		public static HashAlgorithm T(HashAlgorithm hash) { return UnwrapHashAlgorithm(hash); }
-		public static byte q(string publicKeyAlgorithm, int minimumSize, byte hashAlgorithm) { return SelectHashAlgorithm(publicKeyAlgorithm, minimumSize, hashAlgorithm); }
-		public static SymmetricAlgorithm A(int algorithm) { return CreateSymmetricAlgorithm(algorithm); }
-		public static void w(SymmetricAlgorithm algorithm, CipherMode mode) { SetCipherMode(algorithm, mode); }
+		public static HashAlgorithm NewHashAlgorithm(int algorithm) { return CreateHashAlgorithm(algorithm); }
+		public static HashAlgorithm Unwrap(HashAlgorithm hash) { return UnwrapHashAlgorithm(hash); }
+		public static byte ChooseHashAlgorithm(string publicKeyAlgorithm, int minimumSize, byte hashAlgorithm) { return SelectHashAlgorithm(publicKeyAlgorithm, minimumSize, hashAlgorithm); }
+		public static SymmetricAlgorithm NewSymmetricAlgorithm(int algorithm) { return CreateSymmetricAlgorithm(algorithm); }
+		public static void ApplyCipherMode(SymmetricAlgorithm algorithm, CipherMode mode) { SetCipherMode(algorithm, mode); }
 		public static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode) { SetCipherMode(algorithm, mode); }
-		public static void X(SymmetricAlgorithm algorithm, PaddingMode mode) { SetPaddingMode(algorithm, mode); }
+		public static void ApplyPaddingMode(SymmetricAlgorithm algorithm, PaddingMode mode) { SetPaddingMode(algorithm, mode); }
 		public static void SetPadding(SymmetricAlgorithm algorithm, PaddingMode mode) { SetPaddingMode(algorithm, mode); }
 		public static void SetKey(SymmetricAlgorithm algorithm, byte[] data, int length) { SetSymmetricKey(algorithm, data, length); }
 		public static void SetIV(SymmetricAlgorithm algorithm, byte[] data, int length) { SetSymmetricIv(algorithm, data, length); }
-		public static int v(SymmetricAlgorithm algorithm) { return GetBlockSize(algorithm); }
-		public static object o(int algorithm, int keySize) { return CreatePublicKeyAlgorithm(algorithm, keySize); }
+		public static int BlockSizeOf(SymmetricAlgorithm algorithm) { return GetBlockSize(algorithm); }
+		public static object NewPublicKeyAlgorithm(int algorithm, int keySize) { return CreatePublicKeyAlgorithm(algorithm, keySize); }
 		public static byte[] ToUnsignedBytes(BigNumber value) { return GetPublicKeyBytes(value); }
-		public static void y(TextBuffer2 output, int count) { AppendRandomBytes(output, count); }
+		public static void AddRandomBytes(TextBuffer2 output, int count) { AppendRandomBytes(output, count); }
 		public static void FillRandom(TextBuffer2 output, int count) { AppendRandomBytes(output, count); }
-		public static long j() { return GetUnixTimeSeconds(); }
+		public static long UnixTimeNow() { return GetUnixTimeSeconds(); }
 		public static void ComputeChecksum(byte[] data, int length, TextBuffer2 output) { AppendChecksum(data, length, output); }
-		public static bool j(string userId) { return IsValidUserId(userId); }
-		public static bool Su(byte value) { return IsHighBitClear(value); }
-		public static int Sw(byte header) { return GetPacketLength(header); }
-		public static bool SR(string path) { return IsFilePath(path); }
-		public static void j(string fileName, TextBuffer2 output) { ReadKeyFile(fileName, output); }
-		public static int SL(string text) { return GetStringLength(text); }
-		public static void So(TextBuffer2 buffer) { TrimLineEndings(buffer); }
-		public static void b(byte[] data, int length, TextBuffer2 output) { ConvertLineEndings(data, length, output); }
-		public static void H(TextBuffer2 input, TextBuffer2 output) { SplitLines(input, output); }
-		public static void o(byte[] data, int length, bool isFinal, TextBuffer2 output, TextBuffer2 remainder) { SplitLinesInto(data, length, isFinal, output, remainder); }
-		public static bool SF(string text) { return IsNullOrEmpty(text); }
-		public static string Sy(int code) { return GetPacketErrorMessage(code); }
+		public static bool IsUserId(string userId) { return IsValidUserId(userId); }
+		public static bool HighBitClear(byte value) { return IsHighBitClear(value); }
+		public static int PacketLengthOf(byte header) { return GetPacketLength(header); }
+		public static bool LooksLikeFilePath(string path) { return IsFilePath(path); }
+		public static void LoadKeyFile(string fileName, TextBuffer2 output) { ReadKeyFile(fileName, output); }
+		public static int LengthOf(string text) { return GetStringLength(text); }
+		public static void StripLineEndings(TextBuffer2 buffer) { TrimLineEndings(buffer); }
+		public static void NormalizeLineEndings(byte[] data, int length, TextBuffer2 output) { ConvertLineEndings(data, length, output); }
+		public static void SplitIntoLines(TextBuffer2 input, TextBuffer2 output) { SplitLines(input, output); }
+		public static void SplitChunkIntoLines(byte[] data, int length, bool isFinal, TextBuffer2 output, TextBuffer2 remainder) { SplitLinesInto(data, length, isFinal, output, remainder); }
+		public static bool IsEmpty(string text) { return IsNullOrEmpty(text); }
+		public static string PacketErrorText(int code) { return GetPacketErrorMessage(code); }
 		public static string GetErrorMessage(int code) { return GetPacketErrorMessage(code); }
-		public static void H(TextBuffer2 output, long value, int length) { AppendTimeBytes(output, value, length); }
-		public static int o(byte[] data, int offset, int length) { return ComputeCrc(data, offset, length); }
-		public static void w(TextBuffer2 output, byte[] data, int offset, int length) { AppendSubArray(output, data, offset, length); }
-		public static void k(TextBuffer2 output, string text) { AppendDecodedString(output, text); }
+		public static void AddTimeBytes(TextBuffer2 output, long value, int length) { AppendTimeBytes(output, value, length); }
+		public static int Crc24(byte[] data, int offset, int length) { return ComputeCrc(data, offset, length); }
+		public static void AddBytes(TextBuffer2 output, byte[] data, int offset, int length) { AppendSubArray(output, data, offset, length); }
+		public static void AddDecodedText(TextBuffer2 output, string text) { AppendDecodedString(output, text); }
 		public static void EncodePassphrase(TextBuffer2 output, string text) { AppendDecodedString(output, text); }
-		public static void I(string text, TextBuffer2 output) { AppendLiteralText(text, output); }
-		public static bool r(byte value, int bit) { return IsBitSet(value, bit); }
-		public static void L(byte[] source, int sourceIndex, byte[] destination, int destinationIndex, int length) { CopyBytes(source, sourceIndex, destination, destinationIndex, length); }
-		public static int T(int first, int second) { return MinOf(first, second); }
-		public static int Sg(int algorithm) { return GetSymmetricKeySize(algorithm); }
+		public static void AddLiteralText(string text, TextBuffer2 output) { AppendLiteralText(text, output); }
+		public static bool BitSet(byte value, int bit) { return IsBitSet(value, bit); }
+		public static void Copy(byte[] source, int sourceIndex, byte[] destination, int destinationIndex, int length) { CopyBytes(source, sourceIndex, destination, destinationIndex, length); }
+		public static int Smaller(int first, int second) { return MinOf(first, second); }
+		public static int SymmetricKeySizeOf(int algorithm) { return GetSymmetricKeySize(algorithm); }
 		public static int GetKeySize(int algorithm) { return GetSymmetricKeySize(algorithm); }
-		public static bool z(byte[] data, int length, byte value) { return ContainsByte(data, length, value); }
-		public static bool Sq(char c) { return IsAlphanumeric(c); }
-		public static string ST(int tag) { return GetPacketTypeName(tag); }
-		public static string SB(int type) { return GetSubpacketName(type); }
-		public static byte Sh(string name) { return ParseHashAlgorithm(name); }
-		public static byte Sv(string name) { return ParseSymmetricAlgorithm(name); }
-		public static void XN(int seconds, long creationTime, TextBuffer2 output) { AppendExpiration(seconds, creationTime, output); }
-		public static void XX(long time, string format, TextBuffer2 output) { AppendFormattedDate(time, format, output); }
-		public static void Xs(byte[] data, int length, TextBuffer2 output) { AppendBase64(data, length, output); }
+		public static bool HasByte(byte[] data, int length, byte value) { return ContainsByte(data, length, value); }
+		public static bool IsLetterOrDigit(char c) { return IsAlphanumeric(c); }
+		public static string PacketTypeName(int tag) { return GetPacketTypeName(tag); }
+		public static string SubpacketName(int type) { return GetSubpacketName(type); }
+		public static byte HashAlgorithmId(string name) { return ParseHashAlgorithm(name); }
+		public static byte SymmetricAlgorithmId(string name) { return ParseSymmetricAlgorithm(name); }
+		public static void AddExpiration(int seconds, long creationTime, TextBuffer2 output) { AppendExpiration(seconds, creationTime, output); }
+		public static void AddFormattedDate(long time, string format, TextBuffer2 output) { AppendFormattedDate(time, format, output); }
+		public static void AddBase64(byte[] data, int length, TextBuffer2 output) { AppendBase64(data, length, output); }
 		public static void AppendMpi(byte[] data, int length, TextBuffer2 output) { AppendBase64(data, length, output); }
-		public static void z(string text, TextBuffer2 output) { AppendBase64Decoded(text, output); }
-		public static void Uq(int flags, TextBuffer2 output) { AppendKeyFlags(flags, output); }
-		public static string Si(int algorithm) { return GetHashAlgorithmName(algorithm); }
-		public static string Sp(int algorithm) { return GetPublicKeyAlgorithmName(algorithm); }
+		public static void AddBase64Decoded(string text, TextBuffer2 output) { AppendBase64Decoded(text, output); }
+		public static void AddKeyFlags(int flags, TextBuffer2 output) { AppendKeyFlags(flags, output); }
+		public static string HashAlgorithmName(int algorithm) { return GetHashAlgorithmName(algorithm); }
+		public static string PublicKeyAlgorithmName(int algorithm) { return GetPublicKeyAlgorithmName(algorithm); }
 		public static string GetAlgorithmName(int algorithm) { return GetPublicKeyAlgorithmName(algorithm); }
-		public static byte SC(string name) { return ParseCompressionAlgorithm(name); }
-		public static string Se(int algorithm) { return GetCompressionName(algorithm); }
-		public static string Sz(int algorithm) { return GetSymmetricAlgorithmName(algorithm); }
-		public static string UU(int subpacketType, byte[] algorithms) { return FormatAlgorithmList(subpacketType, algorithms); }
+		public static byte CompressionAlgorithmId(string name) { return ParseCompressionAlgorithm(name); }
+		public static string CompressionName(int algorithm) { return GetCompressionName(algorithm); }
+		public static string SymmetricAlgorithmName(int algorithm) { return GetSymmetricAlgorithmName(algorithm); }
+		public static string AlgorithmListText(int subpacketType, byte[] algorithms) { return FormatAlgorithmList(subpacketType, algorithms); }
 	}
 }

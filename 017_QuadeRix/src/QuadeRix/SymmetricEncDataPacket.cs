@@ -104,12 +104,12 @@ namespace QuadeRix
 			try
 			{
 				System.IDisposable cipherAlgorithm =
-					PgpUtil.A(algorithm);
+					PgpUtil.NewSymmetricAlgorithm(algorithm);
 
-				PgpUtil.w(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.CipherMode.CFB);
-				PgpUtil.X(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.PaddingMode.None);
+				PgpUtil.ApplyCipherMode(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.CipherMode.CFB);
+				PgpUtil.ApplyPaddingMode(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.PaddingMode.None);
 
-				m_BlockSizeInBytes = PgpUtil.v(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm) / 8;
+				m_BlockSizeInBytes = PgpUtil.BlockSizeOf(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm) / 8;
 				m_Cipher = (System.Security.Cryptography.ICryptoTransform)CipherRunner.x<System.Security.Cryptography.SymmetricAlgorithm>(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, data, new byte[m_BlockSizeInBytes], 'ǭ', 419);
 
 				// The prefix is one block of random bytes followed by two check bytes that repeat
@@ -132,13 +132,13 @@ namespace QuadeRix
 					nRemaining =
 						ReadFromSource(encryptedData, toDecrypt);
 					toDecrypt =
-						PgpUtil.T(toDecrypt, nRemaining);
+						PgpUtil.Smaller(toDecrypt, nRemaining);
 				}
 				else
 				{
 					toDecrypt =
-						PgpUtil.T(toDecrypt, ((PgpPacket)this).GetLength());
-					PgpUtil.L(
+						PgpUtil.Smaller(toDecrypt, ((PgpPacket)this).GetLength());
+					PgpUtil.Copy(
                         ((PgpPacket)this).ToByteArray(),
 						0,
 						encryptedData,
@@ -195,7 +195,7 @@ namespace QuadeRix
 			{
 				// Every failure, including a wrong key, reaches the caller as ConnectionException
 				// code 130, with the cause kept as the inner exception.
-				throw new ConnectionException(ex, 130, PgpUtil.Sy(130));
+				throw new ConnectionException(ex, 130, PgpUtil.PacketErrorText(130));
 			}	
 		}
 
@@ -217,7 +217,7 @@ namespace QuadeRix
 			}
 			catch (System.Exception ex)
 			{
-				throw new ConnectionException(ex, 130, PgpUtil.Sy(130));
+				throw new ConnectionException(ex, 130, PgpUtil.PacketErrorText(130));
 			}	
 		}
 
@@ -232,12 +232,12 @@ namespace QuadeRix
 			try
 			{
 				object cipherAlgorithm =
-					PgpUtil.A(algorithm);
+					PgpUtil.NewSymmetricAlgorithm(algorithm);
 				{
-					PgpUtil.w(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.CipherMode.CFB);
-					PgpUtil.X(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.PaddingMode.None);
+					PgpUtil.ApplyCipherMode(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.CipherMode.CFB);
+					PgpUtil.ApplyPaddingMode(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm, System.Security.Cryptography.PaddingMode.None);
 
-					m_BlockSizeInBytes = PgpUtil.v(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm) / 8;
+					m_BlockSizeInBytes = PgpUtil.BlockSizeOf(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm) / 8;
 
 					TextBuffer2 prefix =
 						new TextBuffer2();
@@ -246,7 +246,7 @@ namespace QuadeRix
 						m_BlockSizeInBytes + 2;
 					// Fills the prefix with block+2 random bytes; the next two lines copy the
 					// bytes at j-3 and j-4 into the last two places to make the check bytes.
-					PgpUtil.y(prefix, prefixLength);
+					PgpUtil.AddRandomBytes(prefix, prefixLength);
 					prefix.m(prefix.j() - 1, prefix.bu(prefix.j() - 3));
 					prefix.m(prefix.j() - 2, prefix.bu(prefix.j() - 4));
 
@@ -269,7 +269,7 @@ namespace QuadeRix
 			}
 			catch (System.Exception ex)
 			{
-				throw new ConnectionException(ex, 130, PgpUtil.Sy(130));
+				throw new ConnectionException(ex, 130, PgpUtil.PacketErrorText(130));
 			}	
 		}
 
@@ -292,7 +292,7 @@ namespace QuadeRix
 			}
 			catch (System.Exception ex)
 			{
-				throw new ConnectionException(ex, 130, PgpUtil.Sy(130));
+				throw new ConnectionException(ex, 130, PgpUtil.PacketErrorText(130));
 			}	
 		}
 
@@ -353,7 +353,7 @@ namespace QuadeRix
 						decrypted.P(m_Cipher.TransformFinalBlock(Output.A(), 0, Output.j()));
 						Output.L();
 
-						PgpUtil.L(decrypted.A(), 0, Buffer5, WritePos, decrypted.j());
+						PgpUtil.Copy(decrypted.A(), 0, Buffer5, WritePos, decrypted.j());
 
 						WritePos = WritePos + decrypted.j();
 					}
@@ -370,7 +370,7 @@ namespace QuadeRix
 				}
 				catch(System.Exception ex)
 				{
-					throw new ConnectionException(ex, 130, PgpUtil.Sy(130));
+					throw new ConnectionException(ex, 130, PgpUtil.PacketErrorText(130));
 				}
 			}
 		}
@@ -403,7 +403,7 @@ namespace QuadeRix
 				}
 				catch (System.Exception inner_exn)
 				{
-					throw new ConnectionException(inner_exn, 123, PgpUtil.Sy(123));
+					throw new ConnectionException(inner_exn, 123, PgpUtil.PacketErrorText(123));
 				}
 
 				Feed(buffer, bck);
@@ -413,7 +413,7 @@ namespace QuadeRix
 				WritePos - bck;
 			// Moves the unencrypted tail, which is shorter than a block, to the front of Buffer5
 			// for the next flush or for FinishCompression.
-			PgpUtil.L(Buffer5, bck, Buffer5, 0, WritePos);
+			PgpUtil.Copy(Buffer5, bck, Buffer5, 0, WritePos);
 		}
 
 		/// <summary>
@@ -438,7 +438,7 @@ namespace QuadeRix
 			}
 			catch (System.Exception inner_exn)
 			{
-				throw new ConnectionException(inner_exn, 123, PgpUtil.Sy(123));
+				throw new ConnectionException(inner_exn, 123, PgpUtil.PacketErrorText(123));
 			}
 
 			Feed(output.A(), output.j());
@@ -455,7 +455,7 @@ namespace QuadeRix
 			{
 				// Error 113 is raised when there is no sink to stream to and no encrypted data has
 				// been built.
-				throw new ConnectionException(113, PgpUtil.Sy(113));
+				throw new ConnectionException(113, PgpUtil.PacketErrorText(113));
 			}
 
 			buffer.F(m_EncryptedDataBuffer.A(), m_EncryptedDataBuffer.j());
@@ -487,7 +487,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				PgpUtil.Xs(((PgpPacket)this).ToByteArray(), ((PgpPacket)this).GetLength(), Builder);
+				PgpUtil.AddBase64(((PgpPacket)this).ToByteArray(), ((PgpPacket)this).GetLength(), Builder);
 			}
 			System.IComparable text =
 				Builder.y();

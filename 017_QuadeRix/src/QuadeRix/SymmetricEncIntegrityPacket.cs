@@ -125,16 +125,16 @@ namespace QuadeRix
             try
             {
                 object cipherAlgorithm =
-                    PgpUtil.A(algorithm);
+                    PgpUtil.NewSymmetricAlgorithm(algorithm);
 
-                PgpUtil.w((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm),
+                PgpUtil.ApplyCipherMode((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm),
                     System.Security.Cryptography.CipherMode.CFB);
 
-                PgpUtil.X((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm),
+                PgpUtil.ApplyPaddingMode((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm),
                     System.Security.Cryptography.PaddingMode.None);
 
                 Mark =
-                    PgpUtil.v(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm)
+                    PgpUtil.BlockSizeOf(cipherAlgorithm as System.Security.Cryptography.SymmetricAlgorithm)
                     / 8;
 
                 // Unlike the plain packet, this cipher is never resynced after the prefix; the
@@ -170,13 +170,13 @@ namespace QuadeRix
                     read =
                         ReadFromSource(encryptedData, toDecrypt);
                     toDecrypt =
-                        PgpUtil.T(toDecrypt, read);
+                        PgpUtil.Smaller(toDecrypt, read);
                 }
                 else
                 {
                     toDecrypt =
-                        PgpUtil.T(toDecrypt, GetTag());
-                    PgpUtil.L(GetPartialFlag(),
+                        PgpUtil.Smaller(toDecrypt, GetTag());
+                    PgpUtil.Copy(GetPartialFlag(),
                             0,
                             encryptedData,
                             0,
@@ -209,10 +209,10 @@ namespace QuadeRix
                     throw new ConnectionException(130, "The key is invalid.");
                 }
 
-                integrityHash = PgpUtil.q(2);
+                integrityHash = PgpUtil.NewHashAlgorithm(2);
                 // The modification code covers the prefix too, so the prefix is hashed before any
                 // data.
-                PgpUtil.X(integrityHash, prefix.A(), prefixLength);
+                PgpUtil.UpdateHash(integrityHash, prefix.A(), prefixLength);
 
                 // Keeps only the decrypted bytes past the prefix. In streamed mode they are moved
                 // into session so FillBuffer hands them out first.
@@ -228,7 +228,7 @@ namespace QuadeRix
             }
             catch (System.Exception exn)
             {
-                throw new ConnectionException(exn, 130, PgpUtil.Sy(130));
+                throw new ConnectionException(exn, 130, PgpUtil.PacketErrorText(130));
             }
         }
 
@@ -256,7 +256,7 @@ namespace QuadeRix
 
                 // Hashes everything except the 22-byte trailer; VerifyTrailer hashes the two
                 // trailer bytes 211, 20.
-                PgpUtil.X(integrityHash, gets_cfb.A(), gets_cfb.j() - 22);
+                PgpUtil.UpdateHash(integrityHash, gets_cfb.A(), gets_cfb.j() - 22);
 
                 // The 22 bytes are the trailer and the SHA-1 digest. They are moved to session for
                 // VerifyTrailer and cut from the plaintext returned.
@@ -267,7 +267,7 @@ namespace QuadeRix
             {
                 throw new ConnectionException(exn,
                     130,
-                    PgpUtil.Sy(130));
+                    PgpUtil.PacketErrorText(130));
             }
         }
 
@@ -282,14 +282,14 @@ namespace QuadeRix
             try
             {
                 object cipherAlgorithm =
-                    PgpUtil.A(algorithm);
+                    PgpUtil.NewSymmetricAlgorithm(algorithm);
 
-                PgpUtil.w((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm), System.Security.Cryptography.CipherMode.CFB);
+                PgpUtil.ApplyCipherMode((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm), System.Security.Cryptography.CipherMode.CFB);
 
-                PgpUtil.X((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm), System.Security.Cryptography.PaddingMode.None);
+                PgpUtil.ApplyPaddingMode((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm), System.Security.Cryptography.PaddingMode.None);
 
                 Mark =
-                    PgpUtil.v((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm))
+                    PgpUtil.BlockSizeOf((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm))
                     / 8;
 
                 TextBuffer2 prefix =
@@ -298,7 +298,7 @@ namespace QuadeRix
                 {
                     // The prefix is block+2 bytes, and the last two repeat the two bytes before
                     // them so the reader can check the key.
-                    PgpUtil.y(
+                    PgpUtil.AddRandomBytes(
                         prefix,
                         Mark + 2);
                     prefix.m(prefix.j() - 1, prefix.bu(prefix.j() - 3));
@@ -316,11 +316,11 @@ namespace QuadeRix
                 }
 
                 integrityHash =
-                    PgpUtil.q(2);
+                    PgpUtil.NewHashAlgorithm(2);
             }
             catch (System.Security.Cryptography.CryptographicException exn)
             {
-                throw new ConnectionException(exn, 130, PgpUtil.Sy(130));
+                throw new ConnectionException(exn, 130, PgpUtil.PacketErrorText(130));
             }
 
         }
@@ -339,8 +339,8 @@ namespace QuadeRix
             {
                 InitializeDecryption(cfb, sk_alg, algorithm);
 
-                PgpUtil.X(integrityHash, m_PrefixBytes.A(), m_PrefixBytes.j());
-                PgpUtil.X(integrityHash, plain_IF_Data, data_size);
+                PgpUtil.UpdateHash(integrityHash, m_PrefixBytes.A(), m_PrefixBytes.j());
+                PgpUtil.UpdateHash(integrityHash, plain_IF_Data, data_size);
 
                 byte[] trailer =
                     new byte[2];
@@ -349,7 +349,7 @@ namespace QuadeRix
                 // the digest, so readers compute the same SHA-1.
                 trailer[0] = 211;
                 trailer[1] = 20;
-                PgpUtil.G(integrityHash, trailer, 2);
+                PgpUtil.UpdateHashWithDefaults(integrityHash, trailer, 2);
 
                 TextBuffer2 plain =
                     new TextBuffer2();
@@ -359,13 +359,13 @@ namespace QuadeRix
                 plain.F(trailer, 2);
                 // Appends the 20-byte digest. The encrypted plaintext is prefix, data, 2-byte
                 // trailer and digest, all in one final call.
-                PgpUtil.n(integrityHash, plain);
+                PgpUtil.FinishHash(integrityHash, plain);
 
                 Pending.P(m_Cipher.transform.TransformFinalBlock(plain.A(), 0, plain.j()));
             }
             catch (System.Exception exn)
             {
-                throw new ConnectionException(exn, 130, PgpUtil.Sy(130));
+                throw new ConnectionException(exn, 130, PgpUtil.PacketErrorText(130));
             }
         }
 
@@ -386,20 +386,20 @@ namespace QuadeRix
                     {
                         // Hashes the two trailer bytes only, because j()-20 is 2; the 20 digest
                         // bytes are what is compared.
-                        PgpUtil.G(integrityHash, m_Cipher.session.A(), m_Cipher.session.j() - 20);
+                        PgpUtil.UpdateHashWithDefaults(integrityHash, m_Cipher.session.A(), m_Cipher.session.j() - 20);
                     }
                     catch (System.Exception exn)
                     {
                         throw new ConnectionException(exn,
                             130,
-                            PgpUtil.Sy(130));
+                            PgpUtil.PacketErrorText(130));
                     }
 
                     m_Cipher.session.bg(2);
 
                     TextBuffer2 digest =
                         new TextBuffer2();
-                    PgpUtil.n(integrityHash,
+                    PgpUtil.FinishHash(integrityHash,
                         digest);
 
                     modified =
@@ -427,7 +427,7 @@ namespace QuadeRix
             if (!(HasSink()
                 || Pending.j() > 0))
             {
-                throw new ConnectionException(113, PgpUtil.Sy(113));
+                throw new ConnectionException(113, PgpUtil.PacketErrorText(113));
             }
             buffer.F(Pending.A(), Pending.j());
         }
@@ -478,7 +478,7 @@ namespace QuadeRix
 
             if (read > 0)
             {
-                PgpUtil.L(input, 0, m_DecryptBuffer, m_Cipher.position, read);
+                PgpUtil.Copy(input, 0, m_DecryptBuffer, m_Cipher.position, read);
                 m_Cipher.position = m_Cipher.position + read;
             }
 
@@ -510,7 +510,7 @@ namespace QuadeRix
                         // appends after it.
                         if (blockBytes < m_Cipher.position)
                         {
-                            PgpUtil.L(m_DecryptBuffer, blockBytes, m_DecryptBuffer, 0, m_Cipher.position - blockBytes);
+                            PgpUtil.Copy(m_DecryptBuffer, blockBytes, m_DecryptBuffer, 0, m_Cipher.position - blockBytes);
                             m_Cipher.position = m_Cipher.position - blockBytes;
                         }
                         else
@@ -521,7 +521,7 @@ namespace QuadeRix
                 }
                 catch (System.Exception exn)
                 {
-                    throw new ConnectionException(exn, 130, PgpUtil.Sy(130));
+                    throw new ConnectionException(exn, 130, PgpUtil.PacketErrorText(130));
                 }
             }
 
@@ -529,16 +529,16 @@ namespace QuadeRix
             // never hashed or released here. VerifyTrailer checks them at the end.
             if (m_Cipher.session.j() > 22)
             {
-                PgpUtil.L(m_Cipher.session.A(), 0, Buffer5, WritePos, m_Cipher.session.j() - 22);
+                PgpUtil.Copy(m_Cipher.session.A(), 0, Buffer5, WritePos, m_Cipher.session.j() - 22);
                 WritePos = WritePos + m_Cipher.session.j() - 22;
 
                 try
                 {
-                    PgpUtil.X(integrityHash, m_Cipher.session.A(), m_Cipher.session.j() - 22);
+                    PgpUtil.UpdateHash(integrityHash, m_Cipher.session.A(), m_Cipher.session.j() - 22);
                 }
                 catch (System.Security.Cryptography.CryptographicException exn)
                 {
-                    throw new ConnectionException(exn, 130, PgpUtil.Sy(130));
+                    throw new ConnectionException(exn, 130, PgpUtil.PacketErrorText(130));
                 }
 
                 m_Cipher.session.bg(m_Cipher.session.j() - 22);
@@ -578,7 +578,7 @@ namespace QuadeRix
                 {
                     // Plaintext is hashed before encryption, in the same order as it is encrypted,
                     // so the digest covers exactly the bytes sent.
-                    PgpUtil.X(integrityHash, data, block_99);
+                    PgpUtil.UpdateHash(integrityHash, data, block_99);
                     m_Cipher.transform.TransformBlock(data,
                         0,
                         block_99,
@@ -587,7 +587,7 @@ namespace QuadeRix
                 }
                 catch (System.Exception exn_103)
                 {
-                    throw new ConnectionException(exn_103, 123, PgpUtil.Sy(123));
+                    throw new ConnectionException(exn_103, 123, PgpUtil.PacketErrorText(123));
                 }
 
                 Feed(encrypted, block_99);
@@ -596,7 +596,7 @@ namespace QuadeRix
             WritePos = length - block_99;
             // The tail may come from combined rather than Buffer5, so it is copied back into
             // Buffer5 from data.
-            PgpUtil.L(data, block_99, Buffer5, 0, WritePos);
+            PgpUtil.Copy(data, block_99, Buffer5, 0, WritePos);
         }
 
         /// <summary>
@@ -612,23 +612,23 @@ namespace QuadeRix
                 if (WritePos > 0)
                 {
                     remaining.F(Buffer5, WritePos);
-                    PgpUtil.X(integrityHash, Buffer5, WritePos);
+                    PgpUtil.UpdateHash(integrityHash, Buffer5, WritePos);
                 }
 
                 byte[] trailer = new byte[2];
                 trailer[0] = 211;
                 trailer[1] = 20;
-                PgpUtil.G(integrityHash, trailer, 2);
+                PgpUtil.UpdateHashWithDefaults(integrityHash, trailer, 2);
                 remaining.F(trailer, 2);
                 // The digest is taken after the trailer bytes are hashed and then appended,
                 // matching what VerifyTrailer expects.
-                PgpUtil.n(integrityHash, remaining);
+                PgpUtil.FinishHash(integrityHash, remaining);
 
                 output.P(m_Cipher.transform.TransformFinalBlock(remaining.A(), 0, remaining.j()));
             }
             catch (System.Exception exn)
             {
-                throw new ConnectionException(exn, 123, PgpUtil.Sy(123));
+                throw new ConnectionException(exn, 123, PgpUtil.PacketErrorText(123));
             }
 
             Feed(output.A(), output.j());
@@ -653,7 +653,7 @@ namespace QuadeRix
             }
             else
             {
-                PgpUtil.Xs(GetPartialFlag(), GetTag(), Builder);
+                PgpUtil.AddBase64(GetPartialFlag(), GetTag(), Builder);
             }
 
             object text = Builder.y();

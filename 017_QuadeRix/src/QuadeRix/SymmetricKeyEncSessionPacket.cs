@@ -130,19 +130,19 @@ namespace QuadeRix
                 // no encrypted session key, this derived key is the session key.
                 this.GetLookupText().j(buffer,
                     type,
-                    PgpUtil.Sg(Flag3));
+                    PgpUtil.SymmetricKeySizeOf(Flag3));
 
                 if (IsCritical() != null
                     && Reset() > 0)
                 {
                     System.IDisposable cipherAlgorithm =
-                        PgpUtil.A(Flag3);
+                        PgpUtil.NewSymmetricAlgorithm(Flag3);
 
-                    PgpUtil.w((cipherAlgorithm)
+                    PgpUtil.ApplyCipherMode((cipherAlgorithm)
                         as System.Security.Cryptography.SymmetricAlgorithm,
                             System.Security.Cryptography.CipherMode.CFB);
 
-                    PgpUtil.X((cipherAlgorithm)
+                    PgpUtil.ApplyPaddingMode((cipherAlgorithm)
                         as System.Security.Cryptography.SymmetricAlgorithm,
                             System.Security.Cryptography.PaddingMode.None);
 
@@ -152,7 +152,7 @@ namespace QuadeRix
                         CipherRunner.x<System.Security.Cryptography.SymmetricAlgorithm>
                         ((cipherAlgorithm)
                             as System.Security.Cryptography.SymmetricAlgorithm,
-                                buffer.A(), new byte[PgpUtil.v((cipherAlgorithm) as System.Security.Cryptography.SymmetricAlgorithm) / 8], 'Ψ', 998);
+                                buffer.A(), new byte[PgpUtil.BlockSizeOf((cipherAlgorithm) as System.Security.Cryptography.SymmetricAlgorithm) / 8], 'Ψ', 998);
 
                     // The decrypted session key replaces the derived key in buffer.
                     buffer.P(
@@ -162,7 +162,7 @@ namespace QuadeRix
             }
             catch (System.Exception exn)
             {
-                throw new ConnectionException(exn, 130, PgpUtil.Sy(130));
+                throw new ConnectionException(exn, 130, PgpUtil.PacketErrorText(130));
             }
         }
 
@@ -222,7 +222,7 @@ namespace QuadeRix
             }
 
             Builder.o("\r\n\tSymmetric Algorithm: ");
-            Builder.o(PgpUtil.Sz(GetSymmetricAlgorithm()));
+            Builder.o(PgpUtil.SymmetricAlgorithmName(GetSymmetricAlgorithm()));
 
             Builder.o("\r\n\tS2K: ");
             {
@@ -232,7 +232,7 @@ namespace QuadeRix
             Builder.o("\r\n\tEncrypted Session Key: ");
 
             {
-                PgpUtil.Xs(IsCritical(), Reset(), Builder);
+                PgpUtil.AddBase64(IsCritical(), Reset(), Builder);
             }
 
             object text =
