@@ -13,9 +13,9 @@ namespace QuadeRix
 		/// <summary>The flags of a socket connection (secure, retained, status).</summary>
 		internal sealed class SocketFlags2
 		{
-			internal bool I;
-			internal bool n;
-			internal bool q;
+			internal bool Secure;
+			internal bool Retained;
+			internal bool Status;
 		}
 
 		private sealed class Field : IFieldAccessor

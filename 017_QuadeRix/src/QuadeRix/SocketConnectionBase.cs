@@ -147,7 +147,7 @@ namespace QuadeRix
             closeOnError = false;
             keepOpen = false;
             bool secure = false;
-            flags.I = secure;
+            flags.Secure = secure;
             receiveLimit = 2048;
             this.Pl = 0;
             this.lineTerminator = -1;
@@ -158,7 +158,7 @@ namespace QuadeRix
             processing = false;
             pendingData = SessionBase.emptyBytes;
             bool retain = false;
-            flags.n = retain;
+            flags.Retained = retain;
             stopRequested = false;
             wantsSend = false;
             transferring = false;
@@ -248,7 +248,7 @@ namespace QuadeRix
 
         public bool GetSecureFlag()
         {
-            bool result = flags.I;
+            bool result = flags.Secure;
             return result;
         }
 
@@ -259,7 +259,7 @@ namespace QuadeRix
             try
             {
                 bool secure = value;
-                flags.I = secure;
+                flags.Secure = secure;
                 bool check = !receiveEnabled;
                 if (!check)
                 {
@@ -401,14 +401,14 @@ namespace QuadeRix
 
         public bool GetStatusFlag()
         {
-            bool result = flags.q;
+            bool result = flags.Status;
             return result;
         }
 
         public void SetStatusFlag(bool value)
         {
             bool status = value;
-            flags.q = status;
+            flags.Status = status;
         }
 
         public long GetExpectedTimeout()
@@ -1172,7 +1172,7 @@ namespace QuadeRix
             {
                 Monitor.Exit(lockObject);
             }
-            bool check = !finish || !flags.n;
+            bool check = !finish || !flags.Retained;
             if (!check)
             {
                 stage = 2;
@@ -1193,12 +1193,12 @@ namespace QuadeRix
         public void SetRetainFlag(bool value)
         {
             bool retain = value;
-            flags.n = retain;
+            flags.Retained = retain;
         }
 
         public bool GetRetainFlag()
         {
-            bool result = flags.n;
+            bool result = flags.Retained;
             return result;
         }
 
