@@ -56,7 +56,7 @@ namespace QuadeRix
       OutputStream = null;
       Writer = null;
       EncodingBuilder.L("ASCII");
-      RootSegment.w("root");
+      RootSegment.SetSegmentType("root");
     }
 
     private void ResetState()
@@ -112,7 +112,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().xp() as ElementList;
+        return GetCurrentSegment().GetFields() as ElementList;
       }
       return new ElementList();
     }
@@ -164,33 +164,33 @@ namespace QuadeRix
 
     protected internal int LoadLibraryPath()
     {
-      return RootSegment.xT();
+      return RootSegment.GetChildCount();
     }
 
     protected internal void AddRootSegment(IdocSegment segment)
     {
-      RootSegment.xY(segment);
+      RootSegment.AddChild(segment);
     }
 
     protected internal void GetEncryptionType()
     {
-      RootSegment.xY();
+      RootSegment.ClearChildren();
     }
 
     protected internal IdocSegment GetRootSegment(int index)
     {
       if (index >= 0 && index < LoadLibraryPath())
       {
-        return RootSegment.xi(index) as IdocSegment;
+        return RootSegment.GetChild(index) as IdocSegment;
       }
       return null;
     }
 
     protected internal IdocSegment LogProcess(string name)
     {
-      for (int index = 0; index < RootSegment.xT(); index++)
+      for (int index = 0; index < RootSegment.GetChildCount(); index++)
       {
-        IdocSegment found = FindSegmentIn(name, RootSegment.xi(index) as IdocSegment);
+        IdocSegment found = FindSegmentIn(name, RootSegment.GetChild(index) as IdocSegment);
         if (found != null)
         {
           return found;
@@ -251,13 +251,13 @@ namespace QuadeRix
 
     private IdocSegment FindSegmentIn(string name, IdocSegment segment)
     {
-      if (CompareOrdinal(name, segment.c()) == 0)
+      if (CompareOrdinal(name, segment.GetNumberText()) == 0)
       {
         return segment;
       }
-      for (int index = 0; index < segment.xT(); index++)
+      for (int index = 0; index < segment.GetChildCount(); index++)
       {
-        IdocSegment found = FindSegmentIn(name, (IdocSegment)segment.xi(index));
+        IdocSegment found = FindSegmentIn(name, (IdocSegment)segment.GetChild(index));
         if (found != null)
         {
           return found;
@@ -275,7 +275,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().xK();
+        return GetCurrentSegment().GetLength();
       }
       return -1;
     }
@@ -284,7 +284,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().xA();
+        return GetCurrentSegment().GetDescription();
       }
       return "";
     }
@@ -293,7 +293,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().w();
+        return GetCurrentSegment().GetMinOccurs();
       }
       return -1;
     }
@@ -320,7 +320,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().T();
+        return GetCurrentSegment().GetMaxOccurs();
       }
       return -1;
     }
@@ -329,7 +329,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().H();
+        return GetCurrentSegment().GetLevel();
       }
       return -1;
     }
@@ -338,7 +338,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().S();
+        return GetCurrentSegment().GetSegmentType();
       }
       return "";
     }
@@ -347,7 +347,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().v();
+        return GetCurrentSegment().GetDefinition();
       }
       return "";
     }
@@ -356,7 +356,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().F();
+        return GetCurrentSegment().GetParentName();
       }
       return "";
     }
@@ -365,7 +365,7 @@ namespace QuadeRix
     {
       if (SelectTable(CurrentIndex))
       {
-        return GetCurrentSegment().E();
+        return GetCurrentSegment().GetNumber();
       }
       return -1;
     }
@@ -454,11 +454,11 @@ namespace QuadeRix
         throw new ConnectionException(ErrorSchemaImport, "Invalid segment name, not found in IDoc type schema, segment name: " + name + ".");
       }
       IdocSegment segment = new IdocSegment();
-      schema.xH(segment);
+      schema.CopySchemaTo(segment);
       IdocSegment parent = null;
-      for (IdocSegment open = GetRootSegment(LoadLibraryPath() - 1); open != null; open = open.xT() > 0 ? (IdocSegment)open.xi(open.xT() - 1) : null)
+      for (IdocSegment open = GetRootSegment(LoadLibraryPath() - 1); open != null; open = open.GetChildCount() > 0 ? (IdocSegment)open.GetChild(open.GetChildCount() - 1) : null)
       {
-        if (CompareOrdinal(open.S(), schema.F()) == 0)
+        if (CompareOrdinal(open.GetSegmentType(), schema.GetParentName()) == 0)
         {
           parent = open;
         }
@@ -469,7 +469,7 @@ namespace QuadeRix
       }
       else
       {
-        parent.xY(segment);
+        parent.AddChild(segment);
       }
       CurrentSegment = segment;
     }
@@ -481,7 +481,7 @@ namespace QuadeRix
       {
         throw new ConnectionException(ErrorDataEmpty, "No segment started.");
       }
-      CurrentSegment.A(name, value);
+      CurrentSegment.SetFieldValue(name, value);
     }
 
     public void ImportIdocSchema(string idocType, string extensionType)
@@ -573,14 +573,14 @@ namespace QuadeRix
           }
         }
         IdocSegment segment = new IdocSegment();
-        segment.c(number.iy());
-        segment.w(segmentType.y());
-        segment.S(segmentDef.y());
-        segment.E(description.y());
-        segment.H(level.iy());
-        segment.A(maxOccurs.iy());
-        segment.T(minOccurs.iy());
-        segment.xx(segmentLength.iy());
+        segment.SetNumber(number.iy());
+        segment.SetSegmentType(segmentType.y());
+        segment.SetDefinition(segmentDef.y());
+        segment.SetDescription(description.y());
+        segment.SetLevel(level.iy());
+        segment.SetMaxOccurs(maxOccurs.iy());
+        segment.SetMinOccurs(minOccurs.iy());
+        segment.SetLength(segmentLength.iy());
         int parentNumber = parentNumberText.iy();
         if (parentNumber != 0)
         {
@@ -588,15 +588,15 @@ namespace QuadeRix
           for (int index = 0; index < Records.GetCount(); index++)
           {
             IdocSegment candidate = (IdocSegment)Records.GetItem(index);
-            if (candidate.E() == parentNumber)
+            if (candidate.GetNumber() == parentNumber)
             {
-              parentName.L(candidate.S());
+              parentName.L(candidate.GetSegmentType());
               break;
             }
           }
           if (parentName.j() > 0)
           {
-            segment.v(parentName.y());
+            segment.SetParentName(parentName.y());
           }
         }
         SessionHandler.CollectState<ArrayList, object>(Records, segment, 110, 11);
@@ -661,7 +661,7 @@ namespace QuadeRix
           for (int index = 0; index < Records.GetCount(); index++)
           {
             IdocSegment candidate = (IdocSegment)Records.GetItem(index);
-            if (CompareOrdinal(candidate.S(), segmentType.y()) == 0)
+            if (CompareOrdinal(candidate.GetSegmentType(), segmentType.y()) == 0)
             {
               owner = candidate;
               break;
@@ -669,7 +669,7 @@ namespace QuadeRix
           }
           if (owner != null)
           {
-            owner.A(fieldName.y(), description.y(), dataType.y(), length.iy(), firstByte.iy() - 64);
+            owner.AddField(fieldName.y(), description.y(), dataType.y(), length.iy(), firstByte.iy() - 64);
           }
         }
       }
@@ -1045,10 +1045,10 @@ namespace QuadeRix
       TextBuffer2 segmentNumber = new TextBuffer2();
       TextBuffer2 levelText = new TextBuffer2();
       TextBuffer2 data = new TextBuffer2();
-      IdocSegment.A(SegmentCounter, 6, segmentNumber);
-      IdocSegment.A(level, 2, levelText);
-      segment.xK(data);
-      WritePaddedField(AddSignedElementId(segment.v()) > 0 ? segment.v() : segment.S(), 30, line);
+      IdocSegment.AppendPadded(SegmentCounter, 6, segmentNumber);
+      IdocSegment.AppendPadded(level, 2, levelText);
+      segment.WriteData(data);
+      WritePaddedField(AddSignedElementId(segment.GetDefinition()) > 0 ? segment.GetDefinition() : segment.GetSegmentType(), 30, line);
       WritePaddedField(controlRecord.GetKind(), 3, line);
       WritePaddedField(controlRecord.GetVersion(), 16, line);
       line.o(segmentNumber.y());
@@ -1059,16 +1059,16 @@ namespace QuadeRix
       WriteText(line.y());
       WriteLineEnding();
       SegmentCounter++;
-      for (int index = 0; index < segment.xT(); index++)
+      for (int index = 0; index < segment.GetChildCount(); index++)
       {
-        WriteFlatSegment((IdocSegment)segment.xi(index), segmentNumber.y(), level + 1);
+        WriteFlatSegment((IdocSegment)segment.GetChild(index), segmentNumber.y(), level + 1);
       }
     }
 
     private void WriteXmlSegment(IdocSegment segment)
     {
       TextBuffer2 xml = new TextBuffer2();
-      segment.xT(xml);
+      segment.WriteXml(xml);
       WriteText(xml.y());
     }
 
@@ -1288,7 +1288,7 @@ namespace QuadeRix
       for (int index = 0; index < Records.GetCount(); index++)
       {
         IdocSegment segment = (IdocSegment)Records.GetItem(index);
-        if (CompareOrdinal(segment.S(), name) == 0)
+        if (CompareOrdinal(segment.GetSegmentType(), name) == 0)
         {
           return segment;
         }
@@ -1368,13 +1368,13 @@ namespace QuadeRix
       }
       path.bt(pathLength);
       IdocSegment segment = new IdocSegment();
-      segment.w(name.y());
-      segment.c(Records.GetCount() + 1);
-      segment.A(maxOccurs.iy());
-      segment.T(minOccurs.iy());
-      segment.v(parentName);
-      segment.E(description.y());
-      segment.H(level);
+      segment.SetSegmentType(name.y());
+      segment.SetNumber(Records.GetCount() + 1);
+      segment.SetMaxOccurs(maxOccurs.iy());
+      segment.SetMinOccurs(minOccurs.iy());
+      segment.SetParentName(parentName);
+      segment.SetDescription(description.y());
+      segment.SetLevel(level);
       SessionHandler.CollectState<ArrayList, object>(Records, segment, 498, 407);
       path.o("/complexType/sequence");
       parser.ValidateXPath(path.y());
@@ -1452,14 +1452,14 @@ namespace QuadeRix
               }
             }
           }
-          segment.A(fieldName.y(), fieldDescription.y(), fieldType.y(), fieldLength.iy(), offset);
+          segment.AddField(fieldName.y(), fieldDescription.y(), fieldType.y(), fieldLength.iy(), offset);
           offset += fieldLength.iy();
-          segment.xx(offset);
+          segment.SetLength(offset);
           Records.InsertBefore(segment, recordIndex);
         }
         else
         {
-          ParseSchemaElement(segment.S(), parser, childPath.y(), level + 1);
+          ParseSchemaElement(segment.GetSegmentType(), parser, childPath.y(), level + 1);
         }
       }
     }
@@ -1565,7 +1565,7 @@ namespace QuadeRix
       int row = GetRowCount();
       SetFieldOffset(row + 1);
       SelectRow(row);
-      segment.xK(data);
+      segment.WriteData(data);
       data.L(EndianConverter.TrimString(data.y()));
       for (int column = 0; column < GetColumnInfos().F(); column++)
       {
@@ -1574,7 +1574,7 @@ namespace QuadeRix
         columnName.L(info.GetName());
         if (columnName.dn("SEGNAM"))
         {
-          SetColumnValue(column, AddSignedElementId(segment.v()) > 0 ? segment.v() : segment.S());
+          SetColumnValue(column, AddSignedElementId(segment.GetDefinition()) > 0 ? segment.GetDefinition() : segment.GetSegmentType());
         }
         else if (columnName.dn("MANDT"))
         {
@@ -1607,9 +1607,9 @@ namespace QuadeRix
           SetColumnValue(column, data.y());
         }
       }
-      for (int index = 0; index < segment.xT(); index++)
+      for (int index = 0; index < segment.GetChildCount(); index++)
       {
-        FillDataRecords((IdocSegment)segment.xi(index), row + 1, level + 1);
+        FillDataRecords((IdocSegment)segment.GetChild(index), row + 1, level + 1);
       }
     }
 

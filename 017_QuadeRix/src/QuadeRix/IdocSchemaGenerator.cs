@@ -149,7 +149,7 @@ namespace QuadeRix
 
         public ElementList ExecuteUnsupportedSoap()
         {
-            return CurrentSegment != null ? (CurrentSegment.xp() as ElementList) : null;
+            return CurrentSegment != null ? (CurrentSegment.GetFields() as ElementList) : null;
         }
 
 
@@ -176,7 +176,7 @@ namespace QuadeRix
         /// </summary>
         public int GetExportParams()
         {
-            return CurrentSegment != null ? CurrentSegment.xT() : 0;
+            return CurrentSegment != null ? CurrentSegment.GetChildCount() : 0;
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace QuadeRix
         /// </summary>
         public String GetNodeName()
         {
-            return (CurrentSegment != null ? CurrentSegment.S() : "") as String;
+            return (CurrentSegment != null ? CurrentSegment.GetSegmentType() : "") as String;
         }
 
         /// <summary>
@@ -485,7 +485,7 @@ namespace QuadeRix
 
                 // Only segments with an empty parent name are written at the top level. Their
                 // children are written inside them by the recursive call.
-                if (base.AddSignedElementId(ad.F()) > 0)
+                if (base.AddSignedElementId(ad.GetParentName()) > 0)
                 {
                     continue;
                 }
@@ -496,7 +496,7 @@ namespace QuadeRix
 
         private void WriteSegmentSchema(TextBuffer2 aa, IdocSegment ac, int ad)
         {
-            int am = ac.T();
+            int am = ac.GetMaxOccurs();
 
             // A repeat count of zero or less is written as maxOccurs 1, so the schema stays valid.
             if (am <= 0)
@@ -505,19 +505,19 @@ namespace QuadeRix
             }
 
             aa.o("<xsd:element name=\"");
-            aa.o(ac.S());
+            aa.o(ac.GetSegmentType());
             aa.o("\" minOccurs=\"0\" maxOccurs=\"");
             aa.v(am);
             aa.o("\">\n");
             aa.o("<xsd:annotation>\n");
             aa.o("<xsd:documentation>");
-            aa.ba(ac.xA());
+            aa.ba(ac.GetDescription());
             aa.o("</xsd:documentation>\n");
             aa.o("</xsd:annotation>\n");
             aa.o("<xsd:complexType>\n");
             aa.o("<xsd:sequence>\n");
 
-            ElementList ae = ac.xp();
+            ElementList ae = ac.GetFields();
 
             foreach (IFieldAccessor ah in ae)
             {
@@ -544,7 +544,7 @@ namespace QuadeRix
             // Children are found by scanning forward for records whose parent name equals this
             // segment's name. The index is advanced past each match so the scan continues after
             // it.
-            while ((ai = FindNextChild(ac.S(), ai)) != -1)
+            while ((ai = FindNextChild(ac.GetSegmentType(), ai)) != -1)
             {
                 IdocSegment aj = (IdocSegment)base.Records.GetItem(ai);
 
@@ -582,7 +582,7 @@ namespace QuadeRix
             {
                 IdocSegment ae = (IdocSegment)base.Records.GetItem(ad);
 
-                if (this.CompareOrdinal(ae.F(), aa) == 0)
+                if (this.CompareOrdinal(ae.GetParentName(), aa) == 0)
                 {
                     return ad;
                 }
@@ -1256,11 +1256,11 @@ namespace QuadeRix
 
                 // The new segment takes its definition from the matching schema segment before its
                 // own values are set on it.
-                ai.xH(al);
+                ai.CopySchemaTo(al);
 
-                al.xA(lineBuffer.y());
-                al.m(ae.y());
-                al.xp(ah);
+                al.SetLine(lineBuffer.y());
+                al.SetNumberText(ae.y());
+                al.ReadData(ah);
 
                 // A parent number of "000000" marks a top-level segment. A parent number that
                 // matches no segment read so far is also attached at the top level, so a line is
@@ -1280,7 +1280,7 @@ namespace QuadeRix
                     }
                     else
                     {
-                        an.xY(al);
+                        an.AddChild(al);
                     }
                 }
             }
@@ -1444,9 +1444,9 @@ namespace QuadeRix
 
         private void EmitSegment(IdocSegment aa)
         {
-            BeginElement(aa.S(), aa.xx());
+            BeginElement(aa.GetSegmentType(), aa.GetDataText());
 
-            ElementList ac = aa.xp();
+            ElementList ac = aa.GetFields();
 
             foreach (IFieldAccessor ad in ac)
             {
@@ -1458,14 +1458,14 @@ namespace QuadeRix
             }
 
             // Children are emitted depth-first between this segment's Begin and End calls.
-            for (int ae = 0; ae < aa.xT(); ae++)
+            for (int ae = 0; ae < aa.GetChildCount(); ae++)
             {
-                IdocSegment af = (IdocSegment)aa.xi(ae);
+                IdocSegment af = (IdocSegment)aa.GetChild(ae);
 
                 EmitSegment(af);
             }
 
-            EndElement(aa.S());
+            EndElement(aa.GetSegmentType());
         }
 
         private void ImportXmlText(TextBuffer2 aa)
@@ -1862,9 +1862,9 @@ namespace QuadeRix
                 throw new ConnectionException(ErrorImport, ah.y());
             }
 
-            ag.xH(ad);
+            ag.CopySchemaTo(ad);
 
-            BeginElement(ad.S(), aa.GetNodeInner());
+            BeginElement(ad.GetSegmentType(), aa.GetNodeInner());
 
             int ai = aa.GetNodeIndex();
 
@@ -1885,7 +1885,7 @@ namespace QuadeRix
                     // stored and reported when its text is non-empty.
                     if (AddSignedElementId(aa.GetNodeTextCache()) > 0)
                     {
-                        ad.A(aa.GetNodeLocalName(), aa.GetNodeTextCache());
+                        ad.SetFieldValue(aa.GetNodeLocalName(), aa.GetNodeTextCache());
                         AddElement(aa.GetNodeLocalName(), aa.GetNodeTextCache());
                     }
                 }
@@ -1893,16 +1893,16 @@ namespace QuadeRix
                 {
                     IdocSegment al = new IdocSegment();
 
-                    ag.xH(al);
+                    ag.CopySchemaTo(al);
                     // Child segments are parsed recursively in document order, so BeginElement and
                     // EndElement calls nest exactly like the XML.
                     ParseSegmentNode(aa, ae.y(), al);
 
-                    ad.xY(al);
+                    ad.AddChild(al);
                 }
             }
 
-            EndElement(ad.S());
+            EndElement(ad.GetSegmentType());
         }
 
         private bool SelectSegment(String aa)
@@ -1973,7 +1973,7 @@ namespace QuadeRix
 
             while (af.v() && ag != null)
             {
-                ag = ag.T(af, ac);
+                ag = ag.FindStep(af, ac);
             }
 
             return ag;

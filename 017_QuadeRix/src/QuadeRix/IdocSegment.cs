@@ -56,38 +56,38 @@ namespace QuadeRix
 		private ElementList children = new ElementList();
 
 		/// <summary>Appends value as a number of the given width, padded with leading zeros.</summary>
-		public static void A(int value, int width, TextBuffer2 output)
+		public static void AppendPadded(int value, int width, TextBuffer2 output)
 		{
 			output.L(value.ToString().PadLeft(width, '0'));
 		}
 
-		public void c(int value) { number = value; }
-		public int E() { return number; }
-		public void m(string value) { numberText = value; }
+		public void SetNumber(int value) { number = value; }
+		public int GetNumber() { return number; }
+		public void SetNumberText(string value) { numberText = value; }
 		/// <summary>The segment number as it stands in the document ("000001").</summary>
-		public string c() { return numberText; }
-		public void w(string value) { segmentType = value; }
-		public string S() { return segmentType; }
-		public void S(string value) { definition = value; }
-		public string v() { return definition; }
-		public void E(string value) { description = value; }
-		public string xA() { return description; }
-		public void xA(string value) { line = value; }
-		public void H(int value) { level = value; }
-		public int H() { return level; }
-		public void A(int value) { maxOccurs = value; }
-		public int T() { return maxOccurs; }
-		public void T(int value) { minOccurs = value; }
-		public int w() { return minOccurs; }
-		public void xx(int value) { length = value; }
-		public int xK() { return length; }
-		public void v(string value) { parentName = value; }
-		public string F() { return parentName; }
+		public string GetNumberText() { return numberText; }
+		public void SetSegmentType(string value) { segmentType = value; }
+		public string GetSegmentType() { return segmentType; }
+		public void SetDefinition(string value) { definition = value; }
+		public string GetDefinition() { return definition; }
+		public void SetDescription(string value) { description = value; }
+		public string GetDescription() { return description; }
+		public void SetLine(string value) { line = value; }
+		public void SetLevel(int value) { level = value; }
+		public int GetLevel() { return level; }
+		public void SetMaxOccurs(int value) { maxOccurs = value; }
+		public int GetMaxOccurs() { return maxOccurs; }
+		public void SetMinOccurs(int value) { minOccurs = value; }
+		public int GetMinOccurs() { return minOccurs; }
+		public void SetLength(int value) { length = value; }
+		public int GetLength() { return length; }
+		public void SetParentName(string value) { parentName = value; }
+		public string GetParentName() { return parentName; }
 
-		public ElementList xp() { return fields; }
+		public ElementList GetFields() { return fields; }
 
 		/// <summary>Adds a field to the segment's schema.</summary>
-		public void A(string name, string fieldDescription, string dataType, int fieldLength, int offset)
+		public void AddField(string name, string fieldDescription, string dataType, int fieldLength, int offset)
 		{
 			Field field = new Field();
 			field.SetName(name);
@@ -99,7 +99,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Sets the value of the named field; an unknown name is ignored.</summary>
-		public void A(string name, string value)
+		public void SetFieldValue(string name, string value)
 		{
 			for (int i = 0; i < fields.GetCount(); i++)
 			{
@@ -113,7 +113,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>The data of the segment: each field value at its offset, padded to its length.</summary>
-		public void xK(TextBuffer2 data)
+		public void WriteData(TextBuffer2 data)
 		{
 			char[] text = new char[0];
 			for (int i = 0; i < fields.GetCount(); i++)
@@ -139,15 +139,15 @@ namespace QuadeRix
 		}
 
 		/// <summary>The data text of the segment.</summary>
-		public string xx()
+		public string GetDataText()
 		{
 			TextBuffer2 data = new TextBuffer2();
-			xK(data);
+			WriteData(data);
 			return data.y();
 		}
 
 		/// <summary>Reads the field values from segment data laid out by offset and length.</summary>
-		public void xp(TextBuffer2 data)
+		public void ReadData(TextBuffer2 data)
 		{
 			string text = data.y();
 			for (int i = 0; i < fields.GetCount(); i++)
@@ -164,7 +164,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Gives target this segment's schema, with empty field values.</summary>
-		public void xH(IdocSegment target)
+		public void CopySchemaTo(IdocSegment target)
 		{
 			target.segmentType = segmentType;
 			target.definition = definition;
@@ -178,7 +178,7 @@ namespace QuadeRix
 			for (int i = 0; i < fields.GetCount(); i++)
 			{
 				IFieldAccessor field = (IFieldAccessor)fields[i];
-				target.A(field.GetName(), field.GetDescription(), field.GetTypeName(), field.GetLength(), field.GetOffset());
+				target.AddField(field.GetName(), field.GetDescription(), field.GetTypeName(), field.GetLength(), field.GetOffset());
 			}
 		}
 
@@ -186,7 +186,7 @@ namespace QuadeRix
 		/// One step of a segment path: the next name is this segment itself (for an absolute path,
 		/// whose first name is "root") or one of its children; null when none matches.
 		/// </summary>
-		public IdocSegment T(QueryTokenizer path, bool absolute)
+		public IdocSegment FindStep(QueryTokenizer path, bool absolute)
 		{
 			string name = path.r();
 			if (absolute && name == segmentType)
@@ -204,16 +204,16 @@ namespace QuadeRix
 			return null;
 		}
 
-		public int xT() { return children.GetCount(); }
+		public int GetChildCount() { return children.GetCount(); }
 
-		public object xi(int index) { return children[index]; }
+		public object GetChild(int index) { return children[index]; }
 
-		public void xY(IdocSegment child) { children.AddItem(child); }
+		public void AddChild(IdocSegment child) { children.AddItem(child); }
 
-		public void xY() { children = new ElementList(); }
+		public void ClearChildren() { children = new ElementList(); }
 
 		/// <summary>Writes the segment as IDoc XML: an element with SEGMENT="1", its non-empty fields and its children.</summary>
-		public void xT(TextBuffer2 xml)
+		public void WriteXml(TextBuffer2 xml)
 		{
 			xml.o("<");
 			xml.o(segmentType);
@@ -235,7 +235,7 @@ namespace QuadeRix
 			}
 			for (int i = 0; i < children.GetCount(); i++)
 			{
-				((IdocSegment)children[i]).xT(xml);
+				((IdocSegment)children[i]).WriteXml(xml);
 			}
 			xml.o("</");
 			xml.o(segmentType);
