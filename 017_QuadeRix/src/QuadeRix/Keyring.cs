@@ -23,60 +23,60 @@ namespace QuadeRix {
         }
 
         /// <summary>The key manager that is told about the keys.</summary>
-        public void k(RsaKeyExporter value) {
+        public void SetMonitor(RsaKeyExporter value) {
             monitor = value;
         }
 
-        public ElementList k() {
+        public ElementList GetKeys() {
             return keys;
         }
 
-        public void j() {
+        public void ClearKeys() {
             keys.Clear();
         }
 
-        public bool E() {
+        public bool GetContinueOnInvalidKey() {
             return continueOnInvalidKey;
         }
 
-        public void n(bool value) {
+        public void SetContinueOnInvalidKey(bool value) {
             continueOnInvalidKey = value;
         }
 
         /// <summary>Names the keyring: its directory and its public and secret ring files.</summary>
-        public void m(string path, string publicRing, string secretRing) {
+        public void SetRingFiles(string path, string publicRing, string secretRing) {
             directory = path != null ? path : "";
             publicRingFile = string.IsNullOrEmpty(publicRing) ? "pubring.gpg" : publicRing;
             secretRingFile = string.IsNullOrEmpty(secretRing) ? "secring.gpg" : secretRing;
         }
 
         /// <summary>Loads the public and then the secret ring file of the keyring.</summary>
-        public void I(string path, string publicRing, string secretRing) {
-            m(path, publicRing, secretRing);
+        public void LoadRings(string path, string publicRing, string secretRing) {
+            SetRingFiles(path, publicRing, secretRing);
             LoadFile(RingPath(publicRingFile), null, continueOnInvalidKey);
             LoadFile(RingPath(secretRingFile), null, continueOnInvalidKey);
         }
 
-        public void n(byte[] data, int length) {
+        public void ImportKeys(byte[] data, int length) {
             AddKeys(data, length, null, continueOnInvalidKey);
         }
 
         /// <summary>Imports the keys in data whose user id or key id matches filter ("*" or empty for all).</summary>
-        public void F(byte[] data, int length, TextBuffer2 filter, bool ignoreErrors) {
+        public void ImportMatchingKeys(byte[] data, int length, TextBuffer2 filter, bool ignoreErrors) {
             AddKeys(data, length, filter.y(), ignoreErrors);
         }
 
         /// <summary>Imports the matching keys of a key file and, when a keyring directory is open, saves it.</summary>
-        public void k(string fileName, string publicRing, string secretRing, TextBuffer2 filter, bool ignoreErrors) {
+        public void ImportKeyFile(string fileName, string publicRing, string secretRing, TextBuffer2 filter, bool ignoreErrors) {
             LoadFile(fileName, filter.y(), ignoreErrors);
             if (directory.Length > 0) {
-                j(directory, publicRing, secretRing);
+                SaveRings(directory, publicRing, secretRing);
             }
         }
 
         /// <summary>Writes the public keys to the public ring file and the secret keys to the secret ring file.</summary>
-        public void j(string path, string publicRing, string secretRing) {
-            m(path, publicRing, secretRing);
+        public void SaveRings(string path, string publicRing, string secretRing) {
+            SetRingFiles(path, publicRing, secretRing);
             ElementList publicKeys = new ElementList();
             ElementList secretKeys = new ElementList();
             for (int index = 0; index < keys.Count; index++) {
@@ -97,7 +97,7 @@ namespace QuadeRix {
         }
 
         /// <summary>Removes the keys whose user id or key id matches.</summary>
-        public void U(string filter) {
+        public void RemoveKeys(string filter) {
             for (int index = keys.Count - 1; index >= 0; index--) {
                 if (Matches((PgpKey)keys[index], filter)) {
                     keys.RemoveAt(index);
@@ -106,7 +106,7 @@ namespace QuadeRix {
         }
 
         /// <summary>The first key whose user id or key id matches ("*" is any key), or null.</summary>
-        public PgpKey b(string filter) {
+        public PgpKey FindKey(string filter) {
             for (int index = 0; index < keys.Count; index++) {
                 if (Matches((PgpKey)keys[index], filter)) {
                     return (PgpKey)keys[index];
@@ -120,7 +120,7 @@ namespace QuadeRix {
         /// lengths in bits, the key usage flags, the hash, key encryption and public-key algorithm
         /// names, and the validity in seconds (0 never expires).
         /// </summary>
-        public object A(string userId, string passphrase, int keyLength, int subkeyLength, int usage, string hashAlgorithm, string symmetricAlgorithm, string publicKeyAlgorithm, int validity) {
+        public object CreateKeyPair(string userId, string passphrase, int keyLength, int subkeyLength, int usage, string hashAlgorithm, string symmetricAlgorithm, string publicKeyAlgorithm, int validity) {
             PgpKey3 secret = PgpKey3.CreateKey(userId, passphrase, usage, PgpUtil.ParseHashAlgorithm(hashAlgorithm), PgpUtil.ParseSymmetricAlgorithm(symmetricAlgorithm), PgpUtil.ParsePublicKeyAlgorithm(publicKeyAlgorithm), keyLength, subkeyLength, validity, false);
             PgpKey key = new PgpKey();
             key.SetSecretPacket(secret);

@@ -1181,7 +1181,7 @@ namespace QuadeRix
         internal void CreateKeyring()
         {
             this.keyring = new QuadeRix.Keyring();
-            this.keyring.k(this.monitor);
+            this.keyring.SetMonitor(this.monitor);
         }
 
         internal void ReadKeyring(string ringDirectory, string publicRingFile, string secretRingFile)
@@ -1191,8 +1191,8 @@ namespace QuadeRix
                 throw new QuadeRix.ConnectionException(508, "keyring is null, should not happen!");
             }
 
-            this.keyring.m(ringDirectory, publicRingFile, secretRingFile);
-            this.keyring.I(ringDirectory, publicRingFile, secretRingFile);
+            this.keyring.SetRingFiles(ringDirectory, publicRingFile, secretRingFile);
+            this.keyring.LoadRings(ringDirectory, publicRingFile, secretRingFile);
         }
 
         internal void ReadKeyringBytes(byte[] data, int dataLength)
@@ -1202,7 +1202,7 @@ namespace QuadeRix
                 throw new QuadeRix.ConnectionException(508, "keyring is null, should not happen!");
             }
 
-            this.keyring.n(data, dataLength);
+            this.keyring.ImportKeys(data, dataLength);
         }
 
         internal PgpKey LookupKey(string fpr)
@@ -1212,7 +1212,7 @@ namespace QuadeRix
                 throw new QuadeRix.ConnectionException(508, "keyring is null, should not happen!");
             }
 
-            object key = this.keyring.b(fpr);
+            object key = this.keyring.FindKey(fpr);
             return key as QuadeRix.PgpKey;
         }
 

@@ -66,7 +66,7 @@ namespace QuadeRix {
                 this.Handler = ((IRemoteCommands)(handler));
             }
             this.InitDefaults();
-            this.Transport.k(((RsaKeyExporter)(this)));
+            this.Transport.SetMonitor(((RsaKeyExporter)(this)));
             this.Current = new PgpKey();
             this.Current.SetMonitor(this);
             this.Current.SetKeyContext(this);
@@ -99,7 +99,7 @@ namespace QuadeRix {
         {
             // The keyring is cleared before loading, so keys from an earlier load never mix with
             // the new files.
-            this.Transport.j();
+            this.Transport.ClearKeys();
             // With an empty path and both keyring file names still at their defaults, nothing is
             // loaded and the current key becomes a blank key. In every other case both files are
             // read and the first matching key ("*") becomes current.
@@ -111,8 +111,8 @@ namespace QuadeRix {
             }
             else
             {
-                this.Transport.I(path, this.keySettings.ProxyRef.y(), this.Pending.y());
-                this.SetCurrentKey(this.Transport.b("*"));
+                this.Transport.LoadRings(path, this.keySettings.ProxyRef.y(), this.Pending.y());
+                this.SetCurrentKey(this.Transport.FindKey("*"));
             }
             // The path is recorded even when nothing was loaded; GetTimeoutValue returns it.
             this.Primary.L(path);
@@ -448,9 +448,9 @@ namespace QuadeRix {
             {
                 if (option.D())
                 {
-                    return ("" + this.Transport.E());
+                    return ("" + this.Transport.GetContinueOnInvalidKey());
                 }
-                this.Transport.n(option.o());
+                this.Transport.SetContinueOnInvalidKey(option.o());
             }
             else
             {
@@ -550,7 +550,7 @@ namespace QuadeRix {
             TextBuffer2 userId = new TextBuffer2();
             TextBuffer2 keyId = new TextBuffer2();
             TextBuffer2 fingerprint = new TextBuffer2();
-            ElementList keys = (ElementList)this.Transport.k();
+            ElementList keys = (ElementList)this.Transport.GetKeys();
             for (int index = 0; index < keys.GetCount(); index++)
             {
                 PgpKey key = ((PgpKey)(keys.GetItem(index)));
@@ -574,17 +574,17 @@ namespace QuadeRix {
 
         private void SaveKeyringCore(string path)
         {
-            this.Transport.j(path, this.keySettings.ProxyRef.y(), this.Pending.y());
+            this.Transport.SaveRings(path, this.keySettings.ProxyRef.y(), this.Pending.y());
         }
 
         private void ImportKeyCore(string fileName, string userId)
         {
             TextBuffer2 filter = new TextBuffer2();
             filter.L(userId);
-            this.Transport.k(fileName, this.keySettings.ProxyRef.y(), this.Pending.y(), filter, this.IsReady);
+            this.Transport.ImportKeyFile(fileName, this.keySettings.ProxyRef.y(), this.Pending.y(), filter, this.IsReady);
             // After the import, the first key matching the user id filter becomes current; if
             // nothing matches, a blank key is set.
-            this.SetCurrentKey(this.Transport.b(filter.y()));
+            this.SetCurrentKey(this.Transport.FindKey(filter.y()));
             // Current is not null after SetCurrentKey, so this return is not expected to be taken.
             if ((this.Current == null))
             {
@@ -598,8 +598,8 @@ namespace QuadeRix {
         {
             TextBuffer2 filter = new TextBuffer2();
             filter.L(userId);
-            this.Transport.F(data, length, filter, this.IsReady);
-            this.SetCurrentKey(this.Transport.b(filter.y()));
+            this.Transport.ImportMatchingKeys(data, length, filter, this.IsReady);
+            this.SetCurrentKey(this.Transport.FindKey(filter.y()));
             if ((this.Current == null))
             {
                 return;
@@ -619,12 +619,12 @@ namespace QuadeRix {
                 isCurrent = ((this.Current.ContainsUserId(userId) == true) 
                             || (this.Current.ContainsSignatureUser(userId) == true));
             }
-            this.Transport.U(userId);
+            this.Transport.RemoveKeys(userId);
             if ((isCurrent == false))
             {
                 return;
             }
-            this.SetCurrentKey(this.Transport.b("*"));
+            this.SetCurrentKey(this.Transport.FindKey("*"));
         }
 
         private void CreateKeyCore(string userId, string passphrase)
@@ -663,7 +663,7 @@ namespace QuadeRix {
             }
             // The validity time (default 365) goes through PgpUtil.F just as SetExpirationDate
             // does, so both take the same units.
-            object key = this.Transport.A(userId, passphrase, this.keySettings.CurrentHop, ((this.subkeyLength > 0) ? this.subkeyLength : this.keySettings.CurrentHop), this.keySettings.LastHop, hashAlgorithm.y(), this.Secondary.y(), this.Backup.y(), PgpUtil.ToSeconds(this.keySettings.Attempts));
+            object key = this.Transport.CreateKeyPair(userId, passphrase, this.keySettings.CurrentHop, ((this.subkeyLength > 0) ? this.subkeyLength : this.keySettings.CurrentHop), this.keySettings.LastHop, hashAlgorithm.y(), this.Secondary.y(), this.Backup.y(), PgpUtil.ToSeconds(this.keySettings.Attempts));
             this.SetCurrentKey(key as PgpKey);
         }
 
@@ -799,7 +799,7 @@ namespace QuadeRix {
             }
             // The issuer must be in the loaded keyring and hold a secret key; a public-only issuer
             // is rejected.
-            PgpKey issuer = this.Transport.b(issuerUserId) as PgpKey;
+            PgpKey issuer = this.Transport.FindKey(issuerUserId) as PgpKey;
             if (((issuer == null) 
                         || (issuer.HasSecretKey() == false)))
             {
@@ -1073,7 +1073,7 @@ namespace QuadeRix {
             // Reset clears the key, path, keyring, output and certificate, but not the
             // configuration settings. InitDefaults runs only in the constructor.
             this.Primary.L();
-            this.Transport.j();
+            this.Transport.ClearKeys();
             this.output.L();
             this.keySettings.SourceRef.L();
             this.Remove("Finished reset");
@@ -1169,7 +1169,7 @@ namespace QuadeRix {
 
         public override PgpKey Lookup(string userId)
         {
-            return ((PgpKey)(this.Transport.b(userId)));
+            return ((PgpKey)(this.Transport.FindKey(userId)));
         }
 
         public override void Unregister(string userId)
@@ -1179,7 +1179,7 @@ namespace QuadeRix {
             message.o(userId);
             message.o("\"");
             this.Remove(message.y());
-            PgpKey key = this.Transport.b(userId) as PgpKey;
+            PgpKey key = this.Transport.FindKey(userId) as PgpKey;
             if ((key == null))
             {
                 // The error is reported directly here, because this path does not go through
