@@ -3,29 +3,29 @@ namespace QuadeRix
 	internal partial class LineInfo
 	{
 		/// <summary>
-		/// The request and response state of an HTTP client: url (x), request type (e), form
-		/// fields (v), headers to send (K), response headers (t), cookies (P), boundary (S) and
-		/// its bytes (D), response body (F), status line (C), certificate (O, i), test file (R),
-		/// verbosity (M) and whether the connection is pooled (w).
+		/// The request and response state of an HTTP client: url, request type, form
+		/// fields, headers to send, response headers, cookies, boundary and
+		/// its bytes, response body, status line, certificate (SslCert, CertSubject), test file,
+		/// verbosity and whether the connection is pooled.
 		/// </summary>
 		internal sealed class RequestState
 		{
-			internal string C;
-			internal byte[] D;
-			internal byte[] F;
-			internal ObjectTable K;
-			internal int M;
-			internal string O;
-			internal ObjectTable P;
-			internal string R;
-			internal string S;
-			internal string e;
-			internal string i;
+			internal string StatusLine;
+			internal byte[] BoundaryBytes;
+			internal byte[] ResponseBody;
+			internal ObjectTable RequestHeaders;
+			internal int Verbosity;
+			internal string SslCert;
+			internal ObjectTable Cookies;
+			internal string TestFile;
+			internal string Boundary;
+			internal string RequestType;
+			internal string CertSubject;
 			internal byte[] j;
-			internal ObjectTable t;
-			internal ObjectTable v;
-			internal bool w;
-			internal string x;
+			internal ObjectTable ResponseHeaders;
+			internal ObjectTable FormFields;
+			internal bool Pooled;
+			internal string Url;
 		}
 	}
 }

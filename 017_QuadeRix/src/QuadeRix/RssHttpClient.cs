@@ -22,7 +22,7 @@ namespace QuadeRix {
                     owner.listener.SendCode(mngLevel, mngLine);
                 }
                 owner.statusCode = mngLevel;
-                owner.state.C = mngLine;
+                owner.state.StatusLine = mngLine;
                 TouchCachedConnection();
             }
 
@@ -54,7 +54,7 @@ namespace QuadeRix {
                 }
                 if (!FileUtils.IsFalse()) {
                     owner.statusCode = mngLevel;
-                    owner.state.C = mngReason;
+                    owner.state.StatusLine = mngReason;
                 }
                 TouchCachedConnection();
             }
@@ -76,8 +76,8 @@ namespace QuadeRix {
                 }
                 if (owner.IsConnected()) {
                     mngIsDone[0] = true;
-                    owner.state.t.Clear();
-                    owner.state.P.Clear();
+                    owner.state.ResponseHeaders.Clear();
+                    owner.state.Cookies.Clear();
                 }
                 TouchCachedConnection();
             }
@@ -109,18 +109,18 @@ namespace QuadeRix {
                 }
                 // A repeated cookie name turns the entry into a list, keeping every value in
                 // arrival order. A single value stays a plain string.
-                if (owner.state.P.Contains(mngName)) {
-                    if (owner.state.P[mngName] is UntypedList) {
-                        ((ArrayList)owner.state.P[mngName]).Add(mngToken);
+                if (owner.state.Cookies.Contains(mngName)) {
+                    if (owner.state.Cookies[mngName] is UntypedList) {
+                        ((ArrayList)owner.state.Cookies[mngName]).Add(mngToken);
                     } else {
                         object values = new UntypedList();
-                        ((ArrayList)values).Add((string)owner.state.P[mngName]);
+                        ((ArrayList)values).Add((string)owner.state.Cookies[mngName]);
                         ((ArrayList)values).Add(mngToken);
-                        owner.state.P.RemoveKey((string)mngName);
-                        owner.state.P.Add(mngName, (ArrayList)values);
+                        owner.state.Cookies.RemoveKey((string)mngName);
+                        owner.state.Cookies.Add(mngName, (ArrayList)values);
                     }
                 } else {
-                    owner.state.P.Add(mngName, mngToken);
+                    owner.state.Cookies.Add(mngName, mngToken);
                 }
                 TouchCachedConnection();
             }
@@ -131,7 +131,7 @@ namespace QuadeRix {
                 }
                 owner.httpVersion = mngURL;
                 owner.statusCode = mngCode;
-                owner.state.C = mngCodeString;
+                owner.state.StatusLine = mngCodeString;
                 TouchCachedConnection();
             }
 
@@ -162,7 +162,7 @@ namespace QuadeRix {
             /// </summary>
             public void SendBinary(byte[] cert, String subject, String hash, string methodused, bool[] approvedCert) {
 				try {
-                    approvedCert[0] = SslCertificateCommand.MatchCertificate(owner.state.O, owner.logFile, cert, approvedCert[0]);
+                    approvedCert[0] = SslCertificateCommand.MatchCertificate(owner.state.SslCert, owner.logFile, cert, approvedCert[0]);
 				} catch (System.Exception) {
 					approvedCert[0] = false;
 				}
@@ -172,7 +172,7 @@ namespace QuadeRix {
                 }
                 owner.serverCertificate = cert;
                 owner.certificateHash = hash;
-                owner.state.i = subject;
+                owner.state.CertSubject = subject;
                 TouchCachedConnection();
             }
 
@@ -271,31 +271,31 @@ namespace QuadeRix {
             this.charset = "utf-8";
             this.postData = null;
             this.requestBody = null;
-            this.state.e = "URL";
+            this.state.RequestType = "URL";
             this.responseText = null;
-            this.state.F = null;
+            this.state.ResponseBody = null;
             this.uploadData = new byte[0];
             this.state.j = new byte[0];
-            this.state.S = null;
-            this.state.D = null;
-            this.state.K = new ObjectTable();
-            this.state.v = new ObjectTable();
+            this.state.Boundary = null;
+            this.state.BoundaryBytes = null;
+            this.state.RequestHeaders = new ObjectTable();
+            this.state.FormFields = new ObjectTable();
             this.requestTarget = "";
             this.logFile = null;
-            this.state.M = 1;
+            this.state.Verbosity = 1;
             this.hideRequestFromLog = false;
             this.connectionId = null;
-            this.state.R = null;
-            this.state.O = null;
-            this.state.w = false;
-            this.state.C = "";
+            this.state.TestFile = null;
+            this.state.SslCert = null;
+            this.state.Pooled = false;
+            this.state.StatusLine = "";
             this.httpVersion = "1.1";
             this.statusCode = 0;
-            this.state.P = new ObjectTable();
-            this.state.t = new ObjectTable();
+            this.state.Cookies = new ObjectTable();
+            this.state.ResponseHeaders = new ObjectTable();
             this.serverCertificate = null;
             this.certificateHash = "";
-            this.state.i = "";
+            this.state.CertSubject = "";
             this.forwarder = new RssHttpClient.HttpEventForwarder(this);
             string key = null;
             bool noCache = FileUtils.IsNullOrEmpty(cacheName) || cacheQualifier == null;
@@ -306,14 +306,14 @@ namespace QuadeRix {
             // the cache runs only when no key was built.
             noCache = !FileUtils.IsNullOrEmpty(key);
             if (!noCache) {
-                this.state.w = false;
+                this.state.Pooled = false;
                 this.cacheKey = null;
                 this.connection = new HttpClientComponent(this.forwarder);
                 if (item != null) {
                     this.Configure(item);
                 }
             } else {
-                this.state.w = true;
+                this.state.Pooled = true;
                 this.cacheKey = key;
                 // The lookup and the insert happen under one lock. Two clients with the same key
                 // therefore cannot both create and store a connection.
@@ -356,7 +356,7 @@ namespace QuadeRix {
         }
 
         public string GetWithBody(string url) {
-            this.state.x = url;
+            this.state.Url = url;
             this.Send("get");
             return (string)this.GetResponseText();
         }
@@ -367,7 +367,7 @@ namespace QuadeRix {
         }
 
         public string PostWithBody(string url) {
-            this.state.x = (string)url;
+            this.state.Url = (string)url;
             this.Send("post");
             return this.GetResponseText() as string;
         }
@@ -378,7 +378,7 @@ namespace QuadeRix {
         }
 
         public string PutWithBody(string url) {
-            this.state.x = url;
+            this.state.Url = url;
             this.Send("put");
             return this.GetResponseText() as string;
         }
@@ -389,7 +389,7 @@ namespace QuadeRix {
         }
 
         public string PatchWithBody(string url) {
-            this.state.x = (string)url;
+            this.state.Url = (string)url;
             this.Send("patch");
             return this.GetResponseText() as string;
         }
@@ -400,7 +400,7 @@ namespace QuadeRix {
         }
 
         public string DeleteWithBody(string url) {
-            this.state.x = url;
+            this.state.Url = url;
             this.Send("delete");
             return (string)this.GetResponseText();
         }
@@ -411,7 +411,7 @@ namespace QuadeRix {
         }
 
         public string HeadWithBody(string url) {
-            this.state.x = (string)url;
+            this.state.Url = (string)url;
             this.Send("head");
             return (string)this.GetResponseText();
         }
@@ -427,7 +427,7 @@ namespace QuadeRix {
         }
 
         public string UploadWithBody(string url) {
-            this.state.x = url;
+            this.state.Url = url;
             this.Send("upload");
             return this.GetResponseText() as string;
         }
@@ -464,7 +464,7 @@ namespace QuadeRix {
             int offset = this.uploadData.Length;
             // A boundary must exist before the part's closing delimiter is written. Once made, the
             // same boundary is used for the whole request.
-            if (FileUtils.IsNullOrEmpty(this.state.S)) {
+            if (FileUtils.IsNullOrEmpty(this.state.Boundary)) {
                 this.CreateBoundary();
             }
 
@@ -482,18 +482,18 @@ namespace QuadeRix {
             // The two extra bytes hold the CRLF between the file bytes and the delimiter. For a
             // 100-byte part header, 10 bytes of data and a 40-byte delimiter, uploadData grows by
             // 102 + 10 + 42 = 154 bytes.
-            this.uploadData = ResizeArray(this.uploadData, this.uploadData.Length + this.state.D.Length + 2);
+            this.uploadData = ResizeArray(this.uploadData, this.uploadData.Length + this.state.BoundaryBytes.Length + 2);
             this.uploadData[offset] = 13;
             this.uploadData[offset + 1] = 10;
-            CopyArray(this.state.D, this.uploadData, offset + 2);
+            CopyArray(this.state.BoundaryBytes, this.uploadData, offset + 2);
         }
 
         public void AddFormField(string name, string value) {
-            this.state.v.Set(name, value);
+            this.state.FormFields.Set(name, value);
         }
 
         public void AddHeader(string name, string value) {
-            this.state.K.Set(name, value);
+            this.state.RequestHeaders.Set(name, value);
         }
 
         public void SetOption(string name, string value) {
@@ -531,15 +531,15 @@ namespace QuadeRix {
         }
 
         public byte[] GetResponseBytes() {
-            return this.state.F as byte[];
+            return this.state.ResponseBody as byte[];
         }
 
         public ObjectTable GetCookies() {
-            return (ObjectTable)this.state.P;
+            return (ObjectTable)this.state.Cookies;
         }
 
         public ObjectTable GetResponseHeaders() {
-            return (ObjectTable)this.state.t;
+            return (ObjectTable)this.state.ResponseHeaders;
         }
 
         public string GetResponseMimeType() {
@@ -547,7 +547,7 @@ namespace QuadeRix {
         }
 
         public string GetResponseFileName() {
-            return this.state.i as string;
+            return this.state.CertSubject as string;
         }
 
         public string GetStatusLine() {
@@ -559,12 +559,12 @@ namespace QuadeRix {
             result = this.statusCode;
             data.Append(result);
             data.Append(" ");
-            data.Append(this.state.C);
+            data.Append(this.state.StatusLine);
             return data.ToString();
         }
 
         public string GetContentType() {
-            object variable = this.state.t.Get("content-type");
+            object variable = this.state.ResponseHeaders.Get("content-type");
             string result_;
             if (variable is string) {
                 result_ = (string)variable;
@@ -583,7 +583,7 @@ namespace QuadeRix {
             result = this.statusCode;
             data.Append(result);
             data.Append(" ");
-            data.Append(this.state.C);
+            data.Append(this.state.StatusLine);
             return data.ToString();
         }
 
@@ -598,11 +598,11 @@ namespace QuadeRix {
         }
 
         public ObjectTable GetRequestHeaders() {
-            return this.state.K as ObjectTable;
+            return this.state.RequestHeaders as ObjectTable;
         }
 
         public string GetUrl() {
-            return (string)this.state.x;
+            return (string)this.state.Url;
         }
 
         /// <summary>
@@ -611,10 +611,10 @@ namespace QuadeRix {
         /// </summary>
         public string GetPostData() {
             string result;
-            if (this.postData != null && !TextHelper2.Matches<string,string>(this.postData, "", 784, 807) || !(this.state.v.CountEntries() > 0)) {
+            if (this.postData != null && !TextHelper2.Matches<string,string>(this.postData, "", 784, 807) || !(this.state.FormFields.CountEntries() > 0)) {
                 result = (string)this.postData;
             } else {
-                result = (string)RssHttpClient.BuildQueryString((ObjectTable)this.state.v);
+                result = (string)RssHttpClient.BuildQueryString((ObjectTable)this.state.FormFields);
             }
             return result;
         }
@@ -651,7 +651,7 @@ namespace QuadeRix {
         }
 
         public void SetUrl(string url) {
-            this.state.x = url;
+            this.state.Url = url;
             this.connection.SetUserAgent(url);
         }
 
@@ -727,9 +727,9 @@ namespace QuadeRix {
         /// An empty request type falls back to "URL".
         /// </summary>
         public void SetRequestType(string value) {
-            this.state.e = value;
-            if (FileUtils.IsNullOrEmpty(this.state.e)) {
-                this.state.e = "URL";
+            this.state.RequestType = value;
+            if (FileUtils.IsNullOrEmpty(this.state.RequestType)) {
+                this.state.RequestType = "URL";
             }
         }
 
@@ -749,7 +749,7 @@ namespace QuadeRix {
         }
 
         public void SetVerbosity(int verbosity) {
-            this.state.M = verbosity;
+            this.state.Verbosity = verbosity;
         }
 
         public void SetHideRequestFromLog(bool hide) {
@@ -757,7 +757,7 @@ namespace QuadeRix {
         }
 
         public bool IsCachedConnection() {
-            bool result = this.state.w;
+            bool result = this.state.Pooled;
             return result;
         }
 
@@ -822,8 +822,8 @@ namespace QuadeRix {
         /// on the EncodeValue form of the URL.
         /// </summary>
         private void ApplyUrl(RSBItem item) {
-            this.state.x = (string)item.GetAttr("url");
-            if (this.state.x != null && !TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(this.state.x, 'Z', 65), "http://", 194, 250) && !TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(this.state.x, '\u0287', 668), "https://", 376, 320)) {
+            this.state.Url = (string)item.GetAttr("url");
+            if (this.state.Url != null && !TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(this.state.Url, 'Z', 65), "http://", 194, 250) && !TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(this.state.Url, '\u0287', 668), "https://", 376, 320)) {
                 throw LocalizedErrors.CreateException("HttpException", "The url must begin with http:// or https://", new object[0]);
             }
         }
@@ -907,7 +907,7 @@ namespace QuadeRix {
                 for (index = 0; index < nameCount; index++) {
                     object fieldName = item.GetAttr("header:name", index);
                     object val = item.GetAttr("header:value", index);
-                    this.state.K.Set((string)fieldName, (string)val);
+                    this.state.RequestHeaders.Set((string)fieldName, (string)val);
                 }
             }
         }
@@ -1022,14 +1022,14 @@ namespace QuadeRix {
             if (!FileUtils.IsNullOrEmpty(item.GetAttr("verbosity"))) {
                 this.logFile = item.GetAttr("logfile");
                 int verbosity = FileUtils.ParseIntOrDefault(item.GetAttr("verbosity"), 1);
-                this.state.M = verbosity;
+                this.state.Verbosity = verbosity;
                 this.hideRequestFromLog = FileUtils.ParseBool(item.GetAttr("hiderequestfromlogfile"), false);
                 this.connectionId = item.GetAttr("connectionid");
             }
             object testFile = item.GetAttr("__httptestfile");
-            this.state.R = (string)testFile;
+            this.state.TestFile = (string)testFile;
             object sslCert = item.GetAttr("sslcert");
-            this.state.O = (string)sslCert;
+            this.state.SslCert = (string)sslCert;
             if (!FileUtils.IsNullOrEmpty(item.GetAttr("localhost"))) {
                 this.connection.SetBody(item.GetAttr("localhost"));
             }
@@ -1102,30 +1102,30 @@ namespace QuadeRix {
         /// request.
         /// </summary>
         private void Send(string method) {
-            if (!FileUtils.IsNullOrEmpty(this.state.R)) {
+            if (!FileUtils.IsNullOrEmpty(this.state.TestFile)) {
                 this.RunTestFile(method);
             } else {
                 this.responseText = null;
-                this.state.P = new ObjectTable();
-                this.state.t = new ObjectTable();
-                this.connection.SetUserAgent(this.state.x);
+                this.state.Cookies = new ObjectTable();
+                this.state.ResponseHeaders = new ObjectTable();
+                this.connection.SetUserAgent(this.state.Url);
                 if (TextCodec.EqualsIgnoreCase(method, "post")) {
-                    string requestType = this.state.e;
+                    string requestType = this.state.RequestType;
                     // A post with request type "querystring" is sent as GET, with the form fields
                     // added after "?" in the URL.
                     if (!FileUtils.IsNullOrEmpty(requestType) && TextCodec.EqualsIgnoreCase(requestType, "querystring")) {
                         method = "get";
-                        this.connection.SetUserAgent(TransferPump.ReplaceText<string,string,string>(this.state.x, "?", RssHttpClient.BuildQueryString(this.state.v), 'ˬ', '˧'));
+                        this.connection.SetUserAgent(TransferPump.ReplaceText<string,string,string>(this.state.Url, "?", RssHttpClient.BuildQueryString(this.state.FormFields), 'ˬ', '˧'));
                     }
                 }
 
-                if (this.state.K != null && this.state.K.CountEntries() > 0) {
+                if (this.state.RequestHeaders != null && this.state.RequestHeaders.CountEntries() > 0) {
                     StringBuilder headers = new StringBuilder();
-                    ListCursor names = (ListCursor)this.state.K.KeyList();
+                    ListCursor names = (ListCursor)this.state.RequestHeaders.KeyList();
 
                     while (names.HasNext()) {
                         string name = (string)names.Next();
-                        string value = (string)this.state.K.Get(name);
+                        string value = (string)this.state.RequestHeaders.Get(name);
                         headers.Append(name);
                         headers.Append(": ");
                         if (FileUtils.IsNullOrEmpty(value)) {
@@ -1153,27 +1153,27 @@ namespace QuadeRix {
                     this.connection.SetContentType("PUT");
                     this.connection.SetPayload(body);
                 } else if (TextCodec.EqualsIgnoreCase(method, "post")) {
-                    string requestType = this.state.e;
+                    string requestType = this.state.RequestType;
                     if (requestType != null && TextCodec.EqualsIgnoreCase(requestType, "querystring")) {
-                        this.connection.SetUserAgent(TransferPump.ReplaceText<string,string,string>(this.state.x, "?", RssHttpClient.BuildQueryString(this.state.v), '\u0355', '\u035e'));
+                        this.connection.SetUserAgent(TransferPump.ReplaceText<string,string,string>(this.state.Url, "?", RssHttpClient.BuildQueryString(this.state.FormFields), '\u0355', '\u035e'));
                         this.connection.SetContentType("GET");
                     } else if (requestType != null && TextCodec.EqualsIgnoreCase(requestType, "multipartformdata")) {
-                        if (FileUtils.IsNullOrEmpty(this.state.S)) {
+                        if (FileUtils.IsNullOrEmpty(this.state.Boundary)) {
                             this.CreateBoundary();
                         }
                         // Multipart body layout: the opening delimiter, then each field as CRLF,
                         // part header, value, CRLF and delimiter, then "--". The last delimiter
                         // followed by "--" closes the body.
                         this.connection.SetContentType("POST");
-                        this.connection.SetRealm(TransferPump.ReplaceText<string,string,string>("multipart/form-data; boundary=\"", this.state.S, "\"", 'Ζ', 'Ν'));
+                        this.connection.SetRealm(TransferPump.ReplaceText<string,string,string>("multipart/form-data; boundary=\"", this.state.Boundary, "\"", 'Ζ', 'Ν'));
                         byte[] multipart = new byte[0];
                         // The body starts with the opening delimiter. Every part added after it
                         // carries its own trailing delimiter.
-                        int offset = this.state.D.Length;
+                        int offset = this.state.BoundaryBytes.Length;
                         multipart = ResizeArray(multipart, offset);
-                        CopyArray(this.state.D, multipart, 0);
-                        if (this.state.v != null && this.state.v.CountEntries() > 0) {
-                            byte[] fields = (byte[])FileUtils.GetEncodedBytes(this.BuildMultipartFields(this.state.v), this.charset);
+                        CopyArray(this.state.BoundaryBytes, multipart, 0);
+                        if (this.state.FormFields != null && this.state.FormFields.CountEntries() > 0) {
+                            byte[] fields = (byte[])FileUtils.GetEncodedBytes(this.BuildMultipartFields(this.state.FormFields), this.charset);
                             offset = multipart.Length;
                             multipart = ResizeArray(multipart, multipart.Length + fields.Length);
                             CopyArray(fields, multipart, offset);
@@ -1196,7 +1196,7 @@ namespace QuadeRix {
                         // A plain post with no body sends the form fields URL-encoded. The form
                         // content type is set only when no content type was given.
                         if (body == null || body.Length == 0) {
-                            body = (byte[])FileUtils.GetEncodedBytes(RssHttpClient.BuildQueryString(this.state.v), this.charset);
+                            body = (byte[])FileUtils.GetEncodedBytes(RssHttpClient.BuildQueryString(this.state.FormFields), this.charset);
                         }
                         object contentType = this.connection.GetRealm();
                         if (FileUtils.IsNullOrEmpty(contentType as string)) {
@@ -1212,17 +1212,17 @@ namespace QuadeRix {
                     // Delete is sent without a body.
                     this.connection.SetContentType("DELETE");
                 } else if (TextCodec.EqualsIgnoreCase(method, "upload")) {
-                    if (FileUtils.IsNullOrEmpty(this.state.S)) {
+                    if (FileUtils.IsNullOrEmpty(this.state.Boundary)) {
                         this.CreateBoundary();
                     }
                     this.connection.SetContentType("POST");
-                    this.connection.SetRealm(TransferPump.ReplaceText<string,string,string>("multipart/form-data; boundary=\"", this.state.S, "\"", 'ǌ', 'Ǉ'));
+                    this.connection.SetRealm(TransferPump.ReplaceText<string,string,string>("multipart/form-data; boundary=\"", this.state.Boundary, "\"", 'ǌ', 'Ǉ'));
                     byte[] multipart = new byte[0];
-                    int offset = this.state.D.Length;
+                    int offset = this.state.BoundaryBytes.Length;
                     multipart = ResizeArray(multipart, offset);
-                    CopyArray(this.state.D, multipart, 0);
-                    if (this.state.v != null && this.state.v.CountEntries() > 0) {
-                        byte[] fields = (byte[])FileUtils.GetEncodedBytes(this.BuildMultipartFields(this.state.v), this.charset);
+                    CopyArray(this.state.BoundaryBytes, multipart, 0);
+                    if (this.state.FormFields != null && this.state.FormFields.CountEntries() > 0) {
+                        byte[] fields = (byte[])FileUtils.GetEncodedBytes(this.BuildMultipartFields(this.state.FormFields), this.charset);
                         offset = multipart.Length;
                         multipart = ResizeArray(multipart, multipart.Length + fields.Length);
                         CopyArray(fields, multipart, offset);
@@ -1258,7 +1258,7 @@ namespace QuadeRix {
                     } else {
                         this.connection.SetSessionName(this.connection.GetUserAgent());
                     }
-                    this.state.F = (byte[])this.connection.GetResponseBody();
+                    this.state.ResponseBody = (byte[])this.connection.GetResponseBody();
                     // Response headers are split at the first ": " and kept under the name as
                     // EncodeValue returns it. Set-Cookie lines are skipped, because cookies arrive
                     // through SendRecord.
@@ -1270,7 +1270,7 @@ namespace QuadeRix {
                             string headerValue = TextCodec.TailOfString(headerLine, ConnectionHandlerBase2.FindTextIndex<string,string>(headerLine, ": ", 648, 736) + 2);
                             headerLine = TextCodec.Substring(headerLine, 0, ConnectionHandlerBase2.FindTextIndex<string,string>(headerLine, ": ", 368, 280));
                             if (!TextCodec.EqualsIgnoreCase(headerLine, "Set-Cookie")) {
-                                this.state.t.Set(TransferEventsBase.EncodeValue<string>(headerLine, 'Ȉ', 531), headerValue);
+                                this.state.ResponseHeaders.Set(TransferEventsBase.EncodeValue<string>(headerLine, 'Ȉ', 531), headerValue);
                             }
                         }
                     }
@@ -1279,12 +1279,12 @@ namespace QuadeRix {
                     string responseCharset = RssHttpClient.ParseCharset(this.GetContentType());
                     if (!FileUtils.IsNullOrEmpty(responseCharset)) {
                         try {
-                            this.responseText = FileUtils.DecodeBytes(this.state.F, responseCharset);
+                            this.responseText = FileUtils.DecodeBytes(this.state.ResponseBody, responseCharset);
                         } catch (Exception) {
-                            this.responseText = FileUtils.DecodeBytes(this.state.F, this.charset);
+                            this.responseText = FileUtils.DecodeBytes(this.state.ResponseBody, this.charset);
                         }
                     } else {
-                        this.responseText = FileUtils.DecodeBytes(this.state.F, this.charset);
+                        this.responseText = FileUtils.DecodeBytes(this.state.ResponseBody, this.charset);
                     }
                 } catch (Exception e) {
                     this.responseText = FileUtils.DecodeBytes((byte[])this.connection.GetResponseBody(), this.charset);
@@ -1312,7 +1312,7 @@ namespace QuadeRix {
                         entry.Append(this.connection.LookupHeader("SentHeaders"));
                         // Bodies are logged only at verbosity 1 or higher. A hidden request is
                         // replaced by a note, and the response body is logged in full.
-                        if (this.state.M >= 1) {
+                        if (this.state.Verbosity >= 1) {
                             byte[] sent = this.connection.GetPayload() as byte[];
                             if (sent != null) {
                                 if (this.hideRequestFromLog) {
@@ -1329,7 +1329,7 @@ namespace QuadeRix {
                             entry.Append("[Connection: " + this.connectionId + "]\t");
                         }
                         entry.Append("[Response]\r\n[HTTP Headers]\r\n").Append(this.connection.GetSignatureComment()).Append("\r\n").Append(this.connection.GetContentEncoding());
-                        if (this.state.M >= 1) {
+                        if (this.state.Verbosity >= 1) {
                             byte[] received = this.connection.GetResponseBody() as byte[];
                             if (received != null) {
                                 entry.Append(FileUtils.BytesToUtf8(received));
@@ -1347,8 +1347,8 @@ namespace QuadeRix {
         /// </summary>
         private void CreateBoundary() {
             DateTime now = OpmlReader.GetTimestamp(894, 888);
-            this.state.S = "####MelmeTro.IHttpService." + DsaPrivateKeyReader2.LongToText(MimeEnvelope.GetTicks(ref now, 674, 699), 616, 563) + ".MelmeTro.IHttpService####";
-            this.state.D = (byte[])FileUtils.GetEncodedBytes("--" + this.state.S, this.charset);
+            this.state.Boundary = "####MelmeTro.IHttpService." + DsaPrivateKeyReader2.LongToText(MimeEnvelope.GetTicks(ref now, 674, 699), 616, 563) + ".MelmeTro.IHttpService####";
+            this.state.BoundaryBytes = (byte[])FileUtils.GetEncodedBytes("--" + this.state.Boundary, this.charset);
         }
 
         /// <summary>
@@ -1358,7 +1358,7 @@ namespace QuadeRix {
         /// and body.
         /// </summary>
         private void RunTestFile(string method) {
-            string content = FileUtils.ReadAllText(this.state.R);
+            string content = FileUtils.ReadAllText(this.state.TestFile);
             string separator = "\r\n";
             // The file's own line ending is used to split it. With no line break at all, the
             // options block is skipped, and only the default range values apply.
@@ -1424,8 +1424,8 @@ namespace QuadeRix {
                             nextData = FileUtils.ParseIntOrThrow(OpmlReader.SliceFrom<string>(options[index], 9, 365, 355));
                         } else if (TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(options[index], '\u010e', 277), "validateurl=", 684, 660)) {
                             string expectedUrl = OpmlReader.SliceFrom<string>(options[index], 12, 844, 834);
-                            if (!TextHelper2.Matches<string,string>(expectedUrl, this.state.x, 848, 871)) {
-                                throw new BusException(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string,string,string,string>("The submitted url does not match the expected url.\r\nSubmitted ", this.state.x, ".\r\nExpected ", expectedUrl, '\u035c', 888));
+                            if (!TextHelper2.Matches<string,string>(expectedUrl, this.state.Url, 848, 871)) {
+                                throw new BusException(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string,string,string,string>("The submitted url does not match the expected url.\r\nSubmitted ", this.state.Url, ".\r\nExpected ", expectedUrl, '\u035c', 888));
                             }
                         } else if (TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(options[index], '>', 37), "validatehttpmethod=", 77, 117)) {
                             string expectedMethod = OpmlReader.SliceFrom<string>(options[index], 19, 75, 69);
@@ -1492,7 +1492,7 @@ namespace QuadeRix {
                             // problem.
                             string headerName = TextCodec.Substring(headerLine, 0, ConnectionHandlerBase2.FindTextIndex<string,string>(headerLine, ": ", 115, 27));
                             string headerValue = TextCodec.TailOfString(headerLine, ConnectionHandlerBase2.FindTextIndex<string,string>(headerLine, ": ", 215, 191) + 2);
-                            this.state.t.Set(TransferEventsBase.EncodeValue<string>(headerName, 'ŕ', 334), headerValue);
+                            this.state.ResponseHeaders.Set(TransferEventsBase.EncodeValue<string>(headerName, 'ŕ', 334), headerValue);
                         } catch (Exception) {
                             throw new BusException("There is a problem with the test. Please make sure the ResponseHeaders are specified properly.");
                         }
@@ -1550,7 +1550,7 @@ namespace QuadeRix {
             // scripted headers are the whole result, and statusCode stays as it was.
             this.responseText = responseLines;
             object responseBytes = FileUtils.GetUtf8Bytes(responseLines);
-            this.state.F = responseBytes as byte[];
+            this.state.ResponseBody = responseBytes as byte[];
             if (this.listener != null) {
                 int start;
                 int end;
@@ -1559,15 +1559,15 @@ namespace QuadeRix {
                 int offset;
                 // A scripted response is fed to the listener in blocks, as a live transfer would
                 // be. When no listener is set, the response is only stored.
-                for (end = 0; end < this.state.F.Length;) {
+                for (end = 0; end < this.state.ResponseBody.Length;) {
                     start = end;
                     // Grows end by at most 1024 each pass, so the body goes out in 1024-byte
                     // chunks and a shorter last one. For a 2500-byte response, end goes 1024,
                     // 2048, 2500, giving chunks of 1024, 1024 and 452 bytes.
-                    end += end + 1024 < this.state.F.Length ? 1024 : this.state.F.Length - end;
+                    end += end + 1024 < this.state.ResponseBody.Length ? 1024 : this.state.ResponseBody.Length - end;
                     chunk = new byte[end - start];
                     for (offset = 0; offset < chunk.Length; offset++) {
-                        chunk[offset] = this.state.F[start + offset];
+                        chunk[offset] = this.state.ResponseBody[start + offset];
                     }
                     this.listener.SendBlock(1, (long)(end - start), 10, chunk);
                 }
@@ -1754,7 +1754,7 @@ namespace QuadeRix {
 
                 string header = TransferPump.ReplaceText<string,string,string>("Content-Disposition: form-data; name=\"", fieldName, "\"\r\n\r\n", 'Ǫ', 'ǡ');
 
-                if (FileUtils.IsNullOrEmpty(this.state.S)) {
+                if (FileUtils.IsNullOrEmpty(this.state.Boundary)) {
                     this.CreateBoundary();
                 }
                 result.Append("\r\n");
@@ -1764,7 +1764,7 @@ namespace QuadeRix {
 
                 // The delimiter bytes are decoded with the same charset used to make them. This
                 // keeps the text form the same as in the file parts.
-                result.Append(FileUtils.DecodeBytes(this.state.D, this.charset));
+                result.Append(FileUtils.DecodeBytes(this.state.BoundaryBytes, this.charset));
             }
             return result.ToString();
         }
@@ -1796,7 +1796,7 @@ namespace QuadeRix {
         private void ReleaseCachedConnection() {
             RssHttpClient.ReleaseConnection(this.cacheKey);
             this.cacheKey = null;
-            this.state.w = false;
+            this.state.Pooled = false;
             this.cachedConnection = null;
         }
 
