@@ -568,11 +568,11 @@ namespace QuadeRix
 				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
-			pSignPacket.n(0);
-			pSignPacket.y(0);
-			pSignPacket.F(pType);
-			pSignPacket.G((int)pSecretKey.X());
-			pSignPacket.y(pSecretKey, pKeyDesc, hashAlg);
+			pSignPacket.SetSignatureType(0);
+			pSignPacket.UseSignatureType(0);
+			pSignPacket.SetHashAlgorithm(pType);
+			pSignPacket.SetPublicKeyAlgorithm((int)pSecretKey.X());
+			pSignPacket.SignHash(pSecretKey, pKeyDesc, hashAlg);
 		}
 
         /// <summary>
@@ -585,7 +585,7 @@ namespace QuadeRix
         public bool VerifySignature(PgpVerifierKey pSigText, string pKeyDesc, System.Security.Cryptography.HashAlgorithm hashAlg)
         {
             bool bVerify;
-			CheckNotRevoked(pSigText.yy());
+			CheckNotRevoked(pSigText.GetCreationTime());
 			KeyPacketBase pPubKey = FindKeyPacket(pKeyDesc, false, true);
 
 			if (pPubKey is null)
@@ -593,7 +593,7 @@ namespace QuadeRix
 				throw new ConnectionException(128, PgpUtil.PacketErrorText(128));
 			}
 
-			bVerify = pSigText.v(pPubKey, hashAlg);
+			bVerify = pSigText.VerifyHash(pPubKey, hashAlg);
 			return bVerify;
         }
 
@@ -715,11 +715,11 @@ namespace QuadeRix
 				var pUser = (PgpKey2) m_parsedTags.m_UserIds.GetItem(nFirst);
 				var pSig = new PgpVerifierKey();
 				// Type 16 is used as the certification signature type here.
-				pSig.n(16);
-				pSig.y(16);
-				pSig.F(pType);
-				pSig.G((int)pSecKey.X());
-				pSig.q(pSecKey, m_parsedTags.m_SecretPacket, pEmail, (PgpPacket)pUser.GetFrameworkLabel());
+				pSig.SetSignatureType(16);
+				pSig.UseSignatureType(16);
+				pSig.SetHashAlgorithm(pType);
+				pSig.SetPublicKeyAlgorithm((int)pSecKey.X());
+				pSig.CertifyBound(pSecKey, m_parsedTags.m_SecretPacket, pEmail, (PgpPacket)pUser.GetFrameworkLabel());
 				pUser.F(pSig, 2);
 			}
 		}
@@ -740,7 +740,7 @@ namespace QuadeRix
 
 			try
 			{
-				signer.CheckNotRevoked(pSig.yy());
+				signer.CheckNotRevoked(pSig.GetCreationTime());
 			}
 			catch (System.Exception)
 			{
@@ -752,14 +752,14 @@ namespace QuadeRix
 			// The signer's key id must equal the signature's issuer id over the key id length
 			// before the cryptographic check runs. Every failure, including exceptions, returns
 			// false.
-			if (!pKeyId.D(pSig.yh(), pKeyId.j()))
+			if (!pKeyId.D(pSig.GetIssuerKeyId(), pKeyId.j()))
 			{
 				return false;
 			}
 
 			try
 			{
-				return pSig.G(signer.m_parsedTags.m_SecretPacket, m_parsedTags.m_SecretPacket, pTarget);
+				return pSig.VerifyBoundCertification(signer.m_parsedTags.m_SecretPacket, m_parsedTags.m_SecretPacket, pTarget);
 			}
 			catch (System.Exception)
 			{
@@ -839,12 +839,12 @@ namespace QuadeRix
 			// nothing (-1) is treated as the primary key.
 			var bSub = nKeyId >= 1;
 
-			pSig.n(bSub ? 40 : 32);
-			pSig.y(bSub ? 40 : 32);
-			pSig.F(pType);
-			pSig.G((int)pSecKey.X());
-			pSig.c(nRevokeType);
-			pSig.r(pReason);
+			pSig.SetSignatureType(bSub ? 40 : 32);
+			pSig.UseSignatureType(bSub ? 40 : 32);
+			pSig.SetHashAlgorithm(pType);
+			pSig.SetPublicKeyAlgorithm((int)pSecKey.X());
+			pSig.SetRevocationCode(nRevokeType);
+			pSig.SetRevocationReason(pReason);
 
 			EdiNodeBase pTarget;
 			if (bSub)
@@ -855,7 +855,7 @@ namespace QuadeRix
 			{
 				pTarget = m_parsedTags.m_SecretPacket;
 			}
-            pSig.q(pSecKey, m_parsedTags.m_SecretPacket, pEmail, (PgpPacket)pTarget);
+            pSig.CertifyBound(pSecKey, m_parsedTags.m_SecretPacket, pEmail, (PgpPacket)pTarget);
 
 			if (bSub)
 			{
@@ -969,14 +969,14 @@ namespace QuadeRix
 			PgpUtil.AddBase64Decoded(revokeAlg, user);
 			// Type 31 is a signature on the key packet itself. It carries the revoker's id
 			// converted by PgpUtil.z, and a sensitivity flag.
-			pSig.n(31);
-			pSig.y(31);
-			pSig.F(algorithmAuth);
-			pSig.G((int)pSecKey.X());
-			pSig.P(user.A(), user.j());
-			pSig.I(sensitive);
-			pSig.L(false);
-			pSig.q(pSecKey, email, (PgpPacket)m_parsedTags.m_SecretPacket);
+			pSig.SetSignatureType(31);
+			pSig.UseSignatureType(31);
+			pSig.SetHashAlgorithm(algorithmAuth);
+			pSig.SetPublicKeyAlgorithm((int)pSecKey.X());
+			pSig.SetRevocationKey(user.A(), user.j());
+			pSig.SetSensitive(sensitive);
+			pSig.SetExportable(false);
+			pSig.Certify(pSecKey, email, (PgpPacket)m_parsedTags.m_SecretPacket);
 
 			var pPacket = new PgpRevocation();
 			pPacket.q(m_parsedTags.m_SecretPacket, pSig);
@@ -1110,14 +1110,14 @@ namespace QuadeRix
 			pPktKeyInfo.j(pHashKeyDesc);
 
 			var pPkt = new PgpVerifierKey();
-            pPkt.n(19);
-            pPkt.y(19);
-            pPkt.A(nSubKey);
-            pPkt.F(pType);
-            pPkt.j(_HashType);
-			pPkt.G((int)key.X());
+            pPkt.SetSignatureType(19);
+            pPkt.UseSignatureType(19);
+            pPkt.SetKeyFlags(nSubKey);
+            pPkt.SetHashAlgorithm(pType);
+            pPkt.SetKeyExpiration(_HashType);
+			pPkt.SetPublicKeyAlgorithm((int)key.X());
 
-			pPkt.q(key, pEmail, (PgpPacket)pHashKeyDesc);
+			pPkt.Certify(key, pEmail, (PgpPacket)pHashKeyDesc);
 			pPktKeyInfo.b(pPkt, 2);
 
 			SessionHandler.CollectState(m_parsedTags.m_UserIds, pPktKeyInfo, 257, 356);
@@ -1252,13 +1252,13 @@ namespace QuadeRix
         private void AddSubkey(PgpSubkey pSubKey, SecretKeyPacket key, string pEmail, int nSubKey, byte pType, int dHashType)
         {
             var pSig = new PgpVerifierKey();
-            pSig.n(24);
-            pSig.y(24);
-            pSig.A(nSubKey);
-            pSig.F(pType);
-            pSig.j(dHashType);
-            pSig.G((int)key.X());
-            pSig.q(key, pEmail, (PgpPacket)pSubKey.GetSubkeyPacket());
+            pSig.SetSignatureType(24);
+            pSig.UseSignatureType(24);
+            pSig.SetKeyFlags(nSubKey);
+            pSig.SetHashAlgorithm(pType);
+            pSig.SetKeyExpiration(dHashType);
+            pSig.SetPublicKeyAlgorithm((int)key.X());
+            pSig.Certify(key, pEmail, (PgpPacket)pSubKey.GetSubkeyPacket());
             pSubKey.y(pSig);
 
 			SessionHandler.CollectState(m_SubKeys, pSubKey, 419, 454);
@@ -1408,10 +1408,10 @@ namespace QuadeRix
 		{
 			// Types 24 and 25 go through y() on the last subkey, and types 40 and 32 through n().
 			// Other signature types in the subkey section are dropped without an error.
-			if (pSignature.b() == 24 ||
-				pSignature.b() == 25 ||
-				pSignature.b() == 40 ||
-				pSignature.b() == 32)
+			if (pSignature.GetSignatureType() == 24 ||
+				pSignature.GetSignatureType() == 25 ||
+				pSignature.GetSignatureType() == 40 ||
+				pSignature.GetSignatureType() == 32)
 			{
 				if (m_parsedTags.m_SecretPacket is null)
 					throw new ConnectionException(119, "Missing Primary key packet.");
@@ -1421,7 +1421,7 @@ namespace QuadeRix
 
 				var pLastSubKeyPacket = ((PgpSubkey)m_SubKeys.GetItem(m_SubKeys.GetCount() - 1));
 
-                if (pSignature.b() == 24 || pSignature.b() == 25)
+                if (pSignature.GetSignatureType() == 24 || pSignature.GetSignatureType() == 25)
 					pLastSubKeyPacket.y(pSignature);
 				else
                     pLastSubKeyPacket.n(pSignature);
@@ -1433,7 +1433,7 @@ namespace QuadeRix
 		/// </summary>
 		private void AttachUserIdSignature(PgpVerifierKey pSignature)
 		{
-			if (pSignature.b() >= 16 && pSignature.b() <= 19)
+			if (pSignature.GetSignatureType() >= 16 && pSignature.GetSignatureType() <= 19)
 			{
 				if (m_parsedTags.m_SecretPacket is null)
 					throw new ConnectionException(119, "Missing Primary key packet.");
@@ -1447,7 +1447,7 @@ namespace QuadeRix
                 m_parsedTags.m_SecretPacket.L(pUserId);
                 // The first 8 bytes of the signature's issuer are compared with this key's id.
                 // Self-signatures go through b(), and signatures by other keys go through F().
-                if (pUserId.D(pSignature.yh(), 8))
+                if (pUserId.D(pSignature.GetIssuerKeyId(), 8))
                     pLastUserIdPacket.b(pSignature, 0);
                 else
 					pLastUserIdPacket.F(pSignature, 0);

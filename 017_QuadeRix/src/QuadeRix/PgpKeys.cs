@@ -328,7 +328,7 @@ namespace QuadeRix
         /// </summary>
         public int GetKeyFlags()
         {
-            int value = !KeyRingIo.H(this.signature) ? this.signature.yC() : 0;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetKeyFlags() : 0;
             return value;
         }
 
@@ -337,7 +337,7 @@ namespace QuadeRix
             bool flag = KeyRingIo.H(this.signature);
             if (!flag)
             {
-                this.signature.k(buffer);
+                this.signature.GetPreferredSymmetric(buffer);
             }
             else
             {
@@ -352,7 +352,7 @@ namespace QuadeRix
             bool flag = KeyRingIo.H(this.signature);
             if (!flag)
             {
-                this.signature.D(buffer);
+                this.signature.GetPreferredHash(buffer);
             }
             else
             {
@@ -365,7 +365,7 @@ namespace QuadeRix
             bool flag = KeyRingIo.H(this.signature);
             if (!flag)
             {
-                this.signature.v(buffer);
+                this.signature.GetPreferredCompression(buffer);
             }
             else
             {
@@ -375,13 +375,13 @@ namespace QuadeRix
 
         public int GetKeyExpirationTime()
         {
-            int value = !KeyRingIo.H(this.signature) ? this.signature.yb() : 0;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetKeyExpiration() : 0;
             return value;
         }
 
         public int GetFeatures()
         {
-            int value = !KeyRingIo.H(this.signature) ? this.signature.yq() : 0;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetFeatures() : 0;
             return value;
         }
 
@@ -391,7 +391,7 @@ namespace QuadeRix
         /// </summary>
         public bool IsSignatureFlagSet()
         {
-            bool value = !KeyRingIo.H(this.signature) && this.signature.yx();
+            bool value = !KeyRingIo.H(this.signature) && this.signature.IsPrimaryUserId();
             return value;
         }
 
@@ -437,7 +437,7 @@ namespace QuadeRix
                     result = true;
                 }else
                 {
-                    result = ((this.signature.yy() > other.signature.yy()) ? true : false);
+                    result = ((this.signature.GetCreationTime() > other.signature.GetCreationTime()) ? true : false);
                 }
             }
             return result;
@@ -472,14 +472,14 @@ namespace QuadeRix
             bool flag = !KeyRingIo.H(this.signature);
             if (!flag)
             {
-                this.signature.n(19);
-                this.signature.y(19);
-                this.signature.A(15);
-                this.signature.F(PgpConstants2.PreferredHashAlgorithms[0]);
+                this.signature.SetSignatureType(19);
+                this.signature.UseSignatureType(19);
+                this.signature.SetKeyFlags(15);
+                this.signature.SetHashAlgorithm(PgpConstants2.PreferredHashAlgorithms[0]);
                 this.state.Status = 2;
             }
-            this.signature.j(flags);
-            this.signature.q(secretKey, passphrase, this.state.Packet);
+            this.signature.SetKeyExpiration(flags);
+            this.signature.Certify(secretKey, passphrase, this.state.Packet);
         }
 
         public bool HasSignature()
@@ -491,20 +491,20 @@ namespace QuadeRix
         public long GetCreationTime()
         {
             // Falls back to PgpUtil.j() when there is no self-signature.
-            long value = !KeyRingIo.H(this.signature) ? this.signature.yy() : PgpUtil.UnixTimeNow();
+            long value = !KeyRingIo.H(this.signature) ? this.signature.GetCreationTime() : PgpUtil.UnixTimeNow();
             return value;
         }
 
         public int GetOsMajorVersion()
         {
-            int value = !KeyRingIo.H(this.signature) ? this.signature.q() : 1;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetPublicKeyAlgorithm() : 1;
             return value;
         }
 
         public int GetHashAlgorithm()
         {
             // The defaults are 1 (PublicKeyRsa) and 2 (HashSha1) when there is no self-signature.
-            int value = !KeyRingIo.H(this.signature) ? this.signature.L() : 2;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetHashAlgorithm() : 2;
             return value;
         }
 
@@ -556,7 +556,7 @@ namespace QuadeRix
         {
             this.state.KeyIdBuffer.L();
             PgpVerifierKey certification = this.GetCertification(index);
-            PgpUtil.AddBase64(certification.yh(), 8, this.state.KeyIdBuffer);
+            PgpUtil.AddBase64(certification.GetIssuerKeyId(), 8, this.state.KeyIdBuffer);
             IEnumerable<char> enumerable = this.state.KeyIdBuffer.y();
             return enumerable as string;
         }
@@ -585,28 +585,28 @@ namespace QuadeRix
         public long GetCertificationTime(int index)
         {
             PgpVerifierKey certification = this.GetCertification(index);
-            long result = certification.yy();
+            long result = certification.GetCreationTime();
             return result;
         }
 
         public int GetCertificationType(int index)
         {
             PgpVerifierKey certification = this.GetCertification(index);
-            int result = certification.b();
+            int result = certification.GetSignatureType();
             return result;
         }
 
         public int GetCertificationPublicKeyAlgorithm(int index)
         {
             PgpVerifierKey certification = this.GetCertification(index);
-            int result = certification.q();
+            int result = certification.GetPublicKeyAlgorithm();
             return result;
         }
 
         public int GetCertificationHashAlgorithm(int index)
         {
             PgpVerifierKey certification = this.GetCertification(index);
-            int result = certification.L();
+            int result = certification.GetHashAlgorithm();
             return result;
         }
 
@@ -626,7 +626,7 @@ namespace QuadeRix
                 }
                 else
                 {
-                    flag = !this.signature.m(key, this.state.Packet);
+                    flag = !this.signature.VerifyCertification(key, this.state.Packet);
                     if (flag)
                     {
                         throw new ConnectionException(119, "UserId signature is not valid!");
@@ -747,13 +747,13 @@ namespace QuadeRix
 
         public bool GetOsMajorVersion()
         {
-            bool value = this.state.channel.yx();
+            bool value = this.state.channel.IsPrimaryUserId();
             return value;
         }
 
         public int GetKeyExpirationTime()
         {
-            int value = this.state.channel.yb();
+            int value = this.state.channel.GetKeyExpiration();
             return value;
         }
 
@@ -782,8 +782,8 @@ namespace QuadeRix
         /// </summary>
         public void Sign(SecretKeyPacket secretKey, string passphrase, int flags)
         {
-            this.state.channel.j(flags);
-            this.state.channel.q(secretKey, passphrase, this.GetSubkeyPacket());
+            this.state.channel.SetKeyExpiration(flags);
+            this.state.channel.Certify(secretKey, passphrase, this.GetSubkeyPacket());
         }
 
         public string GetKeyId()
@@ -826,7 +826,7 @@ namespace QuadeRix
 
         public int GetLookupText()
         {
-            int value = this.state.channel.yC();
+            int value = this.state.channel.GetKeyFlags();
             return value;
         }
 
@@ -848,10 +848,10 @@ namespace QuadeRix
                 {
                     object obj = new TextBuffer2();
                     key.L((TextBuffer2)obj);
-                    flag = (obj as TextBuffer2).D(this.state.channel.yh(), 8);
+                    flag = (obj as TextBuffer2).D(this.state.channel.GetIssuerKeyId(), 8);
                     if (flag)
                     {
-                        flag = this.state.channel.m(key, this.keyPacket);
+                        flag = this.state.channel.VerifyCertification(key, this.keyPacket);
                         if (!flag)
                         {
                             throw new ConnectionException(119, "Subkey signature is not valid!");
@@ -860,10 +860,10 @@ namespace QuadeRix
                     for (int i = 0; i < this.signatures.GetCount(); i++)
                     {
                         PgpPacket signature = (PgpVerifierKey)this.signatures.GetItem(i);
-                        flag = (obj as TextBuffer2).D((signature as PgpVerifierKey).yh(), 8);
+                        flag = (obj as TextBuffer2).D((signature as PgpVerifierKey).GetIssuerKeyId(), 8);
                         if (flag)
                         {
-                            flag = ((signature as PgpVerifierKey).m(key, this.keyPacket) ? true : false);
+                            flag = ((signature as PgpVerifierKey).VerifyCertification(key, this.keyPacket) ? true : false);
                             if (!flag)
                             {
                                 throw new ConnectionException(119, "Subkey signature is not valid!");
@@ -884,7 +884,7 @@ namespace QuadeRix
             for (int i = 0; i < this.signatures.GetCount(); i++)
             {
                 PgpVerifierKey signature = (PgpVerifierKey)this.signatures.GetItem(i);
-                bool result = signature.b() == 40;
+                bool result = signature.GetSignatureType() == 40;
                 if (result)
                 {
                     return true;
@@ -1080,7 +1080,7 @@ namespace QuadeRix
         public bool IsKeyRevocation()
         {
             // Type 32 is a key revocation. Subkey and certification revocations give false.
-            bool value = this.signature.b() == 32L;
+            bool value = this.signature.GetSignatureType() == 32L;
             return value;
         }
 
@@ -1098,26 +1098,26 @@ namespace QuadeRix
 
         public long GetCreationTime()
         {
-            long value = !KeyRingIo.H(this.signature) ? this.signature.yy() : PgpUtil.UnixTimeNow();
+            long value = !KeyRingIo.H(this.signature) ? this.signature.GetCreationTime() : PgpUtil.UnixTimeNow();
             return value;
         }
 
         public int GetPublicKeyAlgorithm()
         {
-            int value = !KeyRingIo.H(this.signature) ? this.signature.q() : 1;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetPublicKeyAlgorithm() : 1;
             return value;
         }
 
         public int GetHashAlgorithm()
         {
-            int value = !KeyRingIo.H(this.signature) ? this.signature.L() : 2;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetHashAlgorithm() : 2;
             return value;
         }
 
         public int GetSignatureType()
         {
             // The default type 31 (direct key) is returned when there is no signature.
-            int value = !KeyRingIo.H(this.signature) ? this.signature.b() : 31;
+            int value = !KeyRingIo.H(this.signature) ? this.signature.GetSignatureType() : 31;
             return value;
         }
 
@@ -1125,7 +1125,7 @@ namespace QuadeRix
         {
             this.attributes.Values.L();
             object buffer = new TextBuffer2();
-            (buffer as TextBuffer2).P(this.signature.yJ());
+            (buffer as TextBuffer2).P(this.signature.GetRevocationKey());
             PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.attributes.Values);
             IComparable comparable = this.attributes.Values.y();
             return comparable as string;
@@ -1145,25 +1145,25 @@ namespace QuadeRix
         public string GetIssuerKeyId()
         {
             this.issuerBuffer.L();
-            PgpUtil.AddBase64(this.signature.yh(), 8, this.issuerBuffer);
+            PgpUtil.AddBase64(this.signature.GetIssuerKeyId(), 8, this.issuerBuffer);
             object obj = this.issuerBuffer.y();
             return obj as string;
         }
 
         public int GetFrameworkLabel()
         {
-            int value = this.signature.yO();
+            int value = this.signature.GetRevocationCode();
             return value;
         }
 
         public void GetRevocationReason(TextBuffer2 buffer)
         {
-            buffer.o(this.signature.yU());
+            buffer.o(this.signature.GetRevocationReason());
         }
 
         public bool IsCreatedAfter(long time)
         {
-            bool flag = this.signature.yy() > time;
+            bool flag = this.signature.GetCreationTime() > time;
             return flag;
         }
 
@@ -1185,10 +1185,10 @@ namespace QuadeRix
                 {
                     object obj = new TextBuffer2();
                     key.L((TextBuffer2)obj);
-                    flag = !(obj as TextBuffer2).D(this.signature.yh(), 8);
+                    flag = !(obj as TextBuffer2).D(this.signature.GetIssuerKeyId(), 8);
                     if (!flag)
                     {
-                        flag = this.signature.m(key, this.attributes.Attribute);
+                        flag = this.signature.VerifyCertification(key, this.attributes.Attribute);
                         if (!flag)
                         {
                             throw new ConnectionException(119, "Revocation signature is not valid!");

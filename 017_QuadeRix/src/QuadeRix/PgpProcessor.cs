@@ -1279,7 +1279,7 @@ namespace QuadeRix
                             if (state.RetryCount <= 0)
                             {
                                 PgpVerifierKey signature = (PgpVerifierKey)packet;
-                                int hashId = signature.L();
+                                int hashId = signature.GetHashAlgorithm();
                                 SessionHandler.CollectState<ArrayList, object>(signaturePackets, packet, 640, 741);
                                 state.Logger.@do((byte)(hashId & 255));
                                 HashAlgorithm hash = PgpUtil.NewHashAlgorithm(hashId);
@@ -1507,8 +1507,8 @@ namespace QuadeRix
         private void VerifySignature(PgpVerifierKey signature, HashAlgorithm hash)
         {
             TextBuffer2 keyId = new TextBuffer2();
-            PgpUtil.AddBase64(signature.yh(), 8, keyId);
-            OnSignatureInfo(keyId.y(), PgpUtil.HashAlgorithmName(signature.L()), PgpUtil.PublicKeyAlgorithmName(signature.q()));
+            PgpUtil.AddBase64(signature.GetIssuerKeyId(), 8, keyId);
+            OnSignatureInfo(keyId.y(), PgpUtil.HashAlgorithmName(signature.GetHashAlgorithm()), PgpUtil.PublicKeyAlgorithmName(signature.GetPublicKeyAlgorithm()));
             int result = VerifyKeyNotFound;
             PgpKey key = FindVerifyingKey(keyId.y());
             if (key != null)
@@ -1545,7 +1545,7 @@ namespace QuadeRix
                 PgpPacket packet = (PgpPacket)packets.GetItem(i);
                 if (packet.GetTag() == 2)
                 {
-                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm(((PgpVerifierKey)packet).L());
+                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm(((PgpVerifierKey)packet).GetHashAlgorithm());
                     SessionHandler.CollectState<ArrayList, object>(hashes, hash, 131, 230);
                 }
             }
@@ -1880,7 +1880,7 @@ namespace QuadeRix
         {
             for (int i = 0; i < hashIds.j(); i++)
             {
-                if (signature.L() == (hashIds.bu(i) & 255))
+                if (signature.GetHashAlgorithm() == (hashIds.bu(i) & 255))
                 {
                     HashAlgorithm hash = PgpUtil.Unwrap((HashAlgorithm)hashes.GetItem(i));
                     this.VerifySignature(signature, hash);
@@ -1892,7 +1892,7 @@ namespace QuadeRix
 
         private void VerifyLiteral(PgpVerifierKey signature, LiteralDataPacket literal)
         {
-            HashAlgorithm hash = PgpUtil.NewHashAlgorithm(signature.L());
+            HashAlgorithm hash = PgpUtil.NewHashAlgorithm(signature.GetHashAlgorithm());
             try
             {
                 PgpUtil.UpdateHash(hash, literal.v(), literal.y());

@@ -77,136 +77,136 @@ namespace QuadeRix {
         }
 
         /// <summary>The signature type (0 binary document, 19 positive certification, 24 subkey binding, 32 key revocation ...).</summary>
-        public int b() {
+        public int GetSignatureType() {
             Parse();
             return signatureType;
         }
-        public void n(int value) {
+        public void SetSignatureType(int value) {
             Parse();
             signatureType = value;
             Changed();
         }
-        public void y(int value) {
-            n(value);
+        public void UseSignatureType(int value) {
+            SetSignatureType(value);
         }
 
-        public int L() {
+        public int GetHashAlgorithm() {
             Parse();
             return hashAlgorithm;
         }
-        public void F(byte value) {
+        public void SetHashAlgorithm(byte value) {
             Parse();
             hashAlgorithm = value;
             Changed();
         }
 
-        public int q() {
+        public int GetPublicKeyAlgorithm() {
             Parse();
             return publicKeyAlgorithm;
         }
-        public void G(int value) {
+        public void SetPublicKeyAlgorithm(int value) {
             Parse();
             publicKeyAlgorithm = value;
             Changed();
         }
 
         /// <summary>The creation time in milliseconds.</summary>
-        public long yy() {
+        public long GetCreationTime() {
             Parse();
             return creationTime;
         }
 
         /// <summary>The signer's 8-byte key id.</summary>
-        public byte[] yh() {
+        public byte[] GetIssuerKeyId() {
             Parse();
             return issuer.ToArray();
         }
 
-        public int yC() {
+        public int GetKeyFlags() {
             Parse();
             return keyFlags;
         }
-        public void A(int value) {
+        public void SetKeyFlags(int value) {
             Parse();
             keyFlags = value;
             Changed();
         }
 
         /// <summary>The key expiration time, in seconds after the key's creation (0 is none).</summary>
-        public int yb() {
+        public int GetKeyExpiration() {
             Parse();
             return keyExpiration;
         }
-        public void j(int value) {
+        public void SetKeyExpiration(int value) {
             Parse();
             keyExpiration = value;
             Changed();
         }
 
-        public int yq() {
+        public int GetFeatures() {
             Parse();
             return features;
         }
 
-        public bool yx() {
+        public bool IsPrimaryUserId() {
             Parse();
             return primaryUserId;
         }
 
-        public void I(bool value) {
+        public void SetSensitive(bool value) {
             Parse();
             sensitive = value;
             Changed();
         }
 
-        public void L(bool value) {
+        public void SetExportable(bool value) {
             Parse();
             exportable = value;
             Changed();
         }
 
-        public int yO() {
+        public int GetRevocationCode() {
             Parse();
             return revocationCode;
         }
-        public void c(int value) {
+        public void SetRevocationCode(int value) {
             Parse();
             revocationCode = value;
             Changed();
         }
 
-        public string yU() {
+        public string GetRevocationReason() {
             Parse();
             return revocationReason != null ? revocationReason : "";
         }
-        public void r(string value) {
+        public void SetRevocationReason(string value) {
             Parse();
             revocationReason = value;
             Changed();
         }
 
         /// <summary>The designated revoker: its public-key algorithm and fingerprint.</summary>
-        public byte[] yJ() {
+        public byte[] GetRevocationKey() {
             Parse();
             return revocationKey.ToArray();
         }
-        public void P(byte[] value, int length) {
+        public void SetRevocationKey(byte[] value, int length) {
             Parse();
             revocationKey.Assign(value, length);
             Changed();
         }
 
-        public void k(TextBuffer2 output) {
+        public void GetPreferredSymmetric(TextBuffer2 output) {
             Parse();
             output.Append(preferredSymmetric.ToArray(), preferredSymmetric.GetLength());
         }
 
-        public void D(TextBuffer2 output) {
+        public void GetPreferredHash(TextBuffer2 output) {
             Parse();
             output.Append(preferredHash.ToArray(), preferredHash.GetLength());
         }
 
-        public void v(TextBuffer2 output) {
+        public void GetPreferredCompression(TextBuffer2 output) {
             Parse();
             output.Append(preferredCompression.ToArray(), preferredCompression.GetLength());
         }
@@ -222,19 +222,19 @@ namespace QuadeRix {
         }
 
         /// <summary>Signs target (a user id, a subkey or the key itself) as certified by the signing key.</summary>
-        public void q(SecretKeyPacket key, string passphrase, PgpPacket target) {
-            q(key, key, passphrase, target);
+        public void Certify(SecretKeyPacket key, string passphrase, PgpPacket target) {
+            CertifyBound(key, key, passphrase, target);
         }
 
         /// <summary>Signs target as bound to the primary key, with the signing key's secret.</summary>
-        public void q(SecretKeyPacket key, PgpPacket primary, string passphrase, PgpPacket target) {
+        public void CertifyBound(SecretKeyPacket key, PgpPacket primary, string passphrase, PgpPacket target) {
             HashAlgorithm hash = PgpUtil.CreateHashAlgorithm(hashAlgorithm);
             HashCertified(hash, primary, target);
-            y(key, passphrase, hash);
+            SignHash(key, passphrase, hash);
         }
 
         /// <summary>Finishes a hash that already holds the signed data, and signs it.</summary>
-        public void y(SecretKeyPacket key, string passphrase, HashAlgorithm hash) {
+        public void SignHash(SecretKeyPacket key, string passphrase, HashAlgorithm hash) {
             Parse();
             creationTime = PgpUtil.GetUnixTimeSeconds();
             issuer.Clear();
@@ -261,7 +261,7 @@ namespace QuadeRix {
         }
 
         /// <summary>Checks a document signature against a hash that holds the signed data.</summary>
-        public bool v(KeyPacketBase key, HashAlgorithm hash) {
+        public bool VerifyHash(KeyPacketBase key, HashAlgorithm hash) {
             Parse();
             TextBuffer2 digest = new TextBuffer2();
             FinishHash(hash, digest);
@@ -272,16 +272,16 @@ namespace QuadeRix {
         }
 
         /// <summary>Checks a certification of target made by key, which is also the primary key.</summary>
-        public bool m(KeyPacketBase key, PgpPacket target) {
-            return G(key, key, target);
+        public bool VerifyCertification(KeyPacketBase key, PgpPacket target) {
+            return VerifyBoundCertification(key, key, target);
         }
 
         /// <summary>Checks a certification of target bound to primary, made by signer.</summary>
-        public bool G(PgpPacket signer, PgpPacket primary, PgpPacket target) {
+        public bool VerifyBoundCertification(PgpPacket signer, PgpPacket primary, PgpPacket target) {
             Parse();
             HashAlgorithm hash = PgpUtil.CreateHashAlgorithm(hashAlgorithm);
             HashCertified(hash, primary, target);
-            return v((KeyPacketBase)signer, hash);
+            return VerifyHash((KeyPacketBase)signer, hash);
         }
 
         /// <summary>
@@ -573,11 +573,11 @@ namespace QuadeRix {
             Builder.Append("\r\n\tversion: ");
             Builder.Append(version.ToString());
             Builder.Append("\r\n\tsignature type: ");
-            Builder.Append(PgpUtil.GetSignatureTypeName(b()));
+            Builder.Append(PgpUtil.GetSignatureTypeName(GetSignatureType()));
             Builder.Append("\r\n\tpublic-key algorithm: ");
-            Builder.Append(PgpUtil.GetPublicKeyAlgorithmName(q()));
+            Builder.Append(PgpUtil.GetPublicKeyAlgorithmName(GetPublicKeyAlgorithm()));
             Builder.Append("\r\n\thash algorithm: ");
-            Builder.Append(PgpUtil.GetHashAlgorithmName(L()));
+            Builder.Append(PgpUtil.GetHashAlgorithmName(GetHashAlgorithm()));
             Builder.Append("\r\n\tissuer: ");
             PgpUtil.AppendBase64(issuer.ToArray(), issuer.GetLength(), Builder);
             string ret = Builder.GetText();
