@@ -51,38 +51,38 @@ namespace QuadeRix {
             return version;
         }
 
-        public int o() {
+        public int GetVersionNumber() {
             return GetVersion();
         }
 
-        public int P() {
+        public int GetKeyVersion() {
             return GetVersion();
         }
 
         /// <summary>The key size in bytes: of the modulus n for RSA, of the prime p for DSA and ElGamal.</summary>
-        public int y() {
+        public int GetKeySize() {
             Parse();
             return nData.GetLength() > 0 ? nData.GetLength() : pData.GetLength();
         }
 
-        public void y(int value) {
+        public void SetVersion(int value) {
             version = value;
             BeginEncode();
         }
 
         /// <summary>The creation time in milliseconds.</summary>
-        public long E() {
+        public long GetCreationTime() {
             Parse();
             return creationTime;
         }
 
         /// <summary>The validity period of a version 3 key, in days (0 is no expiration).</summary>
-        public int A() {
+        public int GetValidDays() {
             Parse();
             return validDays;
         }
 
-        public void G(int days) {
+        public void SetValidDays(int days) {
             validDays = days;
             BeginEncode();
         }
@@ -92,7 +92,7 @@ namespace QuadeRix {
             return algorithm;
         }
 
-        public int X() {
+        public int GetAlgorithmId() {
             return GetAlgorithm();
         }
 
@@ -101,12 +101,12 @@ namespace QuadeRix {
             BeginEncode();
         }
 
-        public void P(byte value) {
+        public void SetAlgorithmId(byte value) {
             SetAlgorithm(value);
         }
 
         /// <summary>The length of the public fields (a secret key packet's body goes on with its secret part).</summary>
-        public int CM() {
+        public int GetPublicLength() {
             return GetChecksum();
         }
 
@@ -214,7 +214,7 @@ namespace QuadeRix {
         /// The algorithm object holding this public key, for encrypting a session key or checking a
         /// signature: an RSA, DSA or ElGamal instance.
         /// </summary>
-        public object PQ() {
+        public object CreatePublicKeyAlgorithm() {
             object parameters = GetPublicKeyParameters();
             if (parameters is RSAParameters) {
                 RSA rsa = (RSA)CryptoHelper.CreateAsymmetricAlgorithm("RSA");
@@ -235,7 +235,7 @@ namespace QuadeRix {
         /// The fingerprint: for version 4 the SHA-1 of 0x99, the 2-byte body length and the public
         /// body; for version 3 the MD5 of the bytes of n and e.
         /// </summary>
-        public void U(TextBuffer2 output) {
+        public void WriteFingerprint(TextBuffer2 output) {
             Parse();
             HashAlgorithm hash;
             TextBuffer2 data = new TextBuffer2();
@@ -259,11 +259,11 @@ namespace QuadeRix {
         /// The 8-byte key id: the low 64 bits of the fingerprint for version 4, of the modulus n
         /// for version 3.
         /// </summary>
-        public void L(TextBuffer2 output) {
+        public void WriteKeyId(TextBuffer2 output) {
             Parse();
             TextBuffer2 source = new TextBuffer2();
             if (version == 4) {
-                U(source);
+                WriteFingerprint(source);
             } else {
                 source.CopyFrom(nData);
             }
@@ -356,7 +356,7 @@ namespace QuadeRix {
             Builder.Append("\r\n\tversion: ");
             Builder.Append(GetVersion().ToString());
             Builder.Append("\r\n\tcreated: ");
-            PgpUtil.AppendFormattedDate(E(), "dd-MMM-yyyy HH:mm:ss", Builder);
+            PgpUtil.AppendFormattedDate(GetCreationTime(), "dd-MMM-yyyy HH:mm:ss", Builder);
             Builder.Append("\r\n\tpublic-key algorithm: ");
             Builder.Append(PgpUtil.GetPublicKeyAlgorithmName(GetAlgorithm()));
             string ret = Builder.GetText();

@@ -74,7 +74,7 @@ namespace QuadeRix
         /// <param name="strTimeMsg">The timestamp string.</param>
         public void WriteCreationTime(TextBuffer2 strTimeMsg)
         {
-			PgpUtil.AddFormattedDate(m_parsedTags.m_SecretPacket.E(), "dd-MMM-yyyy HH:mm:ss", strTimeMsg);
+			PgpUtil.AddFormattedDate(m_parsedTags.m_SecretPacket.GetCreationTime(), "dd-MMM-yyyy HH:mm:ss", strTimeMsg);
         }
 
         /// <summary>
@@ -86,14 +86,14 @@ namespace QuadeRix
             PgpKey2 user;
 			// Version 4 keys take this value from the first user id, and version 3 keys from the
 			// key packet. Any other version throws.
-			if (m_parsedTags.m_SecretPacket.P() == 4)
+			if (m_parsedTags.m_SecretPacket.GetKeyVersion() == 4)
 			{
 				user = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-				PgpUtil.AddExpiration(user.D(), m_parsedTags.m_SecretPacket.E(), strTimeMsg);
+				PgpUtil.AddExpiration(user.D(), m_parsedTags.m_SecretPacket.GetCreationTime(), strTimeMsg);
 			}
-			else if (m_parsedTags.m_SecretPacket.P() == 3)
+			else if (m_parsedTags.m_SecretPacket.GetKeyVersion() == 3)
 			{
-				PgpUtil.AddExpiration(PgpUtil.ToSeconds(m_parsedTags.m_SecretPacket.A()), m_parsedTags.m_SecretPacket.E(), strTimeMsg);
+				PgpUtil.AddExpiration(PgpUtil.ToSeconds(m_parsedTags.m_SecretPacket.GetValidDays()), m_parsedTags.m_SecretPacket.GetCreationTime(), strTimeMsg);
 			}
 			else
 			{
@@ -117,7 +117,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				m_parsedTags.m_SecretPacket.U(dQ);
+				m_parsedTags.m_SecretPacket.WriteFingerprint(dQ);
 				PgpUtil.AddBase64(dQ.A(), dQ.j(), pFP);
 			}
 		}
@@ -137,7 +137,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				m_parsedTags.m_SecretPacket.L(dQ);
+				m_parsedTags.m_SecretPacket.WriteKeyId(dQ);
 				PgpUtil.AddBase64(dQ.A(), dQ.j(), pFP);
 			}
 		}
@@ -161,9 +161,9 @@ namespace QuadeRix
 			System.Collections.Generic.IEnumerable<char> strText;
 			// Only versions above 3 use the key packet's algorithm value. Older keys use the value
 			// 255.
-			if (m_parsedTags.m_SecretPacket.P() > 3)
+			if (m_parsedTags.m_SecretPacket.GetKeyVersion() > 3)
 			{
-				strText = PgpUtil.PublicKeyAlgorithmName(m_parsedTags.m_SecretPacket.X());
+				strText = PgpUtil.PublicKeyAlgorithmName(m_parsedTags.m_SecretPacket.GetAlgorithmId());
 			}
 			else
 			{
@@ -178,7 +178,7 @@ namespace QuadeRix
 		/// <returns>The algorithm.</returns>
 		public int GetOsMajorVersion()
 		{
-			int nAlg = m_parsedTags.m_SecretPacket.o();
+			int nAlg = m_parsedTags.m_SecretPacket.GetVersionNumber();
 			return nAlg;
 		}
 
@@ -189,7 +189,7 @@ namespace QuadeRix
         public int GetKeyByteSize()
         {
 			// y() is multiplied by 8, so the result is in bits. For example, 256 gives 2048.
-			int nLen = m_parsedTags.m_SecretPacket.y() * 8;
+			int nLen = m_parsedTags.m_SecretPacket.GetKeySize() * 8;
 			return nLen;
         }
 
@@ -374,7 +374,7 @@ namespace QuadeRix
 			// Only the key packet is copied by serialization. Subkeys, user ids, attributes and
 			// revocations are cloned or copied per item.
 			pCurrDest.m_parsedTags.m_SecretPacket = new KeyPacketBase();
-			pDest.m_parsedTags.m_SecretPacket.Feed(m_parsedTags.m_SecretPacket.ToByteArray(), m_parsedTags.m_SecretPacket.CM());
+			pDest.m_parsedTags.m_SecretPacket.Feed(m_parsedTags.m_SecretPacket.ToByteArray(), m_parsedTags.m_SecretPacket.GetPublicLength());
 
 			try
 			{
@@ -540,9 +540,9 @@ namespace QuadeRix
             pSignture = new TextBuffer2();
 
 			pHash.n(pType);
-			pHash.y(pSecretKey.X());
+			pHash.y(pSecretKey.GetAlgorithmId());
 			pHash.H(0);
-			pSecretKey.L(pSignture);
+			pSecretKey.WriteKeyId(pSignture);
 			pHash.P(pSignture.A(), pSignture.j());
 		}
 
@@ -571,7 +571,7 @@ namespace QuadeRix
 			pSignPacket.SetSignatureType(0);
 			pSignPacket.UseSignatureType(0);
 			pSignPacket.SetHashAlgorithm(pType);
-			pSignPacket.SetPublicKeyAlgorithm((int)pSecretKey.X());
+			pSignPacket.SetPublicKeyAlgorithm((int)pSecretKey.GetAlgorithmId());
 			pSignPacket.SignHash(pSecretKey, pKeyDesc, hashAlg);
 		}
 
@@ -614,13 +614,13 @@ namespace QuadeRix
 			TextBuffer2 nFp = new TextBuffer2();
 
 			// The recipient key id is written before the algorithm and the encrypted key data.
-			pSecretKey.L(nFp);
+			pSecretKey.WriteKeyId(nFp);
             sessionKey.A(nFp.A(), nFp.j());
 
-            sessionKey.F(pSecretKey.X());
+            sessionKey.F(pSecretKey.GetAlgorithmId());
 			try
 			{
-				var keyData = pSecretKey.PQ();
+				var keyData = pSecretKey.CreatePublicKeyAlgorithm();
 				sessionKey.v(keyData);
 			}
 			catch (System.Security.Cryptography.CryptographicException e)
@@ -718,7 +718,7 @@ namespace QuadeRix
 				pSig.SetSignatureType(16);
 				pSig.UseSignatureType(16);
 				pSig.SetHashAlgorithm(pType);
-				pSig.SetPublicKeyAlgorithm((int)pSecKey.X());
+				pSig.SetPublicKeyAlgorithm((int)pSecKey.GetAlgorithmId());
 				pSig.CertifyBound(pSecKey, m_parsedTags.m_SecretPacket, pEmail, (PgpPacket)pUser.GetFrameworkLabel());
 				pUser.F(pSig, 2);
 			}
@@ -748,7 +748,7 @@ namespace QuadeRix
 			}
 
 			var pKeyId = new TextBuffer2();
-			signer.m_parsedTags.m_SecretPacket.L(pKeyId);
+			signer.m_parsedTags.m_SecretPacket.WriteKeyId(pKeyId);
 			// The signer's key id must equal the signature's issuer id over the key id length
 			// before the cryptographic check runs. Every failure, including exceptions, returns
 			// false.
@@ -842,7 +842,7 @@ namespace QuadeRix
 			pSig.SetSignatureType(bSub ? 40 : 32);
 			pSig.UseSignatureType(bSub ? 40 : 32);
 			pSig.SetHashAlgorithm(pType);
-			pSig.SetPublicKeyAlgorithm((int)pSecKey.X());
+			pSig.SetPublicKeyAlgorithm((int)pSecKey.GetAlgorithmId());
 			pSig.SetRevocationCode(nRevokeType);
 			pSig.SetRevocationReason(pReason);
 
@@ -972,7 +972,7 @@ namespace QuadeRix
 			pSig.SetSignatureType(31);
 			pSig.UseSignatureType(31);
 			pSig.SetHashAlgorithm(algorithmAuth);
-			pSig.SetPublicKeyAlgorithm((int)pSecKey.X());
+			pSig.SetPublicKeyAlgorithm((int)pSecKey.GetAlgorithmId());
 			pSig.SetRevocationKey(user.A(), user.j());
 			pSig.SetSensitive(sensitive);
 			pSig.SetExportable(false);
@@ -1035,7 +1035,7 @@ namespace QuadeRix
 			if (HasSecretKey())
 			{
 				var pSigPacket = new KeyPacketBase();
-				pSigPacket.Feed(m_parsedTags.m_SecretPacket.ToByteArray(), m_parsedTags.m_SecretPacket.CM());
+				pSigPacket.Feed(m_parsedTags.m_SecretPacket.ToByteArray(), m_parsedTags.m_SecretPacket.GetPublicLength());
 				pSig.q(pSigPacket, pOsig.G());
 			}
 			else
@@ -1115,7 +1115,7 @@ namespace QuadeRix
             pPkt.SetKeyFlags(nSubKey);
             pPkt.SetHashAlgorithm(pType);
             pPkt.SetKeyExpiration(_HashType);
-			pPkt.SetPublicKeyAlgorithm((int)key.X());
+			pPkt.SetPublicKeyAlgorithm((int)key.GetAlgorithmId());
 
 			pPkt.Certify(key, pEmail, (PgpPacket)pHashKeyDesc);
 			pPktKeyInfo.b(pPkt, 2);
@@ -1173,7 +1173,7 @@ namespace QuadeRix
 				pSub.dn("*"))
 			{
 				pMaint = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-				if (IsUsable((int)m_parsedTags.m_SecretPacket.X(), pMaint.r() ? pMaint.S() : -1, bRequireEnc, bRequireSign))
+				if (IsUsable((int)m_parsedTags.m_SecretPacket.GetAlgorithmId(), pMaint.r() ? pMaint.S() : -1, bRequireEnc, bRequireSign))
 				{
 					return m_parsedTags.m_SecretPacket;
 				}
@@ -1200,7 +1200,7 @@ namespace QuadeRix
 				if (nMatch == 0)
 				{
 					pMaint = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-					if (IsUsable((int)m_parsedTags.m_SecretPacket.X(), pMaint.r() ? pMaint.S() : -1, bRequireEnc, bRequireSign))
+					if (IsUsable((int)m_parsedTags.m_SecretPacket.GetAlgorithmId(), pMaint.r() ? pMaint.S() : -1, bRequireEnc, bRequireSign))
 					{
 						return m_parsedTags.m_SecretPacket;
 					}
@@ -1257,7 +1257,7 @@ namespace QuadeRix
             pSig.SetKeyFlags(nSubKey);
             pSig.SetHashAlgorithm(pType);
             pSig.SetKeyExpiration(dHashType);
-            pSig.SetPublicKeyAlgorithm((int)key.X());
+            pSig.SetPublicKeyAlgorithm((int)key.GetAlgorithmId());
             pSig.Certify(key, pEmail, (PgpPacket)pSubKey.GetSubkeyPacket());
             pSubKey.y(pSig);
 
@@ -1444,7 +1444,7 @@ namespace QuadeRix
                 var pLastUserIdPacket = (PgpKey2) m_parsedTags.m_UserIds.GetItem(m_parsedTags.m_UserIds.GetCount() - 1);
 
                 var pUserId = new TextBuffer2();
-                m_parsedTags.m_SecretPacket.L(pUserId);
+                m_parsedTags.m_SecretPacket.WriteKeyId(pUserId);
                 // The first 8 bytes of the signature's issuer are compared with this key's id.
                 // Self-signatures go through b(), and signatures by other keys go through F().
                 if (pUserId.D(pSignature.GetIssuerKeyId(), 8))
@@ -1779,13 +1779,13 @@ namespace QuadeRix
             ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).SetKeyParameters(bMasterBi);
 
             ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).SetSymmetricAlgorithm((int)nEncAlg);
-            ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).y(bPutKeyIdInPublicEntry ? 3 : 4);
+            ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).SetVersion(bPutKeyIdInPublicEntry ? 3 : 4);
 			// Only the version 3 form takes a value derived from nRevokeType in the key packet
 			// itself. Version 4 takes it through the signatures that AddUserId and AddSubkey
 			// create.
 			if (bPutKeyIdInPublicEntry)
 			{
-                ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).G(PgpUtil.ToDays(nRevokeType));
+                ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).SetValidDays(PgpUtil.ToDays(nRevokeType));
 			}
             ((SecretKeyPacket)key.m_parsedTags.m_SecretPacket).EncryptSecretData(pPass);
 
@@ -1801,7 +1801,7 @@ namespace QuadeRix
 				var pSubKey = new PgpSubkey();
 				bMasterBi = PgpUtil.NewPublicKeyAlgorithm(16, nSubElgKeysize);
 				pSecKey.SetKeyParameters(bMasterBi);
-				((KeyPacketBase)pSecKey).P((byte)16);
+				((KeyPacketBase)pSecKey).SetAlgorithmId((byte)16);
                 pSecKey.EncryptSecretData(pPass);
 				pSubKey.H((KeyPacketBase)pSecKey);
 

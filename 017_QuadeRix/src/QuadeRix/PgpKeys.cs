@@ -790,7 +790,7 @@ namespace QuadeRix
         {
             this.keyIdBuffer.L();
             object buffer = new TextBuffer2();
-            this.keyPacket.L(buffer as TextBuffer2);
+            this.keyPacket.WriteKeyId(buffer as TextBuffer2);
             PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.keyIdBuffer);
             ICloneable cloneable = this.keyIdBuffer.y();
             return cloneable as string;
@@ -800,7 +800,7 @@ namespace QuadeRix
         {
             this.state.handle.L();
             object buffer = new TextBuffer2();
-            this.keyPacket.U(buffer as TextBuffer2);
+            this.keyPacket.WriteFingerprint(buffer as TextBuffer2);
             PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.state.handle);
             object obj = this.state.handle.y();
             return obj as string;
@@ -808,19 +808,19 @@ namespace QuadeRix
 
         public int GetKeyVersion()
         {
-            int value = this.keyPacket.X();
+            int value = this.keyPacket.GetAlgorithmId();
             return value;
         }
 
         public int GetKeyAlgorithm()
         {
-            int value = this.keyPacket.o();
+            int value = this.keyPacket.GetVersionNumber();
             return value;
         }
 
         public long GetDotNetLabelText()
         {
-            long value = this.keyPacket.E();
+            long value = this.keyPacket.GetCreationTime();
             return value;
         }
 
@@ -847,7 +847,7 @@ namespace QuadeRix
                 }else
                 {
                     object obj = new TextBuffer2();
-                    key.L((TextBuffer2)obj);
+                    key.WriteKeyId((TextBuffer2)obj);
                     flag = (obj as TextBuffer2).D(this.state.channel.GetIssuerKeyId(), 8);
                     if (flag)
                     {
@@ -954,7 +954,7 @@ namespace QuadeRix
                 if (!flag)
                 {
                     object obj = new PgpSignatureV4();
-                    (obj as PgpSignatureV4).Feed(this.keyPacket.ToByteArray(), this.keyPacket.CM());
+                    (obj as PgpSignatureV4).Feed(this.keyPacket.ToByteArray(), this.keyPacket.GetPublicLength());
                     target.SetKeyPacket((KeyPacketBase)(obj as PgpSignatureV4));
                 }else
                 {
@@ -1184,7 +1184,7 @@ namespace QuadeRix
                 }else
                 {
                     object obj = new TextBuffer2();
-                    key.L((TextBuffer2)obj);
+                    key.WriteKeyId((TextBuffer2)obj);
                     flag = !(obj as TextBuffer2).D(this.signature.GetIssuerKeyId(), 8);
                     if (!flag)
                     {

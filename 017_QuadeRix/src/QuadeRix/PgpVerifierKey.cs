@@ -238,8 +238,8 @@ namespace QuadeRix {
             Parse();
             creationTime = PgpUtil.GetUnixTimeSeconds();
             issuer.Clear();
-            key.L(issuer);
-            publicKeyAlgorithm = key.X();
+            key.WriteKeyId(issuer);
+            publicKeyAlgorithm = key.GetAlgorithmId();
             hashedArea = null;
             TextBuffer2 digest = new TextBuffer2();
             FinishHash(hash, digest);
