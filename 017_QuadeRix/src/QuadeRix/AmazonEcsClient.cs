@@ -626,42 +626,42 @@ namespace QuadeRix
 
         /// <summary>
         /// Handles the properties this class defines; other names go to the base class. When
-        /// option.D() is true, the current value is returned as text; otherwise the option's value
+        /// option.IsValueRequest() is true, the current value is returned as text; otherwise the option's value
         /// is applied and an empty string is returned.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("CacheContent"))
+            if (option.Is("CacheContent"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.state.Provider.IsTextCapture(), 555, 550) as string;
                 }
-                this.state.Provider.SetTextCapture(option.o());
+                this.state.Provider.SetTextCapture(option.AsBool());
             }
-            else if (option.H("ResolveXPathOnSet"))
+            else if (option.Is("ResolveXPathOnSet"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.state.Provider.GetResolveOnSet(), 486, 491) as string;
                 }
-                this.state.Provider.SetResolveOnSet(option.o());
+                this.state.Provider.SetResolveOnSet(option.AsBool());
             }
-            else if (option.H("ThrowExceptionOnError"))
+            else if (option.Is("ThrowExceptionOnError"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.throwOnError, 572, 561) as string;
                 }
-                this.throwOnError = option.o();
+                this.throwOnError = option.AsBool();
             }
-            else if (option.H("Url"))
+            else if (option.Is("Url"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return EndpointPath.y();
                 }
-                EndpointPath.L(option.X());
+                EndpointPath.L(option.AsRawText());
             }
             else
             {

@@ -31,33 +31,33 @@ namespace QuadeRix
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet options)
         {
-            if (options.H("writetoprogressevent"))
+            if (options.Is("writetoprogressevent"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", IsStreamingEnabled(), 727, 730);
                 else
                 {
-                    this.SetStreamingEnabled(options.o());
+                    this.SetStreamingEnabled(options.AsBool());
                     return "";
                 }
             }
-            else if (options.H("BlockSize"))
+            else if (options.Is("BlockSize"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.Id, 315, 310);
                 else
                 {
-                    this.state.Id = options.y();
+                    this.state.Id = options.AsInt();
                     return "";
                 }
             }
-            else if (options.H("MergeExtractedData"))
+            else if (options.Is("MergeExtractedData"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", mergeExtractedData, 73, 68);
                 else
                 {
-                    mergeExtractedData = options.o();
+                    mergeExtractedData = options.AsBool();
                     return "";
                 }
             }

@@ -15,7 +15,7 @@ namespace QuadeRix {
 			protected internal abstract void FlushOutput();
 			/// <summary>Reads or writes a configuration property; the archivers handle their own names first and an unknown name throws.</summary>
 			protected internal virtual string ApplyConfigProperty(OptionSet option) {
-				throw new ConnectionException(SessionBase.CodeNullSync, "Unknown config property name \"" + option.n() + "\".");
+				throw new ConnectionException(SessionBase.CodeNullSync, "Unknown config property name \"" + option.NameText() + "\".");
 			}
 			/// <summary>Whether the archive's input can be read out of order; the extractors say so.</summary>
 			protected internal virtual bool SupportsSeeking() {

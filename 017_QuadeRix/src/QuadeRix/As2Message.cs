@@ -540,119 +540,119 @@ public As2Message(object owner, object options) : base (owner, options) {
 
       // MessageDigest is only handled when reading. Writing it falls through to the next checks
       // and ends in the base class.
-      if (option.H("MessageDigest") && option.D()) {
+      if (option.Is("MessageDigest") && option.IsValueRequest()) {
          result = EncodingHelper.DecodeBytesToText(this.message.GetRawContent());
          return (string)(result);
       }
-      if (option.H("SignatureAlgorithm")) {
-         if (option.D()) {
+      if (option.Is("SignatureAlgorithm")) {
+         if (option.IsValueRequest()) {
             result = this.message.GetHashAlgorithm();
             return (string)(result);
          }
-         this.message.SetHashAlgorithm(option.w());
-      } else if (option.H("PrependMessageWithCRLF")) {
+         this.message.SetHashAlgorithm(option.AsString());
+      } else if (option.Is("PrependMessageWithCRLF")) {
          result = this.message.ApplyConfigProperty(option);
          return (string)(result);
-      } else if (option.H("HTTPStatusLine") && option.D()) {
+      } else if (option.Is("HTTPStatusLine") && option.IsValueRequest()) {
          result = this.GetStatusLine();
          return (string)(result);
-      } else if (option.H("ContentIdWithBrackets")) {
-         if (option.D()) {
+      } else if (option.Is("ContentIdWithBrackets")) {
+         if (option.IsValueRequest()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.message.IsDeliveryMode(), 581, 584);
             return (string)(result);
          }
          // The delivery mode is set on both the outgoing message and the response parser so that
          // both treat content ids the same way.
-         this.message.SetDeliveryMode(option.o());
-         this.state.Source.SetDeliveryMode(option.o());
-      } else if (option.H("IncludePrologueAndDTD")) {
-         if (option.D()) {
+         this.message.SetDeliveryMode(option.AsBool());
+         this.state.Source.SetDeliveryMode(option.AsBool());
+      } else if (option.Is("IncludePrologueAndDTD")) {
+         if (option.IsValueRequest()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.message.HasValidHeader(), 434, 447);
             return (string)(result);
          }
-         this.message.SetSecureFlag(option.o());
-      } else if (option.H("FreeFormTextAttribute")) {
-         if (option.D()) {
+         this.message.SetSecureFlag(option.AsBool());
+      } else if (option.Is("FreeFormTextAttribute")) {
+         if (option.IsValueRequest()) {
             result = PathAndCryptoSupport.JoinPaths<string, string>("", this.message.GetAttachmentPath(), 464, 503);
             return (string)(result);
          }
-         this.message.SetMessageFile(option.w());
-      } else if (option.H("RequestHeaders")) {
-         if (option.D()) {
+         this.message.SetMessageFile(option.AsString());
+      } else if (option.Is("RequestHeaders")) {
+         if (option.IsValueRequest()) {
             result = this.message.GetAlgorithmName();
             return (string)(result);
          }
-      } else if (option.H("RequestBody")) {
-         if (option.D()) {
+      } else if (option.Is("RequestBody")) {
+         if (option.IsValueRequest()) {
             result = EncodingHelper.DecodeBytesToText(this.message.GetContentBytes());
             return (string)(result);
          }
-      } else if (option.H("AuthScheme")) {
-         if (option.D()) {
+      } else if (option.Is("AuthScheme")) {
+         if (option.IsValueRequest()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetRequestAuthScheme(), 363, 358);
             return (string)(result);
          }
-         this.SetRequestAuthScheme(option.y());
-      } else if (option.H("Password")) {
-         if (option.D()) {
+         this.SetRequestAuthScheme(option.AsInt());
+      } else if (option.Is("Password")) {
+         if (option.IsValueRequest()) {
             result = this.GetRequestPassword();
             return (string)(result);
          }
-         this.SetRequestPassword(option.w());
-      } else if (option.H("User")) {
-         if (option.D()) {
+         this.SetRequestPassword(option.AsString());
+      } else if (option.Is("User")) {
+         if (option.IsValueRequest()) {
             result = this.GetRequestUser();
             return (string)(result);
          }
-         this.SetRequestUser(option.w());
-      } else if (option.H("ApplyBase64Encoding")) {
-         if (option.D()) {
+         this.SetRequestUser(option.AsString());
+      } else if (option.Is("ApplyBase64Encoding")) {
+         if (option.IsValueRequest()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.message.IsSigned(), 845, 832);
             return (string)(result);
          }
-         this.message.SetSigned(option.o());
-      } else if (option.H("GlobalProcessCode")) {
-         if (option.D()) {
+         this.message.SetSigned(option.AsBool());
+      } else if (option.Is("GlobalProcessCode")) {
+         if (option.IsValueRequest()) {
             result = this.message.GetMessageTitle();
             return (string)(result);
          }
-         this.message.SetMessageTitle(option.w());
-      } else if (option.H("FromPartnerClassificationCode")) {
-         if (option.D()) {
+         this.message.SetMessageTitle(option.AsString());
+      } else if (option.Is("FromPartnerClassificationCode")) {
+         if (option.IsValueRequest()) {
             result = this.message.GetDeliveryContent();
             return (string)(result);
          }
-         this.message.SetFromPartnerClassification(option.w());
-      } else if (option.H("ToPartnerClassificationCode")) {
-         if (option.D()) {
+         this.message.SetFromPartnerClassification(option.AsString());
+      } else if (option.Is("ToPartnerClassificationCode")) {
+         if (option.IsValueRequest()) {
             result = this.message.GetAttachmentName();
             return (string)(result);
          }
-         this.message.SetToPartnerClassification(option.w());
-      } else if (option.H("TransactionCode")) {
-         if (option.D()) {
+         this.message.SetToPartnerClassification(option.AsString());
+      } else if (option.Is("TransactionCode")) {
+         if (option.IsValueRequest()) {
             result = this.message.GetAttachmentType();
             return (string)(result);
          }
-         this.message.SetGlobalTransactionCode(option.w());
-      } else if (option.H("TransactionId")) {
-         if (option.D()) {
+         this.message.SetGlobalTransactionCode(option.AsString());
+      } else if (option.Is("TransactionId")) {
+         if (option.IsValueRequest()) {
             result = this.message.GetAttachmentId();
             return (string)(result);
          }
-         this.message.SetTransactionInstanceId(option.w());
-      } else if (option.H("AllowDifferentContentType")) {
-         if (option.D()) {
+         this.message.SetTransactionInstanceId(option.AsString());
+      } else if (option.Is("AllowDifferentContentType")) {
+         if (option.IsValueRequest()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.state.Source.GetSkipSignatureCheck(), 908, 897);
             return (string)(result);
          }
-         this.state.Source.SetSkipSignatureCheck(option.o());
-      } else if (option.H("UseSignerCert")) {
-         if (option.D()) {
+         this.state.Source.SetSkipSignatureCheck(option.AsBool());
+      } else if (option.Is("UseSignerCert")) {
+         if (option.IsValueRequest()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.useSignerCert, 50, 63);
             return (string)(result);
          }
-         this.useSignerCert = option.o();
+         this.useSignerCert = option.AsBool();
       } else {
          return base.ApplyConfigProperty(option);
       }

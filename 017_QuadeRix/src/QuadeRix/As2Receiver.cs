@@ -798,342 +798,342 @@ namespace QuadeRix {
         /// class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option) {
-            if (option.H("AcceptAnySignerCert")) {
-                if (option.D()) {
+            if (option.Is("AcceptAnySignerCert")) {
+                if (option.IsValueRequest()) {
                     return "" + GetAcceptAnySignerCert();
                 }
-                SetAcceptAnySignerCert(option.o());
-            } else if (option.H("AcceptAnySSLServerCert") || option.H("AcceptAnyServerCert")) {
-                if (option.D()) {
+                SetAcceptAnySignerCert(option.AsBool());
+            } else if (option.Is("AcceptAnySSLServerCert") || option.Is("AcceptAnyServerCert")) {
+                if (option.IsValueRequest()) {
                     return "" + acceptAnyServerCert;
                 }
-                acceptAnyServerCert = option.o();
-            } else if (option.H("AssumeEncrypted")) {
-                if (option.D()) {
+                acceptAnyServerCert = option.AsBool();
+            } else if (option.Is("AssumeEncrypted")) {
+                if (option.IsValueRequest()) {
                     return "" + assumeEncrypted;
                 }
-                assumeEncrypted = option.o();
-            } else if (option.H("AssumeSigned")) {
-                if (option.D()) {
+                assumeEncrypted = option.AsBool();
+            } else if (option.Is("AssumeSigned")) {
+                if (option.IsValueRequest()) {
                     return "" + assumeSigned;
                 }
-                assumeSigned = option.o();
-            } else if (option.H("AsyncMDNClientAuth")) {
-                if (option.D()) {
+                assumeSigned = option.AsBool();
+            } else if (option.Is("AsyncMDNClientAuth")) {
+                if (option.IsValueRequest()) {
                     return "" + state.F;
                 }
-                state.F = option.o();
-            } else if (option.H("User")) {
-                if (option.D()) {
+                state.F = option.AsBool();
+            } else if (option.Is("User")) {
+                if (option.IsValueRequest()) {
                     return state.S;
                 }
-                state.S = option.X();
-            } else if (option.H("Password")) {
-                if (option.D()) {
+                state.S = option.AsRawText();
+            } else if (option.Is("Password")) {
+                if (option.IsValueRequest()) {
                     return state.t;
                 }
-                state.t = option.X();
-            } else if (option.H("AuthScheme")) {
-                if (option.D()) {
+                state.t = option.AsRawText();
+            } else if (option.Is("AuthScheme")) {
+                if (option.IsValueRequest()) {
                     return "" + matchIndex;
                 }
-                matchIndex = option.y();
-            } else if (option.H("MaxParts")) {
-                if (option.D()) {
+                matchIndex = option.AsInt();
+            } else if (option.Is("MaxParts")) {
+                if (option.IsValueRequest()) {
                     return "" + state.j.GetSigningCertificate2();
                 }
-                state.j.SetPartCount(option.y());
-            } else if (option.H("AS2Version") || option.H("AS2VersionOutgoing")) {
-                if (option.D()) {
+                state.j.SetPartCount(option.AsInt());
+            } else if (option.Is("AS2Version") || option.Is("AS2VersionOutgoing")) {
+                if (option.IsValueRequest()) {
                     return GetAs2Version();
                 }
-                ParseInt(option.X());
-            } else if (option.H("AS2VersionIncoming") && option.D()) {
+                ParseInt(option.AsRawText());
+            } else if (option.Is("AS2VersionIncoming") && option.IsValueRequest()) {
                 return GetMessageText();
-            } else if (option.H("data-dir")) {
-                state.I = option.X();
-            } else if (option.H("debuginfo")) {
+            } else if (option.Is("data-dir")) {
+                state.I = option.AsRawText();
+            } else if (option.Is("debuginfo")) {
                 return state.u;
-            } else if (option.H("DecodeQuotedPrintable")) {
-                if (option.D()) {
+            } else if (option.Is("DecodeQuotedPrintable")) {
+                if (option.IsValueRequest()) {
                     return "" + decodeQuotedPrintable;
                 }
-                decodeQuotedPrintable = option.o();
-            } else if (option.H("EncryptionAlgorithm") && option.D()) {
+                decodeQuotedPrintable = option.AsBool();
+            } else if (option.Is("EncryptionAlgorithm") && option.IsValueRequest()) {
                 return OidTable.OidToName(GetSender());
-            } else if (option.H("EncryptionType") && option.D()) {
+            } else if (option.Is("EncryptionType") && option.IsValueRequest()) {
                 return ThrowPendingErrors();
-            } else if (option.H("ErrorProcessingFlags")) {
-                if (option.D()) {
+            } else if (option.Is("ErrorProcessingFlags")) {
+                if (option.IsValueRequest()) {
                     return "" + GetFileName();
                 }
-                SetPort(option.y());
-            } else if (option.H("ErrorReportingFlags")) {
-                if (option.D()) {
+                SetPort(option.AsInt());
+            } else if (option.Is("ErrorReportingFlags")) {
+                if (option.IsValueRequest()) {
                     return "" + GetErrorReportingFlags();
                 }
-                SetErrorReportingFlags(option.y());
-            } else if (option.H("FileName") && option.D()) {
+                SetErrorReportingFlags(option.AsInt());
+            } else if (option.Is("FileName") && option.IsValueRequest()) {
                 return da;
-            } else if (option.H("InSitu-Archive-Dir")) {
-                dk = option.X();
-            } else if (option.H("InSitu-Log-Dir")) {
-                dL = option.X();
-            } else if (option.H("InSitu-MyId")) {
-                inSituMyId = option.X();
-            } else if (option.H("InSitu-Payload-Dir")) {
-                dC = option.X();
-            } else if (option.H("InSitu-Request-Dir")) {
-                inSituRequestDir = option.X();
+            } else if (option.Is("InSitu-Archive-Dir")) {
+                dk = option.AsRawText();
+            } else if (option.Is("InSitu-Log-Dir")) {
+                dL = option.AsRawText();
+            } else if (option.Is("InSitu-MyId")) {
+                inSituMyId = option.AsRawText();
+            } else if (option.Is("InSitu-Payload-Dir")) {
+                dC = option.AsRawText();
+            } else if (option.Is("InSitu-Request-Dir")) {
+                inSituRequestDir = option.AsRawText();
                 // Setting the request directory is what turns on InSitu testing for later
                 // requests.
                 inSituTest = new InSituTest();
-            } else if (option.H("InSitu-Status-Dir")) {
-                state.O = option.X();
-            } else if (option.H("LogOptions")) {
-                if (option.D()) {
+            } else if (option.Is("InSitu-Status-Dir")) {
+                state.O = option.AsRawText();
+            } else if (option.Is("LogOptions")) {
+                if (option.IsValueRequest()) {
                     return GetLogOptions();
                 }
-                SetLogOptions(TransferEventsBase.EncodeValue<string>(option.X(), 'ʒ', 649));
-            } else if (option.H("MDNMessageId")) {
-                if (option.D()) {
+                SetLogOptions(TransferEventsBase.EncodeValue<string>(option.AsRawText(), 'ʒ', 649));
+            } else if (option.Is("MDNMessageId")) {
+                if (option.IsValueRequest()) {
                     return GetSigningCertificate();
                 }
-                SetSubject(option.w());
-            } else if (option.H("MDNMICAlgorithm")) {
-                if (option.D()) {
+                SetSubject(option.AsString());
+            } else if (option.Is("MDNMICAlgorithm")) {
+                if (option.IsValueRequest()) {
                     return "" + GetMdnMicAlgorithm();
                 }
-                SetMdnMicAlgorithm(option.y());
-            } else if (option.H("MDNReportingUA")) {
-                if (option.D()) {
+                SetMdnMicAlgorithm(option.AsInt());
+            } else if (option.Is("MDNReportingUA")) {
+                if (option.IsValueRequest()) {
                     return GetReportingUa();
                 }
-                SetReportingUa(option.w());
-            } else if (option.H("MDNSendingMode")) {
-                if (option.D()) {
+                SetReportingUa(option.AsString());
+            } else if (option.Is("MDNSendingMode")) {
+                if (option.IsValueRequest()) {
                     return "" + GetMdnSendingMode();
                 }
-                SetMdnSendingMode(option.y());
-            } else if (option.H("MDNWarning")) {
-                if (option.D()) {
+                SetMdnSendingMode(option.AsInt());
+            } else if (option.Is("MDNWarning")) {
+                if (option.IsValueRequest()) {
                     return GetMdnWarning();
                 }
-                SetMdnWarning(option.w());
-            } else if (option.H("ProcessingError")) {
-                if (option.D()) {
+                SetMdnWarning(option.AsString());
+            } else if (option.Is("ProcessingError")) {
+                if (option.IsValueRequest()) {
                     return "" + (us != 0);
                 }
                 // Setting ProcessingError true adds the unexpected-error bit. Setting it false
                 // clears every bit, including 32768.
-                if (option.o()) {
+                if (option.AsBool()) {
                     us |= 128;
                 } else {
                     us = 0;
                 }
-            } else if (option.H("ProcessMIMEHeaders")) {
-                if (option.D()) {
+            } else if (option.Is("ProcessMIMEHeaders")) {
+                if (option.IsValueRequest()) {
                     return "" + processMimeHeaders;
                 }
-                processMimeHeaders = option.o();
-            } else if (option.H("ProxyAuthorization")) {
+                processMimeHeaders = option.AsBool();
+            } else if (option.Is("ProxyAuthorization")) {
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("ProxyAuthScheme")) {
+            } else if (option.Is("ProxyAuthScheme")) {
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("ProxyPassword")) {
+            } else if (option.Is("ProxyPassword")) {
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("ProxyPort")) {
+            } else if (option.Is("ProxyPort")) {
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("ProxyServer")) {
+            } else if (option.Is("ProxyServer")) {
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("ProxySSL")) {
+            } else if (option.Is("ProxySSL")) {
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("ProxyUser")) {
+            } else if (option.Is("ProxyUser")) {
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("AsyncMDNTimeout")) {
-                if (option.D()) {
+            } else if (option.Is("AsyncMDNTimeout")) {
+                if (option.IsValueRequest()) {
                     return "" + state.d.GetTimeoutSeconds();
                 }
-                state.d.SetTimeout(option.y());
-            } else if (option.H("UseIPv6")) {
-                if (option.D()) {
+                state.d.SetTimeout(option.AsInt());
+            } else if (option.Is("UseIPv6")) {
+                if (option.IsValueRequest()) {
                     return "" + ((ProxyClient)state.d).GetDefaultHost();
                 }
-                state.d.SetConnected(option.o());
-            } else if (option.H("SSLEnabledProtocols")) {
-                if (option.D()) {
+                state.d.SetConnected(option.AsBool());
+            } else if (option.Is("SSLEnabledProtocols")) {
+                if (option.IsValueRequest()) {
                     return state.d.ApplyConfigProperty(option);
                 }
                 state.d.ApplyConfigProperty(option);
-            } else if (option.H("RequireAS2To")) {
-                if (option.D()) {
+            } else if (option.Is("RequireAS2To")) {
+                if (option.IsValueRequest()) {
                     return requiredAs2To;
                 }
-                requiredAs2To = option.X();
-            } else if (option.H("ReceiptSigningProtocol")) {
-                if (option.D()) {
+                requiredAs2To = option.AsRawText();
+            } else if (option.Is("ReceiptSigningProtocol")) {
+                if (option.IsValueRequest()) {
                     return "" + GetReceiptSigningProtocol();
                 }
-                SetReceiptSigningProtocol(option.y());
-            } else if (option.H("RequestFile")) {
-                if (option.D()) {
+                SetReceiptSigningProtocol(option.AsInt());
+            } else if (option.Is("RequestFile")) {
+                if (option.IsValueRequest()) {
                     return "" + requestFile;
                 }
-                requestFile = option.X();
-            } else if (option.H("RequestedMICAlgorithms") && option.D()) {
+                requestFile = option.AsRawText();
+            } else if (option.Is("RequestedMICAlgorithms") && option.IsValueRequest()) {
                 return GetRequestedMicAlgorithms();
-            } else if (option.H("RequestedSignatureProtocol") && option.D()) {
+            } else if (option.Is("RequestedSignatureProtocol") && option.IsValueRequest()) {
                 return GetRequestedSignatureProtocol();
-            } else if (option.H("RequireEncrypt")) {
-                if (option.D()) {
+            } else if (option.Is("RequireEncrypt")) {
+                if (option.IsValueRequest()) {
                     return "" + state.R;
                 }
-                state.R = option.o();
-            } else if (option.H("RequireSign")) {
-                if (option.D()) {
+                state.R = option.AsBool();
+            } else if (option.Is("RequireSign")) {
+                if (option.IsValueRequest()) {
                     return "" + requireSign;
                 }
-                requireSign = option.o();
-            } else if (option.H("SenderSignatureAlgorithm")) {
-                if (option.D()) {
+                requireSign = option.AsBool();
+            } else if (option.Is("SenderSignatureAlgorithm")) {
+                if (option.IsValueRequest()) {
                     return GetSenderSignatureAlgorithm();
                 }
-                SetSenderSignatureAlgorithm(option.X());
-            } else if (option.H("SignatureType") && option.D()) {
+                SetSenderSignatureAlgorithm(option.AsRawText());
+            } else if (option.Is("SignatureType") && option.IsValueRequest()) {
                 return GetSignatureType();
-            } else if (option.H("SignWithSecondary")) {
-                if (option.D()) {
+            } else if (option.Is("SignWithSecondary")) {
+                if (option.IsValueRequest()) {
                     return "" + state.y;
                 }
-                state.y = option.o();
-            } else if (option.H("SMTPFrom")) {
-                if (option.D()) {
+                state.y = option.AsBool();
+            } else if (option.Is("SMTPFrom")) {
+                if (option.IsValueRequest()) {
                     return dq;
                 }
-                dq = option.X();
-            } else if (option.H("SMTPServer")) {
-                if (option.D()) {
+                dq = option.AsRawText();
+            } else if (option.Is("SMTPServer")) {
+                if (option.IsValueRequest()) {
                     return smtpServer;
                 }
-                smtpServer = option.X();
-            } else if (option.H("SMTPSubject") || option.H("ResponseSubject")) {
-                if (option.D()) {
+                smtpServer = option.AsRawText();
+            } else if (option.Is("SMTPSubject") || option.Is("ResponseSubject")) {
+                if (option.IsValueRequest()) {
                     return state.l;
                 }
-                state.l = option.X();
-            } else if (option.H("UseCryptoAPI")) {
-                if (option.D()) {
+                state.l = option.AsRawText();
+            } else if (option.Is("UseCryptoAPI")) {
+                if (option.IsValueRequest()) {
                     return "" + useCryptoApi;
                 }
-                useCryptoApi = option.o();
-            } else if (option.H("UseStatusCodeOnly")) {
-                if (option.D()) {
+                useCryptoApi = option.AsBool();
+            } else if (option.Is("UseStatusCodeOnly")) {
+                if (option.IsValueRequest()) {
                     return "" + state.M;
                 }
-                state.M = option.o();
-            } else if (option.H("DecodeTempDirectory")) {
-                if (option.D()) {
+                state.M = option.AsBool();
+            } else if (option.Is("DecodeTempDirectory")) {
+                if (option.IsValueRequest()) {
                     return decodeTempDirectory;
                 }
-                decodeTempDirectory = option.X();
-            } else if (option.H("CloseStreamAfterProcessing")) {
-                if (option.D()) {
+                decodeTempDirectory = option.AsRawText();
+            } else if (option.Is("CloseStreamAfterProcessing")) {
+                if (option.IsValueRequest()) {
                     return "" + closeStreamAfterProcessing;
                 }
-                closeStreamAfterProcessing = option.o();
-            } else if (option.H("BufferRequest")) {
-                if (option.D()) {
+                closeStreamAfterProcessing = option.AsBool();
+            } else if (option.Is("BufferRequest")) {
+                if (option.IsValueRequest()) {
                     return "" + bufferRequest;
                 }
-                bufferRequest = option.o();
-            } else if (option.H("EncodedMessageId")) {
-                if (option.D()) {
+                bufferRequest = option.AsBool();
+            } else if (option.Is("EncodedMessageId")) {
+                if (option.IsValueRequest()) {
                     return "" + encodedMessageId;
                 }
-                encodedMessageId = option.X();
-            } else if (option.H("FirewallData")) {
+                encodedMessageId = option.AsRawText();
+            } else if (option.Is("FirewallData")) {
                 return state.d.ApplyConfigProperty(option);
-            } else if (option.H("InBufferSize")) {
+            } else if (option.Is("InBufferSize")) {
                 return state.d.ApplyConfigProperty(option);
-            } else if (option.H("OutBufferSize")) {
+            } else if (option.Is("OutBufferSize")) {
                 return state.d.ApplyConfigProperty(option);
-            } else if (option.H("HashLogNames")) {
-                if (option.D()) {
+            } else if (option.Is("HashLogNames")) {
+                if (option.IsValueRequest()) {
                     return "" + hashLogNames;
                 }
-                hashLogNames = option.o();
-            } else if (option.H("DetectDuplicates")) {
-                if (option.D()) {
+                hashLogNames = option.AsBool();
+            } else if (option.Is("DetectDuplicates")) {
+                if (option.IsValueRequest()) {
                     return "" + ayu;
                 }
-                ayu = option.o();
-            } else if (option.H("WarnOnMDNFailure")) {
-                if (option.D()) {
+                ayu = option.AsBool();
+            } else if (option.Is("WarnOnMDNFailure")) {
+                if (option.IsValueRequest()) {
                     return "" + state.g;
                 }
-                state.g = option.o();
-            } else if (option.H("NormalizeMIC")) {
-                if (option.D()) {
+                state.g = option.AsBool();
+            } else if (option.Is("NormalizeMIC")) {
+                if (option.IsValueRequest()) {
                     return "" + state.p;
                 }
-                state.p = option.o();
-            } else if (option.H("LogDebug")) {
-                if (option.D()) {
+                state.p = option.AsBool();
+            } else if (option.Is("LogDebug")) {
+                if (option.IsValueRequest()) {
                     return "" + logger.IsEnabled();
                 }
-                logger.SetEnabled(option.o());
-            } else if (option.H("LogHeadersToSeparateFile")) {
-                if (option.D()) {
+                logger.SetEnabled(option.AsBool());
+            } else if (option.Is("LogHeadersToSeparateFile")) {
+                if (option.IsValueRequest()) {
                     return "" + logHeadersToSeparateFile;
                 }
-                logHeadersToSeparateFile = option.o();
-            } else if (option.H("LogFilename")) {
-                if (option.D()) {
+                logHeadersToSeparateFile = option.AsBool();
+            } else if (option.Is("LogFilename")) {
+                if (option.IsValueRequest()) {
                     return GetLogFilename();
                 }
-                SetLogFilename(option.w());
-            } else if (option.H("ETag") && option.D()) {
+                SetLogFilename(option.AsString());
+            } else if (option.Is("ETag") && option.IsValueRequest()) {
                 string etag = GetETag();
                 return etag != null ? etag : "";
-            } else if (option.H("CEMCertDir")) {
-                if (option.D()) {
+            } else if (option.Is("CEMCertDir")) {
+                if (option.IsValueRequest()) {
                     return GetCemCertDir();
                 }
-                SetCemCertDir(option.X());
-            } else if (option.H("InvalidFilenameMDNAction")) {
-                if (option.D()) {
+                SetCemCertDir(option.AsRawText());
+            } else if (option.Is("InvalidFilenameMDNAction")) {
+                if (option.IsValueRequest()) {
                     return "" + invalidFilenameAction;
                 }
-                invalidFilenameAction = option.y();
-            } else if (option.H("SignerCertType")) {
-                if (option.D()) {
+                invalidFilenameAction = option.AsInt();
+            } else if (option.Is("SignerCertType")) {
+                if (option.IsValueRequest()) {
                     return "" + uo;
                 }
-                uo = option.y();
-            } else if (option.H("CertificateType")) {
-                if (option.D()) {
+                uo = option.AsInt();
+            } else if (option.Is("CertificateType")) {
+                if (option.IsValueRequest()) {
                     return "" + uE;
                 }
-                uE = option.y();
-            } else if (option.H("SSLAcceptServerCertType")) {
-                if (option.D()) {
+                uE = option.AsInt();
+            } else if (option.Is("SSLAcceptServerCertType")) {
+                if (option.IsValueRequest()) {
                     return "" + uy;
                 }
-                uy = option.y();
-            } else if (option.H("RequestType") && option.D()) {
+                uy = option.AsInt();
+            } else if (option.Is("RequestType") && option.IsValueRequest()) {
                 return "" + requestType;
-            } else if (option.H("CEMRequestId") && option.D()) {
+            } else if (option.Is("CEMRequestId") && option.IsValueRequest()) {
                 return state.hpy.GetReceiverId();
-            } else if (option.H("CustomData")) {
-                if (option.D()) {
+            } else if (option.Is("CustomData")) {
+                if (option.IsValueRequest()) {
                     return customData;
                 }
-                customData = option.w();
-            } else if (option.H("OverwriteCEMCerts")) {
-                if (option.D()) {
+                customData = option.AsString();
+            } else if (option.Is("OverwriteCEMCerts")) {
+                if (option.IsValueRequest()) {
                     return "" + state.X;
                 }
-                state.X = option.o();
+                state.X = option.AsBool();
             } else {
                 return base.ApplyConfigProperty(option);
             }

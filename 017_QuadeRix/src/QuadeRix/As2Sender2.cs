@@ -2376,82 +2376,82 @@ namespace QuadeRix
 
 		protected internal override string ApplyConfigProperty(OptionSet aa)
 		{
-			if (aa.H("AS2Version"))
+			if (aa.Is("AS2Version"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetAs2Version();
 				}
 
-				SetAs2Version(aa.X());
+				SetAs2Version(aa.AsRawText());
 			}
-			else if (aa.H("AuthScheme"))
+			else if (aa.Is("AuthScheme"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + this.GetRequestAuthScheme();
 				}
 
-				SetRequestAuthScheme(aa.y());
+				SetRequestAuthScheme(aa.AsInt());
 			}
-			else if (aa.H("BinarySignature"))
+			else if (aa.Is("BinarySignature"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + binarySignature;
 				}
 
-				binarySignature = aa.o();
+				binarySignature = aa.AsBool();
 			}
-			else if (aa.H("Data-Dir"))
+			else if (aa.Is("Data-Dir"))
 			{
-				InSituDataDir = aa.X();
+				InSituDataDir = aa.AsRawText();
 			}
-			else if (aa.H("DebugInfo"))
+			else if (aa.Is("DebugInfo"))
 			{
 				return DebugInfo;
 			}
-			else if (aa.H("AcceptAnySignerCert"))
+			else if (aa.Is("AcceptAnySignerCert"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + GetAcceptAnySignerCert();
 				}
 
-				SetAcceptAnySignerCert(aa.o());
+				SetAcceptAnySignerCert(aa.AsBool());
 			}
-			else if (aa.H("FollowRedirects"))
+			else if (aa.Is("FollowRedirects"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + GetRedirectPolicy();
 				}
 
-				SetRedirectPolicy(aa.y());
+				SetRedirectPolicy(aa.AsInt());
 			}
-			else if (aa.H("From"))
+			else if (aa.Is("From"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetFrom();
 				}
 
-				SetFrom(aa.w());
+				SetFrom(aa.AsString());
 			}
-			else if (aa.H("GetSSLUrl"))
+			else if (aa.Is("GetSSLUrl"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "";
 				}
 
-				DoGet(aa.w());
+				DoGet(aa.AsString());
 			}
-			else if (aa.H("InSitu-Archive-Dir"))
+			else if (aa.Is("InSitu-Archive-Dir"))
 			{
-				this.InSituArchiveDir = aa.X();
+				this.InSituArchiveDir = aa.AsRawText();
 			}
-			else if (aa.H("InSitu-File"))
+			else if (aa.Is("InSitu-File"))
 			{
 				this.InSituInfo = new InSituTest();
 				this.InSituInfo.SetLocalParticipant(this.InSituMyId);
@@ -2461,34 +2461,34 @@ namespace QuadeRix
 				this.InSituInfo.SetOutputDirectory(this.InSituStatusDir);
 				this.InSituInfo.SetResultDirectory(this.InSituArchiveDir);
 				this.InSituInfo.SetSubjectName(this.InSituLogDir);
-				this.InSituInfo.LoadTest(aa.X());
+				this.InSituInfo.LoadTest(aa.AsRawText());
 				this.DebugInfo = this.DebugInfo + "[AS2Sender, InSitu] -- InSitu log info from parsing test: \r\n" + this.InSituInfo.Log;
 			}
-			else if (aa.H("InSitu-Log-Dir"))
+			else if (aa.Is("InSitu-Log-Dir"))
 			{
-				this.InSituLogDir = aa.X();
+				this.InSituLogDir = aa.AsRawText();
 			}
-			else if (aa.H("InSitu-MyId"))
+			else if (aa.Is("InSitu-MyId"))
 			{
-				this.InSituMyId = aa.X();
+				this.InSituMyId = aa.AsRawText();
 			}
-			else if (aa.H("InSitu-Originator"))
+			else if (aa.Is("InSitu-Originator"))
 			{
 				return InSituInfo.GetSenderId();
 			}
-			else if (aa.H("InSitu-Payload-Dir"))
+			else if (aa.Is("InSitu-Payload-Dir"))
 			{
-				this.InSituPayloadDir = aa.X();
+				this.InSituPayloadDir = aa.AsRawText();
 			}
-			else if (aa.H("InSitu-Recipient"))
+			else if (aa.Is("InSitu-Recipient"))
 			{
 				return InSituInfo.GetReceiverId();
 			}
-			else if (aa.H("InSitu-Request-Dir"))
+			else if (aa.Is("InSitu-Request-Dir"))
 			{
-				this.InSituRequestDir = aa.X();
+				this.InSituRequestDir = aa.AsRawText();
 			}
-			else if (aa.H("InSitu-Start"))
+			else if (aa.Is("InSitu-Start"))
 			{
 				DebugInfo = DebugInfo + "[AS2Sender, InSitu] Starting InSitu test.";
 
@@ -2499,36 +2499,36 @@ namespace QuadeRix
 
 				return InSituInfo.RunTest(this);
 			}
-			else if (aa.H("InSitu-Status-Dir"))
+			else if (aa.Is("InSitu-Status-Dir"))
 			{
-				this.InSituStatusDir = aa.X();
+				this.InSituStatusDir = aa.AsRawText();
 			}
-			else if (aa.H("LogOptions"))
+			else if (aa.Is("LogOptions"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetRequestUrl();
 				}
 
-				SetRequestUrl(aa.X().ToLower());
+				SetRequestUrl(aa.AsRawText().ToLower());
 			}
-			else if (aa.H("Password"))
+			else if (aa.Is("Password"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetRequestPassword();
 				}
 
-				SetRequestPassword(aa.w());
+				SetRequestPassword(aa.AsString());
 			}
-			else if (aa.H("PostToFile"))
+			else if (aa.Is("PostToFile"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "";
 				}
 
-				string ac = aa.X();
+				string ac = aa.AsRawText();
 				string ad = "";
 				int ae;
 
@@ -2556,188 +2556,188 @@ namespace QuadeRix
 					base.Port = 0;
 				}
 			}
-			else if (aa.H("IncludeHeaders"))
+			else if (aa.Is("IncludeHeaders"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return requestState.IsPending ? "True" : "False";
 				}
 
-				requestState.IsPending = aa.o();
+				requestState.IsPending = aa.AsBool();
 			}
-			else if (aa.H("MDNFile"))
+			else if (aa.Is("MDNFile"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "";
 				}
 
-				this.LoadMdnFile(aa.X());
+				this.LoadMdnFile(aa.AsRawText());
 			}
-			else if (aa.H("MessageHeaders") && aa.D())
+			else if (aa.Is("MessageHeaders") && aa.IsValueRequest())
 			{
 				return Token;
 			}
-			else if (aa.H("Subject"))
+			else if (aa.Is("Subject"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetSubject();
 				}
 
-				SetSubject(aa.w());
+				SetSubject(aa.AsString());
 			}
-			else if (aa.H("User"))
+			else if (aa.Is("User"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetRequestUser();
 				}
 
-				SetRequestUser(aa.w());
+				SetRequestUser(aa.AsString());
 			}
-			else if (aa.H("UserAgent"))
+			else if (aa.Is("UserAgent"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetUserAgent();
 				}
 
-				SetUserAgent(aa.w());
+				SetUserAgent(aa.AsString());
 			}
-			else if (aa.H("EncodedMessageId"))
+			else if (aa.Is("EncodedMessageId"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return EncodedMessageId;
 				}
 
-				EncodedMessageId = aa.w();
+				EncodedMessageId = aa.AsString();
 			}
-			else if (aa.H("HashLogNames"))
+			else if (aa.Is("HashLogNames"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + hashLogNames;
 				}
 
-				hashLogNames = aa.o();
+				hashLogNames = aa.AsBool();
 			}
-			else if (aa.H("EncodeToTempDir"))
+			else if (aa.Is("EncodeToTempDir"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return SessionId;
 				}
 
-				SessionId = aa.w();
+				SessionId = aa.AsString();
 			}
-			else if (aa.H("LogFilename"))
+			else if (aa.Is("LogFilename"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return GetLogFilename();
 				}
 
-				SetLogFileName(aa.w());
+				SetLogFileName(aa.AsString());
 			}
-			else if (aa.H("SendContentTransferEncoding"))
+			else if (aa.Is("SendContentTransferEncoding"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + requestState.IsClosed;
 				}
 
-				requestState.IsClosed = aa.o();
+				requestState.IsClosed = aa.AsBool();
 			}
-			else if (aa.H("CompressFirst"))
+			else if (aa.Is("CompressFirst"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + MessageBuilder.HasValidHeader();
 				}
 
-				MessageBuilder.SetIsCompressed(aa.o());
+				MessageBuilder.SetIsCompressed(aa.AsBool());
 			}
-			else if (aa.H("LogDebug"))
+			else if (aa.Is("LogDebug"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + Logger2.IsEnabled();
 				}
 
-				Logger2.SetEnabled(aa.o());
+				Logger2.SetEnabled(aa.AsBool());
 			}
-			else if (aa.H("LogHeadersToSeparateFile"))
+			else if (aa.Is("LogHeadersToSeparateFile"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + requestState.IsActive;
 				}
 
-				requestState.IsActive = aa.o();
+				requestState.IsActive = aa.AsBool();
 			}
-			else if (aa.H("CEMRequestId") && aa.D())
+			else if (aa.Is("CEMRequestId") && aa.IsValueRequest())
 			{
 				return cemMessage.GetReceiverId();
 			}
-			else if (aa.H("CEMNormalizeIssuer"))
+			else if (aa.Is("CEMNormalizeIssuer"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + cemMessage.IsActive();
 				}
 
-				cemMessage.SetActive(aa.o());
+				cemMessage.SetActive(aa.AsBool());
 			}
-			else if (aa.H("SSLAcceptServerCertType"))
+			else if (aa.Is("SSLAcceptServerCertType"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + base.RetryCount;
 				}
 
-				base.RetryCount = aa.y();
+				base.RetryCount = aa.AsInt();
 			}
-			else if (aa.H("ReceiptSignerCertType"))
+			else if (aa.Is("ReceiptSignerCertType"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + receiptSignerCertType;
 				}
 
-				receiptSignerCertType = aa.y();
+				receiptSignerCertType = aa.AsInt();
 			}
-			else if (aa.H("CustomData"))
+			else if (aa.Is("CustomData"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return requestState.Source;
 				}
 
-				requestState.Source = aa.w() as string;
+				requestState.Source = aa.AsString() as string;
 			}
-			else if (aa.H("MDNDisposition") && aa.D())
+			else if (aa.Is("MDNDisposition") && aa.IsValueRequest())
 			{
 				return ReceivedMdn == null ? "" : ReceivedMdn.GetFrameworkLabel();
 			}
-			else if (aa.H("UseChunkedEncoding"))
+			else if (aa.Is("UseChunkedEncoding"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + useChunkedEncoding;
 				}
 
-				useChunkedEncoding = aa.o();
+				useChunkedEncoding = aa.AsBool();
 			}
-			else if (aa.H("AllowMDNWarnings"))
+			else if (aa.Is("AllowMDNWarnings"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 				{
 					return "" + allowMdnWarnings;
 				}
 
-				allowMdnWarnings = aa.o();
+				allowMdnWarnings = aa.AsBool();
 			}
 			else
 			{

@@ -272,13 +272,13 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("MaxEntries"))
+            if (option.Is("MaxEntries"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)context.Count, 15, 2) as string;
                 }
-                context.Count = option.y();
+                context.Count = option.AsInt();
                 return "";
             }
             return base.ApplyConfigProperty(option);

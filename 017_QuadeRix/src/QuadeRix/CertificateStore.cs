@@ -166,104 +166,104 @@ internal sealed class CertificateStore: SessionBase
 		}
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
-			if (option.H("CertValidityTime"))
+			if (option.Is("CertValidityTime"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.l<object, object>("", (object)GetTimeoutValue(), 681, 676);
 				}
-				SetValidityDays(option.y());
+				SetValidityDays(option.AsInt());
 			}
-			else if (option.H("CertKeyLength"))
+			else if (option.Is("CertKeyLength"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.l<object, object>("", (object)GetKeyLength(), 865, 876);
 				}
-				SetKeyLength(option.y());
+				SetKeyLength(option.AsInt());
 			}
-			else if (option.H("CSP"))
+			else if (option.Is("CSP"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetProviderName();
 				}
-				SetProviderName(option.w());
+				SetProviderName(option.AsString());
 			}
-			else if (option.H("CertKeyType"))
+			else if (option.Is("CertKeyType"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.l<object, object>("", (object)GetKeyType(), 173, 160);
 				}
-				SetKeyType(option.y());
+				SetKeyType(option.AsInt());
 			}
-			else if (option.H("CertFriendlyName"))
+			else if (option.Is("CertFriendlyName"))
 			{
-				if (option.D() && details.Owner != null)
+				if (option.IsValueRequest() && details.Owner != null)
 				{
 					return details.Owner.GetDetailText();
 				}
 			}
-			else if (option.H("CertificateOutputFormat"))
+			else if (option.Is("CertificateOutputFormat"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return EncodingHelper.JoinWithSeparator(details.Parts, "|");
 				}
-				details.Parts = EncodingHelper.SplitTextSimple(option.w(), "|", true) as string[];
+				details.Parts = EncodingHelper.SplitTextSimple(option.AsString(), "|", true) as string[];
 			}
-			else if (option.H("CertComment"))
+			else if (option.Is("CertComment"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return details.Prefix;
 				}
-				details.Prefix = option.w();
+				details.Prefix = option.AsString();
 			}
-			else if (option.H("ImportCertAction"))
+			else if (option.Is("ImportCertAction"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.l<object, object>("", (object)importAction, 617, 612);
 				}
-				importAction = option.y();
+				importAction = option.AsInt();
 			}
-			else if (option.H("CertSignatureAlgorithm"))
+			else if (option.Is("CertSignatureAlgorithm"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetSignatureAlgorithm();
 				}
-				SetSignatureAlgorithm(option.w());
+				SetSignatureAlgorithm(option.AsString());
 			}
-			else if (option.H("ReplaceKey"))
+			else if (option.Is("ReplaceKey"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.l<object, object>("", (object)replaceKey, 559, 546);
 				}
-				replaceKey = option.o();
+				replaceKey = option.AsBool();
 			}
-			else if (option.H("KeyFormat"))
+			else if (option.Is("KeyFormat"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.l<object, object>("", (object)CryptoKeyCodec.Counter, 905, 900);
 				}
-				CryptoKeyCodec.Counter = option.y();
+				CryptoKeyCodec.Counter = option.AsInt();
 			}
-			else if (option.H("RequestSubjectAltNames"))
+			else if (option.Is("RequestSubjectAltNames"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return details.Description;
 				}
-				details.Description = (string)option.X();
+				details.Description = (string)option.AsRawText();
 			}
-			else if (option.H("CertUsageFlags"))
+			else if (option.Is("CertUsageFlags"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return details.Owner == null ? "0" : MelmeTro.BeldeVio.Profile.l<object, object>("", (object)details.Owner.GetKeyUsageFlags(), 185, 180);
 				}
@@ -276,7 +276,7 @@ internal sealed class CertificateStore: SessionBase
 						{
 							details.Owner.SetReadOnly(true);
 
-							details.Owner.SetKeyUsageFlags(option.y());
+							details.Owner.SetKeyUsageFlags(option.AsInt());
 						}
 						finally
 						{
@@ -285,9 +285,9 @@ internal sealed class CertificateStore: SessionBase
 					}
 				}
 			}
-			else if (option.H("CertUsage"))
+			else if (option.Is("CertUsage"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return details.Owner == null ? "" : details.Owner.GetKeyUsageText();
 				}
@@ -300,7 +300,7 @@ internal sealed class CertificateStore: SessionBase
 						{
 							details.Owner.SetReadOnly(true);
 
-							details.Owner.SetKeyUsageText(option.w());
+							details.Owner.SetKeyUsageText(option.AsString());
 						}
 						finally
 						{
@@ -309,9 +309,9 @@ internal sealed class CertificateStore: SessionBase
 					}
 				}
 			}
-			else if (option.H("SubjectAltNames"))
+			else if (option.Is("SubjectAltNames"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return details.Owner == null ? "" : details.Owner.GetSubjectAltNameValue();
 				}
@@ -324,7 +324,7 @@ internal sealed class CertificateStore: SessionBase
 						{
 							details.Owner.SetReadOnly(true);
 
-							details.Owner.SetSubjectAltName(option.w());
+							details.Owner.SetSubjectAltName(option.AsString());
 						}
 						finally
 						{
@@ -333,11 +333,11 @@ internal sealed class CertificateStore: SessionBase
 					}
 				}
 			}
-			else if (option.H("CertThumbprintSHA256") && option.D())
+			else if (option.Is("CertThumbprintSHA256") && option.IsValueRequest())
 			{
 				return details.Owner == null ? "" : details.Owner.GetOidText();
 			}
-			else if (option.H("CertIsGenerated") && option.D())
+			else if (option.Is("CertIsGenerated") && option.IsValueRequest())
 			{
 				return "" + (details.Owner != null && details.Owner.IsLinked());
 			}

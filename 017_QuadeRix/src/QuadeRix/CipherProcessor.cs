@@ -493,155 +493,155 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("CloseInputStreamAfterProcessing"))
+            if (option.Is("CloseInputStreamAfterProcessing"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)this.closeInputAfterProcessing, 567, 570);
                 }
 
-                (this).closeInputAfterProcessing = option.o();
+                (this).closeInputAfterProcessing = option.AsBool();
             }
-            else if (option.H("CloseOutputStreamAfterProcessing"))
+            else if (option.Is("CloseOutputStreamAfterProcessing"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)this.state.IsFinal, 578, 591);
                 }
 
-                this.state.IsFinal = option.o();
+                this.state.IsFinal = option.AsBool();
             }
-            else if (option.H("BlockSize")
+            else if (option.Is("BlockSize")
                 && (this.algorithmId != 6))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)this.BlockSize(), 632, 629);
                 }
 
-                this.state.Flags = option.y();
+                this.state.Flags = option.AsInt();
             }
-            else if (option.H("KeySize"))
+            else if (option.Is("KeySize"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)this.KeySize(), 3, 14);
                 }
 
-                this.KeySize(option.y());
+                this.KeySize(option.AsInt());
             }
-            else if (option.H("IncludeIV")
+            else if (option.Is("IncludeIV")
                 && (this.algorithmId != 6))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)this.IncludeIv(), 813, 800);
                 }
 
-                this.IncludeIv(option.o());
+                this.IncludeIv(option.AsBool());
             }
-            else if (option.H("endWithGCMTag"))
+            else if (option.Is("endWithGCMTag"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)this.EndWithGcmTag(), 608, 621);
                 }
 
-                this.EndWithGcmTag(option.o());
+                this.EndWithGcmTag(option.AsBool());
             }
-            else if (option.H("TeaRounds"))
+            else if (option.Is("TeaRounds"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)(this).Uy, 416, 429);
                 }
 
-                this.SetTeaRounds(option.y());
+                this.SetTeaRounds(option.AsInt());
             }
-            else if (option.H("XTEAAlgorithm"))
+            else if (option.Is("XTEAAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)this.state.Offset, 499, 510);
                 }
 
-                this.state.Offset = option.y();
+                this.state.Offset = option.AsInt();
             }
-            else if (option.H("KeyPasswordAlgorithm"))
+            else if (option.Is("KeyPasswordAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)PathAndCryptoSupport.JoinPaths<String, String>("", this.state.PendingState.y(), 867, 836);
                 }
 
-                this.HashAlgorithmName(option.w());
+                this.HashAlgorithmName(option.AsString());
             }
-            else if (option.H("UseFIPSCompliantAPI"))
+            else if (option.Is("UseFIPSCompliantAPI"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return base.ApplyConfigProperty(option);
                 }
 
-                if (SessionBase.useFipsCompliant != option.o())
+                if (SessionBase.useFipsCompliant != option.AsBool())
                 {
                     base.ApplyConfigProperty(option);
                     this.InitializeAlgorithm();
                 }
             }
-            else if (option.H("CipherMode"))
+            else if (option.Is("CipherMode"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)(this).CipherMode(), 340, 345);
                 }
 
-                this.CipherMode(option.y());
+                this.CipherMode(option.AsInt());
             }
-            else if (option.H("KeyPasswordSalt"))
+            else if (option.Is("KeyPasswordSalt"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)PathAndCryptoSupport.JoinPaths<String, String>("", (this).keyPasswordSalt.y(), 859, 892);
                 }
 
-                (this).keyPasswordSalt.L(option.w());
+                (this).keyPasswordSalt.L(option.AsString());
             }
-            else if (option.H("DigestPasswordIterations"))
+            else if (option.Is("DigestPasswordIterations"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<Object, Object>("", (Object)(this).digestPasswordIterations, 99, 110);
                 }
 
-                (this).digestPasswordIterations = option.y();
+                (this).digestPasswordIterations = option.AsInt();
             }
-            else if (option.H("AdditionalAuthData"))
+            else if (option.Is("AdditionalAuthData"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)PathAndCryptoSupport.JoinPaths<String, String>("", (this).additionalAuthData.y(), 637, 602);
                 }
 
-                (this).additionalAuthData.L(option.w());
+                (this).additionalAuthData.L(option.AsString());
             }
-            else if (option.H("AuthTag"))
+            else if (option.Is("AuthTag"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)PathAndCryptoSupport.JoinPaths<String, String>("", this.state.OutputState.y(), 495, 456);
                 }
 
-                this.state.OutputState.L(option.w());
+                this.state.OutputState.L(option.AsString());
             }
-            else if (option.H("AuthTagLength"))
+            else if (option.Is("AuthTagLength"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (this).state.Count + "";
                 }
 
-                this.state.Count = option.y();
+                this.state.Count = option.AsInt();
             }
             else
             {

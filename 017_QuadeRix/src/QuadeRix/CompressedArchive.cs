@@ -225,33 +225,33 @@ namespace QuadeRix
     
     protected internal override string ApplyConfigProperty(OptionSet setting)
     {
-      if(setting.H("writetoprogressevent"))
+      if(setting.Is("writetoprogressevent"))
       {
-        if(setting.D())
+        if(setting.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.IsStreamingEnabled(), 957, 944);
         }
-        SetStreamingEnabled(setting.o());
+        SetStreamingEnabled(setting.AsBool());
       }
-      else if(setting.H("FileComment"))
+      else if(setting.Is("FileComment"))
       {
-        if(setting.D())
+        if(setting.IsValueRequest())
         {
           return ErrorMessage;
         }
-        ErrorMessage = setting.X();
+        ErrorMessage = setting.AsRawText();
       }
-      else if(setting.H("FileDecompressedSize") && setting.D())
+      else if(setting.Is("FileDecompressedSize") && setting.IsValueRequest())
       {
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(GetArchivePath(), "", 409, 404);
       }
-      else if(setting.H("SuggestCompressedName"))
+      else if(setting.Is("SuggestCompressedName"))
       {
-        if(setting.D())
+        if(setting.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", IsCompleted, 363, 358);
         }
-        IsCompleted = setting.o();
+        IsCompleted = setting.AsBool();
       }
       else
       {

@@ -447,11 +447,11 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
-			if(option.H("MaxResources"))
+			if(option.Is("MaxResources"))
 			{
-				if(!option.D())
+				if(!option.IsValueRequest())
 				{
-					mInfo.Height = option.y();
+					mInfo.Height = option.AsInt();
 					return "";
 				}
 				else

@@ -182,113 +182,113 @@ namespace QuadeRix
 
 		protected internal override string ApplyConfigProperty(OptionSet attrlist)
 		{
-			if (attrlist.H("AcceptAnyServerCert") || attrlist.H("AcceptAnySSLServerCert"))
+			if (attrlist.Is("AcceptAnyServerCert") || attrlist.Is("AcceptAnySSLServerCert"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return TransportSocket.Hd().ToString();
 				}
-				TransportSocket.UD(attrlist.o());
-				session.G.SetAcceptAnyServerCert(attrlist.o());
+				TransportSocket.UD(attrlist.AsBool());
+				session.G.SetAcceptAnyServerCert(attrlist.AsBool());
 				return "";
 			}
-			else if (attrlist.H("SMTPPort"))
+			else if (attrlist.Is("SMTPPort"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return smtpPort.ToString();
 				}
-				smtpPort = attrlist.y();
+				smtpPort = attrlist.AsInt();
 				return "";
 			}
-			else if (attrlist.H("POPPort"))
+			else if (attrlist.Is("POPPort"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return popPort.ToString();
 				}
-				popPort = attrlist.y();
+				popPort = attrlist.AsInt();
 				return "";
 			}
-			else if (attrlist.H("SMTPServer"))
+			else if (attrlist.Is("SMTPServer"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return "" + smtpServer;
 				}
-				smtpServer = attrlist.X();
+				smtpServer = attrlist.AsRawText();
 				return "";
 			}
-			else if (attrlist.H("POPServer"))
+			else if (attrlist.Is("POPServer"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return "" + popServer;
 				}
-				popServer = attrlist.X();
+				popServer = attrlist.AsRawText();
 				return "";
 			}
-			else if (attrlist.H("SMTPUser"))
+			else if (attrlist.Is("SMTPUser"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return "" + smtpUser;
 				}
-				smtpUser = attrlist.X();
+				smtpUser = attrlist.AsRawText();
 				return "";
 			}
-			else if (attrlist.H("SMTPPassword"))
+			else if (attrlist.Is("SMTPPassword"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return "" + smtpPassword;
 				}
-				smtpPassword = attrlist.X();
+				smtpPassword = attrlist.AsRawText();
 				return "";
 			}
-			else if (attrlist.H("SMTPAuthMechanism"))
+			else if (attrlist.Is("SMTPAuthMechanism"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return session.G.GetAttachments().ToString();
 				}
-				session.G.SetPhase(attrlist.y());
+				session.G.SetPhase(attrlist.AsInt());
 				return "";
 			}
-			else if (attrlist.H("SecAuthMechanism"))
+			else if (attrlist.Is("SecAuthMechanism"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return session.G.GetStartMode().ToString();
 				}
-				((ProxyClient)session.G).GetRecipient(attrlist.y());
+				((ProxyClient)session.G).GetRecipient(attrlist.AsInt());
 				return "";
 			}
-			else if (attrlist.H("DetachedSignature"))
+			else if (attrlist.Is("DetachedSignature"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return detachedSignature.ToString();
 				}
-				detachedSignature = attrlist.o();
+				detachedSignature = attrlist.AsBool();
 				return "";
 			}
-			else if (attrlist.H("SMTPUseIPv6"))
+			else if (attrlist.Is("SMTPUseIPv6"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return session.G.GetDefaultHost().ToString();
 				}
-				session.G.SetConnected(attrlist.o());
+				session.G.SetConnected(attrlist.AsBool());
 				return "";
 			}
-			else if (attrlist.H("POPUseIPv6"))
+			else if (attrlist.Is("POPUseIPv6"))
 			{
-				if (attrlist.D())
+				if (attrlist.IsValueRequest())
 				{
 					return TransportSocket.GetDefaultHost().ToString();
 				}
-				TransportSocket.SetConnected(attrlist.o());
+				TransportSocket.SetConnected(attrlist.AsBool());
 				return "";
 			}
 			else

@@ -630,21 +630,21 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet aa)
         {
-            if (aa.H("DNSProtocolLog"))
+            if (aa.Is("DNSProtocolLog"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return protocolLog.ToText();
                 }
-                state.IsEnabled = aa.o();
+                state.IsEnabled = aa.AsBool();
             }
-            else if (aa.H("ConnectionMode"))
+            else if (aa.Is("ConnectionMode"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", B, 879, 866);
                 }
-                B = aa.y();
+                B = aa.AsInt();
             }
             else
             {

@@ -132,62 +132,62 @@ namespace QuadeRix {
       }
       protected internal override string ApplyConfigProperty(OptionSet option) {
          object value = "";
-         if (option.H("ExchangeAlgorithm")) {
+         if (option.Is("ExchangeAlgorithm")) {
             value = "";
          } else {
-            if (option.H("KeySize")) {
-               if (option.D()) {
+            if (option.Is("KeySize")) {
+               if (option.IsValueRequest()) {
                   // On read, the size comes from the live provider, not from the stored field, so
                   // it reflects the key actually loaded.
                   value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetProviderKeySize(), 912, 925);
                } else {
                   // On write, the size is only stored. It reaches the provider when
                   // GenerateKeyParameters runs.
-                  this.keySize = option.y();
+                  this.keySize = option.AsInt();
                }
             } else {
-               if (option.H("SignatureAlgorithm")) {
-                  if (option.D()) {
+               if (option.Is("SignatureAlgorithm")) {
+                  if (option.IsValueRequest()) {
                      value = "http://www.w3.org/2000/09/xmldsig#dsa-sha1";
                   } else {
                      value = "";
                   }
                } else {
-                  if (option.H("CloseInputStreamAfterProcessing")) {
-                     if (option.D()) {
+                  if (option.Is("CloseInputStreamAfterProcessing")) {
+                     if (option.IsValueRequest()) {
                         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.closeInputAfterProcessing, 966, 971);
                      } else {
-                        this.closeInputAfterProcessing = option.o();
+                        this.closeInputAfterProcessing = option.AsBool();
                      }
                   } else {
-                     if (option.H("KeyFormat")) {
-                        if (option.D()) {
+                     if (option.Is("KeyFormat")) {
+                        if (option.IsValueRequest()) {
                            value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.keyData.GetFormat(), 652, 641);
                         } else {
                            // The format is applied to both the signing key and the signer key so
                            // that the two always use the same key format.
-                           this.keyData.SetFormat(option.y());
-                           this.state.key.SetFormat(option.y());
+                           this.keyData.SetFormat(option.AsInt());
+                           this.state.key.SetFormat(option.AsInt());
                         }
                      } else {
-                        if (option.H("UseFIPSCompliantAPI")) {
-                           if (option.D()) {
+                        if (option.Is("UseFIPSCompliantAPI")) {
+                           if (option.IsValueRequest()) {
                               value = base.ApplyConfigProperty(option);
                            } else {
                               // The DSA provider is rebuilt only when the FIPS setting actually
                               // changes, and it keeps the current key size. Setting the same value
                               // again leaves any key already loaded in place.
-                              if (SessionBase.useFipsCompliant != option.o()) {
+                              if (SessionBase.useFipsCompliant != option.AsBool()) {
                                  base.ApplyConfigProperty(option);
                                  this.state.provider = new DsaProvider(CryptoHelpers.LoadAsymmetricKey("dsa"), this.keySize);
                               }
                            }
                         } else {
-                           if (option.H("HashSignatureFormat")) {
-                              if (option.D()) {
+                           if (option.Is("HashSignatureFormat")) {
+                              if (option.IsValueRequest()) {
                                  value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.signatureFormat, 5, 8);
                               } else {
-                                 this.signatureFormat = option.y();
+                                 this.signatureFormat = option.AsInt();
                               }
                            } else {
                               value = base.ApplyConfigProperty(option);

@@ -662,96 +662,96 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
 
   protected internal override string ApplyConfigProperty(OptionSet option) {
     object value = "";
-    if (option.H("BufferRequest")) {
-      if (option.D()) {
+    if (option.Is("BufferRequest")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.BufferRequest, 807, 810);
       } else {
-        this.BufferRequest = option.o();
+        this.BufferRequest = option.AsBool();
       }
-    } else if (option.H("UseStatusCodeOnly")) {
-      if (option.D()) {
+    } else if (option.Is("UseStatusCodeOnly")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.UseStatusCodeOnly, ProxyClient.MaskLow, 781);
       } else {
-        this.UseStatusCodeOnly = option.o();
+        this.UseStatusCodeOnly = option.AsBool();
       }
-    } else if (option.H("WarnOnReceiptFailure")) {
-      if (option.D()) {
+    } else if (option.Is("WarnOnReceiptFailure")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.WarnOnReceiptFailure, 744, 741);
       } else {
-        this.WarnOnReceiptFailure = option.o();
+        this.WarnOnReceiptFailure = option.AsBool();
       }
-    } else if (option.H("TempPath")) {
-      if (option.D()) {
+    } else if (option.Is("TempPath")) {
+      if (option.IsValueRequest()) {
         value = PathAndCryptoSupport.JoinPaths<string, string>("", this.TempPath, 730, 765);
       } else {
-        this.TempPath = option.X();
+        this.TempPath = option.AsRawText();
       }
-    } else if (option.H("LogOptions")) {
-      if (option.D()) {
+    } else if (option.Is("LogOptions")) {
+      if (option.IsValueRequest()) {
         value = this.SendAck();
       } else {
-        this.SetLogOptions(TransferEventsBase.EncodeValue<string>(option.X(), 'Ǳ', 490));
+        this.SetLogOptions(TransferEventsBase.EncodeValue<string>(option.AsRawText(), 'Ǳ', 490));
       }
-    } else if (option.H("PullMessageId")) {
-      if (option.D()) {
+    } else if (option.Is("PullMessageId")) {
+      if (option.IsValueRequest()) {
         value = this.GetPullMessageId();
       }
-    } else if (option.H("CompressXmlPayloads")) {
-      if (option.D()) {
+    } else if (option.Is("CompressXmlPayloads")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetCompressXmlPayloads(), 608, 621);
       } else {
-        this.SetCompressXmlPayloads(option.o());
+        this.SetCompressXmlPayloads(option.AsBool());
       }
-    } else if (option.H("DetectDuplicates")) {
-      if (option.D()) {
+    } else if (option.Is("DetectDuplicates")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.IsReady, 921, 916);
       } else {
-        base.IsReady = option.o();
+        base.IsReady = option.AsBool();
       }
-    } else if (option.H("CloseStreamAfterProcessing")) {
-      if (option.D()) {
+    } else if (option.Is("CloseStreamAfterProcessing")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.IsClosed, 985, 980);
       } else {
-        base.IsClosed = option.o();
+        base.IsClosed = option.AsBool();
       }
-    } else if (option.H("IdRight")) {
-      if (option.D()) {
+    } else if (option.Is("IdRight")) {
+      if (option.IsValueRequest()) {
         value = PathAndCryptoSupport.JoinPaths<string, string>("", this.idRight, 863, 888);
       } else {
-        this.idRight = option.X();
+        this.idRight = option.AsRawText();
       }
-    } else if (option.H("LogLevel")) {
-      if (option.D()) {
+    } else if (option.Is("LogLevel")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.logLevel, 840, 837);
       } else {
-        this.SetLogLevel(option.y());
+        this.SetLogLevel(option.AsInt());
       }
-    } else if (option.H("RequireEncryption")) {
-      if (option.D()) {
+    } else if (option.Is("RequireEncryption")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.connectionOptions.Enabled, 982, 987);
       } else {
-        this.SetRequireEncryption(option.o());
+        this.SetRequireEncryption(option.AsBool());
       }
-    } else if (option.H("RequireSignature")) {
-      if (option.D()) {
+    } else if (option.Is("RequireSignature")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.requireSignature, 311, 314);
       } else {
-        this.SetRequireSignature(option.o());
+        this.SetRequireSignature(option.AsBool());
       }
-    } else if (option.H("UseNonce")) {
-      if (option.D()) {
+    } else if (option.Is("UseNonce")) {
+      if (option.IsValueRequest()) {
         value = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.connectionOptions.Verbose, 864, 877);
       } else {
-        this.SetUseNonce(option.o());
+        this.SetUseNonce(option.AsBool());
       }
-    } else if (option.H("FilenameProperty")) {
-      if (option.D()) {
+    } else if (option.Is("FilenameProperty")) {
+      if (option.IsValueRequest()) {
         value = PathAndCryptoSupport.JoinPaths<string, string>("", this.Path, 103, 64);
       } else {
-        this.Path = option.w();
+        this.Path = option.AsString();
       }
-    } else if (option.H("MessageType")) {
-      if (option.D()) {
+    } else if (option.Is("MessageType")) {
+      if (option.IsValueRequest()) {
         value = this.BufferSize.ToString();
       }
     } else {

@@ -1634,23 +1634,23 @@ namespace QuadeRix
             int index;
             object portRange;
 
-            if (option.H("SecurityGroupIpRange"))
+            if (option.Is("SecurityGroupIpRange"))
             {
-                if (!option.D())
+                if (!option.IsValueRequest())
                 {
-                    CIDRServiceValue.L(option.X());
+                    CIDRServiceValue.L(option.AsRawText());
                 }
             }
-            else if (option.H("SecurityGroupProtocol"))
+            else if (option.Is("SecurityGroupProtocol"))
             {
-                if (!option.D())
+                if (!option.IsValueRequest())
                 {
-                    protocolServiceValue.L(option.X());
+                    protocolServiceValue.L(option.AsRawText());
                 }
             }
-            else if (option.H("SecurityGroupPortRange"))
+            else if (option.Is("SecurityGroupPortRange"))
             {
-                if (!option.D())
+                if (!option.IsValueRequest())
                 {
                     // The port range must be exactly two integers joined by "-". For example,
                     // "80-443" gives FromPort 80 and ToPort 443. "80" or "80-x" raise
@@ -1658,7 +1658,7 @@ namespace QuadeRix
                     // that same error, including the throw just below.
                     try
                     {
-                        portRange = EncodingHelper.SplitTextDefault(option.X(), "-");
+                        portRange = EncodingHelper.SplitTextDefault(option.AsRawText(), "-");
                         if ((portRange as string[]).Length == 2)
                         {
                             this.portServiceValue = EncodingHelper.ParseIntOrThrow(((string[])portRange)[0]);
@@ -1675,118 +1675,118 @@ namespace QuadeRix
                     }
                 }
             }
-            else if (option.H("KernelId"))
+            else if (option.Is("KernelId"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.M.y(), 947, 916);
                 }
-                this.clientState.M.L(option.X());
+                this.clientState.M.L(option.AsRawText());
             }
-            else if (option.H("RamdiskId"))
+            else if (option.Is("RamdiskId"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return PathAndCryptoSupport.JoinPaths<string, string>("", this.ServiceName.y(), 784, 823);
                 }
-                this.ServiceName.L(option.X());
+                this.ServiceName.L(option.AsRawText());
             }
-            else if (option.H("UserData"))
+            else if (option.Is("UserData"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return PathAndCryptoSupport.JoinPaths<string, string>("", this.RegionName.y(), 90, 125);
                 }
-                this.RegionName.L(option.X());
+                this.RegionName.L(option.AsRawText());
             }
-            else if (option.H("InstanceType"))
+            else if (option.Is("InstanceType"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.L.y(), 233, 206);
                 }
-                this.clientState.L.L(option.X());
+                this.clientState.L.L(option.AsRawText());
             }
-            else if (option.H("InstanceIdList"))
+            else if (option.Is("InstanceIdList"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.y.y(), 302, 265);
                 }
-                this.clientState.y.L(option.X());
+                this.clientState.y.L(option.AsRawText());
             }
-            else if (option.H("Url"))
+            else if (option.Is("Url"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.clientState.I.y();
                 }
                 // The new URL is applied at once. The HTTPS flag is not changed by it.
-                this.clientState.I.L(option.X());
+                this.clientState.I.L(option.AsRawText());
                 this.SetUrl(this.clientState.I.y());
             }
-            else if (option.H("ImageIdList"))
+            else if (option.Is("ImageIdList"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.PayloadBuffer.y();
                 }
-                this.PayloadBuffer.L(option.X());
+                this.PayloadBuffer.L(option.AsRawText());
             }
-            else if (option.H("OwnerIdList"))
+            else if (option.Is("OwnerIdList"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.HostName.y();
                 }
-                this.HostName.L(option.X());
+                this.HostName.L(option.AsRawText());
             }
-            else if (option.H("Region"))
+            else if (option.Is("Region"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.GetUrl(), "", 347, 342);
                 }
                 // Region takes the numeric ids 0 to 7 defined above. Other values are ignored.
-                this.SetRegion(option.y());
+                this.SetRegion(option.AsInt());
             }
-            else if (option.H("TerminateInstance"))
+            else if (option.Is("TerminateInstance"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.clientState.h, "", 720, 733);
                 }
-                this.clientState.h = option.o();
+                this.clientState.h = option.AsBool();
             }
-            else if (option.H("RunInstance"))
+            else if (option.Is("RunInstance"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.IsJsonResponse, "", 764, 753);
                 }
-                this.IsJsonResponse = option.o();
+                this.IsJsonResponse = option.AsBool();
             }
-            else if (option.H("DryRun"))
+            else if (option.Is("DryRun"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.clientState.e, "", 167, 170);
                 }
-                this.clientState.e = option.o();
+                this.clientState.e = option.AsBool();
             }
-            else if (option.H("TagCount"))
+            else if (option.Is("TagCount"))
             {
                 // TagCount can only be read. A write does nothing and returns "".
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.tagKeys.S(), 265, 260);
                 }
             }
-            else if (option.H("TagKey"))
+            else if (option.Is("TagKey"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
-                    index = option.q();
+                    index = option.AsIndex();
                     // An index past the last tag yields "" instead of an error.
                     if (index >= this.tagKeys.S())
                     {
@@ -1796,11 +1796,11 @@ namespace QuadeRix
 
                 }
             }
-            else if (option.H("TagValue"))
+            else if (option.Is("TagValue"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
-                    index = option.q();
+                    index = option.AsIndex();
                     if (index >= this.tagValues.S())
                     {
                         return "";

@@ -780,115 +780,115 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("ElementDelimiter"))
+            if (option.Is("ElementDelimiter"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetElementDelimiter(), 881, 892);
                 }
 
                 SetElementDelimiter(GetSeparator(option));
             }
-            else if (option.H("SegmentDelimiter"))
+            else if (option.Is("SegmentDelimiter"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetSegmentDelimiter(), 582, 587);
                 }
 
                 SetSegmentDelimiter(ParseSeparator(option, true));
             }
-            else if (option.H("ComponentDelimiter"))
+            else if (option.Is("ComponentDelimiter"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetComponentDelimiter(), 307, 318);
                 }
 
                 SetComponentDelimiter(GetSeparator(option));
             }
-            else if (option.H("ReleaseChar"))
+            else if (option.Is("ReleaseChar"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetReleaseChar(), 377, 372);
                 }
 
                 SetReleaseChar(GetSeparator(option));
             }
-            else if (option.H("RepetitionChar"))
+            else if (option.Is("RepetitionChar"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetRepetitionChar(), 138, 135);
                 }
 
                 SetRepetitionChar(GetSeparator(option));
             }
-            else if (option.H("DontUseUNA"))
+            else if (option.Is("DontUseUNA"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", !this.GetUseUna(), 419, 430);
                 }
 
                 // The option is negated, so DontUseUNA true clears the flag that makes the UNA
                 // header get written.
-                SetInitialized(!option.o());
+                SetInitialized(!option.AsBool());
             }
-            else if (option.H("EdifactSyntaxVersion"))
+            else if (option.Is("EdifactSyntaxVersion"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetSyntaxVersion(), 563, 574);
                 }
 
-                SetSyntaxVersion(option.y());
+                SetSyntaxVersion(option.AsInt());
             }
-            else if (option.H("SegmentSuffix"))
+            else if (option.Is("SegmentSuffix"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetCount(), 24, 21);
                 }
 
-                SetSegmentSuffix(option.y());
+                SetSegmentSuffix(option.AsInt());
             }
-            else if (option.H("encoding"))
+            else if (option.Is("encoding"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return GetSyncObject();
                 }
 
-                StringToString(option.w());
+                StringToString(option.AsString());
             }
-            else if (option.H("CloseStreamAfterInterchange"))
+            else if (option.Is("CloseStreamAfterInterchange"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetCloseStreamAfterInterchange(), 410, 407);
                 }
 
-                SetCloseStreamAfterInterchange(option.o());
+                SetCloseStreamAfterInterchange(option.AsBool());
             }
-            else if (option.H("CrossFieldValidationEnabled"))
+            else if (option.Is("CrossFieldValidationEnabled"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf("", GetPrintEnabled(), 380, 369);
                 }
 
-                SetColumnStrIncluded(option.o());
+                SetColumnStrIncluded(option.AsBool());
             }
-            else if (option.H("TransactionOnly"))
+            else if (option.Is("TransactionOnly"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return "" + GetAttachments();
                 }
 
-                SetTransactionOnly(option.o());
+                SetTransactionOnly(option.AsBool());
             }
             else
             {

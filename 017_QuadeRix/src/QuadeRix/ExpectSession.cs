@@ -200,88 +200,88 @@ namespace QuadeRix
 
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
-			if (option.H("AbsoluteTimeout"))
+			if (option.Is("AbsoluteTimeout"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)IsDeliveryMode(), 553, 548);
 				}
 
-				SetColumnStrIncluded(option.o());
+				SetColumnStrIncluded(option.AsBool());
 			}
-			else if (option.H("UseMasterThread"))
+			else if (option.Is("UseMasterThread"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetSignatureAlgorithm(), 737, 748);
 				}
 
-				SetPrintEnabled(option.o());
+				SetPrintEnabled(option.AsBool());
 			}
-			else if (option.H("SynchronizeEvents"))
+			else if (option.Is("SynchronizeEvents"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetSigningCertificate2(), 886, 891);
 				}
 
-				SetAutoJapanese(option.o());
+				SetAutoJapanese(option.AsBool());
 			}
-			else if (option.H("TimeoutInMilliseconds"))
+			else if (option.Is("TimeoutInMilliseconds"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)(timeoutMilliseconds == 1), 693, 696);
 				}
 
 				// timeoutMilliseconds is the multiplier applied to timeoutSeconds. 1 means the
 				// value is read as milliseconds, 1000 as seconds.
-				timeoutMilliseconds = option.o() ? 1 : 1000;
+				timeoutMilliseconds = option.AsBool() ? 1 : 1000;
 			}
-			else if (option.H("GuiAvailable"))
+			else if (option.Is("GuiAvailable"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)IsMasterThread(), 683, 678);
 				}
 
-				SetMasterThread(option.o());
+				SetMasterThread(option.AsBool());
 			}
-			else if (option.H("RecordToFile"))
+			else if (option.Is("RecordToFile"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetHashAlgorithm();
 				}
 
-				SetResponseText(option.X());
+				SetResponseText(option.AsRawText());
 			}
-			else if (option.H("UseCustomAWTEventQueue"))
+			else if (option.Is("UseCustomAWTEventQueue"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)UseCustomEventQueue(), 799, 786);
 				}
 
-				SetCloseStream(option.o());
+				SetCloseStream(option.AsBool());
 			}
-			else if (option.H("ThreadCulture"))
+			else if (option.Is("ThreadCulture"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetTimeoutValue();
 				}
 
-				WriteString(option.X());
+				WriteString(option.AsRawText());
 			}
-			else if (option.H("ThreadUICulture"))
+			else if (option.Is("ThreadUICulture"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetEncryptionType();
 				}
 
-				EnsureParentDirectory(option.X());
+				EnsureParentDirectory(option.AsRawText());
 			}
 			else
 			{

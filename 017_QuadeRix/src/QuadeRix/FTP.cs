@@ -203,69 +203,69 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet func)
 		{
-			if (func.H("MaxConnections"))
+			if (func.Is("MaxConnections"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetMaxConnections(), 177, 188);
-				SetMaxConnections(func.y());
+				SetMaxConnections(func.AsInt());
 			}
-			else if (func.H("MaxLineLength") || func.H("DefaultMaxLineLength"))
+			else if (func.Is("MaxLineLength") || func.Is("DefaultMaxLineLength"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetMaxLineLength(), 497, 508);
 				// MaxLineLength and DefaultMaxLineLength both store into RetryLimit, which each
 				// new connection receives.
-				SetBacklog(func.y());
+				SetBacklog(func.AsInt());
 			}
-			else if (func.H("PreferredDHGroupBits"))
+			else if (func.Is("PreferredDHGroupBits"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)state.Retries, 28, 17);
 				// PreferredDHGroupBits is kept in the state and copied to each connection's
 				// sslSessionSize.
-				state.Retries = func.y();
+				state.Retries = func.AsInt();
 			}
-			else if (func.H("SSLProvider"))
+			else if (func.Is("SSLProvider"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", GetSslProviderName(), 821, 786);
-				SetSslProviderName(func.w());
+				SetSslProviderName(func.AsString());
 			}
-			else if (func.H("SSLCipherStrength"))
+			else if (func.Is("SSLCipherStrength"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetCipherStrength(), 727, 730);
-				SetCipherStrength(func.y());
+				SetCipherStrength(func.AsInt());
 			}
-			else if (func.H("SSLEnabledProtocols"))
+			else if (func.Is("SSLEnabledProtocols"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetEnabledProtocols(), 391, 394);
-				SetEnabledProtocols(func.y());
+				SetEnabledProtocols(func.AsInt());
 			}
-			else if (func.H("SSLSecurityFlags"))
+			else if (func.Is("SSLSecurityFlags"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetSecurityFlags(), 628, 633);
-				SetSecurityFlags(func.y());
+				SetSecurityFlags(func.AsInt());
 			}
-			else if (func.H("SSLClientMode"))
+			else if (func.Is("SSLClientMode"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetClientMode(), 8, 5);
-				SetClientMode(func.o());
+				SetClientMode(func.AsBool());
 			}
-			else if (func.H("KeepAlive"))
+			else if (func.Is("KeepAlive"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetKeepAlive(), 360, 357);
-				SetKeepAlive(func.o());
+				SetKeepAlive(func.AsBool());
 			}
-			else if (func.H("Linger"))
+			else if (func.Is("Linger"))
 			{
-				if (func.D())
+				if (func.IsValueRequest())
 					return string.Concat((object)"", (object)GetLingerOn());
-				SetLingerOn(func.o());
+				SetLingerOn(func.AsBool());
 			}
 			else
 				return base.ApplyConfigProperty(func);

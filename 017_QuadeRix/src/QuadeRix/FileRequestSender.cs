@@ -510,35 +510,35 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet setting)
         {
-            if (setting.H("SignatureType"))
+            if (setting.Is("SignatureType"))
             {
-                if (setting.D())
+                if (setting.IsValueRequest())
                 {
                     return base.GetSignatureType() as string;
                 }
             }
-            else if (setting.H("EncryptionType"))
+            else if (setting.Is("EncryptionType"))
             {
-                if (setting.D())
+                if (setting.IsValueRequest())
                 {
                     return base.ThrowPendingErrors() as string;
                 }
             }
-            else if (setting.H("UseIPv6"))
+            else if (setting.Is("UseIPv6"))
             {
-                if (setting.D())
+                if (setting.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)protocol.GetDefaultHost(), 404, 409) as string;
                 }
-                protocol.SetConnected(setting.o());
+                protocol.SetConnected(setting.AsBool());
             }
-            else if (setting.H("LogFilename"))
+            else if (setting.Is("LogFilename"))
             {
-                if (setting.D())
+                if (setting.IsValueRequest())
                 {
                     return GetLogFilename();
                 }
-                SetLogFilename(setting.w());
+                SetLogFilename(setting.AsString());
             }
             else
             {
@@ -742,29 +742,29 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet setting)
         {
-            if (setting.H("LogFilename"))
+            if (setting.Is("LogFilename"))
             {
-                if (setting.D())
+                if (setting.IsValueRequest())
                 {
                     return GetLogFilename();
                 }
-                SetLogFileName(setting.w());
+                SetLogFileName(setting.AsString());
             }
-            else if (setting.H("CalculateProcessingPercentDone"))
+            else if (setting.Is("CalculateProcessingPercentDone"))
             {
-                if (setting.D())
+                if (setting.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)transfer.CalculatePercent, 347, 342) as string;
                 }
-                transfer.CalculatePercent = setting.o();
+                transfer.CalculatePercent = setting.AsBool();
             }
-            else if (setting.H("LogonAfterProcessing"))
+            else if (setting.Is("LogonAfterProcessing"))
             {
-                if (setting.D())
+                if (setting.IsValueRequest())
                 {
                     return logonAfterProcessing ? "True" : "False";
                 }
-                logonAfterProcessing = setting.o();
+                logonAfterProcessing = setting.AsBool();
             }
             else
             {

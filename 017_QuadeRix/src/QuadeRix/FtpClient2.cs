@@ -408,250 +408,250 @@ namespace QuadeRix
     /// <exclude />
     protected internal override string ApplyConfigProperty(OptionSet aa)
     {
-      if (aa.H("BlockConnectOnPASV") || aa.H("ConnectDIFirst"))
+      if (aa.Is("BlockConnectOnPASV") || aa.Is("ConnectDIFirst"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetBlockConnectOnPasv(), 839, 842);
-        this.SetBlockConnectOnPasv(aa.o());
+        this.SetBlockConnectOnPasv(aa.AsBool());
       }
-      else if (aa.H("MultilineBanner"))
+      else if (aa.Is("MultilineBanner"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.multilineBanner, 938, 935);
-        this.multilineBanner = aa.o();
+        this.multilineBanner = aa.AsBool();
       }
-      else if (aa.H("FTPProxyUser"))
+      else if (aa.Is("FTPProxyUser"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) this.proxyUser;
-        this.proxyUser = aa.X();
+        this.proxyUser = aa.AsRawText();
       }
-      else if (aa.H("PortRange"))
+      else if (aa.Is("PortRange"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) PathAndCryptoSupport.JoinPaths<string, string>("", base.localTransfer.GetSyncObject(), 512, 551);
-        base.localTransfer.SetHost(aa.X());
+        base.localTransfer.SetHost(aa.AsRawText());
       }
-      else if (aa.H("UseRemoteHostAddressForPassive"))
+      else if (aa.Is("UseRemoteHostAddressForPassive"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.useRemoteHostAddressForPassive, 966, 971);
-        this.useRemoteHostAddressForPassive = aa.o();
+        this.useRemoteHostAddressForPassive = aa.AsBool();
       }
-      else if (aa.H("ActiveModePORTAddress"))
+      else if (aa.Is("ActiveModePORTAddress"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) PathAndCryptoSupport.JoinPaths<string, string>("", this.activeModePortAddress, 515, 548);
-        this.activeModePortAddress = aa.w();
+        this.activeModePortAddress = aa.AsString();
       }
-      else if (aa.H("MaxDirEntries"))
+      else if (aa.Is("MaxDirEntries"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.maxDirEntries, 10, 7);
-        this.maxDirEntries = aa.y();
+        this.maxDirEntries = aa.AsInt();
       }
-      else if (aa.H("UseClearChannel") || aa.H("UseClearCommandChannel"))
+      else if (aa.Is("UseClearChannel") || aa.Is("UseClearCommandChannel"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetAttachments(), 206, 195);
-        this.TryExtractLine(aa.o());
+        this.TryExtractLine(aa.AsBool());
       }
-      else if (aa.H("UseClearDataChannel"))
+      else if (aa.Is("UseClearDataChannel"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetSigningCertificate(), 80, 93);
-        this.SetUseSecureConnection(aa.o());
+        this.SetUseSecureConnection(aa.AsBool());
       }
-      else if (aa.H("IgnorableErrors"))
+      else if (aa.Is("IgnorableErrors"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) EncodingHelper.JoinWithSeparator(this.HeaderLines, ",");
-        this.HeaderLines = EncodingHelper.SplitTextDefault(aa.w(), ",");
+        this.HeaderLines = EncodingHelper.SplitTextDefault(aa.AsString(), ",");
       }
-      else if (aa.H("IgnoreDISSLHandshakeErrors"))
+      else if (aa.Is("IgnoreDISSLHandshakeErrors"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) false, 285, 272);
       }
-      else if (aa.H("StopSSLBeforeDisconnecting"))
+      else if (aa.Is("StopSSLBeforeDisconnecting"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.stopSslBeforeDisconnecting, 50, 63);
-        this.stopSslBeforeDisconnecting = aa.o();
+        this.stopSslBeforeDisconnecting = aa.AsBool();
       }
-      else if (aa.H(""))
+      else if (aa.Is(""))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.HasPendingWrite(), 865, 876);
-        this.SetUseImplicitSsl(aa.o());
+        this.SetUseImplicitSsl(aa.AsBool());
       }
-      else if (aa.H("DisconnectDIWhenSSLComplete"))
+      else if (aa.Is("DisconnectDIWhenSSLComplete"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetLocalFilePath(), 544, 557);
-        this.SetOverwriteFlag(aa.o());
+        this.SetOverwriteFlag(aa.AsBool());
       }
-      else if (aa.H("ReuseSSLSessionInDI"))
+      else if (aa.Is("ReuseSSLSessionInDI"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GenerateKeyParameters(), 937, 932);
-        this.SetPrintEnabled(aa.o());
+        this.SetPrintEnabled(aa.AsBool());
       }
-      else if (aa.H("ReusePISSLSessionInDI"))
+      else if (aa.Is("ReusePISSLSessionInDI"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetResponseText(), 724, 729);
-        this.SetColumnStrIncluded(aa.o());
+        this.SetColumnStrIncluded(aa.AsBool());
       }
-      else if (aa.H("UseProtWhenImplicit"))
+      else if (aa.Is("UseProtWhenImplicit"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.useProtWhenImplicit, 359, 362);
-        this.useProtWhenImplicit = aa.o();
+        this.useProtWhenImplicit = aa.AsBool();
       }
-      else if (aa.H("UseEPSV"))
+      else if (aa.Is("UseEPSV"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.options.Multiple, 44, 33);
-        this.options.Multiple = aa.o();
+        this.options.Multiple = aa.AsBool();
       }
-      else if (aa.H("UseEPRT"))
+      else if (aa.Is("UseEPRT"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.options.Selected, 172, 161);
-        this.options.Selected = aa.o();
+        this.options.Selected = aa.AsBool();
       }
-      else if (aa.H("SingleLineCommandResponse"))
+      else if (aa.Is("SingleLineCommandResponse"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.singleLineCommandResponse, 775, 778);
-        this.singleLineCommandResponse = aa.o();
+        this.singleLineCommandResponse = aa.AsBool();
       }
-      else if (aa.H("DirEntryFormat"))
+      else if (aa.Is("DirEntryFormat"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return this.options.Editor != null ? this.options.Editor.GetSource() : "";
-        this.options.Editor = new FileEntryParser(aa.w());
+        this.options.Editor = new FileEntryParser(aa.AsString());
       }
-      else if (aa.H("DirEntryPattern"))
+      else if (aa.Is("DirEntryPattern"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return this.GetDirEntryPattern();
-        this.SetDirEntryPattern(aa.w());
+        this.SetDirEntryPattern(aa.AsString());
       }
-      else if (aa.H("IgnoreEntries"))
+      else if (aa.Is("IgnoreEntries"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) EncodingHelper.JoinWithSeparator(this.options.Values, ",");
-        this.options.Values = (string[]) EncodingHelper.SplitText(aa.w(), ",", true, false);
+        this.options.Values = (string[]) EncodingHelper.SplitText(aa.AsString(), ",", true, false);
       }
-      else if (aa.H("CheckTotalEntry"))
+      else if (aa.Is("CheckTotalEntry"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return !this.options.Disabled ? "False" : "True";
-        this.options.Disabled = aa.o();
+        this.options.Disabled = aa.AsBool();
       }
-      else if (aa.H("SynchronizeDIEvents"))
+      else if (aa.Is("SynchronizeDIEvents"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.options.Cached, 402, 415);
-        this.options.Cached = aa.o();
+        this.options.Cached = aa.AsBool();
       }
-      else if (aa.H("CalculatePercentDone"))
+      else if (aa.Is("CalculatePercentDone"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetCalculatePercentDone(), 489, 484);
-        this.SetCalculatePercentDone(aa.o());
+        this.SetCalculatePercentDone(aa.AsBool());
       }
-      else if (aa.H("FileTimeFormat"))
+      else if (aa.Is("FileTimeFormat"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) this.BoundaryText;
-        this.BoundaryText = aa.w();
+        this.BoundaryText = aa.AsString();
       }
-      else if (aa.H("UseModeZ"))
+      else if (aa.Is("UseModeZ"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetModeZ(), 306, 319);
-        this.SetModeZ(aa.o());
+        this.SetModeZ(aa.AsBool());
       }
-      else if (aa.H("ModeZCompressionLevel"))
+      else if (aa.Is("ModeZCompressionLevel"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.GetModeZCompressionLevel(), 920, 917);
-        this.SetModeZCompressionLevel(aa.y());
+        this.SetModeZCompressionLevel(aa.AsInt());
       }
-      else if (aa.H("DILinger"))
+      else if (aa.Is("DILinger"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetLingerOn(), 136, 133);
-        base.localTransfer.SetLingerOn(aa.o());
+        base.localTransfer.SetLingerOn(aa.AsBool());
       }
-      else if (aa.H("DILingerTime"))
+      else if (aa.Is("DILingerTime"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetLingerSeconds(), 753, 764);
-        base.localTransfer.SetLingerSeconds(aa.y());
+        base.localTransfer.SetLingerSeconds(aa.AsInt());
       }
-      else if (aa.H("DIMaxLineLength"))
+      else if (aa.Is("DIMaxLineLength"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetLineLengthLimit(), 202, 199);
-        base.localTransfer.SetImportance(aa.y());
+        base.localTransfer.SetImportance(aa.AsInt());
       }
-      else if (aa.H("RealTimeUpload"))
+      else if (aa.Is("RealTimeUpload"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetSigningCertificate(), 850, 863);
-        base.localTransfer.SetConnected(aa.o());
+        base.localTransfer.SetConnected(aa.AsBool());
       }
-      else if (aa.H("RealTimeUploadAgeLimit"))
+      else if (aa.Is("RealTimeUploadAgeLimit"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetSignatureAlgorithm(), 1001, 996);
-        base.localTransfer.SetBlockSize(aa.y());
+        base.localTransfer.SetBlockSize(aa.AsInt());
       }
-      else if (aa.H("MaxTransferRate"))
+      else if (aa.Is("MaxTransferRate"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.localTransfer.GetTransferRateLimit(), 328, 325);
-        base.localTransfer.SetTransferRateLimit(aa.c());
+        base.localTransfer.SetTransferRateLimit(aa.AsLong());
       }
-      else if (aa.H("AppendToLocalFile"))
+      else if (aa.Is("AppendToLocalFile"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return !this.appendToLocalFile ? "False" : "True";
-        this.appendToLocalFile = aa.o();
+        this.appendToLocalFile = aa.AsBool();
       }
-      else if (aa.H("UseMLSD"))
+      else if (aa.Is("UseMLSD"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return !this.useMlsd ? "False" : "True";
-        this.useMlsd = aa.o();
+        this.useMlsd = aa.AsBool();
       }
-      else if (aa.H("UseMLST"))
+      else if (aa.Is("UseMLST"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return !this.useMlst ? "False" : "True";
-        this.useMlst = aa.o();
+        this.useMlst = aa.AsBool();
       }
-      else if (aa.H("ActiveModeIP"))
+      else if (aa.Is("ActiveModeIP"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return string.Concat("", this.activeModeIP);
-        this.activeModeIP = aa.w();
+        this.activeModeIP = aa.AsString();
       }
-      else if (aa.H("DILocalPort"))
+      else if (aa.Is("DILocalPort"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return string.Concat((object) "", (object) this.StatusCode);
-        this.StatusCode = aa.y();
+        this.StatusCode = aa.AsInt();
       }
-      else if (aa.H("VirtualHostName"))
+      else if (aa.Is("VirtualHostName"))
       {
-        if (aa.D())
+        if (aa.IsValueRequest())
           return (string) this.Description;
-        this.Description = aa.w();
+        this.Description = aa.AsString();
       }
       else
         return base.ApplyConfigProperty(aa);

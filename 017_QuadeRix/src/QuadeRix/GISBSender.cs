@@ -153,9 +153,9 @@ namespace QuadeRix
         protected internal override string ApplyConfigProperty(OptionSet options)
         {
             object tmpObj;
-            if (options.H("DontQuoteBoundary"))
+            if (options.Is("DontQuoteBoundary"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._dontQuoteBoundary, 110, 99);
                 }
@@ -163,30 +163,30 @@ namespace QuadeRix
                 {
                     // The value is also passed to the PGP client, so its MIME output matches the
                     // form's quoting.
-                    this._dontQuoteBoundary = options.o();
+                    this._dontQuoteBoundary = options.AsBool();
                     this._pgp.SetQuoteBoundary(this._dontQuoteBoundary);
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("AllowBlankLineBeforeHeaders"))
+            else if (options.Is("AllowBlankLineBeforeHeaders"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.AutoReconnect, 456, 453);
                 }
                 else
                 {
                     // This option is stored in base.AutoReconnect and passed to the PGP client.
-                    base.AutoReconnect = options.o();
+                    base.AutoReconnect = options.AsBool();
                     this._pgp.BoolToString(base.AutoReconnect);
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("DontFoldHeaders"))
+            else if (options.Is("DontFoldHeaders"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.IsDisposed, 990, 979);
                 }
@@ -194,170 +194,170 @@ namespace QuadeRix
                 {
                     // This option is stored in base.IsDisposed, which later sets the MimeMessage
                     // print flag.
-                    base.IsDisposed = options.o();
+                    base.IsDisposed = options.AsBool();
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("ExtractResponse"))
+            else if (options.Is("ExtractResponse"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._extractResponse, 997, 1000);
                 }
                 else
                 {
-                    this._extractResponse = options.o();
+                    this._extractResponse = options.AsBool();
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("ContentType"))
+            else if (options.Is("ContentType"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = this._contentType;
                 }
                 else
                 {
-                    this._contentType = options.X();
+                    this._contentType = options.AsRawText();
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("EncryptHeaders"))
+            else if (options.Is("EncryptHeaders"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.GetArmor(), 888, 885);
                 }
                 else
                 {
-                    this._pgp.SetArmor(options.o());
+                    this._pgp.SetArmor(options.AsBool());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("AuthScheme"))
+            else if (options.Is("AuthScheme"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetRequestAuthScheme(), 875, 870);
                 }
                 else
                 {
-                    this.SetRequestAuthScheme(options.y());
+                    this.SetRequestAuthScheme(options.AsInt());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("Password"))
+            else if (options.Is("Password"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = this.GetRequestPassword();
                 }
                 else
                 {
-                    this.SetRequestPassword(options.w());
+                    this.SetRequestPassword(options.AsString());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("User"))
+            else if (options.Is("User"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = this.GetRequestUser();
                 }
                 else
                 {
-                    this.SetRequestUser(options.w());
+                    this.SetRequestUser(options.AsString());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("LogFilename"))
+            else if (options.Is("LogFilename"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = this.GetLogFilename();
                 }
                 else
                 {
-                    this.SetLogFilename(options.w());
+                    this.SetLogFilename(options.AsString());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("ContentTypeInReceiptPayload"))
+            else if (options.Is("ContentTypeInReceiptPayload"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._contentTypeInReceiptPayload, 248, 245);
                 }
                 else
                 {
-                    this._contentTypeInReceiptPayload = options.o();
+                    this._contentTypeInReceiptPayload = options.AsBool();
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("SignHeaders"))
+            else if (options.Is("SignHeaders"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.GetSignHeaders(), 457, 452);
                 }
                 else
                 {
-                    this._pgp.SetSignHeaders(options.o());
+                    this._pgp.SetSignHeaders(options.AsBool());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("VerifyHeaders"))
+            else if (options.Is("VerifyHeaders"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.GetTextMode(), 540, 529);
                 }
                 else
                 {
-                    this._pgp.SetTextMode(options.o());
+                    this._pgp.SetTextMode(options.AsBool());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("PGPProviderType"))
+            else if (options.Is("PGPProviderType"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.GetMode(), 805, 808);
                 }
                 else
                 {
-                    this._pgp.SetMode(options.y());
+                    this._pgp.SetMode(options.AsInt());
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("PGPCombineSignAndEncrypt"))
+            else if (options.Is("PGPCombineSignAndEncrypt"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._combineSignAndEncrypt, 565, 568);
                 }
                 else
                 {
-                    this._combineSignAndEncrypt = options.o();
+                    this._combineSignAndEncrypt = options.AsBool();
                     tmpObj = "";
                 }
 
             }
-            else if (options.H("ValidatePGPParams"))
+            else if (options.Is("ValidatePGPParams"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                 {
                     tmpObj = string.Concat((object)"", (object)this._pgp.ThrowPendingErrors());
                 }
@@ -365,7 +365,7 @@ namespace QuadeRix
                 {
                     // Writing this key sets the PGP client's enabled flag. Reading it returns the
                     // result of ThrowPendingErrors.
-                    this._pgp.SetEnabled(options.o());
+                    this._pgp.SetEnabled(options.AsBool());
                     tmpObj = "";
                 }
 

@@ -1140,61 +1140,61 @@ namespace QuadeRix {
 
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("TimeCFormat"))
+            if (option.Is("TimeCFormat"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.timeCFormat;
                 }
-                this.timeCFormat = option.w();
+                this.timeCFormat = option.AsString();
             }
-            else if (option.H("TimeCQualifier"))
+            else if (option.Is("TimeCQualifier"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.timeCQualifier;
                 }
-                this.timeCQualifier = option.w();
+                this.timeCQualifier = option.AsString();
             }
-            else if (option.H("LogFilename"))
+            else if (option.Is("LogFilename"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return GetLogFilename();
                 }
-                SetLogFilename(option.w());
+                SetLogFilename(option.AsString());
             }
-            else if (option.H("ContentTypeInPayload"))
+            else if (option.Is("ContentTypeInPayload"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ayw, 589, 576);
                 }
-                ayw = option.o();
+                ayw = option.AsBool();
             }
-            else if (option.H("VerifyHeaders"))
+            else if (option.Is("VerifyHeaders"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.A.GetTextMode(), 474, 471);
                 }
-                this.A.SetTextMode(option.o());
+                this.A.SetTextMode(option.AsBool());
             }
-            else if (option.H("PGPProviderType"))
+            else if (option.Is("PGPProviderType"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.A.GetMode(), 945, 956);
                 }
-                this.A.SetMode(option.y());
+                this.A.SetMode(option.AsInt());
             }
-            else if (option.H("ValidatePGPParams"))
+            else if (option.Is("ValidatePGPParams"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.A.ThrowPendingErrors(), 589, 576);
                 }
-                this.A.SetEnabled(option.o());
+                this.A.SetEnabled(option.AsBool());
             }
             else
             {

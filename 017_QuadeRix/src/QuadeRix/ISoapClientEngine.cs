@@ -775,13 +775,13 @@ namespace QuadeRix
 		/// <summary>The UserAgent setting (the User-Agent header the requests send), then those of the session.</summary>
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
-			if (option.H("UserAgent"))
+			if (option.Is("UserAgent"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return userAgent;
 				}
-				SetUserAgent(option.w());
+				SetUserAgent(option.AsString());
 				return "";
 			}
 			return base.ApplyConfigProperty(option);

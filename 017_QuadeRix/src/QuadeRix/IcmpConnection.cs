@@ -124,67 +124,67 @@ namespace QuadeRix{
 		}
 		protected internal override string ApplyConfigProperty(OptionSet aa){
 			object ac = "";
-			bool ad = !aa.H("");
+			bool ad = !aa.Is("");
 			if(!ad){
-				ad = !aa.D();
+				ad = !aa.IsValueRequest();
 				if(!ad){
 					ac = "" + GetAttachments();
 				}else{
-					SetShareLocalPort(aa.o());
+					SetShareLocalPort(aa.AsBool());
 				}
 			}else{
-				ad = !aa.H("");
+				ad = !aa.Is("");
 				if(!ad){
-					ad = !aa.D();
+					ad = !aa.IsValueRequest();
 					if(!ad){
 						ac = "" + GetSigningCertificate2();
 					}else{
-						SetAsync(aa.o());
+						SetAsync(aa.AsBool());
 					}
 				}else{
-					ad = !aa.H("IcmpDllTimeout") && !aa.H("IphlpDllTimeout");
+					ad = !aa.Is("IcmpDllTimeout") && !aa.Is("IphlpDllTimeout");
 					if(!ad){
-						ad = !aa.D();
+						ad = !aa.IsValueRequest();
 						if(!ad){
 							ac = "" + GetTimeoutSeconds();
 						}else{
-							SetTimeout(aa.y());
+							SetTimeout(aa.AsInt());
 						}
 					}else{
-						ad = !aa.H("MaxMessageSize");
+						ad = !aa.Is("MaxMessageSize");
 						if(!ad){
-							ad = !aa.D();
+							ad = !aa.IsValueRequest();
 							if(!ad){
 								ac = "" + IsDeliveryMode();
 							}else{
-								SetMaxMessageSize(aa.y());
+								SetMaxMessageSize(aa.AsInt());
 							}
 						}else{
-							ad = !aa.H("MulticastTTL");
+							ad = !aa.Is("MulticastTTL");
 							if(!ad){
-								ad = !aa.D();
+								ad = !aa.IsValueRequest();
 								if(!ad){
 									ac = "" + GetMulticastTtl();
 								}else{
-									SetMulticastTtl(aa.y());
+									SetMulticastTtl(aa.AsInt());
 								}
 							}else{
-								ad = !aa.H("UseThreads");
+								ad = !aa.Is("UseThreads");
 								if(!ad){
-									ad = !aa.D();
+									ad = !aa.IsValueRequest();
 									if(!ad){
 										ac = "" + this.options.IsRunning;
 									}else{
-										this.options.IsRunning = aa.o();
+										this.options.IsRunning = aa.AsBool();
 									}
 								}else{
-									ad = !aa.H("ReceiveAll");
+									ad = !aa.Is("ReceiveAll");
 									if(!ad){
-										ad = !aa.D();
+										ad = !aa.IsValueRequest();
 										if(!ad){
 											ac = "" + GetSigningCertificate();
 										}else{
-											SetReceiveAll(aa.o());
+											SetReceiveAll(aa.AsBool());
 										}
 									}else{
 										ac = base.ApplyConfigProperty(aa);

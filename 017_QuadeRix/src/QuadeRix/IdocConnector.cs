@@ -1777,17 +1777,17 @@ namespace QuadeRix
 
     protected internal override string ApplyConfigProperty(OptionSet option)
     {
-      if (option.H("Encoding"))
+      if (option.Is("Encoding"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return EncodingBuilder.y();
         }
-        EncodingBuilder.L(option.w());
+        EncodingBuilder.L(option.AsString());
       }
-      else if (option.H("SegmentType"))
+      else if (option.Is("SegmentType"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return GetCurrentValue();
         }

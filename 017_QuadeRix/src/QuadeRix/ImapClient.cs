@@ -218,101 +218,101 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 	}
 
 	protected internal override string ApplyConfigProperty(OptionSet option) {
-		if (option.H("AlwaysReturnUIDs")) {
-			if (option.D()) {
+		if (option.Is("AlwaysReturnUIDs")) {
+			if (option.IsValueRequest()) {
 				return "" + alwaysReturnUids;
 			}
-			this.alwaysReturnUids = option.o();
-		} else if (option.H("PrivateSimpleSearch")) {
-			if (option.D()) {
+			this.alwaysReturnUids = option.AsBool();
+		} else if (option.Is("PrivateSimpleSearch")) {
+			if (option.IsValueRequest()) {
 				return SimpleSearch();
 			}
-		} else if (option.H("FetchOption")) {
-			if (option.D()) {
+		} else if (option.Is("FetchOption")) {
+			if (option.IsValueRequest()) {
 				return this.Origin;
 			}
-			this.Origin = option.w();
-		} else if (option.H("EnableIMAPIDLE")) {
-			if (option.D()) {
+			this.Origin = option.AsString();
+		} else if (option.Is("EnableIMAPIDLE")) {
+			if (option.IsValueRequest()) {
 				return "" + settings.EnableIdle;
 			}
-			settings.EnableIdle = option.o();
-		} else if (option.H("MessagePartLimit")) {
-			if (option.D()) {
+			settings.EnableIdle = option.AsBool();
+		} else if (option.Is("MessagePartLimit")) {
+			if (option.IsValueRequest()) {
 				return "" + this.ThreadCount;
 			}
-			this.ThreadCount = option.y();
-		} else if (option.H("MessageInfoLimit")) {
-			if (option.D()) {
+			this.ThreadCount = option.AsInt();
+		} else if (option.Is("MessageInfoLimit")) {
+			if (option.IsValueRequest()) {
 				return "" + settings.MessageInfoLimit;
 			}
-			settings.MessageInfoLimit = option.y();
-		} else if (option.H("MailboxLimit")) {
-			if (option.D()) {
+			settings.MessageInfoLimit = option.AsInt();
+		} else if (option.Is("MailboxLimit")) {
+			if (option.IsValueRequest()) {
 				return "" + this.ThreadLimit;
 			}
-			this.ThreadLimit = option.y();
-		} else if (option.H("HeaderLimit")) {
-			if (option.D()) {
+			this.ThreadLimit = option.AsInt();
+		} else if (option.Is("HeaderLimit")) {
+			if (option.IsValueRequest()) {
 				return "" + settings.HeaderLimit;
 			}
-			settings.HeaderLimit = option.y();
-		} else if (option.H("IgnoreEmptyHeaderFields")) {
-			if (option.D()) {
+			settings.HeaderLimit = option.AsInt();
+		} else if (option.Is("IgnoreEmptyHeaderFields")) {
+			if (option.IsValueRequest()) {
 				return "" + settings.IgnoreEmptyHeaderFields;
 			}
-			settings.IgnoreEmptyHeaderFields = option.o();
-		} else if (option.H("AuthorizationIdentity")) {
-			if (option.D()) {
+			settings.IgnoreEmptyHeaderFields = option.AsBool();
+		} else if (option.Is("AuthorizationIdentity")) {
+			if (option.IsValueRequest()) {
 				return "" + this.Greeting;
 			}
-			this.Greeting = option.w();
-		} else if (option.H("AutoDecodeHeaders")) {
-			if (option.D()) {
+			this.Greeting = option.AsString();
+		} else if (option.Is("AutoDecodeHeaders")) {
+			if (option.IsValueRequest()) {
 				return "" + GetAutoDecodeHeaders();
 			}
-			SetAutoDecodeHeaders(option.o());
-		} else if (option.H("FetchAfterSearch")) {
-			if (option.D()) {
+			SetAutoDecodeHeaders(option.AsBool());
+		} else if (option.Is("FetchAfterSearch")) {
+			if (option.IsValueRequest()) {
 				return "" + !this.IsVerified;
 			}
-			this.IsVerified = !option.o();
-		} else if (option.H("MessageSizeLong")) {
-			if (option.D()) {
+			this.IsVerified = !option.AsBool();
+		} else if (option.Is("MessageSizeLong")) {
+			if (option.IsValueRequest()) {
 				return "" + this.messageSize;
 			}
-			this.messageSize = option.c();
-		} else if (option.H("FetchMessageMIMEPartHeaders")) {
-			if (option.D()) {
+			this.messageSize = option.AsLong();
+		} else if (option.Is("FetchMessageMIMEPartHeaders")) {
+			if (option.IsValueRequest()) {
 				return string.Empty;
 			}
-			FetchPartHeaders(option.X());
+			FetchPartHeaders(option.AsRawText());
 			return this.partHeaders;
-		} else if (option.H("UTF7MailboxNames")) {
-			if (option.D()) {
+		} else if (option.Is("UTF7MailboxNames")) {
+			if (option.IsValueRequest()) {
 				return "" + settings.Utf7MailboxNames;
 			}
-			settings.Utf7MailboxNames = option.o();
-		} else if (option.H("AppendToMailboxDateTime")) {
-			if (option.D()) {
+			settings.Utf7MailboxNames = option.AsBool();
+		} else if (option.Is("AppendToMailboxDateTime")) {
+			if (option.IsValueRequest()) {
 				return this.appendDateTime;
 			}
-			this.appendDateTime = option.w();
-		} else if (option.H("UseAttachmentNameParam")) {
-			if (option.D()) {
+			this.appendDateTime = option.AsString();
+		} else if (option.Is("UseAttachmentNameParam")) {
+			if (option.IsValueRequest()) {
 				return "" + settings.UseAttachmentNameParam;
 			}
-			settings.UseAttachmentNameParam = option.o();
-		} else if (option.H("AuthMechanism")) {
-			if (option.D()) {
+			settings.UseAttachmentNameParam = option.AsBool();
+		} else if (option.Is("AuthMechanism")) {
+			if (option.IsValueRequest()) {
 				return "" + GetAttachments();
 			}
-			SetPhase(option.y());
-		} else if (option.H("IncludeHeaders")) {
-			if (option.D()) {
+			SetPhase(option.AsInt());
+		} else if (option.Is("IncludeHeaders")) {
+			if (option.IsValueRequest()) {
 				return "" + this.includeHeaders;
 			}
-			this.includeHeaders = option.o();
+			this.includeHeaders = option.AsBool();
 		} else {
 			return base.ApplyConfigProperty(option);
 		}

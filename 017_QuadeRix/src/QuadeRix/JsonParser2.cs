@@ -168,14 +168,14 @@ namespace QuadeRix {
 		/// <returns>The value of the setting.</returns>
 		protected internal override string ApplyConfigProperty(OptionSet settings) {
 			string result;
-			if (settings.H("CacheContent")) {
-				if (settings.D()) {
+			if (settings.Is("CacheContent")) {
+				if (settings.IsValueRequest()) {
 					// Reading the setting reports whether a capture buffer exists, as "True" or
 					// "False".
 					result = "" + HasCapture();
 					return result;
 				}
-				SetPrintEnabled(settings.o());
+				SetPrintEnabled(settings.AsBool());
 			}
 			else {
 				result = base.ApplyConfigProperty(settings);

@@ -376,65 +376,65 @@ namespace QuadeRix
 
 		protected internal override string ApplyConfigProperty(OptionSet aa)
 		{
-			if (aa.H("IgnoreUnidentifiedPackets"))
+			if (aa.Is("IgnoreUnidentifiedPackets"))
 			{
-				if (!aa.D())
-					ignoreUnidentifiedPackets = aa.o();
+				if (!aa.IsValueRequest())
+					ignoreUnidentifiedPackets = aa.AsBool();
 				else
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ignoreUnidentifiedPackets, 249, 244);
 			}
-			else if (aa.H("RequestControls"))
+			else if (aa.Is("RequestControls"))
 			{
-				if (!aa.D())
-					ReadControls(aa.X(), requestControlTypes, requestControlValues);
+				if (!aa.IsValueRequest())
+					ReadControls(aa.AsRawText(), requestControlTypes, requestControlValues);
 				else
 					return ControlsToString(requestControlTypes, requestControlValues);
 			}
-			else if (aa.H("ResponseControls"))
+			else if (aa.Is("ResponseControls"))
 			{
-				if (!aa.D())
-					ReadControls(aa.X(), responseControlTypes, responseControlValues);
+				if (!aa.IsValueRequest())
+					ReadControls(aa.AsRawText(), responseControlTypes, responseControlValues);
 				else
 					return ControlsToString(responseControlTypes, responseControlValues);
 			}
-			else if (aa.H("MaxAttributes"))
+			else if (aa.Is("MaxAttributes"))
 			{
-				if (!aa.D())
-					maxAttributes = aa.y();
+				if (!aa.IsValueRequest())
+					maxAttributes = aa.AsInt();
 				else
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", maxAttributes, ProxyClient.MaskLow, 781);
 			}
-			else if (aa.H("AuthMechanism") || aa.H("AuthScheme"))
+			else if (aa.Is("AuthMechanism") || aa.Is("AuthScheme"))
 			{
-				if (!aa.D())
-					SetPhase(aa.y());
+				if (!aa.IsValueRequest())
+					SetPhase(aa.AsInt());
 				else
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.GetAttachments(), 205, 192);
 			}
-			else if (aa.H("FriendlyGUID"))
+			else if (aa.Is("FriendlyGUID"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetIncludeFriendlyGuid(), 941, 928);
 
-				SetIncludeFriendlyGuid(aa.o());
+				SetIncludeFriendlyGuid(aa.AsBool());
 			}
-			else if (aa.H("FriendlySID"))
+			else if (aa.Is("FriendlySID"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetIncludeFriendlySid(), 494, 483);
 
-				SetIncludeFriendlySid(aa.o());
+				SetIncludeFriendlySid(aa.AsBool());
 			}
-			else if (aa.H("DomainController") && aa.D())
+			else if (aa.Is("DomainController") && aa.IsValueRequest())
 			{
 				return MelmeTro.includes.oftpProfileSettingsForm_rst.FindDefaultDomainController(null, ContextTag2, '\u00e2');
 			}
-			else if (aa.H("UseDefaultDC"))
+			else if (aa.Is("UseDefaultDC"))
 			{
-				if (aa.D())
+				if (aa.IsValueRequest())
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", useDefaultDc, 653, 640);
 
-				useDefaultDc = aa.o();
+				useDefaultDc = aa.AsBool();
 			}
 			else
 			{

@@ -38,17 +38,17 @@ namespace QuadeRix
         /// action-only and returns an empty string on a read. Unknown options go to the base class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet options) {
-            if(options.H("From")) {
-                if(options.D()) return GetFrom();
-                SetFrom(options.X());
-            } else if(options.H("CacheContent")) {
-                if(options.D()) return memoryStore.IsTextCapture().ToString();
-                memoryStore.SetTextCapture(options.o());
-            } else if(options.H("ParseJSON")) {
-                if(!options.D()) ParseJson();
-            } else if(options.H("AttachedFile")) {
-                if(options.D()) return GetLocalFilePath();
-                SetLocalFilePath(options.w());
+            if(options.Is("From")) {
+                if(options.IsValueRequest()) return GetFrom();
+                SetFrom(options.AsRawText());
+            } else if(options.Is("CacheContent")) {
+                if(options.IsValueRequest()) return memoryStore.IsTextCapture().ToString();
+                memoryStore.SetTextCapture(options.AsBool());
+            } else if(options.Is("ParseJSON")) {
+                if(!options.IsValueRequest()) ParseJson();
+            } else if(options.Is("AttachedFile")) {
+                if(options.IsValueRequest()) return GetLocalFilePath();
+                SetLocalFilePath(options.AsString());
             } else return base.ApplyConfigProperty(options);
             return "";
         }

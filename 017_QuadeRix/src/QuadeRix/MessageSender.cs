@@ -285,130 +285,130 @@ namespace QuadeRix {
 
         protected internal override string ApplyConfigProperty(OptionSet settings) {
             object result;
-            bool skip = !(settings.H("AcceptAnyServerCert")) && !(settings.H("AcceptAnySSLServerCert"));
+            bool skip = !(settings.Is("AcceptAnyServerCert")) && !(settings.Is("AcceptAnySSLServerCert"));
             if (!skip) {
-                skip = !(settings.D());
+                skip = !(settings.IsValueRequest());
                 if (!skip) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Provider.Hd(), 433, 444);
                     return ((string) result);
                 }
-                this.execState.Provider.UD(settings.o());
-                this.execState.Transaction.SetAcceptAnyServerCert(settings.o());
+                this.execState.Provider.UD(settings.AsBool());
+                this.execState.Transaction.SetAcceptAnyServerCert(settings.AsBool());
             }
             else {
-                skip = !(settings.H("SMTPPort"));
+                skip = !(settings.Is("SMTPPort"));
                 if (!skip) {
-                    skip = !(settings.D());
+                    skip = !(settings.IsValueRequest());
                     if (!skip) {
                         result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", smtpPort, 242, 255);
                         return ((string) result);
                     }
-                    smtpPort = settings.y();
+                    smtpPort = settings.AsInt();
                 }
                 else {
-                    skip = !(settings.H("POPPort"));
+                    skip = !(settings.Is("POPPort"));
                     if (!skip) {
-                        skip = !(settings.D());
+                        skip = !(settings.IsValueRequest());
                         if (!skip) {
                             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", popPort, 618, 615);
                             return ((string) result);
                         }
-                        popPort = settings.y();
+                        popPort = settings.AsInt();
                         return "";
                     }
                     else {
-                        skip = !(settings.H("SMTPServer"));
+                        skip = !(settings.Is("SMTPServer"));
                         if (!skip) {
-                            skip = !(settings.D());
+                            skip = !(settings.IsValueRequest());
                             if (!skip) {
                                 return PathAndCryptoSupport.JoinPaths<string, string>("", this.smtpServer, 892, 859);
                             }
-                            this.smtpServer = settings.X();
+                            this.smtpServer = settings.AsRawText();
                         }
                         else {
-                            skip = !(settings.H("POPServer"));
+                            skip = !(settings.Is("POPServer"));
                             if (!skip) {
-                                skip = !(settings.D());
+                                skip = !(settings.IsValueRequest());
                                 if (!skip) {
                                     return PathAndCryptoSupport.JoinPaths<string, string>("", popServer, 587, 620);
                                 }
-                                popServer = settings.X();
+                                popServer = settings.AsRawText();
                             }
                             else {
-                                skip = !(settings.H("SMTPUser"));
+                                skip = !(settings.Is("SMTPUser"));
                                 if (!skip) {
-                                    skip = !(settings.D());
+                                    skip = !(settings.IsValueRequest());
                                     if (!skip) {
                                         return PathAndCryptoSupport.JoinPaths<string, string>("", smtpUser, 318, 281);
                                     }
-                                    smtpUser = settings.X();
+                                    smtpUser = settings.AsRawText();
                                 }
                                 else {
-                                    skip = !(settings.H("SMTPPassword"));
+                                    skip = !(settings.Is("SMTPPassword"));
                                     if (!skip) {
-                                        skip = !(settings.D());
+                                        skip = !(settings.IsValueRequest());
                                         if (!skip) {
                                             return PathAndCryptoSupport.JoinPaths<string, string>("", smtpPassword, 372, 339);
                                         }
-                                        smtpPassword = settings.X();
+                                        smtpPassword = settings.AsRawText();
                                     }
                                     else {
-                                        skip = !(settings.H("SMTPAuthMechanism"));
+                                        skip = !(settings.Is("SMTPAuthMechanism"));
                                         if (!skip) {
-                                            skip = !(settings.D());
+                                            skip = !(settings.IsValueRequest());
                                             if (!skip) {
                                                 result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.GetAttachments(), 138, 135);
                                                 return ((string) result);
                                             }
-                                            this.execState.Transaction.SetPhase(settings.y());
+                                            this.execState.Transaction.SetPhase(settings.AsInt());
                                         }
                                         else {
-                                            skip = !(settings.H(""));
+                                            skip = !(settings.Is(""));
                                             if (!skip) {
-                                                skip = !(settings.D());
+                                                skip = !(settings.IsValueRequest());
                                                 if (!skip) {
                                                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.GetStartMode(), 419, 430);
                                                     return ((string) result);
                                                 }
-                                                ((ProxyClient) (this.execState.Transaction)).GetRecipient(settings.y());
+                                                ((ProxyClient) (this.execState.Transaction)).GetRecipient(settings.AsInt());
                                             }
                                             else {
-                                                skip = !(settings.H("DetachedSignature"));
+                                                skip = !(settings.Is("DetachedSignature"));
                                                 if (!skip) {
-                                                    skip = !(settings.D());
+                                                    skip = !(settings.IsValueRequest());
                                                     if (!skip) {
                                                         result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", Enabled, 563, 574);
                                                         return ((string) result);
                                                     }
-                                                    Enabled = settings.o();
+                                                    Enabled = settings.AsBool();
                                                 }
                                                 else {
-                                                    skip = !(settings.H("InSitu-Email"));
+                                                    skip = !(settings.Is("InSitu-Email"));
                                                     if (!skip) {
-                                                        this.execState.Name = settings.X();
+                                                        this.execState.Name = settings.AsRawText();
                                                     }
                                                     else {
-                                                        skip = !(settings.H("InSitu-MailServer"));
+                                                        skip = !(settings.Is("InSitu-MailServer"));
                                                         if (!skip) {
-                                                            MimeContentTypeHeader = settings.X();
+                                                            MimeContentTypeHeader = settings.AsRawText();
                                                         }
                                                         else {
-                                                            skip = !(settings.H("InSitu-Cert"));
+                                                            skip = !(settings.Is("InSitu-Cert"));
                                                             if (!skip) {
-                                                                AuxiliaryText = settings.X();
+                                                                AuxiliaryText = settings.AsRawText();
                                                             }
                                                             else {
-                                                                skip = !(settings.H("InSitu-CertSubject"));
+                                                                skip = !(settings.Is("InSitu-CertSubject"));
                                                                 if (!skip) {
-                                                                    this.execState.Value = settings.X();
+                                                                    this.execState.Value = settings.AsRawText();
                                                                 }
                                                                 else {
-                                                                    skip = !(settings.H("InSitu-CertPassword"));
+                                                                    skip = !(settings.Is("InSitu-CertPassword"));
                                                                     if (!skip) {
-                                                                        inSituCertPassword = settings.X();
+                                                                        inSituCertPassword = settings.AsRawText();
                                                                     }
                                                                     else {
-                                                                        skip = !(settings.H("InSitu-File"));
+                                                                        skip = !(settings.Is("InSitu-File"));
                                                                         if (!skip) {
                                                                             InSituInfo = new InSituTest();
                                                                             InSituInfo.SetLocalParticipant(this.InSituMyId);
@@ -425,12 +425,12 @@ namespace QuadeRix {
                                                                             InSituInfo.SetContactEmail(inSituCertPassword);
                                                                             InSituInfo.SetLogFile(this.execState.Value);
 
-                                                                            InSituInfo.LoadTest(settings.X());
+                                                                            InSituInfo.LoadTest(settings.AsRawText());
 
                                                                             this.DebugInfo = TransferPump.ReplaceText<string, string, string>(this.DebugInfo, "[AS2Sender, InSitu] -- InSitu log info from parsing test: \r\n", InSituInfo.Log, '\u0015', '\u001E');
                                                                         }
                                                                         else {
-                                                                            skip = !(settings.H("InSitu-Start"));
+                                                                            skip = !(settings.Is("InSitu-Start"));
                                                                             if (!skip) {
                                                                                 this.DebugInfo += "[AS1Sender, InSitu] Starting InSitu test.";
 

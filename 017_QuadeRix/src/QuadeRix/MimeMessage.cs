@@ -135,77 +135,77 @@ internal class MimeMessage : ExpectSession {
   }
 
   protected internal override string ApplyConfigProperty(OptionSet option) {
-    if (option.H("TempFilePath")) {
-      if (option.D())
+    if (option.Is("TempFilePath")) {
+      if (option.IsValueRequest())
         return GetTempFilePath();
       else
-        SetTempFilePath(option.w());
+        SetTempFilePath(option.AsString());
     }
-    else if (option.H("MaxParts")) {
-      if (option.D())
+    else if (option.Is("MaxParts")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetSigningCertificate2(), 562, 575) as string;
       else
-        SetPartCount(option.y());
+        SetPartCount(option.AsInt());
     }
-    else if (option.H("IncludeHeaders")) {
-      if (option.D())
+    else if (option.Is("IncludeHeaders")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.HasVersion, 341, 344) as string;
       else
-        state.HasVersion = option.o();
+        state.HasVersion = option.AsBool();
     }
-    else if (option.H("RequireVersionHeader")) {
-      if (option.D())
+    else if (option.Is("RequireVersionHeader")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsEncrypted, 128, 141) as string;
       else
-        state.IsEncrypted = option.o();
+        state.IsEncrypted = option.AsBool();
     }
-    else if (option.H("DontFoldHeaders")) {
-      if (option.D())
+    else if (option.Is("DontFoldHeaders")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetAttachments(), 871, 874) as string;
       else
-        SetPrintEnabled(option.o());
+        SetPrintEnabled(option.AsBool());
     }
-    else if (option.H("FoldHeaders")) {
-      if (option.D())
+    else if (option.Is("FoldHeaders")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", !GetAttachments(), 98, 111) as string;
       else
-        SetPrintEnabled(!option.o());
+        SetPrintEnabled(!option.AsBool());
     }
-    else if (option.H("DontQuoteBoundary")) {
-      if (option.D())
+    else if (option.Is("DontQuoteBoundary")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetDontQuoteBoundary(), 1011, 1022) as string;
       else
-        SetDontQuoteBoundary(option.o());
+        SetDontQuoteBoundary(option.AsBool());
     }
-    else if (option.H("AllowBlankLineBeforeHeaders")) {
-      if (option.D())
+    else if (option.Is("AllowBlankLineBeforeHeaders")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetIgnoreEmptyPart(), 298, 295) as string;
       else
-        SetIgnoreEmptyPart(option.o());
+        SetIgnoreEmptyPart(option.AsBool());
     }
-    else if (option.H("IgnoreInvalidQPEncoding")) {
-      if (option.D())
+    else if (option.Is("IgnoreInvalidQPEncoding")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ignoreInvalidQPEncoding, 388, 393) as string;
       else
-        ignoreInvalidQPEncoding = option.o();
+        ignoreInvalidQPEncoding = option.AsBool();
     }
-    else if (option.H("AutoJapaneseCharset")) {
-      if (option.D())
+    else if (option.Is("AutoJapaneseCharset")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.AutoJapanese(), 738, 751) as string;
       else
-        SetAutoJapanese(option.o());
+        SetAutoJapanese(option.AsBool());
     }
-    else if (option.H("AllowMissingBoundary")) {
-      if (option.D())
+    else if (option.Is("AllowMissingBoundary")) {
+      if (option.IsValueRequest())
         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", HasValidHeader(), 877, 864) as string;
       else
-        SetAllowMissingBoundary(option.o());
+        SetAllowMissingBoundary(option.AsBool());
     }
-    else if (option.H("SanitizeFilename")) {
-      if (option.D())
+    else if (option.Is("SanitizeFilename")) {
+      if (option.IsValueRequest())
         return string.Concat("", GetTimeoutValue());
       else
-        SetSanitizeFilename(option.o());
+        SetSanitizeFilename(option.AsBool());
     }
     else
       return base.ApplyConfigProperty(option);

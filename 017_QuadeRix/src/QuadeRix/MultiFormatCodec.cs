@@ -196,70 +196,70 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Named configuration options. When option.D() is true the call is a query and returns the
+        /// Named configuration options. When option.IsValueRequest() is true the call is a query and returns the
         /// current value as text. Otherwise it sets the value and returns an empty string. Unknown
         /// names go to the base class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option) {
-            if (option.H("MaxFileSize")) {
-                if (option.D()) {
+            if (option.Is("MaxFileSize")) {
+                if (option.IsValueRequest()) {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetMaxFileSize(), 485, 488);
                 }
-                SetMaxFileSize(option.c());
+                SetMaxFileSize(option.AsLong());
             }
-            else if (option.H("HMACKey")) {
-                if (option.D()) {
+            else if (option.Is("HMACKey")) {
+                if (option.IsValueRequest()) {
                     return GetHmacKey();
                 }
-                SetHmacKey(option.w());
+                SetHmacKey(option.AsString());
             }
-            else if (option.H("HMACAlgorithm")) {
-                if (option.D()) {
+            else if (option.Is("HMACAlgorithm")) {
+                if (option.IsValueRequest()) {
                     return GetHmacAlgorithm();
                 }
-                SetHmacAlgorithm(option.w());
+                SetHmacAlgorithm(option.AsString());
             }
-            else if (option.H("Base64LineLength")) {
-                if (option.D()) {
+            else if (option.Is("Base64LineLength")) {
+                if (option.IsValueRequest()) {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetLineLength(), 589, 576);
                 }
-                SetLineLength(option.y());
+                SetLineLength(option.AsInt());
             }
-            else if (option.H("Base64LineBreak")) {
-                if (option.D()) {
+            else if (option.Is("Base64LineBreak")) {
+                if (option.IsValueRequest()) {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetBase64LineBreak(), 195, 206);
                 }
-                SetBase64LineBreak(option.o());
+                SetBase64LineBreak(option.AsBool());
             }
-            else if (option.H("UseModifiedUTF7")) {
-                if (option.D()) {
+            else if (option.Is("UseModifiedUTF7")) {
+                if (option.IsValueRequest()) {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetUseModifiedUtf7(), 137, 132);
                 }
-                SetUseModifiedUtf7(option.o());
+                SetUseModifiedUtf7(option.AsBool());
             }
-            else if (option.H("UseExtendedHexBase32")) {
-                if (option.D()) {
+            else if (option.Is("UseExtendedHexBase32")) {
+                if (option.IsValueRequest()) {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetUseExtendedHexBase32(), 692, 697);
                 }
-                SetUseExtendedHexBase32(option.o());
+                SetUseExtendedHexBase32(option.AsBool());
             }
-            else if (option.H("RequireBase64Chars")) {
-                if (option.D()) {
+            else if (option.Is("RequireBase64Chars")) {
+                if (option.IsValueRequest()) {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetRequireBase64Chars(), 152, 149);
                 }
-                SetRequireBase64Chars(option.o());
+                SetRequireBase64Chars(option.AsBool());
             }
-            else if (option.H("HandleProgress")) {
-                if (option.D()) {
+            else if (option.Is("HandleProgress")) {
+                if (option.IsValueRequest()) {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", handleProgress, 337, 348);
                 }
-                handleProgress = option.o();
+                handleProgress = option.AsBool();
             }
-            else if (option.H("URLUnreservedChars")) {
-                if (option.D()) {
+            else if (option.Is("URLUnreservedChars")) {
+                if (option.IsValueRequest()) {
                     return GetUrlUnreservedChars();
                 }
-                SetUrlUnreservedChars(option.w());
+                SetUrlUnreservedChars(option.AsString());
             }
             else {
                 return base.ApplyConfigProperty(option);

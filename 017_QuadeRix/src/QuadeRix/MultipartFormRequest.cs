@@ -69,38 +69,38 @@ namespace QuadeRix
             // DontFoldHeaders is handed to the body writer. FormVarContentType and
             // FileVarContentTransferEncoding take an index and either read or write one field; any
             // other option goes to the base class.
-            bool flag = !aa.H("DontFoldHeaders");
+            bool flag = !aa.Is("DontFoldHeaders");
             if (!flag)
             {
                 obj = bodyWriter.ApplyConfigProperty(aa);
             }
             else
             {
-                flag = !aa.H("FormVarContentType");
+                flag = !aa.Is("FormVarContentType");
                 if (!flag)
                 {
-                    index = aa.q();
+                    index = aa.AsIndex();
                     // When aa.D() is true the call is a read and the current value is returned;
                     // otherwise the value from aa.w() is stored and an empty string is returned.
-                    flag = !aa.D();
+                    flag = !aa.IsValueRequest();
                     if (!flag)
                     {
                         return GetFormVar(index).GetContentType();
                     }
-                    GetFormVar(index).SetContentType(aa.w());
+                    GetFormVar(index).SetContentType(aa.AsString());
                 }
                 else
                 {
-                    flag = !aa.H("FileVarContentTransferEncoding");
+                    flag = !aa.Is("FileVarContentTransferEncoding");
                     if (!flag)
                     {
-                        index = aa.q();
-                        flag = !aa.D();
+                        index = aa.AsIndex();
+                        flag = !aa.IsValueRequest();
                         if (!flag)
                         {
                             return this.GetFileVar(index).GetTransferEncoding();
                         }
-                        this.GetFileVar(index).SetTransferEncoding(aa.w());
+                        this.GetFileVar(index).SetTransferEncoding(aa.AsString());
                     }
                     else
                     {

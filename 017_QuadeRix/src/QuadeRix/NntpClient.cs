@@ -140,35 +140,35 @@ namespace QuadeRix {
     }
 
     protected internal override string ApplyConfigProperty (OptionSet aa) {
-      if (aa.H("MaxHeaderLength")) {
-        if (aa.D()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.GetMaxHeaderLength(),123,118); } else {
-          this.SetMaxHeaderLength(aa.y());
+      if (aa.Is("MaxHeaderLength")) {
+        if (aa.IsValueRequest()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.GetMaxHeaderLength(),123,118); } else {
+          this.SetMaxHeaderLength(aa.AsInt());
         }
       }
-      else if (aa.H("ArticleInfoLimit")) {
-        if (aa.D()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.Hits,192,205); } else {
-          this.Hits = aa.y();
+      else if (aa.Is("ArticleInfoLimit")) {
+        if (aa.IsValueRequest()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.Hits,192,205); } else {
+          this.Hits = aa.AsInt();
         }
       }
-      else if (aa.H("GroupInfoLimit")) {
-        if (aa.D()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.Misses,890,887); } else {
-          this.Misses = aa.y();
+      else if (aa.Is("GroupInfoLimit")) {
+        if (aa.IsValueRequest()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.Misses,890,887); } else {
+          this.Misses = aa.AsInt();
         }
       }
-      else if (aa.H("HeaderLimit")) {
-        if (aa.D()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.Skips,964,969); } else {
-          this.Skips = aa.y();
+      else if (aa.Is("HeaderLimit")) {
+        if (aa.IsValueRequest()) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.Skips,964,969); } else {
+          this.Skips = aa.AsInt();
         }
       }
-      else if (aa.H("ArticleCount")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.articleCount,319,306); }
-      else if (aa.H("FirstArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.firstArticle,641,652); }
-      else if (aa.H("LastArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.values.H,89,84); }
-      else if (aa.H("GroupListFirstArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.values.D,456,453); }
-      else if (aa.H("GroupListLastArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.groupListLastArticle,19,30); }
-      else if (aa.H("GroupOverviewArticleNumber")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.values.S,233,228); }
-      else if (aa.H("GroupOverviewArticleSize")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.overviewArticleSize,143,130); }
-      else if (aa.H("GroupOverviewArticleLines")) { return "" + (this.overviewArticleLines); }
-      else if (aa.H("GroupSearchArticleNumber")) { return "" + (this.values.f); }
+      else if (aa.Is("ArticleCount")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.articleCount,319,306); }
+      else if (aa.Is("FirstArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.firstArticle,641,652); }
+      else if (aa.Is("LastArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.values.H,89,84); }
+      else if (aa.Is("GroupListFirstArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.values.D,456,453); }
+      else if (aa.Is("GroupListLastArticle")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.groupListLastArticle,19,30); }
+      else if (aa.Is("GroupOverviewArticleNumber")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.values.S,233,228); }
+      else if (aa.Is("GroupOverviewArticleSize")) { return MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",this.overviewArticleSize,143,130); }
+      else if (aa.Is("GroupOverviewArticleLines")) { return "" + (this.overviewArticleLines); }
+      else if (aa.Is("GroupSearchArticleNumber")) { return "" + (this.values.f); }
       else { return base.ApplyConfigProperty(aa); }
       return "";
     }

@@ -177,11 +177,11 @@ namespace QuadeRix
 		protected internal override string ApplyConfigProperty(OptionSet config)
 		{
 			string result;
-			bool other = !config.H("ReturnSecondsFraction");
+			bool other = !config.Is("ReturnSecondsFraction");
 			if (!other)
 			{
 				// Call overloaded methods for other special/alias nodes.
-				bool setting = !config.D();
+				bool setting = !config.IsValueRequest();
 				if (!setting)
 				{
 					// With no value to read, the current seconds-fraction setting is returned as
@@ -190,7 +190,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					this.l = config.o();
+					this.l = config.AsBool();
 					result = "";
 				}
 			}

@@ -1307,223 +1307,223 @@ namespace QuadeRix {
 		protected internal override string ApplyConfigProperty(OptionSet settingName) {
 			int tempCount;
 
-			if (settingName.H("AuthorizationURL")) {
-				if (settingName.D()) {
+			if (settingName.Is("AuthorizationURL")) {
+				if (settingName.IsValueRequest()) {
 					return m_sAuthorizationURL;
 				}
 
-				m_sAuthorizationURL = settingName.w();
+				m_sAuthorizationURL = settingName.AsString();
 				m_bBuildAuthUrl = IsEmpty(m_sAuthorizationURL);
-			} else if (settingName.H("WebServerPort")) {
-				if (settingName.D()) {
+			} else if (settingName.Is("WebServerPort")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.m_iWebServerPort, 634, 631);
 				}
 
-				this.m_iWebServerPort = settingName.y();
-			} else if (settingName.H("WebServerHost")) {
-				if (settingName.D()) {
+				this.m_iWebServerPort = settingName.AsInt();
+			} else if (settingName.Is("WebServerHost")) {
+				if (settingName.IsValueRequest()) {
 					return m_sWebServerHost;
 				}
 
-				m_sWebServerHost = settingName.w();
-			} else if (settingName.H("ReUseWebServer")) {
-				if (settingName.D()) {
+				m_sWebServerHost = settingName.AsString();
+			} else if (settingName.Is("ReUseWebServer")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.m_bReuseWebServer, 52, 57);
 				}
 
-				this.m_bReuseWebServer = settingName.o();
-			} else if (settingName.H("AuthorizationTokenType")) {
-				if (settingName.D()) {
+				this.m_bReuseWebServer = settingName.AsBool();
+			} else if (settingName.Is("AuthorizationTokenType")) {
+				if (settingName.IsValueRequest()) {
 					return this.GetAuthorizationTokenType();
 				}
 
-				SetAuthorizationTokenType(settingName.w());
-			} else if (settingName.H("WebServerResponse")) {
-				if (settingName.D()) {
+				SetAuthorizationTokenType(settingName.AsString());
+			} else if (settingName.Is("WebServerResponse")) {
+				if (settingName.IsValueRequest()) {
 					return m_sWebServerResponse;
 				}
 
-				m_sWebServerResponse = settingName.w();
-			} else if (settingName.H("WebServerFailedResponse")) {
-				if (settingName.D()) {
+				m_sWebServerResponse = settingName.AsString();
+			} else if (settingName.Is("WebServerFailedResponse")) {
+				if (settingName.IsValueRequest()) {
 					return m_sWebServerFailedResponse;
 				}
 
-				m_sWebServerFailedResponse = settingName.w();
-			} else if (settingName.H("PollingInterval")) {
-				if (settingName.D()) {
+				m_sWebServerFailedResponse = settingName.AsString();
+			} else if (settingName.Is("PollingInterval")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.m_iPollingInterval, 345, 340);
 				}
 
-				this.m_iPollingInterval = settingName.y();
-			} else if (settingName.H("BrowserResponseTimeout")) {
-				if (settingName.D()) {
+				this.m_iPollingInterval = settingName.AsInt();
+			} else if (settingName.Is("BrowserResponseTimeout")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.PP, 605, 592);
 				}
 
-				this.PP = settingName.y();
-			} else if (settingName.H("DeviceUserCode") && settingName.D()) {
+				this.PP = settingName.AsInt();
+			} else if (settingName.Is("DeviceUserCode") && settingName.IsValueRequest()) {
 				return GetParamValue("user_code");
-			} else if (settingName.H("TokenInfoURL")) {
-				if (settingName.D()) {
+			} else if (settingName.Is("TokenInfoURL")) {
+				if (settingName.IsValueRequest()) {
 					return PathAndCryptoSupport.JoinPaths<string, string>("", m_sTokenInfoURL, 464, 503);
 				}
 
-				m_sTokenInfoURL = settingName.X();
-			} else if (settingName.H("ValidateToken")) {
+				m_sTokenInfoURL = settingName.AsRawText();
+			} else if (settingName.Is("ValidateToken")) {
 				ValidateToken();
-			} else if (settingName.H("TokenInfoFieldCount")) {
-				if (settingName.D()) {
+			} else if (settingName.Is("TokenInfoFieldCount")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", m_oTokenInfoFieldNames.GetCount(), 152, 149);
 				}
-			} else if (settingName.H("TokenInfoFieldName")) {
-				if (settingName.D()) {
-					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", m_oTokenInfoFieldNames.GetItem(settingName.q()), 461, 448);
+			} else if (settingName.Is("TokenInfoFieldName")) {
+				if (settingName.IsValueRequest()) {
+					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", m_oTokenInfoFieldNames.GetItem(settingName.AsIndex()), 461, 448);
 				}
-			} else if (settingName.H("TokenInfoFieldValue")) {
-				if (settingName.D()) {
-					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", m_oTokenInfoFieldValues.GetItem(settingName.q()), 209, 220);
+			} else if (settingName.Is("TokenInfoFieldValue")) {
+				if (settingName.IsValueRequest()) {
+					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", m_oTokenInfoFieldValues.GetItem(settingName.AsIndex()), 209, 220);
 				}
-			} else if (settingName.H("WebServerUseSSL")) {
-				if (settingName.D()) {
+			} else if (settingName.Is("WebServerUseSSL")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", m_bWebServerUseSSL, 354, 367);
 				}
 
-				m_bWebServerUseSSL = settingName.o();
-			} else if (settingName.H("WebServerSSLCertStoreType")) {
-				if (settingName.D()) {
+				m_bWebServerUseSSL = settingName.AsBool();
+			} else if (settingName.Is("WebServerSSLCertStoreType")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", PQ, 730, 727);
 				}
 
-				this.PQ = settingName.y();
-			} else if (settingName.H("WebServerSSLCertStore")) {
-				if (settingName.D()) {
+				this.PQ = settingName.AsInt();
+			} else if (settingName.Is("WebServerSSLCertStore")) {
+				if (settingName.IsValueRequest()) {
 					return m_sSSLCertStore;
 				}
 
-				m_sSSLCertStore = settingName.w();
-			} else if (settingName.H("WebServerSSLCertStorePassword")) {
-				if (settingName.D()) {
+				m_sSSLCertStore = settingName.AsString();
+			} else if (settingName.Is("WebServerSSLCertStorePassword")) {
+				if (settingName.IsValueRequest()) {
 					return bgk;
 				}
 
-				bgk = settingName.w();
-			} else if (settingName.H("WebServerSSLCertSubject")) {
-				if (settingName.D()) {
+				bgk = settingName.AsString();
+			} else if (settingName.Is("WebServerSSLCertSubject")) {
+				if (settingName.IsValueRequest()) {
 					return m_sSSLCertSubject;
 				}
 
-				m_sSSLCertSubject = settingName.w();
-			} else if (settingName.H("JWTCertStoreType")) {
-				if (settingName.D()) {
+				m_sSSLCertSubject = settingName.AsString();
+			} else if (settingName.Is("JWTCertStoreType")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.m_iJWTCertStoreType, 905, 900);
 				}
 
-				this.m_iJWTCertStoreType = settingName.y();
-			} else if (settingName.H("JWTCertStore")) {
-				if (settingName.D()) {
+				this.m_iJWTCertStoreType = settingName.AsInt();
+			} else if (settingName.Is("JWTCertStore")) {
+				if (settingName.IsValueRequest()) {
 					return base.v;
 				}
 
-				base.v = settingName.w();
-			} else if (settingName.H("JWTCertStorePassword")) {
-				if (settingName.D()) {
+				base.v = settingName.AsString();
+			} else if (settingName.Is("JWTCertStorePassword")) {
+				if (settingName.IsValueRequest()) {
 					return this.m_sJWTCertStorePassword;
 				}
 
-				this.m_sJWTCertStorePassword = settingName.w();
-			} else if (settingName.H("JWTCertSubject")) {
-				if (settingName.D()) {
+				this.m_sJWTCertStorePassword = settingName.AsString();
+			} else if (settingName.Is("JWTCertSubject")) {
+				if (settingName.IsValueRequest()) {
 					return m_sJWTCertSubject;
 				}
 
-				m_sJWTCertSubject = settingName.w();
-			} else if (settingName.H("JWTIssuer")) {
-				if (settingName.D()) {
+				m_sJWTCertSubject = settingName.AsString();
+			} else if (settingName.Is("JWTIssuer")) {
+				if (settingName.IsValueRequest()) {
 					return m_sClientEmail;
 				}
 
-				m_sClientEmail = settingName.w();
-			} else if (settingName.H("JWTAudience")) {
-				if (settingName.D()) {
+				m_sClientEmail = settingName.AsString();
+			} else if (settingName.Is("JWTAudience")) {
+				if (settingName.IsValueRequest()) {
 					return m_sAudience;
 				}
 
-				m_sAudience = settingName.w();
-			} else if (settingName.H("JWTSubject")) {
-				if (settingName.D()) {
+				m_sAudience = settingName.AsString();
+			} else if (settingName.Is("JWTSubject")) {
+				if (settingName.IsValueRequest()) {
 					return this.m_sJWTSubject;
 				}
 
-				this.m_sJWTSubject = settingName.w();
-			} else if (settingName.H("JWTSignatureAlgorithm")) {
-				if (settingName.D()) {
+				this.m_sJWTSubject = settingName.AsString();
+			} else if (settingName.Is("JWTSignatureAlgorithm")) {
+				if (settingName.IsValueRequest()) {
 					return this.GetJwtSignatureAlgorithm();
 				}
 
-				SetJwtSignatureAlgorithm(settingName.w());
-			} else if (settingName.H("JWTValidityTime")) {
-				if (settingName.D()) {
+				SetJwtSignatureAlgorithm(settingName.AsString());
+			} else if (settingName.Is("JWTValidityTime")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.m_iValidityTime, 111, 98);
 				}
 
-				this.m_iValidityTime = settingName.y();
-			} else if (settingName.H("")) {
-				if (settingName.D()) {
+				this.m_iValidityTime = settingName.AsInt();
+			} else if (settingName.Is("")) {
+				if (settingName.IsValueRequest()) {
 					return GetServiceAccountKey();
 				}
 
-				LoadServiceAccountKey(settingName.w());
-			} else if (settingName.H("FormVarCount")) {
-				if (settingName.D()) {
+				LoadServiceAccountKey(settingName.AsString());
+			} else if (settingName.Is("FormVarCount")) {
+				if (settingName.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", m_oFormVars.S(), 361, 356);
 				}
 
-				tempCount = settingName.y();
+				tempCount = settingName.AsInt();
 				m_oFormVars.c(tempCount);
 				m_oFormVarValues.c(tempCount);
-			} else if (settingName.H("FormVarValue")) {
-				int formVarIndex = settingName.q();
+			} else if (settingName.Is("FormVarValue")) {
+				int formVarIndex = settingName.AsIndex();
 				if (formVarIndex >= m_oFormVarValues.S()) {
 					return "";
 				}
 
-				if (settingName.D()) {
+				if (settingName.IsValueRequest()) {
 					return m_oFormVarValues.G(formVarIndex);
 				}
 
-				m_oFormVarValues.H(formVarIndex, settingName.w());
-			} else if (settingName.H("FormVarName")) {
-				int tempIndex = settingName.q();
+				m_oFormVarValues.H(formVarIndex, settingName.AsString());
+			} else if (settingName.Is("FormVarName")) {
+				int tempIndex = settingName.AsIndex();
 				if (tempIndex >= m_oFormVars.S()) {
 					return "";
 				}
 
-				if (settingName.D()) {
+				if (settingName.IsValueRequest()) {
 					return m_oFormVars.G(tempIndex);
 				}
 
-				m_oFormVars.H(tempIndex, settingName.w());
-			} else if (settingName.H("Office365Resource")) {
-				if (settingName.D()) {
+				m_oFormVars.H(tempIndex, settingName.AsString());
+			} else if (settingName.Is("Office365Resource")) {
+				if (settingName.IsValueRequest()) {
 					return this.GetResource();
 				}
 
-				SetResource(settingName.w());
-			} else if (settingName.H("Office365ServiceCapability")) {
-				if (settingName.D()) {
+				SetResource(settingName.AsString());
+			} else if (settingName.Is("Office365ServiceCapability")) {
+				if (settingName.IsValueRequest()) {
 					return m_sOffice365ServiceCapability;
 				}
 
-				m_sOffice365ServiceCapability = settingName.w();
-			} else if (settingName.H("Office365ServiceAPIVersion")) {
-				if (settingName.D()) {
+				m_sOffice365ServiceCapability = settingName.AsString();
+			} else if (settingName.Is("Office365ServiceAPIVersion")) {
+				if (settingName.IsValueRequest()) {
 					return m_sOffice365ServiceApiVersion;
 				}
 
-				m_sOffice365ServiceApiVersion = settingName.w();
-			} else if (settingName.H("Office365ServiceEndpoint")) {
-				if (settingName.D()) {
+				m_sOffice365ServiceApiVersion = settingName.AsString();
+			} else if (settingName.Is("Office365ServiceEndpoint")) {
+				if (settingName.IsValueRequest()) {
 					return m_sOffice365ServiceEndpoint;
 				}
 			} else {

@@ -1444,14 +1444,14 @@ namespace QuadeRix
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("TransferredHeaders"))
+            if (option.Is("TransferredHeaders"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.GetResponseHeaderText();
                 }
             }
-            else if (option.H("ReadFile") && !option.D())
+            else if (option.Is("ReadFile") && !option.IsValueRequest())
             {
                 // Reads the whole file in 16 KB blocks and parses it as if it were a service
                 // response. An edmx, feed or entry file loads state exactly as a request would.
@@ -1461,7 +1461,7 @@ namespace QuadeRix
                 {
                     try
                     {
-                        stream = (StreamWrapper) (System.IO.Stream) new StreamWrapper((System.IO.Stream) new FileReadStream(option.w()));
+                        stream = (StreamWrapper) (System.IO.Stream) new StreamWrapper((System.IO.Stream) new FileReadStream(option.AsString()));
                         byte[] buffer = new byte[16384];
                         int read;
                         while ((read = stream.ReadBlock(buffer, 0, buffer.Length)) > 0)
@@ -1471,7 +1471,7 @@ namespace QuadeRix
                     }
                     catch (System.IO.IOException)
                     {
-                        throw new ConnectionException(SessionBase.CodeReadError, "Can't read file \"" + option.w() + "\".");
+                        throw new ConnectionException(SessionBase.CodeReadError, "Can't read file \"" + option.AsString() + "\".");
                     }
                 }
                 finally
@@ -1489,34 +1489,34 @@ namespace QuadeRix
                 }
                 this.ParseResponse(content.ToText());
             }
-            else if (option.H("NameAndEmailFormat"))
+            else if (option.Is("NameAndEmailFormat"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return "" + this.GetNameAndEmailFormat();
                 }
                 // Values outside 0..2 are rejected by the setter with FormatErrorCode (905).
-                this.SetNameAndEmailFormat(option.y());
+                this.SetNameAndEmailFormat(option.AsInt());
             }
-            else if (option.H("Category"))
+            else if (option.Is("Category"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.GetCurrentEntry().GetOsMajorVersion();
                 }
-                this.GetCurrentEntry().SetCategoryTerm(option.w());
+                this.GetCurrentEntry().SetCategoryTerm(option.AsString());
             }
-            else if (option.H("GenerateEntryXML") && option.D())
+            else if (option.Is("GenerateEntryXML") && option.IsValueRequest())
             {
                 return EncodingHelper.DecodeBytesToText(this.GetCurrentEntry().ToAtomXml(this.parser.GetNamespaces(), true));
             }
-            else if (option.H("EncodeResourcePath"))
+            else if (option.Is("EncodeResourcePath"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return "" + this.IsEnabled();
                 }
-                this.SetEnabled(option.o());
+                this.SetEnabled(option.AsBool());
             }
             else
             {

@@ -825,9 +825,9 @@ namespace QuadeRix
 
 		protected internal override string ApplyConfigProperty(OptionSet settings)
 		{
-			if (settings.H("SFIDFormat"))
+			if (settings.Is("SFIDFormat"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					switch (transferState.Precision)
 					{
@@ -841,7 +841,7 @@ namespace QuadeRix
 							return "V";
 					}
 				}
-				string format = settings.w();
+				string format = settings.AsString();
 				if (TextHelper2.Matches<string, string>(format, "U", 312, 271))
 				{
 					SetFileCompression(0);
@@ -859,67 +859,67 @@ namespace QuadeRix
 					SetFileCompression(2);
 				}
 			}
-			else if (settings.H("RestartSupported"))
+			else if (settings.Is("RestartSupported"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return Mode.GetHeaderCode();
 				}
-				Mode.SetHeaderCode(settings.w());
+				Mode.SetHeaderCode(settings.AsString());
 			}
-			else if (settings.H("RestartPosition"))
+			else if (settings.Is("RestartPosition"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", transferState.MaxLength, 747, 742);
 				}
-				transferState.MaxLength = settings.y();
+				transferState.MaxLength = settings.AsInt();
 			}
-			else if (settings.H("MaxRecordSize"))
+			else if (settings.Is("MaxRecordSize"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", transferState.MinLength, 512, 525);
 				}
-				transferState.MinLength = settings.y();
+				transferState.MinLength = settings.AsInt();
 			}
-			else if (settings.H("RecordCount"))
+			else if (settings.Is("RecordCount"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", recordCount, 175, 162);
 				}
-				recordCount = settings.y();
+				recordCount = settings.AsInt();
 			}
-			else if (settings.H("CreditCount"))
+			else if (settings.Is("CreditCount"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetCreditCount(), 987, 982);
 				}
-				SetCreditCount(settings.y());
+				SetCreditCount(settings.AsInt());
 			}
-			else if (settings.H("FileDescription"))
+			else if (settings.Is("FileDescription"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return Location;
 				}
-				Location = settings.X();
+				Location = settings.AsRawText();
 			}
-			else if (settings.H("TempPath"))
+			else if (settings.Is("TempPath"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return Password;
 				}
-				Password = settings.X();
+				Password = settings.AsRawText();
 			}
-			else if (settings.H("EncodeFile"))
+			else if (settings.Is("EncodeFile"))
 			{
-				if (!settings.D())
+				if (!settings.IsValueRequest())
 				{
-					string path = settings.X();
+					string path = settings.AsRawText();
 					FileReadStream input = null;
 					try
 					{
@@ -947,31 +947,31 @@ namespace QuadeRix
 					return Host;
 				}
 			}
-			else if (settings.H("DecodeFile"))
+			else if (settings.Is("DecodeFile"))
 			{
-				if (!settings.D())
+				if (!settings.IsValueRequest())
 				{
-					string path = settings.X();
+					string path = settings.AsRawText();
 					return DecodeReceivedFile(path, path);
 				}
 			}
-			else if (settings.H("ConnectionType"))
+			else if (settings.Is("ConnectionType"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", Mode.GetCapabilityCode(), 606, 595);
 				}
-				Mode.SetCapabilityCode(settings.y());
+				Mode.SetCapabilityCode(settings.AsInt());
 			}
-			else if (settings.H("SendingFileDateTime"))
+			else if (settings.Is("SendingFileDateTime"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return sendingFileDateTime;
 				}
-				sendingFileDateTime = settings.w();
+				sendingFileDateTime = settings.AsString();
 			}
-			else if (settings.H("ReceivedFileDateTime") && settings.D())
+			else if (settings.Is("ReceivedFileDateTime") && settings.IsValueRequest())
 			{
 				return WriteStream.GetFileDate() + WriteStream.GetFileTime();
 			}

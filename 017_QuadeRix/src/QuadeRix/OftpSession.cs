@@ -367,269 +367,269 @@ namespace QuadeRix
             // is pushed to every open connection through UpdateTempPaths. A non-empty id reads or
             // writes only that connection, and GetConnection must find it, because this branch has
             // no null check.
-            if (option.H("TempPath"))
+            if (option.Is("TempPath"))
             {
-                if (EncodingHelper.IsNullOrEmpty(option.U()))
+                if (EncodingHelper.IsNullOrEmpty(option.AsText()))
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return base.UserName;
                     }
-                    base.UserName = option.X();
+                    base.UserName = option.AsRawText();
                     this.UpdateTempPaths();
                 }
                 else
                 {
-                    connection = (OftpClientSession)this.GetConnection(option.U());
-                    if (option.D())
+                    connection = (OftpClientSession)this.GetConnection(option.AsText());
+                    if (option.IsValueRequest())
                     {
                         return connection.GetTempPath();
                     }
-                    connection.SetTempPath(option.X());
+                    connection.SetTempPath(option.AsRawText());
                 }
             }
-            else if (option.H("TrustedCertsData"))
+            else if (option.Is("TrustedCertsData"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.state.NewText;
                 }
-                this.state.NewText = option.X();
+                this.state.NewText = option.AsRawText();
             }
-            else if (option.H("FriendlyLogFormat"))
+            else if (option.Is("FriendlyLogFormat"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.friendlyLogFormat ? "True" : "False";
                 }
-                this.friendlyLogFormat = option.o();
+                this.friendlyLogFormat = option.AsBool();
             }
-            else if (option.H("DeleteOnError"))
+            else if (option.Is("DeleteOnError"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return base.IsSecure ? "True" : "False";
                 }
-                base.IsSecure = option.o();
+                base.IsSecure = option.AsBool();
             }
-            else if (option.H("FollowRedirects"))
+            else if (option.Is("FollowRedirects"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.BufferSize, 900, 905) as string;
                 }
-                base.BufferSize = option.y();
+                base.BufferSize = option.AsInt();
             }
-            else if (option.H("CertificateType"))
+            else if (option.Is("CertificateType"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.GetSignatureAlgorithm(), 491, 486) as string;
                 }
-                this.SetCertificateType(option.y());
+                this.SetCertificateType(option.AsInt());
             }
-            else if (option.H("RecipientCertificateType"))
+            else if (option.Is("RecipientCertificateType"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.GetRecipientCertificateType(), 94, 83) as string;
                 }
-                this.SetRecipientCertificateType(option.y());
+                this.SetRecipientCertificateType(option.AsInt());
             }
-            else if (option.H("FailOnUntrustedCert"))
+            else if (option.Is("FailOnUntrustedCert"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.failOnUntrustedCert ? "True" : "False";
                 }
-                this.failOnUntrustedCert = option.o();
+                this.failOnUntrustedCert = option.AsBool();
             }
-            else if (option.H("AllowRouting"))
+            else if (option.Is("AllowRouting"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.IsLogging ? "True" : "False";
                 }
-                this.IsLogging = option.o();
+                this.IsLogging = option.AsBool();
             }
-            else if (option.H("SimplifyTransferEvent"))
+            else if (option.Is("SimplifyTransferEvent"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.IsStarted ? "True" : "False";
                 }
-                this.IsStarted = option.o();
+                this.IsStarted = option.AsBool();
             }
-            else if (option.H("VirtualFileDateFormat"))
+            else if (option.Is("VirtualFileDateFormat"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return base.ServerBanner;
                 }
-                base.ServerBanner = option.w();
+                base.ServerBanner = option.AsString();
             }
-            else if (option.H("ReceivedFileDescription") && option.D())
+            else if (option.Is("ReceivedFileDescription") && option.IsValueRequest())
             {
                 // An unknown connection id yields "" instead of throwing.
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 return (connection == null) ? "" : connection.IsDeliveryMode().GetFileDescription();
             }
-            else if (option.H("ReceivedFileEncryptionAlg") && option.D())
+            else if (option.Is("ReceivedFileEncryptionAlg") && option.IsValueRequest())
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection == null)
                 {
                     return "0";
                 }
                 return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.IsDeliveryMode().GetCipherSelection(), 757, 760) as string;
             }
-            else if (option.H("SignNERPCreator"))
+            else if (option.Is("SignNERPCreator"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.GetSignNerpCreator() ? "True" : "False";
                 }
-                this.SetSignNerpCreator(option.o());
+                this.SetSignNerpCreator(option.AsBool());
             }
-            else if (option.H("FireEndResponseOnSend"))
+            else if (option.Is("FireEndResponseOnSend"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.state.Matched ? "True" : "False";
                 }
-                this.state.Matched = option.o();
+                this.state.Matched = option.AsBool();
             }
-            else if (option.H("DisconnectAfterEndSession"))
+            else if (option.Is("DisconnectAfterEndSession"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return base.AllowReconnect ? "True" : "False";
                 }
-                base.AllowReconnect = option.o();
+                base.AllowReconnect = option.AsBool();
             }
-            else if (option.H("ExchangeBufferSize"))
+            else if (option.Is("ExchangeBufferSize"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.HasPendingWrite().GetDataBufferSize(), 382, 371) as string;
                     }
-                    connection.HasPendingWrite().SetDataBufferSize(option.y());
+                    connection.HasPendingWrite().SetDataBufferSize(option.AsInt());
                 }
             }
-            else if (option.H("CreditCount"))
+            else if (option.Is("CreditCount"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.GetCreditCount(), 13, 0) as string;
                     }
-                    connection.SetCreditCount(option.y());
+                    connection.SetCreditCount(option.AsInt());
                 }
             }
-            else if (option.H("ConnectionType"))
+            else if (option.Is("ConnectionType"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.HasPendingWrite().GetCapabilityCode(), 849, 860) as string;
                     }
-                    connection.HasPendingWrite().SetCapabilityCode(option.y());
+                    connection.HasPendingWrite().SetCapabilityCode(option.AsInt());
                 }
             }
-            else if (option.H("ReceivedConnectionType"))
+            else if (option.Is("ReceivedConnectionType"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.ListenLoop().GetCapabilityCode(), 159, 146) as string;
                     }
-                    connection.ListenLoop().SetCapabilityCode(option.y());
+                    connection.ListenLoop().SetCapabilityCode(option.AsInt());
                 }
             }
-            else if (option.H("FileDescription"))
+            else if (option.Is("FileDescription"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return connection.GetFileDescription();
                     }
-                    connection.SetFileDescription(option.w());
+                    connection.SetFileDescription(option.AsString());
                 }
             }
-            else if (option.H("ServerSFIDCode"))
+            else if (option.Is("ServerSFIDCode"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return connection.GetSenderName();
                     }
-                    connection.SetSenderName(option.w());
+                    connection.SetSenderName(option.AsString());
                 }
             }
-            else if (option.H("ServerSSIDCode"))
+            else if (option.Is("ServerSSIDCode"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return connection.GetRecipientCode();
                     }
-                    connection.SetRecipientCode(option.w());
+                    connection.SetRecipientCode(option.AsString());
                 }
             }
-            else if (option.H("ServerPassword"))
+            else if (option.Is("ServerPassword"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return connection.GetRecipientName();
                     }
-                    connection.SetRecipientName(option.w());
+                    connection.SetRecipientName(option.AsString());
                 }
             }
-            else if (option.H("SendingFileDateTime"))
+            else if (option.Is("SendingFileDateTime"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return connection.GetConfigValue("SendingFileDateTime");
                     }
-                    connection.GetConfigValue(PathAndCryptoSupport.Concat2<string, string>("SendingFileDateTime=", option.w(), 515, 548));
+                    connection.GetConfigValue(PathAndCryptoSupport.Concat2<string, string>("SendingFileDateTime=", option.AsString(), 515, 548));
                 }
             }
-            else if (option.H("ReceivedFileDateTime") && option.D())
+            else if (option.Is("ReceivedFileDateTime") && option.IsValueRequest())
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
                     return connection.GetConfigValue("ReceivedFileDateTime");
                 }
             }
-            else if (option.H("CheckCertTrusted") && !option.D())
+            else if (option.Is("CheckCertTrusted") && !option.IsValueRequest())
             {
                 try
                 {
                     // The record is built with store type 8 and subject "*". The option value is
                     // passed as the certificate data.
-                    this.SendMessage(new CertificateRecord(8, option.w(), "", "*"));
+                    this.SendMessage(new CertificateRecord(8, option.AsString(), "", "*"));
                 }
                 catch (Exception ex)
                 {
@@ -637,88 +637,88 @@ namespace QuadeRix
                 }
                 return "";
             }
-            else if (option.H("CDAfterSendEndResponse"))
+            else if (option.Is("CDAfterSendEndResponse"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.IsSignedReceipt(), 252, 241) as string;
                     }
-                    connection.SetSignedReceipt(option.o());
+                    connection.SetSignedReceipt(option.AsBool());
                 }
             }
-            else if (option.H("ChangeDirection") && option.D())
+            else if (option.Is("ChangeDirection") && option.IsValueRequest())
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
                     connection.SendEndOfFileAck();
                 }
             }
-            else if (option.H("AllowRetry"))
+            else if (option.Is("AllowRetry"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.IsEncrypted3(), 625, 636) as string;
                     }
-                    connection.SetEncrypted(option.o());
+                    connection.SetEncrypted(option.AsBool());
                 }
             }
-            else if (option.H("Retry"))
+            else if (option.Is("Retry"))
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 if (connection != null)
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.IsCompressed3(), 753, 764) as string;
                     }
-                    connection.SetCompressed(option.o());
+                    connection.SetCompressed(option.AsBool());
                 }
             }
-            else if (option.H("ExchangeCertStoreType"))
+            else if (option.Is("ExchangeCertStoreType"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.exchangeCertStoreType, 917, 920) as string;
                 }
-                this.exchangeCertStoreType = option.y();
+                this.exchangeCertStoreType = option.AsInt();
             }
-            else if (option.H("ExchangeCertSubject"))
+            else if (option.Is("ExchangeCertSubject"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.LocalAddress;
                 }
-                this.LocalAddress = option.w();
+                this.LocalAddress = option.AsString();
             }
-            else if (option.H("ReceivedFileNameFormat"))
+            else if (option.Is("ReceivedFileNameFormat"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.receivedFileNameFormat;
                 }
-                this.receivedFileNameFormat = option.w();
+                this.receivedFileNameFormat = option.AsString();
             }
-            else if (option.H("ReceivedFileName") && option.D())
+            else if (option.Is("ReceivedFileName") && option.IsValueRequest())
             {
-                connection = (OftpClientSession)this.GetConnection(option.U());
+                connection = (OftpClientSession)this.GetConnection(option.AsText());
                 return (connection == null) ? "" : connection.GetRecipientCertName();
             }
-            else if (option.H("SendCDAfterEFPA"))
+            else if (option.Is("SendCDAfterEFPA"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     // Concatenating the bool produces "True" or "False", the same text the other
                     // boolean options return.
                     return "" + this.IsPaused;
                 }
-                this.IsPaused = option.o();
+                this.IsPaused = option.AsBool();
             }
             else
             {

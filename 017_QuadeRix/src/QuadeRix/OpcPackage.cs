@@ -381,18 +381,18 @@ namespace QuadeRix
 		{
 			// The "normalizePartName" option reads or sets the same flag as IsModified, which
 			// decides whether relationship targets are normalized.
-			if (option.H("normalizePartName"))
+			if (option.Is("normalizePartName"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", IsModified(), 190, 179);
 				}
-				SetModified(option.o());
+				SetModified(option.AsBool());
 			}
-			else if (option.H("RelationshipIsExternal"))
+			else if (option.Is("RelationshipIsExternal"))
 			{
-				int index = option.q();
-				if (option.D())
+				int index = option.AsIndex();
+				if (option.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ((Relationship)GetSigningCertificate2().GetItem(index)).IsExternal(), 981, 984);
 				}

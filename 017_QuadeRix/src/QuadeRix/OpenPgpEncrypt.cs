@@ -181,40 +181,40 @@ namespace QuadeRix
 		protected internal override System.String ApplyConfigProperty(OptionSet option)
 		{
 			System.Object result;
-			if (option.H("processAttachments"))
+			if (option.Is("processAttachments"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)processAttachments, 22, 27);
 					return result as System.String;
 				}
-				processAttachments = option.o();
+				processAttachments = option.AsBool();
 			}
 			else
 			{
-				if (option.H("Comment"))
+				if (option.Is("Comment"))
 				{
-					if (option.D())
+					if (option.IsValueRequest())
 					{
 						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 233, 206);
 						return result as System.String;
 					}
-					Message.L(option.w());
+					Message.L(option.AsString());
 				}
 				else
 				{
-					if (option.H("ClearSignature"))
+					if (option.Is("ClearSignature"))
 					{
-						if (option.D())
+						if (option.IsValueRequest())
 						{
 							result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 1010, 1023);
 							return result as System.String;
 						}
-						ClearSignature = option.o();
+						ClearSignature = option.AsBool();
 					}
 					else
 					{
-						if (option.H("CompressionLevel") || option.H("") || option.H("LogLevel") || option.H("VersionHeader") || option.H("AutoSelectDSASignatureHashAlgorithm"))
+						if (option.Is("CompressionLevel") || option.Is("") || option.Is("LogLevel") || option.Is("VersionHeader") || option.Is("AutoSelectDSASignatureHashAlgorithm"))
 						{
 							result = Host.wg(option);
 							return result as System.String;
@@ -452,40 +452,40 @@ namespace QuadeRix
 		protected internal override System.String ApplyConfigProperty(OptionSet option)
 		{
 			System.Object result;
-			if (option.H("processAttachments"))
+			if (option.Is("processAttachments"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 617, 612);
 					return result as System.String;
 				}
-				ClearSignature = option.o();
+				ClearSignature = option.AsBool();
 			}
 			else
 			{
-				if (option.H("Comment"))
+				if (option.Is("Comment"))
 				{
-					if (option.D())
+					if (option.IsValueRequest())
 					{
 						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", config.Options.y(), 50, 21);
 						return result as System.String;
 					}
-					config.Options.L(option.w());
+					config.Options.L(option.AsString());
 				}
 				else
 				{
-					if (option.H("ClearSignature"))
+					if (option.Is("ClearSignature"))
 					{
-						if (option.D())
+						if (option.IsValueRequest())
 						{
 							result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)config.IsEnabled, 164, 169);
 							return result as System.String;
 						}
-						config.IsEnabled = option.o();
+						config.IsEnabled = option.AsBool();
 					}
 					else
 					{
-						if (option.H("CompressionLevel") || option.H("EncryptionAlgorithm") || option.H("LogLevel") || option.H("VersionHeader") || option.H("AutoSelectDSASignatureHashAlgorithm"))
+						if (option.Is("CompressionLevel") || option.Is("EncryptionAlgorithm") || option.Is("LogLevel") || option.Is("VersionHeader") || option.Is("AutoSelectDSASignatureHashAlgorithm"))
 						{
 							result = Host.wg(option);
 							return result as System.String;
@@ -880,20 +880,20 @@ namespace QuadeRix
 		protected internal override System.String ApplyConfigProperty(OptionSet option)
 		{
 			System.Object result;
-			if (option.H("processAttachments"))
+			if (option.Is("processAttachments"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 609, 620);
 					return result as System.String;
 				}
-				ClearSignature = option.o();
+				ClearSignature = option.AsBool();
 			}
 			else
 			{
-				if (option.H("Comment"))
+				if (option.Is("Comment"))
 				{
-					if (option.D())
+					if (option.IsValueRequest())
 					{
 						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 956, 923);
 						return result as System.String;
@@ -901,7 +901,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					if (option.H("LogLevel") || option.H("RequireValidSignature") || option.H("VersionHeader") || option.H(""))
+					if (option.Is("LogLevel") || option.Is("RequireValidSignature") || option.Is("VersionHeader") || option.Is(""))
 					{
 						result = Host.wg(option);
 						return (System.String)result;
@@ -1123,20 +1123,20 @@ namespace QuadeRix
 		protected internal override System.String ApplyConfigProperty(OptionSet option)
 		{
 			System.Object result;
-			if (option.H("processAttachments"))
+			if (option.Is("processAttachments"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 494, 483);
 					return (System.String)result;
 				}
-				ClearSignature = option.o();
+				ClearSignature = option.AsBool();
 			}
 			else
 			{
-				if (option.H("Comment"))
+				if (option.Is("Comment"))
 				{
-					if (option.D())
+					if (option.IsValueRequest())
 					{
 						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 894, 857);
 						return (System.String)result;
@@ -1144,7 +1144,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					if (option.H("LogLevel") || option.H("RequireValidSignature") || option.H("VersionHeader") || option.H(""))
+					if (option.Is("LogLevel") || option.Is("RequireValidSignature") || option.Is("VersionHeader") || option.Is(""))
 					{
 						result = processor.wg(option);
 						return (System.String)result;
@@ -1320,31 +1320,31 @@ namespace QuadeRix
 		protected internal override System.String ApplyConfigProperty(OptionSet option)
 		{
 			System.Object result;
-			if (option.H("Comment"))
+			if (option.Is("Comment"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 136, 175);
 					return result as System.String;
 				}
-				Message.L(option.w());
+				Message.L(option.AsString());
 			}
 			else
 			{
-				if (option.H("ClearSignature"))
+				if (option.Is("ClearSignature"))
 				{
-					if (option.D())
+					if (option.IsValueRequest())
 					{
 						result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)signer.ClearSignature, 946, 959);
 						return result as System.String;
 					}
 					PgpClearSignProcessor _tmp911 = this;
-					System.Boolean _tmp912 = option.o();
+					System.Boolean _tmp912 = option.AsBool();
 					_tmp911.signer.ClearSignature = _tmp912;
 				}
 				else
 				{
-					if (option.H("CompressionLevel") || option.H("EncryptionAlgorithm") || option.H("LogLevel") || option.H("VersionHeader") || option.H("AutoSelectDSASignatureHashAlgorithm"))
+					if (option.Is("CompressionLevel") || option.Is("EncryptionAlgorithm") || option.Is("LogLevel") || option.Is("VersionHeader") || option.Is("AutoSelectDSASignatureHashAlgorithm"))
 					{
 						result = signer.Processor.wg(option);
 						return result as System.String;

@@ -208,36 +208,36 @@ namespace QuadeRix
 
         // The short and other names its callers use for the members above.
 
-        public bool H(string sName) { return NameEquals(sName); }
+        public bool Is(string sName) { return NameEquals(sName); }
         public bool IsNamed(string sName) { return NameEquals(sName); }
         public bool IsName(string sName) { return NameEquals(sName); }
         public bool HasName(string sName) { return NameEquals(sName); }
         public bool NameIs(string sName) { return NameEquals(sName); }
         public bool CompareProperty(string sName) { return NameEquals(sName); }
         public bool HasProperty(string sName) { return NameEquals(sName); }
-        public bool D() { return IsPresent(); }
+        public bool IsValueRequest() { return IsPresent(); }
         public bool IsQuery() { return IsPresent(); }
         public bool IsGet() { return IsPresent(); }
         public bool IsRead() { return IsPresent(); }
         public bool IsGetter() { return IsPresent(); }
         public bool IsGetRequest() { return IsPresent(); }
         public bool IsSet() { return IsPresent(); }
-        public bool o() { return GetBool(); }
-        public string U() { return GetValue(); }
+        public bool AsBool() { return GetBool(); }
+        public string AsText() { return GetValue(); }
         public string GetString() { return GetValue(); }
         public string GetStringValue() { return GetValue(); }
         public string GetText() { return GetValue(); }
         public string ToText() { return GetValue(); }
-        public string n() { return GetName(); }
-        public string w() { return GetValue(); }
+        public string NameText() { return GetName(); }
+        public string AsString() { return GetValue(); }
         public bool GetBoolValue() { return GetBool(); }
         public bool ToBool() { return GetBool(); }
-        public int y() { return GetInt(); }
+        public int AsInt() { return GetInt(); }
         public int GetIntValue() { return GetInt(); }
         public int ToInt() { return GetInt(); }
         public int GetInt32() { return GetInt(); }
-        public string X() { return GetRawValue(); }
-        public long c() { return GetLong(); }
-        public int q() { return GetIndex(); }
+        public string AsRawText() { return GetRawValue(); }
+        public long AsLong() { return GetLong(); }
+        public int AsIndex() { return GetIndex(); }
     }
 }

@@ -240,201 +240,201 @@ namespace QuadeRix {
 
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("PublicKeyLength"))
+            if (option.Is("PublicKeyLength"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.keySettings.CurrentHop, 676, 681);
                 }
-                this.keySettings.CurrentHop = option.y();
+                this.keySettings.CurrentHop = option.AsInt();
             }
-            else if (option.H("DSAPublicSubKeyLength"))
+            else if (option.Is("DSAPublicSubKeyLength"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.subkeyLength, 692, 697);
                 }
-                this.subkeyLength = option.y();
+                this.subkeyLength = option.AsInt();
             }
-            else if (option.H("KeyUsage"))
+            else if (option.Is("KeyUsage"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.keySettings.LastHop, 774, 779);
                 }
-                this.keySettings.LastHop = option.y();
+                this.keySettings.LastHop = option.AsInt();
             }
-            else if (option.H("PublicKeySignatureHashAlgorithm"))
+            else if (option.Is("PublicKeySignatureHashAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.keySettings.TargetRef.y();
                 }
-                this.keySettings.TargetRef.L(option.w());
+                this.keySettings.TargetRef.L(option.AsString());
             }
-            else if (option.H("KeyEncryptionAlgorithm"))
+            else if (option.Is("KeyEncryptionAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.Secondary.y();
                 }
-                this.Secondary.L(option.w());
+                this.Secondary.L(option.AsString());
             }
-            else if (option.H("PublicKeyAlgorithm"))
+            else if (option.Is("PublicKeyAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.Backup.y();
                 }
-                this.Backup.L(option.w());
+                this.Backup.L(option.AsString());
             }
-            else if (option.H("KeyValidityTime"))
+            else if (option.Is("KeyValidityTime"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.keySettings.Attempts, 1016, 1013);
                 }
-                this.keySettings.Attempts = option.y();
+                this.keySettings.Attempts = option.AsInt();
             }
-            else if (option.H("RawKeyData") && option.D())
+            else if (option.Is("RawKeyData") && option.IsValueRequest())
             {
                 TextBuffer2 dump = new TextBuffer2();
                 this.DumpState(dump);
                 return dump.y();
             }
-            else if (option.H("ImportAllKeys"))
+            else if (option.Is("ImportAllKeys"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.IsReady, 652, 641);
                 }
-                this.IsReady = option.o();
+                this.IsReady = option.AsBool();
             }
-            else if (option.H("PublicKeyringFile"))
+            else if (option.Is("PublicKeyringFile"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.keySettings.ProxyRef.y();
                 }
-                this.keySettings.ProxyRef.L(option.w());
+                this.keySettings.ProxyRef.L(option.AsString());
             }
-            else if (option.H("SecretKeyringFile"))
+            else if (option.Is("SecretKeyringFile"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.Pending.y();
                 }
-                this.Pending.L(option.w());
+                this.Pending.L(option.AsString());
             }
-            else if (option.H("VersionHeader"))
+            else if (option.Is("VersionHeader"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return PgpUtil.GetVersionText();
                 }
-                PgpUtil.WriteLog(option.w());
+                PgpUtil.WriteLog(option.AsString());
             }
-            else if (option.H("KeyIdLength"))
+            else if (option.Is("KeyIdLength"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", PgpUtil.SizeFactor, 250, 247);
                 }
                 // Any value other than 8 is stored as 4, so the key id length can only ever be 8
                 // or 4; setting 16, for example, yields 4.
-                PgpUtil.SizeFactor = ((option.y() == 8) ? 8 : 4);
+                PgpUtil.SizeFactor = ((option.AsInt() == 8) ? 8 : 4);
             }
-            else if (option.H("KeyPreferredSymmetricAlgorithms") && option.D())
+            else if (option.Is("KeyPreferredSymmetricAlgorithms") && option.IsValueRequest())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WritePrimaryKey(preferences);
                 return PgpUtil.AlgorithmListText(11, preferences.A());
             }
-            else if (option.H("KeyPreferredHashAlgorithms") && option.D())
+            else if (option.Is("KeyPreferredHashAlgorithms") && option.IsValueRequest())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WriteSubkeyList(preferences);
                 return PgpUtil.AlgorithmListText(21, preferences.A());
             }
-            else if (option.H("KeyPreferredCompressionAlgorithms") && option.D())
+            else if (option.Is("KeyPreferredCompressionAlgorithms") && option.IsValueRequest())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WriteUserIdList(preferences);
                 return PgpUtil.AlgorithmListText(22, preferences.A());
             }
-            else if (option.H("LogLevel"))
+            else if (option.Is("LogLevel"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.RetryCount, 880, 893);
                 }
-                this.RetryCount = option.y();
+                this.RetryCount = option.AsInt();
             }
-            else if (option.H("PreferredSymmetricAlgorithms"))
+            else if (option.Is("PreferredSymmetricAlgorithms"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.ReadKeyBytes()));
                 }
-                byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.w()));
+                byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.AsString()));
                 PgpUtil.WriteKeyBytes(algorithms, algorithms.Length);
             }
-            else if (option.H("PreferredHashAlgorithms"))
+            else if (option.Is("PreferredHashAlgorithms"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.ReadIvBytes()));
                 }
-                byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.w()));
+                byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.AsString()));
                 PgpUtil.WriteIvBytes(algorithms, algorithms.Length);
             }
-            else if (option.H("PreferredCompressionAlgorithms"))
+            else if (option.Is("PreferredCompressionAlgorithms"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, PgpUtil.ReadDataBytes()));
                 }
-                byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.w()));
+                byte[] algorithms = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.AsString()));
                 PgpUtil.WriteDataBytes(algorithms, algorithms.Length);
             }
-            else if (option.H("AutoSelectDSASignatureHashAlgorithm"))
+            else if (option.Is("AutoSelectDSASignatureHashAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.keySettings.Completed, 17, 28);
                 }
-                this.keySettings.Completed = option.o();
+                this.keySettings.Completed = option.AsBool();
             }
-            else if (option.H("Revoker") && option.D())
+            else if (option.Is("Revoker") && option.IsValueRequest())
             {
                 return this.GetSyncObject().GetExpiryText();
             }
-            else if (option.H("RevocationCode"))
+            else if (option.Is("RevocationCode"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.GetSyncObject().GetKeyBits(), 320, 333);
                 }
                 // Writing RevocationCode sets the code used by later revocations, but reading it
                 // returns the current key's key bits. A read does not echo back the value that was
                 // written.
-                this.keySettings.Result = option.y();
+                this.keySettings.Result = option.AsInt();
             }
-            else if (option.H("RevocationReason"))
+            else if (option.Is("RevocationReason"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return this.GetSyncObject().GetRevocationText();
                 }
-                this.revocationReason.L(option.w());
+                this.revocationReason.L(option.AsString());
             }
-            else if (option.H("UseFipsCompliantAlgorithms"))
+            else if (option.Is("UseFipsCompliantAlgorithms"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", PgpUtil.IsFipsMode(), 363, 358);
                 }
-                PgpUtil.UseFipsMode(option.o());
+                PgpUtil.UseFipsMode(option.AsBool());
                 // Turning on the FIPS setting while the key encryption algorithm is CAST5 switches
                 // it to AES128. The check runs only when the setting is written, so CAST5 set
                 // after FIPS is left as it is.
@@ -444,13 +444,13 @@ namespace QuadeRix {
                     this.Secondary.L("AES128");
                 }
             }
-            else if (option.H("ContinueOnInvalidKey"))
+            else if (option.Is("ContinueOnInvalidKey"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return ("" + this.Transport.GetContinueOnInvalidKey());
                 }
-                this.Transport.SetContinueOnInvalidKey(option.o());
+                this.Transport.SetContinueOnInvalidKey(option.AsBool());
             }
             else
             {

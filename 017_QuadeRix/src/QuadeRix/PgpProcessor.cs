@@ -380,220 +380,220 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            if (option.H("DetachedSignatureData") && !option.D())
+            if (option.Is("DetachedSignatureData") && !option.IsValueRequest())
             {
-                SetDetachedSignatureData(option.w());
+                SetDetachedSignatureData(option.AsString());
             }
-            else if (option.H("VersionHeader"))
+            else if (option.Is("VersionHeader"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return PgpUtil.GetVersionText();
                 }
-                PgpUtil.WriteLog(option.w());
+                PgpUtil.WriteLog(option.AsString());
             }
-            else if (option.H("KeyIdLength"))
+            else if (option.Is("KeyIdLength"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.SizeFactor, 821, 824) as string;
                 }
-                PgpUtil.SizeFactor = option.y() == 8 ? 8 : 4;
+                PgpUtil.SizeFactor = option.AsInt() == 8 ? 8 : 4;
             }
-            else if (option.H("CloseInputStreamAfterProcess"))
+            else if (option.Is("CloseInputStreamAfterProcess"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.isRevoked, 302, 291) as string;
                 }
-                base.isRevoked = option.o();
+                base.isRevoked = option.AsBool();
             }
-            else if (option.H("CloseOutputStreamAfterProcess"))
+            else if (option.Is("CloseOutputStreamAfterProcess"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.isExpired, 601, 596) as string;
                 }
-                base.isExpired = option.o();
+                base.isExpired = option.AsBool();
             }
-            else if (option.H("RequireValidSignature"))
+            else if (option.Is("RequireValidSignature"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsGroup, 668, 657) as string;
                 }
-                options.IsGroup = option.o();
+                options.IsGroup = option.AsBool();
             }
-            else if (option.H(""))
+            else if (option.Is(""))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return GetInputFileName();
                 }
-                SetPassphrase(option.w());
+                SetPassphrase(option.AsString());
             }
-            else if (option.H("LogLevel"))
+            else if (option.Is("LogLevel"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)logLevel, 678, 683) as string;
                 }
-                logLevel = option.y();
+                logLevel = option.AsInt();
             }
-            else if (option.H("CompressionLevel"))
+            else if (option.Is("CompressionLevel"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.algorithmCode, 869, 872) as string;
                 }
-                base.algorithmCode = option.y();
+                base.algorithmCode = option.AsInt();
             }
-            else if (option.H("UseMemoryMode"))
+            else if (option.Is("UseMemoryMode"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)useMemoryMode, 982, 987) as string;
                 }
-                useMemoryMode = option.o();
+                useMemoryMode = option.AsBool();
             }
-            else if (option.H("PublicKeyringFile"))
+            else if (option.Is("PublicKeyringFile"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return publicKeyringFile.y();
                 }
-                publicKeyringFile.L(option.w());
+                publicKeyringFile.L(option.AsString());
             }
-            else if (option.H("SecretKeyringFile"))
+            else if (option.Is("SecretKeyringFile"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return trustBuffer.y();
                 }
-                trustBuffer.L(option.w());
+                trustBuffer.L(option.AsString());
             }
-            else if (option.H("AutoSelectDSASignatureHashAlgorithm"))
+            else if (option.Is("AutoSelectDSASignatureHashAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsSegment, 694, 699) as string;
                 }
-                options.IsSegment = option.o();
+                options.IsSegment = option.AsBool();
             }
-            else if (option.H("AutoSelectAlgorithms"))
+            else if (option.Is("AutoSelectAlgorithms"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsMessage, 65, 76) as string;
                 }
-                options.IsMessage = option.o();
+                options.IsMessage = option.AsBool();
                 isSecret = options.IsMessage;
                 autoSelectCipher = options.IsMessage;
                 autoSelectMac = options.IsMessage;
             }
-            else if (option.H("AutoSelectCompressionAlgorithm"))
+            else if (option.Is("AutoSelectCompressionAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)isSecret, 812, 801) as string;
                 }
-                isSecret = option.o();
+                isSecret = option.AsBool();
             }
-            else if (option.H("AutoSelectCipherAlgorithm"))
+            else if (option.Is("AutoSelectCipherAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)autoSelectCipher, 360, 357) as string;
                 }
-                autoSelectCipher = option.o();
+                autoSelectCipher = option.AsBool();
             }
-            else if (option.H("AutoSelectMACAlgorithm"))
+            else if (option.Is("AutoSelectMACAlgorithm"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)autoSelectMac, 582, 587) as string;
                 }
-                autoSelectMac = option.o();
+                autoSelectMac = option.AsBool();
             }
-            else if (option.H("PGPZipDir"))
+            else if (option.Is("PGPZipDir"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return pgpZipDir.y();
                 }
-                pgpZipDir.L(option.w());
+                pgpZipDir.L(option.AsString());
             }
-            else if (option.H("ReadFromProgressEvent"))
+            else if (option.Is("ReadFromProgressEvent"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsCodeList, SessionBase.CodeRecordError, 290) as string;
                 }
-                options.IsCodeList = option.o();
+                options.IsCodeList = option.AsBool();
             }
-            else if (option.H("WriteToProgressEvent"))
+            else if (option.Is("WriteToProgressEvent"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)writeToProgressEvent, 759, 762) as string;
                 }
-                writeToProgressEvent = option.o();
+                writeToProgressEvent = option.AsBool();
             }
-            else if (option.H("ProgressEventThreshold"))
+            else if (option.Is("ProgressEventThreshold"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.Counter, 1003, 998) as string;
                 }
-                options.Counter = option.y();
+                options.Counter = option.AsInt();
             }
-            else if (option.H("AllowEmptyInput"))
+            else if (option.Is("AllowEmptyInput"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.isLocked, 913, 924) as string;
                 }
-                base.isLocked = option.o();
+                base.isLocked = option.AsBool();
             }
-            else if (option.H("UseFipsCompliantAlgorithms"))
+            else if (option.Is("UseFipsCompliantAlgorithms"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.IsFipsMode(), 883, 894) as string;
                 }
-                PgpUtil.UseFipsMode(option.o());
+                PgpUtil.UseFipsMode(option.AsBool());
             }
-            else if (option.H("RecursiveDecryptMode"))
+            else if (option.Is("RecursiveDecryptMode"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)preferenceIndex, 568, 565) as string;
                 }
-                preferenceIndex = option.y();
+                preferenceIndex = option.AsInt();
             }
-            else if (option.H("SplitHeaders"))
+            else if (option.Is("SplitHeaders"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.HasChildren, 60, 49) as string;
                 }
-                options.HasChildren = option.o();
+                options.HasChildren = option.AsBool();
             }
-            else if (option.H("AllowOldPacketType"))
+            else if (option.Is("AllowOldPacketType"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return string.Concat("", allowOldPacketType);
                 }
-                allowOldPacketType = option.o();
+                allowOldPacketType = option.AsBool();
             }
-            else if (option.H("Filename"))
+            else if (option.Is("Filename"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return string.Concat("", passphraseBuffer.y());
                 }
-                passphraseBuffer.L(option.w());
+                passphraseBuffer.L(option.AsString());
             }
             else
             {

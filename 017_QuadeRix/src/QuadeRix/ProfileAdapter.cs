@@ -8,13 +8,13 @@ namespace QuadeRix
 	
 	    protected internal override string ApplyConfigProperty(OptionSet options)
 		{
-		    if (options.H("SSLStartMode"))
+		    if (options.Is("SSLStartMode"))
 			{
-			    if (options.D())
+			    if (options.IsValueRequest())
 				{
 				    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.HN(), 546, 559);
 				}
-			    SetSslStartMode(options.y());
+			    SetSslStartMode(options.AsInt());
 			    return "";
 			}
 		    return base.ApplyConfigProperty(options);

@@ -239,279 +239,279 @@ namespace QuadeRix {
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option) {
             object result = "";
-            if (option.H("ActiveSheet")) {
-                if (option.D()) {
+            if (option.Is("ActiveSheet")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.helpState.Source.GetActiveIndex(), 146, 159);
                 }
                 else {
-                    this.helpState.Source.SetActiveIndex(option.y());
+                    this.helpState.Source.SetActiveIndex(option.AsInt());
                 }
             }
-            else if (option.H("MergedRangeCount")) {
-                if (option.D()) {
+            else if (option.Is("MergedRangeCount")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.helpState.Source.GetMergedRangeCount(), 802, 815);
                 }
             }
-            else if (option.H("MergedRange")) {
-                if (option.D()) {
-                    result = this.helpState.Source.GetMergedRange(option.q());
+            else if (option.Is("MergedRange")) {
+                if (option.IsValueRequest()) {
+                    result = this.helpState.Source.GetMergedRange(option.AsIndex());
                 }
             }
-            else if (option.H("IgnoreCalculationErrors")) {
+            else if (option.Is("IgnoreCalculationErrors")) {
                 // Booleans are returned through bool.ToString, giving "True" or "False"; the later
                 // options use literal "true" and "false", so callers comparing text should ignore
                 // case.
-                if (option.D()) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetEngine().IgnoreCalculationErrors.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().IgnoreCalculationErrors = option.o();
+                    this.helpState.Source.GetEngine().IgnoreCalculationErrors = option.AsBool();
                 }
             }
-            else if (option.H("UseR1C1Reference")) {
-                if (option.D()) {
+            else if (option.Is("UseR1C1Reference")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetEngine().UseR1C1Reference.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().UseR1C1Reference = option.o();
+                    this.helpState.Source.GetEngine().UseR1C1Reference = option.AsBool();
                 }
             }
-            else if (option.H("Use1904Dates")) {
-                if (option.D()) {
+            else if (option.Is("Use1904Dates")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetEngine().Use1904Dates.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().Use1904Dates = option.o();
+                    this.helpState.Source.GetEngine().Use1904Dates = option.AsBool();
                 }
             }
-            else if (option.H("RangeRowDelimiter")) {
-                if (option.D()) {
+            else if (option.Is("RangeRowDelimiter")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetEngine().RangeRowDelimiter;
                 }
                 else {
-                    this.helpState.Source.GetEngine().RangeRowDelimiter = option.X();
+                    this.helpState.Source.GetEngine().RangeRowDelimiter = option.AsRawText();
                 }
             }
-            else if (option.H("FrozenRows")) {
-                if (option.D()) {
+            else if (option.Is("FrozenRows")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().VV(), "", 199, 202);
                 }
             }
-            else if (option.H("FrozenColumns")) {
-                if (option.D()) {
+            else if (option.Is("FrozenColumns")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().VW(), "", 732, 721);
                 }
             }
-            else if (option.H("AutoRecalculate")) {
-                if (option.D()) {
+            else if (option.Is("AutoRecalculate")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetEngine().AutoRecalculate.ToString();
                 }
                 else {
-                    this.helpState.Source.GetEngine().AutoRecalculate = option.o();
+                    this.helpState.Source.GetEngine().AutoRecalculate = option.AsBool();
                 }
             }
-            else if (option.H("RowCount")) {
-                if (option.D()) {
+            else if (option.Is("RowCount")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().o(), "", 30, 19);
                 }
                 else {
-                    this.helpState.Source.SetRowCount(option.y());
+                    this.helpState.Source.SetRowCount(option.AsInt());
                 }
             }
-            else if (option.H("ColumnCount")) {
-                if (option.D()) {
+            else if (option.Is("ColumnCount")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetActiveSheet().y(), "", 921, 916);
                 }
                 else {
-                    this.helpState.Source.SetColumnCount(option.y());
+                    this.helpState.Source.SetColumnCount(option.AsInt());
                 }
             }
-            else if (option.H("NamedRange")) {
+            else if (option.Is("NamedRange")) {
                 // NamedRange is a lookup that works only when D() is false: the name comes from
-                // option.X() and qE's result is returned.
-                if (!option.D()) {
-                    result = this.helpState.Source.GetNamedRange(option.X());
+                // option.AsRawText() and qE's result is returned.
+                if (!option.IsValueRequest()) {
+                    result = this.helpState.Source.GetNamedRange(option.AsRawText());
                 }
             }
-            else if (option.H("RemoveNamedRange")) {
-                if (!option.D()) {
-                    this.helpState.Source.RemoveNamedRange(option.X());
+            else if (option.Is("RemoveNamedRange")) {
+                if (!option.IsValueRequest()) {
+                    this.helpState.Source.RemoveNamedRange(option.AsRawText());
                 }
             }
-            else if (option.H("AddNamedRange")) {
-                if (!option.D()) {
-                    this.helpState.Source.AddNamedRange(option.X());
+            else if (option.Is("AddNamedRange")) {
+                if (!option.IsValueRequest()) {
+                    this.helpState.Source.AddNamedRange(option.AsRawText());
                 }
             }
-            else if (option.H("ListNamedRanges")) {
-                if (option.D()) {
+            else if (option.Is("ListNamedRanges")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetNamedRanges();
                 }
             }
-            else if (option.H("NumberFormatCategory")) {
-                if (option.D()) {
+            else if (option.Is("NumberFormatCategory")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetFormatCategory();
                 }
             }
-            else if (option.H("FormulaParserLog")) {
-                if (!option.D()) {
-                    this.helpState.Source.SetLogFile(option.X());
+            else if (option.Is("FormulaParserLog")) {
+                if (!option.IsValueRequest()) {
+                    this.helpState.Source.SetLogFile(option.AsRawText());
                 }
             }
-            else if (option.H("ReadNullAsEmpty")) {
+            else if (option.Is("ReadNullAsEmpty")) {
                 // When D() is true this runs oY and returns an empty string instead of the flag's
                 // value.
-                if (option.D()) {
+                if (option.IsValueRequest()) {
                     this.helpState.Source.GetNullAsEmpty();
                 }
                 else {
-                    this.helpState.Source.SetNullAsEmpty(option.o());
+                    this.helpState.Source.SetNullAsEmpty(option.AsBool());
                 }
             }
-            else if (option.H("EmptyRows")) {
-                if (option.D()) {
+            else if (option.Is("EmptyRows")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.HasBlankRow() ? "true" : "false";
                 }
             }
-            else if (option.H("RefDimension")) {
-                if (option.D()) {
+            else if (option.Is("RefDimension")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetUsedRange();
                 }
             }
-            else if (option.H("XMLCheckPendingException")) {
-                if (option.D()) {
+            else if (option.Is("XMLCheckPendingException")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetCheckPending() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.SetCheckPending(option.o());
+                    this.helpState.Source.SetCheckPending(option.AsBool());
                 }
             }
-            else if (option.H("LoadAllSheet")) {
-                if (option.D()) {
+            else if (option.Is("LoadAllSheet")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetLoadAll() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.SetLoadAll(option.o());
+                    this.helpState.Source.SetLoadAll(option.AsBool());
                 }
             }
-            else if (option.H("InsertWithFormat")) {
-                if (option.D()) {
+            else if (option.Is("InsertWithFormat")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetInsertWithFormat() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.SetInsertWithFormat(option.o());
+                    this.helpState.Source.SetInsertWithFormat(option.AsBool());
                 }
             }
-            else if (option.H("LoadSelectedSheet")) {
+            else if (option.Is("LoadSelectedSheet")) {
                 // An action rather than a getter: it loads the sheet whose index v returns, the
                 // same value ThrowPendingErrors returns.
-                if (option.D()) {
+                if (option.IsValueRequest()) {
                     this.helpState.Source.LoadSheet(this.helpState.Source.GetSelectedSheet());
                 }
             }
-            else if (option.H("AutoFitColumnWidth")) {
+            else if (option.Is("AutoFitColumnWidth")) {
                 // AutoFitColumnWidth, AutoFitRowHeight and DeleteComment run their action when D()
                 // is true and return an empty string; nothing happens when D() is false.
-                if (option.D()) {
+                if (option.IsValueRequest()) {
                     this.helpState.Source.AutoFitColumns();
                 }
             }
-            else if (option.H("AutoFitRowHeight")) {
-                if (option.D()) {
+            else if (option.Is("AutoFitRowHeight")) {
+                if (option.IsValueRequest()) {
                     this.helpState.Source.AutoFitRows();
                 }
             }
-            else if (option.H("CloseInputStreamAfterLoad")) {
-                if (option.D()) {
+            else if (option.Is("CloseInputStreamAfterLoad")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetCloseInput() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.SetCloseInput(option.o());
+                    this.helpState.Source.SetCloseInput(option.AsBool());
                 }
             }
-            else if (option.H("CloseOutputStreamAfterSave")) {
-                if (option.D()) {
+            else if (option.Is("CloseOutputStreamAfterSave")) {
+                if (option.IsValueRequest()) {
                     // Unlike CloseInputStreamAfterLoad, the result is whatever L returns, passed
                     // through unchanged.
                     result = this.helpState.Source.GetCloseOutput();
                 }
                 else {
-                    this.helpState.Source.SetCloseOutput(option.o());
+                    this.helpState.Source.SetCloseOutput(option.AsBool());
                 }
             }
-            else if (option.H("DPI")) {
-                if (option.D()) {
+            else if (option.Is("DPI")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetDpi(), "", 63, 50);
                 }
                 else {
-                    this.helpState.Source.SetDpi(option.y());
+                    this.helpState.Source.SetDpi(option.AsInt());
                 }
             }
-            else if (option.H("CommentContent")) {
-                if (option.D()) {
+            else if (option.Is("CommentContent")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetComment();
                 }
             }
-            else if (option.H("ExistComment")) {
-                if (option.D()) {
+            else if (option.Is("ExistComment")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.HasComment() ? "true" : "false";
                 }
             }
-            else if (option.H("DeleteComment")) {
-                if (option.D()) {
+            else if (option.Is("DeleteComment")) {
+                if (option.IsValueRequest()) {
                     this.helpState.Source.RemoveComment();
                 }
             }
-            else if (option.H("CopyStyleWithValue")) {
-                if (option.D()) {
+            else if (option.Is("CopyStyleWithValue")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetCopyStyle() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.SetCopyStyle(option.o());
+                    this.helpState.Source.SetCopyStyle(option.AsBool());
                 }
             }
-            else if (option.H("CellHasStyle") && option.D()) {
+            else if (option.Is("CellHasStyle") && option.IsValueRequest()) {
                 result = this.helpState.Source.HasCellFormat() ? "true" : "false";
             }
-            else if (option.H("RowHasStyle") && option.D()) {
+            else if (option.Is("RowHasStyle") && option.IsValueRequest()) {
                 result = this.helpState.Source.HasRowFormat() ? "true" : "false";
             }
-            else if (option.H("ColumnHasStyle") && option.D()) {
+            else if (option.Is("ColumnHasStyle") && option.IsValueRequest()) {
                 result = this.helpState.Source.HasColumnFormat() ? "true" : "false";
             }
-            else if (option.H("AllDimension")) {
-                if (option.D()) {
+            else if (option.Is("AllDimension")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetUsedRanges();
                 }
             }
-            else if (option.H("CopyPrinterSettings")) {
-                if (!option.D()) {
-                    this.helpState.Source.CopyPrintSetup(option.y());
+            else if (option.Is("CopyPrinterSettings")) {
+                if (!option.IsValueRequest()) {
+                    this.helpState.Source.CopyPrintSetup(option.AsInt());
                 }
             }
-            else if (option.H("PrinterSettings")) {
-                if (option.D()) {
+            else if (option.Is("PrinterSettings")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetSheetPropertiesXml();
                 }
             }
-            else if (option.H("DirectCopy")) {
-                if (option.D()) {
+            else if (option.Is("DirectCopy")) {
+                if (option.IsValueRequest()) {
                     result = this.helpState.Source.GetDirectCopy() ? "true" : "false";
                 }
                 else {
-                    this.helpState.Source.SetDirectCopy(option.o());
+                    this.helpState.Source.SetDirectCopy(option.AsBool());
                 }
             }
-            else if (option.H("RowValuesLastIndex")) {
+            else if (option.Is("RowValuesLastIndex")) {
                 // Queries that take an index work when D() is false: the index comes from
-                // option.y() and the last index is returned as text.
-                if (!option.D()) {
-                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetLastColumn(option.y()), "", 76, 65);
+                // option.AsInt() and the last index is returned as text.
+                if (!option.IsValueRequest()) {
+                    result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetLastColumn(option.AsInt()), "", 76, 65);
                 }
             }
-            else if (option.H("ColumnValuesLastIndex")) {
-                if (!option.D()) {
-                    result = this.helpState.Source.GetLastRow(option.y()) + "";
+            else if (option.Is("ColumnValuesLastIndex")) {
+                if (!option.IsValueRequest()) {
+                    result = this.helpState.Source.GetLastRow(option.AsInt()) + "";
                 }
             }
             else {

@@ -339,575 +339,575 @@ namespace QuadeRix
 
     protected internal override string ApplyConfigProperty(OptionSet option)
     {
-      if (option.H("Domain"))
+      if (option.Is("Domain"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return domain;
         }
 
-        domain = option.X();
+        domain = option.AsRawText();
       }
-      else if (option.H("LocalHost"))
+      else if (option.Is("LocalHost"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         { 
           return GetLocalHost(); 
         }
 
-        SetLocalHost(option.w());
+        SetLocalHost(option.AsString());
       }
-      else if (option.H("LocalPort"))
+      else if (option.Is("LocalPort"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetLocalPort(), 569, 564);
         }
 
-        SetLocalPort(option.y());
+        SetLocalPort(option.AsInt());
       }
-      else if (option.H("FirewallData"))
+      else if (option.Is("FirewallData"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return EncodingHelper.DecodeBytesToText(GetFirewallData());
         }
 
-        SetFirewallData(EncodingHelper.EncodeDefault(option.X()));
+        SetFirewallData(EncodingHelper.EncodeDefault(option.AsRawText()));
       }
-      else if (option.H("FirewallListener"))
+      else if (option.Is("FirewallListener"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetFirewallListener(), 612, 617);
         }
 
-        SetPlainText(option.o());
+        SetPlainText(option.AsBool());
       }
-      else if (option.H("SingleLineMode"))
+      else if (option.Is("SingleLineMode"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetHashAlgorithm(), 304, 317);
         }
 
-        SetOverwriteFlag(option.o());
+        SetOverwriteFlag(option.AsBool());
       }
-      else if (option.H("TcpNoDelay"))
+      else if (option.Is("TcpNoDelay"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetTcpNoDelay(), 3, 14);
         }
 
-        SetTcpNoDelay(option.o());
+        SetTcpNoDelay(option.AsBool());
       }
-      else if (option.H("InBufferSize"))
+      else if (option.Is("InBufferSize"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetInBufferSize(), 140, 129);
         }
 
-        SetBufferSize(option.y());
+        SetBufferSize(option.AsInt());
       }
-      else if (option.H("OutBufferSize"))
+      else if (option.Is("OutBufferSize"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetOutBufferSize(), 320, 333);
         }
 
-        SetReceiveBufferSize(option.y());
+        SetReceiveBufferSize(option.AsInt());
       }
-      else if (option.H("MaxLineLength"))
+      else if (option.Is("MaxLineLength"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetMaxLineLength(), 86, 91);
         }
 
-        SetImportance(option.y());
+        SetImportance(option.AsInt());
       }
-      else if (option.H("UseHTTPPolicyFileMethod"))
+      else if (option.Is("UseHTTPPolicyFileMethod"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetKeepOpen(), 108, 97);
         }
 
-        SetKeepOpen(option.o());
+        SetKeepOpen(option.AsBool());
       }
-      else if (option.H("hf13FireConnectionStatusFromMainThread"))
+      else if (option.Is("hf13FireConnectionStatusFromMainThread"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.p, 568, 565);
         }
 
-        base.p = option.o();
+        base.p = option.AsBool();
       }
-      else if (option.H("HF12FireFromMasterThread"))
+      else if (option.Is("HF12FireFromMasterThread"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetSignatureAlgorithm(), 662, 667);
         }
 
-        SetPrintEnabled(option.o());
+        SetPrintEnabled(option.AsBool());
       }
-      else if (option.H("UseIPv6"))
+      else if (option.Is("UseIPv6"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetDefaultHost(), 182, 187);
         }
 
-        SetConnected(option.o());
+        SetConnected(option.AsBool());
       }
-      else if (option.H("MaxTransferRate"))
+      else if (option.Is("MaxTransferRate"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetMaxTransferRate(), 493, 480);
         }
 
-        SetMaxTransferRate(option.c());
+        SetMaxTransferRate(option.AsLong());
       }
-      else if (option.H("RecvBufferSize"))
+      else if (option.Is("RecvBufferSize"))
       {
         if (socketWrapper is ConnectionForwarder)
         {
           ConnectionForwarder forwarder = (ConnectionForwarder)socketWrapper;
 
-          if (option.D())
+          if (option.IsValueRequest())
           {
             return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", forwarder.GetReceiveBufferLength(), 556, 545);
           }
 
-          forwarder.SetReceiveBufferSize(option.y());
+          forwarder.SetReceiveBufferSize(option.AsInt());
         }
       }
-      else if (option.H("RaiseProxyReadErrors"))
+      else if (option.Is("RaiseProxyReadErrors"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", raiseProxyReadErrors, 766, 755);
         }
 
-        raiseProxyReadErrors = option.o();
+        raiseProxyReadErrors = option.AsBool();
       }
-      else if (option.H("IgnoreResetErrors"))
+      else if (option.Is("IgnoreResetErrors"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", socketWrapper.IsActive(), 327, 330);
         }
 
-        socketWrapper.SetActive(option.o());
+        socketWrapper.SetActive(option.AsBool());
       }
-      else if (option.H("MustUseThreadPool"))
+      else if (option.Is("MustUseThreadPool"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", socketWrapper.GetStatusFlag(), 160, 173);
         }
 
-        socketWrapper.SetStatusFlag(option.o());
+        socketWrapper.SetStatusFlag(option.AsBool());
       }
-      else if (option.H("Blocking"))
+      else if (option.Is("Blocking"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", socketWrapper.GetBlocking(), 210, 223);
         }
 
-        socketWrapper.SetBlocking(option.o());
+        socketWrapper.SetBlocking(option.AsBool());
       }
-      else if (option.H("ForceDisconnectOnSSLExpiredContext"))
+      else if (option.Is("ForceDisconnectOnSSLExpiredContext"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         { 
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetResponseText(), 807, 810);
         }
 
-        SetAutoRetry(option.o());
+        SetAutoRetry(option.AsBool());
       }
-      else if (option.H("CertChainFlags"))
+      else if (option.Is("CertChainFlags"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", certChainFlags, 204, 193);
         }
 
-        certChainFlags = option.y();
+        certChainFlags = option.AsInt();
       }
-      else if (option.H("GracefullyShutDownSSL"))
+      else if (option.Is("GracefullyShutDownSSL"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         { 
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", socketWrapper.IsStopRequested(), 221, 208);
         }
 
-        socketWrapper.SetStopRequested(option.o());
+        socketWrapper.SetStopRequested(option.AsBool());
       }
-      else if (option.H("SSLAlgorithmList"))
+      else if (option.Is("SSLAlgorithmList"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return GetCipherSuites();
         }
 
-        SetToAddress(option.X());
+        SetToAddress(option.AsRawText());
       }
-      else if (option.H("TLS12SignatureAlgorithms"))
+      else if (option.Is("TLS12SignatureAlgorithms"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return signatureAlgorithms;
         }
 
-        signatureAlgorithms = ValidateSignatureAlgorithms(option.X());
+        signatureAlgorithms = ValidateSignatureAlgorithms(option.AsRawText());
       }
-      else if (option.H("ALPNExtension"))
+      else if (option.Is("ALPNExtension"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return state.Label;
         }
 
-        state.Label = option.X();
+        state.Label = option.AsRawText();
       }
-      else if (option.H("AllowWeakDHKeys"))
+      else if (option.Is("AllowWeakDHKeys"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.e, 556, 545);
         }
 
-        base.e = option.o();
+        base.e = option.AsBool();
       }
-      else if (option.H("SSLSecurityFlags"))
+      else if (option.Is("SSLSecurityFlags"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetSslSecurityFlags(), 409, 404);
         }
 
-        SetSslSecurityFlags(option.y());
+        SetSslSecurityFlags(option.AsInt());
       }
-      else if (option.H("SSLIncludeCertChain"))
+      else if (option.Is("SSLIncludeCertChain"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetIncludeCertChain(), 326, 331);
         }
 
-        SetIntermediateNotification(option.o());
+        SetIntermediateNotification(option.AsBool());
       }
-      else if (option.H("SSLEnabledCipherSuites"))
+      else if (option.Is("SSLEnabledCipherSuites"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         { 
           return GetCipherSuites();
         }
 
-        SetToAddress(option.X());
+        SetToAddress(option.AsRawText());
       }
-      else if (option.H("ReuseSSLSession"))
+      else if (option.Is("ReuseSSLSession"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetReuseSslSession(), 312, 309);
         }
 
-        SetCloseStream(option.o());
+        SetCloseStream(option.AsBool());
       }
-      else if (option.H("SSLProvider"))
+      else if (option.Is("SSLProvider"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         { 
           return PathAndCryptoSupport.JoinPaths<string, string>("", GetSslProvider(), 518, 545);
         }
 
-        SetSslProvider(option.w());
+        SetSslProvider(option.AsString());
       }
-      else if (option.H("SSLCipherStrength"))
+      else if (option.Is("SSLCipherStrength"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetSslCipherStrength(), 839, 842);
         }
 
-        SetSslCipherStrength(option.y());
+        SetSslCipherStrength(option.AsInt());
       }
-      else if (option.H("SSLEnabledProtocols"))
+      else if (option.Is("SSLEnabledProtocols"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetSslEnabledProtocols(), 189, 176);
         }
 
-        SetSslEnabledProtocols(option.y());
+        SetSslEnabledProtocols(option.AsInt());
       }
-      else if (option.H("SSLClientMode"))
+      else if (option.Is("SSLClientMode"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetSslClientMode(), 401, 412);
         }
 
-        SetSslClientMode(option.o());
+        SetSslClientMode(option.AsBool());
       }
-      else if (option.H("UseDefaultCredentials"))
+      else if (option.Is("UseDefaultCredentials"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetUseDefaultCredentials(), 511, 498);
         }
 
-        SetUseDefaultCredentials(option.o());
+        SetUseDefaultCredentials(option.AsBool());
       }
-      else if (option.H("AcceptAnyServerCert"))
+      else if (option.Is("AcceptAnyServerCert"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetAcceptAnyServerCert(), 785, 796);
         }
 
-        SetAcceptAnyServerCert(option.o());
+        SetAcceptAnyServerCert(option.AsBool());
       }
-      else if (option.H("SSLEnableRenegotiation"))
+      else if (option.Is("SSLEnableRenegotiation"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetRenegotiationAllowed(), 848, 861);
         }
 
-        SetRenegotiationAllowed(option.o());
+        SetRenegotiationAllowed(option.AsBool());
       }
-      else if (option.H("ExtendedProtection"))
+      else if (option.Is("ExtendedProtection"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", extendedProtection, 67, 78);
         }
 
-        extendedProtection = option.o();
+        extendedProtection = option.AsBool();
       }
-      else if (option.H("FirewallAutoDetect"))
+      else if (option.Is("FirewallAutoDetect"))
       {
         if (firewallSettings == null)
         {
           firewallSettings = new FirewallSettings();
         }
 
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", firewallSettings.GetFrameworkLabel(), 885, 888);
         }
-        firewallSettings.SetAutoDetect(option.o());
+        firewallSettings.SetAutoDetect(option.AsBool());
       }
-      else if (option.H("FirewallType"))
+      else if (option.Is("FirewallType"))
       {
         if (firewallSettings == null)
         {
           firewallSettings = new FirewallSettings();
         }
 
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", firewallSettings.GetFirewallType(), 414, 403);
         }
 
-        firewallSettings.SetFirewallType(option.y());
+        firewallSettings.SetFirewallType(option.AsInt());
       }
-      else if (option.H("FirewallHost"))
+      else if (option.Is("FirewallHost"))
       {
         if (firewallSettings == null)
         {
           firewallSettings = new FirewallSettings();
         }
 
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return firewallSettings.GetHost();
         }
 
-        firewallSettings.SetHost(option.w());
+        firewallSettings.SetHost(option.AsString());
       }
-      else if (option.H("FirewallPort"))
+      else if (option.Is("FirewallPort"))
       {
         if (firewallSettings == null)
         {
           firewallSettings = new FirewallSettings();
         }
 
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", firewallSettings.GetPort(), 84, 89);
         }
 
-        firewallSettings.SetPort(option.y());
+        firewallSettings.SetPort(option.AsInt());
       }
-      else if (option.H("FirewallUser"))
+      else if (option.Is("FirewallUser"))
       {
         if (firewallSettings == null)
         {
           firewallSettings = new FirewallSettings();
         }
 
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return firewallSettings.GetUser();
         }
 
-        firewallSettings.SetUser(option.w());
+        firewallSettings.SetUser(option.AsString());
       }
-      else if (option.H("FirewallPassword"))
+      else if (option.Is("FirewallPassword"))
       {
         if (firewallSettings == null)
         {
           firewallSettings = new FirewallSettings();
         }
 
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return firewallSettings.GetPassword();
         }
 
-        firewallSettings.SetPassword(option.w());
+        firewallSettings.SetPassword(option.AsString());
       }
-      else if (option.H("FirewallAuthorization"))
+      else if (option.Is("FirewallAuthorization"))
       {
         if (firewallSettings == null)
         {
           firewallSettings = new FirewallSettings();
         }
 
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return firewallSettings.GetAuthorization();
         }
 
-        firewallSettings.SetAuthorization(option.w());
+        firewallSettings.SetAuthorization(option.AsString());
       }
-      else if (option.H("CloseStreamAfterTransfer"))
+      else if (option.Is("CloseStreamAfterTransfer"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", closeStreamAfterTransfer, 903, 906);
         }
 
-        closeStreamAfterTransfer = option.o();
+        closeStreamAfterTransfer = option.AsBool();
       }
-      else if (option.H("UseSystemSSPI"))
+      else if (option.Is("UseSystemSSPI"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", useSystemSspi, SessionBase.CodeAborted, 691);
         }
 
-        useSystemSspi = option.o();
+        useSystemSspi = option.AsBool();
       }
-      else if (option.H("KerberosSPN"))
+      else if (option.Is("KerberosSPN"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return state.Text;
         }
 
-        state.Text = option.w();
+        state.Text = option.AsString();
       }
-      else if (option.H("TCPKeepAlive"))
+      else if (option.Is("TCPKeepAlive"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetTcpKeepAlive(), 102, 107);
         }
 
-        SetTcpKeepAlive(option.o());
+        SetTcpKeepAlive(option.AsBool());
       }
-      else if (option.H("KeepAliveTime"))
+      else if (option.Is("KeepAliveTime"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetKeepAliveTime(), 965, 968);
         }
 
-        SetKeepAliveTime(option.y());
+        SetKeepAliveTime(option.AsInt());
       }
-      else if (option.H("KeepAliveInterval"))
+      else if (option.Is("KeepAliveInterval"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetKeepAliveInterval(), 147, 158);
         }
 
-        SetKeepAliveInterval(option.y());
+        SetKeepAliveInterval(option.AsInt());
       }
-      else if (option.H("LingerTime"))
+      else if (option.Is("LingerTime"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetLingerTime(), 931, 942);
         }
 
-        SetLingerTime(option.y());
+        SetLingerTime(option.AsInt());
       }
-      else if (option.H("Linger"))
+      else if (option.Is("Linger"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetLinger(), 148, 153);
         }
 
-        SetLinger(option.o());
+        SetLinger(option.AsBool());
       }
-      else if (option.H("NoLMResponseNTLMv1"))
+      else if (option.Is("NoLMResponseNTLMv1"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.recordToFile, 210, 223);
         }
 
-        base.recordToFile = option.o();
+        base.recordToFile = option.AsBool();
       }
-      else if (option.H("UseNTLMV2"))
+      else if (option.Is("UseNTLMV2"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return string.Concat("", GetEncryptionType());
         }
 
-        SetColumnStrIncluded(option.o());
+        SetColumnStrIncluded(option.AsBool());
       }
-      else if (option.H("HTTPErrorEncoding"))
+      else if (option.Is("HTTPErrorEncoding"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         { 
           return state.Key;
         }
 
-        state.Key = option.w();
+        state.Key = option.AsString();
       }
-      else if (option.H("ConnectionTimeout"))
+      else if (option.Is("ConnectionTimeout"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return string.Concat("", state.Index);
         }
           
-        state.Index = option.y();
+        state.Index = option.AsInt();
       }
-      else if (option.H("Recordlength"))
+      else if (option.Is("Recordlength"))
       {
-        if (option.D())
+        if (option.IsValueRequest())
         {
           return string.Concat("", recordLength);
         }
         
-        recordLength = option.y();
+        recordLength = option.AsInt();
       }
       else
       {

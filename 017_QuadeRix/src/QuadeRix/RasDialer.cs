@@ -113,9 +113,9 @@ namespace QuadeRix {
 		/// </summary>
 		private string SelectDialOption(OptionSet option, uint flag) {
 			string text = "";
-			if (option.D()) {
+			if (option.IsValueRequest()) {
 				text = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(text, (dialOptions & flag) == flag, 691, SessionBase.CodeAborted);
-			} else if (option.o()) {
+			} else if (option.AsBool()) {
 				dialOptions = dialOptions | flag;
 			} else {
 				dialOptions = dialOptions & ~flag;
@@ -124,91 +124,91 @@ namespace QuadeRix {
 		}
 
 		protected internal override string ApplyConfigProperty(OptionSet option) {
-			if (option.H("InteractiveDial")) {
-				if (option.D()) {
+			if (option.Is("InteractiveDial")) {
+				if (option.IsValueRequest()) {
 					return PathAndCryptoSupport.JoinPaths<string, string>("", interactive ? "True" : "False", 979, 1012);
 				}
-				interactive = option.o();
-			} else if (option.H("VPNType")) {
-				if (option.D()) {
+				interactive = option.AsBool();
+			} else if (option.Is("VPNType")) {
+				if (option.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetVpnType(), 675, 686);
 				}
-				SetVpnType(option.y());
-			} else if (option.H("AllowEntryOverride")) {
-				if (option.D()) {
+				SetVpnType(option.AsInt());
+			} else if (option.Is("AllowEntryOverride")) {
+				if (option.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", allowEntryOverride, 625, 636);
 				}
-				allowEntryOverride = option.o();
-			} else if (option.H("UseCountryAndAreaCodes")) {
+				allowEntryOverride = option.AsBool();
+			} else if (option.Is("UseCountryAndAreaCodes")) {
 				// Without a loaded entry, the query reports false and a set does nothing.
 				if (entry == null) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", false, 766, 755);
 				}
-				if (option.D()) {
+				if (option.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (entry.dwfOptions & 1) != 0, 64, 77);
 				}
-				if (option.o()) {
+				if (option.AsBool()) {
 					ConnectionWrapper6.SetEntryOptions<RasApi.RASENTRY>(entry, entry.dwfOptions | 1, 'ϰ', 'Ͼ');
 				} else {
 					ConnectionWrapper6.SetEntryOptions<RasApi.RASENTRY>(entry, entry.dwfOptions & -2, 'ǔ', 'ǚ');
 				}
-			} else if (option.H("CountryCode")) {
+			} else if (option.Is("CountryCode")) {
 				if (entry == null) { return ""; }
-				if (option.D()) {
+				if (option.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", LastKeyword.ComputeHash<RasApi.RASENTRY>(entry, 'ͥ', 873), 443, 438);
 				}
-				RasEntryBuilder.SetRasEntryFields<RasApi.RASENTRY>(entry, option.y(), 'ß', 213);
-			} else if (option.H("AreaCode")) {
+				RasEntryBuilder.SetRasEntryFields<RasApi.RASENTRY>(entry, option.AsInt(), 'ß', 213);
+			} else if (option.Is("AreaCode")) {
 				if (entry == null) { return ""; }
-				if (option.D()) {
+				if (option.IsValueRequest()) {
 					return SocketConnection3.ReadEntryField<RasApi.RASENTRY>(entry, 938, 905);
 				}
-				DavProperty.FillEntry<string, RasApi.RASENTRY>(entry, option.w(), 962, 927);
-			} else if (option.H("OverrideEntrySetting")) {
-				if (option.D()) {
+				DavProperty.FillEntry<string, RasApi.RASENTRY>(entry, option.AsString(), 962, 927);
+			} else if (option.Is("OverrideEntrySetting")) {
+				if (option.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", runtime.s, 214, 219);
 				}
-				runtime.s = option.o();
-			} else if (option.H("UseRemoteDefaultGateway")) {
-				if (option.D()) {
+				runtime.s = option.AsBool();
+			} else if (option.Is("UseRemoteDefaultGateway")) {
+				if (option.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", useRemoteDefaultGateway, 763, 758);
 				}
-				useRemoteDefaultGateway = option.o();
-			} else if (option.H("UsePrefixSuffix")) {
+				useRemoteDefaultGateway = option.AsBool();
+			} else if (option.Is("UsePrefixSuffix")) {
 				return SelectDialOption(option, 1u);
-			} else if (option.H("PausedStates")) {
+			} else if (option.Is("PausedStates")) {
 				return SelectDialOption(option, 2u);
-			} else if (option.H("IgnoreModemSpeaker")) {
+			} else if (option.Is("IgnoreModemSpeaker")) {
 				return SelectDialOption(option, 4u);
-			} else if (option.H("SetModemSpeaker")) {
+			} else if (option.Is("SetModemSpeaker")) {
 				return SelectDialOption(option, 8u);
-			} else if (option.H("IgnoreSoftwareCompression")) {
+			} else if (option.Is("IgnoreSoftwareCompression")) {
 				return SelectDialOption(option, 16u);
-			} else if (option.H("SetSoftwareCompression")) {
+			} else if (option.Is("SetSoftwareCompression")) {
 				return SelectDialOption(option, 32u);
-			} else if (option.H("PauseOnScript")) {
+			} else if (option.Is("PauseOnScript")) {
 				return SelectDialOption(option, 1024u);
-			} else if (option.H("UseCustomScripting")) {
+			} else if (option.Is("UseCustomScripting")) {
 				return SelectDialOption(option, 8192u);
-			} else if (option.H("Reset")) {
+			} else if (option.Is("Reset")) {
 				InternalReset();
-			} else if (option.H("OutputDebug")) {
-				if (option.D()) {
+			} else if (option.Is("OutputDebug")) {
+				if (option.IsValueRequest()) {
 					return outputDebug ? "True" : "False";
 				}
-				outputDebug = option.o();
-			} else if (option.H("CreateEntryOptions")) {
-				if (option.D()) {
+				outputDebug = option.AsBool();
+			} else if (option.Is("CreateEntryOptions")) {
+				if (option.IsValueRequest()) {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ComputeEntryOptions(), 185, 180);
 				}
-				runtime.o = option.y();
-			} else if (option.H("DeviceInfo")) {
-				if (option.D()) {
+				runtime.o = option.AsInt();
+			} else if (option.Is("DeviceInfo")) {
+				if (option.IsValueRequest()) {
 					return (runtime.V == null) ? "" : EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithMode(8, runtime.V));
 				}
 				// DeviceInfo is kept in transformed form and reversed with the same mode (8) on
 				// read. An unset value reads as empty.
-				runtime.V = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.w()));
+				runtime.V = EncodingHelper.TransformWithKey(8, EncodingHelper.EncodeDefault(option.AsString()));
 			} else {
 				return base.ApplyConfigProperty(option);
 			}

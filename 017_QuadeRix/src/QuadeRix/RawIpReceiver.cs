@@ -31,14 +31,14 @@ namespace QuadeRix
             string result;
             // Only ReceiveAllMode is handled here. When D() is true, the current mode is returned
             // as text; otherwise the mode is set from y(). All other options go to the base class.
-            if (option.H("ReceiveAllMode"))
+            if (option.Is("ReceiveAllMode"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     result = this.GetSigningCertificate().ToString();
                     return result;
                 }
-                this.SetQosFlags(option.y());
+                this.SetQosFlags(option.AsInt());
             }
             else
             {

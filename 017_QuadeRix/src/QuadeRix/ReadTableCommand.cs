@@ -375,26 +375,26 @@ namespace QuadeRix {
         /// class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option) {
-            bool match = option.H("TableFieldDecimal");
+            bool match = option.Is("TableFieldDecimal");
             if (match) {
-                int index = option.q();
+                int index = option.AsIndex();
                 return ((object) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) this.settings.GetDecimals(index), 73, 68) as string);
             }
-            match = option.H("CustomReadTableFunction");
+            match = option.Is("CustomReadTableFunction");
             if (match) {
                 // With no value given this reads back the custom function name; with a value it
                 // stores the name and returns an empty string.
-                match = option.D();
+                match = option.IsValueRequest();
                 if (match) return this.nameBuffer.y();
-                this.nameBuffer.L(option.w());
+                this.nameBuffer.L(option.AsString());
                 return "";
             }
             // Names starting with "TableField" read a single DFIES_TAB column; the rest of the
             // name after the first 10 characters is the column name.
-            match = TextHelper2.Matches<string, string>(option.n(), "TableField", 658, 682);
+            match = TextHelper2.Matches<string, string>(option.NameText(), "TableField", 658, 682);
             if (match) {
-                object column = OpmlReader.SliceFrom<string>(option.n(), 10, 615, 617);
-                int index = option.q();
+                object column = OpmlReader.SliceFrom<string>(option.NameText(), 10, 615, 617);
+                int index = option.AsIndex();
                 object result = new TextBuffer2();
                 this.GetFieldInfoValue(index, (string) column, (result as TextBuffer2));
                 return (result as TextBuffer2).y();

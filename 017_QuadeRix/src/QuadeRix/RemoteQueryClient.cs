@@ -977,13 +977,13 @@ namespace QuadeRix
 			object result;
 			// QueryFieldsOriginalName returns the description of the field at the option's index.
 			// An out-of-range index, or a failed D() check, gives "".
-			if (option.H("QueryFieldsOriginalName"))
+			if (option.Is("QueryFieldsOriginalName"))
 			{
-				int index = option.q();
+				int index = option.AsIndex();
 				if (index >= 0 && index < fieldList.GetCount())
 				{
 					ListFilter field = (ListFilter)fieldList.GetItem(index);
-					if (option.D())
+					if (option.IsValueRequest())
 					{
 						result = field.GetDescription();
 					}

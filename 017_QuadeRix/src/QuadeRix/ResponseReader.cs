@@ -60,88 +60,88 @@ namespace QuadeRix
         {
             // For each option, D() chooses between reading and writing. A read returns the current
             // value as text; a write changes the value and returns an empty string.
-            if (option.H("CacheContent"))
+            if (option.Is("CacheContent"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", parser.HasCapture(), 685, 672);
                 }
 
-                parser.SetPrintEnabled(option.o());
+                parser.SetPrintEnabled(option.AsBool());
             }
-            else if (option.H("RequireJSONContentType"))
+            else if (option.Is("RequireJSONContentType"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", IsBuffering(), 104, 101);
                 }
 
-                SetBuffering(option.o());
+                SetBuffering(option.AsBool());
             }
-            else if (option.H("ReturnRawString"))
+            else if (option.Is("ReturnRawString"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     // ReturnRawString is the inverse of the parser's raw mode, both when read and
                     // when written.
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", !parser.IsRawMode(), 212, 217);
                 }
 
-                parser.SetRawMode(!option.o());
+                parser.SetRawMode(!option.AsBool());
             }
-            else if (option.H("AttachedFile"))
+            else if (option.Is("AttachedFile"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return GetLocalFilePath();
                 }
 
-                SetLocalFilePath(option.w());
+                SetLocalFilePath(option.AsString());
             }
-            else if (option.H("IgnoreExtraChars"))
+            else if (option.Is("IgnoreExtraChars"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", parser.IsTrimming(), 718, 707);
                 }
 
-                parser.BoolToString(option.o());
+                parser.BoolToString(option.AsBool());
             }
-            else if (option.H("SupportStreamingInput"))
+            else if (option.Is("SupportStreamingInput"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", streamingInput.enabled, 872, 869);
                 }
 
-                streamingInput.enabled = option.o();
+                streamingInput.enabled = option.AsBool();
             }
-            else if (option.H("FireEventsOnBrackets"))
+            else if (option.Is("FireEventsOnBrackets"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", parser.GetSyncObject(), 670, 659);
                 }
 
-                parser.SetEmitting(option.o());
+                parser.SetEmitting(option.AsBool());
             }
-            else if (option.H("FireCharactersByXText"))
+            else if (option.Is("FireCharactersByXText"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", parser.IsInValue(), 114, 127);
                 }
 
-                parser.SetInValue(option.o());
+                parser.SetInValue(option.AsBool());
             }
-            else if (option.H("XPathZeroBased"))
+            else if (option.Is("XPathZeroBased"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", parser.GetSignatureAlgorithm(), 432, 445);
                 }
 
-                parser.SetAbsoluteRoot(option.o());
+                parser.SetAbsoluteRoot(option.AsBool());
             }
             else
             {

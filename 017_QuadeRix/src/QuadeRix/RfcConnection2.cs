@@ -349,13 +349,13 @@ namespace QuadeRix
         protected internal override string ApplyConfigProperty(OptionSet option)
 		{
 			IEnumerable<char> rv = "";
-			if(option.H("OverrideInfoCheck"))
+			if(option.Is("OverrideInfoCheck"))
 			{
 				// When D() is true the option is being read, and the current value is returned as
 				// "True" or "False". When it is a write, an empty string is returned.
-				if(!option.D())
+				if(!option.IsValueRequest())
 				{
-                    this.overrideInfoCheck = option.o();
+                    this.overrideInfoCheck = option.AsBool();
 				}
 				else
 				{
@@ -363,36 +363,36 @@ namespace QuadeRix
 				}
 
 			}
-			else if(option.H("ProxyAutoDetect"))
+			else if(option.Is("ProxyAutoDetect"))
 			{
-				if(!option.D())
-					((NetworkAdapterReader.AdapterEntry) state).Info.GetRequestProxy().yH(option.o());
+				if(!option.IsValueRequest())
+					((NetworkAdapterReader.AdapterEntry) state).Info.GetRequestProxy().yH(option.AsBool());
 				else
 					rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetRequestProxy().X() ? "True" : "False";
 
            }
-			else if(option.H("ProxyAuthorization") || option.H("ProxyAuthScheme")
-				|| option.H("ProxyPassword") || option.H("ProxyPort") || option.H("ProxyServer")
-				|| option.H("ProxyUser") || option.H("FirewallAutoDetect")
-				|| option.H("FirewallHost") || option.H("FirewallPassword")
-				|| option.H("FirewallPort") || option.H("FirewallUser")
-				|| option.H("FirewallType") || option.H("RaiseProxyReadErrors"))
+			else if(option.Is("ProxyAuthorization") || option.Is("ProxyAuthScheme")
+				|| option.Is("ProxyPassword") || option.Is("ProxyPort") || option.Is("ProxyServer")
+				|| option.Is("ProxyUser") || option.Is("FirewallAutoDetect")
+				|| option.Is("FirewallHost") || option.Is("FirewallPassword")
+				|| option.Is("FirewallPort") || option.Is("FirewallUser")
+				|| option.Is("FirewallType") || option.Is("RaiseProxyReadErrors"))
 			{
 				rv = ((NetworkAdapterReader.AdapterEntry) state).Info.ApplyOption(option);
 			}
-			else if(option.H("LocalHost"))
+			else if(option.Is("LocalHost"))
 			{
-				if(!option.D())
-					((NetworkAdapterReader.AdapterEntry) state).Info.SetRangeHeader(option.w());
+				if(!option.IsValueRequest())
+					((NetworkAdapterReader.AdapterEntry) state).Info.SetRangeHeader(option.AsString());
 				else
 					rv = ((NetworkAdapterReader.AdapterEntry) state).Info.GetRangeHeader();
 			}
-			else if(option.H("SOAPFireTableRow"))
+			else if(option.Is("SOAPFireTableRow"))
 			{
 				// This option sets IsUnicodeSession, which CallSoapFunction uses as the per-row
 				// event flag.
-				if(!option.D())
-					IsUnicodeSession = option.o();
+				if(!option.IsValueRequest())
+					IsUnicodeSession = option.AsBool();
 				else
 					rv = IsUnicodeSession ? "True" : "False";
 			}

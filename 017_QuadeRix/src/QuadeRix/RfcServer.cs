@@ -2838,29 +2838,29 @@ namespace QuadeRix
         {
             object value;
 
-            if (option.H("UseClientConnection"))
+            if (option.Is("UseClientConnection"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     value = UseClientConnection ? "True" : "False";
                 }
                 else
                 {
-                    UseClientConnection = option.o();
+                    UseClientConnection = option.AsBool();
                     value = "";
                 }
             }
             else
             {
-                if (option.H("UseWorkerThread"))
+                if (option.Is("UseWorkerThread"))
                 {
-                    if (option.D())
+                    if (option.IsValueRequest())
                     {
                         value = UseWorkerThread ? "True" : "False";
                     }
                     else
                     {
-                        UseWorkerThread = option.o();
+                        UseWorkerThread = option.AsBool();
                         value = "";
                     }
                 }

@@ -630,131 +630,131 @@ internal sealed class RnifHttpHandler : ExpectSession
   protected internal override string ApplyConfigProperty (OptionSet cc)
    {
 
-   if (cc.H("AttachmentOutputPath") == true)
+   if (cc.Is("AttachmentOutputPath") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
        return base.U.GetTemplatePath();
      }
-    base.U.SetTemplatePath(cc.w());
+    base.U.SetTemplatePath(cc.AsString());
     }
-   else if (cc.H("MessageDigest") == true && cc.D() == true)
+   else if (cc.Is("MessageDigest") == true && cc.IsValueRequest() == true)
     {
     // Empty until LoadMessageDigest has run, since the buffer starts as SessionBase.emptyBytes.
     return EncodingHelper.DecodeBytesToText ( state.buffer );
     }
-   else if (cc.H("SignatureAlgorithm") == true)
+   else if (cc.Is("SignatureAlgorithm") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
        return base.U.GetHashAlgorithm();
      }
-    base.U.SetHashAlgorithm(cc.w());
+    base.U.SetHashAlgorithm(cc.AsString());
     }
-   else if (cc.H("NormalizeCRLF") == true)
+   else if (cc.Is("NormalizeCRLF") == true)
     {
-     if (cc.D() == true)
+     if (cc.IsValueRequest() == true)
       {
       return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.isActive, 336, 349);
       }
-     state.isActive = cc.o();
+     state.isActive = cc.AsBool();
     }
-   else if (cc.H("ContentIdWithBrackets") == true)
+   else if (cc.Is("ContentIdWithBrackets") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
      return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.U.IsDeliveryMode(), 153, 148);
      }
-    base.U.SetDeliveryMode(cc.o());
+    base.U.SetDeliveryMode(cc.AsBool());
     }
-   else if (cc.H("IncludePrologueAndDTD") == true)
+   else if (cc.Is("IncludePrologueAndDTD") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
      return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.U.HasValidHeader(), 465, 476);
      }
-    base.U.SetSecureFlag(cc.o());
+    base.U.SetSecureFlag(cc.AsBool());
     }
-   else if (cc.H("TransferredHeaders") == true)
+   else if (cc.Is("TransferredHeaders") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
       return EdiHelpers.FormatAsString<object>(requestReader.GetContext(), 'Ά', 960);
      }
     }
-   else if (cc.H("TransferredData") == true)
+   else if (cc.Is("TransferredData") == true)
     {
-     if (cc.D() == true)
+     if (cc.IsValueRequest() == true)
       {
       return EncodingHelper.DecodeBytesToText (requestReader.GetBody());
       }
     }
-   else if (cc.H("HTTPStatusCode") == true)
+   else if (cc.Is("HTTPStatusCode") == true)
     {
-     if (cc.D() == true)
+     if (cc.IsValueRequest() == true)
       {
       return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.Column, 894, 883);
       }
      // This value becomes the status code that SendHttpResponse writes.
-     state.Column = cc.y();
+     state.Column = cc.AsInt();
     }
-   else if (cc.H("GlobalProcessCode") == true)
+   else if (cc.Is("GlobalProcessCode") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
      return base.U.GetMessageTitle();
      }
-    base.U.SetMessageTitle(cc.w());
+    base.U.SetMessageTitle(cc.AsString());
     }
-   else if (cc.H("FromPartnerClassificationCode") == true)
+   else if (cc.Is("FromPartnerClassificationCode") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
      return base.U.GetDeliveryContent();
      }
-    base.U.SetFromPartnerClassification(cc.w());
+    base.U.SetFromPartnerClassification(cc.AsString());
     }
-   else if (cc.H("ToPartnerClassificationCode") == true)
+   else if (cc.Is("ToPartnerClassificationCode") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
      return base.U.GetAttachmentName();
      }
-    base.U.SetToPartnerClassification(cc.w());
+    base.U.SetToPartnerClassification(cc.AsString());
     }
-   else if (cc.H("TransactionCode") == true)
+   else if (cc.Is("TransactionCode") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
      return base.U.GetAttachmentType();
      }
-    base.U.SetGlobalTransactionCode(cc.w());
+    base.U.SetGlobalTransactionCode(cc.AsString());
     }
-   else if (cc.H("TransactionId") == true)
+   else if (cc.Is("TransactionId") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
      return base.U.GetAttachmentId();
      }
-    base.U.SetTransactionInstanceId(cc.w());
+    base.U.SetTransactionInstanceId(cc.AsString());
     }
-   else if (cc.H("ExpectedVersion") == true)
+   else if (cc.Is("ExpectedVersion") == true)
     {
-    if (cc.D() == true)
+    if (cc.IsValueRequest() == true)
      {
       return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", expectedVersion, 363, 358);
      }
     // 0 takes the version from the x-RN-Version header, 1 forces version 1.1 and 2 forces 2.0;
     // ParseRequestHeaders rejects anything else.
-    expectedVersion = cc.y();
+    expectedVersion = cc.AsInt();
     }
-    else if (cc.H("AllowDifferentContentType") == true)
+    else if (cc.Is("AllowDifferentContentType") == true)
     {
-     if (cc.D() == true)
+     if (cc.IsValueRequest() == true)
       {
       return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", base.U.GetSkipSignatureCheck(), 964, 969);
       }
-     base.U.SetSkipSignatureCheck(cc.o());
+     base.U.SetSkipSignatureCheck(cc.AsBool());
     }
    else
     {

@@ -915,10 +915,10 @@ namespace QuadeRix {
     protected internal override string ApplyConfigProperty(OptionSet d) {
       // Reading the setting returns the current flag as text; writing it stores the new value and
       // returns an empty string.
-      if (d.H("PrependMessageWithCRLF")) {
-        if (d.D())
+      if (d.Is("PrependMessageWithCRLF")) {
+        if (d.IsValueRequest())
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) prependCrlf, 540, 529) as string;
-        prependCrlf = d.o();
+        prependCrlf = d.AsBool();
         return "";
       }
       return base.ApplyConfigProperty(d) as string;

@@ -296,98 +296,98 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet confNode)
 		{
-			if (confNode.H("UseOAEP"))
+			if (confNode.Is("UseOAEP"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.useOaep;
 
-				this.useOaep = confNode.o();
+				this.useOaep = confNode.AsBool();
 			}
-			else if (confNode.H("UsePSS"))
+			else if (confNode.Is("UsePSS"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.usePss;
 
-				this.usePss = confNode.o();
+				this.usePss = confNode.AsBool();
 			}
-			else if (confNode.H("SaltLength"))
+			else if (confNode.Is("SaltLength"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.saltLength;
 
-				this.saltLength = confNode.y();
+				this.saltLength = confNode.AsInt();
 			}
-			else if (confNode.H("KeySize"))
+			else if (confNode.Is("KeySize"))
 			{
 				// The query reports the size held by the live RSA context, which may differ from
 				// the stored keySize after a key import.
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.GetCurrentKeySize();
 
 				// Only the stored size changes here; the provider is resized when GenerateKey
 				// runs.
-				this.keySize = confNode.y();
+				this.keySize = confNode.AsInt();
 			}
-			else if (confNode.H("ExchangeAlgorithm") && confNode.D())
+			else if (confNode.Is("ExchangeAlgorithm") && confNode.IsValueRequest())
 			{
 				return "RSA-PKCS1-KeyEx";
 			}
-			else if (confNode.H("SignatureAlgorithm") && confNode.D())
+			else if (confNode.Is("SignatureAlgorithm") && confNode.IsValueRequest())
 			{
 				return "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
 			}
-			else if (confNode.H("CloseInputStreamAfterProcessing"))
+			else if (confNode.Is("CloseInputStreamAfterProcessing"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.closeInputStreamAfterProcessing;
 
-				this.closeInputStreamAfterProcessing = confNode.o();
+				this.closeInputStreamAfterProcessing = confNode.AsBool();
 			}
-			else if (confNode.H("CloseOutputStreamAfterProcessing"))
+			else if (confNode.Is("CloseOutputStreamAfterProcessing"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.state.IsSigned;
 
-				this.state.IsSigned = confNode.o();
+				this.state.IsSigned = confNode.AsBool();
 			}
-			else if (confNode.H("KeyFormat"))
+			else if (confNode.Is("KeyFormat"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.state.SignerKey.GetMode();
 
 				// One key format applies to all three key containers so they stay consistent.
-				this.state.SignerKey.SetMode(confNode.y());
-				this.state.PrivateKey.SetMode(confNode.y());
-				this.state.DecryptKey.SetMode(confNode.y());
+				this.state.SignerKey.SetMode(confNode.AsInt());
+				this.state.PrivateKey.SetMode(confNode.AsInt());
+				this.state.DecryptKey.SetMode(confNode.AsInt());
 			}
-			else if (confNode.H("UseFIPSCompliantAPI"))
+			else if (confNode.Is("UseFIPSCompliantAPI"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return base.ApplyConfigProperty(confNode);
 
 				// The RSA context is rebuilt only when the FIPS setting actually changes; this
 				// discards any key loaded into the old context.
-				if (SessionBase.useFipsCompliant != confNode.o())
+				if (SessionBase.useFipsCompliant != confNode.AsBool())
 				{
 					base.ApplyConfigProperty(confNode);
 					this.state.Context = new RsaAlgorithm(CryptoHelpers.LoadAsymmetricKey("rsa"), this.keySize);
 				}
 			}
-			else if (confNode.H("MGF1HashAlgorithm"))
+			else if (confNode.Is("MGF1HashAlgorithm"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.GetHashAlgorithm();
 
 				// MGF1HashAlgorithm is the hashAlgorithm buffer that Encrypt and Decrypt pass as
 				// the last argument.
-				this.SetCulture(confNode.w());
+				this.SetCulture(confNode.AsString());
 			}
-			else if (confNode.H("OAEPparams"))
+			else if (confNode.Is("OAEPparams"))
 			{
-				if (confNode.D())
+				if (confNode.IsValueRequest())
 					return "\x0002\x0651\x0003\x0651\x0002\x0651\x0004\x0651\x0001\x0651\x0002\x0651\x0001" + this.GetOaepParams();
 
-				this.SetOaepParams(confNode.w());
+				this.SetOaepParams(confNode.AsString());
 			}
 			else
 			{

@@ -67,11 +67,11 @@ namespace QuadeRix
 		protected internal override string ApplyConfigProperty(OptionSet Settings)
 		{
 			string RetVal;
-			if(Settings.H("UseConnection") == true)
+			if(Settings.Is("UseConnection") == true)
 			{
-				if(Settings.D() == false)
+				if(Settings.IsValueRequest() == false)
 				{
-					SetAllowReconnect(Settings.o());
+					SetAllowReconnect(Settings.AsBool());
 					RetVal = "";
 				}
 				else

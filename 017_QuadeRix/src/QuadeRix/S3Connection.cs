@@ -4095,288 +4095,288 @@ namespace QuadeRix
 			/*
 			Handle the configuration properties.
 			*/
-			if (settings.H("MaxObjects"))
+			if (settings.Is("MaxObjects"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return state.StartMonth.y();
 				}
-				state.StartMonth.L(settings.X());
+				state.StartMonth.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("DebugTrace"))
+			if (settings.Is("DebugTrace"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return debugTrace ? "True" : "False";
 				}
-				debugTrace = settings.o();
+				debugTrace = settings.AsBool();
 				return "";
 			}
-			if (settings.H("IsTruncated") || settings.H("IsPaged"))
+			if (settings.Is("IsTruncated") || settings.Is("IsPaged"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsValid, 70, 75);
 				}
 				return base.ApplyConfigProperty(settings);
 			}
-			if (settings.H("LocationConstraint") || settings.H("Region"))
+			if (settings.Is("LocationConstraint") || settings.Is("Region"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return this.GetBucketLocation();
 				}
-				this.SetBucketLocation(settings.X());
+				this.SetBucketLocation(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("EncryptionIV"))
+			if (settings.Is("EncryptionIV"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return state.StartDay.y();
 				}
-				state.StartDay.L(settings.X());
+				state.StartDay.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("EncryptionKey"))
+			if (settings.Is("EncryptionKey"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return encryptionKey.y();
 				}
-				encryptionKey.L(settings.X());
+				encryptionKey.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("IfMatch"))
+			if (settings.Is("IfMatch"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return state.EndDay.y();
 				}
-				state.EndDay.L(settings.X());
+				state.EndDay.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("ContentRange"))
+			if (settings.Is("ContentRange"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return NextToken2.y();
 				}
 				return base.ApplyConfigProperty(settings);
 			}
-			if (settings.H("ETag"))
+			if (settings.Is("ETag"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return base.Prefix.y();
 				}
 				return base.ApplyConfigProperty(settings);
 			}
-			if (settings.H("UserToken"))
+			if (settings.Is("UserToken"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return userToken.y();
 				}
-				userToken.L(settings.X());
+				userToken.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("ProductToken"))
+			if (settings.Is("ProductToken"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return state.Flags.y();
 				}
-				state.Flags.L(settings.X());
+				state.Flags.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("SigningTime"))
+			if (settings.Is("SigningTime"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.Ticks, 424, 421);
 				}
-				state.Ticks = settings.c();
+				state.Ticks = settings.AsLong();
 				return "";
 			}
-			if (settings.H("Url"))
+			if (settings.Is("Url"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return url.y();
 				}
-				url.L(settings.X());
+				url.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("EnforceBucketNameRestrictions"))
+			if (settings.Is("EnforceBucketNameRestrictions"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return enforceBucketNameRestrictions ? "True" : "False";
 				}
-				enforceBucketNameRestrictions = settings.o();
+				enforceBucketNameRestrictions = settings.AsBool();
 				return "";
 			}
-			if (settings.H("EventObjectSize"))
+			if (settings.Is("EventObjectSize"))
 			{
 				return this.LastModified.y();
 			}
-			if (settings.H("ObjectSize"))
+			if (settings.Is("ObjectSize"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
-					return ((ServerProfile)this.GetObjects().GetAt(settings.q())).GetCounterText();
+					return ((ServerProfile)this.GetObjects().GetAt(settings.AsIndex())).GetCounterText();
 				}
 				return base.ApplyConfigProperty(settings);
 			}
-			if (settings.H("ResponseContentType"))
+			if (settings.Is("ResponseContentType"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return responseContentType.y();
 				}
-				responseContentType.L(settings.X());
+				responseContentType.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("ResponseContentLanguage"))
+			if (settings.Is("ResponseContentLanguage"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return responseContentLanguage.y();
 				}
-				responseContentLanguage.L(settings.X());
+				responseContentLanguage.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("ResponseExpires"))
+			if (settings.Is("ResponseExpires"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return responseExpires.y();
 				}
-				responseExpires.L(settings.X());
+				responseExpires.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("ResponseCacheControl"))
+			if (settings.Is("ResponseCacheControl"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return this.Delimiter.y();
 				}
-				this.Delimiter.L(settings.X());
+				this.Delimiter.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("ResponseContentDisposition"))
+			if (settings.Is("ResponseContentDisposition"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return responseContentDisposition.y();
 				}
-				responseContentDisposition.L(settings.X());
+				responseContentDisposition.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("ResponseContentEncoding"))
+			if (settings.Is("ResponseContentEncoding"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return this.Bucket.y();
 				}
-				this.Bucket.L(settings.X());
+				this.Bucket.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("UseServerSideEncryption"))
+			if (settings.Is("UseServerSideEncryption"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetHttpMethod(), 552, 549);
 				}
-				SetUseServerSideEncryption(settings.o());
+				SetUseServerSideEncryption(settings.AsBool());
 				return "";
 			}
-			if (settings.H("StorageClass"))
+			if (settings.Is("StorageClass"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ErrorCount, 361, 356);
 				}
-				ErrorCount = settings.y();
+				ErrorCount = settings.AsInt();
 				return "";
 			}
-			if (settings.H("PartNumberMarker"))
+			if (settings.Is("PartNumberMarker"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", this.ContentMd5.y(), 336, 375);
 				}
-				this.ContentMd5.L(settings.X());
+				this.ContentMd5.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("MaxParts"))
+			if (settings.Is("MaxParts"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", this.Owner.y(), 965, 994);
 				}
-				this.Owner.L(settings.X());
+				this.Owner.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("CopyPartRange"))
+			if (settings.Is("CopyPartRange"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", copyPartRange.y(), 572, 539);
 				}
-				copyPartRange.L(settings.X());
+				copyPartRange.L(settings.AsRawText());
 				return "";
 			}
-			if (settings.H("IncludeObjectMD5"))
+			if (settings.Is("IncludeObjectMD5"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsEmpty, 105, 100);
 				}
-				state.IsEmpty = settings.o();
+				state.IsEmpty = settings.AsBool();
 				return "";
 			}
-			if (settings.H("IncludePartMD5"))
+			if (settings.Is("IncludePartMD5"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsRounded, 49, 60);
 				}
-				state.IsRounded = settings.o();
+				state.IsRounded = settings.AsBool();
 				return "";
 			}
-			if (settings.H("IncludeContentMD5"))
+			if (settings.Is("IncludeContentMD5"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsNegative, 994, 1007);
 				}
-				state.IsNegative = settings.o();
+				state.IsNegative = settings.AsBool();
 				return "";
 			}
-			if (settings.H("StorePrefixList"))
+			if (settings.Is("StorePrefixList"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetStorePrefixList(), 846, 835);
 				}
-				this.SetStorePrefixList(settings.o());
+				this.SetStorePrefixList(settings.AsBool());
 				return "";
 			}
-			if (settings.H("PrefixCount"))
+			if (settings.Is("PrefixCount"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.Holder.S(), 141, 128);
 				}
 				return "";
 			}
-			if (settings.H("Prefix"))
+			if (settings.Is("Prefix"))
 			{
-				int index = settings.q();
-				if (settings.D())
+				int index = settings.AsIndex();
+				if (settings.IsValueRequest())
 				{
 					if (index < 0 || index >= state.Holder.S())
 					{
@@ -4386,10 +4386,10 @@ namespace QuadeRix
 				}
 				return "";
 			}
-			if (settings.H("PrefixOtherData"))
+			if (settings.Is("PrefixOtherData"))
 			{
-				int index = settings.q();
-				if (settings.D())
+				int index = settings.AsIndex();
+				if (settings.IsValueRequest())
 				{
 					if (index < 0 || index >= prefixOtherData.S())
 					{
@@ -4399,40 +4399,40 @@ namespace QuadeRix
 				}
 				return "";
 			}
-			if (settings.H("GSAuthorization"))
+			if (settings.Is("GSAuthorization"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return this.GetGsAuthorization();
 				}
-				SetGsAuthorization(settings.w());
+				SetGsAuthorization(settings.AsString());
 				return "";
 			}
-			if (settings.H("GSProjectId"))
+			if (settings.Is("GSProjectId"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return GetGsProjectId();
 				}
-				this.SetGsProjectId(settings.w());
+				this.SetGsProjectId(settings.AsString());
 				return "";
 			}
-			if (settings.H("TempPath"))
+			if (settings.Is("TempPath"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return tempPath.y();
 				}
-				tempPath.L(settings.w());
+				tempPath.L(settings.AsString());
 				return "";
 			}
-			if (settings.H("DownloadTempFile"))
+			if (settings.Is("DownloadTempFile"))
 			{
-				if (settings.D())
+				if (settings.IsValueRequest())
 				{
 					return downloadTempFile.y();
 				}
-				downloadTempFile.L(settings.w());
+				downloadTempFile.L(settings.AsString());
 			}
 			return base.ApplyConfigProperty(settings);
 		}

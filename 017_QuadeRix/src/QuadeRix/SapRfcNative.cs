@@ -672,49 +672,49 @@ namespace QuadeRix {
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet params_r){
             // LibrfcPath: the full path location of the librfc32.dll file
-            if (params_r.H("LibrfcPath")){
-                if(params_r.D()){
+            if (params_r.Is("LibrfcPath")){
+                if(params_r.IsValueRequest()){
                     return librfcPath.Value;
                 }
                 else{
                     // A non-string value becomes null through the `as` cast.
-                    librfcPath.Value = (params_r.w() as string);
+                    librfcPath.Value = (params_r.AsString() as string);
                     return "";
                 }
             }
-            else if(params_r.H("LogRawData")){
-                if(params_r.D()){
+            else if(params_r.Is("LogRawData")){
+                if(params_r.IsValueRequest()){
                     return isRawDataLogged ? "True" : "False";
                 }
                 else{
-                    isRawDataLogged = params_r.o();
+                    isRawDataLogged = params_r.AsBool();
                     return "";
                 }
             }
-            else if(params_r.H("LogPerformanceData")){
-                if(params_r.D()){
+            else if(params_r.Is("LogPerformanceData")){
+                if(params_r.IsValueRequest()){
                     return isPerformanceLogged ? "True" : "False";
                 }
                 else{
-                    isPerformanceLogged = params_r.o();
+                    isPerformanceLogged = params_r.AsBool();
                     return "";
                 }
             }
-            else if(params_r.H("LogStructureParse")){
-                if(params_r.D()){
+            else if(params_r.Is("LogStructureParse")){
+                if(params_r.IsValueRequest()){
                     return isStructureParseLogged ? "True" : "False";
                 }
                 else{
-                    isStructureParseLogged = params_r.o();
+                    isStructureParseLogged = params_r.AsBool();
                     return "";
                 }
             }
-            else if(params_r.H("LogProcess")){
-                if(params_r.D()){
+            else if(params_r.Is("LogProcess")){
+                if(params_r.IsValueRequest()){
                     return isProcessLogged ? "True" : "False";
                 }
                 else{
-                    isProcessLogged = params_r.o();
+                    isProcessLogged = params_r.AsBool();
                     return "";
                 }
             }

@@ -245,60 +245,60 @@ namespace QuadeRix
     /// </summary>
     protected internal override string ApplyConfigProperty(OptionSet value)
     {
-      if (value.H("XsdLoopIdentifier"))
+      if (value.Is("XsdLoopIdentifier"))
       {
-        if (value.D())
+        if (value.IsValueRequest())
           return (loop.y());
-        loop.L(value.w());
+        loop.L(value.AsString());
       }
-      else if (value.H("XsdRootElement"))
+      else if (value.Is("XsdRootElement"))
       {
-        if (value.D())
+        if (value.IsValueRequest())
           return (base.q.y());
-        base.q.L(value.w());
+        base.q.L(value.AsString());
       }
-      else if (value.H("ISA11IsRepetitionSeparator"))
+      else if (value.Is("ISA11IsRepetitionSeparator"))
       {
         // Booleans are returned as their .NET text, for example "True".
-        if (value.D())
+        if (value.IsValueRequest())
           return GetPrintEnabled() + "";
-        SetPrintEnabled(value.o());
+        SetPrintEnabled(value.AsBool());
       }
-      else if (value.H("printSchemas") && value.D())
+      else if (value.Is("printSchemas") && value.IsValueRequest())
       {
         TextBuffer2 schemas = new TextBuffer2();
         this.PrintSchemas(schemas);
         return schemas.y();
       }
-      else if (value.H("SchemaVersion"))
+      else if (value.Is("SchemaVersion"))
       {
-        if (value.D())
+        if (value.IsValueRequest())
           return (base.D.y());
-        base.D.L(value.w());
+        base.D.L(value.AsString());
       }
-      else if (value.H("SchemaType"))
+      else if (value.Is("SchemaType"))
       {
-        if (value.D())
+        if (value.IsValueRequest())
           return (state.buffer.y());
-        state.buffer.L(value.w());
+        state.buffer.L(value.AsString());
       }
-      else if (value.H("SchemaDictionaryFile"))
+      else if (value.Is("SchemaDictionaryFile"))
       {
-        if (value.D())
+        if (value.IsValueRequest())
           return (sXmlFile.y());
-        sXmlFile.L(value.w());
+        sXmlFile.L(value.AsString());
       }
-      else if (value.H("UseXMLComments"))
+      else if (value.Is("UseXMLComments"))
       {
-        if (value.D())
+        if (value.IsValueRequest())
           return "" + GetFlag();
-        SetFlag(value.o());
+        SetFlag(value.AsBool());
       }
-      else if (value.H("JsonUseId"))
+      else if (value.Is("JsonUseId"))
       {
-        if (value.D())
+        if (value.IsValueRequest())
           return "" + IsInitialized();
-        SetInitialized(value.o());
+        SetInitialized(value.AsBool());
       }
       else
       {
@@ -404,7 +404,7 @@ namespace QuadeRix
     {
       string s;
       char c;
-      s = vData.w();
+      s = vData.AsString();
       if (s.Length == 1)
       {
         c = s[0];
@@ -415,7 +415,7 @@ namespace QuadeRix
       }
       else
       {
-        throw new ConnectionException(0, "Invalid value for property: " + vData.n());
+        throw new ConnectionException(0, "Invalid value for property: " + vData.NameText());
       }
 
       return (c);

@@ -211,45 +211,45 @@ namespace QuadeRix
 
         protected internal override String ApplyConfigProperty(OptionSet aa)
         {
-            if (aa.H("RecursiveMode")) {
-                if (aa.D()) {
+            if (aa.Is("RecursiveMode")) {
+                if (aa.IsValueRequest()) {
                     return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", scpState.Recursive, 604, 593);
                 }
-                scpState.Recursive = aa.o();
+                scpState.Recursive = aa.AsBool();
                 return "";
             }
-            if (aa.H("DirectoryPermissions")) {
-                if (aa.D()) {
+            if (aa.Is("DirectoryPermissions")) {
+                if (aa.IsValueRequest()) {
                     return scpState.Permissions;
                 }
-                scpState.Permissions = aa.w();
+                scpState.Permissions = aa.AsString();
                 return "";
             }
-            if (aa.H("IgnoreWarning")) {
-                if (aa.D()) {
+            if (aa.Is("IgnoreWarning")) {
+                if (aa.IsValueRequest()) {
                     return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ignoreWarning, 974, 963);
                 }
-                ignoreWarning = aa.o();
+                ignoreWarning = aa.AsBool();
                 return "";
             }
-            if (aa.H("ServerResponseWindow")) {
-                if (aa.D()) {
+            if (aa.Is("ServerResponseWindow")) {
+                if (aa.IsValueRequest()) {
                     return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", serverResponseWindow, 716, 705);
                 }
-                serverResponseWindow = aa.y();
+                serverResponseWindow = aa.AsInt();
                 return "";
             }
-            if (aa.H("LastModifiedTime") && aa.D()) {
+            if (aa.Is("LastModifiedTime") && aa.IsValueRequest()) {
                 return FormatTime(base.fileTime);
             }
-            if (aa.H("LastAccessedTime") && aa.D()) {
+            if (aa.Is("LastAccessedTime") && aa.IsValueRequest()) {
                 return FormatTime(scpState.AccessTime);
             }
-            if (aa.H("PreserveFileTime")) {
-                if (aa.D()) {
+            if (aa.Is("PreserveFileTime")) {
+                if (aa.IsValueRequest()) {
                     return (String) MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", preserveFileTime, 682, 679);
                 }
-                preserveFileTime = aa.o();
+                preserveFileTime = aa.AsBool();
                 return "";
             }
             return base.ApplyConfigProperty(aa);

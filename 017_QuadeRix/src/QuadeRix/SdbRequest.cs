@@ -748,53 +748,53 @@ namespace QuadeRix {
         // property handler
         protected internal override string ApplyConfigProperty(OptionSet option) {
             // When D() is true, the option value is read back; otherwise it is written.
-            if (option.H("MaxNumberOfDomains") == true)            {
-                if (option.D() == true)                {
+            if (option.Is("MaxNumberOfDomains") == true)            {
+                if (option.IsValueRequest() == true)                {
                 return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", maxDomains, 299, 294);
                 }
                 
-                maxDomains = option.y();
+                maxDomains = option.AsInt();
             }            
             else
-            if (option.H("Url") == true)            {
+            if (option.Is("Url") == true)            {
                 // Reading Url always gives an empty string, not the URL in use.
-                if (option.D() == true)                {
+                if (option.IsValueRequest() == true)                {
                 return "";
                 }
                 
-                IndexOfUrl(option.X());
+                IndexOfUrl(option.AsRawText());
             }
             else
-            if (option.H("Region") == true)            {
-                if (option.D() == true)                {
+            if (option.Is("Region") == true)            {
+                if (option.IsValueRequest() == true)                {
                 return region.y();
                 }
                 
-                SetRegion2(option.X());
+                SetRegion2(option.AsRawText());
             }            
             else
-            if (option.H("BatchPutAttributes") == true)
+            if (option.Is("BatchPutAttributes") == true)
             {
                 // Sends a batch put only when D() is true; the handler returns an empty string
                 // either way.
-                if (option.D() == true)
+                if (option.IsValueRequest() == true)
                 {
                 BatchPutAttributes();
                 }
             }
             else
-            if (option.H("Items.AttrReplace") == true)
+            if (option.Is("Items.AttrReplace") == true)
             {
                 // The option's index picks the item; the flag read or set is the one on that
                 // item's current attribute, not on a fixed attribute.
-                object im = (SdbItem)items.GetItem(option.q());
+                object im = (SdbItem)items.GetItem(option.AsIndex());
 
-                if (option.D() == true)
+                if (option.IsValueRequest() == true)
                 {
                 return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", ((SdbItem)im).IsCurrentReplace(), 24, 21);
                 }
                 
-                ((SdbItem)im).SetCurrentReplace(option.o());
+                ((SdbItem)im).SetCurrentReplace(option.AsBool());
             }
             else
             {

@@ -270,27 +270,27 @@ namespace QuadeRix
         protected internal override string ApplyConfigProperty(OptionSet options)
         {
             // HashSize is read-only; setting it falls through and returns an empty string.
-            if (options.H("HashSize") && options.D())
+            if (options.Is("HashSize") && options.IsValueRequest())
                 return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)"", (object)this.GetHashSize(), 638, 627);
-            if (options.H("SHA3Version"))
+            if (options.Is("SHA3Version"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)"", (object)this.sha3Version, 366, 355);
-                this.sha3Version = options.y();
+                this.sha3Version = options.AsInt();
             }
-            else if (options.H("CloseInputStreamAfterProcessing"))
+            else if (options.Is("CloseInputStreamAfterProcessing"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)"", (object)this.status.IsStored, 867, 878);
-                this.status.IsStored = options.o();
+                this.status.IsStored = options.AsBool();
             }
-            else if (options.H("UseFIPSCompliantAPI"))
+            else if (options.Is("UseFIPSCompliantAPI"))
             {
-                if (options.D())
+                if (options.IsValueRequest())
                     return base.ApplyConfigProperty(options);
                 // Rebuilds the algorithm only when the FIPS setting actually changes, so the new
                 // provider choice takes effect.
-                if (SessionBase.useFipsCompliant != options.o())
+                if (SessionBase.useFipsCompliant != options.AsBool())
                 {
                     base.ApplyConfigProperty(options);
                     this.CreateAlgorithm();

@@ -866,67 +866,67 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet attributes)
 		{
-			if (attributes.H("RequestId") && attributes.D())
+			if (attributes.Is("RequestId") && attributes.IsValueRequest())
 			{
 				return state.firstSecret.y();
 			}
-			if (attributes.H("MaxListIdentityResults"))
+			if (attributes.Is("MaxListIdentityResults"))
 			{
-				if (attributes.D())
+				if (attributes.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", TotalBytes, 812, 801);
 				}
 				else
 				{
-					TotalBytes = attributes.y();
+					TotalBytes = attributes.AsInt();
 					return "";
 				}
 
 			}
-			if (attributes.H("MessageId") && attributes.D())
+			if (attributes.Is("MessageId") && attributes.IsValueRequest())
 			{
 				return state.secondSecret.y();
 			}
-			if (attributes.H("IsPaged") && attributes.D())
+			if (attributes.Is("IsPaged") && attributes.IsValueRequest())
 			{
 				return state.isClosed ? "True" : "False";
 			}
-			if (attributes.H("MessageDate"))
+			if (attributes.Is("MessageDate"))
 			{
-				if (attributes.D())
+				if (attributes.IsValueRequest())
 				{
 					return this.ReadMessageDate();
 				}
 				else
 				{
-					ParseQueryString(attributes.w());
+					ParseQueryString(attributes.AsString());
 					return "";
 				}
 			}
 			// "Priority" reads through ReadPriority but writes through SetMaxItems; both map to
 			// the writer's priority.
-			if (attributes.H("Priority"))
+			if (attributes.Is("Priority"))
 			{
-				if (attributes.D())
+				if (attributes.IsValueRequest())
 				{
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.ReadPriority(), 707, 718);
 				}
 				else
 				{
-					SetMaxItems(attributes.y());
+					SetMaxItems(attributes.AsInt());
 					return "";
 				}
 
 			}
-			if (attributes.H("ParseHTML"))
+			if (attributes.Is("ParseHTML"))
 			{
-				if (attributes.D())
+				if (attributes.IsValueRequest())
 				{
 					return this.ReadParseHtml() ? "True" : "False";
 				}
 				else
 				{
-					SetParseHtml(attributes.o());
+					SetParseHtml(attributes.AsBool());
 					return "";
 				}
 			}

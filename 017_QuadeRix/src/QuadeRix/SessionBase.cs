@@ -375,20 +375,20 @@ namespace QuadeRix
 		/// <returns>The property's value when it is read, otherwise an empty string.</returns>
 		protected internal virtual string ApplyConfigProperty(OptionSet option)
 		{
-			// Each branch reads the value when option.D() is true and writes it otherwise. A write
+			// Each branch reads the value when option.IsValueRequest() is true and writes it otherwise. A write
 			// returns an empty string.
-			if (option.H("UsePlatformSecurityAPI"))
+			if (option.Is("UsePlatformSecurityAPI"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)usePlatformSecurity, 150, 155);
 				}
 
-				usePlatformSecurity = option.o();
+				usePlatformSecurity = option.AsBool();
 			}
-			else if (option.H("UseManagedSecurityAPI"))
+			else if (option.Is("UseManagedSecurityAPI"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)!usePlatformSecurity, 371, 382);
 				}
@@ -396,51 +396,51 @@ namespace QuadeRix
 				// The managed API flag is the inverse of the platform flag, so both names control
 				// the same field; under Mono, which has no Windows security API (crypt32), the
 				// managed API that the type's initializer chose stays.
-				usePlatformSecurity = !option.o() && !isMonoRuntime;
+				usePlatformSecurity = !option.AsBool() && !isMonoRuntime;
 			}
-			else if (option.H("UseFIPSCompliantAPI"))
+			else if (option.Is("UseFIPSCompliantAPI"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)useFipsCompliant, 690, 703);
 				}
 
-				useFipsCompliant = option.o();
+				useFipsCompliant = option.AsBool();
 				// The crypto provider is selected again straight away, so the FIPS setting applies
 				// at once.
 				CryptoProvider.SelectProvider(useFipsCompliant);
 			}
-			else if (option.H("CryptoProvider"))
+			else if (option.Is("CryptoProvider"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return CryptoProvider.GetActiveProvider().GetProviderName();
 				}
 
-				CryptoProvider.ApplyProvider(option.w());
+				CryptoProvider.ApplyProvider(option.AsString());
 			}
-			else if (option.H("charset") || option.H("encoding"))
+			else if (option.Is("charset") || option.Is("encoding"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetSigningCertificate();
 				}
 
-				SetCulture(option.X());
+				SetCulture(option.AsRawText());
 			}
-			else if (option.H("charsetmode"))
+			else if (option.Is("charsetmode"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return (string)(object)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)GetTimeoutValue(), 656, 669);
 				}
 
-				SetTimeoutValue(option.y());
+				SetTimeoutValue(option.AsInt());
 			}
 			else
 			{
 				// Unknown names throw with code 202, the same code used for a null sync object.
-				throw new ConnectionException(CodeNullSync, "Unknown config property name \"" + option.n() + "\".");
+				throw new ConnectionException(CodeNullSync, "Unknown config property name \"" + option.NameText() + "\".");
 			}
 
 			return "";

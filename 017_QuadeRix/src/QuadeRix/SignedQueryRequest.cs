@@ -733,75 +733,75 @@ namespace QuadeRix
 
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
-			if (option.H("TransferredData"))
+			if (option.Is("TransferredData"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return EncodingHelper.DecodeAsciiText(GetReceivedBytes());
 				}
 				return "";
 			}
-			if (option.H("TransferredHeaders"))
+			if (option.Is("TransferredHeaders"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetResponseHeaderText();
 				}
 			}
-			else if (option.H("SignCustomRequest"))
+			else if (option.Is("SignCustomRequest"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetOnly ? "True" : "False";
 				}
-				GetOnly = option.o();
+				GetOnly = option.AsBool();
 				return "";
 			}
-			else if (option.H("APIVersion"))
+			else if (option.Is("APIVersion"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return base.PrimaryChannel.y();
 				}
-				base.PrimaryChannel.L(option.w());
+				base.PrimaryChannel.L(option.AsString());
 				return "";
 			}
-			else if (option.H("SentHeaders"))
+			else if (option.Is("SentHeaders"))
 			{
 				if (!GetTransferredRequest())
 				{
 					throw new ConnectionException(601, "You must set TransferredRequest to On first.");
 				}
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return EncodingHelper.DecodePlatformText(SentHeaders);
 				}
 				return "";
 			}
-			else if (option.H("HTTPMethod"))
+			else if (option.Is("HTTPMethod"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return HttpMethod.y();
 				}
-				HttpMethod.L(option.w());
+				HttpMethod.L(option.AsString());
 				return "";
 			}
-			else if (option.H("FullRequest"))
+			else if (option.Is("FullRequest"))
 			{
 				if (!GetTransferredRequest())
 				{
 					throw new ConnectionException(601, "You must set TransferredRequest to On first.");
 				}
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return PathAndCryptoSupport.JoinPaths<string, string>(EncodingHelper.DecodePlatformText(SentHeaders), EncodingHelper.DecodePlatformText(SentBody), 228, 195);
 				}
 				return "";
 			}
-			else if (option.H("FullResponse"))
+			else if (option.Is("FullResponse"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					string[] parts = new string[5];
 					parts[0] = GetStatusLine();
@@ -813,31 +813,31 @@ namespace QuadeRix
 				}
 				return "";
 			}
-			else if (option.H("URL"))
+			else if (option.Is("URL"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return this.GetUrl();
 				}
-				IndexOfUrl(option.w());
+				IndexOfUrl(option.AsString());
 				return "";
 			}
-			else if (option.H("SignatureVersion"))
+			else if (option.Is("SignatureVersion"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return SigningVersion.y();
 				}
-				SigningVersion.L(option.X());
+				SigningVersion.L(option.AsRawText());
 				return "";
 			}
-			else if (option.H("Region"))
+			else if (option.Is("Region"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return GetRegion();
 				}
-				this.SetRegion(option.w());
+				this.SetRegion(option.AsString());
 				return "";
 			}
 			return base.ApplyConfigProperty(option);

@@ -193,118 +193,118 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet settings)
         {
-            if (settings.H("GenerateSignatureTimestamp"))
+            if (settings.Is("GenerateSignatureTimestamp"))
             {
                 if (UseCryptoApi)
                 {
                     throw new ConnectionException(204, "Generating timestamps is not configurable when using the Crypto API.");
                 }
 
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return GenerateTimestamp + string.Empty;
                 }
 
-                GenerateTimestamp = settings.o();
+                GenerateTimestamp = settings.AsBool();
                 return "";
             }
 
-            if (settings.H("IncludeHeaders"))
+            if (settings.Is("IncludeHeaders"))
             {
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return IncludeHeaders + string.Empty;
                 }
 
-                IncludeHeaders = settings.o();
+                IncludeHeaders = settings.AsBool();
                 return "";
             }
 
-            if (settings.H("RecipientCert"))
+            if (settings.Is("RecipientCert"))
             {
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return RecipientCertificate;
                 }
 
-                RecipientCertificate = settings.X();
+                RecipientCertificate = settings.AsRawText();
                 return "";
             }
 
-            if (settings.H("RecipientCertFile"))
+            if (settings.Is("RecipientCertFile"))
             {
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return RecipientCertFile;
                 }
 
-                RecipientCertFile = settings.X();
+                RecipientCertFile = settings.AsRawText();
                 return "";
             }
 
-            if (settings.H("ApplyB64Encoding"))
+            if (settings.Is("ApplyB64Encoding"))
             {
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return ApplyBase64Encoding + string.Empty;
                 }
 
-                ApplyBase64Encoding = settings.o();
+                ApplyBase64Encoding = settings.AsBool();
                 NoBase64Encoding = !ApplyBase64Encoding;
                 return "";
             }
 
-            if (settings.H("ParseInternalHeaders"))
+            if (settings.Is("ParseInternalHeaders"))
             {
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return ParseInternalHeaders + string.Empty;
                 }
 
-                ParseInternalHeaders = settings.o();
+                ParseInternalHeaders = settings.AsBool();
                 return "";
             }
 
-            if (settings.H("IncludeInternalHeaders"))
+            if (settings.Is("IncludeInternalHeaders"))
             {
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return IncludeInternalHeaders + string.Empty;
                 }
 
-                IncludeInternalHeaders = settings.o();
+                IncludeInternalHeaders = settings.AsBool();
                 return "";
             }
 
-            if (settings.H("SMIMECapabilities") && settings.D())
+            if (settings.Is("SMIMECapabilities") && settings.IsValueRequest())
             {
                 return SmimeCapabilities;
             }
 
-            if (settings.H("UseCryptoAPI"))
+            if (settings.Is("UseCryptoAPI"))
             {
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return UseCryptoApi + string.Empty;
                 }
 
-                UseCryptoApi = settings.o();
+                UseCryptoApi = settings.AsBool();
                 return "";
             }
 
-            if (settings.H("CSP"))
+            if (settings.Is("CSP"))
             {
                 if (!UseCryptoApi)
                 {
                     throw new ConnectionException(204, "Getting the CSP is not available when not using the Crypto API.");
                 }
 
-                if (settings.D())
+                if (settings.IsValueRequest())
                 {
                     return GetCspName();
                 }
 
-                SetCspName(settings.w());
+                SetCspName(settings.AsString());
                 return "";
             }
 

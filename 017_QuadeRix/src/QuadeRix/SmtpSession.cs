@@ -125,71 +125,71 @@ namespace QuadeRix {
     }
 
     protected internal override string ApplyConfigProperty(OptionSet option) {
-      if(option.H("KeepQueue")){
-        if(option.D()){
+      if(option.Is("KeepQueue")){
+        if(option.IsValueRequest()){
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsSecure, 553, 548) as string;
         }
-        state.IsSecure = option.o();
-      }else if(option.H("MaxHeaderLength")){
-        if(option.D()){
+        state.IsSecure = option.AsBool();
+      }else if(option.Is("MaxHeaderLength")){
+        if(option.IsValueRequest()){
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetMaxHeaderLength(), 153, 148) as string;
         }
-        SetMaxHeaderLength(option.y());
-      }else if(option.H("AllowEmptyTo")){
-        if(option.D()){
+        SetMaxHeaderLength(option.AsInt());
+      }else if(option.Is("AllowEmptyTo")){
+        if(option.IsValueRequest()){
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetAllowEmptyTo(), 387, 398) as string;
         }
-        SetAllowEmptyTo(option.o());
-      }else if(option.H("Hello")){
-        if(option.D()){
+        SetAllowEmptyTo(option.AsBool());
+      }else if(option.Is("Hello")){
+        if(option.IsValueRequest()){
           return PathAndCryptoSupport.JoinPaths<string, string>("", GetHelloName(), 382, 345);
         }
-        SetHelloName(option.w());
-      }else if(option.H("StopOnBccErrors")){
-        if(option.D()){
+        SetHelloName(option.AsString());
+      }else if(option.Is("StopOnBccErrors")){
+        if(option.IsValueRequest()){
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", stopOnBccErrors, 691, SessionBase.CodeAborted) as string;
         }
-        stopOnBccErrors = option.o();
-      }else if(option.H("StopOnToErrors")){
-        if(option.D()){
+        stopOnBccErrors = option.AsBool();
+      }else if(option.Is("StopOnToErrors")){
+        if(option.IsValueRequest()){
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsEnabled, 511, 498) as string;
         }
-        state.IsEnabled = option.o();
-      }else if(option.H("StopOnCcErrors")){
-        if(option.D()){
+        state.IsEnabled = option.AsBool();
+      }else if(option.Is("StopOnCcErrors")){
+        if(option.IsValueRequest()){
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", stopOnCcErrors, 64, 77) as string;
         }
-        stopOnCcErrors = option.o();
-      }else if(option.H("OtherHeaders")){
-        if(option.D()){
+        stopOnCcErrors = option.AsBool();
+      }else if(option.Is("OtherHeaders")){
+        if(option.IsValueRequest()){
           return GetMessageText();
         }
-        SetOtherHeaders(option.X());
-      }else if(option.H("ReturnPath")){
-        if(option.D()){
+        SetOtherHeaders(option.AsRawText());
+      }else if(option.Is("ReturnPath")){
+        if(option.IsValueRequest()){
           return GetReturnPath();
         }
-        SetReturnPath(option.X());
-      }else if(option.H("FoldHeaders")){
-        if(option.D()){
+        SetReturnPath(option.AsRawText());
+      }else if(option.Is("FoldHeaders")){
+        if(option.IsValueRequest()){
           return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", foldHeaders, 267, 262) as string;
         }
-        foldHeaders = option.o();
-      }else if(option.H("AuthorizationIdentity")){
-        if(option.D()){
+        foldHeaders = option.AsBool();
+      }else if(option.Is("AuthorizationIdentity")){
+        if(option.IsValueRequest()){
           return PathAndCryptoSupport.JoinPaths<string, string>("", Suffix, 417, 390);
         }
-        Suffix = option.w();
-      }else if(option.H("MessageIdAlgorithm")){
-        if(option.D()){
+        Suffix = option.AsString();
+      }else if(option.Is("MessageIdAlgorithm")){
+        if(option.IsValueRequest()){
           return state.Token;
         }
-        state.Token = option.w();
-      }else if(option.H("SendRSET")){
-        if(option.D()){
+        state.Token = option.AsString();
+      }else if(option.Is("SendRSET")){
+        if(option.IsValueRequest()){
           return "" + sendRset;
         }
-        sendRset = option.o();
+        sendRset = option.AsBool();
       }else{
         return base.ApplyConfigProperty(option);
       }

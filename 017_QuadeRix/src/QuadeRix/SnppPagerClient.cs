@@ -54,21 +54,21 @@ base.SetSettingsObject(aa);
 protected internal override string ApplyConfigProperty(OptionSet aa) {
 // In the read branch the current value is returned; in the write branch the value is stored and an
 // empty string is returned.
-if (aa.H("SingleLineMessage"))
+if (aa.Is("SingleLineMessage"))
 {
-if (aa.D())
+if (aa.IsValueRequest())
 {
 return "" + this.pagerState.Enabled;
 }
-this.pagerState.Enabled = aa.o();
+this.pagerState.Enabled = aa.AsBool();
 }
- else if (aa.H("LoginId"))
+ else if (aa.Is("LoginId"))
 {
-if (aa.D())
+if (aa.IsValueRequest())
 {
 return loginId;
 }
-loginId = aa.w();
+loginId = aa.AsString();
 }
  else
 {

@@ -55,32 +55,32 @@ namespace QuadeRix
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
             // BindExclusively reads or sets ExclusiveAddress. It takes effect at the next Start.
-            if (option.H("BindExclusively"))
+            if (option.Is("BindExclusively"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetAttachments(), 302, 291);
                 }
 
-                SetExclusiveAddress(option.o());
+                SetExclusiveAddress(option.AsBool());
                 return "";
             }
 
             // Returns the handle text only when a socket exists and its handle is non-zero, and an
             // empty string otherwise.
-            if (option.H("ServerSocketHandle") && option.D())
+            if (option.Is("ServerSocketHandle") && option.IsValueRequest())
             {
                 return serverSocket != null && LookupEntry.IsDifferent(serverSocket.Handle, IntPtr.Zero, '5', 36) ? serverSocket.Handle.ToString() : "";
             }
 
-            if (option.H("UseBackgroundThread"))
+            if (option.Is("UseBackgroundThread"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", portState.IsActive, 670, 659);
                 }
 
-                portState.IsActive = option.o();
+                portState.IsActive = option.AsBool();
                 return "";
             }
 

@@ -924,25 +924,25 @@ internal sealed class SqsClient : SignedQueryRequest {
 	}
 
 	protected internal override string ApplyConfigProperty (OptionSet options) {
-		if (options.H("Url"))
+		if (options.Is("Url"))
 		{
-			if (options.D())
+			if (options.IsValueRequest())
 			{
 				return settings.KeyValue.y();
 			}
-			settings.KeyValue.L(options.X());
+			settings.KeyValue.L(options.AsRawText());
 			return "";
 		}
-		if (options.H("MessageAttributeCount"))
+		if (options.Is("MessageAttributeCount"))
 		{
-			if (options.D())
+			if (options.IsValueRequest())
 			{
 				return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)messageAttributes.GetCount(), 173, 160);
 			}
 			// Shrinking trims the list, and growing appends empty FieldValue entries. The count is
 			// re-read after each append so the loop stops at newCount.
 			int count = messageAttributes.GetCount();
-			int newCount = options.y();
+			int newCount = options.AsInt();
 			if (count > newCount)
 			{
 				messageAttributes.TrimTo(newCount);
@@ -958,59 +958,59 @@ internal sealed class SqsClient : SignedQueryRequest {
 			}
 			return "";
 		}
-		if (options.H("MessageAttributeName"))
+		if (options.Is("MessageAttributeName"))
 		{
-			int index = options.q();
+			int index = options.AsIndex();
 			// An index past the end returns an empty string and changes nothing.
 			if (index >= messageAttributes.GetCount())
 			{
 				return "";
 			}
 			FieldValue attribute = (FieldValue)messageAttributes.GetItem(index);
-			if (options.D())
+			if (options.IsValueRequest())
 			{
 				return attribute.GetName();
 			}
-			attribute.SetName(options.w());
+			attribute.SetName(options.AsString());
 			return "";
 		}
-		if (options.H("MessageAttributeDataType"))
+		if (options.Is("MessageAttributeDataType"))
 		{
-			int index = options.q();
+			int index = options.AsIndex();
 			if (index >= messageAttributes.GetCount())
 			{
 				return "";
 			}
 			FieldValue attribute = (FieldValue)messageAttributes.GetItem(index);
-			if (options.D())
+			if (options.IsValueRequest())
 			{
 				return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)attribute.GetDataType(), 97, 108);
 			}
-			attribute.SetDataType(options.y());
+			attribute.SetDataType(options.AsInt());
 			return "";
 		}
-		if (options.H("MessageAttributeValue"))
+		if (options.Is("MessageAttributeValue"))
 		{
-			int index = options.q();
+			int index = options.AsIndex();
 			if (index >= messageAttributes.GetCount())
 			{
 				return "";
 			}
 			FieldValue attribute = (FieldValue)messageAttributes.GetItem(index);
-			if (options.D())
+			if (options.IsValueRequest())
 			{
 				return attribute.GetValueText();
 			}
-			attribute.SetValueText(options.w());
+			attribute.SetValueText(options.AsString());
 			return "";
 		}
 		// PurgeQueue acts only when the property is set, and the value is taken as the queue path.
 		// Reading it falls through to the base class.
-		if (options.H("PurgeQueue"))
+		if (options.Is("PurgeQueue"))
 		{
-			if (!options.D())
+			if (!options.IsValueRequest())
 			{
-				PurgeQueue(options.w());
+				PurgeQueue(options.AsString());
 				return "";
 			}
 		}

@@ -233,31 +233,31 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
-			if (option.H("CommandEOL"))
+			if (option.Is("CommandEOL"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return ReadIntSetting();
 				}
 				else
 				{
-					SetLineEnd(option.w());
+					SetLineEnd(option.AsString());
 				}
 			}
-			else if (option.H("TerminalModes"))
+			else if (option.Is("TerminalModes"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return this.GetMaxPacketSize();
 				}
 				else
 				{
-					this.EnsureParentDirectory(option.w());
+					this.EnsureParentDirectory(option.AsString());
 				}
 			}
-			else if (option.H("EncodedTerminalModes"))
+			else if (option.Is("EncodedTerminalModes"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return EncodingHelper.DecodeBytesToText(this.TerminalModes);
 				}
@@ -265,40 +265,40 @@ namespace QuadeRix
 				{
 					// Stores the raw encoded text as the mode bytes without checking it, unlike
 					// TerminalModes, which is parsed and given a terminator.
-					this.TerminalModes = EncodingHelper.EncodeDefault(option.w());
+					this.TerminalModes = EncodingHelper.EncodeDefault(option.AsString());
 				}
 			}
-			else if (option.H("TerminalWidth"))
+			else if (option.Is("TerminalWidth"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return "" + TerminalWidth;
 				}
 				else
 				{
-					TerminalWidth = option.y();
+					TerminalWidth = option.AsInt();
 				}
 			}
-			else if (option.H("TerminalHeight"))
+			else if (option.Is("TerminalHeight"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return "" + TerminalHeight;
 				}
 				else
 				{
-					TerminalHeight = option.y();
+					TerminalHeight = option.AsInt();
 				}
 			}
-			else if (option.H("TerminalUsePixel"))
+			else if (option.Is("TerminalUsePixel"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					return "" + TerminalUsePixel;
 				}
 				else
 				{
-					TerminalUsePixel = option.o();
+					TerminalUsePixel = option.AsBool();
 				}
 			}
 			else

@@ -72,11 +72,11 @@ namespace QuadeRix
 
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
-			if (option.H("CommandHasExited"))
+			if (option.Is("CommandHasExited"))
 			{
 				return HasExited.ToString();
 			}
-			else if (option.H("CloseStdIn"))
+			else if (option.Is("CloseStdIn"))
 			{
 				try
 				{

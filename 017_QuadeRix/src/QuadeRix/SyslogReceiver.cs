@@ -76,21 +76,21 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet dc)
         {
-            if (dc.H("UseHostname"))
+            if (dc.Is("UseHostname"))
             {
-                if (dc.D())
+                if (dc.IsValueRequest())
                 {
                     return "" + useHostname;
                 }
-                useHostname = dc.o();
+                useHostname = dc.AsBool();
             }
-            else if (dc.H("UseLocalTime"))
+            else if (dc.Is("UseLocalTime"))
             {
-                if (dc.D())
+                if (dc.IsValueRequest())
                 {
                     return "" + useLocalTime;
                 }
-                useLocalTime = dc.o();
+                useLocalTime = dc.AsBool();
             }
             else
             {

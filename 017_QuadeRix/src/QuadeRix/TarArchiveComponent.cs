@@ -906,46 +906,46 @@ namespace QuadeRix {
 		}
 		protected internal override string ApplyConfigProperty(QuadeRix.OptionSet options) {
 			string result;
-			if(options.H("setfilepermissions")) {
-				if(options.D()) {
+			if(options.Is("setfilepermissions")) {
+				if(options.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)IsStreamingEnabled(), 391, 394);
 				} else {
-					this.SetStreamingEnabled(options.o());
+					this.SetStreamingEnabled(options.AsBool());
 					result = "";
 				}
-			} else if(options.H("writetoprogressevent")) {
-				if(options.D()) {
+			} else if(options.Is("writetoprogressevent")) {
+				if(options.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)((QuadeRix.ArchiveOperation)this).IsStreamingEnabled(), 190, 179);
 				} else {
-					base.SetStreamingEnabled(options.o());
+					base.SetStreamingEnabled(options.AsBool());
 					result = "";
 				}
-			} else if(options.H("extranullbytes")) {
-				if(options.D()) {
+			} else if(options.Is("extranullbytes")) {
+				if(options.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)extraNullBytes, 981, 984);
 				} else {
-					extraNullBytes = options.y();
+					extraNullBytes = options.AsInt();
 					result = "";
 				}
-			} else if(options.H("UseBzip2Compression")) {
-				if(options.D()) {
+			} else if(options.Is("UseBzip2Compression")) {
+				if(options.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.GetCompressionLevel(), 1011, 1022);
 				} else {
-					this.BoolToString(options.o());
+					this.BoolToString(options.AsBool());
 					result = "";
 				}
-			} else if(options.H("BlockSize")) {
-				if(options.D()) {
+			} else if(options.Is("BlockSize")) {
+				if(options.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)IsOverwriteAllowed(), 201, 196);
 				} else {
-					SetCompressionLevel(options.y());
+					SetCompressionLevel(options.AsInt());
 					result = "";
 				}
-			} else if(options.H("TempPath")) {
-				if(options.D()) {
+			} else if(options.Is("TempPath")) {
+				if(options.IsValueRequest()) {
 					result = QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("", GetTempPath(), 130, 165);
 				} else {
-					this.SetTempPath(options.X());
+					this.SetTempPath(options.AsRawText());
 					result = "";
 				}
 			} else {

@@ -35,11 +35,11 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet options)
         {
-            if (!options.H("TeaAlgorithm"))
+            if (!options.Is("TeaAlgorithm"))
                 return base.ApplyConfigProperty(options);
-            if (options.D())
+            if (options.IsValueRequest())
                 return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)"", (object)this.TeaVariant(), 887, 890);
-            this.SetTeaVariant(options.y());
+            this.SetTeaVariant(options.AsInt());
             return "";
         }
 

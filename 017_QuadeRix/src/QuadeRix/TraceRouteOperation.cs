@@ -89,9 +89,9 @@ namespace QuadeRix {
         }
 
         internal protected override string ApplyConfigProperty(OptionSet option) {
-            if (option.H("HopTimeoutInMilliseconds")) 
+            if (option.Is("HopTimeoutInMilliseconds")) 
             {
-                if (option.D()) 
+                if (option.IsValueRequest()) 
                 {
                     // Reads back whether hop timeouts are being taken as milliseconds (stage 1)
                     // rather than seconds.
@@ -99,7 +99,7 @@ namespace QuadeRix {
                 } 
                 else 
                 {
-                    waitState.stage = option.o()? 1 : 1000;
+                    waitState.stage = option.AsBool()? 1 : 1000;
                 }
             } else {
                 return base.ApplyConfigProperty(option);

@@ -167,168 +167,168 @@ namespace QuadeRix
 		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
 			string result;
-			if (option.H("MaxPacketSize"))
+			if (option.Is("MaxPacketSize"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetMaxPacketSize();
 				}
 				else
 				{
-					SetMaxPacketSize(option.y());
+					SetMaxPacketSize(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.H("InBufferSize"))
+			else if (option.Is("InBufferSize"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetHashAlgorithm();
 				}
 				else
 				{
-					SetInBufferSize(option.y());
+					SetInBufferSize(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.H("OutBufferSize"))
+			else if (option.Is("OutBufferSize"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetOutBufferSize();
 				}
 				else
 				{
-					SetOutBufferSize(option.y());
+					SetOutBufferSize(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.H("AbsoluteTimeout"))
+			else if (option.Is("AbsoluteTimeout"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + IsDeliveryMode();
 				}
 				else
 				{
-					SetColumnStrIncluded(option.o());
+					SetColumnStrIncluded(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.H("TimeToLive"))
+			else if (option.Is("TimeToLive"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetTimeToLive();
 				}
 				else
 				{
-					SetTimeToLive(option.y());
+					SetTimeToLive(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.H("QOSFlags"))
+			else if (option.Is("QOSFlags"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetAttachments();
 				}
 				else
 				{
-					SetQosFlags(option.y());
+					SetQosFlags(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.H("ShareLocalPort"))
+			else if (option.Is("ShareLocalPort"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetSignatureAlgorithm();
 				}
 				else
 				{
-					SetShareLocalPort(option.o());
+					SetShareLocalPort(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.H("SocketHandle"))
+			else if (option.Is("SocketHandle"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetSigningCertificate();
 				}
 				else
 				{
-					SetSocket(option.w());
+					SetSocket(option.AsString());
 					result = "";
 				}
 			}
-			else if (option.H("UseIPv6"))
+			else if (option.Is("UseIPv6"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + useIPv6;
 				}
 				else
 				{
-					useIPv6 = option.o();
+					useIPv6 = option.AsBool();
 					result = "";
 				}
 			}
-			else if (option.H("QOSTrafficType"))
+			else if (option.Is("QOSTrafficType"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + qosTrafficType;
 				}
 				else
 				{
-					if (EncodingHelper.EqualsIgnoreCaseText(option.w(), "BestEffort"))
+					if (EncodingHelper.EqualsIgnoreCaseText(option.AsString(), "BestEffort"))
 					{
 						qosTrafficType = 0;
 					}
-					else if (EncodingHelper.EqualsIgnoreCaseText(option.w(), "Background"))
+					else if (EncodingHelper.EqualsIgnoreCaseText(option.AsString(), "Background"))
 					{
 						qosTrafficType = 1;
 					}
-					else if (EncodingHelper.EqualsIgnoreCaseText(option.w(), "ExcellentEffort"))
+					else if (EncodingHelper.EqualsIgnoreCaseText(option.AsString(), "ExcellentEffort"))
 					{
 						qosTrafficType = 2;
 					}
-					else if (EncodingHelper.EqualsIgnoreCaseText(option.w(), "AudioVideo"))
+					else if (EncodingHelper.EqualsIgnoreCaseText(option.AsString(), "AudioVideo"))
 					{
 						qosTrafficType = 3;
 					}
-					else if (EncodingHelper.EqualsIgnoreCaseText(option.w(), "Voice"))
+					else if (EncodingHelper.EqualsIgnoreCaseText(option.AsString(), "Voice"))
 					{
 						qosTrafficType = 4;
 					}
-					else if (EncodingHelper.EqualsIgnoreCaseText(option.w(), "Control"))
+					else if (EncodingHelper.EqualsIgnoreCaseText(option.AsString(), "Control"))
 					{
 						qosTrafficType = 5;
 					}
 					else
 					{
-						qosTrafficType = (short)option.y();
+						qosTrafficType = (short)option.AsInt();
 					}
 					result = "";
 				}
 			}
-			else if (option.H("CaptureIPPacketInfo"))
+			else if (option.Is("CaptureIPPacketInfo"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = (captureIPPacketInfo ? "True" : "False");
 				}
 				else
 				{
-					captureIPPacketInfo = option.o();
+					captureIPPacketInfo = option.AsBool();
 					result = "";
 				}
 			}
-			else if (option.H("DestinationAddress"))
+			else if (option.Is("DestinationAddress"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = ((state.Address == null) ? "" : state.Address.ToString());
 				}
@@ -337,51 +337,51 @@ namespace QuadeRix
 					result = "";
 				}
 			}
-			else if (option.H("WebSocketHost"))
+			else if (option.Is("WebSocketHost"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + extraFlags;
 				}
 				else
 				{
-					extraFlags = option.y();
+					extraFlags = option.AsInt();
 					result = "";
 				}
 			}
-			else if (option.H("LocalHost"))
+			else if (option.Is("LocalHost"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = GetLocalAddressString();
 				}
 				else
 				{
-					SetLocalHost(option.w());
+					SetLocalHost(option.AsString());
 					result = "";
 				}
 			}
-			else if (option.H("LocalPort"))
+			else if (option.Is("LocalPort"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + GetLocalPort();
 				}
 				else
 				{
-					SetLocalPort(option.y());
+					SetLocalPort(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.H("AddressFamily"))
+			else if (option.Is("AddressFamily"))
 			{
-				if (option.D())
+				if (option.IsValueRequest())
 				{
 					result = "" + (int)state.Family;
 				}
 				else
 				{
-					state.Family = (AddressFamily)option.y();
+					state.Family = (AddressFamily)option.AsInt();
 					result = "";
 				}
 			}

@@ -127,10 +127,10 @@ namespace QuadeRix
         protected internal override string ApplyConfigProperty(OptionSet aa)
         {
             string result;
-            bool flag = !aa.H("usePlatformURLEncoder");
+            bool flag = !aa.Is("usePlatformURLEncoder");
             if (!flag)
             {
-                flag = !aa.D();
+                flag = !aa.IsValueRequest();
                 if (!flag)
                 {
                     return "false";

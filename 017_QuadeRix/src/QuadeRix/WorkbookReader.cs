@@ -244,9 +244,9 @@ namespace QuadeRix {
             // aa.D() is false.
             object ad = "";
             bool ae;
-            ae = !aa.H("Use1904");
+            ae = !aa.Is("Use1904");
             if (!ae) {
-                ae = !aa.D();
+                ae = !aa.IsValueRequest();
                 if (!ae) {
                     ae = parts.Shape == null;
                     if (!ae) {
@@ -255,9 +255,9 @@ namespace QuadeRix {
                     }
                 }
             } else {
-                ae = !aa.H("Dimension");
+                ae = !aa.Is("Dimension");
                 if (!ae) {
-                    ae = !aa.D();
+                    ae = !aa.IsValueRequest();
                     if (!ae) {
                         ae = parts.AnchorStyle == null;
                         if (!ae) {

@@ -802,32 +802,32 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Handles the KeyName, UseOAEP and EncryptedKeyXPath options. When option.D() is true the
+        /// Handles the KeyName, UseOAEP and EncryptedKeyXPath options. When option.IsValueRequest() is true the
         /// current value is returned. Otherwise the value is stored and an empty string is
         /// returned. Any other option goes to the base class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option) {
             System.IComparable<string> result;
-            if (option.H("KeyName")) {
-                if (option.D()) {
+            if (option.Is("KeyName")) {
+                if (option.IsValueRequest()) {
                     result = this.GetDefaultName();
                     return result as string;
                 }
-                this.SetDigestMethod(option.w());
+                this.SetDigestMethod(option.AsString());
             }
-            else if (option.H("UseOAEP")) {
-                if (option.D()) {
+            else if (option.Is("UseOAEP")) {
+                if (option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.IsEnabled(), 411, 406);
                     return result as string;
                 }
-                this.SetPadding(option.o());
+                this.SetPadding(option.AsBool());
             }
-            else if (option.H("EncryptedKeyXPath")) {
-                if (option.D()) {
+            else if (option.Is("EncryptedKeyXPath")) {
+                if (option.IsValueRequest()) {
                     result = this.encryptedKeyXPath.y();
                     return result as string;
                 }
-                this.encryptedKeyXPath.L(option.w());
+                this.encryptedKeyXPath.L(option.AsString());
             }
             else {
                 result = base.ApplyConfigProperty(option);

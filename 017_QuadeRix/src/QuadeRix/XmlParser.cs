@@ -232,91 +232,91 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet options)
 		{
-			if (options.H("IgnoreBadAttributePrefixes"))
+			if (options.Is("IgnoreBadAttributePrefixes"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.GetFlagBitOne());
 				}
-				this.SetFlagBitOne(options.o());
+				this.SetFlagBitOne(options.AsBool());
 			}
-			else if (options.H("IgnoreBadElementPrefixes"))
+			else if (options.Is("IgnoreBadElementPrefixes"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.GetFlagBitTwo());
 				}
-				this.SetFlagBitTwo(options.o());
+				this.SetFlagBitTwo(options.AsBool());
 			}
-			else if (options.H("CacheContent"))
+			else if (options.Is("CacheContent"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.IsTextCapture());
 				}
-				this.SetTextCapture(options.o());
+				this.SetTextCapture(options.AsBool());
 			}
-			else if (options.H("HTMLComments"))
+			else if (options.Is("HTMLComments"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.htmlComments);
 				}
-				this.htmlComments = options.o();
+				this.htmlComments = options.AsBool();
 			}
-			else if (options.H("ResolveXPathOnSet"))
+			else if (options.Is("ResolveXPathOnSet"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.resolveXPathOnSet);
 				}
-				this.resolveXPathOnSet = options.o();
+				this.resolveXPathOnSet = options.AsBool();
 			}
-			else if (options.H("CustomNamespace"))
+			else if (options.Is("CustomNamespace"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return "";
 				}
-				this.AddNamespace(options.w());
+				this.AddNamespace(options.AsString());
 			}
-			else if (options.H("PreserveWhitespace"))
+			else if (options.Is("PreserveWhitespace"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.preserveWhitespace);
 				}
-				this.preserveWhitespace = options.o();
+				this.preserveWhitespace = options.AsBool();
 			}
-			else if (options.H("ErrorOnEmptyAttr"))
+			else if (options.Is("ErrorOnEmptyAttr"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.errorOnEmptyAttr);
 				}
-				this.errorOnEmptyAttr = options.o();
+				this.errorOnEmptyAttr = options.AsBool();
 			}
-			else if (options.H("HasXPath") && !options.D())
+			else if (options.Is("HasXPath") && !options.IsValueRequest())
 			{
-				return Convert.ToString(this.ExistsNode(options.w()));
+				return Convert.ToString(this.ExistsNode(options.AsString()));
 			}
-			else if (options.H("CheckPendingException"))
+			else if (options.Is("CheckPendingException"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.parseState.HasValue);
 				}
-				this.parseState.HasValue = options.o();
+				this.parseState.HasValue = options.AsBool();
 			}
-			else if (options.H("AllowLeadingDigit"))
+			else if (options.Is("AllowLeadingDigit"))
 			{
-				if (options.D())
+				if (options.IsValueRequest())
 				{
 					return Convert.ToString(this.allowLeadingDigit);
 				}
-				this.allowLeadingDigit = options.o();
+				this.allowLeadingDigit = options.AsBool();
 			}
-			else if (options.H("XContents") && options.D())
+			else if (options.Is("XContents") && options.IsValueRequest())
 			{
 				return this.GetNodeInner();
 			}

@@ -129,27 +129,27 @@ namespace QuadeRix
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
             IConvertible result;
-            if (option.H("CloseStream"))
+            if (option.Is("CloseStream"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", HasValidHeader(), 768, 781);
                 }
                 else
                 {
-                    SetCloseStream(option.o());
+                    SetCloseStream(option.AsBool());
                     result = "";
                 }
             }
-            else if (option.H("QuoteChar"))
+            else if (option.Is("QuoteChar"))
             {
-                if (option.D())
+                if (option.IsValueRequest())
                 {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", GetQuoteChar(), 275, 286);
                 }
                 else
                 {
-                    SetQuoteChar(DotStuffedReader.CharAt<string>(option.w(), 0, 'Ɨ', 391));
+                    SetQuoteChar(DotStuffedReader.CharAt<string>(option.AsString(), 0, 'Ɨ', 391));
                     result = "";
                 }
             }

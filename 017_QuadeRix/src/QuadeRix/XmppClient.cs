@@ -669,106 +669,106 @@ namespace QuadeRix {
 		
 		protected internal override string ApplyConfigProperty(OptionSet option) {
 			string result = "";
-			if (option.H("MessageXML")) {
-				if (option.D()) {
+			if (option.Is("MessageXML")) {
+				if (option.IsValueRequest()) {
 					result = GetMessageXml();
 				}
-			} else if (option.H("ParseHTML")) {
-				if (option.D()) {
+			} else if (option.Is("ParseHTML")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsCompleted, 643, 654);
 				} else {
-					state.IsCompleted = option.o();
+					state.IsCompleted = option.AsBool();
 				}
-			} else if (option.H("AuthorizationIdentity")) {
-				if (option.D()) {
+			} else if (option.Is("AuthorizationIdentity")) {
+				if (option.IsValueRequest()) {
 					result = GetState();
 				} else {
-					SetAuthzIdentity(option.w());
+					SetAuthzIdentity(option.AsString());
 				}
-			} else if (option.H("DefaultAuthMethods")) {
-				if (option.D()) {
+			} else if (option.Is("DefaultAuthMethods")) {
+				if (option.IsValueRequest()) {
 					result = GetDefaultAuthMethods();
 				} else {
-					SetDefaultAuthMethods(option.w());
+					SetDefaultAuthMethods(option.AsString());
 				}
-			} else if (option.H("IgnorePresence")) {
-				if (option.D()) {
+			} else if (option.Is("IgnorePresence")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsEnabled, 361, 356);
 				} else {
-					state.IsEnabled = option.o();
+					state.IsEnabled = option.AsBool();
 				}
-			} else if (option.H("RetrieveRoster")) {
-				if (option.D()) {
+			} else if (option.Is("RetrieveRoster")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", retrieveRoster, 940, 929);
 				} else {
-					retrieveRoster = option.o();
+					retrieveRoster = option.AsBool();
 				}
-			} else if (option.H("UseCompression")) {
-				if (option.D()) {
+			} else if (option.Is("UseCompression")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", useCompression, 302, 291);
 				} else {
-					useCompression = option.o();
+					useCompression = option.AsBool();
 				}
-			} else if (option.H("SendSubscriptionResponse")) {
-				if (option.D()) {
+			} else if (option.Is("SendSubscriptionResponse")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", sendSubscriptionResponse, 345, 340);
 				} else {
-					sendSubscriptionResponse = option.o();
+					sendSubscriptionResponse = option.AsBool();
 				}
-			} else if (option.H("FireAsMessage")) {
-				if (option.D()) {
+			} else if (option.Is("FireAsMessage")) {
+				if (option.IsValueRequest()) {
 					result = EncodeStream.GetStringLength<string>(Recipient, 726, 737) > 0 ? EncodingHelper.Substring(Recipient, 1, EncodeStream.GetStringLength<string>(Recipient, 235, 220) - 1) : Recipient;
 				} else {
-					Recipient = TransferPump.ReplaceText<string, string, string>(",", option.w(), ",", '\u0366', '\u036D');
+					Recipient = TransferPump.ReplaceText<string, string, string>(",", option.AsString(), ",", '\u0366', '\u036D');
 				}
-			} else if (option.H("FacebookAccessToken") || option.H("AccessToken")) {
-				if (option.D()) {
+			} else if (option.Is("FacebookAccessToken") || option.Is("AccessToken")) {
+				if (option.IsValueRequest()) {
 					result = Alias;
 				} else {
-					Alias = option.w();
+					Alias = option.AsString();
 				}
-			} else if (option.H("FacebookAppId") || option.H("ClientId")) {
-				if (option.D()) {
+			} else if (option.Is("FacebookAppId") || option.Is("ClientId")) {
+				if (option.IsValueRequest()) {
 					result = Label;
 				} else {
-					Label = option.w();
+					Label = option.AsString();
 				}
-			} else if (option.H("EscapeNameAndGroup")) {
-				if (option.D()) {
+			} else if (option.Is("EscapeNameAndGroup")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", escapeNameAndGroup, 618, 615);
 				} else {
-					escapeNameAndGroup = option.o();
+					escapeNameAndGroup = option.AsBool();
 				}
-			} else if (option.H("Overwrite")) {
-				if (option.D()) {
+			} else if (option.Is("Overwrite")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsDirty, 296, 293);
 				} else {
-					state.IsDirty = option.o();
+					state.IsDirty = option.AsBool();
 				}
-			} else if (option.H("BlockSize")) {
-				if (option.D()) {
+			} else if (option.Is("BlockSize")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", blockSize, 50, 63);
 				} else {
-					blockSize = option.y();
+					blockSize = option.AsInt();
 				}
-			} else if (option.H("EnableMessageDeliveryReceipts")) {
-				if (option.D()) {
+			} else if (option.Is("EnableMessageDeliveryReceipts")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsBusy, 905, 900);
 				} else {
-					state.IsBusy = option.o();
+					state.IsBusy = option.AsBool();
 				}
-			} else if (option.H("MessageDeliveryReceiptId")) {
-				if (option.D()) {
+			} else if (option.Is("MessageDeliveryReceiptId")) {
+				if (option.IsValueRequest()) {
 					result = state.Signature;
 				}
-			} else if (option.H("MessageId")) {
-				if (option.D()) {
+			} else if (option.Is("MessageId")) {
+				if (option.IsValueRequest()) {
 					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", Weight, 824, 821);
 				} else {
-					Weight = option.y();
+					Weight = option.AsInt();
 				}
-			} else if (option.H("MessageDelayTimestamp")) {
-				if (option.D()) {
+			} else if (option.Is("MessageDelayTimestamp")) {
+				if (option.IsValueRequest()) {
 					result = GetDelayTimestamp();
 				}
 			} else {

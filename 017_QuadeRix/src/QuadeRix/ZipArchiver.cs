@@ -231,128 +231,128 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet aa)
         {
-            if (aa.H("StartingOffset"))
+            if (aa.Is("StartingOffset"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", GetArchivePath());
                 }
-                SetTotalSize(aa.c());
+                SetTotalSize(aa.AsLong());
             }
-            else if (aa.H("markastext"))
+            else if (aa.Is("markastext"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", this.GetCompressionLevel());
                 }
-                SetMarkAsText(aa.o());
+                SetMarkAsText(aa.AsBool());
             }
-            else if (aa.H("writetoprogressevent"))
+            else if (aa.Is("writetoprogressevent"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", ((ArchiveOperation)this).IsStreamingEnabled());
                 }
-                this.SetStreamingEnabled(aa.o());
+                this.SetStreamingEnabled(aa.AsBool());
             }
-            else if (aa.H("enablestreamingencryption"))
+            else if (aa.Is("enablestreamingencryption"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", GetHashAlgorithm());
                 }
-                SetEnableStreamingEncryption(aa.o());
+                SetEnableStreamingEncryption(aa.AsBool());
             }
-            else if (aa.H("aesgenerateuniquekeys"))
+            else if (aa.Is("aesgenerateuniquekeys"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", this.GetGenerateUniqueAesKeys());
                 }
-                this.SetGenerateUniqueAesKeys(aa.o());
+                this.SetGenerateUniqueAesKeys(aa.AsBool());
             }
-            else if (aa.H("ignoreversion"))
+            else if (aa.Is("ignoreversion"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", isSetupDone);
                 }
-                isSetupDone = aa.o();
+                isSetupDone = aa.AsBool();
             }
-            else if (aa.H("Files.CompressionLevel"))
+            else if (aa.Is("Files.CompressionLevel"))
             {
-                if (aa.D() && aa.q() < items.GetCount())
+                if (aa.IsValueRequest() && aa.AsIndex() < items.GetCount())
                 {
-                    return string.Concat("", ((TarHeader)items.GetItem(aa.q())).GetOsMajorVersion());
+                    return string.Concat("", ((TarHeader)items.GetItem(aa.AsIndex())).GetOsMajorVersion());
                 }
-                ((TarHeader)items.GetItem(aa.q())).SetOwnerId(aa.y());
+                ((TarHeader)items.GetItem(aa.AsIndex())).SetOwnerId(aa.AsInt());
             }
-            else if (aa.H("Files.Salt"))
+            else if (aa.Is("Files.Salt"))
             {
-                if (aa.D() && aa.q() < items.GetCount())
+                if (aa.IsValueRequest() && aa.AsIndex() < items.GetCount())
                 {
-                    return EncodingHelper.DecodePlatformText(EncodingHelper.ProcessWithMode(8, (byte[])((TarHeader)items.GetItem(aa.q())).GetRawHeader()));
+                    return EncodingHelper.DecodePlatformText(EncodingHelper.ProcessWithMode(8, (byte[])((TarHeader)items.GetItem(aa.AsIndex())).GetRawHeader()));
                 }
                 else
                 {
-                    ((TarHeader)items.GetItem(aa.q())).SetRawHeader(EncodingHelper.TransformWithKey(8, EncodingHelper.EncodePlatformText(aa.X())) as byte[]);
+                    ((TarHeader)items.GetItem(aa.AsIndex())).SetRawHeader(EncodingHelper.TransformWithKey(8, EncodingHelper.EncodePlatformText(aa.AsRawText())) as byte[]);
                 }
             }
-            else if (aa.H("UseFileModifiedByte"))
+            else if (aa.Is("UseFileModifiedByte"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", initialized);
                 }
-                initialized = aa.o();
+                initialized = aa.AsBool();
             }
-            else if (aa.H("InheritPermissions"))
+            else if (aa.Is("InheritPermissions"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", inheritPermissions);
                 }
-                inheritPermissions = aa.o();
+                inheritPermissions = aa.AsBool();
             }
-            else if (aa.H("CompressionMethod"))
+            else if (aa.Is("CompressionMethod"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", ThrowPendingErrors());
                 }
-                NotifyStatus(aa.y());
+                NotifyStatus(aa.AsInt());
             }
-            else if (aa.H("SubAllocSize"))
+            else if (aa.Is("SubAllocSize"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", GetAttachments());
                 }
-                SetSubAllocSize(aa.y());
+                SetSubAllocSize(aa.AsInt());
             }
-            else if (aa.H("MaximumModelOrder"))
+            else if (aa.Is("MaximumModelOrder"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", GetRecursive());
                 }
-                SetMaximumModelOrder(aa.y());
+                SetMaximumModelOrder(aa.AsInt());
             }
-            else if (aa.H("BlockSize"))
+            else if (aa.Is("BlockSize"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", blockSize);
                 }
-                blockSize = aa.y();
+                blockSize = aa.AsInt();
             }
-            else if (aa.H("CloseArchiveAfterCompress"))
+            else if (aa.Is("CloseArchiveAfterCompress"))
             {
-                if (aa.D())
+                if (aa.IsValueRequest())
                 {
                     return string.Concat("", GetCloseArchiveAfterCompress());
                 }
-                this.SetCloseArchiveAfterCompress(aa.o());
+                this.SetCloseArchiveAfterCompress(aa.AsBool());
             }
             else
             {
