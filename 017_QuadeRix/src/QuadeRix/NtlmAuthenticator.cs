@@ -55,14 +55,14 @@ public NtlmAuthenticator(bool isServer) {
 sessionState = new NtlmState.NtlmSessionState();
 Offset = 0;
 isServerMode = false;
-sessionState.ixv = null;
-sessionState.w = null;
+sessionState.ClientSealer = null;
+sessionState.ServerSealer = null;
 clientSigningKey = null;
 base.Buffer = null;
 serverSigningKey = null;
-sessionState.u = null;
-sessionState.K = AsciiCharset;
-sessionState.g = "";
+sessionState.ServerSealingKey = null;
+sessionState.Charset = AsciiCharset;
+sessionState.User = "";
 base.Text = "";
 password = "";
 hostName = "";
@@ -70,7 +70,7 @@ targetName = "";
 useSecurityProvider = false;
 useKeyExchange = false;
 base.IsComplete = true;
-sessionState.h = null;
+sessionState.CredentialsHandle = null;
 securityContext = null;
 Length = 0;
 base.HasValue = false;
@@ -83,14 +83,14 @@ public NtlmAuthenticator(bool isServer, bool securityProvider, bool keyExchange)
 sessionState = new NtlmState.NtlmSessionState();
 Offset = 0;
 isServerMode = false;
-sessionState.ixv = null;
-sessionState.w = null;
+sessionState.ClientSealer = null;
+sessionState.ServerSealer = null;
 clientSigningKey = null;
 base.Buffer = null;
 serverSigningKey = null;
-sessionState.u = null;
-sessionState.K = AsciiCharset;
-sessionState.g = "";
+sessionState.ServerSealingKey = null;
+sessionState.Charset = AsciiCharset;
+sessionState.User = "";
 base.Text = "";
 password = "";
 hostName = "";
@@ -98,7 +98,7 @@ targetName = "";
 useSecurityProvider = false;
 useKeyExchange = false;
 base.IsComplete = true;
-sessionState.h = null;
+sessionState.CredentialsHandle = null;
 securityContext = null;
 Length = 0;
 base.HasValue = false;
@@ -154,8 +154,8 @@ this.ReleaseResources();
 }
 
 public void ReleaseResources() {
-if (useSecurityProvider || sessionState.h != null || securityContext != null) {
-SecHandleInterop.SyncSecHandles(ref sessionState.h, ref securityContext);
+if (useSecurityProvider || sessionState.CredentialsHandle != null || securityContext != null) {
+SecHandleInterop.SyncSecHandles(ref sessionState.CredentialsHandle, ref securityContext);
 }
 MelmeTro.help.mft.pg_startoftpsendreceive_rst.ReleaseResource(this, 915, 981);
 }
@@ -186,14 +186,14 @@ user = EncodingHelper.Substring(user, 0, separator);
 }
 }
 }
-bool unchanged = TextHelper2.Matches<string, string>(user, sessionState.g, 153, 174) && TextHelper2.Matches<string, string>(domain, base.Text, 264, 319) && TextHelper2.Matches<string, string>(secret, password, 391, 432) && TextHelper2.Matches<string, string>(target, targetName, 721, 742);
+bool unchanged = TextHelper2.Matches<string, string>(user, sessionState.User, 153, 174) && TextHelper2.Matches<string, string>(domain, base.Text, 264, 319) && TextHelper2.Matches<string, string>(secret, password, 391, 432) && TextHelper2.Matches<string, string>(target, targetName, 721, 742);
 if (!unchanged) {
-sessionState.g = user;
+sessionState.User = user;
 base.Text = domain;
 password = secret;
 targetName = target;
 }
-if ((EncodeStream.GetStringLength<string>(sessionState.g, 864, 855) != 0 || EncodeStream.GetStringLength<string>(password, 672, 663) != 0) && !useSecurityProvider) {
+if ((EncodeStream.GetStringLength<string>(sessionState.User, 864, 855) != 0 || EncodeStream.GetStringLength<string>(password, 672, 663) != 0) && !useSecurityProvider) {
 if (isServerMode) {
 token = EmptyBytes;
 } else if (challenge.Length == 0) {
@@ -203,9 +203,9 @@ token = BuildAuthenticateMessage(challenge);
 }
 } else {
 if (challenge.Length == 0) {
-SecHandleInterop.SyncSecHandles(ref sessionState.h, ref securityContext);
+SecHandleInterop.SyncSecHandles(ref sessionState.CredentialsHandle, ref securityContext);
 }
-token = SecHandleInterop.ProcessSecureBytes(package, target, user, domain, secret, challenge, isServerMode, ref sessionState.h, ref securityContext, credentials, useKeyExchange, Length);
+token = SecHandleInterop.ProcessSecureBytes(package, target, user, domain, secret, challenge, isServerMode, ref sessionState.CredentialsHandle, ref securityContext, credentials, useKeyExchange, Length);
 }
 return token as byte[];
 }
@@ -221,11 +221,11 @@ return result as byte[];
 }
 
 private void EnsureServerSealingTransform() {
-if (sessionState.w == null && sessionState.u != null) {
+if (sessionState.ServerSealer == null && sessionState.ServerSealingKey != null) {
 RandomMaskHelper cipher = new RandomMaskHelper();
 try {
-cipher.u(sessionState.u);
-sessionState.w = DirectoryEntry.CreateCryptoTransform<SymmetricAlgorithm>(cipher, 542, 'ə');
+cipher.u(sessionState.ServerSealingKey);
+sessionState.ServerSealer = DirectoryEntry.CreateCryptoTransform<SymmetricAlgorithm>(cipher, 542, 'ə');
 } catch (CryptographicException ex) {
 throw new ConnectionException(ex);
 }
@@ -233,11 +233,11 @@ throw new ConnectionException(ex);
 }
 
 private void EnsureClientSealingTransform() {
-if (sessionState.ixv == null && base.Buffer != null) {
+if (sessionState.ClientSealer == null && base.Buffer != null) {
 RandomMaskHelper cipher = new RandomMaskHelper();
 try {
 cipher.u(base.Buffer);
-sessionState.ixv = DirectoryEntry.CreateCryptoTransform<SymmetricAlgorithm>(cipher, 617, 'Ȯ');
+sessionState.ClientSealer = DirectoryEntry.CreateCryptoTransform<SymmetricAlgorithm>(cipher, 617, 'Ȯ');
 } catch (CryptographicException ex) {
 throw new ConnectionException(ex);
 }
@@ -256,10 +256,10 @@ result = new byte[message.Length - signature.Length];
 ICryptoTransform transform = null;
 if (isServerMode) {
 this.EnsureClientSealingTransform();
-transform = sessionState.ixv;
+transform = sessionState.ClientSealer;
 } else {
 EnsureServerSealingTransform();
-transform = sessionState.w;
+transform = sessionState.ServerSealer;
 }
 try {
 if (transform != null) {
@@ -335,7 +335,7 @@ message.WriteInt32(NegotiateMessageType);
 message.WriteInt32(0);
 message.WriteInt64(0L);
 message.WriteInt64(0L);
-sessionState.K = AsciiCharset;
+sessionState.Charset = AsciiCharset;
 string workstation = "";
 try {
 workstation = NetworkHelper.ReadStatusText();
@@ -353,8 +353,8 @@ if (this.GetSealing()) {
 flags[0] = flags[0] | NegotiateSign | NegotiateSeal | NegotiateKeyExchange;
 }
 Offset = flags[0];
-WriteOptionalStringField(message, base.Text, sessionState.K, 16, flags, NegotiateOemDomainSupplied);
-WriteOptionalStringField(message, hostName, sessionState.K, 24, flags, NegotiateOemWorkstationSupplied);
+WriteOptionalStringField(message, base.Text, sessionState.Charset, 16, flags, NegotiateOemDomainSupplied);
+WriteOptionalStringField(message, hostName, sessionState.Charset, 24, flags, NegotiateOemWorkstationSupplied);
 message.WriteIntAt(12, flags[0]);
 return message.ToArray();
 }
@@ -375,7 +375,7 @@ int serverFlags = reader.ReadInt32();
 Offset = serverFlags;
 if ((serverFlags & NegotiateUnicode) == NegotiateUnicode) {
 Offset &= ~NegotiateOem;
-sessionState.K = UnicodeCharset;
+sessionState.Charset = UnicodeCharset;
 } else if ((serverFlags & NegotiateOem) != NegotiateOem) {
 throw new ConnectionException(0, "Could not process server's NTLM authentication token: no charset negotiated.");
 }
@@ -387,7 +387,7 @@ Offset &= ~NegotiateExtendedSessionSecurity;
 }
 if ((serverFlags & RequestTarget) == RequestTarget) {
 byte[] targetNameBytes = reader.CopyBytes(targetNameOffset, targetNameLength);
-serverTargetName = GetString(targetNameBytes, sessionState.K);
+serverTargetName = GetString(targetNameBytes, sessionState.Charset);
 Offset |= NegotiateTargetInfo;
 }
 byte[] serverChallenge = reader.ReadBytes(8);
@@ -429,7 +429,7 @@ byte[] encryptedSessionKey = EmptyBytes;
 byte[] sessionKey = null;
 if (this.GetComplete()) {
 byte[] clientChallenge = CryptoHelper.GenerateRandomBytes(8);
-byte[] ntlmV2Hash = ComputeHmacMd5(GetBytes(PathAndCryptoSupport.JoinPaths<string, string>(EnumParser.I<string>(sessionState.g, 442, 435), base.Text, 649, 686), UnicodeCharset), ntHash);
+byte[] ntlmV2Hash = ComputeHmacMd5(GetBytes(PathAndCryptoSupport.JoinPaths<string, string>(EnumParser.I<string>(sessionState.User, 442, 435), base.Text, 649, 686), UnicodeCharset), ntHash);
 if ((Offset & NegotiateTargetInfo) == NegotiateTargetInfo) {
 lmResponse = new byte[0];
 } else {
@@ -489,11 +489,11 @@ serverSigningKey = DeriveSigningKey(sessionKey, "Server");
 }
 if ((Offset & NegotiateSeal) == NegotiateSeal) {
 base.Buffer = DeriveSealingKey(sessionKey, "Client");
-sessionState.u = DeriveSealingKey(sessionKey, "Server");
+sessionState.ServerSealingKey = DeriveSealingKey(sessionKey, "Server");
 }
-WriteStringField(message, base.Text, sessionState.K, 28);
-WriteStringField(message, sessionState.g, sessionState.K, 36);
-WriteStringField(message, hostName, sessionState.K, 44);
+WriteStringField(message, base.Text, sessionState.Charset, 28);
+WriteStringField(message, sessionState.User, sessionState.Charset, 36);
+WriteStringField(message, hostName, sessionState.Charset, 44);
 WriteField(message, lmResponse, 12);
 WriteField(message, ntResponse, 20);
 WriteField(message, encryptedSessionKey, 52);

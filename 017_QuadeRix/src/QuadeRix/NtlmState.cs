@@ -6,17 +6,17 @@ namespace QuadeRix
 	internal sealed class NtlmState
 	{
 		/// <summary>
-		/// The user (g), the charset of the negotiate strings (K), the server sealing key (u), the
-		/// sealing transforms of the server (w) and of the client (ixv), and the SSPI credentials handle (h).
+		/// The user, the charset of the negotiate strings, the server sealing key, the
+		/// sealing transforms of the server and of the client, and the SSPI credentials handle.
 		/// </summary>
 		internal sealed class NtlmSessionState
 		{
-			internal string g;
-			internal string K;
-			internal byte[] u;
-			internal ICryptoTransform w;
-			internal ICryptoTransform ixv;
-			internal object h;
+			internal string User;
+			internal string Charset;
+			internal byte[] ServerSealingKey;
+			internal ICryptoTransform ServerSealer;
+			internal ICryptoTransform ClientSealer;
+			internal object CredentialsHandle;
 		}
 	}
 }
