@@ -206,20 +206,20 @@ namespace MelmeTro.Server.Tests
         public void HmacHashDerivesWithTheNamedHmac()
         {
             HmacHash sha1 = new HmacHash();
-            sha1.y("hmacsha1");
-            sha1.L(160);
-            sha1.x(Encoding.ASCII.GetBytes("password"));
-            sha1.q(1);
-            sha1.b(Encoding.ASCII.GetBytes("salt"));
-            Assert.Equal("0c60c80f961f0e71f3a9b524af6012062fe037a6", Hex(sha1.v()));
+            sha1.SetAlgorithm("hmacsha1");
+            sha1.SetKeyBits(160);
+            sha1.SetPassword(Encoding.ASCII.GetBytes("password"));
+            sha1.SetIterations(1);
+            sha1.SetSalt(Encoding.ASCII.GetBytes("salt"));
+            Assert.Equal("0c60c80f961f0e71f3a9b524af6012062fe037a6", Hex(sha1.DeriveKey()));
 
             HmacHash sha256 = new HmacHash();
-            sha256.y("HMAC-SHA256");
-            sha256.L(512);
-            sha256.x(Encoding.ASCII.GetBytes("passwd"));
-            sha256.q(1);
-            sha256.b(Encoding.ASCII.GetBytes("salt"));
-            Assert.Equal("55ac046e56e3089fec1691c22544b605f94185216dde0465e68b9d57c20dacbc49ca9cccf179b645991664b39d77ef317c71b845b1e30bd509112041d3a19783", Hex(sha256.v()));
+            sha256.SetAlgorithm("HMAC-SHA256");
+            sha256.SetKeyBits(512);
+            sha256.SetPassword(Encoding.ASCII.GetBytes("passwd"));
+            sha256.SetIterations(1);
+            sha256.SetSalt(Encoding.ASCII.GetBytes("salt"));
+            Assert.Equal("55ac046e56e3089fec1691c22544b605f94185216dde0465e68b9d57c20dacbc49ca9cccf179b645991664b39d77ef317c71b845b1e30bd509112041d3a19783", Hex(sha256.DeriveKey()));
         }
 
         // DSA as CryptoKeyCodec and CertificateCodec use it: a new 512-bit key signs data (f, r and

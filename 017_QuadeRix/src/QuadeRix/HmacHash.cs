@@ -18,32 +18,32 @@ namespace QuadeRix
 		private int iterations = 1;
 		private byte[] salt = new byte[0];
 
-		internal void y(string value)
+		internal void SetAlgorithm(string value)
 		{
 			this.algorithm = value;
 		}
 
-		internal void L(int value)
+		internal void SetKeyBits(int value)
 		{
 			this.bits = value;
 		}
 
-		internal void x(byte[] value)
+		internal void SetPassword(byte[] value)
 		{
 			this.password = value;
 		}
 
-		internal void q(int value)
+		internal void SetIterations(int value)
 		{
 			this.iterations = value;
 		}
 
-		internal void b(byte[] value)
+		internal void SetSalt(byte[] value)
 		{
 			this.salt = value;
 		}
 
-		internal byte[] v()
+		internal byte[] DeriveKey()
 		{
 			Pkcs5S2ParametersGenerator generator = new Pkcs5S2ParametersGenerator(CreateDigest(this.algorithm));
 			generator.Init(this.password, this.salt ?? new byte[0], this.iterations);

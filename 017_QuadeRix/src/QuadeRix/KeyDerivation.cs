@@ -124,13 +124,13 @@ namespace QuadeRix
 			if (!pred)
 			{
 				HmacHash hm = new HmacHash();
-				hm.y(algorithm);
-				hm.L(padLength * 8);
-				hm.x(EncodingHelper.EncodeDefault(key));
-				hm.q(iterations);
-				hm.b(salt);
+				hm.SetAlgorithm(algorithm);
+				hm.SetKeyBits(padLength * 8);
+				hm.SetPassword(EncodingHelper.EncodeDefault(key));
+				hm.SetIterations(iterations);
+				hm.SetSalt(salt);
 
-				return hm.v();
+				return hm.DeriveKey();
 			}
 			else
 			{
