@@ -13,19 +13,19 @@ namespace QuadeRix {
     private MacData.MacState rows;
 
     // The worksheet calls the members below by these names.
-    public void H(CellRange range) { Add(range); }
-    public void q(CellRange range) { Remove(range); }
-    public void H() { Refresh(); }
-    public int y() { return GetCount(); }
-    public ElementList D(CellRange range) { return FindContained(range); }
-    public void b(CellRange range, CellRange p) { Expand(range, p); }
-    public void S(CellRange range) { Extend(range); }
-    public CellRange v(int index) { return GetAt(index); }
-    public static bool c(CellRange outer, CellRange inner) { return Contains(outer, inner); }
-    public bool r(CellRange range) { return HasPartialOverlap(range); }
-    public ElementList y(CellRange range) { return SplitRows(range); }
-    public ElementList X(CellRange range) { return SplitColumns(range); }
-    public ElementList w(CellRange range) { return GetUncoveredParts(range); }
+    public void AddRange(CellRange range) { Add(range); }
+    public void RemoveRange(CellRange range) { Remove(range); }
+    public void RefreshRanges() { Refresh(); }
+    public int RangeCount() { return GetCount(); }
+    public ElementList FindContainedRanges(CellRange range) { return FindContained(range); }
+    public void ExpandRange(CellRange range, CellRange p) { Expand(range, p); }
+    public void ExtendRange(CellRange range) { Extend(range); }
+    public CellRange RangeAt(int index) { return GetAt(index); }
+    public static bool ContainsRange(CellRange outer, CellRange inner) { return Contains(outer, inner); }
+    public bool OverlapsPartly(CellRange range) { return HasPartialOverlap(range); }
+    public ElementList SplitRowsOf(CellRange range) { return SplitRows(range); }
+    public ElementList SplitColumnsOf(CellRange range) { return SplitColumns(range); }
+    public ElementList UncoveredPartsOf(CellRange range) { return GetUncoveredParts(range); }
 
     public ParseTools(Worksheet worksheet) {
       rows = new MacData.MacState();

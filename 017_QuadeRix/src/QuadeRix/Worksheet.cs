@@ -133,7 +133,7 @@ namespace QuadeRix
 		/// </summary>
 		public int MergedRangeCount()
 		{
-			return this.mergedRanges.y();
+			return this.mergedRanges.RangeCount();
 		}
 
 		/// <summary>
@@ -141,9 +141,9 @@ namespace QuadeRix
 		/// </summary>
 		public CellRange GetMergedRange(int index)
 		{
-			if (index < 0 || index >= this.mergedRanges.y())
+			if (index < 0 || index >= this.mergedRanges.RangeCount())
 				throw new ConnectionException(516, "Invalid MergedRange index.");
-			return this.mergedRanges.v(index) as CellRange;
+			return this.mergedRanges.RangeAt(index) as CellRange;
 		}
 
 		/// <summary>
@@ -481,14 +481,14 @@ namespace QuadeRix
 
 			if (range.status == 0)
 			{
-				ElementList merged = (ElementList)this.mergedRanges.D(range);
+				ElementList merged = (ElementList)this.mergedRanges.FindContainedRanges(range);
 				for (int i = 0; i < merged.GetCount(); i++)
 				{
 					CellRange part = (CellRange)merged.GetItem(i);
 					this.SetCellValue(part.firstRow, part.firstColumn, value);
 					this.engine.SetCellObject(this.sheetIndex, part.firstRow, part.firstColumn, value);
 				}
-				ElementList parts = (ElementList)this.mergedRanges.w(range);
+				ElementList parts = (ElementList)this.mergedRanges.UncoveredPartsOf(range);
 				for (int i = 0; i < parts.GetCount(); i++)
 				{
 					CellRange part = (CellRange)parts.GetItem(i);
@@ -506,11 +506,11 @@ namespace QuadeRix
 			{
 				ElementList lines = new ElementList();
 				if (range.status == 1)
-					lines = (ElementList)this.mergedRanges.y(range);
+					lines = (ElementList)this.mergedRanges.SplitRowsOf(range);
 				if (range.status == 2)
-					lines = (ElementList)this.mergedRanges.X(range);
+					lines = (ElementList)this.mergedRanges.SplitColumnsOf(range);
 
-				ElementList merged = (ElementList)this.mergedRanges.D(range);
+				ElementList merged = (ElementList)this.mergedRanges.FindContainedRanges(range);
 				for (int i = 0; i < merged.GetCount(); i++)
 				{
 					CellRange part = (CellRange)merged.GetItem(i);
@@ -520,7 +520,7 @@ namespace QuadeRix
 				for (int i = 0; i < lines.GetCount(); i++)
 				{
 					CellRange line = (CellRange)lines.GetItem(i);
-					ElementList parts = (ElementList)this.mergedRanges.w(line);
+					ElementList parts = (ElementList)this.mergedRanges.UncoveredPartsOf(line);
 					for (int j = 0; j < parts.GetCount(); j++)
 					{
 						CellRange part = (CellRange)parts.GetItem(j);
@@ -593,7 +593,7 @@ namespace QuadeRix
 			}
 			else if (range.status == 1)
 			{
-				ElementList lines = (ElementList)this.mergedRanges.y(range);
+				ElementList lines = (ElementList)this.mergedRanges.SplitRowsOf(range);
 				this.formats.SetColumnStyle(range.firstColumn, range.ColumnCount(), type);
 				for (int i = 0; i < lines.GetCount(); i++)
 				{
@@ -614,7 +614,7 @@ namespace QuadeRix
 			}
 			else if (range.status == 2)
 			{
-				ElementList lines = (ElementList)this.mergedRanges.X(range);
+				ElementList lines = (ElementList)this.mergedRanges.SplitColumnsOf(range);
 				this.formats.SetRowStyle(range.firstRow, range.RowCount(), type);
 				for (int i = 0; i < lines.GetCount(); i++)
 				{
@@ -685,7 +685,7 @@ namespace QuadeRix
 			if (range.status == 1)
 			{
 				this.SetColumnRangeFormat(range, font, border);
-				ElementList lines = (ElementList)this.mergedRanges.y(range);
+				ElementList lines = (ElementList)this.mergedRanges.SplitRowsOf(range);
 				for (int i = 0; i < lines.GetCount(); i++)
 				{
 					CellRange part = (CellRange)lines.GetItem(i);
@@ -729,7 +729,7 @@ namespace QuadeRix
 			if (range.status == 2)
 			{
 				this.SetRowRangeFormat(range, font, border);
-				ElementList lines = (ElementList)this.mergedRanges.X(range);
+				ElementList lines = (ElementList)this.mergedRanges.SplitColumnsOf(range);
 				for (int i = 0; i < lines.GetCount(); i++)
 				{
 					CellRange part = (CellRange)lines.GetItem(i);
@@ -899,9 +899,9 @@ namespace QuadeRix
 					this.formats.SetColumnWidth(index, count, info.Width, info.CustomWidth, info.Hidden);
 			}
 
-			for (int i = 0; i < this.mergedRanges.y(); i++)
+			for (int i = 0; i < this.mergedRanges.RangeCount(); i++)
 			{
-				CellRange range = (CellRange)this.mergedRanges.v(i);
+				CellRange range = (CellRange)this.mergedRanges.RangeAt(i);
 				if (index <= range.firstColumn)
 				{
 					range.firstColumn = range.firstColumn + count;
@@ -992,9 +992,9 @@ namespace QuadeRix
 					this.formats.SetRowHeight(index, count, info.Height, info.CustomHeight, info.Hidden);
 			}
 
-			for (int i = 0; i < this.mergedRanges.y(); i++)
+			for (int i = 0; i < this.mergedRanges.RangeCount(); i++)
 			{
-				CellRange range = (CellRange)this.mergedRanges.v(i);
+				CellRange range = (CellRange)this.mergedRanges.RangeAt(i);
 				if (index <= range.firstRow)
 				{
 					range.firstRow = range.firstRow + count;
@@ -1027,12 +1027,12 @@ namespace QuadeRix
 			this.comments.RemoveCommentRows(index, count);
 
 			CellRange removed = new CellRange(0, index, this.RowCount(), index + count - 1, 1);
-			for (int i = 0; i < this.mergedRanges.y(); i++)
+			for (int i = 0; i < this.mergedRanges.RangeCount(); i++)
 			{
-				CellRange range = (CellRange)this.mergedRanges.v(i);
-				if (ParseTools.c(removed, range))
+				CellRange range = (CellRange)this.mergedRanges.RangeAt(i);
+				if (ParseTools.ContainsRange(removed, range))
 				{
-					this.mergedRanges.q(range);
+					this.mergedRanges.RemoveRange(range);
 					i--;
 				}
 				else if (removed.lastColumn < range.firstColumn)
@@ -1072,12 +1072,12 @@ namespace QuadeRix
 			this.comments.RemoveCommentColumns(index, count);
 
 			CellRange removed = new CellRange(index, 0, index + count - 1, this.ColumnCount(), 2);
-			for (int i = 0; i < this.mergedRanges.y(); i++)
+			for (int i = 0; i < this.mergedRanges.RangeCount(); i++)
 			{
-				CellRange range = (CellRange)this.mergedRanges.v(i);
-				if (ParseTools.c(removed, range))
+				CellRange range = (CellRange)this.mergedRanges.RangeAt(i);
+				if (ParseTools.ContainsRange(removed, range))
 				{
-					this.mergedRanges.q(range);
+					this.mergedRanges.RemoveRange(range);
 					i--;
 				}
 				else if (removed.lastRow < range.firstRow)
@@ -1261,10 +1261,10 @@ namespace QuadeRix
 			if (range.IsSingleCell())
 				return;
 
-			ElementList overlapping = (ElementList)this.mergedRanges.D(range);
+			ElementList overlapping = (ElementList)this.mergedRanges.FindContainedRanges(range);
 			for (int i = 0; i < overlapping.GetCount(); i++)
 			{
-				this.mergedRanges.q((CellRange)overlapping.GetAt(i));
+				this.mergedRanges.RemoveRange((CellRange)overlapping.GetAt(i));
 			}
 
 			int row;
@@ -1289,7 +1289,7 @@ namespace QuadeRix
 				column = range.firstColumn;
 			}
 
-			this.mergedRanges.H(range);
+			this.mergedRanges.AddRange(range);
 			this.CopyCellToRange(row, column, range);
 			this.CopyFontToRange(row, column, range);
 			this.RestoreOuterBorders(range);
@@ -1300,11 +1300,11 @@ namespace QuadeRix
 		/// </summary>
 		public void UnmergeRange(CellRange range)
 		{
-			ElementList overlapping = (ElementList)this.mergedRanges.D(range);
+			ElementList overlapping = (ElementList)this.mergedRanges.FindContainedRanges(range);
 			for (int i = 0; i < overlapping.GetCount(); i++)
 			{
 				CellRange merged = (CellRange)overlapping.GetItem(i);
-				this.mergedRanges.q(merged);
+				this.mergedRanges.RemoveRange(merged);
 			}
 		}
 
@@ -1320,11 +1320,11 @@ namespace QuadeRix
 			if (!ConnectionFacade5.ValuesEqual<object, object>(this.selection, CellRange.Empty, 37, 124))
 				target.selection = new CellRange(this.selection.firstRow, this.selection.firstColumn, this.selection.lastRow, this.selection.lastColumn);
 
-			if (this.mergedRanges.y() != 0)
+			if (this.mergedRanges.RangeCount() != 0)
 			{
-				for (int i = 0; i < this.mergedRanges.y(); i++)
+				for (int i = 0; i < this.mergedRanges.RangeCount(); i++)
 				{
-					target.mergedRanges.H((CellRange)this.mergedRanges.v(i));
+					target.mergedRanges.AddRange((CellRange)this.mergedRanges.RangeAt(i));
 				}
 			}
 
@@ -1348,17 +1348,17 @@ namespace QuadeRix
 
 		public void ReplaceMergedRange(CellRange oldRange, CellRange newRange)
 		{
-			this.mergedRanges.b(oldRange, newRange);
+			this.mergedRanges.ExpandRange(oldRange, newRange);
 		}
 
 		public void DeleteMergedRange(CellRange range)
 		{
-			this.mergedRanges.S(range);
+			this.mergedRanges.ExtendRange(range);
 		}
 
 		public void ClearMergedRanges()
 		{
-			this.mergedRanges.H();
+			this.mergedRanges.RefreshRanges();
 		}
 
 		/// <summary>
@@ -1369,19 +1369,19 @@ namespace QuadeRix
 			CellRange target = this.TranslateRange(from, to, from);
 			if (!(target.lastColumn < this.ColumnCount() && target.lastRow < this.RowCount()))
 				throw new ConnectionException(506, "Cannot import cells, the copy and the paste area are not the same size and shape.");
-			if (target.status == 0 && this.mergedRanges.r(target))
+			if (target.status == 0 && this.mergedRanges.OverlapsPartly(target))
 				throw new ConnectionException(506, "Cannot change part of merged cell.");
 
-			ElementList overlapping = (ElementList)this.mergedRanges.D(target);
+			ElementList overlapping = (ElementList)this.mergedRanges.FindContainedRanges(target);
 			for (int i = 0; i < overlapping.GetCount(); i++)
 			{
 				this.UnmergeRange((CellRange)overlapping.GetItem(i));
 			}
-			ElementList sourceMerged = (ElementList)source.mergedRanges.D(from);
+			ElementList sourceMerged = (ElementList)source.mergedRanges.FindContainedRanges(from);
 			for (int i = 0; i < sourceMerged.GetCount(); i++)
 			{
 				CellRange moved = this.TranslateRange(from, to, (CellRange)sourceMerged.GetItem(i));
-				this.mergedRanges.H(moved);
+				this.mergedRanges.AddRange(moved);
 			}
 
 			object value = null;
@@ -2975,7 +2975,7 @@ namespace QuadeRix
 					else if (merged.lastRow == 1048575 && merged.firstRow == 0)
 						merged.status = 1;
 
-					this.sourceBuffer.mergedRanges.H(merged);
+					this.sourceBuffer.mergedRanges.AddRange(merged);
 				}
 				else if (TextHelper2.Matches<string, string>(localName, "f", 50, 5))
 				{
@@ -3431,14 +3431,14 @@ namespace QuadeRix
 			private string BuildMergeCells()
 			{
 				TextBuffer3 buffer = new TextBuffer3();
-				int count = this.sourceBuffer.mergedRanges.y();
+				int count = this.sourceBuffer.mergedRanges.RangeCount();
 
 				if (count > 0)
 				{
 					buffer.AppendString(Asn1BitString.JoinValues<object, object, object>("<mergeCells count=\"", count, "\">", 793, 889));
 					for (int i = 0; i < count; i++)
 					{
-						buffer.AppendString(TransferPump.ReplaceText<string, string, string>("<mergeCell ref=\"", ((CellRange)this.sourceBuffer.mergedRanges.v(i)).ToAddress(), "\" />", '\u0364', '\u036F'));
+						buffer.AppendString(TransferPump.ReplaceText<string, string, string>("<mergeCell ref=\"", ((CellRange)this.sourceBuffer.mergedRanges.RangeAt(i)).ToAddress(), "\" />", '\u0364', '\u036F'));
 					}
 					buffer.AppendString("</mergeCells>");
 				}
