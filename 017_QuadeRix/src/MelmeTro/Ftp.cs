@@ -328,7 +328,7 @@ namespace MelmeTro
 						}
 						finally
 						{
-							((QuadeRix.InputStream)lpp).aO();
+							((QuadeRix.InputStream)lpp).CloseStream();
 						}
 						// rtval is 0 when nothing was sent, 2 on success and 3 on failure. The
 						// finally block hands it to ApplySendStatus, the transaction log and the

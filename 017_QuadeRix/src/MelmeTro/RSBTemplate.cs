@@ -86,7 +86,7 @@ namespace MelmeTro
 			
 			if (la.config != null)
 			{
-			  la.config.aO();
+			  la.config.CloseStream();
 			}
 		}
 

@@ -290,7 +290,7 @@ namespace QuadeRix {
 				if (success) {
 					try {
 						ArchiveWriter2 testWriter = new ArchiveWriter2(nameRef[0]);
-						((ArchiveWriter2)testWriter).aO();
+						((ArchiveWriter2)testWriter).CloseStream();
 					}
 					catch (IOException e) {
 						ReportFailure("Unable to write file: " + ProtocolException.GetMessage(e as IOException), 112, action, nameRef[0]);
@@ -411,11 +411,11 @@ namespace QuadeRix {
 					long totalBytes = 0;
 					long numBytesConsumed = 0;
 					if (this.UseStreamInput) {
-						numBytesConsumed = inputStream.au();
+						numBytesConsumed = inputStream.AvailableCount();
 					}
 					
 					
-					while ((len = inputStream.Mf(bytes as byte[], 0, ((byte[])bytes).Length)) > 0) {
+					while ((len = inputStream.ReadInto(bytes as byte[], 0, ((byte[])bytes).Length)) > 0) {
 						// After an abort the loop keeps reading the input to its end but drops the
 						// data, so no progress, file output or offset update happens.
 						if (!HasFailed) {
@@ -441,7 +441,7 @@ namespace QuadeRix {
 							
 							totalBytes = totalBytes + len;
 							if (fos is ArchiveWriter2) {
-								((ArchiveWriter2)fos).MV((byte[])bytes as byte[], 0, len);
+								((ArchiveWriter2)fos).WriteFrom((byte[])bytes as byte[], 0, len);
 							}
 							
 							OnSocketTimeout(0);
@@ -470,7 +470,7 @@ namespace QuadeRix {
 				catch (Exception e1) {
 					try	{
 						if (fos is ArchiveWriter2) {
-							((ArchiveWriter2)fos).aO();
+							((ArchiveWriter2)fos).CloseStream();
 						}
 					}
 					catch (Exception) {
@@ -483,13 +483,13 @@ namespace QuadeRix {
 				
 				try	{
 					if (!(inputStream is ILengthReader)) {
-						inputStream.aO();
+						inputStream.CloseStream();
 					}
 				}
 				catch (ProtocolException e3) {
 					try	{
 						if (fos is ArchiveWriter2) {
-							((ArchiveWriter2)fos).aO();
+							((ArchiveWriter2)fos).CloseStream();
 						}
 					}
 					catch (Exception) {
@@ -511,7 +511,7 @@ namespace QuadeRix {
 				// writer.
 				if (!archiveFile.Equals("") && WriteToFile) {
 					// Close the file.
-					((ArchiveWriter2)fos).aO();
+					((ArchiveWriter2)fos).CloseStream();
 					// A partially written file is deleted only when both aborted and DeleteOnAbort
 					// are set; otherwise the entry date is applied and failure is reported with
 					// code 128.

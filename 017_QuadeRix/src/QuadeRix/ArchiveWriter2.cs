@@ -29,7 +29,7 @@ namespace QuadeRix
             {
                 // Append keeps existing content and writes at the end; Create truncates an
                 // existing file or makes a new one.
-                H = FileInfoWrapper.OpenStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write, share);
+                WrappedStream = FileInfoWrapper.OpenStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write, share);
             }
             catch (Exception ex)
             {

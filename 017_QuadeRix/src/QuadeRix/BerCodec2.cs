@@ -154,20 +154,20 @@ namespace QuadeRix
 		{
 			Source = source;
 			tagValue = outerTag;
-			Length = source.au();
+			Length = source.AvailableCount();
 		}
 
 		internal BerCodec2(InputStream source) : this(false)
 		{
 			Source = source;
-			Length = source.au();
+			Length = source.AvailableCount();
 		}
 
 		internal BerCodec2(InputStream source, InputStream secondarySource) : this(false)
 		{
 			Source = source;
 			SecondarySource = secondarySource;
-			Length = source.au();
+			Length = source.AvailableCount();
 		}
 
 		internal BerCodec2() : this(true)
@@ -219,7 +219,7 @@ namespace QuadeRix
 		internal void SetSource(InputStream source)
 		{
 			Source = source;
-			Length = source.au();
+			Length = source.AvailableCount();
 		}
 
 		internal InputStream GetTarget()
@@ -273,7 +273,7 @@ namespace QuadeRix
 					{
 						try
 						{
-							Source.uOa(savedPosition - Position);
+							Source.SkipBytes(savedPosition - Position);
 						}
 						catch (Exception ex)
 						{
@@ -516,7 +516,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				return Source.aQ();
+				return Source.ReadNext();
 			}
 			catch (Exception ex)
 			{
@@ -569,7 +569,7 @@ namespace QuadeRix
 				{
 					try
 					{
-						Source.uOa(-2L);
+						Source.SkipBytes(-2L);
 					}
 					catch (Exception ex)
 					{
@@ -792,7 +792,7 @@ namespace QuadeRix
 				{
 					// Reads one byte and seeks back, so the next read sees the same byte.
 					int value = ReadSourceByte() & ByteMask;
-					Source.uOa(-1L);
+					Source.SkipBytes(-1L);
 					result = value;
 				}
 				catch (Exception)
@@ -864,7 +864,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					Source.uOa(count);
+					Source.SkipBytes(count);
 				}
 				catch (Exception ex)
 				{
@@ -974,7 +974,7 @@ namespace QuadeRix
 			{
 				WriteHeader(state.Target, tag, 1);
 				// True is encoded as FF and false as 00.
-				state.Target.uOW(value ? ByteMask : 0);
+				state.Target.WriteIntByte(value ? ByteMask : 0);
 			}
 			catch (IOException ex)
 			{
@@ -1063,7 +1063,7 @@ namespace QuadeRix
 			while (size > 0)
 			{
 				// Emits the most significant remaining byte, then shifts the next one into place.
-				state.Target.uOW((int)(byte)((value & mask) >> 24));
+				state.Target.WriteIntByte((int)(byte)((value & mask) >> 24));
 				value <<= 8;
 				size--;
 			}
@@ -1099,13 +1099,13 @@ namespace QuadeRix
 			}
 			if (padded)
 			{
-				state.Target.uOW(0);
+				state.Target.WriteIntByte(0);
 				size--;
 			}
 			mask = 4278190080u;
 			while (size > 0)
 			{
-				state.Target.uOW((int)(byte)((value & mask) >> 24));
+				state.Target.WriteIntByte((int)(byte)((value & mask) >> 24));
 				value <<= 8;
 				size--;
 			}
@@ -1135,12 +1135,12 @@ namespace QuadeRix
 			}
 			if (padded)
 			{
-				state.Target.uOW(0);
+				state.Target.WriteIntByte(0);
 				size--;
 			}
 			while (size > 0)
 			{
-				state.Target.uOW((int)(byte)((high & mask) >> 24));
+				state.Target.WriteIntByte((int)(byte)((high & mask) >> 24));
 				// Carries the top byte of the low half into the high half.
 				high = (high << 8) | ((low & mask) >> 24);
 				low <<= 8;
@@ -1210,12 +1210,12 @@ namespace QuadeRix
 			// gives 42.
 			if (count < 2)
 			{
-				buffer.uOW(0);
+				buffer.WriteIntByte(0);
 				index++;
 			}
 			else
 			{
-				buffer.uOW(40 * ids[0] + ids[1]);
+				buffer.WriteIntByte(40 * ids[0] + ids[1]);
 				index += 2;
 			}
 			while (index < count)
@@ -1225,7 +1225,7 @@ namespace QuadeRix
 				// most significant first, with bit 7 set on every group but the last.
 				if (component < 127u)
 				{
-					buffer.uOW((long)component);
+					buffer.WriteLongByte((long)component);
 				}
 				else
 				{
@@ -1253,11 +1253,11 @@ namespace QuadeRix
 						{
 							highMask = 266338304u;
 						}
-						buffer.uOW((long)(((component & highMask) >> highShift) | 128u));
+						buffer.WriteLongByte((long)(((component & highMask) >> highShift) | 128u));
 						highMask >>= 7;
 						highShift -= 7;
 					}
-					buffer.uOW((long)(component & highMask));
+					buffer.WriteLongByte((long)(component & highMask));
 				}
 			}
 			byte[] encoded = buffer.ToArray();
@@ -1292,14 +1292,14 @@ namespace QuadeRix
 
 		private static void WriteHeader(InputStream stream, int tag, int length)
 		{
-			stream.uOW(tag);
+			stream.WriteIntByte(tag);
 			WriteLength(stream, length);
 		}
 
 		private static void WriteIndefiniteHeader(InputStream stream, int tag)
 		{
-			stream.uOW(tag);
-			stream.uOW(128);
+			stream.WriteIntByte(tag);
+			stream.WriteIntByte(128);
 		}
 
 		private static void WriteLength(InputStream stream, int length)
@@ -1308,7 +1308,7 @@ namespace QuadeRix
 			// minimal big-endian bytes. For example, 300 gives 82 01 2C.
 			if (length < 128)
 			{
-				stream.uOW(length);
+				stream.WriteIntByte(length);
 				return;
 			}
 			int byteCount = 0;
@@ -1319,10 +1319,10 @@ namespace QuadeRix
 					byteCount = index + 1;
 				}
 			}
-			stream.uOW(byteCount | 128);
+			stream.WriteIntByte(byteCount | 128);
 			for (int index = byteCount; index > 0; index--)
 			{
-				stream.uOW((long)((length >> (8 * index - 8)) & ByteMask));
+				stream.WriteLongByte((long)((length >> (8 * index - 8)) & ByteMask));
 			}
 		}
 

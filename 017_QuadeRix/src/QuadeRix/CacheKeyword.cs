@@ -503,9 +503,9 @@ namespace QuadeRix
 
                 stream = (InputStream)b.Open(cacheFile, "r", false);
 
-                while ((read = stream.uOK(buffer)) != -1)
+                while ((read = stream.ReadBuffer(buffer)) != -1)
                 {
-                    a.GetConfigField().MV(buffer, 0, read);
+                    a.GetConfigField().WriteFrom(buffer, 0, read);
                 }
 
                 cached = true;
@@ -541,7 +541,7 @@ namespace QuadeRix
                 stream = (InputStream)b.Open(cacheFile, "r", false);
 
                 System.IO.MemoryStream content = new System.IO.MemoryStream();
-                while ((read = stream.uOK(buffer)) != -1)
+                while ((read = stream.ReadBuffer(buffer)) != -1)
                 {
                     content.Write(buffer, 0, read);
                 }

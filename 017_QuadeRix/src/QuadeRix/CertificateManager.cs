@@ -365,7 +365,7 @@ namespace QuadeRix
       {
         if (writer != null)
         {
-          writer.aO();
+          writer.CloseStream();
         }
       }
     }

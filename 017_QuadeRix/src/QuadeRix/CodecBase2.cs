@@ -684,7 +684,7 @@ namespace QuadeRix
 				{
 					try
 					{
-						recorder.aO();
+						recorder.CloseStream();
 					}
 					catch (IOException)
 					{
@@ -774,7 +774,7 @@ namespace QuadeRix
 						{
 							recorder.uOW(DataCodec.EncodeDefault("\\"));
 						}
-						recorder.uOW(ch);
+						recorder.WriteIntByte(ch);
 					}
 				}
 			}

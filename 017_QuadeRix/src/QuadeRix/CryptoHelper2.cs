@@ -618,7 +618,7 @@ namespace QuadeRix
             int pendingLength = block.Length;
             // Reads continue at offset, after any bytes the transform did not consume on the
             // previous pass.
-            while ((read = input.Mf(buffer, offset, buffer.Length - offset)) > 0)
+            while ((read = input.ReadInto(buffer, offset, buffer.Length - offset)) > 0)
             {
                 int available = offset + read;
                 offset = 0;
@@ -640,7 +640,7 @@ namespace QuadeRix
                         offset = count;
                     }
                     written = transform.TransformBlock(block, 0, pendingLength, block, 0);
-                    output.MV(block, 0, written);
+                    output.WriteFrom(block, 0, written);
                     total += written;
                     hasPending = false;
                 }
@@ -658,7 +658,7 @@ namespace QuadeRix
                 // The output is written over the front of the same buffer. This relies on the
                 // transform never producing more bytes than it takes in through TransformBlock.
                 written = transform.TransformBlock(buffer, offset, available, buffer, 0);
-                output.MV(buffer, 0, written);
+                output.WriteFrom(buffer, 0, written);
                 total += written;
                 // Bytes the transform did not consume are moved to the front of the buffer, and
                 // the next read appends after them.
@@ -670,7 +670,7 @@ namespace QuadeRix
             if (hasPending)
             {
                 byte[] finalBlock = transform.TransformFinalBlock(block, 0, pendingLength);
-                output.MV(finalBlock, 0, finalBlock.Length);
+                output.WriteFrom(finalBlock, 0, finalBlock.Length);
                 total += finalBlock.Length;
             }
             return total;

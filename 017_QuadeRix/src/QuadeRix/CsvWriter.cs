@@ -128,7 +128,7 @@ namespace QuadeRix
         if (rs.configSource != null)
         {
           rs.configSource.uOW(b);
-          rs.configSource.aY();
+          rs.configSource.FlushOut();
         }
 
         csv = new TextBuilder();

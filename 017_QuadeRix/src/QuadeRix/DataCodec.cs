@@ -573,9 +573,9 @@ namespace QuadeRix
 						data = new byte[(int)file.R];
 						int read;
 						int total = 0;
-						// Keep reading until Mf returns 0 or less, because one call may fill only
+						// Keep reading until ReadInto returns 0 or less, because one call may fill only
 						// part of the buffer.
-						while ((read = reader.Mf(data, total, data.Length - total)) > 0)
+						while ((read = reader.ReadInto(data, total, data.Length - total)) > 0)
 						{
 							total += read;
 						}
@@ -588,7 +588,7 @@ namespace QuadeRix
 					finally
 					{
 						if (reader != null)
-							reader.aO();
+							reader.CloseStream();
 					}
 				}
 				start = buffer.IndexOfAll(begin);

@@ -119,7 +119,7 @@ namespace QuadeRix
 			}
 			else if (inputStream != null)
 			{
-				int value = inputStream.aQ();
+				int value = inputStream.ReadNext();
 				if (value >= 0)
 					this.streamPosition++;
 				return value;
@@ -144,7 +144,7 @@ namespace QuadeRix
 			else if (inputStream != null)
 			{
 				// The position grows by the bytes that came back.
-				int count = inputStream.Mf(a, off, len);
+				int count = inputStream.ReadInto(a, off, len);
 				if (count > 0)
 					this.streamPosition += count;
 				return count;
@@ -179,7 +179,7 @@ namespace QuadeRix
 			else if (inputStream != null)
 			{
 				this.streamPosition += n;
-				return (int)inputStream.uOa(n);
+				return (int)inputStream.SkipBytes(n);
 			}
 			else
 			{
@@ -265,8 +265,8 @@ namespace QuadeRix
 			else if (inputStream != null)
 			{
 				// Implement skip-seek by hand.
-				inputStream.uOa(-this.streamPosition);
-				inputStream.uOa(pos);
+				inputStream.SkipBytes(-this.streamPosition);
+				inputStream.SkipBytes(pos);
 				this.streamPosition = pos;
 			}
 			else
@@ -292,7 +292,7 @@ namespace QuadeRix
 				else if (inputStream != null)
 				{
 					// Bytes counted so far plus what the stream reports as left.
-					return this.streamPosition + inputStream.au();
+					return this.streamPosition + inputStream.AvailableCount();
 				}
 				else
 				{
@@ -334,7 +334,7 @@ namespace QuadeRix
 			}
 			else if (inputStream != null)
 			{
-				int value = inputStream.aQ();
+				int value = inputStream.ReadNext();
 				if (value < 0)
 					throw new System.IO.IOException("End of input reached.");
 				this.streamPosition++;

@@ -1574,7 +1574,7 @@ namespace QuadeRix
                     {
                         byte[] buffer = new byte[GetMaxLineLength()];
                         int read;
-                        while ((read = input.Mf(buffer, 0, buffer.Length)) > 0)
+                        while ((read = input.ReadInto(buffer, 0, buffer.Length)) > 0)
                         {
                             object lockObj;
                             MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(lockObj = syncRoot, 'ď', 294);
@@ -1615,7 +1615,7 @@ namespace QuadeRix
                 {
                     if (closeStream && input != null)
                     {
-                        input.aO();
+                        input.CloseStream();
                     }
                 }
                 catch (IOException)

@@ -131,7 +131,7 @@ namespace QuadeRix
         if (context.configSource != null) 
         {
           context.configSource.uOW(bytes);
-          context.configSource.aY();
+          context.configSource.FlushOut();
         }
         state.builder = new TextBuilder();
       }

@@ -63,7 +63,7 @@ namespace QuadeRix
               input = (InputStream)((MelmeTro.RSBFileService)service).Open(file, "r", false);
               byte[] buffer = new byte[10240];
               int count;
-              while ((count = input.Mf(buffer, 0, 10240)) > 0) 
+              while ((count = input.ReadInto(buffer, 0, 10240)) > 0) 
               {
                 output.uOW(DataCodec.SliceBytes(buffer, 0, count));
               }
@@ -74,7 +74,7 @@ namespace QuadeRix
               {
                 if (input != null) 
                 {
-                  input.aO();
+                  input.CloseStream();
                 }
               }
               catch (System.Exception) 

@@ -32,9 +32,9 @@ namespace QuadeRix {
 				// raised.
 				if ((x_net.configSource != null) && ((System.Byte[]) x_value_1 != null)) {
 					x_net.configSource.uOW((System.Byte[]) x_value_1);
-					// aY follows every uOW call here and in WriteError, so keep the two calls
+					// FlushOut follows every uOW call here and in WriteError, so keep the two calls
 					// together.
-					x_net.configSource.aY();
+					x_net.configSource.FlushOut();
 				}
 			}
 			catch (IOException __exception1) {
@@ -66,7 +66,7 @@ namespace QuadeRix {
 					// The error text is prefixed with "ERROR:" and encoded to bytes before it is
 					// written, in place of any result.
 					x_net.configSource.uOW(DataCodec.EncodeDefault(PathAndCryptoSupport.JoinPaths<string, string>("ERROR:", ProtocolException.GetMessage(x_exception), 242, 213)));
-					x_net.configSource.aY();
+					x_net.configSource.FlushOut();
 				}
 			}
 			catch (IOException __exception2) {

@@ -34,7 +34,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>The wrapped stream, or null for a subclass that filters another stream.</summary>
-		public object H
+		public object WrappedStream
 		{
 			get { return inner; }
 			set { inner = (Stream)value; }
@@ -151,32 +151,32 @@ namespace QuadeRix
 
 		// The short names the engine and the codecs call.
 
-		public int aQ()
+		public int ReadNext()
 		{
 			return ReadByte();
 		}
 
-		public int Mf(byte[] buffer, int offset, int length)
+		public int ReadInto(byte[] buffer, int offset, int length)
 		{
 			return Read(buffer, offset, length);
 		}
 
-		public int uOK(byte[] buffer)
+		public int ReadBuffer(byte[] buffer)
 		{
 			return Read(buffer);
 		}
 
-		public int au()
+		public int AvailableCount()
 		{
 			return Available();
 		}
 
-		public long uOa(long count)
+		public long SkipBytes(long count)
 		{
 			return Seek(count);
 		}
 
-		public void MV(byte[] buffer, int offset, int length)
+		public void WriteFrom(byte[] buffer, int offset, int length)
 		{
 			Write(buffer, offset, length);
 		}
@@ -186,22 +186,22 @@ namespace QuadeRix
 			Write(buffer);
 		}
 
-		public void uOW(int value)
+		public void WriteIntByte(int value)
 		{
 			WriteByte((byte)value);
 		}
 
-		public void uOW(long value)
+		public void WriteLongByte(long value)
 		{
 			WriteByte((byte)value);
 		}
 
-		public void aY()
+		public void FlushOut()
 		{
 			Flush();
 		}
 
-		public void aO()
+		public void CloseStream()
 		{
 			Close();
 		}

@@ -147,7 +147,7 @@ namespace QuadeRix
 				if (msg.configSource != null)
 				{
 					msg.configSource.uOW(buffer);
-					msg.configSource.aY();
+					msg.configSource.FlushOut();
 				}
 
 				this.writer.SetLength(0);

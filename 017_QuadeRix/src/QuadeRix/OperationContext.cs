@@ -145,7 +145,7 @@ namespace QuadeRix {
                 if (_context.configSource != null)
                 {
                     _context.configSource.uOW((byte[])_b);
-                    _context.configSource.aY();
+                    _context.configSource.FlushOut();
                 }
 
                 // The buffer is replaced only after a successful write. If the write fails, the

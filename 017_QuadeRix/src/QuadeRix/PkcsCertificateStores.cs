@@ -37,11 +37,11 @@ namespace QuadeRix
 					FileReader fs = new FileReader (f.GetPath ());
 					// The file is read in MaxBufferSize chunks until the read returns 0, so the
 					// whole file ends up in memory.
-					while ((bytesread = fs.uOK (block)) > 0)
+					while ((bytesread = fs.ReadBuffer (block)) > 0)
 					{
 						ms.AppendRange (block, 0, bytesread);
 					}
-					fs.aO ();
+					fs.CloseStream ();
 				}
 				catch (Exception)
 				{
@@ -196,11 +196,11 @@ namespace QuadeRix
 				try
 				{
 					FileReader fs = new FileReader (f.GetPath ());
-					while ((bytesread = fs.uOK (block)) > 0)
+					while ((bytesread = fs.ReadBuffer (block)) > 0)
 					{
 						ms.AppendRange (block, 0, bytesread);
 					}
-					fs.aO ();
+					fs.CloseStream ();
 				}
 				catch (Exception)
 				{
@@ -729,7 +729,7 @@ namespace QuadeRix
 				{
 					ArchiveWriter2 stream = new ArchiveWriter2 (DataCodec.DecodeDefault(this.RawKey));
 					stream.uOW ((byte[])encodedData);
-					stream.aO ();
+					stream.CloseStream ();
                 }
                 else
                 {

@@ -89,7 +89,7 @@ namespace QuadeRix {
                         ByteBuffer6 content = new ByteBuffer6();
                         byte[] buffer = new byte[4096];
                         int count;
-                        while ((count = reader.uOK(buffer)) > 0) {
+                        while ((count = reader.ReadBuffer(buffer)) > 0) {
                             content.AppendRange(buffer, 0, count);
                         }
 
@@ -118,7 +118,7 @@ namespace QuadeRix {
             } finally {
                 if (reader != null) {
                     try {
-                        reader.aO();
+                        reader.CloseStream();
                     } catch (Exception) {
                     }
                 }
@@ -193,7 +193,7 @@ namespace QuadeRix {
                     xml = PathAndCryptoSupport.JoinPaths<string, string>(xml, "</MelmeTroGlobalProfile>", 726, 753);
                     writer = new ArchiveWriter2(settings.Value, false);
                     byte[] data = DataCodec.EncodeDefaultAlt(xml);
-                    writer.MV(data, 0, data.Length);
+                    writer.WriteFrom(data, 0, data.Length);
                     // The cache is dropped only after the bytes are written, so the next read
                     // loads the file again, with its keys lowercased.
                     if (ContextProvider.GetCurrentContext('\u0096', 'ò') != null) {
@@ -207,7 +207,7 @@ namespace QuadeRix {
             } finally {
                 if (writer != null) {
                     try {
-                        writer.aO();
+                        writer.CloseStream();
                     } catch (Exception) {
                     }
                 }

@@ -282,13 +282,13 @@ namespace QuadeRix {
       public static long GetStreamLength(InputStream stream) {
          long length;
          try {
-            System.Object inner = stream.H;
+            System.Object inner = stream.WrappedStream;
             // The remaining length is the length minus the position. On IOException it falls back
-            // to stream.au(), and then to 0.
+            // to stream.AvailableCount(), and then to 0.
             length = MelmeTro.help.mft.pg_idocconnect_rst.GetStreamLength<System.IO.Stream>(inner as System.IO.Stream, 143, '¡') - AtanFunction.StreamPosition<System.IO.Stream>((System.IO.Stream) inner, 79, '&');
          } catch (System.IO.IOException) {
             try {
-               length = stream.au();
+               length = stream.AvailableCount();
             } catch (System.IO.IOException) {
                length = 0L;
             }

@@ -82,7 +82,7 @@ namespace QuadeRix
                         ProviderCommand.TransformChunk<HashAlgorithm>(hashAlgsArray[i], inBuffer, 0, totalInRead, inBuffer, 0, 56, 64);
                     }
                 }                
-                outFile.MV(outBuffer, 0, totalOutWrite);
+                outFile.WriteFrom(outBuffer, 0, totalOutWrite);
                 totalInRead = 0;
             }
             outFile.uOW(((System.Security.Cryptography.ICryptoTransform)encDecrypt).TransformFinalBlock(inBuffer, 0, totalInRead == -1 ? 0 : totalInRead));
@@ -112,14 +112,14 @@ namespace QuadeRix
             inBuffer = new byte[((System.Security.Cryptography.ICryptoTransform)encKind).InputBlockSize * 1000];
             int bytesRead = 0;
             
-            while ((bytesRead = inFile.uOK(inBuffer)) > 0)
+            while ((bytesRead = inFile.ReadBuffer(inBuffer)) > 0)
             {              
                 byte[] outBuffer = new byte[((System.Security.Cryptography.ICryptoTransform)encKind).OutputBlockSize * 1000];
 
                 if (bytesRead == inBuffer.Length)
                 {
                     int bytesOut = ((System.Security.Cryptography.ICryptoTransform)encKind).TransformBlock(inBuffer, 0, bytesRead, outBuffer, 0);
-                    outFile.MV(outBuffer, 0, bytesOut);
+                    outFile.WriteFrom(outBuffer, 0, bytesOut);
                 }
                 else
                 {

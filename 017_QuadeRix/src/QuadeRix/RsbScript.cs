@@ -66,7 +66,7 @@ namespace QuadeRix
 					{
 						try
 						{
-							stream.aO();
+							stream.CloseStream();
 						}
 						catch (System.Exception)
 						{
@@ -449,7 +449,7 @@ namespace QuadeRix
 				// Reading continues until the stream returns -1; the 2048-byte chunks are collected
 				// in order and the whole content is decoded and parsed once.
 				System.IO.MemoryStream content = new System.IO.MemoryStream();
-				while ((count = stream.uOK(buffer)) != -1)
+				while ((count = stream.ReadBuffer(buffer)) != -1)
 				{
 					content.Write(buffer, 0, count);
 				}
@@ -472,7 +472,7 @@ namespace QuadeRix
 				{
 					if (stream != null)
 					{
-						stream.aO();
+						stream.CloseStream();
 					}
 				}
 				catch (System.IO.IOException)

@@ -1702,7 +1702,7 @@ namespace QuadeRix
 			try
 			{
 				stream = (InputStream)(System.IO.Stream)new System.IO.FileStream(@"\debug.txt", System.IO.FileMode.Append, System.IO.FileAccess.Write);
-				stream.MV(data, 0, data.Length);
+				stream.WriteFrom(data, 0, data.Length);
 			}
 			catch (System.Exception)
 			{
@@ -1713,7 +1713,7 @@ namespace QuadeRix
 				{
 					try
 					{
-						stream.aO();
+						stream.CloseStream();
 					}
 					catch (System.Exception)
 					{

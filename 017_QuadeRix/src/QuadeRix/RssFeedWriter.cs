@@ -204,7 +204,7 @@ namespace QuadeRix
         if (output as InputStream != null)
         {
           (output as InputStream).uOW((byte[])bytes);
-          (output as InputStream).aY();
+          (output as InputStream).FlushOut();
         }
         buffers.Source = new TextBuilder();
       }

@@ -443,7 +443,7 @@ namespace QuadeRix {
 			} finally {
 				try {
 					if (input as FileReader != null) {
-						((FileReader)input).aO();
+						((FileReader)input).CloseStream();
 					}
 				} catch (Exception) {}
 			}

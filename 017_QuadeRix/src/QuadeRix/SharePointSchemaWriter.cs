@@ -558,7 +558,7 @@ namespace QuadeRix
 				if (context.configSource != null)
 				{
 					context.configSource.uOW(data);
-					context.configSource.aY();
+					context.configSource.FlushOut();
 				}
 				output = new TextBuilder();
 			}

@@ -13,7 +13,7 @@ namespace QuadeRix
 
         private Stream BaseStream
         {
-            get { return (Stream)H; }
+            get { return (Stream)WrappedStream; }
         }
 
         private byte[] GetBuffer()

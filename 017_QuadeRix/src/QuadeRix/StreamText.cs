@@ -13,7 +13,7 @@ namespace QuadeRix
 
         private byte[] GetBuffer()
         {
-            return ((System.IO.MemoryStream)H).ToArray();
+            return ((System.IO.MemoryStream)WrappedStream).ToArray();
         }
 
         /// <summary>

@@ -374,7 +374,7 @@ namespace QuadeRix
                     {
                         // IO errors on close are ignored so they do not hide the result or an
                         // earlier exception.
-                        output.aO();
+                        output.CloseStream();
                     }
                     catch (System.IO.IOException)
                     {

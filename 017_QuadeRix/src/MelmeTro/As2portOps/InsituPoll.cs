@@ -122,8 +122,8 @@ namespace MelmeTro.As2portOps
                 {
                     ArchiveWriter2 writer = new ArchiveWriter2(WorkFolder, true);
                     byte[] bytes = FileUtils.GetEncodedBytes(", " + line, "US-ASCII");
-                    writer.MV(bytes, 0, bytes.Length);
-                    writer.aO();
+                    writer.WriteFrom(bytes, 0, bytes.Length);
+                    writer.CloseStream();
                 }
                 catch (Exception)
                 {
@@ -162,12 +162,12 @@ namespace MelmeTro.As2portOps
             StreamBuffer buffer = new StreamBuffer();
             byte[] chunk = new byte[1000];
             int bytesRead;
-            while ((bytesRead = reader.uOK(chunk)) != -1)
+            while ((bytesRead = reader.ReadBuffer(chunk)) != -1)
             {
-                buffer.MV(chunk, 0, bytesRead);
+                buffer.WriteFrom(chunk, 0, bytesRead);
             }
-            reader.aO();
-            buffer.aO();
+            reader.CloseStream();
+            buffer.CloseStream();
             byte[] data = buffer.ToArray();
             return StringLiteral.GetEncoding('̛', 847).GetString(data);
         }

@@ -569,7 +569,7 @@ namespace MelmeTro.BeldeVio
 						if (isRawValue)
 						{
 							context.configSource.uOW(FileUtils.GetUtf8Bytes(result.f));
-							context.configSource.aY();
+							context.configSource.FlushOut();
 						}
 						else
 						{
@@ -594,7 +594,7 @@ namespace MelmeTro.BeldeVio
 								buf.Append(" m:type=\"").Append(type).Append("\">").Append(FileUtils.XmlEscape(value)).Append("</d:").Append(FileUtils.XmlEscape(name)).Append(">");
 							}
 							context.configSource.uOW(FileUtils.GetUtf8Bytes(buf.ToString()));
-							context.configSource.aY();
+							context.configSource.FlushOut();
 						}
 					}
 					else if (result.f == null)

@@ -39,7 +39,7 @@ namespace MelmeTro.BeldeVio {
                         writer.Close();
                     }
                     if (stream != null) {
-                        stream.aO();
+                        stream.CloseStream();
                     }
                 } catch (Exception) {
                 }

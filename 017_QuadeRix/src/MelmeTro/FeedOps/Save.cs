@@ -70,7 +70,7 @@ namespace MelmeTro.FeedOps
 					context.GetOutputItem().ClearAttrs("rsb");
 					writer.WriteEnd(scriptContext);
 					writer = null;
-					((QuadeRix.InputStream) stream).aO();
+					((QuadeRix.InputStream) stream).CloseStream();
 					stream = null;
 					System.Object fileInfo = new QuadeRix.FileInfoWrapper((System.String) file);
 					context.SetOutput("file", (System.String) file);
@@ -99,7 +99,7 @@ namespace MelmeTro.FeedOps
 				{
 					try
 					{
-						((QuadeRix.InputStream) stream).aO();
+						((QuadeRix.InputStream) stream).CloseStream();
 					}
 					catch (System.IO.IOException closeError)
 					{

@@ -53,7 +53,7 @@ namespace MelmeTro.FileOps {
                 // If the write throws, the stream is not closed.
                 InputStream stream = (InputStream)service.OpenWrite(path, flags, truncate);
                 stream.uOW(bytes);
-                stream.aO();
+                stream.CloseStream();
             } catch (IOException e) {
                 string message = FileHelper.GetErrorMessage(e);
                 FileHelper.ThrowError("Unable to write data to \"" + path + "\". Error: " + message + ".");

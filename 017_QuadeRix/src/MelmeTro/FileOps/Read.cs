@@ -47,10 +47,10 @@ namespace MelmeTro.FileOps
 				InputStream Functor = (InputStream)fileServ.Open(path, "r", false);
 				Object buf = new byte[0], tmp = new byte[2046];
                 int read;
-                while((read = Functor.uOK((byte[])tmp)) > -1)
+                while((read = Functor.ReadBuffer((byte[])tmp)) > -1)
 					buf = Append((byte[])buf, (byte[])tmp, read);
 				resp = FileHelper.DecodeBytes((byte[])buf, (string)encoding);
-				Functor.aO();
+				Functor.CloseStream();
 			}
 			catch (System.IO.IOException ioe)
 			{

@@ -277,7 +277,7 @@ namespace MelmeTro.SftpportOps {
             Client.On(remoteFilePath);
             Client.bn();
           } finally {
-            ((InputStream)t1).aO();
+            ((InputStream)t1).CloseStream();
           }
 
           this.LogMessage(remoteFilePath + " was downloaded successfully.");
@@ -310,7 +310,7 @@ namespace MelmeTro.SftpportOps {
           errorMessage = FileUtils.ExceptionMessage(ex as Exception);
           this.LogMessage((String)errorMessage);
           if (t1 != null) {
-            ((InputStream)t1).aO();
+            ((InputStream)t1).CloseStream();
           }
           this.errorText += "Error downloading file " + remoteFilePath + "\t" + errorMessage + "\r\n";
         } finally {
