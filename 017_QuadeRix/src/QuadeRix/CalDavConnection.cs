@@ -433,14 +433,14 @@ namespace QuadeRix
 		{
 			PushState();
 			SetExtraHeaders(CreateRequestWriter().ToText());
-			SetHttpMethod("OPTIONS");
+			SetHttpVerb("OPTIONS");
 			try
 			{
 				DoGet(url);
 			}
 			finally
 			{
-				SetHttpMethod("");
+				SetHttpVerb("");
 			}
 		}
 

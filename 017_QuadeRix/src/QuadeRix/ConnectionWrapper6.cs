@@ -438,7 +438,7 @@ namespace QuadeRix {
     }
     public void SetCertificate(string value) {
       try {
-        state.Session.SetHttpMethod(value);
+        state.Session.SetHttpVerb(value);
       }
       catch (ConnectionException ex) {
         throw new ErrorCodeException(ex);

@@ -18,7 +18,7 @@ namespace QuadeRix {
         public void UT(string user) { SetRequestUser(user); }
         public void UB(string password) { SetRequestPassword(password); }
         public void fq(int scheme) { SetRequestAuthScheme(scheme); }
-        public void Dq(string method) { SetHttpMethod(method); }
+        public void Dq(string method) { SetHttpVerb(method); }
         public void fy(string headers) { SetExtraHeaders(headers); }
         public void uOg(int seconds) { SetTimeoutSetting(seconds); }
         public void fk(long limit) { SetResponseKeepLimit((int)System.Math.Max(System.Math.Min(limit, int.MaxValue), -1L)); }

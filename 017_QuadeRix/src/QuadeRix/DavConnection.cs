@@ -594,7 +594,7 @@ namespace QuadeRix
 			}
 			this.PushState();
 			this.SetTargetUrl(url);
-			this.SetHttpMethod("LOCK");
+			this.SetHttpVerb("LOCK");
 			this.SetExtraHeaders(buffer.ToText());
 			if(EncodeStream.GetStringLength<string>(mInfo.Label, 586, 637) == 0) 
 			{
@@ -608,7 +608,7 @@ namespace QuadeRix
 			}
 			finally 
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 				this.SetRequestPostData(SessionBase.emptyBytes);
 			}
 			// Only a "200" status is parsed. The lock type, scope, owner and timeout are
@@ -683,14 +683,14 @@ namespace QuadeRix
 			this.PushState();
 			this.SetExtraHeaders(buffer.ToText());
 			this.SetTargetUrl(url);
-			this.SetHttpMethod("UNLOCK");
+			this.SetHttpVerb("UNLOCK");
 			try 
 			{
 				this.RunRequestAction(2);
 			}
 			finally
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 		}
 		public void MakeCollection(string url)
@@ -698,14 +698,14 @@ namespace QuadeRix
 			this.PushState();
 			this.SetExtraHeaders(this.CreateRequestWriter().ToText());
 			this.SetTargetUrl(url);
-			this.SetHttpMethod("MKCOL");
+			this.SetHttpVerb("MKCOL");
 			try 
 			{
 				this.RunRequestAction(2);
 			}
 			finally 
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 			// MKCOL and DELETE treat a 207 multistatus as a failure, because some members failed.
 			// The status is raised as ServerErrorCode (471).
@@ -777,14 +777,14 @@ namespace QuadeRix
 			this.PushState();
 			this.SetExtraHeaders(this.CreateRequestWriter().ToText());
 			this.SetTargetUrl(url);
-			this.SetHttpMethod("DELETE");
+			this.SetHttpVerb("DELETE");
 			try 
 			{
 				this.RunRequestAction(2);
 			}
 			finally 
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 			if(TextHelper2.Matches<string, string>(this.GetStatusCode(this.GetStatusLine()), "207", 178, 133))
 			{
@@ -856,7 +856,7 @@ namespace QuadeRix
 				this.SetRequestPostData(EncodingHelper.EncodePlatformText(this.mDestPath));
 			}
 			this.PushState();
-			this.SetHttpMethod(method);
+			this.SetHttpVerb(method);
 			this.SetTargetUrl(source);
 			this.SetExtraHeaders(buffer.ToText());
 			try 
@@ -865,7 +865,7 @@ namespace QuadeRix
 			}
 			finally 
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 			if(TextHelper2.Matches<string, string>(this.GetStatusCode(this.GetStatusLine()), "207", 949, 898)) 
 			{
@@ -1043,7 +1043,7 @@ namespace QuadeRix
 			this.AppendDepthHeader(buffer);
 			SetExtraHeaders(buffer.ToText());
 			Qd("text/xml; charset=\"utf-8\"");
-			this.SetHttpMethod(method);
+			this.SetHttpVerb(method);
 			SetTargetUrl(url);
 			SetRequestPostData(EncodingHelper.EncodePlatformText(body));
 			mResponseState			= 1;
@@ -1057,7 +1057,7 @@ namespace QuadeRix
 			finally 
 			{
 				SetRequestPostData(SessionBase.emptyBytes);
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 				mResponseState = 0;
 			}
 		}

@@ -612,7 +612,7 @@ namespace QuadeRix
         {
             try
             {
-                state.engine.SetHttpMethod(contentType);
+                state.engine.SetHttpVerb(contentType);
             }
             catch (ConnectionException ex)
             {

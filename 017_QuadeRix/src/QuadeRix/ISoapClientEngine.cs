@@ -166,7 +166,7 @@ namespace QuadeRix
 		public string GetFrom() { return from; }
 		public void SetFrom(string value) { from = EncodingHelper.NullToEmptyString(value); }
 		public string GetHttpMethod() { return httpMethod; }
-		public void SetHttpMethod(string value) { httpMethod = EncodingHelper.NullToEmptyString(value); }
+		public void SetHttpVerb(string value) { httpMethod = EncodingHelper.NullToEmptyString(value); }
 		public string GetExtraHeaders() { return otherHeaders; }
 		public void SetExtraHeaders(string value) { otherHeaders = EncodingHelper.NullToEmptyString(value); }
 		public string GetRequestPassword() { return password; }
@@ -304,7 +304,7 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// Runs one action: a request with the verb of the action (or the HTTPMethod set by SetHttpMethod),
+		/// Runs one action: a request with the verb of the action (or the HTTPMethod set by SetHttpVerb),
 		/// the headers and body set on this component. The response's status line, headers and
 		/// body are kept (GetStatusLine, GetResponseHeaderText, GetReceivedBytes); the body goes to the output stream or the target file when
 		/// one is set. An error status raises ProtocolErrorCode once the response is kept.

@@ -32,7 +32,7 @@ namespace QuadeRix
         public int GetSslMode() { return GetRedirectPolicy(); }
         public void SetSslMode(int value) { SetRedirectPolicy(value); }
         public string GetSslKeyPath() { return GetHttpMethod(); }
-        public void SetSslKeyPath(string value) { SetHttpMethod(value); }
+        public void SetSslKeyPath(string value) { SetHttpVerb(value); }
         public bool GetSslValidate() { return IsRequestIdle(); }
         public string GetSslServerName() { return GetRequestIfModifiedSince(); }
         public void SetSslServerName(string value) { SetRequestIfModifiedSince(value); }

@@ -1276,7 +1276,7 @@ namespace QuadeRix {
 		public string GetProxySslType() { return GetFrom(); }
 		public void SetProxySslType(string value) { SetFrom(value); }
 		public string GetFirewallHost() { return GetHttpMethod(); }
-		public void SetFirewallHost(string value) { SetHttpMethod(value); }
+		public void SetFirewallHost(string value) { SetHttpVerb(value); }
 		public bool GetUseFirewall() { return IsRequestIdle(); }
 		public string GetFirewallUser() { return GetRequestIfModifiedSince(); }
 		public void SetFirewallUser(string value) { SetRequestIfModifiedSince(value); }

@@ -1183,12 +1183,12 @@ namespace QuadeRix
             }
             else if (EqualsIgnoreCase(method, "MERGE"))
             {
-                this.SetHttpMethod(method);
+                this.SetHttpVerb(method);
                 verb = 5;
             }
             else
             {
-                this.SetHttpMethod(method);
+                this.SetHttpVerb(method);
             }
             this.SendRequest(verb, url, body);
         }

@@ -546,7 +546,7 @@ namespace QuadeRix
 
 		public void SetRemotePath(string value) {
 			try {
-				state.Owner.SetHttpMethod(value);
+				state.Owner.SetHttpVerb(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);

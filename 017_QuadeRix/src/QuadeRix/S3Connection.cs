@@ -1047,7 +1047,7 @@ namespace QuadeRix
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			RewindContent(true);
-			this.SetHttpMethod("PUT");
+			this.SetHttpVerb("PUT");
 			Qd(Marker.y());
 			bool deleteTempFile = false;
 			TextBuffer2 tempFile = new TextBuffer2();
@@ -1459,7 +1459,7 @@ namespace QuadeRix
 				state.Result.o("-\r\n");
 			}
 			RewindContent(false);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			base.SetCulture(state.Tally.y());
 			if (state.EndDay.j() > 0)
 			{
@@ -1636,7 +1636,7 @@ namespace QuadeRix
 			TextBuffer2 destination = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("PUT");
+			this.SetHttpVerb("PUT");
 			source.L("/");
 			source.bs(state.StartDate.y());
 			source.z('/');
@@ -1685,7 +1685,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -1741,7 +1741,7 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			path.L("/");
 			path.bs(state.StartDate.y());
 			path.o("/");
@@ -1918,7 +1918,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("PUT");
+			this.SetHttpVerb("PUT");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("?acl");
@@ -1961,7 +1961,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("PUT");
+			this.SetHttpVerb("PUT");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -2008,7 +2008,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/?location");
@@ -2051,7 +2051,7 @@ namespace QuadeRix
 			state.Position = ActionListBuckets;
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			ListClearer.ClearList<ArrayList>(state.Header, 'ͱ', '̢');
 			BuildAuthorization(state.Result, "GET", "/");
 			try
@@ -2102,7 +2102,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("");
+			this.SetHttpVerb("");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2111,7 +2111,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					this.SetHttpMethod("DELETE");
+					this.SetHttpVerb("DELETE");
 					TextBuffer2 requestUrl = new TextBuffer2();
 					if (state.IsStart)
 					{
@@ -2137,7 +2137,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 			return 0;
 		}
@@ -2152,7 +2152,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("DELETE");
+			this.SetHttpVerb("DELETE");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -2189,7 +2189,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 			return 0;
 		}
@@ -2349,7 +2349,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("PUT");
+			this.SetHttpVerb("PUT");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2400,7 +2400,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("HEAD");
+			this.SetHttpVerb("HEAD");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.z('/');
@@ -2473,7 +2473,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("");
+			this.SetHttpVerb("");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2485,7 +2485,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					this.SetHttpMethod("DELETE");
+					this.SetHttpVerb("DELETE");
 					TextBuffer2 requestUrl = new TextBuffer2();
 					if (state.IsStart)
 					{
@@ -2515,7 +2515,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 			return 0;
 		}
@@ -2534,7 +2534,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("");
+			this.SetHttpVerb("");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2562,7 +2562,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					this.SetHttpMethod("POST");
+					this.SetHttpVerb("POST");
 					TextBuffer2 requestUrl = new TextBuffer2();
 					if (state.IsStart)
 					{
@@ -2592,7 +2592,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				this.SetHttpMethod("");
+				this.SetHttpVerb("");
 			}
 			//The service can report an error inside a successful response
 			TextBuffer2 responseError = new TextBuffer2();
@@ -2614,7 +2614,7 @@ namespace QuadeRix
 			TextBuffer2 resource = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("POST");
+			this.SetHttpVerb("POST");
 			resource.L("/");
 			resource.bs(state.StartDate.y());
 			resource.o("/");
@@ -2667,7 +2667,7 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			path.L("/");
 			path.bs(state.StartDate.y());
 			path.o("/?uploads");
@@ -2793,7 +2793,7 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			path.L("/");
 			path.bs(state.StartDate.y());
 			path.o("/");
@@ -2928,7 +2928,7 @@ namespace QuadeRix
 				throw new ConnectionException(ErrNotSupported, "Encryption is not supported for multipart uploads.");
 			}
 			RewindContent(true);
-			this.SetHttpMethod("PUT");
+			this.SetHttpVerb("PUT");
 			bool sendFile = false;
 			if (contentStream != null)
 			{
@@ -3073,7 +3073,7 @@ namespace QuadeRix
 			TextBuffer2 destination = new TextBuffer2();
 			state.Result.L();
 			RewindContent(true);
-			this.SetHttpMethod("PUT");
+			this.SetHttpVerb("PUT");
 			source.L("/");
 			source.bs(state.StartDate.y());
 			source.z('/');
@@ -3933,7 +3933,7 @@ namespace QuadeRix
 				TextBuffer2 signedUrl = new TextBuffer2();
 				string verb = HttpMethod.j() > 0 ? HttpMethod.y() : "GET";
 				RewindContent(true);
-				this.SetHttpMethod(verb);
+				this.SetHttpVerb(verb);
 				Qd(Marker.y());
 				this.ParseCustomUrl(requestUrl, path, query, signedUrl);
 				parameters.lK(query.y(), "&");
@@ -4010,7 +4010,7 @@ namespace QuadeRix
 					}
 					string verb = HttpMethod.j() > 0 ? HttpMethod.y() : "PUT";
 					RewindContent(true);
-					this.SetHttpMethod(verb);
+					this.SetHttpVerb(verb);
 					Qd(Marker.y());
 					this.ParseCustomUrl(requestUrl, path, query, signedUrl);
 					if (query.j() > 0)

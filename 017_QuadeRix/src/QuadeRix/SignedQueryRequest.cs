@@ -212,7 +212,7 @@ namespace QuadeRix
 			SetStartOffset(0L);
 			SetResponseKeepLimit(64000);
 			SetRedirectPolicy(1);
-			this.SetHttpMethod("GET");
+			this.SetHttpVerb("GET");
 			base.ResetRequest();
 			cache.FinalizeParser();
 			cache.SetBuildDom(true);
