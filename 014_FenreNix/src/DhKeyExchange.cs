@@ -37,7 +37,7 @@ internal abstract class DhKeyExchange {
 	public abstract void ComputeSharedSecret();
 	
 	public byte[] GetGeneratorBytes() {
-		System.Array c = Generator.l();
+		System.Array c = Generator.ToByteArray();
 		return ((byte[])(c));
 	}
 	
@@ -46,7 +46,7 @@ internal abstract class DhKeyExchange {
 	}
 	
 	public byte[] GetModulusBytes() {
-		object c = Prime.l();
+		object c = Prime.ToByteArray();
 		return ((byte[])(c));
 	}
 	
@@ -68,12 +68,12 @@ internal abstract class DhKeyExchange {
 	public void SetPublicValue(BigIntegerWrapper c) {
 		PublicValue = c;
 		SharedSecret = null;
-		this.SetPrimaryValue(Generator.z(PublicValue, Prime));
+		this.SetPrimaryValue(Generator.ModPow(PublicValue, Prime));
 	}
 	
 	public void SetReceivedBytes(byte[] c) {
 		if (Prime != null) {
-			byte[] p = (byte[])((object)Prime.l());
+			byte[] p = (byte[])((object)Prime.ToByteArray());
 			byte[] pMinusOne = (byte[])p.Clone();
 			for (int i = pMinusOne.Length - 1; i >= 0; i--) {
 				if (pMinusOne[i] != 0) {
@@ -129,7 +129,7 @@ internal abstract class DhKeyExchange {
 		if (!(d)) {
 			this.ComputeSharedSecret();
 		}
-		c = SharedSecret.l();
+		c = SharedSecret.ToByteArray();
 		return (c as byte[]);
 	}
 	
@@ -151,7 +151,7 @@ internal abstract class DhKeyExchange {
 	private sealed class ClientExchange : DhKeyExchange {
 		
 		public override byte[] GetValueBytes() {
-			System.Array c = LocalValue.l();
+			System.Array c = LocalValue.ToByteArray();
 			return (object)c as byte[];
 		}
 		
@@ -164,14 +164,14 @@ internal abstract class DhKeyExchange {
 		}
 		
 		public override void ComputeSharedSecret() {
-			SharedSecret = RemoteValue.z(PublicValue, Prime);
+			SharedSecret = RemoteValue.ModPow(PublicValue, Prime);
 		}
 	}
 	
 	private sealed class ServerExchange : DhKeyExchange {
 		
 		public override byte[] GetValueBytes() {
-			System.Array c = RemoteValue.l();
+			System.Array c = RemoteValue.ToByteArray();
 			return ((byte[])(c));
 		}
 		
@@ -184,7 +184,7 @@ internal abstract class DhKeyExchange {
 		}
 		
 		public override void ComputeSharedSecret() {
-			SharedSecret = LocalValue.z(PublicValue, Prime);
+			SharedSecret = LocalValue.ModPow(PublicValue, Prime);
 		}
 	}
 

@@ -67,15 +67,15 @@ namespace ZipOpsc
             // missing prime or one whose check yields zero is rejected before any field changes.
             if (parameters.Prime != null) {
                 p = new NO(1, parameters.Prime);
-                valid = p.c() != 0 && parameters.Generator != null && parameters.PublicValue != null;
+                valid = p.IntValue() != 0 && parameters.Generator != null && parameters.PublicValue != null;
             }
             if (!valid)
                 throw new CryptographicException("Specified ElGamal parameters are invalid.");
-            if (m_fOAEP && !FenreNix.CryptoHelper.IsLegalKeySize(LegalKeySizesValue, p.Y()))
+            if (m_fOAEP && !FenreNix.CryptoHelper.IsLegalKeySize(LegalKeySizesValue, p.GetBitLength()))
                 FenreNix.CryptoHelper.ThrowInvalidKeySize(LegalKeySizesValue);
             // The key size follows the imported prime, not the earlier KeySizeValue, so later
             // padding limits match the imported key.
-            KeySizeValue = p.Y();
+            KeySizeValue = p.GetBitLength();
             prime = p;
             m_key.node = new NO(1, parameters.Generator);
             if (parameters.PublicValue != null)
@@ -129,12 +129,12 @@ namespace ZipOpsc
             if (privateValue == null)
                 throw new CryptographicException("Cannot decrypt without a private key.");
             // Bit length is rounded up to whole bytes, so a 1023-bit prime still gives 128 bytes.
-            int cbModulus = (prime.Y() + 7) / 8;
+            int cbModulus = (prime.GetBitLength() + 7) / 8;
             NO c1 = new NO(1, rgb[0]);
             NO c2 = new NO(1, rgb[1]);
-            NO product = c1.t(prime.Y(NO.E).Y(privateValue), prime);
-            product = product.c(c2).X(prime);
-            Object plainText = product.O();
+            NO product = c1.ModPow(prime.Subtract(NO.One).Subtract(privateValue), prime);
+            product = product.Multiply(c2).Mod(prime);
+            Object plainText = product.ToByteArray();
             // A result longer than the modulus in bytes cannot be a valid padded block.
             if (((byte[])plainText).Length > cbModulus)
                 throw new CryptographicException("Invalid cipher text length.");
@@ -172,7 +172,7 @@ namespace ZipOpsc
                 throw new ArgumentNullException("rgb");
             if (m_key.node == null)
                 throw new CryptographicException("ElGamal parameters not set.");
-            int cbModulus = (prime.Y() + 7) / 8;
+            int cbModulus = (prime.GetBitLength() + 7) / 8;
             // Padding needs 11 bytes: a leading zero, the marker 2, at least eight nonzero filler
             // bytes and a zero delimiter. For a 1024-bit key, cbModulus is 128, so at most 117
             // bytes fit.
@@ -193,14 +193,14 @@ namespace ZipOpsc
             NO rin = new NO(1, FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue-1));
             // rin is drawn again once when the first comparison is positive, and that second value
             // is used without rechecking.
-            if (rin.lE(prime.Y(NO.E)) > 0)
+            if (rin.CompareTo(prime.Subtract(NO.One)) > 0)
                 rin = new NO(1, FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue-1));
             // Element 0 depends only on the random value rin. Element 1 carries the message, so
             // both must be kept in this order.
             byte[][] encryptedValue = new byte[2][];
-            encryptedValue[0] = m_key.node.t(rin,prime).O();
-            NO inv = publicValue.t(rin,prime);
-            encryptedValue[1] = message.c(inv).X(prime).O();
+            encryptedValue[0] = m_key.node.ModPow(rin,prime).ToByteArray();
+            NO inv = publicValue.ModPow(rin,prime);
+            encryptedValue[1] = message.Multiply(inv).Mod(prime).ToByteArray();
             return encryptedValue;
         }
 
@@ -220,16 +220,16 @@ namespace ZipOpsc
 			do
             {
                 m_key.node = new NO(KeySizeValue/2, a);
-                gcdtest = m_key.node.t(new NO(2, a),prime);
-                ptest = m_key.node.t(public_qVal,prime);
-            } while (gcdtest.c() == 1 || ptest.c() == 1);
+                gcdtest = m_key.node.ModPow(new NO(2, a),prime);
+                ptest = m_key.node.ModPow(public_qVal,prime);
+            } while (gcdtest.IntValue() == 1 || ptest.IntValue() == 1);
 
             // The private value is redrawn until its comparison with the derived bound is
             // negative.
             do {
                 privateValue = new NO(KeySizeValue,a);
-            } while (privateValue.lE(prime.Y(NO.E)) >= 0);
-            publicValue = m_key.node.t(privateValue,prime); 
+            } while (privateValue.CompareTo(prime.Subtract(NO.One)) >= 0);
+            publicValue = m_key.node.ModPow(privateValue,prime); 
         }
 
         /// <summary>

@@ -381,8 +381,8 @@ namespace MelmeTro.Server.Tests
             // The private values are two's complement and may be negative: a negative power is
             // the power of the inverse, b^(p-2) mod p.
             System.Numerics.BigInteger prime = System.Numerics.BigInteger.Parse("0" + DhKeyExchange.Prime2048Hex, System.Globalization.NumberStyles.HexNumber);
-            System.Numerics.BigInteger x = Signed(client.PublicValue.l());
-            System.Numerics.BigInteger y = Signed(server.PublicValue.l());
+            System.Numerics.BigInteger x = Signed(client.PublicValue.ToByteArray());
+            System.Numerics.BigInteger y = Signed(server.PublicValue.ToByteArray());
             System.Numerics.BigInteger clientValue = Power(2, x, prime);
             Assert.Equal(clientValue, Signed(client.GetValueBytes()) % prime);
             Assert.Equal(Power(clientValue, y, prime), Signed(secret) % prime);

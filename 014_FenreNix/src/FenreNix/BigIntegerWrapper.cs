@@ -6,15 +6,13 @@ namespace FenreNix
 {
 	/// <summary>
 	/// Signed arbitrary-precision integer of the key exchanges and the RSA and DSA keys. Byte
-	/// arrays are big-endian; ToByteArray gives the shortest two's complement form. Some members
-	/// stand under two names, as their callers name them (A and Subtract, I and Mod, V and Add,
-	/// z and ModPow, l and ToByteArray). BigNumber is another name of this class.
+	/// arrays are big-endian; ToByteArray gives the shortest two's complement form.
+	/// BigNumber is another name of this class.
 	/// </summary>
 	internal sealed class BigIntegerWrapper : IComparable
 	{
 		public static readonly BigIntegerWrapper Zero = new BigIntegerWrapper(BigInteger.Zero);
 		public static readonly BigIntegerWrapper One = new BigIntegerWrapper(BigInteger.One);
-		public static readonly BigIntegerWrapper apy = One;
 
 		private readonly BigInteger value;
 
@@ -32,7 +30,7 @@ namespace FenreNix
 		/// <summary>
 		/// The words of the magnitude, most significant first.
 		/// </summary>
-		internal int[] k {
+		internal int[] Words {
 			get {
 				Stepper words = new Stepper();
 				words.Magnitude = BigInteger.Abs(value);
@@ -82,26 +80,15 @@ namespace FenreNix
 			value = candidate;
 		}
 
-		// The names ZipOpsc's ElGamalAlgorithm and ManagedDsaAlgorithm call.
-		public static readonly BigIntegerWrapper E = One;
 		public BigIntegerWrapper(int bits, Random random) { value = RandomBits(bits, random); }
-		public BigIntegerWrapper c(BigIntegerWrapper other) { return Multiply(other); }
-		public int c() { return (int)(uint)(value & uint.MaxValue); }
-		public int lE(BigIntegerWrapper other) { return CompareTo(other); }
-		public int Y() { return h(); }
-		public BigIntegerWrapper Y(BigIntegerWrapper other) { return Subtract(other); }
-		public BigIntegerWrapper t(BigIntegerWrapper exponent, BigIntegerWrapper modulus) { return ModPow(exponent, modulus); }
-		public BigIntegerWrapper X(BigIntegerWrapper modulus) { return Mod(modulus); }
-		public byte[] O() { return ToByteArray(); }
+		public int IntValue() { return (int)(uint)(value & uint.MaxValue); }
 
-		public static BigIntegerWrapper h(long number) {
+		public static BigIntegerWrapper ValueOf(long number) {
 			return new BigIntegerWrapper(new BigInteger(number));
 		}
 
 		public BigIntegerWrapper Add(BigIntegerWrapper other) { return new BigIntegerWrapper(value + other.value); }
-		public BigIntegerWrapper V(BigIntegerWrapper other) { return Add(other); }
 		public BigIntegerWrapper Subtract(BigIntegerWrapper other) { return new BigIntegerWrapper(value - other.value); }
-		public BigIntegerWrapper A(BigIntegerWrapper other) { return Subtract(other); }
 		public BigIntegerWrapper Multiply(BigIntegerWrapper other) { return new BigIntegerWrapper(value * other.value); }
 
 		/// <summary>
@@ -111,8 +98,6 @@ namespace FenreNix
 			BigInteger r = BigInteger.Remainder(value, modulus.value);
 			return new BigIntegerWrapper(r.Sign < 0 ? r + modulus.value : r);
 		}
-
-		public BigIntegerWrapper I(BigIntegerWrapper modulus) { return Mod(modulus); }
 
 		/// <summary>
 		/// A negative exponent raises the inverse, as a random private value of a key exchange
@@ -124,8 +109,6 @@ namespace FenreNix
 			}
 			return new BigIntegerWrapper(BigInteger.ModPow(Mod(modulus).value, exponent.value, modulus.value));
 		}
-
-		public BigIntegerWrapper z(BigIntegerWrapper exponent, BigIntegerWrapper modulus) { return ModPow(exponent, modulus); }
 
 		public BigIntegerWrapper ModInverse(BigIntegerWrapper modulus) {
 			BigInteger a = Mod(modulus).value, m = modulus.value, x0 = BigInteger.Zero, x1 = BigInteger.One;
@@ -140,23 +123,21 @@ namespace FenreNix
 			return new BigIntegerWrapper(x1.Sign < 0 ? x1 + m : x1);
 		}
 
-		public BigIntegerWrapper m(BigIntegerWrapper modulus) { return ModInverse(modulus); }
-
 		/// <summary>
 		/// The number of bits of the magnitude.
 		/// </summary>
-		public int h() {
+		public int GetBitLength() {
 			BigInteger v = BigInteger.Abs(value);
 			int bits = 0;
 			while (!v.IsZero) { v >>= 1; bits++; }
 			return bits;
 		}
 
-		public int BitLength { get { return h(); } }
+		public int BitLength { get { return GetBitLength(); } }
 
-		public int GetNonSignBitCount() { return h(); }
+		public int GetNonSignBitCount() { return GetBitLength(); }
 
-		public bool x(int certainty, Random random) {
+		public bool IsProbablePrime(int certainty, Random random) {
 			return IsProbablePrime(value, certainty, random);
 		}
 
@@ -166,8 +147,6 @@ namespace FenreNix
 			return little;
 		}
 
-		public byte[] l() { return ToByteArray(); }
-
 		public byte[] ToByteArrayUnsigned() {
 			byte[] bytes = BigInteger.Abs(value).ToByteArray();
 			int length = bytes.Length;
@@ -176,8 +155,6 @@ namespace FenreNix
 			for (int i = 0; i < length; i++) result[i] = bytes[length - 1 - i];
 			return result;
 		}
-
-		public string hI(int radix) { return ToString(radix); }
 
 		public string ToString(int radix) {
 			if (radix == 10) return value.ToString();

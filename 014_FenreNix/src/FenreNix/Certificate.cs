@@ -682,11 +682,11 @@ namespace FenreNix
         }
 
         public byte[] GetPrivateKeyOutputBytes() {
-            return this.GetRsaPrivateKey().GetOutputState().l();
+            return this.GetRsaPrivateKey().GetOutputState().ToByteArray();
         }
 
         public byte[] GetPrivateKeyStateBytes() {
-            return this.GetRsaPrivateKey().GetState().l();
+            return this.GetRsaPrivateKey().GetState().ToByteArray();
         }
 
         public IntPtr GetHandle() {
@@ -721,8 +721,8 @@ namespace FenreNix
                         }
                         if (rsaKey != null) {
                             buffer.WriteString("ssh-rsa");
-                            buffer.WritePrefixedBytes(rsaKey.GetReaderState().l());
-                            buffer.WritePrefixedBytes(rsaKey.GetState().l());
+                            buffer.WritePrefixedBytes(rsaKey.GetReaderState().ToByteArray());
+                            buffer.WritePrefixedBytes(rsaKey.GetState().ToByteArray());
                         }
                     }
                     else {
@@ -730,10 +730,10 @@ namespace FenreNix
                             IDuplexChannel dsaKey = publicKey as IDuplexChannel;
                             if (dsaKey != null) {
                                 buffer.WriteString("");
-                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetReadState().l());
-                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetWriteState().l());
-                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetSyncState().l());
-                                buffer.WritePrefixedBytes(dsaKey.GetChannelState().l());
+                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetReadState().ToByteArray());
+                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetWriteState().ToByteArray());
+                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetSyncState().ToByteArray());
+                                buffer.WritePrefixedBytes(dsaKey.GetChannelState().ToByteArray());
                             }
                         }
                     }

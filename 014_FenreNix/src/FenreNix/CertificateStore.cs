@@ -374,13 +374,13 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	private int GetBitLength(byte[] value) {
-		int bits = new BigIntegerWrapper(value).h();
+		int bits = new BigIntegerWrapper(value).GetBitLength();
 		return (bits + 7) / 8 * 8;
 	}
 
 	protected internal string GetSerialNumber(ExtendedCertificateOrCertificate certificate) {
 		byte[] serial = ((ByteArrayPacket)certificate.SequenceChoice.E.w).payload;
-		string hex = AesCipher.ToUpperText<string>(new BigIntegerWrapper(1, serial).hI(16), 97, 74);
+		string hex = AesCipher.ToUpperText<string>(new BigIntegerWrapper(1, serial).ToString(16), 97, 74);
 		for (int length = ConfigurationRecord.GetHeaderIndex<string>(hex, 960, 970); length < serial.Length * 2; length++) {
 			hex = MessageFormat.x<string, string>("0", hex, '̩', '̽');
 		}

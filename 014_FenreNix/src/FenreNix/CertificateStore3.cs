@@ -164,14 +164,14 @@ namespace FenreNix
 
                     RsaPrivateKey RSA = new RsaPrivateKey();
                     RSA.Version.Value = 0;
-                    RSA.Modulus.payload = new BigIntegerWrapper(1, parameters.Modulus).l();
-                    RSA.PublicExponent.payload = new BigIntegerWrapper(1, parameters.Exponent).l();
-                    RSA.PrivateExponent.payload = new BigIntegerWrapper(1, parameters.D).l();
-                    RSA.Prime1.payload = new BigIntegerWrapper(1, parameters.P).l();
-                    RSA.Prime2.payload = new BigIntegerWrapper(1, parameters.Q).l();
-                    RSA.Exponent1.payload = new BigIntegerWrapper(1, parameters.DP).l();
-                    RSA.Exponent2.payload = new BigIntegerWrapper(1, parameters.DQ).l();
-                    RSA.Coefficient.payload = new BigIntegerWrapper(1, parameters.InverseQ).l();
+                    RSA.Modulus.payload = new BigIntegerWrapper(1, parameters.Modulus).ToByteArray();
+                    RSA.PublicExponent.payload = new BigIntegerWrapper(1, parameters.Exponent).ToByteArray();
+                    RSA.PrivateExponent.payload = new BigIntegerWrapper(1, parameters.D).ToByteArray();
+                    RSA.Prime1.payload = new BigIntegerWrapper(1, parameters.P).ToByteArray();
+                    RSA.Prime2.payload = new BigIntegerWrapper(1, parameters.Q).ToByteArray();
+                    RSA.Exponent1.payload = new BigIntegerWrapper(1, parameters.DP).ToByteArray();
+                    RSA.Exponent2.payload = new BigIntegerWrapper(1, parameters.DQ).ToByteArray();
+                    RSA.Coefficient.payload = new BigIntegerWrapper(1, parameters.InverseQ).ToByteArray();
                     RSA.OtherPrimeInfos.DefiniteLength = false;
 
                     ComposedContent PKI = new ComposedContent();
@@ -188,12 +188,12 @@ namespace FenreNix
                     DSAParameters parameters = ((DSACryptoServiceProvider)validCert.PrivateKey).ExportParameters(true);
 
                     FrameCodec param = new FrameCodec();
-                    param.Prefix.payload = new BigIntegerWrapper(1, parameters.P).l();
-                    param.Suffix.payload = new BigIntegerWrapper(1, parameters.Q).l();
-                    param.Trailer.payload = new BigIntegerWrapper(1, parameters.G).l();
+                    param.Prefix.payload = new BigIntegerWrapper(1, parameters.P).ToByteArray();
+                    param.Suffix.payload = new BigIntegerWrapper(1, parameters.Q).ToByteArray();
+                    param.Trailer.payload = new BigIntegerWrapper(1, parameters.G).ToByteArray();
 
                     TypeHelpers DSA = new TypeHelpers();
-                    ((ByteArrayPacket)DSA).payload = new BigIntegerWrapper(1, parameters.X).l();
+                    ((ByteArrayPacket)DSA).payload = new BigIntegerWrapper(1, parameters.X).ToByteArray();
 
                     ComposedContent PK = new ComposedContent();
                     PK.Version.Value = 0;
@@ -613,7 +613,7 @@ namespace FenreNix
             CertificateSequence cert = new CertificateSequence();
 
             cert.Header.O.u = version;
-            ((ByteArrayPacket)cert.Header.w).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).l();
+            ((ByteArrayPacket)cert.Header.w).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).ToByteArray();
             cert.Header.j.o.k = "1.2.840.113549.1.1.5";
             cert.Header.k.o = CertificateCodec.ParseDistinguishedName(context.storeName);
             cert.Header.K.y.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
@@ -697,7 +697,7 @@ namespace FenreNix
 
         private static byte[] KeyParamToBytes(BigIntegerWrapper i)
         {
-            return (i == null ? null : i.l());
+            return (i == null ? null : i.ToByteArray());
         }
     }
 

@@ -32,7 +32,7 @@ namespace FenreNix
 			// the prime.
 			if ((PublicValue == null))
 			{
-				PublicValue = Subprime.z(PrivateValue, Prime);
+				PublicValue = Subprime.ModPow(PrivateValue, Prime);
 			}
 			try
 			{

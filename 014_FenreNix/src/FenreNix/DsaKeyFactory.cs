@@ -94,16 +94,16 @@ namespace FenreNix {
             /// </summary>
             public byte[] GetBytes() {
                 object codec = new BerCodec();
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetReadState().l(), 2);
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetWriteState().l(), 2);
-                (codec as BerCodec).WriteTaggedBytes(this.holder.States.GetSyncState().l(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetReadState().ToByteArray(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetWriteState().ToByteArray(), 2);
+                (codec as BerCodec).WriteTaggedBytes(this.holder.States.GetSyncState().ToByteArray(), 2);
                 object parameters = ((BerCodec) codec).ToEncodedBytes();
                 codec = new BerCodec();
                 (codec as BerCodec).WriteObjectIdText("1.2.840.10040.4.1");
                 (codec as BerCodec).WriteTaggedBytes(parameters as byte[], 48);
                 System.Array algorithm = ((BerCodec) codec).ToEncodedBytes();
                 codec = new BerCodec();
-                ((BerCodec) codec).WriteTaggedBytes(this.keyValue.l(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.keyValue.ToByteArray(), 2);
                 object encodedValue = ((BerCodec) codec).ToEncodedBytes();
                 // A BIT STRING starts with one byte giving the count of unused trailing bits, so
                 // the buffer is one byte longer and the encoded key is copied from offset 1.
@@ -170,16 +170,16 @@ namespace FenreNix {
             /// </summary>
             public byte[] GetBytes() {
                 object codec = new BerCodec();
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetReadState().l(), 2);
-                (codec as BerCodec).WriteTaggedBytes(this.holder.States.GetWriteState().l(), 2);
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetSyncState().l(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetReadState().ToByteArray(), 2);
+                (codec as BerCodec).WriteTaggedBytes(this.holder.States.GetWriteState().ToByteArray(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetSyncState().ToByteArray(), 2);
                 object parameters = (codec as BerCodec).ToEncodedBytes();
                 codec = new BerCodec();
                 (codec as BerCodec).WriteObjectIdText("1.2.840.10040.4.1");
                 (codec as BerCodec).WriteTaggedBytes((byte[]) parameters, 48);
                 System.Array algorithm = (codec as BerCodec).ToEncodedBytes();
                 codec = new BerCodec();
-                (codec as BerCodec).WriteTaggedBytes(this.keyValue.l(), 2);
+                (codec as BerCodec).WriteTaggedBytes(this.keyValue.ToByteArray(), 2);
                 object encodedValue = (codec as BerCodec).ToEncodedBytes();
                 codec = new BerCodec();
                 ((BerCodec) codec).WriteInteger(0);

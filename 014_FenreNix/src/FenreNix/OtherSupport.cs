@@ -53,7 +53,7 @@ namespace FenreNix
 			scratch = new Stepper();
 			do
 			{
-				((Stepper)work).C(baseValue.k);
+				((Stepper)work).C(baseValue.Words);
 				((Stepper)work).f(stride, (Stepper)scratch);
 				// This holds the remainder of baseValue modulo stride.
 				start = (int)((Stepper)work).aqy[((Stepper)work).T];
@@ -148,8 +148,8 @@ namespace FenreNix
 					bool flag = (word & 1L) == 1L;
 					if (flag)
 					{
-						object obj = initial.V(BigIntegerWrapper.h((long)offset));
-						flag = !((BigIntegerWrapper)obj).x(certainty, random);
+						object obj = initial.Add(BigIntegerWrapper.ValueOf((long)offset));
+						flag = !((BigIntegerWrapper)obj).IsProbablePrime(certainty, random);
 						if (!flag)
 						{
 							return (BigIntegerWrapper)obj;

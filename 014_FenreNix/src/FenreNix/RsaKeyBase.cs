@@ -50,17 +50,17 @@ namespace FenreNix
 						{
 							// Each missing CRT exponent is computed from the private exponent and
 							// the prime it belongs to.
-							Exponent1 = PrivateExponent.I(Prime1.A(BigIntegerWrapper.apy));
+							Exponent1 = PrivateExponent.Mod(Prime1.Subtract(BigIntegerWrapper.One));
 						}
 						if ((Exponent2 == null))
 						{
-							Exponent2 = PrivateExponent.I(Prime2.A(BigIntegerWrapper.apy));
+							Exponent2 = PrivateExponent.Mod(Prime2.Subtract(BigIntegerWrapper.One));
 						}
 						if ((Coefficient == null))
 						{
 							// The coefficient is computed from the two primes only when the data
 							// did not supply it.
-							Coefficient = Prime2.m(Prime1);
+							Coefficient = Prime2.ModInverse(Prime1);
 						}
 						KeyHandle = factory.CreatePrivateKey(new PrivateCrtKeySpec(Modulus, PublicExponent, PrivateExponent, Prime1, Prime2, Exponent1, Exponent2, Coefficient));
 					}

@@ -289,8 +289,8 @@ internal OperationState()
 				// Builds the key body: the modulus, then the public exponent, each with tag 2
 				// (INTEGER), closed into a sequence.
 				codec = new BerCodec();
-				((BerCodec)codec).WriteTaggedBytes(parameters.Primary.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(parameters.Secondary.l(), 2);
+				((BerCodec)codec).WriteTaggedBytes(parameters.Primary.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(parameters.Secondary.ToByteArray(), 2);
 				((object)codec as BerCodec).BeginSequence();
 				System.Array keyBytes = ((object)codec as BerCodec).ToEncodedBytes();
 				// A DER BIT STRING starts with one byte giving the count of unused trailing bits.
@@ -489,14 +489,14 @@ internal OperationState()
 				// this output must expect the same field order.
 				codec = new BerCodec();
 				((BerCodec)codec).WriteInteger(0);
-				(codec as BerCodec).WriteTaggedBytes(settings.PrimaryFilter.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(settings.TertiaryFilter.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(settings.SecondaryFilter.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(settings.QuaternaryFilter.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(tertiaryState.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(backupState.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(settings.QuinaryFilter.l(), 2);
-				(codec as BerCodec).WriteTaggedBytes(sharedState.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.PrimaryFilter.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.TertiaryFilter.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.SecondaryFilter.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.QuaternaryFilter.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(tertiaryState.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(backupState.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.QuinaryFilter.ToByteArray(), 2);
+				(codec as BerCodec).WriteTaggedBytes(sharedState.ToByteArray(), 2);
 				((object)codec as BerCodec).BeginSequence();
 				System.Array keyBytes = ((object)codec as BerCodec).ToEncodedBytes();
 				// Builds the outer wrapper: a zero version, the algorithm identifier under tag 48
