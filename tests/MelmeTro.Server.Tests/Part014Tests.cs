@@ -67,16 +67,16 @@ namespace MelmeTro.Server.Tests
             Assert.False(WildcardMatcher.MatchWildcard("c", "<ab"));
         }
 
-        // BitSieve takes a candidate's remainder by each small prime from Stepper.f.
+        // BitSieve takes a candidate's remainder by each small prime from Stepper.DivideByWord.
         [Fact]
         public void StepperDividesByAWordAndKeepsTheRemainder()
         {
             BigIntegerWrapper candidate = new BigIntegerWrapper("123456789012345678901234567890");
             Stepper work = new Stepper();
             Stepper quotient = new Stepper();
-            work.C(candidate.k);
-            work.f(97, quotient);
-            Assert.Equal(52, work.aqy[work.T]);
+            work.SetWords(candidate.Words);
+            work.DivideByWord(97, quotient);
+            Assert.Equal(52, work.Words[work.Offset]);
             Assert.Equal("1272750402189130710322005854", new BigIntegerWrapper(quotient, 1).ToString());
         }
             // The app server's worker: XmlConfig reads the settings beside the web root, and

@@ -34,8 +34,8 @@ namespace FenreNix
 			get {
 				Stepper words = new Stepper();
 				words.Magnitude = BigInteger.Abs(value);
-				int[] result = new int[words.u];
-				Array.Copy(words.aqy, result, words.u);
+				int[] result = new int[words.WordCount];
+				Array.Copy(words.Words, result, words.WordCount);
 				return result;
 			}
 		}

@@ -53,10 +53,10 @@ namespace FenreNix
 			scratch = new Stepper();
 			do
 			{
-				((Stepper)work).C(baseValue.Words);
-				((Stepper)work).f(stride, (Stepper)scratch);
+				((Stepper)work).SetWords(baseValue.Words);
+				((Stepper)work).DivideByWord(stride, (Stepper)scratch);
 				// This holds the remainder of baseValue modulo stride.
-				start = (int)((Stepper)work).aqy[((Stepper)work).T];
+				start = (int)((Stepper)work).Words[((Stepper)work).Offset];
 				// Adding stride minus that remainder to the base gives a multiple of stride.
 				start = stride - start;
 				flag = ((start & 1) != 0);

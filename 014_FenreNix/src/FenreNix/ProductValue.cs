@@ -26,12 +26,12 @@ namespace FenreNix
 		{
 			if (this.Value != b.Value)
 			{
-				this.Value *= this.N(b);
+				this.Value *= this.SubtractToDistance(b);
 			}
 			
 			else
 			{
-				this.A(b);
+				this.Add(b);
 			}
 		}
 		
@@ -39,12 +39,12 @@ namespace FenreNix
 		{
 			if (this.Value != 1)
 			{
-				this.Value *= this.N(b);
+				this.Value *= this.SubtractToDistance(b);
 			}
 			
 			else
 			{
-				this.A(b);
+				this.Add(b);
 			}
 		}
 		
@@ -52,12 +52,12 @@ namespace FenreNix
 		{
 			if (this.Value == b.Value)
 			{
-				this.Value *= this.N(b);
+				this.Value *= this.SubtractToDistance(b);
 			}
 			
 			else
 			{
-				this.A(b);
+				this.Add(b);
 			}
 		}
 		
@@ -65,15 +65,15 @@ namespace FenreNix
 		{
 			if (this.Value == 1)
 			{
-				this.Value *= this.N(b);
+				this.Value *= this.SubtractToDistance(b);
 			}
 			
 			else
 			{
-				this.A(b);
+				this.Add(b);
 			}
 			// When u is zero, Value is reset to 1, whichever branch ran above.
-			if (base.u == 0)
+			if (base.WordCount == 0)
 			{
 				this.Value = 1;
 			}

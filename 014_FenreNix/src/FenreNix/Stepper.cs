@@ -4,46 +4,46 @@ using System.Numerics;
 namespace FenreNix
 {
 	/// <summary>
-	/// A changeable unsigned big integer: its magnitude is the u words of aqy from index T on,
+	/// A changeable unsigned big integer: its magnitude is the WordCount words of Words from index Offset on,
 	/// most significant first. ProductValue adds a sign to it; BitSieve takes the remainders of a
 	/// candidate prime by each small prime from it.
 	/// </summary>
 	internal class Stepper
 	{
-		internal int[] aqy;
+		internal int[] Words;
 
-		internal int u;
+		internal int WordCount;
 
-		internal int T;
+		internal int Offset;
 
 		internal Stepper()
 		{
-			aqy = new int[1];
-			u = 0;
+			Words = new int[1];
+			WordCount = 0;
 		}
 
-		internal Stepper(int b)
+		internal Stepper(int word)
 		{
-			aqy = new int[] { b };
-			u = 1;
+			Words = new int[] { word };
+			WordCount = 1;
 		}
 
-		internal Stepper(Stepper b)
+		internal Stepper(Stepper other)
 		{
-			u = b.u;
-			aqy = new int[Math.Max(1, u)];
-			Array.Copy(b.aqy, b.T, aqy, 0, u);
+			WordCount = other.WordCount;
+			Words = new int[Math.Max(1, WordCount)];
+			Array.Copy(other.Words, other.Offset, Words, 0, WordCount);
 		}
 
 		/// <summary>
 		/// Takes a copy of the words of a magnitude.
 		/// </summary>
-		internal void C(int[] b)
+		internal void SetWords(int[] words)
 		{
-			u = b.Length;
-			aqy = new int[Math.Max(1, u)];
-			Array.Copy(b, aqy, u);
-			T = 0;
+			WordCount = words.Length;
+			Words = new int[Math.Max(1, WordCount)];
+			Array.Copy(words, Words, WordCount);
+			Offset = 0;
 		}
 
 		internal BigInteger Magnitude
@@ -51,9 +51,9 @@ namespace FenreNix
 			get
 			{
 				BigInteger result = BigInteger.Zero;
-				for (int index = 0; index < u; index++)
+				for (int index = 0; index < WordCount; index++)
 				{
-					result = (result << 32) | (uint)aqy[T + index];
+					result = (result << 32) | (uint)Words[Offset + index];
 				}
 				return result;
 			}
@@ -64,43 +64,43 @@ namespace FenreNix
 				{
 					count++;
 				}
-				aqy = new int[Math.Max(1, count)];
+				Words = new int[Math.Max(1, count)];
 				BigInteger word = value;
 				for (int index = count - 1; index >= 0; index--)
 				{
-					aqy[index] = (int)(uint)(word & uint.MaxValue);
+					Words[index] = (int)(uint)(word & uint.MaxValue);
 					word >>= 32;
 				}
-				u = count;
-				T = 0;
+				WordCount = count;
+				Offset = 0;
 			}
 		}
 
 		/// <summary>
-		/// Adds b.
+		/// Adds other.
 		/// </summary>
-		internal void A(Stepper b)
+		internal void Add(Stepper other)
 		{
-			Magnitude = Magnitude + b.Magnitude;
+			Magnitude = Magnitude + other.Magnitude;
 		}
 
 		/// <summary>
-		/// Keeps the distance to b and gives its sign: 1 when this was larger, -1 when smaller, 0 when equal.
+		/// Keeps the distance to other and gives its sign: 1 when this was larger, -1 when smaller, 0 when equal.
 		/// </summary>
-		internal int N(Stepper b)
+		internal int SubtractToDistance(Stepper other)
 		{
-			BigInteger difference = Magnitude - b.Magnitude;
+			BigInteger difference = Magnitude - other.Magnitude;
 			Magnitude = BigInteger.Abs(difference);
 			return difference.Sign;
 		}
 
 		/// <summary>
-		/// Divides by the unsigned word b: the quotient goes to c, the remainder stays here.
+		/// Divides by the unsigned word divisor: the quotient goes to quotient, the remainder stays here.
 		/// </summary>
-		internal void f(int b, Stepper c)
+		internal void DivideByWord(int divisor, Stepper quotient)
 		{
 			BigInteger remainder;
-			c.Magnitude = BigInteger.DivRem(Magnitude, (uint)b, out remainder);
+			quotient.Magnitude = BigInteger.DivRem(Magnitude, (uint)divisor, out remainder);
 			Magnitude = remainder;
 		}
 	}
