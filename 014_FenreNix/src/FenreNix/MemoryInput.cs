@@ -68,43 +68,43 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// The socket state of TcpConnection: the lookup tokens (O, a), the buffer sizes (K, p),
-		/// the receive ring v with its read and write positions (F, q), the side buffer I, the
-		/// counters and flags, and the callbacks of the pool threads.
+		/// The socket state of TcpConnection: the lookup tokens, the buffer sizes, the receive
+		/// Ring with its read and scan positions, the side buffer, the counters and flags, and the
+		/// callbacks of the pool threads.
 		/// </summary>
 		internal sealed class SocketState
 		{
-			internal object O;
+			internal object HostLookupToken;
 
-			internal object a;
+			internal object LocalLookupToken;
 
-			internal int K;
+			internal int ReceiveBufferSize;
 
-			internal int p;
+			internal int SendBufferSize;
 
-			internal bool M;
+			internal bool Debug;
 
-			internal byte[] v;
+			internal byte[] Ring;
 
-			internal int F;
+			internal int ReadIndex;
 
-			internal int q;
+			internal int ScanIndex;
 
-			internal int Y;
+			internal int BytesSent;
 
-			internal int g;
+			internal int ConnectionState;
 
-			internal bool x;
+			internal bool HandlerDetached;
 
-			internal byte[] I;
+			internal byte[] SideBuffer;
 
 			internal bool h;
 
-			internal System.Threading.WaitCallback aui;
+			internal System.Threading.WaitCallback HostResolvedCallback;
 
-			internal System.Threading.WaitCallback N;
+			internal System.Threading.WaitCallback WaitWritableCallback;
 
-			internal System.Threading.WaitCallback L;
+			internal System.Threading.WaitCallback ConnectedCallback;
 		}
 	}
 }

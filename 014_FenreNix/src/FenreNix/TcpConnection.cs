@@ -56,18 +56,18 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     state = new MemoryInput.SocketState();
     socket2 = null;
     base.socket = null;
-    state.O = null;
+    state.HostLookupToken = null;
     base.localAddress = null;
     remoteHost = "";
     remotePort = 0;
-    state.a = null;
+    state.LocalLookupToken = null;
     base.remoteAddress = null;
     preferIPv6 = false;
     base.hostName = "";
     localPort = 0;
     base.connected = false;
-    state.K = 65536;
-    state.p = 65536;
+    state.ReceiveBufferSize = 65536;
+    state.SendBufferSize = 65536;
     pendingFlush = false;
     asyncMode = false;
     receiveBuffer = FenreNix.ConnectionBase.emptyBytes;
@@ -76,43 +76,43 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     lastTerminator = -1;
     base.isClosing = true;
     base.isListening = true;
-    state.M = false;
+    state.Debug = false;
     keepAliveOption = false;
     isAsync = true;
-    state.v = null;
-    state.F = 0;
-    state.q = 0;
+    state.Ring = null;
+    state.ReadIndex = 0;
+    state.ScanIndex = 0;
     writeIndex = 0;
     lookaheadLength = 0;
     base.keepAlive = false;
     base.reuseAddress = false;
-    state.Y = 0;
+    state.BytesSent = 0;
     sendPending2 = false;
     base.noDelay = false;
     base.sendPending = false;
-    state.g = 0;
+    state.ConnectionState = 0;
     this.interactive = true;
     usingOwnBuffer = false;
-    state.x = false;
+    state.HandlerDetached = false;
     base.handler = null;
-    state.I = null;
+    state.SideBuffer = null;
     state.h = false;
     closeRequested = false;
     callback = null;
-    state.aui = null;
+    state.HostResolvedCallback = null;
     waitCallback = null;
-    state.N = null;
-    state.L = null;
+    state.WaitWritableCallback = null;
+    state.ConnectedCallback = null;
     session = null;
     lastFailure = null;
     session = expectSession;
     base.socket = acceptedSocket;
-    state.v = new byte[65537];
+    state.Ring = new byte[65537];
     callback = new System.AsyncCallback(this.OnReceiveComplete);
     waitCallback = new System.Threading.WaitCallback(this.OnLocalHostResolved);
-    state.aui = new System.Threading.WaitCallback(this.OnHostResolved);
-    state.N = new System.Threading.WaitCallback(this.WaitWritable);
-    state.L = new System.Threading.WaitCallback(this.OnConnected);
+    state.HostResolvedCallback = new System.Threading.WaitCallback(this.OnHostResolved);
+    state.WaitWritableCallback = new System.Threading.WaitCallback(this.WaitWritable);
+    state.ConnectedCallback = new System.Threading.WaitCallback(this.OnConnected);
   }
   internal bool HasNoSocket() {
     bool result = socket2 == null;
@@ -166,27 +166,27 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
       }
       // A fresh token identifies this lookup. The token is cleared in finally, so a late result is
       // ignored.
-      state.O = new object();
+      state.HostLookupToken = new object();
       try {
         session.Close();
-        System.Threading.ThreadPool.QueueUserWorkItem(state.aui, state.O);
+        System.Threading.ThreadPool.QueueUserWorkItem(state.HostResolvedCallback, state.HostLookupToken);
         while (base.localAddress == null && session.lastError == null) {
           session.WaitRemaining();
         }
       }
       finally {
-        state.O = null;
+        state.HostLookupToken = null;
       }
     }
   }
   /// <summary>
-  /// Runs on a pool thread. request must match the token in state.O, so results of a superseded
+  /// Runs on a pool thread. request must match the token in state.HostLookupToken, so results of a superseded
   /// lookup are dropped. The first address of the preferred family is chosen, otherwise the first
   /// address.
   /// </summary>
   internal void OnHostResolved(object request) {
     lock (syncRoot) {
-      if (request != state.O) {
+      if (request != state.HostLookupToken) {
         return ;
       }
       try {
@@ -281,16 +281,16 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
       if (System.Net.IPAddress.TryParse(base.hostName, out remoteAddress)) {
         return;
       }
-      state.a = new object();
+      state.LocalLookupToken = new object();
       try {
         session.Close();
-        System.Threading.ThreadPool.QueueUserWorkItem(waitCallback, state.a);
+        System.Threading.ThreadPool.QueueUserWorkItem(waitCallback, state.LocalLookupToken);
         while (base.remoteAddress == null && session.lastError == null) {
           session.WaitRemaining();
         }
       }
       finally {
-        state.a = null;
+        state.LocalLookupToken = null;
       }
     }
   }
@@ -299,7 +299,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// </summary>
   internal void OnLocalHostResolved(object request) {
     lock (syncRoot) {
-      if (request != state.a) {
+      if (request != state.LocalLookupToken) {
         return ;
       }
       try {
@@ -315,7 +315,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
       catch (System.Exception ex) {
         session.lastError = new FenreNix.CodecException(ex);
       }
-      state.a = null;
+      state.LocalLookupToken = null;
       NetUtil.Release(syncRoot);
     }
   }
@@ -353,8 +353,8 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// </summary>
   protected internal void SetReceiveLimit(int value) {
     lock (syncRoot) {
-      if (value >= state.v.Length) {
-        value = state.v.Length - 1;
+      if (value >= state.Ring.Length) {
+        value = state.Ring.Length - 1;
       }
       receiveLimit = value;
       if (base.isClosing) {
@@ -393,13 +393,13 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
         catch {
         }
       }
-      state.K = value;
+      state.ReceiveBufferSize = value;
     }
   }
   protected internal int GetReceiveBufferSize() {
     int result;
     lock (syncRoot) {
-      result = state.K;
+      result = state.ReceiveBufferSize;
     }
     return result;
   }
@@ -414,13 +414,13 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
         catch {
         }
       }
-      state.p = value;
+      state.SendBufferSize = value;
     }
   }
   protected internal int GetSendBufferSize() {
     int result;
     lock (syncRoot) {
-      result = state.p;
+      result = state.SendBufferSize;
     }
     return result;
   }
@@ -527,13 +527,13 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
         catch {
         }
       }
-      state.M = value;
+      state.Debug = value;
     }
   }
   internal bool GetDebug() {
     bool result;
     lock (syncRoot) {
-      result = state.M;
+      result = state.Debug;
     }
     return result;
   }
@@ -552,7 +552,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   }
   internal bool IsConnected() {
     lock (syncRoot) {
-      return state.g == TcpConnection.StateConnected;
+      return state.ConnectionState == TcpConnection.StateConnected;
     }
   }
   internal bool IsNotConnected() {
@@ -613,8 +613,8 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// </summary>
   internal void PrepareSocket() {
     session.lastError = null;
-    state.q = state.F = writeIndex = 0;
-    state.g = 0;
+    state.ScanIndex = state.ReadIndex = writeIndex = 0;
+    state.ConnectionState = 0;
     if (base.localAddress == null) {
       throw new FenreNix.CodecException(TcpConnection.InvalidRemoteHostError, "The RemoteHost address is invalid.");
     }
@@ -637,7 +637,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
         }
       }
     }
-    System.Threading.ThreadPool.QueueUserWorkItem(state.L, (object)socket2);
+    System.Threading.ThreadPool.QueueUserWorkItem(state.ConnectedCallback, (object)socket2);
   }
   internal void SetBlocking3(bool value) {
     lock (syncRoot) {
@@ -695,7 +695,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
         base.sendPending = false;
         if (socket2 != null && socket2.Connected) {
           ApplySocketOptions();
-          state.g = StateConnected;
+          state.ConnectionState = StateConnected;
           sendPending2 = base.keepAlive = true;
           OnConnectComplete();
           if (target != (System.Object) socket2) {
@@ -727,45 +727,45 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     return result;
   }
   /// <summary>
-  /// Copies `count` bytes starting at state.F into target. If the unread region wraps past the end
+  /// Copies `count` bytes starting at state.ReadIndex into target. If the unread region wraps past the end
   /// of the array, the copy is split in two at the array end.
   /// </summary>
   internal void CopyFromRing(byte[] target, int count) {
-    if (writeIndex > state.F) {
-      System.Array.Copy((System.Array) state.v, state.F, (System.Array) target, 0, count);
+    if (writeIndex > state.ReadIndex) {
+      System.Array.Copy((System.Array) state.Ring, state.ReadIndex, (System.Array) target, 0, count);
       return ;
     }
-    if (state.F + count <= state.v.Length) {
-      System.Array.Copy((System.Array) state.v, state.F, (System.Array) target, 0, count);
+    if (state.ReadIndex + count <= state.Ring.Length) {
+      System.Array.Copy((System.Array) state.Ring, state.ReadIndex, (System.Array) target, 0, count);
       return ;
     }
-    // First part runs from state.F to the array end. The remainder comes from index 0.
-    System.Array.Copy((System.Array) state.v, state.F, (System.Array) target, 0, state.v.Length - state.F);
-    int rest = count - (state.v.Length - state.F);
-    System.Array.Copy((System.Array) state.v, 0, (System.Array) target, state.v.Length - state.F, rest);
+    // First part runs from state.ReadIndex to the array end. The remainder comes from index 0.
+    System.Array.Copy((System.Array) state.Ring, state.ReadIndex, (System.Array) target, 0, state.Ring.Length - state.ReadIndex);
+    int rest = count - (state.Ring.Length - state.ReadIndex);
+    System.Array.Copy((System.Array) state.Ring, 0, (System.Array) target, state.Ring.Length - state.ReadIndex, rest);
   }
   /// <summary>
-  /// Corrects by one ring length at most, so offsets must stay within plus or minus state.v.Length.
+  /// Corrects by one ring length at most, so offsets must stay within plus or minus state.Ring.Length.
   /// Example: index 65536 plus 1 gives 65537, which wraps to 0.
   /// </summary>
   internal int WrapIndex(int index, int offset) {
     int result = index + offset;
     if (result < 0) {
-      result += state.v.Length;
+      result += state.Ring.Length;
     }
-    else if (result >= state.v.Length) {
-      result -= state.v.Length;
+    else if (result >= state.Ring.Length) {
+      result -= state.Ring.Length;
     }
     return result;
   }
   /// <summary>
-  /// Scans forward from state.q for the delimiter bytes. It returns the bytes before the delimiter
+  /// Scans forward from state.ScanIndex for the delimiter bytes. It returns the bytes before the delimiter
   /// (the delimiter itself is excluded) and sets found. If the chunk limit is reached first, it
   /// returns exactly `limit` bytes with found left false. It returns null when neither has happened
-  /// yet; state.q keeps its scan position so the next call resumes there instead of rescanning.
+  /// yet; state.ScanIndex keeps its scan position so the next call resumes there instead of rescanning.
   /// </summary>
   private byte[] ReadUntilDelimiter(byte[] delimiter, ref bool found) {
-    int next = state.q;
+    int next = state.ScanIndex;
     int step = 0;
     int length = delimiter.Length;
     byte[] result = null;
@@ -775,31 +775,31 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     if (bytesReceived > 0) {
       limit = System.Math.Min(bytesReceived, limit);
     }
-    // The first pass uses step 0 so the byte at state.q itself is tested. Each later pass advances
+    // The first pass uses step 0 so the byte at state.ScanIndex itself is tested. Each later pass advances
     // by one, and only while `length` bytes remain to compare.
-    while (((next = NextIndex(state.q, step, length))) != -1) {
-      state.q = next;
-      if (limit > 0 && WrapIndex(state.q, -state.F) == limit) {
+    while (((next = NextIndex(state.ScanIndex, step, length))) != -1) {
+      state.ScanIndex = next;
+      if (limit > 0 && WrapIndex(state.ScanIndex, -state.ReadIndex) == limit) {
         result = new byte[limit];
         CopyFromRing(result, limit);
         break;
       }
       else {
-        int position = state.q;
+        int position = state.ScanIndex;
         int matched = 0;
-        while (matched < length && state.v[position] == delimiter[matched]) {
+        while (matched < length && state.Ring[position] == delimiter[matched]) {
           position = WrapIndex(position, 1);
           ++matched;
         }
         if (matched == length) {
-          // Bytes from state.F up to just past the delimiter, minus the delimiter length. Example:
+          // Bytes from state.ReadIndex up to just past the delimiter, minus the delimiter length. Example:
           // F 10, delimiter of 2 bytes ending before position 20 gives 20-10-2 = 8 bytes of data.
-          int count = WrapIndex(position, -state.F) - length;
+          int count = WrapIndex(position, -state.ReadIndex) - length;
           result = new byte[count];
           CopyFromRing(result, count);
-          // The cursor moves past the delimiter, so the caller's state.F = state.q drops it from
+          // The cursor moves past the delimiter, so the caller's state.ReadIndex = state.ScanIndex drops it from
           // the ring.
-          state.q = position;
+          state.ScanIndex = position;
           found = true;
           break;
         }
@@ -814,16 +814,16 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// following partner byte of a CRLF or LFCR pair.
   /// </summary>
   private byte[] ReadLine() {
-    int next = state.q;
+    int next = state.ScanIndex;
     int step = 0;
     byte[] result = null;
-    while (((next = NextIndex(state.q, step, 1))) != -1) {
-      state.q = next;
-      int current = state.v[state.q];
+    while (((next = NextIndex(state.ScanIndex, step, 1))) != -1) {
+      state.ScanIndex = next;
+      int current = state.Ring[state.ScanIndex];
       if (((current == 10 || current == 13))) {
-        state.q = WrapIndex(state.q, 1);
-        // state.q is already one past the terminator, hence the -1.
-        int count = WrapIndex(state.q, -state.F) - 1;
+        state.ScanIndex = WrapIndex(state.ScanIndex, 1);
+        // state.ScanIndex is already one past the terminator, hence the -1.
+        int count = WrapIndex(state.ScanIndex, -state.ReadIndex) - 1;
         result = new byte[count];
         CopyFromRing(result, count);
         lastTerminator = current;
@@ -844,19 +844,19 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     if (bytesReceived > 0) {
       limit = System.Math.Min(bytesReceived, limit);
     }
-    if (limit > 0 && WrapIndex(writeIndex, -state.F) >= limit) {
+    if (limit > 0 && WrapIndex(writeIndex, -state.ReadIndex) >= limit) {
       result = new byte[limit];
       CopyFromRing(result, limit);
-      state.q = WrapIndex(state.F, limit);
+      state.ScanIndex = WrapIndex(state.ReadIndex, limit);
       return result;
     }
     // An empty delimiter means data is handed on as soon as it arrives, in whatever size is
     // present.
     if (receiveBuffer.Length == 0) {
-      int count = WrapIndex(writeIndex, -state.F);
+      int count = WrapIndex(writeIndex, -state.ReadIndex);
       result = new byte[count];
       CopyFromRing(result, count);
-      state.q = writeIndex;
+      state.ScanIndex = writeIndex;
       return result;
     }
     return null;
@@ -871,7 +871,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// </summary>
   public int WriteToBuffer(byte[] buffer, int offset, int count) {
     int copied = System.Math.Min(count, GetFreeSpace());
-    System.Array.Copy((System.Array) buffer, offset, (System.Array) state.v, writeIndex, copied);
+    System.Array.Copy((System.Array) buffer, offset, (System.Array) state.Ring, writeIndex, copied);
     session.WriteRecordRange(TcpConnection.TraceReceived, buffer, offset, copied);
     writeIndex = WrapIndex(writeIndex, copied);
     Flush();
@@ -889,7 +889,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// that path closes on remote EOF and restarts the next receive.
   /// </summary>
   internal void ProcessPending(bool fromReceive) {
-    if (fromReceive && state.g == TcpConnection.StateDisconnected) {
+    if (fromReceive && state.ConnectionState == TcpConnection.StateDisconnected) {
       return ;
     }
     // noDelay acts as a re-entrancy guard here, because OnDataReceived may call back into setters
@@ -906,13 +906,13 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
         // dispatched against a new connection.
         while (current == socket2) {
           if (lastTerminator != -1) {
-            if (state.q == writeIndex) {
+            if (state.ScanIndex == writeIndex) {
               break;
             }
             // 10+13 = 23, so this matches only CR followed by LF or LF followed by CR. The second
             // byte of the pair is skipped rather than producing an empty line.
-            if ((lastTerminator + state.v[state.q] == 23)) {
-              state.q = state.F = NextIndex(state.q, 1, 0);
+            if ((lastTerminator + state.Ring[state.ScanIndex] == 23)) {
+              state.ScanIndex = state.ReadIndex = NextIndex(state.ScanIndex, 1, 0);
             }
             lastTerminator = -1;
           }
@@ -921,16 +921,16 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
           if (!base.isClosing) {
             break;
           }
-          if (state.F != writeIndex) {
+          if (state.ReadIndex != writeIndex) {
             byte[] data;
             // Order of precedence: line mode first, then the delimiter, then the size or raw
             // fallback. Each delivered piece restarts the loop from the top.
             if (asyncMode) {
               data = ReadLine();
               if (data != null) {
-                // Commits the consumed bytes. Until this line runs, state.q is only a scan cursor
+                // Commits the consumed bytes. Until this line runs, state.ScanIndex is only a scan cursor
                 // and the bytes are still owned by the ring.
-                state.F = state.q;
+                state.ReadIndex = state.ScanIndex;
                 session.WaitForTick(data.Length);
                 this.OnDataReceived(data, true);
                 continue;
@@ -940,7 +940,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
               bool found = false;
               data = ReadUntilDelimiter(receiveBuffer, ref found);
               if (data != null) {
-                state.F = state.q;
+                state.ReadIndex = state.ScanIndex;
                 session.WaitForTick(data.Length);
                 this.OnDataReceived(data, found);
                 continue;
@@ -948,7 +948,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
             }
             data = ReadAvailable();
             if (data != null) {
-              state.F = state.q;
+              state.ReadIndex = state.ScanIndex;
               session.WaitForTick(data.Length);
               this.OnDataReceived(data, false);
               continue;
@@ -956,8 +956,8 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
           }
           // After EOF, whatever the handlers did not take is discarded, so the close check below
           // can succeed.
-          if (fromReceive && state.g == TcpConnection.StateRemoteClosed) {
-            state.q = state.F = writeIndex;
+          if (fromReceive && state.ConnectionState == TcpConnection.StateRemoteClosed) {
+            state.ScanIndex = state.ReadIndex = writeIndex;
           }
           break;
         }
@@ -965,36 +965,36 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
       finally {
         base.noDelay = false;
       }
-      if (fromReceive && state.g == TcpConnection.StateRemoteClosed && state.F == writeIndex) {
+      if (fromReceive && state.ConnectionState == TcpConnection.StateRemoteClosed && state.ReadIndex == writeIndex) {
         CloseConnection();
         this.OnDisconnected(lastFailure);
         lastFailure = null;
       }
       // The next receive is posted only after the ring has been drained. Space freed by dispatch
       // is then available to it.
-      if (fromReceive && state.g == TcpConnection.StateConnected) {
+      if (fromReceive && state.ConnectionState == TcpConnection.StateConnected) {
         StartReceive();
       }
     }
   }
   /// <summary>
   /// Returns contiguous free space only, from writeIndex up to the end of the array or up to
-  /// state.F. One slot always stays empty so that state.F == writeIndex can only mean "empty",
+  /// state.ReadIndex. One slot always stays empty so that state.ReadIndex == writeIndex can only mean "empty",
   /// never "full". Example: length 65537, F 100, writeIndex 50 gives 100-50-1 = 49. With F 0 and
   /// writeIndex 65530 it gives 65537-65530-1 = 6.
   /// </summary>
   internal int GetFreeSpace() {
     int free;
-    if (writeIndex >= state.F) {
+    if (writeIndex >= state.ReadIndex) {
       // The space that follows a wrap is not counted here. It becomes available on the next call,
       // once writeIndex has wrapped to 0.
-      free = state.v.Length - writeIndex;
-      if (state.F == 0) {
+      free = state.Ring.Length - writeIndex;
+      if (state.ReadIndex == 0) {
         --free;
       }
     }
     else {
-      free = state.F - writeIndex - 1;
+      free = state.ReadIndex - writeIndex - 1;
     }
     int result = free;
     return result;
@@ -1019,9 +1019,9 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// </summary>
   internal void AttachHandler(FenreNix.IStreamWriter writer) {
     socket2.Blocking = true;
-    state.I = new byte[20480];
+    state.SideBuffer = new byte[20480];
     usingOwnBuffer = !sendPending2;
-    state.x = false;
+    state.HandlerDetached = false;
     base.handler = writer;
     base.handler.SetSink(this);
     if (sendPending2) {
@@ -1031,7 +1031,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   }
   /// <summary>
   /// With auto-detach the handler is told to clear, and the wait continues until something else
-  /// releases it. Otherwise it is detached at once, and any outstanding receive into state.I is
+  /// releases it. Otherwise it is detached at once, and any outstanding receive into state.SideBuffer is
   /// moved into the ring later. Blocking mode is restored afterwards.
   /// </summary>
   internal void DetachHandler() {
@@ -1042,7 +1042,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
         }
         else {
           base.handler = null;
-          state.x = true;
+          state.HandlerDetached = true;
           usingOwnBuffer = false;
         }
       }
@@ -1064,10 +1064,10 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     if (count > 0) {
       sendPending2 = false;
       {
-        byte[] buffer = state.v;
+        byte[] buffer = state.Ring;
         int offset = writeIndex;
         // With a stream handler attached, decoded bytes come from the handler when it has some
-        // ready. Otherwise raw socket bytes go into the side buffer state.I, for the handler to
+        // ready. Otherwise raw socket bytes go into the side buffer state.SideBuffer, for the handler to
         // consume.
         if (base.handler != null) {
           if (base.handler.IsReady()) {
@@ -1079,9 +1079,9 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
             return ;
           }
           else {
-            buffer = state.I;
+            buffer = state.SideBuffer;
             offset = 0;
-            count = state.I.Length;
+            count = state.SideBuffer.Length;
           }
         }
         try {
@@ -1149,37 +1149,37 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
       if (count > 0) {
         if (base.handler != null) {
           // usingOwnBuffer means the first receive went straight into the ring at writeIndex, not
-          // into state.I.
+          // into state.SideBuffer.
           if (usingOwnBuffer) {
-            base.handler.WriteChunk(state.v, writeIndex, count);
+            base.handler.WriteChunk(state.Ring, writeIndex, count);
             usingOwnBuffer = false;
           }
           else {
-            base.handler.WriteChunk(state.I, 0, count);
+            base.handler.WriteChunk(state.SideBuffer, 0, count);
           }
           count = 0;
         }
-        // The handler was detached while a receive into state.I was outstanding. Those raw bytes
+        // The handler was detached while a receive into state.SideBuffer was outstanding. Those raw bytes
         // are moved into the ring so they are not lost.
-        if (state.x) {
-          if (state.I != null) {
-            System.Array.Copy((System.Array) state.I, 0, (System.Array) state.v, writeIndex, count);
+        if (state.HandlerDetached) {
+          if (state.SideBuffer != null) {
+            System.Array.Copy((System.Array) state.SideBuffer, 0, (System.Array) state.Ring, writeIndex, count);
           }
           else {
             count = 0;
           }
-          state.x = false;
+          state.HandlerDetached = false;
           base.handler = null;
-          state.I = null;
+          state.SideBuffer = null;
         }
         if (base.handler == null) {
-          session.WriteRecordRange(TcpConnection.TraceReceived, state.v, writeIndex, count);
+          session.WriteRecordRange(TcpConnection.TraceReceived, state.Ring, writeIndex, count);
         }
         writeIndex = WrapIndex(writeIndex, count);
         sendPending2 = true;
       }
       else {
-        state.g = TcpConnection.StateRemoteClosed;
+        state.ConnectionState = TcpConnection.StateRemoteClosed;
       }
       ProcessQueue();
     }
@@ -1193,14 +1193,14 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   private void CloseConnection() {
     lock (syncRoot) {
       if (base.handler != null) {
-        if (!(state.g == TcpConnection.StateDisconnected || state.g == TcpConnection.StateRemoteClosed)) {
+        if (!(state.ConnectionState == TcpConnection.StateDisconnected || state.ConnectionState == TcpConnection.StateRemoteClosed)) {
           base.handler.Clear();
         }
         base.handler = null;
-        state.I = null;
+        state.SideBuffer = null;
         bool cleared;
         usingOwnBuffer = cleared = false;
-        state.x = cleared;
+        state.HandlerDetached = cleared;
       }
       ShutdownSocket();
     }
@@ -1245,11 +1245,11 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
       }
       socket2 = null;
     }
-    state.q = state.F = writeIndex = 0;
-    state.g = 0;
+    state.ScanIndex = state.ReadIndex = writeIndex = 0;
+    state.ConnectionState = 0;
   }
   internal int GetReadTotal() {
-    int result = state.Y;
+    int result = state.BytesSent;
     return result;
   }
   internal void SendUrgentData(byte[] data) {
@@ -1336,11 +1336,11 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   internal void ApplySocketOptions() {
     socket2.Blocking = isAsync;
     try {
-      socket2.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Tcp, System.Net.Sockets.SocketOptionName.Debug, (state.M ? 1 : 0));
+      socket2.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Tcp, System.Net.Sockets.SocketOptionName.Debug, (state.Debug ? 1 : 0));
     }
     catch {
       try {
-        state.M = ((int)socket2.GetSocketOption(System.Net.Sockets.SocketOptionLevel.Tcp, System.Net.Sockets.SocketOptionName.Debug)) == 1;
+        state.Debug = ((int)socket2.GetSocketOption(System.Net.Sockets.SocketOptionLevel.Tcp, System.Net.Sockets.SocketOptionName.Debug)) == 1;
       }
       catch {
       }
@@ -1358,25 +1358,25 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     try {
       // Buffer sizes of 2048 or less, and exactly 65536 on OS major version 6 or later, are not
       // applied. The socket keeps its default in those cases.
-      if (state.K > 2048 && !(state.K == 65536 && FenreNix.EnvironmentInfo.GetOsMajorVersion() >= 6)) {
-        socket2.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReceiveBuffer, state.K);
+      if (state.ReceiveBufferSize > 2048 && !(state.ReceiveBufferSize == 65536 && FenreNix.EnvironmentInfo.GetOsMajorVersion() >= 6)) {
+        socket2.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReceiveBuffer, state.ReceiveBufferSize);
       }
     }
     catch {
       try {
-        state.K = (int)socket2.GetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReceiveBuffer);
+        state.ReceiveBufferSize = (int)socket2.GetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReceiveBuffer);
       }
       catch {
       }
     }
     try {
-      if (state.p > 2048 && !(state.p == 65536 && FenreNix.EnvironmentInfo.GetOsMajorVersion() >= 6)) {
-        socket2.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendBuffer, state.p);
+      if (state.SendBufferSize > 2048 && !(state.SendBufferSize == 65536 && FenreNix.EnvironmentInfo.GetOsMajorVersion() >= 6)) {
+        socket2.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendBuffer, state.SendBufferSize);
       }
     }
     catch {
       try {
-        state.p = (int)socket2.GetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendBuffer);
+        state.SendBufferSize = (int)socket2.GetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendBuffer);
       }
       catch {
       }
@@ -1428,10 +1428,10 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   }
   /// <summary>
   /// Writes data to the socket. In blocking mode it loops until everything is sent. In non-blocking
-  /// mode it returns after one partial Send, and state.Y holds the bytes written.
+  /// mode it returns after one partial Send, and state.BytesSent holds the bytes written.
   /// </summary>
   public void ReceiveCore(byte[] data, int offset, int count, int flags, bool blocking) {
-    state.Y = 0;
+    state.BytesSent = 0;
     try {
       base.reuseAddress = true;
       System.Net.Sockets.Socket current = socket2;
@@ -1460,7 +1460,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
             byte[] chunk = (sent < data.Length) ? FenreNix.PemConverter.SafeSubArray(data, offset, sent) : data;
             OnBytesSent(sent, chunk);
           }
-          state.Y += sent;
+          state.BytesSent += sent;
           offset += sent;
           count = count - sent;
           if (!blocking) {
@@ -1486,7 +1486,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
             // non-blocking mode the caller gets WouldBlockError at once, and OnWritable fires
             // later.
             TcpConnection.PendingWrite pending = new FenreNix.TcpConnection.PendingWrite(socket2, blocking);
-            System.Threading.ThreadPool.QueueUserWorkItem(state.N, pending);
+            System.Threading.ThreadPool.QueueUserWorkItem(state.WaitWritableCallback, pending);
             if (!blocking) {
               throw new FenreNix.CodecException(TcpConnection.WouldBlockError, "Operation would block.");
             }
@@ -1518,7 +1518,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// </summary>
   public int ReadBlock(byte[] buffer, int offset, int count) {
     int copied = System.Math.Min(count, GetFreeSpace());
-    System.Array.Copy((System.Array) buffer, offset, (System.Array) state.v, writeIndex, copied);
+    System.Array.Copy((System.Array) buffer, offset, (System.Array) state.Ring, writeIndex, copied);
     session.WriteRecordRange(TcpConnection.TraceReceived, buffer, offset, copied);
     writeIndex = WrapIndex(writeIndex, copied);
     ProcessQueue();
@@ -1526,10 +1526,10 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   }
   public void WriteRegion(byte[] data, int offset, int count, int flags, int total) {
     this.ReceiveCore(data, offset, count, flags, true);
-    state.Y = total;
+    state.BytesSent = total;
   }
   public void Consume(byte[] data) {
-    OnBytesSent(state.Y, data);
+    OnBytesSent(state.BytesSent, data);
   }
   public void Attach(FenreNix.CodecException error) {
   }
@@ -1541,13 +1541,13 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
   /// </summary>
   public void SetPaused(bool value) {
     lock (syncRoot) {
-      state.x = true;
+      state.HandlerDetached = true;
       usingOwnBuffer = false;
       base.handler = null;
       NetUtil.Release(syncRoot);
     }
     if (value && state.h) {
-      state.g = TcpConnection.StateRemoteClosed;
+      state.ConnectionState = TcpConnection.StateRemoteClosed;
     }
   }
   public void Resume() {
