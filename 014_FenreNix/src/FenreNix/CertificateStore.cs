@@ -281,20 +281,20 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetValidFrom(ExtendedCertificateOrCertificate certificate) {
-		DateTime validFrom = DateHelper.ParseDate(certificate.SequenceChoice.E.K.y.l);
+		DateTime validFrom = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.y.l);
 		return DateHelper.FormatDateString(validFrom, "dd-MMM-yyyy HH:mm:ss");
 	}
 
 	protected internal string GetValidTo(ExtendedCertificateOrCertificate certificate) {
-		DateTime validTo = DateHelper.ParseDate(certificate.SequenceChoice.E.K.L.l);
+		DateTime validTo = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.L.l);
 		return DateHelper.FormatDateString(validTo, "dd-MMM-yyyy HH:mm:ss");
 	}
 
 	protected internal TrackedArrayList GetExtensions(ExtendedCertificateOrCertificate certificate) {
 		TrackedArrayList extensions = new TrackedArrayList();
-		if (certificate.SequenceChoice.E.v.qk) {
+		if (certificate.SequenceChoice.E.Extensions.qk) {
 			ExtensionCollection collection = new ExtensionCollection();
-			collection.Decode(certificate.SequenceChoice.E.v.k);
+			collection.Decode(certificate.SequenceChoice.E.Extensions.k);
 			for (int index = 0; index < collection.Items.CountItems(); index++) {
 				Extension extension = (Extension)collection.Items.ValueAt(index);
 				CollectionHelper.K<ArrayList, object>(extensions, new NamedBlob(extension.ExtensionOid.k, extension.ExtensionValue.j), 496, 387);
@@ -304,7 +304,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSubjectName(ExtendedCertificateOrCertificate certificate) {
-		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.k.o.H;
+		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Issuer.o.H;
 		string result = "";
 		for (int nameIndex = 0; nameIndex < names.CountItems(); nameIndex++) {
 			RelativeDistinguishedName rdn = (RelativeDistinguishedName)names.ValueAt(nameIndex);
@@ -332,8 +332,8 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal static string GetPublicKeyPem(ExtendedCertificateOrCertificate certificate) {
-		byte[] keyBytes = certificate.SequenceChoice.E.E.P();
-		string algorithm = certificate.SequenceChoice.E.E.a.o.k;
+		byte[] keyBytes = certificate.SequenceChoice.E.PublicKeyInfo.P();
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.k;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'ė', 'ă')) {
 			keyBytes = PemConverter.ExtractPemSection(keyBytes, "RSA PUBLIC KEY");
 		}
@@ -344,7 +344,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSignatureAlgorithm(ExtendedCertificateOrCertificate certificate) {
-		string algorithm = certificate.SequenceChoice.E.E.a.o.k;
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.k;
 		string result;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'Ʊ', 'ƥ')) {
 			result = "RSA_RSA";
@@ -359,7 +359,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal int GetKeySize(ExtendedCertificateOrCertificate certificate) {
-		object publicKey = certificate.SequenceChoice.E.E.K;
+		object publicKey = certificate.SequenceChoice.E.PublicKeyInfo.K;
 		int size;
 		if (publicKey is RsaPublicKeyHandler) {
 			size = GetBitLength(((RsaPublicKeyHandler)publicKey).ModulusHandler.K);
@@ -379,7 +379,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSerialNumber(ExtendedCertificateOrCertificate certificate) {
-		byte[] serial = ((ByteArrayPacket)certificate.SequenceChoice.E.w).payload;
+		byte[] serial = ((ByteArrayPacket)certificate.SequenceChoice.E.SerialNumber).payload;
 		string hex = AesCipher.ToUpperText<string>(new BigIntegerWrapper(1, serial).ToString(16), 97, 74);
 		for (int length = ConfigurationRecord.GetHeaderIndex<string>(hex, 960, 970); length < serial.Length * 2; length++) {
 			hex = MessageFormat.x<string, string>("0", hex, '̩', '̽');
@@ -406,7 +406,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetIssuerName(ExtendedCertificateOrCertificate certificate) {
-		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.a.o.H;
+		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Subject.o.H;
 		string result = "";
 		for (int nameIndex = 0; nameIndex < names.CountItems(); nameIndex++) {
 			RelativeDistinguishedName rdn = (RelativeDistinguishedName)names.ValueAt(nameIndex);
@@ -435,7 +435,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 
 	protected internal string GetVersion(ExtendedCertificateOrCertificate certificate) {
 		string version;
-		switch (((ThreadSignaling)(object)certificate.SequenceChoice.E.O.u).K) {
+		switch (((ThreadSignaling)(object)certificate.SequenceChoice.E.VersionTag.u).K) {
 			case 0:
 				version = "V1";
 				break;
@@ -496,7 +496,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			return null;
 		}
 		IPublicKey publicKey = null;
-		object keyElement = certificate.SequenceChoice.E.E.K;
+		object keyElement = certificate.SequenceChoice.E.PublicKeyInfo.K;
 		try {
 			if (keyElement is RsaPublicKeyHandler) {
 				KeyAlgorithm algorithm = KeyAlgorithm.GetFactory("RSA");
@@ -506,7 +506,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			}
 			else if (keyElement is ByteArrayPacket) {
 				FrameCodec parameters = new FrameCodec();
-				parameters.Decode(certificate.SequenceChoice.E.E.a.H.Encode());
+				parameters.Decode(certificate.SequenceChoice.E.PublicKeyInfo.a.H.Encode());
 				BigIntegerWrapper publicValue = new BigIntegerWrapper(1, ((ByteArrayPacket)keyElement).payload);
 				BigIntegerWrapper prime = new BigIntegerWrapper(1, parameters.Prefix.K);
 				BigIntegerWrapper subprime = new BigIntegerWrapper(1, parameters.Suffix.K);

@@ -612,17 +612,17 @@ namespace FenreNix
             version.Value = 2;
             CertificateSequence cert = new CertificateSequence();
 
-            cert.Header.O.u = version;
-            ((ByteArrayPacket)cert.Header.w).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).ToByteArray();
-            cert.Header.j.o.k = "1.2.840.113549.1.1.5";
-            cert.Header.k.o = CertificateCodec.ParseDistinguishedName(context.storeName);
-            cert.Header.K.y.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
-            TimeValuePacket notAfter = cert.Header.K.L;
+            cert.Header.VersionTag.u = version;
+            ((ByteArrayPacket)cert.Header.SerialNumber).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).ToByteArray();
+            cert.Header.SignatureAlgorithm.o.k = "1.2.840.113549.1.1.5";
+            cert.Header.Issuer.o = CertificateCodec.ParseDistinguishedName(context.storeName);
+            cert.Header.ValidityPeriod.y.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
+            TimeValuePacket notAfter = cert.Header.ValidityPeriod.L;
             DateTime now = DateTime.Now;
             notAfter.timeText = CertificateCodec.FormatUtcTime(now.AddDays(daysExisting));
-            cert.Header.a = certreq.Headers.K;
-            cert.Header.E.a.o.k = "1.2.840.113549.1.1.1";
-            cert.Header.E.o = certreq.Headers.O.o;
+            cert.Header.Subject = certreq.Headers.K;
+            cert.Header.PublicKeyInfo.a.o.k = "1.2.840.113549.1.1.1";
+            cert.Header.PublicKeyInfo.o = certreq.Headers.O.o;
             cert.Payload.o.k = "1.2.840.113549.1.1.5";
 
             IStateOutput privateKey = Open(certificateInfo.GetSubject(), context.location) as IStateOutput;

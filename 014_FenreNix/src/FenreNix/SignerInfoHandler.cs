@@ -2,118 +2,101 @@ using System;
 
 namespace FenreNix {
   internal sealed class SignerInfoHandler : AsnElement {
-    internal ContentWrapper ContentWrapper = new ContentWrapper(160);
-    internal NativeHelpers Version = new NativeHelpers();
-    internal OptionalPartCodec Digest = new OptionalPartCodec();
-    internal CipherParamsCodec CertificateHandler = new CipherParamsCodec();
-    internal StreamHandler SignerHandler = new StreamHandler();
-    internal CipherParamsCodec TimestampHandler = new CipherParamsCodec();
-    internal PublicKeyInfoHandler PublicKeyHandler = new PublicKeyInfoHandler();
-    internal UncheckedTagDecoder FirstFlag = new UncheckedTagDecoder();
-    internal UncheckedTagDecoder SecondFlag = new UncheckedTagDecoder();
-    internal UncheckedTagDecoder ThirdFlag = new UncheckedTagDecoder();
-    // The names its callers use for the parts of the certificate body.
-    internal ContentWrapper O { get { return ContentWrapper; } }
-    internal ContentWrapper VersionTag { get { return ContentWrapper; } }
-    internal NativeHelpers w { get { return Version; } }
-    internal NativeHelpers SerialNumber { get { return Version; } }
-    internal OptionalPartCodec SignatureAlgorithm { get { return Digest; } }
-    internal OptionalPartCodec j { get { return Digest; } }
-    internal CipherParamsCodec a { get { return TimestampHandler; } set { TimestampHandler = value; } }
-    internal CipherParamsCodec Issuer { get { return CertificateHandler; } }
-    internal StreamHandler K { get { return SignerHandler; } }
-    internal StreamHandler ValidityPeriod { get { return SignerHandler; } }
-    internal CipherParamsCodec k { get { return CertificateHandler; } }
-    internal CipherParamsCodec Subject { get { return TimestampHandler; } }
-    internal PublicKeyInfoHandler E { get { return PublicKeyHandler; } }
-    internal PublicKeyInfoHandler PublicKeyInfo { get { return PublicKeyHandler; } }
-    internal UncheckedTagDecoder v { get { return ThirdFlag; } }
-    internal UncheckedTagDecoder Extensions { get { return ThirdFlag; } }
+    internal ContentWrapper VersionTag = new ContentWrapper(160);
+    internal NativeHelpers SerialNumber = new NativeHelpers();
+    internal OptionalPartCodec SignatureAlgorithm = new OptionalPartCodec();
+    internal CipherParamsCodec Issuer = new CipherParamsCodec();
+    internal StreamHandler ValidityPeriod = new StreamHandler();
+    internal CipherParamsCodec Subject = new CipherParamsCodec();
+    internal PublicKeyInfoHandler PublicKeyInfo = new PublicKeyInfoHandler();
+    internal UncheckedTagDecoder IssuerUniqueId = new UncheckedTagDecoder();
+    internal UncheckedTagDecoder SubjectUniqueId = new UncheckedTagDecoder();
+    internal UncheckedTagDecoder Extensions = new UncheckedTagDecoder();
     /// <summary>
     /// The trailing parts start absent and become present only when decoded or explicitly marked.
     /// </summary>
     public SignerInfoHandler() {
       Tag = 48;
-      FirstFlag.SetTag(161);
-      SecondFlag.SetTag(162);
-      ThirdFlag.SetTag(163);
-      FirstFlag.SetDefiniteLength(false);
-      SecondFlag.SetDefiniteLength(false);
-      ThirdFlag.SetDefiniteLength(false);
-      ContentWrapper.Inner = new ThreadSignaling();
+      IssuerUniqueId.SetTag(161);
+      SubjectUniqueId.SetTag(162);
+      Extensions.SetTag(163);
+      IssuerUniqueId.SetDefiniteLength(false);
+      SubjectUniqueId.SetDefiniteLength(false);
+      Extensions.SetDefiniteLength(false);
+      VersionTag.Inner = new ThreadSignaling();
     }
     public override void EncodeTo(BerCodec b) {
-      object c = new BerCodec();
-      bool f = !ContentWrapper.DefiniteLength;
-      if (!f) {
-        ContentWrapper.EncodeTo(c as BerCodec);
+      object writer = new BerCodec();
+      bool absent = !VersionTag.DefiniteLength;
+      if (!absent) {
+        VersionTag.EncodeTo(writer as BerCodec);
       }
-      Version.EncodeTo(c as BerCodec);
-      Digest.EncodeTo((BerCodec)(c));
-      CertificateHandler.EncodeTo(c as BerCodec);
-      SignerHandler.EncodeTo(c as BerCodec);
-      TimestampHandler.EncodeTo((BerCodec)(c));
-      PublicKeyHandler.EncodeTo(c as BerCodec);
-      (c as BerCodec).SetCounter(Tag);
+      SerialNumber.EncodeTo(writer as BerCodec);
+      SignatureAlgorithm.EncodeTo((BerCodec)(writer));
+      Issuer.EncodeTo(writer as BerCodec);
+      ValidityPeriod.EncodeTo(writer as BerCodec);
+      Subject.EncodeTo((BerCodec)(writer));
+      PublicKeyInfo.EncodeTo(writer as BerCodec);
+      (writer as BerCodec).SetCounter(Tag);
       // Tags are set again before writing so a tag changed elsewhere cannot alter the output
       // order.
-      f = !FirstFlag.IsDefiniteLength();
-      if (!f) {
-        FirstFlag.SetTag(161);
-        FirstFlag.EncodeTo(c as BerCodec);
+      absent = !IssuerUniqueId.IsDefiniteLength();
+      if (!absent) {
+        IssuerUniqueId.SetTag(161);
+        IssuerUniqueId.EncodeTo(writer as BerCodec);
       }
-      f = !SecondFlag.IsDefiniteLength();
-      if (!f) {
-        SecondFlag.SetTag(162);
-        SecondFlag.EncodeTo(c as BerCodec);
+      absent = !SubjectUniqueId.IsDefiniteLength();
+      if (!absent) {
+        SubjectUniqueId.SetTag(162);
+        SubjectUniqueId.EncodeTo(writer as BerCodec);
       }
-      f = !ThirdFlag.IsDefiniteLength();
-      if (!f) {
-        ThirdFlag.SetTag(163);
-        ThirdFlag.EncodeTo((BerCodec)(c));
+      absent = !Extensions.IsDefiniteLength();
+      if (!absent) {
+        Extensions.SetTag(163);
+        Extensions.EncodeTo((BerCodec)(writer));
       }
-      b.WriteChunk((c as BerCodec).ToEncodedBytes(), ((BerCodec)(c)).GetIsPrimary(), (c as BerCodec).GetWrittenCount(), ((BerCodec)(c)).GetUseIndefinite());
+      b.WriteChunk((writer as BerCodec).ToEncodedBytes(), ((BerCodec)(writer)).GetIsPrimary(), (writer as BerCodec).GetWrittenCount(), ((BerCodec)(writer)).GetUseIndefinite());
     }
     /// <summary>
     /// Each optional tagged part is recognised by peeking its tag byte; a missing part leaves the
     /// flag as not present so it is skipped on encoding.
     /// </summary>
     public override void DecodeFrom(BerCodec b) {
-      object c = b.CloneReader();
-      CheckExactTag((BerCodec)(c));
+      object reader = b.CloneReader();
+      CheckExactTag((BerCodec)(reader));
       // A leading [0] (160) block is optional; without it the wrapper is marked absent so encoding
       // omits it.
-      bool f = !((c as BerCodec).TryReadByte() == 160);
-      if (!f) {
-        ContentWrapper.DecodeFrom(c as BerCodec);
+      bool absent = !((reader as BerCodec).TryReadByte() == 160);
+      if (!absent) {
+        VersionTag.DecodeFrom(reader as BerCodec);
       }
       else {
-        ContentWrapper.SetDefiniteLength(false);
+        VersionTag.SetDefiniteLength(false);
       }
-      Version.DecodeFrom(c as BerCodec);
-      Digest.DecodeFrom(c as BerCodec);
-      CertificateHandler.DecodeFrom((BerCodec)(c));
-      SignerHandler.DecodeFrom(c as BerCodec);
-      TimestampHandler.DecodeFrom(c as BerCodec);
-      PublicKeyHandler.DecodeFrom((BerCodec)(c));
+      SerialNumber.DecodeFrom(reader as BerCodec);
+      SignatureAlgorithm.DecodeFrom(reader as BerCodec);
+      Issuer.DecodeFrom((BerCodec)(reader));
+      ValidityPeriod.DecodeFrom(reader as BerCodec);
+      Subject.DecodeFrom(reader as BerCodec);
+      PublicKeyInfo.DecodeFrom((BerCodec)(reader));
       // The three trailing parts must appear in tag order 161, 162, 163; a part out of that order
       // is left for end-of-contents handling.
-      f = !((c as BerCodec).TryReadByte() == 161);
-      if (!f) {
-        FirstFlag.SetDefiniteLength(true);
-        FirstFlag.DecodeFrom(c as BerCodec);
+      absent = !((reader as BerCodec).TryReadByte() == 161);
+      if (!absent) {
+        IssuerUniqueId.SetDefiniteLength(true);
+        IssuerUniqueId.DecodeFrom(reader as BerCodec);
       }
-      f = !((c as BerCodec).TryReadByte() == 162);
-      if (!f) {
-        SecondFlag.SetDefiniteLength(true);
-        SecondFlag.DecodeFrom((BerCodec)(c));
+      absent = !((reader as BerCodec).TryReadByte() == 162);
+      if (!absent) {
+        SubjectUniqueId.SetDefiniteLength(true);
+        SubjectUniqueId.DecodeFrom((BerCodec)(reader));
       }
-      f = !(((BerCodec)(c)).TryReadByte() == 163);
-      if (!f) {
-        ThirdFlag.SetDefiniteLength(true);
-        ThirdFlag.DecodeFrom(c as BerCodec);
+      absent = !(((BerCodec)(reader)).TryReadByte() == 163);
+      if (!absent) {
+        Extensions.SetDefiniteLength(true);
+        Extensions.DecodeFrom(reader as BerCodec);
       }
-      ((BerCodec)(c)).ConsumeEndOfContents();
+      ((BerCodec)(reader)).ConsumeEndOfContents();
     }
     internal static string NormalizeText<T0>(T0 b, short c, int f) where T0 : class
        {
