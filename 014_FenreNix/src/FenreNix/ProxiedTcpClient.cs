@@ -96,15 +96,15 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		settings = new SettingsStore();
 		socketState = 0;
 		proxyState = 0;
-		settings.W = 0;
+		settings.WaitMode = 0;
 		activeFlag = true;
-		settings.H = ConnectionBase.emptyBytes;
+		settings.FirewallData = ConnectionBase.emptyBytes;
 		lineNumber = 2048;
-		settings.C = 0;
+		settings.RemotePort = 0;
 		promptText = "";
 		boundLocalPort = 0;
 		boundLocalHost = "";
-		settings.x = "";
+		settings.RemoteHost = "";
 		socketDriver = null;
 		resolvedDomain = "";
 		ntlmAuthenticator = null;
@@ -117,35 +117,35 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		maxLineLength = 0;
 		minLineLength = 0;
 		proxyStatusLine = ConnectionBase.emptyBytes;
-		settings.P = false;
-		settings.B = null;
-		settings.n = false;
-		settings.o = null;
+		settings.IsListener = false;
+		settings.Dispatcher = null;
+		settings.KeepAlive = false;
+		settings.FileStream = null;
 		closeStreamAfterTransfer = true;
 		reconnectEnabled = true;
 		isEchoing = false;
 		bytesSentFromFile = 0;
 		certificateHelper = new CertificateHelper();
 		credentialHandle = null;
-		settings.T = null;
+		settings.Certificate = null;
 		sslCipherSuites = "*";
 		sslEnabledProtocols = 255;
 		sslCipherStrength = 40;
 		sslSecurityFlags = 0;
 		certChainFlags = 0;
 		sslSessionData = null;
-		settings.V = null;
+		settings.TlsEventHandler = null;
 		sslProvider = "*";
-		settings.Y = null;
+		settings.CertificateSource = null;
 		sslCertificate = null;
 		handshakeState = 0;
-		settings.A = 3;
+		settings.ConnectRetries = 3;
 		connectMode = 3;
 		sslClientMode = true;
 		isBlocking = false;
-		settings.J = false;
+		settings.ReuseSession = false;
 		isWaiting = false;
-		settings.G = null;
+		settings.HeaderWriter = null;
 		receivedLine = "";
 		eventSink = null;
 		hasEventListener = false;
@@ -153,13 +153,13 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		// With a header listener attached, the connect mode default changes from 3 to 0, which
 		// ResolveConnectMode maps to 1.
 		if (hasEventListener) {
-			settings.A = 0;
+			settings.ConnectRetries = 0;
 		}
-		settings.B = new CommandDispatcher(this);
+		settings.Dispatcher = new CommandDispatcher(this);
 		socketDriver = new SocketForwarder(this, socket, callback);
 		if (socket != null) {
 			promptText = NetUtil.GetRemoteAddress(socket);
-			settings.C = NetUtil.GetRemotePort(socket);
+			settings.RemotePort = NetUtil.GetRemotePort(socket);
 		}
 	}
 
@@ -168,7 +168,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			eventSink = (IRecordWriter)owner;
 		}
 		if (owner is IHeaderWriter) {
-			settings.G = (IHeaderWriter)owner;
+			settings.HeaderWriter = (IHeaderWriter)owner;
 		}
 		hasEventListener = owner is IHeaderWriter;
 	}
@@ -252,9 +252,9 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			SetUseHttpPolicyFileMethod(entry.ParseBool());
 		} else if (entry.Matches("hf13FireConnectionStatusFromMainThread")) {
 			if (entry.GetFlag()) {
-				return "" + settings.n;
+				return "" + settings.KeepAlive;
 			}
-			settings.n = entry.ParseBool();
+			settings.KeepAlive = entry.ParseBool();
 		} else if (entry.Matches("HF12FireFromMasterThread")) {
 			if (entry.GetFlag()) {
 				return "" + GetCodePage();
@@ -456,7 +456,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		// Queued events are dispatched only when no master thread remains after popping; otherwise
 		// they are left for that thread.
 		if (masterThread == null) {
-			settings.B.Dispatch();
+			settings.Dispatcher.Dispatch();
 		}
 	}
 
@@ -474,7 +474,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				} finally {
 					Monitor.Exit(_rocklock);
 				}
-				settings.B.Dispatch();
+				settings.Dispatcher.Dispatch();
 				ThrowPending();
 			}
 		}
@@ -489,14 +489,14 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	public bool IsTransferFlagSet() {
-		return settings.Q;
+		return settings.UseCustomQueue;
 	}
 
 	public new void SetCustomEventQueue(bool value) {
 		object _rocklock;
 		Monitor.Enter(_rocklock = syncRoot);
 		try {
-			settings.Q = value;
+			settings.UseCustomQueue = value;
 			// Turning on the custom queue also pauses reception when reconnect is enabled.
 			if (value && reconnectEnabled) {
 				SetBlockingState(false);
@@ -518,14 +518,14 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			if (socketState != 0 && socketState != 3) {
 				throw new CodecException(211, "Action impossible in control's present state.");
 			}
-			settings.P = value;
+			settings.IsListener = value;
 		} finally {
 			Monitor.Exit(_rocklock);
 		}
 	}
 
 	public bool GetAutoHostLookup() {
-		return settings.P;
+		return settings.IsListener;
 	}
 
 	public string GetKerberosSpn() {
@@ -533,11 +533,11 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	public bool GetReuseSslSession() {
-		return settings.J;
+		return settings.ReuseSession;
 	}
 
 	public void SetReuseSslSession(bool value) {
-		settings.J = value;
+		settings.ReuseSession = value;
 	}
 
 	public void SetConnectRetries(int value) {
@@ -547,20 +547,20 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			if (socketState == 1 || socketState == 2) {
 				throw new CodecException(ErrorActionWhileConnected, "Action impossible while connected.");
 			}
-			settings.A = value;
+			settings.ConnectRetries = value;
 		} finally {
 			Monitor.Exit(_rocklock);
 		}
 	}
 
 	public int GetConnectMode() {
-		return settings.A;
+		return settings.ConnectRetries;
 	}
 
 	internal virtual void ResolveConnectMode() {
 		// A mode of 0, chosen when an event listener is attached, is treated as 1, so TLS starts
 		// as soon as the connection is up.
-		connectMode = settings.A == 0 ? 1 : settings.A;
+		connectMode = settings.ConnectRetries == 0 ? 1 : settings.ConnectRetries;
 	}
 
 	public bool IsEnabled() {
@@ -622,11 +622,11 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	public void SetSslCertificateSource(Certificate value) {
-		settings.Y = value;
+		settings.CertificateSource = value;
 	}
 
 	public Certificate GetSslCertificateSource() {
-		return settings.Y as Certificate;
+		return settings.CertificateSource as Certificate;
 	}
 
 	public Certificate GetOwner() {
@@ -681,7 +681,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	public Certificate GetServerCertificate() {
-		return settings.T as Certificate;
+		return settings.Certificate as Certificate;
 	}
 
 	public void SetOrder(int value) {
@@ -717,7 +717,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	internal void SetSslEventHandler(EntryCache handler) {
-		settings.V = handler;
+		settings.TlsEventHandler = handler;
 	}
 
 	internal void ReleaseSspiContext() {
@@ -930,14 +930,14 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			if (socketState != 0 && socketState != 3) {
 				throw new CodecException(100, "Cannot change the RemotePort at this time. A connection is in progress.");
 			}
-			settings.C = value;
+			settings.RemotePort = value;
 		} finally {
 			Monitor.Exit(_rocklock);
 		}
 	}
 
 	public int GetRemotePort() {
-		return settings.C;
+		return settings.RemotePort;
 	}
 
 	internal void ClearPendingState() {
@@ -997,7 +997,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				socketDriver.SetRemotePort(firewallSettings.GetPort());
 			} else {
 				socketDriver.SetRemoteHostName(promptText);
-				socketDriver.SetRemotePort(settings.C);
+				socketDriver.SetRemotePort(settings.RemotePort);
 			}
 			socketState = 1;
 			proxyState = 0;
@@ -1015,7 +1015,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		}
 		// W records the mode for the callbacks: 1 means the caller blocks here until the state
 		// changes, and 2 means the result is reported only by events.
-		settings.W = wait ? 1 : 2;
+		settings.WaitMode = wait ? 1 : 2;
 		int startState = socketState;
 		try {
 			socketDriver.ConnectInternal(connect, wait);
@@ -1023,7 +1023,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			socketState = 0;
 			throw;
 		}
-		if (settings.W == 1) {
+		if (settings.WaitMode == 1) {
 			// The loop ends when a callback moves socketState away from its starting value: to 2
 			// or 0 when connecting, or to 0 when closing. A failure while waiting forces state 0
 			// and closes the driver before the error is rethrown.
@@ -1103,9 +1103,9 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		object _rocklock;
 		Monitor.Enter(_rocklock = syncRoot);
 		try {
-			settings.H = PemConverter.CopyBytes(value);
+			settings.FirewallData = PemConverter.CopyBytes(value);
 			if (socketState == 2) {
-				socketDriver.SetBuffer(settings.H);
+				socketDriver.SetBuffer(settings.FirewallData);
 			}
 		} finally {
 			Monitor.Exit(_rocklock);
@@ -1137,7 +1137,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	public byte[] GetReceiveBuffer() {
-		return settings.H;
+		return settings.FirewallData;
 	}
 
 	public void SendFile(string fileName) {
@@ -1208,7 +1208,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	public void SetFileStream(ByteSink stream) {
-		settings.o = stream;
+		settings.FileStream = stream;
 	}
 
 	protected internal virtual void DisconnectQuietly() {
@@ -1432,7 +1432,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	 * Proxy handling
 	 */
 	private void SendTunnelRequest() {
-		string request = string.Concat(new object[] { "CONNECT ", promptText, ":", settings.C, " HTTP/1.0\r\n" });
+		string request = string.Concat(new object[] { "CONNECT ", promptText, ":", settings.RemotePort, " HTTP/1.0\r\n" });
 		string authorization = firewallSettings.GetAuthorization();
 		if (authorization.Length > 0) {
 			request = request + "Proxy-Authorization: Basic " + authorization + ConnectionBase.NewlineText;
@@ -1545,7 +1545,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 
 	private void SendAuthTunnelRequest() {
 		string response = ComputeAuthResponse(AuthSchemeName(), firewallSettings.GetUser(), firewallSettings.GetPassword(), GetRemoteHost(), "");
-		string request = string.Concat(new object[] { "CONNECT ", promptText, ":", settings.C, " HTTP/1.0\r\nProxy-Authorization: ", AuthSchemeName(), " ", response, "\r\nProxy-Connection: Keep-Alive\r\n\r\n" });
+		string request = string.Concat(new object[] { "CONNECT ", promptText, ":", settings.RemotePort, " HTTP/1.0\r\nProxy-Authorization: ", AuthSchemeName(), " ", response, "\r\nProxy-Connection: Keep-Alive\r\n\r\n" });
 		socketDriver.Send(PemConverter.EncodeDefault(request));
 		if (firewallData.Length > 0) {
 			socketDriver.Send(firewallData);
@@ -1677,8 +1677,8 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		request[1] = 1;
 		// The port is written big-endian. For example, port 8080 (0x1F90) becomes bytes 0x1F,
 		// 0x90.
-		request[2] = (byte)(settings.C >> 8);
-		request[3] = (byte)(settings.C & 255);
+		request[2] = (byte)(settings.RemotePort >> 8);
+		request[3] = (byte)(settings.RemotePort & 255);
 		ByteHelper.CopyArray(address, 1, request, 4, 4);
 		ByteHelper.CopyArray(user, 0, request, 8, user.Length);
 		request[request.Length - 1] = 0;
@@ -1716,8 +1716,8 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			byte[] request = new byte[8 + user.Length + 1 + (addressLength - 2) + 1];
 			request[0] = 4;
 			request[1] = 1;
-			request[2] = (byte)(settings.C >> 8);
-			request[3] = (byte)(settings.C & 255);
+			request[2] = (byte)(settings.RemotePort >> 8);
+			request[3] = (byte)(settings.RemotePort & 255);
 			request[4] = request[5] = request[6] = 0;
 			request[7] = 1;
 			ByteHelper.CopyArray(user, 0, request, 8, user.Length);
@@ -1789,18 +1789,18 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	private void SendSocks5Command() {
-		settings.x = null;
+		settings.RemoteHost = null;
 		// A SOCKS5 reply starts with 5 fixed bytes: version, status, reserved, address type, and
 		// the first address byte. That is enough to learn how many bytes remain.
 		socketDriver.SetReceiveLimit(5);
 		// In listener mode the remote and bound endpoints are cleared. The BIND exchange then
-		// fills boundLocalHost/Port from the first reply and promptText/settings.C from the
+		// fills boundLocalHost/Port from the first reply and promptText/settings.RemotePort from the
 		// second, which names the connecting peer.
-		if (settings.P) {
+		if (settings.IsListener) {
 			boundLocalHost = "";
 			boundLocalPort = 0;
 			promptText = "";
-			settings.C = 0;
+			settings.RemotePort = 0;
 			SendSocks5Bind();
 		} else {
 			SendSocks5Connect();
@@ -1815,8 +1815,8 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		request[1] = 1;
 		request[2] = 0;
 		ByteHelper.CopyArray(address, 0, request, 3, length);
-		request[3 + length] = (byte)(settings.C >> 8);
-		request[4 + length] = (byte)(settings.C & 255);
+		request[3 + length] = (byte)(settings.RemotePort >> 8);
+		request[4 + length] = (byte)(settings.RemotePort & 255);
 		socketDriver.Send(request);
 	}
 
@@ -1857,17 +1857,17 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		default:
 			throw new CodecException(118, "Firewall error. " + PemConverter.BytesToHexSpaced(proxyStatusLine) + ".");
 		}
-		// settings.x stays null unless listening. ProcessSocks5Address then treats a null value as
+		// settings.RemoteHost stays null unless listening. ProcessSocks5Address then treats a null value as
 		// a plain CONNECT and completes without parsing the bound address.
-		if (settings.P) {
-			settings.x = prefix;
+		if (settings.IsListener) {
+			settings.RemoteHost = prefix;
 		}
 		proxyState = 4;
 		socketDriver.SetReceiveLimit(remaining);
 	}
 
 	private void ProcessSocks5Address(byte[] data) {
-		if (settings.x == null) {
+		if (settings.RemoteHost == null) {
 			CompleteConnection();
 			return;
 		}
@@ -1875,17 +1875,17 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		try {
 			// The address type is inferred from the prefix left by ExpectSocks5Address: a trailing
 			// "." means IPv4, empty means domain name, and anything else means IPv6.
-			if (settings.x.EndsWith(".", StringComparison.Ordinal)) {
+			if (settings.RemoteHost.EndsWith(".", StringComparison.Ordinal)) {
 				index = 3;
-				settings.x = string.Concat(new object[] { settings.x, data[0] & 255, ".", data[1] & 255, ".", data[2] & 255 });
-			} else if (settings.x.Length == 0) {
+				settings.RemoteHost = string.Concat(new object[] { settings.RemoteHost, data[0] & 255, ".", data[1] & 255, ".", data[2] & 255 });
+			} else if (settings.RemoteHost.Length == 0) {
 				index = data.Length - 2;
-				settings.x = PemConverter.DecodePlatformRange(data, 0, index);
+				settings.RemoteHost = PemConverter.DecodePlatformRange(data, 0, index);
 			} else {
 				for (index = 0; index < 15; index++) {
-					settings.x = settings.x + PemConverter.FormatOctet(data[index]);
+					settings.RemoteHost = settings.RemoteHost + PemConverter.FormatOctet(data[index]);
 					if (index < 14) {
-						settings.x = settings.x + ":";
+						settings.RemoteHost = settings.RemoteHost + ":";
 					}
 				}
 			}
@@ -1899,15 +1899,15 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		// listening address, so state 3 waits for the second reply. The second reply carries the
 		// peer that connected.
 		if (boundLocalHost.Length == 0) {
-			boundLocalHost = settings.x;
+			boundLocalHost = settings.RemoteHost;
 			boundLocalPort = port;
 			proxyState = 3;
 		} else {
-			promptText = settings.x;
-			settings.C = port;
+			promptText = settings.RemoteHost;
+			settings.RemotePort = port;
 			CompleteConnection();
 		}
-		settings.x = null;
+		settings.RemoteHost = null;
 	}
 
 	private void ProcessSocks5Response(byte[] data, bool lineComplete) {
@@ -1960,9 +1960,9 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	}
 
 	private void ApplyReceiveSettings() {
-		socketDriver.SetBuffer(settings.H);
+		socketDriver.SetBuffer(settings.FirewallData);
 		socketDriver.SetReceiveLimit(lineNumber);
-		socketDriver.SetAsyncMode(settings.Q);
+		socketDriver.SetAsyncMode(settings.UseCustomQueue);
 	}
 
 	internal void HandleProxyStep(CodecException error) {
@@ -2017,7 +2017,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				}
 			} catch (CodecException ex) {
 				SetException(ex);
-				if (settings.W == 1) {
+				if (settings.WaitMode == 1) {
 					socketState = 0;
 				}
 				try {
@@ -2048,8 +2048,8 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				}
 			} else {
 				try {
-					if (settings.o != null) {
-						settings.o.R(data);
+					if (settings.FileStream != null) {
+						settings.FileStream.R(data);
 					}
 				} catch (Exception ex) {
 					SetException(ex);
@@ -2093,7 +2093,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				SetException(ex);
 				// In waiting mode the state is reset to disconnected here, so that
 				// ConnectInternal's wait loop sees a change and ends.
-				if (settings.W == 1) {
+				if (settings.WaitMode == 1) {
 					socketState = 0;
 				}
 				try {
@@ -2133,7 +2133,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		bool ready = socketState == 2;
 		// In connect mode 1 the listener is flushed only after the TLS handshake ends (state 3),
 		// not at TCP connect.
-		if (settings.A == 1) {
+		if (settings.ConnectRetries == 1) {
 			ready = handshakeState == 3;
 		}
 		if (ready) {
@@ -2147,7 +2147,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		try {
 			IStreamWriter channel = null;
 			if (!IsSslSupported()) {
-				channel = new SslChannel(sslClientMode, isBlocking, GetOrder(), GetLabel(), GetHeight(), settings.J, certChainFlags);
+				channel = new SslChannel(sslClientMode, isBlocking, GetOrder(), GetLabel(), GetHeight(), settings.ReuseSession, certChainFlags);
 			} else {
 				channel = new SslStreamChannel(sslClientMode);
 			}
@@ -2155,10 +2155,10 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			channel.SetRoute(sslCertificate);
 			channel.SetFlag(IsVisible());
 			channel.SetContext(sslSessionData);
-			channel.SetPolicy(settings.V);
+			channel.SetPolicy(settings.TlsEventHandler);
 			channel.SetLimit(sslEnabledProtocols);
 			channel.Tag(sslClientMode ? GetRemoteHost() : GetLocalHost());
-			channel.SetEnabled(settings.J);
+			channel.SetEnabled(settings.ReuseSession);
 			channel.Touch(sslCipherSuites);
 			socketDriver.AttachHandler(channel);
 			try {
@@ -2247,7 +2247,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		NetUtil.Release(syncRoot);
 		// Waiting stops when the dispatcher has run every queued event, or as soon as an error is
 		// recorded.
-		while (lastError == null && !settings.B.IsIdle()) {
+		while (lastError == null && !settings.Dispatcher.IsIdle()) {
 			WaitTimeout(20);
 		}
 	}
@@ -2275,10 +2275,10 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		// Without a master thread, or when already on it, the text goes straight to the header
 		// listener.
 		if (masterThread != null && (object)NetUtil.GetCurrentThread() != (object)masterThread) {
-			settings.B.BeginTextRequest(text);
+			settings.Dispatcher.BeginTextRequest(text);
 			WaitForDataReady();
-		} else if (settings.G != null) {
-			settings.G.AddHeader(text);
+		} else if (settings.HeaderWriter != null) {
+			settings.HeaderWriter.AddHeader(text);
 		}
 	}
 
@@ -2292,7 +2292,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		// filled in on the master thread.
 		bool onMasterThread = masterThread == null || (object)NetUtil.GetCurrentThread() == (object)masterThread;
 		if (!onMasterThread) {
-			settings.B.BeginFullRequest(certEncoded, certSubject, certIssuer, status, accept);
+			settings.Dispatcher.BeginFullRequest(certEncoded, certSubject, certIssuer, status, accept);
 			WaitForDataReady();
 		} else {
 			Certificate expected = GetSslCertificateSource();
@@ -2313,16 +2313,16 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			}
 			// The presented certificate is stored before the listener runs, so the listener can
 			// read it through GetServerCertificate.
-			settings.T = new Certificate(certEncoded);
-			if (settings.G != null) {
-				settings.G.WriteHeader(certEncoded, certSubject, certIssuer, status, accept);
+			settings.Certificate = new Certificate(certEncoded);
+			if (settings.HeaderWriter != null) {
+				settings.HeaderWriter.WriteHeader(certEncoded, certSubject, certIssuer, status, accept);
 			}
 		}
 	}
 
 	internal void HandleSslResult(CodecException error) {
 		if (masterThread != null && (object)NetUtil.GetCurrentThread() != (object)masterThread) {
-			settings.B.BeginReset(error);
+			settings.Dispatcher.BeginReset(error);
 			WaitForDataReady();
 		} else {
 			if (error == null) {
@@ -2352,7 +2352,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 
 	internal void HandleSslFailure(CodecException error, object reusedSession, object finalSession) {
 		if (masterThread != null && (object)NetUtil.GetCurrentThread() != (object)masterThread) {
-			settings.B.BeginComplete(error, reusedSession, finalSession);
+			settings.Dispatcher.BeginComplete(error, reusedSession, finalSession);
 			WaitForDataReady();
 		} else {
 			if (error != null) {
@@ -2394,8 +2394,8 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	public void NotifyStatusText(string text, CodecException error) {
 		// Status text crosses to the master thread only when that option is set; otherwise it is
 		// logged on the calling thread.
-		if (settings.n && masterThread != null && (object)NetUtil.GetCurrentThread() != (object)masterThread) {
-			settings.B.BeginUrlRequest(text, error);
+		if (settings.KeepAlive && masterThread != null && (object)NetUtil.GetCurrentThread() != (object)masterThread) {
+			settings.Dispatcher.BeginUrlRequest(text, error);
 			WaitForDataReady();
 		} else if (error == null) {
 			OnLogMessage(text, 0, "OK", "");
@@ -2406,7 +2406,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 
 	public void HandleConnectResult(CodecException error) {
 		if (masterThread != null && (object)NetUtil.GetCurrentThread() != (object)masterThread) {
-			settings.B.BeginNodeRequest(error);
+			settings.Dispatcher.BeginNodeRequest(error);
 			WaitForDataReady();
 		} else {
 			// The state is 2 only on success, and any error returns it to 0. This is the point
@@ -2429,7 +2429,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 
 	public void HandleDisconnect(CodecException error) {
 		if (masterThread != null && (object)NetUtil.GetCurrentThread() != (object)masterThread) {
-			settings.B.BeginCancel(error);
+			settings.Dispatcher.BeginCancel(error);
 			WaitForDataReady();
 		} else {
 			handshakeState = 0;
@@ -2445,7 +2445,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			}
 			// Unless TLS session reuse is on, the SSPI credential handle is released on every
 			// disconnect.
-			if (!settings.J) {
+			if (!settings.ReuseSession) {
 				ReleaseSspiContext();
 			}
 		}

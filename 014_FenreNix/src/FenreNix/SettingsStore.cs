@@ -1,41 +1,38 @@
 namespace FenreNix
 {
 	/// <summary>
-	/// The settings of a ProxiedTcpClient: the wait mode W, the firewall data H, the remote port C
-	/// and host x, the listener (P), custom queue (Q), reuse-session (J) and keep-alive (n) flags,
-	/// the connect retries A, the command dispatcher B, the file stream o, the certificate T, the
-	/// TLS event handler V and the certificate source Y, the header writer G.
+	/// The settings of a ProxiedTcpClient.
 	/// </summary>
 	internal sealed class SettingsStore
 	{
-		internal int W;
+		internal int WaitMode;
 
-		internal byte[] H;
+		internal byte[] FirewallData;
 
-		internal int C;
+		internal int RemotePort;
 
-		internal string x;
+		internal string RemoteHost;
 
-		internal bool P;
+		internal bool IsListener;
 
-		internal bool Q;
+		internal bool UseCustomQueue;
 
-		internal CommandDispatcher B;
+		internal CommandDispatcher Dispatcher;
 
-		internal bool n;
+		internal bool KeepAlive;
 
-		internal ByteSink o;
+		internal ByteSink FileStream;
 
-		internal Certificate T;
+		internal Certificate Certificate;
 
-		internal EntryCache V;
+		internal EntryCache TlsEventHandler;
 
-		internal Certificate Y;
+		internal Certificate CertificateSource;
 
-		internal int A;
+		internal int ConnectRetries;
 
-		internal bool J;
+		internal bool ReuseSession;
 
-		internal IHeaderWriter G;
+		internal IHeaderWriter HeaderWriter;
 	}
 }
