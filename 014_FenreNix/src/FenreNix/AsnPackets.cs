@@ -17,7 +17,6 @@ namespace FenreNix
 		internal byte[] payload = null;
 		// The names its callers read the payload by.
 		internal byte[] Value { get { return payload; } set { payload = value; } }
-		internal byte[] K { get { return payload; } set { payload = value; } }
 		public ByteArrayPacket()
 		{
 			Tag = 2;
@@ -52,7 +51,6 @@ namespace FenreNix
 		internal string text;
 		// The names its callers read the object identifier by.
 		internal string Value { get { return text; } set { text = value; } }
-		internal string k { get { return text; } set { text = value; } }
 		internal string Id { get { return text; } set { text = value; } }
 		public StringPacket()
 		{
@@ -128,7 +126,6 @@ namespace FenreNix
 	internal sealed class TimeValuePacket : AsnElement
 	{
 		internal string timeText = "";
-		internal string l { get { return timeText; } set { timeText = value; } }
 		public TimeValuePacket()
 		{
 			Tag = 23;
@@ -201,7 +198,6 @@ namespace FenreNix
 	{
 		internal byte[] data = new byte[0];
 		internal byte[] Data { get { return data; } set { data = value; } }
-		internal byte[] j { get { return data; } set { data = value; } }
 		public DigestPacket()
 		{
 			Tag = 4;
@@ -299,7 +295,6 @@ namespace FenreNix
 	{
 		internal byte[] data = new byte[0];
 		internal byte[] Bits { get { return data; } set { data = value; } }
-		internal byte[] x { get { return data; } set { data = value; } }
 		public BufferPacket()
 		{
 			Tag = 3;
@@ -331,26 +326,26 @@ namespace FenreNix
 
 	internal sealed partial class BufferedTransform : ByteSink
 	{
-		private BitInput lh;
-		private BZip2Stream li;
+		private BitInput bitInput;
+		private BZip2Stream bzip2;
 
 		public BufferedTransform(BitInput input, BZip2Stream handler)
 		{
-			lh = null;
-			li = null;
-			lh = input;
-			li = handler;
+			bitInput = null;
+			bzip2 = null;
+			bitInput = input;
+			bzip2 = handler;
 		}
 		public override int NextValue()
 		{
 			int result;
-			// li.g() runs before the next read only when lh.N() returns true.
-			bool skipReset = !lh.N();
+			// bzip2.g() runs before the next read only when bitInput.N() returns true.
+			bool skipReset = !bitInput.N();
 			if (!skipReset)
 			{
-				li.g();
+				bzip2.g();
 			}
-			result = lh.F(8);
+			result = bitInput.F(8);
 			return result;
 		}
 		internal static int TransformSegment<T0>(T0 algorithm, byte[] input, int inputOffset, int inputCount, byte[] output, int outputOffset, char keyA, int keyB) where T0 : System.Security.Cryptography.HashAlgorithm

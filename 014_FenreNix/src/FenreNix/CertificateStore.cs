@@ -281,12 +281,12 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetValidFrom(ExtendedCertificateOrCertificate certificate) {
-		DateTime validFrom = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.y.l);
+		DateTime validFrom = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.y.timeText);
 		return DateHelper.FormatDateString(validFrom, "dd-MMM-yyyy HH:mm:ss");
 	}
 
 	protected internal string GetValidTo(ExtendedCertificateOrCertificate certificate) {
-		DateTime validTo = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.L.l);
+		DateTime validTo = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.L.timeText);
 		return DateHelper.FormatDateString(validTo, "dd-MMM-yyyy HH:mm:ss");
 	}
 
@@ -297,7 +297,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			collection.Decode(certificate.SequenceChoice.E.Extensions.k);
 			for (int index = 0; index < collection.Items.CountItems(); index++) {
 				Extension extension = (Extension)collection.Items.ValueAt(index);
-				CollectionHelper.K<ArrayList, object>(extensions, new NamedBlob(extension.ExtensionOid.k, extension.ExtensionValue.j), 496, 387);
+				CollectionHelper.K<ArrayList, object>(extensions, new NamedBlob(extension.ExtensionOid.Value, extension.ExtensionValue.Data), 496, 387);
 			}
 		}
 		return extensions;
@@ -311,7 +311,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			TrackedArrayList attributes = (TrackedArrayList)rdn.Items;
 			for (int attributeIndex = 0; attributeIndex < attributes.CountItems(); attributeIndex++) {
 				AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.ValueAt(attributeIndex);
-				string type = attribute.Encoder.k;
+				string type = attribute.Encoder.Value;
 				string value;
 				if (attribute.ValueEncoder.I == 30) {
 					value = PemConverter.DecodeWithEncoding(attribute.ValueEncoder.k, "UTF-16BE");
@@ -333,7 +333,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 
 	protected internal static string GetPublicKeyPem(ExtendedCertificateOrCertificate certificate) {
 		byte[] keyBytes = certificate.SequenceChoice.E.PublicKeyInfo.P();
-		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.k;
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.Value;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'ė', 'ă')) {
 			keyBytes = PemConverter.ExtractPemSection(keyBytes, "RSA PUBLIC KEY");
 		}
@@ -344,7 +344,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSignatureAlgorithm(ExtendedCertificateOrCertificate certificate) {
-		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.k;
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.Value;
 		string result;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'Ʊ', 'ƥ')) {
 			result = "RSA_RSA";
@@ -362,7 +362,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 		object publicKey = certificate.SequenceChoice.E.PublicKeyInfo.K;
 		int size;
 		if (publicKey is RsaPublicKeyHandler) {
-			size = GetBitLength(((RsaPublicKeyHandler)publicKey).ModulusHandler.K);
+			size = GetBitLength(((RsaPublicKeyHandler)publicKey).ModulusHandler.Value);
 		}
 		else if (publicKey is ByteArrayPacket) {
 			size = GetBitLength(((ByteArrayPacket)publicKey).payload);
@@ -413,7 +413,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			TrackedArrayList attributes = (TrackedArrayList)rdn.Items;
 			for (int attributeIndex = 0; attributeIndex < attributes.CountItems(); attributeIndex++) {
 				AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.ValueAt(attributeIndex);
-				string type = attribute.Encoder.k;
+				string type = attribute.Encoder.Value;
 				string value;
 				if (attribute.ValueEncoder.I == 30) {
 					value = PemConverter.DecodeWithEncoding(attribute.ValueEncoder.k, "UTF-16BE");
@@ -500,17 +500,17 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 		try {
 			if (keyElement is RsaPublicKeyHandler) {
 				KeyAlgorithm algorithm = KeyAlgorithm.GetFactory("RSA");
-				BigIntegerWrapper modulus = new BigIntegerWrapper(1, ((RsaPublicKeyHandler)keyElement).ModulusHandler.K);
-				BigIntegerWrapper exponent = new BigIntegerWrapper(1, ((RsaPublicKeyHandler)keyElement).ExponentHandler.K);
+				BigIntegerWrapper modulus = new BigIntegerWrapper(1, ((RsaPublicKeyHandler)keyElement).ModulusHandler.Value);
+				BigIntegerWrapper exponent = new BigIntegerWrapper(1, ((RsaPublicKeyHandler)keyElement).ExponentHandler.Value);
 				publicKey = algorithm.CreatePublicKey(new PublicKeySpec(modulus, exponent));
 			}
 			else if (keyElement is ByteArrayPacket) {
 				FrameCodec parameters = new FrameCodec();
 				parameters.Decode(certificate.SequenceChoice.E.PublicKeyInfo.a.H.Encode());
 				BigIntegerWrapper publicValue = new BigIntegerWrapper(1, ((ByteArrayPacket)keyElement).payload);
-				BigIntegerWrapper prime = new BigIntegerWrapper(1, parameters.Prefix.K);
-				BigIntegerWrapper subprime = new BigIntegerWrapper(1, parameters.Suffix.K);
-				BigIntegerWrapper generator = new BigIntegerWrapper(1, parameters.Trailer.K);
+				BigIntegerWrapper prime = new BigIntegerWrapper(1, parameters.Prefix.Value);
+				BigIntegerWrapper subprime = new BigIntegerWrapper(1, parameters.Suffix.Value);
+				BigIntegerWrapper generator = new BigIntegerWrapper(1, parameters.Trailer.Value);
 				DsaPublicKeySpec spec = new DsaPublicKeySpec(publicValue, prime, subprime, generator);
 				KeyAlgorithm algorithm = KeyAlgorithm.GetFactory("DSA");
 				publicKey = algorithm.CreatePublicKey((KeySpec)spec);

@@ -176,8 +176,8 @@ namespace FenreNix
 
                     ComposedContent PKI = new ComposedContent();
                     PKI.Version.Value = 0;
-                    PKI.Validity.o.k = "1.2.840.113549.1.1.1";
-                    PKI.Algorithm.j = RSA.Encode();
+                    PKI.Validity.o.Value = "1.2.840.113549.1.1.1";
+                    PKI.Algorithm.Data = RSA.Encode();
                     PKI.Optional.DefiniteLength = false;
 
                     byte[] pkibytes = PKI.Encode();
@@ -197,10 +197,10 @@ namespace FenreNix
 
                     ComposedContent PK = new ComposedContent();
                     PK.Version.Value = 0;
-                    PK.Validity.o.k = "1.2.840.10040.4.1";
+                    PK.Validity.o.Value = "1.2.840.10040.4.1";
                     PK.Validity.H.SetDefiniteLength(true);
                     PK.Validity.H = param;
-                    PK.Algorithm.j = DSA.Encode();
+                    PK.Algorithm.Data = DSA.Encode();
                     PK.Optional.DefiniteLength = false;
 
                     byte[] privBytes = PK.Encode();
@@ -275,8 +275,8 @@ namespace FenreNix
                     byte[] paramArrNew = new byte[paramArr.Length + 1];
                     System.Array.Copy(paramArr, 0, paramArrNew, 1, paramArr.Length);
                     PublicKeyInfoHandler rsaOpenCertificate = new PublicKeyInfoHandler();
-                    rsaOpenCertificate.AlgorithmIdentifier.o.k = "1.2.840.113549.1.1.1";
-                    rsaOpenCertificate.PublicKey.x = paramArrNew;
+                    rsaOpenCertificate.AlgorithmIdentifier.o.Value = "1.2.840.113549.1.1.1";
+                    rsaOpenCertificate.PublicKey.Bits = paramArrNew;
                     return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(rsaOpenCertificate.Encode(), "RSA PUBLIC KEY"));
                 }
                 else if (string.Equals(validCert.PublicKey.Oid.Value, "1.2.840.10040.4.1"))
@@ -288,11 +288,11 @@ namespace FenreNix
                     byte[] temparr2 = new byte[temparr.Length + 1];
                     Array.Copy(temparr, 0, temparr2, 1, temparr.Length);
                     PublicKeyInfoHandler dsaOpenCertificate = new PublicKeyInfoHandler();
-                    dsaOpenCertificate.AlgorithmIdentifier.o.k = "1.2.840.10040.4.1";
+                    dsaOpenCertificate.AlgorithmIdentifier.o.Value = "1.2.840.10040.4.1";
                     dsaOpenCertificate.AlgorithmIdentifier.H.DefiniteLength = true;
                     dsaOpenCertificate.AlgorithmIdentifier.H.Tag = 48;
                     dsaOpenCertificate.AlgorithmIdentifier.H = param;
-                    dsaOpenCertificate.PublicKey.x = temparr2;
+                    dsaOpenCertificate.PublicKey.Bits = temparr2;
                     return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(dsaOpenCertificate.Encode(), "DSA PUBLIC KEY"));
                 }
             }
@@ -614,16 +614,16 @@ namespace FenreNix
 
             cert.Header.VersionTag.u = version;
             ((ByteArrayPacket)cert.Header.SerialNumber).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).ToByteArray();
-            cert.Header.SignatureAlgorithm.o.k = "1.2.840.113549.1.1.5";
+            cert.Header.SignatureAlgorithm.o.Value = "1.2.840.113549.1.1.5";
             cert.Header.Issuer.o = CertificateCodec.ParseDistinguishedName(context.storeName);
             cert.Header.ValidityPeriod.y.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
             TimeValuePacket notAfter = cert.Header.ValidityPeriod.L;
             DateTime now = DateTime.Now;
             notAfter.timeText = CertificateCodec.FormatUtcTime(now.AddDays(daysExisting));
             cert.Header.Subject = certreq.Headers.K;
-            cert.Header.PublicKeyInfo.a.o.k = "1.2.840.113549.1.1.1";
+            cert.Header.PublicKeyInfo.a.o.Value = "1.2.840.113549.1.1.1";
             cert.Header.PublicKeyInfo.o = certreq.Headers.O.o;
-            cert.Payload.o.k = "1.2.840.113549.1.1.5";
+            cert.Payload.o.Value = "1.2.840.113549.1.1.5";
 
             IStateOutput privateKey = Open(certificateInfo.GetSubject(), context.location) as IStateOutput;
             IStateReader publicKey = Create(context.storeName, context.rawData) as IStateReader;
@@ -661,11 +661,11 @@ namespace FenreNix
             {
                 byte[] tmp = new byte[dec.Length + 1];
                 ByteHelper.CopyArray(dec, 0, tmp, 1, dec.Length);
-                cert.Footer.x = tmp;
+                cert.Footer.Bits = tmp;
             }
             else
             {
-                cert.Footer.x = dec;
+                cert.Footer.Bits = dec;
             }
 
             return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(cert.Encode(), "CERTIFICATE"));
