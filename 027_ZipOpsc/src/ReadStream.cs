@@ -20,7 +20,7 @@ namespace ZipOpsc
 		public ReadStream(Stream stream)
 		{
 			baseStream = stream;
-			o = stream;
+			wrappedStream = stream;
 		}
 
 		public static implicit operator ReadStream(Stream stream)

@@ -304,7 +304,7 @@ namespace FenreNix {
                     // Creates or truncates the file now, so that an unwritable path is found
                     // before any data is read.
                     an = new ByteWriter(ad[0]);
-                    ((ByteWriter)(an)).n();
+                    ((ByteWriter)(an)).Close();
                 } catch (IOException av) {
                     object aq;
                     aq = MessageFormat.x("Unable to write file: ", CodecException.K(av), 'ƪ', 'ƾ');
@@ -446,9 +446,9 @@ namespace FenreNix {
                     if (Solid) {
                         // In solid mode the expected size is read first, so that a short read can
                         // be detected after the loop.
-                        eo = af.q();
+                        eo = af.Available();
                     }
-                    ep = af.k(ek, 0, ek.Length);
+                    ep = af.Read(ek, 0, ek.Length);
                     while (ep > 0) {
                         // After an abort the loop keeps reading but drops the data, so the source
                         // is drained to its end.
@@ -469,11 +469,11 @@ namespace FenreNix {
                             }
                             en = en + ep;
                             if (ei != null) {
-                                ei.a(ek, 0, ep);
+                                ei.Write(ek, 0, ep);
                             }
                             WaitTimeout(StateIdle);
                         }
-                        ep = af.k(ek, 0, ek.Length);
+                        ep = af.Read(ek, 0, ek.Length);
                     }
                     if (TotalBytes == 0L) {
                         // With an unknown total, percent can never reach 100 on its own, so one
@@ -494,7 +494,7 @@ namespace FenreNix {
                     // open.
                     try {
                         if (ei != null) {
-                            ei.n();
+                            ei.Close();
                         }
                     } catch (Exception) {
                     }
@@ -505,12 +505,12 @@ namespace FenreNix {
                     // Closing the source may raise the checksum check. Code 127 is a CRC mismatch
                     // that the user may accept; any other codec error is rethrown.
                     if (!(af is IClock)) {
-                        af.n();
+                        af.Close();
                     }
                 } catch (CodecException fy) {
                     try {
                         if (ei != null) {
-                            ei.n();
+                            ei.Close();
                         }
                     } catch (Exception) {
                     }
@@ -531,7 +531,7 @@ namespace FenreNix {
                 if (!gj) {
                     // Closes the file before deleting it or setting its date, because both act on
                     // the closed file.
-                    ei.n();
+                    ei.Close();
                     bool gk;
                     // An aborted file is deleted only when DeleteOnAbort is set. A completed file
                     // always gets its date set.

@@ -390,7 +390,7 @@ namespace FenreNix
 			try
 			{
 				DeflateReader reader = new DeflateReader(filename);
-				reader.n();
+				reader.Close();
 			}
 			catch (IOException)
 			{
@@ -430,7 +430,7 @@ namespace FenreNix
 				if (!excluded)
 				{
 					if (((TarEntry)entries.ItemAt(i)).GetParent() != null)
-						TotalBytes += ((TarEntry)entries.ItemAt(i)).GetParent().q();
+						TotalBytes += ((TarEntry)entries.ItemAt(i)).GetParent().Available();
 					else
 						TotalBytes += ((TarEntry)entries.ItemAt(i)).GetCompressedSize();
 				}

@@ -50,7 +50,7 @@ namespace FenreNix
             // Clearing E means repeated Close or Dispose calls reach the source only once.
             if (E != null)
             {
-                E.n();
+                E.Close();
                 E = null;
             }
         }
@@ -59,7 +59,7 @@ namespace FenreNix
         {
             if (E != null)
             {
-                E.n();
+                E.Close();
                 E = null;
             }
             base.Dispose(disposing);
@@ -67,12 +67,12 @@ namespace FenreNix
 
         public override void Flush()
         {
-            E.Y();
+            E.Flush();
         }
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            int read = E.k(buffer, offset, count);
+            int read = E.Read(buffer, offset, count);
             // Stream callers expect 0 at end of data, so -1 from the source becomes 0.
             return read == -1 ? 0 : read;
         }
@@ -81,7 +81,7 @@ namespace FenreNix
         {
             // Passed through unchanged, so the source must already return -1 at end as ReadByte
             // requires.
-            return E.M();
+            return E.ReadByte();
         }
 
         public override long Seek(long offset, SeekOrigin origin)

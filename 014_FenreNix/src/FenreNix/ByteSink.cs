@@ -5,12 +5,12 @@ namespace FenreNix
 {
 	/// <summary>
 	/// The byte stream of this part's codecs and archives, read and written in the Java manner: a
-	/// read at the end returns -1. The base reads and writes the .NET stream o when a subclass
+	/// read at the end returns -1. The base reads and writes the .NET stream wrappedStream when a subclass
 	/// sets one; subclasses override what they serve. ByteStream is another name of this class.
 	/// </summary>
 	internal class ByteSink
 	{
-		protected internal Stream o;
+		protected internal Stream wrappedStream;
 
 		/// <summary>
 		/// A byte sink that reads and writes the given stream.
@@ -19,12 +19,12 @@ namespace FenreNix
 		/// The .NET stream the sink reads and writes.
 		/// </summary>
 		public static explicit operator Stream(ByteSink sink) {
-			return sink.o;
+			return sink.wrappedStream;
 		}
 
 		public static explicit operator ByteSink(Stream stream) {
 			ByteSink sink = new ByteSink();
-			sink.o = stream;
+			sink.wrappedStream = stream;
 			return sink;
 		}
 
@@ -35,7 +35,7 @@ namespace FenreNix
 
 		public virtual int Read(byte[] buffer, int offset, int length) {
 			if (length == 0) return 0;
-			int count = o.Read(buffer, offset, length);
+			int count = wrappedStream.Read(buffer, offset, length);
 			return count == 0 ? -1 : count;
 		}
 
@@ -43,9 +43,9 @@ namespace FenreNix
 		/// Moves count bytes on, or back where the stream can seek; returns how far it moved.
 		/// </summary>
 		public virtual long Skip(long count) {
-			if (o != null && o.CanSeek) {
-				long from = o.Position;
-				return o.Seek(Math.Min(count, o.Length - from), SeekOrigin.Current) - from;
+			if (wrappedStream != null && wrappedStream.CanSeek) {
+				long from = wrappedStream.Position;
+				return wrappedStream.Seek(Math.Min(count, wrappedStream.Length - from), SeekOrigin.Current) - from;
 			}
 			byte[] buffer = new byte[(int) Math.Min(count, 4096L)];
 			long skipped = 0;
@@ -62,7 +62,7 @@ namespace FenreNix
 		}
 
 		public virtual int Available() {
-			return o != null && o.CanSeek ? (int) Math.Min(int.MaxValue, o.Length - o.Position) : 0;
+			return wrappedStream != null && wrappedStream.CanSeek ? (int) Math.Min(int.MaxValue, wrappedStream.Length - wrappedStream.Position) : 0;
 		}
 
 		public virtual int NextValue() {
@@ -78,7 +78,7 @@ namespace FenreNix
 		}
 
 		public virtual void Write(byte[] buffer, int offset, int length) {
-			o.Write(buffer, offset, length);
+			wrappedStream.Write(buffer, offset, length);
 		}
 
 		public virtual void WriteData(byte[] buffer, int offset, int length) {
@@ -93,49 +93,32 @@ namespace FenreNix
 		}
 
 		public virtual void Flush() {
-			if (o != null) o.Flush();
+			if (wrappedStream != null) wrappedStream.Flush();
 		}
 
 		public virtual void Close() {
-			if (o != null) o.Close();
+			if (wrappedStream != null) wrappedStream.Close();
 		}
 
 		public virtual void Close2() {
 			Close();
 		}
 
-		// The names the codecs and archives call these by.
-		public int M() { return ReadByte(); }
-
-		public int u(byte[] buffer) { return Read(buffer, 0, buffer.Length); }
-
-		public int k(byte[] buffer, int offset, int length) { return Read(buffer, offset, length); }
-
-		public int q() { return Available(); }
-
-		public void R(byte[] buffer) { WriteAll(buffer); }
-
-		public void R(int value) { WriteByte(value); }
+		public int ReadBuffer(byte[] buffer) { return Read(buffer, 0, buffer.Length); }
 
 		public void Write(int value) { WriteByte(value); }
 
 		public void Write(long value) { WriteByte((int) value); }
 
-		public void a(byte[] buffer, int offset, int length) { Write(buffer, offset, length); }
+		public Stream BaseStream { get { return wrappedStream; } }
 
-		public void Y() { Flush(); }
+		public object Inner { get { return wrappedStream; } }
 
-		public void n() { Close(); }
+		public bool CanSeek() { return wrappedStream != null && wrappedStream.CanSeek; }
 
-		public Stream BaseStream { get { return o; } }
+		public long GetPosition() { return wrappedStream.Position; }
 
-		public object Inner { get { return o; } }
-
-		public bool CanSeek() { return o != null && o.CanSeek; }
-
-		public long GetPosition() { return o.Position; }
-
-		public long GetLength() { return o.Length; }
+		public long GetLength() { return wrappedStream.Length; }
 
 		internal static char D<T0>(T0 text, int index, int key1, char key2) where T0 : class {
 			return ((string) (object) text)[index];

@@ -29,7 +29,7 @@ namespace FenreNix
             {
                 // Create truncates an existing file, while Append keeps its contents and writes at
                 // the end.
-                this.o = FileHandle.OpenStream(path, append ? System.IO.FileMode.Append : System.IO.FileMode.Create, System.IO.FileAccess.Write, share);
+                this.wrappedStream = FileHandle.OpenStream(path, append ? System.IO.FileMode.Append : System.IO.FileMode.Create, System.IO.FileAccess.Write, share);
             }
             catch (Exception exception)
             {

@@ -30,11 +30,11 @@ namespace FenreNix
 
 		public override void Write(byte[] buffer, int offset, int length) {
 			while (length > 0) {
-				if (o == null || (maxFileSize > 0 && written >= maxFileSize)) {
+				if (wrappedStream == null || (maxFileSize > 0 && written >= maxFileSize)) {
 					NextFile();
 				}
 				int count = maxFileSize > 0 ? (int) Math.Min(length, maxFileSize - written) : length;
-				o.Write(buffer, offset, count);
+				wrappedStream.Write(buffer, offset, count);
 				written += count;
 				offset += count;
 				length -= count;
@@ -45,7 +45,7 @@ namespace FenreNix
 			Close();
 			fileCount++;
 			string name = maxFileSize > 0 ? path + "." + fileCount : path;
-			o = new FileStream(name, overwrite ? FileMode.Create : FileMode.CreateNew, FileAccess.Write);
+			wrappedStream = new FileStream(name, overwrite ? FileMode.Create : FileMode.CreateNew, FileAccess.Write);
 			written = 0;
 		}
 

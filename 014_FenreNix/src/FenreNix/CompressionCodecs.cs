@@ -61,7 +61,7 @@ using MelmeTro.core;
             // through TransformFinalBlock and gets PKCS7 padding. The prefix counts toward the
             // first buffer, so with an 8-byte block the first pass needs only 8000 minus
             // prefix.Length bytes from source.
-            while ((count = count + Math.Max(source.k(inBuffer, count, inBuffer.Length - count), 0)) > 0)
+            while ((count = count + Math.Max(source.Read(inBuffer, count, inBuffer.Length - count), 0)) > 0)
             {
                 // A buffer that is not full means the source is drained, so the remaining count
                 // bytes are left for the final block below instead of being passed to
@@ -82,14 +82,14 @@ using MelmeTro.core;
                         BufferedTransform.TransformSegment<HashAlgorithm>(hashes[index], inBuffer, 0, count, inBuffer, 0, 'Ͷ', 848);
                     }
                 }
-                target.a(outBuffer, 0, written);
+                target.Write(outBuffer, 0, written);
                 // The next read must start at the buffer front; leaving count unchanged would keep
                 // the prefix offset in place after the first pass.
                 count = 0;
             }
             // A count of -1 from the sink is treated as zero remaining bytes, so an empty source
             // still produces one block of padding.
-            target.R(transform.TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count));
+            target.WriteAll(transform.TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count));
             for (int index = 0; index < hashes.Length; index++)
             {
                 if (hashes[index] != null)
@@ -111,7 +111,7 @@ using MelmeTro.core;
             byte[] inBuffer = new byte[transform.InputBlockSize * 1000];
             int count = 0;
             // Unlike the encrypting loop there is no prefix, so every read starts at offset zero.
-            while ((count = source.u(inBuffer)) > 0)
+            while ((count = source.ReadBuffer(inBuffer)) > 0)
             {
                 byte[] outBuffer = new byte[transform.OutputBlockSize * 1000];
                 // Like the encrypting loop, a short read ends the loop and the tail goes to
@@ -121,9 +121,9 @@ using MelmeTro.core;
                     break;
                 }
                 int written = transform.TransformBlock(inBuffer, 0, count, outBuffer, 0);
-                target.a(outBuffer, 0, written);
+                target.Write(outBuffer, 0, written);
             }
-            target.R(transform.TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count));
+            target.WriteAll(transform.TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count));
         }
         /// <summary>
         /// Builds a full encryptor only to read its InputBlockSize; key and iv must still be valid

@@ -33,11 +33,11 @@ namespace FenreNix
 			{
 				return false;
 			}
-			if (o != null)
+			if (wrappedStream != null)
 			{
-				o.Close();
+				wrappedStream.Close();
 			}
-			o = FileHandle.OpenStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+			wrappedStream = FileHandle.OpenStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			fileCount++;
 			return true;
 		}

@@ -15,7 +15,7 @@ namespace FenreNix
 		{
 			try
 			{
-				this.o = FileHandle.OpenStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+				this.wrappedStream = FileHandle.OpenStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
 			}
 			catch (Exception exception)
 			{

@@ -501,7 +501,7 @@ namespace FenreNix
 				{
 					// Close errors are ignored and the writer is always cleared, so recording can
 					// restart.
-					base.reader.n();
+					base.reader.Close();
 				}
 				catch (System.IO.IOException)
 				{
@@ -535,18 +535,18 @@ namespace FenreNix
 				// written as send -nonewline.
 				case 0:
 				{
-					base.reader.R(PemConverter.EncodeDefault("\r\nexpect -exact \""));
+					base.reader.WriteAll(PemConverter.EncodeDefault("\r\nexpect -exact \""));
 					this.WriteEscapedBytes(PemConverter.SafeSubArray(buf, offset, length));
 					this.WriteEscapedBytes(PemConverter.EncodePlatformDefault(name));
-					base.reader.R(PemConverter.EncodeDefault("\"\r\n"));
+					base.reader.WriteAll(PemConverter.EncodeDefault("\"\r\n"));
 					break;
 				}
 				case 1:
 				{
-					base.reader.R(PemConverter.EncodeDefault("\r\nsend -nonewline \""));
+					base.reader.WriteAll(PemConverter.EncodeDefault("\r\nsend -nonewline \""));
 					this.WriteEscapedBytes(PemConverter.SafeSubArray(buf, offset, length));
 					this.WriteEscapedBytes(PemConverter.EncodePlatformDefault(name));
-					base.reader.R(PemConverter.EncodeDefault("\"\r\n"));
+					base.reader.WriteAll(PemConverter.EncodeDefault("\"\r\n"));
 					break;
 				}
 				}
@@ -581,7 +581,7 @@ namespace FenreNix
 					if (!printable)
 					{
 						int value = data[index];
-						base.reader.R(PemConverter.EncodeDefault(NativeHelpers.ConcatStrings(new object[]
+						base.reader.WriteAll(PemConverter.EncodeDefault(NativeHelpers.ConcatStrings(new object[]
 						{
 							"\\",
 							value >> 6 & 7,
@@ -595,9 +595,9 @@ namespace FenreNix
 						// that replay reads them literally.
 						if (c == '\\' || c == '$' || c == '"' || c == '{' || c == '}' || c == '[' || c == ']')
 						{
-							base.reader.R(PemConverter.EncodeDefault("\\"));
+							base.reader.WriteAll(PemConverter.EncodeDefault("\\"));
 						}
-						base.reader.R(c);
+						base.reader.WriteByte(c);
 					}
 					index++;
 				}

@@ -31,7 +31,7 @@ internal sealed class FileCertificateStore : CertificateStore {
 				int num = 0;
 				try {
 					DeflateReader reader = new DeflateReader(file);
-					while ((num = reader.u(array)) > 0) {
+					while ((num = reader.ReadBuffer(array)) > 0) {
 						buffer.AppendRange(array, 0, num);
 					}
 					reader.Close();

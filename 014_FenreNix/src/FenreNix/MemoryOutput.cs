@@ -8,23 +8,23 @@ namespace FenreNix
 	internal sealed class MemoryOutput : ByteSink
 	{
 		public MemoryOutput() {
-			o = new MemoryStream();
+			wrappedStream = new MemoryStream();
 		}
 
 		public void Write(int value) {
-			o.WriteByte((byte) value);
+			wrappedStream.WriteByte((byte) value);
 		}
 
 		public void Write(byte[] buffer) {
-			o.Write(buffer, 0, buffer.Length);
+			wrappedStream.Write(buffer, 0, buffer.Length);
 		}
 
 		public long Size() {
-			return o.Length;
+			return wrappedStream.Length;
 		}
 
 		public byte[] ToArray() {
-			return ((MemoryStream) o).ToArray();
+			return ((MemoryStream) wrappedStream).ToArray();
 		}
 
 		public byte[] iv() {

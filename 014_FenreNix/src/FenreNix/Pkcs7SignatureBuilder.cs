@@ -21,8 +21,8 @@ internal sealed class Pkcs7SignatureBuilder : CertificateStore, IBusGateway {pro
 			DeflateReader reader = new DeflateReader(file);
 			// Only the first count bytes are appended, so a short final read adds no leftover
 			// bytes from the previous pass.
-			while ((count = reader.u(buffer)) > 0)
-			{contents.AppendRange(buffer, 0, count);}reader.n();}catch (System.Exception ex)
+			while ((count = reader.ReadBuffer(buffer)) > 0)
+			{contents.AppendRange(buffer, 0, count);}reader.Close();}catch (System.Exception ex)
 		{throw new CodecException(305, "Could not read file (" + file.GetName() + ").");}store = contents.ToArray();}LoadCertificates(store);}private void LoadCertificates(byte[] blob)
 	{ContentInfoHandler info = new ContentInfoHandler();info.Decode(blob);if (! (info.Wrapper.u is SignedDataSettings)) throw new CodecException(271, "Blob is not a correct PKCS7 structure.");SignedDataSettings content = (SignedDataSettings)info.Wrapper.u;for (int index = 0; index < content.PaddingSection.GetCount() ; index++) {CertificateEntry2 entry = new CertificateEntry2();entry.Signer = (ExtendedCertificateOrCertificate)content.PaddingSection.Entries.ValueAt(index);CollectionHelper.K<System.Collections.ArrayList, object>(certificates, entry, 990, 941);}}public override ConfigurationRecord FetchPayload(string subject, byte[] encoded)
 	{CertificateEntry2 selected = null;for (int index = 0; index < certificates.CountItems() ; index++) {CertificateEntry2 entry = (CertificateEntry2)certificates.ValueAt(index);string issuer = GetIssuerName(entry.Signer);if (StringMatcher.StringEquals<string, string>(subject, "*", '\u0179', '\u016D')) {selected = entry;} else if (PemConverter.EqualsIgnoreCase(issuer, subject)) {selected = entry;} else if (selected == null)

@@ -1172,7 +1172,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 					int count;
 					// The lock is taken per chunk rather than for the whole transfer, so other
 					// threads can act between chunks.
-					while ((count = stream.k(chunk, 0, chunk.Length)) > 0) {
+					while ((count = stream.Read(chunk, 0, chunk.Length)) > 0) {
 						object _rocklock;
 						Monitor.Enter(_rocklock = syncRoot);
 						try {
@@ -1200,7 +1200,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			// closing are ignored so the original exception is not hidden.
 			try {
 				if (closeStream && stream != null) {
-					stream.n();
+					stream.Close();
 				}
 			} catch (IOException) {
 			}
@@ -2049,7 +2049,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			} else {
 				try {
 					if (settings.FileStream != null) {
-						settings.FileStream.R(data);
+						settings.FileStream.WriteAll(data);
 					}
 				} catch (Exception ex) {
 					SetException(ex);

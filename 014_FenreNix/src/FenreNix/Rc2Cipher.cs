@@ -65,7 +65,7 @@ internal sealed class Rc2Cipher
 		}
 		// A short read ends the loop with the partial buffer still held, so the final call pads
 		// exactly the leftover bytes.
-		while ((num2 = num2 + Math.Max(input.k(array2, num2, array2.Length - num2), 0)) > 0) {
+		while ((num2 = num2 + Math.Max(input.Read(array2, num2, array2.Length - num2), 0)) > 0) {
 			if (num2 != array2.Length) {
 				break;
 			}
@@ -76,11 +76,11 @@ internal sealed class Rc2Cipher
 					BufferedTransform.TransformSegment<HashAlgorithm>(hashes[j], array2, 0, num2, array2, 0, 'Ɲ', 443);
 				}
 			}
-			output.a(array, 0, num3);
+			output.Write(array, 0, num3);
 			num2 = 0;
 		}
 		// A count of -1 is treated as zero bytes for the final block.
-		output.R(((ICryptoTransform)(disposable)).TransformFinalBlock(array2, 0, (num2 != -1) ? num2 : 0));
+		output.WriteAll(((ICryptoTransform)(disposable)).TransformFinalBlock(array2, 0, (num2 != -1) ? num2 : 0));
 		for (int j = 0; j < hashes.Length; j++) {
 			if (hashes[j] != null) {
 				hashes[j].TransformFinalBlock(array2, 0, (num2 != -1) ? num2 : 0);
@@ -102,15 +102,15 @@ internal sealed class Rc2Cipher
 		int num;
 		// Stops on the first read that does not fill the buffer; the remainder goes to the final
 		// padded block.
-		while ((num = input.u(array)) > 0) {
+		while ((num = input.ReadBuffer(array)) > 0) {
 			byte[] array2 = new byte[((ICryptoTransform)(obj)).OutputBlockSize * 1000];
 			if (num != array.Length) {
 				break;
 			}
 			int num2 = ((ICryptoTransform)(obj)).TransformBlock(array, 0, num, array2, 0);
-			output.a(array2, 0, num2);
+			output.Write(array2, 0, num2);
 		}
-		output.R(((ICryptoTransform)(obj)).TransformFinalBlock(array, 0, num != -1 ? num : 0));
+		output.WriteAll(((ICryptoTransform)(obj)).TransformFinalBlock(array, 0, num != -1 ? num : 0));
 	}
 
 	/// <summary>

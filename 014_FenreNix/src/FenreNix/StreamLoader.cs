@@ -37,7 +37,7 @@ namespace FenreNix
                 {
                     try
                     {
-                        stream.n();
+                        stream.Close();
                     }
                     catch (IOException)
                     {
@@ -49,7 +49,7 @@ namespace FenreNix
         private void CheckSignature(ByteSink stream)
         {
             byte[] signature = new byte[2];
-            int read = stream.k(signature, 0, signature.Length);
+            int read = stream.Read(signature, 0, signature.Length);
             bool invalid = read != signature.Length;
             if (!invalid)
                 invalid = signature[0] != 7 || signature[1] != 2;
@@ -137,7 +137,7 @@ namespace FenreNix
                 throw new CodecException(204, "Invalid string length found in file");
 
             byte[] bytes = new byte[length];
-            length = stream.k(bytes, 0, length);
+            length = stream.Read(bytes, 0, length);
             return PemConverter.DecodeRange(bytes, 0, length);
         }
 
@@ -181,7 +181,7 @@ namespace FenreNix
             int read = 0;
             while (read < IntSize)
             {
-                int n = stream.k(intBuffer, read, IntSize - read);
+                int n = stream.Read(intBuffer, read, IntSize - read);
                 if (n <= 0)
                     throw new CodecException(204, "Unexpected end of file");
                 read += n;

@@ -402,7 +402,7 @@ namespace FenreNix
 			ByteHelper.CopyArray(inputBuffer2, offset, inputBuffer2, 0, length);
 			// Refill after the carried bytes; the 63-byte buffer is shared with DecodeUu, which
 			// continues from what is left here.
-			int read = reader2.k(inputBuffer2, length, 63 - length);
+			int read = reader2.Read(inputBuffer2, length, 63 - length);
 			if (read == -1)
 			{
 				read = 0;
@@ -549,7 +549,7 @@ namespace FenreNix
 			{
 				if (isClosed2 && reader2 != null)
 				{
-					reader2.n();
+					reader2.Close();
 				}
 			}
 			catch (IOException)
@@ -559,7 +559,7 @@ namespace FenreNix
 			{
 				if (state.isComplete && writer != null)
 				{
-					writer.n();
+					writer.Close();
 				}
 			}
 			catch (IOException)
@@ -684,7 +684,7 @@ namespace FenreNix
 							{
 								try
 								{
-									writeCount = reader2.q();
+									writeCount = reader2.Available();
 								}
 								catch (Exception)
 								{
@@ -772,7 +772,7 @@ namespace FenreNix
 							{
 								try
 								{
-									writeCount = reader2.q();
+									writeCount = reader2.Available();
 								}
 								catch (Exception)
 								{
@@ -864,7 +864,7 @@ namespace FenreNix
 				// Percent is the fraction of the initially available bytes that has been consumed.
 				// Each step boundary crossed is reported once, e.g. step 25 reports 25, 50 and 75
 				// as they are passed.
-				int percent = (writeCount - reader2.q()) * 100 / writeCount;
+				int percent = (writeCount - reader2.Available()) * 100 / writeCount;
 				while (percent >= bufferLimit * bufferCapacity)
 				{
 					this.NotifyProgress(bufferLimit * bufferCapacity);
@@ -915,7 +915,7 @@ namespace FenreNix
 			int column = 0;
 			while (true)
 			{
-				int read = reader2.u(chunk);
+				int read = reader2.ReadBuffer(chunk);
 				this.ReportProgress();
 				switch (read)
 				{
@@ -925,24 +925,24 @@ namespace FenreNix
 					case 1:
 						// A single trailing byte becomes two characters and "=="; two trailing
 						// bytes become three characters and "=".
-						writer.R(base64Chars[chunk[0] >> 2 & 63]);
-						writer.R(base64Chars[chunk[0] << 4 & 48]);
-						writer.R('=');
-						writer.R('=');
+						writer.WriteByte(base64Chars[chunk[0] >> 2 & 63]);
+						writer.WriteByte(base64Chars[chunk[0] << 4 & 48]);
+						writer.WriteByte('=');
+						writer.WriteByte('=');
 						break;
 					
 					case 2:
-						writer.R(base64Chars[chunk[0] >> 2 & 63]);
-						writer.R(base64Chars[(chunk[0] << 4 & 48) + (chunk[1] >> 4 & 15)]);
-						writer.R(base64Chars[chunk[1] << 2 & 60]);
-						writer.R('=');
+						writer.WriteByte(base64Chars[chunk[0] >> 2 & 63]);
+						writer.WriteByte(base64Chars[(chunk[0] << 4 & 48) + (chunk[1] >> 4 & 15)]);
+						writer.WriteByte(base64Chars[chunk[1] << 2 & 60]);
+						writer.WriteByte('=');
 						break;
 					
 					case 3:
-						writer.R(base64Chars[chunk[0] >> 2 & 63]);
-						writer.R(base64Chars[(chunk[0] << 4 & 48) + (chunk[1] >> 4 & 15)]);
-						writer.R(base64Chars[(chunk[1] << 2 & 60) + (chunk[2] >> 6 & 3)]);
-						writer.R(base64Chars[chunk[2] & 63]);
+						writer.WriteByte(base64Chars[chunk[0] >> 2 & 63]);
+						writer.WriteByte(base64Chars[(chunk[0] << 4 & 48) + (chunk[1] >> 4 & 15)]);
+						writer.WriteByte(base64Chars[(chunk[1] << 2 & 60) + (chunk[2] >> 6 & 3)]);
+						writer.WriteByte(base64Chars[chunk[2] & 63]);
 						break;
 				}
 				// A line break is written only when column equals readCount exactly, so a line
@@ -952,8 +952,8 @@ namespace FenreNix
 				{
 					if (eofReached)
 					{
-						writer.R(ConnectionBase.crBytes);
-						writer.R(ConnectionBase.lfBytes);
+						writer.WriteAll(ConnectionBase.crBytes);
+						writer.WriteAll(ConnectionBase.lfBytes);
 					}
 					column = 0;
 				}
@@ -974,7 +974,7 @@ namespace FenreNix
 					if (position >= count)
 					{
 						position = 0;
-						count = reader2.u(buffer);
+						count = reader2.ReadBuffer(buffer);
 					}
 					this.ReportProgress();
 					if (count <= 0)
@@ -996,18 +996,18 @@ namespace FenreNix
 				switch (bytes)
 				{
 					case 1:
-						writer.R((quad[0] << 2 | quad[1] >> 4) & 255);
+						writer.WriteByte((quad[0] << 2 | quad[1] >> 4) & 255);
 						break;
 					
 					case 2:
-						writer.R((quad[0] << 2 | quad[1] >> 4) & 255);
-						writer.R((quad[1] << 4 | quad[2] >> 2) & 255);
+						writer.WriteByte((quad[0] << 2 | quad[1] >> 4) & 255);
+						writer.WriteByte((quad[1] << 4 | quad[2] >> 2) & 255);
 						break;
 					
 					case 3:
-						writer.R((quad[0] << 2 | quad[1] >> 4) & 255);
-						writer.R((quad[1] << 4 | quad[2] >> 2) & 255);
-						writer.R((quad[2] << 6 | quad[3]) & 255);
+						writer.WriteByte((quad[0] << 2 | quad[1] >> 4) & 255);
+						writer.WriteByte((quad[1] << 4 | quad[2] >> 2) & 255);
+						writer.WriteByte((quad[2] << 6 | quad[3]) & 255);
 						break;
 				}
 			}
@@ -1040,7 +1040,7 @@ namespace FenreNix
 			int read;
 			byte[] escape = new byte[3];
 			escape[0] = 37;
-			while ((read = reader2.k(buffer, 0, buffer.Length)) > 0)
+			while ((read = reader2.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				for (int i = 0; i < read; i++)
 				{
@@ -1049,13 +1049,13 @@ namespace FenreNix
 					// %XX, using the hex case chosen by SetUpperHex.
 					if (value >= 32 && value < 128 && unescapedChars[value - 32])
 					{
-						writer.R((int) value);
+						writer.WriteByte((int) value);
 					}
 					else
 					{
 						escape[1] = (byte) digits[value >> 4 & 15];
 						escape[2] = (byte) digits[value & 15];
-						writer.a(escape, 0, 3);
+						writer.Write(escape, 0, 3);
 					}
 				}
 				this.ReportProgress();
@@ -1067,7 +1067,7 @@ namespace FenreNix
 			ByteBuffer data = new ByteBuffer();
 			byte[] buffer = new byte[1000];
 			int read;
-			while ((read = reader2.u(buffer)) != -1)
+			while ((read = reader2.ReadBuffer(buffer)) != -1)
 			{
 				this.ReportProgress();
 				data.AppendRange(buffer, 0, read);
@@ -1095,7 +1095,7 @@ namespace FenreNix
 					// '+' decodes to a space, following form encoding.
 					value = 32;
 				}
-				writer.R(value);
+				writer.WriteByte(value);
 			}
 		}
 		
@@ -1104,12 +1104,12 @@ namespace FenreNix
 			ByteBuffer data = new ByteBuffer();
 			byte[] buffer = new byte[1000];
 			int read;
-			while ((read = reader2.u(buffer)) != -1)
+			while ((read = reader2.ReadBuffer(buffer)) != -1)
 			{
 				this.ReportProgress();
 				data.AppendRange(buffer, 0, read);
 			}
-			writer.R(PemConverter.EncodeWithName(PemConverter.DecodeDefault(data.ToArray()), "ISO-2022-JP"));
+			writer.WriteAll(PemConverter.EncodeWithName(PemConverter.DecodeDefault(data.ToArray()), "ISO-2022-JP"));
 		}
 		
 		internal void DecodeText()
@@ -1117,20 +1117,20 @@ namespace FenreNix
 			ByteBuffer data = new ByteBuffer();
 			byte[] buffer = new byte[1000];
 			int read;
-			while ((read = reader2.u(buffer)) != -1)
+			while ((read = reader2.ReadBuffer(buffer)) != -1)
 			{
 				this.ReportProgress();
 				data.AppendRange(buffer, 0, read);
 			}
-			writer.R(PemConverter.EncodeDefault(PemConverter.DecodeWithEncoding(data.ToArray(), "ISO-2022-JP")));
+			writer.WriteAll(PemConverter.EncodeDefault(PemConverter.DecodeWithEncoding(data.ToArray(), "ISO-2022-JP")));
 		}
 		
 		internal void EncodeUu()
 		{
 			int read, value;
 			string[] header = new string[] { "begin ", filePermissions, " ", lastWrittenText, ConnectionBase.NewlineText };
-			writer.R(PemConverter.EncodeDefault(CertificateStore2.JoinStrings(header, 'ɗ', 547)));
-			while ((read = reader2.k(inputBuffer2, 0, 45)) != -1)
+			writer.WriteAll(PemConverter.EncodeDefault(CertificateStore2.JoinStrings(header, 'ɗ', 547)));
+			while ((read = reader2.Read(inputBuffer2, 0, 45)) != -1)
 			{
 				this.ReportProgress();
 				// Zero the two bytes past a short final read so the last 3-byte group encodes
@@ -1159,9 +1159,9 @@ namespace FenreNix
 				}
 				outputBuffer2[writePosition++] = 13;
 				outputBuffer2[writePosition++] = 10;
-				writer.a(outputBuffer2, 0, writePosition);
+				writer.Write(outputBuffer2, 0, writePosition);
 			}
-			writer.R(PemConverter.EncodeDefault("`\r\nend\r\n"));
+			writer.WriteAll(PemConverter.EncodeDefault("`\r\nend\r\n"));
 		}
 		
 		internal void DecodeUu()
@@ -1209,7 +1209,7 @@ namespace FenreNix
 					}
 					// Only the length bytes from the line header are written; the padding bytes
 					// that fill the final 3-byte group are dropped.
-					writer.a(outputBuffer2, 0, length);
+					writer.Write(outputBuffer2, 0, length);
 					if (inputBuffer2[readPosition] == 10)
 					{
 						readPosition++;
@@ -1224,7 +1224,7 @@ namespace FenreNix
 					{
 						ByteHelper.CopyArray(inputBuffer2, readPosition, inputBuffer2, 0, 63 - readPosition);
 					}
-					read = reader2.k(inputBuffer2, 63 - readPosition, readPosition);
+					read = reader2.Read(inputBuffer2, 63 - readPosition, readPosition);
 					this.ReportProgress();
 					// One empty read is allowed after the last line, so a final line that is
 					// already in the buffer is still decoded before the loop stops.
@@ -1293,24 +1293,24 @@ namespace FenreNix
 			}
 			outputBuffer2[end++] = 13;
 			outputBuffer2[end++] = 10;
-			writer.a(outputBuffer2, 0, end);
+			writer.Write(outputBuffer2, 0, end);
 			outputBuffer2 = next;
 		}
 		
 		internal void EncodeQuotedPrintable()
 		{
-			int current = reader2.M();
+			int current = reader2.ReadByte();
 			int next = 10;
 			writePosition = 0;
 			while (current != -1)
 			{
 				// Only a CR followed by LF is a hard line break. If the byte after a CR is not LF,
 				// it is kept in next and processed on the following pass, so it is not lost.
-				if (current == 13 && (next = reader2.M()) == 10)
+				if (current == 13 && (next = reader2.ReadByte()) == 10)
 				{
 					this.ReportProgress();
 					this.FlushQpLine();
-					current = reader2.M();
+					current = reader2.ReadByte();
 					this.ReportProgress();
 					continue;
 				}
@@ -1332,7 +1332,7 @@ namespace FenreNix
 				}
 				if (next == 10)
 				{
-					current = reader2.M();
+					current = reader2.ReadByte();
 				}
 				else
 				{
@@ -1343,7 +1343,7 @@ namespace FenreNix
 			}
 			if (writePosition > 0)
 			{
-				writer.a(outputBuffer2, 0, writePosition);
+				writer.Write(outputBuffer2, 0, writePosition);
 			}
 		}
 		
@@ -1356,16 +1356,16 @@ namespace FenreNix
 		{
 			int current;
 			byte[] pair = new byte[2];
-			while ((current = reader2.M()) != -1)
+			while ((current = reader2.ReadByte()) != -1)
 			{
 				this.ReportProgress();
 				if (current != 61)
 				{
-					writer.R(current);
+					writer.WriteByte(current);
 					continue;
 				}
 				int value;
-				if ((value = reader2.M()) == -1)
+				if ((value = reader2.ReadByte()) == -1)
 				{
 					return;
 				}
@@ -1374,7 +1374,7 @@ namespace FenreNix
 				// Any other pair after "==" is a protocol error.
 				if (value == 61)
 				{
-					int read = reader2.u(pair);
+					int read = reader2.ReadBuffer(pair);
 					this.ReportProgress();
 					if (read != 2)
 					{
@@ -1382,7 +1382,7 @@ namespace FenreNix
 					}
 					if (pair[0] == 13 && pair[1] == 10)
 					{
-						if ((value = reader2.M()) == -1)
+						if ((value = reader2.ReadByte()) == -1)
 						{
 							throw new CodecException(1, "Protocol error.");
 						}
@@ -1394,7 +1394,7 @@ namespace FenreNix
 					}
 				}
 				pair[0] = (byte) value;
-				if ((value = reader2.M()) == -1)
+				if ((value = reader2.ReadByte()) == -1)
 				{
 					throw new CodecException(1, "Protocol error.");
 				}
@@ -1408,7 +1408,7 @@ namespace FenreNix
 				try
 				{
 					int decoded = ParseUtilities.ParseInt<string>(PemConverter.DecodeAll(pair), NumberStyles.HexNumber, 515, 540);
-					writer.R(decoded);
+					writer.WriteByte(decoded);
 				}
 				catch (FormatException)
 				{
@@ -1416,8 +1416,8 @@ namespace FenreNix
 					// bytes that followed it.
 					if (lenient)
 					{
-						writer.R(PemConverter.EncodePlatformDefault("="));
-						writer.R(pair);
+						writer.WriteAll(PemConverter.EncodePlatformDefault("="));
+						writer.WriteAll(pair);
 					}
 					else
 					{
@@ -1432,7 +1432,7 @@ namespace FenreNix
 			try
 			{
 				HashAlgorithm hash = ServiceSettings.CreateHashAlgorithm<string>(algorithm, 900, 'ϼ') as HashAlgorithm;
-				writer.R(ArrayCastHelper.F<Stream, HashAlgorithm>(hash, reader2.o, 'ȓ', 516));
+				writer.WriteAll(ArrayCastHelper.F<Stream, HashAlgorithm>(hash, reader2.wrappedStream, 'ȓ', 516));
 			}
 			catch (Exception ex)
 			{
@@ -1452,11 +1452,11 @@ namespace FenreNix
 				byte[] buffer = new byte[4096];
 				byte[] hex = new byte[buffer.Length * 2];
 				int read;
-				while ((read = reader2.k(buffer, 0, buffer.Length)) > 0)
+				while ((read = reader2.Read(buffer, 0, buffer.Length)) > 0)
 				{
 					this.ReportProgress();
 					read = WriteHex(buffer, 0, hex, 0, read, upperHex);
-					writer.a(hex, 0, read);
+					writer.Write(hex, 0, read);
 				}
 			}
 			catch (Exception ex)
@@ -1528,7 +1528,7 @@ namespace FenreNix
 			{
 				try
 				{
-					((MemoryOutput) output).n();
+					((MemoryOutput) output).Close();
 				}
 				catch (IOException)
 				{
@@ -1544,7 +1544,7 @@ namespace FenreNix
 				byte[] buffer = new byte[4096];
 				byte[] decoded = new byte[buffer.Length / 2];
 				int read;
-				while ((read = input.u(buffer)) > 0)
+				while ((read = input.ReadBuffer(buffer)) > 0)
 				{
 					// The odd-length check applies to each read of up to 4096 bytes, not to the
 					// whole input.
@@ -1557,7 +1557,7 @@ namespace FenreNix
 						codec.ReportProgress();
 					}
 					int count = HexToBytes(buffer, 0, decoded, 0, read);
-					output.a(decoded, 0, count);
+					output.Write(decoded, 0, count);
 				}
 			}
 			catch (Exception ex)
@@ -1595,7 +1595,7 @@ namespace FenreNix
 			ByteBuffer data = new ByteBuffer();
 			byte[] buffer = new byte[1000];
 			int read;
-			while ((read = reader2.u(buffer)) != -1)
+			while ((read = reader2.ReadBuffer(buffer)) != -1)
 			{
 				this.ReportProgress();
 				data.AppendRange(buffer, 0, read);
@@ -1672,7 +1672,7 @@ namespace FenreNix
 				result.Append('&');
 				result.Append(entity.ToString());
 			}
-			writer.R(PemConverter.EncodeDefault(result.ToString()));
+			writer.WriteAll(PemConverter.EncodeDefault(result.ToString()));
 		}
 		
 		private void EncodeHtml()
@@ -1680,7 +1680,7 @@ namespace FenreNix
 			ByteBuffer data = new ByteBuffer();
 			byte[] buffer = new byte[1000];
 			int read;
-			while ((read = reader2.u(buffer)) != -1)
+			while ((read = reader2.ReadBuffer(buffer)) != -1)
 			{
 				this.ReportProgress();
 				data.AppendRange(buffer, 0, read);
@@ -1729,7 +1729,7 @@ namespace FenreNix
 					}
 				}
 			}
-			writer.R(PemConverter.EncodeDefault(result.ToString()));
+			writer.WriteAll(PemConverter.EncodeDefault(result.ToString()));
 		}
 		
 		private void DecodeUtf8()
@@ -1737,20 +1737,20 @@ namespace FenreNix
 			byte[] buffer = new byte[2048];
 			int read;
 			int kept = 0;
-			while ((read = reader2.k(buffer, kept, buffer.Length - kept)) > 0)
+			while ((read = reader2.Read(buffer, kept, buffer.Length - kept)) > 0)
 			{
 				this.ReportProgress();
 				read += kept;
 				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, read);
 				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(ExtendedCertificateOrCertificate.GetEncoding(757, 643), PemConverter.GetDefaultEncoding(), buffer, 0, end, 'Ã', 147);
-				writer.a(converted, 0, converted.Length);
+				writer.Write(converted, 0, converted.Length);
 				kept = read - end;
 				Array.Copy(buffer, end, buffer, 0, kept);
 			}
 			if (kept > 0)
 			{
 				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(ExtendedCertificateOrCertificate.GetEncoding(757, 643), PemConverter.GetDefaultEncoding(), buffer, 0, kept, 'Ã', 147);
-				writer.a(converted, 0, converted.Length);
+				writer.Write(converted, 0, converted.Length);
 			}
 		}
 		
@@ -1759,20 +1759,20 @@ namespace FenreNix
 			byte[] buffer = new byte[2048];
 			int read;
 			int kept = 0;
-			while ((read = reader2.k(buffer, kept, buffer.Length - kept)) > 0)
+			while ((read = reader2.Read(buffer, kept, buffer.Length - kept)) > 0)
 			{
 				this.ReportProgress();
 				read += kept;
 				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, read);
 				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(PemConverter.GetDefaultEncoding(), ExtendedCertificateOrCertificate.GetEncoding(102, 16), buffer, 0, end, 'ˆ', 662);
-				writer.a(converted, 0, converted.Length);
+				writer.Write(converted, 0, converted.Length);
 				kept = read - end;
 				Array.Copy(buffer, end, buffer, 0, kept);
 			}
 			if (kept > 0)
 			{
 				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(PemConverter.GetDefaultEncoding(), ExtendedCertificateOrCertificate.GetEncoding(102, 16), buffer, 0, kept, 'ˆ', 662);
-				writer.a(converted, 0, converted.Length);
+				writer.Write(converted, 0, converted.Length);
 			}
 		}
 		
@@ -1802,7 +1802,7 @@ namespace FenreNix
 				{
 					length = DecryptStream.ClampToLimit(length, IntParser.y<string>(parts[1], '\u0096', 170) / 8, 'Ȩ', 573);
 				}
-				writer.a(hash, 0, length);
+				writer.Write(hash, 0, length);
 			}
 			catch (Exception ex)
 			{
@@ -1863,7 +1863,7 @@ namespace FenreNix
 			int position = 0;
 			for (; count > 0L; count--)
 			{
-				int value = reader2.M();
+				int value = reader2.ReadByte();
 				this.ReportProgress();
 				// The stream ended before the declared size was read; EncodeYEnc wraps this as a
 				// CodecException.
@@ -1893,15 +1893,15 @@ namespace FenreNix
 				}
 				if (position >= state.count)
 				{
-					writer.a(line, 0, position);
-					writer.R(ConnectionBase.crlfBytes);
+					writer.Write(line, 0, position);
+					writer.WriteAll(ConnectionBase.crlfBytes);
 					position = 0;
 				}
 			}
 			if (position > 0)
 			{
-				writer.a(line, 0, position);
-				writer.R(ConnectionBase.crlfBytes);
+				writer.Write(line, 0, position);
+				writer.WriteAll(ConnectionBase.crlfBytes);
 			}
 		}
 		
@@ -1909,7 +1909,7 @@ namespace FenreNix
 		{
 			try
 			{
-				long size = reader2.q();
+				long size = reader2.Available();
 				ChecksumState totalCrc = dataLength == 0 ? null : new ChecksumState();
 				// Multipart output applies only when a split size is set and the input is larger.
 				// The combined crc32 is written only on the last part's trailer.
@@ -1920,23 +1920,23 @@ namespace FenreNix
 					while (begin < size)
 					{
 						ChecksumState partCrc = new ChecksumState();
-						writer.R(TextEncoder.r(MessageFormat.x<string, string>(BuildYBeginLine(part, state.count, size, lastWrittenText), ConnectionBase.NewlineText, 'ʳ', 'ʧ')));
+						writer.WriteAll(TextEncoder.r(MessageFormat.x<string, string>(BuildYBeginLine(part, state.count, size, lastWrittenText), ConnectionBase.NewlineText, 'ʳ', 'ʧ')));
 						// Every part is startedAt bytes except the last. For example, size 250
 						// with split 100 gives parts of 100, 100 and 50.
 						long length = begin + startedAt > size ? size - begin : startedAt;
-						writer.R(TextEncoder.r(MessageFormat.x<string, string>(this.BuildYPartLine(begin, length), ConnectionBase.NewlineText, 'ϵ', 'ϡ')));
+						writer.WriteAll(TextEncoder.r(MessageFormat.x<string, string>(this.BuildYPartLine(begin, length), ConnectionBase.NewlineText, 'ϵ', 'ϡ')));
 						WriteYEncData(length, partCrc, totalCrc);
 						string trailer = MessageFormat.x<string, string>(BuildYPartEndLine(part, length, partCrc, begin + length == size ? totalCrc : null), ConnectionBase.NewlineText, '\u038D', 'Ι');
-						writer.R(TextEncoder.r(trailer));
+						writer.WriteAll(TextEncoder.r(trailer));
 						begin += length;
 						part++;
 					}
 				}
 				else
 				{
-					writer.R(TextEncoder.r(MessageFormat.x<string, string>(BuildYBeginLine(0, state.count, size, lastWrittenText), ConnectionBase.NewlineText, 'Ɩ', 'Ƃ')));
+					writer.WriteAll(TextEncoder.r(MessageFormat.x<string, string>(BuildYBeginLine(0, state.count, size, lastWrittenText), ConnectionBase.NewlineText, 'Ɩ', 'Ƃ')));
 					WriteYEncData(size, null, totalCrc);
-					writer.R(TextEncoder.r(BuildYEndLine(size, totalCrc)));
+					writer.WriteAll(TextEncoder.r(BuildYEndLine(size, totalCrc)));
 				}
 			}
 			catch (Exception ex)
@@ -1999,7 +1999,7 @@ namespace FenreNix
 				try
 				{
 					value -= 42;
-					writer.R(value);
+					writer.WriteByte(value);
 					partCrc.K(value);
 					if (totalCrc != null)
 					{
@@ -2026,7 +2026,7 @@ namespace FenreNix
 			{
 				try
 				{
-					current = reader2.M();
+					current = reader2.ReadByte();
 					this.ReportProgress();
 				}
 				catch (IOException ex)

@@ -72,7 +72,7 @@ namespace FenreNix
 			bool flag = this.sink != null;
 			if (flag)
 			{
-				this.sink.n();
+				this.sink.Close();
 				this.sink = null;
 			}
 		}
@@ -82,7 +82,7 @@ namespace FenreNix
 			bool flag2 = this.sink != null;
 			if (flag2)
 			{
-				this.sink.n();
+				this.sink.Close();
 				this.sink = null;
 			}
 			base.Dispose(flag);
@@ -92,7 +92,7 @@ namespace FenreNix
 		{
 			// After Close or Dispose the sink is null, so Flush, Write and WriteByte then throw
 			// NullReferenceException rather than ObjectDisposedException.
-			this.sink.Y();
+			this.sink.Flush();
 		}
 
 		public override int Read(byte[] array, int num, int num2)
@@ -117,13 +117,13 @@ namespace FenreNix
 
 		public override void Write(byte[] array, int num, int num2)
 		{
-			this.sink.a(array, num, num2);
+			this.sink.Write(array, num, num2);
 		}
 
 		public override void WriteByte(byte num)
 		{
 			// The byte is widened to int, so the sink receives a value from 0 to 255.
-			this.sink.R((int)num);
+			this.sink.WriteByte((int)num);
 		}
 
 		internal static void ImportDsaParameters<T0>(T0 key, DSAParameters parameters, int unused1, int unused2) where T0 : DSA

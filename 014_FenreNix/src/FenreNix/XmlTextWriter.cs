@@ -323,7 +323,7 @@ namespace FenreNix
 			{
 				try
 				{
-					outputStream.Y();
+					outputStream.Flush();
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -853,7 +853,7 @@ namespace FenreNix
 			{
 				try
 				{
-					currentStream.a(data, 0, data.Length);
+					currentStream.Write(data, 0, data.Length);
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -872,7 +872,7 @@ namespace FenreNix
 			{
 				try
 				{
-					currentStream.n();
+					currentStream.Close();
 				}
 				catch (System.IO.IOException)
 				{

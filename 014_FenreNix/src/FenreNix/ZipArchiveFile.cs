@@ -623,7 +623,7 @@ namespace FenreNix
         {
             for (int index = 0; index < length; index++)
             {
-                output.R((int)((byte)(value >> 8 * index)));
+                output.WriteByte((int)((byte)(value >> 8 * index)));
             }
         }
         /// <summary>
@@ -653,7 +653,7 @@ namespace FenreNix
                 }
                 int chunk = (remaining > 2000L || remaining <= -1L) ? 2000 : (int)remaining;
                 read = source.ReadBytes(this.copyBuffer, 0, chunk);
-                target.a(this.copyBuffer, 0, read);
+                target.Write(this.copyBuffer, 0, read);
                 // A short read ends the copy, even if `length` was not yet reached.
                 remaining = (read == chunk) ? remaining - (long)chunk : 0L;
             }
@@ -694,7 +694,7 @@ namespace FenreNix
                     this.CopyBytes(this.ArchiveStream, output, entryLength, archive);
                     if (archive.IsEncrypted())
                     {
-                        output.n();
+                        output.Close();
                         tempFile.TryDelete();
                         return;
                     }
@@ -799,7 +799,7 @@ namespace FenreNix
                     }
                     // The entry's extra data no longer holds its old Zip64 block, because
                     // TakeZip64Extra removed it during parsing.
-                    output.R(this.Entries[index].GetExtraData());
+                    output.WriteAll(this.Entries[index].GetExtraData());
                     this.ArchiveStream.Skip(extraLength);
                     this.CopyBytes(this.ArchiveStream, output, (long)commentLength, null);
                     directorySize += 46 + nameLength + commentLength + this.Entries[index].GetExtraData().Length + zip64Length;
@@ -842,7 +842,7 @@ namespace FenreNix
             // copied as is.
             this.ArchiveStream.Skip(12);
             this.CopyBytes(this.ArchiveStream, output, -1L, null);
-            output.n();
+            output.Close();
             // The source is flushed before the original file is deleted and replaced by the
             // temporary one.
             this.ArchiveStream.Flush();
@@ -889,7 +889,7 @@ namespace FenreNix
                     this.CopyBytes(this.ArchiveStream, output, entryLength, archive);
                     if (archive.IsEncrypted())
                     {
-                        output.n();
+                        output.Close();
                         tempFile.TryDelete();
                         return;
                     }
@@ -1014,7 +1014,7 @@ namespace FenreNix
                 {
                     this.WriteInt((int)newOffsets[index], output);
                 }
-                output.a(name, 0, name.Length);
+                output.Write(name, 0, name.Length);
                 // The source's central header is read only to skip past it, because the output
                 // fields above came from the entry.
                 long headerOffset = this.ArchiveStream.GetPosition();
@@ -1044,10 +1044,10 @@ namespace FenreNix
                         this.WriteLittleEndian(output, newOffsets[index], 8);
                     }
                 }
-                output.R(this.Entries[index].GetExtraData());
+                output.WriteAll(this.Entries[index].GetExtraData());
                 this.ArchiveStream.Skip(extraLength);
                 this.ArchiveStream.Skip(commentLength);
-                output.a(comment, 0, comment.Length);
+                output.Write(comment, 0, comment.Length);
                 directorySize += 46 + name.Length + comment.Length + this.Entries[index].GetExtraData().Length + zip64Length;
             }
             if (this.UseZip64)
@@ -1080,7 +1080,7 @@ namespace FenreNix
             }
             this.ArchiveStream.Skip(12);
             this.CopyBytes(this.ArchiveStream, output, -1L, null);
-            output.n();
+            output.Close();
             this.ArchiveStream.Flush();
             FileHandle archiveFile = new FileHandle(this.ArchivePath);
             if (!archiveFile.TryDelete())
@@ -1126,8 +1126,8 @@ namespace FenreNix
         }
         protected internal void WriteShort(int value, ByteWriter output)
         {
-            output.R((int)((byte)value));
-            output.R((int)((byte)(value >> 8)));
+            output.WriteByte((int)((byte)value));
+            output.WriteByte((int)((byte)(value >> 8)));
         }
         protected internal void WriteInt(int value, ByteWriter output)
         {
