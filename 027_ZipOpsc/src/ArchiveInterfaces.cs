@@ -93,7 +93,7 @@ namespace ZipOpsc
       if (CentralDirectoryOffset != 0L)
       {
         Reader.Y(CentralDirectoryOffset);
-        entryContext.v(CentralDirectoryOffset);
+        entryContext.SetLength(CentralDirectoryOffset);
         updateWriter.WriteLong(CentralDirectoryOffset);
         updateWriter.S();
         // Clearing the offset here means a later SetMode call skips this block until a new offset

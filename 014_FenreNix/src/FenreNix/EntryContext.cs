@@ -56,16 +56,8 @@ namespace FenreNix
 			file.Write(buffer, 0, buffer.Length);
 		}
 
-		public void s(byte[] buffer) {
-			WriteAll(buffer);
-		}
-
 		public void WriteBytes(byte[] buffer, int offset, int count) {
 			file.Write(buffer, offset, count);
-		}
-
-		public void l(byte[] buffer, int offset, int count) {
-			WriteBytes(buffer, offset, count);
 		}
 
 		public long GetPosition() {
@@ -76,22 +68,12 @@ namespace FenreNix
 			file.Position = position;
 		}
 
-		public void e(long position) {
-			Seek(position);
-		}
-
 		public long Length {
 			get { return file.Length; }
 		}
 
-		internal void v(long length) { SetLength(length); }
-
 		public void SetLength(long length) {
 			file.SetLength(length);
-		}
-
-		public void A(long length) {
-			SetLength(length);
 		}
 
 		public void Close() {
@@ -100,10 +82,6 @@ namespace FenreNix
 
 		public void Flush() {
 			file.Flush();
-		}
-
-		public void e() {
-			file.Close();
 		}
 
 		internal static string j<T0, T1>(T0 first, T1 second, int key1, int key2) {
