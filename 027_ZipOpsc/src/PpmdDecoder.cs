@@ -165,7 +165,7 @@ namespace ZipOpsc
                     case 0:
                         // A 16-bit header: the low 4 bits hold the order minus 1, and the next 8
                         // bits hold the allocation size minus 1.
-                        int header = this.Input.F(16);
+                        int header = this.Input.GetBits(16);
                         if (header == -1)
                             throw new ZipException(130, "Out of input.");
                         int order = (header & 15) + 1;

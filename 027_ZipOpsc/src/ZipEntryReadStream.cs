@@ -24,7 +24,7 @@ namespace ZipOpsc
 			// The check on gz decides whether the notifier is signalled before the next 8 bits are
 			// taken.
 			if (gz.AllInputBuffered())
-				state.T.g();
+				state.T.ReadNextChunk();
 
 			int num = gz.GetBits(8);
 

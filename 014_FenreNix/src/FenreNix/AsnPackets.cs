@@ -339,13 +339,13 @@ namespace FenreNix
 		public override int NextValue()
 		{
 			int result;
-			// bzip2.g() runs before the next read only when bitInput.N() returns true.
-			bool skipReset = !bitInput.N();
+			// bzip2.ReadNextChunk() runs before the next read only when bitInput.IsNeedingInput() returns true.
+			bool skipReset = !bitInput.IsNeedingInput();
 			if (!skipReset)
 			{
-				bzip2.g();
+				bzip2.ReadNextChunk();
 			}
-			result = bitInput.F(8);
+			result = bitInput.GetBits(8);
 			return result;
 		}
 		internal static int TransformSegment<T0>(T0 algorithm, byte[] input, int inputOffset, int inputCount, byte[] output, int outputOffset, char keyA, int keyB) where T0 : System.Security.Cryptography.HashAlgorithm

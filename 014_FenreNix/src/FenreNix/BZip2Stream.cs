@@ -1,7 +1,7 @@
 namespace FenreNix {
     /// <summary>
     /// The input stream of a bzip2 zip entry: a CompressionInputStream over a StreamingInflater,
-    /// which it hands itself to, so that the decoder pulls the next chunk of compressed data (g)
+    /// which it hands itself to, so that the decoder pulls the next chunk of compressed data (ReadNextChunk)
     /// whenever it has used what it was given.
     /// </summary>
     internal sealed class BZip2Stream : CompressionInputStream {
@@ -11,7 +11,7 @@ namespace FenreNix {
         }
 
         /// <summary>Reads the next chunk of compressed data into the inflater.</summary>
-        internal void g() {
+        internal void ReadNextChunk() {
             ReadSource();
         }
 

@@ -3,10 +3,10 @@ using System;
 namespace FenreNix
 {
 	/// <summary>
-	/// The input of the inflaters: bytes handed in by e, read as bits from the lowest bit up.
-	/// t(n) looks at the next n bits (-1 while fewer are there), l(n) drops them, F(n) takes
-	/// them; t() drops the bits up to the next byte; g() counts the whole bytes left, K copies
-	/// them out, N() tells that all input is used.
+	/// The input of the inflaters: bytes handed in by SetInput, read as bits from the lowest bit up.
+	/// PeekBits(n) looks at the next n bits (-1 while fewer are there), DropBits(n) drops them, GetBits(n) takes
+	/// them; SkipToByteBoundary() drops the bits up to the next byte; AvailableBytes() counts the whole bytes left, CopyBytes copies
+	/// them out, IsNeedingInput() tells that all input is used.
 	/// </summary>
 	internal sealed class BitInput
 	{
@@ -16,7 +16,7 @@ namespace FenreNix
 		private uint buffer;
 		private int bitCount;
 
-		public int t(int count) {
+		public int PeekBits(int count) {
 			while (bitCount < count) {
 				if (start == end) return -1;
 				buffer |= (uint) (window[start++] & 0xFF) << bitCount;
@@ -25,14 +25,14 @@ namespace FenreNix
 			return (int) (buffer & ((1u << count) - 1));
 		}
 
-		public void l(int count) {
+		public void DropBits(int count) {
 			buffer >>= count;
 			bitCount -= count;
 		}
 
-		public int F(int count) {
-			int bits = t(count);
-			if (bits >= 0) l(count);
+		public int GetBits(int count) {
+			int bits = PeekBits(count);
+			if (bits >= 0) DropBits(count);
 			return bits;
 		}
 
@@ -40,23 +40,23 @@ namespace FenreNix
 			return bitCount;
 		}
 
-		public int g() {
+		public int AvailableBytes() {
 			return end - start + (bitCount >> 3);
 		}
 
-		public void t() {
+		public void SkipToByteBoundary() {
 			buffer >>= bitCount & 7;
 			bitCount &= ~7;
 		}
 
-		public bool N() {
+		public bool IsNeedingInput() {
 			return start == end;
 		}
 
 		/// <summary>
-		/// Copies whole bytes, first those still held as bits; call t() before.
+		/// Copies whole bytes, first those still held as bits; call SkipToByteBoundary() before.
 		/// </summary>
-		public int K(byte[] output, int offset, int length) {
+		public int CopyBytes(byte[] output, int offset, int length) {
 			int count = 0;
 			while (bitCount > 0 && length > 0) {
 				output[offset++] = (byte) buffer;
@@ -72,7 +72,7 @@ namespace FenreNix
 			return count + available;
 		}
 
-		public void e(byte[] input, int offset, int length) {
+		public void SetInput(byte[] input, int offset, int length) {
 			if (start < end) throw new InvalidOperationException("Old input was not completely processed.");
 			window = input;
 			start = offset;

@@ -23,17 +23,17 @@ namespace FenreNix
 			while (true) {
 				switch (step) {
 					case 0:
-						if ((literalCount = input.F(5)) < 0) return false;
+						if ((literalCount = input.GetBits(5)) < 0) return false;
 						literalCount += 257;
 						step = 1;
 						goto case 1;
 					case 1:
-						if ((distanceCount = input.F(5)) < 0) return false;
+						if ((distanceCount = input.GetBits(5)) < 0) return false;
 						distanceCount += 1;
 						step = 2;
 						goto case 2;
 					case 2:
-						if ((lengthCodeCount = input.F(4)) < 0) return false;
+						if ((lengthCodeCount = input.GetBits(4)) < 0) return false;
 						lengthCodeCount += 4;
 						lengthCodes = new byte[19];
 						index = 0;
@@ -41,7 +41,7 @@ namespace FenreNix
 						goto case 3;
 					case 3:
 						while (index < lengthCodeCount) {
-							int bits = input.F(3);
+							int bits = input.GetBits(3);
 							if (bits < 0) return false;
 							lengthCodes[LengthOrder[index++]] = (byte) bits;
 						}
@@ -63,7 +63,7 @@ namespace FenreNix
 								repeatSymbol = symbol;
 							}
 							int extra = repeatSymbol == 16 ? 2 : repeatSymbol == 17 ? 3 : 7;
-							int count = input.F(extra);
+							int count = input.GetBits(extra);
 							if (count < 0) return false;
 							count += repeatSymbol == 18 ? 11 : 3;
 							if (index + count > lengths.Length) throw new CodecException(101, "Too many code lengths.");

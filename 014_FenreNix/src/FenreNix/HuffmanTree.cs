@@ -96,31 +96,31 @@ namespace FenreNix
 		}
 
 		public int P(BitInput input) {
-			int look = input.t(9);
+			int look = input.PeekBits(9);
 			int symbol;
 			if (look >= 0) {
 				symbol = tree[look];
 				if (symbol >= 0) {
-					input.l(symbol & 15);
+					input.DropBits(symbol & 15);
 					return symbol >> 4;
 				}
 				int sub = -(symbol >> 4);
 				int bits = symbol & 15;
-				look = input.t(bits);
+				look = input.PeekBits(bits);
 				if (look < 0) {
 					bits = input.AvailableBits();
-					look = input.t(bits);
+					look = input.PeekBits(bits);
 				}
 				symbol = tree[sub | (look >> 9)];
 				if ((symbol & 15) > bits) return -1;
-				input.l(symbol & 15);
+				input.DropBits(symbol & 15);
 				return symbol >> 4;
 			}
 			int available = input.AvailableBits();
-			look = input.t(available);
+			look = input.PeekBits(available);
 			symbol = tree[look];
 			if (symbol < 0 || (symbol & 15) > available) return -1;
-			input.l(symbol & 15);
+			input.DropBits(symbol & 15);
 			return symbol >> 4;
 		}
 	}

@@ -144,7 +144,7 @@ namespace FenreNix
 
         public bool NeedsInput()
         {
-            return (Input.N());
+            return (Input.IsNeedingInput());
         }
 
         /// <summary>
@@ -195,13 +195,13 @@ namespace FenreNix
                         {
                             // A negative result means the bits are not yet available; Mode is
                             // saved first so decoding resumes here without re-reading the symbol.
-                            int lengthBits = Input.t(ExtraBits);
+                            int lengthBits = Input.PeekBits(ExtraBits);
                             if (lengthBits < 0)
                             {
                                 return false;
                             }
                             CopyLength += lengthBits;
-                            Input.l(ExtraBits);
+                            Input.DropBits(ExtraBits);
                         }
                         Mode = ModeDistance;
                         goto case ModeDistance;
@@ -224,13 +224,13 @@ namespace FenreNix
                         }
                         if (ExtraBits > 0)
                         {
-                            int distanceBits = Input.t(ExtraBits);
+                            int distanceBits = Input.PeekBits(ExtraBits);
                             if (distanceBits < 0)
                             {
                                 return false;
                             }
                             CopyDistance += distanceBits;
-                            Input.l(ExtraBits);
+                            Input.DropBits(ExtraBits);
                         }
 
                         // Distance symbol 4 gives base 5 plus 1 extra bit, so a copy reaches back
@@ -267,7 +267,7 @@ namespace FenreNix
                             State = 7;
                             return false;
                         }
-                        int header = Input.F(3);
+                        int header = Input.GetBits(3);
                         // Fewer bits than a header holds: wait for more input.
                         if (header < 0)
                         {
@@ -280,7 +280,7 @@ namespace FenreNix
                             case 0:
                                 // A stored block starts on a byte boundary, so the remaining
                                 // header bits are dropped.
-                                Input.t();
+                                Input.SkipToByteBoundary();
                                 State = 1;
                                 break;
                             case 1:
@@ -299,7 +299,7 @@ namespace FenreNix
                         }
                         return true;
                     case 1:
-                        this.StoredLength = Input.F(16);
+                        this.StoredLength = Input.GetBits(16);
                         if (this.StoredLength < 0)
                         {
                             return false;
@@ -307,7 +307,7 @@ namespace FenreNix
                         State = 2;
                         goto case 2;
                     case 2:
-                        int complement = Input.F(16);
+                        int complement = Input.GetBits(16);
                         if (complement < 0)
                         {
                             return false;
@@ -330,7 +330,7 @@ namespace FenreNix
                         }
                         // Returns true while more input is available, so the caller keeps copying
                         // the stored bytes.
-                        return (!Input.N());
+                        return (!Input.IsNeedingInput());
                     case 6:
                         trees.Primary.y(Input);
                         trees.Reader = trees.Primary.g();
@@ -392,7 +392,7 @@ namespace FenreNix
         /// </param>
         public void AppendInput(byte[] buffer, int offset, int length)
         {
-            Input.e(buffer, offset, length);
+            Input.SetInput(buffer, offset, length);
 
             // TotalIn counts every byte appended, whether or not it has been decoded.
             TotalIn += length;
@@ -458,14 +458,14 @@ namespace FenreNix
 
         public int GetAvailableInput()
         {
-            return Input.g();
+            return Input.AvailableBytes();
         }
 
         public byte[] GetRemainingBytes()
         {
-            var bytes = new byte[Input.g()];
-            Input.t();
-            Input.K(bytes, 0, bytes.Length);
+            var bytes = new byte[Input.AvailableBytes()];
+            Input.SkipToByteBoundary();
+            Input.CopyBytes(bytes, 0, bytes.Length);
             return bytes;
         }
 
@@ -476,8 +476,8 @@ namespace FenreNix
             if (count > GetAvailableInput())
                 count = GetAvailableInput();
             var bytes = new byte[count];
-            Input.t();
-            Input.K(bytes, 0, bytes.Length);
+            Input.SkipToByteBoundary();
+            Input.CopyBytes(bytes, 0, bytes.Length);
 
             return bytes;
         }

@@ -36,14 +36,14 @@ namespace FenreNix
 		}
 
 		public int K(BitInput input, int length) {
-			length = Math.Min(Math.Min(length, window.Length - filled), input.g());
+			length = Math.Min(Math.Min(length, window.Length - filled), input.AvailableBytes());
 			int tail = window.Length - end;
 			int copied;
 			if (length > tail) {
-				copied = input.K(window, end, tail);
-				if (copied == tail) copied += input.K(window, 0, length - tail);
+				copied = input.CopyBytes(window, end, tail);
+				if (copied == tail) copied += input.CopyBytes(window, 0, length - tail);
 			} else {
-				copied = input.K(window, end, length);
+				copied = input.CopyBytes(window, end, length);
 			}
 			end = (end + copied) & mask;
 			filled += copied;

@@ -42,7 +42,7 @@ namespace FenreNix
                     // The decoder stream is built only once input is present; with no bytes, the
                     // call returns false and waits.
                     case 0:
-                        if (Input.g() < 1)
+                        if (Input.AvailableBytes() < 1)
                         {
                             return false;
                         }

@@ -33,11 +33,11 @@ namespace QuadeRix
         {
             int result;
 
-            if (source.N())
+            if (source.IsNeedingInput())
             {
                 this.holder.Payload.ReadNextChunk();
             }
-            result = source.F(8);
+            result = source.GetBits(8);
 
             return result;
         }

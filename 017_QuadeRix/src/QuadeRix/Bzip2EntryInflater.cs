@@ -24,7 +24,7 @@ namespace QuadeRix
 				switch (State)
 				{
 					case 0:
-						if (Input.g() < 1)
+						if (Input.AvailableBytes() < 1)
 						{
 							return false;
 						}

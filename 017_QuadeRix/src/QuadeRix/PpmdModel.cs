@@ -143,9 +143,9 @@ namespace QuadeRix
 		{
 			if (decoded == null)
 			{
-				byte[] taken = new byte[input.g()];
-				input.t();
-				input.K(taken, 0, taken.Length);
+				byte[] taken = new byte[input.AvailableBytes()];
+				input.SkipToByteBoundary();
+				input.CopyBytes(taken, 0, taken.Length);
 				if (!Collect(taken))
 				{
 					return 0;
