@@ -281,12 +281,12 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetValidFrom(ExtendedCertificateOrCertificate certificate) {
-		DateTime validFrom = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.y.timeText);
+		DateTime validFrom = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.NotBefore.timeText);
 		return DateHelper.FormatDateString(validFrom, "dd-MMM-yyyy HH:mm:ss");
 	}
 
 	protected internal string GetValidTo(ExtendedCertificateOrCertificate certificate) {
-		DateTime validTo = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.L.timeText);
+		DateTime validTo = DateHelper.ParseDate(certificate.SequenceChoice.E.ValidityPeriod.NotAfter.timeText);
 		return DateHelper.FormatDateString(validTo, "dd-MMM-yyyy HH:mm:ss");
 	}
 
@@ -332,8 +332,8 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal static string GetPublicKeyPem(ExtendedCertificateOrCertificate certificate) {
-		byte[] keyBytes = certificate.SequenceChoice.E.PublicKeyInfo.P();
-		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.Value;
+		byte[] keyBytes = certificate.SequenceChoice.E.PublicKeyInfo.Encode();
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.o.Value;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'ė', 'ă')) {
 			keyBytes = PemConverter.ExtractPemSection(keyBytes, "RSA PUBLIC KEY");
 		}
@@ -344,7 +344,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSignatureAlgorithm(ExtendedCertificateOrCertificate certificate) {
-		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.a.o.Value;
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.o.Value;
 		string result;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'Ʊ', 'ƥ')) {
 			result = "RSA_RSA";
@@ -359,7 +359,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal int GetKeySize(ExtendedCertificateOrCertificate certificate) {
-		object publicKey = certificate.SequenceChoice.E.PublicKeyInfo.K;
+		object publicKey = certificate.SequenceChoice.E.PublicKeyInfo.KeyParser;
 		int size;
 		if (publicKey is RsaPublicKeyHandler) {
 			size = GetBitLength(((RsaPublicKeyHandler)publicKey).ModulusHandler.Value);
@@ -435,7 +435,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 
 	protected internal string GetVersion(ExtendedCertificateOrCertificate certificate) {
 		string version;
-		switch (((ThreadSignaling)(object)certificate.SequenceChoice.E.VersionTag.u).K) {
+		switch (((ThreadSignaling)(object)certificate.SequenceChoice.E.VersionTag.Value).K) {
 			case 0:
 				version = "V1";
 				break;
@@ -496,7 +496,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			return null;
 		}
 		IPublicKey publicKey = null;
-		object keyElement = certificate.SequenceChoice.E.PublicKeyInfo.K;
+		object keyElement = certificate.SequenceChoice.E.PublicKeyInfo.KeyParser;
 		try {
 			if (keyElement is RsaPublicKeyHandler) {
 				KeyAlgorithm algorithm = KeyAlgorithm.GetFactory("RSA");
@@ -506,7 +506,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			}
 			else if (keyElement is ByteArrayPacket) {
 				FrameCodec parameters = new FrameCodec();
-				parameters.Decode(certificate.SequenceChoice.E.PublicKeyInfo.a.H.Encode());
+				parameters.Decode(certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.H.Encode());
 				BigIntegerWrapper publicValue = new BigIntegerWrapper(1, ((ByteArrayPacket)keyElement).payload);
 				BigIntegerWrapper prime = new BigIntegerWrapper(1, parameters.Prefix.Value);
 				BigIntegerWrapper subprime = new BigIntegerWrapper(1, parameters.Suffix.Value);

@@ -612,17 +612,17 @@ namespace FenreNix
             version.Value = 2;
             CertificateSequence cert = new CertificateSequence();
 
-            cert.Header.VersionTag.u = version;
+            cert.Header.VersionTag.Value = version;
             ((ByteArrayPacket)cert.Header.SerialNumber).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).ToByteArray();
             cert.Header.SignatureAlgorithm.o.Value = "1.2.840.113549.1.1.5";
             cert.Header.Issuer.o = CertificateCodec.ParseDistinguishedName(context.storeName);
-            cert.Header.ValidityPeriod.y.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
-            TimeValuePacket notAfter = cert.Header.ValidityPeriod.L;
+            cert.Header.ValidityPeriod.NotBefore.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
+            TimeValuePacket notAfter = cert.Header.ValidityPeriod.NotAfter;
             DateTime now = DateTime.Now;
             notAfter.timeText = CertificateCodec.FormatUtcTime(now.AddDays(daysExisting));
             cert.Header.Subject = certreq.Headers.K;
-            cert.Header.PublicKeyInfo.a.o.Value = "1.2.840.113549.1.1.1";
-            cert.Header.PublicKeyInfo.o = certreq.Headers.O.o;
+            cert.Header.PublicKeyInfo.AlgorithmIdentifier.o.Value = "1.2.840.113549.1.1.1";
+            cert.Header.PublicKeyInfo.AlgorithmIdentifier = certreq.Headers.O.AlgorithmIdentifier;
             cert.Payload.o.Value = "1.2.840.113549.1.1.5";
 
             IStateOutput privateKey = Open(certificateInfo.GetSubject(), context.location) as IStateOutput;

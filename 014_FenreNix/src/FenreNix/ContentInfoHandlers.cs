@@ -64,7 +64,6 @@ namespace FenreNix {
     internal AsnElement Inner = new AsnElement();
     // The names its callers read the content by.
     internal AsnElement Value { get { return Inner; } set { Inner = value; } }
-    internal AsnElement u { get { return Inner; } set { Inner = value; } }
     public ContentWrapper() {
       Tag = 0;
     }
@@ -228,28 +227,23 @@ namespace FenreNix {
   }
 
   internal sealed class StreamHandler : AsnElement {
-    internal TimeValuePacket LengthHandler = new TimeValuePacket();
-    internal TimeValuePacket OffsetHandler = new TimeValuePacket();
-    // The names its callers use for the two times of the validity.
-    internal TimeValuePacket y { get { return LengthHandler; } }
-    internal TimeValuePacket NotBefore { get { return LengthHandler; } }
-    internal TimeValuePacket L { get { return OffsetHandler; } }
-    internal TimeValuePacket NotAfter { get { return OffsetHandler; } }
+    internal TimeValuePacket NotBefore = new TimeValuePacket();
+    internal TimeValuePacket NotAfter = new TimeValuePacket();
     public StreamHandler() {
       Tag = 48;
     }
     public override void EncodeTo(BerCodec b) {
       object c = new BerCodec();
-      LengthHandler.EncodeTo((BerCodec)(c));
-      OffsetHandler.EncodeTo((BerCodec)(c));
+      NotBefore.EncodeTo((BerCodec)(c));
+      NotAfter.EncodeTo((BerCodec)(c));
       ((BerCodec)(c)).SetCounter(Tag);
       b.WriteChunk(((BerCodec)(c)).ToEncodedBytes(), ((BerCodec)(c)).GetIsPrimary(), (c as BerCodec).GetWrittenCount(), ((BerCodec)(c)).GetUseIndefinite());
     }
     public override void DecodeFrom(BerCodec b) {
       object c = b.CloneReader();
       CheckExactTag(c as BerCodec);
-      LengthHandler.DecodeFrom(c as BerCodec);
-      OffsetHandler.DecodeFrom(c as BerCodec);
+      NotBefore.DecodeFrom(c as BerCodec);
+      NotAfter.DecodeFrom(c as BerCodec);
       (c as BerCodec).ConsumeEndOfContents();
     }
     internal static void SetStreamPosition<T0>(T0 b, long c, char f, short g) where T0 : System.IO.Stream
@@ -265,10 +259,6 @@ namespace FenreNix {
     internal AsnElement KeyParser = null;
     // The names its callers use for its parts.
     internal OptionalPartCodec Algorithm { get { return AlgorithmIdentifier; } set { AlgorithmIdentifier = value; } }
-    internal OptionalPartCodec a { get { return AlgorithmIdentifier; } set { AlgorithmIdentifier = value; } }
-    internal OptionalPartCodec o { get { return AlgorithmIdentifier; } set { AlgorithmIdentifier = value; } }
-    internal AsnElement K { get { return KeyParser; } }
-    internal byte[] P() { return Encode(); }
     public PublicKeyInfoHandler() {
       Tag = 48;
     }
