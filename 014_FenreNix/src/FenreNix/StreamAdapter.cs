@@ -5,7 +5,7 @@ using Org.BouncyCastle.Utilities.Bzip2;
 namespace FenreNix
 {
 	/// <summary>
-	/// The bzip2 decoder of StreamingInflater: T reads the stream header from the byte sink, M
+	/// The bzip2 decoder of StreamingInflater: ReadHeader reads the stream header from the byte sink, ReadByte
 	/// gives the next decoded byte, or -1 at the end. The decoding is BouncyCastle's.
 	/// </summary>
 	internal sealed class StreamAdapter
@@ -14,17 +14,17 @@ namespace FenreNix
 
 		private CBZip2InputStream decoder;
 
-		internal StreamAdapter(ByteSink b)
+		internal StreamAdapter(ByteSink sink)
 		{
-			source = b;
+			source = sink;
 		}
 
-		internal void T()
+		internal void ReadHeader()
 		{
 			decoder = new CBZip2InputStream(new SourceStream(source));
 		}
 
-		internal int M()
+		internal int ReadByte()
 		{
 			return decoder.ReadByte();
 		}

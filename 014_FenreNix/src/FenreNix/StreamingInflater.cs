@@ -49,7 +49,7 @@ namespace FenreNix
 
                         ToLongHandle = new BufferedTransform(Input, callback);
                         streamLink.source = new StreamAdapter((ByteSink)ToLongHandle);
-                        streamLink.source.T();
+                        streamLink.source.ReadHeader();
 
                         State = StateStarting;
                         break;
@@ -70,7 +70,7 @@ namespace FenreNix
                 // lets Inflate drain the window before calling again.
                 while (Window.K() > 0)
                 {
-                    int value = streamLink.source.M();
+                    int value = streamLink.source.ReadByte();
 
                     /* Was the end of the stream found yet? */
                     if (value == -1)
