@@ -304,7 +304,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSubjectName(ExtendedCertificateOrCertificate certificate) {
-		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Issuer.o.H;
+		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Issuer.Name.H;
 		string result = "";
 		for (int nameIndex = 0; nameIndex < names.CountItems(); nameIndex++) {
 			RelativeDistinguishedName rdn = (RelativeDistinguishedName)names.ValueAt(nameIndex);
@@ -333,7 +333,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 
 	protected internal static string GetPublicKeyPem(ExtendedCertificateOrCertificate certificate) {
 		byte[] keyBytes = certificate.SequenceChoice.E.PublicKeyInfo.Encode();
-		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.o.Value;
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.Algorithm.Value;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'ė', 'ă')) {
 			keyBytes = PemConverter.ExtractPemSection(keyBytes, "RSA PUBLIC KEY");
 		}
@@ -344,7 +344,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSignatureAlgorithm(ExtendedCertificateOrCertificate certificate) {
-		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.o.Value;
+		string algorithm = certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.Algorithm.Value;
 		string result;
 		if (StringMatcher.StringEquals<string, string>(algorithm, "1.2.840.113549.1.1.1", 'Ʊ', 'ƥ')) {
 			result = "RSA_RSA";
@@ -406,7 +406,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetIssuerName(ExtendedCertificateOrCertificate certificate) {
-		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Subject.o.H;
+		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Subject.Name.H;
 		string result = "";
 		for (int nameIndex = 0; nameIndex < names.CountItems(); nameIndex++) {
 			RelativeDistinguishedName rdn = (RelativeDistinguishedName)names.ValueAt(nameIndex);
@@ -506,7 +506,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			}
 			else if (keyElement is ByteArrayPacket) {
 				FrameCodec parameters = new FrameCodec();
-				parameters.Decode(certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.H.Encode());
+				parameters.Decode(certificate.SequenceChoice.E.PublicKeyInfo.AlgorithmIdentifier.Parameters.Encode());
 				BigIntegerWrapper publicValue = new BigIntegerWrapper(1, ((ByteArrayPacket)keyElement).payload);
 				BigIntegerWrapper prime = new BigIntegerWrapper(1, parameters.Prefix.Value);
 				BigIntegerWrapper subprime = new BigIntegerWrapper(1, parameters.Suffix.Value);

@@ -176,7 +176,7 @@ namespace FenreNix
 
                     ComposedContent PKI = new ComposedContent();
                     PKI.Version.Value = 0;
-                    PKI.Validity.o.Value = "1.2.840.113549.1.1.1";
+                    PKI.Validity.Algorithm.Value = "1.2.840.113549.1.1.1";
                     PKI.Algorithm.Data = RSA.Encode();
                     PKI.Optional.DefiniteLength = false;
 
@@ -197,9 +197,9 @@ namespace FenreNix
 
                     ComposedContent PK = new ComposedContent();
                     PK.Version.Value = 0;
-                    PK.Validity.o.Value = "1.2.840.10040.4.1";
-                    PK.Validity.H.SetDefiniteLength(true);
-                    PK.Validity.H = param;
+                    PK.Validity.Algorithm.Value = "1.2.840.10040.4.1";
+                    PK.Validity.Parameters.SetDefiniteLength(true);
+                    PK.Validity.Parameters = param;
                     PK.Algorithm.Data = DSA.Encode();
                     PK.Optional.DefiniteLength = false;
 
@@ -275,7 +275,7 @@ namespace FenreNix
                     byte[] paramArrNew = new byte[paramArr.Length + 1];
                     System.Array.Copy(paramArr, 0, paramArrNew, 1, paramArr.Length);
                     PublicKeyInfoHandler rsaOpenCertificate = new PublicKeyInfoHandler();
-                    rsaOpenCertificate.AlgorithmIdentifier.o.Value = "1.2.840.113549.1.1.1";
+                    rsaOpenCertificate.AlgorithmIdentifier.Algorithm.Value = "1.2.840.113549.1.1.1";
                     rsaOpenCertificate.PublicKey.Bits = paramArrNew;
                     return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(rsaOpenCertificate.Encode(), "RSA PUBLIC KEY"));
                 }
@@ -288,10 +288,10 @@ namespace FenreNix
                     byte[] temparr2 = new byte[temparr.Length + 1];
                     Array.Copy(temparr, 0, temparr2, 1, temparr.Length);
                     PublicKeyInfoHandler dsaOpenCertificate = new PublicKeyInfoHandler();
-                    dsaOpenCertificate.AlgorithmIdentifier.o.Value = "1.2.840.10040.4.1";
-                    dsaOpenCertificate.AlgorithmIdentifier.H.DefiniteLength = true;
-                    dsaOpenCertificate.AlgorithmIdentifier.H.Tag = 48;
-                    dsaOpenCertificate.AlgorithmIdentifier.H = param;
+                    dsaOpenCertificate.AlgorithmIdentifier.Algorithm.Value = "1.2.840.10040.4.1";
+                    dsaOpenCertificate.AlgorithmIdentifier.Parameters.DefiniteLength = true;
+                    dsaOpenCertificate.AlgorithmIdentifier.Parameters.Tag = 48;
+                    dsaOpenCertificate.AlgorithmIdentifier.Parameters = param;
                     dsaOpenCertificate.PublicKey.Bits = temparr2;
                     return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(dsaOpenCertificate.Encode(), "DSA PUBLIC KEY"));
                 }
@@ -614,16 +614,16 @@ namespace FenreNix
 
             cert.Header.VersionTag.Value = version;
             ((ByteArrayPacket)cert.Header.SerialNumber).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).ToByteArray();
-            cert.Header.SignatureAlgorithm.o.Value = "1.2.840.113549.1.1.5";
-            cert.Header.Issuer.o = CertificateCodec.ParseDistinguishedName(context.storeName);
+            cert.Header.SignatureAlgorithm.Algorithm.Value = "1.2.840.113549.1.1.5";
+            cert.Header.Issuer.Name = CertificateCodec.ParseDistinguishedName(context.storeName);
             cert.Header.ValidityPeriod.NotBefore.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
             TimeValuePacket notAfter = cert.Header.ValidityPeriod.NotAfter;
             DateTime now = DateTime.Now;
             notAfter.timeText = CertificateCodec.FormatUtcTime(now.AddDays(daysExisting));
             cert.Header.Subject = certreq.Headers.K;
-            cert.Header.PublicKeyInfo.AlgorithmIdentifier.o.Value = "1.2.840.113549.1.1.1";
+            cert.Header.PublicKeyInfo.AlgorithmIdentifier.Algorithm.Value = "1.2.840.113549.1.1.1";
             cert.Header.PublicKeyInfo.AlgorithmIdentifier = certreq.Headers.O.AlgorithmIdentifier;
-            cert.Payload.o.Value = "1.2.840.113549.1.1.5";
+            cert.Payload.Algorithm.Value = "1.2.840.113549.1.1.5";
 
             IStateOutput privateKey = Open(certificateInfo.GetSubject(), context.location) as IStateOutput;
             IStateReader publicKey = Create(context.storeName, context.rawData) as IStateReader;

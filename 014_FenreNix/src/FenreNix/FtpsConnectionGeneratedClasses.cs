@@ -16,7 +16,6 @@ namespace FenreNix
         }
 
         internal RdnSequenceName Inner = new RdnSequenceName();
-        internal RdnSequenceName o { get { return Inner; } set { Inner = value; } }
         internal RdnSequenceName Name { get { return Inner; } set { Inner = value; } }
 
         public CipherParamsCodec()
@@ -554,8 +553,6 @@ namespace FenreNix
         // The names its callers use for the algorithm and its parameters.
         internal StringPacket Algorithm { get { return Body; } set { Body = value; } }
         internal StringPacket Oid { get { return Body; } set { Body = value; } }
-        internal StringPacket o { get { return Body; } set { Body = value; } }
-        internal AsnElement H { get { return Optional; } set { Optional = value; } }
         internal AsnElement Parameters { get { return Optional; } set { Optional = value; } }
 
         public OptionalPartCodec()
