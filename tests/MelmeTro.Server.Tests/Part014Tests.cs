@@ -301,10 +301,10 @@ namespace MelmeTro.Server.Tests
             first.DecodeFrom(reader);
             RdnSequenceName second = new RdnSequenceName();
             second.DecodeFrom(reader);
-            Assert.Equal(2, first.H.Count);
-            Assert.Equal("2.5.4.10", ((AttributeTypeAndValue)((RelativeDistinguishedName)first.H[1]).Items[0]).Encoder.Value);
-            Assert.Equal(1, second.H.Count);
-            Assert.Equal("2.5.4.11", ((AttributeTypeAndValue)((RelativeDistinguishedName)second.H[0]).Items[0]).Encoder.Value);
+            Assert.Equal(2, first.RelativeNames.Count);
+            Assert.Equal("2.5.4.10", ((AttributeTypeAndValue)((RelativeDistinguishedName)first.RelativeNames[1]).Items[0]).Encoder.Value);
+            Assert.Equal(1, second.RelativeNames.Count);
+            Assert.Equal("2.5.4.11", ((AttributeTypeAndValue)((RelativeDistinguishedName)second.RelativeNames[0]).Items[0]).Encoder.Value);
         }
 
         // The self-signed certificate of a PKCS #12 export carries its RSA modulus as a positive

@@ -304,7 +304,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSubjectName(ExtendedCertificateOrCertificate certificate) {
-		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Issuer.Name.H;
+		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Issuer.Name.RelativeNames;
 		string result = "";
 		for (int nameIndex = 0; nameIndex < names.CountItems(); nameIndex++) {
 			RelativeDistinguishedName rdn = (RelativeDistinguishedName)names.ValueAt(nameIndex);
@@ -406,7 +406,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetIssuerName(ExtendedCertificateOrCertificate certificate) {
-		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Subject.Name.H;
+		TrackedArrayList names = (TrackedArrayList)certificate.SequenceChoice.E.Subject.Name.RelativeNames;
 		string result = "";
 		for (int nameIndex = 0; nameIndex < names.CountItems(); nameIndex++) {
 			RelativeDistinguishedName rdn = (RelativeDistinguishedName)names.ValueAt(nameIndex);

@@ -5,20 +5,20 @@ namespace FenreNix
 	/// </summary>
 	internal sealed class RdnSequenceName : AsnElement
 	{
-		internal TrackedArrayList H = new TrackedArrayList();
+		internal TrackedArrayList RelativeNames = new TrackedArrayList();
 
 		public RdnSequenceName() {
 			this.Tag = 48;
 		}
 
 		public void Add(RelativeDistinguishedName name) {
-			CollectionHelper.Add<System.Collections.ArrayList, object>(this.H, name, 0, 0);
+			CollectionHelper.Add<System.Collections.ArrayList, object>(this.RelativeNames, name, 0, 0);
 		}
 
 		public override void EncodeTo(BerCodec b) {
 			BerCodec inner = new BerCodec();
-			for (int i = 0; i < this.H.CountItems(); ++i) {
-				((RelativeDistinguishedName) this.H.ValueAt(i)).EncodeTo(inner);
+			for (int i = 0; i < this.RelativeNames.CountItems(); ++i) {
+				((RelativeDistinguishedName) this.RelativeNames.ValueAt(i)).EncodeTo(inner);
 			}
 			inner.SetCounter(this.Tag);
 			b.WriteChunk(inner.ToEncodedBytes(), inner.GetIsPrimary(), inner.GetWrittenCount(), inner.GetUseIndefinite());
@@ -27,11 +27,11 @@ namespace FenreNix
 		public override void DecodeFrom(BerCodec b) {
 			BerCodec inner = (BerCodec) b.CloneReader();
 			this.CheckExactTag(inner);
-			this.H = new TrackedArrayList();
+			this.RelativeNames = new TrackedArrayList();
 			while (!inner.IsAtEnd()) {
 				RelativeDistinguishedName name = new RelativeDistinguishedName();
 				name.DecodeFrom(inner);
-				CollectionHelper.Add<System.Collections.ArrayList, object>(this.H, name, 0, 0);
+				CollectionHelper.Add<System.Collections.ArrayList, object>(this.RelativeNames, name, 0, 0);
 			}
 			inner.ConsumeEndOfContents();
 		}
