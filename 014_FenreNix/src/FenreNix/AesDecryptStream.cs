@@ -182,7 +182,7 @@ namespace FenreNix
 				}
 				catch (Exception exc)
 				{
-					throw new System.IO.IOException(CodecException.K(exc));
+					throw new System.IO.IOException(CodecException.GetMessage(exc));
 				}
 
 				// length is rounded up to whole blocks on the last read, so the bytes past

@@ -307,7 +307,7 @@ namespace FenreNix {
                     ((ByteWriter)(an)).Close();
                 } catch (IOException av) {
                     object aq;
-                    aq = MessageFormat.x("Unable to write file: ", CodecException.K(av), 'ƪ', 'ƾ');
+                    aq = MessageFormat.x("Unable to write file: ", CodecException.GetMessage(av), 'ƪ', 'ƾ');
                     ConfirmOrThrow(((string)(aq)), 112, ae, ad[0]);
                     // A failure that the callback accepts skips this file instead of ending the
                     // whole job.
@@ -514,7 +514,7 @@ namespace FenreNix {
                         }
                     } catch (Exception) {
                     }
-                    if (fy.I() == 127) {
+                    if (fy.GetCode() == 127) {
                         if (!Aborted) {
                             ConfirmOrThrow("The CRC checksum is incorrect.", 127, ah, ad);
                         }

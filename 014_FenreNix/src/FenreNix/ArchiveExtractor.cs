@@ -477,7 +477,7 @@ namespace FenreNix
 					// The busy state is dropped while ConfirmOrThrow runs, then restored, so one
 					// failing entry does not end the loop unless ConfirmOrThrow throws.
 					State = 1;
-					ConfirmOrThrow(e.d(), e.I(), i, ((TarEntry)entries.ItemAt(i)).GetFullPath());
+					ConfirmOrThrow(e.GetDescription(), e.GetCode(), i, ((TarEntry)entries.ItemAt(i)).GetFullPath());
 					State = 3;
 				}
 				NotifyStage(i);

@@ -229,7 +229,7 @@ namespace FenreNix
                     chain = (Certificate[])this.certStore.FindRoutes(this.record.GetSubject());
                 }
                 catch (Exception exception) {
-                    throw new CodecException(274, "Unable to retrieve certificate chain: " + CodecException.K(exception));
+                    throw new CodecException(274, "Unable to retrieve certificate chain: " + CodecException.GetMessage(exception));
                 }
             }
             return chain;

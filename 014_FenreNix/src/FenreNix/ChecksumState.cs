@@ -15,7 +15,7 @@ namespace FenreNix
 			return QuadeRix.Crc32Calculator.H(crc, value);
 		}
 
-		public void K(int value) {
+		public void WriteByte(int value) {
 			crc = UpdateCrc(crc, (byte) value);
 		}
 
@@ -25,16 +25,8 @@ namespace FenreNix
 			}
 		}
 
-		public void v(byte[] buffer, int offset, int count) {
-			Write(buffer, offset, count);
-		}
-
 		public long GetLength() {
 			return (long) (crc ^ 0xFFFFFFFFu);
-		}
-
-		public long u() {
-			return GetLength();
 		}
 
 		public void Reset() {

@@ -26,24 +26,12 @@ namespace FenreNix
 			return code;
 		}
 
-		public int I() {
-			return code;
-		}
-
-		internal static string K(Exception ex) {
-			return ex.Message;
-		}
-
 		internal static string GetMessage(Exception ex) {
 			return ex.Message;
 		}
 
 		internal static int m(FileVersionInfo info, char key1, int key2) {
 			return info.FilePrivatePart;
-		}
-
-		public string d() {
-			return Message;
 		}
 
 		public string GetDescription() {

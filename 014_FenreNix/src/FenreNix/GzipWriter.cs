@@ -156,7 +156,7 @@ namespace FenreNix
             base.Write(buffer, offset, length);
             // The checksum is updated after the base write, over the same uncompressed bytes the
             // encoder received.
-            details.info.v(buffer, offset, length);
+            details.info.Write(buffer, offset, length);
             // Counted in a long, but only the low 32 bits reach the trailer, so a 5 GiB input
             // records its size modulo 2^32.
             TotalBytes += length;
@@ -169,7 +169,7 @@ namespace FenreNix
         {
             // The trailer holds the checksum first and the size second; readers depend on this
             // order.
-            EncodeMatch((int)(details.info.u() & 0xffffffffL));
+            EncodeMatch((int)(details.info.GetLength() & 0xffffffffL));
             EncodeMatch((int)(TotalBytes & 0xffffffffL));
         }
 

@@ -349,7 +349,7 @@ namespace FenreNix
             {
                 // Code 130 is treated as needing more input rather than as an error: the call
                 // returns false and the state is kept.
-                if (ex.I() == 130)
+                if (ex.GetCode() == 130)
                 {
                     return false;
                 }

@@ -1146,7 +1146,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			bytesSentFromFile = 0;
 			SendStream((ByteSink)new DeflateReader(fileName), true);
 		} catch (IOException ex) {
-			throw new CodecException(ConnectionBase.ErrorCode303, "Could not open file: " + CodecException.K(ex));
+			throw new CodecException(ConnectionBase.ErrorCode303, "Could not open file: " + CodecException.GetMessage(ex));
 		}
 	}
 
@@ -1193,7 +1193,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 					}
 				}
 			} catch (IOException ex) {
-				throw new CodecException(305, "Cannot read from stream: " + CodecException.K(ex));
+				throw new CodecException(305, "Cannot read from stream: " + CodecException.GetMessage(ex));
 			}
 		} finally {
 			// The stream is closed even if sending failed, when closeStream is set. Errors while
@@ -1497,7 +1497,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			// line.
 			return PemConverter.DecodeAll(PemConverter.Base64Bytes(response)).Replace(ConnectionBase.NewlineText, "");
 		} catch (Exception ex) {
-			throw new CodecException(0, CodecException.K(ex));
+			throw new CodecException(0, CodecException.GetMessage(ex));
 		}
 	}
 
@@ -1510,7 +1510,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			byte[] output = ntlmAuthenticator.Unseal(input, offset, done);
 			return PemConverter.DecodeAll(PemConverter.Base64Bytes(output));
 		} catch (Exception ex) {
-			throw new CodecException(0, CodecException.K(ex));
+			throw new CodecException(0, CodecException.GetMessage(ex));
 		}
 	}
 
@@ -1522,7 +1522,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			byte[] output = ntlmAuthenticator.Seal(data, offset, final);
 			return PemConverter.DecodeAll(PemConverter.Base64Bytes(output)).Replace(ConnectionBase.NewlineText, "");
 		} catch (Exception ex) {
-			throw new CodecException(0, CodecException.K(ex));
+			throw new CodecException(0, CodecException.GetMessage(ex));
 		}
 	}
 
@@ -1707,7 +1707,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		} catch (CodecException ex) {
 			// Only a failure to resolve the host (error 118) switches to the SOCKS4a form. Other
 			// errors propagate.
-			if (ex.I() != 118) {
+			if (ex.GetCode() != 118) {
 				throw;
 			}
 			byte[] user = PemConverter.EncodeDefault(firewallSettings.GetUser());
@@ -2400,7 +2400,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		} else if (error == null) {
 			OnLogMessage(text, 0, "OK", "");
 		} else {
-			OnLogMessage(text, error.I(), error.d(), "");
+			OnLogMessage(text, error.GetCode(), error.GetDescription(), "");
 		}
 	}
 
@@ -2416,7 +2416,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				firewallSettings.SetConnected(socketState == 2);
 			}
 			if (error != null) {
-				OnConnectResult(error.I(), error.d());
+				OnConnectResult(error.GetCode(), error.GetDescription());
 			} else {
 				OnConnectResult(0, "OK");
 				// Through a proxy, the listener is flushed once the tunnel is ready.
@@ -2439,7 +2439,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			}
 			NotifyStatusText("Remote host disconnected.", error);
 			if (error != null) {
-				OnDisconnected(error.I(), error.d());
+				OnDisconnected(error.GetCode(), error.GetDescription());
 			} else {
 				OnDisconnected(0, "OK");
 			}

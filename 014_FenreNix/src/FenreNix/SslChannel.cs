@@ -675,7 +675,7 @@ namespace FenreNix
             if (eventTarget != null) {
                 SocketConnection connection = eventTarget as SocketConnection;
                 if (connection != null) {
-                    connection.OnError(codecError.I(), error.Message);
+                    connection.OnError(codecError.GetCode(), error.Message);
                 }
             }
         }

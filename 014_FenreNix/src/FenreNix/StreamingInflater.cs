@@ -88,7 +88,7 @@ namespace FenreNix
             catch (CodecException ex)
             {
                 // As in the base class, code 130 means more input is needed, so the state is kept.
-                if (ex.I() == 130)
+                if (ex.GetCode() == 130)
                 {
                     return false;
                 }

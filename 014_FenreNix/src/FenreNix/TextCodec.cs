@@ -1806,7 +1806,7 @@ namespace FenreNix
 			}
 			catch (Exception ex)
 			{
-				throw new CodecException(ErrorUnsupportedFormat, CodecException.K(ex));
+				throw new CodecException(ErrorUnsupportedFormat, CodecException.GetMessage(ex));
 			}
 		}
 		
@@ -1831,7 +1831,7 @@ namespace FenreNix
 			string line = (string) EntryContext.j<object, object>("=yend size=", (object) size, 296, 261);
 			if (crc != null)
 			{
-				line = RsaRawKey.ConcatStrings<string, string, string>(line, " crc32=", PemConverter.LongToFormattedString(crc.u(), 4, upperHex), 'Č', 279);
+				line = RsaRawKey.ConcatStrings<string, string, string>(line, " crc32=", PemConverter.LongToFormattedString(crc.GetLength(), 4, upperHex), 'Č', 279);
 			}
 			return line;
 		}
@@ -1846,11 +1846,11 @@ namespace FenreNix
 		
 		private string BuildYPartEndLine(long part, long size, ChecksumState partCrc, ChecksumState totalCrc)
 		{
-			object[] parts = new object[] { "=yend size=", size, " part=", part, " pcrc32=", PemConverter.LongToFormattedString(partCrc.u(), 4, upperHex) };
+			object[] parts = new object[] { "=yend size=", size, " part=", part, " pcrc32=", PemConverter.LongToFormattedString(partCrc.GetLength(), 4, upperHex) };
 			string line = (string) NativeHelpers.ConcatStrings(parts, 'Ρ', 1017);
 			if (totalCrc != null)
 			{
-				line = RsaRawKey.ConcatStrings<string, string, string>(line, " crc32=", PemConverter.LongToFormattedString(totalCrc.u(), 4, upperHex), 'ſ', 356);
+				line = RsaRawKey.ConcatStrings<string, string, string>(line, " crc32=", PemConverter.LongToFormattedString(totalCrc.GetLength(), 4, upperHex), 'ſ', 356);
 			}
 			return line;
 		}
@@ -1873,11 +1873,11 @@ namespace FenreNix
 				}
 				if (partCrc != null)
 				{
-					partCrc.K(value);
+					partCrc.WriteByte(value);
 				}
 				if (totalCrc != null)
 				{
-					totalCrc.K(value);
+					totalCrc.WriteByte(value);
 				}
 				// yEnc adds 42 to each byte (mod 256). NUL, LF, CR and '=' are escaped as '='
 				// followed by the value plus 64.
@@ -1983,7 +1983,7 @@ namespace FenreNix
 		
 		private void VerifyCrc(string line, string key, ChecksumState crc)
 		{
-			if (ReadTrailerValue(line, key) != (int) crc.u())
+			if (ReadTrailerValue(line, key) != (int) crc.GetLength())
 			{
 				throw new CodecException(1, "Protocol error. Failed CRC32 verification.");
 			}
@@ -2000,10 +2000,10 @@ namespace FenreNix
 				{
 					value -= 42;
 					writer.WriteByte(value);
-					partCrc.K(value);
+					partCrc.WriteByte(value);
 					if (totalCrc != null)
 					{
-						totalCrc.K(value);
+						totalCrc.WriteByte(value);
 					}
 				}
 				catch (Exception ex)

@@ -527,7 +527,7 @@ namespace FenreNix
             {
                 ignorable
             };
-            this.handler.WriteFields(error.d(), 0, index, this.ArchivePath, accept);
+            this.handler.WriteFields(error.GetDescription(), 0, index, this.ArchivePath, accept);
             if (!accept[0])
             {
                 throw error;
