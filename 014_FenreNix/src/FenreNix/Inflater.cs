@@ -122,7 +122,7 @@ namespace FenreNix
         {
             // Finished needs both the final state and a drained window, so callers still receive
             // buffered output after the last block.
-            return ((State == 7 && Window.I() == 0));
+            return ((State == 7 && Window.PendingBytes() == 0));
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace FenreNix
 
         public int GetPendingOutput()
         {
-            return Window.I();
+            return Window.PendingBytes();
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace FenreNix
         private bool DecodeHuffman()
         {
             int symbol;
-            int free = Window.K();
+            int free = Window.FreeSpace();
             // 258 is the longest match, so one more symbol or copy always fits while this much
             // space is free.
             while (free >= 258)
@@ -167,7 +167,7 @@ namespace FenreNix
                         // length codes and -1 for too few bits all leave it.
                         while (((symbol = trees.Reader.P(Input)) & -256) == 0)
                         {
-                            Window.y(symbol);
+                            Window.WriteLiteral(symbol);
                             if (--free < 258)
                             {
                                 return true;
@@ -235,7 +235,7 @@ namespace FenreNix
 
                         // Distance symbol 4 gives base 5 plus 1 extra bit, so a copy reaches back
                         // 5 or 6 bytes.
-                        Window.g(CopyLength, CopyDistance);
+                        Window.RepeatMatch(CopyLength, CopyDistance);
                         free -= CopyLength;
                         Mode = ModeLiteral;
                         break;
@@ -321,7 +321,7 @@ namespace FenreNix
                         State = 3;
                         goto case 3;
                     case 3:
-                        int copied = Window.K(Input, this.StoredLength);
+                        int copied = Window.CopyStored(Input, this.StoredLength);
                         this.StoredLength -= copied;
                         if (this.StoredLength == 0)
                         {
@@ -436,7 +436,7 @@ namespace FenreNix
             {
                 // Pending window output is drained before any more is decoded, so bytes come out
                 // in stream order.
-                count = Window.Q(buffer, offset, length);
+                count = Window.ReadOut(buffer, offset, length);
                 offset += count;
                 total += count;
                 TotalOut += count;
@@ -447,7 +447,7 @@ namespace FenreNix
                     return total;
                 }
 
-            } while (DecodeBlock() || Window.I() > 0);
+            } while (DecodeBlock() || Window.PendingBytes() > 0);
 
             return total;
         }

@@ -3,9 +3,9 @@ using System;
 namespace FenreNix
 {
 	/// <summary>
-	/// The output window of the inflaters: y writes a literal, g repeats a match from distance
-	/// bytes back, K(input, length) copies a stored block; K() is the free space, I() the bytes not
-	/// yet read out, and Q reads them out in order.
+	/// The output window of the inflaters: WriteLiteral writes a literal, RepeatMatch repeats a match from distance
+	/// bytes back, CopyStored(input, length) copies a stored block; FreeSpace() is the free space, PendingBytes() the bytes not
+	/// yet read out, and ReadOut reads them out in order.
 	/// </summary>
 	internal sealed class SlidingWindow
 	{
@@ -19,13 +19,13 @@ namespace FenreNix
 			mask = size - 1;
 		}
 
-		public void y(int value) {
+		public void WriteLiteral(int value) {
 			if (filled++ == window.Length) throw new InvalidOperationException("Window full.");
 			window[end++] = (byte) value;
 			end &= mask;
 		}
 
-		public void g(int length, int distance) {
+		public void RepeatMatch(int length, int distance) {
 			if ((filled += length) > window.Length) throw new InvalidOperationException("Window full.");
 			int from = (end - distance) & mask;
 			while (length-- > 0) {
@@ -35,7 +35,7 @@ namespace FenreNix
 			}
 		}
 
-		public int K(BitInput input, int length) {
+		public int CopyStored(BitInput input, int length) {
 			length = Math.Min(Math.Min(length, window.Length - filled), input.AvailableBytes());
 			int tail = window.Length - end;
 			int copied;
@@ -50,15 +50,15 @@ namespace FenreNix
 			return copied;
 		}
 
-		public int K() {
+		public int FreeSpace() {
 			return window.Length - filled;
 		}
 
-		public int I() {
+		public int PendingBytes() {
 			return filled;
 		}
 
-		public int Q(byte[] output, int offset, int length) {
+		public int ReadOut(byte[] output, int offset, int length) {
 			int copyEnd = end;
 			if (length > filled) {
 				length = filled;

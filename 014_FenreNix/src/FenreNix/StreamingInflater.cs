@@ -68,7 +68,7 @@ namespace FenreNix
 
                 // Bytes are copied one at a time until the window is full; returning false then
                 // lets Inflate drain the window before calling again.
-                while (Window.K() > 0)
+                while (Window.FreeSpace() > 0)
                 {
                     int value = streamLink.source.ReadByte();
 
@@ -81,7 +81,7 @@ namespace FenreNix
                         return true;
                     }
 
-                    Window.y(value);
+                    Window.WriteLiteral(value);
                 }
                 return false;
             }

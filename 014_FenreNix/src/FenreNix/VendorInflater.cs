@@ -39,9 +39,9 @@ namespace FenreNix
 				}
 				decoded = result.ToArray();
 			}
-			int free = Window.K();
+			int free = Window.FreeSpace();
 			while (free-- > 0 && decodedIndex < decoded.Length) {
-				Window.y(decoded[decodedIndex++]);
+				Window.WriteLiteral(decoded[decodedIndex++]);
 			}
 			if (decodedIndex == decoded.Length) {
 				State = 7;

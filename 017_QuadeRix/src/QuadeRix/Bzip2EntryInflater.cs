@@ -41,7 +41,7 @@ namespace QuadeRix
 					default:
 						throw new ConnectionException(199, "End of case statement!");
 				}
-				while (Window.K() > 0)
+				while (Window.FreeSpace() > 0)
 				{
 					int value = decoder.ReadByte();
 					if (value == -1)
@@ -49,7 +49,7 @@ namespace QuadeRix
 						State = 7;
 						return true;
 					}
-					Window.y(value);
+					Window.WriteLiteral(value);
 				}
 				return false;
 			}

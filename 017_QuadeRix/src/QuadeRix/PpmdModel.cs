@@ -151,10 +151,10 @@ namespace QuadeRix
 					return 0;
 				}
 			}
-			int free = window.K();
+			int free = window.FreeSpace();
 			while (free-- > 0 && decodedIndex < decoded.Length)
 			{
-				window.y(decoded[decodedIndex++]);
+				window.WriteLiteral(decoded[decodedIndex++]);
 			}
 			return decodedIndex == decoded.Length ? 1 : 0;
 		}
