@@ -13,9 +13,9 @@ namespace FenreNix
 	{
 		private ByteSink sink;
 
-		internal WriteOnlyStream(ByteSink aj)
+		internal WriteOnlyStream(ByteSink sink)
 		{
-			this.sink = aj;
+			this.sink = sink;
 		}
 
 		public override bool CanRead
