@@ -53,7 +53,7 @@ namespace FenreNix
 					case 4:
 						while (index < lengths.Length) {
 							if (repeatSymbol < 0) {
-								int symbol = lengthTree.P(input);
+								int symbol = lengthTree.ReadSymbol(input);
 								if (symbol < 0) return false;
 								if (symbol < 16) {
 									lengths[index++] = (byte) symbol;

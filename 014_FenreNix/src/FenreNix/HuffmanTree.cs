@@ -1,8 +1,8 @@
 namespace FenreNix
 {
 	/// <summary>
-	/// A Huffman code of the inflaters, built from the code lengths of its symbols: P reads the
-	/// next symbol (-1 while too few bits are there); C() and e() give the fixed literal/length
+	/// A Huffman code of the inflaters, built from the code lengths of its symbols: ReadSymbol reads the
+	/// next symbol (-1 while too few bits are there); GetFixedLiterals() and GetFixedDistances() give the fixed literal/length
 	/// and distance codes of RFC 1951.
 	/// </summary>
 	internal sealed class HuffmanTree
@@ -30,11 +30,11 @@ namespace FenreNix
 			FixedDistances = new HuffmanTree(lengths);
 		}
 
-		public static HuffmanTree C() {
+		public static HuffmanTree GetFixedLiterals() {
 			return FixedLiterals;
 		}
 
-		public static HuffmanTree e() {
+		public static HuffmanTree GetFixedDistances() {
 			return FixedDistances;
 		}
 
@@ -95,7 +95,7 @@ namespace FenreNix
 			return result;
 		}
 
-		public int P(BitInput input) {
+		public int ReadSymbol(BitInput input) {
 			int look = input.PeekBits(9);
 			int symbol;
 			if (look >= 0) {

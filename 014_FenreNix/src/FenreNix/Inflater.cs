@@ -165,7 +165,7 @@ namespace FenreNix
                     case ModeLiteral:
                         // Masking with -256 keeps the loop on literals 0..255; end of block,
                         // length codes and -1 for too few bits all leave it.
-                        while (((symbol = trees.Reader.P(Input)) & -256) == 0)
+                        while (((symbol = trees.Reader.ReadSymbol(Input)) & -256) == 0)
                         {
                             Window.WriteLiteral(symbol);
                             if (--free < 258)
@@ -206,7 +206,7 @@ namespace FenreNix
                         Mode = ModeDistance;
                         goto case ModeDistance;
                     case ModeDistance:
-                        symbol = trees.Writer.P(Input);
+                        symbol = trees.Writer.ReadSymbol(Input);
                         if (symbol == -1)
                         {
                             return false;
@@ -284,8 +284,8 @@ namespace FenreNix
                                 State = 1;
                                 break;
                             case 1:
-                                trees.Reader = HuffmanTree.C();
-                                trees.Writer = HuffmanTree.e();
+                                trees.Reader = HuffmanTree.GetFixedLiterals();
+                                trees.Writer = HuffmanTree.GetFixedDistances();
                                 Mode = ModeLiteral;
                                 State = 8;
                                 break;
