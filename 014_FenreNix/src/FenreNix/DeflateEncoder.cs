@@ -105,7 +105,7 @@ namespace FenreNix {
             symbolBuffer[bufferCount] = (byte) symbol;
             distanceBuffer[bufferCount] = 0;
             bufferCount++;
-            literalTree.alm[symbol]++;
+            literalTree.Frequencies[symbol]++;
             // A true result means the buffer is full. The caller must then call FlushBlock, then
             // Reset, before adding more, or the next write runs past the array.
             return bufferCount == WindowSize;
@@ -117,8 +117,8 @@ namespace FenreNix {
             symbolBuffer[bufferCount] = (byte) (length - 3);
             distanceBuffer[bufferCount] = (short) distance;
             bufferCount++;
-            literalTree.alm[LengthCode(length - 3)]++;
-            distanceTree.alm[DistanceCode(distance)]++;
+            literalTree.Frequencies[LengthCode(length - 3)]++;
+            distanceTree.Frequencies[DistanceCode(distance)]++;
             return bufferCount == WindowSize;
         }
 
@@ -126,12 +126,12 @@ namespace FenreNix {
         public void FlushBlock(BitBuffer output, bool isFinal)
         {
             //Add end reference
-            literalTree.alm[256]++;
+            literalTree.Frequencies[256]++;
 
             // Both trees are tokenized before their tokens are counted, and bitLengthTree.K() runs
             // only after both counts are in.
-            literalTree.K();
-            distanceTree.K();
+            literalTree.BuildTree();
+            distanceTree.BuildTree();
 
             literalTree.Tokenize();
             distanceTree.Tokenize();
@@ -139,13 +139,13 @@ namespace FenreNix {
             literalTree.CountFrequencies(bitLengthTree);
             distanceTree.CountFrequencies(bitLengthTree);
 
-            bitLengthTree.K();
+            bitLengthTree.BuildTree();
 
             // At least 4 code-length entries are always sent. The scan stops at the last nonzero
             // entry in transmission order, and if none from index 4 on is nonzero it stays 4.
             int codeCount=4;
             for (int index=18; index >= codeCount; index--) {
-                if (bitLengthTree.j[bitLengthOrder[index]] != 0) {
+                if (bitLengthTree.Lengths[bitLengthOrder[index]] != 0) {
                     codeCount=index + 1;
                     break;
                 }
@@ -154,13 +154,13 @@ namespace FenreNix {
             // fields. These hold their counts minus 257, minus 1 and minus 4.
             output.WriteBits(isFinal ? 1 : 0,1);
             output.WriteBits(2,2);
-            output.WriteBits(literalTree.I() - 257,5);
-            output.WriteBits(distanceTree.I() - 1,5);
+            output.WriteBits(literalTree.GetLengthCount() - 257,5);
+            output.WriteBits(distanceTree.GetLengthCount() - 1,5);
             output.WriteBits(codeCount - 4,4);
 
             //Output tree code scramble table
             for (int index=0; index<codeCount; index++) {
-                output.WriteBits(bitLengthTree.j[bitLengthOrder[index]],3);
+                output.WriteBits(bitLengthTree.Lengths[bitLengthOrder[index]],3);
             }
 
             //Output tree code table
@@ -168,24 +168,24 @@ namespace FenreNix {
             distanceTree.WriteTokens(output,bitLengthTree);
 
             //Output the compressed data
-            literalTree.N(output);
-            distanceTree.N(output);
+            literalTree.SetOutput(output);
+            distanceTree.SetOutput(output);
             for (int index=0; index<bufferCount; index++) {
                 if (distanceBuffer[index]==0) {
-                    literalTree.U(symbolBuffer[index] & 0xff);
+                    literalTree.WriteSymbol(symbolBuffer[index] & 0xff);
                 } else {
                     int length=symbolBuffer[index] & 0xff;
                     int distance=distanceBuffer[index] & 0xffff;
                     int lengthCode=LengthCode(length);
                     int distanceCode=DistanceCode(distance);
-                    literalTree.U(lengthCode);
+                    literalTree.WriteSymbol(lengthCode);
                     // Codes 257 to 260 and 285 have no extra bits. For length 13, code 266 takes 1
                     // bit, and the value is 10&1=0, the offset from its base of 13.
                     if (lengthCode >= 261 && lengthCode <= 284) {
                         int extraBits=(lengthCode-261)/4;
                         output.WriteBits(length & ((1<<extraBits)-1),extraBits);
                     }
-                    distanceTree.U(distanceCode);
+                    distanceTree.WriteSymbol(distanceCode);
                     if (distanceCode >= 4) {
                         // For distance 100, code 13 takes 5 bits: (100-1)&31 = 3, the offset from
                         // base 97.
@@ -194,7 +194,7 @@ namespace FenreNix {
                     }
                 }
             }
-            literalTree.U(256);
+            literalTree.WriteSymbol(256);
         }
 
         internal static void WriteHeader<T0>(T0 algorithm,int blockSize,char check1,char check2) where T0:SymmetricAlgorithm

@@ -23,7 +23,7 @@ namespace FenreNix {
         /// </summary>
         private int CountRun(int value,int start,int max) {
             int count = 0;
-            while (count<max && start<j.Length && j[start++]==value) {
+            while (count<max && start<Lengths.Length && Lengths[start++]==value) {
                 count++;
             }
             return count;
@@ -33,18 +33,18 @@ namespace FenreNix {
         public void Tokenize()
         {
             int index=0;
-            symbols=new byte[j.Length];
-            extraValues=new int[j.Length];
-            extraTypes=new int[j.Length];
+            symbols=new byte[Lengths.Length];
+            extraValues=new int[Lengths.Length];
+            extraTypes=new int[Lengths.Length];
             // Each token consumes at least one entry, so tokenCount never exceeds j.Length and the
             // three arrays cannot overflow.
-            while (index<j.Length) {
-                if (j[index]==0) {
+            while (index<Lengths.Length) {
+                if (Lengths[index]==0) {
                     // A zero run is capped at 138, the longest that code 18 can express.
                     int run=1 + CountRun(0,index + 1,137);
                     // Trailing zeros emit no token. If j is all zero, a single 0 token is kept so
                     // the stream is never empty.
-                    if (index + run==j.Length) {
+                    if (index + run==Lengths.Length) {
                         if (tokenCount==0) {
                             symbols[tokenCount++]=0;
                         }
@@ -69,8 +69,8 @@ namespace FenreNix {
                 } else {
                     // The first value is always emitted as a literal, and code 16 repeats it 3 to
                     // 6 more times. For example, five 8s become 8, then 16 with extra value 1.
-                    int run=1 + CountRun(j[index],index + 1,6);
-                    symbols[tokenCount++]=j[index];
+                    int run=1 + CountRun(Lengths[index],index + 1,6);
+                    symbols[tokenCount++]=Lengths[index];
                     index++;
                     if (run >= 4) {
                         extraValues[tokenCount]=((byte)(run-4));
@@ -85,9 +85,9 @@ namespace FenreNix {
 
         public void WriteTokens(BitBuffer output,HuffmanTreeBase tree)
         {
-            tree.N(output);
+            tree.SetOutput(output);
             for (int index=0; index<tokenCount; index++) {
-                tree.U(symbols[index]);
+                tree.WriteSymbol(symbols[index]);
                 // Only the repeat codes 16 to 18 are followed by raw extra bits, with the width
                 // taken from extraTypes.
                 if (symbols[index] > 15) {
@@ -104,7 +104,7 @@ namespace FenreNix {
         public void CountFrequencies(HuffmanTreeBase tree)
         {
             for (int index=0; index<tokenCount; index++) {
-                tree.alm[symbols[index]]++;
+                tree.Frequencies[symbols[index]]++;
             }
         }
 

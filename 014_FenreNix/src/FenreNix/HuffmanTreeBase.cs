@@ -2,22 +2,22 @@ using System;
 
 namespace FenreNix {
     /// <summary>
-    /// A Huffman code of the deflate encoder: alm counts each symbol, K builds the code lengths j
-    /// (no longer than the maximum) and their canonical codes, N names the output and U writes a
+    /// A Huffman code of the deflate encoder: Frequencies counts each symbol, BuildTree builds the code lengths Lengths
+    /// (no longer than the maximum) and their canonical codes, SetOutput names the output and WriteSymbol writes a
     /// symbol's code to it.
     /// </summary>
     internal class HuffmanTreeBase
     {
-        internal int[] alm;
-        internal byte[] j;
+        internal int[] Frequencies;
+        internal byte[] Lengths;
         internal short[] codes;
         internal int maxLength;
         internal BitBuffer output;
 
         public HuffmanTreeBase(int size, int maxLength)
         {
-            alm = new int[size];
-            j = new byte[size];
+            Frequencies = new int[size];
+            Lengths = new byte[size];
             codes = new short[size];
             this.maxLength = maxLength;
         }
@@ -26,9 +26,9 @@ namespace FenreNix {
         /// Builds the code lengths from the counts, halving the counts until no code is longer
         /// than the maximum; at least two symbols get a code, as decoders want a complete code.
         /// </summary>
-        public void K()
+        public void BuildTree()
         {
-            int[] counts = (int[])alm.Clone();
+            int[] counts = (int[])Frequencies.Clone();
             int used = 0;
             for (int index = 0; index < counts.Length; index++) {
                 if (counts[index] > 0) {
@@ -86,7 +86,7 @@ namespace FenreNix {
                 if (length > maxLength) {
                     fits = false;
                 }
-                j[index] = (byte)length;
+                Lengths[index] = (byte)length;
             }
             return fits;
         }
@@ -110,8 +110,8 @@ namespace FenreNix {
         private void BuildCodes()
         {
             int[] lengthCount = new int[maxLength + 1];
-            for (int index = 0; index < j.Length; index++) {
-                lengthCount[j[index]]++;
+            for (int index = 0; index < Lengths.Length; index++) {
+                lengthCount[Lengths[index]]++;
             }
             lengthCount[0] = 0;
             int[] nextCode = new int[maxLength + 1];
@@ -120,8 +120,8 @@ namespace FenreNix {
                 code = (code + lengthCount[length - 1]) << 1;
                 nextCode[length] = code;
             }
-            for (int index = 0; index < j.Length; index++) {
-                int length = j[index];
+            for (int index = 0; index < Lengths.Length; index++) {
+                int length = Lengths[index];
                 if (length == 0) {
                     continue;
                 }
@@ -137,23 +137,23 @@ namespace FenreNix {
         /// <summary>
         /// The number of code lengths to send: up to the last symbol that has a code.
         /// </summary>
-        public int I()
+        public int GetLengthCount()
         {
-            int count = j.Length;
-            while (count > 1 && j[count - 1] == 0) {
+            int count = Lengths.Length;
+            while (count > 1 && Lengths[count - 1] == 0) {
                 count--;
             }
             return count;
         }
 
-        public void N(BitBuffer output)
+        public void SetOutput(BitBuffer output)
         {
             this.output = output;
         }
 
-        public void U(int symbol)
+        public void WriteSymbol(int symbol)
         {
-            output.WriteBits(codes[symbol] & 0xffff, j[symbol]);
+            output.WriteBits(codes[symbol] & 0xffff, Lengths[symbol]);
         }
     }
 }
