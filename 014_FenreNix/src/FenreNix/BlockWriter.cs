@@ -5,7 +5,7 @@ using Org.BouncyCastle.Utilities.Bzip2;
 namespace FenreNix
 {
 	/// <summary>
-	/// The bzip2 encoder of CompressionEncoder: K takes a byte, F ends the stream. The compressed
+	/// The bzip2 encoder of CompressionEncoder: WriteByte takes a byte, Finish ends the stream. The compressed
 	/// bytes go, in pieces of the given size, to the listener and to the byte sink when there is
 	/// one. The encoding is BouncyCastle's.
 	/// </summary>
@@ -15,18 +15,18 @@ namespace FenreNix
 
 		private readonly ChunkStream chunks;
 
-		internal BlockWriter(ByteSink b, int blockSize, IBlockWriter listener, int chunkSize)
+		internal BlockWriter(ByteSink sink, int blockSize, IBlockWriter listener, int chunkSize)
 		{
-			chunks = new ChunkStream(b, listener, chunkSize);
+			chunks = new ChunkStream(sink, listener, chunkSize);
 			encoder = new CBZip2OutputStream(chunks, Math.Max(1, Math.Min(9, blockSize)));
 		}
 
-		internal void K(int value)
+		internal void WriteByte(int value)
 		{
 			encoder.WriteByte((byte)value);
 		}
 
-		internal void F()
+		internal void Finish()
 		{
 			encoder.Finish();
 			chunks.Flush();

@@ -516,7 +516,7 @@ using MelmeTro.core;
                             {
                                 break;
                             }
-                            this.Encoder.K(value);
+                            this.Encoder.WriteByte(value);
                         }
                         // The encoder passes output to WriteBlock, so this method always returns 0
                         // and writes nothing into outbuf.
@@ -529,7 +529,7 @@ using MelmeTro.core;
                         {
                             this.Encoder = new BlockWriter((ByteSink)null, this.WindowBits, (IBlockWriter)this, (outlen > 0) ? outlen : 4096);
                         }
-                        this.Encoder.F();
+                        this.Encoder.Finish();
                         base.State = 2;
                         result = 0;
                         break;
