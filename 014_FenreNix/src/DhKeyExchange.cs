@@ -62,7 +62,7 @@ internal abstract class DhKeyExchange {
 	}
 	
 	public void GenerateRandom(int c) {
-		this.SetPublicValue(new BigIntegerWrapper(CryptoHelper.u((c / 8))));
+		this.SetPublicValue(new BigIntegerWrapper(CryptoHelper.GetRandomBytes((c / 8))));
 	}
 	
 	public void SetPublicValue(BigIntegerWrapper c) {

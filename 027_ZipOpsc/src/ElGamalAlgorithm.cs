@@ -383,7 +383,7 @@ namespace ZipOpsc
             m_hash2 = CreateHashAlgorithm(m_state.Name);
             m_bHashing = false;
             // The hash size comes from the second hash, and HashValue is sized from it in bytes.
-            HashSizeValue = FenreNix.CryptoHelper.N(m_hash2);
+            HashSizeValue = FenreNix.CryptoHelper.GetHashSize(m_hash2);
             HashValue = new byte[HashSizeValue / 8];
         }
 
@@ -391,7 +391,7 @@ namespace ZipOpsc
         {
             // An unsupported name is already rejected by SetBlockSize, which runs first in the
             // constructor.
-            object Y = FenreNix.CryptoHelper.W(strHashName);
+            object Y = FenreNix.CryptoHelper.CreateHash(strHashName);
             return Y as System.Security.Cryptography.HashAlgorithm;
         }
 

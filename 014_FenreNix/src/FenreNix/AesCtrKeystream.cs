@@ -22,10 +22,10 @@ namespace FenreNix
 		/// <param name="key">The key used for AES encryption.</param>
 		public AesCtrKeystream(byte[] key)
 		{
-			this.Cipher = CryptoHelper.t("aes");
+			this.Cipher = CryptoHelper.CreateAlgorithm("aes");
 			// ECB on a single 16-byte counter block produces the counter-mode keystream; the IV
 			// passed below is unused by ECB.
-			CryptoHelper.i(this.Cipher, System.Security.Cryptography.CipherMode.ECB);
+			CryptoHelper.SetMode(this.Cipher, System.Security.Cryptography.CipherMode.ECB);
 			Encryptor = TransformSettings.CreateEncryptor<SymmetricAlgorithm>(this.Cipher, key, (new byte[this.BlockSize]), 425, 'ƀ');
 
 			// Counter starts at 1, with byte 0 as the least significant byte.

@@ -173,7 +173,7 @@ namespace FenreNix
 						// Only the first 10 bytes of the finished MAC are compared with the
 						// footer.
 						CertificateHelper.HashBlock<System.Security.Cryptography.HashAlgorithm>(this.Hmac, ConnectionBase.emptyBytes, 0, 0, 989, 919);
-						Array tHash2 = CryptoHelper.I(this.Hmac);
+						Array tHash2 = CryptoHelper.GetHash(this.Hmac);
 
 						for (int m = 0; m < this.Footer.Length; ++m)
 							if (this.Footer[m] != ((byte[])tHash2)[m])

@@ -136,7 +136,7 @@ namespace FenreNix
 			if (this.SaltValid && this.LastSalt.Length == strength.GetSaltSize())
 				salt = this.LastSalt;
 			else
-				salt = ((byte[])(CryptoHelper.u(strength.GetSaltSize())));
+				salt = ((byte[])(CryptoHelper.GetRandomBytes(strength.GetSaltSize())));
 
 			this.DeriveKeys(password, salt, strength);
 		}

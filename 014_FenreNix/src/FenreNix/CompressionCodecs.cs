@@ -10,7 +10,7 @@ using MelmeTro.core;
     {
         public static byte[] TripleDesTransformBlock(byte[] data, byte[] key, byte[] iv)
         {
-            IDisposable algorithm = CryptoHelper.t("3des");
+            IDisposable algorithm = CryptoHelper.CreateAlgorithm("3des");
             CryptoSettings.SetPadding<SymmetricAlgorithm>((SymmetricAlgorithm)(object)algorithm, PaddingMode.PKCS7, 762, 701);
             // The IV is copied so the transform never holds the caller's array.
             byte[] ivCopy = new byte[iv.Length];
@@ -21,7 +21,7 @@ using MelmeTro.core;
         }
         public static byte[] TripleDesTransformBlockDirect(byte[] data, byte[] key, byte[] iv)
         {
-            object algorithm = CryptoHelper.t("3des");
+            object algorithm = CryptoHelper.CreateAlgorithm("3des");
             CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm as SymmetricAlgorithm, PaddingMode.PKCS7, 627, 564);
             byte[] ivCopy = new byte[iv.Length];
             ZipArchive.M<Array, Array>(iv, 0, ivCopy, 0, iv.Length, 700, 687);
@@ -31,7 +31,7 @@ using MelmeTro.core;
         }
         public static void TransformStreamWithHashes(byte[] prefix, ByteSink source, ByteSink target, byte[] key, byte[] iv, HashAlgorithm[] hashes)
         {
-            object algorithm = CryptoHelper.t("3des");
+            object algorithm = CryptoHelper.CreateAlgorithm("3des");
             CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm as SymmetricAlgorithm, PaddingMode.PKCS7, 652, 715);
             byte[] ivCopy = new byte[iv.Length];
             ZipArchive.M<Array, Array>(iv, 0, ivCopy, 0, iv.Length, 184, 171);
@@ -103,7 +103,7 @@ using MelmeTro.core;
         }
         public static void CopyDecryptedStream(ByteSink source, ByteSink target, byte[] key, byte[] iv)
         {
-            object algorithm = CryptoHelper.t("3des");
+            object algorithm = CryptoHelper.CreateAlgorithm("3des");
             CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm as SymmetricAlgorithm, PaddingMode.PKCS7, 6, 65);
             byte[] ivCopy = new byte[iv.Length];
             ZipArchive.M<Array, Array>(iv, 0, ivCopy, 0, iv.Length, 592, 579);
@@ -131,7 +131,7 @@ using MelmeTro.core;
         /// </summary>
         public static int GetTripleDesBlockSize(byte[] key, byte[] iv)
         {
-            object algorithm = CryptoHelper.t("3des");
+            object algorithm = CryptoHelper.CreateAlgorithm("3des");
             CryptoSettings.SetPadding<SymmetricAlgorithm>((SymmetricAlgorithm)algorithm, PaddingMode.PKCS7, 70, 1);
             byte[] ivCopy = new byte[iv.Length];
             ZipArchive.M<Array, Array>(iv, 0, ivCopy, 0, iv.Length, 752, 739);

@@ -14,7 +14,7 @@ namespace FenreNix
 		/// <summary>
 		/// The symmetric algorithm of the given name: "aes", "3des", "des" or "rc2".
 		/// </summary>
-		internal static SymmetricAlgorithm t(string name) {
+		internal static SymmetricAlgorithm CreateAlgorithm(string name) {
 			switch (name.ToLower()) {
 				case "aes": return Aes.Create();
 				case "3des": return TripleDES.Create();
@@ -22,14 +22,6 @@ namespace FenreNix
 				case "rc2": return RC2.Create();
 			}
 			throw new CryptographicException("Unsupported symmetric algorithm \"" + name + "\".");
-		}
-
-		internal static SymmetricAlgorithm CreateAlgorithm(string name) {
-			return t(name);
-		}
-
-		internal static void i(SymmetricAlgorithm algorithm, CipherMode mode) {
-			algorithm.Mode = mode;
 		}
 
 		internal static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode) {
@@ -47,20 +39,12 @@ namespace FenreNix
 		/// <summary>
 		/// The hash of a finished HashAlgorithm or HMAC.
 		/// </summary>
-		internal static int N(HashAlgorithm hash) { return hash.HashSize; }
+		internal static int GetHashSize(HashAlgorithm hash) { return hash.HashSize; }
 
-		internal static HashAlgorithm W(string name) { return HashAlgorithm.Create(name); }
-
-		internal static byte[] I(HashAlgorithm hash) {
-			return hash.Hash;
-		}
+		internal static HashAlgorithm CreateHash(string name) { return HashAlgorithm.Create(name); }
 
 		internal static byte[] GetHash(HashAlgorithm hash) {
 			return hash.Hash;
-		}
-
-		internal static byte[] u(int count) {
-			return GetRandomBytes(count);
 		}
 
 		internal static byte[] GetRandomBytes(int count) {
@@ -80,7 +64,7 @@ namespace FenreNix
 		/// <summary>
 		/// Fills count bytes from offset with random bytes (the padding of a packet).
 		/// </summary>
-		internal static void K(byte[] buffer, int offset, int count) {
+		internal static void FillRandom(byte[] buffer, int offset, int count) {
 			byte[] bytes = GetRandomBytes(count);
 			Array.Copy(bytes, 0, buffer, offset, count);
 		}

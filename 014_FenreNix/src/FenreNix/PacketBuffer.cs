@@ -277,7 +277,7 @@ namespace FenreNix {
 
         public void WritePadding(int count) {
             EnsureCapacity(count);
-            CryptoHelper.K(Buffer, Position, count);
+            CryptoHelper.FillRandom(Buffer, Position, count);
             Position += count;
             Length += count;
         }

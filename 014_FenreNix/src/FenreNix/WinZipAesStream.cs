@@ -53,8 +53,8 @@ namespace FenreNix {
                 input.Read(validationData,0,validationData.Length);
 
                 //Create an AES key
-                cipher=CryptoHelper.t("aes");
-                CryptoHelper.i(cipher,CipherMode.CBC);
+                cipher=CryptoHelper.CreateAlgorithm("aes");
+                CryptoHelper.SetMode(cipher,CipherMode.CBC);
 
                 //Create the header key
                 HashAlgorithm hash=new Sha1Hasher();
