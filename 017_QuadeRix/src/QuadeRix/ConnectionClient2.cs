@@ -319,7 +319,7 @@ namespace QuadeRix
 		/// <summary>
 		/// The main certificate, together with the signer, accepted-server, SSL and client
 		/// certificates, has the same set of overloads. Each passes a new CertificateRecord to its
-		/// own engine setter: k, yO, w, SetTrustedServerCertificate and uC.
+		/// own engine setter: k, yO, w, SetTrustedServerCertificate and SetSslClientCertificate.
 		/// </summary>
 		public void ResetCertificate()
 		{

@@ -1078,7 +1078,7 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Same overload set as SendEmpty and the methods after it, but applied through uC to the
+        /// Same overload set as SendEmpty and the methods after it, but applied through SetSslClientCertificate to the
         /// second certificate slot.
         /// </summary>
         public void SendEmptyAlt()

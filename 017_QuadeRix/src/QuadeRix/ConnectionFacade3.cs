@@ -1432,7 +1432,7 @@ namespace QuadeRix
 			return result;
 		}
 		/// <summary>
-		/// Installs an empty CertificateRecord through uC. This is the uC counterpart of
+		/// Installs an empty CertificateRecord through SetSslClientCertificate. This is the SetSslClientCertificate counterpart of
 		/// ResetServerTarget and does not touch the record set through SetTrustedServerCertificate.
 		/// </summary>
 		public void ResetStoreTarget()

@@ -1308,7 +1308,7 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Same pattern as the Set*Certificate family above, but the record is passed to uC instead
+        /// Same pattern as the Set*Certificate family above, but the record is passed to SetSslClientCertificate instead
         /// of SetTrustedServerCertificate.
         /// </summary>
         public void ResetClientCertificate()

@@ -2249,7 +2249,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	#region SSLCert
 	/// <summary>
 	/// The client certificate slot behaves like the accepted server certificate slot above, but
-	/// writes through uC and reads through GetSslClientCertificate.
+	/// writes through SetSslClientCertificate and reads through GetSslClientCertificate.
 	/// </summary>
 	public void resetSslCert() {
 		try {

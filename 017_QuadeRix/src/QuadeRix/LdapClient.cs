@@ -1528,7 +1528,7 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Same shape as the SetTrustedServerCertificate variants but appends through uC, a separate collection. Records
+        /// Same shape as the SetTrustedServerCertificate variants but appends through SetSslClientCertificate, a separate collection. Records
         /// added here do not appear in the SetTrustedServerCertificate collection.
         /// </summary>
         public void AddEmptyStoreEntry()

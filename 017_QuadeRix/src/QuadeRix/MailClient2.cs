@@ -1896,7 +1896,7 @@ namespace QuadeRix {
 
         public void AddEmptyAttachment() {
             try {
-                // The uC overloads add a certificate record, while SetTrustedServerCertificate above replaces one.
+                // The SetSslClientCertificate overloads add a certificate record, while SetTrustedServerCertificate above replaces one.
                 this.session.Session.SetSslClientCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex) {

@@ -1739,7 +1739,7 @@ public string GetCertificateNote(){
 }
 
 /// <summary>
-/// Same pattern as the SetTrustedServerCertificate group above, but the records are handed to uC and read back through GetSslClientCertificate().
+/// Same pattern as the SetTrustedServerCertificate group above, but the records are handed to SetSslClientCertificate and read back through GetSslClientCertificate().
 /// </summary>
 public void ClearKeyCertificate(){
 	try {

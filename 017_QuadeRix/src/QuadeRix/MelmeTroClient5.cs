@@ -3083,7 +3083,7 @@ namespace QuadeRix{
           }
       
       /// <summary>
-      /// Same pattern as the accepted certificate, but applied to the client certificate through uC
+      /// Same pattern as the accepted certificate, but applied to the client certificate through SetSslClientCertificate
       /// and GetSslClientCertificate.
       /// </summary>
       public void ResetClientCert()

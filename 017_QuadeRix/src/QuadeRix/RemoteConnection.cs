@@ -1383,7 +1383,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The private-key record is reached through uC and GetSslClientCertificate, the same way the certificate record
+		/// The private-key record is reached through SetSslClientCertificate and GetSslClientCertificate, the same way the certificate record
 		/// is reached through SetTrustedServerCertificate and GetTrustedServerCertificate.
 		/// </summary>
 		public void ResetPrivateKey() {
