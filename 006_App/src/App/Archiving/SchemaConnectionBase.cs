@@ -115,7 +115,7 @@ namespace App.Archiving
 		internal ConnectionHandle nativeSession = new ConnectionHandle();
 
 		/// <summary>
-		/// The finalizer always calls mA on the handle, even after Dispose has run.
+		/// The finalizer always calls Release on the handle, even after Dispose has run.
 		/// </summary>
 		~SchemaConnectionBase()
 		{
@@ -123,7 +123,7 @@ namespace App.Archiving
 		}
 
 		/// <summary>
-		/// Builds a map from the attributes of the last item that mu returns; an attribute with
+		/// Builds a map from the attributes of the last item that GetResultItems returns; an attribute with
 		/// several values gets keys suffixed #1, #2 and so on.
 		/// </summary>
 		public System.Collections.Hashtable GetAttributeMap()
@@ -209,13 +209,13 @@ namespace App.Archiving
 	 
 		internal bool IsReady()
 		{
-			// Uses the non-short-circuit &, so jm is called even when the connection is not open.
+			// Uses the non-short-circuit &, so UsesQueryProcessor is called even when the connection is not open.
 			return this.IsOpenState() & nativeSession.UsesQueryProcessor();
 		}
 		
 		
 		/// <summary>
-		/// When ou is set, the whole request is delegated to it and nothing below runs.
+		/// When schemaSource is set, the whole request is delegated to it and nothing below runs.
 		/// </summary>
 		protected DataTable GetSchema2(string collectionName, string[] restrictions)
 		{
