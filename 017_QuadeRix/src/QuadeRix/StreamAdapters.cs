@@ -423,7 +423,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Emits the multipart body one byte at a time as a state machine in cpk. State 0 writes j
+		/// Emits the multipart body one byte at a time as a state machine in nextByteState. State 0 writes boundaryLine
 		/// ("--" plus the boundary). States 1 and 2 write CR LF when a part is pending, or "--" for
 		/// the closing delimiter. State 3 streams the part. States 4 and 5 write CR LF and move to
 		/// the next part. States 6 and 7 end the body with CR LF. State 8 returns -1 from then on.
