@@ -1795,7 +1795,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Every character is added to the text and capture buffers and counted in pB before it is
+		/// Every character is added to the text and capture buffers and counted in charsRead before it is
 		/// parsed, so node offsets index into the text buffer.
 		/// </summary>
 		protected internal virtual void AppendChar(char c)
@@ -2197,8 +2197,8 @@ namespace QuadeRix
 				this.parseState.Options.AppendChar(c);
 				break;
 			case StateTagOpen:
-				// pB has already counted both '<' and the current character, so pB - 2 is the
-				// zero-based offset of '<'. For example, in "ab<c" at 'c', pB is 4 and the tag
+				// charsRead has already counted both '<' and the current character, so charsRead - 2 is the
+				// zero-based offset of '<'. For example, in "ab<c" at 'c', charsRead is 4 and the tag
 				// starts at offset 2. This offset becomes the start offset of the node built
 				// later.
 				this.parseState.Count = this.charsRead - 2;
