@@ -98,7 +98,7 @@ namespace FenreNix {
 
 
         /// <summary>
-        /// Counts every token, repeat codes included, into tree.alm, so the code-length tree is
+        /// Counts every token, repeat codes included, into tree.Frequencies, so the code-length tree is
         /// built from exactly what WriteTokens will emit.
         /// </summary>
         public void CountFrequencies(HuffmanTreeBase tree)
