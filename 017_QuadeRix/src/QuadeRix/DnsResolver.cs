@@ -109,7 +109,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
             // The resolver passes itself twice to the client, so the client's callbacks come back
             // through this instance.
             context.Target = new DnsClient(this, this);
-            // Starts every client with a value of 60 passed to uu, the same call SetTimeoutSeconds
+            // Starts every client with a value of 60 passed to SetTimeout, the same call SetTimeoutSeconds
             // makes.
             context.Target.SetTimeout(60);
         }
