@@ -48,7 +48,7 @@ namespace QuadeRix {
                 this.doc.GetEngine().IgnoreCalculationErrors = true;
             }
             this.doc.Open(content);
-            // Runs after qY on every load, so each load of content ends with this call on the
+            // Runs after Open on every load, so each load of content ends with this call on the
             // options object.
             this.doc.GetEngine().c(false);
         }
@@ -88,7 +88,7 @@ namespace QuadeRix {
             return value as string;
         }
         /// <summary>
-        /// Casts the current sheet to StyleSettings, so it throws if hW returns another type, and a
+        /// Casts the current sheet to StyleSettings, so it throws if GetStyle returns another type, and a
         /// null sheet throws NullReferenceException.
         /// </summary>
         public void SetSheetName(string name) {
@@ -196,7 +196,7 @@ namespace QuadeRix {
             this.helpState.Source.SaveSheet(ThrowPendingErrors());
         }
         public void SetPatternText(string text) {
-            // Calls c(false) on the options before qp, the same order SetContent uses around qY.
+            // Calls c(false) on the options before SetFormula, the same order SetContent uses around Open.
             this.helpState.Source.GetEngine().c(false);
             this.helpState.Source.SetFormula(text);
         }
@@ -328,7 +328,7 @@ namespace QuadeRix {
             }
             else if (option.Is("NamedRange")) {
                 // NamedRange is a lookup that works only when D() is false: the name comes from
-                // option.AsRawText() and qE's result is returned.
+                // option.AsRawText() and GetNamedRange's result is returned.
                 if (!option.IsValueRequest()) {
                     result = this.helpState.Source.GetNamedRange(option.AsRawText());
                 }
@@ -359,7 +359,7 @@ namespace QuadeRix {
                 }
             }
             else if (option.Is("ReadNullAsEmpty")) {
-                // When D() is true this runs oY and returns an empty string instead of the flag's
+                // When D() is true this runs GetNullAsEmpty and returns an empty string instead of the flag's
                 // value.
                 if (option.IsValueRequest()) {
                     this.helpState.Source.GetNullAsEmpty();
@@ -517,7 +517,7 @@ namespace QuadeRix {
             else {
                 result = base.ApplyConfigProperty(option);
             }
-            // A non-string result from qO, qE, hv or the like becomes null here.
+            // A non-string result from GetMergedRange, GetNamedRange, GetNamedRanges or the like becomes null here.
             return result as string;
         }
         public override void OnResult(int code, string message) {
