@@ -232,9 +232,9 @@ namespace QuadeRix {
             this.helpState.Source.Clear();
         }
         /// <summary>
-        /// Dispatches a named option. For most names D() marks a read and the result comes back as
+        /// Dispatches a named option. For most names IsValueRequest() marks a read and the result comes back as
         /// a string; otherwise the option value is written and the result stays the initial empty
-        /// string. Some names are read-only, write-only, or run an action when D() is true.
+        /// string. Some names are read-only, write-only, or run an action when IsValueRequest() is true.
         /// Unmatched names go to the base class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet option) {
@@ -327,7 +327,7 @@ namespace QuadeRix {
                 }
             }
             else if (option.Is("NamedRange")) {
-                // NamedRange is a lookup that works only when D() is false: the name comes from
+                // NamedRange is a lookup that works only when IsValueRequest() is false: the name comes from
                 // option.AsRawText() and GetNamedRange's result is returned.
                 if (!option.IsValueRequest()) {
                     result = this.helpState.Source.GetNamedRange(option.AsRawText());
@@ -359,7 +359,7 @@ namespace QuadeRix {
                 }
             }
             else if (option.Is("ReadNullAsEmpty")) {
-                // When D() is true this runs GetNullAsEmpty and returns an empty string instead of the flag's
+                // When IsValueRequest() is true this runs GetNullAsEmpty and returns an empty string instead of the flag's
                 // value.
                 if (option.IsValueRequest()) {
                     this.helpState.Source.GetNullAsEmpty();
@@ -410,8 +410,8 @@ namespace QuadeRix {
                 }
             }
             else if (option.Is("AutoFitColumnWidth")) {
-                // AutoFitColumnWidth, AutoFitRowHeight and DeleteComment run their action when D()
-                // is true and return an empty string; nothing happens when D() is false.
+                // AutoFitColumnWidth, AutoFitRowHeight and DeleteComment run their action when IsValueRequest()
+                // is true and return an empty string; nothing happens when IsValueRequest() is false.
                 if (option.IsValueRequest()) {
                     this.helpState.Source.AutoFitColumns();
                 }
@@ -503,7 +503,7 @@ namespace QuadeRix {
                 }
             }
             else if (option.Is("RowValuesLastIndex")) {
-                // Queries that take an index work when D() is false: the index comes from
+                // Queries that take an index work when IsValueRequest() is false: the index comes from
                 // option.AsInt() and the last index is returned as text.
                 if (!option.IsValueRequest()) {
                     result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)this.helpState.Source.GetLastColumn(option.AsInt()), "", 76, 65);
