@@ -43,7 +43,7 @@ namespace QuadeRix {
             if (this.doc == null) {
                 this.doc = new WorkbookDocument();
                 this.doc.SetHost(this);
-                // The dqa flag (the one read and written as IgnoreCalculationErrors) is set only
+                // The IgnoreCalculationErrors flag is set only
                 // when doc is first created; the load call does not set it again.
                 this.doc.GetEngine().IgnoreCalculationErrors = true;
             }
