@@ -531,7 +531,7 @@ public As2Message(object owner, object options) : base (owner, options) {
       this.message.SetMessageOrigin(value);
    }
    /// <summary>
-   /// For each known option name, D() chooses between returning the current value as text and
+   /// For each known option name, IsValueRequest() chooses between returning the current value as text and
    /// applying a new one. Applying returns the empty string. Names not listed here go to the base
    /// class.
    /// </summary>

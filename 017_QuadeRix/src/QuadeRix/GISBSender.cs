@@ -146,7 +146,7 @@ namespace QuadeRix
 
 
         /// <summary>
-        /// For each known key, D() selects a read, which returns the current value as a string, or
+        /// For each known key, IsValueRequest() selects a read, which returns the current value as a string, or
         /// a write, which stores the value and returns "". Unknown keys go to the base class.
         /// Because of the final "as string" cast, a non-string result comes back as null.
         /// </summary>

@@ -34,7 +34,7 @@ namespace QuadeRix
             base.DisposeManaged(disposing);
         }
         /// <summary>
-        /// Each option either reads the current value, when D() is true, or sets it. "ParseJSON" is
+        /// Each option either reads the current value, when IsValueRequest() is true, or sets it. "ParseJSON" is
         /// action-only and returns an empty string on a read. Unknown options go to the base class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet options) {

@@ -80,7 +80,7 @@ namespace QuadeRix
                 if (!flag)
                 {
                     index = aa.AsIndex();
-                    // When aa.D() is true the call is a read and the current value is returned;
+                    // When aa.IsValueRequest() is true the call is a read and the current value is returned;
                     // otherwise the value from aa.w() is stored and an empty string is returned.
                     flag = !aa.IsValueRequest();
                     if (!flag)

@@ -29,7 +29,7 @@ namespace QuadeRix
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
             string result;
-            // Only ReceiveAllMode is handled here. When D() is true, the current mode is returned
+            // Only ReceiveAllMode is handled here. When IsValueRequest() is true, the current mode is returned
             // as text; otherwise the mode is set from y(). All other options go to the base class.
             if (option.Is("ReceiveAllMode"))
             {

@@ -976,7 +976,7 @@ namespace QuadeRix
 		{
 			object result;
 			// QueryFieldsOriginalName returns the description of the field at the option's index.
-			// An out-of-range index, or a failed D() check, gives "".
+			// An out-of-range index, or a failed IsValueRequest() check, gives "".
 			if (option.Is("QueryFieldsOriginalName"))
 			{
 				int index = option.AsIndex();

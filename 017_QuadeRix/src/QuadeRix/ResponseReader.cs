@@ -58,7 +58,7 @@ namespace QuadeRix
 
         protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            // For each option, D() chooses between reading and writing. A read returns the current
+            // For each option, IsValueRequest() chooses between reading and writing. A read returns the current
             // value as text; a write changes the value and returns an empty string.
             if (option.Is("CacheContent"))
             {

@@ -351,7 +351,7 @@ namespace QuadeRix
 			IEnumerable<char> rv = "";
 			if(option.Is("OverrideInfoCheck"))
 			{
-				// When D() is true the option is being read, and the current value is returned as
+				// When IsValueRequest() is true the option is being read, and the current value is returned as
 				// "True" or "False". When it is a write, an empty string is returned.
 				if(!option.IsValueRequest())
 				{

@@ -2830,7 +2830,7 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// When D() is true, this reads the option and returns "True" or "False". Otherwise it sets
+        /// When IsValueRequest() is true, this reads the option and returns "True" or "False". Otherwise it sets
         /// the option and returns an empty string. Options not handled here are passed to the base
         /// class.
         /// </summary>

@@ -624,7 +624,7 @@ internal sealed class RnifHttpHandler : ExpectSession
    }
 
   /// <summary>
-  /// Each named setting is read when cc.D() is true and written otherwise; settings with no setter
+  /// Each named setting is read when cc.IsValueRequest() is true and written otherwise; settings with no setter
   /// branch can only be read, and names not matched here go to the base class.
   /// </summary>
   protected internal override string ApplyConfigProperty (OptionSet cc)

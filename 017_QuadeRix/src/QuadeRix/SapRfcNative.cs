@@ -666,7 +666,7 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Each known key is read when D() is true and written otherwise. A write returns "".
+        /// Each known key is read when IsValueRequest() is true and written otherwise. A write returns "".
         /// Boolean options are reported as "True" or "False". Unknown keys are passed to the base
         /// class.
         /// </summary>

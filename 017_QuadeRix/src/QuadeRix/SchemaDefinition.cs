@@ -240,7 +240,7 @@ namespace QuadeRix
     }
 
     /// <summary>
-    /// Each named property is read when value.D() is true and written otherwise; unknown names go
+    /// Each named property is read when value.IsValueRequest() is true and written otherwise; unknown names go
     /// to the base class. A write returns an empty string.
     /// </summary>
     protected internal override string ApplyConfigProperty(OptionSet value)

@@ -747,7 +747,7 @@ namespace QuadeRix {
 		
         // property handler
         protected internal override string ApplyConfigProperty(OptionSet option) {
-            // When D() is true, the option value is read back; otherwise it is written.
+            // When IsValueRequest() is true, the option value is read back; otherwise it is written.
             if (option.Is("MaxNumberOfDomains") == true)            {
                 if (option.IsValueRequest() == true)                {
                 return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", maxDomains, 299, 294);
@@ -775,7 +775,7 @@ namespace QuadeRix {
             else
             if (option.Is("BatchPutAttributes") == true)
             {
-                // Sends a batch put only when D() is true; the handler returns an empty string
+                // Sends a batch put only when IsValueRequest() is true; the handler returns an empty string
                 // either way.
                 if (option.IsValueRequest() == true)
                 {

@@ -228,7 +228,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Each option is read when D() is true and set otherwise. A set returns an empty string,
+		/// Each option is read when IsValueRequest() is true and set otherwise. A set returns an empty string,
 		/// and unknown names go to the base class.
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet option)

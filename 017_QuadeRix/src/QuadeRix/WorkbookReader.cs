@@ -236,12 +236,12 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Use1904 and Dimension are answered here only when aa.D() is true. All other names go to
+        /// Use1904 and Dimension are answered here only when aa.IsValueRequest() is true. All other names go to
         /// the base class.
         /// </summary>
         protected internal override string ApplyConfigProperty(OptionSet aa) {
             // The result is an empty string when the matching part is not loaded yet or when
-            // aa.D() is false.
+            // aa.IsValueRequest() is false.
             object ad = "";
             bool ae;
             ae = !aa.Is("Use1904");

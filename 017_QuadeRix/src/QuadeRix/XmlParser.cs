@@ -227,7 +227,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Each option is read when D() is true and written otherwise. Unmatched names go to the
+		/// Each option is read when IsValueRequest() is true and written otherwise. Unmatched names go to the
 		/// base class.
 		/// </summary>
 		protected internal override string ApplyConfigProperty(OptionSet options)
