@@ -81,7 +81,7 @@ namespace QuadeRix
                 {
                     index = aa.AsIndex();
                     // When aa.IsValueRequest() is true the call is a read and the current value is returned;
-                    // otherwise the value from aa.w() is stored and an empty string is returned.
+                    // otherwise the value from aa.AsString() is stored and an empty string is returned.
                     flag = !aa.IsValueRequest();
                     if (!flag)
                     {

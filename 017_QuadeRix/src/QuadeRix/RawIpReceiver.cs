@@ -30,7 +30,7 @@ namespace QuadeRix
         {
             string result;
             // Only ReceiveAllMode is handled here. When IsValueRequest() is true, the current mode is returned
-            // as text; otherwise the mode is set from y(). All other options go to the base class.
+            // as text; otherwise the mode is set from AsInt(). All other options go to the base class.
             if (option.Is("ReceiveAllMode"))
             {
                 if (option.IsValueRequest())
