@@ -507,8 +507,8 @@ namespace QuadeRix
 
 			if (EdiHelpers.AreEqual(name, "UNB"))
 			{
-				// The composite indexes passed to X follow the order of the uZ and j calls. For
-				// example, X(5) is UNB6 because UNB5 is a simple element at position 4. Inserting
+				// The composite indexes passed to GetElement follow the order of the AddComposite and AddSimpleElement calls. For
+				// example, GetElement(5) is UNB6 because UNB5 is a simple element at position 4. Inserting
 				// an element shifts every later index.
 				spec.AddComposite("UNB1", false, "SYNTAX IDENTIFIER");
 				composite = (SequenceElement)spec.GetElement(0);
