@@ -1111,8 +1111,8 @@ namespace SmtpOpsu
                 }
 
                 byte[] keyData = CodecBase.EmptyBytes;
-                // If the blob is still in PEM armour it is unwrapped with Z. Otherwise it is
-                // decoded with mV. The fingerprints are always taken over the bare key bytes.
+                // If the blob is still in PEM armour it is unwrapped with GetPemBody. Otherwise it is
+                // decoded with DecodeBase64Body. The fingerprints are always taken over the bare key bytes.
                 MatchEnumerator match = (MatchEnumerator)CertificateFormatter.PemBlockPattern.Match(CertificateCodec.DecodeAsciiOrLatin(publicKeyBlob));
                 if (match.HasMatch())
                 {
