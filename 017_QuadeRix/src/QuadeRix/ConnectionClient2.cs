@@ -1537,8 +1537,7 @@ namespace QuadeRix
 			return holder.Handle.GetLocalHost() as string;
 		}
 		/// <summary>
-		/// Writes through uM, the same name as one of the event forwarders below. The two differ
-		/// only by parameter list.
+		/// Writes through the handle's SetLocalHost.
 		/// </summary>
 		public void SetLocalHost(string value)
 		{
