@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>
-	/// The events FileRequestSender (Connect_generated.cs) passes to its owner when the owner
+	/// The events FileRequestSender (FileRequestSender.cs) passes to its owner when the owner
 	/// takes them (ConnectionWrapper7): a message, the result, a transfer, the progress, an entry,
 	/// a code and a chunk; the payload (J) and an error text (uN) come through IClientSession.
 	/// </summary>
