@@ -11,7 +11,7 @@ namespace FenreNix
 	internal sealed class CompactKeyReader : DsaKeyBase
 	{
 		/// <summary>
-		/// Reads p, g, q and x as length-prefixed blocks; the order matters, since each read
+		/// Reads p, g, q and y as length-prefixed blocks; the order matters, since each read
 		/// advances the shared buffer.
 		/// </summary>
 		public CompactKeyReader(PacketBuffer rsa, string p)

@@ -12,7 +12,7 @@ namespace FenreNix
 	internal sealed class KeyParameterReader : DsaKeyBase
 	{
 		/// <summary>
-		/// Reads two leading 32-bit words, which are discarded, then p, q, g, x and y as bit-field
+		/// Reads two leading 32-bit words, which are discarded, then p, q, g, y and x as bit-field
 		/// blocks, in that order.
 		/// </summary>
 		public KeyParameterReader(byte[] pfx, string p)
