@@ -778,7 +778,7 @@ public ZipArchive(IQueueReader eventTarget) {
   }
  }
  /// <summary>
- /// Ends decoding, pairing with the start step in Finalize.
+ /// Ends decoding, pairing with the start step in SetModeDecodeStart.
  /// </summary>
  public void Decode() {
   try {
