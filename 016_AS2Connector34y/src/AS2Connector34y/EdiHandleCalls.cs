@@ -1,6 +1,6 @@
 // The helpers the EDI handle operations (EdiHandleManager, VdaReader, VdaWriter, GetFeedOperation,
-// BeginOperation) call, under the names they call them by. FileHelper is 017's FileUtils (members
-// these callers name differently are one-line aliases; A reads a stream to its end); TaskException
+// BeginOperation) call, under the names they call them by. FileHelper is 017's FileUtils (with
+// CreateWriteStream, which opens a file to write without appending, and ReadToEnd, which reads a stream to its end); TaskException
 // is 017's BusException; ObjectHashtable is 017's ObjectTable (an operation error from a message or from the exception that caused it).
 // ErrorNotifier, BlockCipherTransform.CachedValue and StreamAdapter.StreamState, which no built file
 // holds, are the holders the callers name.
@@ -12,19 +12,9 @@ namespace AS2Connector34y
 {
 	internal class FileHelper : QuadeRix.FileUtils
 	{
-		public static bool x(string value, bool defaultValue) { return ParseBool(value, defaultValue); }
-		public static bool RY(string value) { return IsNullOrEmpty(value); }
-		public static bool i(string path) { return IsDirectory(path); }
-		public static string[] t(string path, string pattern) { return SplitString(path, pattern); }
-		public static int D(string value, int defaultValue) { return ParseIntOrDefault(value, defaultValue); }
-		public static string RA(Exception ex) { return ExceptionMessage(ex); }
-		public static string Rj(byte[] data) { return BytesToUtf8String(data); }
-		public static byte[] Rd(string text) { return GetUtf8Bytes(text); }
-		public static string[] r(string text, bool removeEmpty, string delimiter) { return SplitByString(text, removeEmpty, delimiter); }
-		public static Stream M(RSBContext ctx, string path) { return OpenRead(ctx, path); }
-		public static Stream b(RSBContext ctx, string path) { return OpenWriteStream(ctx, path, false); }
+		public static Stream CreateWriteStream(RSBContext ctx, string path) { return OpenWriteStream(ctx, path, false); }
 
-		public static byte[] A(Stream input)
+		public static byte[] ReadToEnd(Stream input)
 		{
 			MemoryStream data = new MemoryStream();
 			input.CopyTo(data);

@@ -172,7 +172,7 @@ public class EdiHandleManager
 		{
 			// A non-string or empty edifile input yields no file, and the reader is registered
 			// unloaded.
-			return (StreamWrapper) FileHelper.M(ctx, (System.String) loadfromdir) ;
+			return (StreamWrapper) FileHelper.OpenRead(ctx, (System.String) loadfromdir) ;
 		}
 		else
 		{
@@ -187,7 +187,7 @@ public class EdiHandleManager
 		
 		if (edifile != null && (((System.String) edifile).Length > 0))
 		{
-			return (StreamWrapper) FileHelper.b(ctx, (System.String) edifile) ;
+			return (StreamWrapper) FileHelper.CreateWriteStream(ctx, (System.String) edifile) ;
 		}
 		else
 		{
@@ -258,16 +258,16 @@ public class EdiHandleManager
 		{
 			reader.SetTimeout(0);
 			System.Object schemaFiles = ctx.GetInput("schemafile");
-			if (!FileHelper.RY((System.String) schemaFiles))
+			if (!FileHelper.IsNullOrEmpty((System.String) schemaFiles))
 			{
 				// A directory adds each file it holds; otherwise the value is taken as a single
 				// path.
-				if (FileHelper.i((System.String) schemaFiles))
+				if (FileHelper.IsDirectory((System.String) schemaFiles))
 				{
 					System.String[] fileList;
 					try
 					{
-						fileList = FileHelper.t((System.String) schemaFiles, "*");
+						fileList = FileHelper.SplitString((System.String) schemaFiles, "*");
 						for (int i = 0; i < fileList.Length; i++)
 						{
 							reader.SetKeyPath(fileList[i]);
@@ -349,14 +349,14 @@ public class EdiHandleManager
 			// interchange.
 			writer.Lookup("CloseStreamAfterInterchange=true");
 			System.Object schemaFiles = ctx.GetInput("schemafile");
-			if (!FileHelper.RY((System.String) schemaFiles))
+			if (!FileHelper.IsNullOrEmpty((System.String) schemaFiles))
 			{
-				if (FileHelper.i((System.String) schemaFiles))
+				if (FileHelper.IsDirectory((System.String) schemaFiles))
 				{
 					System.String[] fileList;
 					try
 					{
-						fileList = FileHelper.t((System.String) schemaFiles, "*");
+						fileList = FileHelper.SplitString((System.String) schemaFiles, "*");
 						for (int i = 0; i < fileList.Length; i++)
 						{
 							writer.SetCertificatePath(fileList[i]);

@@ -34,7 +34,7 @@ namespace AS2Connector34y
             }
 
             // A missing path returns no output unless reportinvalidxpath is true.
-            if(!FileHelper.x(((VdaReader)Source).Lookup("hasXPath="+xpath), false) && !FileHelper.x(context.GetInput("reportinvalidxpath"), false))
+            if(!FileHelper.ParseBool(((VdaReader)Source).Lookup("hasXPath="+xpath), false) && !FileHelper.ParseBool(context.GetInput("reportinvalidxpath"), false))
             {
                return; 
             }
@@ -48,7 +48,7 @@ namespace AS2Connector34y
             // Walks sibling repetitions path, path[2], path[3] and so on until a path is missing.
             for(;;)
             {
-               if(!FileHelper.x(((VdaReader)Source).Lookup("hasXPath="+currentPath), false))
+               if(!FileHelper.ParseBool(((VdaReader)Source).Lookup("hasXPath="+currentPath), false))
                {
                   break;
                }

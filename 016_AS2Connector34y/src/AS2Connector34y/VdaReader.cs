@@ -99,10 +99,10 @@ namespace AS2Connector34y
          {
             try
             {
-               itemNames = FileHelper.r(FileHelper.Rj(FileHelper.A(inStream)), false, "\n");
+               itemNames = FileHelper.SplitByString(FileHelper.BytesToUtf8String(FileHelper.ReadToEnd(inStream)), false, "\n");
             }catch(RSBException e)
             {
-               throw new TaskException("Cannot parse VDA: "+FileHelper.RA(e));
+               throw new TaskException("Cannot parse VDA: "+FileHelper.ExceptionMessage(e));
             }
          }
       }
@@ -125,7 +125,7 @@ namespace AS2Connector34y
       /// </summary>
       public static void ParseIndex(string index,int[] array)
       {
-         if(FileHelper.RY(index))
+         if(FileHelper.IsNullOrEmpty(index))
          {
             throw new TaskException("Invalid Index String.");
          }
@@ -133,19 +133,19 @@ namespace AS2Connector34y
          int i =  index.IndexOf(':');
          if(i >= 0)
          {
-            array[0] = FileHelper.D(index.Substring(0,i),-1);
+            array[0] = FileHelper.ParseIntOrDefault(index.Substring(0,i),-1);
             index = index.Substring(i+1);
          }
          
          i = index.IndexOf('!');
          if(i >= 0)
          {
-            array[1] = FileHelper.D(index.Substring(0,i),-1);
+            array[1] = FileHelper.ParseIntOrDefault(index.Substring(0,i),-1);
             index = index.Substring(i+1);
          }
          
          // The length is mandatory, so a string without a parsable trailing number is rejected.
-         array[2] = FileHelper.D(index,-1);
+         array[2] = FileHelper.ParseIntOrDefault(index,-1);
          if(array[2] == -1)
          {
             throw new TaskException("Invalid Index String.");

@@ -41,10 +41,10 @@ namespace AS2Connector34y
          
          try
          {
-            m_OutStream.Write(FileHelper.Rd(chunk));
+            m_OutStream.Write(FileHelper.GetUtf8Bytes(chunk));
          }catch(System.IO.IOException e)
          {
-            throw new TaskException("Write VDA error: "+FileHelper.RA(e));
+            throw new TaskException("Write VDA error: "+FileHelper.ExceptionMessage(e));
          }
       }
 

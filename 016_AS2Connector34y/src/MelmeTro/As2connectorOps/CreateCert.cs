@@ -120,7 +120,7 @@ namespace MelmeTro.As2connectorOps
 
             // The expiration is given in years and turned into days; it defaults to 1, so the
             // default is 365 and 2 gives 730.
-            int expiration = AS2Connector34y.FileHelper.D(ctx.GetInput("expiration"), 1) * 365;
+            int expiration = AS2Connector34y.FileHelper.ParseIntOrDefault(ctx.GetInput("expiration"), 1) * 365;
             certMgr.Config("CertValidityTime=" + SFTPConnector10U.StringHelper.IntToString(expiration));
 
             string keysize = SFTPConnector10U.StringHelper.DefaultIfEmpty(ctx.GetInput("keysize"), "1024");
@@ -138,7 +138,7 @@ namespace MelmeTro.As2connectorOps
             // any other exception goes to the outer handler.
             try
             {
-              int serial = AS2Connector34y.FileHelper.D(serialnumber, 0);
+              int serial = AS2Connector34y.FileHelper.ParseIntOrDefault(serialnumber, 0);
               certMgr.CreateCertificate(subject, serial);
               certMgr.MoveEntry(fullFileName, password);
               certMgr.SaveCertificate(filenamecer);
@@ -157,9 +157,9 @@ namespace MelmeTro.As2connectorOps
               // errors are rethrown with their numeric code prefixed.
               if (e.GetCode() == 221)
               {
-                throw new AS2Connector34y.TaskException(AS2Connector34y.FileHelper.RA(e) + QuadeRix.FileUtils.ValueSeparator + "The application pool does not have sufficient permission to create a certificate. Suggestion: Configure the application pool to run as the Network Service account, or create the certificate on the standalone web server. provided.");
+                throw new AS2Connector34y.TaskException(AS2Connector34y.FileHelper.ExceptionMessage(e) + QuadeRix.FileUtils.ValueSeparator + "The application pool does not have sufficient permission to create a certificate. Suggestion: Configure the application pool to run as the Network Service account, or create the certificate on the standalone web server. provided.");
               }
-              throw new AS2Connector34y.TaskException(SFTPConnector10U.StringHelper.IntToString(e.GetCode()) + ":" + AS2Connector34y.FileHelper.RA(e));
+              throw new AS2Connector34y.TaskException(SFTPConnector10U.StringHelper.IntToString(e.GetCode()) + ":" + AS2Connector34y.FileHelper.ExceptionMessage(e));
             }
             // Any other exception is wrapped so callers always see a TaskException.
             throw new AS2Connector34y.TaskException(exception);
