@@ -22,10 +22,10 @@ namespace FenreNix
                 dataLength = fileStream.Length;
                 CheckSignature(stream);
 
-                context.Cn();
-                context.yT(true);
+                context.Clear();
+                context.SetFilled(true);
 
-                context.og = ReadNode(stream, context, null);
+                context.root = ReadNode(stream, context, null);
             }
             catch (Exception ex)
             {
@@ -153,7 +153,7 @@ namespace FenreNix
             }
 
             RegisterNamespace(prefix, namespaceUri);
-            object name = context.L(qualifiedName, prefix, localName, namespaceUri);
+            object name = context.GetName(qualifiedName, prefix, localName, namespaceUri);
 
             return (QualifiedName)name;
         }
