@@ -48,20 +48,6 @@ namespace FenreNix
 
 		internal bool IsEncrypted() {return Aborted;}  
 
-		// The names ZipArchiveFile uses when it rewrites entries into this archive.
-		internal long th {get {return TotalBytes;}}
-
-		internal TrackedArrayList tk {get {return Entries;}}
-
-		internal bool sm {get {return Aborted;}}
-
-		internal void Y(int timeout) {WaitTimeout(timeout);}
-
-		internal ZipEntryOptions2 w(string entryName, string filePath, int flags, string label, ByteSink input, long lastWriteTicks, IStreamCodec codec, int aesStrength, string password, bool uniqueKeys, int level, byte[] salt)
-		{
-			return CompressEntry(entryName, filePath, flags, label, input, lastWriteTicks, codec, aesStrength, password, uniqueKeys, level, salt);
-		}
-
 		public string IsMono() {return (string) Password;}
 
 		public virtual void SetComment(string value)

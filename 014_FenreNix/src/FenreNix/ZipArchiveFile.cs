@@ -649,7 +649,7 @@ namespace FenreNix
                     {
                         break;
                     }
-                    archive.Y(0);
+                    archive.WaitTimeout(0);
                 }
                 int chunk = (remaining > 2000L || remaining <= -1L) ? 2000 : (int)remaining;
                 read = source.ReadBytes(this.copyBuffer, 0, chunk);
@@ -913,15 +913,15 @@ namespace FenreNix
                     channel.SetReadable(false);
                     // Zip64 output is forced when the archive's position or item count would
                     // overflow the classic fields.
-                    if (archive.th > ZipConstants.Zip64OffsetThreshold)
+                    if (archive.TotalBytes > ZipConstants.Zip64OffsetThreshold)
                     {
                         channel.SetWritable(true);
                     }
-                    if (archive.tk.CountItems() >= 65534)
+                    if (archive.Entries.CountItems() >= 65534)
                     {
                         channel.SetWritable(true);
                     }
-                    ZipEntryOptions2 written = (ZipEntryOptions2)archive.w(
+                    ZipEntryOptions2 written = (ZipEntryOptions2)archive.CompressEntry(
                         ((TarEntry)entries.ValueAt(index)).GetEntryName(),
                         ((TarEntry)entries.ValueAt(index)).GetFullPath(),
                         ((TarEntry)entries.ValueAt(index)).GetUserId(),
@@ -934,12 +934,12 @@ namespace FenreNix
                         ((TarEntry)entries.ValueAt(index)).IsEnabled(),
                         ((TarEntry)entries.ValueAt(index)).GetGroupId(),
                         ((TarEntry)entries.ValueAt(index)).GetContent());
-                    ((TarEntry)archive.tk.ValueAt(index)).SetDataOffset(written.GetTimeoutTicks());
+                    ((TarEntry)archive.Entries.ValueAt(index)).SetDataOffset(written.GetTimeoutTicks());
                     // When sm is false, the written entry becomes the table entry. Its new
                     // position is advanced by the compressed data, the local header (30 bytes,
                     // name and extra, plus 20 when IsEncrypted is true), FileSize and
                     // GetWorkerCount.
-                    if (!archive.sm)
+                    if (!archive.Aborted)
                     {
                         this.Entries[index] = written;
                         newOffsets[index] = position;
