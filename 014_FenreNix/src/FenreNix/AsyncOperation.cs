@@ -50,10 +50,10 @@ namespace FenreNix
 			}
 		}
 
-		public AsyncOperation(object b, System.AsyncCallback c)
+		public AsyncOperation(object asyncState, System.AsyncCallback asyncCallback)
 		{
-			state = b;
-			callback = c;
+			state = asyncState;
+			callback = asyncCallback;
 			waitHandle = new System.Threading.ManualResetEvent(false);
 			this.completedSynchronously = false;
 			completed = false;
@@ -63,7 +63,7 @@ namespace FenreNix
 		/// Marks the result completed before the callback runs, so the callback sees IsCompleted as
 		/// true. A synchronous completion never signals the handle.
 		/// </summary>
-		public void Complete(bool b)
+		public void Complete(bool synchronously)
 		{
 			bool c = !IsCompleted;
 			if (!c)
@@ -72,7 +72,7 @@ namespace FenreNix
 				throw new System.InvalidOperationException("Result was already completed.");
 			}
 			completed = true;
-			this.completedSynchronously = b;
+			this.completedSynchronously = synchronously;
 			c = this.completedSynchronously;
 			if (!c)
 			{
@@ -170,16 +170,16 @@ namespace FenreNix
 			}
 		}
 
-		public TypedAsyncOperation(object b, System.AsyncCallback c) : base(b, c)
+		public TypedAsyncOperation(object asyncState, System.AsyncCallback asyncCallback) : base(asyncState, asyncCallback)
 		{
 			result = new FenreNix.CodecBase.ResultHolder();
 			result.Value = null;
 		}
 
-		public void SetResult(object b)
+		public void SetResult(object value)
 		{
 			FenreNix.TypedAsyncOperation operation = this;
-			object c = b;
+			object c = value;
 			operation.result.Value = c;
 			Complete(false);
 		}
@@ -187,7 +187,7 @@ namespace FenreNix
 		/// <summary>
 		/// Clears any value before storing the error, so a failed operation never exposes a result.
 		/// </summary>
-		public void SetError(System.Exception b)
+		public void SetError(System.Exception error)
 		{
 			TypedAsyncOperation f = this;
 			object c;
@@ -195,7 +195,7 @@ namespace FenreNix
 			f.result.Value = c;
 			TypedAsyncOperation g = this;
 			object e;
-			e = b;
+			e = error;
 			g.result.Error = (System.Exception) e;
 			Complete(false);
 		}
