@@ -53,9 +53,9 @@ namespace MelmeTro.core.j2cs
 			return arr[idx];
 		}
 
-		public void Set(int p, object obj)
+		public void Set(int idx, object obj)
 		{
-			arr[p] = obj;
+			arr[idx] = obj;
 		}
 
 		public void Clear()
