@@ -50,9 +50,9 @@ namespace MelmeTro.core.j2cs
             arr[idx] = obj;
         }
 
-        public void Set(int p, T obj)
+        public void Set(int idx, T obj)
         {
-            arr[p] = obj;
+            arr[idx] = obj;
         }
 
         public void Clear()
