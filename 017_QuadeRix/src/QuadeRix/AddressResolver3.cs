@@ -32,7 +32,7 @@ internal sealed class AddressResolver3 : XmlStackWriter
 		encodingState.n(data.o(), data.r());
 		ReadFile(signatureXPath);
 		SetMode(2);
-		targetPath.L(signatureXPath);
+		targetPath.Set(signatureXPath);
 		AppendXPath("Starting to append Signature XML element.");
 		SetDefaultNamespace(FormatWithOneArg("XPath: {0}", signatureXPath));
 		ResetRange(0, 0);
@@ -52,7 +52,7 @@ internal sealed class AddressResolver3 : XmlStackWriter
 		AdvanceAndReset(EncodingHelper.EncodeAsciiText(text).Length, 0);
 		if (!hasPendingNewline)
 		{
-			if (targetPath.j() == 0 || targetPath.dn("/"))
+			if (targetPath.GetLength() == 0 || targetPath.dn("/"))
 			{
 				// In this branch the signature text is emitted first, and the node itself passes
 				// through the base call at the end.
@@ -61,8 +61,8 @@ internal sealed class AddressResolver3 : XmlStackWriter
 					hasPendingNewline = true;
 					SetDefaultNamespace("XPath found, appending signature element.");
 					SignAndBuild();
-					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.y()));
-					WriteNodeText(0, namespaceScope.SignatureXml.y());
+					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.GetText()));
+					WriteNodeText(0, namespaceScope.SignatureXml.GetText());
 				}
 			}
 			else if (nodeType == 2)
@@ -73,16 +73,16 @@ internal sealed class AddressResolver3 : XmlStackWriter
 					hasPendingNewline = true;
 					SetDefaultNamespace("XPath found, appending signature element.");
 					SignAndBuild();
-					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.y()));
+					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.GetText()));
 					if (placement.RetryCount == 0)
 					{
-						WriteNodeText(0, namespaceScope.SignatureXml.y());
+						WriteNodeText(0, namespaceScope.SignatureXml.GetText());
 						base.HandleNode(nodeType, text, localName, qualifiedName, namespaceUri);
 					}
 					else if (placement.RetryCount == 1)
 					{
 						base.HandleNode(nodeType, text, localName, qualifiedName, namespaceUri);
-						WriteNodeText(0, namespaceScope.SignatureXml.y());
+						WriteNodeText(0, namespaceScope.SignatureXml.GetText());
 					}
 					return;
 				}
@@ -106,20 +106,20 @@ internal sealed class AddressResolver3 : XmlStackWriter
 		scope.CopyKeysTo(attributeNames);
 		if (attributeNames.S() > 0)
 		{
-			document.o("<doc ");
+			document.Append("<doc ");
 			for (int i = 0; i < attributeNames.S(); i++)
 			{
 				string name = attributeNames.G(i);
 				string value = GetAttributeValueNs(name, true);
-				document.o(FormatWithTwoArgs("{0}=\"{1}\" ", name, value));
+				document.Append(FormatWithTwoArgs("{0}=\"{1}\" ", name, value));
 			}
-			document.o(">");
-			document.o(namespaceScope.SignatureXml.y());
-			document.o("</doc>");
+			document.Append(">");
+			document.Append(namespaceScope.SignatureXml.GetText());
+			document.Append("</doc>");
 		}
 		else
 		{
-			document.o(namespaceScope.SignatureXml.y());
+			document.Append(namespaceScope.SignatureXml.GetText());
 		}
 		TextBuffer2 signatureValue = new TextBuffer2();
 		SignatureValueCalculator calculator = new SignatureValueCalculator();
@@ -133,9 +133,9 @@ internal sealed class AddressResolver3 : XmlStackWriter
 			((IStreamPosition)target).SetIsInitialized(false);
 		}
 		calculator.SetTarget((IStreamPosition)target);
-		calculator.CalculateSignatureValue(document.y(), namespaceScope.CanonicalizationMethod.y(), placement.IsActive, isRunning, namespaceScope.SignatureMethod.y(), outputSettings, encodingState, signatureValue);
+		calculator.CalculateSignatureValue(document.GetText(), namespaceScope.CanonicalizationMethod.GetText(), placement.IsActive, isRunning, namespaceScope.SignatureMethod.GetText(), outputSettings, encodingState, signatureValue);
 		// The value is stored before BuildSignatureXml, so the rebuilt SignatureXml carries it.
-		namespaceScope.SignatureValue.L(signatureValue.y());
+		namespaceScope.SignatureValue.Set(signatureValue.GetText());
 		namespaceScope.BuildSignatureXml();
 		ResetRange(80, 0);
 		if (target is IStreamPosition)

@@ -11,12 +11,12 @@ namespace QuadeRix
 
         public AlgorithmValidator(string id)
         {
-            this.id.L(id);
+            this.id.Set(id);
         }
 
         public string H()
         {
-            return (string)this.id.y();
+            return (string)this.id.GetText();
         }
 
         public void v(bool value)

@@ -150,12 +150,12 @@ namespace QuadeRix
 
         public int SetAssociateTag(string value)
         {
-            int result = associateTag.L(value);
+            int result = associateTag.Set(value);
             return result;
         }
         public int SetBasePath(string value)
         {
-            int result = basePath.L(value);
+            int result = basePath.Set(value);
             return result;
         }
         public int SetItemCount(int value)
@@ -194,13 +194,13 @@ namespace QuadeRix
             // example, if MaxResults is 3, item 1 is child 3 and item 2 is child 4.
             int position = index + MaxResults - 1;
             TextBuffer2 path = new TextBuffer2();
-            path.o("[2]/[");
+            path.Append("[2]/[");
             path.v(position);
-            path.o("]/");
+            path.Append("]/");
             // Resets to the root first, so the relative path that follows always starts from the
             // same place.
             this.IndexOfApiVersion("/");
-            this.IndexOfApiVersion(path.y());
+            this.IndexOfApiVersion(path.GetText());
             return result;
         }
         public ElementList ResetRequest()
@@ -218,15 +218,15 @@ namespace QuadeRix
         }
         public string GetApiVersion()
         {
-            return associateTag.y();
+            return associateTag.GetText();
         }
         public string GetBasePath()
         {
-            return basePath.y();
+            return basePath.GetText();
         }
         public string IsConnected2()
         {
-            return state.Flags.y();
+            return state.Flags.GetText();
         }
         public int GetItemCount()
         {
@@ -279,14 +279,14 @@ namespace QuadeRix
                 return "";
             }
             TextBuffer2 asin = new TextBuffer2();
-            asin.L("");
+            asin.Set("");
             try
             {
                 // Reselects the item before and after reading ASIN, so the cursor ends on the item
                 // and not inside it.
                 this.SelectItem(this.itemIndex);
                 this.state.Provider.ValidateXPath("ASIN/");
-                asin.L(this.state.Provider.GetNodeTextCache());
+                asin.Set(this.state.Provider.GetNodeTextCache());
                 this.SelectItem(this.itemIndex);
             }
             catch (ConnectionException)
@@ -295,7 +295,7 @@ namespace QuadeRix
                 // instead of throwing.
                 return "";
             }
-            return asin.y();
+            return asin.GetText();
         }
         public int CountItems()
         {
@@ -338,14 +338,14 @@ namespace QuadeRix
             base.ResetRequest();
             base.AddSignatureParameters();
             ListClearer.ClearList<System.Collections.ArrayList>(state.Container, 'Ƅ', 'Ǘ');
-            state.Flags.L("");
-            basePath.L("");
+            state.Flags.Set("");
+            basePath.Set("");
             state.Provider.SetTextCapture(true);
             this.state.Type = 0;
             itemIndex = 0;
             MaxResults = 0;
             throwOnError = true;
-            associateTag.L("");
+            associateTag.Set("");
             serviceIndex = 0;
             operationIndex = 0;
             return 0;
@@ -365,18 +365,18 @@ namespace QuadeRix
             try
             {
                 this.SelectItem(itemIndex);
-                path.L(basePath.y());
+                path.Set(basePath.GetText());
                 // A slash is added only when a non-empty base path does not already end in a
                 // separator. For example, base "Item" with element "Title" gives "Item/Title".
-                bool hasSeparator = basePath.j() <= 0 || basePath.dy("/") || basePath.dy("\\");
+                bool hasSeparator = basePath.GetLength() <= 0 || basePath.dy("/") || basePath.dy("\\");
                 if (!hasSeparator)
                 {
-                    path.o("/");
+                    path.Append("/");
                 }
-                path.o(element);
-                this.IndexOfApiVersion(path.y());
-                lookupResult.L(state.Provider.GetNodeTextCache());
-                result = lookupResult.y();
+                path.Append(element);
+                this.IndexOfApiVersion(path.GetText());
+                lookupResult.Set(state.Provider.GetNodeTextCache());
+                result = lookupResult.GetText();
             }
             catch (System.Exception)
             {
@@ -414,9 +414,9 @@ namespace QuadeRix
             IndexOfUrl(GetEndpoint());
             signer.V("Service", "AWSECommerceService");
             signer.V("Operation", GetOperationName());
-            if (associateTag.j() > 0)
+            if (associateTag.GetLength() > 0)
             {
-                signer.V("AssociateTag", associateTag.y());
+                signer.V("AssociateTag", associateTag.GetText());
             }
             signer.w(this.state.Container);
             SetStartOffset(0L);
@@ -429,32 +429,32 @@ namespace QuadeRix
             if (state.Provider.HasError())
             {
                 TextBuffer2 message = new TextBuffer2();
-                message.L(state.Provider.ReadPrimary());
-                message.o(": ");
-                message.o(state.Provider.ReadSecondary());
+                message.Set(state.Provider.ReadPrimary());
+                message.Append(": ");
+                message.Append(state.Provider.ReadSecondary());
                 if (throwOnError)
                 {
-                    throw (new ConnectionException(ErrorCodeService, message.y()));
+                    throw (new ConnectionException(ErrorCodeService, message.GetText()));
                 }
-                NotifyCode(ErrorCodeService, message.y());
+                NotifyCode(ErrorCodeService, message.GetText());
             }
             state.Provider.ValidateXPath("/");
             state.Provider.ValidateXPath("[2]");
             int count = state.Provider.GetNodeIndex();
             int found = 0;
             TextBuffer2 rootName = new TextBuffer2();
-            rootName.L(state.Provider.GetNodeLocalName());
+            rootName.Set(state.Provider.GetNodeLocalName());
             // Removes the last character of the second child's name to get the item element name;
             // for example, "Items" becomes "Item".
-            rootName.bt(rootName.j() - 1);
+            rootName.bt(rootName.GetLength() - 1);
             for (int i = 1; i <= count; i++)
             {
                 TextBuffer2 path = new TextBuffer2();
-                path.o("[2]/[");
+                path.Append("[2]/[");
                 path.v(i);
-                path.o("]");
+                path.Append("]");
                 state.Provider.ValidateXPath("/");
-                state.Provider.ValidateXPath(path.y());
+                state.Provider.ValidateXPath(path.GetText());
                 // The first child with that name marks where the items begin. Every child from
                 // there to the end counts as an item.
                 if (rootName.dn(state.Provider.GetNodeLocalName()))
@@ -470,7 +470,7 @@ namespace QuadeRix
                 MaxResults = found;
                 this.state.Type = count + 1 - MaxResults;
                 this.SelectItem(1);
-                state.Flags.L(rootName.y());
+                state.Flags.Set(rootName.GetText());
             }
             else
             {
@@ -487,7 +487,7 @@ namespace QuadeRix
             {
                 TextBuffer2 request = new TextBuffer2();
                 signer.j(this.GetUrl(), request);
-                this.DoGet(request.y());
+                this.DoGet(request.GetText());
             }
             catch (ConnectionException)
             {
@@ -495,20 +495,20 @@ namespace QuadeRix
                 // is no body, the original exception is rethrown.
                 TextBuffer2 response = new TextBuffer2();
                 response.P(GetReceivedBytes());
-                if (response.j() != 0)
+                if (response.GetLength() != 0)
                 {
-                    this.state.Provider.AppendXPath(response.y());
+                    this.state.Provider.AppendXPath(response.GetText());
                     if (state.Provider.HasError())
                     {
                         TextBuffer2 message = new TextBuffer2();
-                        message.L(state.Provider.ReadPrimary());
-                        message.o(": ");
-                        message.o(state.Provider.ReadSecondary());
+                        message.Set(state.Provider.ReadPrimary());
+                        message.Append(": ");
+                        message.Append(state.Provider.ReadSecondary());
                         if (throwOnError)
                         {
-                            throw (new ConnectionException(ErrorCodeService, message.y()));
+                            throw (new ConnectionException(ErrorCodeService, message.GetText()));
                         }
-                        NotifyCode(ErrorCodeService, message.y());
+                        NotifyCode(ErrorCodeService, message.GetText());
                     }
                 }
                 else
@@ -528,9 +528,9 @@ namespace QuadeRix
         private string GetEndpoint()
         {
             // A URL set through the Url property overrides the regional choice.
-            if (this.EndpointPath.j() > 0)
+            if (this.EndpointPath.GetLength() > 0)
             {
-                return this.EndpointPath.y();
+                return this.EndpointPath.GetText();
             }
             // Out-of-range region values fall back to the US endpoint.
             switch (this.GetItemCount())
@@ -659,9 +659,9 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return EndpointPath.y();
+                    return EndpointPath.GetText();
                 }
-                EndpointPath.L(option.AsRawText());
+                EndpointPath.Set(option.AsRawText());
             }
             else
             {

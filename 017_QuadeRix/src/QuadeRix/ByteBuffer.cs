@@ -12,37 +12,37 @@ namespace QuadeRix
 
 		public byte[] o()
 		{
-			return bytes.A();
+			return bytes.ToArray();
 		}
 
 		public byte[] GetBytes()
 		{
-			return bytes.A();
+			return bytes.ToArray();
 		}
 
 		public int r()
 		{
-			return bytes.j();
+			return bytes.GetLength();
 		}
 
 		public int GetLength()
 		{
-			return bytes.j();
+			return bytes.GetLength();
 		}
 
 		public string F()
 		{
-			return bytes.y();
+			return bytes.GetText();
 		}
 
 		public void y()
 		{
-			bytes.L();
+			bytes.Reset();
 		}
 
 		public void Clear()
 		{
-			bytes.L();
+			bytes.Reset();
 		}
 
 		public int j(byte[] data)
@@ -72,17 +72,17 @@ namespace QuadeRix
 
 		public int c(string text)
 		{
-			return bytes.L(text);
+			return bytes.Set(text);
 		}
 
 		public int SetText(string text)
 		{
-			return bytes.L(text);
+			return bytes.Set(text);
 		}
 
 		public void q(string text)
 		{
-			bytes.o(text);
+			bytes.Append(text);
 		}
 
 		public void Us(TextBuffer2 text)
@@ -124,7 +124,7 @@ namespace QuadeRix
 
 		public byte[] Uj(int start)
 		{
-			return bytes.by(start);
+			return bytes.GetBytesFrom(start);
 		}
 
 		public void U(byte[] data)

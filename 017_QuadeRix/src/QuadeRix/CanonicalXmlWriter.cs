@@ -35,7 +35,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
 
   public string GetCharCount() {
     JoinTokens(FPrivateNamespaces, " ", outputBuffer);
-    string value = outputBuffer.y();
+    string value = outputBuffer.GetText();
     return value;
   }
 
@@ -88,13 +88,13 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
           }
           c = '\n';
         }
-        lSB.z(c);
+        lSB.Append(c);
       }
-      lStr = lSB.y();
+      lStr = lSB.GetText();
     }
     TextBuffer2 lUnescaped = new TextBuffer2();
     UnEscapeAmpersandCodes(lStr, lUnescaped);
-    lStr = lUnescaped.y();
+    lStr = lUnescaped.GetText();
     if (GetFirstBuffer() == 0) {
       for (i = 0; i < ((SessionBase)this).AddSignedElementId(lStr); i += 1) {
         if (!IsWhitespace(lStr[i])) {
@@ -110,13 +110,13 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     for (i = 0; i < ((SessionBase)this).AddSignedElementId(lStr); i += 1) {
       c = lStr[i];
       if (c == '\r') {
-        lSB2.o("");
+        lSB2.Append("");
       } else {
-        lSB2.z(c);
+        lSB2.Append(c);
       }
     }
-    outputBuffer.L(lSB2.y());
-    return outputBuffer.y();
+    outputBuffer.Set(lSB2.GetText());
+    return outputBuffer.GetText();
   }
 
   private string xmlDetailsRemoved(string lValue) {
@@ -128,19 +128,19 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       switch (state) {
       case 0:
         if (c == '<') {
-          sb.z(c);
+          sb.Append(c);
           state = 1;
         }
         break;
       case 1:
         if (c == '?') {
-          sb.z(c);
+          sb.Append(c);
           state = 2;
         }
         break;
       case 2:
         if (!IsWhitespace(c)) {
-          sb.z(c);
+          sb.Append(c);
           if (c == '?') {
             state = 6;
           } else {
@@ -152,32 +152,32 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
         if (c == '\r') {
           if (((i + 1) < ((SessionBase)this).AddSignedElementId(lValue)) && (lValue[i + 1] == '\n')) {
             if (isSaved) {
-              sb.z('\n');
+              sb.Append('\n');
             } else {
-              sb.o(SessionBase.NewLine);
+              sb.Append(SessionBase.NewLine);
             }
             i += 1;
           } else {
-            sb.z(isSaved ? '\n' : c);
+            sb.Append(isSaved ? '\n' : c);
           }
           state = 4;
         } else if (c == '\n') {
-          sb.z(c);
+          sb.Append(c);
           state = 4;
         } else if (IsWhitespace(c)) {
           state = 5;
         } else {
-          sb.z(c);
+          sb.Append(c);
         }
         break;
       case 4:
-        sb.z(c);
+        sb.Append(c);
         if (c == '?') {
           state = 6;
         }
         break;
       case 6:
-        sb.z(c);
+        sb.Append(c);
         if (c == '>') {
           state = 7;
         } else {
@@ -189,33 +189,33 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       case 5:
         if (!IsWhitespace(c)) {
           if (c == '?') {
-            sb.z(c);
+            sb.Append(c);
             state = 6;
           } else {
-            sb.z(' ');
-            sb.z(c);
+            sb.Append(' ');
+            sb.Append(c);
             state = 3;
           }
         }
         break;
       }
     }
-    outputBuffer.L(sb.y());
-    return outputBuffer.y();
+    outputBuffer.Set(sb.GetText());
+    return outputBuffer.GetText();
   }
 
   private string Escaper(string pKind, string pValue, string pElement) {
     TextBuffer2 plReturnStr = new TextBuffer2();
-    plReturnStr.L(pValue);
+    plReturnStr.Set(pValue);
     if (ContainsAnyText(pKind, "CDATA")) {
       plReturnStr.NX("&", "&amp;");
       plReturnStr.NX("<", "&lt;");
       plReturnStr.NX(">", "&gt;");
     } else {
-      plReturnStr.L(pElement);
+      plReturnStr.Set(pElement);
     }
-    outputBuffer.L(plReturnStr.y());
-    return outputBuffer.y();
+    outputBuffer.Set(plReturnStr.GetText());
+    return outputBuffer.GetText();
   }
 
   private void GetElementNameAndRemainingElement(StringList pValue, StringList pNames, StringList pRemainder, StringList pValueRemainder) {
@@ -232,19 +232,19 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
         pRemainder.q("");
       } else {
         escapeAttributeValue(GetAttributeValueNs(pValue.G(i), true), remainderSb);
-        pRemainder.q(remainderSb.y());
+        pRemainder.q(remainderSb.GetText());
       }
     }
     for (i = 0; i < pNames.S(); i += 1) {
       escapeAttributeValue(AddSignedElementId(pNames.G(i)), remainderSb);
-      pValueRemainder.q(remainderSb.y());
+      pValueRemainder.q(remainderSb.GetText());
     }
   }
 
   private void WriteCloseElement(string pElementName, TextBuffer2 pFormatedString) {
-    pFormatedString.o("</");
-    pFormatedString.o(pElementName);
-    pFormatedString.o(">");
+    pFormatedString.Append("</");
+    pFormatedString.Append(pElementName);
+    pFormatedString.Append(">");
   }
 
   private void SortNamespaces(StringList pList) {
@@ -252,11 +252,11 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     TextBuffer2 second = new TextBuffer2();
     for (int pass = 0; pass < pList.S() - 1; pass += 1) {
       for (int j = 0; j < pList.S() - pass - 1; j += 1) {
-        first.L(pList.G(j));
-        second.L(pList.G(j + 1));
-        if (CompareOrdinal(first.y(), second.y()) >= 0) {
-          pList.H(j, second.y());
-          pList.H(j + 1, first.y());
+        first.Set(pList.G(j));
+        second.Set(pList.G(j + 1));
+        if (CompareOrdinal(first.GetText(), second.GetText()) >= 0) {
+          pList.H(j, second.GetText());
+          pList.H(j + 1, first.GetText());
         }
       }
     }
@@ -271,22 +271,22 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     TextBuffer2 second = new TextBuffer2();
     for (int pass = 0; pass < pList.S() - 1; pass += 1) {
       for (int j = 0; j < pList.S() - pass - 1; j += 1) {
-        first.L(pList.G(j));
-        second.L(pList.G(j + 1));
-        SplitPrefixedName(first.y(), firstPrefix, firstLocal);
-        SplitPrefixedName(second.y(), secondPrefix, secondLocal);
-        bool inOrder = (firstPrefix.dn("") || !secondPrefix.dn("")) && (!firstPrefix.dn("") || !secondPrefix.dn("") || CompareOrdinal(firstLocal.y(), secondLocal.y()) < 0);
+        first.Set(pList.G(j));
+        second.Set(pList.G(j + 1));
+        SplitPrefixedName(first.GetText(), firstPrefix, firstLocal);
+        SplitPrefixedName(second.GetText(), secondPrefix, secondLocal);
+        bool inOrder = (firstPrefix.dn("") || !secondPrefix.dn("")) && (!firstPrefix.dn("") || !secondPrefix.dn("") || CompareOrdinal(firstLocal.GetText(), secondLocal.GetText()) < 0);
         if (!inOrder) {
-          pList.H(j, second.y());
-          pList.H(j + 1, first.y());
+          pList.H(j, second.GetText());
+          pList.H(j + 1, first.GetText());
         }
         if (!(firstPrefix.dn("") || secondPrefix.dn(""))) {
-          firstPrefix.L(GetAttributeValueNs(FormatWithDelimiter("xmlns:", firstPrefix.y()), true));
-          secondPrefix.L(GetAttributeValueNs(FormatWithDelimiter("xmlns:", secondPrefix.y()), true));
-          inOrder = CompareOrdinal(firstPrefix.y(), secondPrefix.y()) <= 0 && (CompareOrdinal(firstPrefix.y(), secondPrefix.y()) != 0 || !(CompareOrdinal(firstLocal.y(), secondLocal.y()) > 0));
+          firstPrefix.Set(GetAttributeValueNs(FormatWithDelimiter("xmlns:", firstPrefix.GetText()), true));
+          secondPrefix.Set(GetAttributeValueNs(FormatWithDelimiter("xmlns:", secondPrefix.GetText()), true));
+          inOrder = CompareOrdinal(firstPrefix.GetText(), secondPrefix.GetText()) <= 0 && (CompareOrdinal(firstPrefix.GetText(), secondPrefix.GetText()) != 0 || !(CompareOrdinal(firstLocal.GetText(), secondLocal.GetText()) > 0));
           if (!inOrder) {
-            pList.H(j, second.y());
-            pList.H(j + 1, first.y());
+            pList.H(j, second.GetText());
+            pList.H(j + 1, first.GetText());
           }
         }
       }
@@ -296,19 +296,19 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
   private void escapeAttributeValue(string pValue, TextBuffer2 plvReturnStr) {
     TextBuffer2 source = new TextBuffer2();
     TextBuffer2 unescaped = new TextBuffer2();
-    plvReturnStr.L();
-    source.L(pValue);
-    UnEscapeAmpersandCodes(source.y(), unescaped);
-    pValue = unescaped.y();
+    plvReturnStr.Reset();
+    source.Set(pValue);
+    UnEscapeAmpersandCodes(source.GetText(), unescaped);
+    pValue = unescaped.GetText();
     int i;
     for (i = 0; i < ((SessionBase)this).AddSignedElementId(pValue); i += 1) {
       char lTemp = pValue[i];
       if (lTemp == '"') {
-        plvReturnStr.o("&quot;");
+        plvReturnStr.Append("&quot;");
       } else if (NeedToEscapeAmpersandCode(lTemp)) {
         EAC(plvReturnStr, lTemp);
       } else {
-        plvReturnStr.z(lTemp);
+        plvReturnStr.Append(lTemp);
       }
     }
   }
@@ -330,19 +330,19 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
         ApplyAttributes(declared);
         StringList matched = new StringList();
         for (i = 0; i < FPrivateNamespaces.S(); i += 1) {
-          prefix.L("");
-          prefix.o(FPrivateNamespaces.G(i));
-          value.L();
-          element.TryGetValue(prefix.y(), value);
-          if (value.j() > 0 && pValue.b(prefix.y()) < 0) {
-            pValue.q(prefix.y());
+          prefix.Set("");
+          prefix.Append(FPrivateNamespaces.G(i));
+          value.Reset();
+          element.TryGetValue(prefix.GetText(), value);
+          if (value.GetLength() > 0 && pValue.b(prefix.GetText()) < 0) {
+            pValue.q(prefix.GetText());
             matched.y(i);
           } else {
-            int index = declared.b(prefix.y());
+            int index = declared.b(prefix.GetText());
             if (index != -1) {
-              value.L(GetAttributeValueNs(prefix.y(), false));
-              if (value.j() > 0 && pValue.b(prefix.y()) < 0) {
-                pValue.q(prefix.y());
+              value.Set(GetAttributeValueNs(prefix.GetText(), false));
+              if (value.GetLength() > 0 && pValue.b(prefix.GetText()) < 0) {
+                pValue.q(prefix.GetText());
                 matched.y(i);
               }
             }
@@ -384,7 +384,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       TextBuffer2 value = new TextBuffer2();
       for (i = 0; i < pValue.S(); i += 1) {
         string prefix = pValue.G(i);
-        if (!(element.TryGetValue(prefix, value) && !IsNamespaceDeclaredInScope(prefix, value.y()))) {
+        if (!(element.TryGetValue(prefix, value) && !IsNamespaceDeclaredInScope(prefix, value.GetText()))) {
           pValue.H(i, "");
         }
       }
@@ -396,11 +396,11 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     int end, code, pos;
     char ch;
     if (pStart + 5 < length && ContainsText(SubstringRange(pText, pStart, pStart + 6), "&apos;")) {
-      pResult.L("'");
+      pResult.Set("'");
       return pStart + 6;
     }
     if (pStart + 5 < length && ContainsText(SubstringRange(pText, pStart, pStart + 6), "&quot;")) {
-      pResult.L("\"");
+      pResult.Set("\"");
       return pStart + 6;
     }
     if (pStart + 3 >= length) {
@@ -427,8 +427,8 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       if (code > 255) {
         return -1;
       }
-      pResult.L();
-      pResult.z((char)code);
+      pResult.Reset();
+      pResult.Append((char)code);
       return end + 1;
     }
     if (ContainsText(SubstringRange(pText, pStart, pStart + 2), "&#")) {
@@ -448,8 +448,8 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       if (code > 255) {
         return -1;
       }
-      pResult.L();
-      pResult.z((char)code);
+      pResult.Reset();
+      pResult.Append((char)code);
       return end + 1;
     }
     return -1;
@@ -460,23 +460,23 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     while (true) {
       int index = IndexOfText(pText, "&", 0);
       if (index < 0) {
-        pResult.o(pText);
+        pResult.Append(pText);
         return;
       }
-      pResult.o(SubstringRange(pText, 0, index));
+      pResult.Append(SubstringRange(pText, 0, index));
       int next = UnEscapeAmpersandCode(pText, index, decoded);
       if (next < 0) {
-        pResult.o("&");
+        pResult.Append("&");
         pText = SubstringFrom(pText, index + 1);
       } else {
-        pResult.o(decoded.y());
+        pResult.Append(decoded.GetText());
         pText = SubstringFrom(pText, next);
       }
     }
   }
 
   private void EAC(TextBuffer2 pStr, char ch) {
-    pStr.o("&#x");
+    pStr.Append("&#x");
     StringList hexChars = new StringList();
     string[] digits = {"0",
                        "1",
@@ -502,32 +502,32 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       hexChars.q(digits[cur]);
     }
     for (int j = hexChars.S() - 1; (j >= 0); j -= 1) {
-      pStr.o(hexChars.G(j));
+      pStr.Append(hexChars.G(j));
     }
-    pStr.o(";");
+    pStr.Append(";");
   }
 
   private void WriteOpenElement(string pElementName, StringList pValue, StringList pRemainder, StringList pText, StringList pRemainderText, TextBuffer2 pFormatedString) {
-    pFormatedString.o("<");
-    pFormatedString.o(pElementName);
+    pFormatedString.Append("<");
+    pFormatedString.Append(pElementName);
     int i;
     for (i = 0; i < pValue.S(); i += 1) {
       if (!ContainsText(pValue.G(i), "")) {
-        pFormatedString.o(" ");
-        pFormatedString.o(pValue.G(i));
-        pFormatedString.o("=\"");
-        pFormatedString.o(pText.G(i));
-        pFormatedString.o("\"");
+        pFormatedString.Append(" ");
+        pFormatedString.Append(pValue.G(i));
+        pFormatedString.Append("=\"");
+        pFormatedString.Append(pText.G(i));
+        pFormatedString.Append("\"");
       }
     }
     for (i = 0; i < pRemainder.S(); i += 1) {
-      pFormatedString.o(" ");
-      pFormatedString.o(pRemainder.G(i));
-      pFormatedString.o("=\"");
-      pFormatedString.o(pRemainderText.G(i));
-      pFormatedString.o("\"");
+      pFormatedString.Append(" ");
+      pFormatedString.Append(pRemainder.G(i));
+      pFormatedString.Append("=\"");
+      pFormatedString.Append(pRemainderText.G(i));
+      pFormatedString.Append("\"");
     }
-    pFormatedString.o(">");
+    pFormatedString.Append(">");
   }
 
   private bool NeedToEscapeAmpersandCode(char ch) {
@@ -613,14 +613,14 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
         element.CopyKeysTo(keys);
         for (i = 0; i < keys.S(); i += 1) {
           TextBuffer2 prefix = new TextBuffer2();
-          prefix.L(keys.G(i));
+          prefix.Set(keys.G(i));
           if (prefix.dE("")) {
-            prefix.L(SubstringFrom(prefix.y(), 5));
+            prefix.Set(SubstringFrom(prefix.GetText(), 5));
             if (prefix.dE(":")) {
-              prefix.L(SubstringFrom(prefix.y(), 1));
+              prefix.Set(SubstringFrom(prefix.GetText(), 1));
             }
           }
-          if (FPrivateNamespaces.b(prefix.y()) != -1) {
+          if (FPrivateNamespaces.b(prefix.GetText()) != -1) {
             resources.AddIfMissing(keys.G(i));
           }
         }
@@ -642,28 +642,28 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     int colon = -1;
     pElement.CopyValues(values);
     for (int i = 0; i < values.S(); i += 1) {
-      prefix.L("");
-      name.L(values.G(i));
-      colon = name.dq(":");
+      prefix.Set("");
+      name.Set(values.G(i));
+      colon = name.IndexOf(":");
       if (colon > 0) {
         name.H(0, colon);
-        prefix.o(":");
-        prefix.o(name.y());
-        if (pPrefixes.b(prefix.y()) < 0) {
-          pPrefixes.q(prefix.y());
+        prefix.Append(":");
+        prefix.Append(name.GetText());
+        if (pPrefixes.b(prefix.GetText()) < 0) {
+          pPrefixes.q(prefix.GetText());
         }
       }
     }
-    prefix.L("");
-    name.L(pElement.GetText());
-    colon = name.dq(":");
+    prefix.Set("");
+    name.Set(pElement.GetText());
+    colon = name.IndexOf(":");
     if (colon > 0) {
       name.H(0, colon);
-      prefix.o(":");
-      prefix.o(name.y());
+      prefix.Append(":");
+      prefix.Append(name.GetText());
     }
-    if (pPrefixes.b(prefix.y()) < 0) {
-      pPrefixes.q(prefix.y());
+    if (pPrefixes.b(prefix.GetText()) < 0) {
+      pPrefixes.q(prefix.GetText());
     }
   }
 
@@ -673,7 +673,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       ResourceList resources = FindResourcesForElement(ancestor);
       if (resources != null && resources.Contains(pPrefix)) {
         TextBuffer2 value = new TextBuffer2();
-        value.L(FindPrefixAt(pPrefix, level));
+        value.Set(FindPrefixAt(pPrefix, level));
         return value.dn(GetAttributeValueNs(pPrefix, true));
       }
     }
@@ -702,21 +702,21 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
                        RemainderElement,
                        ValueRemainderElement,
                        tString);
-      WriteNodeText(ApiRegion, tString.y());
+      WriteNodeText(ApiRegion, tString.GetText());
     } else if (ApiRegion == 2) {
       TextBuffer2 lResult = new TextBuffer2();
       WriteCloseElement(CloseElementName, lResult);
-      WriteNodeText(ApiRegion, lResult.y());
+      WriteNodeText(ApiRegion, lResult.GetText());
     } else if (ApiRegion == 5) {
       TextBuffer2 instruction = new TextBuffer2();
-      instruction.L(xmlDetailsRemoved(Data));
+      instruction.Set(xmlDetailsRemoved(Data));
       if (instruction.bd("xml version")) {
         return;
       }
-      if (instruction.j() == 0) {
+      if (instruction.GetLength() == 0) {
         return;
       }
-      WriteNodeText(ApiRegion, instruction.y());
+      WriteNodeText(ApiRegion, instruction.GetText());
     } else if (ApiRegion == 3) {
       if (pendingCount == 1 || pendingCount == 3 || pendingCount == 5) {
         WriteNodeText(ApiRegion, Data);

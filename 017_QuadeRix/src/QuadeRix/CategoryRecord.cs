@@ -34,10 +34,10 @@ namespace QuadeRix
             this.subtitle = new TextBuffer2();
             this.slot.s = new TextBuffer2();
             this.footer = new TextBuffer2();
-            this.slot.c.L(label);
-            this.subtitle.L(subtitle);
-            this.slot.s.L(header);
-            this.footer.L(footer);
+            this.slot.c.Set(label);
+            this.subtitle.Set(subtitle);
+            this.slot.s.Set(header);
+            this.footer.Set(footer);
             this.rank = rank;
         }
         /// <summary>
@@ -61,27 +61,27 @@ namespace QuadeRix
         /// </summary>
         public void ResetValues()
         {
-            this.slot.c.L();
-            this.subtitle.L();
-            this.slot.s.L();
-            this.footer.L();
+            this.slot.c.Reset();
+            this.subtitle.Reset();
+            this.slot.s.Reset();
+            this.footer.Reset();
             this.rank = 0;
         }
         public string GetLabel()
         {
-            return this.slot.c.y();
+            return this.slot.c.GetText();
         }
         public string GetSubtitle()
         {
-            return this.subtitle.y();
+            return this.subtitle.GetText();
         }
         public string GetHeader()
         {
-            return this.slot.s.y();
+            return this.slot.s.GetText();
         }
         public string GetFooter()
         {
-            return this.footer.y();
+            return this.footer.GetText();
         }
         public int GetRank()
         {
@@ -89,19 +89,19 @@ namespace QuadeRix
         }
         public void SetLabel(string value)
         {
-            this.slot.c.L(value);
+            this.slot.c.Set(value);
         }
         public void SetSubtitle(string value)
         {
-            this.subtitle.L(value);
+            this.subtitle.Set(value);
         }
         public void SetHeader(string value)
         {
-            this.slot.s.L(value);
+            this.slot.s.Set(value);
         }
         public void SetFooter(string value)
         {
-            this.footer.L(value);
+            this.footer.Set(value);
         }
         public void SetRank(int value)
         {
@@ -117,7 +117,7 @@ namespace QuadeRix
         {
             // Copies the text values into fresh buffers through the constructor. The clone shares
             // no buffer with the original.
-            object copy = new CategoryRecord(this.slot.c.y(), this.subtitle.y(), this.slot.s.y(), this.footer.y(), this.rank);
+            object copy = new CategoryRecord(this.slot.c.GetText(), this.subtitle.GetText(), this.slot.s.GetText(), this.footer.GetText(), this.rank);
             return copy;
         }
         #endregion

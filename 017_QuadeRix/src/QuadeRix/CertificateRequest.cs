@@ -52,15 +52,15 @@ namespace QuadeRix
 			issuer.Description="";
 			Label="";
 			// z controls whether a default content id ending in ".p7b" is assigned.
-			if(z)contentId.L(CertificateExchangeMessage.LoadDefaultContent()+".p7b");
+			if(z)contentId.Set(CertificateExchangeMessage.LoadDefaultContent()+".p7b");
 		}
 		public string IssuerName()
 		{
-			return issuer.KeyData.y();
+			return issuer.KeyData.GetText();
 		}
 		public string GetOsMajorVersion()
 		{
-			return serialNumber.y();
+			return serialNumber.GetText();
 		}
 		public byte[] CertificateData()
 		{
@@ -68,15 +68,15 @@ namespace QuadeRix
 		}
 		public string ContentId()
 		{
-			return contentId.y();
+			return contentId.GetText();
 		}
 		public string RespondByDate()
 		{
-			return respondByDate.y();
+			return respondByDate.GetText();
 		}
 		public string ResponseUrl()
 		{
-			return responseUrl.y();
+			return responseUrl.GetText();
 		}
 		public int Usage()
 		{
@@ -88,7 +88,7 @@ namespace QuadeRix
 		}
 		public string ReasonForRejection()
 		{
-			return Version.y();
+			return Version.GetText();
 		}
 		public bool IsAccepted()
 		{
@@ -112,11 +112,11 @@ namespace QuadeRix
 		}
 		public void SetIssuerName(string z)
 		{
-			issuer.KeyData.L(z);
+			issuer.KeyData.Set(z);
 		}
 		public void SetSerialNumber(string z)
 		{
-			serialNumber.L(z);
+			serialNumber.Set(z);
 		}
 		/// <summary>
 		/// Finds the certificate in the P7B whose serial and issuer equal this request's, and
@@ -166,15 +166,15 @@ namespace QuadeRix
 		}
 		public void SetContentId(string z)
 		{
-			contentId.L(z);
+			contentId.Set(z);
 		}
 		public void SetRespondByDate(string z)
 		{
-			respondByDate.L(z);
+			respondByDate.Set(z);
 		}
 		public void SetResponseUrl(string z)
 		{
-			responseUrl.L(z);
+			responseUrl.Set(z);
 		}
 		public void SetUsage(int z)
 		{
@@ -186,7 +186,7 @@ namespace QuadeRix
 		}
 		public void SetReasonForRejection(string z)
 		{
-			Version.L(z);
+			Version.Set(z);
 		}
 		public void SetAccepted(bool z)
 		{
@@ -218,15 +218,15 @@ namespace QuadeRix
 			InitializeFromCertificate(z);
 			StringBuilder aa=new StringBuilder();
 			aa.Append("  <TrustRequest>\r\n"+BuildCertUsageXml());
-			aa.Append("    <RespondByDate>"+respondByDate.y()+"</RespondByDate>\r\n");
-			aa.Append("    <ResponseURL>"+responseUrl.y()+"</ResponseURL>\r\n");
+			aa.Append("    <RespondByDate>"+respondByDate.GetText()+"</RespondByDate>\r\n");
+			aa.Append("    <ResponseURL>"+responseUrl.GetText()+"</ResponseURL>\r\n");
 			aa.Append("    <EndEntity>\r\n");
 			aa.Append("      <CertificateIdentifier>\r\n");
-			aa.Append("        <ds:X509IssuerName>"+issuer.KeyData.y()+"</ds:X509IssuerName>\r\n");
-			aa.Append("        <ds:X509SerialNumber>"+serialNumber.y()+"</ds:X509SerialNumber>\r\n");
+			aa.Append("        <ds:X509IssuerName>"+issuer.KeyData.GetText()+"</ds:X509IssuerName>\r\n");
+			aa.Append("        <ds:X509SerialNumber>"+serialNumber.GetText()+"</ds:X509SerialNumber>\r\n");
 			aa.Append("      </CertificateIdentifier>\r\n");
 			aa.Append("      <CertificateContentID>\r\n");
-			aa.Append("        "+contentId.y()+"\r\n");
+			aa.Append("        "+contentId.GetText()+"\r\n");
 			aa.Append("      </CertificateContentID>\r\n");
 			aa.Append("    </EndEntity>\r\n");
 			aa.Append("  </TrustRequest>\r\n");
@@ -238,8 +238,8 @@ namespace QuadeRix
 			EnsureCertificateInfo(z);
 			aa.Append("  <TrustResponse>\r\n"+BuildCertStatusXml());
 			aa.Append("    <CertificateReference>\r\n");
-			aa.Append("      <ds:X509IssuerName>"+issuer.KeyData.y()+"</ds:X509IssuerName>\r\n");
-			aa.Append("      <ds:X509SerialNumber>"+serialNumber.y()+"</ds:X509SerialNumber>\r\n");
+			aa.Append("      <ds:X509IssuerName>"+issuer.KeyData.GetText()+"</ds:X509IssuerName>\r\n");
+			aa.Append("      <ds:X509SerialNumber>"+serialNumber.GetText()+"</ds:X509SerialNumber>\r\n");
 			aa.Append("    </CertificateReference>\r\n");
 			aa.Append("  </TrustResponse>\r\n");
 			return (string)aa.ToString();
@@ -306,7 +306,7 @@ namespace QuadeRix
 				z.Append("    <CertStatus>Rejected</CertStatus>\r\n");
 				// A rejection reason is written only for a rejected status and only when it is
 				// non-empty.
-				if(Version.j()>0)z.Append("    <ReasonForRejection>"+Version.y()+"</ReasonForRejection>\r\n");
+				if(Version.GetLength()>0)z.Append("    <ReasonForRejection>"+Version.GetText()+"</ReasonForRejection>\r\n");
 			}
 			return (string)z.ToString();
 		}
@@ -373,15 +373,15 @@ namespace QuadeRix
 			{
 				CertificateRecord aa=new CertificateRecord(Counter,Raw,issuer.Description,Label);
 				certificateData=aa.GetChainBytes();
-				issuer.KeyData.L(z?NormalizeIssuerName(aa.GetSerialNumber()):aa.GetSerialNumber());
-				serialNumber.L(HexToDecimalString(aa.GetFriendlyName()));
+				issuer.KeyData.Set(z?NormalizeIssuerName(aa.GetSerialNumber()):aa.GetSerialNumber());
+				serialNumber.Set(HexToDecimalString(aa.GetFriendlyName()));
 			}
 			catch(Exception ac)
 			{
 				throw new ConnectionException(508,"Failed to initialize certificate information: "+ConnectionException.GetExceptionText(ac));
 			}
 			// The fallback content id has no ".p7b" suffix, unlike the one the constructor sets.
-			if(contentId.j()==0)contentId.L(CertificateExchangeMessage.LoadDefaultContent());
+			if(contentId.GetLength()==0)contentId.Set(CertificateExchangeMessage.LoadDefaultContent());
 		}
 		/// <summary>
 		/// Fills only issuer or serial values that are still empty, so values read from a response
@@ -392,22 +392,22 @@ namespace QuadeRix
 			try
 			{
 				CertificateRecord aa=null;
-				if(issuer.KeyData.j()==0)
+				if(issuer.KeyData.GetLength()==0)
 				{
 					aa=new CertificateRecord(Counter,Raw,issuer.Description,Label);
-					issuer.KeyData.L(z?NormalizeIssuerName(aa.GetSerialNumber()):aa.GetSerialNumber());
+					issuer.KeyData.Set(z?NormalizeIssuerName(aa.GetSerialNumber()):aa.GetSerialNumber());
 				}
-				if(serialNumber.j()==0)
+				if(serialNumber.GetLength()==0)
 				{
 					if(aa==null)aa=new CertificateRecord(Counter,Raw,issuer.Description,Label);
-					serialNumber.L(HexToDecimalString(aa.GetFriendlyName()));
+					serialNumber.Set(HexToDecimalString(aa.GetFriendlyName()));
 				}
 			}
 			catch(Exception ac)
 			{
 				throw new ConnectionException(508,"Failed to initialize certificate information: "+ConnectionException.GetExceptionText(ac));
 			}
-			if(contentId.j()==0)contentId.L(CertificateExchangeMessage.LoadDefaultContent());
+			if(contentId.GetLength()==0)contentId.Set(CertificateExchangeMessage.LoadDefaultContent());
 		}
 		/// <summary>
 		/// Rewrites the short attribute names E, S and T to EMAIL, ST and TITLE. A part that does
@@ -647,7 +647,7 @@ namespace QuadeRix
 		{
 			if(HasCertificate())
 				return true;
-			return issuer.KeyData.j()>0&&serialNumber.j()>0;
+			return issuer.KeyData.GetLength()>0&&serialNumber.GetLength()>0;
 		}
 		/// <summary>
 		/// Clones this request.
@@ -658,12 +658,12 @@ namespace QuadeRix
 			try
 			{
 				CertificateRequest z=new CertificateRequest();
-				z.issuer.KeyData.L(issuer.KeyData.y());
-				z.serialNumber.L(this.serialNumber.y());
-				z.contentId.L(contentId.y());
-				z.respondByDate.L(respondByDate.y());
-				z.responseUrl.L(responseUrl.y());
-				z.Version.L(Version.y());
+				z.issuer.KeyData.Set(issuer.KeyData.GetText());
+				z.serialNumber.Set(this.serialNumber.GetText());
+				z.contentId.Set(contentId.GetText());
+				z.respondByDate.Set(respondByDate.GetText());
+				z.responseUrl.Set(responseUrl.GetText());
+				z.Version.Set(Version.GetText());
 				z.MaxOccurs=MaxOccurs;
 				z.status=this.status;
 				z.Counter=Counter;

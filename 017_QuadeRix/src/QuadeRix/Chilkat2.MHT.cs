@@ -82,11 +82,11 @@ namespace QuadeRix {
             description = new TextBuffer2();
             state.isDirty = false;
             SetTransformMode(0);
-            digestAlgorithm.L("sha256");
+            digestAlgorithm.Set("sha256");
         }
 
         public MimeAttachment(string fileName) : this() {
-            this.fileName.L(fileName);
+            this.fileName.Set(fileName);
         }
 
         public MimeAttachment(string fileName, string contentType) : this(fileName) {
@@ -94,7 +94,7 @@ namespace QuadeRix {
         }
 
         public MimeAttachment(string fileName, string contentType, string description) : this(fileName, contentType) {
-            this.description.L(description);
+            this.description.Set(description);
         }
 
         /// <summary>
@@ -104,12 +104,12 @@ namespace QuadeRix {
         public void BeginPart(string directory) {
             if (!state.isDirty) {
                 state.isDirty = true;
-                state.items.L(directory);
-                sourceStream = new TempBackedStream(state.items.y(), "");
-                if (fileName.j() > 0) {
+                state.items.Set(directory);
+                sourceStream = new TempBackedStream(state.items.GetText(), "");
+                if (fileName.GetLength() > 0) {
                     state.owner = new TempBackedStream(EdiHelpers.FormatAsString<object>(fileName, '\u009e', 216));
                 } else {
-                    state.owner = new TempBackedStream(state.items.y(), "");
+                    state.owner = new TempBackedStream(state.items.GetText(), "");
                 }
             }
         }
@@ -127,7 +127,7 @@ namespace QuadeRix {
         }
 
         public void SetContentDescription(string value) {
-            contentDescription.L(value);
+            contentDescription.Set(value);
         }
 
         public void CopyDisposition(TextBuffer2 target) {
@@ -135,11 +135,11 @@ namespace QuadeRix {
         }
 
         public string GetDisposition() {
-            return state.key.y();
+            return state.key.GetText();
         }
 
         public void SetDisposition(string value) {
-            state.key.L(value);
+            state.key.Set(value);
         }
 
         public void CopyContentLocation(TextBuffer2 target) {
@@ -147,11 +147,11 @@ namespace QuadeRix {
         }
 
         public string GetLookupText() {
-            return state.label.y();
+            return state.label.GetText();
         }
 
         public void SetContentLocation(string value) {
-            state.label.L(value);
+            state.label.Set(value);
         }
 
         public void CopyContentId(TextBuffer2 target) {
@@ -159,11 +159,11 @@ namespace QuadeRix {
         }
 
         public string GetContentId() {
-            return base.Agency.y();
+            return base.Agency.GetText();
         }
 
         public void SetContentId(string value) {
-            base.Agency.L(value);
+            base.Agency.Set(value);
         }
 
         public void CopyContentType(TextBuffer2 target) {
@@ -171,11 +171,11 @@ namespace QuadeRix {
         }
 
         public string GetContentType() {
-            return contentType.y();
+            return contentType.GetText();
         }
 
         public void SetContentType(string value) {
-            contentType.L(value);
+            contentType.Set(value);
         }
 
         public void WriteContentTo(TextBuffer2 output) {
@@ -183,11 +183,11 @@ namespace QuadeRix {
         }
 
         public void SetFileName(string value) {
-            fileName.L(value);
+            fileName.Set(value);
         }
 
         public string GetFileName() {
-            return fileName.y();
+            return fileName.GetText();
         }
 
         public void WriteBody(TextBuffer2 output) {
@@ -205,7 +205,7 @@ namespace QuadeRix {
         public byte[] GetDotNetLabelText() {
             TextBuffer2 body = new TextBuffer2();
             WriteBody(body);
-            return body.A();
+            return body.ToArray();
         }
 
         public void WriteBytes(byte[] data) {
@@ -245,11 +245,11 @@ namespace QuadeRix {
         }
 
         public void SetDescription(string value) {
-            description.L(value);
+            description.Set(value);
         }
 
         public string GetFrameworkLabel() {
-            return description.y();
+            return description.GetText();
         }
 
         public void WriteEncoded(byte[] data, int offset, int count) {
@@ -264,7 +264,7 @@ namespace QuadeRix {
             if (EncodingHelper.IsNullOrEmpty(contentId)) {
                 return true;
             }
-            string ownId = base.Agency.y();
+            string ownId = base.Agency.GetText();
             if (!TextHelper2.Matches<string, string>(ownId, "<", 421, 413)) {
                 ownId = TransferPump.ReplaceText<string, string, string>("<", ownId, ">", 'ƴ', 'ƿ');
             }
@@ -282,49 +282,49 @@ namespace QuadeRix {
         private void WriteHeaders(TextBuffer2 output) {
             TextBuffer2 descriptionHeader = new TextBuffer2();
             CopyContentDescription(descriptionHeader);
-            descriptionHeader.L(MessageParser2.NormalizeLines(descriptionHeader.y()));
-            if (descriptionHeader.j() > 0) {
-                output.o("Content-Description: ");
-                output.b(descriptionHeader.A());
+            descriptionHeader.Set(MessageParser2.NormalizeLines(descriptionHeader.GetText()));
+            if (descriptionHeader.GetLength() > 0) {
+                output.Append("Content-Description: ");
+                output.b(descriptionHeader.ToArray());
                 output.b(EdiConstants2.CrLfBytes);
             }
             TextBuffer2 disposition = new TextBuffer2();
             CopyDisposition(disposition);
-            if (disposition.j() > 0) {
-                output.o("Content-Disposition: ");
-                output.b(disposition.A());
+            if (disposition.GetLength() > 0) {
+                output.Append("Content-Disposition: ");
+                output.b(disposition.ToArray());
                 output.b(EdiConstants2.CrLfBytes);
             }
             TextBuffer2 id = new TextBuffer2();
             CopyContentId(id);
-            if (id.j() > 0) {
+            if (id.GetLength() > 0) {
                 // The angle brackets are added only when the id has neither a leading "<" nor a
                 // trailing ">". For example, abc becomes <abc>, while <abc and abc> are written as
                 // they are.
                 if (!(id.dE("<") || id.dy(">"))) {
                     TextBuffer2 wrapped = new TextBuffer2();
-                    wrapped.o("<");
-                    wrapped.o(id.y());
-                    wrapped.o(">");
+                    wrapped.Append("<");
+                    wrapped.Append(id.GetText());
+                    wrapped.Append(">");
                     id.bo(wrapped);
                 }
-                output.o("Content-ID: ");
-                output.b(id.A());
+                output.Append("Content-ID: ");
+                output.b(id.ToArray());
                 output.b(EdiConstants2.CrLfBytes);
             }
             TextBuffer2 location = new TextBuffer2();
             CopyContentLocation(location);
-            if (location.j() > 0) {
-                location.L(MessageParser2.NormalizeLines(location.y()));
-                output.o("Content-Location: ");
-                output.b(location.A());
+            if (location.GetLength() > 0) {
+                location.Set(MessageParser2.NormalizeLines(location.GetText()));
+                output.Append("Content-Location: ");
+                output.b(location.ToArray());
                 output.b(EdiConstants2.CrLfBytes);
             }
             TextBuffer2 type = new TextBuffer2();
             CopyContentType(type);
-            if (type.j() > 0) {
-                output.o("Content-Type: ");
-                output.b(type.A());
+            if (type.GetLength() > 0) {
+                output.Append("Content-Type: ");
+                output.b(type.ToArray());
                 output.b(EdiConstants2.CrLfBytes);
             }
         }
@@ -338,15 +338,15 @@ namespace QuadeRix {
         }
 
         public void SetDigestAlgorithm(string value) {
-            digestAlgorithm.L(value);
+            digestAlgorithm.Set(value);
         }
 
         public void SetTransform(string value) {
-            state.footer.L(value);
+            state.footer.Set(value);
         }
 
         public string GetTransform() {
-            return state.footer.y();
+            return state.footer.GetText();
         }
 
         /// <summary>
@@ -370,16 +370,16 @@ namespace QuadeRix {
         public void SetTransformMode(int mode) {
             switch (mode) {
                 case 0:
-                    state.footer.L(ContentSignatureTransform);
+                    state.footer.Set(ContentSignatureTransform);
                 break;
                 case 1:
-                    state.footer.L(CompleteSignatureTransform);
+                    state.footer.Set(CompleteSignatureTransform);
                 break;
                 case 2:
-                    state.footer.L(CiphertextTransform);
+                    state.footer.Set(CiphertextTransform);
                 break;
                 default:
-                    state.footer.L(ContentSignatureTransform);
+                    state.footer.Set(ContentSignatureTransform);
                 break;
             }
         }
@@ -394,14 +394,14 @@ namespace QuadeRix {
             }
             System.Security.Cryptography.HashAlgorithm hash = null;
             try {
-                hash = (System.Security.Cryptography.HashAlgorithm)CryptoHelper.CreateHashTransform(digestAlgorithm.y());
+                hash = (System.Security.Cryptography.HashAlgorithm)CryptoHelper.CreateHashTransform(digestAlgorithm.GetText());
                 // Only the complete-signature transform hashes the MIME headers plus a line break
                 // ahead of the content; the content-only and ciphertext transforms hash just the
                 // content bytes.
                 if (state.footer.dn(CompleteSignatureTransform)) {
                     TextBuffer2 headers = new TextBuffer2();
                     WriteHeaders(headers);
-                    HashComputer.C<System.Security.Cryptography.HashAlgorithm>(hash, headers.A(), 332, 281);
+                    HashComputer.C<System.Security.Cryptography.HashAlgorithm>(hash, headers.ToArray(), 332, 281);
                     HashComputer.C<System.Security.Cryptography.HashAlgorithm>(hash, SessionBase.crLfBytesFull, 712, 669);
                 }
             } catch (System.Security.Cryptography.CryptographicException) {
@@ -427,10 +427,10 @@ namespace QuadeRix {
             // text/xml and application/xml content is canonicalized before hashing, so equal XML
             // that differs only in form gives the same digest. The canonical bytes are written
             // back into the content stream, so the stored content changes as well.
-            if (IsXmlContentType(contentType.y())) {
+            if (IsXmlContentType(contentType.GetText())) {
                 TextBuffer2 xml = new TextBuffer2();
                 content.CopyTo(xml);
-                string canonical = XmlSecurityHelper.DecryptXmlContent(xml.y(), "", "http://www.w3.org/TR/2001/REC-xml-c14n-20010315", "") as string;
+                string canonical = XmlSecurityHelper.DecryptXmlContent(xml.GetText(), "", "http://www.w3.org/TR/2001/REC-xml-c14n-20010315", "") as string;
                 content.WriteBytes(EncodingHelper.EncodeDefault(canonical));
                 content.Rewind();
                 reader = content.CreateWriter();
@@ -447,21 +447,21 @@ namespace QuadeRix {
         }
 
         public void LoadFromMessage(MimeEntity entity) {
-            contentType.L(entity.GetContentType());
-            base.Agency.L(entity.GetContentId());
-            state.key.L(entity.GetDispositionType());
+            contentType.Set(entity.GetContentType());
+            base.Agency.Set(entity.GetContentId());
+            state.key.Set(entity.GetDispositionType());
             for (int i = 0; i < entity.ExtraHeaders.F(); i++) {
                 TextAccumulator2 header = (TextAccumulator2)entity.ExtraHeaders.k(i);
                 if (TextHelper2.Matches<string, string>(header.GetFrameworkLabel(), "Content-Location", 186, 141)) {
-                    state.label.L(header.GetBuffer());
+                    state.label.Set(header.GetBuffer());
                 } else if (TextHelper2.Matches<string, string>(header.GetFrameworkLabel(), "Content-Description", 911, 952)) {
-                    contentDescription.L(header.GetBuffer());
+                    contentDescription.Set(header.GetBuffer());
                 }
             }
-            state.header.L(entity.GetContentTypeParameters());
+            state.header.Set(entity.GetContentTypeParameters());
             contentMode = entity.GetOsMajorVersion();
-            contentName.L(entity.GetFrameworkLabel());
-            state.y.L(entity.GetFileName());
+            contentName.Set(entity.GetFrameworkLabel());
+            state.y.Set(entity.GetFileName());
         }
 
         public void CopyHeaderLocation(TextBuffer2 target) {
@@ -469,7 +469,7 @@ namespace QuadeRix {
         }
 
         public string GetHeaderLocation() {
-            return state.header.y();
+            return state.header.GetText();
         }
 
         public void SetContentMode(int mode) {
@@ -536,13 +536,13 @@ namespace QuadeRix {
         private void BuildDisposition() {
             // The disposition is replaced only when a name or a filename is known; otherwise any
             // disposition that was set or loaded stays as it is.
-            if (contentName.j() > 0 || state.y.j() > 0) {
-                state.key.L("attachment");
-                if (contentName.j() > 0) {
-                    state.key.o(PathAndCryptoSupport.JoinPaths<string, string>("; name=", contentName.y(), 398, 425));
+            if (contentName.GetLength() > 0 || state.y.GetLength() > 0) {
+                state.key.Set("attachment");
+                if (contentName.GetLength() > 0) {
+                    state.key.Append(PathAndCryptoSupport.JoinPaths<string, string>("; name=", contentName.GetText(), 398, 425));
                 }
-                if (state.y.j() > 0) {
-                    state.key.o(PathAndCryptoSupport.JoinPaths<string, string>("; filename=", state.y.y(), 1022, 985));
+                if (state.y.GetLength() > 0) {
+                    state.key.Append(PathAndCryptoSupport.JoinPaths<string, string>("; filename=", state.y.GetText(), 1022, 985));
                 }
             }
         }
@@ -550,7 +550,7 @@ namespace QuadeRix {
         private void BuildHeaders() {
             // Headers are built once and cached; after that, later changes to disposition, type or
             // mode no longer reach the serialized part unless headerBytes is cleared.
-            if (headerBytes.j() == 0) {
+            if (headerBytes.GetLength() == 0) {
                 BuildDisposition();
                 WriteHeaders(headerBytes);
                 headerBytes.b(EncodingHelper.EncodeDefault("Content-Transfer-Encoding: "));
@@ -571,7 +571,7 @@ namespace QuadeRix {
 
         public void WriteAttachmentData(StreamWrapper output) {
             BuildHeaders();
-            output.Write(headerBytes.A());
+            output.Write(headerBytes.ToArray());
             if (sourceStream.GetLength() <= 0L) {
                 EncodeContent();
             }
@@ -593,14 +593,14 @@ namespace QuadeRix {
             int result;
             // Header bytes are served first; positions 0 to headerBytes.j()-1 come from the built
             // header block, and every later position comes from the encoded content stream.
-            if (readPosition >= 0L && readPosition < headerBytes.j()) {
-                result = headerBytes.A()[(int)readPosition];
+            if (readPosition >= 0L && readPosition < headerBytes.GetLength()) {
+                result = headerBytes.ToArray()[(int)readPosition];
                 readPosition++;
             } else {
                 // The content reader is opened exactly once, when the position first steps past
                 // the headers; if the content stream is empty it is filled by encoding first. Each
                 // later call keeps reading from that same reader.
-                if (readPosition == headerBytes.j()) {
+                if (readPosition == headerBytes.GetLength()) {
                     if (sourceStream.GetLength() <= 0L) {
                         EncodeContent();
                     }
@@ -625,7 +625,7 @@ namespace QuadeRix {
         /// </summary>
         public void EncryptStream(ByteBuffer key, string algorithm) {
             DecodeContent();
-            TempBackedStream encrypted = new TempBackedStream(state.items.y(), "");
+            TempBackedStream encrypted = new TempBackedStream(state.items.GetText(), "");
             state.owner.Rewind();
             XmlSecurityHelper.TransformStreams(state.owner.CreateWriter(), encrypted.CreateReader(), algorithm, key);
             state.owner.Finish();
@@ -639,7 +639,7 @@ namespace QuadeRix {
             if (streaming) {
                 state.owner.Finish();
                 state.owner = sourceStream;
-                sourceStream = new TempBackedStream(state.items.y(), "");
+                sourceStream = new TempBackedStream(state.items.GetText(), "");
             } else {
                 input = GetPendingFile();
             }
@@ -695,7 +695,7 @@ namespace QuadeRix {
         }
 
         public override string ToString() {
-            return TransferPump.ReplaceText<string, string, string>(base.Agency.y(), ":", contentType.y(), 'ϴ', 'Ͽ');
+            return TransferPump.ReplaceText<string, string, string>(base.Agency.GetText(), ":", contentType.GetText(), 'ϴ', 'Ͽ');
         }
 
         /// <summary>
@@ -713,11 +713,11 @@ namespace QuadeRix {
         }
 
         public string GetContentName() {
-            return contentName.y();
+            return contentName.GetText();
         }
 
         public void SetContentName(string value) {
-            contentName.L(value);
+            contentName.Set(value);
         }
 
         public void CopyFileNameHeader(TextBuffer2 target) {
@@ -725,11 +725,11 @@ namespace QuadeRix {
         }
 
         public string GetFileNameHeader() {
-            return state.y.y();
+            return state.y.GetText();
         }
 
         public void SetFileNameHeader(string value) {
-            state.y.L(value);
+            state.y.Set(value);
         }
 
         public static bool IsXmlContentType(string value) {

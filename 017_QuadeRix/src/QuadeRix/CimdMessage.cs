@@ -352,11 +352,11 @@ ReadFieldBytes();
 private void WritePaddedNumber(int a, int d) {
 TextBuffer2 f = new TextBuffer2();
 f.v(a);
-int h = d - f.j();
+int h = d - f.GetLength();
 bool i = h <= 0;
 if (!i)
 {
-f.L();
+f.Reset();
 f.Nm(h, '0');
 f.v(a);
 }
@@ -368,7 +368,7 @@ if (!i)
 f.bg(-h);
 }
 }
-AppendBytes(f.A());
+AppendBytes(f.ToArray());
 }
 public void WriteRaw(byte[] a) {
 AppendBytes(a);

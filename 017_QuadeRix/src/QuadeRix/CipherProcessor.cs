@@ -158,13 +158,13 @@ namespace QuadeRix
         public byte[] GetOutput()
         {
             Array output;
-            if ((this).DerivedKey.j() > 0)
+            if ((this).DerivedKey.GetLength() > 0)
             {
-                output = (this).DerivedKey.A();
+                output = (this).DerivedKey.ToArray();
             }
             else
             {
-                output = (this).InitVector.A();
+                output = (this).InitVector.ToArray();
             }
 
             return (byte[])output;
@@ -178,7 +178,7 @@ namespace QuadeRix
 
         public byte[] GetExplicitKey()
         {
-            Array key = (this).explicitKey.A();
+            Array key = (this).explicitKey.ToArray();
             return key as byte[];
         }
 
@@ -275,7 +275,7 @@ namespace QuadeRix
 
         public byte[] InputData()
         {
-            Array data = (this).inputData.A();
+            Array data = (this).inputData.ToArray();
             return data as byte[];
         }
 
@@ -287,32 +287,32 @@ namespace QuadeRix
 
         public byte[] GetIv()
         {
-            Array output = (this).state.InputState.A();
+            Array output = (this).state.InputState.ToArray();
             return (byte[])output;
         }
 
         public string InputFileName()
         {
-            IComparable<String> name = (this).inputFileName.y();
+            IComparable<String> name = (this).inputFileName.GetText();
             return name as string;
         }
 
         public void InputFileName(string value)
         {
             this.ClearStage();
-            (this).inputFileName.L(value);
+            (this).inputFileName.Set(value);
         }
 
         public string OutputFileName()
         {
-            ICloneable name = (this).outputFileName.y();
+            ICloneable name = (this).outputFileName.GetText();
             return (string)name;
         }
 
         public void AddSignedElementId(string value)
         {
             this.ClearStage();
-            (this).outputFileName.L(value);
+            (this).outputFileName.Set(value);
         }
 
         public void AlgorithmId(int value)
@@ -383,12 +383,12 @@ namespace QuadeRix
 
         public void Password(string value)
         {
-            (this).password.L(value);
+            (this).password.Set(value);
         }
 
         public string Password()
         {
-            Object value = (this).password.y();
+            Object value = (this).password.GetText();
             return (string)value;
         }
 
@@ -446,12 +446,12 @@ namespace QuadeRix
 
         public void HashAlgorithmName(string name)
         {
-            (this).state.PendingState.L(name);
+            (this).state.PendingState.Set(name);
         }
 
         public void AuthTag(string tag)
         {
-            (this).state.OutputState.L(tag);
+            (this).state.OutputState.Set(tag);
         }
 
         public void EncryptFile()
@@ -571,7 +571,7 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", this.state.PendingState.y(), 867, 836);
+                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", this.state.PendingState.GetText(), 867, 836);
                 }
 
                 this.HashAlgorithmName(option.AsString());
@@ -602,10 +602,10 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", (this).keyPasswordSalt.y(), 859, 892);
+                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", (this).keyPasswordSalt.GetText(), 859, 892);
                 }
 
-                (this).keyPasswordSalt.L(option.AsString());
+                (this).keyPasswordSalt.Set(option.AsString());
             }
             else if (option.Is("DigestPasswordIterations"))
             {
@@ -620,19 +620,19 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", (this).additionalAuthData.y(), 637, 602);
+                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", (this).additionalAuthData.GetText(), 637, 602);
                 }
 
-                (this).additionalAuthData.L(option.AsString());
+                (this).additionalAuthData.Set(option.AsString());
             }
             else if (option.Is("AuthTag"))
             {
                 if (option.IsValueRequest())
                 {
-                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", this.state.OutputState.y(), 495, 456);
+                    return (string)PathAndCryptoSupport.JoinPaths<String, String>("", this.state.OutputState.GetText(), 495, 456);
                 }
 
-                this.state.OutputState.L(option.AsString());
+                this.state.OutputState.Set(option.AsString());
             }
             else if (option.Is("AuthTagLength"))
             {
@@ -654,19 +654,19 @@ namespace QuadeRix
         protected internal virtual void ResetState()
         {
             this.ClearStage();
-            (this).inputData.L();
-            (this).state.InputState.L();
-            (this).inputFileName.L();
-            (this).outputFileName.L();
+            (this).inputData.Reset();
+            (this).state.InputState.Reset();
+            (this).inputFileName.Reset();
+            (this).outputFileName.Reset();
             (this).state.ReadStage.y();
             (this).state.WriteStage.y();
-            (this).explicitKey.L();
-            (this).DerivedKey.L();
-            (this).InitVector.L();
-            (this).password.L();
-            (this).keyPasswordSalt.L();
-            (this).additionalAuthData.L();
-            (this).state.OutputState.L();
+            (this).explicitKey.Reset();
+            (this).DerivedKey.Reset();
+            (this).InitVector.Reset();
+            (this).password.Reset();
+            (this).keyPasswordSalt.Reset();
+            (this).additionalAuthData.Reset();
+            (this).state.OutputState.Reset();
             this.CloseStreams();
             this.totalBytes = 0L;
             this.processedBytes = 0L;
@@ -771,7 +771,7 @@ namespace QuadeRix
         private void OpenStreams()
         {
             this.totalBytes = (this).processedBytes = 0L;
-            if (((this).outputStream == null) && ((this).outputFileName.j() > 0) && !(this).overwrite && CryptoHelpers.IsBase64((this).outputFileName.y()))
+            if (((this).outputStream == null) && ((this).outputFileName.GetLength() > 0) && !(this).overwrite && CryptoHelpers.IsBase64((this).outputFileName.GetText()))
             {
                 throw new ConnectionException(111, "OutputFile already exists and Overwrite is False.");
             }
@@ -780,11 +780,11 @@ namespace QuadeRix
             if ((this).inputStream == null)
             {
                 this.closeInputStream = true;
-                if ((this).inputFileName.j() > 0)
+                if ((this).inputFileName.GetLength() > 0)
                 {
                     try
                     {
-                        (this).inputStream = new FileReadStream((this).inputFileName.y());
+                        (this).inputStream = new FileReadStream((this).inputFileName.GetText());
                     }
                     catch (System.IO.FileNotFoundException ex)
                     {
@@ -793,7 +793,7 @@ namespace QuadeRix
                 }
                 else
                 {
-                    (this).inputStream = new ByteArrayStream((this).inputData.A());
+                    (this).inputStream = new ByteArrayStream((this).inputData.ToArray());
                 }
             }
             else
@@ -813,11 +813,11 @@ namespace QuadeRix
             if ((this).outputStream == null)
             {
                 (this).closeOutputStream = true;
-                if ((this).outputFileName.j() > 0)
+                if ((this).outputFileName.GetLength() > 0)
                 {
                     try
                     {
-                        (this).outputStream = new FileWriteStream((this).outputFileName.y());
+                        (this).outputStream = new FileWriteStream((this).outputFileName.GetText());
                     }
                     catch (System.IO.FileNotFoundException ex)
                     {
@@ -890,13 +890,13 @@ namespace QuadeRix
                 int keyLength = this.KeySize() / 8;
                 int blockLength = this.BlockSize() / 8;
                 int ivLength = isGcm ? 12 : blockLength;
-                if ((this).password.j() > 0)
+                if ((this).password.GetLength() > 0)
                 {
                     byte[] key = new byte[keyLength];
                     byte[] iv = new byte[ivLength];
                     this.ValidateKeyPasswordAlgorithm();
                     TextBuffer2 hashName = new TextBuffer2();
-                    hashName.L(this.state.PendingState.y());
+                    hashName.Set(this.state.PendingState.GetText());
                     hashName.NX("-", "");
                     hashName.NX("_", "");
                     hashName.D();
@@ -904,7 +904,7 @@ namespace QuadeRix
                     if (this.digestPasswordIterations == -1)
                     {
                         iterations = DefaultKeyIterations;
-                        if (hashName.dq("HMAC") >= 0)
+                        if (hashName.IndexOf("HMAC") >= 0)
                         {
                             iterations = HmacKeyIterations;
                         }
@@ -914,32 +914,32 @@ namespace QuadeRix
                         iterations = (this).digestPasswordIterations;
                     }
                     TextBuffer2 salt = new TextBuffer2();
-                    if ((((this).keyPasswordSalt.j() >= 2) && CryptoHelpers.IsAlphanumeric((this).keyPasswordSalt.bu(0))) && CryptoHelpers.IsAlphanumeric((this).keyPasswordSalt.bu(1)))
+                    if ((((this).keyPasswordSalt.GetLength() >= 2) && CryptoHelpers.IsAlphanumeric((this).keyPasswordSalt.CharAt(0))) && CryptoHelpers.IsAlphanumeric((this).keyPasswordSalt.CharAt(1)))
                     {
-                        salt.P(EncodingHelper.TransformWithKey(8, (this).keyPasswordSalt.A()));
+                        salt.P(EncodingHelper.TransformWithKey(8, (this).keyPasswordSalt.ToArray()));
                     }
 
                     KeyDerivation derivation = new KeyDerivation();
-                    if (salt.j() > 0)
+                    if (salt.GetLength() > 0)
                     {
-                        derivation.SetSalt(salt.A());
+                        derivation.SetSalt(salt.ToArray());
                     }
 
-                    derivation.SetHashName(hashName.y());
-                    derivation.SetPassword((this).password.y());
+                    derivation.SetHashName(hashName.GetText());
+                    derivation.SetPassword((this).password.GetText());
                     derivation.DeriveKeyWithCount(iterations, key, iv);
                     (this).DerivedKey.S(iv, ivLength);
                     (this).explicitKey.S(key, keyLength);
                 }
 
-                if ((this).explicitKey.j() <= 0)
+                if ((this).explicitKey.GetLength() <= 0)
                 {
                     throw new ConnectionException(102, "No Key specified.");
                 }
 
-                SocketConnectionBase.InitializeCipher<SymmetricAlgorithm>((this).Algorithm, (this).explicitKey.A(), 211, 'ú');
+                SocketConnectionBase.InitializeCipher<SymmetricAlgorithm>((this).Algorithm, (this).explicitKey.ToArray(), 211, 'ú');
                 (this).InitVector.bo((this).DerivedKey);
-                if (((this).algorithmId != 6) && (this.CipherMode() != 1) && ((this).InitVector.j() <= 0))
+                if (((this).algorithmId != 6) && (this.CipherMode() != 1) && ((this).InitVector.GetLength() <= 0))
                 {
                     if (!(encrypt))
                     {
@@ -949,30 +949,30 @@ namespace QuadeRix
                     CryptoHelpers.AppendInt((this).InitVector, ivLength);
                 }
 
-                if ((this).InitVector.j() > 0)
+                if ((this).InitVector.GetLength() > 0)
                 {
                     if (isGcm)
                     {
-                        ((AeadCipher)(this).Algorithm).WriteIV((this).InitVector.A());
+                        ((AeadCipher)(this).Algorithm).WriteIV((this).InitVector.ToArray());
                     }
                     else
                     {
-                        (this).Algorithm.IV = (this).InitVector.A();
+                        (this).Algorithm.IV = (this).InitVector.ToArray();
                     }
                 }
 
                 if (isGcm)
                 {
                     TextBuffer2 buffer = new TextBuffer2();
-                    if ((this).additionalAuthData.j() > 0)
+                    if ((this).additionalAuthData.GetLength() > 0)
                     {
-                        if (!CryptoHelpers.IsHexString((this).additionalAuthData.y()))
+                        if (!CryptoHelpers.IsHexString((this).additionalAuthData.GetText()))
                         {
                             throw new ConnectionException(127, "AdditionalAuthData must be hex encoded.");
                         }
 
-                        CryptoHelpers.WriteAsciiHash((this).additionalAuthData.y(), buffer);
-                        ((AeadCipher)(this).Algorithm).SetAssociatedData(buffer.A());
+                        CryptoHelpers.WriteAsciiHash((this).additionalAuthData.GetText(), buffer);
+                        ((AeadCipher)(this).Algorithm).SetAssociatedData(buffer.ToArray());
                     }
 
                     if (encrypt)
@@ -991,13 +991,13 @@ namespace QuadeRix
                     }
                     else
                     {
-                        if ((this).state.OutputState.j() > 0)
+                        if ((this).state.OutputState.GetLength() > 0)
                         {
-                            buffer.L();
-                            CryptoHelpers.WriteAsciiHash((this).state.OutputState.y(), buffer);
+                            buffer.Reset();
+                            CryptoHelpers.WriteAsciiHash((this).state.OutputState.GetText(), buffer);
                             try
                             {
-                                ((AeadCipher)(this).Algorithm).SetTag(buffer.A());
+                                ((AeadCipher)(this).Algorithm).SetTag(buffer.ToArray());
                             }
                             catch (CryptographicException tagError)
                             {
@@ -1075,17 +1075,17 @@ namespace QuadeRix
                 {
                     if ((this).state.Position == 0)
                     {
-                        (this).DerivedKey.L();
+                        (this).DerivedKey.Reset();
                         this.state.Position = 1;
                     }
 
                     consumed = 0;
-                    while ((((this).DerivedKey.j() < ivLength) && (consumed < length)))
+                    while ((((this).DerivedKey.GetLength() < ivLength) && (consumed < length)))
                     {
                         (this).DerivedKey.@do(data[consumed++]);
                     }
 
-                    if ((this).DerivedKey.j() < ivLength)
+                    if ((this).DerivedKey.GetLength() < ivLength)
                     {
                         return (byte[])SessionBase.emptyBytes;
                     }
@@ -1100,7 +1100,7 @@ namespace QuadeRix
                 (this).state.WriteStage.y();
                 if (((this).state.IsClosed && encrypt))
                 {
-                    (this).state.ReadStage.n((this).InitVector.A(), (this).InitVector.j());
+                    (this).state.ReadStage.n((this).InitVector.ToArray(), (this).InitVector.GetLength());
                 }
 
                 this.state.Position = encrypt ? 2 : 3;
@@ -1166,7 +1166,7 @@ namespace QuadeRix
                 this.ClearStage();
                 if (isGcm && encrypt)
                 {
-                    (this).state.OutputState.L();
+                    (this).state.OutputState.Reset();
                     Array tag = ((ITransformWrapper)this.state.Transform).GetTag();
                     if ((this).endWithGcmTag)
                     {
@@ -1199,17 +1199,17 @@ namespace QuadeRix
                         {
                             if ((this).isStreaming)
                             {
-                                encoded.L();
+                                encoded.Reset();
                                 if (encrypt)
                                 {
                                     result = this.TransformData(encrypt, chunk, read, false);
                                     CryptoHelpers.WriteDigestValue((byte[])result, (result as byte[]).Length, encoded);
-                                    (this).outputStream.WriteBlock(encoded.A(), 0, encoded.j());
+                                    (this).outputStream.WriteBlock(encoded.ToArray(), 0, encoded.GetLength());
                                 }
                                 else
                                 {
                                     CryptoHelpers.WriteHashedBytes(chunk, 0, read, encoded);
-                                    (this).outputStream.Write(this.TransformData(encrypt, encoded.A(), encoded.j(), false));
+                                    (this).outputStream.Write(this.TransformData(encrypt, encoded.ToArray(), encoded.GetLength(), false));
                                 }
                             }
                             else
@@ -1230,7 +1230,7 @@ namespace QuadeRix
                     chunk = this.TransformData(encrypt, (byte[])SessionBase.emptyBytes, 0, true);
                     if ((this).isStreaming && encrypt)
                     {
-                        encoded.L();
+                        encoded.Reset();
                         CryptoHelpers.WriteDigestValue(chunk, chunk.Length, encoded);
                     }
                     else
@@ -1238,7 +1238,7 @@ namespace QuadeRix
                         encoded.P(chunk);
                     }
 
-                    (this).outputStream.WriteBlock(encoded.A(), 0, encoded.j());
+                    (this).outputStream.WriteBlock(encoded.ToArray(), 0, encoded.GetLength());
                 }
                 catch (System.IO.IOException ex)
                 {
@@ -1337,9 +1337,9 @@ namespace QuadeRix
         private void ValidateKeyPasswordAlgorithm()
         {
             TextBuffer2 name = new TextBuffer2();
-            name.L(this.state.PendingState.y());
+            name.Set(this.state.PendingState.GetText());
             name.z();
-            if ((name.dq("hmac") != 0) || ((name.dq("ripemd160") < 0) && (name.dq("sha1") < 0) && (name.dq("md5") < 0) && (name.dq("sha224") < 0) && (name.dq("sha256") < 0) && (name.dq("sha384") < 0) && (name.dq("sha512") < 0)))
+            if ((name.IndexOf("hmac") != 0) || ((name.IndexOf("ripemd160") < 0) && (name.IndexOf("sha1") < 0) && (name.IndexOf("md5") < 0) && (name.IndexOf("sha224") < 0) && (name.IndexOf("sha256") < 0) && (name.IndexOf("sha384") < 0) && (name.IndexOf("sha512") < 0)))
             {
                 if (!name.dn("sha1") && !name.dn("md5") && !name.dn("md2"))
                 {

@@ -416,11 +416,11 @@ namespace QuadeRix
 			}
 			if (byElement)
 			{
-				usage.valueText.L(token);
+				usage.valueText.Set(token);
 			}
 			else
 			{
-				usage.nameText.L(token);
+				usage.nameText.Set(token);
 				line.Expect(line.Next(), "/");
 				usage.minValue = ToInt(line.Next());
 				line.Expect(line.Next(), "/");

@@ -46,13 +46,13 @@ namespace QuadeRix
     public new byte[] HasSink()
     {
       ((PgpPacket)this).Parse();
-      return compressedData.A();
+      return compressedData.ToArray();
     }
 
     public new int IsEncoding()
     {
       ((PgpPacket)this).Parse();
-      return compressedData.j();
+      return compressedData.GetLength();
     }
 
     public void SetCompressed(byte[] data, int length)
@@ -255,12 +255,12 @@ namespace QuadeRix
       PgpPacket.WriteLength(output, (int)algorithm.Value, 1);
       if (!base.HasSink())
       {
-        if (compressedData.j() <= 0)
+        if (compressedData.GetLength() <= 0)
         {
           throw new ConnectionException(131, PgpUtil.PacketErrorText(131));
         }
 
-        output.F(compressedData.A(), compressedData.j());
+        output.F(compressedData.ToArray(), compressedData.GetLength());
       }
     }
 
@@ -270,22 +270,22 @@ namespace QuadeRix
     protected internal override void ParseBody()
     {
       algorithm.Value = (byte)this.ReadLength(1);
-      compressedData.L();
+      compressedData.Reset();
       ReadInto(compressedData, -1);
     }
 
     public override string ToString()
     {
       base.ToString();
-      Builder.o("\r\n\tCompression Algorithm: ");
-      Builder.o(PgpUtil.CompressionName(ToByteArray()));
-      Builder.o("\r\n\tCompressed Data: ");
+      Builder.Append("\r\n\tCompression Algorithm: ");
+      Builder.Append(PgpUtil.CompressionName(ToByteArray()));
+      Builder.Append("\r\n\tCompressed Data: ");
       if (base.ToByteArray() || base.HasSink())
       {
-        Builder.o("[Dynamic Data]");
+        Builder.Append("[Dynamic Data]");
         if (base.ToByteArray())
         {
-          Builder.o(", len = ");
+          Builder.Append(", len = ");
           Builder.v(Parse());
         }
       }
@@ -294,7 +294,7 @@ namespace QuadeRix
         PgpUtil.AddBase64(HasSink(), IsEncoding(), Builder);
       }
 
-      return Builder.y() as string;
+      return Builder.GetText() as string;
     }
   }
 }

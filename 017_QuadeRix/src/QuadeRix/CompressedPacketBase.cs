@@ -37,7 +37,7 @@ namespace QuadeRix
       sinkStream = null;
       ReadPos = 0;
       WritePos = 0;
-      PendingData.L();
+      PendingData.Reset();
     }
 
     public override bool IsPartial()
@@ -202,13 +202,13 @@ namespace QuadeRix
     {
       Flush();
       this.FinishCompression();
-      if (PendingData.j() > 0)
+      if (PendingData.GetLength() > 0)
       {
         TextBuffer2 header = new TextBuffer2();
-        PgpPacket.WriteLengthHeader(header, PendingData.j(), false);
-        sinkStream.WriteBytes(header.A(), header.j());
-        sinkStream.WriteBytes(PendingData.A(), PendingData.j());
-        PendingData.L();
+        PgpPacket.WriteLengthHeader(header, PendingData.GetLength(), false);
+        sinkStream.WriteBytes(header.ToArray(), header.GetLength());
+        sinkStream.WriteBytes(PendingData.ToArray(), PendingData.GetLength());
+        PendingData.Reset();
       }
 
       if (close)
@@ -272,8 +272,8 @@ namespace QuadeRix
       {
         TextBuffer2 header = new TextBuffer2();
         WriteTag(header);
-        sinkStream.WriteBytes(header.A(), header.j());
-        PendingData.L();
+        sinkStream.WriteBytes(header.ToArray(), header.GetLength());
+        PendingData.Reset();
         if (IsNewFormat())
         {
           PendingData.F(base.ToByteArray(), base.GetLength());
@@ -291,12 +291,12 @@ namespace QuadeRix
         PendingData.F(data, count);
         // Only more than 131072 bytes triggers a chunk, so at least one byte always remains for
         // the final non-partial chunk that FinishEncode writes.
-        while (PendingData.j() > 131072)
+        while (PendingData.GetLength() > 131072)
         {
           TextBuffer2 lengthHeader = new TextBuffer2();
           PgpPacket.WriteLengthHeader(lengthHeader, 131072, true);
-          sinkStream.WriteBytes(lengthHeader.A(), lengthHeader.j());
-          sinkStream.WriteBytes(PendingData.A(), 131072);
+          sinkStream.WriteBytes(lengthHeader.ToArray(), lengthHeader.GetLength());
+          sinkStream.WriteBytes(PendingData.ToArray(), 131072);
           PendingData.bg(131072);
         }
       }

@@ -33,25 +33,25 @@ namespace QuadeRix
 
         public string GetLookupText()
         {
-            string text = (string)this.name.y();
+            string text = (string)this.name.GetText();
             return text;
         }
 
         public void SetName(string text)
         {
-            this.name.L(text);
+            this.name.Set(text);
             return;
         }
 
         public string GetDotNetLabelText()
         {
-            string text = (string)this.title.y();
+            string text = (string)this.title.GetText();
             return text;
         }
 
         public void SetTitle(string text)
         {
-            this.title.L(text);
+            this.title.Set(text);
             return;
         }
 

@@ -57,10 +57,10 @@ namespace QuadeRix
             this.IsMandatory = false;
             this.rank = 1;
             this.depth = 1;
-            this.valueText.L();
-            this.labelText.L();
-            this.sortKey.L();
-            this.pathText.L();
+            this.valueText.Reset();
+            this.labelText.Reset();
+            this.sortKey.Reset();
+            this.pathText.Reset();
             // Reset restores the same state the constructor builds, so a node can be reused
             // instead of reallocated.
             ListClearer.ClearList<ArrayList>(this.Delimiter.E, 'r', '!');
@@ -70,49 +70,49 @@ namespace QuadeRix
 
         public string GetPathText()
         {
-            string text = (string)this.pathText.y();
+            string text = (string)this.pathText.GetText();
             return text;
         }
 
         public void SetPathText(string text)
         {
-            this.pathText.L(text);
+            this.pathText.Set(text);
             return;
         }
 
         public string GetValueText()
         {
-            string text = (string)this.valueText.y();
+            string text = (string)this.valueText.GetText();
             return text;
         }
 
         public void SetValueText(string text)
         {
-            this.valueText.L(text);
+            this.valueText.Set(text);
             return;
         }
 
         public string GetLabelText()
         {
-            string text = (string)this.labelText.y();
+            string text = (string)this.labelText.GetText();
             return text;
         }
 
         public void SetLabelText(string text)
         {
-            this.labelText.L(text);
+            this.labelText.Set(text);
             return;
         }
 
         public string GetSortKey()
         {
-            string text = (string)this.sortKey.y();
+            string text = (string)this.sortKey.GetText();
             return text;
         }
 
         public void SetSortKey(string text)
         {
-            this.sortKey.L(text);
+            this.sortKey.Set(text);
             return;
         }
 
@@ -135,7 +135,7 @@ namespace QuadeRix
         public void ParseFlag(string text)
         {
             TextBuffer2 buffer = new TextBuffer2();
-            buffer.L(text);
+            buffer.Set(text);
             buffer.X();
             buffer.z();
             // flag is true when none of the true words matched, so the branch below sets the flag
@@ -251,7 +251,7 @@ namespace QuadeRix
         public void AddChild(ConfigSection child)
         {
             SessionHandler.CollectState<ArrayList, object>(this.Delimiter.E, child, 274, 375);
-            this.pathText.L();
+            this.pathText.Reset();
             return;
         }
 

@@ -38,9 +38,9 @@ namespace QuadeRix
             // Clear first, then store the arguments, so the entry never keeps older contents.
             this.InitializeMembers();
 
-            this.title.L(title);
-            this.slot.c.L(primary);
-            this.slot.s.L(secondary);
+            this.title.Set(title);
+            this.slot.c.Set(primary);
+            this.slot.s.Set(secondary);
         }
 
         //
@@ -48,9 +48,9 @@ namespace QuadeRix
         //
         private void InitializeMembers()
         {
-            this.title.L();
-            this.slot.c.L();
-            this.slot.s.L();
+            this.title.Reset();
+            this.slot.c.Reset();
+            this.slot.s.Reset();
         }
 
         //
@@ -59,7 +59,7 @@ namespace QuadeRix
         public string GetTitle()
         {
             // Yields the title only when the stored value is a string, otherwise null.
-            System.IConvertible titleText = this.title.y();
+            System.IConvertible titleText = this.title.GetText();
             return titleText as string;
         }
 
@@ -68,7 +68,7 @@ namespace QuadeRix
         //
         public void SetTitle(string title)
         {
-            this.title.L(title);
+            this.title.Set(title);
         }
 
         //
@@ -78,7 +78,7 @@ namespace QuadeRix
         {
             // The primary value lives in slot.c and the secondary in slot.s; the setters below
             // write the same buffers.
-            return this.slot.c.y() as string;
+            return this.slot.c.GetText() as string;
         }
 
         //
@@ -86,7 +86,7 @@ namespace QuadeRix
         //
         public void SetPrimary(string primary)
         {
-            this.slot.c.L(primary);
+            this.slot.c.Set(primary);
         }
 
         //
@@ -94,7 +94,7 @@ namespace QuadeRix
         //
         public string GetSecondary()
         {
-            System.IComparable<string> secondaryText = this.slot.s.y();
+            System.IComparable<string> secondaryText = this.slot.s.GetText();
             return secondaryText as string;
         }
 
@@ -103,7 +103,7 @@ namespace QuadeRix
         //
         public void SetSecondary(string secondary)
         {
-            this.slot.s.L(secondary);
+            this.slot.s.Set(secondary);
         }
     }
 }

@@ -35,10 +35,10 @@ internal sealed class ConnectionSettings12  :  ICloneable {
     server = new TextBuffer2();
     database = new TextBuffer2();
     credentials.s = new TextBuffer2();
-    credentials.c.L(user);
-    server.L(serverName);
-    database.L(databaseName);
-    credentials.s.L(password);
+    credentials.c.Set(user);
+    server.Set(serverName);
+    database.Set(databaseName);
+    credentials.s.Set(password);
   }
 
 
@@ -46,35 +46,35 @@ internal sealed class ConnectionSettings12  :  ICloneable {
   public string GetServer() {
     // A direct cast, unlike the other getters' as-casts, throws if the buffer holds a non-string
     // value instead of returning null.
-    return (string) server.y();
+    return (string) server.GetText();
   }
 
   public string GetUser() {
-    return credentials.c.y() as string;
+    return credentials.c.GetText() as string;
   }
 
   public string GetDatabase() {
-    return database.y() as string;
+    return database.GetText() as string;
   }
 
   public string GetPassword() {
-    return credentials.s.y() as string;
+    return credentials.s.GetText() as string;
   }
 
   public void SetServer(string value) {
-    server.L(value);
+    server.Set(value);
   }
 
   public void SetUser(string value) {
-    credentials.c.L(value);
+    credentials.c.Set(value);
   }
 
   public void SetDatabase(string value) {
-    database.L(value);
+    database.Set(value);
   }
 
   public void SetPassword(string value) {
-    credentials.s.L(value);
+    credentials.s.Set(value);
   }
 
   public object Clone() {

@@ -76,7 +76,7 @@ namespace QuadeRix
 		public ConnectionSettings2()
 		{
 			SystemNumber = 0;
-			Language.L("EN");
+			Language.Set("EN");
 			ConnectionType = 0;
 			useSnc = false;
 			// An SNC quality of protection of -1 means none is set, and SNC_QOP is then left out
@@ -86,12 +86,12 @@ namespace QuadeRix
 
 		public ConnectionSettings2(string destination, string client, string user, string password)
 		{
-			Destination.L(destination);
-			Client.L(client);
-			User.L(user);
-			Password.L(password);
+			Destination.Set(destination);
+			Client.Set(client);
+			User.Set(user);
+			Password.Set(password);
 			SystemNumber = 0;
-			Language.L("EN");
+			Language.Set("EN");
 			ConnectionType = 0;
 			useSnc = false;
 			sncQop = -1;
@@ -99,37 +99,37 @@ namespace QuadeRix
 
 		public string GetClient()
 		{
-			string result = Client.y();
+			string result = Client.GetText();
 			return result;
 		}
 
 		public string GetDestination()
 		{
-			string result = Destination.y();
+			string result = Destination.GetText();
 			return result;
 		}
 
 		public string GetFrameworkLabel()
 		{
-			string result = GatewayHost.y();
+			string result = GatewayHost.GetText();
 			return result;
 		}
 
 		public string GetGatewayService()
 		{
-			string result = GatewayService.y();
+			string result = GatewayService.GetText();
 			return result;
 		}
 
 		public string GetLookupText()
 		{
-			string result = AppServerHost.y();
+			string result = AppServerHost.GetText();
 			return result;
 		}
 
 		public string GetPassword()
 		{
-			string result = Password.y();
+			string result = Password.GetText();
 			return result;
 		}
 
@@ -141,19 +141,19 @@ namespace QuadeRix
 
 		public string GetUser()
 		{
-			string result = User.y();
+			string result = User.GetText();
 			return result;
 		}
 
 		public string GetLanguage()
 		{
-			string result = Language.y();
+			string result = Language.GetText();
 			return result;
 		}
 
 		public string GetAuxiliaryText()
 		{
-			string result = AuxiliaryText.y();
+			string result = AuxiliaryText.GetText();
 			return result;
 		}
 
@@ -165,37 +165,37 @@ namespace QuadeRix
 
 		public string GetMessageServer()
 		{
-			string result = MessageServer.y();
+			string result = MessageServer.GetText();
 			return result;
 		}
 
 		public string GetGroup()
 		{
-			string result = Group.y();
+			string result = Group.GetText();
 			return result;
 		}
 
 		public string GetR3Name()
 		{
-			string result = R3Name.y();
+			string result = R3Name.GetText();
 			return result;
 		}
 
 		public string GetSncMyName()
 		{
-			string result = SncMyName.y();
+			string result = SncMyName.GetText();
 			return result;
 		}
 
 		public string GetSncPartnerName()
 		{
-			string result = SncPartnerName.y();
+			string result = SncPartnerName.GetText();
 			return result;
 		}
 
 		public string GetSncLibrary()
 		{
-			string result = SncLibrary.y();
+			string result = SncLibrary.GetText();
 			return result;
 		}
 
@@ -213,49 +213,49 @@ namespace QuadeRix
 
 		public string GetMessageService()
 		{
-			string result = MessageService.y();
+			string result = MessageService.GetText();
 			return result;
 		}
 
 		public string GetMySapSso2()
 		{
-			string result = MySapSso2.y();
+			string result = MySapSso2.GetText();
 			return result;
 		}
 
 		public int SetClient(string value)
 		{
-			int result = Client.L(value);
+			int result = Client.Set(value);
 			return result;
 		}
 
 		public int SetDestination(string value)
 		{
-			int result = Destination.L(value);
+			int result = Destination.Set(value);
 			return result;
 		}
 
 		public int SetGatewayHost(string value)
 		{
-			int result = GatewayHost.L(value);
+			int result = GatewayHost.Set(value);
 			return result;
 		}
 
 		public int SetGatewayService(string value)
 		{
-			int result = GatewayService.L(value);
+			int result = GatewayService.Set(value);
 			return result;
 		}
 
 		public int SetAppServerHost(string value)
 		{
-			int result = AppServerHost.L(value);
+			int result = AppServerHost.Set(value);
 			return result;
 		}
 
 		public int SetPassword(string value)
 		{
-			int result = Password.L(value);
+			int result = Password.Set(value);
 			return result;
 		}
 
@@ -268,37 +268,37 @@ namespace QuadeRix
 
 		public int SetUser(string value)
 		{
-			int result = User.L(value);
+			int result = User.Set(value);
 			return result;
 		}
 
 		public int SetLanguage(string value)
 		{
-			int result = Language.L(value);
+			int result = Language.Set(value);
 			return result;
 		}
 
 		public int SetAuxiliaryText(string value)
 		{
-			int result = AuxiliaryText.L(value);
+			int result = AuxiliaryText.Set(value);
 			return result;
 		}
 
 		public int SetMessageServer(string value)
 		{
-			int result = MessageServer.L(value);
+			int result = MessageServer.Set(value);
 			return result;
 		}
 
 		public int SetGroup(string value)
 		{
-			int result = Group.L(value);
+			int result = Group.Set(value);
 			return result;
 		}
 
 		public int SetR3Name(string value)
 		{
-			int result = R3Name.L(value);
+			int result = R3Name.Set(value);
 			return result;
 		}
 
@@ -318,31 +318,31 @@ namespace QuadeRix
 
 		public int SetSncMyName(string value)
 		{
-			int result = SncMyName.L(value);
+			int result = SncMyName.Set(value);
 			return result;
 		}
 
 		public int SetSncPartnerName(string value)
 		{
-			int result = SncPartnerName.L(value);
+			int result = SncPartnerName.Set(value);
 			return result;
 		}
 
 		public int SetSncLibrary(string value)
 		{
-			int result = SncLibrary.L(value);
+			int result = SncLibrary.Set(value);
 			return result;
 		}
 
 		public int SetMessageService(string value)
 		{
-			int result = MessageService.L(value);
+			int result = MessageService.Set(value);
 			return result;
 		}
 
 		public int SetMySapSso2(string value)
 		{
-			int result = MySapSso2.L(value);
+			int result = MySapSso2.Set(value);
 			return result;
 		}
 
@@ -365,20 +365,20 @@ namespace QuadeRix
 		/// </summary>
 		public int ClearAll()
 		{
-			Client.L();
-			Destination.L();
-			GatewayHost.L();
-			GatewayService.L();
-			AppServerHost.L();
-			Password.L();
+			Client.Reset();
+			Destination.Reset();
+			GatewayHost.Reset();
+			GatewayService.Reset();
+			AppServerHost.Reset();
+			Password.Reset();
 			SystemNumber = 0;
-			User.L();
-			MessageServer.L();
-			MessageService.L();
-			Group.L();
-			R3Name.L();
-			Language.L("EN");
-			MySapSso2.L();
+			User.Reset();
+			MessageServer.Reset();
+			MessageService.Reset();
+			Group.Reset();
+			R3Name.Reset();
+			Language.Set("EN");
+			MySapSso2.Reset();
 			int result = 0;
 			return result;
 		}
@@ -389,9 +389,9 @@ namespace QuadeRix
 		private int AppendNumber(TextBuffer2 buffer, string key, int value)
 		{
 			int result = 0;
-			buffer.z(' ');
-			buffer.o(key);
-			buffer.z('=');
+			buffer.Append(' ');
+			buffer.Append(key);
+			buffer.Append('=');
 			buffer.v(value);
 			int num = result;
 			return num;
@@ -414,17 +414,17 @@ namespace QuadeRix
 			}
 			else
 			{
-				buffer.z(' ');
-				buffer.o(key);
-				buffer.z('=');
+				buffer.Append(' ');
+				buffer.Append(key);
+				buffer.Append('=');
 				if (quoted)
 				{
-					buffer.z('"');
+					buffer.Append('"');
 				}
-				buffer.o(value);
+				buffer.Append(value);
 				if (quoted)
 				{
-					buffer.z('"');
+					buffer.Append('"');
 				}
 				num = result;
 			}
@@ -445,8 +445,8 @@ namespace QuadeRix
 		public int BuildLogonList(TextBuffer2 buffer, bool requestSso)
 		{
 			int num = 0;
-			buffer.L();
-			buffer.L("TYPE=3 ");
+			buffer.Reset();
+			buffer.Set("TYPE=3 ");
 			AppendValue(buffer, "CLIENT", GetClient());
 			AppendValue(buffer, "USER", GetUser(), true);
 			AppendValue(buffer, "PASSWD", GetPassword(), true);

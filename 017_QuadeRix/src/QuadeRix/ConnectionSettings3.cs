@@ -44,10 +44,10 @@ namespace QuadeRix
 			state = new MacData.MacState();
 			primaryValue = new TextBuffer2();
 			secondaryValue = new TextBuffer2();
-			primaryValue.L();
+			primaryValue.Reset();
 			int obj = 0;
 			state.Count = obj;
-			secondaryValue.L();
+			secondaryValue.Reset();
 		}
 
 		public int GetState()
@@ -58,13 +58,13 @@ namespace QuadeRix
 
 		public string GetPrimary()
 		{
-			string result = (string)((object)(primaryValue.y()));
+			string result = (string)((object)(primaryValue.GetText()));
 			return result;
 		}
 
 		public string GetSecondary()
 		{
-			string result = (string)(((object)secondaryValue.y()) as string);
+			string result = (string)(((object)secondaryValue.GetText()) as string);
 			return result;
 		}
 
@@ -75,12 +75,12 @@ namespace QuadeRix
 
 		public void SetPrimary(string value)
 		{
-			primaryValue.L(value);
+			primaryValue.Set(value);
 		}
 
 		public void SetSecondary(string value)
 		{
-			secondaryValue.L(value);
+			secondaryValue.Set(value);
 		}
 
 		/// <summary>
@@ -89,7 +89,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetKey()
 		{
-			string result = (string)(object)((state.Count == None ? (IEnumerable)secondaryValue.y() : state.Count == Credential ? PlatformCredentialKey : state.Count == Principal ? PlatformPrincipalKey : state.Count == EndpointCreated ? EndpointCreatedKey : state.Count == EndpointDeleted ? EndpointDeletedKey : state.Count == EndpointUpdated ? EndpointUpdatedKey : state.Count == DeliveryFailure ? DeliveryFailureKey : state.Count == SuccessRoleArn ? SuccessRoleArnKey : state.Count == FailureRoleArn ? FailureRoleArnKey : state.Count == SampleRate ? SampleRateKey : (IEnumerable)secondaryValue.y()));
+			string result = (string)(object)((state.Count == None ? (IEnumerable)secondaryValue.GetText() : state.Count == Credential ? PlatformCredentialKey : state.Count == Principal ? PlatformPrincipalKey : state.Count == EndpointCreated ? EndpointCreatedKey : state.Count == EndpointDeleted ? EndpointDeletedKey : state.Count == EndpointUpdated ? EndpointUpdatedKey : state.Count == DeliveryFailure ? DeliveryFailureKey : state.Count == SuccessRoleArn ? SuccessRoleArnKey : state.Count == FailureRoleArn ? FailureRoleArnKey : state.Count == SampleRate ? SampleRateKey : (IEnumerable)secondaryValue.GetText()));
 			return result;
 		}
 
@@ -100,11 +100,11 @@ namespace QuadeRix
 		public int MatchKeyState(string name)
 		{
 			TextBuffer2 indexer = new TextBuffer2();
-			indexer.L(name);
+			indexer.Set(name);
 			int result = (int)((indexer.dn(PlatformCredentialKey) ? Credential : indexer.dn(PlatformPrincipalKey) ? Principal : indexer.dn(EndpointCreatedKey) ? EndpointCreated : indexer.dn(EndpointDeletedKey) ? EndpointDeleted : indexer.dn(EndpointUpdatedKey) ? EndpointUpdated : indexer.dn(DeliveryFailureKey) ? DeliveryFailure : indexer.dn(SuccessRoleArnKey) ? SuccessRoleArn : indexer.dn(FailureRoleArnKey) ? FailureRoleArn : indexer.dn(SampleRateKey) ? SampleRate : None));
 			// The index is only returned here; SetState must be called to keep it.
 			if (result == None)
-				secondaryValue.L(name);
+				secondaryValue.Set(name);
 			return result;
 		}
 

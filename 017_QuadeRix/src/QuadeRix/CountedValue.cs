@@ -29,7 +29,7 @@ namespace QuadeRix
             // The holder is created before its d buffer, which the accessors depend on.
             this.holder = new BusMessageBase.ConnectionHolder();
             this.holder.d = new TextBuffer2();
-            this.holder.d.L(value);
+            this.holder.d.Set(value);
             this.count = count;
         }
         public CountedValue()
@@ -46,12 +46,12 @@ namespace QuadeRix
         /// </summary>
         public void ResetEntry()
         {
-            this.holder.d.L();
+            this.holder.d.Reset();
             this.count = 0;
         }
         public string GetValue()
         {
-            return this.holder.d.y();
+            return this.holder.d.GetText();
         }
         public int GetCount()
         {
@@ -59,7 +59,7 @@ namespace QuadeRix
         }
         public void SetValue(string value)
         {
-            this.holder.d.L(value);
+            this.holder.d.Set(value);
         }
         public void SetCount(int value)
         {
@@ -74,7 +74,7 @@ namespace QuadeRix
         public object Clone()
         {
             // The clone gets its own holder and buffer, filled with the current text.
-            object copy = new CountedValue(this.count, this.holder.d.y());
+            object copy = new CountedValue(this.count, this.holder.d.GetText());
             return copy;
         }
         #endregion

@@ -16,15 +16,15 @@ namespace QuadeRix
         public void Decrypt(XmlStackWriter writer, ByteBuffer key, string algorithmName)
         {
             state.State = writer;
-            state.Parent.L();
+            state.Parent.Reset();
             if (writer != null)
             {
                 SetTarget(writer.GetTarget());
             }
 
-            algorithm.L(algorithmName);
+            algorithm.Set(algorithmName);
             ivBuffer.y();
-            state.Owner.L();
+            state.Owner.Reset();
             SetDefaultNamespace("Starting to decrypt data.");
             SetDefaultNamespace(FormatWithOneArg("Algorithm: {0}.", algorithmName));
             stage = StageIv;
@@ -32,12 +32,12 @@ namespace QuadeRix
             {
                 aesCipher = new CredentialOperation(null, new object());
                 int keySize = 128;
-                if (ContainsText(algorithm.y(), Aes192Name))
+                if (ContainsText(algorithm.GetText(), Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (ContainsText(algorithm.y(), Aes256Name))
+                if (ContainsText(algorithm.GetText(), Aes256Name))
                 {
                     keySize = 256;
                 }
@@ -53,7 +53,7 @@ namespace QuadeRix
                     aesCipher.CipherMode(6);
                 }
             }
-            else if (ContainsText(algorithm.y(), DesName))
+            else if (ContainsText(algorithm.GetText(), DesName))
             {
                 desCipher = new StringJoinOperation(null, new object());
                 desCipher.SetExplicitKey(key.o());
@@ -89,7 +89,7 @@ namespace QuadeRix
                 aesCipher.SetOutputSink(output);
                 aesCipher.DecryptFile();
             }
-            else if (ContainsText(algorithm.y(), DesName))
+            else if (ContainsText(algorithm.GetText(), DesName))
             {
                 desCipher.SetDerivedKey(iv);
                 desCipher.SetInputSource(input);
@@ -109,12 +109,12 @@ namespace QuadeRix
         {
             ProcessInput(true);
             SetDefaultNamespace("Decrypting finished.");
-            SetCulture(FormatWithOneArg("Decrypt result: {0}", state.Owner.y()));
+            SetCulture(FormatWithOneArg("Decrypt result: {0}", state.Owner.GetText()));
         }
 
         public string GetResult()
         {
-            return state.Parent.y();
+            return state.Parent.GetText();
         }
 
         private void ProcessInput(bool final)
@@ -161,7 +161,7 @@ namespace QuadeRix
             {
                 aesCipher.SetDerivedKey(iv);
             }
-            else if (ContainsText(algorithm.y(), DesName))
+            else if (ContainsText(algorithm.GetText(), DesName))
             {
                 desCipher.SetDerivedKey(iv);
             }
@@ -178,7 +178,7 @@ namespace QuadeRix
             {
                 output = aesCipher.Decrypt(data, final);
             }
-            else if (ContainsText(algorithm.y(), DesName))
+            else if (ContainsText(algorithm.GetText(), DesName))
             {
                 output = desCipher.Decrypt(data, final);
             }
@@ -196,7 +196,7 @@ namespace QuadeRix
                 }
                 else
                 {
-                    state.Parent.o(EncodingHelper.DecodeBytesToText(output));
+                    state.Parent.Append(EncodingHelper.DecodeBytesToText(output));
                 }
             }
         }
@@ -205,18 +205,18 @@ namespace QuadeRix
         {
             if (GetTarget() != null && GetTarget().GetLogLevel() == 3)
             {
-                state.Owner.o(EncodingHelper.DecodeBytesToText(data));
+                state.Owner.Append(EncodingHelper.DecodeBytesToText(data));
             }
         }
 
         private bool IsAes()
         {
-            return ContainsText(algorithm.y(), Aes128Name) || ContainsText(algorithm.y(), Aes192Name) || ContainsText(algorithm.y(), Aes256Name) || IsAesGcm();
+            return ContainsText(algorithm.GetText(), Aes128Name) || ContainsText(algorithm.GetText(), Aes192Name) || ContainsText(algorithm.GetText(), Aes256Name) || IsAesGcm();
         }
 
         private bool IsAesGcm()
         {
-            return ContainsText(algorithm.y(), Aes128GcmName) || ContainsText(algorithm.y(), Aes256GcmName);
+            return ContainsText(algorithm.GetText(), Aes128GcmName) || ContainsText(algorithm.GetText(), Aes256GcmName);
         }
     }
 }

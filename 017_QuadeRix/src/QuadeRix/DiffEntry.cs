@@ -49,7 +49,7 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public string GetTitle()
 	{
-		object aa = this.title.y();
+		object aa = this.title.GetText();
 		return aa as string;
 	}
 	public int GetKindCode()
@@ -69,7 +69,7 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public string GetName()
 	{
-		System.IConvertible aa = this.bounds.First.y();
+		System.IConvertible aa = this.bounds.First.GetText();
 		return (object)aa as string;
 	}
 	public int GetLookupText()
@@ -84,17 +84,17 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public string GetKind()
 	{
-		System.IComparable<string> aa = this.kind.y();
+		System.IComparable<string> aa = this.kind.GetText();
 		return (object)aa as string;
 	}
 	public string GetTag()
 	{
-		System.IEquatable<string> aa = this.tag.y();
+		System.IEquatable<string> aa = this.tag.GetText();
 		return (object)aa as string;
 	}
 	public string GetValue()
 	{
-		System.IEquatable<string> aa = this.bounds.Second.y();
+		System.IEquatable<string> aa = this.bounds.Second.GetText();
 		return (string)(object)aa;
 	}
 	public int GetLevel()
@@ -104,7 +104,7 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public string GetDisplayText()
 	{
-		object aa = this.bounds.Third.y();
+		object aa = this.bounds.Third.GetText();
 		return aa as string;
 	}
 	public void SetIndex(int aa)
@@ -113,7 +113,7 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public void SetTitle(string aa)
 	{
-		this.title.L(aa);
+		this.title.Set(aa);
 	}
 	public void SetKindCode(int aa)
 	{
@@ -131,7 +131,7 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public void SetName(string aa)
 	{
-		this.bounds.First.L(aa);
+		this.bounds.First.Set(aa);
 	}
 	public void SetFlags(int aa)
 	{
@@ -145,15 +145,15 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public void SetKind(string aa)
 	{
-		this.kind.L(aa);
+		this.kind.Set(aa);
 	}
 	public void SetTag(string aa)
 	{
-		this.tag.L(aa);
+		this.tag.Set(aa);
 	}
 	public void SetValue(string aa)
 	{
-		this.bounds.Second.L(aa);
+		this.bounds.Second.Set(aa);
 	}
 	public void SetLevel(int aa)
 	{
@@ -161,7 +161,7 @@ internal sealed class DiffEntry : EdiNodeBase
 	}
 	public void SetText(string aa)
 	{
-		this.bounds.Third.L(aa);
+		this.bounds.Third.Set(aa);
 	}
 	internal string GetEmptyString()
 	{

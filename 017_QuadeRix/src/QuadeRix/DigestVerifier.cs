@@ -38,26 +38,26 @@ internal sealed class DigestVerifier : XmlStackWriter
 			{
 				continue;
 			}
-			expected.L(expectedDigests.G(j));
+			expected.Set(expectedDigests.G(j));
 			if (!expected.dn(reference.GetKeyInfoValue()))
 			{
 				TextBuffer2 message = new TextBuffer2();
 				if (EncodingHelper.IsNullOrEmpty(reference.GetKeyInfoValue()))
 				{
-					message.L("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
+					message.Set("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 					message.NX("{0}", reference.GetNameValue());
 					message.NX("{1}", reference.GetBaseUri());
 				}
 				else
 				{
-					message.L("Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\".");
+					message.Set("Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\".");
 					message.NX("{0}", reference.GetNameValue());
-					message.NX("{1}", expected.y());
+					message.NX("{1}", expected.GetText());
 					message.NX("{2}", reference.GetKeyInfoValue());
 				}
 				AppendXPath(FormatIntegerArg("Error matching digest {0} value:", j));
-				AppendXPath(message.y());
-				throw new ConnectionException(XmlCryptoAlgorithms.StatusCode603, message.y());
+				AppendXPath(message.GetText());
+				throw new ConnectionException(XmlCryptoAlgorithms.StatusCode603, message.GetText());
 			}
 		}
 	}
@@ -83,10 +83,10 @@ internal sealed class DigestVerifier : XmlStackWriter
 			if (!reference.IsEnabled() && empty.dn(reference.GetKeyInfoValue()))
 			{
 				TextBuffer2 message = new TextBuffer2();
-				message.L("Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\".");
+				message.Set("Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 				message.NX("{0}", reference.GetNameValue());
 				message.NX("{1}", reference.GetBaseUri());
-				throw new ConnectionException(XmlCryptoAlgorithms.StatusCode603, message.y());
+				throw new ConnectionException(XmlCryptoAlgorithms.StatusCode603, message.GetText());
 			}
 		}
 	}

@@ -62,18 +62,18 @@ namespace QuadeRix {
          this.ResetState();
       }
       public byte[] GetHashValue() {
-         return this.state.inputHash.A() as byte[];
+         return this.state.inputHash.ToArray() as byte[];
       }
       public void SetHashValue(byte[] value) {
          // Setting a hash directly drops every input source so that Sign and Verify use this value
          // instead of recomputing it.
          this.dataSource = null;
          this.inputBuffer.y();
-         this.hashBuffer.L();
+         this.hashBuffer.Reset();
          this.state.inputHash.P(value);
       }
       public byte[] GetSignature() {
-         return (byte[])(Array)this.state.signature.A();
+         return (byte[])(Array)this.state.signature.ToArray();
       }
       public void SetSignature(byte[] value) {
          this.state.signature.P(value);
@@ -90,15 +90,15 @@ namespace QuadeRix {
       public void SetInputData(byte[] value) {
          // Setting new input discards the stored hash value so that it is recomputed on the next
          // Sign or Verify.
-         this.state.inputHash.L();
+         this.state.inputHash.Reset();
          this.inputBuffer.j(value);
       }
       public string GetSyncObject() {
-         return this.hashBuffer.y() as string;
+         return this.hashBuffer.GetText() as string;
       }
       public void SetHashString(string value) {
-         this.state.inputHash.L();
-         this.hashBuffer.L(value);
+         this.state.inputHash.Reset();
+         this.hashBuffer.Set(value);
       }
       public bool GetHashOnly() {
          return this.state.hashOnly;
@@ -227,7 +227,7 @@ namespace QuadeRix {
          return valid;
       }
       public void SetInputSource(StreamWrapper source) {
-         this.state.inputHash.L();
+         this.state.inputHash.Reset();
          this.dataSource = source;
       }
       protected internal void ResetState() {
@@ -236,10 +236,10 @@ namespace QuadeRix {
          this.state.provider.EnsureProvider();
          this.keyData.GetFrameworkLabel();
          this.state.key.GetFrameworkLabel();
-         this.state.inputHash.L();
-         this.state.signature.L();
+         this.state.inputHash.Reset();
+         this.state.signature.Reset();
          this.inputBuffer.y();
-         this.hashBuffer.L();
+         this.hashBuffer.Reset();
          // Input is closed only if this object owns it, as set by the closeStream flag. A caller's
          // stream that is not marked for closing is left open.
          this.CloseInput();
@@ -291,17 +291,17 @@ namespace QuadeRix {
       private void PrepareHash() {
          // Any input source causes the hash to be recomputed and any hash value already set to be
          // replaced. Only when there is no input does a preset hash value get used as it is.
-         if (this.hashBuffer.j() > 0 || this.inputBuffer.r() > 0 || this.dataSource != null) {
+         if (this.hashBuffer.GetLength() > 0 || this.inputBuffer.r() > 0 || this.dataSource != null) {
             this.ComputeInputHash(this.state.inputHash);
             // In hash-only mode the computed hash is rewritten through WriteDigestValue before it
             // is stored, matching how it is read back with WriteAsciiHash at signing time.
             if (this.state.hashOnly) {
                TextBuffer2 digest = new TextBuffer2();
-               CryptoHelpers.WriteDigestValue(this.state.inputHash.A(), this.state.inputHash.j(), digest);
-               this.state.inputHash.S(digest.A(), digest.j());
+               CryptoHelpers.WriteDigestValue(this.state.inputHash.ToArray(), this.state.inputHash.GetLength(), digest);
+               this.state.inputHash.S(digest.ToArray(), digest.GetLength());
             }
          } else {
-            if (this.state.inputHash.j() <= 0) {
+            if (this.state.inputHash.GetLength() <= 0) {
                throw new ConnectionException(113, "Input data or HashValue must be specified.");
             }
          }
@@ -328,10 +328,10 @@ namespace QuadeRix {
          // byte count times 8.
          if (length > hashLength) {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Incorrect hash size for DSA.  Requires a ");
+            message.Set("Incorrect hash size for DSA.  Requires a ");
             message.v(length * 8);
-            message.o(" bit or larger hash.");
-            throw new ConnectionException(106, message.y());
+            message.Append(" bit or larger hash.");
+            throw new ConnectionException(106, message.GetText());
          }
          // A hash longer than Q goes to hash.H with Q's byte length, so a long digest is sized to
          // match Q before signing or verifying.
@@ -368,9 +368,9 @@ namespace QuadeRix {
          } else {
             this.closeStream = true;
             // A file name takes precedence over in-memory input data when both are set.
-            if (this.hashBuffer.j() > 0) {
+            if (this.hashBuffer.GetLength() > 0) {
                try {
-                  this.dataSource = new FileReadStream(this.hashBuffer.y());
+                  this.dataSource = new FileReadStream(this.hashBuffer.GetText());
                } catch (FileNotFoundException ex) {
                   throw new ConnectionException(SessionBase.CodeReadError, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), 7, 32));
                }
@@ -435,21 +435,21 @@ namespace QuadeRix {
          // The stored hash and signature are converted between forms with WriteAsciiHash and
          // WriteDigestValue only when hash-only mode is on. Otherwise the raw bytes are copied.
          if (this.state.hashOnly) {
-            CryptoHelpers.WriteAsciiHash(this.state.inputHash.y(), hash);
+            CryptoHelpers.WriteAsciiHash(this.state.inputHash.GetText(), hash);
          } else {
-            hash.S(this.state.inputHash.A(), this.state.inputHash.j());
+            hash.S(this.state.inputHash.ToArray(), this.state.inputHash.GetLength());
          }
          // Any old signature is dropped before signing, so a failed signing does not leave the
          // earlier signature in place.
-         this.state.signature.L();
-         this.CheckHashSize(hash, hash.j());
+         this.state.signature.Reset();
+         this.CheckHashSize(hash, hash.GetLength());
          try {
             if (this.state.hashOnly) {
                TextBuffer2 signature = new TextBuffer2();
-               signature.P(this.state.provider.SignData(hash.A(), hashName, this.signatureFormat));
-               CryptoHelpers.WriteDigestValue(signature.A(), signature.j(), this.state.signature);
+               signature.P(this.state.provider.SignData(hash.ToArray(), hashName, this.signatureFormat));
+               CryptoHelpers.WriteDigestValue(signature.ToArray(), signature.GetLength(), this.state.signature);
             } else {
-               this.state.signature.P(this.state.provider.SignData(hash.A(), hashName, this.signatureFormat));
+               this.state.signature.P(this.state.provider.SignData(hash.ToArray(), hashName, this.signatureFormat));
             }
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
@@ -462,21 +462,21 @@ namespace QuadeRix {
          this.LoadSignerKey();
          // The signature is checked only after the signer key has loaded, so a missing key is
          // reported before a missing signature.
-         if (this.state.signature.j() <= 0) {
+         if (this.state.signature.GetLength() <= 0) {
             throw new ConnectionException(124, "HashSignature must be specified.");
          }
          if (this.state.hashOnly) {
-            CryptoHelpers.WriteAsciiHash(this.state.inputHash.y(), hash);
-            CryptoHelpers.WriteAsciiHash(this.state.signature.y(), signature);
+            CryptoHelpers.WriteAsciiHash(this.state.inputHash.GetText(), hash);
+            CryptoHelpers.WriteAsciiHash(this.state.signature.GetText(), signature);
          } else {
-            hash.S(this.state.inputHash.A(), this.state.inputHash.j());
-            signature.S(this.state.signature.A(), this.state.signature.j());
+            hash.S(this.state.inputHash.ToArray(), this.state.inputHash.GetLength());
+            signature.S(this.state.signature.ToArray(), this.state.signature.GetLength());
          }
          // Verification applies the same Q-length rule as signing. A hash that is too short throws
          // error 106 instead of returning false.
-         this.CheckHashSize(hash, hash.j());
+         this.CheckHashSize(hash, hash.GetLength());
          try {
-            bool valid = this.state.provider.VerifyData(hash.A(), hashName, signature.A());
+            bool valid = this.state.provider.VerifyData(hash.ToArray(), hashName, signature.ToArray());
             return valid;
          } catch (CryptographicException ex) {
             throw new ConnectionException((Exception)ex);
@@ -696,13 +696,13 @@ namespace QuadeRix {
          if (this.IsEmpty()) {
             text = "";
          } else {
-            this.buffers.Tertiary.L();
+            this.buffers.Tertiary.Reset();
             if (this.format == 0) {
                this.WritePem(false, this.buffers.Tertiary);
             } else {
                this.ExportEncoded(false, this.buffers.Tertiary);
             }
-            text = this.buffers.Tertiary.y();
+            text = this.buffers.Tertiary.GetText();
          }
          return text;
       }
@@ -725,13 +725,13 @@ namespace QuadeRix {
          if (this.IsPublicOnly()) {
             text = "";
          } else {
-            this.privateKeyText.L();
+            this.privateKeyText.Reset();
             if (this.format == 0) {
                this.WritePem(true, this.privateKeyText);
             } else {
                this.ExportEncoded(true, this.privateKeyText);
             }
-            text = this.privateKeyText.y();
+            text = this.privateKeyText.GetText();
          }
          return text;
       }
@@ -773,37 +773,37 @@ namespace QuadeRix {
       public void FillParameters(ref DSAParameters parameters, bool includePrivate) {
          // Only parts that are present are copied into the parameters. Fields the caller already
          // set stay in place when a part is empty.
-         if (this.prime.j() > 0) {
+         if (this.prime.GetLength() > 0) {
             parameters.P = this.GetPrime();
          }
-         if (this.buffers.Primary.j() > 0) {
+         if (this.buffers.Primary.GetLength() > 0) {
             parameters.Q = this.GetSubprime();
          }
-         if (this.generator.j() > 0) {
+         if (this.generator.GetLength() > 0) {
             parameters.G = this.GetGenerator();
          }
-         if (this.buffers.Secondary.j() > 0) {
+         if (this.buffers.Secondary.GetLength() > 0) {
             parameters.Y = this.GetPublicKey();
          }
-         if (includePrivate && this.privateKey.j() > 0) {
+         if (includePrivate && this.privateKey.GetLength() > 0) {
             parameters.X = this.GetPrivateKey();
          }
          CryptoKeyCodec.NormalizeDsaParameters(ref parameters);
       }
       public void GetFrameworkLabel() {
-         this.prime.L();
-         this.buffers.Primary.L();
-         this.generator.L();
-         this.buffers.Secondary.L();
-         this.privateKey.L();
-         this.buffers.Tertiary.L();
-         this.privateKeyText.L();
+         this.prime.Reset();
+         this.buffers.Primary.Reset();
+         this.generator.Reset();
+         this.buffers.Secondary.Reset();
+         this.privateKey.Reset();
+         this.buffers.Tertiary.Reset();
+         this.privateKeyText.Reset();
       }
       public bool IsEmpty() {
          bool empty;
          // A key counts as empty only when all five parts are empty. One part alone makes it
          // non-empty for LoadKey.
-         if (this.prime.j() <= 0 && this.buffers.Primary.j() <= 0 && this.generator.j() <= 0 && this.buffers.Secondary.j() <= 0 && this.privateKey.j() <= 0) {
+         if (this.prime.GetLength() <= 0 && this.buffers.Primary.GetLength() <= 0 && this.generator.GetLength() <= 0 && this.buffers.Secondary.GetLength() <= 0 && this.privateKey.GetLength() <= 0) {
             empty = true;
          } else {
             empty = false;
@@ -813,7 +813,7 @@ namespace QuadeRix {
       public bool IsPublicOnly() {
          bool publicOnly;
          // An empty key also counts as public-only.
-         if (this.IsEmpty() || this.privateKey.j() <= 0) {
+         if (this.IsEmpty() || this.privateKey.GetLength() <= 0) {
             publicOnly = true;
          } else {
             publicOnly = false;
@@ -822,10 +822,10 @@ namespace QuadeRix {
       }
       public void CopyFrom(DsaKeyData other) {
          // Only P, G, Q and Y are copied. The private part X is never copied.
-         this.prime.S(other.prime.A(), other.prime.j());
-         this.generator.S(other.generator.A(), other.generator.j());
-         this.buffers.Primary.S(other.buffers.Primary.A(), other.buffers.Primary.j());
-         this.buffers.Secondary.S(other.buffers.Secondary.A(), other.buffers.Secondary.j());
+         this.prime.S(other.prime.ToArray(), other.prime.GetLength());
+         this.generator.S(other.generator.ToArray(), other.generator.GetLength());
+         this.buffers.Primary.S(other.buffers.Primary.ToArray(), other.buffers.Primary.GetLength());
+         this.buffers.Secondary.S(other.buffers.Secondary.ToArray(), other.buffers.Secondary.GetLength());
       }
       public override object Clone() {
          // This is a shallow copy, so the clone shares its part buffers with the original.
@@ -833,12 +833,12 @@ namespace QuadeRix {
          return copy;
       }
       private byte[] ToBytes(TextBuffer2 buffer) {
-         return buffer.A() as byte[];
+         return buffer.ToArray() as byte[];
       }
       private void SetPart(TextBuffer2 buffer, byte[] value, int offset, int length) {
          // A null value or a length of zero or less clears the part instead of throwing.
          if (value == null || length <= 0) {
-            buffer.L();
+            buffer.Reset();
          } else {
             // A range that runs past the end of the array throws error 105. For example, offset 4
             // with length 8 on a 10-byte array fails.
@@ -856,9 +856,9 @@ namespace QuadeRix {
       }
       private void LoadFromText(string text, bool includePrivate) {
          TextBuffer2 buffer = new TextBuffer2();
-         buffer.L(text);
+         buffer.Set(text);
          DSAParameters parameters;
-         if (buffer.j() > 0) {
+         if (buffer.GetLength() > 0) {
             parameters = ParseParameters(text);
             this.LoadParameters(parameters, includePrivate);
          }
@@ -872,7 +872,7 @@ namespace QuadeRix {
          }
          parameters = default(DSAParameters);
          this.FillParameters(ref parameters, includePrivate);
-         output.L(CryptoKeyCodec.DsaParametersToXml(parameters, includePrivate));
+         output.Set(CryptoKeyCodec.DsaParametersToXml(parameters, includePrivate));
       }
       public void LoadFromPem(string text, bool includePrivate) {
          IListReader record = new CertificateRecord(17, text, "", "*");
@@ -883,12 +883,12 @@ namespace QuadeRix {
       private void ValidateKeyText(string text, bool isPrivate) {
          bool valid = false;
          TextBuffer2 buffer = new TextBuffer2();
-         buffer.L(text);
+         buffer.Set(text);
          buffer.X();
          if (isPrivate) {
             // The && operator binds tighter than ||, so the X-element test applies only to the XML
             // form. The PEM headers are accepted without it.
-            valid = buffer.dE("-----BEGIN DSA PRIVATE") || buffer.dE("-----BEGIN PRIVATE") || buffer.dE("<DSAKeyValue>") && (buffer.dq("<X>") > 0 || buffer.dq("<x>") > 0);
+            valid = buffer.dE("-----BEGIN DSA PRIVATE") || buffer.dE("-----BEGIN PRIVATE") || buffer.dE("<DSAKeyValue>") && (buffer.IndexOf("<X>") > 0 || buffer.IndexOf("<x>") > 0);
          } else {
             // The text is checked only for a leading PEM header or an XML root element. The full
             // content is parsed later.
@@ -899,7 +899,7 @@ namespace QuadeRix {
          }
       }
       public static void WriteParameters(DSAParameters parameters, TextBuffer2 output) {
-         output.o(CryptoKeyCodec.ExportDsaPem(parameters));
+         output.Append(CryptoKeyCodec.ExportDsaPem(parameters));
       }
       public static DSAParameters ParseParameters(string text) {
          CertificateRecord record = new CertificateRecord(7, text, "", "*");

@@ -789,13 +789,13 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
           if (EncodingHelper.IsNullOrEmpty(href) || TextHelper2.Matches<string, string>(href, "#", 780, 820)) {
             TextBuffer2 body = new TextBuffer2();
             this.messageProcessor.CopyBodyText(body);
-            ((StreamWrapper)output).Write(body.A());
+            ((StreamWrapper)output).Write(body.ToArray());
           } else if (TextHelper2.Matches<string, string>(href, "cid:", 455, 511)) {
             MimeAttachment part = (MimeAttachment)this.messageProcessor.FindPart(EncodingHelper.SubstringFrom(href, 4));
             TextBuffer2 contentType = new TextBuffer2();
             part.CopyContentType(contentType);
             object source = part.GetOsMajorVersion();
-            if (!EncodingHelper.EqualsIgnoreCaseText(payload.GetBody(), contentType.y())) {
+            if (!EncodingHelper.EqualsIgnoreCaseText(payload.GetBody(), contentType.GetText())) {
               if (EncodingHelper.EqualsIgnoreCaseText(payload.GetBody(), "application/gzip")) {
                 GzipReaderStream gzip = new GzipReaderStream(source as StreamWrapper);
                 gzip.ToArray();
@@ -855,7 +855,7 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
       this.messageProcessor.CopySignedIds(header);
       TextBuffer2 signature = new TextBuffer2();
       this.messageProcessor.CopySignatureText(signature);
-      this.CreateReceipt(this.MessageId, TransferPump.ReplaceText<string, string, string>("<Envelope><Header>", header.y(), "</Header></Envelope>", '˻', '˰'), signature.y());
+      this.CreateReceipt(this.MessageId, TransferPump.ReplaceText<string, string, string>("<Envelope><Header>", header.GetText(), "</Header></Envelope>", '˻', '˰'), signature.GetText());
     }
     for (int index = 0; index < this.Errors.GetCount(); index++) {
       this.Log(0, this.Errors.GetItem(index).ToString());
@@ -1041,11 +1041,11 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
     }
     TextBuffer2 header = new TextBuffer2();
     this.messageProcessor.CopySignedIds(header);
-    if (header.j() > 0) {
+    if (header.GetLength() > 0) {
       this.ClearReceivedState();
       XmlParser parser = new XmlParser(this, ((SessionBase)this).syncObject);
       parser.SetBuildDom(true);
-      parser.AppendString(TransferPump.ReplaceText<string, string, string>("<Header>", header.y(), "</Header>", 'Ξ', 'Ε'));
+      parser.AppendString(TransferPump.ReplaceText<string, string, string>("<Header>", header.GetText(), "</Header>", 'Ξ', 'Ε'));
       if (!parser.ExistsNode("/Header/Messaging")) {
         throw new ConnectionException(1201, "There is no ebXML Messaging element.");
       }
@@ -1297,8 +1297,8 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
             if (!mimeTypeFound) {
               TextBuffer2 contentType = new TextBuffer2();
               part.CopyContentType(contentType);
-              if (contentType.j() > 0) {
-                payload.SetContentType(contentType.y());
+              if (contentType.GetLength() > 0) {
+                payload.SetContentType(contentType.GetText());
               }
             }
             if (!fileNameFound) {
@@ -1306,13 +1306,13 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
               part.CopyContentName(contentName);
               TextBuffer2 fileName = new TextBuffer2();
               part.CopyFileNameHeader(fileName);
-              if (contentName.j() <= 0) {
+              if (contentName.GetLength() <= 0) {
                 contentName = fileName;
               }
-              if (contentName.j() > 0) {
-                payload.SetFileName(contentName.y());
-                payload.SetContentId(fileName.y());
-                payload.SetRawValue(fileName.y());
+              if (contentName.GetLength() > 0) {
+                payload.SetFileName(contentName.GetText());
+                payload.SetContentId(fileName.GetText());
+                payload.SetRawValue(fileName.GetText());
               }
             }
           }
@@ -1658,7 +1658,7 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
       if ((object)payload == (object)bodyPayload) {
         TextBuffer2 body = new TextBuffer2();
         part.WriteBody(body);
-        encoder.AddBodyText(body.y());
+        encoder.AddBodyText(body.GetText());
         if (ownsInput && (StreamWrapper)input != null) {
           try {
             ((StreamWrapper)input).Flush();
@@ -1996,7 +1996,7 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
         }
         text.F(buffer, read);
       }
-      return text.y();
+      return text.GetText();
     } catch (System.IO.FileNotFoundException) {
       this.Log(0, "Error reading data from AsyncReceiptInfoDir (File not found).");
       throw new ConnectionException(1216, "Error reading data from AsyncReceiptInfoDir (File not found).");

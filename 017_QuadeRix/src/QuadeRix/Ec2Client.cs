@@ -99,7 +99,7 @@ namespace QuadeRix
         }
         public new string GetRegion()
         {
-            var keyPairFingerprint = this.CanonicalRequest.y();
+            var keyPairFingerprint = this.CanonicalRequest.GetText();
             return (keyPairFingerprint as string);
         }
 
@@ -115,7 +115,7 @@ namespace QuadeRix
 
         public new string GetPath()
         {
-            return clientState.b.y();
+            return clientState.b.GetText();
         }
 
         public string[] GetItems()
@@ -238,12 +238,12 @@ namespace QuadeRix
 
         public void SetAvailabilityZone(string value)
         {
-            this.clientState.b.L(value);
+            this.clientState.b.Set(value);
         }
 
         public void SetRequestXml(string value)
         {
-            this.CanonicalRequest.L(value);
+            this.CanonicalRequest.Set(value);
         }
 
         /// <summary>
@@ -255,11 +255,11 @@ namespace QuadeRix
             this.useHTTPSServiceValue = value;
             if (this.useHTTPSServiceValue)
             {
-                this.clientState.I.L(STR_HTTPS_EC2_URL);
+                this.clientState.I.Set(STR_HTTPS_EC2_URL);
             }
             else
             {
-                this.clientState.I.L(STR_EC2_URL);
+                this.clientState.I.Set(STR_EC2_URL);
             }
         }
 
@@ -274,7 +274,7 @@ namespace QuadeRix
 
             availabilityURL = new TextBuffer2();
             // copying
-            availabilityURL.L(this.clientState.I.y());
+            availabilityURL.Set(this.clientState.I.GetText());
 
             // changing
             availabilityURL.z();
@@ -282,43 +282,43 @@ namespace QuadeRix
             // The default host is checked first. None of the regional hosts contain
             // "ec2.amazonaws.com" right after their own "ec2." prefix, so they still reach their
             // own branch.
-            if (availabilityURL.dq("ec2.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.amazonaws.com") >= 0)
             {
                 return H_EC2_URL;
             }
 
-            if (availabilityURL.dq("ec2.us-east-1.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.us-east-1.amazonaws.com") >= 0)
             {
                 return H_EC2_USEAST1;
             }
 
-            if (availabilityURL.dq("ec2.us-west-2.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.us-west-2.amazonaws.com") >= 0)
             {
                 return H_EC2_USWEST2;
             }
 
-            if (availabilityURL.dq("ec2.us-west-1.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.us-west-1.amazonaws.com") >= 0)
             {
                 return H_EC2_USWEST1;
             }
 
-            if (availabilityURL.dq("ec2.eu-west-1.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.eu-west-1.amazonaws.com") >= 0)
             {
                 return H_EC2_EUWEST1;
             }
 
-            if (availabilityURL.dq("ec2.ap-southeast-1.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.ap-southeast-1.amazonaws.com") >= 0)
             {
                 return H_EC2_APSOUTHEAST1;
             }
 
-            if (availabilityURL.dq("ec2.ap-northeast-1.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.ap-northeast-1.amazonaws.com") >= 0)
             {
                 return H_EC2_APNORTHEAST1;
             }
 
 
-            if (availabilityURL.dq("ec2.sa-east-1.amazonaws.com") >= 0)
+            if (availabilityURL.IndexOf("ec2.sa-east-1.amazonaws.com") >= 0)
             {
                 return H_EC2_SAEAST1;
             }
@@ -350,11 +350,11 @@ namespace QuadeRix
 
             if (ctrlSubStr != "")
             {
-                this.clientState.I.L((this.useHTTPSServiceValue ? "https://" : "http://"));
-                this.clientState.I.o(ctrlSubStr);
-                this.clientState.I.o("/");
+                this.clientState.I.Set((this.useHTTPSServiceValue ? "https://" : "http://"));
+                this.clientState.I.Append(ctrlSubStr);
+                this.clientState.I.Append("/");
 
-                this.SetUrl(this.clientState.I.y());
+                this.SetUrl(this.clientState.I.GetText());
             }
         }
 
@@ -365,11 +365,11 @@ namespace QuadeRix
         /// </summary>
         public int Initialize()
         {
-            this.clientState.I.L(STR_EC2_URL);
+            this.clientState.I.Set(STR_EC2_URL);
 
             this.IndexOfApiVersion("2008-02-01");
 
-            this.SetUrl(this.clientState.I.y());
+            this.SetUrl(this.clientState.I.GetText());
             this.IndexOfAction("/Response/Errors/Error/Code");
             this.IndexOfEndpoint("/Response/Errors/Error/Message");
             this.ResetRequest();
@@ -461,10 +461,10 @@ namespace QuadeRix
                 this.AddSignatureParameters();
                 signer.V("Action", "AuthorizeSecurityGroupIngress");
                 signer.V("GroupName", groupName);
-                signer.V("IpProtocol", this.protocolServiceValue.y());
-                signer.V("FromPort", startPort.y());
-                signer.V("ToPort", toPort.y());
-                signer.V("CidrIp", this.CIDRServiceValue.y());
+                signer.V("IpProtocol", this.protocolServiceValue.GetText());
+                signer.V("FromPort", startPort.GetText());
+                signer.V("ToPort", toPort.GetText());
+                signer.V("CidrIp", this.CIDRServiceValue.GetText());
 
                 base.SendGetRequest();
             }
@@ -542,37 +542,37 @@ namespace QuadeRix
             signer.V("Action", "DescribeImages");
 
             //lets see if we need to pass images explicitly
-            if (this.PayloadBuffer.j() > 0)
+            if (this.PayloadBuffer.GetLength() > 0)
             {
                 QueryTokenizer pieces;
                 pieces = new QueryTokenizer();
-                pieces.lK(this.PayloadBuffer.y(), ",");
+                pieces.lK(this.PayloadBuffer.GetText(), ",");
                 
                 for (var index = 1; pieces.v(); index++)
                 {
                     var idpiece = pieces.D();
                     var imageIdTag = new TextBuffer2();
-                    imageIdTag.o("ImageId.");
+                    imageIdTag.Append("ImageId.");
                     imageIdTag.v(index+0);
 
-                    signer.V(imageIdTag.y(), (string)idpiece);
+                    signer.V(imageIdTag.GetText(), (string)idpiece);
                 }
             }
 
-            if (this.HostName.j() > 0)
+            if (this.HostName.GetLength() > 0)
             {
                 var ownerpieces = new QueryTokenizer();
-                ownerpieces.lK(this.HostName.y(), ",");
+                ownerpieces.lK(this.HostName.GetText(), ",");
 
                 // Owner ids are numbered from 0. For example, "x,y" gives Owner.0=x and Owner.1=y.
                 for (var index = 0; ownerpieces.v(); index++)
                 {
                     var ownerpiece = ownerpieces.D();
                     var ownerIdTag = new TextBuffer2();
-                    ownerIdTag.o("Owner.");
+                    ownerIdTag.Append("Owner.");
                     ownerIdTag.v(index+0);
 
-                    signer.V(ownerIdTag.y(), (string)ownerpiece);
+                    signer.V(ownerIdTag.GetText(), (string)ownerpiece);
                 }
             }
 
@@ -599,104 +599,104 @@ namespace QuadeRix
             // Result nodes are addressed 1-based in the path, as in ".../imagesSet/[1]/imageId".
             for (var index = 1; index <= loopCount; index++)
             {
-                productCodeRslt.L();
-                kernelIdRslt.L();
-                ramdiskIdRslt.L();
-                imagePath.L();
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                productCodeRslt.Reset();
+                kernelIdRslt.Reset();
+                ramdiskIdRslt.Reset();
+                imagePath.Reset();
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/imageId");
-                cache.setAnsXmlPath(imagePath.y());
-                imageIdRslt.L(cache.getTagValue());
+                imagePath.Append("]/imageId");
+                cache.setAnsXmlPath(imagePath.GetText());
+                imageIdRslt.Set(cache.getTagValue());
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/imageLocation");
-                cache.setAnsXmlPath(imagePath.y());
-                imageLocationRslt.L(cache.getTagValue());
+                imagePath.Append("]/imageLocation");
+                cache.setAnsXmlPath(imagePath.GetText());
+                imageLocationRslt.Set(cache.getTagValue());
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/imageState");
-                cache.setAnsXmlPath(imagePath.y());
-                imageStateRslt.L(cache.getTagValue());
+                imagePath.Append("]/imageState");
+                cache.setAnsXmlPath(imagePath.GetText());
+                imageStateRslt.Set(cache.getTagValue());
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/imageOwnerId");
-                cache.setAnsXmlPath(imagePath.y());
-                imageOwnerIdRslt.L(cache.getTagValue());
+                imagePath.Append("]/imageOwnerId");
+                cache.setAnsXmlPath(imagePath.GetText());
+                imageOwnerIdRslt.Set(cache.getTagValue());
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/isPublic");
-                cache.setAnsXmlPath(imagePath.y());
+                imagePath.Append("]/isPublic");
+                cache.setAnsXmlPath(imagePath.GetText());
                 if (this.CompareOrdinal("true", cache.getTagValue()) == 0)
                     isPublic = true;
                 else
                     isPublic = false;
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/architecture");
-                cache.setAnsXmlPath(imagePath.y());
-                architectureRslt.L(cache.getTagValue());
+                imagePath.Append("]/architecture");
+                cache.setAnsXmlPath(imagePath.GetText());
+                architectureRslt.Set(cache.getTagValue());
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/imageType");
-                cache.setAnsXmlPath(imagePath.y());
-                imageTypeRslt.L(cache.getTagValue());
+                imagePath.Append("]/imageType");
+                cache.setAnsXmlPath(imagePath.GetText());
+                imageTypeRslt.Set(cache.getTagValue());
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/productCodes");
+                imagePath.Append("]/productCodes");
                 // Product codes are joined with commas and no trailing comma. For example, two
                 // codes give "c1,c2".
-                if (cache.isValidPath(imagePath.y()))
+                if (cache.isValidPath(imagePath.GetText()))
                 {
-                    cache.setAnsXmlPath(imagePath.y());
+                    cache.setAnsXmlPath(imagePath.GetText());
 
                     var productCodeLoopCount = cache.getAnsXMLNodesCount();
 
                     for (var productCodeLoopIndex = 1; productCodeLoopIndex <= productCodeLoopCount; productCodeLoopIndex++)
                     {
                         var productCodePieceTemp = new TextBuffer2();
-                        productCodePieceTemp.L(imagePath.y());
-                        productCodePieceTemp.o("/[");
+                        productCodePieceTemp.Set(imagePath.GetText());
+                        productCodePieceTemp.Append("/[");
                         productCodePieceTemp.v(productCodeLoopIndex);
-                        productCodePieceTemp.o("]");
-                        cache.setAnsXmlPath(productCodePieceTemp.y());
-                        productCodeRslt.o(cache.getTagValue());
+                        productCodePieceTemp.Append("]");
+                        cache.setAnsXmlPath(productCodePieceTemp.GetText());
+                        productCodeRslt.Append(cache.getTagValue());
 
                         if (productCodeLoopIndex < productCodeLoopCount)
                         {
-                            productCodeRslt.o(",");
+                            productCodeRslt.Append(",");
                         }
                     }
                 }
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/kernelId");
+                imagePath.Append("]/kernelId");
                 // kernelId and ramdiskId may be absent, so the path is checked before reading.
                 // When they are missing, they stay at the value cleared at the top of the loop.
-                if (cache.isValidPath(imagePath.y()))
+                if (cache.isValidPath(imagePath.GetText()))
                 {
-                    cache.setAnsXmlPath(imagePath.y());
-                    kernelIdRslt.L(cache.getTagValue());
+                    cache.setAnsXmlPath(imagePath.GetText());
+                    kernelIdRslt.Set(cache.getTagValue());
                 }
 
-                imagePath.L("/DescribeImagesResponse/imagesSet/[");
+                imagePath.Set("/DescribeImagesResponse/imagesSet/[");
                 imagePath.v(index);
-                imagePath.o("]/ramdiskId");
-                if (cache.isValidPath(imagePath.y()))
+                imagePath.Append("]/ramdiskId");
+                if (cache.isValidPath(imagePath.GetText()))
                 {
-                    cache.setAnsXmlPath(imagePath.y());
-                    ramdiskIdRslt.L(cache.getTagValue());
+                    cache.setAnsXmlPath(imagePath.GetText());
+                    ramdiskIdRslt.Set(cache.getTagValue());
                 }
 
-                this.RecordImage(imageIdRslt.y(), imageLocationRslt.y(), imageStateRslt.y(), imageOwnerIdRslt.y(), isPublic, architectureRslt.y(), imageTypeRslt.y(), kernelIdRslt.y(), ramdiskIdRslt.y(), productCodeRslt.y());
+                this.RecordImage(imageIdRslt.GetText(), imageLocationRslt.GetText(), imageStateRslt.GetText(), imageOwnerIdRslt.GetText(), isPublic, architectureRslt.GetText(), imageTypeRslt.GetText(), kernelIdRslt.GetText(), ramdiskIdRslt.GetText(), productCodeRslt.GetText());
 
             }
 
@@ -711,19 +711,19 @@ namespace QuadeRix
 
             signer.V("Action", "DescribeInstances");
 
-            if (this.clientState.y.j() > 0)
+            if (this.clientState.y.GetLength() > 0)
             {
                 var pieces = new QueryTokenizer();
-                pieces.lK(this.clientState.y.y(), ",");
+                pieces.lK(this.clientState.y.GetText(), ",");
 
 
                 for (var index = 1;pieces.v() ; index++)
                 {
                     var instanceIdTag = new TextBuffer2();
-                    instanceIdTag.o("InstanceId.");
+                    instanceIdTag.Append("InstanceId.");
                     instanceIdTag.v(index+0);
 
-                    signer.V(instanceIdTag.y(), pieces.D());
+                    signer.V(instanceIdTag.GetText(), pieces.D());
                 }
             }
 
@@ -732,12 +732,12 @@ namespace QuadeRix
 
             base.SendGetRequest();
 
-            privateTemp3.L("/DescribeInstancesResponse/reservationSet/");
+            privateTemp3.Set("/DescribeInstancesResponse/reservationSet/");
 
             // Without a reservationSet, nothing is recorded and the result is still 0.
-            if (cache.isValidPath(privateTemp3.y()))
+            if (cache.isValidPath(privateTemp3.GetText()))
             {
-                cache.setAnsXmlPath(privateTemp3.y());
+                cache.setAnsXmlPath(privateTemp3.GetText());
                 int __realCount = cache.getAnsXMLNodesCount();
                 for (var __realIndex = 1; __realIndex <= __realCount; __realIndex++)
                 {
@@ -745,54 +745,54 @@ namespace QuadeRix
                     var __groupIdLists = new TextBuffer2();
                     var instanceLists = new TextBuffer2();
 
-                    privateTemp2.L(privateTemp3.y());
-                    privateTemp2.o("[");
+                    privateTemp2.Set(privateTemp3.GetText());
+                    privateTemp2.Append("[");
                     privateTemp2.v(__realIndex);
-                    privateTemp2.o("]/reservationId");
-                    cache.setAnsXmlPath(privateTemp2.y());
-                    __tempRes2.L(cache.getTagValue());
+                    privateTemp2.Append("]/reservationId");
+                    cache.setAnsXmlPath(privateTemp2.GetText());
+                    __tempRes2.Set(cache.getTagValue());
 
-                    privateTemp2.L(privateTemp3.y());
-                    privateTemp2.o("[");
+                    privateTemp2.Set(privateTemp3.GetText());
+                    privateTemp2.Append("[");
                     privateTemp2.v(__realIndex);
-                    privateTemp2.o("]/ownerId");
-                    cache.setAnsXmlPath(privateTemp2.y());
-                    __groupIdLists.L(cache.getTagValue());
+                    privateTemp2.Append("]/ownerId");
+                    cache.setAnsXmlPath(privateTemp2.GetText());
+                    __groupIdLists.Set(cache.getTagValue());
 
-                    privateTemp2.L(privateTemp3.y());
-                    privateTemp2.o("[");
+                    privateTemp2.Set(privateTemp3.GetText());
+                    privateTemp2.Append("[");
                     privateTemp2.v(__realIndex);
-                    privateTemp2.o("]/groupSet");
+                    privateTemp2.Append("]/groupSet");
                     // Group ids for the reservation are comma-joined and reported with every
                     // instance in it.
-                    if (cache.isValidPath(privateTemp2.y()))
+                    if (cache.isValidPath(privateTemp2.GetText()))
                     {
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         var refEc2GroupCount = cache.getAnsXMLNodesCount();
                         for (var refEc2GroupIndex = 1; refEc2GroupIndex <= refEc2GroupCount; refEc2GroupIndex++)
                         {
-                            privateTemp2.L(privateTemp3.y());
-                            privateTemp2.o("[");
+                            privateTemp2.Set(privateTemp3.GetText());
+                            privateTemp2.Append("[");
                             privateTemp2.v(__realIndex);
-                            privateTemp2.o("]/groupSet/[");
+                            privateTemp2.Append("]/groupSet/[");
                             privateTemp2.v(refEc2GroupIndex);
-                            privateTemp2.o("]/groupId");
-                            cache.setAnsXmlPath(privateTemp2.y());
-                            instanceLists.o(cache.getTagValue());
+                            privateTemp2.Append("]/groupId");
+                            cache.setAnsXmlPath(privateTemp2.GetText());
+                            instanceLists.Append(cache.getTagValue());
                             if (refEc2GroupIndex < refEc2GroupCount)
                             {
-                                instanceLists.o(",");
+                                instanceLists.Append(",");
                             }
                         }
                     }
 
-                    privateTemp2.L(privateTemp3.y());
-                    privateTemp2.o("[");
+                    privateTemp2.Set(privateTemp3.GetText());
+                    privateTemp2.Append("[");
                     privateTemp2.v(__realIndex);
-                    privateTemp2.o("]/instancesSet");
+                    privateTemp2.Append("]/instancesSet");
                     // instancesSet is read without a path check. Every reservation is expected to
                     // carry it.
-                    cache.setAnsXmlPath(privateTemp2.y());
+                    cache.setAnsXmlPath(privateTemp2.GetText());
 
                     var __realCount2 = cache.getAnsXMLNodesCount();
                     for (var __realIndex2 = 1; __realIndex2 <= __realCount2; __realIndex2++)
@@ -819,201 +819,201 @@ namespace QuadeRix
                         this.tagKeys.w();
                         this.tagValues.w();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/instanceId");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/instanceId");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         instanceId = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/amiLaunchIndex");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/amiLaunchIndex");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         amiLaunchIndex = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/dnsName");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/dnsName");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         dNSName = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/imageId");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/imageId");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         imageID = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/instanceState/code");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/instanceState/code");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         instanceStatusCode = this.ParseInt(cache.getTagValue());
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/instanceState/name");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/instanceState/name");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         instanceStatusName = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/instanceType");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/instanceType");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         instanceType = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/keyName");
-                        if (cache.isValidPath(privateTemp2.y()))
+                        privateTemp2.Append("]/keyName");
+                        if (cache.isValidPath(privateTemp2.GetText()))
                         {
-                            cache.setAnsXmlPath(privateTemp2.y());
+                            cache.setAnsXmlPath(privateTemp2.GetText());
                             keyName = cache.getTagValue();
                         }
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
                         // This path sits under the reservation, not under the instance. Every
                         // instance of a reservation gets the same product codes.
-                        privateTemp2.o("]/productCodesSet");
-                        if (cache.isValidPath(privateTemp2.y()))
+                        privateTemp2.Append("]/productCodesSet");
+                        if (cache.isValidPath(privateTemp2.GetText()))
                         {
-                            cache.setAnsXmlPath(privateTemp2.y());
+                            cache.setAnsXmlPath(privateTemp2.GetText());
                             var instanceProductCodesCount = cache.getAnsXMLNodesCount();
 
                             
                             for (var instanceProductCodesindex = 1; instanceProductCodesindex <= instanceProductCodesCount; instanceProductCodesindex++)
                             {
                                 var instanceProductCodesPieceTemp = new TextBuffer2();
-                                instanceProductCodesPieceTemp.L(privateTemp2.y());
-                                instanceProductCodesPieceTemp.o("/[");
+                                instanceProductCodesPieceTemp.Set(privateTemp2.GetText());
+                                instanceProductCodesPieceTemp.Append("/[");
                                 instanceProductCodesPieceTemp.v(instanceProductCodesindex);
-                                instanceProductCodesPieceTemp.o("]/productCode");
-                                cache.setAnsXmlPath(instanceProductCodesPieceTemp.y());
-                                instanceProductCodes.o(cache.getTagValue());
+                                instanceProductCodesPieceTemp.Append("]/productCode");
+                                cache.setAnsXmlPath(instanceProductCodesPieceTemp.GetText());
+                                instanceProductCodes.Append(cache.getTagValue());
 
                                 if (instanceProductCodesindex < instanceProductCodesCount)
                                 {
-                                    instanceProductCodes.o(",");
+                                    instanceProductCodes.Append(",");
                                 }
                             }
                         }
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/launchTime");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/launchTime");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         launchTime = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/placement/availabilityZone");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/placement/availabilityZone");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         availabilityZone = cache.getTagValue();
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/privateDnsName");
-                        cache.setAnsXmlPath(privateTemp2.y());
+                        privateTemp2.Append("]/privateDnsName");
+                        cache.setAnsXmlPath(privateTemp2.GetText());
                         privateDnsName = cache.getTagValue();
 
 
-                        privateTemp2.L();
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Reset();
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/reason");
-                        if (cache.isValidPath(privateTemp2.y()))
+                        privateTemp2.Append("]/reason");
+                        if (cache.isValidPath(privateTemp2.GetText()))
                         {
-                            cache.setAnsXmlPath(privateTemp2.y());
+                            cache.setAnsXmlPath(privateTemp2.GetText());
                             reason = cache.getTagValue();
                         }
 
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/kernelId");
-                        if (cache.isValidPath(privateTemp2.y()))
+                        privateTemp2.Append("]/kernelId");
+                        if (cache.isValidPath(privateTemp2.GetText()))
                         {
-                            cache.setAnsXmlPath(privateTemp2.y());
+                            cache.setAnsXmlPath(privateTemp2.GetText());
                             kernelId = cache.getTagValue();
                         }
 
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/ramdiskId");
-                        if (cache.isValidPath(privateTemp2.y()))
+                        privateTemp2.Append("]/ramdiskId");
+                        if (cache.isValidPath(privateTemp2.GetText()))
                         {
-                            cache.setAnsXmlPath(privateTemp2.y());
+                            cache.setAnsXmlPath(privateTemp2.GetText());
                             ramdiskId = cache.getTagValue();
                         }
 
 
-                        privateTemp2.L(privateTemp3.y());
-                        privateTemp2.o("[");
+                        privateTemp2.Set(privateTemp3.GetText());
+                        privateTemp2.Append("[");
                         privateTemp2.v(__realIndex);
-                        privateTemp2.o("]/instancesSet/[");
+                        privateTemp2.Append("]/instancesSet/[");
                         privateTemp2.v(__realIndex2);
-                        privateTemp2.o("]/tagSet");
+                        privateTemp2.Append("]/tagSet");
 
-                        if (cache.isValidPath(privateTemp2.y()))
+                        if (cache.isValidPath(privateTemp2.GetText()))
                         {
-                            cache.setAnsXmlPath(privateTemp2.y());
+                            cache.setAnsXmlPath(privateTemp2.GetText());
                             // Each tag item path is rebuilt from the saved tagSet path, for
                             // example ".../tagSet/[2]".
-                            var tagPath = privateTemp2.j();
+                            var tagPath = privateTemp2.GetLength();
 
                             var tagSetCount = cache.getAnsXMLNodesCount();
 
                             for (var tagSetIndex = 1; tagSetIndex <= tagSetCount;tagSetIndex++ )
                             {
                                 privateTemp2.bt(tagPath);
-                                privateTemp2.o("/[");
+                                privateTemp2.Append("/[");
                                 privateTemp2.v(tagSetIndex);
-                                privateTemp2.o("]");
-                                cache.setAnsXmlPath(privateTemp2.y());
+                                privateTemp2.Append("]");
+                                cache.setAnsXmlPath(privateTemp2.GetText());
 
                                 var tagNodesCount = cache.getAnsXMLNodesCount();
                                 tagKey = "";
@@ -1041,8 +1041,8 @@ namespace QuadeRix
                         }
 
                         this.RecordInstance(
-                            __tempRes2.y(),
-                            __groupIdLists.y(),
+                            __tempRes2.GetText(),
+                            __groupIdLists.GetText(),
                             amiLaunchIndex,
                             instanceId,
                             dNSName,
@@ -1056,9 +1056,9 @@ namespace QuadeRix
                             privateDnsName,
                             reason,
                             kernelId,
-                            instanceProductCodes.y(),
+                            instanceProductCodes.GetText(),
                             ramdiskId,
-                            instanceLists.y()
+                            instanceLists.GetText()
                             );
 
                     }
@@ -1089,18 +1089,18 @@ namespace QuadeRix
                 for (var __realIndex = 1; __realIndex <= __realCount; __realIndex++)
                 {
                     var keyNamePath = new TextBuffer2();
-                    keyNamePath.L();
-                    keyNamePath.L("/DescribeKeyPairsResponse/keySet/[");
+                    keyNamePath.Reset();
+                    keyNamePath.Set("/DescribeKeyPairsResponse/keySet/[");
                     keyNamePath.v(__realIndex);
-                    keyNamePath.o("]/keyName");
-                    cache.setAnsXmlPath(keyNamePath.y());
+                    keyNamePath.Append("]/keyName");
+                    cache.setAnsXmlPath(keyNamePath.GetText());
                     productPath = cache.getTagValue();
 
-                    keyNamePath.L();
-                    keyNamePath.L("/DescribeKeyPairsResponse/keySet/[");
+                    keyNamePath.Reset();
+                    keyNamePath.Set("/DescribeKeyPairsResponse/keySet/[");
                     keyNamePath.v(__realIndex);
-                    keyNamePath.o("]/keyFingerprint");
-                    cache.setAnsXmlPath(keyNamePath.y());
+                    keyNamePath.Append("]/keyFingerprint");
+                    cache.setAnsXmlPath(keyNamePath.GetText());
                     fingerPrint = cache.getTagValue();
 
 
@@ -1126,10 +1126,10 @@ namespace QuadeRix
                 var tagName = new TextBuffer2();
                 var tagValue = new TextBuffer2();
 
-                tagName.L("GroupName.");
+                tagName.Set("GroupName.");
                 tagName.v(__index + 1);
-                tagValue.L(GetGroupName(__index));
-                signer.V(tagName.y(), tagValue.y());
+                tagValue.Set(GetGroupName(__index));
+                signer.V(tagName.GetText(), tagValue.GetText());
             }
 
             ResizeGroups(0);
@@ -1150,29 +1150,29 @@ namespace QuadeRix
                     var tempGroupName = new TextBuffer2();
                     var tempGroupDescription = new TextBuffer2();
 
-                    tempPath.L("/DescribeSecurityGroupsResponse/securityGroupInfo/[");
+                    tempPath.Set("/DescribeSecurityGroupsResponse/securityGroupInfo/[");
                     tempPath.v(__realIndex);
-                    tempPath.o("]/ownerId");
-                    cache.setAnsXmlPath(tempPath.y());
-                    tempOwnerId.L(cache.getTagValue());
+                    tempPath.Append("]/ownerId");
+                    cache.setAnsXmlPath(tempPath.GetText());
+                    tempOwnerId.Set(cache.getTagValue());
 
-                    tempPath.L("/DescribeSecurityGroupsResponse/securityGroupInfo/[");
+                    tempPath.Set("/DescribeSecurityGroupsResponse/securityGroupInfo/[");
                     tempPath.v(__realIndex);
-                    tempPath.o("]/groupName");
-                    cache.setAnsXmlPath(tempPath.y());
-                    tempGroupName.L(cache.getTagValue());
+                    tempPath.Append("]/groupName");
+                    cache.setAnsXmlPath(tempPath.GetText());
+                    tempGroupName.Set(cache.getTagValue());
 
-                    tempPath.L("/DescribeSecurityGroupsResponse/securityGroupInfo/[");
+                    tempPath.Set("/DescribeSecurityGroupsResponse/securityGroupInfo/[");
                     tempPath.v(__realIndex);
-                    tempPath.o("]/groupDescription");
-                    cache.setAnsXmlPath(tempPath.y());
-                    tempGroupDescription.L(cache.getTagValue());
+                    tempPath.Append("]/groupDescription");
+                    cache.setAnsXmlPath(tempPath.GetText());
+                    tempGroupDescription.Set(cache.getTagValue());
 
 
                     this.RecordSecurityGroup(
-                       tempOwnerId.y(),
-                       tempGroupName.y(),
-                       tempGroupDescription.y()
+                       tempOwnerId.GetText(),
+                       tempGroupName.GetText(),
+                       tempGroupDescription.GetText()
                         );
                 }
             }
@@ -1251,7 +1251,7 @@ namespace QuadeRix
                 this.StartInstances(imageId, instanceId);
             }
 
-            return instanceId.y();
+            return instanceId.GetText();
         }
 
         public int TerminateInstances(string instanceId)
@@ -1278,14 +1278,14 @@ namespace QuadeRix
             base.SendGetRequest();
 
             var tempAns = new TextBuffer2();
-            tempAns.L("/AllocateAddressResponse/publicIp");
+            tempAns.Set("/AllocateAddressResponse/publicIp");
 
             var ret_val = "";
 
             // When there is no publicIp node, the result is "" rather than an error.
-            if (cache.isValidPath(tempAns.y()))
+            if (cache.isValidPath(tempAns.GetText()))
             {
-                cache.setAnsXmlPath(tempAns.y());
+                cache.setAnsXmlPath(tempAns.GetText());
 
                 ret_val = (string)cache.getTagValue();
             }
@@ -1312,13 +1312,13 @@ namespace QuadeRix
 
             var privateTemp2 = new TextBuffer2();
 
-            privateTemp2.L("/AssociateAddressResponse/return");
+            privateTemp2.Set("/AssociateAddressResponse/return");
 
             // When the return node is missing, no error is raised. Only an explicit non-"true"
             // answer fails.
-            if (cache.isValidPath(privateTemp2.y()))
+            if (cache.isValidPath(privateTemp2.GetText()))
             {
-                cache.setAnsXmlPath(privateTemp2.y());
+                cache.setAnsXmlPath(privateTemp2.GetText());
                 if (this.CompareOrdinal("true", cache.getTagValue()) != 0)
                 {
                     throw new ConnectionException(E_INSTANCE_PUBLIC_IP_ADDRESS, "Could not associate address");
@@ -1345,22 +1345,22 @@ namespace QuadeRix
             var __tmpeIpPath = new TextBuffer2();
             for (var __realIndex = 1; __realIndex <= __realCount; __realIndex++)
             {
-                __tmpeIpPath.L("/DescribeAddressesResponse/addressesSet/[");
+                __tmpeIpPath.Set("/DescribeAddressesResponse/addressesSet/[");
                 __tmpeIpPath.v(__realIndex);
-                __tmpeIpPath.o("]/instanceId");
-                cache.setAnsXmlPath(__tmpeIpPath.y());
-                __tmpeAllocIp.L(cache.getTagValue());
+                __tmpeIpPath.Append("]/instanceId");
+                cache.setAnsXmlPath(__tmpeIpPath.GetText());
+                __tmpeAllocIp.Set(cache.getTagValue());
 
 
-                __tmpeIpPath.L("/DescribeAddressesResponse/addressesSet/[");
+                __tmpeIpPath.Set("/DescribeAddressesResponse/addressesSet/[");
                 __tmpeIpPath.v(__realIndex);
-                __tmpeIpPath.o("]/publicIp");
-                cache.setAnsXmlPath(__tmpeIpPath.y());
-                __tmpePtrIp.L(cache.getTagValue());
+                __tmpeIpPath.Append("]/publicIp");
+                cache.setAnsXmlPath(__tmpeIpPath.GetText());
+                __tmpePtrIp.Set(cache.getTagValue());
 
                 // One row is written per address, with the instance id first and the public IP
                 // second.
-                this.RecordAddress(__tmpeAllocIp.y(), __tmpePtrIp.y());
+                this.RecordAddress(__tmpeAllocIp.GetText(), __tmpePtrIp.GetText());
             }
 
             return __tmpRetCode;
@@ -1386,19 +1386,19 @@ namespace QuadeRix
 
             for (var __realIndex = 1; __realIndex <= __realCount; __realIndex++)
             {
-                __zonePath.L("/DescribeAvailabilityZonesResponse/availabilityZoneInfo/[");
+                __zonePath.Set("/DescribeAvailabilityZonesResponse/availabilityZoneInfo/[");
                 __zonePath.v(__realIndex);
-                __zonePath.o("]/zoneName");
-                cache.setAnsXmlPath(__zonePath.y());
-                __tmpeZone.L(cache.getTagValue());
+                __zonePath.Append("]/zoneName");
+                cache.setAnsXmlPath(__zonePath.GetText());
+                __tmpeZone.Set(cache.getTagValue());
 
-                __zonePath.L("/DescribeAvailabilityZonesResponse/availabilityZoneInfo/[");
+                __zonePath.Set("/DescribeAvailabilityZonesResponse/availabilityZoneInfo/[");
                 __zonePath.v(__realIndex);
-                __zonePath.o("]/zoneState");
-                cache.setAnsXmlPath(__zonePath.y());
-                __tmpeState.L(cache.getTagValue());
+                __zonePath.Append("]/zoneState");
+                cache.setAnsXmlPath(__zonePath.GetText());
+                __tmpeState.Set(cache.getTagValue());
 
-                this.RecordZone(__tmpeZone.y(), __tmpeState.y());
+                this.RecordZone(__tmpeZone.GetText(), __tmpeState.GetText());
 
             }
 
@@ -1467,8 +1467,8 @@ namespace QuadeRix
             if (this.GetItemCount() > 0)
             {
                 var key = new TextBuffer2();
-                key.L(this.GetItem(0));
-                signer.V("KeyName", key.y());
+                key.Set(this.GetItem(0));
+                signer.V("KeyName", key.GetText());
             }
 
             var secListTag = new TextBuffer2();
@@ -1479,30 +1479,30 @@ namespace QuadeRix
             {
                 var tagValue = new TextBuffer2();
 
-                tagValue.L(GetGroupName(__index));
-                secListTag.L("SecurityGroup.");
+                tagValue.Set(GetGroupName(__index));
+                secListTag.Set("SecurityGroup.");
                 secListTag.v(__index + 1);
-                signer.V(secListTag.y(), tagValue.y());
+                signer.V(secListTag.GetText(), tagValue.GetText());
             }
 
-            if (this.clientState.L.j() > 0)
+            if (this.clientState.L.GetLength() > 0)
             {
-                signer.V("InstanceType", this.clientState.L.y());
+                signer.V("InstanceType", this.clientState.L.GetText());
             }
 
-            if (this.clientState.b.j() > 0)
+            if (this.clientState.b.GetLength() > 0)
             {
-                signer.V("Placement.AvailabilityZone", this.clientState.b.y());
+                signer.V("Placement.AvailabilityZone", this.clientState.b.GetText());
             }
 
-            if (this.ServiceName.j() > 0)
+            if (this.ServiceName.GetLength() > 0)
             {
-                signer.V("RamdiskId", this.ServiceName.y());
+                signer.V("RamdiskId", this.ServiceName.GetText());
             }
 
-            if (this.clientState.M.j() > 0)
+            if (this.clientState.M.GetLength() > 0)
             {
-                signer.V("KernelId", this.clientState.M.y());
+                signer.V("KernelId", this.clientState.M.GetText());
             }
 
             var tempAns = new TextBuffer2();
@@ -1510,26 +1510,26 @@ namespace QuadeRix
 
             base.SendGetRequest();
 
-            tempAns.L("/RunInstancesResponse/");
+            tempAns.Set("/RunInstancesResponse/");
 
-            if (cache.isValidPath(tempAns.y()))
+            if (cache.isValidPath(tempAns.GetText()))
             {
-                cache.setAnsXmlPath(tempAns.y());
+                cache.setAnsXmlPath(tempAns.GetText());
 
-                privateTemp2.L(tempAns.y());
-                privateTemp2.o("instancesSet");
-                cache.setAnsXmlPath(privateTemp2.y());
+                privateTemp2.Set(tempAns.GetText());
+                privateTemp2.Append("instancesSet");
+                cache.setAnsXmlPath(privateTemp2.GetText());
 
                 var __realCount = cache.getAnsXMLNodesCount();
                 for (var __realIndex = 1; __realIndex <= __realCount; __realIndex++)
                 {
-                    privateTemp2.L(tempAns.y());
+                    privateTemp2.Set(tempAns.GetText());
 
-                    privateTemp2.o("instancesSet/[");
+                    privateTemp2.Append("instancesSet/[");
                     privateTemp2.v(__realIndex);
-                    privateTemp2.o("]/instanceId");
-                    cache.setAnsXmlPath(privateTemp2.y());
-                    outInstanceId.L(cache.getTagValue());
+                    privateTemp2.Append("]/instanceId");
+                    cache.setAnsXmlPath(privateTemp2.GetText());
+                    outInstanceId.Set(cache.getTagValue());
                 }
             }
 
@@ -1554,12 +1554,12 @@ namespace QuadeRix
 
             base.SendGetRequest();
 
-            tempAns.L("/StartInstancesResponse/instancesSet/item/instanceId");
+            tempAns.Set("/StartInstancesResponse/instancesSet/item/instanceId");
 
-            if (cache.isValidPath(tempAns.y()))
+            if (cache.isValidPath(tempAns.GetText()))
             {
-                cache.setAnsXmlPath(tempAns.y());
-                outInstanceId.L(cache.getTagValue());
+                cache.setAnsXmlPath(tempAns.GetText());
+                outInstanceId.Set(cache.getTagValue());
             }
             return __tmpRetCode;
 
@@ -1638,14 +1638,14 @@ namespace QuadeRix
             {
                 if (!option.IsValueRequest())
                 {
-                    CIDRServiceValue.L(option.AsRawText());
+                    CIDRServiceValue.Set(option.AsRawText());
                 }
             }
             else if (option.Is("SecurityGroupProtocol"))
             {
                 if (!option.IsValueRequest())
                 {
-                    protocolServiceValue.L(option.AsRawText());
+                    protocolServiceValue.Set(option.AsRawText());
                 }
             }
             else if (option.Is("SecurityGroupPortRange"))
@@ -1679,67 +1679,67 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.M.y(), 947, 916);
+                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.M.GetText(), 947, 916);
                 }
-                this.clientState.M.L(option.AsRawText());
+                this.clientState.M.Set(option.AsRawText());
             }
             else if (option.Is("RamdiskId"))
             {
                 if (option.IsValueRequest())
                 {
-                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.ServiceName.y(), 784, 823);
+                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.ServiceName.GetText(), 784, 823);
                 }
-                this.ServiceName.L(option.AsRawText());
+                this.ServiceName.Set(option.AsRawText());
             }
             else if (option.Is("UserData"))
             {
                 if (option.IsValueRequest())
                 {
-                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.RegionName.y(), 90, 125);
+                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.RegionName.GetText(), 90, 125);
                 }
-                this.RegionName.L(option.AsRawText());
+                this.RegionName.Set(option.AsRawText());
             }
             else if (option.Is("InstanceType"))
             {
                 if (option.IsValueRequest())
                 {
-                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.L.y(), 233, 206);
+                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.L.GetText(), 233, 206);
                 }
-                this.clientState.L.L(option.AsRawText());
+                this.clientState.L.Set(option.AsRawText());
             }
             else if (option.Is("InstanceIdList"))
             {
                 if (option.IsValueRequest())
                 {
-                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.y.y(), 302, 265);
+                    return PathAndCryptoSupport.JoinPaths<string, string>("", this.clientState.y.GetText(), 302, 265);
                 }
-                this.clientState.y.L(option.AsRawText());
+                this.clientState.y.Set(option.AsRawText());
             }
             else if (option.Is("Url"))
             {
                 if (option.IsValueRequest())
                 {
-                    return this.clientState.I.y();
+                    return this.clientState.I.GetText();
                 }
                 // The new URL is applied at once. The HTTPS flag is not changed by it.
-                this.clientState.I.L(option.AsRawText());
-                this.SetUrl(this.clientState.I.y());
+                this.clientState.I.Set(option.AsRawText());
+                this.SetUrl(this.clientState.I.GetText());
             }
             else if (option.Is("ImageIdList"))
             {
                 if (option.IsValueRequest())
                 {
-                    return this.PayloadBuffer.y();
+                    return this.PayloadBuffer.GetText();
                 }
-                this.PayloadBuffer.L(option.AsRawText());
+                this.PayloadBuffer.Set(option.AsRawText());
             }
             else if (option.Is("OwnerIdList"))
             {
                 if (option.IsValueRequest())
                 {
-                    return this.HostName.y();
+                    return this.HostName.GetText();
                 }
-                this.HostName.L(option.AsRawText());
+                this.HostName.Set(option.AsRawText());
             }
             else if (option.Is("Region"))
             {

@@ -110,7 +110,7 @@ namespace QuadeRix
 			{
 				TextBuffer2 buffer = new TextBuffer2();
 				EdiHelpers.AppendZeroPadded2(prefix, index, buffer);
-				composite.SetName(buffer.y());
+				composite.SetName(buffer.GetText());
 			}
 			else
 			{
@@ -146,7 +146,7 @@ namespace QuadeRix
 			{
 				TextBuffer2 buffer = new TextBuffer2();
 				EdiHelpers.AppendZeroPadded2(prefix, index, buffer);
-				element.SetName(buffer.y());
+				element.SetName(buffer.GetText());
 			}
 			else
 			{
@@ -181,7 +181,7 @@ namespace QuadeRix
 		private int ResolveType(string type)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(type);
+			buffer.Set(type);
 			int returnValue;
 			if (buffer.dv("string"))
 				returnValue = 3;

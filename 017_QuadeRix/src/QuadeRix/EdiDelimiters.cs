@@ -137,9 +137,9 @@ namespace QuadeRix {
 					if (this.GetRepetitionSeparator() == '\0') {
 						throw new ConnectionException(1099, "The Release Character has not been set or this standard does not support it.");
 					}
-					output.z(this.GetRepetitionSeparator());
+					output.Append(this.GetRepetitionSeparator());
 				}
-				output.z(current);
+				output.Append(current);
 			}
 		}
 

@@ -104,9 +104,9 @@ namespace QuadeRix
 			checked
 			{
 				string result;
-				if (this.segmentText.j() > 0)
+				if (this.segmentText.GetLength() > 0)
 				{
-					result = this.segmentText.y();
+					result = this.segmentText.GetText();
 				}
 				else
 				{
@@ -125,15 +125,15 @@ namespace QuadeRix
 			this.strict = false;
 			this.context.Flag = false;
 			this.context.Cursor = null;
-			this.context.Text.L();
+			this.context.Text.Reset();
 			this.treeBuilder.Reset();
-			this.segmentText.L();
+			this.segmentText.Reset();
 			this.ResetCounter(0);
 			this.ResetCounter(1);
 			this.ResetCounter(2);
-			this.interchangeControl.L();
-			this.groupControl.L();
-			this.context.Buffer.L();
+			this.interchangeControl.Reset();
+			this.groupControl.Reset();
+			this.context.Buffer.Reset();
 		}
 
 		public void Finish()
@@ -162,7 +162,7 @@ namespace QuadeRix
 		/// </summary>
 		public void FeedChar(char c)
 		{
-			this.segmentText.z(c);
+			this.segmentText.Append(c);
 			checked
 			{
 				bool handled = false;
@@ -197,24 +197,24 @@ namespace QuadeRix
 			{
 				// Leading delimiter chars and a byte-order mark are skipped only while the header
 				// buffer is empty; once it has content every char is kept.
-				if (this.context.Text.j() != 0 || (!SignerInfoParser.IsDelimiter(c, 'p', '\u001d') && c != '\ufeff'))
+				if (this.context.Text.GetLength() != 0 || (!SignerInfoParser.IsDelimiter(c, 'p', '\u001d') && c != '\ufeff'))
 				{
-					this.context.Text.z(c);
+					this.context.Text.Append(c);
 					if (this.format.GetTypeId() == 0)
 					{
 						// Type 0 headers have a fixed length: the header ends at the 106th char,
 						// or at a newline when allowed, which is removed first.
-						if (this.context.Text.j() >= 106)
+						if (this.context.Text.GetLength() >= 106)
 						{
 							this.EmitPendingSegment();
-							this.context.Text.L();
+							this.context.Text.Reset();
 							return true;
 						}
 						if (this.IsNewlineAllowed() && (c == '\r' || c == '\n'))
 						{
-							this.context.Text.bt(this.context.Text.j() - 1);
+							this.context.Text.bt(this.context.Text.GetLength() - 1);
 							this.EmitPendingSegment();
-							this.context.Text.L();
+							this.context.Text.Reset();
 							return true;
 						}
 					}
@@ -232,18 +232,18 @@ namespace QuadeRix
 								this.ProcessSegment(node as Segment);
 								this.format.CopyDelimitersTo(delimiters);
 								this.treeBuilder.SetDelimiters(delimiters);
-								this.context.Text.L();
+								this.context.Text.Reset();
 								return true;
 							}
 						}
-						else if (this.context.Text.j() == 9)
+						else if (this.context.Text.GetLength() == 9)
 						{
 							buffer = new TextBuffer2();
 							buffer.bo(this.context.Text);
 							if (buffer.dE("UNA"))
 							{
 								this.format.CreateNode(buffer);
-								this.context.Text.L();
+								this.context.Text.Reset();
 							}
 							this.context.Enabled = true;
 							return false;
@@ -251,7 +251,7 @@ namespace QuadeRix
 					}
 					else if (this.format.GetTypeId() == 3)
 					{
-						char previous = (this.context.Text.j() == 0) ? '\0' : this.context.Text.bu(this.context.Text.j() - 1);
+						char previous = (this.context.Text.GetLength() == 0) ? '\0' : this.context.Text.CharAt(this.context.Text.GetLength() - 1);
 						EdiDelimiters delimiters = new EdiDelimiters();
 						this.format.CopyDelimitersTo(delimiters);
 						// A record end right after a repetition char, or as the first char, does
@@ -264,7 +264,7 @@ namespace QuadeRix
 							this.ProcessSegment(node as Segment);
 							this.format.CopyDelimitersTo(delimiters);
 							this.treeBuilder.SetDelimiters(delimiters);
-							this.context.Text.L();
+							this.context.Text.Reset();
 							return true;
 						}
 						return false;
@@ -279,7 +279,7 @@ namespace QuadeRix
 							EdiXmlConverter converter = (EdiXmlConverter)this.format;
 							this.SetUnaSeen(converter.GetSixthItem());
 							this.ProcessSegment(node as Segment);
-							this.context.Text.L();
+							this.context.Text.Reset();
 							return true;
 						}
 					}
@@ -304,7 +304,7 @@ namespace QuadeRix
 			this.context.Definition = null;
 			TextBuffer2 buffer = new TextBuffer2();
 			this.format.ProcessHeader(segment, buffer);
-			this.NotifySchemaValue(this.format, buffer.y());
+			this.NotifySchemaValue(this.format, buffer.GetText());
 			this.context.Cursor = null;
 			if (this.context.Definition != null)
 			{
@@ -418,17 +418,17 @@ namespace QuadeRix
 			{
 				this.NotifySegmentStart(segment);
 				this.ResetCounter(2);
-				this.interchangeControl.L();
+				this.interchangeControl.Reset();
 				this.format.ProcessElement(segment, this.interchangeControl);
 			}
 			else if (this.format.MatchSixthField((string)tag))
 			{
 				this.NotifyGroupStart(segment);
 				this.CheckCount(3, segment, 2);
-				this.CheckControlNumber(4, segment, this.interchangeControl.y());
-				this.interchangeControl.L();
-				this.groupControl.L();
-				this.context.Buffer.L();
+				this.CheckControlNumber(4, segment, this.interchangeControl.GetText());
+				this.interchangeControl.Reset();
+				this.groupControl.Reset();
+				this.context.Buffer.Reset();
 				// The interchange trailer returns to state 0, so the next chars are read as a new
 				// header.
 				this.parseState = 0;
@@ -438,7 +438,7 @@ namespace QuadeRix
 				this.NotifyTransactionStart(segment);
 				this.ResetCounter(1);
 				this.IncrementCounter(2);
-				this.groupControl.L();
+				this.groupControl.Reset();
 				try
 				{
 					this.format.ProcessComponent(segment, this.groupControl);
@@ -459,7 +459,7 @@ namespace QuadeRix
 			{
 				this.NotifyDetailStart(segment);
 				this.CheckCount(2, segment, 1);
-				this.CheckControlNumber(5, segment, this.groupControl.y());
+				this.CheckControlNumber(5, segment, this.groupControl.GetText());
 			}
 			else if (this.format.MatchThirdField((string)tag))
 			{
@@ -473,7 +473,7 @@ namespace QuadeRix
 				this.ResetCounter(0);
 				this.IncrementCounter(1);
 				this.IncrementCounter(0);
-				this.context.Buffer.L();
+				this.context.Buffer.Reset();
 				this.format.ProcessSubComponent(segment, this.context.Buffer);
 				// A transaction seen with no group header counts as one group so the trailer count
 				// still matches.
@@ -489,7 +489,7 @@ namespace QuadeRix
 				// trailer.
 				this.IncrementCounter(0);
 				this.CheckCount(1, segment, 0);
-				this.CheckControlNumber(6, segment, this.context.Buffer.y());
+				this.CheckControlNumber(6, segment, this.context.Buffer.GetText());
 			}
 			else
 			{
@@ -505,7 +505,7 @@ namespace QuadeRix
 			{
 				segment.ValidateWith(this.errorHandler);
 			}
-			this.segmentText.L();
+			this.segmentText.Reset();
 		}
 
 		private void IncrementCounter(int index)
@@ -535,10 +535,10 @@ namespace QuadeRix
 				if (count != this.GetCounter(counter))
 				{
 					TextBuffer2 message = new TextBuffer2();
-					message.o(((RecordCursor)field).GetBuffer());
-					message.o(" has an invalid total count number. Actual count was ");
+					message.Append(((RecordCursor)field).GetBuffer());
+					message.Append(" has an invalid total count number. Actual count was ");
 					message.v(this.GetCounter(counter));
-					this.ReportSegmentError(level, segment, message.y(), "000", "8", "7");
+					this.ReportSegmentError(level, segment, message.GetText(), "000", "8", "7");
 				}
 			}
 		}
@@ -564,11 +564,11 @@ namespace QuadeRix
 			if (!EdiHelpers.AreEqual(expected, value as string))
 			{
 				TextBuffer2 message = new TextBuffer2();
-				message.o(((RecordCursor)field).GetBuffer());
-				message.o(" has an invalid control number. Expected value was: ");
-				message.o(expected);
+				message.Append(((RecordCursor)field).GetBuffer());
+				message.Append(" has an invalid control number. Expected value was: ");
+				message.Append(expected);
 				// Interchange trailer mismatches (level 4) report code "001"; the others "000".
-				this.ReportSegmentError(level, segment, message.y(), (level == 4) ? "001" : "000", "8", "7");
+				this.ReportSegmentError(level, segment, message.GetText(), (level == 4) ? "001" : "000", "8", "7");
 			}
 		}
 

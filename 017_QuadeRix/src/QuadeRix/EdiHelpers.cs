@@ -37,7 +37,7 @@ namespace QuadeRix
 			TextBuffer2 buffer = new TextBuffer2();
 			checked
 			{
-				buffer.L(value);
+				buffer.Set(value);
 				buffer.D();
 				if (buffer.dn("DT"))
 				{
@@ -150,10 +150,10 @@ namespace QuadeRix
 		/// </summary>
 		public static void AppendTwoDigitField(string prefix, int value, TextBuffer2 output)
 		{
-			output.o(prefix);
+			output.Append(prefix);
 			if (value < 10)
 			{
-				output.z('0');
+				output.Append('0');
 			}
 			output.v(value);
 		}
@@ -166,9 +166,9 @@ namespace QuadeRix
 		public static bool IsAllDigits(TextBuffer2 buffer)
 		{
 			int index = 0;
-			while (index < buffer.j())
+			while (index < buffer.GetLength())
 			{
-				if (!IsDigit(buffer.bu(index)))
+				if (!IsDigit(buffer.CharAt(index)))
 				{
 					return false;
 				}
@@ -230,7 +230,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 buffer = new TextBuffer2();
 			buffer.v(value);
-			PadLeft(buffer.y(), padChar, width, output);
+			PadLeft(buffer.GetText(), padChar, width, output);
 		}
 
 		/// <summary>
@@ -244,7 +244,7 @@ namespace QuadeRix
 			{
 				if (length >= width)
 				{
-					output.o(text);
+					output.Append(text);
 					return;
 				}
 				int padded = 0;
@@ -253,17 +253,17 @@ namespace QuadeRix
 				int index = first;
 				while (index <= last)
 				{
-					output.z(padChar);
+					output.Append(padChar);
 					padded++;
 					index++;
 				}
-				output.o(text);
+				output.Append(text);
 			}
 		}
 
 		public static void AppendZeroPadded2(string prefix, int value, TextBuffer2 output)
 		{
-			output.o(prefix);
+			output.Append(prefix);
 			AppendNumberPadded(value, '0', 2, output);
 		}
 
@@ -351,9 +351,9 @@ namespace QuadeRix
 		internal static void TrimWhitespace(TextBuffer2 buffer)
 		{
 			int length = 0;
-			while (length != buffer.j())
+			while (length != buffer.GetLength())
 			{
-				length = buffer.j();
+				length = buffer.GetLength();
 				buffer.bb(' ');
 				buffer.bb('\t');
 				buffer.bb('\r');

@@ -226,7 +226,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 buffer = new TextBuffer2();
 			EdiHelpers.AppendZeroPadded2(prefix, index, buffer);
-			return buffer.y();
+			return buffer.GetText();
 		}
 
 		/// <summary>A max use: a number, or ">1" for any number.</summary>

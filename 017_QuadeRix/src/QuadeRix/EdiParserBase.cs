@@ -71,15 +71,15 @@ namespace QuadeRix {
 		/// </summary>
 		public virtual void ResetParser() {
 			this.LoadDelimiters(this.delimiters);
-			nameBuffer.L();
+			nameBuffer.Reset();
 		}
 
 		public virtual string GetBufferText() {
-			return nameBuffer.y();
+			return nameBuffer.GetText();
 		}
 
 		protected internal virtual void SetBufferText(string value) {
-			nameBuffer.L(value);
+			nameBuffer.Set(value);
 		}
 
 		public void CopyDelimitersTo(EdiDelimiters target) {
@@ -144,7 +144,7 @@ namespace QuadeRix {
 
 		public virtual void ResetState() {
 			this.LoadDelimiters(this.delimiters);
-			nameBuffer.L();
+			nameBuffer.Reset();
 		}
 
 		public virtual string GetNodeText(Segment segment) {
@@ -163,7 +163,7 @@ namespace QuadeRix {
 			TextBuffer2 text = new TextBuffer2();
 			target.Load(segment);
 			this.ProcessElement(source, text);
-			target.SetFieldText(1, text.y());
+			target.SetFieldText(1, text.GetText());
 		}
 
 		public virtual void AssignComponent(Segment source, Segment target) {
@@ -171,7 +171,7 @@ namespace QuadeRix {
 			TextBuffer2 text = new TextBuffer2();
 			target.Load(segment);
 			this.ProcessComponent(source, text);
-			target.SetFieldText(1, text.y());
+			target.SetFieldText(1, text.GetText());
 		}
 
 		public virtual void ResolveRule(EdiWriter2 rule, Segment source, Segment target) {
@@ -190,7 +190,7 @@ namespace QuadeRix {
 				target.SetTextBuffer(this.tokens.G(3));
 			}
 			this.ProcessSubComponent(source, text);
-			target.SetFieldText(1, text.y());
+			target.SetFieldText(1, text.GetText());
 		}
 
 		/// <summary>
@@ -210,34 +210,34 @@ namespace QuadeRix {
 				delimiters.ParseString(value, output);
 			} else {
 				TextBuffer2 buffer = new TextBuffer2();
-				buffer.L(value);
+				buffer.Set(value);
 				switch (facet.GetBaseIndex()) {
 					// Example: "AB" with width 5 becomes "AB" then three spaces. Only this kind
 					// escapes delimiters.
 					case EdiParserBase.KindEscaped:
-						delimiters.ParseString(buffer.y(), output);
+						delimiters.ParseString(buffer.GetText(), output);
 						EdiParserBase.AppendRepeated(ComputeWidth(facet, value), ' ', output);
 						break;
 					// The text is written as is, and the pad goes after it.
 					case EdiParserBase.KindPlain:
-						output.b(buffer.y(), buffer.j());
+						output.b(buffer.GetText(), buffer.GetLength());
 						EdiParserBase.AppendRepeated(ComputeWidth(facet, value), ' ', output);
 						break;
 					// Zeros go before the digits: "42" with width 5 becomes "00042". A leading '-'
 					// is written first and then dropped from the buffer.
 					case EdiParserBase.KindNumeric:
 						if (buffer.dE("-")) {
-							output.z('-');
+							output.Append('-');
 							buffer.bg(1);
 							EdiParserBase.AppendRepeated(ComputeWidth(facet, value) + 1, '0', output);
-							output.b(buffer.y(), buffer.j());
+							output.b(buffer.GetText(), buffer.GetLength());
 						} else {
 							EdiParserBase.AppendRepeated(ComputeWidth(facet, value), '0', output);
-							output.b(buffer.y(), buffer.j());
+							output.b(buffer.GetText(), buffer.GetLength());
 						}
 						break;
 					default:
-						output.b(buffer.y(), buffer.j());
+						output.b(buffer.GetText(), buffer.GetLength());
 						break;
 				}
 			}
@@ -248,7 +248,7 @@ namespace QuadeRix {
 		/// </summary>
 		private static void AppendRepeated(int count, char value, TextBuffer2 output) {
 			while (count-- > 0) {
-				output.z(value);
+				output.Append(value);
 			}
 		}
 	}// class.EdiParserBase

@@ -63,7 +63,7 @@ namespace QuadeRix
             // default, UNA flag and TransactionOnly flag are set after it, so the reset does not
             // overwrite them.
             ResetState();
-            state.Fallback.L("ascii");
+            state.Fallback.Set("ascii");
             state.IsDirty = true;
             state.IsOpen = false;
             crossFieldValidation = false;
@@ -129,18 +129,18 @@ namespace QuadeRix
 
         public string GetSyncObject()
         {
-            string encoding = (string)state.Fallback.y();
+            string encoding = (string)state.Fallback.GetText();
             return encoding;
         }
 
         public void StringToString(string encoding)
         {
-            state.Fallback.L(encoding);
+            state.Fallback.Set(encoding);
         }
 
         public string GetSigningCertificate2()
         {
-            string name = fileName.y() as string;
+            string name = fileName.GetText() as string;
             return name;
         }
 
@@ -149,7 +149,7 @@ namespace QuadeRix
         /// </summary>
         public void SetFileName(string name)
         {
-            fileName.L(name);
+            fileName.Set(name);
             unaWritten = false;
         }
 
@@ -199,7 +199,7 @@ namespace QuadeRix
             {
                 state.Context.P(((MemoryBufferStream)output).ToArray2());
             }
-            byte[] data = state.Context.A() as byte[];
+            byte[] data = state.Context.ToArray() as byte[];
             return data;
         }
 
@@ -277,7 +277,7 @@ namespace QuadeRix
                 {
                     unaWritten = true;
                     handler.AppendBuffer(una);
-                    WriteText(una.y());
+                    WriteText(una.GetText());
                 }
 
                 state.Depth = LevelInterchange;
@@ -370,9 +370,9 @@ namespace QuadeRix
                 {
                     TextBuffer2 message;
                     message = new TextBuffer2();
-                    message.o("Could not find schema for transaction set ");
-                    message.o(transactionName);
-                    OnResult(1005, message.y());
+                    message.Append("Could not find schema for transaction set ");
+                    message.Append(transactionName);
+                    OnResult(1005, message.GetText());
                 }
 
                 // Remembers the depth the transaction was opened from, either interchange or
@@ -615,14 +615,14 @@ namespace QuadeRix
             if (GetKind() == 2)
             {
                 TextBuffer2 text = new TextBuffer2();
-                text.o("<");
-                text.o(loopName);
-                text.o(" ");
-                text.o("type");
-                text.o("=\"");
-                text.o("Loop");
-                text.o("\">");
-                WriteText(text.y());
+                text.Append("<");
+                text.Append(loopName);
+                text.Append(" ");
+                text.Append("type");
+                text.Append("=\"");
+                text.Append("Loop");
+                text.Append("\">");
+                WriteText(text.GetText());
             }
         }
 
@@ -643,10 +643,10 @@ namespace QuadeRix
             if (GetKind() == 2)
             {
                 TextBuffer2 text = new TextBuffer2();
-                text.o("</");
-                text.o((string)loopName);
-                text.o(">");
-                WriteText(text.y());
+                text.Append("</");
+                text.Append((string)loopName);
+                text.Append(">");
+                WriteText(text.GetText());
             }
         }
 
@@ -691,9 +691,9 @@ namespace QuadeRix
             {
                 TextBuffer2 message;
                 message = new TextBuffer2();
-                message.L("Transaction schema does not include a data element at position ");
+                message.Set("Transaction schema does not include a data element at position ");
                 message.v(state.Line);
-                throw new ConnectionException(1010, message.y());
+                throw new ConnectionException(1010, message.GetText());
             }
 
             // -1 makes the first WriteComponentString go to component 0.
@@ -1016,8 +1016,8 @@ namespace QuadeRix
             state.Reader = null;
             state.Cursor.w();
             segmentBuilder.Reset();
-            fileName.L();
-            state.Context.L();
+            fileName.Reset();
+            state.Context.Reset();
             SetCount(0);
             ResetCounters();
             // Existing output is only flushed, not closed. The caller keeps ownership of a stream
@@ -1184,24 +1184,24 @@ namespace QuadeRix
             }
 
             // In create mode, an existing file is refused instead of being overwritten.
-            if (fileName.j() > 0 && GetTimeoutValue() == WriteModeCreate && EdiHelpers.IsWellFormed(fileName.y()))
+            if (fileName.GetLength() > 0 && GetTimeoutValue() == WriteModeCreate && EdiHelpers.IsWellFormed(fileName.GetText()))
             {
                 TextBuffer2 message = new TextBuffer2();
-                message.o("File \"");
-                message.b(fileName.y(), fileName.j());
-                message.o("\" exists and FileWriteMode is not set to overwrite or append.");
-                throw new ConnectionException(306, message.y());
+                message.Append("File \"");
+                message.b(fileName.GetText(), fileName.GetLength());
+                message.Append("\" exists and FileWriteMode is not set to overwrite or append.");
+                throw new ConnectionException(306, message.GetText());
             }
 
             ResetCounters();
             state.IsEndOfFile = false;
             if (output == null)
             {
-                if (fileName.j() > 0)
+                if (fileName.GetLength() > 0)
                 {
                     try
                     {
-                        output = new FileWriteStream(fileName.y(), GetTimeoutValue() == WriteModeAppend);
+                        output = new FileWriteStream(fileName.GetText(), GetTimeoutValue() == WriteModeAppend);
                     }
                     catch (FileNotFoundException ex)
                     {
@@ -1339,9 +1339,9 @@ namespace QuadeRix
 
                     // In XML mode the converter receives the suffix itself, and WriteSuffix still
                     // adds a suffix afterwards.
-                    output.WriteBlock(buffer.A(), 0, buffer.j());
+                    output.WriteBlock(buffer.ToArray(), 0, buffer.GetLength());
                     Array data;
-                    data = EncodingHelper.EncodeWithCharset(buffer.y(), GetSyncObject()) as Array;
+                    data = EncodingHelper.EncodeWithCharset(buffer.GetText(), GetSyncObject()) as Array;
                     OnDataWritten(data as byte[]);
                     // Clearing the segment before WriteSuffix means a failure in the suffix cannot
                     // cause the segment to be written again. The finally block also clears it when
@@ -1434,8 +1434,8 @@ namespace QuadeRix
                 return;
             }
 
-            output.Write(suffix.A());
-            OnDataWritten(suffix.A());
+            output.Write(suffix.ToArray());
+            OnDataWritten(suffix.ToArray());
         }
 
         public void ReportError(int code, string name, int index, string first, string second, string third, string fourth, int count)

@@ -54,7 +54,7 @@ namespace QuadeRix
 		/// <summary>The key the document is found by: its document type.</summary>
 		public void q(TextBuffer2 key)
 		{
-			key.L(documentType);
+			key.Set(documentType);
 		}
 
 		/// <summary>The segment with the given tag anywhere in the document, or null.</summary>

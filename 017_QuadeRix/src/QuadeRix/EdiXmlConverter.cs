@@ -82,32 +82,32 @@ namespace QuadeRix
 
         public string GetFrameworkLabel()
         {
-            return currentBuffer.y();
+            return currentBuffer.GetText();
         }
 
         public void SetInterchangeKey(string value)
         {
-            currentBuffer.L(value);
+            currentBuffer.Set(value);
         }
 
         public string GetOsMajorVersion()
         {
-            return tempBuffer.y();
+            return tempBuffer.GetText();
         }
 
         public void SetFunctionalKey(string value)
         {
-            tempBuffer.L(value);
+            tempBuffer.Set(value);
         }
 
         public string GetFifthItem()
         {
-            return registry.q.y();
+            return registry.q.GetText();
         }
 
         public void SetTransactionKey(string value)
         {
-            registry.q.L(value);
+            registry.q.Set(value);
         }
 
         public bool GetSixthItem()
@@ -229,7 +229,7 @@ namespace QuadeRix
 
         public override void AppendBuffer(TextBuffer2 buffer)
         {
-            buffer.L();
+            buffer.Reset();
         }
 
         public override void ValidateNode(Segment segment)
@@ -278,10 +278,10 @@ namespace QuadeRix
         public override void ResetState()
         {
             base.ResetState();
-            loopBuffer.L();
-            currentBuffer.L();
-            registry.q.L();
-            tempBuffer.L();
+            loopBuffer.Reset();
+            currentBuffer.Reset();
+            registry.q.Reset();
+            tempBuffer.Reset();
             segmentCount = 0;
             depth = 0;
             registry.e = 0;
@@ -311,7 +311,7 @@ namespace QuadeRix
             try
             {
                 parser.SetBuildDom(true);
-                parser.AppendXPath(text.y());
+                parser.AppendXPath(text.GetText());
                 XmlNode root = (XmlNode) parser.FindNode("/[1]");
                 if (root == null) {
                     return null;
@@ -320,8 +320,8 @@ namespace QuadeRix
                     hasDelimiters = false;
                     if (root.children.F() == 1 && ((PropertyEntry) root.children.k(0)).GetKey().Contains("Delimiters")) {
                         TextBuffer2 serviceString = new TextBuffer2();
-                        serviceString.L("UNA");
-                        serviceString.o(UnescapeXml(((PropertyEntry) root.children.k(0)).GetContent()));
+                        serviceString.Set("UNA");
+                        serviceString.Append(UnescapeXml(((PropertyEntry) root.children.k(0)).GetContent()));
                         EdiDelimiters delimiters = new EdiDelimiters();
                         CopyDelimitersTo(delimiters);
                         EdifactInterchangeHandler.ReadSeparators(serviceString, delimiters);
@@ -329,11 +329,11 @@ namespace QuadeRix
                         hasDelimiters = true;
                     }
                     EdiNodeBase meta;
-                    if (currentBuffer.j() <= 0) {
+                    if (currentBuffer.GetLength() <= 0) {
                         meta = root.GetChildAt(0);
                     } else {
                         parser.FinalizeParser();
-                        parser.AppendXPath(currentBuffer.y());
+                        parser.AppendXPath(currentBuffer.GetText());
                         meta = parser.FindNode("/[1]");
                     }
                     if (meta is XmlNode && ((XmlNode) meta).position > ((XmlNode) meta).startOffset && ((XmlNode) meta).GetPrefix().Contains("Meta")) {
@@ -363,13 +363,13 @@ namespace QuadeRix
                         }
                         if (parent != null && header.GetPrefix().Contains(parent.GetLookupText())) {
                             TextBuffer2 xml = new TextBuffer2();
-                            xml.L("<");
-                            xml.o(parent.GetLookupText());
-                            xml.o(">");
-                            xml.o(metaText as string);
-                            xml.o("</");
-                            xml.o(parent.GetLookupText());
-                            xml.o(">");
+                            xml.Set("<");
+                            xml.Append(parent.GetLookupText());
+                            xml.Append(">");
+                            xml.Append(metaText as string);
+                            xml.Append("</");
+                            xml.Append(parent.GetLookupText());
+                            xml.Append(">");
                             currentNode = BuildSegment(xml);
                             if (parent is EdifactInterchangeHandler) {
                                 object first = currentNode.GetField(0);
@@ -387,11 +387,11 @@ namespace QuadeRix
                     }
                 } else if (root.GetPrefix().Contains("FunctionalGroup")) {
                     EdiNodeBase meta;
-                    if (tempBuffer.j() <= 0) {
+                    if (tempBuffer.GetLength() <= 0) {
                         meta = root.GetChildAt(0);
                     } else {
                         parser.FinalizeParser();
-                        parser.AppendXPath(tempBuffer.y());
+                        parser.AppendXPath(tempBuffer.GetText());
                         meta = parser.FindNode("/[1]");
                     }
                     XmlNode metaNode = (XmlNode) meta;
@@ -403,13 +403,13 @@ namespace QuadeRix
                         }
                         if (parent != null && header.GetPrefix().Contains(parent.GetDotNetLabelText())) {
                             TextBuffer2 xml = new TextBuffer2();
-                            xml.L("<");
-                            xml.o(parent.GetDotNetLabelText());
-                            xml.o(">");
-                            xml.o(metaText as string);
-                            xml.o("</");
-                            xml.o(parent.GetDotNetLabelText());
-                            xml.o(">");
+                            xml.Set("<");
+                            xml.Append(parent.GetDotNetLabelText());
+                            xml.Append(">");
+                            xml.Append(metaText as string);
+                            xml.Append("</");
+                            xml.Append(parent.GetDotNetLabelText());
+                            xml.Append(">");
                             rootNode = BuildSegment(xml);
                             registry.e = registry.e + 1;
                             depth = segmentCount = 0;
@@ -418,11 +418,11 @@ namespace QuadeRix
                     }
                 } else if (root.GetPrefix().Contains("TX-") && GetAttributeText(root, "type").Contains("TransactionSet")) {
                     EdiNodeBase meta;
-                    if (registry.q.j() <= 0) {
+                    if (registry.q.GetLength() <= 0) {
                         meta = root.GetChildAt(0);
                     } else {
                         parser.FinalizeParser();
-                        parser.AppendXPath(registry.q.y());
+                        parser.AppendXPath(registry.q.GetText());
                         meta = parser.FindNode("/[1]");
                     }
                     XmlNode metaNode = (XmlNode) meta;
@@ -430,13 +430,13 @@ namespace QuadeRix
                         object metaText = parser.GetTextRange(metaNode.endOffset, metaNode.version);
                         if (parent != null) {
                             TextBuffer2 xml = new TextBuffer2();
-                            xml.L("<");
-                            xml.o(parent.GetFrameworkLabel());
-                            xml.o(">");
-                            xml.o(metaText as string);
-                            xml.o("</");
-                            xml.o(parent.GetFrameworkLabel());
-                            xml.o(">");
+                            xml.Set("<");
+                            xml.Append(parent.GetFrameworkLabel());
+                            xml.Append(">");
+                            xml.Append(metaText as string);
+                            xml.Append("</");
+                            xml.Append(parent.GetFrameworkLabel());
+                            xml.Append(">");
                             nextNode = BuildSegment(xml);
                             depth++;
                             segmentCount = 0;
@@ -445,7 +445,7 @@ namespace QuadeRix
                     }
                 } else {
                     if (GetAttributeText(root, "type").Contains("Loop")) {
-                        loopName.L(root.GetPrefix());
+                        loopName.Set(root.GetPrefix());
                         return null;
                     }
                     if (root.position > root.startOffset && GetAttributeText(root, "type").Contains("Segment")) {
@@ -467,8 +467,8 @@ namespace QuadeRix
                     name.k(text.bv(start + 2), end - start - 2);
                     name.X();
                     TextBuffer2 path = new TextBuffer2();
-                    path.L("/");
-                    path.o(name.y());
+                    path.Set("/");
+                    path.Append(name.GetText());
                     if (path.dn("/Interchange")) {
                         Segment trailer = new Segment();
                         parent.AssignElement(currentNode, trailer);
@@ -502,94 +502,94 @@ namespace QuadeRix
             bool inMeta = false;
             string name = (string) segment.GetTextBuffer();
             if (MatchSixthField(name) || MatchFifthField(name)) {
-                buffer.o("<");
-                buffer.o(name);
-                buffer.o(">");
+                buffer.Append("<");
+                buffer.Append(name);
+                buffer.Append(">");
                 output.bo(buffer);
             } else if (MatchFourthField(name)) {
-                if (loopBuffer.j() > 0) {
-                    buffer.o("</");
-                    buffer.o(loopBuffer.y());
-                    buffer.o(">");
-                    buffer.o(newLine);
+                if (loopBuffer.GetLength() > 0) {
+                    buffer.Append("</");
+                    buffer.Append(loopBuffer.GetText());
+                    buffer.Append(">");
+                    buffer.Append(newLine);
                 }
-                loopBuffer.L();
-                buffer.o("<");
-                buffer.o(name);
-                buffer.o(">");
+                loopBuffer.Reset();
+                buffer.Append("<");
+                buffer.Append(name);
+                buffer.Append(">");
                 output.bo(buffer);
             } else {
                 if (MatchFirstField(name)) {
-                    buffer.o("<");
-                    buffer.o(name);
+                    buffer.Append("<");
+                    buffer.Append(name);
                     WriteDelimitersAttribute(buffer);
-                    buffer.o("");
-                    buffer.o("http://www.edi-vendor.example");
-                    buffer.o("\">");
-                    buffer.o(newLine);
-                    buffer.o("<");
-                    buffer.o("Meta");
-                    buffer.o(">");
-                    buffer.o(newLine);
+                    buffer.Append("");
+                    buffer.Append("http://www.edi-vendor.example");
+                    buffer.Append("\">");
+                    buffer.Append(newLine);
+                    buffer.Append("<");
+                    buffer.Append("Meta");
+                    buffer.Append(">");
+                    buffer.Append(newLine);
                     inMeta = true;
                 } else if (MatchSecondField(name)) {
-                    buffer.o("<");
-                    buffer.o(name);
-                    buffer.o(">");
-                    buffer.o(newLine);
-                    buffer.o("<");
-                    buffer.o("Meta");
-                    buffer.o(">");
-                    buffer.o(newLine);
+                    buffer.Append("<");
+                    buffer.Append(name);
+                    buffer.Append(">");
+                    buffer.Append(newLine);
+                    buffer.Append("<");
+                    buffer.Append("Meta");
+                    buffer.Append(">");
+                    buffer.Append(newLine);
                     inMeta = true;
                 } else if (MatchThirdField(name)) {
-                    buffer.o("<");
-                    buffer.o(name);
-                    buffer.o(">");
-                    buffer.o(newLine);
-                    loopBuffer.L();
+                    buffer.Append("<");
+                    buffer.Append(name);
+                    buffer.Append(">");
+                    buffer.Append(newLine);
+                    loopBuffer.Reset();
                     AppendSchemaName((ValidationSegment) segment.GetSource(), loopBuffer);
-                    if (loopBuffer.j() > 0) {
-                        buffer.o("<");
-                        buffer.o(loopBuffer.y());
-                        buffer.o(" ");
-                        buffer.o("type");
-                        buffer.o("=\"");
-                        buffer.o("TransactionSet");
-                        buffer.o("\">");
-                        buffer.o(newLine);
+                    if (loopBuffer.GetLength() > 0) {
+                        buffer.Append("<");
+                        buffer.Append(loopBuffer.GetText());
+                        buffer.Append(" ");
+                        buffer.Append("type");
+                        buffer.Append("=\"");
+                        buffer.Append("TransactionSet");
+                        buffer.Append("\">");
+                        buffer.Append(newLine);
                     }
-                    buffer.o("<");
-                    buffer.o("Meta");
-                    buffer.o(">");
-                    buffer.o(newLine);
+                    buffer.Append("<");
+                    buffer.Append("Meta");
+                    buffer.Append(">");
+                    buffer.Append(newLine);
                     inMeta = true;
                 } else {
                     SegmentRef source = (SegmentRef) segment.GetSource();
                     if (source != null && isFinished) {
                         WriteComment(source.GetNotes(), newLine, buffer);
                     }
-                    buffer.o("<");
-                    buffer.o(name);
-                    buffer.o(" ");
-                    buffer.o("type");
-                    buffer.o("=\"");
-                    buffer.o("Segment");
-                    buffer.o("\"");
+                    buffer.Append("<");
+                    buffer.Append(name);
+                    buffer.Append(" ");
+                    buffer.Append("type");
+                    buffer.Append("=\"");
+                    buffer.Append("Segment");
+                    buffer.Append("\"");
                     TextBuffer2 altName = new TextBuffer2();
-                    altName.L(segment.GetAltText());
-                    if (altName.j() > 0) {
-                        buffer.o(" ");
-                        buffer.o("SegmentName");
-                        buffer.o("=\"");
-                        buffer.b(altName.y(), altName.j());
-                        buffer.o("\"");
+                    altName.Set(segment.GetAltText());
+                    if (altName.GetLength() > 0) {
+                        buffer.Append(" ");
+                        buffer.Append("SegmentName");
+                        buffer.Append("=\"");
+                        buffer.b(altName.GetText(), altName.GetLength());
+                        buffer.Append("\"");
                     }
                     if (source != null && !isFinished) {
                         WriteDescriptionAttribute(source.GetNotes(), buffer);
                     }
-                    buffer.o(">");
-                    buffer.o(newLine);
+                    buffer.Append(">");
+                    buffer.Append(newLine);
                 }
                 for (int index = 0; index < segment.GetFieldCount(); index++) {
                     RecordCursor field = segment.GetField(index) as RecordCursor;
@@ -612,13 +612,13 @@ namespace QuadeRix
                     }
                 }
                 if (inMeta) {
-                    buffer.o("</");
-                    buffer.o("Meta");
-                    buffer.o(">");
+                    buffer.Append("</");
+                    buffer.Append("Meta");
+                    buffer.Append(">");
                 } else {
-                    buffer.o("</");
-                    buffer.o(name);
-                    buffer.o(">");
+                    buffer.Append("</");
+                    buffer.Append(name);
+                    buffer.Append(">");
                 }
                 output.bo(buffer);
             }
@@ -637,21 +637,21 @@ namespace QuadeRix
         private void WriteComment(string text, string newLine, TextBuffer2 output)
         {
             if (text != null && text.Length > 0) {
-                output.o("<!--");
+                output.Append("<!--");
                 EscapeXml(text, output);
-                output.o("-->");
-                output.o(newLine);
+                output.Append("-->");
+                output.Append(newLine);
             }
         }
 
         private void WriteDescriptionAttribute(string text, TextBuffer2 output)
         {
             if (text != null && text.Length > 0) {
-                output.o(" ");
-                output.o("desc");
-                output.o("=\"");
+                output.Append(" ");
+                output.Append("desc");
+                output.Append("=\"");
                 EscapeXml(text, output);
-                output.o("\"");
+                output.Append("\"");
             }
         }
 
@@ -672,7 +672,7 @@ namespace QuadeRix
             XmlParser parser = new XmlParser(null, new object());
             string path = "/[1]";
             parser.SetBuildDom(true);
-            parser.AppendXPath(text.y());
+            parser.AppendXPath(text.GetText());
             parser.ValidateXPath(path);
             segment.SetTextBuffer(parser.GetNodeLocalName());
             string segmentName = parser.GetAttributeValueByName("SegmentName") as string;
@@ -698,7 +698,7 @@ namespace QuadeRix
                     field = new RecordCursor();
                     field.SetBuffer(nodeName);
                     previous = field;
-                    previousName.L(nodeName);
+                    previousName.Set(nodeName);
                     previousComposite = composite;
                 }
                 if (composite) {
@@ -728,18 +728,18 @@ namespace QuadeRix
             if (schema != null && isFinished) {
                 WriteComment(schema.GetValue(), newLine, output);
             }
-            output.o("<");
-            output.o(elementName.y());
-            output.o(" ");
-            output.o(" ");
-            output.o("type");
-            output.o("=\"");
-            output.o("Composite");
-            output.o("\"");
+            output.Append("<");
+            output.Append(elementName.GetText());
+            output.Append(" ");
+            output.Append(" ");
+            output.Append("type");
+            output.Append("=\"");
+            output.Append("Composite");
+            output.Append("\"");
             if (schema != null && !isFinished) {
                 WriteDescriptionAttribute(schema.GetValue(), output);
             }
-            output.o(">");
+            output.Append(">");
             if (repeat != -1) {
                 cursor.SetRepeatIndex(repeat);
             }
@@ -748,23 +748,23 @@ namespace QuadeRix
                 ValueCursor value = (ValueCursor) cursor.GetFieldAt(index);
                 TextBuffer2 componentName = new TextBuffer2();
                 AppendXmlName(value.GetSerializedText(), componentName);
-                if (componentName.j() <= 0) {
-                    componentName.o(elementName.y());
-                    componentName.o(".");
+                if (componentName.GetLength() <= 0) {
+                    componentName.Append(elementName.GetText());
+                    componentName.Append(".");
                     componentName.v(index + 1);
                 }
-                output.o("<");
-                output.b(componentName.y(), componentName.j());
-                output.o(">");
+                output.Append("<");
+                output.b(componentName.GetText(), componentName.GetLength());
+                output.Append(">");
                 EscapeXml(value.GetValue(), output);
-                output.o("</");
-                output.b(componentName.y(), componentName.j());
-                output.o(">");
+                output.Append("</");
+                output.b(componentName.GetText(), componentName.GetLength());
+                output.Append(">");
             }
-            output.o("</");
-            output.o(elementName.y());
-            output.o(">");
-            output.o(newLine);
+            output.Append("</");
+            output.Append(elementName.GetText());
+            output.Append(">");
+            output.Append(newLine);
         }
 
         private void WriteSimpleElement(TextBuffer2 output, RecordCursor cursor, int repeat, string newLine)
@@ -778,32 +778,32 @@ namespace QuadeRix
             }
             TextBuffer2 elementName = new TextBuffer2();
             AppendXmlName(cursor.GetBuffer(), elementName);
-            output.o("<");
-            output.o(elementName.y());
+            output.Append("<");
+            output.Append(elementName.GetText());
             if ((ElementBase) schema != null && !isFinished) {
                 WriteDescriptionAttribute(((ElementBase) schema).GetValue(), output);
             }
             TextBuffer2 value = new TextBuffer2();
             EscapeXml(cursor.GetCurrentAsString(), value);
-            if (value.j() <= 0) {
-                output.o("/>");
+            if (value.GetLength() <= 0) {
+                output.Append("/>");
             } else {
-                output.o(">");
+                output.Append(">");
                 if (schema is ElementBase && isFinished && !((ElementBase) schema).GetOsMajorVersion()) {
                     SchemaFacet facet = (SchemaFacet) schema;
                     string note = facet.GetAttribute(cursor.GetCurrentAsString()) as string;
                     if (!EdiHelpers.IsNullOrEmpty(note)) {
-                        output.o("<!--");
-                        output.o(note);
-                        output.o("-->");
+                        output.Append("<!--");
+                        output.Append(note);
+                        output.Append("-->");
                     }
                 }
-                output.o(value.y());
-                output.o("</");
-                output.o(elementName.y());
-                output.o(">");
+                output.Append(value.GetText());
+                output.Append("</");
+                output.Append(elementName.GetText());
+                output.Append(">");
             }
-            output.o(newLine);
+            output.Append(newLine);
         }
 
         private void WriteDelimitersAttribute(TextBuffer2 output)
@@ -815,29 +815,29 @@ namespace QuadeRix
                 TextBuffer2 repetition = new TextBuffer2();
                 TextBuffer2 text = new TextBuffer2();
                 if (delimiters.GetSegmentTerminator() == '\0') {
-                    terminator.o(" ");
+                    terminator.Append(" ");
                 } else {
-                    terminator.z(delimiters.GetSegmentTerminator());
+                    terminator.Append(delimiters.GetSegmentTerminator());
                 }
                 if (parent.GetTypeId() == 0) {
-                    repetition.o(" ");
+                    repetition.Append(" ");
                 } else {
-                    repetition.z(delimiters.GetRepetitionSeparator());
+                    repetition.Append(delimiters.GetRepetitionSeparator());
                 }
-                text.z(delimiters.GetElementSeparator());
-                text.z(delimiters.GetComponentSeparator());
-                text.z('.');
-                text.b(repetition.y(), repetition.j());
-                text.b(terminator.y(), terminator.j());
+                text.Append(delimiters.GetElementSeparator());
+                text.Append(delimiters.GetComponentSeparator());
+                text.Append('.');
+                text.b(repetition.GetText(), repetition.GetLength());
+                text.b(terminator.GetText(), terminator.GetLength());
                 char release = delimiters.GetLookupText();
                 if (release != '\0') {
-                    text.z(release);
+                    text.Append(release);
                 }
-                output.o(" ");
-                output.o("Delimiters");
-                output.o("=\"");
-                EscapeXml(text.y(), output);
-                output.o("\"");
+                output.Append(" ");
+                output.Append("Delimiters");
+                output.Append("=\"");
+                EscapeXml(text.GetText(), output);
+                output.Append("\"");
             }
         }
 
@@ -851,7 +851,7 @@ namespace QuadeRix
                     node = node.GetParent();
                 }
             }
-            output.o("TX-NoSchema");
+            output.Append("TX-NoSchema");
         }
 
         private static void EscapeXml(string text, TextBuffer2 output)
@@ -862,41 +862,41 @@ namespace QuadeRix
                 char current = text[index];
                 if (current == '<') {
                     if (index > start) {
-                        output.o(EncodingHelper.Substring(text, start, index));
+                        output.Append(EncodingHelper.Substring(text, start, index));
                     }
-                    output.o("&lt;");
+                    output.Append("&lt;");
                     start = index + 1;
                 } else if (current == '>') {
                     if (index > start) {
-                        output.o(EncodingHelper.Substring(text, start, index));
+                        output.Append(EncodingHelper.Substring(text, start, index));
                     }
-                    output.o("&gt;");
+                    output.Append("&gt;");
                     start = index + 1;
                 } else if (current == '&') {
                     if (index > start) {
-                        output.o(EncodingHelper.Substring(text, start, index));
+                        output.Append(EncodingHelper.Substring(text, start, index));
                     }
-                    output.o("&amp;");
+                    output.Append("&amp;");
                     start = index + 1;
                 } else if (current == '\'') {
                     if (index > start) {
-                        output.o(EncodingHelper.Substring(text, start, index));
+                        output.Append(EncodingHelper.Substring(text, start, index));
                     }
-                    output.o("&apos;");
+                    output.Append("&apos;");
                     start = index + 1;
                 } else if (current == '"') {
                     if (index > start) {
-                        output.o(EncodingHelper.Substring(text, start, index));
+                        output.Append(EncodingHelper.Substring(text, start, index));
                     }
-                    output.o("&quot;");
+                    output.Append("&quot;");
                     start = index + 1;
                 }
             }
             if (start == 0) {
-                output.o(text);
+                output.Append(text);
             } else {
                 if (index > start) {
-                    output.o(EncodingHelper.Substring(text, start, index));
+                    output.Append(EncodingHelper.Substring(text, start, index));
                 }
             }
         }
@@ -968,16 +968,16 @@ namespace QuadeRix
             }
             char current = name[0];
             if (!(current == '_') && !EdiHelpers.IsBasicSymbol(current)) {
-                output.z('_');
+                output.Append('_');
             }
-            output.z(current);
+            output.Append(current);
             for (int index = 1; index < name.Length; index++) {
                 current = name[index];
                 if (EdiHelpers.IsBasicSymbol(current) || EdiHelpers.IsAllowedChar(current) || current == '-' || current == '_' || current == '.') {
-                    output.z(current);
+                    output.Append(current);
                 }
                 else {
-                    output.z('_');
+                    output.Append('_');
                 }
             }
         }
@@ -986,8 +986,8 @@ namespace QuadeRix
         {
             TextBuffer2 name = new TextBuffer2();
             schema.q(name);
-            output.o("TX-");
-            output.b(name.y(), name.j());
+            output.Append("TX-");
+            output.b(name.GetText(), name.GetLength());
         }
 
         internal sealed class ConversionContext

@@ -166,11 +166,11 @@ namespace QuadeRix
 			// when the element has no components.
 			if (field.GetElementCount() > 0)
 			{
-				ci.o(((ValueCursor)field.GetFieldAt(0)).GetValue());
+				ci.Append(((ValueCursor)field.GetFieldAt(0)).GetValue());
 			}
 			else
 			{
-				ci.o(field.GetCurrentAsString());
+				ci.Append(field.GetCurrentAsString());
 			}
 		}
 
@@ -206,9 +206,9 @@ namespace QuadeRix
 			// "96A" become "D96A". ApplyRule splits it back apart, so the two must stay in step.
 			// UNH segments with fewer than three components leave the stored text unchanged.
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(((ValueCursor)field.GetFieldAt(1)).GetValue());
-			buffer.o(((ValueCursor)field.GetFieldAt(2)).GetValue());
-			SetBufferText(buffer.y());
+			buffer.Set(((ValueCursor)field.GetFieldAt(1)).GetValue());
+			buffer.Append(((ValueCursor)field.GetFieldAt(2)).GetValue());
+			SetBufferText(buffer.GetText());
 		}
 
 		/// <summary>
@@ -219,7 +219,7 @@ namespace QuadeRix
 		public override SegmentRef FindSegment(string name)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(name);
+			buffer.Set(name);
 			SegmentRef des;
 
 			if (buffer.dn("UNB"))
@@ -275,17 +275,17 @@ namespace QuadeRix
 		{
 			EdiDelimiters delimiters = new EdiDelimiters();
 			CopyDelimitersTo(delimiters);
-			format.L("UNA");
-			format.z(delimiters.GetElementSeparator());
-			format.z(delimiters.GetComponentSeparator());
-			format.z('.');
-			format.z(delimiters.GetRepetitionSeparator());
-			format.z(delimiters.GetSegmentTerminator() == 0 ? ' ' : delimiters.GetSegmentTerminator());
+			format.Set("UNA");
+			format.Append(delimiters.GetElementSeparator());
+			format.Append(delimiters.GetComponentSeparator());
+			format.Append('.');
+			format.Append(delimiters.GetRepetitionSeparator());
+			format.Append(delimiters.GetSegmentTerminator() == 0 ? ' ' : delimiters.GetSegmentTerminator());
 			char last = delimiters.GetLookupText();
 
 			if (last != '\0')
 			{
-				format.z(last);
+				format.Append(last);
 			}
 		}
 
@@ -330,22 +330,22 @@ namespace QuadeRix
 				segment.SetTextBuffer("UNH");
 			}
 			segment.SetComponentText(1, 0, messageType);
-			buffer.L(GetBufferText());
+			buffer.Set(GetBufferText());
 
 			// The stored text is split as the first character and then characters 1 to 3. For
 			// example, "D96A" gives "D" and "96A". Shorter text skips the part it cannot fill, so
 			// an empty value writes neither component.
-			if (buffer.j() >= 1)
+			if (buffer.GetLength() >= 1)
 			{
 				buffer.H(0, 1);
-				segment.SetComponentText(1, 1, buffer.y());
+				segment.SetComponentText(1, 1, buffer.GetText());
 			}
-			buffer.L(GetBufferText());
+			buffer.Set(GetBufferText());
 
-			if (buffer.j() >= 4)
+			if (buffer.GetLength() >= 4)
 			{
 				buffer.H(1, 4);
-				segment.SetComponentText(1, 2, buffer.y());
+				segment.SetComponentText(1, 2, buffer.GetText());
 			}
 			// The controlling agency component is always written as "UN", whatever was read.
 			segment.SetComponentText(1, 3, "UN");
@@ -422,7 +422,7 @@ namespace QuadeRix
 			ediNumber.k(reader.bv(index + 1), 1);
 			// The version must be set before FindSegment("UNB") below, because that lookup picks
 			// the legacy or version 4 layout from it.
-			_encodingValue = EdiHelpers.ToInt(ediNumber.y());
+			_encodingValue = EdiHelpers.ToInt(ediNumber.GetText());
 			_envelope.DropSegment();
 			EdiDelimiters delimiters = new EdiDelimiters();
 			CopyDelimitersTo(delimiters);
@@ -586,11 +586,11 @@ namespace QuadeRix
 			// repetition separator, 7 the segment terminator and 8 an optional release character.
 			// AppendBuffer writes the same order, so the two must change together.
 			int index = 3;
-			elements.SetElementSeparator(element.bu(index++));
-			elements.SetComponentSeparator(element.bu(index++));
+			elements.SetElementSeparator(element.CharAt(index++));
+			elements.SetComponentSeparator(element.CharAt(index++));
 			index++;
-			elements.SetRepetitionSeparator(element.bu(index++));
-			char c = element.bu(index++);
+			elements.SetRepetitionSeparator(element.CharAt(index++));
+			char c = element.CharAt(index++);
 			char ch1;
 			// A space in the terminator position is stored as '\0'. AppendBuffer turns '\0' back
 			// into a space, so a read followed by a write keeps the same UNA text.
@@ -605,9 +605,9 @@ namespace QuadeRix
 			ch1 = '\0';
 			// The release character is optional. A buffer that ends at the terminator, or that has
 			// a line break right after it, leaves '\0' as the release character.
-			if (element.j() > index)
+			if (element.GetLength() > index)
 			{
-				ch1 = element.bu(index);
+				ch1 = element.CharAt(index);
 				if (ch1 == '\r' || ch1 == '\n')
 				{
 					ch1 = '\0';

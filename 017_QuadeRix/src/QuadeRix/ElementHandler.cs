@@ -17,7 +17,7 @@ namespace QuadeRix
 			// Clears any partial field left from a previous file so a stale list is not registered
 			// again.
 			current.Name = null;
-			current.Value.L();
+			current.Value.Reset();
 			ResetParser();
 			SetBuildDom(false);
 			ReadFile(path);
@@ -26,12 +26,12 @@ namespace QuadeRix
 		public override void OnElementStart(string elementNamespace, string elementName, string qualifiedName, bool isEmptyElement)
 		{
 			TextBuffer2 name = new TextBuffer2();
-			name.L(elementName);
+			name.Set(elementName);
 			name.z();
 			if (name.dn("field"))
 			{
 				current.Name = new ElementList();
-				current.Value.L(GetAttributeValueOrNull("Name"));
+				current.Value.Set(GetAttributeValueOrNull("Name"));
 			}
 			else if (name.dn("value"))
 			{
@@ -42,14 +42,14 @@ namespace QuadeRix
 		public override void OnElementEnd(string elementNamespace, string qualifiedName, string elementName, bool isEmptyElement)
 		{
 			TextBuffer2 name = new TextBuffer2();
-			name.L(elementName);
+			name.Set(elementName);
 			name.z();
 			if (name.dn("field"))
 			{
 				// The list is registered only when the field closes, so every value element inside
 				// it has already been added.
-				inputSource.RegisterList(current.Value.y(), current.Name);
-				current.Value.L();
+				inputSource.RegisterList(current.Value.GetText(), current.Name);
+				current.Value.Reset();
 				current.Name = null;
 			}
 		}

@@ -13,9 +13,9 @@ namespace QuadeRix
             TextBuffer2 iv = new TextBuffer2();
             outputWriter = writer;
             GenerateIv(algorithm, iv);
-            writeContext.Target.L();
-            primaryBuffer.L(algorithm);
-            writeContext.Source.L();
+            writeContext.Target.Reset();
+            primaryBuffer.Set(algorithm);
+            writeContext.Source.Reset();
             int keySize;
             if (writer != null)
             {
@@ -24,38 +24,38 @@ namespace QuadeRix
 
             SetDefaultNamespace("Starting to encrypt data.");
             SetDefaultNamespace(FormatWithOneArg("Algorithm: {0}.", algorithm));
-            if (ContainsText(primaryBuffer.y(), Aes128Name) || ContainsText(primaryBuffer.y(), Aes192Name) || ContainsText(primaryBuffer.y(), Aes256Name))
+            if (ContainsText(primaryBuffer.GetText(), Aes128Name) || ContainsText(primaryBuffer.GetText(), Aes192Name) || ContainsText(primaryBuffer.GetText(), Aes256Name))
             {
                 aesCipher = new CredentialOperation(null, new object());
                 keySize = 128;
-                if (ContainsText(primaryBuffer.y(), Aes192Name))
+                if (ContainsText(primaryBuffer.GetText(), Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (ContainsText(primaryBuffer.y(), Aes256Name))
+                if (ContainsText(primaryBuffer.GetText(), Aes256Name))
                 {
                     keySize = 256;
                 }
 
                 aesCipher.KeySize(keySize);
                 aesCipher.SetExplicitKey(key.o());
-                aesCipher.SetDerivedKey(iv.A());
+                aesCipher.SetDerivedKey(iv.ToArray());
             }
-            else if (ContainsText(primaryBuffer.y(), DesName))
+            else if (ContainsText(primaryBuffer.GetText(), DesName))
             {
                 desCipher = new StringJoinOperation(null, new object());
                 desCipher.SetExplicitKey(key.o());
-                desCipher.SetDerivedKey(iv.A());
+                desCipher.SetDerivedKey(iv.ToArray());
             }
             else
             {
                 tripleDesCipher = new RequestMessage(null, new object());
                 tripleDesCipher.SetExplicitKey(key.o());
-                tripleDesCipher.SetDerivedKey(iv.A());
+                tripleDesCipher.SetDerivedKey(iv.ToArray());
             }
 
-            writeContext.Header.n(iv.A(), iv.j());
+            writeContext.Header.n(iv.ToArray(), iv.GetLength());
         }
 
         public void ParseIntValue2(string text)
@@ -65,7 +65,7 @@ namespace QuadeRix
 
         public void EncryptBlock(StreamWrapper input, StreamWrapper output, bool writeIv)
         {
-            if (ContainsText(primaryBuffer.y(), Aes128Name) || ContainsText(primaryBuffer.y(), Aes192Name) || ContainsText(primaryBuffer.y(), Aes256Name))
+            if (ContainsText(primaryBuffer.GetText(), Aes128Name) || ContainsText(primaryBuffer.GetText(), Aes192Name) || ContainsText(primaryBuffer.GetText(), Aes256Name))
             {
                 if (writeIv)
                 {
@@ -76,7 +76,7 @@ namespace QuadeRix
                 aesCipher.SetOutputSink(output);
                 aesCipher.EncryptFile();
             }
-            else if (ContainsText(primaryBuffer.y(), DesName))
+            else if (ContainsText(primaryBuffer.GetText(), DesName))
             {
                 if (writeIv)
                 {
@@ -104,24 +104,24 @@ namespace QuadeRix
         {
             EncryptChunk(SessionBase.emptyBytes, true);
             SetDefaultNamespace("Encrypting finished.");
-            SetCulture(FormatWithOneArg("Encrypt result: {0}", writeContext.Source.y()));
-            writeContext.Source.L();
+            SetCulture(FormatWithOneArg("Encrypt result: {0}", writeContext.Source.GetText()));
+            writeContext.Source.Reset();
         }
 
         public string GetSigningCertificate()
         {
-            return writeContext.Target.y();
+            return writeContext.Target.GetText();
         }
 
         private void EncryptChunk(byte[] data, bool final)
         {
             byte[] output;
             int length;
-            if (ContainsText(primaryBuffer.y(), Aes128Name) || ContainsText(primaryBuffer.y(), Aes192Name) || ContainsText(primaryBuffer.y(), Aes256Name))
+            if (ContainsText(primaryBuffer.GetText(), Aes128Name) || ContainsText(primaryBuffer.GetText(), Aes192Name) || ContainsText(primaryBuffer.GetText(), Aes256Name))
             {
                 output = aesCipher.Encrypt(data, final);
             }
-            else if (ContainsText(primaryBuffer.y(), DesName))
+            else if (ContainsText(primaryBuffer.GetText(), DesName))
             {
                 output = desCipher.Encrypt(data, final);
             }
@@ -142,16 +142,16 @@ namespace QuadeRix
                 }
 
                 chunk.n(writeContext.Header.o(), length);
-                text.L(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(chunk.o(), false)));
+                text.Set(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(chunk.o(), false)));
                 SkipOrAdvance(writeContext.Header, length);
-                TraceEncrypted(text.y());
+                TraceEncrypted(text.GetText());
                 if (outputWriter != null)
                 {
-                    outputWriter.WriteNodeText(0, text.y());
+                    outputWriter.WriteNodeText(0, text.GetText());
                 }
                 else
                 {
-                    writeContext.Target.o(text.y());
+                    writeContext.Target.Append(text.GetText());
                 }
             }
         }
@@ -160,7 +160,7 @@ namespace QuadeRix
         {
             if (GetTarget() != null && GetTarget().GetLogLevel() == 3)
             {
-                writeContext.Source.o(text);
+                writeContext.Source.Append(text);
             }
         }
 
@@ -178,7 +178,7 @@ namespace QuadeRix
             }
 
             size /= 8;
-            iv.L();
+            iv.Reset();
             CryptoHelpers.AppendInt(iv, size);
         }
 

@@ -248,30 +248,30 @@ namespace QuadeRix
                     int start = 0;
                     // end points at the first byte of the last pair. A buffer shorter than one
                     // pair has no pair to check, so it returns 0.
-                    int end = a.j() - 2;
+                    int end = a.GetLength() - 2;
 
                     if (end < 0)
                         return 0;
 
                     // Skip leading blanks
-                    char A = a.bu(start);
-                    char B = a.bu(start+1);
+                    char A = a.CharAt(start);
+                    char B = a.CharAt(start+1);
                     bool X = (A=='\x0020' && B==0);
                     while (X)
                     {
                         start += 2;
-                        if (start >= a.j())
+                        if (start >= a.GetLength())
                         {
                             break;
                         }
-                        A = a.bu(start);
-                        B = a.bu(start+1);
+                        A = a.CharAt(start);
+                        B = a.CharAt(start+1);
                         X = (A == '\x0020' && B == 0);
                     }
 
                     // Skip trailing blanks
-                    A = a.bu(end);
-                    B = a.bu(end + 1);
+                    A = a.CharAt(end);
+                    B = a.CharAt(end + 1);
                     X = (A == '\x0020' && B == 0);
                     while (X)
                     {
@@ -280,14 +280,14 @@ namespace QuadeRix
                         {
                             break;
                         }
-                        A = a.bu(end);
-                        B = a.bu(end + 1);
+                        A = a.CharAt(end);
+                        B = a.CharAt(end + 1);
                         X = (A == '\x0020' && B == 0);
                     }
                     // When every pair was a blank, start passes end and the result comes from L
                     // instead of H.
                     if (start > end)
-                        return a.L();
+                        return a.Reset();
                     return a.H(start, end + 2);
                 }
          }
@@ -324,7 +324,7 @@ namespace QuadeRix
 
         public static byte[] ToByteArray(TextBuffer2 a)
         {
-            return EncodingHelper.EncodePlatformText(a.y());
+            return EncodingHelper.EncodePlatformText(a.GetText());
         }
 
         /// <summary>

@@ -34,8 +34,8 @@ namespace QuadeRix
 			// Error and Message flags so a reused parser starts outside every element.
 			this.hasFinished = false;
 			state.TryFlagB = false;
-			valueSink.L();
-			messageText.L();
+			valueSink.Reset();
+			messageText.Reset();
 			int result = 0;
 			return result;
 		}
@@ -48,13 +48,13 @@ namespace QuadeRix
 
 		public string ReadPrimary()
 		{
-			string result = (string)(((IComparable)valueSink.y()) as string);
+			string result = (string)(((IComparable)valueSink.GetText()) as string);
 			return result;
 		}
 
 		public string ReadSecondary()
 		{
-			string result = (string)(((IComparable)messageText.y()) as string);
+			string result = (string)(((IComparable)messageText.GetText()) as string);
 			return result;
 		}
 
@@ -66,11 +66,11 @@ namespace QuadeRix
 			{
 				if (hasFinished)
 				{
-					valueSink.o(text);
+					valueSink.Append(text);
 				}
 				else if (state.TryFlagB)
 				{
-					messageText.o(text);
+					messageText.Append(text);
 				}
 			}
 		}

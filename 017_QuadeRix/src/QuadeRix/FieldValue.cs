@@ -28,8 +28,8 @@ namespace QuadeRix
 			typeState = new MacData.MacState();
             name = new TextBuffer2();
 			valueText = new TextBuffer2();
-			name.L();
-			valueText.L();
+			name.Reset();
+			valueText.Reset();
 			int initial = 0;
             typeState.Count = initial;
 		}
@@ -41,7 +41,7 @@ namespace QuadeRix
 		/// </returns>
 		public string GetName()
 		{
-			object text = name.y();
+			object text = name.GetText();
 			return (string) text;
 		}
 
@@ -59,7 +59,7 @@ namespace QuadeRix
 		/// </returns>
 		public string GetValueText()
 		{
-			object text = valueText.y();
+			object text = valueText.GetText();
 			return (string) text;
 		}
 		
@@ -68,7 +68,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetName(string value)
 		{
-			name.L(value);
+			name.Set(value);
 		}
 		
 		/// <summary>
@@ -86,7 +86,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetValueText(string value)
 		{
-			valueText.L(value);
+			valueText.Set(value);
 		}
 
 		/* Public Helper Methods */
@@ -132,7 +132,7 @@ namespace QuadeRix
 		public static int GetTypeIndex(string typeName)
 		{
 			object text = new TextBuffer2();
-            ((TextBuffer2) text).L(typeName);
+            ((TextBuffer2) text).Set(typeName);
 			if(((TextBuffer2) text).dn(StringTypeName))
 			{
 				return (int) StringTypeIndex;

@@ -14,12 +14,12 @@ namespace QuadeRix
 
 		public string c()
 		{
-			return y();
+			return GetText();
 		}
 
 		public void c(HeaderCollection other)
 		{
-			SetValue(other.y());
+			SetValue(other.GetText());
 		}
 
 		public void H(string text)

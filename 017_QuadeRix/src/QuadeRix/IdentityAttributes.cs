@@ -21,13 +21,13 @@ namespace QuadeRix
 			bounceTopic = new TextBuffer2();
 			state.SecondItem = new TextBuffer2();
 			state.ThirdItem = new TextBuffer2();
-			state.FirstItem.L("");
+			state.FirstItem.Set("");
 			state.Slot = 0;
-			snsTopic.L("");
-			bounceTopic.L("");
+			snsTopic.Set("");
+			bounceTopic.Set("");
 			forwardingEnabled = false;
-			state.SecondItem.L("");
-			state.ThirdItem.L("");
+			state.SecondItem.Set("");
+			state.ThirdItem.Set("");
 		}
 
 		/// <summary>
@@ -41,13 +41,13 @@ namespace QuadeRix
 			bounceTopic = new TextBuffer2();
 			state.SecondItem = new TextBuffer2();
 			state.ThirdItem = new TextBuffer2();
-			state.FirstItem.L(p_identity);
+			state.FirstItem.Set(p_identity);
 			state.Slot = p_attributeType;
-			snsTopic.L(p_snsTopic);
-			bounceTopic.L(p_bounceTopic);
+			snsTopic.Set(p_snsTopic);
+			bounceTopic.Set(p_bounceTopic);
 			forwardingEnabled = p_forwardingEnabled;
-			state.SecondItem.L(p_verificationToken);
-			state.ThirdItem.L(p_verificationStatus);
+			state.SecondItem.Set(p_verificationToken);
+			state.ThirdItem.Set(p_verificationStatus);
 		}
 
 
@@ -58,17 +58,17 @@ namespace QuadeRix
 
 		public string GetIdentity()
 		{
-			return state.FirstItem.y();
+			return state.FirstItem.GetText();
 		}
 
 		public string GetSnsTopic()
 		{
-			return snsTopic.y();
+			return snsTopic.GetText();
 		}
 
 		public string GetBounceTopic()
 		{
-			return bounceTopic.y();
+			return bounceTopic.GetText();
 		}
 
 		public bool GetForwardingEnabled()
@@ -78,12 +78,12 @@ namespace QuadeRix
 
 		public string GetVerificationToken()
 		{
-			return state.SecondItem.y();
+			return state.SecondItem.GetText();
 		}
 
 		public string GetVerificationStatus()
 		{
-			return state.ThirdItem.y();
+			return state.ThirdItem.GetText();
 		}
 
 		public void SetAttributeType(int p_objectType)
@@ -93,17 +93,17 @@ namespace QuadeRix
 
 		public void SetIdentity(string p_key)
 		{
-			state.FirstItem.L(p_key);
+			state.FirstItem.Set(p_key);
 		}
 
 		public void SetSnsTopic(string p_value)
 		{
-			snsTopic.L(p_value);
+			snsTopic.Set(p_value);
 		}
 
 		public void SetBounceTopic(string p_value)
 		{
-			bounceTopic.L(p_value);
+			bounceTopic.Set(p_value);
 		}
 
 		public void SetForwardingEnabled(bool p_feedbackForwardingEnabled)
@@ -113,12 +113,12 @@ namespace QuadeRix
 
 		public void SetVerificationToken(string p_value)
 		{
-			state.SecondItem.L(p_value);
+			state.SecondItem.Set(p_value);
 		}
 
 		public void SetVerificationStatus(string p_value)
 		{
-			state.ThirdItem.L(p_value);
+			state.ThirdItem.Set(p_value);
 		}
 
 		/// <summary>
@@ -127,7 +127,7 @@ namespace QuadeRix
 		/// </summary>
 		public object Clone()
 		{
-			return (new IdentityAttributes(state.FirstItem.y(), state.Slot, snsTopic.y(), bounceTopic.y(), forwardingEnabled, state.SecondItem.y(), state.ThirdItem.y()));
+			return (new IdentityAttributes(state.FirstItem.GetText(), state.Slot, snsTopic.GetText(), bounceTopic.GetText(), forwardingEnabled, state.SecondItem.GetText(), state.ThirdItem.GetText()));
 		}
 	}
 }

@@ -55,7 +55,7 @@ namespace QuadeRix
       TextBuffer = new HeaderCollection();
       OutputStream = null;
       Writer = null;
-      EncodingBuilder.L("ASCII");
+      EncodingBuilder.Set("ASCII");
       RootSegment.SetSegmentType("root");
     }
 
@@ -71,7 +71,7 @@ namespace QuadeRix
       SegmentCounter = 0;
       BinaryData.y();
       TextBuffer.S();
-      DescriptionBuilder.L();
+      DescriptionBuilder.Reset();
       controlRecord.ResetAll();
       ListClearer.ClearList<ArrayList>(Records, 'ł', 'đ');
       GetEncryptionType();
@@ -203,46 +203,46 @@ namespace QuadeRix
     {
       TextBuffer2 path = new TextBuffer2();
       parser.ValidateXPath("/");
-      path.L(parser.GetLocalValue());
-      CollectElementPaths(parser, name, path.y(), 0, result);
+      path.Set(parser.GetLocalValue());
+      CollectElementPaths(parser, name, path.GetText(), 0, result);
     }
 
     protected internal void CollectElementPaths(XmlParser parser, string name, string basePath, int mode, TextBuffer2 result)
     {
       TextBuffer2 path = new TextBuffer2();
-      path.L(basePath);
-      parser.ValidateXPath(path.y());
+      path.Set(basePath);
+      parser.ValidateXPath(path.GetText());
       if (mode == 0 && CompareOrdinal(parser.GetNodePrefix(), "element") == 0 && CompareOrdinal(parser.GetAttributeValueByName("name"), name) == 0)
       {
-        result.L(path.y());
+        result.Set(path.GetText());
         return;
       }
       if (mode == 1 && CompareOrdinal(parser.GetNodePrefix(), name) == 0)
       {
-        result.L(path.y());
+        result.Set(path.GetText());
         return;
       }
       int childCount = parser.GetNodeIndex();
-      int baseLength = path.j();
+      int baseLength = path.GetLength();
       for (int child = 1; child <= childCount; child++)
       {
         path.bt(baseLength);
-        path.o("/[");
+        path.Append("/[");
         path.v(child);
-        path.o("]");
-        parser.ValidateXPath(path.y());
+        path.Append("]");
+        parser.ValidateXPath(path.GetText());
         if (mode == 0 && CompareOrdinal(parser.GetNodePrefix(), "element") == 0 && CompareOrdinal(parser.GetAttributeValueByName("name"), name) == 0)
         {
-          result.L(path.y());
+          result.Set(path.GetText());
           return;
         }
         if (mode == 1 && CompareOrdinal(parser.GetNodePrefix(), name) == 0)
         {
-          result.L(path.y());
+          result.Set(path.GetText());
           return;
         }
-        CollectElementPaths(parser, name, path.y(), mode, result);
-        if (result.j() > 0)
+        CollectElementPaths(parser, name, path.GetText(), mode, result);
+        if (result.GetLength() > 0)
         {
           return;
         }
@@ -499,7 +499,7 @@ namespace QuadeRix
         BusMessage param = (BusMessage)ExportParamList.k(index);
         if (CompareOrdinal(param.GetLabel(), "DESCRP") == 0)
         {
-          DescriptionBuilder.L(param.GetOsMajorVersion());
+          DescriptionBuilder.Set(param.GetOsMajorVersion());
           break;
         }
       }
@@ -533,50 +533,50 @@ namespace QuadeRix
           TextBuffer2 columnName = new TextBuffer2();
           ByteBuffer columnValue = new ByteBuffer();
           DbColumn info = (DbColumn)GetColumnInfos().k(column);
-          columnName.L(info.GetName());
+          columnName.Set(info.GetName());
           columnValue.j(info.GetData());
           if (columnName.dn("SEGMENTTYP"))
           {
-            segmentType.L(columnValue.F());
+            segmentType.Set(columnValue.F());
           }
           else if (columnName.dn("SEGMENTDEF"))
           {
-            segmentDef.L(columnValue.F());
+            segmentDef.Set(columnValue.F());
           }
           else if (columnName.dn("DESCRP"))
           {
-            description.L(columnValue.F());
+            description.Set(columnValue.F());
           }
           else if (columnName.dn("PARPNO"))
           {
-            parentNumberText.L(columnValue.F());
+            parentNumberText.Set(columnValue.F());
           }
           else if (columnName.dn("OCCMAX"))
           {
-            maxOccurs.L(columnValue.F());
+            maxOccurs.Set(columnValue.F());
           }
           else if (columnName.dn("OCCMIN"))
           {
-            minOccurs.L(columnValue.F());
+            minOccurs.Set(columnValue.F());
           }
           else if (columnName.dn("HLEVEL"))
           {
-            level.L(columnValue.F());
+            level.Set(columnValue.F());
           }
           else if (columnName.dn("NR"))
           {
-            number.L(columnValue.F());
+            number.Set(columnValue.F());
           }
           else if (columnName.dn("SEGLEN"))
           {
-            segmentLength.L(columnValue.F());
+            segmentLength.Set(columnValue.F());
           }
         }
         IdocSegment segment = new IdocSegment();
         segment.SetNumber(number.iy());
-        segment.SetSegmentType(segmentType.y());
-        segment.SetDefinition(segmentDef.y());
-        segment.SetDescription(description.y());
+        segment.SetSegmentType(segmentType.GetText());
+        segment.SetDefinition(segmentDef.GetText());
+        segment.SetDescription(description.GetText());
         segment.SetLevel(level.iy());
         segment.SetMaxOccurs(maxOccurs.iy());
         segment.SetMinOccurs(minOccurs.iy());
@@ -590,13 +590,13 @@ namespace QuadeRix
             IdocSegment candidate = (IdocSegment)Records.GetItem(index);
             if (candidate.GetNumber() == parentNumber)
             {
-              parentName.L(candidate.GetSegmentType());
+              parentName.Set(candidate.GetSegmentType());
               break;
             }
           }
-          if (parentName.j() > 0)
+          if (parentName.GetLength() > 0)
           {
-            segment.SetParentName(parentName.y());
+            segment.SetParentName(parentName.GetText());
           }
         }
         SessionHandler.CollectState<ArrayList, object>(Records, segment, 110, 11);
@@ -628,40 +628,40 @@ namespace QuadeRix
           TextBuffer2 columnName = new TextBuffer2();
           ByteBuffer columnValue = new ByteBuffer();
           DbColumn info = (DbColumn)GetColumnInfos().k(column);
-          columnName.L(info.GetName());
+          columnName.Set(info.GetName());
           columnValue.j(info.GetData());
           if (columnName.dn("SEGMENTTYP"))
           {
-            segmentType.L(columnValue.F());
+            segmentType.Set(columnValue.F());
           }
           else if (columnName.dn("FIELDNAME"))
           {
-            fieldName.L(columnValue.F());
+            fieldName.Set(columnValue.F());
           }
           else if (columnName.dn("EXTLEN"))
           {
-            length.L(columnValue.F());
+            length.Set(columnValue.F());
           }
           else if (columnName.dn("DESCRP"))
           {
-            description.L(columnValue.F());
+            description.Set(columnValue.F());
           }
           else if (columnName.dn("DATATYPE"))
           {
-            dataType.L(columnValue.F());
+            dataType.Set(columnValue.F());
           }
           else if (columnName.dn("BYTE_FIRST"))
           {
-            firstByte.L(columnValue.F());
+            firstByte.Set(columnValue.F());
           }
         }
-        if (segmentType.j() > 0)
+        if (segmentType.GetLength() > 0)
         {
           IdocSegment owner = null;
           for (int index = 0; index < Records.GetCount(); index++)
           {
             IdocSegment candidate = (IdocSegment)Records.GetItem(index);
-            if (CompareOrdinal(candidate.GetSegmentType(), segmentType.y()) == 0)
+            if (CompareOrdinal(candidate.GetSegmentType(), segmentType.GetText()) == 0)
             {
               owner = candidate;
               break;
@@ -669,7 +669,7 @@ namespace QuadeRix
           }
           if (owner != null)
           {
-            owner.AddField(fieldName.y(), description.y(), dataType.y(), length.iy(), firstByte.iy() - 64);
+            owner.AddField(fieldName.GetText(), description.GetText(), dataType.GetText(), length.iy(), firstByte.iy() - 64);
           }
         }
       }
@@ -684,33 +684,33 @@ namespace QuadeRix
       parser.SetBuildDom(true);
       parser.ReadFile(fileName);
       TextBuffer2 path = new TextBuffer2();
-      path.L("/schema/element/annotation/documentation");
-      if (parser.ExistsNode(path.y()))
+      path.Set("/schema/element/annotation/documentation");
+      if (parser.ExistsNode(path.GetText()))
       {
-        parser.ValidateXPath(path.y());
-        DescriptionBuilder.L(parser.GetNodeTextCache());
+        parser.ValidateXPath(path.GetText());
+        DescriptionBuilder.Set(parser.GetNodeTextCache());
       }
       else
       {
-        DescriptionBuilder.L();
+        DescriptionBuilder.Reset();
       }
-      path.L();
+      path.Reset();
       BuildSchemaPath(parser, "IDOC", path);
-      if (path.j() == 0)
+      if (path.GetLength() == 0)
       {
         throw new ConnectionException(ErrorInvalidXmlSchema, "Invalid XML schema file, can not find xml element with name 'IDOC'.");
       }
-      path.o("/complexType/sequence");
-      parser.ValidateXPath(path.y());
-      int baseLength = path.j();
+      path.Append("/complexType/sequence");
+      parser.ValidateXPath(path.GetText());
+      int baseLength = path.GetLength();
       int childCount = parser.GetNodeIndex();
       for (int child = 0; child < childCount; child++)
       {
         path.bt(baseLength);
-        path.o("/[");
+        path.Append("/[");
         path.v(child + 1);
-        path.o("]");
-        ParseSchemaElement("", parser, path.y(), 1);
+        path.Append("]");
+        ParseSchemaElement("", parser, path.GetText(), 1);
       }
     }
 
@@ -760,50 +760,50 @@ namespace QuadeRix
         TextBuffer2 columnName = new TextBuffer2();
         ByteBuffer columnValue = new ByteBuffer();
         DbColumn info = (DbColumn)GetColumnInfos().k(column);
-        columnName.L(info.GetName());
+        columnName.Set(info.GetName());
         columnValue.j(info.GetData());
-        if (CompareOrdinal(columnName.y(), "STATUS") == 0)
+        if (CompareOrdinal(columnName.GetText(), "STATUS") == 0)
         {
-          status.L(columnValue.F());
+          status.Set(columnValue.F());
         }
-        else if (CompareOrdinal(columnName.y(), "STATXT") == 0)
+        else if (CompareOrdinal(columnName.GetText(), "STATXT") == 0)
         {
-          statusText.L(columnValue.F());
+          statusText.Set(columnValue.F());
         }
-        else if (CompareOrdinal(columnName.y(), "STAPA1") == 0)
+        else if (CompareOrdinal(columnName.GetText(), "STAPA1") == 0)
         {
-          param1.L(columnValue.F());
+          param1.Set(columnValue.F());
         }
-        else if (CompareOrdinal(columnName.y(), "STAPA2") == 0)
+        else if (CompareOrdinal(columnName.GetText(), "STAPA2") == 0)
         {
-          param2.L(columnValue.F());
+          param2.Set(columnValue.F());
         }
-        else if (CompareOrdinal(columnName.y(), "STAPA3") == 0)
+        else if (CompareOrdinal(columnName.GetText(), "STAPA3") == 0)
         {
-          param3.L(columnValue.F());
+          param3.Set(columnValue.F());
         }
-        else if (CompareOrdinal(columnName.y(), "STAPA4") == 0)
+        else if (CompareOrdinal(columnName.GetText(), "STAPA4") == 0)
         {
-          param4.L(columnValue.F());
+          param4.Set(columnValue.F());
         }
-        else if (CompareOrdinal(columnName.y(), "CREDAT") == 0)
+        else if (CompareOrdinal(columnName.GetText(), "CREDAT") == 0)
         {
-          createDate.L(columnValue.F());
+          createDate.Set(columnValue.F());
         }
-        else if (CompareOrdinal(columnName.y(), "CRETIM") == 0)
+        else if (CompareOrdinal(columnName.GetText(), "CRETIM") == 0)
         {
-          createTime.L(columnValue.F());
+          createTime.Set(columnValue.F());
         }
       }
-      statusText.NX("&1", param1.y());
-      statusText.NX("&2", param2.y());
-      statusText.NX("&3", param3.y());
-      statusText.NX("&4", param4.y());
+      statusText.NX("&1", param1.GetText());
+      statusText.NX("&2", param2.GetText());
+      statusText.NX("&3", param3.GetText());
+      statusText.NX("&4", param4.GetText());
       statusRecord.j();
-      statusRecord.D(status.y());
-      statusRecord.v(statusText.y());
-      statusRecord.j(createDate.y());
-      statusRecord.w(createTime.y());
+      statusRecord.D(status.GetText());
+      statusRecord.v(statusText.GetText());
+      statusRecord.j(createDate.GetText());
+      statusRecord.w(createTime.GetText());
       SetFieldName("EDI_DOCUMENT_CLOSE_READ");
       GetTransactionId();
       GetRequestParameter("DOCUMENT_NUMBER", controlRecord.GetVersion());
@@ -881,7 +881,7 @@ namespace QuadeRix
 
     protected internal void WriteControlRecord(TextBuffer2 output)
     {
-      output.o("<EDI_DC40>");
+      output.Append("<EDI_DC40>");
       WriteElement("TABNAM", controlRecord.GetSpan(), output);
       WriteElement("MANDT", controlRecord.GetKind(), output);
       WriteElement("DOCNUM", controlRecord.GetVersion(), output);
@@ -918,44 +918,44 @@ namespace QuadeRix
       WriteElement("REFMES", controlRecord.GetNote(), output);
       WriteElement("ARCKEY", controlRecord.GetTitle(), output);
       WriteElement("SERIAL", controlRecord.GetUnit(), output);
-      output.o("</EDI_DC40>");
+      output.Append("</EDI_DC40>");
     }
 
     protected internal void WriteElement(string name, string value, TextBuffer2 output)
     {
-      output.o("<");
-      output.o(name);
-      output.o(">");
+      output.Append("<");
+      output.Append(name);
+      output.Append(">");
       output.ba(value);
-      output.o("</");
-      output.o(name);
-      output.o(">");
+      output.Append("</");
+      output.Append(name);
+      output.Append(">");
     }
 
     protected internal void WriteData()
     {
       if (OutputStream != null)
       {
-        CreateWriter(OutputStream, EncodingBuilder.y());
+        CreateWriter(OutputStream, EncodingBuilder.GetText());
       }
       else if (TextBuffer.F() > 0)
       {
-        OpenFileWriter(TextBuffer.c(), EncodingBuilder.y());
+        OpenFileWriter(TextBuffer.c(), EncodingBuilder.GetText());
       }
     }
 
     protected internal void WriteDocumentStart()
     {
       TextBuffer2 header = new TextBuffer2();
-      header.o("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
+      header.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
       if (AddSignedElementId(controlRecord.GetLabel()) > 0)
       {
-        header.o("<");
-        header.o(controlRecord.GetLabel());
-        header.o(">");
+        header.Append("<");
+        header.Append(controlRecord.GetLabel());
+        header.Append(">");
       }
-      header.o("<IDOC>");
-      WriteText(header.y());
+      header.Append("<IDOC>");
+      WriteText(header.GetText());
     }
 
     protected internal void CloseWriter()
@@ -982,14 +982,14 @@ namespace QuadeRix
     protected internal void WriteDocumentEnd()
     {
       TextBuffer2 footer = new TextBuffer2();
-      footer.o("</IDOC>");
+      footer.Append("</IDOC>");
       if (AddSignedElementId(controlRecord.GetLabel()) > 0)
       {
-        footer.o("</");
-        footer.o(controlRecord.GetLabel());
-        footer.o(">");
+        footer.Append("</");
+        footer.Append(controlRecord.GetLabel());
+        footer.Append(">");
       }
-      WriteText(footer.y());
+      WriteText(footer.GetText());
     }
 
     private void OpenFileWriter(string fileName, string encoding)
@@ -1051,17 +1051,17 @@ namespace QuadeRix
       WritePaddedField(AddSignedElementId(segment.GetDefinition()) > 0 ? segment.GetDefinition() : segment.GetSegmentType(), 30, line);
       WritePaddedField(controlRecord.GetKind(), 3, line);
       WritePaddedField(controlRecord.GetVersion(), 16, line);
-      line.o(segmentNumber.y());
-      line.o(parentNumber);
-      line.o(levelText.y());
-      data.L(EndianConverter.TrimString(data.y()));
-      line.o(data.y());
-      WriteText(line.y());
+      line.Append(segmentNumber.GetText());
+      line.Append(parentNumber);
+      line.Append(levelText.GetText());
+      data.Set(EndianConverter.TrimString(data.GetText()));
+      line.Append(data.GetText());
+      WriteText(line.GetText());
       WriteLineEnding();
       SegmentCounter++;
       for (int index = 0; index < segment.GetChildCount(); index++)
       {
-        WriteFlatSegment((IdocSegment)segment.GetChild(index), segmentNumber.y(), level + 1);
+        WriteFlatSegment((IdocSegment)segment.GetChild(index), segmentNumber.GetText(), level + 1);
       }
     }
 
@@ -1069,7 +1069,7 @@ namespace QuadeRix
     {
       TextBuffer2 xml = new TextBuffer2();
       segment.WriteXml(xml);
-      WriteText(xml.y());
+      WriteText(xml.GetText());
     }
 
     protected internal void AppendControlRecord(TextBuffer2 output)
@@ -1120,20 +1120,20 @@ namespace QuadeRix
     protected internal static void WritePaddedField(string value, int width, TextBuffer2 output)
     {
       TextBuffer2 field = new TextBuffer2();
-      field.L(value);
-      if (field.j() > width)
+      field.Set(value);
+      if (field.GetLength() > width)
       {
         field.bt(width);
       }
       else
       {
-        int padding = width - field.j();
+        int padding = width - field.GetLength();
         while (padding-- > 0)
         {
-          field.z(' ');
+          field.Append(' ');
         }
       }
-      output.o(field.y());
+      output.Append(field.GetText());
     }
 
     private void SendAsync()
@@ -1247,39 +1247,39 @@ namespace QuadeRix
       }
       TextBuffer2 candidate = new TextBuffer2();
       TextBuffer2 alternate = new TextBuffer2();
-      candidate.L(name);
-      IdocSegment found = FindRecordByName(candidate.y());
+      candidate.Set(name);
+      IdocSegment found = FindRecordByName(candidate.GetText());
       if (found != null)
       {
         return found;
       }
-      candidate.bt(candidate.j() - 3);
-      found = FindRecordByName(candidate.y());
+      candidate.bt(candidate.GetLength() - 3);
+      found = FindRecordByName(candidate.GetText());
       if (found != null)
       {
         return found;
       }
-      candidate.L(name);
-      bool isSecondVersion = candidate.bu(1) == '2';
+      candidate.Set(name);
+      bool isSecondVersion = candidate.CharAt(1) == '2';
       candidate.H(0, 1);
-      alternate.L(candidate.y());
-      alternate.o(isSecondVersion ? "1" : "2");
-      candidate.L(name);
+      alternate.Set(candidate.GetText());
+      alternate.Append(isSecondVersion ? "1" : "2");
+      candidate.Set(name);
       candidate.db(2);
-      alternate.o(candidate.y());
-      candidate.L(alternate.y());
-      found = FindRecordByName(candidate.y());
+      alternate.Append(candidate.GetText());
+      candidate.Set(alternate.GetText());
+      found = FindRecordByName(candidate.GetText());
       if (found != null)
       {
         return found;
       }
-      candidate.H(0, candidate.j() - 3);
-      found = FindRecordByName(candidate.y());
+      candidate.H(0, candidate.GetLength() - 3);
+      found = FindRecordByName(candidate.GetText());
       if (found != null)
       {
         return found;
       }
-      candidate.H(0, candidate.j() - 1);
+      candidate.H(0, candidate.GetLength() - 1);
       return found;
     }
 
@@ -1299,9 +1299,9 @@ namespace QuadeRix
     private void ParseSchemaElement(string parentName, XmlParser parser, string elementPath, int level)
     {
       TextBuffer2 path = new TextBuffer2();
-      path.L(elementPath);
-      parser.ValidateXPath(path.y());
-      int pathLength = path.j();
+      path.Set(elementPath);
+      parser.ValidateXPath(path.GetText());
+      int pathLength = path.GetLength();
       TextBuffer2 name = new TextBuffer2();
       TextBuffer2 minOccurs = new TextBuffer2();
       TextBuffer2 maxOccurs = new TextBuffer2();
@@ -1311,26 +1311,26 @@ namespace QuadeRix
       {
         if (CompareOrdinal("name", parser.GetAttributeLocalName(attribute)) == 0)
         {
-          name.L(parser.GetAttributeValue(attribute));
+          name.Set(parser.GetAttributeValue(attribute));
         }
         else if (CompareOrdinal("minOccurs", parser.GetAttributeLocalName(attribute)) == 0)
         {
-          minOccurs.L(parser.GetAttributeValue(attribute));
+          minOccurs.Set(parser.GetAttributeValue(attribute));
         }
         else if (CompareOrdinal("maxOccurs", parser.GetAttributeLocalName(attribute)) == 0)
         {
-          maxOccurs.L(parser.GetAttributeValue(attribute));
+          maxOccurs.Set(parser.GetAttributeValue(attribute));
         }
         else if (CompareOrdinal("ref", parser.GetAttributeLocalName(attribute)) == 0)
         {
-          reference.L(parser.GetAttributeValue(attribute));
+          reference.Set(parser.GetAttributeValue(attribute));
         }
       }
-      if (reference.j() > 0)
+      if (reference.GetLength() > 0)
       {
-        path.L();
-        BuildSchemaPath(parser, reference.y(), path);
-        pathLength = path.j();
+        path.Reset();
+        BuildSchemaPath(parser, reference.GetText(), path);
+        pathLength = path.GetLength();
         if (pathLength == 0)
         {
           throw new ConnectionException(ErrorInvalidXmlSchema, "Invalid xml schema, can't find xml tag reference.");
@@ -1339,66 +1339,66 @@ namespace QuadeRix
         {
           if (CompareOrdinal("name", parser.GetAttributeLocalName(attribute)) == 0)
           {
-            name.L(parser.GetAttributeValue(attribute));
+            name.Set(parser.GetAttributeValue(attribute));
           }
           else if (CompareOrdinal("minOccurs", parser.GetAttributeLocalName(attribute)) == 0)
           {
-            minOccurs.L(parser.GetAttributeValue(attribute));
+            minOccurs.Set(parser.GetAttributeValue(attribute));
           }
           else if (CompareOrdinal("maxOccurs", parser.GetAttributeLocalName(attribute)) == 0)
           {
-            maxOccurs.L(parser.GetAttributeValue(attribute));
+            maxOccurs.Set(parser.GetAttributeValue(attribute));
           }
         }
       }
-      if (name.j() == 0)
+      if (name.GetLength() == 0)
       {
         return;
       }
       if (name.dn("EDI_DC40"))
       {
-        ReadControlRecordSchema(parser, path.y());
+        ReadControlRecordSchema(parser, path.GetText());
         return;
       }
-      path.o("/annotation/documentation");
-      if (parser.ExistsNode(path.y()))
+      path.Append("/annotation/documentation");
+      if (parser.ExistsNode(path.GetText()))
       {
-        parser.ValidateXPath(path.y());
-        description.L(parser.GetNodeTextCache());
+        parser.ValidateXPath(path.GetText());
+        description.Set(parser.GetNodeTextCache());
       }
       path.bt(pathLength);
       IdocSegment segment = new IdocSegment();
-      segment.SetSegmentType(name.y());
+      segment.SetSegmentType(name.GetText());
       segment.SetNumber(Records.GetCount() + 1);
       segment.SetMaxOccurs(maxOccurs.iy());
       segment.SetMinOccurs(minOccurs.iy());
       segment.SetParentName(parentName);
-      segment.SetDescription(description.y());
+      segment.SetDescription(description.GetText());
       segment.SetLevel(level);
       SessionHandler.CollectState<ArrayList, object>(Records, segment, 498, 407);
-      path.o("/complexType/sequence");
-      parser.ValidateXPath(path.y());
+      path.Append("/complexType/sequence");
+      parser.ValidateXPath(path.GetText());
       int recordIndex = Records.GetCount() - 1;
       int childCount = parser.GetNodeIndex();
       TextBuffer2 childPath = new TextBuffer2();
       int offset = 0;
       for (int child = 0; child < childCount; child++)
       {
-        childPath.L(path.y());
-        childPath.o("/[");
+        childPath.Set(path.GetText());
+        childPath.Append("/[");
         childPath.v(child + 1);
-        childPath.o("]");
-        parser.ValidateXPath(childPath.y());
+        childPath.Append("]");
+        parser.ValidateXPath(childPath.GetText());
         string childReference = parser.GetAttributeValueByName("ref");
         if (AddSignedElementId(childReference) > 0)
         {
-          childPath.L();
+          childPath.Reset();
           BuildSchemaPath(parser, childReference, childPath);
-          if (childPath.j() == 0)
+          if (childPath.GetLength() == 0)
           {
             throw new ConnectionException(ErrorInvalidXmlSchema, "Invalid xml schema, can't find xml tag reference.");
           }
-          parser.ValidateXPath(childPath.y());
+          parser.ValidateXPath(childPath.GetText());
         }
         if (IsSimpleElement(parser))
         {
@@ -1406,60 +1406,60 @@ namespace QuadeRix
           TextBuffer2 fieldDescription = new TextBuffer2();
           TextBuffer2 fieldLength = new TextBuffer2();
           TextBuffer2 fieldType = new TextBuffer2();
-          int childPathLength = childPath.j();
+          int childPathLength = childPath.GetLength();
           for (int attribute = 0; attribute < parser.GetAttributeCount(); attribute++)
           {
             if (CompareOrdinal("name", parser.GetAttributeLocalName(attribute)) == 0)
             {
-              fieldName.L(parser.GetAttributeValue(attribute));
+              fieldName.Set(parser.GetAttributeValue(attribute));
             }
             else if (CompareOrdinal("type", parser.GetAttributeLocalName(attribute)) == 0)
             {
-              fieldType.L(parser.GetAttributeValue(attribute));
+              fieldType.Set(parser.GetAttributeValue(attribute));
             }
           }
-          childPath.o("/annotation/documentation");
-          if (parser.ExistsNode(childPath.y()))
+          childPath.Append("/annotation/documentation");
+          if (parser.ExistsNode(childPath.GetText()))
           {
-            parser.ValidateXPath(childPath.y());
-            fieldDescription.L(parser.GetNodeTextCache());
+            parser.ValidateXPath(childPath.GetText());
+            fieldDescription.Set(parser.GetNodeTextCache());
           }
           childPath.bt(childPathLength);
-          childPath.o("/simpleType/restriction");
-          if (parser.ExistsNode(childPath.y()))
+          childPath.Append("/simpleType/restriction");
+          if (parser.ExistsNode(childPath.GetText()))
           {
-            parser.ValidateXPath(childPath.y());
+            parser.ValidateXPath(childPath.GetText());
             for (int attribute = 0; attribute < parser.GetAttributeCount(); attribute++)
             {
               if (CompareOrdinal("base", parser.GetAttributeLocalName(attribute)) == 0)
               {
-                fieldType.L(parser.GetAttributeValue(attribute));
+                fieldType.Set(parser.GetAttributeValue(attribute));
                 break;
               }
             }
           }
           childPath.bt(childPathLength);
-          childPath.o("/simpleType/restriction/maxLength");
-          if (parser.ExistsNode(childPath.y()))
+          childPath.Append("/simpleType/restriction/maxLength");
+          if (parser.ExistsNode(childPath.GetText()))
           {
-            parser.ValidateXPath(childPath.y());
+            parser.ValidateXPath(childPath.GetText());
             for (int attribute = 0; attribute < parser.GetAttributeCount(); attribute++)
             {
               if (CompareOrdinal("value", parser.GetAttributeLocalName(attribute)) == 0)
               {
-                fieldLength.L(parser.GetAttributeValue(attribute));
+                fieldLength.Set(parser.GetAttributeValue(attribute));
                 break;
               }
             }
           }
-          segment.AddField(fieldName.y(), fieldDescription.y(), fieldType.y(), fieldLength.iy(), offset);
+          segment.AddField(fieldName.GetText(), fieldDescription.GetText(), fieldType.GetText(), fieldLength.iy(), offset);
           offset += fieldLength.iy();
           segment.SetLength(offset);
           Records.InsertBefore(segment, recordIndex);
         }
         else
         {
-          ParseSchemaElement(segment.GetSegmentType(), parser, childPath.y(), level + 1);
+          ParseSchemaElement(segment.GetSegmentType(), parser, childPath.GetText(), level + 1);
         }
       }
     }
@@ -1488,20 +1488,20 @@ namespace QuadeRix
     private void ReadControlRecordSchema(XmlParser parser, string elementPath)
     {
       TextBuffer2 path = new TextBuffer2();
-      path.L(elementPath);
-      path.o("/complexType/sequence");
-      parser.ValidateXPath(path.y());
-      int baseLength = path.j();
+      path.Set(elementPath);
+      path.Append("/complexType/sequence");
+      parser.ValidateXPath(path.GetText());
+      int baseLength = path.GetLength();
       int childCount = parser.GetNodeIndex();
       for (int child = 0; child < childCount; child++)
       {
         path.bt(baseLength);
-        path.o("/[");
+        path.Append("/[");
         path.v(child + 1);
-        path.o("]");
-        parser.ValidateXPath(path.y());
+        path.Append("]");
+        parser.ValidateXPath(path.GetText());
         TextBuffer2 nodeName = new TextBuffer2();
-        nodeName.L(parser.GetNodeLocalName());
+        nodeName.Set(parser.GetNodeLocalName());
         if (!nodeName.bd("element"))
         {
           continue;
@@ -1513,7 +1513,7 @@ namespace QuadeRix
         {
           TextBuffer2 referencePath = new TextBuffer2();
           BuildSchemaPath(parser, reference, referencePath);
-          if (referencePath.j() == 0)
+          if (referencePath.GetLength() == 0)
           {
             throw new ConnectionException(ErrorInvalidXmlSchema, "Invalid xml schema, can't find xml tag reference.");
           }
@@ -1566,12 +1566,12 @@ namespace QuadeRix
       SetFieldOffset(row + 1);
       SelectRow(row);
       segment.WriteData(data);
-      data.L(EndianConverter.TrimString(data.y()));
+      data.Set(EndianConverter.TrimString(data.GetText()));
       for (int column = 0; column < GetColumnInfos().F(); column++)
       {
         TextBuffer2 columnName = new TextBuffer2();
         DbColumn info = (DbColumn)GetColumnInfos().k(column);
-        columnName.L(info.GetName());
+        columnName.Set(info.GetName());
         if (columnName.dn("SEGNAM"))
         {
           SetColumnValue(column, AddSignedElementId(segment.GetDefinition()) > 0 ? segment.GetDefinition() : segment.GetSegmentType());
@@ -1588,23 +1588,23 @@ namespace QuadeRix
         {
           TextBuffer2 number = new TextBuffer2();
           number.v(row + 1);
-          SetColumnValue(column, number.y());
+          SetColumnValue(column, number.GetText());
         }
         else if (columnName.dn("PSGNUM"))
         {
           TextBuffer2 parent = new TextBuffer2();
           parent.v(parentNumber);
-          SetColumnValue(column, parent.y());
+          SetColumnValue(column, parent.GetText());
         }
         else if (columnName.dn("HLEVEL"))
         {
           TextBuffer2 levelText = new TextBuffer2();
           levelText.v(level);
-          SetColumnValue(column, levelText.y());
+          SetColumnValue(column, levelText.GetText());
         }
         else if (columnName.dn("SDATA"))
         {
-          SetColumnValue(column, data.y());
+          SetColumnValue(column, data.GetText());
         }
       }
       for (int index = 0; index < segment.GetChildCount(); index++)
@@ -1621,7 +1621,7 @@ namespace QuadeRix
       {
         TextBuffer2 columnName = new TextBuffer2();
         DbColumn info = (DbColumn)GetColumnInfos().k(column);
-        columnName.L(info.GetName());
+        columnName.Set(info.GetName());
         if (columnName.dn("TABNAM"))
         {
           SetColumnValue(column, controlRecord.GetSpan());
@@ -1781,9 +1781,9 @@ namespace QuadeRix
       {
         if (option.IsValueRequest())
         {
-          return EncodingBuilder.y();
+          return EncodingBuilder.GetText();
         }
-        EncodingBuilder.L(option.AsString());
+        EncodingBuilder.Set(option.AsString());
       }
       else if (option.Is("SegmentType"))
       {

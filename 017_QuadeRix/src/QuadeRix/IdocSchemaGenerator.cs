@@ -142,9 +142,9 @@ namespace QuadeRix
 
             CurrentSegment = null;
 
-            inputData.L();
+            inputData.Reset();
             inputFile.S();
-            lineBuffer.L();
+            lineBuffer.Reset();
         }
 
         public ElementList ExecuteUnsupportedSoap()
@@ -160,7 +160,7 @@ namespace QuadeRix
         /// </summary>
         public String ExecuteTransactional()
         {
-            return lineBuffer.y();
+            return lineBuffer.GetText();
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace QuadeRix
         /// </summary>
         public String GetCurrentName()
         {
-            return context.Source.y() as String;
+            return context.Source.GetText() as String;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace QuadeRix
         /// </summary>
         public byte[] GetAttachments()
         {
-            return (byte[])(inputData.A());
+            return (byte[])(inputData.ToArray());
         }
 
         /// <summary>
@@ -325,48 +325,48 @@ namespace QuadeRix
 
             // The encoding declared in the XML prolog comes from the same source as the encoding
             // used by the writer below, so the two match.
-            ah.o("<?xml version=\"1.0\" encoding=\"");
-            ah.o(EncodingBuilder.y());
-            ah.o("\" ?>\n");
-            ah.o("<xsd:schema xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:msprop=\"urn:schemas-microsoft-com:xml-msprop\" version=\"1.0\">\n");
-            ah.o("<xsd:element name=\"");
-            ah.o(controlRecord.S());
-            ah.o("\">\n");
-            ah.o("<xsd:annotation>\n");
-            ah.o("<xsd:documentation>");
-            ah.ba(DescriptionBuilder.y());
-            ah.o("</xsd:documentation>\n");
-            ah.o("</xsd:annotation>\n");
-            ah.o("<xsd:complexType>\n");
-            ah.o("<xsd:sequence>\n");
-            ah.o("<xsd:element name=\"IDOC\">\n");
-            ah.o("<xsd:complexType>\n");
-            ah.o("<xsd:sequence>\n");
+            ah.Append("<?xml version=\"1.0\" encoding=\"");
+            ah.Append(EncodingBuilder.GetText());
+            ah.Append("\" ?>\n");
+            ah.Append("<xsd:schema xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:msprop=\"urn:schemas-microsoft-com:xml-msprop\" version=\"1.0\">\n");
+            ah.Append("<xsd:element name=\"");
+            ah.Append(controlRecord.S());
+            ah.Append("\">\n");
+            ah.Append("<xsd:annotation>\n");
+            ah.Append("<xsd:documentation>");
+            ah.ba(DescriptionBuilder.GetText());
+            ah.Append("</xsd:documentation>\n");
+            ah.Append("</xsd:annotation>\n");
+            ah.Append("<xsd:complexType>\n");
+            ah.Append("<xsd:sequence>\n");
+            ah.Append("<xsd:element name=\"IDOC\">\n");
+            ah.Append("<xsd:complexType>\n");
+            ah.Append("<xsd:sequence>\n");
 
             WriteControlRecordSchema(ah);
 
             WriteSegmentSchemas(ah);
 
-            ah.o("</xsd:sequence>\n");
-            ah.o("<xsd:attribute name=\"BEGIN\" use=\"required\">\n");
-            ah.o("<xsd:simpleType>\n");
-            ah.o("<xsd:restriction base=\"xsd:string\">\n");
-            ah.o("<xsd:enumeration value=\"1\" />\n");
-            ah.o("</xsd:restriction>\n");
-            ah.o("</xsd:simpleType>\n");
-            ah.o("</xsd:attribute>\n");
-            ah.o("</xsd:complexType>\n");
-            ah.o("</xsd:element>\n");
-            ah.o("</xsd:sequence>\n");
-            ah.o("</xsd:complexType>\n");
-            ah.o("</xsd:element>\n");
-            ah.o("</xsd:schema>\n");
+            ah.Append("</xsd:sequence>\n");
+            ah.Append("<xsd:attribute name=\"BEGIN\" use=\"required\">\n");
+            ah.Append("<xsd:simpleType>\n");
+            ah.Append("<xsd:restriction base=\"xsd:string\">\n");
+            ah.Append("<xsd:enumeration value=\"1\" />\n");
+            ah.Append("</xsd:restriction>\n");
+            ah.Append("</xsd:simpleType>\n");
+            ah.Append("</xsd:attribute>\n");
+            ah.Append("</xsd:complexType>\n");
+            ah.Append("</xsd:element>\n");
+            ah.Append("</xsd:sequence>\n");
+            ah.Append("</xsd:complexType>\n");
+            ah.Append("</xsd:element>\n");
+            ah.Append("</xsd:schema>\n");
 
             try
             {
-                using (StreamWriter sw = new StreamWriter(af, MelmeTro.FeedOps.Sql.GetTextEncoding(EncodingBuilder.y(), 'Ǝ', 457)))
+                using (StreamWriter sw = new StreamWriter(af, MelmeTro.FeedOps.Sql.GetTextEncoding(EncodingBuilder.GetText(), 'Ǝ', 457)))
                 {
-                    JsonServiceDocumentWriter.WriteText(sw, ah.y(), 'ˢ', 'ʔ');
+                    JsonServiceDocumentWriter.WriteText(sw, ah.GetText(), 'ˢ', 'ʔ');
                     WriterHelper.y(sw, 996, 917);
                 }
             } catch (System.IO.IOException ae)
@@ -380,7 +380,7 @@ namespace QuadeRix
         /// </summary>
         public void GetImportParams()
         {
-            lineBuffer.L();
+            lineBuffer.Reset();
         }
 
         /// <summary>
@@ -394,7 +394,7 @@ namespace QuadeRix
 
             TextBuffer2 ac = new TextBuffer2();
 
-            ac.L(aa);
+            ac.Set(aa);
 
             ResetImport();
 
@@ -504,39 +504,39 @@ namespace QuadeRix
                 am = 1;
             }
 
-            aa.o("<xsd:element name=\"");
-            aa.o(ac.GetSegmentType());
-            aa.o("\" minOccurs=\"0\" maxOccurs=\"");
+            aa.Append("<xsd:element name=\"");
+            aa.Append(ac.GetSegmentType());
+            aa.Append("\" minOccurs=\"0\" maxOccurs=\"");
             aa.v(am);
-            aa.o("\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>");
+            aa.Append("\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>");
             aa.ba(ac.GetDescription());
-            aa.o("</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:complexType>\n");
-            aa.o("<xsd:sequence>\n");
+            aa.Append("</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:complexType>\n");
+            aa.Append("<xsd:sequence>\n");
 
             ElementList ae = ac.GetFields();
 
             foreach (IFieldAccessor ah in ae)
             {
-                aa.o("<xsd:element name=\"");
-                aa.o(ah.GetName());
-                aa.o("\" minOccurs=\"0\">\n");
-                aa.o("<xsd:annotation>\n");
-                aa.o("<xsd:documentation>");
-                aa.o(ah.GetDescription());
-                aa.o("</xsd:documentation>\n");
-                aa.o("</xsd:annotation>\n");
-                aa.o("<xsd:simpleType>\n");
-                aa.o("<xsd:restriction base=\"xsd:string\">\n");
-                aa.o("<xsd:maxLength value=\"");
+                aa.Append("<xsd:element name=\"");
+                aa.Append(ah.GetName());
+                aa.Append("\" minOccurs=\"0\">\n");
+                aa.Append("<xsd:annotation>\n");
+                aa.Append("<xsd:documentation>");
+                aa.Append(ah.GetDescription());
+                aa.Append("</xsd:documentation>\n");
+                aa.Append("</xsd:annotation>\n");
+                aa.Append("<xsd:simpleType>\n");
+                aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+                aa.Append("<xsd:maxLength value=\"");
                 aa.v(ah.GetLength());
-                aa.o("\" />\n");
-                aa.o("</xsd:restriction>\n");
-                aa.o("</xsd:simpleType>\n");
-                aa.o("</xsd:element>\n");
+                aa.Append("\" />\n");
+                aa.Append("</xsd:restriction>\n");
+                aa.Append("</xsd:simpleType>\n");
+                aa.Append("</xsd:element>\n");
             }
 
             int ai = ad + 1;
@@ -553,16 +553,16 @@ namespace QuadeRix
                 ai++;
             }
 
-            aa.o("</xsd:sequence>\n");
-            aa.o("<xsd:attribute name=\"SEGMENT\" use=\"required\">\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:enumeration value=\"1\"/>\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:attribute>\n");
-            aa.o("</xsd:complexType>\n");
-            aa.o("</xsd:element>\n");
+            aa.Append("</xsd:sequence>\n");
+            aa.Append("<xsd:attribute name=\"SEGMENT\" use=\"required\">\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:enumeration value=\"1\"/>\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:attribute>\n");
+            aa.Append("</xsd:complexType>\n");
+            aa.Append("</xsd:element>\n");
         }
 
         private int FindNextChild(String aa, int ac)
@@ -593,392 +593,392 @@ namespace QuadeRix
 
         private void WriteControlRecordSchema(TextBuffer2 aa)
         {
-            aa.o("<xsd:element name=\"EDI_DC40\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>IDoc Control Record for Interface to External System</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:complexType>\n");
-            aa.o("<xsd:sequence>\n");
-            aa.o("<xsd:element name=\"TABNAM\" type=\"xsd:string\" fixed=\"EDI_DC40\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Name of table structure</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"MANDT\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Client</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"3\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"DOCNUM\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>IDoc number</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"16\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"DOCREL\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>SAP Release for IDoc</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"4\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"STATUS\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Status of IDoc</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"2\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"DIRECT\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Direction</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:enumeration value=\"1\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Outbound</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("</xsd:enumeration>\n");
-            aa.o("<xsd:enumeration value=\"2\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Inbound</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("</xsd:enumeration>\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"OUTMOD\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Output mode</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"1\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"EXPRSS\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Overriding in inbound processing</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"1\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"TEST\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Test flag</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"1\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"IDOCTYP\" type=\"xsd:string\" fixed=\"");
-            aa.o(controlRecord.S());
-            aa.o("\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Name of basic type</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"CIMTYP\" minOccurs=\"0\" type=\"xsd:string\" fixed=\"");
-            aa.o(controlRecord.H());
-            aa.o("\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Extension (defined by customer)</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"30\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"MESTYP\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Message type</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"30\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"MESCOD\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Message code</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"3\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"MESFCT\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Message function</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"3\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"STD\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>EDI standard, flag</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"1\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"STDVRS\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>EDI standard, version and release</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"6\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"STDMES\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>EDI message type</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"6\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"SNDPOR\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Sender port (SAP System, external subsystem)</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"10\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"SNDPRT\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Partner type of sender</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"2\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"SNDPFC\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Partner Function of Sender</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"2\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"SNDPRN\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Partner Number of Sender</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"10\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"SNDSAD\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Sender address (SADR)</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"21\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"SNDLAD\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Logical address of sender</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"70\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"RCVPOR\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Receiver port</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"10\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"RCVPRT\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Partner Type of receiver</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"2\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"RCVPFC\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Partner function of recipient</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"2\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"RCVPRN\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Partner number of recipient</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"10\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"RCVSAD\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Recipient address (SADR)</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"21\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"RCVLAD\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Logical address of recipient</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"70\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"CREDAT\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Created on</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"8\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"CRETIM\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Time Created</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"6\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"REFINT\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Transmission file (EDI Interchange)</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"14\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"REFGRP\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Message group (EDI Message Group)</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"14\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"REFMES\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Message (EDI Message)</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"14\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"ARCKEY\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Key for external message archive</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"70\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("<xsd:element name=\"SERIAL\" minOccurs=\"0\">\n");
-            aa.o("<xsd:annotation>\n");
-            aa.o("<xsd:documentation>Serialization</xsd:documentation>\n");
-            aa.o("</xsd:annotation>\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:maxLength value=\"20\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:element>\n");
-            aa.o("</xsd:sequence>\n");
-            aa.o("<xsd:attribute name=\"SEGMENT\" use=\"required\">\n");
-            aa.o("<xsd:simpleType>\n");
-            aa.o("<xsd:restriction base=\"xsd:string\">\n");
-            aa.o("<xsd:enumeration value=\"1\" />\n");
-            aa.o("</xsd:restriction>\n");
-            aa.o("</xsd:simpleType>\n");
-            aa.o("</xsd:attribute>\n");
-            aa.o("</xsd:complexType>\n");
-            aa.o("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"EDI_DC40\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>IDoc Control Record for Interface to External System</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:complexType>\n");
+            aa.Append("<xsd:sequence>\n");
+            aa.Append("<xsd:element name=\"TABNAM\" type=\"xsd:string\" fixed=\"EDI_DC40\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Name of table structure</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"MANDT\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Client</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"3\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"DOCNUM\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>IDoc number</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"16\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"DOCREL\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>SAP Release for IDoc</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"4\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"STATUS\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Status of IDoc</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"2\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"DIRECT\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Direction</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:enumeration value=\"1\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Outbound</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("</xsd:enumeration>\n");
+            aa.Append("<xsd:enumeration value=\"2\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Inbound</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("</xsd:enumeration>\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"OUTMOD\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Output mode</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"1\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"EXPRSS\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Overriding in inbound processing</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"1\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"TEST\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Test flag</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"1\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"IDOCTYP\" type=\"xsd:string\" fixed=\"");
+            aa.Append(controlRecord.S());
+            aa.Append("\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Name of basic type</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"CIMTYP\" minOccurs=\"0\" type=\"xsd:string\" fixed=\"");
+            aa.Append(controlRecord.H());
+            aa.Append("\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Extension (defined by customer)</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"30\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"MESTYP\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Message type</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"30\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"MESCOD\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Message code</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"3\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"MESFCT\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Message function</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"3\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"STD\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>EDI standard, flag</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"1\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"STDVRS\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>EDI standard, version and release</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"6\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"STDMES\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>EDI message type</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"6\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"SNDPOR\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Sender port (SAP System, external subsystem)</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"10\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"SNDPRT\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Partner type of sender</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"2\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"SNDPFC\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Partner Function of Sender</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"2\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"SNDPRN\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Partner Number of Sender</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"10\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"SNDSAD\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Sender address (SADR)</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"21\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"SNDLAD\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Logical address of sender</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"70\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"RCVPOR\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Receiver port</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"10\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"RCVPRT\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Partner Type of receiver</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"2\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"RCVPFC\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Partner function of recipient</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"2\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"RCVPRN\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Partner number of recipient</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"10\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"RCVSAD\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Recipient address (SADR)</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"21\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"RCVLAD\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Logical address of recipient</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"70\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"CREDAT\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Created on</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"8\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"CRETIM\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Time Created</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"6\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"REFINT\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Transmission file (EDI Interchange)</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"14\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"REFGRP\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Message group (EDI Message Group)</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"14\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"REFMES\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Message (EDI Message)</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"14\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"ARCKEY\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Key for external message archive</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"70\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("<xsd:element name=\"SERIAL\" minOccurs=\"0\">\n");
+            aa.Append("<xsd:annotation>\n");
+            aa.Append("<xsd:documentation>Serialization</xsd:documentation>\n");
+            aa.Append("</xsd:annotation>\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:maxLength value=\"20\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:element>\n");
+            aa.Append("</xsd:sequence>\n");
+            aa.Append("<xsd:attribute name=\"SEGMENT\" use=\"required\">\n");
+            aa.Append("<xsd:simpleType>\n");
+            aa.Append("<xsd:restriction base=\"xsd:string\">\n");
+            aa.Append("<xsd:enumeration value=\"1\" />\n");
+            aa.Append("</xsd:restriction>\n");
+            aa.Append("</xsd:simpleType>\n");
+            aa.Append("</xsd:attribute>\n");
+            aa.Append("</xsd:complexType>\n");
+            aa.Append("</xsd:element>\n");
         }
 
         private void ResetImport()
         {
             GetEncryptionType();
 
-            lineBuffer.L();
+            lineBuffer.Reset();
             context.Offset = 0L;
         }
 
@@ -990,12 +990,12 @@ namespace QuadeRix
                 // four characters from it into lineBuffer. Those characters are fed in first so
                 // they are not lost. They are passed with no final flush because the stream
                 // continues the same line.
-                if (lineBuffer.j() > 0)
+                if (lineBuffer.GetLength() > 0)
                 {
                     TextBuffer2 aa = new TextBuffer2();
 
-                    aa.k(lineBuffer.y(), lineBuffer.j());
-                    lineBuffer.L();
+                    aa.k(lineBuffer.GetText(), lineBuffer.GetLength());
+                    lineBuffer.Reset();
 
                     ImportChars(aa, false);
                 }
@@ -1006,12 +1006,12 @@ namespace QuadeRix
             {
                 // A file is reopened from its start, so any prefix read for format detection is
                 // discarded here to avoid reading it twice.
-                lineBuffer.L();
+                lineBuffer.Reset();
                 ImportFile();
             }
             else
             {
-                lineBuffer.L();
+                lineBuffer.Reset();
                 ImportText(inputData);
             }
 
@@ -1028,16 +1028,16 @@ namespace QuadeRix
         private void ImportChars(TextBuffer2 aa, bool ac)
         {
             // Empty input is an error rather than an empty result.
-            if (aa.j() == 0)
+            if (aa.GetLength() == 0)
             {
                 throw new ConnectionException(ErrorNoInputData, "InputData is null.");
             }
 
-            for (int ad = 0; ad < aa.j(); ad++)
+            for (int ad = 0; ad < aa.GetLength(); ad++)
             {
                 context.Offset += 1;
 
-                AppendChar(aa.bu(ad));
+                AppendChar(aa.CharAt(ad));
 
                 // The wait runs on the first character and then every 10000 characters. This
                 // matches the block size used by the stream and file readers.
@@ -1068,7 +1068,7 @@ namespace QuadeRix
 
             try
             {
-                aa = new StreamReader(context.Buffer, MelmeTro.FeedOps.Sql.GetTextEncoding(EncodingBuilder.y(), '·', 960));
+                aa = new StreamReader(context.Buffer, MelmeTro.FeedOps.Sql.GetTextEncoding(EncodingBuilder.GetText(), '·', 960));
 
                 char[] ac = new char[10000];
 
@@ -1103,7 +1103,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    rdr = NetworkHelper.CreateTextReaderEncoded(new FileReadStream(inputFile.c()), EncodingBuilder.y());
+                    rdr = NetworkHelper.CreateTextReaderEncoded(new FileReadStream(inputFile.c()), EncodingBuilder.GetText());
 
                     char[] ac = new char[10000];
 
@@ -1149,7 +1149,7 @@ namespace QuadeRix
             // way.
             if ((aa != '\r') && (aa != '\n'))
             {
-                lineBuffer.z(aa);
+                lineBuffer.Append(aa);
             }
             else
             {
@@ -1176,7 +1176,7 @@ namespace QuadeRix
         {
             // An empty buffer means the line had no content, for example the gap between the CR
             // and LF of a CRLF pair. Such lines are skipped rather than parsed.
-            if (lineBuffer.j() > 0)
+            if (lineBuffer.GetLength() > 0)
             {
                 if (IsDirty)
                 {
@@ -1203,7 +1203,7 @@ namespace QuadeRix
 
                 // The buffer is cleared only after a non-empty line has been handled, so
                 // characters keep accumulating until the next line break or FinishInput.
-                lineBuffer.L();
+                lineBuffer.Reset();
             }
         }
 
@@ -1218,7 +1218,7 @@ namespace QuadeRix
             // The header holds the segment name (0–29), 3 characters (30–32), 16 characters
             // (33–48), a 6-character number (49–54), the 6-character parent number (55–60) and 2
             // characters (61–62). Segment data starts at offset 63.
-            if (lineBuffer.j() > 63)
+            if (lineBuffer.GetLength() > 63)
             {
                 TextBuffer2 aa = new TextBuffer2();
                 TextBuffer2 ac = new TextBuffer2();
@@ -1235,21 +1235,21 @@ namespace QuadeRix
                 ExtractField(55, 6, af);
                 ExtractField(61, 2, ag);
 
-                ah.L(lineBuffer.y());
+                ah.Set(lineBuffer.GetText());
                 // Only the part after the 63-character header is kept as the segment's data.
                 ah.db(63);
 
-                IdocSegment ai = this.FindSegmentByName(aa.y());
+                IdocSegment ai = this.FindSegmentByName(aa.GetText());
 
                 if (ai == null)
                 {
                     TextBuffer2 aj = new TextBuffer2();
 
-                    aj.o("Invalid segment name, not found in IDoc type schema, segment name: ");
-                    aj.o(aa.y());
-                    aj.o(".");
+                    aj.Append("Invalid segment name, not found in IDoc type schema, segment name: ");
+                    aj.Append(aa.GetText());
+                    aj.Append(".");
 
-                    throw new ConnectionException(ErrorImport, aj.y());
+                    throw new ConnectionException(ErrorImport, aj.GetText());
                 }
 
                 IdocSegment al = new IdocSegment();
@@ -1258,8 +1258,8 @@ namespace QuadeRix
                 // own values are set on it.
                 ai.CopySchemaTo(al);
 
-                al.SetLine(lineBuffer.y());
-                al.SetNumberText(ae.y());
+                al.SetLine(lineBuffer.GetText());
+                al.SetNumberText(ae.GetText());
                 al.ReadData(ah);
 
                 // A parent number of "000000" marks a top-level segment. A parent number that
@@ -1272,7 +1272,7 @@ namespace QuadeRix
                 else
                 {
 
-                    IdocSegment an = LogProcess(af.y());
+                    IdocSegment an = LogProcess(af.GetText());
 
                     if (an == null)
                     {
@@ -1298,123 +1298,123 @@ namespace QuadeRix
                 // slice below lies inside the line even when the input line is shorter or has
                 // trailing blanks cut off. The last slice, at 504 with length 20, ends exactly at
                 // 524. For example, a 300-character line gets 224 spaces appended.
-                for (int aa = lineBuffer.j(); aa < 524; aa++)
+                for (int aa = lineBuffer.GetLength(); aa < 524; aa++)
                 {
-                    lineBuffer.z(' ');
+                    lineBuffer.Append(' ');
                 }
 
                 TextBuffer2 ac = new TextBuffer2();
 
                 
                 ExtractField(0, 10, ac);
-                controlRecord.JY(ac.y());
+                controlRecord.JY(ac.GetText());
 
                 ExtractField(10, 3, ac);
-                controlRecord.dB(ac.y());
+                controlRecord.dB(ac.GetText());
 
                 ExtractField(13, 16, ac);
-                controlRecord.du(ac.y());
+                controlRecord.du(ac.GetText());
 
                 ExtractField(29, 4, ac);
-                controlRecord.dQ(ac.y());
+                controlRecord.dQ(ac.GetText());
 
                 ExtractField(33, 2, ac);
-                controlRecord.Ji(ac.y());
+                controlRecord.Ji(ac.GetText());
 
                 ExtractField(35, 1, ac);
-                controlRecord.di(ac.y());
+                controlRecord.di(ac.GetText());
 
                 ExtractField(36, 1, ac);
-                controlRecord.dC(ac.y());
+                controlRecord.dC(ac.GetText());
 
                 ExtractField(37, 1, ac);
-                controlRecord.dO(ac.y());
+                controlRecord.dO(ac.GetText());
 
                 ExtractField(38, 1, ac);
-                controlRecord.JB(ac.y());
+                controlRecord.JB(ac.GetText());
 
                 ExtractField(39, 30, ac);
-                controlRecord.dY(ac.y());
+                controlRecord.dY(ac.GetText());
 
                 ExtractField(69, 30, ac);
-                controlRecord.Bf(ac.y());
+                controlRecord.Bf(ac.GetText());
 
                 ExtractField(99, 30, ac);
-                controlRecord.ds(ac.y());
+                controlRecord.ds(ac.GetText());
 
                 ExtractField(129, 3, ac);
-                controlRecord.dd(ac.y());
+                controlRecord.dd(ac.GetText());
 
                 ExtractField(132, 3, ac);
-                controlRecord.dJ(ac.y());
+                controlRecord.dJ(ac.GetText());
 
                 ExtractField(135, 1, ac);
-                controlRecord.Ju(ac.y());
+                controlRecord.Ju(ac.GetText());
 
                 ExtractField(136, 6, ac);
-                controlRecord.JO(ac.y());
+                controlRecord.JO(ac.GetText());
 
                 ExtractField(142, 6, ac);
-                controlRecord.JQ(ac.y());
+                controlRecord.JQ(ac.GetText());
 
                 ExtractField(148, 10, ac);
-                controlRecord.dR(ac.y());
+                controlRecord.dR(ac.GetText());
 
                 ExtractField(158, 2, ac);
-                controlRecord.dV(ac.y());
+                controlRecord.dV(ac.GetText());
 
                 ExtractField(160, 2, ac);
-                controlRecord.dx(ac.y());
+                controlRecord.dx(ac.GetText());
 
                 ExtractField(162, 10, ac);
-                controlRecord.df(ac.y());
+                controlRecord.df(ac.GetText());
 
                 ExtractField(172, 21, ac);
-                controlRecord.dZ(ac.y());
+                controlRecord.dZ(ac.GetText());
 
                 ExtractField(193, 70, ac);
-                controlRecord.dt(ac.y());
+                controlRecord.dt(ac.GetText());
 
                 ExtractField(263, 10, ac);
-                controlRecord.dM(ac.y());
+                controlRecord.dM(ac.GetText());
 
                 ExtractField(273, 2, ac);
-                controlRecord.dg(ac.y());
+                controlRecord.dg(ac.GetText());
 
                 ExtractField(275, 2, ac);
-                controlRecord.dl(ac.y());
+                controlRecord.dl(ac.GetText());
 
                 ExtractField(277, 10, ac);
-                controlRecord.de(ac.y());
+                controlRecord.de(ac.GetText());
 
                 ExtractField(287, 21, ac);
-                controlRecord.dh(ac.y());
+                controlRecord.dh(ac.GetText());
 
                 ExtractField(308, 70, ac);
-                controlRecord.dN(ac.y());
+                controlRecord.dN(ac.GetText());
 
                 ExtractField(378, 8, ac);
-                controlRecord.BV(ac.y());
+                controlRecord.BV(ac.GetText());
 
                 ExtractField(386, 6, ac);
-                controlRecord.BZ(ac.y());
+                controlRecord.BZ(ac.GetText());
 
                 ExtractField(392, 14, ac);
-                controlRecord.dK(ac.y());
+                controlRecord.dK(ac.GetText());
 
                 ExtractField(406, 14, ac);
-                controlRecord.da(ac.y());
+                controlRecord.da(ac.GetText());
 
                 ExtractField(420, 14, ac);
-                controlRecord.dW(ac.y());
+                controlRecord.dW(ac.GetText());
 
                 ExtractField(434, 70, ac);
-                controlRecord.BR(ac.y());
+                controlRecord.BR(ac.GetText());
 
                 ExtractField(504, 20, ac);
-                controlRecord.dp(ac.y());
+                controlRecord.dp(ac.GetText());
 
-                WriteHeader(lineBuffer.y());
+                WriteHeader(lineBuffer.GetText());
 
                 ControlWritten = true;
             }
@@ -1422,7 +1422,7 @@ namespace QuadeRix
 
         private void ExtractField(int aa, int ac, TextBuffer2 ad)
         {
-            ad.L(lineBuffer.y());
+            ad.Set(lineBuffer.GetText());
             // The end index is exclusive. For example, (30, 3) takes characters 30 to 32.
             ad.H(aa, aa + ac);
             ad.X();
@@ -1491,10 +1491,10 @@ namespace QuadeRix
             {
                 // The prefix already read from the stream during detection is handed to the parser
                 // ahead of the rest of the stream.
-                if (lineBuffer.j() > 0)
+                if (lineBuffer.GetLength() > 0)
                 {
-                    aa.AppendString(lineBuffer.y());
-                    lineBuffer.L();
+                    aa.AppendString(lineBuffer.GetText());
+                    lineBuffer.Reset();
                 }
 
                 ParseXmlStream(aa);
@@ -1535,7 +1535,7 @@ namespace QuadeRix
 
         private void ParseXmlData(XmlParser aa, TextBuffer2 ac)
         {
-            aa.AppendXPath(ac.y());
+            aa.AppendXPath(ac.GetText());
 
             ParseXml(aa);
         }
@@ -1545,9 +1545,9 @@ namespace QuadeRix
             TextBuffer2 ad = new TextBuffer2();
 
             aa.ValidateXPath("/");
-            ad.L(aa.GetLocalValue());
+            ad.Set(aa.GetLocalValue());
 
-            CollectElementPaths(aa, "IDOC", ad.y(), 1, ac);
+            CollectElementPaths(aa, "IDOC", ad.GetText(), 1, ac);
         }
 
         private void ParseXml(XmlParser aa)
@@ -1570,29 +1570,29 @@ namespace QuadeRix
 
             // Fragment mode: if no IDOC element is found, the document root itself is taken as
             // either a control record or a single top-level segment.
-            if (ac.j() > 0)
+            if (ac.GetLength() > 0)
             {
-                ParseIdocNode(aa, ac.y());
+                ParseIdocNode(aa, ac.GetText());
 
                 return;
             }
 
-            ac.L("/");
-            aa.ValidateXPath(ac.y());
+            ac.Set("/");
+            aa.ValidateXPath(ac.GetText());
 
             if (CompareOrdinal(aa.GetNodeLocalName(), "EDI_DC40") == 0)
             {
-                ac.o("EDI_DC40");
+                ac.Append("EDI_DC40");
 
-                ParseControlRecordNode(aa, ac.y());
+                ParseControlRecordNode(aa, ac.GetText());
             }
             else
             {
                 IdocSegment ad = new IdocSegment();
 
-                ac.o(aa.GetNodeLocalName());
+                ac.Append(aa.GetNodeLocalName());
 
-                ParseSegmentNode(aa, ac.y(), ad);
+                ParseSegmentNode(aa, ac.GetText(), ad);
 
                 AddRootSegment(ad);
             }
@@ -1608,19 +1608,19 @@ namespace QuadeRix
             {
                 FindIdocPath(aa, ad);
 
-                if (ad.j() == 0)
+                if (ad.GetLength() == 0)
                 {
                     throw new ConnectionException(ErrorImport, "Invalid IDOC data, can't find IDOC xml tag.");
                 }
             }
             else
             {
-                ad.L(ac);
+                ad.Set(ac);
             }
 
-            int ae = ad.j();
+            int ae = ad.GetLength();
 
-            aa.ValidateXPath(ad.y());
+            aa.ValidateXPath(ad.GetText());
             int af = aa.GetNodeIndex();
 
             // XML child positions are 1-based. Truncating the path back to its base length each
@@ -1631,22 +1631,22 @@ namespace QuadeRix
                 TextBuffer2 ah = new TextBuffer2();
 
                 ad.bt(ae);
-                ad.o("/[");
+                ad.Append("/[");
                 ad.v(ag);
-                ad.o("]");
+                ad.Append("]");
 
-                aa.ValidateXPath(ad.y());
-                ah.L(aa.GetNodeLocalName());
+                aa.ValidateXPath(ad.GetText());
+                ah.Set(aa.GetNodeLocalName());
 
                 if (ah.bd("EDI_DC40"))
                 {
-                    ParseControlRecordNode(aa, ad.y());
+                    ParseControlRecordNode(aa, ad.GetText());
                 }
                 else
                 {
                     IdocSegment ai = new IdocSegment();
 
-                    ParseSegmentNode(aa, ad.y(), ai);
+                    ParseSegmentNode(aa, ad.GetText(), ai);
 
                     AddRootSegment(ai);
                 }
@@ -1657,27 +1657,27 @@ namespace QuadeRix
         {
             TextBuffer2 ad = new TextBuffer2();
 
-            ad.L(ac);
-            aa.ValidateXPath(ad.y());
+            ad.Set(ac);
+            aa.ValidateXPath(ad.GetText());
 
-            int ae = ad.j();
+            int ae = ad.GetLength();
             int af = aa.GetNodeIndex();
 
             for (int ag = 1; ag <= af; ag++)
             {
                 ad.bt(ae);
-                ad.o("/[");
+                ad.Append("/[");
                 ad.v(ag);
-                ad.o("]");
+                ad.Append("]");
 
-                aa.ValidateXPath(ad.y());
+                aa.ValidateXPath(ad.GetText());
                 SetControlField(aa.GetNodeLocalName(), aa.GetNodeTextCache());
             }
 
             // After all fields are read, the path is cut back to the control-record node so its
             // whole inner markup is reported as the header.
             ad.bt(ae);
-            aa.ValidateXPath(ad.y());
+            aa.ValidateXPath(ad.GetText());
             WriteHeader(aa.GetNodeInner());
 
             ControlWritten = true;
@@ -1846,8 +1846,8 @@ namespace QuadeRix
 
             int af = AddSignedElementId(ac);
 
-            ae.L(ac);
-            aa.ValidateXPath(ae.y());
+            ae.Set(ac);
+            aa.ValidateXPath(ae.GetText());
 
             IdocSegment ag = FindSegmentByName(aa.GetNodeLocalName());
 
@@ -1855,11 +1855,11 @@ namespace QuadeRix
             {
                 TextBuffer2 ah = new TextBuffer2();
 
-                ah.o("Invalid segment name, not found in IDoc type schema, segment name: ");
-                ah.o(aa.GetNodeLocalName());
-                ah.o(".");
+                ah.Append("Invalid segment name, not found in IDoc type schema, segment name: ");
+                ah.Append(aa.GetNodeLocalName());
+                ah.Append(".");
 
-                throw new ConnectionException(ErrorImport, ah.y());
+                throw new ConnectionException(ErrorImport, ah.GetText());
             }
 
             ag.CopySchemaTo(ad);
@@ -1871,11 +1871,11 @@ namespace QuadeRix
             for (int aj = 1; aj <= ai; aj++)
             {
                 ae.bt(af);
-                ae.o("/[");
+                ae.Append("/[");
                 ae.v(aj);
-                ae.o("]");
+                ae.Append("]");
 
-                aa.ValidateXPath(ae.y());
+                aa.ValidateXPath(ae.GetText());
 
                 ag = FindSegmentByName(aa.GetNodeLocalName());
 
@@ -1896,7 +1896,7 @@ namespace QuadeRix
                     ag.CopySchemaTo(al);
                     // Child segments are parsed recursively in document order, so BeginElement and
                     // EndElement calls nest exactly like the XML.
-                    ParseSegmentNode(aa, ae.y(), al);
+                    ParseSegmentNode(aa, ae.GetText(), al);
 
                     ad.AddChild(al);
                 }
@@ -1927,7 +1927,7 @@ namespace QuadeRix
             {
                 CurrentSegment = ac;
 
-                context.Source.L(aa);
+                context.Source.Set(aa);
             }
 
             return ac != null;
@@ -1939,7 +1939,7 @@ namespace QuadeRix
 
             TextBuffer2 ad = new TextBuffer2();
 
-            ad.o(aa);
+            ad.Append(aa);
 
             // A leading "/" makes the path absolute: "root" is prefixed and the search starts at
             // RootSegment. For example, "/A/B" becomes "root/A/B". Other paths are resolved from
@@ -1950,15 +1950,15 @@ namespace QuadeRix
 
                 TextBuffer2 ae = new TextBuffer2();
 
-                ae.o("root");
-                ae.o(ad.y());
+                ae.Append("root");
+                ae.Append(ad.GetText());
 
                 ad.bo(ae);
             }
 
             QueryTokenizer af = new QueryTokenizer();
 
-            af.P(ad.y(), ad.j(), "/");
+            af.P(ad.GetText(), ad.GetLength(), "/");
 
             IdocSegment ag = null;
 
@@ -1997,7 +1997,7 @@ namespace QuadeRix
             {
                 // For the InputData buffer only the first character is needed, because DetectMode
                 // looks only for a leading '<'.
-                lineBuffer.z(inputData.bu(0));
+                lineBuffer.Append(inputData.CharAt(0));
             }
         }
 
@@ -2009,7 +2009,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    tr = NetworkHelper.CreateTextReaderEncoded(new FileReadStream(inputFile.c()), EncodingBuilder.y());
+                    tr = NetworkHelper.CreateTextReaderEncoded(new FileReadStream(inputFile.c()), EncodingBuilder.GetText());
 
                     char[] ac = new char[4];
 
@@ -2026,17 +2026,17 @@ namespace QuadeRix
                         {
                             if (ad == 4)
                             {
-                                lineBuffer.z(ac[3]);
+                                lineBuffer.Append(ac[3]);
                             }
                         }
                         else
                         {
-                            lineBuffer.o(new String(ac));
+                            lineBuffer.Append(new String(ac));
                         }
                     }
                     else
                     {
-                        lineBuffer.o(new String(ac));
+                        lineBuffer.Append(new String(ac));
                     }
                 } catch (System.IO.IOException ae)
                 {

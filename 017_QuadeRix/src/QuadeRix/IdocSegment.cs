@@ -58,7 +58,7 @@ namespace QuadeRix
 		/// <summary>Appends value as a number of the given width, padded with leading zeros.</summary>
 		public static void AppendPadded(int value, int width, TextBuffer2 output)
 		{
-			output.L(value.ToString().PadLeft(width, '0'));
+			output.Set(value.ToString().PadLeft(width, '0'));
 		}
 
 		public void SetNumber(int value) { number = value; }
@@ -135,7 +135,7 @@ namespace QuadeRix
 					text[field.GetOffset() + j] = value[j];
 				}
 			}
-			data.L(new string(text));
+			data.Set(new string(text));
 		}
 
 		/// <summary>The data text of the segment.</summary>
@@ -143,13 +143,13 @@ namespace QuadeRix
 		{
 			TextBuffer2 data = new TextBuffer2();
 			WriteData(data);
-			return data.y();
+			return data.GetText();
 		}
 
 		/// <summary>Reads the field values from segment data laid out by offset and length.</summary>
 		public void ReadData(TextBuffer2 data)
 		{
-			string text = data.y();
+			string text = data.GetText();
 			for (int i = 0; i < fields.GetCount(); i++)
 			{
 				IFieldAccessor field = (IFieldAccessor)fields[i];
@@ -215,9 +215,9 @@ namespace QuadeRix
 		/// <summary>Writes the segment as IDoc XML: an element with SEGMENT="1", its non-empty fields and its children.</summary>
 		public void WriteXml(TextBuffer2 xml)
 		{
-			xml.o("<");
-			xml.o(segmentType);
-			xml.o(" SEGMENT=\"1\">");
+			xml.Append("<");
+			xml.Append(segmentType);
+			xml.Append(" SEGMENT=\"1\">");
 			for (int i = 0; i < fields.GetCount(); i++)
 			{
 				IFieldAccessor field = (IFieldAccessor)fields[i];
@@ -225,21 +225,21 @@ namespace QuadeRix
 				{
 					continue;
 				}
-				xml.o("<");
-				xml.o(field.GetName());
-				xml.o(">");
-				xml.o(System.Security.SecurityElement.Escape(field.GetValue()));
-				xml.o("</");
-				xml.o(field.GetName());
-				xml.o(">");
+				xml.Append("<");
+				xml.Append(field.GetName());
+				xml.Append(">");
+				xml.Append(System.Security.SecurityElement.Escape(field.GetValue()));
+				xml.Append("</");
+				xml.Append(field.GetName());
+				xml.Append(">");
 			}
 			for (int i = 0; i < children.GetCount(); i++)
 			{
 				((IdocSegment)children[i]).WriteXml(xml);
 			}
-			xml.o("</");
-			xml.o(segmentType);
-			xml.o(">");
+			xml.Append("</");
+			xml.Append(segmentType);
+			xml.Append(">");
 		}
 	}
 }

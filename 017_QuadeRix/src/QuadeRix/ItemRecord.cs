@@ -48,16 +48,16 @@ namespace QuadeRix
             this.values.S = new TextBuffer2();
             // Buffers are created before they are filled because L writes into an existing
             // TextBuffer2.
-            this.name.L(name);
-            this.code.L(code);
-            this.values.k.L(title);
-            this.category.L(category);
-            this.region.L(region);
-            this.values.M.L(brand);
-            this.keywords.L(keywords);
-            this.values.ksr.L(description);
-            this.sortOrder.L(sortOrder);
-            this.values.S.L(url);
+            this.name.Set(name);
+            this.code.Set(code);
+            this.values.k.Set(title);
+            this.category.Set(category);
+            this.region.Set(region);
+            this.values.M.Set(brand);
+            this.keywords.Set(keywords);
+            this.values.ksr.Set(description);
+            this.sortOrder.Set(sortOrder);
+            this.values.S.Set(url);
             this.pageNumber = pageNumber;
             this.values.P = pageSize;
             this.values.u = enabled;
@@ -93,16 +93,16 @@ namespace QuadeRix
         {
             // L with no argument empties a buffer in place and keeps the same instance, so the
             // holder's references stay valid.
-            this.name.L();
-            this.code.L();
-            this.values.k.L();
-            this.category.L();
-            this.region.L();
-            this.values.M.L();
-            this.keywords.L();
-            this.values.ksr.L();
-            this.sortOrder.L();
-            this.values.S.L();
+            this.name.Reset();
+            this.code.Reset();
+            this.values.k.Reset();
+            this.category.Reset();
+            this.region.Reset();
+            this.values.M.Reset();
+            this.keywords.Reset();
+            this.values.ksr.Reset();
+            this.sortOrder.Reset();
+            this.values.S.Reset();
             // Numbers and flags go back to zero or false, matching a default record.
             this.values.P = 0;
             this.pageNumber = 0;
@@ -112,43 +112,43 @@ namespace QuadeRix
         }
         public string GetName()
         {
-            return this.name.y();
+            return this.name.GetText();
         }
         public string GetCode()
         {
-            return this.code.y();
+            return this.code.GetText();
         }
         public string GetTitle()
         {
-            return this.values.k.y();
+            return this.values.k.GetText();
         }
         public string GetCategory()
         {
-            return this.category.y();
+            return this.category.GetText();
         }
         public string GetRegion()
         {
-            return this.region.y();
+            return this.region.GetText();
         }
         public string GetBrand()
         {
-            return this.values.M.y();
+            return this.values.M.GetText();
         }
         public string GetKeywords()
         {
-            return this.keywords.y();
+            return this.keywords.GetText();
         }
         public string GetDescription()
         {
-            return this.values.ksr.y();
+            return this.values.ksr.GetText();
         }
         public string GetSortOrder()
         {
-            return this.sortOrder.y();
+            return this.sortOrder.GetText();
         }
         public string GetUrl()
         {
-            return this.values.S.y();
+            return this.values.S.GetText();
         }
         public int GetPageNumber()
         {
@@ -172,43 +172,43 @@ namespace QuadeRix
         }
         public void SetName(string value)
         {
-            this.name.L(value);
+            this.name.Set(value);
         }
         public void SetCode(string value)
         {
-            this.code.L(value);
+            this.code.Set(value);
         }
         public void SetTitle(string value)
         {
-            this.values.k.L(value);
+            this.values.k.Set(value);
         }
         public void SetCategory(string value)
         {
-            this.category.L(value);
+            this.category.Set(value);
         }
         public void SetRegion(string value)
         {
-            this.region.L(value);
+            this.region.Set(value);
         }
         public void SetBrand(string value)
         {
-            this.values.M.L(value);
+            this.values.M.Set(value);
         }
         public void SetKeywords(string value)
         {
-            this.keywords.L(value);
+            this.keywords.Set(value);
         }
         public void SetDescription(string value)
         {
-            this.values.ksr.L(value);
+            this.values.ksr.Set(value);
         }
         public void SetSortOrder(string value)
         {
-            this.sortOrder.L(value);
+            this.sortOrder.Set(value);
         }
         public void SetUrl(string value)
         {
-            this.values.S.L(value);
+            this.values.S.Set(value);
         }
         public void SetPageNumber(int value)
         {
@@ -239,7 +239,7 @@ namespace QuadeRix
             // Rebuilds the record from the text values and numbers through the full constructor.
             // The copy gets its own buffers and holder, so changing it does not touch this
             // instance. The argument order must match the constructor's parameter order.
-            object copy = new ItemRecord(this.values.P, this.name.y(), this.values.n, this.code.y(), this.values.u, this.values.k.y(), this.category.y(), this.region.y(), this.values.M.y(), this.keywords.y(), this.values.ksr.y(), this.pageNumber, this.sortOrder.y(), this.values.S.y(), this.ticks);
+            object copy = new ItemRecord(this.values.P, this.name.GetText(), this.values.n, this.code.GetText(), this.values.u, this.values.k.GetText(), this.category.GetText(), this.region.GetText(), this.values.M.GetText(), this.keywords.GetText(), this.values.ksr.GetText(), this.pageNumber, this.sortOrder.GetText(), this.values.S.GetText(), this.ticks);
             return copy;
         }
 

@@ -184,7 +184,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 buffer = new TextBuffer2();
 			EdiHelpers.AppendZeroPadded2(prefix, index, buffer);
-			return buffer.y();
+			return buffer.GetText();
 		}
 	}
 }

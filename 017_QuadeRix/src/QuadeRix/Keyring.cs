@@ -63,12 +63,12 @@ namespace QuadeRix {
 
         /// <summary>Imports the keys in data whose user id or key id matches filter ("*" or empty for all).</summary>
         public void ImportMatchingKeys(byte[] data, int length, TextBuffer2 filter, bool ignoreErrors) {
-            AddKeys(data, length, filter.y(), ignoreErrors);
+            AddKeys(data, length, filter.GetText(), ignoreErrors);
         }
 
         /// <summary>Imports the matching keys of a key file and, when a keyring directory is open, saves it.</summary>
         public void ImportKeyFile(string fileName, string publicRing, string secretRing, TextBuffer2 filter, bool ignoreErrors) {
-            LoadFile(fileName, filter.y(), ignoreErrors);
+            LoadFile(fileName, filter.GetText(), ignoreErrors);
             if (directory.Length > 0) {
                 SaveRings(directory, publicRing, secretRing);
             }

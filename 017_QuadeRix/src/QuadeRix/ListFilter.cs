@@ -48,11 +48,11 @@ namespace QuadeRix
             // below keeps its reset value.
             this.InitializeMembers();
 
-            this.title.L(title);
+            this.title.Set(title);
             this.state.Total = length;
             this.state.Index = position;
             this.sortOrder = sortOrder;
-            this.state.Row.L(name);
+            this.state.Row.Set(name);
         }
 
         //
@@ -63,9 +63,9 @@ namespace QuadeRix
             this.state.Index = 0;
             this.sortOrder = 0;
             this.state.Total = 0;
-            this.title.L();
-            this.state.Row.L();
-            this.description.L();
+            this.title.Reset();
+            this.state.Row.Reset();
+            this.description.Reset();
         }
 
         // This method gets position.
@@ -89,7 +89,7 @@ namespace QuadeRix
         {
             // The buffer's value is read as a sequence of chars and handed back only if it is a
             // string; any other kind comes back as null.
-            System.Collections.Generic.IEnumerable<char> name = this.state.Row.y();
+            System.Collections.Generic.IEnumerable<char> name = this.state.Row.GetText();
             return name as string;
         }
 
@@ -98,7 +98,7 @@ namespace QuadeRix
         //
         public void SetName(string name)
         {
-            this.state.Row.L(name);
+            this.state.Row.Set(name);
         }
 
         //
@@ -124,7 +124,7 @@ namespace QuadeRix
         public string GetTitle()
         {
             // Returns null, not an exception, when the stored value is not a string.
-            return this.title.y() as string;
+            return this.title.GetText() as string;
         }
 
         //
@@ -148,21 +148,21 @@ namespace QuadeRix
         //
         public void SetTitle(string title)
         {
-            this.title.L(title);
+            this.title.Set(title);
         }
 
         // This method gets description.
         //
         public string GetDescription()
         {
-            return this.description.y() as string;
+            return this.description.GetText() as string;
         }
         //
         // This method sets description.
         //
         public void SetDescription(string description)
         {
-            this.description.L(description);
+            this.description.Set(description);
         }
     }
 }

@@ -40,12 +40,12 @@ internal class ListItem : EdiNodeBase
 	}
 	public string GetFrameworkLabel()
 	{
-		System.IConvertible z = this.state.Row.y();
+		System.IConvertible z = this.state.Row.GetText();
 		return (object)z as string;
 	}
 	public void SetLabel(string z)
 	{
-		this.state.Row.L(z);
+		this.state.Row.Set(z);
 	}
 	public int GetOffset()
 	{

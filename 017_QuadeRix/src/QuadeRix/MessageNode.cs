@@ -47,41 +47,41 @@ namespace QuadeRix
 			repeatCount = 1;
 			Ordinal = 1;
 			ListClearer.ClearList<System.Collections.ArrayList>(Children, 'Ɍ', 'ȟ');
-			bounds.First.L();
-			bounds.Second.L();
-			bounds.Third.L();
-			summary.L();
-			note.L();
+			bounds.First.Reset();
+			bounds.Second.Reset();
+			bounds.Third.Reset();
+			summary.Reset();
+			note.Reset();
 		}
 
 		public string GetKey()
 		{
-			return bounds.First.y();
+			return bounds.First.GetText();
 		}
 
 		public void SetKey(string value)
 		{
-			bounds.First.L(value);
+			bounds.First.Set(value);
 		}
 
 		public string GetName()
 		{
-			return bounds.Second.y();
+			return bounds.Second.GetText();
 		}
 
 		public void SetName(string value)
 		{
-			bounds.Second.L(value);
+			bounds.Second.Set(value);
 		}
 
 		public string GetDescription()
 		{
-			return bounds.Third.y();
+			return bounds.Third.GetText();
 		}
 
 		public void SetDescription(string value)
 		{
-			bounds.Third.L(value);
+			bounds.Third.Set(value);
 		}
 
 		public int GetMinOccurs()
@@ -126,12 +126,12 @@ namespace QuadeRix
 
 		public string GetSummary()
 		{
-			return summary.y();
+			return summary.GetText();
 		}
 
 		public void SetSummary(string value)
 		{
-			summary.L(value);
+			summary.Set(value);
 		}
 
 		public int GetOrdinal()
@@ -165,12 +165,12 @@ namespace QuadeRix
 
 		public string GetNote()
 		{
-			return note.y();
+			return note.GetText();
 		}
 
 		public void SetNote(string value)
 		{
-			note.L(value);
+			note.Set(value);
 		}
 
 		public void AddChild(MessageNode child)
@@ -198,7 +198,7 @@ namespace QuadeRix
 			{
 				return ((MessageNode)Children.GetItem(0)).GetDisplayKey();
 			}
-			if (bounds.First.j() > 0)
+			if (bounds.First.GetLength() > 0)
 			{
 				return GetKey();
 			}
@@ -210,11 +210,11 @@ namespace QuadeRix
 		/// </summary>
 		public string GetDisplayName()
 		{
-			if (bounds.Third.j() > 0)
+			if (bounds.Third.GetLength() > 0)
 			{
 				return GetDescription();
 			}
-			if (bounds.Second.j() > 0)
+			if (bounds.Second.GetLength() > 0)
 			{
 				return GetName();
 			}

@@ -64,12 +64,12 @@ namespace QuadeRix
 		{
 			context.Index = -1;
 			context.Options = null;
-			context.First.L();
-			context.Second.L();
+			context.First.Reset();
+			context.Second.Reset();
 			ResetParser();
 			SetBuildDom(false);
 			ListClearer.ClearList<System.Collections.ArrayList>(context.Reporter, '˖', 'ʅ');
-			context.Fourth.L(path);
+			context.Fourth.Set(path);
 			ReadFile(path);
 		}
 
@@ -77,9 +77,9 @@ namespace QuadeRix
 		{
 			// The include path is resolved against the directory of the schema file currently
 			// being read.
-			FileWrapper file = new FileWrapper(new FileWrapper(context.Fourth.y()).GetDirectory(), href);
+			FileWrapper file = new FileWrapper(new FileWrapper(context.Fourth.GetText()).GetDirectory(), href);
 			TextBuffer2 name = new TextBuffer2();
-			name.L(href);
+			name.Set(href);
 			name.z();
 			// Only the .segment and .codelist extensions are loaded, compared without case; other
 			// includes are ignored.
@@ -96,33 +96,33 @@ namespace QuadeRix
 		private void ApplyMeta()
 		{
 			// Both agency and release must be present, otherwise the schema is rejected.
-			if (!(context.Second.j() > 0 && context.First.j() > 0))
+			if (!(context.Second.GetLength() > 0 && context.First.GetLength() > 0))
 			{
 				throw EdiHelpers.UnsupportedValue("Schema file is missing required information in the <Meta> element.");
 			}
 			if (context.Second.dv("X12"))
 			{
 				builder.SegmentIndex(0);
-				int release = EdiHelpers.ToInt(context.First.y());
+				int release = EdiHelpers.ToInt(context.First.GetText());
 				// For X12, a release ending in "0" is divided by 10 and then left-padded with
 				// zeros to 5 digits: "004010" becomes 4010, then 00401.
 				if (context.First.dy("0"))
 				{
 					release /= 10;
 				}
-				context.First.L();
+				context.First.Reset();
 				EdiHelpers.AppendNumberPadded(release, '0', 5, context.First);
-				builder.ElementName(context.First.y());
+				builder.ElementName(context.First.GetText());
 			}
 			else
 			{
 				// For other agencies the stored name is version followed by release.
 				TextBuffer2 version = new TextBuffer2();
 				version.bo(context.Third);
-				version.o(context.First.y());
+				version.Append(context.First.GetText());
 				builder.SegmentIndex(1);
 				context.First.bo(version);
-				builder.ElementName(context.First.y());
+				builder.ElementName(context.First.GetText());
 			}
 		}
 
@@ -148,7 +148,7 @@ namespace QuadeRix
 				else if (attribute.MatchesKey("maxOccurs"))
 				{
 					TextBuffer2 value = new TextBuffer2();
-					value.L(attribute.GetContent());
+					value.Set(attribute.GetContent());
 					value.z();
 					// The text "unbounded" is stored as -1 for maxOccurs.
 					if (value.dn("unbounded"))
@@ -157,7 +157,7 @@ namespace QuadeRix
 					}
 					else
 					{
-						context.Options.SetMaxOccurs(EdiHelpers.ToInt(value.y()));
+						context.Options.SetMaxOccurs(EdiHelpers.ToInt(value.GetText()));
 					}
 				}
 			}
@@ -193,8 +193,8 @@ namespace QuadeRix
 		public override void OnElementStart(string elementNamespace, string elementName, string qualifiedName, bool isEmptyElement)
 		{
 			TextBuffer2 name = new TextBuffer2();
-			text.L();
-			name.L(elementName);
+			text.Reset();
+			name.Set(elementName);
 			// Include is handled at any depth, before the check for being inside a message group.
 			if (name.dv("Include"))
 			{
@@ -231,7 +231,7 @@ namespace QuadeRix
 			else if (name.dv("Group"))
 			{
 				TextBuffer2 groupName = new TextBuffer2();
-				groupName.L(GetAttributeValueOrNull("name"));
+				groupName.Set(GetAttributeValueOrNull("name"));
 				groupName.z();
 				// Only a group named "message" or starting with "message_" opens the message body;
 				// other top-level groups are ignored.
@@ -247,7 +247,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 name = new TextBuffer2();
 			TextBuffer2 messageType = new TextBuffer2();
-			name.L(elementName);
+			name.Set(elementName);
 			name.z();
 			if (name.dn("release"))
 			{
@@ -268,7 +268,7 @@ namespace QuadeRix
 			{
 				messageType.bo(text);
 				EdiHelpers.TrimWhitespace(messageType);
-				builder.ValueText(messageType.y());
+				builder.ValueText(messageType.GetText());
 			}
 			else if (name.dn("meta"))
 			{
@@ -300,7 +300,7 @@ namespace QuadeRix
 		{
 			// Text can come in several chunks, so it is appended; it is cleared at every element
 			// start.
-			text.o(data);
+			text.Append(data);
 		}
 	}
 }

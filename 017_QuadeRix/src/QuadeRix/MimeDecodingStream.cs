@@ -270,7 +270,7 @@ namespace QuadeRix {
         /// <returns>File name without invalid characters.</returns>
         private string CleanFileName(string name) {
             TextBuffer2 text = new TextBuffer2();
-            text.L(name); int backslash = text.dk('\\');
+            text.Set(name); int backslash = text.dk('\\');
             int slash = text.dk('/'); int last = backslash > slash ? backslash : slash;
             if (last >= 0) {
                 text.db(last + 1);
@@ -278,7 +278,7 @@ namespace QuadeRix {
             text.NX("?", ""); text.NX("<", ""); text.NX(">", "");
             text.NX(":", ""); text.NX("*", ""); text.NX("|", "");
             text.NX("\"", "");
-            return text.y();
+            return text.GetText();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 buffer = new TextBuffer2();
 			buffer.v(value);
-			PropertyEntry entry = new PropertyEntry(name, "", "", buffer.y());
+			PropertyEntry entry = new PropertyEntry(name, "", "", buffer.GetText());
 			return entry;
 		}
 
@@ -64,8 +64,8 @@ namespace QuadeRix
 			Index = 1;
 			Repeat = 1;
 			Delimiter = '\0';
-			holder.d.L();
-			this.Data.L();
+			holder.d.Reset();
+			this.Data.Reset();
 			ListClearer.ClearList<ArrayList>(Groups, '˶', 'ʥ');
 		}
 
@@ -75,12 +75,12 @@ namespace QuadeRix
 		/// </summary>
 		public string GetText()
 		{
-			return holder.d.y();
+			return holder.d.GetText();
 		}
 
 		public void SetText(string text)
 		{
-			holder.d.L(text);
+			holder.d.Set(text);
 		}
 
 		public char GetSeparator()
@@ -115,12 +115,12 @@ namespace QuadeRix
 
 		public string GetBuffer()
 		{
-			return this.Data.y();
+			return this.Data.GetText();
 		}
 
 		public void AppendText(string text)
 		{
-			this.Data.L(text);
+			this.Data.Set(text);
 		}
 
 		public bool HasItems()
@@ -139,7 +139,7 @@ namespace QuadeRix
 		public void CopyFrom(TextAccumulator other)
 		{
 			SessionHandler.CollectState<ArrayList, object>(Groups, other, 790, 883);
-			this.Data.L();
+			this.Data.Reset();
 		}
 	}
 
@@ -161,12 +161,12 @@ namespace QuadeRix
 
 		public string GetName()
 		{
-			return this.name.y();
+			return this.name.GetText();
 		}
 
 		public void SetName(string value)
 		{
-			this.name.L(value);
+			this.name.Set(value);
 		}
 
 		/// <summary>
@@ -174,12 +174,12 @@ namespace QuadeRix
 		/// </summary>
 		public string GetOsMajorVersion()
 		{
-			return this.Tag.y();
+			return this.Tag.GetText();
 		}
 
 		public void SetTitle(string title)
 		{
-			this.Tag.L(title);
+			this.Tag.Set(title);
 		}
 
 		public int GetCount()

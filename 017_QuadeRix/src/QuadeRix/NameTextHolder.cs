@@ -26,42 +26,42 @@ namespace QuadeRix
 
 		private void Reset()
 		{
-			nameText.L();
-			slot.c.L();
-			slot.s.L();
+			nameText.Reset();
+			slot.c.Reset();
+			slot.s.Reset();
 		}
 
 		public string GetDotNetLabelText()
 		{
-			string result = nameText.y();
+			string result = nameText.GetText();
 			return result;
 		}
 
 		public void SetName(string value)
 		{
-			nameText.L(value);
+			nameText.Set(value);
 		}
 
 		public string GetFrameworkLabel()
 		{
-			string result = slot.c.y();
+			string result = slot.c.GetText();
 			return result;
 		}
 
 		public void SetText(string value)
 		{
-			slot.c.L(value);
+			slot.c.Set(value);
 		}
 
 		public string GetOsMajorVersion()
 		{
-			string result = slot.s.y();
+			string result = slot.s.GetText();
 			return result;
 		}
 
 		public void SetHint(string value)
 		{
-			slot.s.L(value);
+			slot.s.Set(value);
 		}
 
 		internal sealed class ByteHolder

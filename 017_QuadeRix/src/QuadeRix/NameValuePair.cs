@@ -38,8 +38,8 @@ namespace QuadeRix
 		public NameValuePair(string name, string value)
 		{
 			/* Encapsulate new Strings in a buffer */
-			this.name.L(name);
-			this.value.L(value);
+			this.name.Set(name);
+			this.value.Set(value);
 		}
 
 		/// <returns>
@@ -47,7 +47,7 @@ namespace QuadeRix
 		/// </returns>
 		public string GetKey()
 		{
-			object text = name.y();
+			object text = name.GetText();
 			return (string) text;
 		}
 
@@ -56,7 +56,7 @@ namespace QuadeRix
 		/// </returns>
 		public string GetValue()
 		{
-			object text = value.y();
+			object text = value.GetText();
 			return (string) text;
 		}
 
@@ -66,7 +66,7 @@ namespace QuadeRix
 		/// <param name="name"> Name to be set.</param>
 		public void SetKey(string name)
 		{
-			this.name.L(name);
+			this.name.Set(name);
 		}
 
 		/// <summary>
@@ -75,7 +75,7 @@ namespace QuadeRix
 		/// <param name="value"> Value to be set.</param>
 		public void SetValue(string value)
 		{
-			this.value.L(value);
+			this.value.Set(value);
 		}
 
 		/// <summary>

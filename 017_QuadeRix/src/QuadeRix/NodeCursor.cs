@@ -99,7 +99,7 @@ namespace QuadeRix
 		public bool Matches(string name)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(CurrentText());
+			buffer.Set(CurrentText());
 			return buffer.dn(name);
 		}
 
@@ -295,7 +295,7 @@ namespace QuadeRix
 					if ((node as ValidationSegment).GetPosition() == currentKind)
 					{
 						TextBuffer2 buffer = new TextBuffer2();
-						buffer.L((node as ValidationSegment).GetTag());
+						buffer.Set((node as ValidationSegment).GetTag());
 						if (buffer.dn(current.GetTextBuffer()) && cursor.CountErrorsAt(i, current) == 0)
 						{
 							return i;
@@ -313,7 +313,7 @@ namespace QuadeRix
 					if (((ValidationSegment)node).GetPosition() == currentKind)
 					{
 						TextBuffer2 buffer = new TextBuffer2();
-						buffer.L(((ValidationSegment)node).GetTag());
+						buffer.Set(((ValidationSegment)node).GetTag());
 						if (buffer.dn(current.GetTextBuffer()) && cursor.CountErrorsAt(i, current) == 0)
 						{
 							return i;
@@ -497,11 +497,11 @@ namespace QuadeRix
 		/// </summary>
 		public void WriteItemsSeparated(char separator, TextBuffer2 target)
 		{
-			target.L();
+			target.Reset();
 			for (int i = 0; i < items.S(); i++)
 			{
-				target.o(items.G(i));
-				target.z(separator);
+				target.Append(items.G(i));
+				target.Append(separator);
 			}
 		}
 
@@ -543,7 +543,7 @@ namespace QuadeRix
 			TextBuffer2 buffer = new TextBuffer2();
 			buffer.k(text, length);
 			StringList parts = new StringList();
-			EdiHelpers.SplitElements(buffer.y(), '\0', parts);
+			EdiHelpers.SplitElements(buffer.GetText(), '\0', parts);
 			for (int i = 0; i < parts.S(); i++)
 			{
 				AddItem(parts.G(i));
@@ -576,7 +576,7 @@ namespace QuadeRix
 			SessionHandler.CollectState<ArrayList, object>(arrayList, NodeFactory.CreateIntField("maxOccurs", GetFrameworkLabel()), 1022, 923);
 			TextBuffer2 buffer = new TextBuffer2();
 			WriteItemsSeparated('\0', buffer);
-			arrayList.Add(NodeFactory.CreateField("enum", buffer.y()));
+			arrayList.Add(NodeFactory.CreateField("enum", buffer.GetText()));
 			return NodeFactory.CreateNode("sde", (ElementList)arrayList, "") as XmlNode;
 		}
 	}
@@ -595,12 +595,12 @@ namespace QuadeRix
 			values = new StringList();
 			cache.Buffer = new StringList();
 			cache.Count = new ElementList();
-			text.L(name);
+			text.Set(name);
 		}
 
 		public string GetText()
 		{
-			return (string)text.y();
+			return (string)text.GetText();
 		}
 
 		public void AddValue(string value)
@@ -913,17 +913,17 @@ namespace QuadeRix
 			content.Options = new ElementList();
 			extraNodes = new ElementList();
 			content.Context = new StringList();
-			content.Handle.L(name);
+			content.Handle.Set(name);
 		}
 
 		public string GetName()
 		{
-			return (string)content.Handle.y();
+			return (string)content.Handle.GetText();
 		}
 
 		public void SetName(string name)
 		{
-			content.Handle.L(name);
+			content.Handle.Set(name);
 		}
 
 		public ElementList GetChildNodes()
@@ -1061,7 +1061,7 @@ namespace QuadeRix
 			holder = new BusMessageBase.ConnectionHolder();
 			entryName = new TextBuffer2();
 			holder.d = new TextBuffer2();
-			entryName.L("0");
+			entryName.Set("0");
 			entryOrder = 0;
 			Limit = 0;
 		}
@@ -1071,20 +1071,20 @@ namespace QuadeRix
 			holder = new BusMessageBase.ConnectionHolder();
 			entryName = new TextBuffer2();
 			holder.d = new TextBuffer2();
-			entryName.L(name);
-			holder.d.L(value);
+			entryName.Set(name);
+			holder.d.Set(value);
 			entryOrder = order;
 			Limit = flags;
 		}
 
 		public string GetEntryName()
 		{
-			return (string)entryName.y();
+			return (string)entryName.GetText();
 		}
 
 		public string GetEntryValue()
 		{
-			return (string)holder.d.y();
+			return (string)holder.d.GetText();
 		}
 
 		public int GetEntryOrder()

@@ -502,15 +502,15 @@ namespace QuadeRix {
 
 			TextBuffer2 query = new TextBuffer2();
 
-			query.o("client_id=");
+			query.Append("client_id=");
 			query.bs(m_sClientId);
 
 			if (!IsEmpty(m_sAuthScope)) {
-				query.o("&scope=");
+				query.Append("&scope=");
 				query.bs(m_sAuthScope);
 			}
 
-			PostForm(m_sServerAuthURL, query.y(), true);
+			PostForm(m_sServerAuthURL, query.GetText(), true);
 
 			m_sAuthorizationCode = GetParamValue("device_code");
 
@@ -543,20 +543,20 @@ namespace QuadeRix {
 			}
 
 			TextBuffer2 respBody = new TextBuffer2();
-			respBody.o("code=");
+			respBody.Append("code=");
 			respBody.bs(m_sAuthorizationCode);
-			respBody.o("&client_id=");
+			respBody.Append("&client_id=");
 			respBody.bs(m_sClientId);
-			respBody.o("&client_secret=");
+			respBody.Append("&client_secret=");
 			respBody.bs(m_sClientSecret);
-			respBody.o("&grant_type=http://oauth.net/grant_type/device/1.0");
+			respBody.Append("&grant_type=http://oauth.net/grant_type/device/1.0");
 
 			string errorMessage = "authorization_pending";
 			while (!m_bCancelled && m_iExpiresIn > 0 && IsEmpty(m_sAccessToken) && EqualsIgnoreCase(errorMessage, "authorization_pending")) {
 				WaitSeconds(m_iPollingInterval);
 				m_iExpiresIn -= m_iPollingInterval;
 
-				PostForm(m_sTokenURL, respBody.y(), false);
+				PostForm(m_sTokenURL, respBody.GetText(), false);
 
 				errorMessage = GetParamValue("error");
 			}
@@ -588,26 +588,26 @@ namespace QuadeRix {
 			TextBuffer2 respBody = new TextBuffer2();
 
 			if (m_iClientProfile == ProfileJwt) {
-				respBody.o("grant_type=");
+				respBody.Append("grant_type=");
 				respBody.bs("urn:ietf:params:oauth:grant-type:jwt-bearer");
-				respBody.o("&assertion=");
+				respBody.Append("&assertion=");
 				respBody.bs(m_sJWTToken);
 			} else {
 				if (refresh) {
-					respBody.o("refresh_token=");
+					respBody.Append("refresh_token=");
 					respBody.bs(bgj);
 				} else {
-					respBody.o("code=");
+					respBody.Append("code=");
 					respBody.bs(m_sAuthorizationCode);
-					respBody.o("&redirect_uri=");
+					respBody.Append("&redirect_uri=");
 					respBody.bs(m_sRedirectUri);
 				}
 
-				respBody.o("&client_id=");
+				respBody.Append("&client_id=");
 				respBody.bs(m_sClientId);
-				respBody.o("&client_secret=");
+				respBody.Append("&client_secret=");
 				respBody.bs(m_sClientSecret);
-				respBody.o(PathAndCryptoSupport.JoinPaths<string, string>("&grant_type=", refresh ? "refresh_token" : "authorization_code", 748, 715));
+				respBody.Append(PathAndCryptoSupport.JoinPaths<string, string>("&grant_type=", refresh ? "refresh_token" : "authorization_code", 748, 715));
 			}
 
 			if (!IsEmpty(m_sOffice365ServiceCapability) && !IsEmpty(m_sOffice365ServiceApiVersion) && IsEmpty(GetResource())) {
@@ -615,13 +615,13 @@ namespace QuadeRix {
 			}
 
 			for (int i = 0; i < m_oFormVars.S(); i++) {
-				respBody.o("&");
-				respBody.o(m_oFormVars.G(i));
-				respBody.o("=");
+				respBody.Append("&");
+				respBody.Append(m_oFormVars.G(i));
+				respBody.Append("=");
 				respBody.bs(m_oFormVarValues.G(i));
 			}
 
-			PostForm(m_sTokenURL, respBody.y(), true);
+			PostForm(m_sTokenURL, respBody.GetText(), true);
 
 			if (!refresh && !IsEmpty(m_sAccessToken) && !IsEmpty(m_sOffice365ServiceCapability) && !IsEmpty(m_sOffice365ServiceApiVersion)) {
 				DiscoverOffice365Service();
@@ -1139,8 +1139,8 @@ namespace QuadeRix {
 
 			TextBuffer2 url = new TextBuffer2();
 
-			url.L(m_sServerAuthURL);
-			url.z(ConnectionHandlerBase2.FindTextIndex<string, string>(m_sServerAuthURL, "?", 817, 857) < 0 ? '?' : '&');
+			url.Set(m_sServerAuthURL);
+			url.Append(ConnectionHandlerBase2.FindTextIndex<string, string>(m_sServerAuthURL, "?", 817, 857) < 0 ? '?' : '&');
 
 			AddParam("client_id", m_sClientId);
 			AddParam("response_type", m_iClientProfile == ProfileBrowser ? "token" : "code");
@@ -1151,15 +1151,15 @@ namespace QuadeRix {
 				KeyValueItem2 pParam = (KeyValueItem2) bgi.GetItem(i);
 				if (pParam.GetEnabled()) {
 					url.bs(pParam.GetName());
-					url.z('=');
+					url.Append('=');
 					url.bs(pParam.GetValue());
-					url.z('&');
+					url.Append('&');
 				}
 			}
 
-			url.bt(url.j() - 1);
+			url.bt(url.GetLength() - 1);
 
-			return (url.y());
+			return (url.GetText());
 		}
 
 		public void StartWebServer() {

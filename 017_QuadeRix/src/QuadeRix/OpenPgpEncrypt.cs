@@ -127,7 +127,7 @@ namespace QuadeRix
 			}
 			processAttachments = false;
 			ClearSignature = true;
-			Message.L();
+			Message.Reset();
 		}
 		public System.String GetAttachments()
 		{
@@ -196,10 +196,10 @@ namespace QuadeRix
 				{
 					if (option.IsValueRequest())
 					{
-						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 233, 206);
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.GetText(), 233, 206);
 						return result as System.String;
 					}
-					Message.L(option.AsString());
+					Message.Set(option.AsString());
 				}
 				else
 				{
@@ -239,9 +239,9 @@ namespace QuadeRix
 			buffer.P(timeoutWaiter.EncodeString(GetRecipients()));
 			Host.wu((StreamWrapper)null);
 			Host.I((System.String)null);
-			Host.F(buffer.A());
+			Host.F(buffer.ToArray());
 			PgpMessageTools.ApplyOutputMode(Host, mode, ClearSignature, buffer);
-			SendCommand(buffer.y());
+			SendCommand(buffer.GetText());
 		}
 		private void ProcessAttachments(int mode)
 		{
@@ -327,7 +327,7 @@ namespace QuadeRix
 		private void Execute(int mode)
 		{
 			Host.j(true);
-			PgpMessageTools.SetHeaders(Host, Message.y(), ((SessionBase)this).GetSigningCertificate());
+			PgpMessageTools.SetHeaders(Host, Message.GetText(), ((SessionBase)this).GetSigningCertificate());
 			if (processAttachments)
 			{
 				ProcessAttachments(mode);
@@ -395,7 +395,7 @@ namespace QuadeRix
 			ClearSignature = false;
 			bool _tmp862 = true;
 			config.IsEnabled = _tmp862;
-			config.Options.L();
+			config.Options.Reset();
 		}
 		public System.String CloseStreams()
 		{
@@ -467,10 +467,10 @@ namespace QuadeRix
 				{
 					if (option.IsValueRequest())
 					{
-						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", config.Options.y(), 50, 21);
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", config.Options.GetText(), 50, 21);
 						return result as System.String;
 					}
-					config.Options.L(option.AsString());
+					config.Options.Set(option.AsString());
 				}
 				else
 				{
@@ -510,9 +510,9 @@ namespace QuadeRix
 			buffer.P(timeoutWaiter.EncodeString(GetRecipientList()));
 			Host.wu((StreamWrapper)null);
 			Host.I((System.String)null);
-			Host.F(buffer.A());
+			Host.F(buffer.ToArray());
 			PgpMessageTools.ApplyOutputMode(Host, mode, config.IsEnabled, buffer);
-			SetToAddress(buffer.y());
+			SetToAddress(buffer.GetText());
 		}
 		private void ProcessAttachments(int mode)
 		{
@@ -594,7 +594,7 @@ namespace QuadeRix
 		private void Execute(int mode)
 		{
 			Host.j(true);
-			PgpMessageTools.SetHeaders(Host, config.Options.y(), ((SessionBase)this).GetSigningCertificate());
+			PgpMessageTools.SetHeaders(Host, config.Options.GetText(), ((SessionBase)this).GetSigningCertificate());
 			if (ClearSignature)
 			{
 				ProcessAttachments(mode);
@@ -839,7 +839,7 @@ namespace QuadeRix
 			MimeMessage _tmp917 = new MimeMessage(owner, context);
 			Verifier = _tmp917;
 			ClearSignature = true;
-			Message.L();
+			Message.Reset();
 		}
 		public System.String GetState()
 		{
@@ -895,7 +895,7 @@ namespace QuadeRix
 				{
 					if (option.IsValueRequest())
 					{
-						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 956, 923);
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.GetText(), 956, 923);
 						return result as System.String;
 					}
 				}
@@ -936,7 +936,7 @@ namespace QuadeRix
 			if (PgpMessageTools.ContainsSignature(Verifier))
 			{
 				PgpMessageTools.WriteEncodedMessage(Verifier, Host, ClearSignature, timeoutWaiter.GetValue(), Message, (obj as TextBuffer2));
-				L((obj as TextBuffer2).A(), false);
+				L((obj as TextBuffer2).ToArray(), false);
 			}
 			else
 			{
@@ -1082,7 +1082,7 @@ namespace QuadeRix
 			MimeMessage _tmp888 = new MimeMessage(owner, context);
 			mimeMessage = _tmp888;
 			ClearSignature = true;
-			Message.L();
+			Message.Reset();
 		}
 		public System.String GetAttachments()
 		{
@@ -1138,7 +1138,7 @@ namespace QuadeRix
 				{
 					if (option.IsValueRequest())
 					{
-						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 894, 857);
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.GetText(), 894, 857);
 						return (System.String)result;
 					}
 				}
@@ -1165,7 +1165,7 @@ namespace QuadeRix
 			if (PgpMessageTools.ContainsSignature(mimeMessage))
 			{
 				PgpMessageTools.WriteEncodedMessage(mimeMessage, processor, ClearSignature, timeoutWaiter.GetValue(), Message, (obj as TextBuffer2));
-				AppendBody((obj as TextBuffer2).A());
+				AppendBody((obj as TextBuffer2).ToArray());
 			}
 			else
 			{
@@ -1266,7 +1266,7 @@ namespace QuadeRix
 			signer.Processor.j(true);
 			bool _tmp922 = true;
 			signer.ClearSignature = _tmp922;
-			Message.L();
+			Message.Reset();
 		}
 		public System.String ListenLoop()
 		{
@@ -1324,10 +1324,10 @@ namespace QuadeRix
 			{
 				if (option.IsValueRequest())
 				{
-					result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 136, 175);
+					result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.GetText(), 136, 175);
 					return result as System.String;
 				}
-				Message.L(option.AsString());
+				Message.Set(option.AsString());
 			}
 			else
 			{
@@ -1361,13 +1361,13 @@ namespace QuadeRix
 			System.Object obj = new TextBuffer2();
 			System.Object obj2 = null;
 			signer.Processor.j(true);
-			PgpMessageTools.SetHeaders(signer.Processor, Message.y(), ((SessionBase)this).GetSigningCertificate());
+			PgpMessageTools.SetHeaders(signer.Processor, Message.GetText(), ((SessionBase)this).GetSigningCertificate());
 			signer.Processor.wu((StreamWrapper)null);
 			obj2 = GetBodyBytes();
 			signer.Processor.I((System.String)null);
 			signer.Processor.F(obj2 as System.Byte[]);
 			PgpMessageTools.ApplyOutputMode(signer.Processor, mode, signer.ClearSignature, (obj as TextBuffer2));
-			SetBodyBytes((obj as TextBuffer2).A());
+			SetBodyBytes((obj as TextBuffer2).ToArray());
 		}
 		// The processor's events, under the names PgpProcessor raises them by.
 		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }

@@ -418,8 +418,8 @@ internal class PathNode : EdiNodeBase
 	public virtual bool MatchesName(string nodeName)
 	{
 		TextBuffer2 pattern = new TextBuffer2();
-		pattern.L(nodeName);
-		if (pattern.j() == 0 || pattern.dn("*"))
+		pattern.Set(nodeName);
+		if (pattern.GetLength() == 0 || pattern.dn("*"))
 		{
 			return true;
 		}
@@ -434,7 +434,7 @@ internal class PathNode : EdiNodeBase
 	{
 		PathNode rx = null;
 		TextBuffer2 step = new TextBuffer2();
-		step.L(path.r());
+		step.Set(path.r());
 		if (step.dn("."))
 		{
 			rx = this;
@@ -448,23 +448,23 @@ internal class PathNode : EdiNodeBase
 			int num = 0;
 			int num2 = 0;
 			TextBuffer2 predicate = new TextBuffer2();
-			if ((num = step.dq("[")) > -1)
+			if ((num = step.IndexOf("[")) > -1)
 			{
-				num2 = step.L("]", num);
+				num2 = step.IndexOf("]", num);
 				predicate.k(step.bv(num + 1), num2 - num - 1);
 				predicate.X();
 				step.H(0, num);
 				step.X();
 			}
-			if (step.j() > 0 && global && !MatchesName(step.y()))
+			if (step.GetLength() > 0 && global && !MatchesName(step.GetText()))
 			{
 				return null;
 			}
-			if (predicate.j() > 0 && GetFirstChild() != null)
+			if (predicate.GetLength() > 0 && GetFirstChild() != null)
 			{
-				if (IsNumber(predicate.y()))
+				if (IsNumber(predicate.GetText()))
 				{
-					num = ToNumber(predicate.y());
+					num = ToNumber(predicate.GetText());
 					if (num < 1 || num > GetLevel())
 					{
 						return null;
@@ -474,7 +474,7 @@ internal class PathNode : EdiNodeBase
 						rx = GetFirstChild();
 						while (rx != null)
 						{
-							if (rx.MatchesName(step.y()))
+							if (rx.MatchesName(step.GetText()))
 							{
 								num--;
 							}
@@ -494,24 +494,24 @@ internal class PathNode : EdiNodeBase
 				{
 					TextBuffer2 attrName = new TextBuffer2();
 					TextBuffer2 attrValue = new TextBuffer2();
-					if ((num = predicate.L("=", 1)) > 1)
+					if ((num = predicate.IndexOf("=", 1)) > 1)
 					{
 						attrName.k(predicate.bv(1), num - 1);
 						attrName.X();
 						num++;
-						num2 = predicate.j() - 1;
-						char c = predicate.bu(num2);
+						num2 = predicate.GetLength() - 1;
+						char c = predicate.CharAt(num2);
 						if (c == '"' || c == '\'')
 						{
-							while (predicate.bu(num) == c)
+							while (predicate.CharAt(num) == c)
 							{
 								num++;
 							}
 						}
-						c = predicate.bu(num2);
+						c = predicate.CharAt(num2);
 						if (c == '"' || c == '\'')
 						{
-							while (predicate.bu(num2) == c)
+							while (predicate.CharAt(num2) == c)
 							{
 								num2--;
 							}
@@ -521,18 +521,18 @@ internal class PathNode : EdiNodeBase
 					}
 					else
 					{
-						attrName.L(predicate.bv(1));
+						attrName.Set(predicate.bv(1));
 						attrName.X();
 					}
 					if (!global)
 					{
 						rx = GetFirstChild();
-						while (rx != null && (!rx.MatchesName(step.y()) || !rx.HasAttributeValue(attrName.y(), attrValue.y())))
+						while (rx != null && (!rx.MatchesName(step.GetText()) || !rx.HasAttributeValue(attrName.GetText(), attrValue.GetText())))
 						{
 							rx = rx.next;
 						}
 					}
-					else if (!HasAttributeValue(attrName.y(), attrValue.y()))
+					else if (!HasAttributeValue(attrName.GetText(), attrValue.GetText()))
 					{
 						return null;
 					}
@@ -540,14 +540,14 @@ internal class PathNode : EdiNodeBase
 				else if (predicate.dE("last()"))
 				{
 					num2 = 0;
-					if ((num = predicate.dq("-")) > -1)
+					if ((num = predicate.IndexOf("-")) > -1)
 					{
 						TextBuffer2 offsetText = new TextBuffer2();
-						offsetText.L(predicate.bv(num + 1));
+						offsetText.Set(predicate.bv(num + 1));
 						offsetText.X();
-						if (IsNumber(offsetText.y()))
+						if (IsNumber(offsetText.GetText()))
 						{
-							num2 = ToNumber(offsetText.y());
+							num2 = ToNumber(offsetText.GetText());
 						}
 						else
 						{
@@ -557,7 +557,7 @@ internal class PathNode : EdiNodeBase
 					rx = GetLastChild();
 					while (rx != null)
 					{
-						if (rx.MatchesName(step.y()))
+						if (rx.MatchesName(step.GetText()))
 						{
 							if (num2 == 0)
 							{
@@ -572,24 +572,24 @@ internal class PathNode : EdiNodeBase
 				{
 					TextBuffer2 fieldName = new TextBuffer2();
 					TextBuffer2 fieldValue = new TextBuffer2();
-					if ((num = predicate.dq("=")) > 0)
+					if ((num = predicate.IndexOf("=")) > 0)
 					{
-						fieldName.k(predicate.y(), num);
+						fieldName.k(predicate.GetText(), num);
 						fieldName.X();
 						num++;
-						num2 = predicate.j() - 1;
-						char c2 = predicate.bu(num2);
+						num2 = predicate.GetLength() - 1;
+						char c2 = predicate.CharAt(num2);
 						if (c2 == '"' || c2 == '\'')
 						{
-							while (predicate.bu(num) == c2)
+							while (predicate.CharAt(num) == c2)
 							{
 								num++;
 							}
 						}
-						c2 = predicate.bu(num2);
+						c2 = predicate.CharAt(num2);
 						if (c2 == '"' || c2 == '\'')
 						{
-							while (predicate.bu(num2) == c2)
+							while (predicate.CharAt(num2) == c2)
 							{
 								num2--;
 							}
@@ -601,17 +601,17 @@ internal class PathNode : EdiNodeBase
 					{
 						fieldName.bo(predicate);
 						fieldName.X();
-						fieldValue.L();
+						fieldValue.Reset();
 					}
 					if (!global)
 					{
 						rx = GetFirstChild();
-						while (rx != null && (!rx.MatchesName(step.y()) || !rx.AttributeEquals(fieldName.y(), fieldValue.y())))
+						while (rx != null && (!rx.MatchesName(step.GetText()) || !rx.AttributeEquals(fieldName.GetText(), fieldValue.GetText())))
 						{
 							rx = rx.next;
 						}
 					}
-					else if (!AttributeEquals(fieldName.y(), fieldValue.y()))
+					else if (!AttributeEquals(fieldName.GetText(), fieldValue.GetText()))
 					{
 						return null;
 					}
@@ -620,7 +620,7 @@ internal class PathNode : EdiNodeBase
 			else if (!global)
 			{
 				rx = GetFirstChild();
-				while (rx != null && !rx.MatchesName(step.y()))
+				while (rx != null && !rx.MatchesName(step.GetText()))
 				{
 					rx = rx.next;
 				}
@@ -649,10 +649,10 @@ internal class PathNode : EdiNodeBase
 	protected internal string BuildPath(PathNode child)
 	{
 		TextBuffer2 path = new TextBuffer2();
-		path.L(GetPathString());
+		path.Set(GetPathString());
 		int num = 0;
 		TextBuffer2 childName = new TextBuffer2();
-		childName.L(child.GetName());
+		childName.Set(child.GetName());
 		for (PathNode node = GetFirstChild(); node != null; node = node.GetNextSibling())
 		{
 			if (childName.dv(node.GetName()))
@@ -661,15 +661,15 @@ internal class PathNode : EdiNodeBase
 			}
 			if ((object)node == child)
 			{
-				path.o("/");
-				path.o(childName.y());
-				path.o("[");
+				path.Append("/");
+				path.Append(childName.GetText());
+				path.Append("[");
 				path.v(num);
-				path.o("]");
-				return path.y();
+				path.Append("]");
+				return path.GetText();
 			}
 		}
-		return path.y();
+		return path.GetText();
 	}
 
 	private static bool IsNumber(string text)

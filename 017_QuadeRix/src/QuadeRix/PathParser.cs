@@ -21,9 +21,9 @@ namespace QuadeRix
         public void Reset()
         {
             this.status = -1;
-            this.key.L();
-            this.slot.c.L();
-            this.slot.s.L();
+            this.key.Reset();
+            this.slot.c.Reset();
+            this.slot.s.Reset();
         }
 
         private void KeepRange(TextBuffer2 source, int startIndex, int endIndex)
@@ -41,48 +41,48 @@ namespace QuadeRix
             Reset();
 
             var ruleBuffer = new TextBuffer2();
-            ruleBuffer.L(rule);
+            ruleBuffer.Set(rule);
 
             int num;
 
             if (ruleBuffer.dE("@"))
             {
-                num = this.ParseKeyValue(ruleBuffer.y());
+                num = this.ParseKeyValue(ruleBuffer.GetText());
             }
             else
             {
                 // Only the first "[" and the first "]" are used; text after the "]" makes the step
                 // invalid.
-                num = ruleBuffer.dq("[");
-                var close = ruleBuffer.dq("]");
+                num = ruleBuffer.IndexOf("[");
+                var close = ruleBuffer.IndexOf("]");
                 if (num >= 0 && close > num)
                 {
                     var inner = new TextBuffer2();
-                    this.slot.s.L(rule);
+                    this.slot.s.Set(rule);
                     this.KeepRange(this.slot.s, 0, num);
                     this.slot.s.X();
-                    inner.L(rule);
+                    inner.Set(rule);
                     this.KeepRange(inner, num + 1, close);
                     inner.X();
                     this.DropBefore(ruleBuffer, close + 1);
                     ruleBuffer.X();
-                    if (ruleBuffer.j() > 0)
+                    if (ruleBuffer.GetLength() > 0)
                     {
-                        this.slot.s.L();
+                        this.slot.s.Reset();
                         num = 1;
                     }
                     else if (inner.dE("@"))
                     {
-                        num = this.ParseKeyValue(inner.y());
+                        num = this.ParseKeyValue(inner.GetText());
                     }
                     else
                     {
-                        num = this.ParseIndex(inner.y());
+                        num = this.ParseIndex(inner.GetText());
                     }
                 }
                 else if (num < 0 && close < 0)
                 {
-                    this.slot.s.L(rule);
+                    this.slot.s.Set(rule);
                     this.slot.s.X();
                     num = 0;
                 }
@@ -104,19 +104,19 @@ namespace QuadeRix
 
         public bool HasKey()
         {
-            bool value = this.key.j() > 0 && this.slot.c.j() > 0;
+            bool value = this.key.GetLength() > 0 && this.slot.c.GetLength() > 0;
             return value;
         }
 
         public bool HasPath()
         {
-            bool value = this.slot.s.j() > 0;
+            bool value = this.slot.s.GetLength() > 0;
             return value;
         }
 
         public string GetPath()
         {
-            var path = this.slot.s.y();
+            var path = this.slot.s.GetText();
             return path;
         }
 
@@ -129,7 +129,7 @@ namespace QuadeRix
         public bool Matches(StringPairMap map)
         {
             TextBuffer2 found = new TextBuffer2();
-            bool result = map.TryGetByPrefix(this.key.y(), found) && found.dn(this.slot.c.y());
+            bool result = map.TryGetByPrefix(this.key.GetText(), found) && found.dn(this.slot.c.GetText());
             return result;
         }
 
@@ -145,13 +145,13 @@ namespace QuadeRix
             }
 
             var text = new TextBuffer2();
-            text.o(map.GetText());
+            text.Append(map.GetText());
 
             var suffix = new TextBuffer2();
-            suffix.o(":");
-            suffix.o(this.slot.s.y());
+            suffix.Append(":");
+            suffix.Append(this.slot.s.GetText());
 
-            if (suffix.j() < text.j() && text.dy(suffix.y()))
+            if (suffix.GetLength() < text.GetLength() && text.dy(suffix.GetText()))
             {
                 return true;
             }
@@ -162,7 +162,7 @@ namespace QuadeRix
         private int ParseKeyValue(string userKeyString)
         {
             var buffer = new TextBuffer2();
-            buffer.L(userKeyString);
+            buffer.Set(userKeyString);
 
             if (buffer.dE("@"))
             {
@@ -171,8 +171,8 @@ namespace QuadeRix
                 // mean an empty key.
                 if (equals > 0)
                 {
-                    this.key.L(buffer.y());
-                    this.slot.c.L(buffer.y());
+                    this.key.Set(buffer.GetText());
+                    this.slot.c.Set(buffer.GetText());
                     this.KeepRange(this.key, 1, equals);
                     this.DropBefore(this.slot.c, equals + 1);
                     this.key.X();
@@ -181,15 +181,15 @@ namespace QuadeRix
                 }
             }
 
-            this.key.L();
-            this.slot.c.L();
+            this.key.Reset();
+            this.slot.c.Reset();
             return 1;
         }
 
         private int ParseIndex(string text)
         {
             var buffer = new TextBuffer2();
-            buffer.L(text);
+            buffer.Set(text);
             // Anything that does not parse to a positive number resets status to -1 and reports an
             // error.
             this.status = buffer.iy();

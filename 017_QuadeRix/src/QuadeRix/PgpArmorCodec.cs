@@ -115,27 +115,27 @@ namespace QuadeRix {
     }
 
     public string GetArmorText() {
-      return armorText.y();
+      return armorText.GetText();
     }
 
     public void SetArmorText(string value) {
-      armorText.L(value);
+      armorText.Set(value);
     }
 
     public string GetHashHeaders() {
-      return state.Delta.y();
+      return state.Delta.GetText();
     }
 
     public void SetHashHeaders(string value) {
-      state.Delta.L(value);
+      state.Delta.Set(value);
     }
 
     public byte[] GetOsMajorVersion() {
-      return binaryData.A();
+      return binaryData.ToArray();
     }
 
     public int GetBinaryLength() {
-      return binaryData.j();
+      return binaryData.GetLength();
     }
 
     public void SetBinaryData(byte[] data, int length) {
@@ -147,28 +147,28 @@ namespace QuadeRix {
     }
 
     public void DecodeFrom(TextBuffer2 input, bool partial) {
-      if (input.j() <= 0)
+      if (input.GetLength() <= 0)
         throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
       Reset();
       TextBuffer2 line = new TextBuffer2();
       TextBuffer2 content = new TextBuffer2();
       int end = 0;
       int start = 0;
-      string text = input.y();
+      string text = input.GetText();
       do {
         start = end;
         end = EventSinkBase6.FindIndexOf<string, string>(text, "\n", start, 994, 'Κ');
-        end = end < 0 ? input.j() : end;
-        line.L(EncodingHelper.Substring(text, start, end));
+        end = end < 0 ? input.GetLength() : end;
+        line.Set(EncodingHelper.Substring(text, start, end));
         PgpUtil.StripLineEndings(line);
-        content.L();
+        content.Reset();
         ParseLine(line, content);
         switch (parseState) {
           case StateClearText:
-            armorText.F(content.A(), content.j());
+            armorText.F(content.ToArray(), content.GetLength());
             break;
           case StateBody:
-            binaryData.F(content.A(), content.j());
+            binaryData.F(content.ToArray(), content.GetLength());
             break;
           case StateChecksum:
             TextBuffer2 expected = new TextBuffer2();
@@ -176,12 +176,12 @@ namespace QuadeRix {
             // against it.
             binaryData.iA();
             ComputeChecksum(binaryData, expected);
-            if (!expected.dn(content.y()))
+            if (!expected.dn(content.GetText()))
               throw new ConnectionException(103, PgpUtil.PacketErrorText(103));
             break;
         }
         end++;
-      } while (end <= input.j() && parseState != StateDone);
+      } while (end <= input.GetLength() && parseState != StateDone);
 
       // A partial decode may also stop without having seen any BEGIN line; any other incomplete
       // state is an error.
@@ -202,29 +202,29 @@ namespace QuadeRix {
         int start = 0;
         do {
           start = end;
-          end = armorText.L("\n", start);
-          end = end < 0 ? armorText.j() : end;
+          end = armorText.IndexOf("\n", start);
+          end = end < 0 ? armorText.GetLength() : end;
           TextBuffer2 line = new TextBuffer2();
           line.k(armorText.bv(start), end - start);
           EscapeLine(line);
-          output.o(line.y());
+          output.Append(line.GetText());
           end++;
-        } while (end <= armorText.j());
+        } while (end <= armorText.GetLength());
         type = Signature;
       }
       WriteHeader(type, output, false);
-      output.ND(binaryData.A(), binaryData.j());
+      output.ND(binaryData.ToArray(), binaryData.GetLength());
       // The checksum line must start on a new line even if the encoded body did not end with one.
-      if (output.bu(output.j() - 1) != '\n')
-        output.o(EdiConstants2.NewLine);
-      output.o(ChecksumPrefix);
+      if (output.CharAt(output.GetLength() - 1) != '\n')
+        output.Append(EdiConstants2.NewLine);
+      output.Append(ChecksumPrefix);
       ComputeChecksum(binaryData, checksum);
-      output.o(checksum.y());
-      output.o(EdiConstants2.NewLine);
-      output.o(EndPrefix);
-      output.o(GetBlockName(type));
-      output.o(Dashes);
-      output.o(EdiConstants2.NewLine);
+      output.Append(checksum.GetText());
+      output.Append(EdiConstants2.NewLine);
+      output.Append(EndPrefix);
+      output.Append(GetBlockName(type));
+      output.Append(Dashes);
+      output.Append(EdiConstants2.NewLine);
     }
 
     public int FindHeaderIndex(string name) {
@@ -273,8 +273,8 @@ namespace QuadeRix {
         if (length < 0)
           throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
         ParseLine(line, content);
-        line.L();
-        content.L();
+        line.Reset();
+        content.Reset();
 
         // Parsing stops at the first data state, so the headers are available before any payload
         // is read.
@@ -327,7 +327,7 @@ namespace QuadeRix {
 
     public void BeginEncode(StreamWrapper output) {
       outputStream = output;
-      state.Anchor.L();
+      state.Anchor.Reset();
       state.Index = 0;
       readLength = 0;
       linePos = 0;
@@ -337,7 +337,7 @@ namespace QuadeRix {
         parseState = blockType == SignedMessage ? StateClearText : StateBody;
         TextBuffer2 header = new TextBuffer2();
         WriteHeader(blockType, header, blockType == SignedMessage);
-        WriteOutput(header.A(), 0, header.j());
+        WriteOutput(header.ToArray(), 0, header.GetLength());
       }
     }
 
@@ -346,24 +346,24 @@ namespace QuadeRix {
         FlushEncoded(false);
         // Any partial final line of encoded text still in Anchor is written with its newline
         // before the checksum.
-        if (state.Anchor.j() > 0) {
-          state.Anchor.o(EdiConstants2.NewLine);
-          WriteOutput(state.Anchor.A(), 0, state.Anchor.j());
-          state.Anchor.L();
+        if (state.Anchor.GetLength() > 0) {
+          state.Anchor.Append(EdiConstants2.NewLine);
+          WriteOutput(state.Anchor.ToArray(), 0, state.Anchor.GetLength());
+          state.Anchor.Reset();
         }
         TextBuffer2 trailer = new TextBuffer2();
         TextBuffer2 checksum = new TextBuffer2();
-        trailer.o(ChecksumPrefix);
+        trailer.Append(ChecksumPrefix);
         EncodeCrc(state.Gap, checksum);
-        trailer.o(checksum.y());
-        trailer.o(EdiConstants2.NewLine);
-        trailer.o(EndPrefix);
+        trailer.Append(checksum.GetText());
+        trailer.Append(EdiConstants2.NewLine);
+        trailer.Append(EndPrefix);
         // For a signed message, the trailer closes the signature block and not the signed-message
         // block.
-        trailer.o(GetBlockName(blockType == SignedMessage ? Signature : blockType));
-        trailer.o(Dashes);
-        trailer.o(EdiConstants2.NewLine);
-        WriteOutput(trailer.A(), 0, trailer.j());
+        trailer.Append(GetBlockName(blockType == SignedMessage ? Signature : blockType));
+        trailer.Append(Dashes);
+        trailer.Append(EdiConstants2.NewLine);
+        WriteOutput(trailer.ToArray(), 0, trailer.GetLength());
         parseState = StateDone;
       }
     }
@@ -428,15 +428,15 @@ namespace QuadeRix {
     private void Reset() {
       state.Origin.w();
       headerValues.w();
-      binaryData.L();
-      state.Delta.L();
-      armorText.L();
+      binaryData.Reset();
+      state.Delta.Reset();
+      armorText.Reset();
       blockType = Message;
       parseState = StateBegin;
       Flag = 64;
       state.IsFirst = true;
       state.IsLast = true;
-      state.Anchor.L();
+      state.Anchor.Reset();
       state.Index = 0;
       readLength = 0;
       linePos = 0;
@@ -465,15 +465,15 @@ namespace QuadeRix {
         throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
       // Leftover content from the previous call comes first. At most one full buffer (1572864
       // bytes) is copied, and the rest stays in Anchor for the next call.
-      if (state.Anchor.j() >= 1572864) {
-        PgpUtil.Copy(state.Anchor.A(), 0, state.Bytes, readLength, 1572864);
+      if (state.Anchor.GetLength() >= 1572864) {
+        PgpUtil.Copy(state.Anchor.ToArray(), 0, state.Bytes, readLength, 1572864);
         readLength += 1572864;
         state.Anchor.bg(readLength);
       }
-      else if (state.Anchor.j() > 0) {
-        PgpUtil.Copy(state.Anchor.A(), 0, state.Bytes, readLength, state.Anchor.j());
-        readLength += state.Anchor.j();
-        state.Anchor.L();
+      else if (state.Anchor.GetLength() > 0) {
+        PgpUtil.Copy(state.Anchor.ToArray(), 0, state.Bytes, readLength, state.Anchor.GetLength());
+        readLength += state.Anchor.GetLength();
+        state.Anchor.Reset();
       }
       TextBuffer2 line = new TextBuffer2();
       TextBuffer2 content = new TextBuffer2();
@@ -485,8 +485,8 @@ namespace QuadeRix {
         if ((parseState == StateBody || parseState == StateClearText) && parseState != (clearText ? StateClearText : StateBody))
           break;
 
-        line.L();
-        content.L();
+        line.Reset();
+        content.Reset();
 
         int length = ReadLine(line);
         // End of input is only accepted after the END line has been seen; otherwise the armor is
@@ -502,11 +502,11 @@ namespace QuadeRix {
           // Content that does not fit in the buffer is parked in Anchor and delivered on the next
           // FillReadBuffer; room is then set to what actually fits.
           int room = 1572864 - readLength;
-          if (content.j() > room)
-            state.Anchor.S(content.by(room), content.j() - room);
+          if (content.GetLength() > room)
+            state.Anchor.S(content.GetBytesFrom(room), content.GetLength() - room);
           else
-            room = content.j();
-          PgpUtil.Copy(content.A(), 0, state.Bytes, readLength, room);
+            room = content.GetLength();
+          PgpUtil.Copy(content.ToArray(), 0, state.Bytes, readLength, room);
           readLength += room;
         }
         else if (parseState == StateChecksum) {
@@ -521,16 +521,16 @@ namespace QuadeRix {
         decoded.S(state.Bytes, readLength);
         decoded.iA();
         state.Gap = UpdateCrc(decoded, state.Gap);
-        PgpUtil.Copy(decoded.A(), 0, state.Bytes, 0, decoded.j());
-        readLength = decoded.j();
+        PgpUtil.Copy(decoded.ToArray(), 0, state.Bytes, 0, decoded.GetLength());
+        readLength = decoded.GetLength();
       }
 
       // The checksum line is checked only once the whole body has been decoded into state.Gap; a
       // mismatch raises error 103.
-      if (checksum.j() > 0) {
+      if (checksum.GetLength() > 0) {
         TextBuffer2 expected = new TextBuffer2();
         EncodeCrc(state.Gap, expected);
-        if (!checksum.dn(expected.y()))
+        if (!checksum.dn(expected.GetText()))
           throw new ConnectionException(103, PgpUtil.PacketErrorText(103));
       }
     }
@@ -554,7 +554,7 @@ namespace QuadeRix {
         if (linePos < state.Total) {
           linePos++;
           PgpUtil.StripLineEndings(line);
-          return line.j();
+          return line.GetLength();
         }
 
         // The line buffer is exhausted, so it is refilled from the stream. Any partial line
@@ -570,8 +570,8 @@ namespace QuadeRix {
         }
 
         if (state.Total <= 0) {
-          if (line.j() > 0)
-            result = line.j();
+          if (line.GetLength() > 0)
+            result = line.GetLength();
           return result;
         }
       }
@@ -584,7 +584,7 @@ namespace QuadeRix {
         line.X();
       switch (parseState) {
         case StateBegin:
-          if (line.j() > 0) {
+          if (line.GetLength() > 0) {
             if (!line.dE(BeginPrefix))
               throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
             line.db(PgpUtil.LengthOf(BeginPrefix));
@@ -598,7 +598,7 @@ namespace QuadeRix {
             while (blockType < Unused7) {
               if (line.dE(GetBlockName(blockType))) {
                 if (blockType == PartialMessage || blockType == FinalMessagePart)
-                  blockType = (line.dq("/") > 0) ? PartialMessage : FinalMessagePart;
+                  blockType = (line.IndexOf("/") > 0) ? PartialMessage : FinalMessagePart;
                 break;
               }
               blockType++;
@@ -610,41 +610,41 @@ namespace QuadeRix {
           break;
 
         case StateHeaders:
-          if (line.j() <= 0)
+          if (line.GetLength() <= 0)
             parseState = blockType == SignedMessage ? StateClearText : StateBody;
           else {
-            int colon = line.dq(HeaderSeparator);
+            int colon = line.IndexOf(HeaderSeparator);
             if (colon < 0)
               throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
             TextBuffer2 key = new TextBuffer2();
             TextBuffer2 value = new TextBuffer2();
-            key.k(line.y(), colon);
-            value.L(line.bv(colon + 2));
+            key.k(line.GetText(), colon);
+            value.Set(line.bv(colon + 2));
             // In the clear-signed preamble only "Hash" headers are allowed. Repeated ones are
             // joined with commas into the hash header string.
             if (blockType == SignedMessage) {
               if (!key.dn(HashHeader))
                 throw new ConnectionException(104, PgpUtil.PacketErrorText(104));
-              if (state.Delta.j() > 0)
-                state.Delta.o(",");
-              state.Delta.o(value.y());
+              if (state.Delta.GetLength() > 0)
+                state.Delta.Append(",");
+              state.Delta.Append(value.GetText());
             }
             else {
-              int index = FindHeaderIndex(key.y());
+              int index = FindHeaderIndex(key.GetText());
               // A repeated header name is appended onto the existing value (no separator), so it
               // does not create a second entry.
               if (index >= 0) {
                 TextBuffer2 joined = new TextBuffer2();
-                joined.L(GetHeaderValue(index));
-                joined.o(value.y());
-                value.L(joined.y());
+                joined.Set(GetHeaderValue(index));
+                joined.Append(value.GetText());
+                value.Set(joined.GetText());
               }
               else {
                 index = GetHeaderCount();
                 SetHeaderCount(index + 1);
               }
-              SetHeaderName(index, key.y());
-              SetHeaderValue(index, value.y());
+              SetHeaderName(index, key.GetText());
+              SetHeaderValue(index, value.GetText());
             }
           }
           break;
@@ -669,25 +669,25 @@ namespace QuadeRix {
             if (state.IsFirst)
               state.IsFirst = false;
             else
-              content.o(EdiConstants2.NewLine);
-            content.F(line.A(), line.j());
+              content.Append(EdiConstants2.NewLine);
+            content.F(line.ToArray(), line.GetLength());
           }
           break;
 
         case StateBody:
           // Only a line of exactly "=" plus four characters counts as the checksum; any other
           // line, even one starting with "=", is body data.
-          if (line.dE(ChecksumPrefix) && line.j() == 5) {
-            content.F(line.by(1), 4);
+          if (line.dE(ChecksumPrefix) && line.GetLength() == 5) {
+            content.F(line.GetBytesFrom(1), 4);
             parseState = StateChecksum;
           }
           else {
-            content.F(line.A(), line.j());
+            content.F(line.ToArray(), line.GetLength());
           }
           break;
 
         case StateChecksum:
-          if (line.j() > 0) {
+          if (line.GetLength() > 0) {
             if (!line.dE(EndPrefix))
               throw new ConnectionException(101, PgpUtil.PacketErrorText(101));
             line.db(PgpUtil.LengthOf(EndPrefix));
@@ -704,44 +704,44 @@ namespace QuadeRix {
     }
 
     private void WriteHeader(int type, TextBuffer2 output, bool signed) {
-      output.o(BeginPrefix);
-      output.o(GetBlockName(type));
-      output.o(Dashes);
-      output.o(EdiConstants2.NewLine);
+      output.Append(BeginPrefix);
+      output.Append(GetBlockName(type));
+      output.Append(Dashes);
+      output.Append(EdiConstants2.NewLine);
       if (signed) {
-        if (state.Delta.j() > 0) {
-          output.o(HashHeader);
-          output.o(HeaderSeparator);
-          output.o(state.Delta.y());
-          if (output.bu(output.j() - 1) != '\n')
-            output.o(EdiConstants2.NewLine);
+        if (state.Delta.GetLength() > 0) {
+          output.Append(HashHeader);
+          output.Append(HeaderSeparator);
+          output.Append(state.Delta.GetText());
+          if (output.CharAt(output.GetLength() - 1) != '\n')
+            output.Append(EdiConstants2.NewLine);
         }
       }
       else {
         for (int i = 0; i < GetHeaderCount(); i++) {
           TextBuffer2 key = new TextBuffer2();
           TextBuffer2 value = new TextBuffer2();
-          key.L(GetHeaderName(i));
-          value.L(GetHeaderValue(i));
+          key.Set(GetHeaderName(i));
+          value.Set(GetHeaderValue(i));
           // When wrapping is on, long header values are split so that each line holds key, ": "
           // and value within Flag characters. For example, with Flag 64 and key "Version", each
           // piece carries up to 55 value characters.
-          while (state.IsLast && value.j() + key.j() + PgpUtil.LengthOf(HeaderSeparator) > Flag) {
-            output.o(key.y());
-            output.o(HeaderSeparator);
-            output.b(value.y(), Flag - key.j() - PgpUtil.LengthOf(HeaderSeparator));
-            if (output.bu(output.j() - 1) != '\n')
-              output.o(EdiConstants2.NewLine);
-            value.db(Flag - key.j() - PgpUtil.LengthOf(HeaderSeparator));
+          while (state.IsLast && value.GetLength() + key.GetLength() + PgpUtil.LengthOf(HeaderSeparator) > Flag) {
+            output.Append(key.GetText());
+            output.Append(HeaderSeparator);
+            output.b(value.GetText(), Flag - key.GetLength() - PgpUtil.LengthOf(HeaderSeparator));
+            if (output.CharAt(output.GetLength() - 1) != '\n')
+              output.Append(EdiConstants2.NewLine);
+            value.db(Flag - key.GetLength() - PgpUtil.LengthOf(HeaderSeparator));
           }
-          output.o(key.y());
-          output.o(HeaderSeparator);
-          output.o(value.y());
-          if (output.bu(output.j() - 1) != '\n')
-            output.o(EdiConstants2.NewLine);
+          output.Append(key.GetText());
+          output.Append(HeaderSeparator);
+          output.Append(value.GetText());
+          if (output.CharAt(output.GetLength() - 1) != '\n')
+            output.Append(EdiConstants2.NewLine);
         }
       }
-      output.o(EdiConstants2.NewLine);
+      output.Append(EdiConstants2.NewLine);
     }
 
     private void WriteOutput(byte[] data, int offset, int length) {
@@ -766,27 +766,27 @@ namespace QuadeRix {
       if (state.Total > 0) {
         TextBuffer2 line = new TextBuffer2();
         line.bo(state.Anchor);
-        state.Anchor.L();
+        state.Anchor.Reset();
 
         for (int i = 0; i < state.Total; i++) {
           line.@do(state.Data[i]);
           if (state.Data[i] == 10) {
             EscapeLine(line);
-            WriteOutput(line.A(), 0, line.j());
-            line.L();
+            WriteOutput(line.ToArray(), 0, line.GetLength());
+            line.Reset();
           }
         }
         state.Total = 0;
 
         // While still in clear text, a line without a newline is held in Anchor so that escaping
         // sees the whole line later.
-        if (line.j() > 0) {
+        if (line.GetLength() > 0) {
           if (clearText) {
             state.Anchor.bo(line);
           }
           else {
             EscapeLine(line);
-            WriteOutput(line.A(), 0, line.j());
+            WriteOutput(line.ToArray(), 0, line.GetLength());
           }
         }
         else if (!clearText)
@@ -798,7 +798,7 @@ namespace QuadeRix {
       if (!clearText && parseState == StateClearText) {
         TextBuffer2 header = new TextBuffer2();
         WriteHeader(Signature, header, false);
-        WriteOutput(header.A(), 0, header.j());
+        WriteOutput(header.ToArray(), 0, header.GetLength());
         parseState = StateBody;
       }
 
@@ -811,8 +811,8 @@ namespace QuadeRix {
         readLength = 0;
 
         int offset = 0;
-        int remaining = state.Anchor.j();
-        byte[] encoded = state.Anchor.A();
+        int remaining = state.Anchor.GetLength();
+        byte[] encoded = state.Anchor.ToArray();
         for (; remaining >= Flag; offset += Flag, remaining -= Flag) {
           WriteOutput(encoded, offset, Flag);
           WriteOutput(EdiConstants2.CrLfBytes, 0, 2);
@@ -827,11 +827,11 @@ namespace QuadeRix {
       // armor boundary.
       if (line.dE(Dash)) {
         TextBuffer2 escaped = new TextBuffer2();
-        escaped.L(EscapePrefix);
-        escaped.o(line.y());
-        line.L(escaped.y());
+        escaped.Set(EscapePrefix);
+        escaped.Append(line.GetText());
+        line.Set(escaped.GetText());
       }
-      line.o(EdiConstants2.NewLine);
+      line.Append(EdiConstants2.NewLine);
     }
 
     private void ReportProgress(long count) {
@@ -869,7 +869,7 @@ namespace QuadeRix {
     }
 
     private static int UpdateCrc(TextBuffer2 data, int crc) {
-      return UpdateCrc(data.A(), data.j(), crc);
+      return UpdateCrc(data.ToArray(), data.GetLength(), crc);
     }
 
     /// <summary>
@@ -897,8 +897,8 @@ namespace QuadeRix {
       // Three bytes of CRC are encoded, which gives the four characters compared against the armor
       // checksum line.
       PgpUtil.AddTimeBytes(digits, (long)crc, 3);
-      output.L();
-      output.ND(digits.A(), 3);
+      output.Reset();
+      output.ND(digits.ToArray(), 3);
     }
 
     private static void ComputeChecksum(TextBuffer2 data, TextBuffer2 output) {

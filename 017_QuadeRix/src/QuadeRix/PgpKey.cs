@@ -62,7 +62,7 @@ namespace QuadeRix
 
         public void LoadKeyringFiles(string pRingDirectory, string pPublicRingFile, string pSecretRingFile, string pUid)
         {
-            this.state.note.L(pUid);
+            this.state.note.Set(pUid);
             this.CreateKeyring();
             this.ReadKeyring(pRingDirectory, pPublicRingFile, pSecretRingFile);
             QuadeRix.EdiNodeBase tmp = this.LookupKey(pUid);
@@ -76,7 +76,7 @@ namespace QuadeRix
 
         public void ImportKeyData(byte[] key, int keyLength, string pUid)
         {
-            this.state.note.L(pUid);
+            this.state.note.Set(pUid);
             this.CreateKeyring();
             this.ReadKeyringBytes(key, keyLength);
             QuadeRix.EdiNodeBase tmp = this.LookupKey(pUid);
@@ -90,7 +90,7 @@ namespace QuadeRix
 
         public string GetRawText()
         {
-            object res = this.state.note.y();
+            object res = this.state.note.GetText();
             return res as string;
         }
 
@@ -98,7 +98,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 uid = new QuadeRix.TextBuffer2();
             this.WritePublicKey(uid);
-            object res = uid.y();
+            object res = uid.GetText();
             if (res == null)
             {
                 return null;
@@ -121,7 +121,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 res = new QuadeRix.TextBuffer2();
             this.WriteSecretKey(res);
-            object text = res.y();
+            object text = res.GetText();
             return text as string;
         }
 
@@ -139,7 +139,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 email = new QuadeRix.TextBuffer2();
             this.WriteKeyId(email);
-            object res = email.y();
+            object res = email.GetText();
             if (res == null)
             {
                 return null;
@@ -162,7 +162,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 comment = new QuadeRix.TextBuffer2();
             this.WriteHash(comment);
-            object res = comment.y();
+            object res = comment.GetText();
             if (res == null)
             {
                 return null;
@@ -181,25 +181,25 @@ namespace QuadeRix
             QuadeRix.TextBuffer2 buf = new QuadeRix.TextBuffer2();
             this.GetCurrentKey(true).WriteRevokerId(buf);
             QuadeRix.PgpUtil.Trim(buf);
-            comment.b(buf.y(), buf.j());
+            comment.b(buf.GetText(), buf.GetLength());
         }
 
         public string GetKeyIdentity()
         {
-            object res = this.state.label.y();
+            object res = this.state.label.GetText();
             return (string)res;
         }
 
         public void SetKeyIdentity(string passphrase)
         {
-            this.state.label.L(passphrase);
+            this.state.label.Set(passphrase);
         }
 
         public string GetOwnerText()
         {
             QuadeRix.TextBuffer2 data = new QuadeRix.TextBuffer2();
             this.WriteOwner(data);
-            object res = data.y();
+            object res = data.GetText();
             return (string)res;
         }
 
@@ -268,7 +268,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 alg = new QuadeRix.TextBuffer2();
             this.WriteTrust(alg);
-            object res = alg.y();
+            object res = alg.GetText();
             return res as string;
         }
 
@@ -308,7 +308,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 cert = new QuadeRix.TextBuffer2();
             this.WriteFingerprint(cert);
-            object res = cert.y();
+            object res = cert.GetText();
             if (res == null)
             {
                 return null;
@@ -336,7 +336,7 @@ namespace QuadeRix
             else if (this.keyring != null)
             {
                 QuadeRix.EdiNodeBase tmp;
-                this.state.note.L(uid);
+                this.state.note.Set(uid);
 
                 tmp = this.LookupKey(uid);
                 if ((tmp as QuadeRix.PgpKey) == null)
@@ -352,7 +352,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 hash = new QuadeRix.TextBuffer2();
             this.WriteUserIdListing(hash);
-            object res = hash.y();
+            object res = hash.GetText();
             return res as string;
         }
 
@@ -365,14 +365,14 @@ namespace QuadeRix
 
             QuadeRix.TextBuffer2 temp = new QuadeRix.TextBuffer2();
             QuadeRix.PgpKey3.WriteKeyRing(this.GetPublicPacket(), temp);
-            QuadeRix.PgpArmorCodec.ArmorBytes(hash, temp.A(), temp.j(), 1);
+            QuadeRix.PgpArmorCodec.ArmorBytes(hash, temp.ToArray(), temp.GetLength(), 1);
         }
 
         public string GetSignatureListing()
         {
             QuadeRix.TextBuffer2 res = new QuadeRix.TextBuffer2();
             this.WriteSignatureListing(res);
-            object text = res.y();
+            object text = res.GetText();
             return text as string;
         }
 
@@ -384,14 +384,14 @@ namespace QuadeRix
             }
             QuadeRix.TextBuffer2 tmpRes = new QuadeRix.TextBuffer2();
             QuadeRix.PgpKey3.WriteKeyRing(this.GetSecretPacket(), tmpRes);
-            QuadeRix.PgpArmorCodec.ArmorBytes(res, tmpRes.A(), tmpRes.j(), 2);
+            QuadeRix.PgpArmorCodec.ArmorBytes(res, tmpRes.ToArray(), tmpRes.GetLength(), 2);
         }
 
         public byte[] GetSignatureBytes()
         {
             QuadeRix.TextBuffer2 fpr = new QuadeRix.TextBuffer2();
             this.WriteSignatures(fpr);
-            object res = fpr.A();
+            object res = fpr.ToArray();
             return (byte[])res;
         }
 
@@ -429,7 +429,7 @@ namespace QuadeRix
                 return;
             }
 
-            this.state.note.L("*");
+            this.state.note.Set("*");
 
             this.CreateKeyring();
             this.ReadKeyringBytes(QuadeRix.EncodingHelper.SliceBytes(data, offset, amt), amt);
@@ -471,7 +471,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 fpr = new QuadeRix.TextBuffer2();
             this.WriteExpiry(fpr);
-            object res = fpr.y();
+            object res = fpr.GetText();
             return res as string;
         }
 
@@ -503,7 +503,7 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 keyid = new QuadeRix.TextBuffer2();
             this.WriteRevocation(keyid);
-            object res = keyid.y();
+            object res = keyid.GetText();
             return res as string;
         }
 
@@ -531,8 +531,8 @@ namespace QuadeRix
             this.keyring = null;
             this.monitor = null;
             this.state.timeInfo = null;
-            this.state.label.L();
-            this.outputBuffer.L();
+            this.state.label.Reset();
+            this.outputBuffer.Reset();
         }
 
         public void SetPreferredCipher(byte UseridIndex, QuadeRix.DataWriter revSig)
@@ -563,7 +563,7 @@ namespace QuadeRix
 
             QuadeRix.TextBuffer2 passphrase = new QuadeRix.TextBuffer2();
             this.WriteProtectedSecret(passphrase);
-            this.GetSecretPacket().SignSecretKeyPacket(md, UseridIndex, passphrase.y(), certvoid);
+            this.GetSecretPacket().SignSecretKeyPacket(md, UseridIndex, passphrase.GetText(), certvoid);
         }
 
         public bool VerifyData(QuadeRix.PgpVerifierKey certvoid, string uid, HashAlgorithm md)
@@ -620,7 +620,7 @@ namespace QuadeRix
             QuadeRix.TextBuffer2 passphrase = new QuadeRix.TextBuffer2();
             this.WriteProtectedSecret(passphrase);
 
-            this.GetSecretPacket().DecryptSecretKey(list, passphrase.y());
+            this.GetSecretPacket().DecryptSecretKey(list, passphrase.GetText());
         }
 
         internal void ApplyPublicKeyFilter(QuadeRix.CipherWriter list)
@@ -654,12 +654,12 @@ namespace QuadeRix
 
             if (this.HasPublicKey())
             {
-                this.GetPublicPacket().CertifyUserIds(revKey.GetSecretPacket(), passphrase.y(), certVoid, pUid);
+                this.GetPublicPacket().CertifyUserIds(revKey.GetSecretPacket(), passphrase.GetText(), certVoid, pUid);
             }
 
             if (this.HasSecretKey())
             {
-                this.GetSecretPacket().CertifyUserIds(revKey.GetSecretPacket(), passphrase.y(), certVoid, pUid);
+                this.GetSecretPacket().CertifyUserIds(revKey.GetSecretPacket(), passphrase.GetText(), certVoid, pUid);
 
                 if (!this.HasPublicKey())
                 {
@@ -686,9 +686,9 @@ namespace QuadeRix
             {
                 QuadeRix.PgpSubkey sig = sigList.GetItem(i) as QuadeRix.PgpSubkey;
                 long sigCreatedTime = sig.GetDotNetLabelText();
-                sign_time.L();
-                fpr.L();
-                user_id.L();
+                sign_time.Reset();
+                fpr.Reset();
+                user_id.Reset();
 
                 QuadeRix.PgpUtil.AddKeyFlags(sig.L(), user_id);
                 QuadeRix.PgpUtil.AddFormattedDate(sigCreatedTime, "dd-MMM-yyyy HH:mm:ss", sign_time);
@@ -697,7 +697,7 @@ namespace QuadeRix
                             sig.o(),
                             sig.F(),
                             QuadeRix.PgpUtil.PublicKeyAlgorithmName(sig.y()),
-                            sig.q(), sig.L(), user_id.y(), sign_time.y(), fpr.y(),
+                            sig.q(), sig.L(), user_id.GetText(), sign_time.GetText(), fpr.GetText(),
                             sig.v()
                         );
             }
@@ -720,8 +720,8 @@ namespace QuadeRix
 
             for (int i = 0; i < revocations.GetCount(); i++)
             {
-                fpr.L();
-                user_id.L();
+                fpr.Reset();
+                user_id.Reset();
 
                 QuadeRix.PgpRevocation userIdKey = revocations.GetItem(i) as QuadeRix.PgpRevocation;
                 object rg = this.monitor.Lookup(userIdKey.b());
@@ -732,7 +732,7 @@ namespace QuadeRix
 
                 if ((rg as PgpKey) == null)
                 {
-                    user_id.L(userIdKey.b());
+                    user_id.Set(userIdKey.b());
                     userIdKey.o(3);
                 }
                 else
@@ -754,13 +754,13 @@ namespace QuadeRix
                     }
                 }
 
-                sign_time.L();
+                sign_time.Reset();
                 QuadeRix.PgpUtil.AddFormattedDate(userIdKey.E(), "dd-MMM-yyyy HH:mm:ss", sign_time);
 
                 this.WriteFingerprint(fpr);
                 this.monitor.SendRequest(
-                            fpr.y(), user_id.y(), fpr.y(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(userIdKey.I()),
-                            QuadeRix.PgpUtil.HashAlgorithmName(userIdKey.F()), sign_time.y(), userIdKey.L(), userIdKey.GetRevocationState()
+                            fpr.GetText(), user_id.GetText(), fpr.GetText(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(userIdKey.I()),
+                            QuadeRix.PgpUtil.HashAlgorithmName(userIdKey.F()), sign_time.GetText(), userIdKey.L(), userIdKey.GetRevocationState()
                         );
             }
 
@@ -772,13 +772,13 @@ namespace QuadeRix
                 string uidText = uidValue as string;
                 if (uidEntry.y())
                 {
-                    user_id.L();
+                    user_id.Reset();
                     this.WriteHash(user_id);
-                    fpr.L();
+                    fpr.Reset();
                     this.WriteFingerprint(fpr);
-                    sign_time.L();
+                    sign_time.Reset();
                     QuadeRix.PgpUtil.AddFormattedDate(uidEntry.X(), "dd-MMM-yyyy HH:mm:ss", sign_time);
-                    this.monitor.SendRequest(uidText, user_id.y(), fpr.y(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.GetOsMajorVersion()), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.b()), sign_time.y(), 19, 2);
+                    this.monitor.SendRequest(uidText, user_id.GetText(), fpr.GetText(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.GetOsMajorVersion()), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.b()), sign_time.GetText(), 19, 2);
                 }
 
                 for (int j = 0; j < uidEntry.GetLookupText(); j++)
@@ -808,18 +808,18 @@ namespace QuadeRix
                                 uidEntry.c(j, 1);
                             }
 
-                            fpr.L();
+                            fpr.Reset();
                             (tmp as PgpKey).WriteFingerprint(fpr);
-                            uidEntry.k(j, fpr.y());
+                            uidEntry.k(j, fpr.GetText());
                         }
                     }
 
-                    sign_time.L();
+                    sign_time.Reset();
                     QuadeRix.PgpUtil.AddFormattedDate(uidEntry.q(j), "dd-MMM-yyyy HH:mm:ss", sign_time);
                     this.monitor.SendRequest(
                                 uidText, uidEntry.L(j), uidEntry.I(j),
                                 QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.wj(j)), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.ww(j)),
-                                sign_time.y(), uidEntry.c(j), uidEntry.F(j)
+                                sign_time.GetText(), uidEntry.c(j), uidEntry.F(j)
                             );
                 }
             }
@@ -829,10 +829,10 @@ namespace QuadeRix
         {
             QuadeRix.TextBuffer2 reason = new QuadeRix.TextBuffer2();
             this.RefreshKeys();
-            reason.L("Changing expiration time to \"");
+            reason.Set("Changing expiration time to \"");
             reason.v(expireTime);
-            reason.o(" sec\"");
-            this.NotifyStatus(reason.y());
+            reason.Append(" sec\"");
+            this.NotifyStatus(reason.GetText());
 
             if (!this.HasSecretKey())
             {
@@ -842,11 +842,11 @@ namespace QuadeRix
             QuadeRix.TextBuffer2 passphrase = new QuadeRix.TextBuffer2();
             this.WriteProtectedSecret(passphrase);
 
-            this.GetSecretPacket().CertifyTarget(this.GetSecretPacket(), passphrase.y(), expireTime);
+            this.GetSecretPacket().CertifyTarget(this.GetSecretPacket(), passphrase.GetText(), expireTime);
 
             if (!this.HasPublicKey())
             {
-                this.GetPublicPacket().CertifyTarget(this.GetSecretPacket(), passphrase.y(), expireTime);
+                this.GetPublicPacket().CertifyTarget(this.GetSecretPacket(), passphrase.GetText(), expireTime);
             }
             else
             {
@@ -874,11 +874,11 @@ namespace QuadeRix
             QuadeRix.TextBuffer2 passphrase = new QuadeRix.TextBuffer2();
             this.WriteProtectedSecret(passphrase);
 
-            this.GetSecretPacket().AddSigningSubkey(this.GetSecretPacket(), passphrase.y(), dhBits, name);
+            this.GetSecretPacket().AddSigningSubkey(this.GetSecretPacket(), passphrase.GetText(), dhBits, name);
 
             if (this.HasPublicKey())
             {
-                this.GetPublicPacket().AddSigningSubkey(this.GetSecretPacket(), passphrase.y(), dhBits, name);
+                this.GetPublicPacket().AddSigningSubkey(this.GetSecretPacket(), passphrase.GetText(), dhBits, name);
             }
             else
             {
@@ -899,7 +899,7 @@ namespace QuadeRix
                 throw new QuadeRix.ConnectionException(114, "The secret key is not available in the current key.");
             }
 
-            if (this.GetSecretPacket().IsRevokerPresent(rfp.y()))
+            if (this.GetSecretPacket().IsRevokerPresent(rfp.GetText()))
             {
                 throw new QuadeRix.ConnectionException(114, "This key has already been designated as a revoker");
             }
@@ -907,11 +907,11 @@ namespace QuadeRix
             QuadeRix.TextBuffer2 passphrase = new QuadeRix.TextBuffer2();
             this.WriteProtectedSecret(passphrase);
 
-            this.GetSecretPacket().AddRevoker(this.GetSecretPacket(), passphrase.y(), revFlag, rfp.y(), sensitive);
+            this.GetSecretPacket().AddRevoker(this.GetSecretPacket(), passphrase.GetText(), revFlag, rfp.GetText(), sensitive);
 
             if (this.HasPublicKey())
             {
-                this.GetPublicPacket().AddRevoker(this.GetSecretPacket(), passphrase.y(), revFlag, rfp.y(), sensitive);
+                this.GetPublicPacket().AddRevoker(this.GetSecretPacket(), passphrase.GetText(), revFlag, rfp.GetText(), sensitive);
             }
             else
             {
@@ -953,12 +953,12 @@ namespace QuadeRix
 
             if (this.HasPublicKey())
             {
-                this.GetPublicPacket().RevokeKey(key.GetSecretPacket(), passphrase.y(), uid, certVoid, dateFmt, date);
+                this.GetPublicPacket().RevokeKey(key.GetSecretPacket(), passphrase.GetText(), uid, certVoid, dateFmt, date);
             }
 
             if (this.HasSecretKey())
             {
-                this.GetSecretPacket().RevokeKey(key.GetSecretPacket(), passphrase.y(), uid, certVoid, dateFmt, date);
+                this.GetSecretPacket().RevokeKey(key.GetSecretPacket(), passphrase.GetText(), uid, certVoid, dateFmt, date);
 
                 if (!this.HasPublicKey())
                 {
@@ -991,7 +991,7 @@ namespace QuadeRix
             QuadeRix.TextBuffer2 passphrase = new QuadeRix.TextBuffer2();
             this.WriteProtectedSecret(passphrase);
 
-            this.GetSecretPacket().SetSecretKeyPassphrase(passphrase.y(), newPass);
+            this.GetSecretPacket().SetSecretKeyPassphrase(passphrase.GetText(), newPass);
             this.NotifyStatus("The passphrase is changed");
         }
 
@@ -1001,26 +1001,26 @@ namespace QuadeRix
 
             if (this.state.timeInfo != null)
             {
-                passphrase.L(this.GetKeyIdentity());
+                passphrase.Set(this.GetKeyIdentity());
                 string[] pass = new string[1];
-                pass[0] = passphrase.y();
+                pass[0] = passphrase.GetText();
 
                 QuadeRix.TextBuffer2 oldP = new QuadeRix.TextBuffer2();
                 QuadeRix.TextBuffer2 desP = new QuadeRix.TextBuffer2();
                 this.WriteFingerprint(oldP);
                 this.WriteHash(desP);
 
-                this.state.timeInfo.DerivePassphraseKey(oldP.y(), desP.y(), pass);
+                this.state.timeInfo.DerivePassphraseKey(oldP.GetText(), desP.GetText(), pass);
 
                 this.GetSecretPacket().SetSecretKeyName(pass[0]);
 
-                passphrase.L(pass[0]);
+                passphrase.Set(pass[0]);
             }
             else
             {
                 this.GetSecretPacket().SetSecretKeyName(this.GetKeyIdentity());
 
-                passphrase.L(this.GetKeyIdentity());
+                passphrase.Set(this.GetKeyIdentity());
             }
         }
 
@@ -1218,24 +1218,24 @@ namespace QuadeRix
 
         public string FormatKey(bool sub, bool pub, bool secret)
         {
-            this.outputBuffer.L();
+            this.outputBuffer.Reset();
 
-            this.outputBuffer.o("[KeyId: ");
+            this.outputBuffer.Append("[KeyId: ");
             this.WriteHash(this.outputBuffer);
-            this.outputBuffer.o("]\r\n");
+            this.outputBuffer.Append("]\r\n");
 
             if (secret)
             {
                 if (this.state.receiver != null)
                 {
-                    this.outputBuffer.o(">Secret Key:\r\n");
+                    this.outputBuffer.Append(">Secret Key:\r\n");
                     QuadeRix.ElementList tmp = new QuadeRix.ElementList();
                     QuadeRix.PgpKey3.CollectPackets(this.state.receiver, false, tmp);
                     QuadeRix.PgpPacket.WriteSubpackets(this.outputBuffer, tmp, sub);
                 }
                 else
                 {
-                    this.outputBuffer.o(">No Secret Key\r\n");
+                    this.outputBuffer.Append(">No Secret Key\r\n");
                 }
             }
 
@@ -1243,18 +1243,18 @@ namespace QuadeRix
             {
                 if (this.state.sender != null && pub)
                 {
-                    this.outputBuffer.o(">Public Key:\r\n");
+                    this.outputBuffer.Append(">Public Key:\r\n");
                     QuadeRix.ElementList tmp = new QuadeRix.ElementList();
                     QuadeRix.PgpKey3.CollectPackets(this.state.sender, false, tmp);
                     QuadeRix.PgpPacket.WriteSubpackets(this.outputBuffer, tmp, sub);
                 }
                 else
                 {
-                    this.outputBuffer.o(">No Public Key\r\n");
+                    this.outputBuffer.Append(">No Public Key\r\n");
                 }
             }
 
-            object res = this.outputBuffer.y();
+            object res = this.outputBuffer.GetText();
 
             return (string)res;
         }
@@ -1273,7 +1273,7 @@ namespace QuadeRix
             obj.state.sender = new QuadeRix.PgpKey3();
 
             obj.state.receiver = QuadeRix.PgpKey3.CreateKey(uid, pw, int_0, byte_0, byte_1, byte_2, int_1, int_2, int_3, bool_0) as QuadeRix.PgpKey3;
-            obj.state.label.L(pw);
+            obj.state.label.Set(pw);
             obj.state.receiver.CopyFrom(obj.state.sender);
             obj2 = obj as PgpKey;
             return obj2 as PgpKey;

@@ -118,7 +118,7 @@ namespace QuadeRix
 			else
 			{
 				m_parsedTags.m_SecretPacket.WriteFingerprint(dQ);
-				PgpUtil.AddBase64(dQ.A(), dQ.j(), pFP);
+				PgpUtil.AddBase64(dQ.ToArray(), dQ.GetLength(), pFP);
 			}
 		}
 
@@ -133,12 +133,12 @@ namespace QuadeRix
 			if (IsPublicUnrevoked())
 			{
                 var t = ((PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(FindRevocationIndex()));
-                pFP.L(t.b());
+                pFP.Set(t.b());
 			}
 			else
 			{
 				m_parsedTags.m_SecretPacket.WriteKeyId(dQ);
-				PgpUtil.AddBase64(dQ.A(), dQ.j(), pFP);
+				PgpUtil.AddBase64(dQ.ToArray(), dQ.GetLength(), pFP);
 			}
 		}
 
@@ -149,7 +149,7 @@ namespace QuadeRix
 		public void WriteUserIds(TextBuffer2 pDesc)
 		{
 			BuildUserIdText(false);
-			pDesc.b(m_parsedTags.m_PrimaryUserIds.y(), m_parsedTags.m_PrimaryUserIds.j());
+			pDesc.b(m_parsedTags.m_PrimaryUserIds.GetText(), m_parsedTags.m_PrimaryUserIds.GetLength());
 		}
 
 		/// <summary>
@@ -230,7 +230,7 @@ namespace QuadeRix
 		public void WriteUserIdList(TextBuffer2 pKeyDesc)
 		{
 			BuildUserIdText(false);
-			pKeyDesc.b(m_AllUserIds.y(), m_AllUserIds.j());
+			pKeyDesc.b(m_AllUserIds.GetText(), m_AllUserIds.GetLength());
 		}
 
 		/// <summary>
@@ -277,15 +277,15 @@ namespace QuadeRix
 					continue;
 				}
 
-				if (pUserInfo.j() > 0)
+				if (pUserInfo.GetLength() > 0)
 				{
-					pUserInfo.o(", ");
+					pUserInfo.Append(", ");
 				}
 
 				var text = new TextBuffer2();
-				text.L(ds1.GetDotNetLabelText());
+				text.Set(ds1.GetDotNetLabelText());
 				PgpUtil.Trim(text);
-				pUserInfo.o(text.y());
+				pUserInfo.Append(text.GetText());
 			}
 		}
 
@@ -324,7 +324,7 @@ namespace QuadeRix
         /// <param name="pReason">Returned reason.</param>
 		public void WriteRevokerInfo(TextBuffer2 pReason)
 		{
-			pReason.L();
+			pReason.Reset();
 
 			if (HasRevocationSignature())
 			{
@@ -543,7 +543,7 @@ namespace QuadeRix
 			pHash.y(pSecretKey.GetAlgorithmId());
 			pHash.H(0);
 			pSecretKey.WriteKeyId(pSignture);
-			pHash.P(pSignture.A(), pSignture.j());
+			pHash.P(pSignture.ToArray(), pSignture.GetLength());
 		}
 
 		/// <summary>
@@ -615,7 +615,7 @@ namespace QuadeRix
 
 			// The recipient key id is written before the algorithm and the encrypted key data.
 			pSecretKey.WriteKeyId(nFp);
-            sessionKey.A(nFp.A(), nFp.j());
+            sessionKey.A(nFp.ToArray(), nFp.GetLength());
 
             sessionKey.F(pSecretKey.GetAlgorithmId());
 			try
@@ -645,7 +645,7 @@ namespace QuadeRix
 			// subkey.
 			PgpUtil.AddBase64(sessionKey.j(), 8, ds1);
 			CheckNotRevoked(0);
-			SecretKeyPacket pSecretKey = (SecretKeyPacket) FindKeyPacket(ds1.y(), true, false);
+			SecretKeyPacket pSecretKey = (SecretKeyPacket) FindKeyPacket(ds1.GetText(), true, false);
 
 			if (pSecretKey is null)
 			{
@@ -684,7 +684,7 @@ namespace QuadeRix
 			nFirst = 0;
 			nEnd = 0;
 			var pFilter = new TextBuffer2();
-			pFilter.L(pUserId);
+			pFilter.Set(pUserId);
 			// A filter other than "*" certifies exactly one user id, which must exist. "*"
 			// certifies all user ids in the range 0..count.
 			if (!pFilter.dn("*"))
@@ -752,7 +752,7 @@ namespace QuadeRix
 			// The signer's key id must equal the signature's issuer id over the key id length
 			// before the cryptographic check runs. Every failure, including exceptions, returns
 			// false.
-			if (!pKeyId.D(pSig.GetIssuerKeyId(), pKeyId.j()))
+			if (!pKeyId.D(pSig.GetIssuerKeyId(), pKeyId.GetLength()))
 			{
 				return false;
 			}
@@ -820,7 +820,7 @@ namespace QuadeRix
 			{
 				var nDesc = new TextBuffer2();
 				vkm.WriteKeyId(nDesc);
-				if (!IsRevokerPresent(nDesc.y()))
+				if (!IsRevokerPresent(nDesc.GetText()))
                 {
 					throw new ConnectionException(140, "The secret key is not revoker of target key.");
 				}
@@ -973,7 +973,7 @@ namespace QuadeRix
 			pSig.UseSignatureType(31);
 			pSig.SetHashAlgorithm(algorithmAuth);
 			pSig.SetPublicKeyAlgorithm((int)pSecKey.GetAlgorithmId());
-			pSig.SetRevocationKey(user.A(), user.j());
+			pSig.SetRevocationKey(user.ToArray(), user.GetLength());
 			pSig.SetSensitive(sensitive);
 			pSig.SetExportable(false);
 			pSig.Certify(pSecKey, email, (PgpPacket)m_parsedTags.m_SecretPacket);
@@ -1003,7 +1003,7 @@ namespace QuadeRix
 			for (int i = 0; i < m_parsedTags.m_OfflineSignatures.GetCount(); i++)
 			{
 				var pRev = (PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(i);
-				key.L(pRev.GetDotNetLabelText());
+				key.Set(pRev.GetDotNetLabelText());
 				if (key.dv(revoker))
 				{
 					return true;
@@ -1166,10 +1166,10 @@ namespace QuadeRix
 		{
 			PgpKey2 pMaint;
 			var pSub = new TextBuffer2();
-			pSub.L(pFilter);
+			pSub.Set(pFilter);
 
 			PgpSubkey pCom = null;
-			if (pSub.j() <= 0 ||
+			if (pSub.GetLength() <= 0 ||
 				pSub.dn("*"))
 			{
 				pMaint = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
@@ -1272,13 +1272,13 @@ namespace QuadeRix
             // The text is rebuilt when bReload is set or when m_AllUserIds is still empty.
             // Otherwise the cached text is kept, which is why AddSigningSubkey passes true after
             // adding a user id.
-            if (!(bReload || !(m_AllUserIds.j() > 0)))
+            if (!(bReload || !(m_AllUserIds.GetLength() > 0)))
             {
                 return;
             }
 
-			m_AllUserIds.L();
-			m_parsedTags.m_PrimaryUserIds.L();
+			m_AllUserIds.Reset();
+			m_parsedTags.m_PrimaryUserIds.Reset();
 
 			if (m_parsedTags.m_UserIds.GetCount() <= 0)
 			{
@@ -1290,7 +1290,7 @@ namespace QuadeRix
 			if (m_parsedTags.m_UserIds.GetCount() == 1)
 			{
 				pUserId = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-				m_AllUserIds.L(pUserId.GetUserId());
+				m_AllUserIds.Set(pUserId.GetUserId());
 				return;
 			}
 
@@ -1310,7 +1310,7 @@ namespace QuadeRix
                 return;
 			}
 
-			m_AllUserIds.L(pPrimaryKeyUserId.GetUserId());
+			m_AllUserIds.Set(pPrimaryKeyUserId.GetUserId());
 
 			for (int i = 0; i < m_parsedTags.m_UserIds.GetCount(); i++)
 			{
@@ -1319,11 +1319,11 @@ namespace QuadeRix
 				{
 					continue;
 				}
-				if (m_parsedTags.m_PrimaryUserIds.j() > 0)
+				if (m_parsedTags.m_PrimaryUserIds.GetLength() > 0)
 				{
-					m_parsedTags.m_PrimaryUserIds.o(", ");
+					m_parsedTags.m_PrimaryUserIds.Append(", ");
 				}
-				m_parsedTags.m_PrimaryUserIds.o(pUserId.GetUserId());
+				m_parsedTags.m_PrimaryUserIds.Append(pUserId.GetUserId());
 			}
 		}
 
@@ -1339,24 +1339,24 @@ namespace QuadeRix
 			{
 				return -1;
 			}
-			pCur.z('<');
-			pCur.o(revoker);
-			pCur.z('>');
+			pCur.Append('<');
+			pCur.Append(revoker);
+			pCur.Append('>');
 			var pRev = new TextBuffer2();
-			pRev.L(revoker);
+			pRev.Set(revoker);
 			// The bracketed "<filter>" form is only tried when the filter holds '@' after its
 			// first character. This lets an address match a user id of the form "Name <address>".
-			bool bMail = pRev.dq("@") > 0;
+			bool bMail = pRev.IndexOf("@") > 0;
 			for (int i = 0; i < m_parsedTags.m_UserIds.GetCount(); i++)
 			{
 				var ds1 = ((PgpKey2) m_parsedTags.m_UserIds.GetItem(i));
-				pRev.L(ds1.GetUserId());
+				pRev.Set(ds1.GetUserId());
 				if (pRev.dE(revoker))
 				{
 					return i;
 				}
 
-				if (bMail && pRev.dq(pCur.y()) > 0)
+				if (bMail && pRev.IndexOf(pCur.GetText()) > 0)
 				{
 					return i;
 				}
@@ -1389,8 +1389,8 @@ namespace QuadeRix
 			{
 				var pSubKey = (PgpSubkey) m_SubKeys.GetItem(i);
 
-				uids.L(pSubKey.F());
-				reason.L(pSubKey.o());
+				uids.Set(pSubKey.F());
+				reason.Set(pSubKey.o());
 
 				if (uids.dy(filter) || reason.dy(filter))
 				{
@@ -1531,10 +1531,10 @@ namespace QuadeRix
 							{
 								// When errors are ignored, the message is left in sb and the
 								// recovery block below skips to the next primary key packet.
-								sb.L("Invalid key data. Unexpected packet type.");
+								sb.Set("Invalid key data. Unexpected packet type.");
 								if (!bIgnoreErrors)
 								{
-					                throw new ConnectionException(117, sb.y());
+					                throw new ConnectionException(117, sb.GetText());
 								}
 							}
 							break;
@@ -1583,12 +1583,12 @@ namespace QuadeRix
 							{
 								if (nStage == STATE_USERID)
 								{
-									sb.L("Invalid key data. Expected User Id packet.");
+									sb.Set("Invalid key data. Expected User Id packet.");
 									if (bIgnoreErrors)
 									{
 										break;
 									}
-					                throw new ConnectionException(117, sb.y());
+					                throw new ConnectionException(117, sb.GetText());
 								}
 								// Anything else after at least one user id is re-read as an
 								// attribute or subkey packet.
@@ -1649,11 +1649,11 @@ namespace QuadeRix
 				{
 					if (!bIgnoreErrors)
 						throw;
-					sb.o(e.Describe());
+					sb.Append(e.Describe());
 				}
 				// Recovery skips forward to the next tag 6 or tag 5 packet. The "i--" lets the for
 				// loop's "i++" land on it, so it is parsed in STATE_START.
-				if (bIgnoreErrors && sb.j() > 0)
+				if (bIgnoreErrors && sb.GetLength() > 0)
 				{
 					for (i++; i < pKeyBlocks.GetCount(); i++)
 					{
@@ -1669,11 +1669,11 @@ namespace QuadeRix
 					// follows. If the data ends, the broken key reaches the check after the loop.
 					if (i != pKeyBlocks.GetCount())
 					{
-						ReportLoadFailure(pKey, sb.y(), pEncode);
+						ReportLoadFailure(pKey, sb.GetText(), pEncode);
 						pKey = null;
 					}
 					nStage = STATE_START;
-					sb.L();
+					sb.Reset();
 				}
 			}
 
@@ -1829,15 +1829,15 @@ namespace QuadeRix
 				catch (System.Exception) { }
 			}
 
-			strMassage.L("Failed to load key. ");
-			strMassage.o(strId);
-			if (filter.j() > 0)
+			strMassage.Set("Failed to load key. ");
+			strMassage.Append(strId);
+			if (filter.GetLength() > 0)
 			{
-				strMassage.o(" Key Id: ");
-				strMassage.b(filter.y(), filter.j());
+				strMassage.Append(" Key Id: ");
+				strMassage.b(filter.GetText(), filter.GetLength());
 			}
 
-			pEncode.o(strMassage.y(), strMassage.j());
+			pEncode.o(strMassage.GetText(), strMassage.GetLength());
 		}
 
         #endregion

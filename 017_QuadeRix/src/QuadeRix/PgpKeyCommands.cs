@@ -92,7 +92,7 @@ namespace QuadeRix {
 
         public string GetTimeoutValue()
         {
-            return this.Primary.y() as string;
+            return this.Primary.GetText() as string;
         }
 
         public void OpenKeyring(string path)
@@ -111,11 +111,11 @@ namespace QuadeRix {
             }
             else
             {
-                this.Transport.LoadRings(path, this.keySettings.ProxyRef.y(), this.Pending.y());
+                this.Transport.LoadRings(path, this.keySettings.ProxyRef.GetText(), this.Pending.GetText());
                 this.SetCurrentKey(this.Transport.FindKey("*"));
             }
             // The path is recorded even when nothing was loaded; GetTimeoutValue returns it.
-            this.Primary.L(path);
+            this.Primary.Set(path);
         }
 
         public string ListKeys()
@@ -268,25 +268,25 @@ namespace QuadeRix {
             {
                 if (option.IsValueRequest())
                 {
-                    return this.keySettings.TargetRef.y();
+                    return this.keySettings.TargetRef.GetText();
                 }
-                this.keySettings.TargetRef.L(option.AsString());
+                this.keySettings.TargetRef.Set(option.AsString());
             }
             else if (option.Is("KeyEncryptionAlgorithm"))
             {
                 if (option.IsValueRequest())
                 {
-                    return this.Secondary.y();
+                    return this.Secondary.GetText();
                 }
-                this.Secondary.L(option.AsString());
+                this.Secondary.Set(option.AsString());
             }
             else if (option.Is("PublicKeyAlgorithm"))
             {
                 if (option.IsValueRequest())
                 {
-                    return this.Backup.y();
+                    return this.Backup.GetText();
                 }
-                this.Backup.L(option.AsString());
+                this.Backup.Set(option.AsString());
             }
             else if (option.Is("KeyValidityTime"))
             {
@@ -300,7 +300,7 @@ namespace QuadeRix {
             {
                 TextBuffer2 dump = new TextBuffer2();
                 this.DumpState(dump);
-                return dump.y();
+                return dump.GetText();
             }
             else if (option.Is("ImportAllKeys"))
             {
@@ -314,17 +314,17 @@ namespace QuadeRix {
             {
                 if (option.IsValueRequest())
                 {
-                    return this.keySettings.ProxyRef.y();
+                    return this.keySettings.ProxyRef.GetText();
                 }
-                this.keySettings.ProxyRef.L(option.AsString());
+                this.keySettings.ProxyRef.Set(option.AsString());
             }
             else if (option.Is("SecretKeyringFile"))
             {
                 if (option.IsValueRequest())
                 {
-                    return this.Pending.y();
+                    return this.Pending.GetText();
                 }
-                this.Pending.L(option.AsString());
+                this.Pending.Set(option.AsString());
             }
             else if (option.Is("VersionHeader"))
             {
@@ -348,19 +348,19 @@ namespace QuadeRix {
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WritePrimaryKey(preferences);
-                return PgpUtil.AlgorithmListText(11, preferences.A());
+                return PgpUtil.AlgorithmListText(11, preferences.ToArray());
             }
             else if (option.Is("KeyPreferredHashAlgorithms") && option.IsValueRequest())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WriteSubkeyList(preferences);
-                return PgpUtil.AlgorithmListText(21, preferences.A());
+                return PgpUtil.AlgorithmListText(21, preferences.ToArray());
             }
             else if (option.Is("KeyPreferredCompressionAlgorithms") && option.IsValueRequest())
             {
                 TextBuffer2 preferences = new TextBuffer2();
                 this.GetSyncObject().WriteUserIdList(preferences);
-                return PgpUtil.AlgorithmListText(22, preferences.A());
+                return PgpUtil.AlgorithmListText(22, preferences.ToArray());
             }
             else if (option.Is("LogLevel"))
             {
@@ -426,7 +426,7 @@ namespace QuadeRix {
                 {
                     return this.GetSyncObject().GetRevocationText();
                 }
-                this.revocationReason.L(option.AsString());
+                this.revocationReason.Set(option.AsString());
             }
             else if (option.Is("UseFipsCompliantAlgorithms"))
             {
@@ -441,7 +441,7 @@ namespace QuadeRix {
                 if (((PgpUtil.IsFipsMode() == true) 
                             && (this.Secondary.dv("CAST5") == true)))
                 {
-                    this.Secondary.L("AES128");
+                    this.Secondary.Set("AES128");
                 }
             }
             else if (option.Is("ContinueOnInvalidKey"))
@@ -545,7 +545,7 @@ namespace QuadeRix {
         {
             // Output is cleared first; ReportKey appends one tab-separated line per key through
             // AppendRecord, and the joined text is returned.
-            this.output.L();
+            this.output.Reset();
             this.Remove("Listing keys from current keyring");
             TextBuffer2 userId = new TextBuffer2();
             TextBuffer2 keyId = new TextBuffer2();
@@ -556,35 +556,35 @@ namespace QuadeRix {
                 PgpKey key = ((PgpKey)(keys.GetItem(index)));
                 // The buffers are reused for each key and must be cleared first, or text from the
                 // previous key would remain.
-                userId.L();
-                keyId.L();
-                fingerprint.L();
+                userId.Reset();
+                keyId.Reset();
+                fingerprint.Reset();
                 // The buffers look crossed by name: WriteFingerprint fills userId and WriteKeyId
                 // fills fingerprint. ReportKey receives them in this order, so changing one side
                 // alone shifts the columns the host sees.
                 key.WriteFingerprint(userId);
                 key.WriteHash(keyId);
                 key.WriteKeyId(fingerprint);
-                this.ReportKey(userId.y(), keyId.y(), fingerprint.y(), key.HasSecretKey(), key.GetName(), key.GetFrameworkLabel());
+                this.ReportKey(userId.GetText(), keyId.GetText(), fingerprint.GetText(), key.HasSecretKey(), key.GetName(), key.GetFrameworkLabel());
                 this.Apply(key, true, true);
             }
             this.Remove("Finished key listing");
-            return this.output.y();
+            return this.output.GetText();
         }
 
         private void SaveKeyringCore(string path)
         {
-            this.Transport.SaveRings(path, this.keySettings.ProxyRef.y(), this.Pending.y());
+            this.Transport.SaveRings(path, this.keySettings.ProxyRef.GetText(), this.Pending.GetText());
         }
 
         private void ImportKeyCore(string fileName, string userId)
         {
             TextBuffer2 filter = new TextBuffer2();
-            filter.L(userId);
-            this.Transport.ImportKeyFile(fileName, this.keySettings.ProxyRef.y(), this.Pending.y(), filter, this.IsReady);
+            filter.Set(userId);
+            this.Transport.ImportKeyFile(fileName, this.keySettings.ProxyRef.GetText(), this.Pending.GetText(), filter, this.IsReady);
             // After the import, the first key matching the user id filter becomes current; if
             // nothing matches, a blank key is set.
-            this.SetCurrentKey(this.Transport.FindKey(filter.y()));
+            this.SetCurrentKey(this.Transport.FindKey(filter.GetText()));
             // Current is not null after SetCurrentKey, so this return is not expected to be taken.
             if ((this.Current == null))
             {
@@ -597,9 +597,9 @@ namespace QuadeRix {
         private void ImportKeyDataCore(byte[] data, int length, string userId)
         {
             TextBuffer2 filter = new TextBuffer2();
-            filter.L(userId);
+            filter.Set(userId);
             this.Transport.ImportMatchingKeys(data, length, filter, this.IsReady);
-            this.SetCurrentKey(this.Transport.FindKey(filter.y()));
+            this.SetCurrentKey(this.Transport.FindKey(filter.GetText()));
             if ((this.Current == null))
             {
                 return;
@@ -649,31 +649,31 @@ namespace QuadeRix {
                         hashBits = 224;
                     }
                 }
-                hashAlgorithm.L(PgpUtil.HashAlgorithmName(PgpUtil.ChooseHashAlgorithm(this.Backup.y(), hashBits, PgpUtil.HashAlgorithmId(hashAlgorithm.y()))));
+                hashAlgorithm.Set(PgpUtil.HashAlgorithmName(PgpUtil.ChooseHashAlgorithm(this.Backup.GetText(), hashBits, PgpUtil.HashAlgorithmId(hashAlgorithm.GetText()))));
                 // The message is logged only when the selected hash differs from the configured
                 // PublicKeySignatureHashAlgorithm.
-                if ((hashAlgorithm.dv(this.keySettings.TargetRef.y()) == false))
+                if ((hashAlgorithm.dv(this.keySettings.TargetRef.GetText()) == false))
                 {
                     TextBuffer2 message = new TextBuffer2();
-                    message.L("Auto change signature hash algorithm to \"");
-                    message.o(hashAlgorithm.y());
-                    message.o("\"");
-                    this.Remove(message.y());
+                    message.Set("Auto change signature hash algorithm to \"");
+                    message.Append(hashAlgorithm.GetText());
+                    message.Append("\"");
+                    this.Remove(message.GetText());
                 }
             }
             // The validity time (default 365) goes through PgpUtil.F just as SetExpirationDate
             // does, so both take the same units.
-            object key = this.Transport.CreateKeyPair(userId, passphrase, this.keySettings.CurrentHop, ((this.subkeyLength > 0) ? this.subkeyLength : this.keySettings.CurrentHop), this.keySettings.LastHop, hashAlgorithm.y(), this.Secondary.y(), this.Backup.y(), PgpUtil.ToSeconds(this.keySettings.Attempts));
+            object key = this.Transport.CreateKeyPair(userId, passphrase, this.keySettings.CurrentHop, ((this.subkeyLength > 0) ? this.subkeyLength : this.keySettings.CurrentHop), this.keySettings.LastHop, hashAlgorithm.GetText(), this.Secondary.GetText(), this.Backup.GetText(), PgpUtil.ToSeconds(this.keySettings.Attempts));
             this.SetCurrentKey(key as PgpKey);
         }
 
         private void AddUserIdCore(string userId)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Adding user id \"");
-            message.o(userId);
-            message.o("\" to current key");
-            this.Remove(message.y());
+            message.Set("Adding user id \"");
+            message.Append(userId);
+            message.Append("\" to current key");
+            this.Remove(message.GetText());
             if ((this.Current == null))
             {
                 throw new ConnectionException(114, "The key is empty.");
@@ -686,17 +686,17 @@ namespace QuadeRix {
             // validity, and is then checked against the 7-entry preferred hash list. Any hash
             // outside that list stops the operation with error 126. SignUserIdCore, RevokeKeyCore
             // and AddRevokerCore repeat this same sequence.
-            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.GetText());
             if ((this.keySettings.Completed == true))
             {
                 byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
-                    message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                    message.o("\"");
-                    this.Remove(message.y());
+                    message.Set("Auto change signature hash algorithm to \"");
+                    message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                    message.Append("\"");
+                    this.Remove(message.GetText());
                 }
             }
             // The user id is validated only after the hash selection, so an invalid id still logs
@@ -707,10 +707,10 @@ namespace QuadeRix {
             }
             if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
-                message.L("Unsupported hash: ");
-                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                message.o(".");
-                throw new ConnectionException(126, message.y());
+                message.Set("Unsupported hash: ");
+                message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                message.Append(".");
+                throw new ConnectionException(126, message.GetText());
             }
             this.Current.AddUserId(userId, hashAlgorithm);
             this.Activate("Current key:");
@@ -721,12 +721,12 @@ namespace QuadeRix {
         private void ExportSecretKeyCore(string fileName, bool useArmor)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Exporting current secret key to \"");
-            message.o(fileName);
-            message.o("\" ");
-            message.o(((useArmor == true) ? "with" : "without"));
-            message.o(" ASCII armor");
-            this.Remove(message.y());
+            message.Set("Exporting current secret key to \"");
+            message.Append(fileName);
+            message.Append("\" ");
+            message.Append(((useArmor == true) ? "with" : "without"));
+            message.Append(" ASCII armor");
+            this.Remove(message.GetText());
             if ((this.Current == null))
             {
                 throw new ConnectionException(114, "The key is empty.");
@@ -745,7 +745,7 @@ namespace QuadeRix {
             {
                 TextBuffer2 armored = new TextBuffer2();
                 this.Activate("Starting ASCII armor encoding");
-                PgpArmorCodec.ArmorBytes(armored, data.A(), data.j(), 2);
+                PgpArmorCodec.ArmorBytes(armored, data.ToArray(), data.GetLength(), 2);
                 // The armored text replaces the binary data in the same buffer, so WriteFile
                 // writes the armored form.
                 data.bo(armored);
@@ -758,38 +758,38 @@ namespace QuadeRix {
         private void SignUserIdCore(string userId, string issuerUserId)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Signing user id \"");
-            message.o(userId);
-            message.o("\" of current key by key \"");
-            message.o(issuerUserId);
-            message.o("\"");
-            this.Remove(message.y());
+            message.Set("Signing user id \"");
+            message.Append(userId);
+            message.Append("\" of current key by key \"");
+            message.Append(issuerUserId);
+            message.Append("\"");
+            this.Remove(message.GetText());
             if ((this.Current == null))
             {
                 throw new ConnectionException(114, "The key is empty.");
             }
-            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.GetText());
             if ((this.keySettings.Completed == true))
             {
                 byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
-                    message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                    message.o("\"");
-                    this.Remove(message.y());
+                    message.Set("Auto change signature hash algorithm to \"");
+                    message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                    message.Append("\"");
+                    this.Remove(message.GetText());
                 }
             }
             if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
-                message.L("Unsupported hash: ");
-                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                message.o(".");
-                throw new ConnectionException(126, message.y());
+                message.Set("Unsupported hash: ");
+                message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                message.Append(".");
+                throw new ConnectionException(126, message.GetText());
             }
             TextBuffer2 target = new TextBuffer2();
-            target.L(userId);
+            target.Set(userId);
             // "*" skips the check that the user id exists, so every user id of the current key is
             // certified.
             if (((target.dn("*") == false) 
@@ -851,12 +851,12 @@ namespace QuadeRix {
         private void ExportPublicKeyCore(string fileName, bool useArmor)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Exporting current public key to \"");
-            message.o(fileName);
-            message.o("\" ");
-            message.o(((useArmor == true) ? "with" : "without"));
-            message.o(" ASCII armor");
-            this.Remove(message.y());
+            message.Set("Exporting current public key to \"");
+            message.Append(fileName);
+            message.Append("\" ");
+            message.Append(((useArmor == true) ? "with" : "without"));
+            message.Append(" ASCII armor");
+            this.Remove(message.GetText());
             // A key with either a public or a secret part can be exported or listed; a blank key
             // cannot.
             if (((this.Current == null) 
@@ -872,7 +872,7 @@ namespace QuadeRix {
             {
                 TextBuffer2 armored = new TextBuffer2();
                 this.Activate("Starting ASCII armor encoding");
-                PgpArmorCodec.ArmorBytes(armored, data.A(), data.j(), 1);
+                PgpArmorCodec.ArmorBytes(armored, data.ToArray(), data.GetLength(), 1);
                 data.bo(armored);
                 this.Activate("Finished ASCII armor encoding");
             }
@@ -888,12 +888,12 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(114, "The key is empty.");
             }
-            this.output.L();
+            this.output.Reset();
             this.Activate("Current key:");
             this.Apply(this.Current, true, true);
             this.Current.ReportSignatures();
             this.Remove("Finished signature listing");
-            return this.output.y();
+            return this.output.GetText();
         }
 
         private string ListSubkeysCore()
@@ -904,12 +904,12 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(114, "The key is empty.");
             }
-            this.output.L();
+            this.output.Reset();
             this.Activate("Current key:");
             this.Apply(this.Current, true, true);
             this.Current.ReportUserIds();
             this.Remove("Finished subkey listing");
-            return this.output.y();
+            return this.output.GetText();
         }
 
         private string VerifyPassphraseCore(string passphrase)
@@ -933,13 +933,13 @@ namespace QuadeRix {
         private string RevokeKeyCore(string keyId)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Revoking key \"");
-            message.o(keyId);
-            message.o("\" by current key");
-            this.Remove(message.y());
+            message.Set("Revoking key \"");
+            message.Append(keyId);
+            message.Append("\" by current key");
+            this.Remove(message.GetText());
             // The previous certificate is cleared first, so a failed revocation never leaves an
             // old certificate to be returned.
-            this.keySettings.SourceRef.L();
+            this.keySettings.SourceRef.Reset();
             if ((this.Current == null))
             {
                 throw new ConnectionException(114, "The key is empty.");
@@ -948,49 +948,49 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(114, "The secret key is not available in the current key.");
             }
-            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.GetText());
             if ((this.keySettings.Completed == true))
             {
                 byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
-                    message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                    message.o("\"");
-                    this.Remove(message.y());
+                    message.Set("Auto change signature hash algorithm to \"");
+                    message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                    message.Append("\"");
+                    this.Remove(message.GetText());
                 }
             }
             if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
-                message.L("Unsupported hash: ");
-                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                message.o(".");
-                throw new ConnectionException(126, message.y());
+                message.Set("Unsupported hash: ");
+                message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                message.Append(".");
+                throw new ConnectionException(126, message.GetText());
             }
             TextBuffer2 targetId = new TextBuffer2();
-            targetId.L(keyId);
+            targetId.Set(keyId);
             // An empty key id or "*" is replaced by the current key's own id written by WriteHash,
             // so the current key revokes itself.
-            if ((((targetId.j() > 0) 
+            if ((((targetId.GetLength() > 0) 
                         && (targetId.dn("*") == false)) == false))
             {
                 this.Current.WriteHash(targetId);
-                message.L("Use key id \"");
-                message.o(targetId.y());
-                message.o("\"");
-                this.Activate(message.y());
+                message.Set("Use key id \"");
+                message.Append(targetId.GetText());
+                message.Append("\"");
+                this.Activate(message.GetText());
             }
             PgpKey target = null;
             // A target that is part of the current key is revoked in place. Otherwise it is looked
             // up in the keyring, and a missing key raises error 114.
-            if ((this.Current.ContainsSignatureUser(targetId.y()) == true))
+            if ((this.Current.ContainsSignatureUser(targetId.GetText()) == true))
             {
                 target = this.Current;
             }
             else
             {
-                target = this.Lookup(targetId.y());
+                target = this.Lookup(targetId.GetText());
             }
             if ((target == null))
             {
@@ -1000,25 +1000,25 @@ namespace QuadeRix {
             this.Apply(this.Current, true, true);
             // The revocation uses the RevocationCode and RevocationReason set earlier through
             // configuration. The code defaults to 0 and the reason to empty.
-            target.CertifySubkey(this.Current, targetId.y(), hashAlgorithm, this.keySettings.Result, this.revocationReason.y());
+            target.CertifySubkey(this.Current, targetId.GetText(), hashAlgorithm, this.keySettings.Result, this.revocationReason.GetText());
             this.Activate("Revoked key:");
             this.Apply(target, true, true);
             this.Remove("The key is revoked");
             TextBuffer2 certificate = new TextBuffer2();
-            target.GenerateRevocationCert(targetId.y(), certificate);
+            target.GenerateRevocationCert(targetId.GetText(), certificate);
             // The certificate is armored into SourceRef, and that text is the return value. It
             // stays there until the next revocation or Reset.
-            PgpArmorCodec.ArmorBytes(this.keySettings.SourceRef, certificate.A(), certificate.j(), 1);
-            return this.keySettings.SourceRef.y();
+            PgpArmorCodec.ArmorBytes(this.keySettings.SourceRef, certificate.ToArray(), certificate.GetLength(), 1);
+            return this.keySettings.SourceRef.GetText();
         }
 
         private void AddRevokerCore(string userId)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Adding revoker \"");
-            message.o(userId);
-            message.o("\" to current key");
-            this.Remove(message.y());
+            message.Set("Adding revoker \"");
+            message.Append(userId);
+            message.Append("\" to current key");
+            this.Remove(message.GetText());
             if ((this.Current == null))
             {
                 throw new ConnectionException(114, "The key is empty.");
@@ -1033,25 +1033,25 @@ namespace QuadeRix {
             {
                 throw new ConnectionException(138, "You cannot appoint a key as its own designated revoker.");
             }
-            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.y());
+            byte hashAlgorithm = PgpUtil.HashAlgorithmId(this.keySettings.TargetRef.GetText());
             if ((this.keySettings.Completed == true))
             {
                 byte selected = PgpUtil.ChooseHashAlgorithm(this.Current.GetName(), this.Current.GetValidityDays(), hashAlgorithm);
                 if ((selected != hashAlgorithm))
                 {
                     hashAlgorithm = selected;
-                    message.L("Auto change signature hash algorithm to \"");
-                    message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                    message.o("\"");
-                    this.Remove(message.y());
+                    message.Set("Auto change signature hash algorithm to \"");
+                    message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                    message.Append("\"");
+                    this.Remove(message.GetText());
                 }
             }
             if ((PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashAlgorithm) == false))
             {
-                message.L("Unsupported hash: ");
-                message.o(PgpUtil.HashAlgorithmName(hashAlgorithm));
-                message.o(".");
-                throw new ConnectionException(126, message.y());
+                message.Set("Unsupported hash: ");
+                message.Append(PgpUtil.HashAlgorithmName(hashAlgorithm));
+                message.Append(".");
+                throw new ConnectionException(126, message.GetText());
             }
             PgpKey revoker = this.Lookup(userId);
             if ((revoker == null))
@@ -1072,23 +1072,23 @@ namespace QuadeRix {
             this.SetCurrentKey(null);
             // Reset clears the key, path, keyring, output and certificate, but not the
             // configuration settings. InitDefaults runs only in the constructor.
-            this.Primary.L();
+            this.Primary.Reset();
             this.Transport.ClearKeys();
-            this.output.L();
-            this.keySettings.SourceRef.L();
+            this.output.Reset();
+            this.keySettings.SourceRef.Reset();
             this.Remove("Finished reset");
         }
 
         private void InitDefaults()
         {
-            this.keySettings.TargetRef.L("SHA1");
-            this.Secondary.L("CAST5");
-            this.Backup.L("RSA");
-            this.Primary.L();
-            this.output.L();
-            this.keySettings.SourceRef.L();
-            this.keySettings.ProxyRef.L("pubring.gpg");
-            this.Pending.L("secring.gpg");
+            this.keySettings.TargetRef.Set("SHA1");
+            this.Secondary.Set("CAST5");
+            this.Backup.Set("RSA");
+            this.Primary.Reset();
+            this.output.Reset();
+            this.keySettings.SourceRef.Reset();
+            this.keySettings.ProxyRef.Set("pubring.gpg");
+            this.Pending.Set("secring.gpg");
             // Defaults: 1024-bit keys, the subkey length taken from the key length, key usage 15,
             // 365 days validity, log level 1, ImportAllKeys on and automatic hash selection on.
             this.keySettings.CurrentHop = 1024;
@@ -1099,19 +1099,19 @@ namespace QuadeRix {
             this.IsReady = true;
             this.keySettings.Completed = true;
             this.keySettings.Result = 0;
-            this.revocationReason.L();
+            this.revocationReason.Reset();
         }
 
         private void DumpState(TextBuffer2 target)
         {
-            target.o("=Keyring====================\r\n");
-            target.o(EdiHelpers.FormatAsString<object>(this.Transport, 'ǧ', 417));
+            target.Append("=Keyring====================\r\n");
+            target.Append(EdiHelpers.FormatAsString<object>(this.Transport, 'ǧ', 417));
             if ((this.Current == null))
             {
                 return;
             }
-            target.o("=Key====================\r\n");
-            target.o(EdiHelpers.FormatAsString<object>(this.Current, '\u0095', 211));
+            target.Append("=Key====================\r\n");
+            target.Append(EdiHelpers.FormatAsString<object>(this.Current, '\u0095', 211));
         }
 
         private void AppendRecord(StringList fields)
@@ -1127,10 +1127,10 @@ namespace QuadeRix {
                 // Tabs go only between fields, and each record ends with the session newline.
                 if ((index < (fields.S() - 1)))
                 {
-                    this.output.z('\t');
+                    this.output.Append('\t');
                 }
             }
-            this.output.o(SessionBase.NewLine);
+            this.output.Append(SessionBase.NewLine);
         }
 
         private void WriteFile(string fileName, TextBuffer2 data)
@@ -1141,7 +1141,7 @@ namespace QuadeRix {
                 try
                 {
                     stream = new FileWriteStream(fileName);
-                    stream.WriteBlock(data.A(), 0, data.j());
+                    stream.WriteBlock(data.ToArray(), 0, data.GetLength());
                 }
                 catch (System.IO.IOException ex)
                 {
@@ -1175,10 +1175,10 @@ namespace QuadeRix {
         public override void Unregister(string userId)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Changing current key to \"");
-            message.o(userId);
-            message.o("\"");
-            this.Remove(message.y());
+            message.Set("Changing current key to \"");
+            message.Append(userId);
+            message.Append("\"");
+            this.Remove(message.GetText());
             PgpKey key = this.Transport.FindKey(userId) as PgpKey;
             if ((key == null))
             {
@@ -1248,7 +1248,7 @@ namespace QuadeRix {
             }
             TextBuffer2 text = new TextBuffer2();
             PgpPacket.WriteSubpackets(text, packets, (this.RetryCount >= 3));
-            this.FireLog(text.y());
+            this.FireLog(text.GetText());
         }
 
         public override void Dispatch(PgpPacket packet)
@@ -1274,58 +1274,58 @@ namespace QuadeRix {
             TextBuffer2 keyId = new TextBuffer2();
             StringList fields = new StringList();
             TextBuffer2 message = new TextBuffer2();
-            message.L("Found signature info. User id is \"");
-            message.o(userId);
-            message.o("\", issuer key id is \"");
-            message.o(issuerKeyId);
-            message.o("\", issuer user id is \"");
-            message.o(issuerUserId);
-            message.o("\", public key algorithm is \"");
-            message.o(algorithm);
-            message.o("\", hash algorithm is \"");
-            message.o(hashAlgorithm);
-            message.o("\", creation time is \"");
-            message.o(creationTime);
-            message.o("\", signature class is \"");
+            message.Set("Found signature info. User id is \"");
+            message.Append(userId);
+            message.Append("\", issuer key id is \"");
+            message.Append(issuerKeyId);
+            message.Append("\", issuer user id is \"");
+            message.Append(issuerUserId);
+            message.Append("\", public key algorithm is \"");
+            message.Append(algorithm);
+            message.Append("\", hash algorithm is \"");
+            message.Append(hashAlgorithm);
+            message.Append("\", creation time is \"");
+            message.Append(creationTime);
+            message.Append("\", signature class is \"");
             // Classes other than 16 to 19 leave the text between the quotes empty; the raw number
             // still goes to the host and the record.
             switch (signatureClass)
             {
                 case 16:
-                    message.o("Generic Signature");
+                    message.Append("Generic Signature");
                     break;
                 case 17:
-                    message.o("Personal Signature");
+                    message.Append("Personal Signature");
                     break;
                 case 18:
-                    message.o("Casual Signature");
+                    message.Append("Casual Signature");
                     break;
                 case 19:
-                    message.o("Positive Signature (self-signed)");
+                    message.Append("Positive Signature (self-signed)");
                     break;
             }
-            message.o("\", validity status is \"");
+            message.Append("\", validity status is \"");
             switch (validity)
             {
                 case 1:
-                    message.o("Invalid");
+                    message.Append("Invalid");
                     break;
                 case 2:
-                    message.o("Valid");
+                    message.Append("Valid");
                     break;
                 case 3:
-                    message.o("Unknown (the issuer\'s public key could not be found)");
+                    message.Append("Unknown (the issuer\'s public key could not be found)");
                     break;
             }
-            message.o("\"");
-            this.Activate(message.y());
-            keyId.L(issuerKeyId);
+            message.Append("\"");
+            this.Activate(message.GetText());
+            keyId.Set(issuerKeyId);
             // The key id is reformatted by PgpUtil.o before the host sees it, while the log
             // message above shows the raw id.
             PgpUtil.Trim(keyId);
-            this.FireSignature(userId, keyId.y(), issuerUserId, algorithm, hashAlgorithm, creationTime, signatureClass, validity);
+            this.FireSignature(userId, keyId.GetText(), issuerUserId, algorithm, hashAlgorithm, creationTime, signatureClass, validity);
             fields.q(userId);
-            fields.q(keyId.y());
+            fields.q(keyId.GetText());
             fields.q(issuerUserId);
             fields.q(algorithm);
             fields.q(hashAlgorithm);
@@ -1340,25 +1340,25 @@ namespace QuadeRix {
             TextBuffer2 formattedKeyId = new TextBuffer2();
             StringList fields = new StringList();
             TextBuffer2 message = new TextBuffer2();
-            message.L("Found a key.  User id is \"");
-            message.o(userId);
-            message.o("\", key id is \"");
-            message.o(keyId);
-            message.o("\", fingerprint is \"");
-            message.o(fingerprint);
-            message.o("\", ");
-            message.o(((hasSecretKey == true) ? "has" : "no"));
-            message.o(" secret key, public key algorithm is \"");
-            message.o(algorithm);
-            message.o("\", key length is \"");
+            message.Set("Found a key.  User id is \"");
+            message.Append(userId);
+            message.Append("\", key id is \"");
+            message.Append(keyId);
+            message.Append("\", fingerprint is \"");
+            message.Append(fingerprint);
+            message.Append("\", ");
+            message.Append(((hasSecretKey == true) ? "has" : "no"));
+            message.Append(" secret key, public key algorithm is \"");
+            message.Append(algorithm);
+            message.Append("\", key length is \"");
             message.v(keyLength);
-            message.o("\"");
-            this.Activate(message.y());
-            formattedKeyId.L(keyId);
+            message.Append("\"");
+            this.Activate(message.GetText());
+            formattedKeyId.Set(keyId);
             PgpUtil.Trim(formattedKeyId);
-            this.FireKey(userId, formattedKeyId.y(), fingerprint, hasSecretKey, algorithm, keyLength);
+            this.FireKey(userId, formattedKeyId.GetText(), fingerprint, hasSecretKey, algorithm, keyLength);
             fields.q(userId);
-            fields.q(formattedKeyId.y());
+            fields.q(formattedKeyId.GetText());
             fields.q(fingerprint);
             // Booleans are written as "True" and "False" so the text output matches the .NET bool
             // format.
@@ -1372,15 +1372,15 @@ namespace QuadeRix {
         {
             TextBuffer2 formattedKeyId = new TextBuffer2();
             TextBuffer2 message = new TextBuffer2();
-            message.L("Trying passphrase for key(");
-            message.o(userId);
-            message.o(", id=");
-            message.o(keyId);
-            message.o(")");
-            this.Activate(message.y());
-            formattedKeyId.L(keyId);
+            message.Set("Trying passphrase for key(");
+            message.Append(userId);
+            message.Append(", id=");
+            message.Append(keyId);
+            message.Append(")");
+            this.Activate(message.GetText());
+            formattedKeyId.Set(keyId);
             PgpUtil.Trim(formattedKeyId);
-            this.FirePassphrase(userId, formattedKeyId.y(), passphrases);
+            this.FirePassphrase(userId, formattedKeyId.GetText(), passphrases);
         }
 
         public void ReportSubkey(string keyId, string fingerprint, string algorithm, int keyLength, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
@@ -1388,30 +1388,30 @@ namespace QuadeRix {
             TextBuffer2 formattedKeyId = new TextBuffer2();
             StringList fields = new StringList();
             TextBuffer2 message = new TextBuffer2();
-            message.L("Found a subkey. Key id is \"");
-            message.o(keyId);
-            message.o("\", fingerprint is \"");
-            message.o(fingerprint);
-            message.o("\", public key algorithm is \"");
-            message.o(algorithm);
-            message.o("\", key length is \"");
+            message.Set("Found a subkey. Key id is \"");
+            message.Append(keyId);
+            message.Append("\", fingerprint is \"");
+            message.Append(fingerprint);
+            message.Append("\", public key algorithm is \"");
+            message.Append(algorithm);
+            message.Append("\", key length is \"");
             message.v(keyLength);
-            message.o("\", key flags is \"");
+            message.Append("\", key flags is \"");
             message.v(keyFlags);
-            message.o("\", key usage is \"");
-            message.o(usage);
-            message.o("\", creation time is \"");
-            message.o(creationTime);
-            message.o("\", expiration time is \"");
-            message.o(expirationTime);
-            message.o("\", revoked is \"");
-            message.o(((revoked == true) ? "True" : "False"));
-            message.o("\"");
-            this.Activate(message.y());
-            formattedKeyId.L(keyId);
+            message.Append("\", key usage is \"");
+            message.Append(usage);
+            message.Append("\", creation time is \"");
+            message.Append(creationTime);
+            message.Append("\", expiration time is \"");
+            message.Append(expirationTime);
+            message.Append("\", revoked is \"");
+            message.Append(((revoked == true) ? "True" : "False"));
+            message.Append("\"");
+            this.Activate(message.GetText());
+            formattedKeyId.Set(keyId);
             PgpUtil.Trim(formattedKeyId);
-            this.FireSubkey(formattedKeyId.y(), fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
-            fields.q(formattedKeyId.y());
+            this.FireSubkey(formattedKeyId.GetText(), fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
+            fields.q(formattedKeyId.GetText());
             fields.q(fingerprint);
             fields.q(algorithm);
             fields.y(keyLength);
@@ -1425,11 +1425,11 @@ namespace QuadeRix {
         public void ReportError(int code, string description)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Error[");
+            message.Set("Error[");
             message.v(code);
-            message.o("]: ");
-            message.o(description);
-            this.Remove(message.y());
+            message.Append("]: ");
+            message.Append(description);
+            this.Remove(message.GetText());
             this.OnResult(code, description);
         }
 

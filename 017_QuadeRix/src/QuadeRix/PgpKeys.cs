@@ -529,18 +529,18 @@ namespace QuadeRix
 
         public int GetCertificationTrust(int index)
         {
-            bool flag = index < 0 || index >= this.trustLevels.j();
+            bool flag = index < 0 || index >= this.trustLevels.GetLength();
             if (flag)
             {
                 throw new ConnectionException(508, "Invalid index, should not happen!");
             }
-            int result = (int)this.trustLevels.A()[index];
+            int result = (int)this.trustLevels.ToArray()[index];
             return result;
         }
 
         public void SetCertificationTrust(int index, int trust)
         {
-            bool flag = index < 0 || index >= this.trustLevels.j();
+            bool flag = index < 0 || index >= this.trustLevels.GetLength();
             if (flag)
             {
                 throw new ConnectionException(508, "Invalid index, should not happen!");
@@ -554,10 +554,10 @@ namespace QuadeRix
         /// </summary>
         public string GetCertificationKeyId(int index)
         {
-            this.state.KeyIdBuffer.L();
+            this.state.KeyIdBuffer.Reset();
             PgpVerifierKey certification = this.GetCertification(index);
             PgpUtil.AddBase64(certification.GetIssuerKeyId(), 8, this.state.KeyIdBuffer);
-            IEnumerable<char> enumerable = this.state.KeyIdBuffer.y();
+            IEnumerable<char> enumerable = this.state.KeyIdBuffer.GetText();
             return enumerable as string;
         }
 
@@ -682,12 +682,12 @@ namespace QuadeRix
                 copy.Feed(source.ToByteArray(), source.GetLength());
                 SessionHandler.CollectState<System.Collections.ArrayList, object>((clone as PgpKey2).state.Certifications, copy, 1003, 910);
             }
-            (clone as PgpKey2).trustLevels.S(this.trustLevels.A(), this.trustLevels.j());
+            (clone as PgpKey2).trustLevels.S(this.trustLevels.ToArray(), this.trustLevels.GetLength());
             for (int i = 0; i < this.state.CertificationTexts.S(); i++)
             {
                 (clone as PgpKey2).state.CertificationTexts.o(this.state.CertificationTexts.G(i), this.state.CertificationTexts.T(i));
             }
-            (clone as PgpKey2).state.KeyIdBuffer.S(this.state.KeyIdBuffer.A(), this.state.KeyIdBuffer.j());
+            (clone as PgpKey2).state.KeyIdBuffer.S(this.state.KeyIdBuffer.ToArray(), this.state.KeyIdBuffer.GetLength());
             object result = clone as PgpKey2;
             return result;
         }
@@ -788,21 +788,21 @@ namespace QuadeRix
 
         public string GetKeyId()
         {
-            this.keyIdBuffer.L();
+            this.keyIdBuffer.Reset();
             object buffer = new TextBuffer2();
             this.keyPacket.WriteKeyId(buffer as TextBuffer2);
-            PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.keyIdBuffer);
-            ICloneable cloneable = this.keyIdBuffer.y();
+            PgpUtil.AddBase64((buffer as TextBuffer2).ToArray(), (buffer as TextBuffer2).GetLength(), this.keyIdBuffer);
+            ICloneable cloneable = this.keyIdBuffer.GetText();
             return cloneable as string;
         }
 
         public string GetFingerprint()
         {
-            this.state.handle.L();
+            this.state.handle.Reset();
             object buffer = new TextBuffer2();
             this.keyPacket.WriteFingerprint(buffer as TextBuffer2);
-            PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.state.handle);
-            object obj = this.state.handle.y();
+            PgpUtil.AddBase64((buffer as TextBuffer2).ToArray(), (buffer as TextBuffer2).GetLength(), this.state.handle);
+            object obj = this.state.handle.GetText();
             return obj as string;
         }
 
@@ -1123,11 +1123,11 @@ namespace QuadeRix
 
         public string GetDotNetLabelText()
         {
-            this.attributes.Values.L();
+            this.attributes.Values.Reset();
             object buffer = new TextBuffer2();
             (buffer as TextBuffer2).P(this.signature.GetRevocationKey());
-            PgpUtil.AddBase64((buffer as TextBuffer2).A(), (buffer as TextBuffer2).j(), this.attributes.Values);
-            IComparable comparable = this.attributes.Values.y();
+            PgpUtil.AddBase64((buffer as TextBuffer2).ToArray(), (buffer as TextBuffer2).GetLength(), this.attributes.Values);
+            IComparable comparable = this.attributes.Values.GetText();
             return comparable as string;
         }
 
@@ -1144,9 +1144,9 @@ namespace QuadeRix
 
         public string GetIssuerKeyId()
         {
-            this.issuerBuffer.L();
+            this.issuerBuffer.Reset();
             PgpUtil.AddBase64(this.signature.GetIssuerKeyId(), 8, this.issuerBuffer);
-            object obj = this.issuerBuffer.y();
+            object obj = this.issuerBuffer.GetText();
             return obj as string;
         }
 
@@ -1158,7 +1158,7 @@ namespace QuadeRix
 
         public void GetRevocationReason(TextBuffer2 buffer)
         {
-            buffer.o(this.signature.GetRevocationReason());
+            buffer.Append(this.signature.GetRevocationReason());
         }
 
         public bool IsCreatedAfter(long time)

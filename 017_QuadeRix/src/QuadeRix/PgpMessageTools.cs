@@ -20,11 +20,11 @@ internal sealed class PgpMessageTools {
     bool found = false;
     TextBuffer2 targetName = new TextBuffer2();
     PgpUtil.AddBase64(signatureData, signatureData.Length, targetName);
-    processor.wj(targetName.y());
-    targetName.S(signatureName.A(), signatureName.j());
+    processor.wj(targetName.GetText());
+    targetName.S(signatureName.ToArray(), signatureName.GetLength());
     // The target file name is the signature name minus its four-character suffix, so
     // "data.zip.sig" looks for "data.zip".
-    targetName.bt(signatureName.j() - 4);
+    targetName.bt(signatureName.GetLength() - 4);
     int index = 0;
     while (index < message.GetPartCount2()) {
       if (targetName.dv(message.GetPart(index).GetFileName())) {
@@ -47,14 +47,14 @@ internal sealed class PgpMessageTools {
     if (found) {
       // Raised only when a matching part existed but none verified; a signature with no matching
       // part is ignored.
-      throw new ConnectionException(137, "Cannot find a valid signature of attachment \"" + signatureName.y() + "\"." );
+      throw new ConnectionException(137, "Cannot find a valid signature of attachment \"" + signatureName.GetText() + "\"." );
     }
   }
 
   private static void GetPartName(MimeMessage message, int index, TextBuffer2 name) {
-    name.L(message.GetPart(index).GetFileName());
-    if (name.j() == 0) {
-      name.o(message.GetPart(index).GetFrameworkLabel());
+    name.Set(message.GetPart(index).GetFileName());
+    if (name.GetLength() == 0) {
+      name.Append(message.GetPart(index).GetFrameworkLabel());
     }
   }
 
@@ -62,7 +62,7 @@ internal sealed class PgpMessageTools {
     TextBuffer2 name = new TextBuffer2();
     int index = 0;
     while (index < message.GetPartCount2()) {
-      name.L();
+      name.Reset();
       GetPartName(message, index, name);
       if (ClassifyMessage(message.GetPart(index).GetBody(), name) > 0) {
         return true;
@@ -74,7 +74,7 @@ internal sealed class PgpMessageTools {
 
   public static void TrimToArmor(byte[] data, TextBuffer2 text) {
     text.P(data);
-    int start = text.dq("-----BEGIN PGP MESSAGE-----");
+    int start = text.IndexOf("-----BEGIN PGP MESSAGE-----");
     // Text before the armor start is cut off; at position zero or when the marker is absent the
     // text stays whole.
     if (start > 0) {
@@ -85,7 +85,7 @@ internal sealed class PgpMessageTools {
   private static string FindHeaderValue(PgpProcessor processor, string headerName) {
     int count = processor.GetSigningCertificate().F();
     TextBuffer2 name = new TextBuffer2();
-    name.L(headerName);
+    name.Set(headerName);
     int index = 0;
     TextAccumulator2 header;
     while (index < count) {
@@ -113,7 +113,7 @@ internal sealed class PgpMessageTools {
       TextBuffer2 headers = new TextBuffer2();
       byte[] body = null;
       int encoding = message.GetPart(index).GetOsMajorVersion();
-      headers.L(message.GetPart(index).GetHeadersText());
+      headers.Set(message.GetPart(index).GetHeadersText());
       body = message.GetPart(index).GetBody();
       if (string.IsNullOrEmpty(message.GetContentType())) {
         TextBuffer2 armored = new TextBuffer2();
@@ -122,14 +122,14 @@ internal sealed class PgpMessageTools {
         // full and returned at once, so no MIME rebuild happens.
         do {
           TrimToArmor(body, armored);
-          processor.F(armored.A());
+          processor.F(armored.ToArray());
           processor.SetModeEncodeStart();
           body = processor.GetInputMessageBytes();
           length = body.Length;
           TrimToArmor(body, armored);
-        } while (armored.j() != length);
+        } while (armored.GetLength() != length);
         output.P(body);
-        comment.L(FindHeaderValue(processor, "comment"));
+        comment.Set(FindHeaderValue(processor, "comment"));
         return;
       }
       bool isAttachment = index > 0;
@@ -151,33 +151,33 @@ internal sealed class PgpMessageTools {
           // Decoding repeats while each pass still yields armor to strip, so nested armored layers
           // are unwrapped until the output no longer trims to a shorter text.
           do {
-            processor.F(text.A());
+            processor.F(text.ToArray());
             processor.SetModeEncodeStart();
             body = processor.GetInputMessageBytes();
             textLength = body.Length;
             TrimToArmor(body, text);
-          } while (text.j() != textLength);
+          } while (text.GetLength() != textLength);
           if (isAttachment == false) {
-            comment.L(FindHeaderValue(processor, "comment"));
+            comment.Set(FindHeaderValue(processor, "comment"));
           }
         }
         // Plain parts keep their original entity; decoded parts get a new entity built from the
         // saved headers, encoding and decoded body.
-        result.GetParts().Add(kind == Plaintext2 ? message.GetPart(index) : new MimeEntity(headers.y(), encoding, body));
+        result.GetParts().Add(kind == Plaintext2 ? message.GetPart(index) : new MimeEntity(headers.GetText(), encoding, body));
         if (kind == Armored2 && isAttachment == true) {
           int last = result.GetPartCount2() - 1;
-          name.L(result.GetPartLocation(last));
+          name.Set(result.GetPartLocation(last));
           // A decoded attachment drops a four-character ".pgp" or ".gpg" suffix, so
           // "report.pdf.gpg" becomes "report.pdf".
           if (name.dy(".pgp") || name.dy(".gpg")) {
-            name.bt(name.j() - 4);
+            name.bt(name.GetLength() - 4);
           }
-          result.GetPart(last).SetFileName(name.y());
-          name.L(result.GetPartDisposition(last));
+          result.GetPart(last).SetFileName(name.GetText());
+          name.Set(result.GetPartDisposition(last));
           if (name.dy(".pgp") || name.dy(".gpg")) {
-            name.bt(name.j() - 4);
+            name.bt(name.GetLength() - 4);
           }
-          result.GetPart(last).SetName(name.y());
+          result.GetPart(last).SetName(name.GetText());
           // Headers are rebuilt after renaming so the new file name and name appear in the written
           // part.
           result.GetPart(last).BuildHeaders();
@@ -186,10 +186,10 @@ internal sealed class PgpMessageTools {
       index++;
     }
     result.WriteToStream();
-    output.L("\r\n");
-    output.o("This is a message encoded in MIME format.");
-    output.o("\r\n");
-    output.o("\r\n");
+    output.Set("\r\n");
+    output.Append("This is a message encoded in MIME format.");
+    output.Append("\r\n");
+    output.Append("\r\n");
     output.b(result.GetBody());
   }
 
@@ -213,16 +213,16 @@ internal sealed class PgpMessageTools {
 
   public static int ClassifyMessage(byte[] data, TextBuffer2 name) {
     TextBuffer2 text = new TextBuffer2();
-    text.L(EncodingHelper.DecodeBytesToText(data));
+    text.Set(EncodingHelper.DecodeBytesToText(data));
     text.b();
     // Armored when a BEGIN PGP MESSAGE marker comes before an END marker, or when a clear-signed
     // header is present anywhere in the text.
-    if (text.dq("-----BEGIN PGP MESSAGE-----") < text.dq("-----END PGP MESSAGE-----") || text.dE("-----BEGIN PGP SIGNED MESSAGE-----")) {
+    if (text.IndexOf("-----BEGIN PGP MESSAGE-----") < text.IndexOf("-----END PGP MESSAGE-----") || text.dE("-----BEGIN PGP SIGNED MESSAGE-----")) {
       return Armored2;
     }
     // A signature block counts as detached only when the part name ends in ".sig"; otherwise it is
     // handled as armored data.
-    if (text.dq("-----BEGIN PGP SIGNATURE-----") < text.dq("-----END PGP SIGNATURE-----")) {
+    if (text.IndexOf("-----BEGIN PGP SIGNATURE-----") < text.IndexOf("-----END PGP SIGNATURE-----")) {
       if (name.dy(".sig")) {
         return Detached2;
       }

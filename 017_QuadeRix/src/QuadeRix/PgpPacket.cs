@@ -44,7 +44,7 @@ namespace QuadeRix
       body = new TextBuffer2();
       newFormat = true;
       packetState.Position = 0;
-      body.L();
+      body.Reset();
       packetState.Limit = 0;
       ReadOffset = 0;
       packetState.IsReady = false;
@@ -72,12 +72,12 @@ namespace QuadeRix
     {
       if (this.IsEncoding())
       {
-        body.L();
+        body.Reset();
         this.WriteBody(body);
         this.GetFrameworkLabel();
       }
 
-      return body.A();
+      return body.ToArray();
     }
 
     /// <summary>
@@ -86,7 +86,7 @@ namespace QuadeRix
     public int GetLength()
     {
       this.ToByteArray();
-      return body.j();
+      return body.GetLength();
     }
 
     public void Feed(byte[] data, int length)
@@ -127,7 +127,7 @@ namespace QuadeRix
 
     public void Reset()
     {
-      body.L();
+      body.Reset();
       this.GetFrameworkLabel();
       this.GetDotNetLabelText();
     }
@@ -156,7 +156,7 @@ namespace QuadeRix
 
     protected internal void BeginEncode()
     {
-      body.L();
+      body.Reset();
       packetState.Limit = 1;
     }
 
@@ -192,7 +192,7 @@ namespace QuadeRix
 
     protected internal bool HasMore()
     {
-      return ReadOffset < body.j();
+      return ReadOffset < body.GetLength();
     }
 
     /// <summary>
@@ -207,7 +207,7 @@ namespace QuadeRix
       }
 
       EnsureAvailable(size);
-      int value = size == 1 ? body.A()[ReadOffset] & 255 : PgpUtil.Crc24(body.A(), ReadOffset, size);
+      int value = size == 1 ? body.ToArray()[ReadOffset] & 255 : PgpUtil.Crc24(body.ToArray(), ReadOffset, size);
       ReadOffset += size;
       return value;
     }
@@ -235,7 +235,7 @@ namespace QuadeRix
     protected internal long ReadTimestamp()
     {
       EnsureAvailable(4);
-      long seconds = PgpUtil.Crc24(body.A(), ReadOffset, 4);
+      long seconds = PgpUtil.Crc24(body.ToArray(), ReadOffset, 4);
       ReadOffset += 4;
       return seconds * 1000L;
     }
@@ -264,13 +264,13 @@ namespace QuadeRix
       int length = (this.ReadLength(2) + 7) / 8;
       EnsureAvailable(length);
       TextBuffer2 value = new TextBuffer2();
-      value.S(body.by(ReadOffset), length);
-      while (trimLeadingZeros && value.j() > 0 && value.A()[0] == 0)
+      value.S(body.GetBytesFrom(ReadOffset), length);
+      while (trimLeadingZeros && value.GetLength() > 0 && value.ToArray()[0] == 0)
       {
         value.bg(1);
       }
 
-      output.F(value.A(), value.j());
+      output.F(value.ToArray(), value.GetLength());
       ReadOffset += length;
     }
 
@@ -337,11 +337,11 @@ namespace QuadeRix
     {
       if (length < 0)
       {
-        length = body.j() - ReadOffset;
+        length = body.GetLength() - ReadOffset;
       }
 
       EnsureAvailable(length);
-      output.F(body.by(ReadOffset), length);
+      output.F(body.GetBytesFrom(ReadOffset), length);
       ReadOffset += length;
     }
 
@@ -349,11 +349,11 @@ namespace QuadeRix
     {
       if (length < 0)
       {
-        length = body.j() - ReadOffset;
+        length = body.GetLength() - ReadOffset;
       }
 
       EnsureAvailable(length);
-      PgpUtil.AddBytes(output, body.A(), ReadOffset, length);
+      PgpUtil.AddBytes(output, body.ToArray(), ReadOffset, length);
       ReadOffset += length;
     }
 
@@ -380,7 +380,7 @@ namespace QuadeRix
     protected internal void ReadFrom(ConnectionSettings15 value)
     {
       EnsureAvailable(2);
-      ReadOffset += value.y(body.A(), ReadOffset);
+      ReadOffset += value.y(body.ToArray(), ReadOffset);
     }
 
     protected internal static void WriteTo(TextBuffer2 output, ConnectionSettings15 value)
@@ -395,7 +395,7 @@ namespace QuadeRix
 
     protected internal void EnsureAvailable(int length)
     {
-      if (ReadOffset + length > body.j())
+      if (ReadOffset + length > body.GetLength())
       {
         throw new ConnectionException(105, PgpUtil.PacketErrorText(105));
       }
@@ -407,8 +407,8 @@ namespace QuadeRix
       while (packets != null && index < packets.GetCount())
       {
         PgpPacket packet = (PgpPacket)packets.GetItem(index);
-        output.o(verbose ? EdiHelpers.FormatAsString<object>(packet, '\u0214', 594) : packet.Describe());
-        output.o("\r\n");
+        output.Append(verbose ? EdiHelpers.FormatAsString<object>(packet, '\u0214', 594) : packet.Describe());
+        output.Append("\r\n");
         index++;
       }
     }
@@ -507,14 +507,14 @@ namespace QuadeRix
         return;
       }
 
-      output.o("\r\n\t");
-      output.o(label);
-      output.o(": ");
+      output.Append("\r\n\t");
+      output.Append(label);
+      output.Append(": ");
       for (int index = 0; index < packets.GetCount(); index++)
       {
         PgpPacket packet = (PgpPacket)packets.GetItem(index);
-        output.o("\r\n\t\t");
-        output.o(EdiHelpers.FormatAsString<object>(packet, '\u02F2', 692));
+        output.Append("\r\n\t\t");
+        output.Append(EdiHelpers.FormatAsString<object>(packet, '\u02F2', 692));
       }
     }
 
@@ -522,21 +522,21 @@ namespace QuadeRix
     {
       TextBuffer2 data = new TextBuffer2();
       data.S(this.ToByteArray(), this.GetLength());
-      Builder.L();
-      Builder.L(packetState.IsReady ? "subpacket type:\t" : "packet tag:\t");
+      Builder.Reset();
+      Builder.Set(packetState.IsReady ? "subpacket type:\t" : "packet tag:\t");
       Builder.v(packetState.Position);
-      Builder.o(",\t");
+      Builder.Append(",\t");
       if (packetState.IsReady)
       {
-        Builder.o("critical:\t");
-        Builder.o(packetState.IsOpen ? "True" : "False");
-        Builder.o(",\t");
+        Builder.Append("critical:\t");
+        Builder.Append(packetState.IsOpen ? "True" : "False");
+        Builder.Append(",\t");
       }
 
-      Builder.o(packetState.IsReady ? PgpUtil.SubpacketName(packetState.Position) : PgpUtil.PacketTypeName(packetState.Position));
-      Builder.o(",\tlen: ");
-      Builder.v(data.j());
-      return Builder.y() as string;
+      Builder.Append(packetState.IsReady ? PgpUtil.SubpacketName(packetState.Position) : PgpUtil.PacketTypeName(packetState.Position));
+      Builder.Append(",\tlen: ");
+      Builder.v(data.GetLength());
+      return Builder.GetText() as string;
     }
 
     public override string ToString()

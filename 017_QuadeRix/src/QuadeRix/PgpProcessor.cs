@@ -140,21 +140,21 @@ namespace QuadeRix
 
         public string GetEncryptionAlgorithm()
         {
-            if (selectedCompression.j() > 0)
+            if (selectedCompression.GetLength() > 0)
             {
-                return selectedCompression.y();
+                return selectedCompression.GetText();
             }
             return GetDefaultAlgorithm();
         }
 
         public string GetDefaultAlgorithm()
         {
-            return options.Element.y();
+            return options.Element.GetText();
         }
 
         public void SetCompressionMethod(string value)
         {
-            options.Element.L(value);
+            options.Element.Set(value);
         }
 
         public bool IsDetachedSignature()
@@ -169,31 +169,31 @@ namespace QuadeRix
 
         public string GetInputFileName()
         {
-            return base.nameBuffer.y();
+            return base.nameBuffer.GetText();
         }
 
         public void SetPassphrase(string value)
         {
-            base.nameBuffer.L(value);
+            base.nameBuffer.Set(value);
         }
 
         public string GetCompressionAlgorithm()
         {
-            if (ownerBuffer.j() > 0)
+            if (ownerBuffer.GetLength() > 0)
             {
-                return ownerBuffer.y();
+                return ownerBuffer.GetText();
             }
             return GetDefaultCompression();
         }
 
         public string GetDefaultCompression()
         {
-            return base.emailBuffer.y();
+            return base.emailBuffer.GetText();
         }
 
         public void StringToString(string value)
         {
-            base.emailBuffer.L(value);
+            base.emailBuffer.Set(value);
         }
 
         public bool IsOverwriteAllowed()
@@ -228,7 +228,7 @@ namespace QuadeRix
 
         public byte[] GetInputMessage()
         {
-            return commentBuffer.A();
+            return commentBuffer.ToArray();
         }
 
         public void SetInputMessage(byte[] value)
@@ -238,7 +238,7 @@ namespace QuadeRix
 
         public byte[] GetInputMessageBytes()
         {
-            return outputMessage.A();
+            return outputMessage.ToArray();
         }
 
         public void SetOutputMessage(byte[] value)
@@ -248,49 +248,49 @@ namespace QuadeRix
 
         public string GetPublicKeyring()
         {
-            return base.keyIdBuffer.y();
+            return base.keyIdBuffer.GetText();
         }
 
         public void SetInputFile(string value)
         {
-            base.keyIdBuffer.L(value);
+            base.keyIdBuffer.Set(value);
         }
 
         public string GetOutputFileName()
         {
-            return outputFile.y();
+            return outputFile.GetText();
         }
 
         public void AddSignedElementId(string value)
         {
-            outputFile.L(value);
+            outputFile.Set(value);
         }
 
         public string GetPassphraseHash()
         {
-            return base.fingerprintBuffer.y();
+            return base.fingerprintBuffer.GetText();
         }
 
         public void SetHashAlgorithm(string value)
         {
-            base.fingerprintBuffer.L(value);
+            base.fingerprintBuffer.Set(value);
         }
 
         public string GetSigningAlgorithm()
         {
-            if (selectedHashAlgorithm.j() > 0)
+            if (selectedHashAlgorithm.GetLength() > 0)
             {
-                return selectedHashAlgorithm.y();
+                return selectedHashAlgorithm.GetText();
             }
             return GetPassphraseHash();
         }
 
         public void SetDetachedSignatureData(string value)
         {
-            options.Parent.L(value);
-            if (options.Parent.j() >= 2 && PgpUtil.IsLetterOrDigit(options.Parent.bu(0)) && PgpUtil.IsLetterOrDigit(options.Parent.bu(1)) && !PgpUtil.LooksLikeFilePath(options.Parent.y()))
+            options.Parent.Set(value);
+            if (options.Parent.GetLength() >= 2 && PgpUtil.IsLetterOrDigit(options.Parent.CharAt(0)) && PgpUtil.IsLetterOrDigit(options.Parent.CharAt(1)) && !PgpUtil.LooksLikeFilePath(options.Parent.GetText()))
             {
-                options.Parent.L();
+                options.Parent.Reset();
                 PgpUtil.AddBase64Decoded(value, options.Parent);
             }
         }
@@ -460,17 +460,17 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return publicKeyringFile.y();
+                    return publicKeyringFile.GetText();
                 }
-                publicKeyringFile.L(option.AsString());
+                publicKeyringFile.Set(option.AsString());
             }
             else if (option.Is("SecretKeyringFile"))
             {
                 if (option.IsValueRequest())
                 {
-                    return trustBuffer.y();
+                    return trustBuffer.GetText();
                 }
-                trustBuffer.L(option.AsString());
+                trustBuffer.Set(option.AsString());
             }
             else if (option.Is("AutoSelectDSASignatureHashAlgorithm"))
             {
@@ -519,9 +519,9 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return pgpZipDir.y();
+                    return pgpZipDir.GetText();
                 }
-                pgpZipDir.L(option.AsString());
+                pgpZipDir.Set(option.AsString());
             }
             else if (option.Is("ReadFromProgressEvent"))
             {
@@ -591,9 +591,9 @@ namespace QuadeRix
             {
                 if (option.IsValueRequest())
                 {
-                    return string.Concat("", passphraseBuffer.y());
+                    return string.Concat("", passphraseBuffer.GetText());
                 }
-                passphraseBuffer.L(option.AsString());
+                passphraseBuffer.Set(option.AsString());
             }
             else
             {
@@ -689,22 +689,22 @@ namespace QuadeRix
             base.keyLength = ModeNone;
             base.isPrimary = false;
             clearSign = false;
-            base.fingerprintBuffer.L("SHA1");
-            base.nameBuffer.L();
-            base.emailBuffer.L("AES128");
-            options.Element.L("zip");
-            commentBuffer.L();
-            outputMessage.L();
-            base.keyIdBuffer.L();
-            outputFile.L();
-            publicKeyringFile.L("pubring.gpg");
-            trustBuffer.L("secring.gpg");
-            selectedHashAlgorithm.L();
-            ownerBuffer.L();
-            selectedCompression.L();
-            pgpZipDir.L();
+            base.fingerprintBuffer.Set("SHA1");
+            base.nameBuffer.Reset();
+            base.emailBuffer.Set("AES128");
+            options.Element.Set("zip");
+            commentBuffer.Reset();
+            outputMessage.Reset();
+            base.keyIdBuffer.Reset();
+            outputFile.Reset();
+            publicKeyringFile.Set("pubring.gpg");
+            trustBuffer.Set("secring.gpg");
+            selectedHashAlgorithm.Reset();
+            ownerBuffer.Reset();
+            selectedCompression.Reset();
+            pgpZipDir.Reset();
             this.trustLevel.IsStreamingEnabled();
-            passphraseBuffer.L();
+            passphraseBuffer.Reset();
             base.canEncrypt = false;
             base.canSign = false;
             ListClearer.ClearList<ArrayList>(recipientKeys, 'ǀ', 'Ɠ');
@@ -738,36 +738,36 @@ namespace QuadeRix
             creationTime = bytesProcessed = 0L;
             expirationTime = 0L;
             base.isVerified = false;
-            if (!writeToProgressEvent && this.outputStream == null && outputFile.j() > 0 && !base.canSign && PgpUtil.LooksLikeFilePath(outputFile.y()))
+            if (!writeToProgressEvent && this.outputStream == null && outputFile.GetLength() > 0 && !base.canSign && PgpUtil.LooksLikeFilePath(outputFile.GetText()))
             {
                 throw new ConnectionException(135, "OutputFile already exists and Overwrite is False.");
             }
-            if (pgpZipDir.j() > 0 && (base.keyLength == ModeEncrypt || base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt))
+            if (pgpZipDir.GetLength() > 0 && (base.keyLength == ModeEncrypt || base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt))
             {
-                if (base.keyIdBuffer.j() > 0 && !base.canSign && PgpUtil.LooksLikeFilePath(base.keyIdBuffer.y()))
+                if (base.keyIdBuffer.GetLength() > 0 && !base.canSign && PgpUtil.LooksLikeFilePath(base.keyIdBuffer.GetText()))
                 {
                     throw new ConnectionException(135, "PGPZip temp file already exists and Overwrite is False.");
                 }
                 this.trustLevel.IsStreamingEnabled();
                 this.trustLevel.SetCreateDirectories(base.canSign);
-                message.L("Starting to compress PGPZip files \"");
-                message.o(pgpZipDir.y());
-                message.o("\" to ");
-                if (base.keyIdBuffer.j() > 0)
+                message.Set("Starting to compress PGPZip files \"");
+                message.Append(pgpZipDir.GetText());
+                message.Append("\" to ");
+                if (base.keyIdBuffer.GetLength() > 0)
                 {
-                    this.trustLevel.SetArchivePath(base.keyIdBuffer.y());
-                    message.o("\"");
-                    message.o(base.keyIdBuffer.y());
-                    message.o("\"");
+                    this.trustLevel.SetArchivePath(base.keyIdBuffer.GetText());
+                    message.Append("\"");
+                    message.Append(base.keyIdBuffer.GetText());
+                    message.Append("\"");
                 }
                 else
                 {
-                    commentBuffer.L();
+                    commentBuffer.Reset();
                     this.trustLevel.SetTarget(commentBuffer);
-                    message.o("memory");
+                    message.Append("memory");
                 }
-                LogInfo(message.y());
-                this.trustLevel.GetConfigValue(pgpZipDir.y());
+                LogInfo(message.GetText());
+                this.trustLevel.GetConfigValue(pgpZipDir.GetText());
                 this.trustLevel.Prepare();
                 LogInfo("Finished compressing PGPZip files");
             }
@@ -780,12 +780,12 @@ namespace QuadeRix
             }
             else if (inputStream == null)
             {
-                if (base.keyIdBuffer.j() > 0)
+                if (base.keyIdBuffer.GetLength() > 0)
                 {
                     try
                     {
-                        LogInfo(TransferPump.ReplaceText<string, string, string>("Starting to read data from \"", base.keyIdBuffer.y(), "\"", 'ȵ', 'Ⱦ'));
-                        inputStream = new FileReadStream(base.keyIdBuffer.y());
+                        LogInfo(TransferPump.ReplaceText<string, string, string>("Starting to read data from \"", base.keyIdBuffer.GetText(), "\"", 'ȵ', 'Ⱦ'));
+                        inputStream = new FileReadStream(base.keyIdBuffer.GetText());
                     }
                     catch (FileNotFoundException ex)
                     {
@@ -795,7 +795,7 @@ namespace QuadeRix
                 else
                 {
                     LogVerbose("Starting to read data from InputMessage property");
-                    inputStream = new ByteArrayStream(commentBuffer.A());
+                    inputStream = new ByteArrayStream(commentBuffer.ToArray());
                 }
                 base.canCertify = true;
             }
@@ -820,12 +820,12 @@ namespace QuadeRix
             }
             else if (this.outputStream == null)
             {
-                if (outputFile.j() > 0)
+                if (outputFile.GetLength() > 0)
                 {
                     try
                     {
-                        LogInfo(TransferPump.ReplaceText<string, string, string>("Starting to write data to \"", outputFile.y(), "\"", 'ΐ', 'Λ'));
-                        this.outputStream = new FileWriteStream(outputFile.y());
+                        LogInfo(TransferPump.ReplaceText<string, string, string>("Starting to write data to \"", outputFile.GetText(), "\"", 'ΐ', 'Λ'));
+                        this.outputStream = new FileWriteStream(outputFile.GetText());
                     }
                     catch (FileNotFoundException ex)
                     {
@@ -849,23 +849,23 @@ namespace QuadeRix
         private void CloseStreams()
         {
             TextBuffer2 message = new TextBuffer2();
-            if (base.keyIdBuffer.j() > 0)
+            if (base.keyIdBuffer.GetLength() > 0)
             {
-                message.L("Finished reading data from file \"");
-                message.o(base.keyIdBuffer.y());
-                message.o("\"");
-                LogInfo(message.y());
+                message.Set("Finished reading data from file \"");
+                message.Append(base.keyIdBuffer.GetText());
+                message.Append("\"");
+                LogInfo(message.GetText());
             }
             else
             {
                 LogVerbose("Finished reading data");
             }
-            if (outputFile.j() > 0)
+            if (outputFile.GetLength() > 0)
             {
-                message.L("Finished writing data to file \"");
-                message.o(outputFile.y());
-                message.o("\"");
-                LogInfo(message.y());
+                message.Set("Finished writing data to file \"");
+                message.Append(outputFile.GetText());
+                message.Append("\"");
+                LogInfo(message.GetText());
             }
             else
             {
@@ -894,27 +894,27 @@ namespace QuadeRix
             {
                 throw new ConnectionException(116, "Error writing data.");
             }
-            if (pgpZipDir.j() > 0 && (base.keyLength == ModeDecrypt || base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
+            if (pgpZipDir.GetLength() > 0 && (base.keyLength == ModeDecrypt || base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
             {
                 this.trustLevel.IsStreamingEnabled();
                 this.trustLevel.SetCreateDirectories(base.canSign);
-                this.trustLevel.SetBasePath(pgpZipDir.y());
-                message.L("Starting to extract PGPZip files from ");
-                if (outputFile.j() > 0)
+                this.trustLevel.SetBasePath(pgpZipDir.GetText());
+                message.Set("Starting to extract PGPZip files from ");
+                if (outputFile.GetLength() > 0)
                 {
-                    this.trustLevel.SetArchivePath(outputFile.y());
-                    message.o("\"");
-                    message.o(outputFile.y());
-                    message.o("\"");
+                    this.trustLevel.SetArchivePath(outputFile.GetText());
+                    message.Append("\"");
+                    message.Append(outputFile.GetText());
+                    message.Append("\"");
                 }
                 else
                 {
-                    this.trustLevel.ReadFromBytes(outputMessage.A());
-                    message.o("memory");
+                    this.trustLevel.ReadFromBytes(outputMessage.ToArray());
+                    message.Append("memory");
                 }
-                message.o(" to \"");
-                message.o(pgpZipDir.y());
-                message.o("\"");
+                message.Append(" to \"");
+                message.Append(pgpZipDir.GetText());
+                message.Append("\"");
                 bool ready = false;
                 try
                 {
@@ -926,7 +926,7 @@ namespace QuadeRix
                 }
                 if (ready)
                 {
-                    LogInfo(message.y());
+                    LogInfo(message.GetText());
                     ((ArchiveExtractorBase)this.trustLevel).GetArchivePath();
                     LogInfo("Finished extracting PGPZip files");
                 }
@@ -959,15 +959,15 @@ namespace QuadeRix
                     }
                     if (autoSelectMac)
                     {
-                        buffer.L();
+                        buffer.Reset();
                         key.WriteSubkeyList(buffer);
-                        hash = (byte)buffer.bu(0);
+                        hash = (byte)buffer.CharAt(0);
                     }
                     if (!encrypt && isSecret)
                     {
-                        buffer.L();
+                        buffer.Reset();
                         key.WriteUserIdList(buffer);
-                        compression = (byte)buffer.bu(0);
+                        compression = (byte)buffer.CharAt(0);
                     }
                     if (options.IsSegment)
                     {
@@ -980,11 +980,11 @@ namespace QuadeRix
                 }
                 if (options.IsSegment || autoSelectMac)
                 {
-                    selectedHashAlgorithm.L(PgpUtil.HashAlgorithmName(hash));
-                    buffer.L("Automatically selected signature hash algorithm: \"");
-                    buffer.o(selectedHashAlgorithm.y());
-                    buffer.o("\"");
-                    LogInfo(buffer.y());
+                    selectedHashAlgorithm.Set(PgpUtil.HashAlgorithmName(hash));
+                    buffer.Set("Automatically selected signature hash algorithm: \"");
+                    buffer.Append(selectedHashAlgorithm.GetText());
+                    buffer.Append("\"");
+                    LogInfo(buffer.GetText());
                 }
             }
             if (encrypt)
@@ -1000,15 +1000,15 @@ namespace QuadeRix
                     }
                     if (autoSelectCipher)
                     {
-                        buffer.L();
+                        buffer.Reset();
                         key.WritePrimaryKey(buffer);
-                        cipher = (byte)buffer.bu(0);
+                        cipher = (byte)buffer.CharAt(0);
                     }
                     if (isSecret)
                     {
-                        buffer.L();
+                        buffer.Reset();
                         key.WriteUserIdList(buffer);
-                        compression = (byte)buffer.bu(0);
+                        compression = (byte)buffer.CharAt(0);
                     }
                     if (allowOldPacketType)
                     {
@@ -1020,20 +1020,20 @@ namespace QuadeRix
                 }
                 if (autoSelectCipher)
                 {
-                    ownerBuffer.L(PgpUtil.SymmetricAlgorithmName(cipher));
-                    buffer.L("Automatically selected encryption algorithm: \"");
-                    buffer.o(ownerBuffer.y());
-                    buffer.o("\"");
-                    LogInfo(buffer.y());
+                    ownerBuffer.Set(PgpUtil.SymmetricAlgorithmName(cipher));
+                    buffer.Set("Automatically selected encryption algorithm: \"");
+                    buffer.Append(ownerBuffer.GetText());
+                    buffer.Append("\"");
+                    LogInfo(buffer.GetText());
                 }
             }
             if (isSecret)
             {
-                selectedCompression.L(PgpUtil.CompressionName(compression));
-                buffer.L("Automatically selected compression method: \"");
-                buffer.o(selectedCompression.y());
-                buffer.o("\"");
-                LogInfo(buffer.y());
+                selectedCompression.Set(PgpUtil.CompressionName(compression));
+                buffer.Set("Automatically selected compression method: \"");
+                buffer.Append(selectedCompression.GetText());
+                buffer.Append("\"");
+                LogInfo(buffer.GetText());
             }
         }
 
@@ -1043,23 +1043,23 @@ namespace QuadeRix
             bool clearSigned = false;
             PgpArmorCodec armor = new PgpArmorCodec();
             ListClearer.ClearList<ArrayList>(subkeys, 'Į', 'Ž');
-            if (options.Parent != null && options.Parent.j() > 0 && (base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
+            if (options.Parent != null && options.Parent.GetLength() > 0 && (base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
             {
                 detached = true;
                 LogInfo("Detached signature is present");
-                if (PgpUtil.LooksLikeFilePath(options.Parent.y()))
+                if (PgpUtil.LooksLikeFilePath(options.Parent.GetText()))
                 {
                     TextBuffer2 data = new TextBuffer2();
-                    data.L("Read deatched signature data from: \"");
-                    data.b(options.Parent.y(), options.Parent.j());
-                    data.o("\"");
-                    LogInfo(data.y());
-                    data.L();
-                    PgpUtil.LoadKeyFile(options.Parent.y(), data);
+                    data.Set("Read deatched signature data from: \"");
+                    data.b(options.Parent.GetText(), options.Parent.GetLength());
+                    data.Append("\"");
+                    LogInfo(data.GetText());
+                    data.Reset();
+                    PgpUtil.LoadKeyFile(options.Parent.GetText(), data);
                     options.Parent.bo(data);
                 }
                 LogVerbose("Checking if detached signature is ASCII armored or not");
-                if (PgpUtil.HighBitClear(options.Parent.A()[0]))
+                if (PgpUtil.HighBitClear(options.Parent.ToArray()[0]))
                 {
                     LogVerbose("Detached signature is ASCII armored, starting to decode");
                     armor.DecodeFrom(options.Parent, false);
@@ -1073,9 +1073,9 @@ namespace QuadeRix
                 else
                 {
                     LogVerbose("Detached signature is not ASCII armored");
-                    VerifyDetachedSignature(options.Parent.A(), options.Parent.j());
+                    VerifyDetachedSignature(options.Parent.ToArray(), options.Parent.GetLength());
                 }
-                options.Parent.L();
+                options.Parent.Reset();
             }
             else
             {
@@ -1098,8 +1098,8 @@ namespace QuadeRix
                 for (int i = 0; i < count; i++)
                 {
                     TextBuffer2 header = new TextBuffer2();
-                    header.L(armor.GetHeaderValue(i));
-                    if (header.dq("PGP Command Line") >= 0)
+                    header.Set(armor.GetHeaderValue(i));
+                    if (header.IndexOf("PGP Command Line") >= 0)
                     {
                         options.IsComplete = true;
                         LogVerbose("Found special version header, will recursive decode the message.");
@@ -1191,9 +1191,9 @@ namespace QuadeRix
                         {
                             TextBuffer2 keyId = new TextBuffer2();
                             CipherWriter sessionKey = (CipherWriter)packet;
-                            keyId.L();
+                            keyId.Reset();
                             PgpUtil.AddBase64(sessionKey.j(), 8, keyId);
-                            this.OnRecipientInfo(keyId.y(), PgpUtil.PublicKeyAlgorithmName(sessionKey.y()));
+                            this.OnRecipientInfo(keyId.GetText(), PgpUtil.PublicKeyAlgorithmName(sessionKey.y()));
                         }
                         else if (packet.GetTag() == 9 || packet.GetTag() == 18)
                         {
@@ -1263,7 +1263,7 @@ namespace QuadeRix
                             {
                                 throw new ConnectionException(ex, 116, "Error writing data.");
                             }
-                            passphraseBuffer.L(literal.b());
+                            passphraseBuffer.Set(literal.b());
                             LogInfo("Finished outputting message");
                             for (int i = 0; i < signaturePackets.GetCount(); i++)
                             {
@@ -1327,15 +1327,15 @@ namespace QuadeRix
             TextBuffer2 keyId = new TextBuffer2();
             TextBuffer2 sessionKey = new TextBuffer2();
             byte algorithm = 0;
-            for (int i = 0; sessionKey.j() <= 0 && i < packets.GetCount(); i++)
+            for (int i = 0; sessionKey.GetLength() <= 0 && i < packets.GetCount(); i++)
             {
                 PgpPacket item = (PgpPacket)packets.GetItem(i);
                 if (item.GetTag() == 1)
                 {
                     CipherWriter encrypted = (CipherWriter)item;
-                    keyId.L();
+                    keyId.Reset();
                     PgpUtil.AddBase64(encrypted.j(), 8, keyId);
-                    PgpKey key = this.FindDecryptionKey(keyId.y(), false);
+                    PgpKey key = this.FindDecryptionKey(keyId.GetText(), false);
                     if (key != null)
                     {
                         key.SetKeyContext(this);
@@ -1355,18 +1355,18 @@ namespace QuadeRix
                 }
             }
             TextBuffer2 message = new TextBuffer2();
-            message.L("Symmetric algorithm is: ");
-            message.o(PgpUtil.SymmetricAlgorithmName(algorithm));
-            LogInfo(message.y());
-            for (int i = 0; sessionKey.j() <= 0 && i < packets.GetCount(); i++)
+            message.Set("Symmetric algorithm is: ");
+            message.Append(PgpUtil.SymmetricAlgorithmName(algorithm));
+            LogInfo(message.GetText());
+            for (int i = 0; sessionKey.GetLength() <= 0 && i < packets.GetCount(); i++)
             {
                 PgpPacket item = (PgpPacket)packets.GetItem(i);
                 if (item.GetTag() == 1)
                 {
                     CipherWriter encrypted = (CipherWriter)item;
-                    keyId.L();
+                    keyId.Reset();
                     PgpUtil.AddBase64(encrypted.j(), 8, keyId);
-                    PgpKey key = this.FindDecryptionKey(keyId.y(), true);
+                    PgpKey key = this.FindDecryptionKey(keyId.GetText(), true);
                     if (key != null)
                     {
                         key.SetKeyContext(this);
@@ -1376,29 +1376,29 @@ namespace QuadeRix
                     }
                 }
             }
-            if (sessionKey.j() <= 0)
+            if (sessionKey.GetLength() <= 0)
             {
                 throw new ConnectionException(130, "The required decryption key was not specified.");
             }
             if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("Unsupported symmetric algorithm: ");
-                error.o(PgpUtil.SymmetricAlgorithmName(algorithm));
-                error.o(".");
-                throw new ConnectionException(125, error.y());
+                error.Set("Unsupported symmetric algorithm: ");
+                error.Append(PgpUtil.SymmetricAlgorithmName(algorithm));
+                error.Append(".");
+                throw new ConnectionException(125, error.GetText());
             }
             LogVerbose("Decrypted packets:");
             if (packet.GetTag() == 9)
             {
                 SymmetricEncDataPacket data = (SymmetricEncDataPacket)packet;
-                data.DecryptPrefix(sessionKey.A(), sessionKey.j(), (int)algorithm);
+                data.DecryptPrefix(sessionKey.ToArray(), sessionKey.GetLength(), (int)algorithm);
                 ReadPackets((IByteCounter)data, decodeOnly, decrypt, verify, state);
             }
             else if (packet.GetTag() == 18)
             {
                 SymmetricEncIntegrityPacket data = (SymmetricEncIntegrityPacket)packet;
-                data.VerifyPrefix(sessionKey.A(), sessionKey.j(), algorithm);
+                data.VerifyPrefix(sessionKey.ToArray(), sessionKey.GetLength(), algorithm);
                 ReadPackets((IByteCounter)data, decodeOnly, decrypt, verify, state);
                 data.VerifyTrailer();
             }
@@ -1408,10 +1408,10 @@ namespace QuadeRix
         {
             TextBuffer2 message = new TextBuffer2();
             TextBuffer2 hashHeaders = new TextBuffer2();
-            hashHeaders.L(armor.GetHashHeaders());
+            hashHeaders.Set(armor.GetHashHeaders());
             ElementList hashes = new ElementList();
             TextBuffer2 hashIds = new TextBuffer2();
-            if (hashHeaders.j() > 0)
+            if (hashHeaders.GetLength() > 0)
             {
                 int end = 0;
                 int start = 0;
@@ -1419,15 +1419,15 @@ namespace QuadeRix
                 do
                 {
                     start = end;
-                    end = hashHeaders.L(",", start);
-                    end = end < 0 ? hashHeaders.j() : end;
+                    end = hashHeaders.IndexOf(",", start);
+                    end = end < 0 ? hashHeaders.GetLength() : end;
                     name.k(hashHeaders.bv(start), end - start);
                     name.b();
-                    hashIds.@do(PgpUtil.HashAlgorithmId(name.y()));
-                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)PgpUtil.HashAlgorithmId(name.y()));
+                    hashIds.@do(PgpUtil.HashAlgorithmId(name.GetText()));
+                    HashAlgorithm hash = PgpUtil.NewHashAlgorithm((int)PgpUtil.HashAlgorithmId(name.GetText()));
                     SessionHandler.CollectState<ArrayList, object>(hashes, hash, 149, 240);
                     end++;
-                } while (end <= hashHeaders.j());
+                } while (end <= hashHeaders.GetLength());
             }
             else
             {
@@ -1449,11 +1449,11 @@ namespace QuadeRix
                     read = armor.ReadDecodedWithFlag(buffer, 131072, true);
                     if (read > 0)
                     {
-                        line.L();
+                        line.Reset();
                         PgpUtil.SplitChunkIntoLines(buffer, read, false, line, pending);
                         for (int i = 0; i < hashes.GetCount(); i++)
                         {
-                            PgpUtil.UpdateHashRange((HashAlgorithm)hashes.GetItem(i), line.A(), 0, line.j());
+                            PgpUtil.UpdateHashRange((HashAlgorithm)hashes.GetItem(i), line.ToArray(), 0, line.GetLength());
                         }
                         this.outputStream.WriteBlock(buffer, 0, read);
                     }
@@ -1461,11 +1461,11 @@ namespace QuadeRix
                     {
                         TextBuffer2 rest = new TextBuffer2();
                         PgpUtil.SplitIntoLines(pending, rest);
-                        if (rest.j() > 0)
+                        if (rest.GetLength() > 0)
                         {
                             for (int i = 0; i < hashes.GetCount(); i++)
                             {
-                                PgpUtil.UpdateHash((HashAlgorithm)hashes.GetItem(i), rest.A(), rest.j());
+                                PgpUtil.UpdateHash((HashAlgorithm)hashes.GetItem(i), rest.ToArray(), rest.GetLength());
                             }
                         }
                     }
@@ -1489,10 +1489,10 @@ namespace QuadeRix
                 }
             } while (read >= 0);
             ElementList packets = new ElementList();
-            KeyRingIo.c(packets, signatureData.A(), signatureData.j());
-            message.L("Packets in clear signature: count = ");
+            KeyRingIo.c(packets, signatureData.ToArray(), signatureData.GetLength());
+            message.Set("Packets in clear signature: count = ");
             message.v(packets.GetCount());
-            LogVerbose(message.y());
+            LogVerbose(message.GetText());
             LogPackets(packets);
             for (int i = 0; i < packets.GetCount(); i++)
             {
@@ -1508,12 +1508,12 @@ namespace QuadeRix
         {
             TextBuffer2 keyId = new TextBuffer2();
             PgpUtil.AddBase64(signature.GetIssuerKeyId(), 8, keyId);
-            OnSignatureInfo(keyId.y(), PgpUtil.HashAlgorithmName(signature.GetHashAlgorithm()), PgpUtil.PublicKeyAlgorithmName(signature.GetPublicKeyAlgorithm()));
+            OnSignatureInfo(keyId.GetText(), PgpUtil.HashAlgorithmName(signature.GetHashAlgorithm()), PgpUtil.PublicKeyAlgorithmName(signature.GetPublicKeyAlgorithm()));
             int result = VerifyKeyNotFound;
-            PgpKey key = FindVerifyingKey(keyId.y());
+            PgpKey key = FindVerifyingKey(keyId.GetText());
             if (key != null)
             {
-                bool valid = key.VerifyData(signature, keyId.y(), hash);
+                bool valid = key.VerifyData(signature, keyId.GetText(), hash);
                 result = valid ? VerifySucceeded : VerifyFailed;
             }
             if (options.IsGroup)
@@ -1527,7 +1527,7 @@ namespace QuadeRix
                     throw new ConnectionException(119, "The signature could not be verified.");
                 }
             }
-            this.ReportSignatureResult(keyId.y(), result);
+            this.ReportSignatureResult(keyId.GetText(), result);
         }
 
         private void VerifyDetachedSignature(byte[] data, int length)
@@ -1535,9 +1535,9 @@ namespace QuadeRix
             ElementList packets = new ElementList();
             TextBuffer2 message = new TextBuffer2();
             KeyRingIo.c(packets, data, length);
-            message.L("Packets in detached signature: count = ");
+            message.Set("Packets in detached signature: count = ");
             message.v(packets.GetCount());
-            LogVerbose(message.y());
+            LogVerbose(message.GetText());
             LogPackets(packets);
             ElementList hashes = new ElementList();
             for (int i = 0; i < packets.GetCount(); i++)
@@ -1593,38 +1593,38 @@ namespace QuadeRix
         {
             TextBuffer2 data = new TextBuffer2();
             bool detached = false;
-            if (options.Parent != null && options.Parent.j() > 0 && (base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
+            if (options.Parent != null && options.Parent.GetLength() > 0 && (base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
             {
                 detached = true;
                 LogInfo("Detached signature is present, starting to verify detached signature");
-                if (PgpUtil.LooksLikeFilePath(options.Parent.y()))
+                if (PgpUtil.LooksLikeFilePath(options.Parent.GetText()))
                 {
                     TextBuffer2 signature = new TextBuffer2();
-                    signature.L("Read deatched signature data from: \"");
-                    signature.b(options.Parent.y(), options.Parent.j());
-                    signature.o("\"");
-                    LogInfo(signature.y());
-                    signature.L();
-                    PgpUtil.LoadKeyFile(options.Parent.y(), signature);
+                    signature.Set("Read deatched signature data from: \"");
+                    signature.b(options.Parent.GetText(), options.Parent.GetLength());
+                    signature.Append("\"");
+                    LogInfo(signature.GetText());
+                    signature.Reset();
+                    PgpUtil.LoadKeyFile(options.Parent.GetText(), signature);
                     options.Parent.bo(signature);
                 }
                 data.bo(options.Parent);
-                options.Parent.L();
+                options.Parent.Reset();
             }
             else
             {
                 ReadAll(inputStream, data);
-                if (!base.isLocked && data.j() <= 0)
+                if (!base.isLocked && data.GetLength() <= 0)
                 {
                     throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
                 }
             }
-            if (data.j() <= 0)
+            if (data.GetLength() <= 0)
             {
                 return;
             }
             ListClearer.ClearList<ArrayList>(subkeys, 'þ', '\u00AD');
-            if (PgpUtil.HighBitClear(data.A()[0]))
+            if (PgpUtil.HighBitClear(data.ToArray()[0]))
             {
                 PgpArmorCodec armor = new PgpArmorCodec();
                 LogInfo("Message is ASCII armored, starting to decode ASCII armor");
@@ -1658,8 +1658,8 @@ namespace QuadeRix
                     for (int i = 0; i < count; i++)
                     {
                         TextBuffer2 header = new TextBuffer2();
-                        header.L(armor.GetHeaderValue(i));
-                        if (header.dq("PGP Command Line") >= 0)
+                        header.Set(armor.GetHeaderValue(i));
+                        if (header.IndexOf("PGP Command Line") >= 0)
                         {
                             options.IsComplete = true;
                             LogVerbose("Found special Version header, will recursive decode the message.");
@@ -1670,10 +1670,10 @@ namespace QuadeRix
             }
             else if (detached)
             {
-                VerifyDetachedSignature(data.A(), data.j());
+                VerifyDetachedSignature(data.ToArray(), data.GetLength());
             }
             ElementList packets = new ElementList();
-            KeyRingIo.c(packets, data.A(), data.j());
+            KeyRingIo.c(packets, data.ToArray(), data.GetLength());
             LogInfo("Starting to decode packets");
             LogPackets(packets);
             DecodePackets(packets, base.keyLength == ModeDecodeOnly, base.keyLength == ModeDecrypt || base.keyLength == ModeDecryptAndVerify, base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify);
@@ -1819,10 +1819,10 @@ namespace QuadeRix
                             TextBuffer2 data = new TextBuffer2();
                             LogInfo("Starting to decompress message");
                             ((CompressedDataPacket)packet).Decompress(data);
-                            KeyRingIo.c(decompressed, data.A(), data.j());
-                            message.L("Decompressed packets: count = ");
+                            KeyRingIo.c(decompressed, data.ToArray(), data.GetLength());
+                            message.Set("Decompressed packets: count = ");
                             message.v(decompressed.GetCount());
-                            LogVerbose(message.y());
+                            LogVerbose(message.GetText());
                             LogPackets(decompressed);
                             packets.RemoveAtIndex(index);
                             for (int i = 0; i < decompressed.GetCount(); i++)
@@ -1867,7 +1867,7 @@ namespace QuadeRix
                                 {
                                     throw new ConnectionException(ex, 116, "Error writing data.");
                                 }
-                                passphraseBuffer.L(literal.b());
+                                passphraseBuffer.Set(literal.b());
                                 LogInfo("Finished outputing message");
                             }
                         }
@@ -1878,9 +1878,9 @@ namespace QuadeRix
 
         private void VerifyWithHash(PgpVerifierKey signature, TextBuffer2 hashIds, ElementList hashes)
         {
-            for (int i = 0; i < hashIds.j(); i++)
+            for (int i = 0; i < hashIds.GetLength(); i++)
             {
-                if (signature.GetHashAlgorithm() == (hashIds.bu(i) & 255))
+                if (signature.GetHashAlgorithm() == (hashIds.CharAt(i) & 255))
                 {
                     HashAlgorithm hash = PgpUtil.Unwrap((HashAlgorithm)hashes.GetItem(i));
                     this.VerifySignature(signature, hash);
@@ -1911,7 +1911,7 @@ namespace QuadeRix
             PgpUtil.AddDecodedText(text, armorText);
             try
             {
-                this.outputStream.WriteBlock(text.A(), 0, text.j());
+                this.outputStream.WriteBlock(text.ToArray(), 0, text.GetLength());
             }
             catch (IOException ex)
             {
@@ -1919,14 +1919,14 @@ namespace QuadeRix
             }
             ElementList packets = new ElementList();
             KeyRingIo.c(packets, data, length);
-            message.L("Packets in clear signature: count = ");
+            message.Set("Packets in clear signature: count = ");
             message.v(packets.GetCount());
-            LogVerbose(message.y());
+            LogVerbose(message.GetText());
             LogPackets(packets);
             TextBuffer2 canonical = new TextBuffer2();
             LiteralDataPacket literal = new LiteralDataPacket();
             PgpUtil.SplitIntoLines(text, canonical);
-            literal.A(canonical.A(), canonical.j());
+            literal.A(canonical.ToArray(), canonical.GetLength());
             literal.o(116);
             for (int i = 0; i < packets.GetCount(); i++)
             {
@@ -1947,9 +1947,9 @@ namespace QuadeRix
                 if (packet.GetTag() == 1)
                 {
                     CipherWriter encrypted = (CipherWriter)packet;
-                    keyId.L();
+                    keyId.Reset();
                     PgpUtil.AddBase64(encrypted.j(), 8, keyId);
-                    this.OnRecipientInfo(keyId.y(), PgpUtil.PublicKeyAlgorithmName(encrypted.y()));
+                    this.OnRecipientInfo(keyId.GetText(), PgpUtil.PublicKeyAlgorithmName(encrypted.y()));
                 }
             }
             if (decodeOnly)
@@ -1958,15 +1958,15 @@ namespace QuadeRix
             }
             TextBuffer2 sessionKey = new TextBuffer2();
             byte algorithm = 0;
-            for (int i = start; sessionKey.j() <= 0 && i < end; i++)
+            for (int i = start; sessionKey.GetLength() <= 0 && i < end; i++)
             {
                 PgpPacket packet = (PgpPacket)packets.GetItem(i);
                 if (packet.GetTag() == 1)
                 {
                     CipherWriter encrypted = (CipherWriter)packet;
-                    keyId.L();
+                    keyId.Reset();
                     PgpUtil.AddBase64(encrypted.j(), 8, keyId);
-                    PgpKey key = this.FindDecryptionKey(keyId.y(), false);
+                    PgpKey key = this.FindDecryptionKey(keyId.GetText(), false);
                     if (key != null)
                     {
                         key.SetKeyContext(this);
@@ -1986,18 +1986,18 @@ namespace QuadeRix
                 }
             }
             TextBuffer2 message = new TextBuffer2();
-            message.L("Symmetric algorithm is: ");
-            message.o(PgpUtil.SymmetricAlgorithmName(algorithm));
-            LogInfo(message.y());
-            for (int i = start; sessionKey.j() <= 0 && i < end; i++)
+            message.Set("Symmetric algorithm is: ");
+            message.Append(PgpUtil.SymmetricAlgorithmName(algorithm));
+            LogInfo(message.GetText());
+            for (int i = start; sessionKey.GetLength() <= 0 && i < end; i++)
             {
                 PgpPacket packet = (PgpPacket)packets.GetItem(i);
                 if (packet.GetTag() == 1)
                 {
                     CipherWriter encrypted = (CipherWriter)packet;
-                    keyId.L();
+                    keyId.Reset();
                     PgpUtil.AddBase64(encrypted.j(), 8, keyId);
-                    PgpKey key = this.FindDecryptionKey(keyId.y(), true);
+                    PgpKey key = this.FindDecryptionKey(keyId.GetText(), true);
                     if (key != null)
                     {
                         key.SetKeyContext(this);
@@ -2007,38 +2007,38 @@ namespace QuadeRix
                     }
                 }
             }
-            if (sessionKey.j() <= 0)
+            if (sessionKey.GetLength() <= 0)
             {
                 throw new ConnectionException(130, "The required decryption key was not specified.");
             }
             if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("Unsupported symmetric algorithm: ");
-                error.o(PgpUtil.SymmetricAlgorithmName(algorithm));
-                error.o(".");
-                throw new ConnectionException(125, error.y());
+                error.Set("Unsupported symmetric algorithm: ");
+                error.Append(PgpUtil.SymmetricAlgorithmName(algorithm));
+                error.Append(".");
+                throw new ConnectionException(125, error.GetText());
             }
             LogVerbose("Decrypted packets:");
             TextBuffer2 plain = new TextBuffer2();
             for (int i = start; i < end; i++)
             {
                 PgpPacket packet = (PgpPacket)packets.GetItem(i);
-                plain.L();
+                plain.Reset();
                 if (packet.GetTag() == 9)
                 {
                     SymmetricEncDataPacket data = (SymmetricEncDataPacket)packet;
-                    data.DecryptInto(sessionKey.A(), sessionKey.j(), algorithm, plain);
+                    data.DecryptInto(sessionKey.ToArray(), sessionKey.GetLength(), algorithm, plain);
                 }
                 else if (packet.GetTag() == 18)
                 {
                     SymmetricEncIntegrityPacket data = (SymmetricEncIntegrityPacket)packet;
-                    data.DecryptAndVerify(sessionKey.A(), sessionKey.j(), algorithm, plain);
+                    data.DecryptAndVerify(sessionKey.ToArray(), sessionKey.GetLength(), algorithm, plain);
                     data.VerifyTrailer();
                 }
-                if (plain.j() > 0)
+                if (plain.GetLength() > 0)
                 {
-                    KeyRingIo.c(decrypted, plain.A(), plain.j());
+                    KeyRingIo.c(decrypted, plain.ToArray(), plain.GetLength());
                 }
             }
             LogPackets(decrypted);
@@ -2076,9 +2076,9 @@ namespace QuadeRix
             CompressedDataPacket compressed = new CompressedDataPacket();
             if (encrypt)
             {
-                message.L("Starting to encrypt, encryption algorithm is ");
-                message.o(GetCompressionAlgorithm());
-                LogInfo(message.y());
+                message.Set("Starting to encrypt, encryption algorithm is ");
+                message.Append(GetCompressionAlgorithm());
+                LogInfo(message.GetText());
                 if (hasPassphrase)
                 {
                     protectedPacket.SetSink(target);
@@ -2094,9 +2094,9 @@ namespace QuadeRix
             }
             if (compress)
             {
-                message.L("Starting to compress, compression algorithm is ");
-                message.o(GetEncryptionAlgorithm());
-                LogInfo(message.y());
+                message.Set("Starting to compress, compression algorithm is ");
+                message.Append(GetEncryptionAlgorithm());
+                LogInfo(message.GetText());
                 compressed.SetSink(target);
                 compressed.SetLevel(base.algorithmCode);
                 compressed.SetAlgorithm(PgpUtil.CompressionAlgorithmId(GetEncryptionAlgorithm()));
@@ -2107,17 +2107,17 @@ namespace QuadeRix
             HashAlgorithm hash = null;
             if (sign)
             {
-                message.L("Starting one pass signature, signing algorithm is ");
-                message.o(GetSigningAlgorithm());
-                LogInfo(message.y());
+                message.Set("Starting one pass signature, signing algorithm is ");
+                message.Append(GetSigningAlgorithm());
+                LogInfo(message.GetText());
                 byte hashId = PgpUtil.HashAlgorithmId(GetSigningAlgorithm());
                 if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
                 {
                     TextBuffer2 error = new TextBuffer2();
-                    error.L("Unsupported signing algorithm: ");
-                    error.o(GetSigningAlgorithm());
-                    error.o(".");
-                    throw new ConnectionException(126, error.y());
+                    error.Set("Unsupported signing algorithm: ");
+                    error.Append(GetSigningAlgorithm());
+                    error.Append(".");
+                    throw new ConnectionException(126, error.GetText());
                 }
                 TextBuffer2 data = new TextBuffer2();
                 ElementList packets = new ElementList();
@@ -2125,18 +2125,18 @@ namespace QuadeRix
                 AddSignaturePackets(hash, signers, packets, true, false);
                 LogPackets(packets);
                 KeyRingIo.m(packets, data);
-                target.WriteBytes(data.A(), data.j());
+                target.WriteBytes(data.ToArray(), data.GetLength());
             }
             LogInfo("Starting to write PGPLiteralDataPacket");
             LiteralDataPacket literal = new LiteralDataPacket();
-            if (passphraseBuffer.j() > 0)
+            if (passphraseBuffer.GetLength() > 0)
             {
-                literal.L(passphraseBuffer.y());
+                literal.L(passphraseBuffer.GetText());
             }
-            else if (base.keyIdBuffer.j() > 0)
+            else if (base.keyIdBuffer.GetLength() > 0)
             {
-                PgpUtil.AddLiteralText(base.keyIdBuffer.y(), passphraseBuffer);
-                literal.L(passphraseBuffer.y());
+                PgpUtil.AddLiteralText(base.keyIdBuffer.GetText(), passphraseBuffer);
+                literal.L(passphraseBuffer.GetText());
             }
             literal.SetSink(target);
             LogPacket(literal);
@@ -2179,15 +2179,15 @@ namespace QuadeRix
             LogInfo("Finished writing PGPLiteralDataPacket");
             if (sign)
             {
-                message.L("Starting signing, signing algorithm is ");
-                message.o(GetSigningAlgorithm());
-                LogInfo(message.y());
+                message.Set("Starting signing, signing algorithm is ");
+                message.Append(GetSigningAlgorithm());
+                LogInfo(message.GetText());
                 TextBuffer2 data = new TextBuffer2();
                 ElementList packets = new ElementList();
                 AddSignaturePackets(hash, signers, packets, false, true);
                 LogPackets(packets);
                 KeyRingIo.m(packets, data);
-                target.WriteBytes(data.A(), data.j());
+                target.WriteBytes(data.ToArray(), data.GetLength());
                 LogInfo("Finished signing");
             }
             target.FinishEncode(true);
@@ -2211,10 +2211,10 @@ namespace QuadeRix
             if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("Unsupported symmetric algorithm: ");
-                error.o(GetCompressionAlgorithm());
-                error.o(".");
-                throw new ConnectionException(125, error.y());
+                error.Set("Unsupported symmetric algorithm: ");
+                error.Append(GetCompressionAlgorithm());
+                error.Append(".");
+                throw new ConnectionException(125, error.GetText());
             }
             TextBuffer2 sessionKey = new TextBuffer2();
             ElementList packets = new ElementList();
@@ -2222,14 +2222,14 @@ namespace QuadeRix
             LogPackets(packets);
             TextBuffer2 data = new TextBuffer2();
             KeyRingIo.m(packets, data);
-            target.WriteBytes(data.A(), data.j());
+            target.WriteBytes(data.ToArray(), data.GetLength());
             if (hasPassphrase)
             {
-                ((SymmetricEncIntegrityPacket)packet).InitializeDecryption(sessionKey.A(), sessionKey.j(), (int)algorithm);
+                ((SymmetricEncIntegrityPacket)packet).InitializeDecryption(sessionKey.ToArray(), sessionKey.GetLength(), (int)algorithm);
             }
             else
             {
-                ((SymmetricEncDataPacket)packet).PrepareResyncCipher(sessionKey.A(), sessionKey.j(), algorithm);
+                ((SymmetricEncDataPacket)packet).PrepareResyncCipher(sessionKey.ToArray(), sessionKey.GetLength(), algorithm);
             }
         }
 
@@ -2239,10 +2239,10 @@ namespace QuadeRix
             if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("Unsupported signing algorithm: ");
-                error.o(GetSigningAlgorithm());
-                error.o(".");
-                throw new ConnectionException(126, error.y());
+                error.Set("Unsupported signing algorithm: ");
+                error.Append(GetSigningAlgorithm());
+                error.Append(".");
+                throw new ConnectionException(126, error.GetText());
             }
             PgpArmorCodec armor = new PgpArmorCodec();
             AddHeaders(armor);
@@ -2273,11 +2273,11 @@ namespace QuadeRix
                     armor.WriteBuffered(buffer, read, true);
                     try
                     {
-                        canonical.L();
-                        escaped.L();
+                        canonical.Reset();
+                        escaped.Reset();
                         PgpUtil.NormalizeLineEndings(buffer, read, escaped);
-                        PgpUtil.SplitChunkIntoLines(escaped.A(), escaped.j(), false, canonical, pending);
-                        PgpUtil.UpdateHash(hash, canonical.A(), canonical.j());
+                        PgpUtil.SplitChunkIntoLines(escaped.ToArray(), escaped.GetLength(), false, canonical, pending);
+                        PgpUtil.UpdateHash(hash, canonical.ToArray(), canonical.GetLength());
                     }
                     catch (CryptographicException ex)
                     {
@@ -2287,14 +2287,14 @@ namespace QuadeRix
                 else
                 {
                     TextBuffer2 rest = new TextBuffer2();
-                    escaped.L();
-                    PgpUtil.NormalizeLineEndings(pending.A(), pending.j(), escaped);
+                    escaped.Reset();
+                    PgpUtil.NormalizeLineEndings(pending.ToArray(), pending.GetLength(), escaped);
                     PgpUtil.SplitIntoLines(escaped, rest);
-                    if (rest.j() > 0)
+                    if (rest.GetLength() > 0)
                     {
                         try
                         {
-                            PgpUtil.UpdateHash(hash, rest.A(), rest.j());
+                            PgpUtil.UpdateHash(hash, rest.ToArray(), rest.GetLength());
                         }
                         catch (CryptographicException ex)
                         {
@@ -2310,16 +2310,16 @@ namespace QuadeRix
             }
             LogInfo("Finished writing message");
             TextBuffer2 message = new TextBuffer2();
-            message.L("Starting signing, signing algorithm is ");
-            message.o(GetSigningAlgorithm());
-            LogInfo(message.y());
+            message.Set("Starting signing, signing algorithm is ");
+            message.Append(GetSigningAlgorithm());
+            LogInfo(message.GetText());
             ElementList signers = userIds;
             ElementList packets = new ElementList();
             AddSignaturePackets(hash, signers, packets, false, true);
             LogInfo("Finished signing");
             TextBuffer2 data = new TextBuffer2();
             KeyRingIo.m(packets, data);
-            armor.WriteBytes(data.A(), data.j());
+            armor.WriteBytes(data.ToArray(), data.GetLength());
             armor.FinishEncode(true);
         }
 
@@ -2399,28 +2399,28 @@ namespace QuadeRix
                 TextBuffer2 data = new TextBuffer2();
                 LogInfo("Starting to build PGPLiteralDataPacket");
                 ReadAll(inputStream, data);
-                if (!base.isLocked && data.j() <= 0)
+                if (!base.isLocked && data.GetLength() <= 0)
                 {
                     throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
                 }
-                if (passphraseBuffer.j() > 0)
+                if (passphraseBuffer.GetLength() > 0)
                 {
-                    literal.L(passphraseBuffer.y());
+                    literal.L(passphraseBuffer.GetText());
                 }
-                else if (base.keyIdBuffer.j() > 0)
+                else if (base.keyIdBuffer.GetLength() > 0)
                 {
-                    PgpUtil.AddLiteralText(base.keyIdBuffer.y(), passphraseBuffer);
-                    literal.L(passphraseBuffer.y());
+                    PgpUtil.AddLiteralText(base.keyIdBuffer.GetText(), passphraseBuffer);
+                    literal.L(passphraseBuffer.GetText());
                 }
-                literal.A(data.A(), data.j());
+                literal.A(data.ToArray(), data.GetLength());
                 LogPacket(literal);
                 LogInfo("Finished building PGPLiteralDataPacket");
                 TextBuffer2 message = new TextBuffer2();
                 if (sign)
                 {
-                    message.L("Starting signing, signing algorithm is ");
-                    message.o(GetSigningAlgorithm());
-                    LogInfo(message.y());
+                    message.Set("Starting signing, signing algorithm is ");
+                    message.Append(GetSigningAlgorithm());
+                    LogInfo(message.GetText());
                     ListClearer.ClearList<ArrayList>(packets, 'Š', 'ĳ');
                     SignLiteral(literal, packets);
                     LogPackets(packets);
@@ -2432,15 +2432,15 @@ namespace QuadeRix
                 }
                 if (compress)
                 {
-                    message.L("Starting to compress, compression algorithm is ");
-                    message.o(GetEncryptionAlgorithm());
-                    LogInfo(message.y());
+                    message.Set("Starting to compress, compression algorithm is ");
+                    message.Append(GetEncryptionAlgorithm());
+                    LogInfo(message.GetText());
                     CompressedDataPacket compressed = new CompressedDataPacket();
                     TextBuffer2 plain = new TextBuffer2();
                     compressed.SetLevel(base.algorithmCode);
                     compressed.SetAlgorithm(PgpUtil.CompressionAlgorithmId(GetEncryptionAlgorithm()));
                     KeyRingIo.m(packets, plain);
-                    compressed.Decompress(plain.A(), plain.j());
+                    compressed.Decompress(plain.ToArray(), plain.GetLength());
                     ListClearer.ClearList<ArrayList>(packets, 'ɬ', 'ȿ');
                     SessionHandler.CollectState<ArrayList, object>(packets, compressed, 772, 865);
                     LogPackets(packets);
@@ -2448,9 +2448,9 @@ namespace QuadeRix
                 }
                 if (encrypt)
                 {
-                    message.L("Starting to encrypt, encryption algorithm is ");
-                    message.o(GetCompressionAlgorithm());
-                    LogInfo(message.y());
+                    message.Set("Starting to encrypt, encryption algorithm is ");
+                    message.Append(GetCompressionAlgorithm());
+                    LogInfo(message.GetText());
                     EncryptPackets(packets);
                     LogPackets(packets);
                     LogInfo("Finished encrypting data");
@@ -2467,20 +2467,20 @@ namespace QuadeRix
                 AddHeaders(armor);
                 armor.SetWrapLines(options.HasChildren);
                 armor.SetBlockType(base.isPrimary ? 5 : 0);
-                armor.SetBinaryData(output.A(), output.j());
-                output.L();
+                armor.SetBinaryData(output.ToArray(), output.GetLength());
+                output.Reset();
                 armor.WriteArmor(output);
             }
             try
             {
-                this.outputStream.WriteBlock(output.A(), 0, output.j());
+                this.outputStream.WriteBlock(output.ToArray(), 0, output.GetLength());
             }
             catch (IOException ex)
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("An I/O exception has occurred: ");
-                error.o(ConnectionException.GetExceptionText(ex));
-                throw new ConnectionException(116, error.y());
+                error.Set("An I/O exception has occurred: ");
+                error.Append(ConnectionException.GetExceptionText(ex));
+                throw new ConnectionException(116, error.GetText());
             }
             LogInfo("Finished writing output");
         }
@@ -2508,10 +2508,10 @@ namespace QuadeRix
             if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("Unsupported signing algorithm: ");
-                error.o(GetSigningAlgorithm());
-                error.o(".");
-                throw new ConnectionException(126, error.y());
+                error.Set("Unsupported signing algorithm: ");
+                error.Append(GetSigningAlgorithm());
+                error.Append(".");
+                throw new ConnectionException(126, error.GetText());
             }
             ElementList signers = userIds;
             int count = 0;
@@ -2547,7 +2547,7 @@ namespace QuadeRix
                     hasData = true;
                     for (int i = 0; i < hashes.GetCount(); i++)
                     {
-                        if (usable.bu(i) != 0 && hashes.GetItem(i) != null)
+                        if (usable.CharAt(i) != 0 && hashes.GetItem(i) != null)
                         {
                             PgpUtil.UpdateHashRange((HashAlgorithm)hashes.GetItem(i), buffer, 0, read);
                         }
@@ -2587,13 +2587,13 @@ namespace QuadeRix
             TextBuffer2 escaped = new TextBuffer2();
             LiteralDataPacket literal = new LiteralDataPacket();
             ReadAll(inputStream, data);
-            PgpUtil.NormalizeLineEndings(data.A(), data.j(), escaped);
+            PgpUtil.NormalizeLineEndings(data.ToArray(), data.GetLength(), escaped);
             PgpUtil.SplitIntoLines(escaped, canonical);
-            if (!base.isLocked && canonical.j() <= 0)
+            if (!base.isLocked && canonical.GetLength() <= 0)
             {
                 throw new ConnectionException(141, PgpUtil.PacketErrorText(141));
             }
-            literal.A(canonical.A(), canonical.j());
+            literal.A(canonical.ToArray(), canonical.GetLength());
             literal.o(116);
             ElementList signaturePackets = new ElementList();
             ElementList packets = new ElementList();
@@ -2611,23 +2611,23 @@ namespace QuadeRix
             TextBuffer2 output = new TextBuffer2();
             AddHeaders(armor);
             armor.SetBlockType(6);
-            PgpUtil.AddBytes(text, data.A(), 0, data.j());
-            armor.SetArmorText(text.y());
+            PgpUtil.AddBytes(text, data.ToArray(), 0, data.GetLength());
+            armor.SetArmorText(text.GetText());
             armor.SetHashHeaders(GetSigningAlgorithm());
-            escaped.L();
+            escaped.Reset();
             KeyRingIo.m(signaturePackets, escaped);
-            armor.SetBinaryData(escaped.A(), escaped.j());
+            armor.SetBinaryData(escaped.ToArray(), escaped.GetLength());
             armor.WriteArmor(output);
             try
             {
-                this.outputStream.WriteBlock(output.A(), 0, output.j());
+                this.outputStream.WriteBlock(output.ToArray(), 0, output.GetLength());
             }
             catch (IOException ex)
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("An I/O exception has occurred: ");
-                error.o(ConnectionException.GetExceptionText(ex));
-                throw new ConnectionException(ex, 116, error.y());
+                error.Set("An I/O exception has occurred: ");
+                error.Append(ConnectionException.GetExceptionText(ex));
+                throw new ConnectionException(ex, 116, error.GetText());
             }
         }
 
@@ -2637,10 +2637,10 @@ namespace QuadeRix
             if (!PgpUtil.HasByte(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("Unsupported signing algorithm: ");
-                error.o(GetSigningAlgorithm());
-                error.o(".");
-                throw new ConnectionException(126, error.y());
+                error.Set("Unsupported signing algorithm: ");
+                error.Append(GetSigningAlgorithm());
+                error.Append(".");
+                throw new ConnectionException(126, error.GetText());
             }
             ElementList signers = userIds;
             int count = 0;
@@ -2698,10 +2698,10 @@ namespace QuadeRix
             if (!PgpUtil.HasByte(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
             {
                 TextBuffer2 error = new TextBuffer2();
-                error.L("Unsupported symmetric algorithm: ");
-                error.o(GetCompressionAlgorithm());
-                error.o(".");
-                throw new ConnectionException(125, error.y());
+                error.Set("Unsupported symmetric algorithm: ");
+                error.Append(GetCompressionAlgorithm());
+                error.Append(".");
+                throw new ConnectionException(125, error.GetText());
             }
             TextBuffer2 plain = new TextBuffer2();
             KeyRingIo.m(packets, plain);
@@ -2711,13 +2711,13 @@ namespace QuadeRix
             if (hasPassphrase)
             {
                 SymmetricEncIntegrityPacket packet = new SymmetricEncIntegrityPacket();
-                packet.EncryptWithMdc(sessionKey.A(), sessionKey.j(), (int)algorithm, plain.A(), plain.j());
+                packet.EncryptWithMdc(sessionKey.ToArray(), sessionKey.GetLength(), (int)algorithm, plain.ToArray(), plain.GetLength());
                 SessionHandler.CollectState<ArrayList, object>(packets, packet, 155, 254);
             }
             else
             {
                 SymmetricEncDataPacket packet = new SymmetricEncDataPacket();
-                packet.DecryptChunk(sessionKey.A(), sessionKey.j(), (int)algorithm, plain.A(), plain.j());
+                packet.DecryptChunk(sessionKey.ToArray(), sessionKey.GetLength(), (int)algorithm, plain.ToArray(), plain.GetLength());
                 packets.Add(packet);
             }
         }
@@ -2735,7 +2735,7 @@ namespace QuadeRix
             else
             {
                 int keySize = PgpUtil.SymmetricKeySizeOf(algorithm) / 8;
-                sessionKey.L();
+                sessionKey.Reset();
                 PgpUtil.AddRandomBytes(sessionKey, keySize);
                 ElementList recipients = recipientKeys;
                 int count = 0;
@@ -2747,7 +2747,7 @@ namespace QuadeRix
                         count++;
                         CipherWriter packet = new CipherWriter();
                         packet.S(algorithm);
-                        packet.w(sessionKey.A(), sessionKey.j());
+                        packet.w(sessionKey.ToArray(), sessionKey.GetLength());
                         key.ApplyPublicKeyFilter(packet);
                         SessionHandler.CollectState<ArrayList, object>(packets, packet, 181, 208);
                     }
@@ -2774,7 +2774,7 @@ namespace QuadeRix
             for (int i = 0; i < keys.GetCount(); i++)
             {
                 PgpKey key = (PgpKey)keys.GetItem(i);
-                text.L(key.GetRawText());
+                text.Set(key.GetRawText());
                 if (text.dn("*"))
                 {
                     PgpKey subkey = key.FindKeyById(keyId);
@@ -2806,7 +2806,7 @@ namespace QuadeRix
             for (int i = 0; i < keys.GetCount(); i++)
             {
                 PgpKey key = (PgpKey)keys.GetItem(i);
-                text.L(key.GetRawText());
+                text.Set(key.GetRawText());
                 if (text.dn("*"))
                 {
                     PgpKey subkey = key.FindKeyById(keyId);
@@ -2849,7 +2849,7 @@ namespace QuadeRix
             {
                 TextBuffer2 text = new TextBuffer2();
                 PgpPacket.WriteSubpackets(text, packets, logLevel >= 3);
-                OnStatusMessage(text.y());
+                OnStatusMessage(text.GetText());
             }
         }
 
@@ -2896,7 +2896,7 @@ namespace QuadeRix
             int percent = AddProgress(0L);
             OnProgress(bytesProcessed, percent, ProgressRead, flags);
             data.bo(commentBuffer);
-            commentBuffer.L();
+            commentBuffer.Reset();
         }
 
         public void OnWriteProgress(TextBuffer2 data)
@@ -2905,13 +2905,13 @@ namespace QuadeRix
             {
                 throw new ConnectionException(508, "WriteToProgressEvent is false, should not happen");
             }
-            outputMessage.F(data.A(), data.j());
+            outputMessage.F(data.ToArray(), data.GetLength());
             bool[] flags = new bool[1];
-            flags[0] = data.j() <= 0;
+            flags[0] = data.GetLength() <= 0;
             int percent = AddProgress(0L);
-            if (FireProgress((long)outputMessage.j(), bytesProcessed, percent, ProgressWrite, flags))
+            if (FireProgress((long)outputMessage.GetLength(), bytesProcessed, percent, ProgressWrite, flags))
             {
-                outputMessage.L();
+                outputMessage.Reset();
             }
         }
 
@@ -2936,82 +2936,82 @@ namespace QuadeRix
         {
             TextBuffer2 id = new TextBuffer2();
             TextBuffer2 message = new TextBuffer2();
-            message.L("Trying passphrase for key(");
-            message.o(user);
-            message.o(", id=");
-            message.o(keyId);
-            message.o(")");
-            LogVerbose(message.y());
-            id.L(keyId);
+            message.Set("Trying passphrase for key(");
+            message.Append(user);
+            message.Append(", id=");
+            message.Append(keyId);
+            message.Append(")");
+            LogVerbose(message.GetText());
+            id.Set(keyId);
             PgpUtil.Trim(id);
-            OnPassphrase(user, id.y(), passphrase);
+            OnPassphrase(user, id.GetText(), passphrase);
         }
 
         public void OnRecipientInfo(string keyId, string algorithm)
         {
             TextBuffer2 id = new TextBuffer2();
             TextBuffer2 message = new TextBuffer2();
-            message.L("Found recipient info. Key id is \"");
-            message.o(keyId);
-            message.o("\", public key algorithm is \"");
-            message.o(algorithm);
-            message.o("\"");
-            LogVerbose(message.y());
-            id.L(keyId);
+            message.Set("Found recipient info. Key id is \"");
+            message.Append(keyId);
+            message.Append("\", public key algorithm is \"");
+            message.Append(algorithm);
+            message.Append("\"");
+            LogVerbose(message.GetText());
+            id.Set(keyId);
             PgpUtil.Trim(id);
-            OnRecipientKeyInfo(id.y(), algorithm);
+            OnRecipientKeyInfo(id.GetText(), algorithm);
         }
 
         public void OnSignatureInfo(string keyId, string hashAlgorithm, string publicKeyAlgorithm)
         {
             TextBuffer2 id = new TextBuffer2();
             TextBuffer2 message = new TextBuffer2();
-            message.L("Found signature info. Key id is \"");
-            message.o(keyId);
-            message.o("\", signing algorithm is \"");
-            message.o(hashAlgorithm);
-            message.o("\", public key algorithm is \"");
-            message.o(publicKeyAlgorithm);
-            message.o("\"");
-            LogVerbose(message.y());
-            id.L(keyId);
+            message.Set("Found signature info. Key id is \"");
+            message.Append(keyId);
+            message.Append("\", signing algorithm is \"");
+            message.Append(hashAlgorithm);
+            message.Append("\", public key algorithm is \"");
+            message.Append(publicKeyAlgorithm);
+            message.Append("\"");
+            LogVerbose(message.GetText());
+            id.Set(keyId);
             PgpUtil.Trim(id);
-            this.OnSignatureKeyInfo(id.y(), hashAlgorithm, publicKeyAlgorithm);
+            this.OnSignatureKeyInfo(id.GetText(), hashAlgorithm, publicKeyAlgorithm);
         }
 
         public void ReportSignatureResult(string keyId, int result)
         {
             TextBuffer2 id = new TextBuffer2();
             TextBuffer2 message = new TextBuffer2();
-            message.L("The signature of key(id=");
-            message.o(keyId);
-            message.o(") ");
+            message.Set("The signature of key(id=");
+            message.Append(keyId);
+            message.Append(") ");
             switch (result)
             {
                 case VerifySucceeded:
-                    message.o("verification succeeded");
+                    message.Append("verification succeeded");
                     break;
                 case VerifyFailed:
-                    message.o("verification failed");
+                    message.Append("verification failed");
                     break;
                 case VerifyKeyNotFound:
-                    message.o("required key could not be found");
+                    message.Append("required key could not be found");
                     break;
             }
-            LogVerbose(message.y());
-            id.L(keyId);
+            LogVerbose(message.GetText());
+            id.Set(keyId);
             PgpUtil.Trim(id);
-            OnSignatureStatus(id.y(), result);
+            OnSignatureStatus(id.GetText(), result);
         }
 
         public void ReportError(int code, string description)
         {
             TextBuffer2 message = new TextBuffer2();
-            message.L("Error[");
+            message.Set("Error[");
             message.v(code);
-            message.o("]: ");
-            message.o(description);
-            LogInfo(message.y());
+            message.Append("]: ");
+            message.Append(description);
+            LogInfo(message.GetText());
             OnResult(code, description);
         }
 

@@ -295,12 +295,12 @@ namespace QuadeRix
 
 		public static string GetVersion()
 		{
-			bool flag = versionText.j() > 0;
+			bool flag = versionText.GetLength() > 0;
 			if (!flag)
 			{
-				versionText.L("BribeNex! OpenPGP v9.0");
+				versionText.Set("BribeNex! OpenPGP v9.0");
 			}
-			return versionText.y() as string;
+			return versionText.GetText() as string;
 		}
 
 		/// <summary>
@@ -309,7 +309,7 @@ namespace QuadeRix
 		/// </summary>
 		public static void Log(string text)
 		{
-			versionText.L(text);
+			versionText.Set(text);
 		}
 
 		/// <summary>
@@ -318,12 +318,12 @@ namespace QuadeRix
 		/// </summary>
 		public static byte[] GetKeyBytes()
 		{
-			bool flag = symmetricPreferences.j() > 0;
+			bool flag = symmetricPreferences.GetLength() > 0;
 			if (!flag)
 			{
 				symmetricPreferences.S(PgpConstants2.PreferredSymmetricAlgorithms, 8);
 			}
-			return symmetricPreferences.A() as byte[];
+			return symmetricPreferences.ToArray() as byte[];
 		}
 
 		/// <summary>
@@ -332,7 +332,7 @@ namespace QuadeRix
 		public static int GetKeyBytesLength()
 		{
 			PgpUtil.GetKeyBytes();
-			return symmetricPreferences.j();
+			return symmetricPreferences.GetLength();
 		}
 
 		/// <summary>
@@ -345,18 +345,18 @@ namespace QuadeRix
 
 		public static byte[] GetIvBytes()
 		{
-			bool flag = PgpUtil.hashPreferences.j() > 0;
+			bool flag = PgpUtil.hashPreferences.GetLength() > 0;
 			if (!flag)
 			{
 				PgpUtil.hashPreferences.S(PgpConstants2.PreferredHashAlgorithms, 7);
 			}
-			return PgpUtil.hashPreferences.A() as byte[];
+			return PgpUtil.hashPreferences.ToArray() as byte[];
 		}
 
 		public static int GetIvBytesLength()
 		{
 			PgpUtil.GetIvBytes();
-			return PgpUtil.hashPreferences.j();
+			return PgpUtil.hashPreferences.GetLength();
 		}
 
 		public static void SetIvBytes(byte[] data, int length)
@@ -366,18 +366,18 @@ namespace QuadeRix
 
 		public static byte[] GetDataBytes()
 		{
-			bool flag = PgpUtil.compressionPreferences.j() > 0;
+			bool flag = PgpUtil.compressionPreferences.GetLength() > 0;
 			if (!flag)
 			{
 				PgpUtil.compressionPreferences.S(PgpConstants2.PreferredCompressionAlgorithms, 4);
 			}
-			return (byte[])PgpUtil.compressionPreferences.A();
+			return (byte[])PgpUtil.compressionPreferences.ToArray();
 		}
 
 		public static int GetDataBytesLength()
 		{
 			PgpUtil.GetDataBytes();
-			return PgpUtil.compressionPreferences.j();
+			return PgpUtil.compressionPreferences.GetLength();
 		}
 
 		public static void SetDataBytes(byte[] data, int length)
@@ -398,9 +398,9 @@ namespace QuadeRix
 		public static string ProcessText(string value)
 		{
 			TextBuffer2 text = new TextBuffer2();
-			text.L(value);
+			text.Set(value);
 			PgpUtil.TrimBuffer(text);
-			return text.y() as string;
+			return text.GetText() as string;
 		}
 
 		/// <summary>
@@ -410,10 +410,10 @@ namespace QuadeRix
 		public static void TrimBuffer(TextBuffer2 buffer)
 		{
 			int num = PgpUtil.SizeLimitFactor * 2;
-			bool flag = buffer.j() <= num;
+			bool flag = buffer.GetLength() <= num;
 			if (!flag)
 			{
-				buffer.bg(buffer.j() - num);
+				buffer.bg(buffer.GetLength() - num);
 			}
 		}
 
@@ -494,9 +494,9 @@ namespace QuadeRix
 			if (!flag)
 			{
 				TextBuffer2 text = new TextBuffer2();
-				text.L(PgpUtil.GetHashAlgorithmName(algorithm));
-				text.o(" is not a FIPS compliant algorithm.");
-				throw new ConnectionException(126, text.y());
+				text.Set(PgpUtil.GetHashAlgorithmName(algorithm));
+				text.Append(" is not a FIPS compliant algorithm.");
+				throw new ConnectionException(126, text.GetText());
 			}
 			HashAlgorithm result;
 			try
@@ -599,19 +599,19 @@ namespace QuadeRix
 				}
 				// Clears the plain r||s concatenation built above, which is what non-DSA keys are
 				// verified against unchanged.
-				text.L();
-				while (rLength + text.j() < hashLength)
+				text.Reset();
+				while (rLength + text.GetLength() < hashLength)
 				{
-					text.z('\0');
+					text.Append('\0');
 				}
 				text.F(r, rLength);
-				while (sLength + text.j() < hashLength * 2)
+				while (sLength + text.GetLength() < hashLength * 2)
 				{
-					text.z('\0');
+					text.Append('\0');
 				}
 				text.F(s, sLength);
 			}
-			return CryptoHelper.VerifyHash(key, text.A(), hash, hashName);
+			return CryptoHelper.VerifyHash(key, text.ToArray(), hash, hashName);
 		}
 
 		public static void CreateDsaSignature(object key, byte[] hash, int hashLength, string hashName, TextBuffer2 output)
@@ -631,10 +631,10 @@ namespace QuadeRix
 				if (flag)
 				{
 					TextBuffer2 text = new TextBuffer2();
-					text.L("Incorrect hash size for DSA.  Requires a ");
+					text.Set("Incorrect hash size for DSA.  Requires a ");
 					text.v(dsaparameters.Q.Length * 8);
-					text.o(" bit or larger hash.");
-					throw new ConnectionException(120, text.y());
+					text.Append(" bit or larger hash.");
+					throw new ConnectionException(120, text.GetText());
 				}
 				flag = (dsaparameters.Q.Length < hashLength);
 				if (flag)
@@ -684,9 +684,9 @@ namespace QuadeRix
 			if (!flag)
 			{
 				TextBuffer2 text = new TextBuffer2();
-				text.L(PgpUtil.GetSymmetricAlgorithmName(algorithm));
-				text.o(" is not a FIPS compliant algorithm.");
-				throw new ConnectionException(125, text.y());
+				text.Set(PgpUtil.GetSymmetricAlgorithmName(algorithm));
+				text.Append(" is not a FIPS compliant algorithm.");
+				throw new ConnectionException(125, text.GetText());
 			}
 			SymmetricAlgorithm result;
 			try
@@ -756,10 +756,10 @@ namespace QuadeRix
 					if (!flag)
 					{
 						TextBuffer2 text = new TextBuffer2();
-						text.L("Unsupported public key algorithm: ");
+						text.Set("Unsupported public key algorithm: ");
 						text.v(algorithm);
-						text.o(".");
-						throw new ConnectionException(109, text.y());
+						text.Append(".");
+						throw new ConnectionException(109, text.GetText());
 					}
 					// ElGamal key creation is refused in FIPS mode. Codes other than 1, 2, 3, 16
 					// and 17 throw code 109.
@@ -896,7 +896,7 @@ namespace QuadeRix
 			bool flag = PgpUtil.IsNullOrEmpty(path);
 			if (flag)
 			{
-				output.L(fileName);
+				output.Set(fileName);
 			}
 			else
 			{
@@ -906,7 +906,7 @@ namespace QuadeRix
 					flag = PgpUtil.IsAbsolutePath(fileName);
 					if (flag)
 					{
-						output.L(fileName);
+						output.Set(fileName);
 					}
 					else
 					{
@@ -915,7 +915,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					output.L(path);
+					output.Set(path);
 				}
 			}
 		}
@@ -928,9 +928,9 @@ namespace QuadeRix
 		public static bool IsAbsolutePath(string path)
 		{
 			TextBuffer2 text = new TextBuffer2();
-			text.L(path);
+			text.Set(path);
 			bool result;
-			if (text.j() == 0)
+			if (text.GetLength() == 0)
 			{
 				result = false;
 			}
@@ -973,23 +973,23 @@ namespace QuadeRix
 		/// </summary>
 		public static void AppendDefaultSeparator(string path, TextBuffer2 output)
 		{
-			output.L(path);
-			bool flag = output.j() == 0;
+			output.Set(path);
+			bool flag = output.GetLength() == 0;
 			if (!flag)
 			{
 				flag = (output.dy("\\") || output.dy("/"));
 				if (!flag)
 				{
-					output.z(PgpUtil.separatorChar);
+					output.Append(PgpUtil.separatorChar);
 				}
 			}
 		}
 
 		public static void BuildPath(string directory, string fileName, TextBuffer2 output)
 		{
-			output.L();
+			output.Reset();
 			PgpUtil.AppendDefaultSeparator(directory, output);
-			output.o(fileName);
+			output.Append(fileName);
 		}
 
 		/// <summary>
@@ -1054,7 +1054,7 @@ namespace QuadeRix
 			}
 			while (buffer.dy("\r") || buffer.dy("\n"))
 			{
-				buffer.H(0, buffer.j() - 1);
+				buffer.H(0, buffer.GetLength() - 1);
 			}
 		}
 
@@ -1074,24 +1074,24 @@ namespace QuadeRix
 					flag = (i == 0);
 					if (flag)
 					{
-						output.z('\r');
+						output.Append('\r');
 					}
 					else
 					{
 						flag = (data[i - 1] == 13);
 						if (!flag)
 						{
-							output.z('\r');
+							output.Append('\r');
 						}
 					}
 				}
-				output.z(c);
+				output.Append(c);
 			}
 		}
 
 		public static void SplitLines(TextBuffer2 input, TextBuffer2 output)
 		{
-			PgpUtil.SplitLinesInto(input.A(), input.j(), true, output, null);
+			PgpUtil.SplitLinesInto(input.ToArray(), input.GetLength(), true, output, null);
 		}
 
 		/// <summary>
@@ -1106,15 +1106,15 @@ namespace QuadeRix
 			byte[] array = null;
 			// A partial line left by the previous call is placed in front of this chunk, so a line
 			// split across chunks is cleaned as one.
-			bool flag = remainder != null && remainder.j() > 0;
+			bool flag = remainder != null && remainder.GetLength() > 0;
 			if (flag)
 			{
 				array = new byte[length];
 				UtilityHelpers.CopyArray(data, 0, array, 0, length);
-				length += remainder.j();
+				length += remainder.GetLength();
 				data = new byte[length];
-				UtilityHelpers.CopyArray(remainder.A(), 0, data, 0, remainder.j());
-				UtilityHelpers.CopyArray(array, 0, data, remainder.j(), array.Length);
+				UtilityHelpers.CopyArray(remainder.ToArray(), 0, data, 0, remainder.GetLength());
+				UtilityHelpers.CopyArray(array, 0, data, remainder.GetLength(), array.Length);
 			}
 			for (int j = 0; j < length; j++)
 			{
@@ -1131,7 +1131,7 @@ namespace QuadeRix
 						UtilityHelpers.CopyArray(data, num, array, 0, array.Length);
 						output.b(array);
 					}
-					output.z(c);
+					output.Append(c);
 					num = j + 1;
 				}
 				else
@@ -1151,7 +1151,7 @@ namespace QuadeRix
 				flag = (remainder != null);
 				if (flag)
 				{
-					remainder.L();
+					remainder.Reset();
 				}
 			}
 			else
@@ -1258,7 +1258,7 @@ namespace QuadeRix
 
 		public static void AppendSubArray(TextBuffer2 output, byte[] data, int offset, int length)
 		{
-			output.o(EncodingHelper.DecodeAsciiRange(data, offset, length));
+			output.Append(EncodingHelper.DecodeAsciiRange(data, offset, length));
 		}
 
 		public static void AppendDecodedString(TextBuffer2 output, string text)
@@ -1268,7 +1268,7 @@ namespace QuadeRix
 
 		public static void AppendLiteralText(string text, TextBuffer2 output)
 		{
-			output.L(ValidateElement.GetFileLabel<string>(text, 455, 497));
+			output.Set(ValidateElement.GetFileLabel<string>(text, 455, 497));
 		}
 
 		/// <summary>
@@ -1295,7 +1295,7 @@ namespace QuadeRix
 		/// </summary>
 		public static void ReplaceCharset(TextBuffer2 buffer, string fromCharset, string toCharset)
 		{
-			bool flag = buffer.j() <= 0;
+			bool flag = buffer.GetLength() <= 0;
 			if (!flag)
 			{
 				flag = EncodingHelper.IsNullOrEmpty(fromCharset);
@@ -1311,7 +1311,7 @@ namespace QuadeRix
 				bool flag2 = EncodingHelper.EqualsIgnoreCaseText(fromCharset, toCharset);
 				if (!flag2)
 				{
-					string charsEncode = EncodingHelper.DecodeWithCharset(buffer.A(), fromCharset);
+					string charsEncode = EncodingHelper.DecodeWithCharset(buffer.ToArray(), fromCharset);
 					buffer.P(EncodingHelper.EncodeWithCharset(charsEncode, toCharset));
 				}
 			}
@@ -1589,7 +1589,7 @@ namespace QuadeRix
 			else
 			{
 				TextBuffer2 text = new TextBuffer2();
-				text.L(name);
+				text.Set(name);
 				text.D();
 				flag = text.dn("MD5");
 				if (flag)
@@ -1666,7 +1666,7 @@ namespace QuadeRix
 			else
 			{
 				TextBuffer2 text = new TextBuffer2();
-				text.L(name);
+				text.Set(name);
 				text.D();
 				flag = text.dn("RSA");
 				if (flag)
@@ -1728,7 +1728,7 @@ namespace QuadeRix
 			else
 			{
 				TextBuffer2 text = new TextBuffer2();
-				text.L(name);
+				text.Set(name);
 				text.D();
 				flag = text.dn("PLAINTEXT");
 				if (flag)
@@ -1822,12 +1822,12 @@ namespace QuadeRix
 
 		public static void AppendFormattedDate(long time, string format, TextBuffer2 output)
 		{
-			output.o(DateTimeHelper.FormatNumericOffset(PgpUtil.FromUnixTime(time).GetDateTime(), format));
+			output.Append(DateTimeHelper.FormatNumericOffset(PgpUtil.FromUnixTime(time).GetDateTime(), format));
 		}
 
 		public static void AppendBase64(byte[] data, int length, TextBuffer2 output)
 		{
-			output.o(EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithModeFlag(8, data, true)));
+			output.Append(EncodingHelper.DecodeBytesToText(EncodingHelper.ProcessWithModeFlag(8, data, true)));
 		}
 
 		public static void AppendBase64Decoded(string text, TextBuffer2 output)
@@ -1861,43 +1861,43 @@ namespace QuadeRix
 		/// </summary>
 		public static void AppendKeyFlags(int flags, TextBuffer2 output)
 		{
-			int num = output.j();
+			int num = output.GetLength();
 			bool flag = (flags & 1) != 0;
 			if (flag)
 			{
-				output.o("Certifying other Certificates, ");
+				output.Append("Certifying other Certificates, ");
 			}
 			flag = ((flags & 2) != 0);
 			if (flag)
 			{
-				output.o("Signing Emails and Files, ");
+				output.Append("Signing Emails and Files, ");
 			}
 			flag = ((flags & 4) != 0 || (flags & 8) != 0);
 			if (flag)
 			{
-				output.o("Encrypting Emails and Files, ");
+				output.Append("Encrypting Emails and Files, ");
 			}
 			flag = ((flags & 16) != 0);
 			if (flag)
 			{
-				output.o("Split Key, ");
+				output.Append("Split Key, ");
 			}
 			flag = ((flags & 32) != 0);
 			if (flag)
 			{
-				output.o("Authenticate against Servers, ");
+				output.Append("Authenticate against Servers, ");
 			}
 			flag = ((flags & 128) != 0);
 			if (flag)
 			{
-				output.o("Group Key, ");
+				output.Append("Group Key, ");
 			}
 			// Removes the trailing ", " only when this call appended something, so earlier buffer
 			// content is kept.
-			flag = (output.j() > num);
+			flag = (output.GetLength() > num);
 			if (flag)
 			{
-				output.H(0, output.j() - 2);
+				output.H(0, output.GetLength() - 2);
 			}
 		}
 
@@ -2002,7 +2002,7 @@ namespace QuadeRix
 			else
 			{
 				TextBuffer2 text = new TextBuffer2();
-				text.L(name);
+				text.Set(name);
 				text.D();
 				flag = (text.dn("NONE") || text.dn("UNCOMPRESSED"));
 				if (flag)
@@ -2099,8 +2099,8 @@ namespace QuadeRix
 			case 11:
 				for (int i = 0; i < num; i++)
 				{
-					text.o(PgpUtil.GetSymmetricAlgorithmName((int)algorithms[i]));
-					text.o((i == num - 1) ? "" : ", ");
+					text.Append(PgpUtil.GetSymmetricAlgorithmName((int)algorithms[i]));
+					text.Append((i == num - 1) ? "" : ", ");
 				}
 				break;
 			default:
@@ -2112,21 +2112,21 @@ namespace QuadeRix
 					}
 					for (int i = 0; i < num; i++)
 					{
-						text.o(PgpUtil.GetCompressionName((int)algorithms[i]));
-						text.o((i == num - 1) ? "" : ", ");
+						text.Append(PgpUtil.GetCompressionName((int)algorithms[i]));
+						text.Append((i == num - 1) ? "" : ", ");
 					}
 				}
 				else
 				{
 					for (int i = 0; i < num; i++)
 					{
-						text.o(PgpUtil.GetHashAlgorithmName((int)algorithms[i]));
-						text.o((i == num - 1) ? "" : ", ");
+						text.Append(PgpUtil.GetHashAlgorithmName((int)algorithms[i]));
+						text.Append((i == num - 1) ? "" : ", ");
 					}
 				}
 				break;
 			}
-			return text.y() as string;
+			return text.GetText() as string;
 		}
 	
 

@@ -87,17 +87,17 @@ namespace QuadeRix
 			TextBuffer2 sb = new TextBuffer2();
 			if (usageState.IsActive)
 			{
-				sb.o("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
+				sb.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
 	
 				// The DOCTYPE follows the schema version; a version other than 1.0 or 2.0 gets the
 				// declaration with no DOCTYPE.
 				if (GetVersion()== SchemaVersion20)
 				{
-					sb.o("<!DOCTYPE Preamble SYSTEM \"Preamble_MS_V02_00.dtd\">\r\n");
+					sb.Append("<!DOCTYPE Preamble SYSTEM \"Preamble_MS_V02_00.dtd\">\r\n");
 				}
 				else if (GetVersion()== SchemaVersion10)
 				{
-					sb.o("<!DOCTYPE Preamble SYSTEM \"PreamblePartMessageGuideline.dtd\">\r\n");
+					sb.Append("<!DOCTYPE Preamble SYSTEM \"PreamblePartMessageGuideline.dtd\">\r\n");
 				}
 			}
 			WriteStartElement(sb,"Preamble",0,true);
@@ -128,7 +128,7 @@ namespace QuadeRix
 			}
 			WriteEndTagIndented(sb,"Preamble",0);
 			// The elements are indented one level inside the Preamble start and end tags.
-			string stringToReturn = sb.y();
+			string stringToReturn = sb.GetText();
 			#endregion
 			//Return the string;
 			return stringToReturn;
@@ -205,7 +205,7 @@ namespace QuadeRix
 		///
 		public string GetAuthorityCode()
 		{
-			string stringToReturn = dateStore.y();
+			string stringToReturn = dateStore.GetText();
 			return stringToReturn;
 		}
 			/// <summary>
@@ -215,7 +215,7 @@ namespace QuadeRix
 		///
 		public string GetVersionIdentifier()
 		{
-			string stringToReturn = versionIdentifier.y();
+			string stringToReturn = versionIdentifier.GetText();
 			return stringToReturn;
 		}
 			/// <summary>
@@ -235,7 +235,7 @@ namespace QuadeRix
 		///
 		public string GetTimeoutValue()
 		{
-			string stringToReturn = affirmationStore.y();
+			string stringToReturn = affirmationStore.GetText();
 			return stringToReturn;
 		}
 			/// <summary>

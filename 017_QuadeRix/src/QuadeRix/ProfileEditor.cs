@@ -50,12 +50,12 @@ namespace QuadeRix
 
 		private void Reset()
 		{
-			nameText.L();
-			descriptionText.L();
+			nameText.Reset();
+			descriptionText.Reset();
 			// The charset defaults to "CHAR" after each reset.
-			charsetText.L("CHAR");
-			commentText.L();
-			profileState.q.L();
+			charsetText.Set("CHAR");
+			commentText.Reset();
+			profileState.q.Reset();
 			ListClearer.ClearList(inputList, 'ď', 'Ŝ');
 			ListClearer.ClearList(outputList, 'ȗ', 'Ʉ');
 			isActive = false;
@@ -65,57 +65,57 @@ namespace QuadeRix
 
 		public string GetName()
 		{
-			string result = nameText.y();
+			string result = nameText.GetText();
 			return result;
 		}
 
 		public void SetName(string value)
 		{
-			nameText.L(value);
+			nameText.Set(value);
 		}
 
 		public string GetFrameworkLabel()
 		{
-			string result = descriptionText.y();
+			string result = descriptionText.GetText();
 			return result;
 		}
 
 		public void SetDescription(string value)
 		{
-			descriptionText.L(value);
+			descriptionText.Set(value);
 		}
 
 		public string GetCharset()
 		{
-			string result = charsetText.y();
+			string result = charsetText.GetText();
 			return result;
 		}
 
 		public void SetCharset(string value)
 		{
-			charsetText.L(value);
+			charsetText.Set(value);
 		}
 
 		public string GetComment()
 		{
-			string result = commentText.y();
+			string result = commentText.GetText();
 			return result;
 		}
 
 		public void SetComment(string value)
 		{
-			commentText.L(value);
+			commentText.Set(value);
 		}
 
 		public string GetProfileName()
 		{
-			string result = profileState.q.y();
+			string result = profileState.q.GetText();
 			return result;
 		}
 
 		public void SetProfileName(string value)
 		{
-			profileState.q.L(value);
+			profileState.q.Set(value);
 		}
 
 		public ElementList GetDotNetLabelText()

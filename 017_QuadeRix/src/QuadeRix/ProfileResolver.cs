@@ -26,7 +26,7 @@ namespace QuadeRix
         public void Reset()
         {
             this.loop.Position = 0;
-            this.path.L();
+            this.path.Reset();
             this.loop.Cursor.Reset();
             ListClearer.ClearList<System.Collections.ArrayList>(this.rules, 'ċ', 'Ř');
             this.cursors.Clear();
@@ -34,7 +34,7 @@ namespace QuadeRix
 
         public string GetPath()
         {
-            string text = this.path.y();
+            string text = this.path.GetText();
             return text;
         }
 
@@ -43,14 +43,14 @@ namespace QuadeRix
             this.Reset();
 
             var ruleBuffer = new TextBuffer2();
-            ruleBuffer.L(rule);
+            ruleBuffer.Set(rule);
             ruleBuffer.X();
 
-            this.path.L(rule);
+            this.path.Set(rule);
 
             int num = 0;
             // An empty rule or "/" matches everything.
-            if (ruleBuffer.j() == 0 || ruleBuffer.dn("/"))
+            if (ruleBuffer.GetLength() == 0 || ruleBuffer.dn("/"))
             {
                 this.loop.Position = ModeAll;
             }
@@ -70,13 +70,13 @@ namespace QuadeRix
 
                 while (tokenizer.v())
                 {
-                    part.L(tokenizer.r());
+                    part.Set(tokenizer.r());
                     part.X();
 
-                    if (part.j() > 0)
+                    if (part.GetLength() > 0)
                     {
                         var step = new PathParser();
-                        num = step.ParsePath(part.y());
+                        num = step.ParsePath(part.GetText());
                         // The first invalid step aborts the whole rule and leaves the mode unset.
                         if (num != 0)
                         {

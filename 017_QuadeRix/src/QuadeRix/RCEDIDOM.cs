@@ -33,7 +33,7 @@ namespace QuadeRix
 		public override bool MatchesName(string name)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(RootName);
+			buffer.Set(RootName);
 			return buffer.dn(name);
 		}
 	}
@@ -206,18 +206,18 @@ namespace QuadeRix
 		public TextNode(string name) : base()
 		{
 			Buffer3 = new TextBuffer2();
-			Buffer3.L(name);
+			Buffer3.Set(name);
 		}
 
 		public void SetText(string text)
 		{
 			ResetLinks();
-			Buffer3.L(text);
+			Buffer3.Set(text);
 		}
 
 		public override string GetName()
 		{
-			return Buffer3.y();
+			return Buffer3.GetText();
 		}
 
 		public override string GetValue()
@@ -356,7 +356,7 @@ namespace QuadeRix
 			Release = new TextBuffer2();
 			minLength = 0;
 			maxLength = -1;
-			Release.L("xs:string");
+			Release.Set("xs:string");
 		}
 		/// <summary>
 		/// maxLength is kept only when minimum is also positive, so (0, 10) stays unbounded as -1
@@ -373,7 +373,7 @@ namespace QuadeRix
 			{
 				maxLength = maximum;
 			}
-			Release.L("xs:string");
+			Release.Set("xs:string");
 		}
 
 		public bool IsPlainString()
@@ -389,47 +389,47 @@ namespace QuadeRix
 		/// </summary>
 		public void AppendTypeName(TextBuffer2 output)
 		{
-			output.o("String_");
+			output.Append("String_");
 			output.v(minLength);
-			output.o("_");
+			output.Append("_");
 			output.v(maxLength);
-			output.o("_Type");
+			output.Append("_Type");
 		}
 
 		public void WriteSchema(TextBuffer2 output, string indent)
 		{
-			output.o(indent);
-			output.o("<xs:simpleType name=\"");
+			output.Append(indent);
+			output.Append("<xs:simpleType name=\"");
 			AppendTypeName(output);
-			output.o("\">\r\n");
-			output.o(indent);
-			output.o("  <xs:restriction base=\"");
-			output.o(Release.y());
-			output.o("\">\r\n");
+			output.Append("\">\r\n");
+			output.Append(indent);
+			output.Append("  <xs:restriction base=\"");
+			output.Append(Release.GetText());
+			output.Append("\">\r\n");
 			if (minLength > 0)
 			{
-				output.o(indent);
-				output.o("    <xs:minLength value=\"");
+				output.Append(indent);
+				output.Append("    <xs:minLength value=\"");
 				output.v(minLength);
-				output.o("\"/>\r\n");
+				output.Append("\"/>\r\n");
 			}
 			// Same rule as the constructor: a max length is written only when a min length is also
 			// present.
 			if (minLength > 0 && maxLength > 0)
 			{
-				output.o(indent);
-				output.o("    <xs:maxLength value=\"");
+				output.Append(indent);
+				output.Append("    <xs:maxLength value=\"");
 				output.v(maxLength);
-				output.o("\"/>\r\n");
+				output.Append("\"/>\r\n");
 			}
-			output.o(indent);
-			output.o("  </xs:restriction>\r\n");
-			output.o(indent);
-			output.o("</xs:simpleType>\r\n");
+			output.Append(indent);
+			output.Append("  </xs:restriction>\r\n");
+			output.Append(indent);
+			output.Append("</xs:simpleType>\r\n");
 		}
 		public bool IsSameAs(StringTypeDefinition other)
 		{
-			bool same = (Release.dn(other.Release.y()) && minLength == other.minLength && maxLength == other.maxLength);
+			bool same = (Release.dn(other.Release.GetText()) && minLength == other.minLength && maxLength == other.maxLength);
 			return same;
 		}
 	}

@@ -49,13 +49,13 @@ namespace QuadeRix {
             this.handler.OnError(message);
         }
         public void SetTableName(string value) {
-            link.Next.L(value);
+            link.Next.Set(value);
         }
         public void SetFields(string value) {
-            this.errorBuffer.L(value);
+            this.errorBuffer.Set(value);
         }
         public void SetOptions(string value) {
-            link.Previous.L(value);
+            link.Previous.Set(value);
         }
         public void SetRowLimit(int value) {
             this.link.Position = value;
@@ -68,15 +68,15 @@ namespace QuadeRix {
             this.tableIndex = value;
         }
         public string GetImportParams() {
-            object value = this.link.Next.y();
+            object value = this.link.Next.GetText();
             return (value as string);
         }
         public string GetAttachments() {
-            object value = this.errorBuffer.y();
+            object value = this.errorBuffer.GetText();
             return (value as string);
         }
         public string GetOptions() {
-            object value = this.link.Previous.y();
+            object value = this.link.Previous.GetText();
             return (value as string);
         }
         public ElementList HasValidHeader() {
@@ -110,9 +110,9 @@ namespace QuadeRix {
             return value;
         }
         private void ClearState() {
-            this.errorBuffer.L();
-            this.link.Previous.L();
-            this.link.Next.L();
+            this.errorBuffer.Reset();
+            this.link.Previous.Reset();
+            this.link.Next.Reset();
             this.link.Source.ClearRows();
             this.link.Source.SetFireRows(false);
             this.settings.Clear();
@@ -128,12 +128,12 @@ namespace QuadeRix {
         public void ReadTable() {
             // A table name is required before any call is built; an empty name fails with code 830
             // and nothing is sent.
-            bool flag = this.link.Next.j() == 0;
+            bool flag = this.link.Next.GetLength() == 0;
             if (flag) throw new ConnectionException(ReadTableCommand.ErrorNoTableName, "Table name not specified.");
             object options = new StringList();
-            bool hasOptions = !(this.link.Previous.j() == 0);
+            bool hasOptions = !(this.link.Previous.GetLength() == 0);
             if (hasOptions) {
-                SplitInto(this.link.Previous.y(), ",", (options as StringList));
+                SplitInto(this.link.Previous.GetText(), ",", (options as StringList));
                 int i = 0;
                 while (i < (options as StringList).S()) {
                     // Each comma-separated option must fit in one OPTIONS row, so any piece longer
@@ -141,36 +141,36 @@ namespace QuadeRix {
                     bool fits = (options as StringList).T(i) <= ReadTableCommand.MaxOptionLength;
                     if (!fits) {
                         object message = new TextBuffer2();
-                        (message as TextBuffer2).o("Each query option length can't be more than ");
+                        (message as TextBuffer2).Append("Each query option length can't be more than ");
                         (message as TextBuffer2).v(ReadTableCommand.MaxOptionLength);
-                        (message as TextBuffer2).o(".");
-                        throw new ConnectionException(ReadTableCommand.ErrorParameter, (message as TextBuffer2).y());
+                        (message as TextBuffer2).Append(".");
+                        throw new ConnectionException(ReadTableCommand.ErrorParameter, (message as TextBuffer2).GetText());
                     }
                     i++;
                 }
             }
             // A function name set through CustomReadTableFunction replaces the standard
             // RFC_READ_TABLE; an empty name falls back to the standard one.
-            flag = this.nameBuffer.j() > 0;
-            if (flag) this.SetFieldName(this.nameBuffer.y());
+            flag = this.nameBuffer.GetLength() > 0;
+            if (flag) this.SetFieldName(this.nameBuffer.GetText());
             else this.SetFieldName(ReadTableCommand.ReadTableFunction);
             this.GetTransactionId();
-            this.GetRequestParameter("QUERY_TABLE", this.link.Next.y());
+            this.GetRequestParameter("QUERY_TABLE", this.link.Next.GetText());
             object number = new TextBuffer2();
             // Zero means "not set", so ROWSKIPS is only sent for a non-zero skip and the server
             // default applies otherwise.
             flag = this.nextIndex != 0;
             if (flag) {
-                (number as TextBuffer2).L();
+                (number as TextBuffer2).Reset();
                 (number as TextBuffer2).v(this.nextIndex);
-                this.GetRequestParameter("ROWSKIPS", (number as TextBuffer2).y());
+                this.GetRequestParameter("ROWSKIPS", (number as TextBuffer2).GetText());
             }
             // Zero means "no limit" here; ROWCOUNT is only sent for a non-zero limit.
             flag = this.link.Position != 0;
             if (flag) {
-                (number as TextBuffer2).L();
+                (number as TextBuffer2).Reset();
                 (number as TextBuffer2).v(this.link.Position);
-                this.GetRequestParameter("ROWCOUNT", (number as TextBuffer2).y());
+                this.GetRequestParameter("ROWCOUNT", (number as TextBuffer2).GetText());
             }
             // The options were split before the function name was set, so an over-long option
             // fails before any parameter is written.
@@ -198,12 +198,12 @@ namespace QuadeRix {
                     rowNumber++;
                 }
             }
-            flag = this.errorBuffer.j() > 0;
+            flag = this.errorBuffer.GetLength() > 0;
             if (flag) {
                 object fields = new StringList();
                 // Empty pieces are dropped by SplitInto, so a value of only commas sends no FIELDS
                 // rows at all.
-                SplitInto(this.errorBuffer.y(), ",", (StringList) fields);
+                SplitInto(this.errorBuffer.GetText(), ",", (StringList) fields);
                 flag = (fields as StringList).S() > 0;
                 if (flag) {
                     int tableNumber = 0;
@@ -253,11 +253,11 @@ namespace QuadeRix {
                 object type = new TextBuffer2();
                 object fieldName = new TextBuffer2();
                 (type as TextBuffer2).k((row as TableRow).GetText("TYPE"), 1);
-                (fieldName as TextBuffer2).L((row as TableRow).GetText("FIELDNAME"));
+                (fieldName as TextBuffer2).Set((row as TableRow).GetText("FIELDNAME"));
                 (fieldName as TextBuffer2).b();
                 int offset = this.ParseInt((row as TableRow).GetText("OFFSET"));
                 int length = this.ParseInt((row as TableRow).GetText("LENGTH"));
-                this.link.Source.AddColumn((fieldName as TextBuffer2).y(), offset, length, (type as TextBuffer2).bu(0));
+                this.link.Source.AddColumn((fieldName as TextBuffer2).GetText(), offset, length, (type as TextBuffer2).CharAt(0));
                 fieldRow++;
             }
             int dataTable = 0;
@@ -302,11 +302,11 @@ namespace QuadeRix {
         /// SetTableName, replacing any earlier field list.
         /// </summary>
         public void QueryFieldInfo() {
-            bool flag = this.link.Next.j() == 0;
+            bool flag = this.link.Next.GetLength() == 0;
             if (flag) throw new ConnectionException(ReadTableCommand.ErrorNoTableName, "Table name not specified.");
             this.SetFieldName("DDIF_FIELDINFO_GET");
             this.GetTransactionId();
-            this.GetRequestParameter("TABNAME", this.link.Next.y());
+            this.GetRequestParameter("TABNAME", this.link.Next.GetText());
             this.GenerateKeyParameters();
             int tableNumber = 0;
             while (tableNumber < ((RfcConnection) this).GetTableCount()) {
@@ -326,12 +326,12 @@ namespace QuadeRix {
                 object type = new TextBuffer2();
                 object fieldName = new TextBuffer2();
                 (type as TextBuffer2).k((row as TableRow).GetText("INTTYPE"), 1);
-                (fieldName as TextBuffer2).L((row as TableRow).GetText("FIELDNAME"));
+                (fieldName as TextBuffer2).Set((row as TableRow).GetText("FIELDNAME"));
                 (fieldName as TextBuffer2).b();
                 int offset = this.ParseInt((row as TableRow).GetText("OFFSET"));
                 int length = this.ParseInt((row as TableRow).GetText("INTLEN"));
                 int decimals = this.ParseInt((row as TableRow).GetText("DECIMALS"));
-                this.settings.AddColumn((fieldName as TextBuffer2).y(), length, this.GetTypeIndex((type as TextBuffer2).bu(0)), decimals, offset);
+                this.settings.AddColumn((fieldName as TextBuffer2).GetText(), length, this.GetTypeIndex((type as TextBuffer2).CharAt(0)), decimals, offset);
                 rowNumber++;
             }
         }
@@ -354,7 +354,7 @@ namespace QuadeRix {
             if (flag) throw new ConnectionException(QuadeRix.RfcConnection.ErrorTableIndexRange, "Index out of range.");
             object table = ((RfcConnection) this).GetCurrentTable();
             object row = (table as ResultTable).GetRow(index);
-            result.L((row as TableRow).GetText(column));
+            result.Set((row as TableRow).GetText(column));
         }
         /// <summary>
         /// Splits text on the separator into result, clearing result first and keeping only
@@ -385,8 +385,8 @@ namespace QuadeRix {
                 // With no value given this reads back the custom function name; with a value it
                 // stores the name and returns an empty string.
                 match = option.IsValueRequest();
-                if (match) return this.nameBuffer.y();
-                this.nameBuffer.L(option.AsString());
+                if (match) return this.nameBuffer.GetText();
+                this.nameBuffer.Set(option.AsString());
                 return "";
             }
             // Names starting with "TableField" read a single DFIES_TAB column; the rest of the
@@ -397,7 +397,7 @@ namespace QuadeRix {
                 int index = option.AsIndex();
                 object result = new TextBuffer2();
                 this.GetFieldInfoValue(index, (string) column, (result as TextBuffer2));
-                return (result as TextBuffer2).y();
+                return (result as TextBuffer2).GetText();
             }
             return base.ApplyConfigProperty(option);
         }

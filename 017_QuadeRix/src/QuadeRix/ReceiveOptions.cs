@@ -35,14 +35,14 @@ internal sealed class ReceiveOptions  :  ICloneable {
     // Retries and priority are plain ints with no range check; zero or negative values are stored
     // as given.
     retryCount = retries;
-    state.SecondItem.L(sender);
-    state.ThirdItem.L(recipient);
+    state.SecondItem.Set(sender);
+    state.ThirdItem.Set(recipient);
     // The priority is kept in the state's Slot field, which GetPriority and SetPriority also use.
     int slot = priority;
     state.Slot = slot;
-    state.FirstItem.L(subject);
-    attachment.L(attachmentText);
-    body.L(bodyText);
+    state.FirstItem.Set(subject);
+    attachment.Set(attachmentText);
+    body.Set(bodyText);
   }
 
 
@@ -50,23 +50,23 @@ internal sealed class ReceiveOptions  :  ICloneable {
   public string GetSubject() {
     // A direct cast throws if the buffer holds a non-string; GetRecipient's as-cast returns null
     // instead.
-    return (string) state.FirstItem.y();
+    return (string) state.FirstItem.GetText();
   }
 
   public string GetSender() {
-    return (string) state.SecondItem.y();
+    return (string) state.SecondItem.GetText();
   }
 
   public string GetRecipient() {
-    return (state.ThirdItem.y() as string);
+    return (state.ThirdItem.GetText() as string);
   }
 
   public string GetBody() {
-    return (string) body.y();
+    return (string) body.GetText();
   }
 
   public string GetAttachment() {
-    return (string) attachment.y();
+    return (string) attachment.GetText();
   }
 
   public int GetRetryCount() {
@@ -78,23 +78,23 @@ internal sealed class ReceiveOptions  :  ICloneable {
   }
 
   public void SetSubject(string value) {
-    state.FirstItem.L(value);
+    state.FirstItem.Set(value);
   }
 
   public void SetSender(string value) {
-    state.SecondItem.L(value);
+    state.SecondItem.Set(value);
   }
 
   public void SetRecipient(string value) {
-    state.ThirdItem.L(value);
+    state.ThirdItem.Set(value);
   }
 
   public void SetBody(string value) {
-    body.L(value);
+    body.Set(value);
   }
 
   public void SetAttachment(string value) {
-    attachment.L(value);
+    attachment.Set(value);
   }
 
   public void SetRetryCount(int value) {

@@ -55,11 +55,11 @@ namespace QuadeRix
 
 		private void Reset()
 		{
-			keyText.L();
-			valueText.L();
+			keyText.Reset();
+			valueText.Reset();
 			ListClearer.ClearList(nodeState.Data, 'à', '³');
-			tagText.L();
-			labelText.L();
+			tagText.Reset();
+			labelText.Reset();
 			nodeState.Source.Reset();
 			nodeState.Position = 0;
 			locked = false;
@@ -68,24 +68,24 @@ namespace QuadeRix
 
 		public string GetKey()
 		{
-			string result = keyText.y();
+			string result = keyText.GetText();
 			return result;
 		}
 
 		public void SetKey(string value)
 		{
-			keyText.L(value);
+			keyText.Set(value);
 		}
 
 		public string GetValue()
 		{
-			string result = valueText.y();
+			string result = valueText.GetText();
 			return result;
 		}
 
 		public void SetValue(string value)
 		{
-			valueText.L(value);
+			valueText.Set(value);
 		}
 
 		public ElementList GetItems()
@@ -97,24 +97,24 @@ namespace QuadeRix
 
 		public string GetTag()
 		{
-			string result = tagText.y();
+			string result = tagText.GetText();
 			return result;
 		}
 
 		public void SetTag(string value)
 		{
-			tagText.L(value);
+			tagText.Set(value);
 		}
 
 		public string GetLabel()
 		{
-			string result = labelText.y();
+			string result = labelText.GetText();
 			return result;
 		}
 
 		public void SetLabel(string value)
 		{
-			labelText.L(value);
+			labelText.Set(value);
 		}
 
 		public SelectionOption GetOsMajorVersion()

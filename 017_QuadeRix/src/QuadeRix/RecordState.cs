@@ -34,7 +34,7 @@ namespace QuadeRix {
             long current = accessed;
             offsets.Current = current;
             this.version = version;
-            this.keyText.L(keyText);
+            this.keyText.Set(keyText);
             
         }
         
@@ -53,7 +53,7 @@ namespace QuadeRix {
             long current = 0;
             offsets.Current = current;
             version = 0;
-            keyText.L("");
+            keyText.Set("");
             
         }
         
@@ -78,7 +78,7 @@ namespace QuadeRix {
         }
         
         public string GetKeyText()        {
-        string retval = (keyText.y() as string);
+        string retval = (keyText.GetText() as string);
             return retval;
         }
         
@@ -103,7 +103,7 @@ namespace QuadeRix {
         }
         
         public void SetKeyText(string value)        {
-            keyText.L(value);
+            keyText.Set(value);
             
         }
         
@@ -115,7 +115,7 @@ namespace QuadeRix {
                                offsets.End,
                                offsets.Current,
                                version,
-                               (keyText.y() as string));
+                               (keyText.GetText() as string));
             
             return retval;
         }

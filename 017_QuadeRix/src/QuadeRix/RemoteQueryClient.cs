@@ -115,14 +115,14 @@ namespace QuadeRix
 			rowState.ItemCount = -1;
 			workspace = 0;
 			isOpen = false;
-			queryName.L();
+			queryName.Reset();
 			ListClearer.ClearList<ArrayList>(fieldList, 'ϻ', 'Ψ');
 			ListClearer.ClearList<ArrayList>(queryCatalog, 'Β', 'ρ');
 			resultTable.ClearRows();
 			resultTable.SetFireRows(false);
-			userGroupList.L();
-			userGroup.L();
-			variant.L();
+			userGroupList.Reset();
+			userGroup.Reset();
+			variant.Reset();
 			selectionParameters.Clear();
 		}
 
@@ -140,32 +140,32 @@ namespace QuadeRix
 		public void AddSignedElementId(string value)
 		{
 			isOpen = false;
-			queryName.L(value);
+			queryName.Set(value);
 		}
 
 		public string ExecuteTransactional()
 		{
-			return queryName.y();
+			return queryName.GetText();
 		}
 
 		public void SetUserGroup(string value)
 		{
-			userGroup.L(value);
+			userGroup.Set(value);
 		}
 
 		public string GetUserGroup()
 		{
-			return userGroup.y();
+			return userGroup.GetText();
 		}
 
 		public void ParseInt(string value)
 		{
-			variant.L(value);
+			variant.Set(value);
 		}
 
 		public string GetExportParams()
 		{
-			return variant.y();
+			return variant.GetText();
 		}
 
 		/// <summary>
@@ -190,7 +190,7 @@ namespace QuadeRix
 
 		public string GetUserGroupList()
 		{
-			return userGroupList.y() as string;
+			return userGroupList.GetText() as string;
 		}
 
 		public void SetSelectionIndex(int index)
@@ -420,7 +420,7 @@ namespace QuadeRix
 
 		public void ExecuteQuery()
 		{
-			if (queryName.j() == 0)
+			if (queryName.GetLength() == 0)
 			{
 				throw new ConnectionException(-1, "QueryName not specified.");
 			}
@@ -435,12 +435,12 @@ namespace QuadeRix
 			dbAccess.v(rowState.ItemIndex);
 			SetFieldName("RSAQ_REMOTE_QUERY_CALL");
 			GetTransactionId();
-			GetRequestParameter("QUERY", queryName.y());
-			GetRequestParameter("USERGROUP", userGroup.y());
-			GetRequestParameter("VARIANT", variant.y());
+			GetRequestParameter("QUERY", queryName.GetText());
+			GetRequestParameter("USERGROUP", userGroup.GetText());
+			GetRequestParameter("VARIANT", variant.GetText());
 			GetRequestParameter("SKIP_SELSCREEN", "X");
 			GetRequestParameter("DATA_TO_MEMORY", "X");
-			GetRequestParameter("DBACC", dbAccess.y());
+			GetRequestParameter("DBACC", dbAccess.GetText());
 			if (workspace == 1)
 			{
 				GetRequestParameter("WORKSPACE", "X");
@@ -462,7 +462,7 @@ namespace QuadeRix
 				SelectionParameter parameter = (SelectionParameter)selectionParameters.GetItem(i);
 				TextBuffer2 selName = new TextBuffer2();
 				TextBuffer2 kind = new TextBuffer2();
-				selName.L(parameter.GetLookupText());
+				selName.Set(parameter.GetLookupText());
 				SelectionParameter.GetKindCode(parameter.GetOsMajorVersion(), kind);
 				for (int o = 0; o < ((ElementList)parameter.GetItems()).GetCount(); o++)
 				{
@@ -474,8 +474,8 @@ namespace QuadeRix
 					// The high value reads from GetOsMajorVersion and the low value from
 					// GetHighValue. These pairings are as the code has them, and the values are
 					// sent under HIGH and LOW.
-					highValue.L(option.GetOsMajorVersion());
-					lowValue.L(option.GetHighValue());
+					highValue.Set(option.GetOsMajorVersion());
+					lowValue.Set(option.GetHighValue());
 					SelectionOption.GetSignCode(option.GetOption(), sign);
 					SelectionOption.GetOptionCode(option.GetIndex(), optionCode);
 					// Each selection option becomes one new row. The table grows by one row and
@@ -487,30 +487,30 @@ namespace QuadeRix
 					{
 						TextBuffer2 columnName = new TextBuffer2();
 						DbColumn column = (DbColumn)GetColumnInfos().GetItem(k);
-						columnName.L(column.GetName());
-						if (CompareOrdinal(columnName.y(), "SELNAME") == 0)
+						columnName.Set(column.GetName());
+						if (CompareOrdinal(columnName.GetText(), "SELNAME") == 0)
 						{
-							SetColumnValue(k, selName.y(), selName.j());
+							SetColumnValue(k, selName.GetText(), selName.GetLength());
 						}
-						else if (CompareOrdinal(columnName.y(), "KIND") == 0)
+						else if (CompareOrdinal(columnName.GetText(), "KIND") == 0)
 						{
-							SetColumnValue(k, kind.y(), kind.j());
+							SetColumnValue(k, kind.GetText(), kind.GetLength());
 						}
-						else if (CompareOrdinal(columnName.y(), "SIGN") == 0)
+						else if (CompareOrdinal(columnName.GetText(), "SIGN") == 0)
 						{
-							SetColumnValue(k, sign.y(), sign.j());
+							SetColumnValue(k, sign.GetText(), sign.GetLength());
 						}
-						else if (CompareOrdinal(columnName.y(), "OPTION") == 0)
+						else if (CompareOrdinal(columnName.GetText(), "OPTION") == 0)
 						{
-							SetColumnValue(k, optionCode.y(), optionCode.j());
+							SetColumnValue(k, optionCode.GetText(), optionCode.GetLength());
 						}
-						else if (CompareOrdinal(columnName.y(), "LOW") == 0)
+						else if (CompareOrdinal(columnName.GetText(), "LOW") == 0)
 						{
-							SetColumnValue(k, lowValue.y(), lowValue.j());
+							SetColumnValue(k, lowValue.GetText(), lowValue.GetLength());
 						}
-						else if (CompareOrdinal(columnName.y(), "HIGH") == 0)
+						else if (CompareOrdinal(columnName.GetText(), "HIGH") == 0)
 						{
-							SetColumnValue(k, highValue.y(), highValue.j());
+							SetColumnValue(k, highValue.GetText(), highValue.GetLength());
 						}
 					}
 				}
@@ -561,39 +561,39 @@ namespace QuadeRix
 					TextBuffer2 columnName = new TextBuffer2();
 					ByteBuffer value = new ByteBuffer();
 					DbColumn column = (DbColumn)GetColumnInfos().GetItem(k);
-					columnName.L(column.GetName());
+					columnName.Set(column.GetName());
 					value.j(column.GetData());
-					if (CompareOrdinal(columnName.y(), "FNAMEINT") == 0)
+					if (CompareOrdinal(columnName.GetText(), "FNAMEINT") == 0)
 					{
-						internalName.L(value.F());
+						internalName.Set(value.F());
 					}
-					else if (CompareOrdinal(columnName.y(), "FNAMENEW") == 0)
+					else if (CompareOrdinal(columnName.GetText(), "FNAMENEW") == 0)
 					{
-						newName.L(value.F());
+						newName.Set(value.F());
 					}
-					else if (CompareOrdinal(columnName.y(), "FTYP") == 0)
+					else if (CompareOrdinal(columnName.GetText(), "FTYP") == 0)
 					{
-						type.L(value.F());
+						type.Set(value.F());
 					}
-					else if (CompareOrdinal(columnName.y(), "FLEN") == 0)
+					else if (CompareOrdinal(columnName.GetText(), "FLEN") == 0)
 					{
-						length.L(value.F());
+						length.Set(value.F());
 					}
-					else if (CompareOrdinal(columnName.y(), "FDEC") == 0)
+					else if (CompareOrdinal(columnName.GetText(), "FDEC") == 0)
 					{
-						decimals.L(value.F());
+						decimals.Set(value.F());
 					}
-					else if (CompareOrdinal(columnName.y(), "FDESC") == 0)
+					else if (CompareOrdinal(columnName.GetText(), "FDESC") == 0)
 					{
-						description.L(value.F());
+						description.Set(value.F());
 					}
 				}
-				field.SetTitle(internalName.y());
+				field.SetTitle(internalName.GetText());
 				field.SetPosition(decimals.iy());
 				field.SetSortOrder(length.iy());
-				field.SetName(description.y());
-				field.SetDescription(newName.y());
-				field.SetLength(ResultTable.TypeCodeOf(type.bu(0)));
+				field.SetName(description.GetText());
+				field.SetDescription(newName.GetText());
+				field.SetLength(ResultTable.TypeCodeOf(type.CharAt(0)));
 				SessionHandler.CollectState<ArrayList, object>(fieldList, field, 406, 499);
 				resultTable.AddColumnOfType(field.GetTitle(), 0, field.GetSortOrder(), field.GetPosition(), field.GetLength(), "");
 			}
@@ -629,7 +629,7 @@ namespace QuadeRix
 				// Each entry in a data row is a length prefix, a separator and the value; in
 				// wide-char mode every character takes two bytes, so the prefix is 6 bytes instead
 				// of 3 and the minimum line size doubles from 4 to 8.
-				while (line.j() > (wideChars ? 8 : 4))
+				while (line.GetLength() > (wideChars ? 8 : 4))
 				{
 					TextBuffer2 lengthText = new TextBuffer2();
 					ByteBuffer value = new ByteBuffer();
@@ -638,12 +638,12 @@ namespace QuadeRix
 					lengthText.H(0, wideChars ? 6 : 3);
 					if (wideChars)
 					{
-						lengthText.L(EndianConverter.DecodeString(lengthText.A(), 0, lengthText.j(), true));
+						lengthText.Set(EndianConverter.DecodeString(lengthText.ToArray(), 0, lengthText.GetLength(), true));
 					}
 					lengthText.bb(' ');
 					// An empty prefix or one starting with "/" ends parsing of this data row; the
 					// rest of the line is dropped and the next row is read.
-					if (lengthText.j() == 0 || lengthText.dn("/"))
+					if (lengthText.GetLength() == 0 || lengthText.dn("/"))
 					{
 						break;
 					}
@@ -665,13 +665,13 @@ namespace QuadeRix
 					int consumed = (4 + lengthText.iy() + 1) * (wideChars ? 2 : 1);
 					// When the entry uses up the whole remaining line, the line is cleared rather
 					// than cut, and the while loop then stops.
-					if (consumed < line.j())
+					if (consumed < line.GetLength())
 					{
 						line.db(consumed);
 					}
 					else
 					{
-						line.L();
+						line.Reset();
 					}
 					// Values are handed out field by field across data rows, so a result row can
 					// span several rows. A new result row is started only when the field cursor
@@ -719,7 +719,7 @@ namespace QuadeRix
 
 		public void LoadFieldList()
 		{
-			if (queryName.j() == 0)
+			if (queryName.GetLength() == 0)
 			{
 				throw new ConnectionException(-1, "QueryName not specified.");
 			}
@@ -728,8 +728,8 @@ namespace QuadeRix
 			ListClearer.ClearList<ArrayList>(fieldList, 'ƅ', 'ǖ');
 			resultTable.ClearRows();
 			ListClearer.ClearList<ArrayList>(selectionParameters, 'ʯ', '˼');
-			GetRequestParameter("QUERY", queryName.y());
-			GetRequestParameter("USERGROUP", userGroup.y());
+			GetRequestParameter("QUERY", queryName.GetText());
+			GetRequestParameter("USERGROUP", userGroup.GetText());
 			if (workspace == 1)
 			{
 				GetRequestParameter("WORKSPACE", "X");
@@ -757,45 +757,45 @@ namespace QuadeRix
 							TextBuffer2 columnName = new TextBuffer2();
 							ByteBuffer value = new ByteBuffer();
 							DbColumn column = (DbColumn)GetColumnInfos().GetItem(k);
-							columnName.L(column.GetName());
+							columnName.Set(column.GetName());
 							value.j(column.GetData());
-							if (CompareOrdinal(columnName.y(), "LID") == 0)
+							if (CompareOrdinal(columnName.GetText(), "LID") == 0)
 							{
-								listId.L(value.F());
+								listId.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "LINE") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "LINE") == 0)
 							{
-								line.L(value.F());
+								line.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "POS") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "POS") == 0)
 							{
-								position.L(value.F());
+								position.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "NAME") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "NAME") == 0)
 							{
-								name.L(value.F());
+								name.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "OLENG") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "OLENG") == 0)
 							{
-								outputLength.L(value.F());
+								outputLength.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "DECIMALS") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "DECIMALS") == 0)
 							{
-								decimals.L(value.F());
+								decimals.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "CURRY") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "CURRY") == 0)
 							{
-								currency.L(value.F());
+								currency.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "TYPE") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "TYPE") == 0)
 							{
-								type.L(value.F());
+								type.Set(value.F());
 							}
 						}
-						field.SetTitle(name.y());
+						field.SetTitle(name.GetText());
 						field.SetSortOrder(outputLength.iy());
 						field.SetPosition(decimals.iy());
-						field.SetLength(ResultTable.TypeCodeOf(type.bu(0)));
+						field.SetLength(ResultTable.TypeCodeOf(type.CharAt(0)));
 						SessionHandler.CollectState<ArrayList, object>(fieldList, field, 128, 229);
 					}
 				}
@@ -816,41 +816,41 @@ namespace QuadeRix
 							TextBuffer2 columnName = new TextBuffer2();
 							ByteBuffer value = new ByteBuffer();
 							DbColumn column = (DbColumn)GetColumnInfos().GetItem(m);
-							columnName.L(column.GetName());
+							columnName.Set(column.GetName());
 							value.j(column.GetData());
-							if (CompareOrdinal(columnName.y(), "KIND") == 0)
+							if (CompareOrdinal(columnName.GetText(), "KIND") == 0)
 							{
-								kind.L(value.F());
+								kind.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "SPNAME") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "SPNAME") == 0)
 							{
-								selectionName.L(value.F());
+								selectionName.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "FTEXT") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "FTEXT") == 0)
 							{
-								fieldText.L(value.F());
+								fieldText.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "FNAME") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "FNAME") == 0)
 							{
-								fieldName.L(value.F());
+								fieldName.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "LENGTH") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "LENGTH") == 0)
 							{
-								length.L(value.F());
+								length.Set(value.F());
 							}
-							else if (CompareOrdinal(columnName.y(), "TYPE") == 0)
+							else if (CompareOrdinal(columnName.GetText(), "TYPE") == 0)
 							{
-								type.L(value.F());
+								type.Set(value.F());
 							}
 						}
 						// Selection names that start with "%" are skipped and never become
 						// parameters.
 						if (!selectionName.dE("%"))
 						{
-							parameter.SetCount(ResultTable.TypeCodeOf(type.bu(0)));
-							parameter.SetName(fieldText.y());
-							parameter.SetTitle(selectionName.y());
-							parameter.SetSelectValue(fieldName.y());
+							parameter.SetCount(ResultTable.TypeCodeOf(type.CharAt(0)));
+							parameter.SetName(fieldText.GetText());
+							parameter.SetTitle(selectionName.GetText());
+							parameter.SetSelectValue(fieldName.GetText());
 							parameter.SetIndex(length.iy());
 							// Kind "S" maps to mode 0 and any other kind to mode 1.
 							if (kind.dn("S"))
@@ -879,17 +879,17 @@ namespace QuadeRix
 			{
 				GetRequestParameter("WORKSPACE", "X");
 			}
-			if (userGroup.j() != 0)
+			if (userGroup.GetLength() != 0)
 			{
-				GetRequestParameter("GENERIC_USERGROUP", userGroup.y());
+				GetRequestParameter("GENERIC_USERGROUP", userGroup.GetText());
 			}
 			else
 			{
 				GetRequestParameter("GENERIC_USERGROUP", "*");
 			}
-			if (queryName.j() != 0)
+			if (queryName.GetLength() != 0)
 			{
-				GetRequestParameter("GENERIC_QUERYNAME", queryName.y());
+				GetRequestParameter("GENERIC_QUERYNAME", queryName.GetText());
 			}
 			else
 			{
@@ -909,17 +909,17 @@ namespace QuadeRix
 					TextBuffer2 columnName = new TextBuffer2();
 					ByteBuffer value = new ByteBuffer();
 					DbColumn column = (DbColumn)GetColumnInfos().GetItem(j);
-					columnName.L(column.GetName());
+					columnName.Set(column.GetName());
 					value.j(column.GetData());
-					if (CompareOrdinal(columnName.y(), "NUM") == 0)
+					if (CompareOrdinal(columnName.GetText(), "NUM") == 0)
 					{
 						entry.SetPrimary(value.F());
 					}
-					else if (CompareOrdinal(columnName.y(), "QUERY") == 0)
+					else if (CompareOrdinal(columnName.GetText(), "QUERY") == 0)
 					{
 						entry.SetTitle(value.F());
 					}
-					else if (CompareOrdinal(columnName.y(), "VARIANT") == 0)
+					else if (CompareOrdinal(columnName.GetText(), "VARIANT") == 0)
 					{
 						entry.SetSecondary(value.F());
 					}
@@ -936,16 +936,16 @@ namespace QuadeRix
 			{
 				GetRequestParameter("WORKSPACE", "X");
 			}
-			if (userGroup.j() == 0)
+			if (userGroup.GetLength() == 0)
 			{
 				GetRequestParameter("GENERIC_USERGROUP", "*");
 			}
 			else
 			{
-				GetRequestParameter("GENERIC_USERGROUP", userGroup.y());
+				GetRequestParameter("GENERIC_USERGROUP", userGroup.GetText());
 			}
 			base.GenerateKeyParameters();
-			userGroupList.L();
+			userGroupList.Reset();
 			SelectTable(0);
 			for (int i = 0; i < GetRowCount(); i++)
 			{
@@ -955,19 +955,19 @@ namespace QuadeRix
 					TextBuffer2 columnName = new TextBuffer2();
 					ByteBuffer value = new ByteBuffer();
 					DbColumn column = (DbColumn)GetColumnInfos().GetItem(j);
-					columnName.L(column.GetName());
+					columnName.Set(column.GetName());
 					value.j(column.GetData());
-					if (CompareOrdinal(columnName.y(), "NUM") == 0)
+					if (CompareOrdinal(columnName.GetText(), "NUM") == 0)
 					{
 						// Only the first NUM column of each row is taken.
-						userGroupList.o(value.F());
+						userGroupList.Append(value.F());
 						break;
 					}
 				}
 				// Builds a comma-separated list of the NUM values with no trailing comma.
 				if (i != GetRowCount() - 1)
 				{
-					userGroupList.z(',');
+					userGroupList.Append(',');
 				}
 			}
 		}

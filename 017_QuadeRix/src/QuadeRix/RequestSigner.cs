@@ -111,7 +111,7 @@ namespace QuadeRix
 		/// </summary>
 		public int SetSecretKey(string key)
 		{
-			int result = secretKey.L(key);
+			int result = secretKey.Set(key);
 			return result;
 		}
 
@@ -149,7 +149,7 @@ namespace QuadeRix
 		/// </param> 
 		public int LoadSecretKey(string key)
 		{
-			int result = secretKey.L(key);
+			int result = secretKey.Set(key);
 			return result;
 		}
 
@@ -158,7 +158,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetSecretKey()
 		{
-			string key = secretKey.y();
+			string key = secretKey.GetText();
 			return (string) key;
 		}
 
@@ -169,7 +169,7 @@ namespace QuadeRix
 		{
 			names.w();
 			values.t.w();
-			secretKey.L();
+			secretKey.Reset();
 			hashMode = 0;
 			int result = 0;
 			return result;
@@ -214,17 +214,17 @@ namespace QuadeRix
 			object host = new TextBuffer2();
 			object path = new TextBuffer2();
 
-			((TextBuffer2) host).L(url);
+			((TextBuffer2) host).Set(url);
 
 			// The scheme is stripped first so that the "/" found next starts the path and not the
 			// slashes after the scheme.
-			int index = ((TextBuffer2) host).dq("://");
+			int index = ((TextBuffer2) host).IndexOf("://");
 			if(index > -1)
 			{
 				((TextBuffer2) host).db(index + 3);
 			}
 
-			index = ((TextBuffer2) host).dq("/");
+			index = ((TextBuffer2) host).IndexOf("/");
 			if(index > -1)
 			{
 				((TextBuffer2) path).bo((TextBuffer2) host);
@@ -232,23 +232,23 @@ namespace QuadeRix
 				((TextBuffer2) host).H(0, index);
 			}
 
-			if(((TextBuffer2) path).j() == 0)
+			if(((TextBuffer2) path).GetLength() == 0)
 			{
-				((TextBuffer2) path).o("/");
+				((TextBuffer2) path).Append("/");
 			}
 
-			((TextBuffer2) stringToSign).L(httpVerb);
-			((TextBuffer2) stringToSign).o("\n");
-			((TextBuffer2) stringToSign).o(((TextBuffer2) host).y());
-			((TextBuffer2) stringToSign).o("\n");
-			((TextBuffer2) stringToSign).o(((TextBuffer2) path).y());
-			((TextBuffer2) stringToSign).o("\n");
-			((TextBuffer2) stringToSign).o(canonicalQuery);
+			((TextBuffer2) stringToSign).Set(httpVerb);
+			((TextBuffer2) stringToSign).Append("\n");
+			((TextBuffer2) stringToSign).Append(((TextBuffer2) host).GetText());
+			((TextBuffer2) stringToSign).Append("\n");
+			((TextBuffer2) stringToSign).Append(((TextBuffer2) path).GetText());
+			((TextBuffer2) stringToSign).Append("\n");
+			((TextBuffer2) stringToSign).Append(canonicalQuery);
 
 			// Only a hash mode of 1 selects SHA-256; any other value, including modes never set,
 			// falls back to SHA1.
 			ComputeHmac(secretKey, (TextBuffer2) stringToSign, hashMode == 1 ? "SHA-256" : "SHA1", (TextBuffer2) hmac);
-			int result = signature.L(((TextBuffer2) hmac).y());
+			int result = signature.Set(((TextBuffer2) hmac).GetText());
 			return (result);
 		}
 
@@ -277,11 +277,11 @@ namespace QuadeRix
 			{
 				if(encode)
 				{
-					((TextBuffer2) hmac).L(EncodingHelper.DecodePlatformText(EncodingHelper.UnwrapBytes(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 997, 'ύ'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 873, '́'), key.A()), data.A()))));
+					((TextBuffer2) hmac).Set(EncodingHelper.DecodePlatformText(EncodingHelper.UnwrapBytes(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 997, 'ύ'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 873, '́'), key.ToArray()), data.ToArray()))));
 				}
 				else
 				{
-					((TextBuffer2) hmac).L(EncodingHelper.DecodePlatformText(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 50, '\u001A'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 868, '͌'), key.A()), data.A())));
+					((TextBuffer2) hmac).Set(EncodingHelper.DecodePlatformText(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 50, '\u001A'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 868, '͌'), key.ToArray()), data.ToArray())));
 				}	    
 			}
 			catch(Exception)
@@ -291,7 +291,7 @@ namespace QuadeRix
  
 			// The result buffer receives the text together with its length, and that length is
 			// what this method returns.
-			int length = result.k(((TextBuffer2) hmac).y(), ((TextBuffer2) hmac).j());
+			int length = result.k(((TextBuffer2) hmac).GetText(), ((TextBuffer2) hmac).GetLength());
 			return length;
 		}
 
@@ -304,7 +304,7 @@ namespace QuadeRix
 		private int BuildCanonicalQuery(TextBuffer2 query)
 		{
 			int result = 0;
-			query.L();
+			query.Reset();
 			object firstName = new TextBuffer2();
 			object secondName = new TextBuffer2();
 			object firstValue = new TextBuffer2();
@@ -319,18 +319,18 @@ namespace QuadeRix
 					while(second < names.S())
 					{
 						{
-							((TextBuffer2) firstName).L(names.G(first));
-							((TextBuffer2) firstValue).L(values.t.G(first));
-							((TextBuffer2) secondName).L(names.G(second));
-							((TextBuffer2) secondValue).L(values.t.G(second));
+							((TextBuffer2) firstName).Set(names.G(first));
+							((TextBuffer2) firstValue).Set(values.t.G(first));
+							((TextBuffer2) secondName).Set(names.G(second));
+							((TextBuffer2) secondValue).Set(values.t.G(second));
 							// Pairs are swapped only when the first name compares strictly
 							// greater, so equal names keep their relative order here.
-							if(CompareStrings2(((TextBuffer2) firstName).y(), ((TextBuffer2) secondName).y()) > 0)
+							if(CompareStrings2(((TextBuffer2) firstName).GetText(), ((TextBuffer2) secondName).GetText()) > 0)
 							{
-								names.H(first, ((TextBuffer2) secondName).y());
-								names.H(second, ((TextBuffer2) firstName).y());
-								values.t.H(first, ((TextBuffer2) secondValue).y());
-								values.t.H(second, ((TextBuffer2) firstValue).y());
+								names.H(first, ((TextBuffer2) secondName).GetText());
+								names.H(second, ((TextBuffer2) firstName).GetText());
+								values.t.H(first, ((TextBuffer2) secondValue).GetText());
+								values.t.H(second, ((TextBuffer2) firstValue).GetText());
 							}
                         
 						}
@@ -344,9 +344,9 @@ namespace QuadeRix
 				while(index < names.S())
 				{
 					{
-						if(query.j() > 0)
+						if(query.GetLength() > 0)
 						{
-							query.o("&");
+							query.Append("&");
 						}
 						// The table holds 96 entries and marks which characters the value encoder
 						// may leave unescaped. Its layout must match whatever NL expects.
@@ -372,7 +372,7 @@ namespace QuadeRix
 						// Names go through bs while values go through NL with the table, so names
 						// and values are escaped by different rules.
 						query.bs(names.G(index));
-						query.o("=");
+						query.Append("=");
 						query.NL(values.t.G(index), unreserved);
 					}
 					index++;
@@ -416,14 +416,14 @@ namespace QuadeRix
 			BuildCanonicalQuery((TextBuffer2) canonical);
 			// Only the canonical query is signed. The Signature parameter is appended afterwards
 			// and is never part of the signed text.
-			BuildSignature(url, ((TextBuffer2) canonical).y(), (TextBuffer2) signature, httpVerb);
+			BuildSignature(url, ((TextBuffer2) canonical).GetText(), (TextBuffer2) signature, httpVerb);
 			EncodeQuery((TextBuffer2) query);
-			request.o(((TextBuffer2) query).y());
-			((TextBuffer2) encodedSignature).bs(((TextBuffer2) signature).y());
+			request.Append(((TextBuffer2) query).GetText());
+			((TextBuffer2) encodedSignature).bs(((TextBuffer2) signature).GetText());
 			
 			/* Add the signature */
-			request.o("&Signature=");
-			request.o(((TextBuffer2) encodedSignature).y());
+			request.Append("&Signature=");
+			request.Append(((TextBuffer2) encodedSignature).GetText());
 			int returnValue = result;
 			return (returnValue);
 		}
@@ -452,9 +452,9 @@ namespace QuadeRix
 		public int BuildRequest(string url, TextBuffer2 request, string httpVerb)
 		{
 			int result = 0;
-			request.L();
-			request.o(url);
-			request.o("?");
+			request.Reset();
+			request.Append(url);
+			request.Append("?");
 			SignRequest(url, request, httpVerb);
 			int returnValue = result;
 			return (returnValue);
@@ -466,26 +466,26 @@ namespace QuadeRix
 		public int EncodeQuery(TextBuffer2 query)
 		{
 			int result = 0;
-			query.L();
+			query.Reset();
 			int index = 0;
 			// Pairs are written in their stored order, which matches the signed order only after
 			// BuildCanonicalQuery has sorted them.
 			while(index < names.S())
 			{
 				{
-					if(query.j() > 0)
+					if(query.GetLength() > 0)
 					{
-						query.o("&");
+						query.Append("&");
 					}
 					object name = new TextBuffer2();
 					object value = new TextBuffer2();
-					((TextBuffer2) name).L(names.G(index));
-					((TextBuffer2) value).L(values.t.G(index));
-					query.o(((TextBuffer2) name).y());
+					((TextBuffer2) name).Set(names.G(index));
+					((TextBuffer2) value).Set(values.t.G(index));
+					query.Append(((TextBuffer2) name).GetText());
 					// Names are written without escaping and only values are escaped, so a name
 					// must already be safe in a query string.
-					query.z('=');
-					query.bs(((TextBuffer2) value).y());
+					query.Append('=');
+					query.bs(((TextBuffer2) value).GetText());
 				}
 				index++;
 			}
@@ -509,7 +509,7 @@ namespace QuadeRix
 			/* Add current Timestamp */
 			SetIsoTimestamp((TextBuffer2) timestamp);
 			names.q("Timestamp");
-			values.t.q(((TextBuffer2) timestamp).y());
+			values.t.q(((TextBuffer2) timestamp).GetText());
 
 			int returnValue = result;
 			return (returnValue);
@@ -541,31 +541,31 @@ namespace QuadeRix
 					// keyLength records the end of "prefix.N." so that each suffix can be cut back
 					// to that point before the next one is appended.
 					int keyLength = -1;
-					((TextBuffer2) key).L(prefix);
-					((TextBuffer2) key).o(".");
+					((TextBuffer2) key).Set(prefix);
+					((TextBuffer2) key).Append(".");
 					((TextBuffer2) key).v(index + 1);
 					if(!nameOnly)
 					{
-						((TextBuffer2) key).o(".");
-						keyLength = ((TextBuffer2) key).j();
-						((TextBuffer2) key).o("Name");
+						((TextBuffer2) key).Append(".");
+						keyLength = ((TextBuffer2) key).GetLength();
+						((TextBuffer2) key).Append("Name");
 					}
-					AddPair(((TextBuffer2) key).y(), ((FieldValue) field).GetName());
+					AddPair(((TextBuffer2) key).GetText(), ((FieldValue) field).GetName());
 					if(!nameOnly)
 					{
 						((TextBuffer2) key).bt(keyLength);
 						if(((FieldValue) field).GetDataType() == FieldValue.BinaryTypeIndex)
 						{
-							((TextBuffer2) key).o("Value.BinaryValue");
+							((TextBuffer2) key).Append("Value.BinaryValue");
 						}
 						else
 						{
-							((TextBuffer2) key).o("Value.StringValue");
+							((TextBuffer2) key).Append("Value.StringValue");
 						}
-						AddPair(((TextBuffer2) key).y(), ((FieldValue) field).GetValueText());
+						AddPair(((TextBuffer2) key).GetText(), ((FieldValue) field).GetValueText());
 						((TextBuffer2) key).bt(keyLength);
-						((TextBuffer2) key).o("Value.DataType");
-						AddPair(((TextBuffer2) key).y(), FieldValue.GetTypeName(((FieldValue) field).GetDataType()));
+						((TextBuffer2) key).Append("Value.DataType");
+						AddPair(((TextBuffer2) key).GetText(), FieldValue.GetTypeName(((FieldValue) field).GetDataType()));
 					}
 				}
 				index++;
@@ -582,16 +582,16 @@ namespace QuadeRix
 		public static int SetAmzDate(TextBuffer2 httpDate, TextBuffer2 compactDate)
 		{
 			System.DateTime now = OpmlReader.GetTimestamp(223, 216);
-			compactDate.L(now.ToString(AmzDateFormat, (System.IFormatProvider) MelmeTro.ExcelOps.Open.GetInvariantCulture('ƃ', 'ƻ')));
+			compactDate.Set(now.ToString(AmzDateFormat, (System.IFormatProvider) MelmeTro.ExcelOps.Open.GetInvariantCulture('ƃ', 'ƻ')));
 
-			httpDate.L(pg_op_excelget_rst.FormatDateValue<string>(ref now, "R", 58, 83));
+			httpDate.Set(pg_op_excelget_rst.FormatDateValue<string>(ref now, "R", 58, 83));
 			int result = 0;
 			return result;
 		}
 
 		public static int SetIsoTimestamp(TextBuffer2 timestamp)
 		{
-			timestamp.L(OpmlReader.GetTimestamp(627, 628).ToString(IsoTimestampFormat, (System.IFormatProvider) MelmeTro.ExcelOps.Open.GetInvariantCulture('ě', 'ģ')));
+			timestamp.Set(OpmlReader.GetTimestamp(627, 628).ToString(IsoTimestampFormat, (System.IFormatProvider) MelmeTro.ExcelOps.Open.GetInvariantCulture('ě', 'ģ')));
 			int result = 0;
 			return result;
 		}
@@ -607,10 +607,10 @@ namespace QuadeRix
 		{
 			int result = 0;
 			object query = new TextBuffer2();
-			((TextBuffer2) query).L(url.y());
+			((TextBuffer2) query).Set(url.GetText());
 			// The URL buffer passed in is truncated at "?", so the caller's URL loses its query as
 			// a side effect.
-			int mark = url.dq("?");
+			int mark = url.IndexOf("?");
 			if(mark > -1)
 			{
 				((TextBuffer2) query).bg(mark + 1);
@@ -619,7 +619,7 @@ namespace QuadeRix
 
 			object pairs = new QueryTokenizer();
 			object parts = new QueryTokenizer();
-			((QueryTokenizer) pairs).lK(((TextBuffer2) query).y(), "&");
+			((QueryTokenizer) pairs).lK(((TextBuffer2) query).GetText(), "&");
 			while(((QueryTokenizer) pairs).v())
 			{
 				((QueryTokenizer) parts).q();
@@ -653,11 +653,11 @@ namespace QuadeRix
 				System.DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
 				System.DateTime local = MelmeTro.about_rst.AddSecondsOrMinutes(ref epoch, offset, 456, 447);
 				epoch = pg_exevents_rst.ConvertToUtc(ref local, 391, 493);
-				return target.L(pg_op_excelget_rst.FormatDateValue<string>(ref epoch, "R", 512, 617));
+				return target.Set(pg_op_excelget_rst.FormatDateValue<string>(ref epoch, "R", 512, 617));
 			}
 			else
 			{
-				return target.L((OpmlReader.GetTimestamp(197, 195).ToUniversalTime()).ToString("R"));
+				return target.Set((OpmlReader.GetTimestamp(197, 195).ToUniversalTime()).ToString("R"));
 			}
 		}
 

@@ -19,7 +19,7 @@ namespace QuadeRix
 
         public void Reset()
         {
-            this.state.Handler.L();
+            this.state.Handler.Reset();
             this.state.RetryCount = 0;
             this.state.Offset = 0;
             this.state.Length = -1;
@@ -59,7 +59,7 @@ namespace QuadeRix
         {
             this.state.TargetStream = value;
             this.state.RetryCount++;
-            if (this.state.Handler.j() > 0 && this.MatchesName(value, this.state.Handler.y()))
+            if (this.state.Handler.GetLength() > 0 && this.MatchesName(value, this.state.Handler.GetText()))
             {
                 this.state.Offset++;
             }
@@ -118,7 +118,7 @@ namespace QuadeRix
         private bool MatchesName(StringPairMap user, string name)
         {
             var nameBuffer = new TextBuffer2();
-            nameBuffer.L(name);
+            nameBuffer.Set(name);
 
             if (nameBuffer.dn(user.GetText()))
             {
@@ -126,13 +126,13 @@ namespace QuadeRix
             }
 
             var text = new TextBuffer2();
-            text.o(user.GetText());
+            text.Append(user.GetText());
 
             var suffix = new TextBuffer2();
-            suffix.o(":");
-            suffix.o(nameBuffer.y());
+            suffix.Append(":");
+            suffix.Append(nameBuffer.GetText());
 
-            if (suffix.j() < text.j() && text.dy(suffix.y()))
+            if (suffix.GetLength() < text.GetLength() && text.dy(suffix.GetText()))
             {
                 return true;
             }

@@ -52,7 +52,7 @@ namespace QuadeRix
         public bool Contains(string key)
         {
             var keyBuffer = new TextBuffer2();
-            keyBuffer.L(key);
+            keyBuffer.Set(key);
 
             int position;
             for (position = 0; position < this.items.S(); ++position)

@@ -157,19 +157,19 @@ namespace QuadeRix
 		/// <summary>Escapes a value for the XML of a SOAP call.</summary>
 		public static void EscapeXml(TextBuffer2 value)
 		{
-			value.L(System.Security.SecurityElement.Escape(value.y()));
+			value.Set(System.Security.SecurityElement.Escape(value.GetText()));
 		}
 
 		/// <summary>A SOAP date (2024-01-31) in the RFC form (20240131).</summary>
 		public static void SoapDateToRfc(TextBuffer2 value)
 		{
-			value.L(value.y().Replace("-", ""));
+			value.Set(value.GetText().Replace("-", ""));
 		}
 
 		/// <summary>A SOAP time (13:45:00) in the RFC form (134500).</summary>
 		public static void SoapTimeToRfc(TextBuffer2 value)
 		{
-			value.L(value.y().Replace(":", ""));
+			value.Set(value.GetText().Replace(":", ""));
 		}
 
 		public TableRow GetRow(int row)
@@ -282,9 +282,9 @@ namespace QuadeRix
 		{
 			for (int i = 0; i < rows.GetCount(); i++)
 			{
-				value.o("<item>");
+				value.Append("<item>");
 				AppendColumns(value, GetRow(i), trim);
-				value.o("</item>");
+				value.Append("</item>");
 			}
 		}
 		
@@ -299,7 +299,7 @@ namespace QuadeRix
 				{
 					text = text.TrimEnd(' ');
 				}
-				value.o("<").o(column.GetName()).o(">").o(System.Security.SecurityElement.Escape(text)).o("</").o(column.GetName()).o(">");
+				value.Append("<").Append(column.GetName()).Append(">").Append(System.Security.SecurityElement.Escape(text)).Append("</").Append(column.GetName()).Append(">");
 			}
 		}
 		
@@ -357,7 +357,7 @@ namespace QuadeRix
 					continue;
 				}
 				TextBuffer2 text = new TextBuffer2();
-				text.L(field.InnerText);
+				text.Set(field.InnerText);
 				if (convert && column.GetColumnType() == 1)
 				{
 					SoapDateToRfc(text);
@@ -366,7 +366,7 @@ namespace QuadeRix
 				{
 					SoapTimeToRfc(text);
 				}
-				column.SetDataFromString(text.y());
+				column.SetDataFromString(text.GetText());
 			}
 		}
 		public string GetStructureName()

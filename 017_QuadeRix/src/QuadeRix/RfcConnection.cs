@@ -328,7 +328,7 @@ namespace QuadeRix
 				NativeApi.ClassicErrorInfo error = new NativeApi.ClassicErrorInfo();
 				TextBuffer2 logon = new TextBuffer2();
 				Settings.BuildLogon(logon);
-				ConnectionHandle = OpenEx(logon.y(), ref error);
+				ConnectionHandle = OpenEx(logon.GetText(), ref error);
 				if (ConnectionHandle == ZeroHandle)
 				{
 					throw CreateClassicError(ErrorOperationFailed, "Unable to connect to SAP system: ", ref error);

@@ -116,7 +116,7 @@ namespace QuadeRix
 		public string GetTableCount()
 		{
 			IEnumerable<char> rv;
-			rv = this.functionName.y();
+			rv = this.functionName.GetText();
 			return rv as string;
 		}
 
@@ -125,7 +125,7 @@ namespace QuadeRix
 			int rv;
 			((NetworkAdapterReader.AdapterEntry) state).IsUp = false;
 			// Changing the name invalidates any definition fetched earlier.
-			rv = this.functionName.L(name);
+			rv = this.functionName.Set(name);
 			return rv;
 		}
 
@@ -242,7 +242,7 @@ namespace QuadeRix
 			IsUnicodeSession = true;
 			// The order matters: base.Reset runs before the timeout is pushed to the SOAP engine,
 			// so the engine receives the timeout value as it stands after the base reset.
-			functionName.L();
+			functionName.Reset();
 			((NetworkAdapterReader.AdapterEntry) state).Info.ResetAll();
 			((NetworkAdapterReader.AdapterEntry) state).Info.b("PreserveWhitespace=True");
 			base.Reset();
@@ -291,11 +291,11 @@ namespace QuadeRix
 			}
 
 			object message = new TextBuffer2();
-			(message as TextBuffer2).L("Parameter '");
-			(message as TextBuffer2).o(name);
-			(message as TextBuffer2).o("' not found in the RequestParameters collection.");
+			(message as TextBuffer2).Set("Parameter '");
+			(message as TextBuffer2).Append(name);
+			(message as TextBuffer2).Append("' not found in the RequestParameters collection.");
 
-			throw new ConnectionException(RfcConnection.ErrorTableIndexRange, (message as TextBuffer2).y());
+			throw new ConnectionException(RfcConnection.ErrorTableIndexRange, (message as TextBuffer2).GetText());
 		}
 
 		public int SetRequestParameter(string name, byte[] data)
@@ -313,11 +313,11 @@ namespace QuadeRix
 			}
 
 			object message = new TextBuffer2();
-			(message as TextBuffer2).L("Parameter '");
-			(message as TextBuffer2).o(name);
-			(message as TextBuffer2).o("' not found in the RequestParameters collection.");
+			(message as TextBuffer2).Set("Parameter '");
+			(message as TextBuffer2).Append(name);
+			(message as TextBuffer2).Append("' not found in the RequestParameters collection.");
 
-			throw new ConnectionException(RfcConnection.ErrorTableIndexRange, (message as TextBuffer2).y());
+			throw new ConnectionException(RfcConnection.ErrorTableIndexRange, (message as TextBuffer2).GetText());
 		}
 
 		public int ExecuteTransactional()
@@ -422,12 +422,12 @@ namespace QuadeRix
 			SendSoapRequest();
 
 			object path = new TextBuffer2();
-			(path as TextBuffer2).L("/Envelope/Body/[1]/RFCSI_EXPORT");
+			(path as TextBuffer2).Set("/Envelope/Body/[1]/RFCSI_EXPORT");
 
-			if(((NetworkAdapterReader.AdapterEntry) state).Info.HasElement((path as TextBuffer2).y()))
+			if(((NetworkAdapterReader.AdapterEntry) state).Info.HasElement((path as TextBuffer2).GetText()))
 			{
-				((NetworkAdapterReader.AdapterEntry) state).Info.SelectElement((path as TextBuffer2).y());
-				int baseLength = (path as TextBuffer2).j();
+				((NetworkAdapterReader.AdapterEntry) state).Info.SelectElement((path as TextBuffer2).GetText());
+				int baseLength = (path as TextBuffer2).GetLength();
                 int count = ((NetworkAdapterReader.AdapterEntry) state).Info.GetChildCount();
                 // Child elements are addressed by index starting at 1. The path is cut back to the
                 // base length on every pass, so each pass yields a path like
@@ -436,10 +436,10 @@ namespace QuadeRix
                 for(int index = 1; index <= count; ++index)
                 {
 					((TextBuffer2) path).bt(baseLength);
-					((TextBuffer2) path).o("/[");
+					((TextBuffer2) path).Append("/[");
 					((TextBuffer2) path).v(index);
-					((TextBuffer2) path).z(']');
-					((NetworkAdapterReader.AdapterEntry) state).Info.SelectElement((path as TextBuffer2).y());
+					((TextBuffer2) path).Append(']');
+					((NetworkAdapterReader.AdapterEntry) state).Info.SelectElement((path as TextBuffer2).GetText());
 					if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCCHARTYP") == 0)
                         SystemAttributes.SetPartnerCodepage(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementText());
                     else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.GetElementName(), "RFCDEST") == 0)
@@ -520,16 +520,16 @@ namespace QuadeRix
 				fields = (ResultTable) ((ElementList) tables).GetAt(0);
 				exid = new TextBuffer2();
 				row = (TableRow) (object) fields.GetRow(0);
-				exid.L(row.GetText("EXID"));
+				exid.Set(row.GetText("EXID"));
 
-				if(exid.j() == 0
-					|| exid.bu(0) != 'L')
+				if(exid.GetLength() == 0
+					|| exid.CharAt(0) != 'L')
 				{
 					rv = false;
 				}
 				else
 				{
-					referencedName.L(row.GetText("FIELDNAME"));
+					referencedName.Set(row.GetText("FIELDNAME"));
 					referencedName.b();
 					rv = true;
 				}
@@ -551,18 +551,18 @@ namespace QuadeRix
 				for(int i = 0; i < fields.GetRowCount(); ++i)
 				{
 					TableRow row = (TableRow) (object) fields.GetRow(i);
-					fieldName.L(row.GetText("FIELDNAME"));
-					offset.L(row.GetText("OFFSET"));
-					length.L(row.GetText("INTLENGTH"));
-					decimals.L(row.GetText("DECIMALS"));
-					exid.L(row.GetText("EXID"));
+					fieldName.Set(row.GetText("FIELDNAME"));
+					offset.Set(row.GetText("OFFSET"));
+					length.Set(row.GetText("INTLENGTH"));
+					decimals.Set(row.GetText("DECIMALS"));
+					exid.Set(row.GetText("EXID"));
 
-					if(exid.j() == 0 || exid.bu(0) == 'L')
+					if(exid.GetLength() == 0 || exid.CharAt(0) == 'L')
 						continue;
-					LogStructureParse(structureName, fieldName.y(), ParseInt(offset.y()),
-						ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0));
-					resultTable.AddColumn(fieldName.y(), ParseInt(offset.y()),
-						ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0), "");
+					LogStructureParse(structureName, fieldName.GetText(), ParseInt(offset.GetText()),
+						ParseInt(length.GetText()), ParseInt(decimals.GetText()), exid.CharAt(0));
+					resultTable.AddColumn(fieldName.GetText(), ParseInt(offset.GetText()),
+						ParseInt(length.GetText()), ParseInt(decimals.GetText()), exid.CharAt(0), "");
 				}
 				rv = false;
 			}
@@ -574,7 +574,7 @@ namespace QuadeRix
             int rv = 0;
 			TextBuffer2 referencedName = new TextBuffer2();
 			ResultTable resultTable = new ResultTable();
-			referencedName.L(structureName);
+			referencedName.Set(structureName);
 			resultTable.SetFireRows(false);
 			resultTable.SetIntegerOrder(IntType);
 			resultTable.SetName(tableName);
@@ -595,7 +595,7 @@ namespace QuadeRix
 				fieldsTable.SetIntegerOrder(IntType);
 
 				tableNameParam.SetLabel("TABNAME");
-				tableNameParam.SetName(referencedName.y());
+				tableNameParam.SetName(referencedName.GetText());
 				tableNameParam.SetKind(0);
 
                 tableLengthParam.SetLabel("B1_TABLENGTH");
@@ -632,15 +632,15 @@ namespace QuadeRix
 				{
 					rv = ex.ReadErrorCode();
 					TextBuffer2 errorText = new TextBuffer2();
-					errorText.L(ConnectionException.GetExceptionText(ex));
+					errorText.Set(ConnectionException.GetExceptionText(ex));
 
                    if (errorText.dy("TABLE_NOT_ACTIVE") || errorText.dy("UNSUPPORTED_TYPE"))
                     {
                         fallback = true;
                         // The referenced name found by GetStructureDefinition is preferred. The
                         // structure name is used only when that buffer is empty.
-                        GetNameTab((referencedName.j() > 0
-                                ? referencedName.y() : structureName), resultTable);
+                        GetNameTab((referencedName.GetLength() > 0
+                                ? referencedName.GetText() : structureName), resultTable);
                     }
                     else
                         throw ex;
@@ -661,22 +661,22 @@ namespace QuadeRix
 					for(int i = 0; i < fields.GetRowCount(); ++i)
 					{
 						TableRow row = (TableRow) (object) fields.GetRow(i);
-						fieldName.L(row.GetText("FIELDNAME"));
+						fieldName.Set(row.GetText("FIELDNAME"));
 						// Only the B1 offset and length pair is read. The B2 and B4 columns are
 						// declared but never copied into resultTable.
-						offset.L(row.GetText("OFFSET_B1"));
-						length.L(row.GetText("LENGTH_B1"));
-						decimals.L(row.GetText("DECIMALS"));
-						exid.L(row.GetText("EXID"));
+						offset.Set(row.GetText("OFFSET_B1"));
+						length.Set(row.GetText("LENGTH_B1"));
+						decimals.Set(row.GetText("DECIMALS"));
+						exid.Set(row.GetText("EXID"));
 
 						// Unlike the other parsers, this one skips only rows with an empty EXID.
 						// Rows whose EXID is 'L' are kept here.
-						if(exid.j() == 0)
+						if(exid.GetLength() == 0)
 							continue;
-						LogStructureParse(structureName, fieldName.y(), ParseInt(offset.y()),
-							ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0));
-						resultTable.AddColumn(fieldName.y(), ParseInt(offset.y()),
-							ParseInt(length.y()), ParseInt(decimals.y()), exid.bu(0), "");
+						LogStructureParse(structureName, fieldName.GetText(), ParseInt(offset.GetText()),
+							ParseInt(length.GetText()), ParseInt(decimals.GetText()), exid.CharAt(0));
+						resultTable.AddColumn(fieldName.GetText(), ParseInt(offset.GetText()),
+							ParseInt(length.GetText()), ParseInt(decimals.GetText()), exid.CharAt(0), "");
 					}
 				}
 			}
@@ -791,7 +791,7 @@ namespace QuadeRix
 			for(int i = 0; i < nameTab.GetRowCount(); ++i)
 			{
 				TableRow row = (TableRow) (object) nameTab.GetRow(i);
-				fieldName.L(row.GetText("FIELDNAME"));
+				fieldName.Set(row.GetText("FIELDNAME"));
 
 				int offset;
 				offset = EndianConverter.ReadBigEndianInt32((byte[]) row.GetData("OFFSET"), 0);
@@ -802,14 +802,14 @@ namespace QuadeRix
 				// 255.
 				decimals = ((byte[]) row.GetData("DECIMALS"))[0];
 
-				exid.L(row.GetText("EXID"));
+				exid.Set(row.GetText("EXID"));
 
-				if(exid.j() == 0 || exid.bu(0) == 'L')
+				if(exid.GetLength() == 0 || exid.CharAt(0) == 'L')
 					continue;
-				LogStructureParse(structureName, fieldName.y(), offset, dbLength,
-					decimals, exid.bu(0));
-				resultTable.AddColumn(fieldName.y(), offset, dbLength,
-					decimals, exid.bu(0), "");
+				LogStructureParse(structureName, fieldName.GetText(), offset, dbLength,
+					decimals, exid.CharAt(0));
+				resultTable.AddColumn(fieldName.GetText(), offset, dbLength,
+					decimals, exid.CharAt(0), "");
 			}
 		}
 
@@ -855,10 +855,10 @@ namespace QuadeRix
 
             if(tables.GetCount() >= RfcConnection.MaxParameterCount)
             {
-				inputParams.L("Maximum number of tables exceeded (");
+				inputParams.Set("Maximum number of tables exceeded (");
                 inputParams.v(RfcConnection.MaxParameterCount);
-                (inputParams as TextBuffer2).o(").");
-                throw new ConnectionException(804, (inputParams as TextBuffer2).y());
+                (inputParams as TextBuffer2).Append(").");
+                throw new ConnectionException(804, (inputParams as TextBuffer2).GetText());
             }
 
             PrepareSoapRequest(name);
@@ -871,7 +871,7 @@ namespace QuadeRix
                 // are sent and when results are read back.
                 if (AddSignedElementId(param.GetLabel()) == 0)
                     continue;
-                value.L();
+                value.Reset();
                  // Kinds 5 and 17 refer to a table by index through GetFrameworkLabel. A null
                  // entry at that index sends an empty value rather than failing.
                  if(param.GetKind() == 5 || param.GetKind() == 17)
@@ -889,11 +889,11 @@ namespace QuadeRix
                 }
                 else
                 {
-                    value.L(param.GetOsMajorVersion());
+                    value.Set(param.GetOsMajorVersion());
                     ResultTable.EscapeXml(value);
                 }
 
-                ((NetworkAdapterReader.AdapterEntry) state).Info.AddParameter(param.GetLabel(), value.y());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.AddParameter(param.GetLabel(), value.GetText());
             }
 
             // Only the first FunctionTableCount tables are sent and read back, even when the list
@@ -911,9 +911,9 @@ namespace QuadeRix
                     continue;
                 ((NetworkAdapterReader.AdapterEntry) state).Info.WJ(1);
 
-                inputParams.L();
+                inputParams.Reset();
                 fieldRow.AppendSoapRows(inputParams, (RfcConnection) this, false);
-                ((NetworkAdapterReader.AdapterEntry) state).Info.AddParameter(fieldRow.GetName(), inputParams.y());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.AddParameter(fieldRow.GetName(), inputParams.GetText());
             }
 
             SendSoapRequest();
@@ -933,7 +933,7 @@ namespace QuadeRix
 
                     if(CompareStrings(param.GetLabel(), entry.GetLookupText()) == 0)
                     {
-                        value.L(entry.GetDotNetLabelText());
+                        value.Set(entry.GetDotNetLabelText());
 
                         if(param.GetKind() == 5 || param.GetKind() == 17)
                         {
@@ -948,20 +948,20 @@ namespace QuadeRix
                         else if(param.GetKind() == 4)
                         {
                             value.iA();
-                            param.AppendBytes(value.A(), value.j());
+                            param.AppendBytes(value.ToArray(), value.GetLength());
                         }
                         else if(param.GetKind() == 1)
                         {
                             ResultTable.SoapDateToRfc(value);
-                            param.SetName(value.y());
+                            param.SetName(value.GetText());
                         }
                         else if(param.GetKind() == 3)
                         {
                             ResultTable.SoapTimeToRfc(value);
-                            param.SetName(value.y());
+                            param.SetName(value.GetText());
                         }
                         else
-                            param.SetName(value.y());
+                            param.SetName(value.GetText());
 
                         break;
                     }
@@ -1007,27 +1007,27 @@ namespace QuadeRix
 
 
             ((NetworkAdapterReader.AdapterEntry) state).Info.ResetCall();
-            (url as TextBuffer2).L("http://www.sap.com/");
-			(url as TextBuffer2).o(name);
-			((NetworkAdapterReader.AdapterEntry) state).Info.SetSoapAction((url as TextBuffer2).y());
+            (url as TextBuffer2).Set("http://www.sap.com/");
+			(url as TextBuffer2).Append(name);
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetSoapAction((url as TextBuffer2).GetText());
 			((NetworkAdapterReader.AdapterEntry) state).Info.SetMethodUri("urn:sap-com:document:sap:rfc:functions");
 			((NetworkAdapterReader.AdapterEntry) state).Info.SetMethod(name);
 
-			(url as TextBuffer2).L(Settings.GetAuxiliaryText());
+			(url as TextBuffer2).Set(Settings.GetAuxiliaryText());
 			(url as TextBuffer2).z();
 
 			// sap-client is appended only when a client is configured and the URL does not already
 			// contain it. The separator is '&' when a '?' appears past the first character,
 			// otherwise '?'. Example: ".../rfc" with client 100 becomes ".../rfc?sap-client=100",
 			// and ".../rfc?a=1" becomes ".../rfc?a=1&sap-client=100".
-			if(AddSignedElementId(Settings.GetClient()) > 0 && ((TextBuffer2) url).dq("sap-client") < 0)
+			if(AddSignedElementId(Settings.GetClient()) > 0 && ((TextBuffer2) url).IndexOf("sap-client") < 0)
 			{
-				(url as TextBuffer2).z((url as TextBuffer2).dj('?') > 0 ? '&' : '?');
-				(url as TextBuffer2).o("sap-client=");
-				(url as TextBuffer2).o(Settings.GetClient());
+				(url as TextBuffer2).Append((url as TextBuffer2).dj('?') > 0 ? '&' : '?');
+				(url as TextBuffer2).Append("sap-client=");
+				(url as TextBuffer2).Append(Settings.GetClient());
 			}
 
-			((NetworkAdapterReader.AdapterEntry) state).Info.SetTargetUrl((url as TextBuffer2).y());
+			((NetworkAdapterReader.AdapterEntry) state).Info.SetTargetUrl((url as TextBuffer2).GetText());
             // Credentials are applied when either the user or the password setting is non-empty.
             if (AddSignedElementId(Settings.GetUser()) > 0 || AddSignedElementId(Settings.GetPassword()) > 0)
             {
@@ -1071,17 +1071,17 @@ namespace QuadeRix
 				// ':'. Other errors use the exception's own description.
 				if((errorCode = ex.ReadErrorCode()) == 173)
 				{
-					((TextBuffer2) message).L(((NetworkAdapterReader.AdapterEntry) state).Info.GetFaultCode());
-					((TextBuffer2) message).z(':');
-					(message as TextBuffer2).o(((NetworkAdapterReader.AdapterEntry) state).Info.GetFaultString());
+					((TextBuffer2) message).Set(((NetworkAdapterReader.AdapterEntry) state).Info.GetFaultCode());
+					((TextBuffer2) message).Append(':');
+					(message as TextBuffer2).Append(((NetworkAdapterReader.AdapterEntry) state).Info.GetFaultString());
 				}
 				else
-					(message as TextBuffer2).L(ex.Describe());
+					(message as TextBuffer2).Set(ex.Describe());
 				// The host is notified before the error is rethrown with the same code, so
 				// handlers see every failure that callers see.
-				OnResult(errorCode, (message as TextBuffer2).y());
+				OnResult(errorCode, (message as TextBuffer2).GetText());
 				throw new ConnectionException(ex.ReadErrorCode(),
-					((TextBuffer2) message).y());
+					((TextBuffer2) message).GetText());
 			}
 			return errorCode;
 		}

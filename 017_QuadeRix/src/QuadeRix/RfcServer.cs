@@ -2311,7 +2311,7 @@ namespace QuadeRix
                 TextBuffer2 buffer = new TextBuffer2();
                 WriteControlRecord(buffer);
 
-                FireIdocControlRecord(buffer.y());
+                FireIdocControlRecord(buffer.GetText());
 
                 SelectTable(dataIndex);
 
@@ -2333,10 +2333,10 @@ namespace QuadeRix
 
                     if ((dataDocNum != null) && (controlDocNum != null) && controlDocNum.Equals(dataDocNum))
                     {
-                        buffer.L();
+                        buffer.Reset();
                         WriteDataRecord(buffer);
 
-                        LogProcess(EndianConverter.TrimString(buffer.y()));
+                        LogProcess(EndianConverter.TrimString(buffer.GetText()));
                     }
                 }
 

@@ -11,32 +11,32 @@ internal sealed class CertificateExchangeMessage
   private SubtotalFunction.SubtotalState state;
   public void ResetState()
   {
-    state.Left.L();
-    state.Right.L();
-    originated.L();
+    state.Left.Reset();
+    state.Right.Reset();
+    originated.Reset();
     state.Context.Clear();
   }
 
   public string GetReceiverId()
   {
-    if (state.Left.j() == 0)
+    if (state.Left.GetLength() == 0)
     {
-      state.Left.L(LoadDefaultContent());
+      state.Left.Set(LoadDefaultContent());
     }
 
-    object a = state.Left.y();
+    object a = state.Left.GetText();
     return (string)a;
   }
 
   public string GetSenderName()
   {
-    object a = state.Right.y();
+    object a = state.Right.GetText();
     return (string)a;
   }
 
   public string GetOriginatedValue()
   {
-    object a = originated.y();
+    object a = originated.GetText();
     return (string)a;
   }
 
@@ -54,17 +54,17 @@ internal sealed class CertificateExchangeMessage
 
   public void SetReceiverId(string a)
   {
-    state.Left.L(a);
+    state.Left.Set(a);
   }
 
   public void SetSenderName(string a)
   {
-    state.Right.L(a);
+    state.Right.Set(a);
   }
 
   public void SetOriginatedValue(string a)
   {
-    originated.L(a);
+    originated.Set(a);
   }
 
   public void SetActive(bool a)
@@ -84,7 +84,7 @@ internal sealed class CertificateExchangeMessage
     ((TextBuffer3)a).AppendString("   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
     ((TextBuffer3)a).AppendString("   requestId=\"" + GetReceiverId() + "\">\r\n");
     ((TextBuffer3)a).AppendString("  <TradingPartnerInfo>\r\n");
-    ((TextBuffer3)a).AppendString("    <Name qualifier=\"AS2\">" + state.Right.y() + "</Name>\r\n");
+    ((TextBuffer3)a).AppendString("    <Name qualifier=\"AS2\">" + state.Right.GetText() + "</Name>\r\n");
     ((TextBuffer3)a).AppendString("    <MessageOriginated>\r\n");
     ((TextBuffer3)a).AppendString("      " + GetMessageOriginated() + "\r\n");
     ((TextBuffer3)a).AppendString("    </MessageOriginated>\r\n");
@@ -109,7 +109,7 @@ internal sealed class CertificateExchangeMessage
     ((TextBuffer3)a).AppendString("   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
     ((TextBuffer3)a).AppendString("   requestId=\"" + GetReceiverId() + "\">\r\n");
     ((TextBuffer3)a).AppendString("  <TradingPartnerInfo>\r\n");
-    ((TextBuffer3)a).AppendString("    <Name qualifier=\"AS2\">" + state.Right.y() + "</Name>\r\n");
+    ((TextBuffer3)a).AppendString("    <Name qualifier=\"AS2\">" + state.Right.GetText() + "</Name>\r\n");
     ((TextBuffer3)a).AppendString("    <MessageOriginated>\r\n");
     ((TextBuffer3)a).AppendString("      " + GetMessageOriginated() + "\r\n");
     ((TextBuffer3)a).AppendString("    </MessageOriginated>\r\n");
@@ -223,16 +223,16 @@ internal sealed class CertificateExchangeMessage
 
   private string GetMessageOriginated()
   {
-    if (originated.j() == 0)
+    if (originated.GetLength() == 0)
     {
       object a1 = new DateTimeHelper();
-      originated.L(((DateTimeHelper)a1).Format("") + ((DateTimeHelper)a1).GetOffsetString());
-      object d = originated.y();
+      originated.Set(((DateTimeHelper)a1).Format("") + ((DateTimeHelper)a1).GetOffsetString());
+      object d = originated.GetText();
       return (string)d;
     }
     else
     {
-      object d = originated.y();
+      object d = originated.GetText();
       return (string)d;
     }
   }
@@ -282,8 +282,8 @@ internal abstract class ElementBase : EdiNodeBase
   {
     minOccurs = 1;
     Size = 1;
-    nameAndValue.s.L();
-    nameAndValue.c.L();
+    nameAndValue.s.Reset();
+    nameAndValue.c.Reset();
   }
 
   public int GetFrameworkLabel()
@@ -310,24 +310,24 @@ internal abstract class ElementBase : EdiNodeBase
 
   public string GetName()
   {
-    object a = nameAndValue.c.y();
+    object a = nameAndValue.c.GetText();
     return (string)a;
   }
 
   public void SetName(string a)
   {
-    nameAndValue.c.L(a);
+    nameAndValue.c.Set(a);
   }
 
   public string GetValue()
   {
-    object a = nameAndValue.s.y();
+    object a = nameAndValue.s.GetText();
     return (string)a;
   }
 
   public void SetValue(string a)
   {
-    nameAndValue.s.L(a);
+    nameAndValue.s.Set(a);
   }
 
   public bool IsEmpty()
@@ -338,7 +338,7 @@ internal abstract class ElementBase : EdiNodeBase
 
   public virtual bool IsEqualTo(ElementBase a)
   {
-    bool c = nameAndValue.c.dn(a.nameAndValue.c.y()) && minOccurs == a.minOccurs && Size == a.Size && nameAndValue.s.dn(a.nameAndValue.s.y());
+    bool c = nameAndValue.c.dn(a.nameAndValue.c.GetText()) && minOccurs == a.minOccurs && Size == a.Size && nameAndValue.s.dn(a.nameAndValue.s.GetText());
     return c;
   }
 
@@ -418,10 +418,10 @@ internal sealed class SequenceElement : ElementBase
   {
     object o = new SchemaFacet();
     object p = new TextBuffer2();
-    ((TextBuffer2)p).L(GetName());
-    ((TextBuffer2)p).z('.');
+    ((TextBuffer2)p).Set(GetName());
+    ((TextBuffer2)p).Append('.');
     ((TextBuffer2)p).v(GetChildCount() + 1);
-    ((SchemaFacet)o).SetName(((TextBuffer2)p).y());
+    ((SchemaFacet)o).SetName(((TextBuffer2)p).GetText());
     ((SchemaFacet)o).SetBaseIndex(a);
     ((SchemaFacet)o).SetItemCount(c);
     ((SchemaFacet)o).SetMinOccurs(h);
@@ -666,7 +666,7 @@ internal abstract class RnifHeaderBase : XmlParser
   protected internal void SetFieldValue(TextBuffer2 a, string c, bool h)
   {
     object l = this.RequireField(c, h) ? (object)this.GetNodeTextCache() : "";
-    a.L((string)l);
+    a.Set((string)l);
   }
 
   protected internal void SetRequiredField(TextBuffer2 a, string c, string h, bool l)
@@ -724,7 +724,7 @@ internal abstract class RnifHeaderBase : XmlParser
 
   protected internal bool ReadBool(TextBuffer2 a)
   {
-    if ((a.j() == 0))
+    if ((a.GetLength() == 0))
     {
       return false;
     }
@@ -736,7 +736,7 @@ internal abstract class RnifHeaderBase : XmlParser
 
   protected internal int ReadInt(TextBuffer2 a)
   {
-    if ((a.j() == 0))
+    if ((a.GetLength() == 0))
     {
       return 0;
     }
@@ -748,7 +748,7 @@ internal abstract class RnifHeaderBase : XmlParser
 
   protected internal void WriteString(TextBuffer2 a, string c)
   {
-    a.L(c);
+    a.Set(c);
     isDirty = true;
   }
 
@@ -776,16 +776,16 @@ internal abstract class RnifHeaderBase : XmlParser
   {
     for (int o = 0; o < l; o += 1)
     {
-      a.o("  ");
+      a.Append("  ");
     }
 
-    a.o("<" + c);
+    a.Append("<" + c);
     if (this.AddSignedElementId(h) > 0)
     {
-      a.o(" " + h);
+      a.Append(" " + h);
     }
 
-    a.o(">" + (i ? SessionBase.NewLine : ""));
+    a.Append(">" + (i ? SessionBase.NewLine : ""));
   }
 
   protected internal void WriteEndTagIndented(TextBuffer2 a, string c, int h)
@@ -797,19 +797,19 @@ internal abstract class RnifHeaderBase : XmlParser
   {
     for (int o = 0; o < h; o += 1)
     {
-      a.o("  ");
+      a.Append("  ");
     }
 
-    a.o("</" + c + ">");
+    a.Append("</" + c + ">");
     if (i)
     {
-      a.o(SessionBase.NewLine);
+      a.Append(SessionBase.NewLine);
     }
   }
 
   protected internal void WriteElement(TextBuffer2 a, string c, TextBuffer2 h, int l)
   {
-    this.WriteElementValue(a, c, h.y(), l);
+    this.WriteElementValue(a, c, h.GetText(), l);
   }
 
   protected internal void WriteElementValue(TextBuffer2 a, string c, string h, int l)
@@ -820,7 +820,7 @@ internal abstract class RnifHeaderBase : XmlParser
   protected internal void WriteElementWithValue(TextBuffer2 a, string c, string h, string l, int i)
   {
     this.WriteStartTag(a, c, h, i, false);
-    a.o(l);
+    a.Append(l);
     this.WriteEndTag(a, c, 0, true);
   }
 
@@ -832,7 +832,7 @@ internal abstract class RnifHeaderBase : XmlParser
   protected internal void WriteNestedBlock(TextBuffer2 a, string c, string h, string l, TextBuffer2 i, int o)
   {
     this.WriteStartElement(a, c, o, true);
-    this.WriteElementWithValue(a, h, l, i.y(), o + 1);
+    this.WriteElementWithValue(a, h, l, i.GetText(), o + 1);
     this.WriteEndTagIndented(a, c, o);
   }
 }
@@ -891,8 +891,8 @@ internal sealed class DeliveryHeaderDocument : RnifHeaderBase
     WriteString(values.secondary, "DUNS");
     if (values.isReady)
     {
-      ((TextBuffer2)a).o("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
-      ((TextBuffer2)a).o("<!DOCTYPE DeliveryHeader SYSTEM \"DeliveryHeader_MS_V02_00.dtd\">\r\n");
+      ((TextBuffer2)a).Append("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
+      ((TextBuffer2)a).Append("<!DOCTYPE DeliveryHeader SYSTEM \"DeliveryHeader_MS_V02_00.dtd\">\r\n");
     }
 
     this.WriteStartElement((TextBuffer2)a, "DeliveryHeader", 0, true);
@@ -902,7 +902,7 @@ internal sealed class DeliveryHeaderDocument : RnifHeaderBase
     this.WritePartner("messageSenderIdentification", (TextBuffer2)a, values.secondary, locationStore, freeFormStore);
     this.WriteNestedElement((TextBuffer2)a, "messageTrackingID", "InstanceIdentifier", trackingStore, 1);
     this.WriteEndTagIndented((TextBuffer2)a, "DeliveryHeader", 0);
-    object d = ((TextBuffer2)a).y();
+    object d = ((TextBuffer2)a).GetText();
     return (string)d;
   }
 
@@ -910,13 +910,13 @@ internal sealed class DeliveryHeaderDocument : RnifHeaderBase
   {
     this.WriteStartElement(c, a, 1, true);
     this.WriteStartElement(c, "PartnerIdentification", 2, true);
-    if (h.j() > 0)
+    if (h.GetLength() > 0)
     {
-      this.WriteNestedBlock(c, "domain", "FreeFormText", values.primary.y(), h, 3);
+      this.WriteNestedBlock(c, "domain", "FreeFormText", values.primary.GetText(), h, 3);
     }
 
     this.WriteElement(c, "GlobalBusinessIdentifier", l, 3);
-    if (i.j() > 0)
+    if (i.GetLength() > 0)
     {
       this.WriteNestedElement(c, "locationID", "Value", i, 3);
     }
@@ -953,7 +953,7 @@ internal sealed class DeliveryHeaderDocument : RnifHeaderBase
     }
     else
     {
-      c.L("DUNS");
+      c.Set("DUNS");
     }
 
     this.SetRequiredField(h, "GlobalBusinessIdentifier", "..", true);
@@ -967,7 +967,7 @@ internal sealed class DeliveryHeaderDocument : RnifHeaderBase
 
   public string GetContent()
   {
-    object a = values.primary.y();
+    object a = values.primary.GetText();
     return (string)a;
   }
 
@@ -979,49 +979,49 @@ internal sealed class DeliveryHeaderDocument : RnifHeaderBase
 
   public string GetMessageDateTime()
   {
-    object a = messageDateTime.y();
+    object a = messageDateTime.GetText();
     return (string)a;
   }
 
   public string GetContentBytes()
   {
-    object a = partnerValueStore.y();
+    object a = partnerValueStore.GetText();
     return (string)a;
   }
 
   public string GetReceiverValue()
   {
-    object a = partnerQualifierStore.y();
+    object a = partnerQualifierStore.GetText();
     return (string)a;
   }
 
   public string GetTimeoutValue()
   {
-    object a = partnerTypeStore.y();
+    object a = partnerTypeStore.GetText();
     return (string)a;
   }
 
   public string GetLocationId()
   {
-    object a = locationStore.y();
+    object a = locationStore.GetText();
     return (string)a;
   }
 
   public string GetSenderDomain()
   {
-    object a = values.secondary.y();
+    object a = values.secondary.GetText();
     return (string)a;
   }
 
   public string GetFreeFormText()
   {
-    object a = freeFormStore.y();
+    object a = freeFormStore.GetText();
     return (string)a;
   }
 
   public string GetTrackingIdentifier()
   {
-    object a = trackingStore.y();
+    object a = trackingStore.GetText();
     return (string)a;
   }
 

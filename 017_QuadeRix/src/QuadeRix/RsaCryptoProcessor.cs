@@ -96,12 +96,12 @@ namespace QuadeRix
 
             // Set after Reset so the default MGF1 hash name survives it; Reset does not clear this
             // buffer.
-            this.hashAlgorithm.L("SHA1");
+            this.hashAlgorithm.Set("SHA1");
 		}
 
         public byte[] GetHashValue()
         {
-          return (byte[])this.state.Sender.A();
+          return (byte[])this.state.Sender.ToArray();
         }
 
         /// <summary>
@@ -112,13 +112,13 @@ namespace QuadeRix
         {
               this.InputStream = null;
               this.state.Envelope.y();
-              this.inputFileName.L();
+              this.inputFileName.Reset();
               this.state.Sender.P(value);
         }
 
         public byte[] GetSignature()
         {
-          return (byte[])this.state.Recipient.A();
+          return (byte[])this.state.Recipient.ToArray();
         }
 
         public void SetSignature(byte[] value)
@@ -155,18 +155,18 @@ namespace QuadeRix
         /// </summary>
         public void SetData(byte[] value)
         {
-          this.state.Sender.L();
+          this.state.Sender.Reset();
           this.state.Envelope.j(value);
         }
 
         public byte[] GetOutputBuffer()
         {
-          return (byte[])this.state.Payload.A();
+          return (byte[])this.state.Payload.ToArray();
         }
 
 		public string GetTimeoutValue()
 		{
-			return this.inputFileName.y();
+			return this.inputFileName.GetText();
 		}
 
 		/// <summary>
@@ -174,18 +174,18 @@ namespace QuadeRix
 		/// </summary>
 		public void SetInputFileName(string inFile)
 		{
-            this.state.Sender.L();
-			this.inputFileName.L(inFile);
+            this.state.Sender.Reset();
+			this.inputFileName.Set(inFile);
 		}
 
 		public string GetOutputFileName()
 		{
-			return this.outputFileName.y();
+			return this.outputFileName.GetText();
 		}
 
 		public void SetOutputFileName(string outFile)
 		{
-			this.outputFileName.L(outFile);
+			this.outputFileName.Set(outFile);
 		}
 
 		public bool GetOverwrite()
@@ -210,22 +210,22 @@ namespace QuadeRix
 
         public string GetHashAlgorithm()
         {
-          return this.hashAlgorithm.y();
+          return this.hashAlgorithm.GetText();
         }
 
 		public void SetCulture(string value)
         {
-          this.hashAlgorithm.L(value);
+          this.hashAlgorithm.Set(value);
         }
 
         public string GetOaepParams()
         {
-          return this.state.Receipt.y();
+          return this.state.Receipt.GetText();
         }
 
         public void SetOaepParams(string value)
         {
-          this.state.Receipt.L(value);
+          this.state.Receipt.Set(value);
         }
 
 		public void SetCertificate(CertificateRecord cert)
@@ -432,8 +432,8 @@ namespace QuadeRix
           TextBuffer2 label = new TextBuffer2();
           // An OAEP label is built only when OAEP is on and OAEP params are set; otherwise an
           // empty label is passed.
-          if (this.useOaep && this.state.Receipt.j() > 0)
-            CryptoHelpers.WriteAsciiHash(this.state.Receipt.y(), label);
+          if (this.useOaep && this.state.Receipt.GetLength() > 0)
+            CryptoHelpers.WriteAsciiHash(this.state.Receipt.GetText(), label);
           // Key and streams are loaded before the try block, so a missing key or an existing
           // output file fails without touching streams.
           this.LoadKey();
@@ -445,12 +445,12 @@ namespace QuadeRix
             // replaces the input before the RSA step.
             if (this.detached)
 			{
-              CryptoHelpers.WriteAsciiHash(input.y(), output);
-              input.S(output.A(), output.j());
-              output.L();
+              CryptoHelpers.WriteAsciiHash(input.GetText(), output);
+              input.S(output.ToArray(), output.GetLength());
+              output.Reset();
             }
-            output.b(this.state.Context.Encrypt(input.A(), this.useOaep, label.A(), hashName, this.hashAlgorithm.y()));
-            this.outputStream.Write(output.A());
+            output.b(this.state.Context.Encrypt(input.ToArray(), this.useOaep, label.ToArray(), hashName, this.hashAlgorithm.GetText()));
+            this.outputStream.Write(output.ToArray());
           }
           catch (IOException ex)
           {
@@ -474,8 +474,8 @@ namespace QuadeRix
           TextBuffer2 output = new TextBuffer2();
           string hashName = CryptoHelpers.GetHashAlgorithmName(this.state.Mode);
           TextBuffer2 label = new TextBuffer2();
-          if (this.useOaep && this.state.Receipt.j() > 0)
-            CryptoHelpers.WriteAsciiHash(this.state.Receipt.y(), label);
+          if (this.useOaep && this.state.Receipt.GetLength() > 0)
+            CryptoHelpers.WriteAsciiHash(this.state.Receipt.GetText(), label);
           // Decryption takes the recipient key, or the recipient certificate when that key is
           // empty.
           this.LoadRecipientOrSignerKey(true);
@@ -483,16 +483,16 @@ namespace QuadeRix
           try
           {
             this.ReadInput(input);
-            output.b(this.state.Context.Decrypt(input.A(), this.useOaep, label.A(), hashName, this.hashAlgorithm.y()));
+            output.b(this.state.Context.Decrypt(input.ToArray(), this.useOaep, label.ToArray(), hashName, this.hashAlgorithm.GetText()));
             // In detached mode the decrypted bytes are passed through WriteDigestValue before
             // being written.
             if (this.detached)
             {
-              input.S(output.A(), output.j());
-              output.L();
-              CryptoHelpers.WriteDigestValue(input.A(), input.j(), output);
+              input.S(output.ToArray(), output.GetLength());
+              output.Reset();
+              CryptoHelpers.WriteDigestValue(input.ToArray(), input.GetLength(), output);
             }
-            this.outputStream.Write(output.A());
+            this.outputStream.Write(output.ToArray());
           }
           catch (IOException ex)
           {
@@ -535,7 +535,7 @@ namespace QuadeRix
         /// </summary>
         public void SetInputStream(StreamWrapper input)
         {
-          this.state.Sender.L();
+          this.state.Sender.Reset();
           this.InputStream = input;
         }
 
@@ -559,12 +559,12 @@ namespace QuadeRix
 			this.state.SignerKey.ClearAll();
 			this.state.DecryptKey.ClearAll();
 			this.state.PrivateKey.ClearAll();
-			this.state.Sender.L();
-			this.state.Recipient.L();
+			this.state.Sender.Reset();
+			this.state.Recipient.Reset();
 			this.state.Envelope.y();
-			this.state.Payload.L();
-			this.inputFileName.L();
-			this.outputFileName.L();
+			this.state.Payload.Reset();
+			this.inputFileName.Reset();
+			this.outputFileName.Reset();
 			this.CloseStreams();
 			this.state.Mode = 0;
 			this.useOaep = false;
@@ -667,7 +667,7 @@ namespace QuadeRix
 		/// </summary>
 		private void PrepareHashValue()
 		{
-		    if (this.inputFileName.j() > 0 || this.state.Envelope.r() > 0 || this.InputStream != null)
+		    if (this.inputFileName.GetLength() > 0 || this.state.Envelope.r() > 0 || this.InputStream != null)
 			{
                 this.ComputeInputHash(this.state.Sender);
 
@@ -676,11 +676,11 @@ namespace QuadeRix
                 if (this.detached)
                 {
                   TextBuffer2 reference = new TextBuffer2();
-                  CryptoHelpers.WriteDigestValue(this.state.Sender.A(), this.state.Sender.j(), reference);
-                  this.state.Sender.S(reference.A(), reference.j());
+                  CryptoHelpers.WriteDigestValue(this.state.Sender.ToArray(), this.state.Sender.GetLength(), reference);
+                  this.state.Sender.S(reference.ToArray(), reference.GetLength());
                 }
 			}
-			else if (this.state.Sender.j() <= 0)
+			else if (this.state.Sender.GetLength() <= 0)
 			{
 			    throw new ConnectionException(113, "Input data or HashValue must be specified.");
 			}
@@ -711,7 +711,7 @@ namespace QuadeRix
 		{
 			this.inputSize = this.bytesProcessed = 0L;
 
-			if (this.outputStream == null && this.outputFileName.j() > 0 && !this.overwrite && CryptoHelpers.IsBase64(this.outputFileName.y()))
+			if (this.outputStream == null && this.outputFileName.GetLength() > 0 && !this.overwrite && CryptoHelpers.IsBase64(this.outputFileName.GetText()))
 			{
 				throw new ConnectionException(111, "OutputFile already exists and Overwrite is False.");
 			}
@@ -723,11 +723,11 @@ namespace QuadeRix
 			if (this.InputStream == null)
 			{
 				this.closeInput = true;
-				if (this.inputFileName.j() > 0)
+				if (this.inputFileName.GetLength() > 0)
 				{
 					try
 					{
-						this.InputStream = new FileReadStream(this.inputFileName.y());
+						this.InputStream = new FileReadStream(this.inputFileName.GetText());
 					}
 					catch (FileNotFoundException ex)
 					{
@@ -760,11 +760,11 @@ namespace QuadeRix
 			if (this.outputStream == null)
 			{
 				this.closeOutput = true;
-				if (this.outputFileName.j() > 0)
+				if (this.outputFileName.GetLength() > 0)
 				{
 					try
 					{
-						this.outputStream = new FileWriteStream(this.outputFileName.y());
+						this.outputStream = new FileWriteStream(this.outputFileName.GetText());
 					}
 					catch (FileNotFoundException ex)
 					{
@@ -869,7 +869,7 @@ namespace QuadeRix
 		{
 		    string hashName = CryptoHelpers.GetHashAlgorithmName(this.state.Mode);
 			this.LoadKey();
-			this.state.Recipient.L();
+			this.state.Recipient.Reset();
 
             try
 			{
@@ -879,13 +879,13 @@ namespace QuadeRix
                   TextBuffer2 encodedHashValue = new TextBuffer2();
                   // Detached signing first turns the text hash value into bytes and passes the
                   // signature through WriteDigestValue; VerifyHash undoes both steps.
-                  CryptoHelpers.WriteAsciiHash(this.state.Sender.y(), encodedHashValue);
-                  signature.P(this.state.Context.Sign(encodedHashValue.A(), hashName, this.usePss, this.saltLength));
-                  CryptoHelpers.WriteDigestValue(signature.A(), signature.j(), this.state.Recipient);
+                  CryptoHelpers.WriteAsciiHash(this.state.Sender.GetText(), encodedHashValue);
+                  signature.P(this.state.Context.Sign(encodedHashValue.ToArray(), hashName, this.usePss, this.saltLength));
+                  CryptoHelpers.WriteDigestValue(signature.ToArray(), signature.GetLength(), this.state.Recipient);
 				}
 				else
 				{
-                  this.state.Recipient.P(this.state.Context.Sign(this.state.Sender.A(), hashName, this.usePss, this.saltLength));
+                  this.state.Recipient.P(this.state.Context.Sign(this.state.Sender.ToArray(), hashName, this.usePss, this.saltLength));
 				}
 			}
 			catch (CryptographicException ex)
@@ -903,26 +903,26 @@ namespace QuadeRix
 
 			// The key is loaded before this check, so a missing key is reported ahead of a missing
 			// signature.
-			if (this.state.Recipient.j() <= 0)
+			if (this.state.Recipient.GetLength() <= 0)
 			{
 				throw new ConnectionException(124, "HashSignature must be specified.");
 			}
 
 			if (this.detached)
 			{
-                CryptoHelpers.WriteAsciiHash(this.state.Recipient.y(), signature);
-                CryptoHelpers.WriteAsciiHash(this.state.Sender.y(), hashValue);
+                CryptoHelpers.WriteAsciiHash(this.state.Recipient.GetText(), signature);
+                CryptoHelpers.WriteAsciiHash(this.state.Sender.GetText(), hashValue);
 			}
 			else
 			{
-                hashValue.S(this.state.Sender.A(), this.state.Sender.j());
-                signature.S(this.state.Recipient.A(), this.state.Recipient.j());
+                hashValue.S(this.state.Sender.ToArray(), this.state.Sender.GetLength());
+                signature.S(this.state.Recipient.ToArray(), this.state.Recipient.GetLength());
 			}
 
             try
             {
-                return this.state.Context.Verify(hashValue.A(),
-                    hashName, signature.A(), this.usePss, this.saltLength);
+                return this.state.Context.Verify(hashValue.ToArray(),
+                    hashName, signature.ToArray(), this.usePss, this.saltLength);
             }
             catch (CryptographicException ex)
             {

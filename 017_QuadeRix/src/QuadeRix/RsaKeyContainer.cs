@@ -202,7 +202,7 @@ namespace QuadeRix
             {
                 // The shared output buffer is cleared first so the text from an earlier export is
                 // not carried into this one.
-                this.output.L();
+                this.output.Reset();
                 if (this.keys.KeyLength == 0)
                 {
                     this.WritePemKey(false, this.output);
@@ -212,7 +212,7 @@ namespace QuadeRix
                     this.ExportKeyData(false, this.output);
                 }
 
-                result = this.output.y();
+                result = this.output.GetText();
             }
 
             return result;
@@ -249,7 +249,7 @@ namespace QuadeRix
             }
             else
             {
-                this.keys.Padding.L();
+                this.keys.Padding.Reset();
                 if (this.keys.KeyLength == 0)
                 {
                     this.WritePemKey(true, this.keys.Padding);
@@ -259,7 +259,7 @@ namespace QuadeRix
                     this.ExportKeyData(true, this.keys.Padding);
                 }
 
-                result = this.keys.Padding.y();
+                result = this.keys.Padding.GetText();
             }
 
             return result;
@@ -316,44 +316,44 @@ namespace QuadeRix
         {
             // Empty components are left unset on the target, so fields it already holds are not
             // overwritten with empty arrays.
-            if (this.keys.EncryptKey.j() > 0)
+            if (this.keys.EncryptKey.GetLength() > 0)
             {
                 parameters.Exponent = this.GetFrameworkLabel();
             }
 
-            if (this.keys.DecryptKey.j() > 0)
+            if (this.keys.DecryptKey.GetLength() > 0)
             {
                 parameters.Modulus = this.GetModulus();
             }
 
             if (includePrivateParameters)
             {
-                if (this.keys.ServerMacKey.j() > 0)
+                if (this.keys.ServerMacKey.GetLength() > 0)
                 {
                     parameters.D = this.GetPrivateD();
                 }
 
-                if (this.keys.MacKey.j() > 0)
+                if (this.keys.MacKey.GetLength() > 0)
                 {
                     parameters.P = this.GetPrimeP();
                 }
 
-                if (this.keys.ClientIv.j() > 0)
+                if (this.keys.ClientIv.GetLength() > 0)
                 {
                     parameters.Q = this.GetPrimeQ();
                 }
 
-                if (this.keys.ServerIv.j() > 0)
+                if (this.keys.ServerIv.GetLength() > 0)
                 {
                     parameters.DP = this.GetDp();
                 }
 
-                if (this.dqBuffer.j() > 0)
+                if (this.dqBuffer.GetLength() > 0)
                 {
                     parameters.DQ = this.GetOsMajorVersion();
                 }
 
-                if (this.keys.ClientMacKey.j() > 0)
+                if (this.keys.ClientMacKey.GetLength() > 0)
                 {
                     parameters.InverseQ = this.GetInverseQ();
                 }
@@ -370,16 +370,16 @@ namespace QuadeRix
         /// </summary>
         public void ClearAll()
         {
-            this.keys.EncryptKey.L();
-            this.keys.DecryptKey.L();
-            this.keys.MacKey.L();
-            this.keys.ClientIv.L();
-            this.keys.ServerIv.L();
-            this.dqBuffer.L();
-            this.keys.ClientMacKey.L();
-            this.keys.ServerMacKey.L();
-            this.output.L();
-            this.keys.Padding.L();
+            this.keys.EncryptKey.Reset();
+            this.keys.DecryptKey.Reset();
+            this.keys.MacKey.Reset();
+            this.keys.ClientIv.Reset();
+            this.keys.ServerIv.Reset();
+            this.dqBuffer.Reset();
+            this.keys.ClientMacKey.Reset();
+            this.keys.ServerMacKey.Reset();
+            this.output.Reset();
+            this.keys.Padding.Reset();
         }
 
         /// <summary>
@@ -389,7 +389,7 @@ namespace QuadeRix
         public bool IsEmpty()
         {
             bool result;
-            if (this.keys.DecryptKey.j() > 0 || this.keys.EncryptKey.j() > 0 || this.keys.MacKey.j() > 0 || this.keys.ClientIv.j() > 0 || this.keys.ServerIv.j() > 0 || this.dqBuffer.j() > 0 || this.keys.ClientMacKey.j() > 0 || this.keys.ServerMacKey.j() > 0)
+            if (this.keys.DecryptKey.GetLength() > 0 || this.keys.EncryptKey.GetLength() > 0 || this.keys.MacKey.GetLength() > 0 || this.keys.ClientIv.GetLength() > 0 || this.keys.ServerIv.GetLength() > 0 || this.dqBuffer.GetLength() > 0 || this.keys.ClientMacKey.GetLength() > 0 || this.keys.ServerMacKey.GetLength() > 0)
             {
                 result = false;
             }
@@ -406,7 +406,7 @@ namespace QuadeRix
             bool result;
             // Returns true when d is absent and any of p, q, dp or dq is absent as well. With d
             // present, the key counts as private even without CRT parts.
-            if (this.IsEmpty() || (this.keys.ServerMacKey.j() <= 0 && (this.keys.MacKey.j() <= 0 || this.keys.ClientIv.j() <= 0 || this.keys.ServerIv.j() <= 0 || this.dqBuffer.j() <= 0)))
+            if (this.IsEmpty() || (this.keys.ServerMacKey.GetLength() <= 0 && (this.keys.MacKey.GetLength() <= 0 || this.keys.ClientIv.GetLength() <= 0 || this.keys.ServerIv.GetLength() <= 0 || this.dqBuffer.GetLength() <= 0)))
             {
                 result = true;
             }
@@ -424,13 +424,13 @@ namespace QuadeRix
         /// </summary>
         public void CopyFrom(RsaKeyContainer key)
         {
-            this.keys.DecryptKey.S(key.keys.DecryptKey.A(), key.keys.DecryptKey.j());
-            this.keys.EncryptKey.S(key.keys.EncryptKey.A(), key.keys.EncryptKey.j());
+            this.keys.DecryptKey.S(key.keys.DecryptKey.ToArray(), key.keys.DecryptKey.GetLength());
+            this.keys.EncryptKey.S(key.keys.EncryptKey.ToArray(), key.keys.EncryptKey.GetLength());
         }
 
         private byte[] GetBytes(TextBuffer2 buffer)
         {
-            var bytes = buffer.A();
+            var bytes = buffer.ToArray();
             return (byte[])bytes;
         }
 
@@ -442,7 +442,7 @@ namespace QuadeRix
         {
             if (arr == null || length <= 0)
             {
-                buffer.L();
+                buffer.Reset();
             }
             else
             {
@@ -465,10 +465,10 @@ namespace QuadeRix
         private void ImportKeyString(string keyString, bool includePrivateParameters)
         {
             var buffer = new TextBuffer2();
-            buffer.L(keyString);
+            buffer.Set(keyString);
 
             // Whitespace or empty text skips parsing, so the components keep their current values.
-            if (buffer.j() > 0)
+            if (buffer.GetLength() > 0)
             {
                 System.Security.Cryptography.RSAParameters parameters = ParseKeyString(keyString);
                 this.ImportParametersPart(parameters, includePrivateParameters);
@@ -485,7 +485,7 @@ namespace QuadeRix
 
             var parameters = new System.Security.Cryptography.RSAParameters();
             this.ExportParametersPart(ref parameters, includePrivateParameters);
-            target.L(CryptoKeyCodec.RsaParametersToXml(parameters, includePrivateParameters));
+            target.Set(CryptoKeyCodec.RsaParametersToXml(parameters, includePrivateParameters));
         }
 
         public void ImportKeyFile(string keyString, bool includePrivateParameters)
@@ -500,7 +500,7 @@ namespace QuadeRix
             bool valid = false;
 
             var buffer = new TextBuffer2();
-            buffer.L(keyString);
+            buffer.Set(keyString);
             // Trimmed first so leading whitespace does not defeat the header prefix checks.
             buffer.X();
 
@@ -510,7 +510,7 @@ namespace QuadeRix
                 if (!valid && buffer.dE("<RSAKeyValue>"))
                 {
                     // The D tag is accepted in either case.
-                    valid = buffer.dq("<D>") > 0 || buffer.dq("<d>") > 0;
+                    valid = buffer.IndexOf("<D>") > 0 || buffer.IndexOf("<d>") > 0;
                 }
             }
             else
@@ -530,7 +530,7 @@ namespace QuadeRix
         /// </summary>
         public static void WriteParameters(System.Security.Cryptography.RSAParameters xmlKey, TextBuffer2 pemKey)
         {
-            pemKey.o(CryptoKeyCodec.ExportRsaPem(xmlKey));
+            pemKey.Append(CryptoKeyCodec.ExportRsaPem(xmlKey));
         }
 
         public static System.Security.Cryptography.RSAParameters ParseKeyString(string pem)
@@ -562,7 +562,7 @@ namespace QuadeRix
         private static TextBuffer2 CopyBuffer(TextBuffer2 source)
         {
             var copy = new TextBuffer2();
-            copy.S(source.A(), source.j());
+            copy.S(source.ToArray(), source.GetLength());
             return copy;
         }
     }

@@ -105,21 +105,21 @@ namespace QuadeRix {
 					anyPresent = true;
 				} else {
 					allPresent = false;
-					missing.o(element);
+					missing.Append(element);
 
 					// The comma test uses the position in the full list, so a trailing ", "
 					// remains when the last element is present and an earlier one is missing.
 					if(i < this.elements.S() - 1) {
-						missing.o(", ");
+						missing.Append(", ");
 					}
 				}
 			}
 
 			if(anyPresent && !allPresent) {
 				TextBuffer2 message = new TextBuffer2();
-				message.L("Paired rule validation failed. The following elements are missing from this container: ");
-				message.o(missing.y());
-				sink.ReportError(40, message.y(), line, segment, "000", "8", "1", position);
+				message.Set("Paired rule validation failed. The following elements are missing from this container: ");
+				message.Append(missing.GetText());
+				sink.ReportError(40, message.GetText(), line, segment, "000", "8", "1", position);
 			}
 
 			return;
@@ -134,10 +134,10 @@ namespace QuadeRix {
 			// has been listed.
 			for(int i = 0; i < this.elements.S(); i++) {
 				string element = this.elements.G(i) as string;
-				names.o(element);
+				names.Append(element);
 
 				if(i < this.elements.S() - 1) {
-					names.o(", ");
+					names.Append(", ");
 				}
 
 				if(this.IsKnown(node, element)) {
@@ -148,9 +148,9 @@ namespace QuadeRix {
 
 			if(!found) {
 				TextBuffer2 message = new TextBuffer2();
-				message.L("Required rule validation failed. At least one of the following elements must be present in this container: ");
-				message.o(names.y());
-				sink.ReportError(41, message.y(), line, segment, "000", "8", "I9", position);
+				message.Set("Required rule validation failed. At least one of the following elements must be present in this container: ");
+				message.Append(names.GetText());
+				sink.ReportError(41, message.GetText(), line, segment, "000", "8", "I9", position);
 			}
 
 			return;
@@ -163,10 +163,10 @@ namespace QuadeRix {
 
 			for(int i = 0; i < this.elements.S(); i++) {
 				string element = this.elements.G(i) as string;
-				names.o(element);
+				names.Append(element);
 
 				if(i < this.elements.S() - 1) {
-					names.o(", ");
+					names.Append(", ");
 				}
 
 				// A second present element ends the scan, so the message lists only names up to
@@ -183,9 +183,9 @@ namespace QuadeRix {
 
 			if(violated) {
 				TextBuffer2 message = new TextBuffer2();
-				message.L("Exclusion rule validation failed. Only one of the of the following elements can be present in this container: ");
-				message.o(names.y());
-				sink.ReportError(42, message.y(), line, segment, "000", "8", "I12", position);
+				message.Set("Exclusion rule validation failed. Only one of the of the following elements can be present in this container: ");
+				message.Append(names.GetText());
+				sink.ReportError(42, message.GetText(), line, segment, "000", "8", "I12", position);
 			}
 
 			return;
@@ -206,21 +206,21 @@ namespace QuadeRix {
 				if(this.IsKnown(node, element)) {
 					// The separator goes in before every entry but the first, so no trailing comma
 					// appears.
-					if(present.j() > 0) {
-						present.o(", ");
+					if(present.GetLength() > 0) {
+						present.Append(", ");
 					}
 
-					present.o(element);
+					present.Append(element);
 				}
 			}
 
-			if(present.j() > 0) {
+			if(present.GetLength() > 0) {
 				TextBuffer2 message = new TextBuffer2();
-				message.L("First, then None validation failed. Since element ");
-				message.o(this.GetFirstValue());
-				message.o(" is present, none of these elements can be present: ");
-				message.o(present.y());
-				sink.ReportError(45, message.y(), line, segment, "000", "8", "I12", position);
+				message.Set("First, then None validation failed. Since element ");
+				message.Append(this.GetFirstValue());
+				message.Append(" is present, none of these elements can be present: ");
+				message.Append(present.GetText());
+				sink.ReportError(45, message.GetText(), line, segment, "000", "8", "I12", position);
 			}
 
 			return;
@@ -241,17 +241,17 @@ namespace QuadeRix {
 			// named.
 			if(present.S() > 1) {
 				TextBuffer2 message = new TextBuffer2();
-				message.L("One or None validation failed. Only one of the elements can be present or none should be present, but the following elements are present: ");
+				message.Set("One or None validation failed. Only one of the elements can be present or none should be present, but the following elements are present: ");
 
 				for(int i = 0; i < present.S(); i++) {
 					if(i > 0) {
-						message.o(", ");
+						message.Append(", ");
 					}
 
-					message.o(present.G(i) as string);
+					message.Append(present.G(i) as string);
 				}
 
-				sink.ReportError(46, message.y(), line, segment, "000", "8", "I12", position);
+				sink.ReportError(46, message.GetText(), line, segment, "000", "8", "I12", position);
 			}
 
 			return;
@@ -269,23 +269,23 @@ namespace QuadeRix {
 				string element = this.elements.G(i) as string;
 
 				if(!this.IsKnown(node, element)) {
-					missing.o(element);
+					missing.Append(element);
 
 					// As in the paired check, a trailing ", " can appear when the final element is
 					// present.
 					if(i < this.elements.S() - 1) {
-						missing.o(", ");
+						missing.Append(", ");
 					}
 				}
 			}
 
-			if(missing.j() > 0) {
+			if(missing.GetLength() > 0) {
 				TextBuffer2 message = new TextBuffer2();
-				message.L("Conditional rule validation failed. ");
-				message.o(this.GetFirstValue());
-				message.o(" is present, but the following elements are missing from this container: ");
-				message.o(missing.y());
-				sink.ReportError(43, message.y(), line, segment, "000", "8", "I12", position);
+				message.Set("Conditional rule validation failed. ");
+				message.Append(this.GetFirstValue());
+				message.Append(" is present, but the following elements are missing from this container: ");
+				message.Append(missing.GetText());
+				sink.ReportError(43, message.GetText(), line, segment, "000", "8", "I12", position);
 			}
 
 			return;
@@ -307,10 +307,10 @@ namespace QuadeRix {
 				if(this.IsKnown(node, element)) {
 					found++;
 				} else {
-					missing.o(element);
+					missing.Append(element);
 
 					if(i < this.elements.S() - 1) {
-						missing.o(", ");
+						missing.Append(", ");
 					}
 				}
 			}
@@ -318,11 +318,11 @@ namespace QuadeRix {
 			// The missing list then holds every element after the trigger.
 			if(!(found >= 1)) {
 				TextBuffer2 message = new TextBuffer2();
-				message.L("List Conditional rule validation failed. ");
-				message.o(this.GetFirstValue());
-				message.o(" is present, but none of the following elements could be found in this container: ");
-				message.o(missing.y());
-				sink.ReportError(44, message.y(), line, segment, "000", "8", "I12", position);
+				message.Set("List Conditional rule validation failed. ");
+				message.Append(this.GetFirstValue());
+				message.Append(" is present, but none of the following elements could be found in this container: ");
+				message.Append(missing.GetText());
+				sink.ReportError(44, message.GetText(), line, segment, "000", "8", "I12", position);
 			}
 
 			return;

@@ -161,7 +161,7 @@ namespace QuadeRix
 			cipherMode = 1;
 			paddingMode = 0;
 			keyDerivationMethod = 0;
-			SigningVersion.L("4");
+			SigningVersion.Set("4");
 			try
 			{
 				ResetState();
@@ -173,27 +173,27 @@ namespace QuadeRix
 
 		public int SetPrefix(string value)
 		{
-			return state.EndYear.L(value);
+			return state.EndYear.Set(value);
 		}
 
 		public int SetDelimiter(string value)
 		{
-			return state.StartYear.L(value);
+			return state.StartYear.Set(value);
 		}
 
 		public int SetMarker(string value)
 		{
-			return state.Method.L(value);
+			return state.Method.Set(value);
 		}
 
 		public int SetBody(byte[] data, int offset, int count)
 		{
-			return state.EndMonth.L(EncodingHelper.DecodePlatformText(EncodingHelper.SliceBytes(data, offset, count)));
+			return state.EndMonth.Set(EncodingHelper.DecodePlatformText(EncodingHelper.SliceBytes(data, offset, count)));
 		}
 
 		public int SetBody(byte[] data)
 		{
-			return state.EndMonth.L(EncodingHelper.DecodePlatformText(data));
+			return state.EndMonth.Set(EncodingHelper.DecodePlatformText(data));
 		}
 
 		public void SetLocalPath(string value)
@@ -207,38 +207,38 @@ namespace QuadeRix
 
 		public void ParseResponseText(string value)
 		{
-			queryHeaders.L(value);
+			queryHeaders.Set(value);
 		}
 
 		public void SetSecretKey(string value)
 		{
-			Marker.L(value);
+			Marker.Set(value);
 		}
 
 		public void SetAccessKeyId(string value)
 		{
-			state.Tally.L(value);
+			state.Tally.Set(value);
 		}
 
 		public int GetResponseHeader(string value)
 		{
-			return state.EndDate.L(value);
+			return state.EndDate.Set(value);
 		}
 
 		public int IndexOfEndpoint(string bucket)
 		{
 			if (bucket == null || ((SessionBase)this).AddSignedElementId(bucket) == 0)
 			{
-				return state.StartDate.L("");
+				return state.StartDate.Set("");
 			}
 			if (!enforceBucketNameRestrictions)
 			{
-				return state.StartDate.L(bucket);
+				return state.StartDate.Set(bucket);
 			}
 			TextBuffer2 name = new TextBuffer2();
-			name.L(bucket);
+			name.Set(bucket);
 			//Not valid to have a dash adjacent to a dot.
-			if (name.dq(".-") >= 0 || name.dq("-.") >= 0)
+			if (name.IndexOf(".-") >= 0 || name.IndexOf("-.") >= 0)
 			{
 				throw new ConnectionException(ErrInvalidBucketName, "Bucket names cannot contain dashes next to periods.");
 			}
@@ -248,7 +248,7 @@ namespace QuadeRix
 				throw new ConnectionException(ErrInvalidBucketName, "Bucket names should not end with a dash.");
 			}
 			//Must be between 3 and 63 characters long.
-			if (name.j() > 63 || name.j() < 3)
+			if (name.GetLength() > 63 || name.GetLength() < 3)
 			{
 				throw new ConnectionException(ErrInvalidBucketName, "Bucket names should be between 3 and 63 characters long.");
 			}
@@ -258,7 +258,7 @@ namespace QuadeRix
 				RaiseWarning(ErrInvalidBucketName, "Bucket names should not contain underscores.");
 			}
 			//Not valid to have two adjacent dots.
-			if (name.dq("..") >= 0)
+			if (name.IndexOf("..") >= 0)
 			{
 				throw new ConnectionException(ErrInvalidBucketName, "Bucket names should not contain two adjacent periods.");
 			}
@@ -268,9 +268,9 @@ namespace QuadeRix
 				throw new ConnectionException(ErrInvalidBucketName, "Bucket names should not contain spaces.");
 			}
 			char current = 'a';
-			for (int index = 0; index < name.j(); index++)
+			for (int index = 0; index < name.GetLength(); index++)
 			{
-				current = name.bu(index);
+				current = name.CharAt(index);
 				//Bucket names should not contain upper-case letters
 				if (current >= 'A' && current <= 'Z')
 				{
@@ -295,17 +295,17 @@ namespace QuadeRix
 				}
 			}
 			//Bucket names must not start with an underscore, dash or period.
-			current = name.bu(0);
+			current = name.CharAt(0);
 			if (current == '_' || current == '-' || current == '.')
 			{
 				throw new ConnectionException(ErrInvalidBucketName, "Bucket names must start with a letter or number.");
 			}
 			//Bucket names can't be formatted as an IP address.
-			if (IsIpAddress(name.y()))
+			if (IsIpAddress(name.GetText()))
 			{
 				throw new ConnectionException(ErrInvalidBucketName, "Bucket names must not be formatted as an IP address (eg: 192.168.5.4).");
 			}
-			return state.StartDate.L(bucket);
+			return state.StartDate.Set(bucket);
 		}
 
 		private bool IsNumeric(string text)
@@ -355,17 +355,17 @@ namespace QuadeRix
 
 		public int SetEncryptionPassword(string value)
 		{
-			return encryptionPassword.L(value);
+			return encryptionPassword.Set(value);
 		}
 
 		public int SetEncryptionIv(string value)
 		{
-			return state.StartDay.L(value);
+			return state.StartDay.Set(value);
 		}
 
 		public int SetEncryptionKey(string value)
 		{
-			return encryptionKey.L(value);
+			return encryptionKey.Set(value);
 		}
 
 		public int SetCannedAcl(int value)
@@ -397,11 +397,11 @@ namespace QuadeRix
 			state.IsEnd = value;
 			if (state.IsEnd)
 			{
-				url.L(HttpsUrl);
+				url.Set(HttpsUrl);
 			}
 			else
 			{
-				url.L(HttpUrl);
+				url.Set(HttpUrl);
 			}
 			return 0;
 		}
@@ -414,7 +414,7 @@ namespace QuadeRix
 
 		public byte[] AddSignatureParameters()
 		{
-			return EncodingHelper.EncodePlatformText(state.EndMonth.y());
+			return EncodingHelper.EncodePlatformText(state.EndMonth.GetText());
 		}
 
 		public string IsConnected2()
@@ -435,47 +435,47 @@ namespace QuadeRix
 
 		public string GetSecretKey()
 		{
-			return queryHeaders.y();
+			return queryHeaders.GetText();
 		}
 
 		public string ResetRequest()
 		{
-			return state.EndYear.y();
+			return state.EndYear.GetText();
 		}
 
 		public string GetDelimiter()
 		{
-			return state.StartYear.y();
+			return state.StartYear.GetText();
 		}
 
 		public string GetMarker()
 		{
-			return state.Method.y();
+			return state.Method.GetText();
 		}
 
 		public string GetRequestPath()
 		{
-			return Marker.y();
+			return Marker.GetText();
 		}
 
 		public string GetContentType()
 		{
-			return state.Tally.y();
+			return state.Tally.GetText();
 		}
 
 		public string GetApiVersion()
 		{
-			return state.EndDate.y();
+			return state.EndDate.GetText();
 		}
 
 		public string GetPath()
 		{
-			return state.StartDate.y();
+			return state.StartDate.GetText();
 		}
 
 		public string GetAccessKeyId()
 		{
-			return encryptionPassword.y();
+			return encryptionPassword.GetText();
 		}
 
 		public int GetEncryptionAlgorithm()
@@ -520,22 +520,22 @@ namespace QuadeRix
 
 		public string GetGsAuthorization()
 		{
-			return this.Location.y();
+			return this.Location.GetText();
 		}
 
 		public void SetGsAuthorization(string value)
 		{
-			this.Location.L(value);
+			this.Location.Set(value);
 		}
 
 		public string GetGsProjectId()
 		{
-			return this.ByteRange.y();
+			return this.ByteRange.GetText();
 		}
 
 		public void SetGsProjectId(string value)
 		{
-			this.ByteRange.L(value);
+			this.ByteRange.Set(value);
 		}
 
 		public long GetOffset()
@@ -550,12 +550,12 @@ namespace QuadeRix
 
 		public string GetBucketLocation()
 		{
-			return bucketLocation.y();
+			return bucketLocation.GetText();
 		}
 
 		public void SetBucketLocation(string value)
 		{
-			bucketLocation.L(value);
+			bucketLocation.Set(value);
 			ApplyRegionEndpoint(bucketLocation);
 		}
 
@@ -603,19 +603,19 @@ namespace QuadeRix
 			Split the custom headers into the AMZ headers (names and values kept in
 			parallel lists) and all other headers.
 			*/
-			otherHeaders.L();
-			if (queryHeaders.j() == 0)
+			otherHeaders.Reset();
+			if (queryHeaders.GetLength() == 0)
 			{
 				return 0;
 			}
 			QueryTokenizer tokenizer = new QueryTokenizer();
 			TextBuffer2 line = new TextBuffer2();
 			bool inAmzHeader = false;
-			tokenizer.lK(queryHeaders.y(), SessionBase.NewLine);
+			tokenizer.lK(queryHeaders.GetText(), SessionBase.NewLine);
 			tokenizer.H(true);
 			while (tokenizer.v())
 			{
-				line.L(tokenizer.D());
+				line.Set(tokenizer.D());
 				int colon = line.dj(':');
 				if (colon == -1)
 				{
@@ -624,26 +624,26 @@ namespace QuadeRix
 						//append another value to the existing AMZ header value; separate with space
 						line.b();
 						amzHeaderValues.E(" ");
-						amzHeaderValues.E(line.y());
+						amzHeaderValues.E(line.GetText());
 					}
 					else
 					{
-						otherHeaders.o(line.y());
-						otherHeaders.o(SessionBase.NewLine);
+						otherHeaders.Append(line.GetText());
+						otherHeaders.Append(SessionBase.NewLine);
 					}
 				}
 				else if (line.dE("x-amz-"))
 				{
-					amzHeaderNames.o(line.y(), colon);
+					amzHeaderNames.o(line.GetText(), colon);
 					line.bg(colon + 1);
 					line.b();
-					amzHeaderValues.q(line.y());
+					amzHeaderValues.q(line.GetText());
 					inAmzHeader = true;
 				}
 				else
 				{
-					otherHeaders.o(line.y());
-					otherHeaders.o(SessionBase.NewLine);
+					otherHeaders.Append(line.GetText());
+					otherHeaders.Append(SessionBase.NewLine);
 					inAmzHeader = false;
 				}
 			}
@@ -658,61 +658,61 @@ namespace QuadeRix
 			TextBuffer2 currentName = new TextBuffer2();
 			for (int index = 0; index < amzHeaderNames.S(); index++)
 			{
-				currentName.L(amzHeaderNames.G(index));
-				if (currentName.dn(previousName.y()) && previousName.j() > 0)
+				currentName.Set(amzHeaderNames.G(index));
+				if (currentName.dn(previousName.GetText()) && previousName.GetLength() > 0)
 				{
 					//A repeated header name: its values are delimited by commas
-					canonicalHeaders.o(",");
-					canonicalHeaders.o(amzHeaderValues.G(index));
+					canonicalHeaders.Append(",");
+					canonicalHeaders.Append(amzHeaderValues.G(index));
 				}
 				else
 				{
 					//write a new line if it's not the first AMZ header
 					if (index != 0)
 					{
-						canonicalHeaders.o("\n");
+						canonicalHeaders.Append("\n");
 					}
 					TextBuffer2 entry = new TextBuffer2();
-					entry.L(amzHeaderNames.G(index));
+					entry.Set(amzHeaderNames.G(index));
 					entry.z();
-					entry.z(':');
-					entry.o(amzHeaderValues.G(index));
-					canonicalHeaders.o(entry.y());
+					entry.Append(':');
+					entry.Append(amzHeaderValues.G(index));
+					canonicalHeaders.Append(entry.GetText());
 				}
-				previousName.L(currentName.y());
+				previousName.Set(currentName.GetText());
 			}
 			TextBuffer2 stringToSign = new TextBuffer2();
-			stringToSign.o(verb);
-			stringToSign.o("\n");
-			stringToSign.o(contentMd5);
-			stringToSign.o("\n");
+			stringToSign.Append(verb);
+			stringToSign.Append("\n");
+			stringToSign.Append(contentMd5);
+			stringToSign.Append("\n");
 			if (((SessionBase)this).AddSignedElementId(this.Uo()) > 0)
 			{
-				stringToSign.o(GetRequestPath());
+				stringToSign.Append(GetRequestPath());
 			}
-			stringToSign.o("\n");
-			stringToSign.o(expires);
-			stringToSign.o("\n");
+			stringToSign.Append("\n");
+			stringToSign.Append(expires);
+			stringToSign.Append("\n");
 			//When passing the signature as query parameter, the AMZ headers are omitted.
 			if (((SessionBase)this).AddSignedElementId(expires) == 0)
 			{
-				stringToSign.o(canonicalHeaders.y());
-				stringToSign.o("\n");
+				stringToSign.Append(canonicalHeaders.GetText());
+				stringToSign.Append("\n");
 			}
-			stringToSign.o(resource);
+			stringToSign.Append(resource);
 			if (debugTrace)
 			{
 				TextBuffer2 message = new TextBuffer2();
-				message.L("Data to sign: ");
-				message.o(stringToSign.y());
-				OnStatus("", -1, message.y());
+				message.Set("Data to sign: ");
+				message.Append(stringToSign.GetText());
+				OnStatus("", -1, message.GetText());
 			}
 			TextBuffer2 signature = new TextBuffer2();
 			byte[] key = EncodingHelper.EncodePlatformText(base.GetSecretKey());
-			byte[] data = EncodingHelper.EncodePlatformText(stringToSign.y());
+			byte[] data = EncodingHelper.EncodePlatformText(stringToSign.GetText());
 			try
 			{
-				signature.L(EncodingHelper.DecodePlatformText(EncodingHelper.UnwrapBytes(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>("SHA1", 81, 'y'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>("SHA1", 938, '\u0382'), key), data))));
+				signature.Set(EncodingHelper.DecodePlatformText(EncodingHelper.UnwrapBytes(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>("SHA1", 81, 'y'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>("SHA1", 938, '\u0382'), key), data))));
 			}
 			catch (Exception)
 			{
@@ -721,32 +721,32 @@ namespace QuadeRix
 			if (((SessionBase)this).AddSignedElementId(expires) > 0)
 			{
 				//Add the access key, expiry and signature to the URL rather than the header
-				headers.o("AWSAccessKeyId=");
-				headers.o(base.GetAccessKeyId());
-				headers.o("&Expires=");
-				headers.o(expires);
-				headers.o("&Signature=");
+				headers.Append("AWSAccessKeyId=");
+				headers.Append(base.GetAccessKeyId());
+				headers.Append("&Expires=");
+				headers.Append(expires);
+				headers.Append("&Signature=");
 				TextBuffer2 encoded = new TextBuffer2();
-				encoded.bs(signature.y());
-				headers.b(encoded.y(), encoded.j());
+				encoded.bs(signature.GetText());
+				headers.b(encoded.GetText(), encoded.GetLength());
 			}
 			else
 			{
-				headers.o("Authorization: AWS ");
-				headers.o(base.GetAccessKeyId());
-				headers.z(':');
-				headers.o(signature.y());
+				headers.Append("Authorization: AWS ");
+				headers.Append(base.GetAccessKeyId());
+				headers.Append(':');
+				headers.Append(signature.GetText());
 			}
-			if (otherHeaders.j() > 0)
+			if (otherHeaders.GetLength() > 0)
 			{
-				headers.o(SessionBase.NewLine);
-				headers.o(otherHeaders.y());
+				headers.Append(SessionBase.NewLine);
+				headers.Append(otherHeaders.GetText());
 			}
-			if (state.EndDate.j() > 0)
+			if (state.EndDate.GetLength() > 0)
 			{
-				headers.o(SessionBase.NewLine);
-				headers.o("Content-Disposition: ");
-				headers.o(state.EndDate.y());
+				headers.Append(SessionBase.NewLine);
+				headers.Append("Content-Disposition: ");
+				headers.Append(state.EndDate.GetText());
 			}
 			return 0;
 		}
@@ -755,10 +755,10 @@ namespace QuadeRix
 		{
 			for (int index = 0; index < amzHeaderNames.S(); index++)
 			{
-				headers.o(amzHeaderNames.G(index));
-				headers.z(':');
-				headers.o(amzHeaderValues.G(index));
-				headers.o(SessionBase.NewLine);
+				headers.Append(amzHeaderNames.G(index));
+				headers.Append(':');
+				headers.Append(amzHeaderValues.G(index));
+				headers.Append(SessionBase.NewLine);
 			}
 			return 0;
 		}
@@ -778,26 +778,26 @@ namespace QuadeRix
 			TextBuffer2 response = new TextBuffer2();
 			TextBuffer2 message = new TextBuffer2();
 			response.P(GetReceivedBytes());
-			if (response.j() != 0)
+			if (response.GetLength() != 0)
 			{
 				try
 				{
 					XmlParser parser = new XmlParser(null, this);
 					parser.SetBuildDom(true);
-					parser.AppendXPath(response.y());
+					parser.AppendXPath(response.GetText());
 					if (parser.ExistsNode("/Error/Code"))
 					{
 						parser.ValidateXPath("/Error/Code");
-						message.L(parser.GetNodeTextCache());
-						message.z(':');
+						message.Set(parser.GetNodeTextCache());
+						message.Append(':');
 						parser.ValidateXPath("/Error/Message");
-						message.o(parser.GetNodeTextCache());
+						message.Append(parser.GetNodeTextCache());
 						if (parser.ExistsNode("/Error/Endpoint"))
 						{
 							parser.ValidateXPath("/Error/Endpoint");
-							message.o("(Endpoint: ");
-							message.o(parser.GetNodeTextCache());
-							message.o(")");
+							message.Append("(Endpoint: ");
+							message.Append(parser.GetNodeTextCache());
+							message.Append(")");
 						}
 					}
 				}
@@ -805,7 +805,7 @@ namespace QuadeRix
 				{
 				}
 			}
-			result.L(message.y());
+			result.Set(message.GetText());
 		}
 
 		private void RaiseWarning(int code, string text)
@@ -831,13 +831,13 @@ namespace QuadeRix
 			state.IsNegative = false;
 			state.Ticks = 0L;
 			state.Offset = 0L;
-			url.L(HttpUrl);
+			url.Set(HttpUrl);
 			SetPrefix("");
 			SetMarker("");
 			SetSecretKey("");
 			GetResponseHeader("");
 			IndexOfEndpoint("");
-			state.StartMonth.L();
+			state.StartMonth.Reset();
 			SetUseHttps(false);
 			RunRequestAction(4);
 			SetStartOffset(0L);
@@ -846,25 +846,25 @@ namespace QuadeRix
 			ListClearer.ClearList<ArrayList>(state.Header, 'ˣ', 'ʰ');
 			ListClearer.ClearList<ArrayList>(objects, 'ę', 'Ŋ');
 			ListClearer.ClearList<ArrayList>(parts, 'ϖ', '΅');
-			userToken.L();
-			state.Flags.L();
+			userToken.Reset();
+			state.Flags.Reset();
 			enforceBucketNameRestrictions = false;
-			responseContentType.L();
-			responseContentLanguage.L();
-			responseExpires.L();
-			this.Delimiter.L();
-			responseContentDisposition.L();
-			this.Bucket.L();
-			this.ObjectKey.L();
-			this.ContentMd5.L();
-			this.Owner.L();
-			this.Grantee.L();
-			copyPartRange.L();
-			this.Location.L();
-			this.ByteRange.L();
-			tempPath.L();
-			state.Options.L();
-			downloadTempFile.L();
+			responseContentType.Reset();
+			responseContentLanguage.Reset();
+			responseExpires.Reset();
+			this.Delimiter.Reset();
+			responseContentDisposition.Reset();
+			this.Bucket.Reset();
+			this.ObjectKey.Reset();
+			this.ContentMd5.Reset();
+			this.Owner.Reset();
+			this.Grantee.Reset();
+			copyPartRange.Reset();
+			this.Location.Reset();
+			this.ByteRange.Reset();
+			tempPath.Reset();
+			state.Options.Reset();
+			downloadTempFile.Reset();
 			this.SetServiceName("s3");
 			this.IndexOfApiVersion("2009-02-01");
 			contentStream = null;
@@ -881,9 +881,9 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			if (!enforceBucketNameRestrictions && state.IsStart)
 			{
-				path.L(resource);
+				path.Set(resource);
 				this.EncodeBucketInPath(path);
-				resource = path.y();
+				resource = path.GetText();
 			}
 			return BuildHeaders(headers, verb, resource, expires, "", copySource);
 		}
@@ -897,9 +897,9 @@ namespace QuadeRix
 			{
 				amzHeaderNames.q("x-amz-date");
 				RequestSigner.SetUnixTimestamp(buffer, state.Ticks);
-				amzHeaderValues.q(buffer.y());
+				amzHeaderValues.q(buffer.GetText());
 			}
-			if (this.ByteRange.j() > 0)
+			if (this.ByteRange.GetLength() > 0)
 			{
 				amzHeaderNames.q("x-goog-project-id");
 				amzHeaderValues.q(GetGsProjectId());
@@ -931,29 +931,29 @@ namespace QuadeRix
 				amzHeaderNames.q("x-amz-copy-source");
 				amzHeaderValues.q(copySource);
 			}
-			if (copyPartRange.j() > 0 && state.Position == ActionCopyPart)
+			if (copyPartRange.GetLength() > 0 && state.Position == ActionCopyPart)
 			{
 				amzHeaderNames.q("x-amz-copy-source-range");
-				buffer.L();
-				buffer.o("bytes=");
-				buffer.o(copyPartRange.y());
-				amzHeaderValues.q(buffer.y());
+				buffer.Reset();
+				buffer.Append("bytes=");
+				buffer.Append(copyPartRange.GetText());
+				amzHeaderValues.q(buffer.GetText());
 			}
-			if (userToken.j() > 0)
+			if (userToken.GetLength() > 0)
 			{
 				TextBuffer2 token = new TextBuffer2();
 				amzHeaderNames.q("x-amz-security-token");
-				token.L("{UserToken}");
-				token.o(userToken.y());
-				amzHeaderValues.q(token.y());
+				token.Set("{UserToken}");
+				token.Append(userToken.GetText());
+				amzHeaderValues.q(token.GetText());
 			}
-			if (state.Flags.j() > 0)
+			if (state.Flags.GetLength() > 0)
 			{
 				TextBuffer2 token = new TextBuffer2();
 				amzHeaderNames.q("x-amz-security-token");
-				token.L("{ProductToken}");
-				token.o(state.Flags.y());
-				amzHeaderValues.q(token.y());
+				token.Set("{ProductToken}");
+				token.Append(state.Flags.GetText());
+				amzHeaderValues.q(token.GetText());
 			}
 			//If copying the object and replacing the metadata, add the directive header.
 			if (state.Buffer.S() > 0 && ((SessionBase)this).AddSignedElementId(copySource) > 0)
@@ -989,17 +989,17 @@ namespace QuadeRix
 				TextBuffer2 expiry = new TextBuffer2();
 				if (expires != -1L)
 				{
-					headers.L();
-					expiry.j(expires);
+					headers.Reset();
+					expiry.AppendLong(expires);
 				}
 				if (((SessionBase)this).AddSignedElementId(this.GetGsAuthorization()) == 0)
 				{
-					SignV2(headers, verb, contentMd5, expiry.y(), resource);
+					SignV2(headers, verb, contentMd5, expiry.GetText(), resource);
 				}
 				else
 				{
-					headers.o("Authorization: ");
-					headers.o(this.GetGsAuthorization());
+					headers.Append("Authorization: ");
+					headers.Append(this.GetGsAuthorization());
 				}
 			}
 			return 0;
@@ -1010,18 +1010,18 @@ namespace QuadeRix
 			TextBuffer2 encodedBucket = new TextBuffer2();
 			TextBuffer2 remainder = new TextBuffer2();
 			TextBuffer2 lowerBucket = new TextBuffer2();
-			encodedBucket.bs(state.StartDate.y());
-			int length = encodedBucket.j();
-			lowerBucket.L(encodedBucket.y());
+			encodedBucket.bs(state.StartDate.GetText());
+			int length = encodedBucket.GetLength();
+			lowerBucket.Set(encodedBucket.GetText());
 			lowerBucket.z();
-			remainder.L(path.y());
-			int position = remainder.dq(encodedBucket.y());
+			remainder.Set(path.GetText());
+			int position = remainder.IndexOf(encodedBucket.GetText());
 			if (position >= 0)
 			{
 				path.bt(position);
-				path.o(lowerBucket.y());
+				path.Append(lowerBucket.GetText());
 				remainder.bg(position + length);
-				path.o(remainder.y());
+				path.Append(remainder.GetText());
 			}
 			return 0;
 		}
@@ -1032,9 +1032,9 @@ namespace QuadeRix
 			{
 				base.WriteAuthHeaders(output);
 			}
-			else if (state.Result.j() > 0)
+			else if (state.Result.GetLength() > 0)
 			{
-				output.AppendString(state.Result.y());
+				output.AppendString(state.Result.GetText());
 				output.AppendString(SessionBase.NewLine);
 			}
 		}
@@ -1042,16 +1042,16 @@ namespace QuadeRix
 		public int PutObject(string objectName)
 		{
 			state.Position = ActionUpload;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			RewindContent(true);
 			this.SetHttpVerb("PUT");
-			Qd(Marker.y());
+			Qd(Marker.GetText());
 			bool deleteTempFile = false;
 			TextBuffer2 tempFile = new TextBuffer2();
-			if (encryptionPassword.j() == 0 && encryptionKey.j() == 0 && state.StartDay.j() == 0)
+			if (encryptionPassword.GetLength() == 0 && encryptionKey.GetLength() == 0 && state.StartDay.GetLength() == 0)
 			{
 				bool sendFile = false;
 				if (contentStream != null)
@@ -1068,7 +1068,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					SetRequestPostData(state.EndMonth.A());
+					SetRequestPostData(state.EndMonth.ToArray());
 					HashBodyPayload();
 				}
 				if (sendFile)
@@ -1077,7 +1077,7 @@ namespace QuadeRix
 					{
 						TextBuffer2 content = new TextBuffer2();
 						ReadContentInto(content);
-						SetRequestPostData(content.A());
+						SetRequestPostData(content.ToArray());
 						HashBodyPayload();
 					}
 					else
@@ -1096,7 +1096,7 @@ namespace QuadeRix
 							{
 								deleteTempFile = true;
 							}
-							tempFile.L(this.GetUrl());
+							tempFile.Set(this.GetUrl());
 							HashFilePayload(tempFile);
 						}
 					}
@@ -1107,32 +1107,32 @@ namespace QuadeRix
 				//With encryption the file is encrypted to a temporary file first
 				deleteTempFile = true;
 				LoadTempFileInto(tempFile);
-				RunCipher(tempFile.y(), true, state.EndMonth.A(), state.EndMonth.j(), contentStream);
+				RunCipher(tempFile.GetText(), true, state.EndMonth.ToArray(), state.EndMonth.GetLength(), contentStream);
 				base.SetDownloadStream(null);
-				SetLocalFilePath(tempFile.y());
+				SetLocalFilePath(tempFile.GetText());
 				if (IsSigV4())
 				{
 					HashFilePayload(tempFile);
 				}
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.z('/');
+			state.Result.Reset();
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append('/');
 			resource.bs(objectName);
 			TextBuffer2 contentMd5 = new TextBuffer2();
 			if (state.IsEmpty)
 			{
 				ComputeContentMd5(contentMd5);
-				if (contentMd5.j() > 0)
+				if (contentMd5.GetLength() > 0)
 				{
-					state.Result.L("Content-MD5: ");
-					state.Result.o(contentMd5.y());
-					state.Result.o(SessionBase.NewLine);
+					state.Result.Set("Content-MD5: ");
+					state.Result.Append(contentMd5.GetText());
+					state.Result.Append(SessionBase.NewLine);
 				}
 			}
-			BuildHeaders(state.Result, "PUT", resource.y(), -1L, contentMd5.y(), "");
+			BuildHeaders(state.Result, "PUT", resource.GetText(), -1L, contentMd5.GetText(), "");
 			try
 			{
 				try
@@ -1141,15 +1141,15 @@ namespace QuadeRix
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
-						requestUrl.z('/');
+						requestUrl.Append('/');
 						requestUrl.bs(objectName);
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("PUT", requestUrl.y());
+					ExecuteVerb("PUT", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -1159,7 +1159,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -1168,7 +1168,7 @@ namespace QuadeRix
 				//Delete the encrypted temporary file
 				if (deleteTempFile)
 				{
-					DeleteFile(tempFile.y());
+					DeleteFile(tempFile.GetText());
 				}
 			}
 			return 0;
@@ -1208,7 +1208,7 @@ namespace QuadeRix
 			cipher.PaddingMode(paddingMode);
 			cipher.CipherMode(cipherMode);
 			cipher.DigestPasswordIterations(keyDerivationMethod);
-			if (encryptionPassword.j() > 0)
+			if (encryptionPassword.GetLength() > 0)
 			{
 				cipher.Password(GetAccessKeyId());
 			}
@@ -1216,10 +1216,10 @@ namespace QuadeRix
 			{
 				TextBuffer2 iv = new TextBuffer2();
 				TextBuffer2 key = new TextBuffer2();
-				DecodeKey(state.StartDay.A(), iv);
-				DecodeKey(encryptionKey.A(), key);
-				cipher.SetDerivedKey(iv.A());
-				cipher.SetExplicitKey(key.A());
+				DecodeKey(state.StartDay.ToArray(), iv);
+				DecodeKey(encryptionKey.ToArray(), key);
+				cipher.SetDerivedKey(iv.ToArray());
+				cipher.SetExplicitKey(key.ToArray());
 			}
 			if (encrypt)
 			{
@@ -1241,14 +1241,14 @@ namespace QuadeRix
 			KeyDerivation derivation = new KeyDerivation();
 			byte[] key = null;
 			byte[] iv = null;
-			if (encryptionKey.j() > 0 && state.StartDay.j() > 0)
+			if (encryptionKey.GetLength() > 0 && state.StartDay.GetLength() > 0)
 			{
-				DecodeKey(encryptionKey.A(), keyBuffer);
-				DecodeKey(state.StartDay.A(), ivBuffer);
+				DecodeKey(encryptionKey.ToArray(), keyBuffer);
+				DecodeKey(state.StartDay.ToArray(), ivBuffer);
 			}
 			else
 			{
-				derivation.SetPassword(encryptionPassword.y());
+				derivation.SetPassword(encryptionPassword.GetText());
 				switch (state.Length)
 				{
 					case 0:
@@ -1365,34 +1365,34 @@ namespace QuadeRix
 			switch (state.Length)
 			{
 				case 0:
-					decryptor = new AesDecryptor(key.A(), iv.A(), mode, padding);
+					decryptor = new AesDecryptor(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 1:
-					decryptor = new WriterHelper(key.A(), iv.A(), mode, padding);
+					decryptor = new WriterHelper(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 2:
-					decryptor = new Cipher2Decryptor(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher2Decryptor(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 3:
-					decryptor = new Cipher3Decryptor(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher3Decryptor(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 4:
-					decryptor = new IdeaDecryptTransform(key.A(), iv.A(), mode, padding);
+					decryptor = new IdeaDecryptTransform(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 5:
-					decryptor = new DecryptTransform(key.A(), iv.A(), mode, padding);
+					decryptor = new DecryptTransform(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 6:
-					decryptor = new LongDecryptTransform(key.A(), iv.A(), mode, padding);
+					decryptor = new LongDecryptTransform(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 7:
-					decryptor = new Cipher7Decryptor(key.A(), iv.A(), mode, padding, 64);
+					decryptor = new Cipher7Decryptor(key.ToArray(), iv.ToArray(), mode, padding, 64);
 					break;
 				case 8:
-					decryptor = new Cipher8Decryptor(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher8Decryptor(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				case 9:
-					decryptor = new Cipher9Decryptor(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher9Decryptor(key.ToArray(), iv.ToArray(), mode, padding);
 					break;
 				default:
 					throw new ConnectionException(2801, "Error when get decryptor.");
@@ -1421,11 +1421,11 @@ namespace QuadeRix
 		public int GetObject(string objectName)
 		{
 			state.Position = ActionGetObject;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
-			state.Result.L();
+			state.Result.Reset();
 			bool resume = false;
 			if (state.Offset == 0L)
 			{
@@ -1436,7 +1436,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				if (encryptionPassword.j() == 0 && encryptionKey.j() == 0 && state.StartDay.j() == 0)
+				if (encryptionPassword.GetLength() == 0 && encryptionKey.GetLength() == 0 && state.StartDay.GetLength() == 0)
 				{
 					if (localFile.F() > 0)
 					{
@@ -1449,32 +1449,32 @@ namespace QuadeRix
 					{
 						throw new ConnectionException(ErrCannotOpenFileForOverwrite, "Resuming a download of an encrypted file to a stream is not supported.");
 					}
-					if (downloadTempFile.j() > 0)
+					if (downloadTempFile.GetLength() > 0)
 					{
 						resume = true;
 					}
 				}
-				state.Result.o("Range: bytes=");
-				state.Result.j(state.Offset);
-				state.Result.o("-\r\n");
+				state.Result.Append("Range: bytes=");
+				state.Result.AppendLong(state.Offset);
+				state.Result.Append("-\r\n");
 			}
 			RewindContent(false);
 			this.SetHttpVerb("GET");
-			base.SetCulture(state.Tally.y());
-			if (state.EndDay.j() > 0)
+			base.SetCulture(state.Tally.GetText());
+			if (state.EndDay.GetLength() > 0)
 			{
-				state.Result.o("If-match:\"");
-				state.Result.o(state.EndDay.y());
-				state.Result.o("\"");
-				state.Result.o(SessionBase.NewLine);
+				state.Result.Append("If-match:\"");
+				state.Result.Append(state.EndDay.GetText());
+				state.Result.Append("\"");
+				state.Result.Append(SessionBase.NewLine);
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.z('/');
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append('/');
 			resource.bs(objectName);
-			BuildAuthorization(state.Result, "GET", resource.y());
-			if (encryptionPassword.j() == 0 && encryptionKey.j() == 0 && state.StartDay.j() == 0)
+			BuildAuthorization(state.Result, "GET", resource.GetText());
+			if (encryptionPassword.GetLength() == 0 && encryptionKey.GetLength() == 0 && state.StartDay.GetLength() == 0)
 			{
 				if (OutputStream == null)
 				{
@@ -1501,7 +1501,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				if (downloadTempFile.j() == 0)
+				if (downloadTempFile.GetLength() == 0)
 				{
 					if (state.Offset > 0L)
 					{
@@ -1509,7 +1509,7 @@ namespace QuadeRix
 					}
 					LoadTempFileInto(downloadTempFile);
 				}
-				SetTargetFilePath(downloadTempFile.y());
+				SetTargetFilePath(downloadTempFile.GetText());
 			}
 			try
 			{
@@ -1520,25 +1520,25 @@ namespace QuadeRix
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
-						requestUrl.z('/');
+						requestUrl.Append('/');
 						requestUrl.bs(objectName);
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("GET", requestUrl.y());
+					ExecuteVerb("GET", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
 					TextBuffer2 error = new TextBuffer2();
 					this.GetErrorText(error);
-					if (error.j() == 0)
+					if (error.GetLength() == 0)
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -1565,44 +1565,44 @@ namespace QuadeRix
 				SetTargetFilePath("");
 				CheckInterrupted();
 			}
-			if (downloadTempFile.j() == 0 && state.Options.j() == 0 && OutputStream == null)
+			if (downloadTempFile.GetLength() == 0 && state.Options.GetLength() == 0 && OutputStream == null)
 			{
 				state.EndMonth.P(GetReceivedBytes());
 			}
 			TextBuffer2 responseHeaders = new TextBuffer2();
-			responseHeaders.L(GetResponseHeaderText());
+			responseHeaders.Set(GetResponseHeaderText());
 			SetUploadStream(null);
 			TextBuffer2 etag = new TextBuffer2();
-			etag.L(responseHeaders.y());
-			int start = etag.dq("ETag:");
+			etag.Set(responseHeaders.GetText());
+			int start = etag.IndexOf("ETag:");
 			if (start >= 0)
 			{
-				int end = etag.L(SessionBase.NewLine, start);
+				int end = etag.IndexOf(SessionBase.NewLine, start);
 				etag.H(start, end);
-				start = etag.dq("\"") + 1;
-				end = etag.L("\"", start);
+				start = etag.IndexOf("\"") + 1;
+				end = etag.IndexOf("\"", start);
 				etag.H(start, end);
-				base.Prefix.L(etag.y());
+				base.Prefix.Set(etag.GetText());
 			}
 			TextBuffer2 range = new TextBuffer2();
-			range.L(responseHeaders.y());
-			start = range.dq("Content-Range:");
+			range.Set(responseHeaders.GetText());
+			start = range.IndexOf("Content-Range:");
 			if (start >= 0)
 			{
-				int end = range.L(SessionBase.NewLine, start);
+				int end = range.IndexOf(SessionBase.NewLine, start);
 				range.H(start, end);
-				start = range.dq("bytes") + 5;
-				end = range.j();
+				start = range.IndexOf("bytes") + 5;
+				end = range.GetLength();
 				range.H(start, end);
 				range.X();
-				NextToken2.L(range.y());
+				NextToken2.Set(range.GetText());
 			}
 			//An encrypted download is decrypted from the temporary file
-			if (downloadTempFile.j() > 0)
+			if (downloadTempFile.GetLength() > 0)
 			{
-				RunCipher(downloadTempFile.y(), false, null, 0, null);
-				DeleteFile(downloadTempFile.y());
-				downloadTempFile.L();
+				RunCipher(downloadTempFile.GetText(), false, null, 0, null);
+				DeleteFile(downloadTempFile.GetText());
+				downloadTempFile.Reset();
 			}
 			return 0;
 		}
@@ -1628,39 +1628,39 @@ namespace QuadeRix
 		public int CopyObject(string sourceObject, string destinationBucket, string destinationObject)
 		{
 			state.Position = ActionCopyObject;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 source = new TextBuffer2();
 			TextBuffer2 destination = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("PUT");
-			source.L("/");
-			source.bs(state.StartDate.y());
-			source.z('/');
+			source.Set("/");
+			source.bs(state.StartDate.GetText());
+			source.Append('/');
 			source.bs(sourceObject);
-			destination.L("/");
+			destination.Set("/");
 			destination.bs(destinationBucket);
-			destination.z('/');
+			destination.Append('/');
 			destination.bs(destinationObject);
-			BuildAuthorization(state.Result, "PUT", destination.y(), -1L, source.y());
+			BuildAuthorization(state.Result, "PUT", destination.GetText(), -1L, source.GetText());
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
 				if (state.IsStart)
 				{
 					AppendHostUrl(destinationBucket, requestUrl);
-					requestUrl.z('/');
+					requestUrl.Append('/');
 					requestUrl.bs(destinationObject);
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(destination.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(destination.GetText());
 				}
-				ExecuteVerb("PUT", requestUrl.y());
+				ExecuteVerb("PUT", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -1670,7 +1670,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			return 0;
 		}
@@ -1678,20 +1678,20 @@ namespace QuadeRix
 		public int GetTorrent(string objectName)
 		{
 			state.Position = ActionGetTorrent;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("GET");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.z('/');
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append('/');
 			resource.bs(objectName);
-			resource.o("?torrent");
-			BuildAuthorization(state.Result, "GET", resource.y());
+			resource.Append("?torrent");
+			BuildAuthorization(state.Result, "GET", resource.GetText());
 			ApplyResult(localFile);
 			try
 			{
@@ -1701,16 +1701,16 @@ namespace QuadeRix
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
-						requestUrl.z('/');
+						requestUrl.Append('/');
 						requestUrl.bs(objectName);
-						requestUrl.o("?torrent");
+						requestUrl.Append("?torrent");
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("GET", requestUrl.y());
+					ExecuteVerb("GET", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -1720,7 +1720,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -1734,59 +1734,59 @@ namespace QuadeRix
 		public int ListObjects()
 		{
 			state.Position = ActionListObjects;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 path = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("GET");
-			path.L("/");
-			path.bs(state.StartDate.y());
-			path.o("/");
-			BuildAuthorization(state.Result, "GET", path.y());
+			path.Set("/");
+			path.bs(state.StartDate.GetText());
+			path.Append("/");
+			BuildAuthorization(state.Result, "GET", path.GetText());
 			TextBuffer2 query = new TextBuffer2();
-			if (state.Method.j() > 0)
+			if (state.Method.GetLength() > 0)
 			{
-				query.L("?marker=");
-				query.bs(state.Method.y());
+				query.Set("?marker=");
+				query.bs(state.Method.GetText());
 			}
-			if (state.EndYear.j() > 0)
+			if (state.EndYear.GetLength() > 0)
 			{
-				if (query.j() == 0)
+				if (query.GetLength() == 0)
 				{
-					query.o("?prefix=");
+					query.Append("?prefix=");
 				}
 				else
 				{
-					query.o("&prefix=");
+					query.Append("&prefix=");
 				}
-				query.bs(state.EndYear.y());
+				query.bs(state.EndYear.GetText());
 			}
-			if (state.StartMonth.j() > 0 && CompareOrdinal(state.StartMonth.y(), "-1") != 0)
+			if (state.StartMonth.GetLength() > 0 && CompareOrdinal(state.StartMonth.GetText(), "-1") != 0)
 			{
-				if (query.j() == 0)
+				if (query.GetLength() == 0)
 				{
-					query.o("?max-keys=");
+					query.Append("?max-keys=");
 				}
 				else
 				{
-					query.o("&max-keys=");
+					query.Append("&max-keys=");
 				}
-				query.o(state.StartMonth.y());
+				query.Append(state.StartMonth.GetText());
 			}
-			if (state.StartYear.j() > 0)
+			if (state.StartYear.GetLength() > 0)
 			{
-				if (query.j() == 0)
+				if (query.GetLength() == 0)
 				{
-					query.o("?delimiter=");
+					query.Append("?delimiter=");
 				}
 				else
 				{
-					query.o("&delimiter=");
+					query.Append("&delimiter=");
 				}
-				query.bs(state.StartYear.y());
+				query.bs(state.StartYear.GetText());
 			}
 			try
 			{
@@ -1794,19 +1794,19 @@ namespace QuadeRix
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					if (!requestUrl.dy("/") && query.j() > 0)
+					if (!requestUrl.dy("/") && query.GetLength() > 0)
 					{
-						requestUrl.z('/');
+						requestUrl.Append('/');
 					}
-					requestUrl.o(query.y());
+					requestUrl.Append(query.GetText());
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(path.y());
-					requestUrl.o(query.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(path.GetText());
+					requestUrl.Append(query.GetText());
 				}
-				ExecuteVerb("GET", requestUrl.y());
+				ExecuteVerb("GET", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -1816,7 +1816,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			XmlParser parser = new XmlParser(null, this);
 			parser.SetBuildDom(true);
@@ -1824,11 +1824,11 @@ namespace QuadeRix
 			parser.ValidateXPath("/ListBucketResult");
 			int count = parser.GetNodeIndex();
 			state.IsValid = false;
-			if (state.Method.j() == 0)
+			if (state.Method.GetLength() == 0)
 			{
 				ListClearer.ClearList<ArrayList>(objects, 'Ĵ', 'ŧ');
 			}
-			state.Method.L();
+			state.Method.Reset();
 			XmlPathReader reader = new XmlPathReader();
 			TextBuffer2 key = new TextBuffer2();
 			TextBuffer2 lastModified = new TextBuffer2();
@@ -1844,31 +1844,31 @@ namespace QuadeRix
 			}
 			for (int index = 0; index < count; index++)
 			{
-				path.L("/ListBucketResult/[");
+				path.Set("/ListBucketResult/[");
 				path.v(index + 1);
-				path.z(']');
-				parser.ValidateXPath(path.y());
+				path.Append(']');
+				parser.ValidateXPath(path.GetText());
 				if (CompareOrdinal(parser.GetNodeLocalName(), "Contents") == 0)
 				{
-					key.L(reader.y(parser, "/ListBucketResult/[%i]/Key", index));
-					lastModified.L(reader.y(parser, "/ListBucketResult/[%i]/LastModified", index));
-					etag.L(reader.y(parser, "/ListBucketResult/[%i]/ETag", index));
-					size.L(reader.y(parser, "/ListBucketResult/[%i]/Size", index));
-					storageClass.L(reader.y(parser, "/ListBucketResult/[%i]/StorageClass", index));
-					ownerId.L(reader.y(parser, "/ListBucketResult/[%i]/Owner/ID", index));
-					ownerName.L(reader.y(parser, "/ListBucketResult/[%i]/Owner/DisplayName", index));
-					this.LastModified.L(size.y());
-					this.FireObjectList(key.y(), lastModified.y(), (long)size.iy(), etag.y(), ownerId.y(), ownerName.y(), "", "");
-					this.LastModified.L();
+					key.Set(reader.y(parser, "/ListBucketResult/[%i]/Key", index));
+					lastModified.Set(reader.y(parser, "/ListBucketResult/[%i]/LastModified", index));
+					etag.Set(reader.y(parser, "/ListBucketResult/[%i]/ETag", index));
+					size.Set(reader.y(parser, "/ListBucketResult/[%i]/Size", index));
+					storageClass.Set(reader.y(parser, "/ListBucketResult/[%i]/StorageClass", index));
+					ownerId.Set(reader.y(parser, "/ListBucketResult/[%i]/Owner/ID", index));
+					ownerName.Set(reader.y(parser, "/ListBucketResult/[%i]/Owner/DisplayName", index));
+					this.LastModified.Set(size.GetText());
+					this.FireObjectList(key.GetText(), lastModified.GetText(), (long)size.iy(), etag.GetText(), ownerId.GetText(), ownerName.GetText(), "", "");
+					this.LastModified.Reset();
 					CheckInterrupted();
 					ServerProfile entry = new ServerProfile();
-					entry.SetZone(etag.y());
-					entry.SetName(key.y());
-					entry.SetAddress(lastModified.y());
-					entry.SetLabel(ownerName.y());
-					entry.SetNotes(ownerId.y());
-					entry.AssignCounter(size.y());
-					entry.SetRegion(storageClass.y());
+					entry.SetZone(etag.GetText());
+					entry.SetName(key.GetText());
+					entry.SetAddress(lastModified.GetText());
+					entry.SetLabel(ownerName.GetText());
+					entry.SetNotes(ownerId.GetText());
+					entry.AssignCounter(size.GetText());
+					entry.SetRegion(storageClass.GetText());
 					SessionHandler.CollectState<ArrayList, object>(objects, entry, 881, 788);
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "IsTruncated") == 0)
@@ -1880,7 +1880,7 @@ namespace QuadeRix
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "NextMarker") == 0)
 				{
-					state.Method.L(reader.G(parser, "/ListBucketResult/NextMarker"));
+					state.Method.Set(reader.G(parser, "/ListBucketResult/NextMarker"));
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "CommonPrefixes") == 0)
 				{
@@ -1899,11 +1899,11 @@ namespace QuadeRix
 			}
 			if (state.IsValid)
 			{
-				state.Method.L(key.y());
+				state.Method.Set(key.GetText());
 			}
 			else
 			{
-				state.Method.L();
+				state.Method.Reset();
 			}
 			return 0;
 		}
@@ -1911,32 +1911,32 @@ namespace QuadeRix
 		public int PutBucketAcl()
 		{
 			state.Position = ActionPutBucketAcl;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("PUT");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.o("?acl");
-			BuildAuthorization(state.Result, "PUT", resource.y());
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append("?acl");
+			BuildAuthorization(state.Result, "PUT", resource.GetText());
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.o("?acl");
+					requestUrl.Append("?acl");
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(resource.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(resource.GetText());
 				}
-				ExecuteVerb("PUT", requestUrl.y());
+				ExecuteVerb("PUT", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -1946,7 +1946,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			return 0;
 		}
@@ -1954,36 +1954,36 @@ namespace QuadeRix
 		public int PutObjectAcl(string objectName)
 		{
 			state.Position = ActionPutObjectAcl;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("PUT");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.z('/');
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append('/');
 			resource.bs(objectName);
-			resource.o("?acl");
-			BuildAuthorization(state.Result, "PUT", resource.y());
+			resource.Append("?acl");
+			BuildAuthorization(state.Result, "PUT", resource.GetText());
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.z('/');
+					requestUrl.Append('/');
 					requestUrl.bs(objectName);
-					requestUrl.o("?acl");
+					requestUrl.Append("?acl");
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(resource.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(resource.GetText());
 				}
-				ExecuteVerb("PUT", requestUrl.y());
+				ExecuteVerb("PUT", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -1993,7 +1993,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			return 0;
 		}
@@ -2001,32 +2001,32 @@ namespace QuadeRix
 		public string FetchBucketLocation()
 		{
 			state.Position = ActionGetLocation;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("GET");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.o("/?location");
-			BuildAuthorization(state.Result, "GET", resource.y());
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append("/?location");
+			BuildAuthorization(state.Result, "GET", resource.GetText());
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.o("/?location");
+					requestUrl.Append("/?location");
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(resource.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(resource.GetText());
 				}
-				ExecuteVerb("GET", requestUrl.y());
+				ExecuteVerb("GET", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -2036,27 +2036,27 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			XmlParser parser = new XmlParser(null, this);
 			XmlPathReader reader = new XmlPathReader();
 			parser.SetBuildDom(true);
 			parser.AppendXPath(GetResponseXml());
-			locationResult.L(reader.G(parser, "/LocationConstraint"));
-			return locationResult.y();
+			locationResult.Set(reader.G(parser, "/LocationConstraint"));
+			return locationResult.GetText();
 		}
 
 		public int ListBuckets()
 		{
 			state.Position = ActionListBuckets;
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("GET");
 			ListClearer.ClearList<ArrayList>(state.Header, 'ͱ', '̢');
 			BuildAuthorization(state.Result, "GET", "/");
 			try
 			{
-				ExecuteVerb("GET", url.y());
+				ExecuteVerb("GET", url.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -2066,7 +2066,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			XmlParser parser = new XmlParser(null, this);
 			parser.SetBuildDom(true);
@@ -2095,18 +2095,18 @@ namespace QuadeRix
 		public int DeleteBucket()
 		{
 			state.Position = ActionDeleteBucket;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.o("/");
-			BuildAuthorization(state.Result, "DELETE", resource.y());
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append("/");
+			BuildAuthorization(state.Result, "DELETE", resource.GetText());
 			try
 			{
 				try
@@ -2119,10 +2119,10 @@ namespace QuadeRix
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("DELETE", requestUrl.y());
+					ExecuteVerb("DELETE", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -2132,7 +2132,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -2145,19 +2145,19 @@ namespace QuadeRix
 		public int DeleteObject(string objectName)
 		{
 			state.Position = ActionDeleteObject;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("DELETE");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.z('/');
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append('/');
 			resource.bs(objectName);
-			BuildAuthorization(state.Result, "DELETE", resource.y());
+			BuildAuthorization(state.Result, "DELETE", resource.GetText());
 			try
 			{
 				try
@@ -2166,15 +2166,15 @@ namespace QuadeRix
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
-						requestUrl.z('/');
+						requestUrl.Append('/');
 						requestUrl.bs(objectName);
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("DELETE", requestUrl.y());
+					ExecuteVerb("DELETE", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -2184,7 +2184,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -2197,37 +2197,37 @@ namespace QuadeRix
 		public string GetPresignedUrl(string objectName, long expiresIn)
 		{
 			state.Position = ActionPresignUrl;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			RewindContent(true);
 			long now = this.GetUnixTime();
 			TextBuffer2 result = new TextBuffer2();
-			state.Result.L();
-			result.L("/");
-			result.bs(state.StartDate.y());
-			result.z('/');
+			state.Result.Reset();
+			result.Set("/");
+			result.bs(state.StartDate.GetText());
+			result.Append('/');
 			result.bs(objectName);
 			TextBuffer2 query = new TextBuffer2();
 			AppendResponseParams(query, false);
-			if (query.j() > 0)
+			if (query.GetLength() > 0)
 			{
-				result.z('?');
-				result.o(query.y());
+				result.Append('?');
+				result.Append(query.GetText());
 			}
-			BuildAuthorization(state.Result, "GET", result.y(), now + expiresIn, "");
-			query.L();
+			BuildAuthorization(state.Result, "GET", result.GetText(), now + expiresIn, "");
+			query.Reset();
 			if (state.IsStart)
 			{
 				AppendVirtualHost(query);
-				query.z('/');
+				query.Append('/');
 				query.bs(objectName);
 			}
 			else
 			{
-				query.L(url.y());
-				query.o(result.y());
+				query.Set(url.GetText());
+				query.Append(result.GetText());
 			}
 			int questionMark = query.dj('?');
 			if (questionMark >= 0)
@@ -2245,122 +2245,122 @@ namespace QuadeRix
 				TextBuffer2 path = new TextBuffer2();
 				DetectRegion();
 				RequestSigner.SetAmzDate(scratch, amzDate);
-				date.L(amzDate.y());
+				date.Set(amzDate.GetText());
 				date.H(0, 8);
-				credential.o(base.GetAccessKeyId());
-				credential.o("/");
-				credential.o(date.y());
-				credential.o("/");
-				credential.o(GetRegion());
-				credential.o("/");
-				credential.o(GetServiceName());
-				credential.o("/aws4_request");
+				credential.Append(base.GetAccessKeyId());
+				credential.Append("/");
+				credential.Append(date.GetText());
+				credential.Append("/");
+				credential.Append(GetRegion());
+				credential.Append("/");
+				credential.Append(GetServiceName());
+				credential.Append("/aws4_request");
 
-				canonicalRequest.o("GET");
-				canonicalRequest.o("\n/");
-				path.L(base.GetPath());
+				canonicalRequest.Append("GET");
+				canonicalRequest.Append("\n/");
+				path.Set(base.GetPath());
 				path.NX("%2F", "/");
-				canonicalRequest.o(path.y());
-				canonicalRequest.o("\n");
+				canonicalRequest.Append(path.GetText());
+				canonicalRequest.Append("\n");
 
-				parameters.o("X-Amz-Algorithm=AWS4-HMAC-SHA256");
-				parameters.o("&X-Amz-Credential=");
-				parameters.o(credential.y());
-				parameters.o("&X-Amz-Date=");
-				parameters.o(amzDate.y());
-				parameters.o("&X-Amz-Expires=");
-				parameters.j(expiresIn);
-				parameters.o("&X-Amz-SignedHeaders=host");
+				parameters.Append("X-Amz-Algorithm=AWS4-HMAC-SHA256");
+				parameters.Append("&X-Amz-Credential=");
+				parameters.Append(credential.GetText());
+				parameters.Append("&X-Amz-Date=");
+				parameters.Append(amzDate.GetText());
+				parameters.Append("&X-Amz-Expires=");
+				parameters.AppendLong(expiresIn);
+				parameters.Append("&X-Amz-SignedHeaders=host");
 
-				canonicalRequest.o(EncodeValue(parameters.y()));
-				canonicalRequest.o("\n");
-				canonicalRequest.o("host:");
+				canonicalRequest.Append(EncodeValue(parameters.GetText()));
+				canonicalRequest.Append("\n");
+				canonicalRequest.Append("host:");
 				AppendHost(canonicalRequest);
-				canonicalRequest.o("\n");
-				canonicalRequest.o("\n");
-				canonicalRequest.o("host");
-				canonicalRequest.o("\n");
-				canonicalRequest.o("UNSIGNED-PAYLOAD");
+				canonicalRequest.Append("\n");
+				canonicalRequest.Append("\n");
+				canonicalRequest.Append("host");
+				canonicalRequest.Append("\n");
+				canonicalRequest.Append("UNSIGNED-PAYLOAD");
 
 				TextBuffer2 stringToSign = new TextBuffer2();
 				TextBuffer2 scope = new TextBuffer2();
-				stringToSign.o("AWS4-HMAC-SHA256");
-				stringToSign.o("\n");
-				stringToSign.o(amzDate.y());
-				stringToSign.o("\n");
-				scope.L(date.y());
-				scope.o("/");
-				scope.o(GetRegion());
-				scope.o("/");
-				scope.o(GetServiceName());
-				scope.o("/aws4_request");
-				stringToSign.o(scope.y());
-				stringToSign.o("\n");
+				stringToSign.Append("AWS4-HMAC-SHA256");
+				stringToSign.Append("\n");
+				stringToSign.Append(amzDate.GetText());
+				stringToSign.Append("\n");
+				scope.Set(date.GetText());
+				scope.Append("/");
+				scope.Append(GetRegion());
+				scope.Append("/");
+				scope.Append(GetServiceName());
+				scope.Append("/aws4_request");
+				stringToSign.Append(scope.GetText());
+				stringToSign.Append("\n");
 				TextBuffer2 hash = new TextBuffer2();
 				HashSha256(canonicalRequest, hash);
-				stringToSign.o(hash.y());
+				stringToSign.Append(hash.GetText());
 
 				TextBuffer2 signingKey = new TextBuffer2();
 				TextBuffer2 digest = new TextBuffer2();
-				signingKey.o("AWS4");
-				signingKey.o(base.GetSecretKey());
-				ComputeHmac(signingKey, date.y(), digest);
-				signingKey.k(digest.y(), digest.j());
+				signingKey.Append("AWS4");
+				signingKey.Append(base.GetSecretKey());
+				ComputeHmac(signingKey, date.GetText(), digest);
+				signingKey.k(digest.GetText(), digest.GetLength());
 				ComputeHmac(signingKey, GetRegion(), digest);
-				signingKey.k(digest.y(), digest.j());
+				signingKey.k(digest.GetText(), digest.GetLength());
 				ComputeHmac(signingKey, GetServiceName(), digest);
-				signingKey.k(digest.y(), digest.j());
+				signingKey.k(digest.GetText(), digest.GetLength());
 				ComputeHmac(signingKey, "aws4_request", digest);
-				signingKey.k(digest.y(), digest.j());
-				ComputeHmac(signingKey, stringToSign.y(), digest);
+				signingKey.k(digest.GetText(), digest.GetLength());
+				ComputeHmac(signingKey, stringToSign.GetText(), digest);
 
 				TextBuffer2 signature = new TextBuffer2();
 				this.EncodeHex(digest, signature);
-				query.o("?");
-				query.o(EncodeValue(parameters.y()));
-				query.o(EncodeValue("&X-Amz-Signature="));
-				query.o(EncodeValue(signature.y()));
+				query.Append("?");
+				query.Append(EncodeValue(parameters.GetText()));
+				query.Append(EncodeValue("&X-Amz-Signature="));
+				query.Append(EncodeValue(signature.GetText()));
 				result.bo(query);
 			}
 			else
 			{
-				query.z('?');
-				query.o(state.Result.y());
+				query.Append('?');
+				query.Append(state.Result.GetText());
 				result.bo(query);
-				query.L();
-				state.Result.L();
+				query.Reset();
+				state.Result.Reset();
 				AppendResponseParams(query, true);
-				if (query.j() > 0)
+				if (query.GetLength() > 0)
 				{
-					result.z('&');
-					result.o(query.y());
+					result.Append('&');
+					result.Append(query.GetText());
 				}
 			}
-			return result.y();
+			return result.GetText();
 		}
 
 		public int CreateBucket()
 		{
 			state.Position = ActionCreateBucket;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("PUT");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.o("/");
-			BuildAuthorization(state.Result, "PUT", resource.y());
-			if (bucketLocation.j() > 0)
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append("/");
+			BuildAuthorization(state.Result, "PUT", resource.GetText());
+			if (bucketLocation.GetLength() > 0)
 			{
 				TextBuffer2 configuration = new TextBuffer2();
-				configuration.L("<CreateBucketConfiguration>\r\n\t<LocationConstraint>");
-				configuration.o(bucketLocation.y());
-				configuration.o("</LocationConstraint>\r\n</CreateBucketConfiguration>");
-				SetRequestPostData(configuration.A());
+				configuration.Set("<CreateBucketConfiguration>\r\n\t<LocationConstraint>");
+				configuration.Append(bucketLocation.GetText());
+				configuration.Append("</LocationConstraint>\r\n</CreateBucketConfiguration>");
+				SetRequestPostData(configuration.ToArray());
 			}
 			try
 			{
@@ -2368,14 +2368,14 @@ namespace QuadeRix
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.z('/');
+					requestUrl.Append('/');
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(resource.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(resource.GetText());
 				}
-				ExecuteVerb("PUT", requestUrl.y());
+				ExecuteVerb("PUT", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -2385,7 +2385,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			return 0;
 		}
@@ -2393,34 +2393,34 @@ namespace QuadeRix
 		public int HeadObject(string objectName)
 		{
 			state.Position = ActionHeadObject;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("HEAD");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.z('/');
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append('/');
 			resource.bs(objectName);
-			BuildAuthorization(state.Result, "HEAD", resource.y());
+			BuildAuthorization(state.Result, "HEAD", resource.GetText());
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.z('/');
+					requestUrl.Append('/');
 					requestUrl.bs(objectName);
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(resource.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(resource.GetText());
 				}
-				ExecuteVerb("HEAD", requestUrl.y());
+				ExecuteVerb("HEAD", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -2430,7 +2430,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			return 0;
 		}
@@ -2446,9 +2446,9 @@ namespace QuadeRix
 			else
 			{
 				TextBuffer2 header = new TextBuffer2();
-				header.o("x-amz-meta-");
-				header.o(name);
-				state.Buffer.q(header.y());
+				header.Append("x-amz-meta-");
+				header.Append(name);
+				state.Buffer.q(header.GetText());
 			}
 			metadataValues.q(value);
 			return 0;
@@ -2458,7 +2458,7 @@ namespace QuadeRix
 		{
 			state.Buffer.w();
 			metadataValues.w();
-			queryHeaders.L();
+			queryHeaders.Reset();
 			localFile.S();
 			((ISoapClientEngine)this).ResetRequest();
 		}
@@ -2466,21 +2466,21 @@ namespace QuadeRix
 		public int AbortMultipartUpload(string objectName, string uploadId)
 		{
 			state.Position = ActionAbortMultipart;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.o("/");
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append("/");
 			resource.bs(objectName);
-			resource.o("?uploadId=");
+			resource.Append("?uploadId=");
 			resource.bs(uploadId);
-			BuildAuthorization(state.Result, "DELETE", resource.y());
+			BuildAuthorization(state.Result, "DELETE", resource.GetText());
 			try
 			{
 				try
@@ -2490,17 +2490,17 @@ namespace QuadeRix
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
-						requestUrl.o("/");
+						requestUrl.Append("/");
 						requestUrl.bs(objectName);
-						requestUrl.o("?uploadId=");
+						requestUrl.Append("?uploadId=");
 						requestUrl.bs(uploadId);
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("DELETE", requestUrl.y());
+					ExecuteVerb("DELETE", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -2510,7 +2510,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -2523,7 +2523,7 @@ namespace QuadeRix
 		public int CompleteMultipartUpload(string objectName, string uploadId)
 		{
 			state.Position = ActionCompleteMultipart;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
@@ -2532,32 +2532,32 @@ namespace QuadeRix
 				throw new ConnectionException(ErrAbortPartsFirst, "You must call ListParts before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.o("/");
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append("/");
 			resource.bs(objectName);
-			resource.o("?uploadId=");
+			resource.Append("?uploadId=");
 			resource.bs(uploadId);
-			BuildAuthorization(state.Result, "POST", resource.y());
+			BuildAuthorization(state.Result, "POST", resource.GetText());
 			TextBuffer2 body = new TextBuffer2();
-			body.o("<CompleteMultipartUpload>");
+			body.Append("<CompleteMultipartUpload>");
 			for (int index = 0; index < parts.GetCount(); index++)
 			{
 				ReceiveOptions part = (ReceiveOptions)parts.GetItem(index);
-				body.o("<Part>");
-				body.o("<PartNumber>");
+				body.Append("<Part>");
+				body.Append("<PartNumber>");
 				body.v(part.GetRetryCount());
-				body.o("</PartNumber>");
-				body.o("<ETag>");
-				body.o(part.GetSubject());
-				body.o("</ETag>");
-				body.o("</Part>");
+				body.Append("</PartNumber>");
+				body.Append("<ETag>");
+				body.Append(part.GetSubject());
+				body.Append("</ETag>");
+				body.Append("</Part>");
 			}
-			body.o("</CompleteMultipartUpload>\n");
-			SetRequestPostData(body.A());
+			body.Append("</CompleteMultipartUpload>\n");
+			SetRequestPostData(body.ToArray());
 			try
 			{
 				try
@@ -2567,17 +2567,17 @@ namespace QuadeRix
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
-						requestUrl.o("/");
+						requestUrl.Append("/");
 						requestUrl.bs(objectName);
-						requestUrl.o("?uploadId=");
+						requestUrl.Append("?uploadId=");
 						requestUrl.bs(uploadId);
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("POST", requestUrl.y());
+					ExecuteVerb("POST", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -2587,7 +2587,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -2599,7 +2599,7 @@ namespace QuadeRix
 			this.GetErrorText(responseError);
 			if (!responseError.dn(""))
 			{
-				throw new ConnectionException(601, responseError.y());
+				throw new ConnectionException(601, responseError.GetText());
 			}
 			return 0;
 		}
@@ -2607,37 +2607,37 @@ namespace QuadeRix
 		public string InitiateMultipartUpload(string objectName)
 		{
 			state.Position = ActionInitiateMultipart;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("POST");
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.o("/");
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append("/");
 			resource.bs(objectName);
-			resource.o("?uploads");
+			resource.Append("?uploads");
 			//The initiating POST has no payload; it returns the upload id used by later actions.
-			BuildAuthorization(state.Result, "POST", resource.y());
+			BuildAuthorization(state.Result, "POST", resource.GetText());
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.z('/');
+					requestUrl.Append('/');
 					requestUrl.bs(objectName);
-					requestUrl.o("?uploads");
+					requestUrl.Append("?uploads");
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(resource.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(resource.GetText());
 				}
-				ExecuteVerb("POST", requestUrl.y());
+				ExecuteVerb("POST", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -2647,51 +2647,51 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			XmlParser parser = new XmlParser(null, this);
 			XmlPathReader reader = new XmlPathReader();
 			parser.SetBuildDom(true);
 			parser.AppendXPath(GetResponseXml());
-			this.ObjectKey.L(reader.G(parser, "/InitiateMultipartUploadResult/UploadId"));
-			return this.ObjectKey.y();
+			this.ObjectKey.Set(reader.G(parser, "/InitiateMultipartUploadResult/UploadId"));
+			return this.ObjectKey.GetText();
 		}
 
 		public int ListMultipartUploads()
 		{
 			state.Position = ActionListMultipartUploads;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 path = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("GET");
-			path.L("/");
-			path.bs(state.StartDate.y());
-			path.o("/?uploads");
-			BuildAuthorization(state.Result, "GET", path.y());
+			path.Set("/");
+			path.bs(state.StartDate.GetText());
+			path.Append("/?uploads");
+			BuildAuthorization(state.Result, "GET", path.GetText());
 			TextBuffer2 query = new TextBuffer2();
-			if (state.Method.j() > 0)
+			if (state.Method.GetLength() > 0)
 			{
-				query.L("&key-marker=");
-				query.bs(state.Method.y());
+				query.Set("&key-marker=");
+				query.bs(state.Method.GetText());
 			}
-			if (state.EndYear.j() > 0)
+			if (state.EndYear.GetLength() > 0)
 			{
-				query.o("&prefix=");
-				query.bs(state.EndYear.y());
+				query.Append("&prefix=");
+				query.bs(state.EndYear.GetText());
 			}
-			if (state.StartMonth.j() > 0 && CompareOrdinal(state.StartMonth.y(), "-1") != 0)
+			if (state.StartMonth.GetLength() > 0 && CompareOrdinal(state.StartMonth.GetText(), "-1") != 0)
 			{
-				query.o("&max-uploads=");
-				query.o(state.StartMonth.y());
+				query.Append("&max-uploads=");
+				query.Append(state.StartMonth.GetText());
 			}
-			if (state.StartYear.j() > 0)
+			if (state.StartYear.GetLength() > 0)
 			{
-				query.o("&delimiter=");
-				query.bs(state.StartYear.y());
+				query.Append("&delimiter=");
+				query.bs(state.StartYear.GetText());
 			}
 			try
 			{
@@ -2699,16 +2699,16 @@ namespace QuadeRix
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.o("/?uploads");
-					requestUrl.o(query.y());
+					requestUrl.Append("/?uploads");
+					requestUrl.Append(query.GetText());
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(path.y());
-					requestUrl.o(query.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(path.GetText());
+					requestUrl.Append(query.GetText());
 				}
-				ExecuteVerb("GET", requestUrl.y());
+				ExecuteVerb("GET", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -2718,7 +2718,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			XmlParser parser = new XmlParser(null, this);
 			parser.SetBuildDom(true);
@@ -2726,11 +2726,11 @@ namespace QuadeRix
 			parser.ValidateXPath("/ListMultipartUploadsResult");
 			int count = parser.GetNodeIndex();
 			state.IsValid = false;
-			if (state.Method.j() == 0)
+			if (state.Method.GetLength() == 0)
 			{
 				ListClearer.ClearList<ArrayList>(objects, 'Ž', 'Į');
 			}
-			state.Method.L();
+			state.Method.Reset();
 			XmlPathReader reader = new XmlPathReader();
 			TextBuffer2 key = new TextBuffer2();
 			TextBuffer2 uploadId = new TextBuffer2();
@@ -2739,25 +2739,25 @@ namespace QuadeRix
 			TextBuffer2 ownerName = new TextBuffer2();
 			for (int index = 0; index < count; index++)
 			{
-				path.L("/ListMultipartUploadsResult/[");
+				path.Set("/ListMultipartUploadsResult/[");
 				path.v(index + 1);
-				path.z(']');
-				parser.ValidateXPath(path.y());
+				path.Append(']');
+				parser.ValidateXPath(path.GetText());
 				if (CompareOrdinal(parser.GetNodeLocalName(), "Upload") == 0)
 				{
-					key.L(reader.y(parser, "/ListMultipartUploadsResult/[%i]/Key", index));
-					uploadId.L(reader.y(parser, "/ListMultipartUploadsResult/[%i]/UploadId", index));
-					storageClass.L(reader.y(parser, "/ListMultipartUploadsResult/[%i]/StorageClass", index));
-					ownerId.L(reader.y(parser, "/ListMultipartUploadsResult/[%i]/Owner/ID", index));
-					ownerName.L(reader.y(parser, "/ListMultipartUploadsResult/[%i]/Owner/DisplayName", index));
-					this.FireObjectList(key.y(), "", 0L, "", ownerId.y(), ownerName.y(), uploadId.y(), "");
+					key.Set(reader.y(parser, "/ListMultipartUploadsResult/[%i]/Key", index));
+					uploadId.Set(reader.y(parser, "/ListMultipartUploadsResult/[%i]/UploadId", index));
+					storageClass.Set(reader.y(parser, "/ListMultipartUploadsResult/[%i]/StorageClass", index));
+					ownerId.Set(reader.y(parser, "/ListMultipartUploadsResult/[%i]/Owner/ID", index));
+					ownerName.Set(reader.y(parser, "/ListMultipartUploadsResult/[%i]/Owner/DisplayName", index));
+					this.FireObjectList(key.GetText(), "", 0L, "", ownerId.GetText(), ownerName.GetText(), uploadId.GetText(), "");
 					CheckInterrupted();
 					ServerProfile entry = new ServerProfile();
-					entry.SetName(key.y());
-					entry.SetExtra(uploadId.y());
-					entry.SetLabel(ownerName.y());
-					entry.SetNotes(ownerId.y());
-					entry.SetRegion(storageClass.y());
+					entry.SetName(key.GetText());
+					entry.SetExtra(uploadId.GetText());
+					entry.SetLabel(ownerName.GetText());
+					entry.SetNotes(ownerId.GetText());
+					entry.SetRegion(storageClass.GetText());
 					SessionHandler.CollectState<ArrayList, object>(objects, entry, 750, 651);
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "IsTruncated") == 0)
@@ -2769,16 +2769,16 @@ namespace QuadeRix
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "NextKeyMarker") == 0)
 				{
-					state.Method.L(reader.G(parser, "/ListMultipartUploadsResult/NextKeyMarker"));
+					state.Method.Set(reader.G(parser, "/ListMultipartUploadsResult/NextKeyMarker"));
 				}
 			}
 			if (state.IsValid)
 			{
-				state.Method.L(key.y());
+				state.Method.Set(key.GetText());
 			}
 			else
 			{
-				state.Method.L();
+				state.Method.Reset();
 			}
 			return 0;
 		}
@@ -2786,31 +2786,31 @@ namespace QuadeRix
 		public int ListParts(string objectName, string uploadId)
 		{
 			state.Position = ActionListParts;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 path = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("GET");
-			path.L("/");
-			path.bs(state.StartDate.y());
-			path.o("/");
+			path.Set("/");
+			path.bs(state.StartDate.GetText());
+			path.Append("/");
 			path.bs(objectName);
-			path.o("?uploadId=");
+			path.Append("?uploadId=");
 			path.bs(uploadId);
-			BuildAuthorization(state.Result, "GET", path.y());
+			BuildAuthorization(state.Result, "GET", path.GetText());
 			TextBuffer2 query = new TextBuffer2();
-			if (this.Owner.j() > 0)
+			if (this.Owner.GetLength() > 0)
 			{
-				query.o("&max-parts=");
-				query.bs(this.Owner.y());
+				query.Append("&max-parts=");
+				query.bs(this.Owner.GetText());
 			}
-			if (this.ContentMd5.j() > 0)
+			if (this.ContentMd5.GetLength() > 0)
 			{
-				query.o("&part-number-marker=");
-				query.bs(this.ContentMd5.y());
+				query.Append("&part-number-marker=");
+				query.bs(this.ContentMd5.GetText());
 			}
 			try
 			{
@@ -2818,19 +2818,19 @@ namespace QuadeRix
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.o("/");
+					requestUrl.Append("/");
 					requestUrl.bs(objectName);
-					requestUrl.o("?uploadId=");
+					requestUrl.Append("?uploadId=");
 					requestUrl.bs(uploadId);
-					requestUrl.o(query.y());
+					requestUrl.Append(query.GetText());
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(path.y());
-					requestUrl.o(query.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(path.GetText());
+					requestUrl.Append(query.GetText());
 				}
-				ExecuteVerb("GET", requestUrl.y());
+				ExecuteVerb("GET", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -2840,7 +2840,7 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			XmlParser parser = new XmlParser(null, this);
 			parser.SetBuildDom(true);
@@ -2848,11 +2848,11 @@ namespace QuadeRix
 			parser.ValidateXPath("/ListPartsResult");
 			int count = parser.GetNodeIndex();
 			state.IsValid = false;
-			if (this.ContentMd5.j() == 0)
+			if (this.ContentMd5.GetLength() == 0)
 			{
 				ListClearer.ClearList<ArrayList>(parts, 'Σ', 'ϰ');
 			}
-			this.ContentMd5.L();
+			this.ContentMd5.Reset();
 			XmlPathReader reader = new XmlPathReader();
 			TextBuffer2 partNumber = new TextBuffer2();
 			TextBuffer2 key = new TextBuffer2();
@@ -2863,34 +2863,34 @@ namespace QuadeRix
 			TextBuffer2 ownerName = new TextBuffer2();
 			for (int index = 0; index < count; index++)
 			{
-				path.L("/ListPartsResult/[");
+				path.Set("/ListPartsResult/[");
 				path.v(index + 1);
-				path.z(']');
-				parser.ValidateXPath(path.y());
+				path.Append(']');
+				parser.ValidateXPath(path.GetText());
 				if (CompareOrdinal(parser.GetNodeLocalName(), "Key") == 0)
 				{
-					key.L(reader.G(parser, "/ListPartsResult/Key"));
+					key.Set(reader.G(parser, "/ListPartsResult/Key"));
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "Owner") == 0)
 				{
-					ownerId.L(reader.y(parser, "/ListPartsResult/Owner/ID", index));
-					ownerName.L(reader.y(parser, "/ListPartsResult/Owner/DisplayName", index));
+					ownerId.Set(reader.y(parser, "/ListPartsResult/Owner/ID", index));
+					ownerName.Set(reader.y(parser, "/ListPartsResult/Owner/DisplayName", index));
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "Part") == 0)
 				{
-					partNumber.L(reader.y(parser, "/ListPartsResult/[%i]/PartNumber", index));
-					lastModified.L(reader.y(parser, "/ListPartsResult/[%i]/LastModified", index));
-					etag.L(reader.y(parser, "/ListPartsResult/[%i]/ETag", index));
-					size.L(reader.y(parser, "/ListPartsResult/[%i]/Size", index));
-					this.FirePart(partNumber.iy(), key.y(), lastModified.y(), size.iy(), etag.y(), ownerId.y(), ownerName.y());
+					partNumber.Set(reader.y(parser, "/ListPartsResult/[%i]/PartNumber", index));
+					lastModified.Set(reader.y(parser, "/ListPartsResult/[%i]/LastModified", index));
+					etag.Set(reader.y(parser, "/ListPartsResult/[%i]/ETag", index));
+					size.Set(reader.y(parser, "/ListPartsResult/[%i]/Size", index));
+					this.FirePart(partNumber.iy(), key.GetText(), lastModified.GetText(), size.iy(), etag.GetText(), ownerId.GetText(), ownerName.GetText());
 					ReceiveOptions part = new ReceiveOptions();
 					part.SetRetryCount(partNumber.iy());
-					part.SetSender(key.y());
-					part.SetRecipient(lastModified.y());
+					part.SetSender(key.GetText());
+					part.SetRecipient(lastModified.GetText());
 					part.SetPriority(size.iy());
-					part.SetSubject(etag.y());
-					part.SetBody(ownerName.y());
-					part.SetAttachment(ownerId.y());
+					part.SetSubject(etag.GetText());
+					part.SetBody(ownerName.GetText());
+					part.SetAttachment(ownerId.GetText());
 					SessionHandler.CollectState<ArrayList, object>(parts, part, 490, 399);
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "IsTruncated") == 0)
@@ -2902,16 +2902,16 @@ namespace QuadeRix
 				}
 				else if (CompareOrdinal(parser.GetNodeLocalName(), "NextPartNumberMarker") == 0)
 				{
-					this.ContentMd5.L(reader.G(parser, "/ListPartsResult/NextPartNumberMarker"));
+					this.ContentMd5.Set(reader.G(parser, "/ListPartsResult/NextPartNumberMarker"));
 				}
 			}
 			if (state.IsValid)
 			{
-				this.ContentMd5.L(partNumber.y());
+				this.ContentMd5.Set(partNumber.GetText());
 			}
 			else
 			{
-				this.ContentMd5.L();
+				this.ContentMd5.Reset();
 			}
 			return 0;
 		}
@@ -2919,11 +2919,11 @@ namespace QuadeRix
 		public int UploadPart(string objectName, int partNumber, string uploadId)
 		{
 			state.Position = ActionUploadPart;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
-			if (encryptionPassword.j() > 0 || state.StartDay.j() > 0 || encryptionKey.j() > 0)
+			if (encryptionPassword.GetLength() > 0 || state.StartDay.GetLength() > 0 || encryptionKey.GetLength() > 0)
 			{
 				throw new ConnectionException(ErrNotSupported, "Encryption is not supported for multipart uploads.");
 			}
@@ -2944,7 +2944,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				SetRequestPostData(state.EndMonth.A());
+				SetRequestPostData(state.EndMonth.ToArray());
 				HashBodyPayload();
 			}
 			bool deleteTempFile = false;
@@ -2955,7 +2955,7 @@ namespace QuadeRix
 				{
 					TextBuffer2 content = new TextBuffer2();
 					ReadContentInto(content);
-					SetRequestPostData(content.A());
+					SetRequestPostData(content.ToArray());
 					HashBodyPayload();
 				}
 				else
@@ -2974,33 +2974,33 @@ namespace QuadeRix
 						{
 							deleteTempFile = true;
 						}
-						tempFile.L(this.GetUrl());
+						tempFile.Set(this.GetUrl());
 						HashFilePayload(tempFile);
 					}
 				}
 			}
 			TextBuffer2 resource = new TextBuffer2();
-			state.Result.L();
-			resource.L("/");
-			resource.bs(state.StartDate.y());
-			resource.z('/');
+			state.Result.Reset();
+			resource.Set("/");
+			resource.bs(state.StartDate.GetText());
+			resource.Append('/');
 			resource.bs(objectName);
-			resource.o("?partNumber=");
+			resource.Append("?partNumber=");
 			resource.v(partNumber);
-			resource.o("&uploadId=");
+			resource.Append("&uploadId=");
 			resource.bs(uploadId);
 			TextBuffer2 contentMd5 = new TextBuffer2();
 			if (state.IsRounded)
 			{
 				ComputeContentMd5(contentMd5);
-				if (contentMd5.j() > 0)
+				if (contentMd5.GetLength() > 0)
 				{
-					state.Result.L("Content-MD5: ");
-					state.Result.o(contentMd5.y());
-					state.Result.o(SessionBase.NewLine);
+					state.Result.Set("Content-MD5: ");
+					state.Result.Append(contentMd5.GetText());
+					state.Result.Append(SessionBase.NewLine);
 				}
 			}
-			BuildHeaders(state.Result, "PUT", resource.y(), -1L, contentMd5.y(), "");
+			BuildHeaders(state.Result, "PUT", resource.GetText(), -1L, contentMd5.GetText(), "");
 			try
 			{
 				try
@@ -3009,19 +3009,19 @@ namespace QuadeRix
 					if (state.IsStart)
 					{
 						AppendVirtualHost(requestUrl);
-						requestUrl.z('/');
+						requestUrl.Append('/');
 						requestUrl.bs(objectName);
-						requestUrl.o("?partNumber=");
+						requestUrl.Append("?partNumber=");
 						requestUrl.v(partNumber);
-						requestUrl.o("&uploadId=");
+						requestUrl.Append("&uploadId=");
 						requestUrl.bs(uploadId);
 					}
 					else
 					{
-						requestUrl.L(url.y());
-						requestUrl.o(resource.y());
+						requestUrl.Set(url.GetText());
+						requestUrl.Append(resource.GetText());
 					}
-					ExecuteVerb("PUT", requestUrl.y());
+					ExecuteVerb("PUT", requestUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -3031,7 +3031,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			finally
@@ -3039,22 +3039,22 @@ namespace QuadeRix
 				SetRequestStream(null);
 				if (deleteTempFile)
 				{
-					DeleteFile(tempFile.y());
+					DeleteFile(tempFile.GetText());
 				}
 			}
 			TextBuffer2 responseHeaders = new TextBuffer2();
-			responseHeaders.L(GetResponseHeaderText());
+			responseHeaders.Set(GetResponseHeaderText());
 			TextBuffer2 etag = new TextBuffer2();
-			etag.L(responseHeaders.y());
-			int start = etag.dq("ETag:");
+			etag.Set(responseHeaders.GetText());
+			int start = etag.IndexOf("ETag:");
 			if (start >= 0)
 			{
-				int end = etag.L(SessionBase.NewLine, start);
+				int end = etag.IndexOf(SessionBase.NewLine, start);
 				etag.H(start, end);
-				start = etag.dq("\"") + 1;
-				end = etag.L("\"", start);
+				start = etag.IndexOf("\"") + 1;
+				end = etag.IndexOf("\"", start);
 				etag.H(start, end);
-				this.Grantee.L(etag.y());
+				this.Grantee.Set(etag.GetText());
 			}
 			return 0;
 		}
@@ -3065,47 +3065,47 @@ namespace QuadeRix
 			Uploads a part in a multipart upload by copying it from an existing object.
 			*/
 			state.Position = ActionCopyPart;
-			if (state.StartDate.j() == 0)
+			if (state.StartDate.GetLength() == 0)
 			{
 				throw new ConnectionException(603, "You must specify a Bucket before attempting this action.");
 			}
 			TextBuffer2 source = new TextBuffer2();
 			TextBuffer2 destination = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			RewindContent(true);
 			this.SetHttpVerb("PUT");
-			source.L("/");
-			source.bs(state.StartDate.y());
-			source.z('/');
+			source.Set("/");
+			source.bs(state.StartDate.GetText());
+			source.Append('/');
 			source.bs(sourceObject);
-			destination.L("/");
+			destination.Set("/");
 			destination.bs(destinationBucket);
-			destination.z('/');
+			destination.Append('/');
 			destination.bs(destinationObject);
-			destination.o("?partNumber=");
+			destination.Append("?partNumber=");
 			destination.v(partNumber);
-			destination.o("&uploadId=");
+			destination.Append("&uploadId=");
 			destination.bs(uploadId);
-			BuildAuthorization(state.Result, "PUT", destination.y(), -1L, source.y());
+			BuildAuthorization(state.Result, "PUT", destination.GetText(), -1L, source.GetText());
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
 				if (state.IsStart)
 				{
 					AppendHostUrl(destinationBucket, requestUrl);
-					requestUrl.z('/');
+					requestUrl.Append('/');
 					requestUrl.bs(destinationObject);
-					requestUrl.o("?partNumber=");
+					requestUrl.Append("?partNumber=");
 					requestUrl.v(partNumber);
-					requestUrl.o("&uploadId=");
+					requestUrl.Append("&uploadId=");
 					requestUrl.bs(uploadId);
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o(destination.y());
+					requestUrl.Set(url.GetText());
+					requestUrl.Append(destination.GetText());
 				}
-				ExecuteVerb("PUT", requestUrl.y());
+				ExecuteVerb("PUT", requestUrl.GetText());
 			}
 			catch (ConnectionException)
 			{
@@ -3115,13 +3115,13 @@ namespace QuadeRix
 				{
 					throw;
 				}
-				throw new ConnectionException(601, error.y());
+				throw new ConnectionException(601, error.GetText());
 			}
 			XmlParser parser = new XmlParser(null, this);
 			XmlPathReader reader = new XmlPathReader();
 			parser.SetBuildDom(true);
 			parser.AppendXPath(GetResponseXml());
-			this.Grantee.L(reader.G(parser, "/CopyPartResult/ETag"));
+			this.Grantee.Set(reader.G(parser, "/CopyPartResult/ETag"));
 			return 0;
 		}
 
@@ -3199,25 +3199,25 @@ namespace QuadeRix
 			this.AppendResponseParam(query, "response-expires", responseExpires, encode);
 			if (query.dy("&"))
 			{
-				query.H(0, query.j() - 1);
+				query.H(0, query.GetLength() - 1);
 			}
 		}
 
 		private void AppendResponseParam(TextBuffer2 query, string name, TextBuffer2 value, bool encode)
 		{
-			if (value.j() > 0)
+			if (value.GetLength() > 0)
 			{
-				query.o(name);
-				query.z('=');
+				query.Append(name);
+				query.Append('=');
 				if (encode)
 				{
-					query.bs(value.y());
+					query.bs(value.GetText());
 				}
 				else
 				{
-					query.o(value.y());
+					query.Append(value.GetText());
 				}
-				query.z('&');
+				query.Append('&');
 			}
 		}
 
@@ -3230,25 +3230,25 @@ namespace QuadeRix
 		{
 			TextBuffer2 scheme = new TextBuffer2();
 			TextBuffer2 host = new TextBuffer2();
-			scheme.L(url.y());
-			host.L(url.y());
-			int position = scheme.dq("://") + 3;
+			scheme.Set(url.GetText());
+			host.Set(url.GetText());
+			int position = scheme.IndexOf("://") + 3;
 			scheme.H(0, position);
 			host.db(position);
-			target.o(scheme.y());
+			target.Append(scheme.GetText());
 			if (bucket == null)
 			{
-				target.o(state.StartDate.y());
+				target.Append(state.StartDate.GetText());
 			}
 			else
 			{
-				target.o(bucket);
+				target.Append(bucket);
 			}
-			target.o(".");
-			target.o(host.y());
+			target.Append(".");
+			target.Append(host.GetText());
 			if (IsSigV4())
 			{
-				IndexOfUrl(target.y());
+				IndexOfUrl(target.GetText());
 			}
 		}
 
@@ -3258,12 +3258,12 @@ namespace QuadeRix
 			Builds the resource path and request URL for a custom request and
 			extracts the query parameters, if any.
 			*/
-			path.L();
-			query.L();
-			requestUrl.L();
+			path.Reset();
+			query.Reset();
+			requestUrl.Reset();
 			TextBuffer2 text = new TextBuffer2();
-			text.L(address);
-			if (text.dq("://") == -1)
+			text.Set(address);
+			if (text.IndexOf("://") == -1)
 			{
 				if (text.dE("/"))
 				{
@@ -3273,34 +3273,34 @@ namespace QuadeRix
 				{
 					text.bg(1);
 				}
-				path.L("/");
-				if (state.StartDate.j() > 0)
+				path.Set("/");
+				if (state.StartDate.GetLength() > 0)
 				{
-					path.o(state.StartDate.y());
-					path.z('/');
+					path.Append(state.StartDate.GetText());
+					path.Append('/');
 				}
 				if (state.IsStart)
 				{
-					path.z('?');
+					path.Append('?');
 				}
-				path.o(text.y());
-				requestUrl.L();
+				path.Append(text.GetText());
+				requestUrl.Reset();
 				if (state.IsStart)
 				{
 					AppendVirtualHost(requestUrl);
-					requestUrl.o("/?");
-					requestUrl.bs(text.y());
+					requestUrl.Append("/?");
+					requestUrl.bs(text.GetText());
 				}
 				else
 				{
-					requestUrl.L(url.y());
-					requestUrl.o("/");
-					if (state.StartDate.j() > 0)
+					requestUrl.Set(url.GetText());
+					requestUrl.Append("/");
+					if (state.StartDate.GetLength() > 0)
 					{
-						requestUrl.bs(state.StartDate.y());
-						requestUrl.o("/");
+						requestUrl.bs(state.StartDate.GetText());
+						requestUrl.Append("/");
 					}
-					requestUrl.bs(text.y());
+					requestUrl.bs(text.GetText());
 				}
 			}
 			else
@@ -3309,7 +3309,7 @@ namespace QuadeRix
 				int questionMark = text.dj('?');
 				if (questionMark != -1)
 				{
-					query.L(text.bv(questionMark + 1));
+					query.Set(text.bv(questionMark + 1));
 					text.bt(questionMark);
 				}
 				TextBuffer2 bucket = new TextBuffer2();
@@ -3318,24 +3318,24 @@ namespace QuadeRix
 				subresources.bo(query);
 				SplitBucketAndKey(text, bucket, key);
 				FilterSubresources(subresources);
-				if (bucket.j() > 0)
+				if (bucket.GetLength() > 0)
 				{
-					path.o("/");
-					path.o(bucket.y());
+					path.Append("/");
+					path.Append(bucket.GetText());
 				}
-				if (key.j() > 0)
+				if (key.GetLength() > 0)
 				{
-					path.o("/");
-					path.o(key.y());
+					path.Append("/");
+					path.Append(key.GetText());
 				}
 				if (text.dy("/"))
 				{
-					path.o("/");
+					path.Append("/");
 				}
-				if (subresources.j() > 0)
+				if (subresources.GetLength() > 0)
 				{
-					path.o("?");
-					path.o(subresources.y());
+					path.Append("?");
+					path.Append(subresources.GetText());
 				}
 			}
 		}
@@ -3348,7 +3348,7 @@ namespace QuadeRix
 		private void ExecuteVerb(string verb, string requestUrl)
 		{
 			TextBuffer2 method = new TextBuffer2();
-			method.L(verb);
+			method.Set(verb);
 			if (IsSigV4())
 			{
 				DetectRegion();
@@ -3356,7 +3356,7 @@ namespace QuadeRix
 				ApplyHttpMethod(verb);
 				ApplyRequestHeaders();
 				ApplyPayloadHash();
-				ApplySigV4Headers(this.Etag.y());
+				ApplySigV4Headers(this.Etag.GetText());
 				BuildQueryUrl();
 			}
 			else if (method.dn("DELETE"))
@@ -3388,17 +3388,17 @@ namespace QuadeRix
 			copied into a temporary file, which then becomes the file to send.
 			*/
 			TextBuffer2 hash = new TextBuffer2();
-			if (file.j() == 0 && contentStream != null)
+			if (file.GetLength() == 0 && contentStream != null)
 			{
 				TextBuffer2 tempName = new TextBuffer2();
 				LoadTempFileInto(tempName);
-				file.L(tempName.y());
+				file.Set(tempName.GetText());
 				StreamWrapper output = null;
 				try
 				{
 					try
 					{
-						output = new FileWriteStream(file.y());
+						output = new FileWriteStream(file.GetText());
 						byte[] buffer = new byte[SessionBase.MaxBufferSize];
 						int read;
 						while ((read = contentStream.Read(buffer)) > 0)
@@ -3429,18 +3429,18 @@ namespace QuadeRix
 					}
 				}
 				SetRequestStream(null);
-				SetLocalFilePath(file.y());
+				SetLocalFilePath(file.GetText());
 			}
 			SecureHashProcessor hasher = new SecureHashProcessor(this, syncObject);
-			hasher.SetText(file.y());
+			hasher.SetText(file.GetText());
 			hasher.SetReady(false);
 			hasher.SetAlgorithm(2);
 			hasher.GetSigningCertificate();
 			hash.P(hasher.FinishHash());
-			this.Etag.L();
+			this.Etag.Reset();
 			this.EncodeHex(hash, this.Etag);
 			//The payload hash replaces that of the request body
-			this.AddHeader("x-amz-content-sha256", this.Etag.y());
+			this.AddHeader("x-amz-content-sha256", this.Etag.GetText());
 		}
 
 		private void HashBodyPayload()
@@ -3452,9 +3452,9 @@ namespace QuadeRix
 			{
 				TextBuffer2 body = new TextBuffer2();
 				body.P(GetRequestPostData());
-				this.Etag.L();
+				this.Etag.Reset();
 				HashSha256(body, this.Etag);
-				this.AddHeader("x-amz-content-sha256", this.Etag.y());
+				this.AddHeader("x-amz-content-sha256", this.Etag.GetText());
 			}
 		}
 
@@ -3544,55 +3544,55 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			ClearQueryState();
 			SetPath("");
-			address.L(requestUrl);
-			int position = address.dq("?");
+			address.Set(requestUrl);
+			int position = address.IndexOf("?");
 			//Query parameters of the URL are passed on to the request
-			if (position > 0 && position + 1 < address.j())
+			if (position > 0 && position + 1 < address.GetLength())
 			{
-				query.L(address.bv(position + 1));
+				query.Set(address.bv(position + 1));
 				address.H(0, position);
 			}
-			if (query.j() > 0)
+			if (query.GetLength() > 0)
 			{
-				ParseQueryString(query.y());
+				ParseQueryString(query.GetText());
 			}
-			position = address.dq("://");
+			position = address.IndexOf("://");
 			if (position > 0)
 			{
 				int hostStart = position + 3;
-				path.L(address.bv(hostStart));
-				position = path.dq("/");
-				if (position > 0 && position + 1 < path.j())
+				path.Set(address.bv(hostStart));
+				position = path.IndexOf("/");
+				if (position > 0 && position + 1 < path.GetLength())
 				{
 					path.db(position + 1);
-					SetPath(path.y());
+					SetPath(path.GetText());
 					address.H(0, hostStart + position + 1);
 				}
 			}
-			IndexOfUrl(address.y());
+			IndexOfUrl(address.GetText());
 		}
 
 		private void ApplyRequestHeaders()
 		{
 			TextBuffer2 versionHeader = new TextBuffer2();
 			ClearParams();
-			versionHeader.o("x-amz-");
-			versionHeader.o(GetServiceName());
-			versionHeader.o("-version");
-			this.AddHeader(versionHeader.y(), base.GetApiVersion());
-			if (state.Result.j() > 0)
+			versionHeader.Append("x-amz-");
+			versionHeader.Append(GetServiceName());
+			versionHeader.Append("-version");
+			this.AddHeader(versionHeader.GetText(), base.GetApiVersion());
+			if (state.Result.GetLength() > 0)
 			{
 				StringList names = new StringList();
 				StringList values = new StringList();
-				this.SplitHeaders(state.Result.y(), names, values);
+				this.SplitHeaders(state.Result.GetText(), names, values);
 				for (int index = 0; index < names.S(); index++)
 				{
 					this.AddHeader(names.G(index), values.G(index));
 				}
 			}
-			if (state.EndDate.j() > 0)
+			if (state.EndDate.GetLength() > 0)
 			{
-				this.AddHeader("Content-Disposition", state.EndDate.y());
+				this.AddHeader("Content-Disposition", state.EndDate.GetText());
 			}
 		}
 
@@ -3601,10 +3601,10 @@ namespace QuadeRix
 			switch (state.Position)
 			{
 				case 4:
-					this.AddHeader("x-amz-content-sha256", this.Etag.y());
+					this.AddHeader("x-amz-content-sha256", this.Etag.GetText());
 					break;
 				case 18:
-					this.AddHeader("x-amz-content-sha256", this.Etag.y());
+					this.AddHeader("x-amz-content-sha256", this.Etag.GetText());
 					break;
 				default:
 					HashBodyPayload();
@@ -3616,22 +3616,22 @@ namespace QuadeRix
 		{
 			if (!verb.dn("DELETE") && !verb.dn("GET") && !verb.dn("HEAD") && !verb.dn("POST") && !verb.dn("PUT"))
 			{
-				verb.L(defaultVerb);
+				verb.Set(defaultVerb);
 			}
 		}
 
 		private string DecodeUri(string text)
 		{
-			uriEncoder.L(text);
+			uriEncoder.Set(text);
 			uriEncoder.iL();
-			return uriEncoder.y();
+			return uriEncoder.GetText();
 		}
 
 		private void SplitBucketAndKey(TextBuffer2 address, TextBuffer2 bucket, TextBuffer2 key)
 		{
-			bucket.L();
-			key.L();
-			int position = address.dq("://");
+			bucket.Reset();
+			key.Reset();
+			int position = address.IndexOf("://");
 			if (position != -1)
 			{
 				address.bg(position + 3);
@@ -3644,26 +3644,26 @@ namespace QuadeRix
 			}
 			StringList hostParts = new StringList();
 			TextBuffer2 host = new TextBuffer2();
-			host.L(segments.G(0));
+			host.Set(segments.G(0));
 			SplitInto(host, ".", hostParts);
 			if (hostParts.S() >= 4)
 			{
 				//The bucket is part of the host name
-				bucket.o(DecodeUri(hostParts.G(0)));
+				bucket.Append(DecodeUri(hostParts.G(0)));
 				if (segments.S() == 1)
 				{
-					key.L("");
+					key.Set("");
 				}
 				else if (segments.S() >= 2)
 				{
-					key.L();
+					key.Reset();
 					for (int index = 1; index < segments.S(); index++)
 					{
 						if (index > 1)
 						{
-							key.o("/");
+							key.Append("/");
 						}
-						key.o(DecodeUri(segments.G(index)));
+						key.Append(DecodeUri(segments.G(index)));
 					}
 				}
 			}
@@ -3672,24 +3672,24 @@ namespace QuadeRix
 				//The bucket is the first path segment
 				if (segments.S() == 1)
 				{
-					bucket.L("");
-					key.L("");
+					bucket.Set("");
+					key.Set("");
 				}
 				else if (segments.S() == 2)
 				{
-					bucket.L(DecodeUri(segments.G(1)));
-					key.L("");
+					bucket.Set(DecodeUri(segments.G(1)));
+					key.Set("");
 				}
 				else if (segments.S() >= 3)
 				{
-					bucket.L(DecodeUri(segments.G(1)));
+					bucket.Set(DecodeUri(segments.G(1)));
 					for (int index = 2; index < segments.S(); index++)
 					{
 						if (index > 2)
 						{
-							key.o("/");
+							key.Append("/");
 						}
-						key.o(DecodeUri(segments.G(index)));
+						key.Append(DecodeUri(segments.G(index)));
 					}
 				}
 			}
@@ -3705,12 +3705,12 @@ namespace QuadeRix
 			{
 				StringList parts = new StringList();
 				TextBuffer2 pair = new TextBuffer2();
-				pair.L(pairs.G(index));
+				pair.Set(pairs.G(index));
 				SplitInto(pair, "=", parts);
 				if (parts.S() == 1 || parts.S() == 2)
 				{
 					TextBuffer2 name = new TextBuffer2();
-					name.L(parts.G(0));
+					name.Set(parts.G(0));
 					if (name.dn("acl") || name.dn("location") || name.dn("logging") ||
 						name.dn("notification") || name.dn("partNumber") || name.dn("policy") ||
 						name.dn("requestPayment") || name.dn("torrent") || name.dn("uploadId") ||
@@ -3723,26 +3723,26 @@ namespace QuadeRix
 						pair.bo(name);
 						if (parts.S() == 2)
 						{
-							pair.o("=");
-							pair.o(DecodeUri(parts.G(1)));
+							pair.Append("=");
+							pair.Append(DecodeUri(parts.G(1)));
 						}
-						kept.q(pair.y());
+						kept.q(pair.GetText());
 					}
 				}
 			}
 			SortList(kept);
 			if (kept.S() > 0)
 			{
-				query.L(kept.G(0));
+				query.Set(kept.G(0));
 				for (int index = 1; index < kept.S(); index++)
 				{
-					query.o("&");
-					query.o(kept.G(index));
+					query.Append("&");
+					query.Append(kept.G(index));
 				}
 			}
 			else
 			{
-				query.L();
+				query.Reset();
 			}
 		}
 
@@ -3766,7 +3766,7 @@ namespace QuadeRix
 
 		private void SplitInto(TextBuffer2 text, string separator, StringList list)
 		{
-			QueryTokenizer tokenizer = new QueryTokenizer(text.y(), separator, false);
+			QueryTokenizer tokenizer = new QueryTokenizer(text.GetText(), separator, false);
 			while (tokenizer.v())
 			{
 				list.q(tokenizer.D());
@@ -3776,7 +3776,7 @@ namespace QuadeRix
 		private void DetectRegion()
 		{
 			TextBuffer2 host = new TextBuffer2();
-			host.P(url.A());
+			host.P(url.ToArray());
 			host.z();
 			if (host.bd("s3.amazonaws.com"))
 			{
@@ -3847,53 +3847,53 @@ namespace QuadeRix
 			*/
 			if (IsSigV4())
 			{
-				if (region.j() > 0)
+				if (region.GetLength() > 0)
 				{
 					if (region.dv("EU") || region.dv("eu-west-1"))
 					{
-						url.L("http://s3-eu-west-1.amazonaws.com");
+						url.Set("http://s3-eu-west-1.amazonaws.com");
 					}
 					else if (region.dv("us-west-1"))
 					{
-						url.L("http://s3-us-west-1.amazonaws.com");
+						url.Set("http://s3-us-west-1.amazonaws.com");
 					}
 					else if (region.dv("us-west-2"))
 					{
-						url.L("http://s3-us-west-2.amazonaws.com");
+						url.Set("http://s3-us-west-2.amazonaws.com");
 					}
 					else if (region.dv("eu-central-1"))
 					{
-						url.L("http://s3.eu-central-1.amazonaws.com");
+						url.Set("http://s3.eu-central-1.amazonaws.com");
 					}
 					else if (region.dv("ap-southeast-1"))
 					{
-						url.L("http://s3-ap-southeast-1.amazonaws.com");
+						url.Set("http://s3-ap-southeast-1.amazonaws.com");
 					}
 					else if (region.dv("ap-southeast-2"))
 					{
-						url.L("http://s3-ap-southeast-2.amazonaws.com");
+						url.Set("http://s3-ap-southeast-2.amazonaws.com");
 					}
 					else if (region.dv("ap-northeast-1"))
 					{
-						url.L("http://s3-ap-northeast-1.amazonaws.com");
+						url.Set("http://s3-ap-northeast-1.amazonaws.com");
 					}
 					else if (region.dv("ap-northeast-2"))
 					{
-						url.L("http://s3.ap-northeast-2.amazonaws.com");
+						url.Set("http://s3.ap-northeast-2.amazonaws.com");
 					}
 					else if (region.dv("sa-east-1"))
 					{
-						url.L("http://s3-sa-east-1.amazonaws.com");
+						url.Set("http://s3-sa-east-1.amazonaws.com");
 					}
 					else if (region.dv("cn-north-1"))
 					{
-						url.L("http://s3-cn-north-1.amazonaws.com");
+						url.Set("http://s3-cn-north-1.amazonaws.com");
 					}
 					else
 					{
-						url.L("");
-						url.b(region.A());
-						url.o(".amazonaws.com");
+						url.Set("");
+						url.b(region.ToArray());
+						url.Append(".amazonaws.com");
 					}
 				}
 			}
@@ -3905,7 +3905,7 @@ namespace QuadeRix
 			TextBuffer2 path = new TextBuffer2();
 			TextBuffer2 query = new TextBuffer2();
 			TextBuffer2 method = new TextBuffer2();
-			state.Result.L();
+			state.Result.Reset();
 			ClearQueryState();
 			ClearParams();
 			if (headers != null)
@@ -3931,15 +3931,15 @@ namespace QuadeRix
 					return base.ProcessRequest(requestUrl, body, headers);
 				}
 				TextBuffer2 signedUrl = new TextBuffer2();
-				string verb = HttpMethod.j() > 0 ? HttpMethod.y() : "GET";
+				string verb = HttpMethod.GetLength() > 0 ? HttpMethod.GetText() : "GET";
 				RewindContent(true);
 				this.SetHttpVerb(verb);
-				Qd(Marker.y());
+				Qd(Marker.GetText());
 				this.ParseCustomUrl(requestUrl, path, query, signedUrl);
-				parameters.lK(query.y(), "&");
+				parameters.lK(query.GetText(), "&");
 				if (!enforceBucketNameRestrictions)
 				{
-					requestUrl = signedUrl.y();
+					requestUrl = signedUrl.GetText();
 				}
 				while (parameters.v())
 				{
@@ -3948,7 +3948,7 @@ namespace QuadeRix
 					string name = pair.D();
 					if (CompareOrdinal(name, "Expires") == 0)
 					{
-						expires.L(pair.D());
+						expires.Set(pair.D());
 						while (parameters.v())
 						{
 							parameters.D();
@@ -3961,23 +3961,23 @@ namespace QuadeRix
 				{
 					expiry = -1;
 				}
-				state.Result.L();
-				BuildHeaders(state.Result, verb, path.y(), (long)expiry, "", "");
-				finalUrl.L(requestUrl);
+				state.Result.Reset();
+				BuildHeaders(state.Result, verb, path.GetText(), (long)expiry, "", "");
+				finalUrl.Set(requestUrl);
 				if (!IsSigV4())
 				{
-					finalUrl.z('&');
-					finalUrl.o(state.Result.y());
+					finalUrl.Append('&');
+					finalUrl.Append(state.Result.GetText());
 				}
 				if (expiry > 0)
 				{
-					state.Result.L();
+					state.Result.Reset();
 				}
 				try
 				{
-					method.L(HttpMethod.y());
+					method.Set(HttpMethod.GetText());
 					this.NormalizeVerb(method, "GET");
-					ExecuteVerb(method.y(), finalUrl.y());
+					ExecuteVerb(method.GetText(), finalUrl.GetText());
 				}
 				catch (ConnectionException)
 				{
@@ -3987,7 +3987,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			else
@@ -3996,40 +3996,40 @@ namespace QuadeRix
 				TextBuffer2 signedUrl = new TextBuffer2();
 				if (GetOnly)
 				{
-					state.Result.L();
+					state.Result.Reset();
 					TextBuffer2 contentMd5 = new TextBuffer2();
 					if (state.IsNegative)
 					{
 						ComputeContentMd5(contentMd5);
-						if (contentMd5.j() > 0)
+						if (contentMd5.GetLength() > 0)
 						{
-							state.Result.L("Content-MD5: ");
-							state.Result.o(contentMd5.y());
-							state.Result.o(SessionBase.NewLine);
+							state.Result.Set("Content-MD5: ");
+							state.Result.Append(contentMd5.GetText());
+							state.Result.Append(SessionBase.NewLine);
 						}
 					}
-					string verb = HttpMethod.j() > 0 ? HttpMethod.y() : "PUT";
+					string verb = HttpMethod.GetLength() > 0 ? HttpMethod.GetText() : "PUT";
 					RewindContent(true);
 					this.SetHttpVerb(verb);
-					Qd(Marker.y());
+					Qd(Marker.GetText());
 					this.ParseCustomUrl(requestUrl, path, query, signedUrl);
-					if (query.j() > 0)
+					if (query.GetLength() > 0)
 					{
-						path.o("?");
-						path.o(query.y());
+						path.Append("?");
+						path.Append(query.GetText());
 					}
-					BuildHeaders(state.Result, verb, path.y(), -1L, contentMd5.y(), "");
+					BuildHeaders(state.Result, verb, path.GetText(), -1L, contentMd5.GetText(), "");
 				}
 				base.ParseResponseText(body);
-				if (signedUrl.j() > 0)
+				if (signedUrl.GetLength() > 0)
 				{
-					requestUrl = signedUrl.y();
+					requestUrl = signedUrl.GetText();
 				}
-				method.L(HttpMethod.y());
+				method.Set(HttpMethod.GetText());
 				this.NormalizeVerb(method, "PUT");
 				try
 				{
-					ExecuteVerb(method.y(), requestUrl);
+					ExecuteVerb(method.GetText(), requestUrl);
 				}
 				catch (ConnectionException)
 				{
@@ -4039,7 +4039,7 @@ namespace QuadeRix
 					{
 						throw;
 					}
-					throw new ConnectionException(601, error.y());
+					throw new ConnectionException(601, error.GetText());
 				}
 			}
 			return EncodingHelper.DecodePlatformText(GetReceivedBytes());
@@ -4099,9 +4099,9 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return state.StartMonth.y();
+					return state.StartMonth.GetText();
 				}
-				state.StartMonth.L(settings.AsRawText());
+				state.StartMonth.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("DebugTrace"))
@@ -4134,34 +4134,34 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return state.StartDay.y();
+					return state.StartDay.GetText();
 				}
-				state.StartDay.L(settings.AsRawText());
+				state.StartDay.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("EncryptionKey"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return encryptionKey.y();
+					return encryptionKey.GetText();
 				}
-				encryptionKey.L(settings.AsRawText());
+				encryptionKey.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("IfMatch"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return state.EndDay.y();
+					return state.EndDay.GetText();
 				}
-				state.EndDay.L(settings.AsRawText());
+				state.EndDay.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("ContentRange"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return NextToken2.y();
+					return NextToken2.GetText();
 				}
 				return base.ApplyConfigProperty(settings);
 			}
@@ -4169,7 +4169,7 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return base.Prefix.y();
+					return base.Prefix.GetText();
 				}
 				return base.ApplyConfigProperty(settings);
 			}
@@ -4177,18 +4177,18 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return userToken.y();
+					return userToken.GetText();
 				}
-				userToken.L(settings.AsRawText());
+				userToken.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("ProductToken"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return state.Flags.y();
+					return state.Flags.GetText();
 				}
-				state.Flags.L(settings.AsRawText());
+				state.Flags.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("SigningTime"))
@@ -4204,9 +4204,9 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return url.y();
+					return url.GetText();
 				}
-				url.L(settings.AsRawText());
+				url.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("EnforceBucketNameRestrictions"))
@@ -4220,7 +4220,7 @@ namespace QuadeRix
 			}
 			if (settings.Is("EventObjectSize"))
 			{
-				return this.LastModified.y();
+				return this.LastModified.GetText();
 			}
 			if (settings.Is("ObjectSize"))
 			{
@@ -4234,54 +4234,54 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return responseContentType.y();
+					return responseContentType.GetText();
 				}
-				responseContentType.L(settings.AsRawText());
+				responseContentType.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("ResponseContentLanguage"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return responseContentLanguage.y();
+					return responseContentLanguage.GetText();
 				}
-				responseContentLanguage.L(settings.AsRawText());
+				responseContentLanguage.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("ResponseExpires"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return responseExpires.y();
+					return responseExpires.GetText();
 				}
-				responseExpires.L(settings.AsRawText());
+				responseExpires.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("ResponseCacheControl"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return this.Delimiter.y();
+					return this.Delimiter.GetText();
 				}
-				this.Delimiter.L(settings.AsRawText());
+				this.Delimiter.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("ResponseContentDisposition"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return responseContentDisposition.y();
+					return responseContentDisposition.GetText();
 				}
-				responseContentDisposition.L(settings.AsRawText());
+				responseContentDisposition.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("ResponseContentEncoding"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return this.Bucket.y();
+					return this.Bucket.GetText();
 				}
-				this.Bucket.L(settings.AsRawText());
+				this.Bucket.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("UseServerSideEncryption"))
@@ -4306,27 +4306,27 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", this.ContentMd5.y(), 336, 375);
+					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", this.ContentMd5.GetText(), 336, 375);
 				}
-				this.ContentMd5.L(settings.AsRawText());
+				this.ContentMd5.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("MaxParts"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", this.Owner.y(), 965, 994);
+					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", this.Owner.GetText(), 965, 994);
 				}
-				this.Owner.L(settings.AsRawText());
+				this.Owner.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("CopyPartRange"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", copyPartRange.y(), 572, 539);
+					return (string)PathAndCryptoSupport.JoinPaths<string, string>("", copyPartRange.GetText(), 572, 539);
 				}
-				copyPartRange.L(settings.AsRawText());
+				copyPartRange.Set(settings.AsRawText());
 				return "";
 			}
 			if (settings.Is("IncludeObjectMD5"))
@@ -4421,18 +4421,18 @@ namespace QuadeRix
 			{
 				if (settings.IsValueRequest())
 				{
-					return tempPath.y();
+					return tempPath.GetText();
 				}
-				tempPath.L(settings.AsString());
+				tempPath.Set(settings.AsString());
 				return "";
 			}
 			if (settings.Is("DownloadTempFile"))
 			{
 				if (settings.IsValueRequest())
 				{
-					return downloadTempFile.y();
+					return downloadTempFile.GetText();
 				}
-				downloadTempFile.L(settings.AsString());
+				downloadTempFile.Set(settings.AsString());
 			}
 			return base.ApplyConfigProperty(settings);
 		}
@@ -4454,10 +4454,10 @@ namespace QuadeRix
 
 		public void LoadTempFileInto(TextBuffer2 target)
 		{
-			FileWrapper file = FileWrapper.CreateForPath(tempPath.y());
+			FileWrapper file = FileWrapper.CreateForPath(tempPath.GetText());
 			string path = file.GetPathOrFallback();
 			file.TryRemove();
-			target.L(path);
+			target.Set(path);
 		}
 
 		private void FireObjectList(string key, string lastModified, long size, string etag, string ownerId, string ownerName, string uploadId, string other)

@@ -768,12 +768,12 @@ namespace QuadeRix {
                 return;
             }
             TextBuffer2 text = new TextBuffer2();
-            text.o(functionName);
-            text.o(op);
-            text.o(" time cost: ");
-            text.j(cursor_r);
-            text.o(" milliseconds.");
-            this.WriteLog(text.y());
+            text.Append(functionName);
+            text.Append(op);
+            text.Append(" time cost: ");
+            text.AppendLong(cursor_r);
+            text.Append(" milliseconds.");
+            this.WriteLog(text.GetText());
         }
         public bool GetTransactionMode()
         {
@@ -789,19 +789,19 @@ namespace QuadeRix {
                 return;
             }
             TextBuffer2 eles = new TextBuffer2();
-            eles.o("StructureParse\tstructure type: ");
-            eles.o(structureType);
-            eles.o("\tcolumn name: ");
-            eles.o(columnName);
-            eles.o("\toffset: ");
+            eles.Append("StructureParse\tstructure type: ");
+            eles.Append(structureType);
+            eles.Append("\tcolumn name: ");
+            eles.Append(columnName);
+            eles.Append("\toffset: ");
             eles.v(offset);
-            eles.o("\tlength: ");
+            eles.Append("\tlength: ");
             eles.v(length);
-            eles.o("\tdecimals: ");
+            eles.Append("\tdecimals: ");
             eles.v(decimals);
-            eles.o("\texid: ");
-            eles.z(exid);
-            this.WriteLog(eles.y());
+            eles.Append("\texid: ");
+            eles.Append(exid);
+            this.WriteLog(eles.GetText());
         }
         public bool GetTableCount()
         {
@@ -816,9 +816,9 @@ namespace QuadeRix {
                 return;
             }
             TextBuffer2 text = new TextBuffer2();
-            text.o("Process:\t");
-            text.o(step);
-            this.WriteLog(text.y());
+            text.Append("Process:\t");
+            text.Append(step);
+            this.WriteLog(text.GetText());
         }
 
         /// <summary>
@@ -1853,10 +1853,10 @@ namespace QuadeRix {
                 // Each byte is written as a number followed by a space, giving a readable dump of
                 // `length` bytes.
                 for (int index = 0; index < length; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcGetBytes", container, name, text.y());
+                this.LogRawData(source, "RfcGetBytes", container, name, text.GetText());
             }
             return result;
         }
@@ -1872,10 +1872,10 @@ namespace QuadeRix {
                 // The dump stops at resultLength, the byte count actually returned, not at the
                 // buffer size.
                 for (int index = 0; index < resultLength; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcGetXString", container, name, text.y());
+                this.LogRawData(source, "RfcGetXString", container, name, text.GetText());
             }
             return result;
         }
@@ -1937,10 +1937,10 @@ namespace QuadeRix {
             if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 TextBuffer2 text = new TextBuffer2();
                 for (int index = 0; index < value.Length; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcGetDecF16", container, name, text.y());
+                this.LogRawData(source, "RfcGetDecF16", container, name, text.GetText());
             }
             return result;
         }
@@ -1954,10 +1954,10 @@ namespace QuadeRix {
             if (isRawDataLogged && result == RfcReturnCode.Ok && error.Code == RfcReturnCode.Ok){
                 TextBuffer2 text = new TextBuffer2();
                 for (int index = 0; index < value.Length; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcGetDecF34", container, name, text.y());
+                this.LogRawData(source, "RfcGetDecF34", container, name, text.GetText());
             }
             return result;
         }
@@ -2071,10 +2071,10 @@ namespace QuadeRix {
                 // The dump covers the whole array, which may be longer than `length`, the count
                 // actually sent.
                 for (int index = 0; index < value.Length; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcSetBytes", container, name, text.y());
+                this.LogRawData(source, "RfcSetBytes", container, name, text.GetText());
             }
             return setBytes(handle, name, value, length, ref error);
         }
@@ -2087,10 +2087,10 @@ namespace QuadeRix {
             if (isRawDataLogged){
                 TextBuffer2 text = new TextBuffer2();
                 for (int index = 0; index < value.Length; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcSetXString", container, name, text.y());
+                this.LogRawData(source, "RfcSetXString", container, name, text.GetText());
             }
             return setXString(handle, name, value, length, ref error);
         }
@@ -2153,10 +2153,10 @@ namespace QuadeRix {
             if (isRawDataLogged){
                 TextBuffer2 text = new TextBuffer2();
                 for (int index = 0; index < value.Length; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcSetDecF16", container, name, text.y());
+                this.LogRawData(source, "RfcSetDecF16", container, name, text.GetText());
             }
             return setDecF16(handle, name, value, ref error);
         }
@@ -2174,10 +2174,10 @@ namespace QuadeRix {
             if (isRawDataLogged){
                 TextBuffer2 text = new TextBuffer2();
                 for (int index = 0; index < value.Length; index++){
-                    text.y((int)value[index]);
-                    text.z(' ');
+                    text.AppendLong((int)value[index]);
+                    text.Append(' ');
                 }
-                this.LogRawData(source, "RfcSetDecF34", container, name, text.y());
+                this.LogRawData(source, "RfcSetDecF34", container, name, text.GetText());
             }
             return setDecF34(handle, name, value, ref error);
         }

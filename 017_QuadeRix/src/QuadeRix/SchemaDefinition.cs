@@ -79,11 +79,11 @@ namespace QuadeRix
       state.code = 0;
       loopType = 0;
       // The loop identifier defaults to "Loop"; the other text settings start empty.
-      loop.L("Loop");
-      base.q.L();
-      base.D.L();
-      state.buffer.L();
-      sXmlFile.L();
+      loop.Set("Loop");
+      base.q.Reset();
+      base.D.Reset();
+      state.buffer.Reset();
+      sXmlFile.Reset();
       generateSegParUniqueNames = true;
       state.flag = false;
       printErrorFields = true;
@@ -211,11 +211,11 @@ namespace QuadeRix
     /// </summary>
     public virtual void SaveSchema(string file)
     {
-      state.rules.AppendText(loop.y());
-      state.rules.AppendPrefix(base.q.y());
-      state.rules.AppendSuffix(base.D.y());
-      state.rules.AppendSeparator(state.buffer.y());
-      state.rules.AppendFooter(sXmlFile.y());
+      state.rules.AppendText(loop.GetText());
+      state.rules.AppendPrefix(base.q.GetText());
+      state.rules.AppendSuffix(base.D.GetText());
+      state.rules.AppendSeparator(state.buffer.GetText());
+      state.rules.AppendFooter(sXmlFile.GetText());
       // loopType (GetCount/SetCount) and the JsonUseId flag steer the load.
       state.rules.Load(file, loopType, IsInitialized());
     }
@@ -223,8 +223,8 @@ namespace QuadeRix
     public void SetAttribute(string typeName, string file)
     {
       XsdClassBuilder theGen = new XsdClassBuilder();
-      theGen.SetLoopValue(loop.y());
-      theGen.SetRawValue(base.q.y());
+      theGen.SetLoopValue(loop.GetText());
+      theGen.SetRawValue(base.q.GetText());
       object complexType = theGen.BuildComplexTypeByName(typeName);
       SessionBase session = (complexType as EdiWriter2).j();
       ((XmlParser)session).ReadDocumentTree(file);
@@ -232,8 +232,8 @@ namespace QuadeRix
 
     public virtual void SaveDocument(StreamWrapper segment)
     {
-      state.rules.AppendText(loop.y());
-      state.rules.AppendPrefix(base.q.y());
+      state.rules.AppendText(loop.GetText());
+      state.rules.AppendPrefix(base.q.GetText());
       // Only the loop identifier and root element are applied for stream loads; version, type and
       // dictionary are not.
       state.rules.LoadStream(segment, loopType);
@@ -248,14 +248,14 @@ namespace QuadeRix
       if (value.Is("XsdLoopIdentifier"))
       {
         if (value.IsValueRequest())
-          return (loop.y());
-        loop.L(value.AsString());
+          return (loop.GetText());
+        loop.Set(value.AsString());
       }
       else if (value.Is("XsdRootElement"))
       {
         if (value.IsValueRequest())
-          return (base.q.y());
-        base.q.L(value.AsString());
+          return (base.q.GetText());
+        base.q.Set(value.AsString());
       }
       else if (value.Is("ISA11IsRepetitionSeparator"))
       {
@@ -268,25 +268,25 @@ namespace QuadeRix
       {
         TextBuffer2 schemas = new TextBuffer2();
         this.PrintSchemas(schemas);
-        return schemas.y();
+        return schemas.GetText();
       }
       else if (value.Is("SchemaVersion"))
       {
         if (value.IsValueRequest())
-          return (base.D.y());
-        base.D.L(value.AsString());
+          return (base.D.GetText());
+        base.D.Set(value.AsString());
       }
       else if (value.Is("SchemaType"))
       {
         if (value.IsValueRequest())
-          return (state.buffer.y());
-        state.buffer.L(value.AsString());
+          return (state.buffer.GetText());
+        state.buffer.Set(value.AsString());
       }
       else if (value.Is("SchemaDictionaryFile"))
       {
         if (value.IsValueRequest())
-          return (sXmlFile.y());
-        sXmlFile.L(value.AsString());
+          return (sXmlFile.GetText());
+        sXmlFile.Set(value.AsString());
       }
       else if (value.Is("UseXMLComments"))
       {
@@ -325,10 +325,10 @@ namespace QuadeRix
           int k = 0;
           // Each loop result is printed as a divider, its name, then its segments indented two
           // spaces.
-          theOtherFile.o("\r\n------------------------------------------\r\n");
+          theOtherFile.Append("\r\n------------------------------------------\r\n");
           seg = (EdiWriter2)errorLoop;
-          theOtherFile.o(seg.GetName());
-          theOtherFile.o(SessionBase.NewLine);
+          theOtherFile.Append(seg.GetName());
+          theOtherFile.Append(SessionBase.NewLine);
           k += 2;
 
           for (j = 0; j < seg.GetChildCount(); j++)
@@ -351,26 +351,26 @@ namespace QuadeRix
 
       for (i = 0; i < numberSpaces; i++)
       {
-        theFile.o(" ");
+        theFile.Append(" ");
       }
 
-      theFile.o(idAndStatus.GetName());
+      theFile.Append(idAndStatus.GetName());
 
       // Unused segments print a marker instead of their two bracketed numbers.
       if (idAndStatus.IsUnused())
       {
-        theFile.o("[NOT USED]");
+        theFile.Append("[NOT USED]");
       }
       else
       {
-        theFile.o("[");
+        theFile.Append("[");
         theFile.v(idAndStatus.GetMinOccurs());
-        theFile.o(",");
+        theFile.Append(",");
         theFile.v(idAndStatus.GetMaxOccurs());
-        theFile.o("]");
+        theFile.Append("]");
       }
 
-      theFile.o(SessionBase.NewLine);
+      theFile.Append(SessionBase.NewLine);
 
       numberSpaces += 2;
       for (i = 0; i < idAndStatus.GetChildCount(); i++)

@@ -94,7 +94,7 @@ namespace QuadeRix
 				else if (entry.MatchesKey("maxOccurs"))
 				{
 					TextBuffer2 anss = new TextBuffer2();
-					anss.L(entry.GetContent());
+					anss.Set(entry.GetContent());
 					anss.z();
 					// The text is normalised before the check, and unbounded is stored as -1.
 					if (anss.dn("unbounded"))
@@ -103,7 +103,7 @@ namespace QuadeRix
 					}
 					else
 					{
-						current.SetMaxOccurs(EdiHelpers.ToInt(anss.y()));
+						current.SetMaxOccurs(EdiHelpers.ToInt(anss.GetText()));
 					}
 				}
 			}
@@ -115,7 +115,7 @@ namespace QuadeRix
 
 			// The enclosing level is read before this tag pushes its own.
 			int parentType = GenerateKeyParameters();
-			tagName.L(qName);
+			tagName.Set(qName);
 			tagName.z();
 			if (tagName.dn("data"))
 			{
@@ -155,7 +155,7 @@ namespace QuadeRix
 		public override void OnElementEnd(string name, string qName, string localName, bool fromParse)
 		{
 			TextBuffer2 tagName = new TextBuffer2();
-			tagName.L(localName);
+			tagName.Set(localName);
 			tagName.z();
 			if (tagName.dn("data"))
 			{

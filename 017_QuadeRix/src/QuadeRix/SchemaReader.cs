@@ -44,7 +44,7 @@ namespace QuadeRix
 		private ValidationSegment ReadNode(XmlNode node)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(node.GetPrefix());
+			buffer.Set(node.GetPrefix());
 			ValidationSegment result;
 			// Tags are matched on the node prefix, so only prefixes beginning with seg or loop are
 			// recognised.
@@ -89,10 +89,10 @@ namespace QuadeRix
 				rule.AddItem(qualifier);
 			}
 			TextBuffer2 parser = new TextBuffer2();
-			parser.L(GetAttribute(node, "subjects"));
+			parser.Set(GetAttribute(node, "subjects"));
 			// Subjects are comma-separated, and each token becomes one rule item after the
 			// qualifier.
-			StringTokenizer tokenizer = new StringTokenizer(parser.y(), ",");
+			StringTokenizer tokenizer = new StringTokenizer(parser.GetText(), ",");
 			while (tokenizer.HasMoreTokens())
 			{
 				rule.AddItem(tokenizer.NextToken());
@@ -103,7 +103,7 @@ namespace QuadeRix
 		private ElementBase ReadElement(XmlNode node)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(node.GetPrefix());
+			buffer.Set(node.GetPrefix());
 			ElementBase element;
 			if (buffer.dn("sde"))
 				element = ReadSimple(node);
@@ -126,9 +126,9 @@ namespace QuadeRix
 			// uses the length maximum instead of the occurrence minimum.
 			simple.SetItemCount(GetIntAttribute(node, "minLen"));
 			simple.SetMinOccurs(GetIntAttribute(node, "maxLen"));
-			enumParser.L(GetAttribute(node, "enum"));
+			enumParser.Set(GetAttribute(node, "enum"));
 			// The enum text is passed together with its length to be split into code-list items.
-			simple.AddItemsFromText(enumParser.y(), enumParser.j());
+			simple.AddItemsFromText(enumParser.GetText(), enumParser.GetLength());
 			return simple;
 		}
 

@@ -29,7 +29,7 @@ namespace QuadeRix {
 			this.suffix = new TextBuffer2();
 			this.separator = new TextBuffer2();
 			this.footer = new TextBuffer2();
-			this.root.d.L("Loop");
+			this.root.d.Set("Loop");
 
 			return;
 		}
@@ -38,42 +38,42 @@ namespace QuadeRix {
 			this.lines.w();
 			// Both lists are cleared here so that their indexes stay aligned.
 			ListClearer.ClearList<ArrayList>(this.definitions, 'Ώ', 'Ϝ');
-			this.prefix.L();
-			this.root.d.L("Loop");
+			this.prefix.Reset();
+			this.root.d.Set("Loop");
 
 			return;
 		}
 
 		public string GetOsMajorVersion() {
-			return this.root.d.y() as string;
+			return this.root.d.GetText() as string;
 		}
 
 		public void AppendText(string text) {
-			this.root.d.L(text);
+			this.root.d.Set(text);
 
 			return;
 		}
 
 		public void AppendPrefix(string text) {
-			this.prefix.L(text);
+			this.prefix.Set(text);
 
 			return;
 		}
 
 		public void AppendSuffix(string text) {
-			this.suffix.L(text);
+			this.suffix.Set(text);
 
 			return;
 		}
 
 		public void AppendSeparator(string text) {
-			this.separator.L(text);
+			this.separator.Set(text);
 
 			return;
 		}
 
 		public void AppendFooter(string text) {
-			this.footer.L(text);
+			this.footer.Set(text);
 
 			return;
 		}
@@ -98,7 +98,7 @@ namespace QuadeRix {
 					} else if(this.IsConfigFile(path)) {
 						this.LoadAltova(path);
 					} else if(this.IsJsonFile(path)) {
-						this.LoadJson(path, this.footer.y(), flag);
+						this.LoadJson(path, this.footer.GetText(), flag);
 					} else {
 						this.LoadEdi(path);
 					}
@@ -113,7 +113,7 @@ namespace QuadeRix {
 				} else if(format == 5) {
 					this.LoadAltova(path);
 				} else if(format == 6) {
-					this.LoadJson(path, this.footer.y(), flag);
+					this.LoadJson(path, this.footer.GetText(), flag);
 				} else {
 					// Only IOException is wrapped below; this ConnectionException passes through
 					// as it is.
@@ -130,16 +130,16 @@ namespace QuadeRix {
 
 		public EdiWriter2 FindResult(EdiParserBase parser, string name) {
 			TextBuffer2 key = new TextBuffer2();
-			key.L(parser.GetBufferText());
+			key.Set(parser.GetBufferText());
 
 			// The key is at most 5 characters of parser text, a dash, then the name; for example
 			// "ABCDEFG" with "ORDERS" gives "ABCDE-ORDERS".
-			if(key.j() > 5) {
+			if(key.GetLength() > 5) {
 				key.H(0, 5);
 			}
 
-			key.z('-');
-			key.o(name);
+			key.Append('-');
+			key.Append(name);
 
 			for(int i = 0; i < this.lines.S(); i++) {
 				if(key.dn(this.lines.G(i))) {
@@ -151,7 +151,7 @@ namespace QuadeRix {
 			// "CONTRL", whatever its prefix.
 			if((parser.GetTypeId() == 1 || parser.GetTypeId() == 2) && EdiHelpers.AreEqual(name, "CONTRL")) {
 				for(int i = 0; i < this.lines.S(); i++) {
-					key.L(this.lines.G(i));
+					key.Set(this.lines.G(i));
 
 					if(key.dy("CONTRL")) {
 						return (EdiWriter2)this.definitions.GetItem(i);
@@ -170,8 +170,8 @@ namespace QuadeRix {
 
 		public void LoadXml(string path) {
 			XsdClassBuilder builder = new XsdClassBuilder();
-			builder.SetLoopValue(this.root.d.y());
-			builder.SetRawValue(this.prefix.y());
+			builder.SetLoopValue(this.root.d.GetText());
+			builder.SetRawValue(this.prefix.GetText());
 			this.AddDefinition(builder.BuildComplexTypeByName(path));
 			return;
 		}
@@ -237,8 +237,8 @@ namespace QuadeRix {
 
 		public void LoadXmlStream(StreamWrapper stream) {
 			XsdClassBuilder builder = new XsdClassBuilder();
-			builder.SetLoopValue(this.root.d.y());
-			builder.SetRawValue(this.prefix.y());
+			builder.SetLoopValue(this.root.d.GetText());
+			builder.SetRawValue(this.prefix.GetText());
 			this.AddDefinition(builder.BuildComplexTypeFromNode(stream));
 			return;
 		}
@@ -283,49 +283,49 @@ namespace QuadeRix {
 
 			// A definition with no key, or with a key equal to "-", is keyed from the suffix and
 			// separator, but only when both are set.
-			if((key.j() <= 0 || key.dn("-")) && this.suffix.j() > 0 && this.separator.j() > 0) {
-				key.L();
-				key.L(this.suffix.y());
+			if((key.GetLength() <= 0 || key.dn("-")) && this.suffix.GetLength() > 0 && this.separator.GetLength() > 0) {
+				key.Reset();
+				key.Set(this.suffix.GetText());
 
 				// The same 5-character cut as in FindResult keeps fallback keys matchable by
 				// lookups.
-				if(key.j() > 5) {
+				if(key.GetLength() > 5) {
 					key.H(0, 5);
 				}
 
-				key.z('-');
-				key.o(this.separator.y());
+				key.Append('-');
+				key.Append(this.separator.GetText());
 			}
 
-			this.lines.q(key.y());
+			this.lines.q(key.GetText());
 			SessionHandler.CollectState<ArrayList, object>(this.definitions, definition, 426, 463);
 			return;
 		}
 
 		private bool IsXsdFile(string path) {
 			TextBuffer2 text = new TextBuffer2();
-			text.L(path);
+			text.Set(path);
 			text.z();
 			return text.dy(".xsd");
 		}
 
 		private bool IsPyFile(string path) {
 			TextBuffer2 text = new TextBuffer2();
-			text.L(path);
+			text.Set(path);
 			text.z();
 			return text.dy(".py");
 		}
 
 		private bool IsConfigFile(string path) {
 			TextBuffer2 text = new TextBuffer2();
-			text.L(path);
+			text.Set(path);
 			text.z();
 			return text.dy(".config");
 		}
 
 		private bool IsJsonFile(string path) {
 			TextBuffer2 text = new TextBuffer2();
-			text.L(path);
+			text.Set(path);
 			text.z();
 			return text.dy(".json");
 		}

@@ -29,7 +29,7 @@ namespace QuadeRix
             
             holder.IsEnabled = false;
             
-            name.L(attributeName);
+            name.Set(attributeName);
         }
 
         public SdbAttribute(string attributeName,
@@ -43,8 +43,8 @@ namespace QuadeRix
 
             holder.IsEnabled = false;
             
-            name.L(attributeName);
-            holder.Options.L(attributeValue);
+            name.Set(attributeName);
+            holder.Options.Set(attributeValue);
         }
         
         public SdbAttribute(string attributeName,
@@ -59,12 +59,12 @@ namespace QuadeRix
             // The replace flag is sent only when true; the shorter constructors leave it false.
             holder.IsEnabled = replace;
             
-            name.L(attributeName);
-            holder.Options.L(attributeValue);
+            name.Set(attributeName);
+            holder.Options.Set(attributeValue);
         }
         
         public string GetName() {
-            string retval = (name.y() as string);
+            string retval = (name.GetText() as string);
             return retval;
         }
 
@@ -74,13 +74,13 @@ namespace QuadeRix
         }
         
         public string GetValue() {
-            string retval = (holder.Options.y() as string);
+            string retval = (holder.Options.GetText() as string);
             return retval;
         }
 
         // setting values
         public void SetName(string value) {
-            name.L(value);
+            name.Set(value);
         }
 
         public void SetReplace(bool value) {
@@ -88,7 +88,7 @@ namespace QuadeRix
         }
         
         public void SetValue(string value) {
-            holder.Options.L(value);
+            holder.Options.Set(value);
         }
 
         // ICloneable impl

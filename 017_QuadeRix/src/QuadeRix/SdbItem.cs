@@ -33,19 +33,19 @@ namespace QuadeRix
             
             state.StepIndex = start;
             
-            name.L(itemName);
+            name.Set(itemName);
         }
 
         // getting values
         public string GetItemName() {
-            string retval = (string)name.y();
+            string retval = (string)name.GetText();
             
             return retval;
         }
         
         // setting values
         public void SetItemName(string value) {
-            name.L(value);
+            name.Set(value);
         }
         
         public int CountAttributes() {
@@ -124,7 +124,7 @@ namespace QuadeRix
             // one item do not show up in the other.
             SdbItem retval = (SdbItem)this.MemberwiseClone();
             retval.name = new TextBuffer2();
-            retval.name.L(GetItemName());
+            retval.name.Set(GetItemName());
             retval.state.PendingDocument = new ElementList();
             for (int i = 0; i < CountAttributes(); i++) {
                 retval.AddAttribute((SdbAttribute)((SdbAttribute)state.PendingDocument.GetItem(i)).Clone());

@@ -50,7 +50,7 @@ namespace QuadeRix {
         public void SetRequestValue(string value) {
             try
             {    
-            settings.Prefix.L(value);
+            settings.Prefix.Set(value);
             
             }
             catch(Exception) {}
@@ -59,17 +59,17 @@ namespace QuadeRix {
         public int CountParams(string value) {
             // Returns what L reports for the stored token text; a non-empty value here makes
             // ListDomains and SelectItems send it as NextToken on the next call.
-            int retval = QueryPrefix.L(value);
+            int retval = QueryPrefix.Set(value);
             return retval;
         }
 
         public int AppendAuxText(string value) {
-            int retval = auxText.L(value);
+            int retval = auxText.Set(value);
             return retval;
         }
 
         public int AppendDomainName(string value) {
-            int retval = settings.Suffix.L(value);
+            int retval = settings.Suffix.Set(value);
             return retval;
         }
         
@@ -83,17 +83,17 @@ namespace QuadeRix {
         
         // getting values
         public string CheckInterrupted() {
-            string retval = (settings.Prefix.y() as string);
+            string retval = (settings.Prefix.GetText() as string);
             return retval;
         }
         
         public string GetAuxText() {
-            string retval = (auxText.y() as string);
+            string retval = (auxText.GetText() as string);
             return retval;
         }
         
         public string GetDomainName() {
-            string retval = (settings.Suffix.y() as string);
+            string retval = (settings.Suffix.GetText() as string);
             return retval;
         }
         
@@ -108,7 +108,7 @@ namespace QuadeRix {
         }
         
         public string GetNextToken() {
-            string retval = (string)QueryPrefix.y();
+            string retval = (string)QueryPrefix.GetText();
             
             return retval;
         }
@@ -187,7 +187,7 @@ namespace QuadeRix {
                 
         // region
         public void SetRegion2(string value) {
-            region.L(value);
+            region.Set(value);
 
             UpdateUrl();
         }
@@ -197,7 +197,7 @@ namespace QuadeRix {
         /// cleared attribute, domain and item lists, and a page size of 100 domains.
         /// </summary>
         public int GetHttpMethod()        {
-            region.L();
+            region.Reset();
             
             // Sets HTTPS on and rebuilds the URL; the region was just cleared, so the URL becomes
             // the global HTTPS endpoint.
@@ -238,18 +238,18 @@ namespace QuadeRix {
             
             // Only a token left by an earlier page is sent, so the first call after a reset asks
             // for the first page.
-            if (QueryPrefix.j() > 0)            {
-                signer.V("NextToken", (string)QueryPrefix.y());
+            if (QueryPrefix.GetLength() > 0)            {
+                signer.V("NextToken", (string)QueryPrefix.GetText());
             }
             
             TextBuffer2 maxText = new TextBuffer2();
             (maxText as TextBuffer2).v(maxDomains);
             
-            signer.V("MaxNumberOfDomains", (maxText as TextBuffer2).y());
+            signer.V("MaxNumberOfDomains", (maxText as TextBuffer2).GetText());
             
             base.SendGetRequest();
             
-            QueryPrefix.L();
+            QueryPrefix.Reset();
             
             cache.wf("/ListDomainsResponse/ListDomainsResult");
 
@@ -264,19 +264,19 @@ namespace QuadeRix {
             // Child positions are 1-based, so the loop runs from 1 to the child count inclusive.
             for (int i = 1; i <= dropcnt; i++)
             {
-            ((TextBuffer2)xpath).L("[");
+            ((TextBuffer2)xpath).Set("[");
             (xpath as TextBuffer2).v(i);
-            (xpath as TextBuffer2).o("]");
+            (xpath as TextBuffer2).Append("]");
             
             // Moves the cursor into the i-th child; the "../" at the end of the loop body moves it
             // back so the next relative step starts from the result node.
-            cache.wf((xpath as TextBuffer2).y());
+            cache.wf((xpath as TextBuffer2).GetText());
             
             if (CompareOrdinal("NextToken", cache.OQ()) == 0)
             {
             // Storing the returned token lets the caller fetch the next page just by calling
             // again.
-            QueryPrefix.L(cache.Os());
+            QueryPrefix.Set(cache.Os());
             }
             else
             if (CompareOrdinal("DomainName", cache.OQ()) == 0)
@@ -311,7 +311,7 @@ namespace QuadeRix {
             
             signer.V("Action", "DeleteDomain");
             
-            signer.V("DomainName", settings.Suffix.y());
+            signer.V("DomainName", settings.Suffix.GetText());
                                     
             base.SendGetRequest();
 
@@ -331,7 +331,7 @@ namespace QuadeRix {
             
             signer.V("Action", "CreateDomain");
             
-            signer.V("DomainName", settings.Suffix.y());
+            signer.V("DomainName", settings.Suffix.GetText());
             
             base.SendGetRequest();
 
@@ -353,7 +353,7 @@ namespace QuadeRix {
             
             signer.V("ItemName", itemName);
 
-            signer.V("DomainName", settings.Suffix.y());
+            signer.V("DomainName", settings.Suffix.GetText());
 
             // Attribute parameter numbers start at 0, so the first attribute is sent as
             // Attribute.0.Name and Attribute.0.Value.
@@ -361,28 +361,28 @@ namespace QuadeRix {
             {
             TextBuffer2 skey = new TextBuffer2();
 
-            (skey as TextBuffer2).L("Attribute.");
+            (skey as TextBuffer2).Set("Attribute.");
             (skey as TextBuffer2).v(i);
-            (skey as TextBuffer2).o(".Name");
+            (skey as TextBuffer2).Append(".Name");
 
             SdbAttribute sobj = (SdbAttribute)settings.Body.GetItem(i);
-            signer.V((skey as TextBuffer2).y(), sobj.GetName());
+            signer.V((skey as TextBuffer2).GetText(), sobj.GetName());
 
-            (skey as TextBuffer2).L("Attribute.");
+            (skey as TextBuffer2).Set("Attribute.");
             (skey as TextBuffer2).v(i);
-            (skey as TextBuffer2).o(".Value");
+            (skey as TextBuffer2).Append(".Value");
 
-            signer.V((skey as TextBuffer2).y(), sobj.GetValue());
+            signer.V((skey as TextBuffer2).GetText(), sobj.GetValue());
 
             // The Replace flag is sent only when it is true; a false flag is left out rather than
             // sent as "false".
             if (sobj.IsReplace() == true)
             {
-            ((TextBuffer2)skey).L("Attribute.");
+            ((TextBuffer2)skey).Set("Attribute.");
             (skey as TextBuffer2).v(i);
-            (skey as TextBuffer2).o(".Replace");
+            (skey as TextBuffer2).Append(".Replace");
             
-            signer.V((skey as TextBuffer2).y(), "true");
+            signer.V((skey as TextBuffer2).GetText(), "true");
             }
             }
             
@@ -404,7 +404,7 @@ namespace QuadeRix {
             
             signer.V("Action", "BatchPutAttributes");
             
-            signer.V("DomainName", settings.Suffix.y());
+            signer.V("DomainName", settings.Suffix.GetText());
 
             // Items are numbered by list position and their attributes by inner position, so the
             // name of attribute 1 on item 2 goes out as Item.2.Attribute.1.Name.
@@ -414,11 +414,11 @@ namespace QuadeRix {
 
             TextBuffer2 skey = new TextBuffer2();
 
-            (skey as TextBuffer2).L("Item.");
+            (skey as TextBuffer2).Set("Item.");
             (skey as TextBuffer2).v(i);
 
-            ((TextBuffer2)skey).o(".ItemName");
-            signer.V((skey as TextBuffer2).y(), rec.GetItemName());
+            ((TextBuffer2)skey).Append(".ItemName");
+            signer.V((skey as TextBuffer2).GetText(), rec.GetItemName());
 
             for (int j = 0; j < rec.CountAttributes(); j++)
             {
@@ -430,25 +430,25 @@ namespace QuadeRix {
             // position.
             rec.SetIndex(j);
 
-            (tkey as TextBuffer2).L("Item.");
+            (tkey as TextBuffer2).Set("Item.");
             (tkey as TextBuffer2).v(i);
             
-            ((TextBuffer2)tkey).o(".Attribute.");
+            ((TextBuffer2)tkey).Append(".Attribute.");
             (tkey as TextBuffer2).v(j);
 
-            ((TextBuffer2)namekey).L((tkey as TextBuffer2).y());
-            ((TextBuffer2)namekey).o(".Name");
+            ((TextBuffer2)namekey).Set((tkey as TextBuffer2).GetText());
+            ((TextBuffer2)namekey).Append(".Name");
 
-            signer.V((namekey as TextBuffer2).y(), rec.GetCurrentName());
+            signer.V((namekey as TextBuffer2).GetText(), rec.GetCurrentName());
 
-            ((TextBuffer2)valuekey).L((tkey as TextBuffer2).y());
-            (valuekey as TextBuffer2).o(".Value");
+            ((TextBuffer2)valuekey).Set((tkey as TextBuffer2).GetText());
+            (valuekey as TextBuffer2).Append(".Value");
 
-            signer.V((valuekey as TextBuffer2).y(), rec.GetCurrentValue());
+            signer.V((valuekey as TextBuffer2).GetText(), rec.GetCurrentValue());
 
             if (rec.IsCurrentReplace() == true)            {
-                ((TextBuffer2)tkey).o(".Replace");
-                signer.V((tkey as TextBuffer2).y(), "true");
+                ((TextBuffer2)tkey).Append(".Replace");
+                signer.V((tkey as TextBuffer2).GetText(), "true");
             }
             }
             }
@@ -467,14 +467,14 @@ namespace QuadeRix {
             
             // Tests the domain name's length rather than comparing it with an empty string; both
             // ways reject an unset name.
-            if (settings.Suffix.j() <= 0)
+            if (settings.Suffix.GetLength() <= 0)
             {
             throw new ConnectionException(601, "You must set the DomainName property before attempting to get attributes.");
             }
             
             signer.V("Action", "GetAttributes");
             
-            signer.V("DomainName", settings.Suffix.y());
+            signer.V("DomainName", settings.Suffix.GetText());
 
             signer.V("ItemName", itemName);
             
@@ -496,30 +496,30 @@ namespace QuadeRix {
             // pass does not matter for the next.
             for (int i = 1; i <= dropcnt; i++)
             {
-            (xpath as TextBuffer2).L("/GetAttributesResponse/GetAttributesResult/[");
+            (xpath as TextBuffer2).Set("/GetAttributesResponse/GetAttributesResult/[");
             (xpath as TextBuffer2).v(i);
-            (xpath as TextBuffer2).o("]/Name");
+            (xpath as TextBuffer2).Append("]/Name");
 
-            cache.wf((xpath as TextBuffer2).y());
+            cache.wf((xpath as TextBuffer2).GetText());
 
-            ((TextBuffer2)xn).L(cache.Os());
+            ((TextBuffer2)xn).Set(cache.Os());
 
-            (xpath as TextBuffer2).L("/GetAttributesResponse/GetAttributesResult/[");
+            (xpath as TextBuffer2).Set("/GetAttributesResponse/GetAttributesResult/[");
             (xpath as TextBuffer2).v(i);
-            (xpath as TextBuffer2).o("]/Value");
+            (xpath as TextBuffer2).Append("]/Value");
 
-            cache.wf((xpath as TextBuffer2).y());
+            cache.wf((xpath as TextBuffer2).GetText());
 
-            ((TextBuffer2)xv).L(cache.Os());
+            ((TextBuffer2)xv).Set(cache.Os());
 
             SdbAttribute sp = new SdbAttribute();
             
-            sp.SetName((xn as TextBuffer2).y());
-            sp.SetValue((xv as TextBuffer2).y());
+            sp.SetName((xn as TextBuffer2).GetText());
+            sp.SetValue((xv as TextBuffer2).GetText());
             
             SessionHandler.CollectState<ArrayList, object>(settings.Body, sp, 790, 883);
             
-            NotifyAttribute(itemName, (xn as TextBuffer2).y(), (xv as TextBuffer2).y());
+            NotifyAttribute(itemName, (xn as TextBuffer2).GetText(), (xv as TextBuffer2).GetText());
             }
             
             ReadResponseMetadata("GetAttributesResponse");
@@ -538,7 +538,7 @@ namespace QuadeRix {
             
             signer.V("Action", "DeleteAttributes");
             
-            signer.V("DomainName", settings.Suffix.y());
+            signer.V("DomainName", settings.Suffix.GetText());
 
             signer.V("ItemName", itemName);
 
@@ -550,20 +550,20 @@ namespace QuadeRix {
             // Name and value are each sent only when AddSignedElementId gives a positive result,
             // so one attribute can send a name with no value.
             if (((SessionBase)this).AddSignedElementId((sv as SdbAttribute).GetName()) > 0)            {
-                (skey as TextBuffer2).L("Attribute.");
+                (skey as TextBuffer2).Set("Attribute.");
                 (skey as TextBuffer2).v(i);
                 
-                ((TextBuffer2)skey).o(".Name");
-                signer.V((skey as TextBuffer2).y(), (sv as SdbAttribute).GetName());
+                ((TextBuffer2)skey).Append(".Name");
+                signer.V((skey as TextBuffer2).GetText(), (sv as SdbAttribute).GetName());
             }
             
             if (((SessionBase)this).AddSignedElementId((sv as SdbAttribute).GetValue()) > 0)
             {
-                (skey as TextBuffer2).L("Attribute.");
+                (skey as TextBuffer2).Set("Attribute.");
                 (skey as TextBuffer2).v(i);
                 
-                ((TextBuffer2)skey).o(".Value");
-                signer.V((skey as TextBuffer2).y(), (sv as SdbAttribute).GetValue());
+                ((TextBuffer2)skey).Append(".Value");
+                signer.V((skey as TextBuffer2).GetText(), (sv as SdbAttribute).GetValue());
             }
             }
             
@@ -587,15 +587,15 @@ namespace QuadeRix {
             // only this page.
             ListClearer.ClearList<ArrayList>(items, 'ϼ', 'ί');
             
-            if (QueryPrefix.j() > 0)            {
-                signer.V("NextToken", (string)QueryPrefix.y());
+            if (QueryPrefix.GetLength() > 0)            {
+                signer.V("NextToken", (string)QueryPrefix.GetText());
             }
             
             base.SendGetRequest();
             
             TextBuffer2 xpath = new TextBuffer2();
             
-            QueryPrefix.L();
+            QueryPrefix.Reset();
             
             cache.wf("/SelectResponse/SelectResult");
             
@@ -603,14 +603,14 @@ namespace QuadeRix {
             
             for (int i = 1; i <= dropcnt; i++)
             {
-            (xpath as TextBuffer2).L("[");
+            (xpath as TextBuffer2).Set("[");
             (xpath as TextBuffer2).v(i);
-            (xpath as TextBuffer2).o("]");
+            (xpath as TextBuffer2).Append("]");
             
-            cache.wf((xpath as TextBuffer2).y());
+            cache.wf((xpath as TextBuffer2).GetText());
 
             if (CompareOrdinal("NextToken", cache.OQ()) == 0)            {
-            QueryPrefix.L(cache.Os());
+            QueryPrefix.Set(cache.Os());
             }
             else
             if (CompareOrdinal("Item", cache.OQ()) == 0)
@@ -619,45 +619,45 @@ namespace QuadeRix {
 
             cache.wf("Name");
 
-            (pathitem as TextBuffer2).L(cache.Os());
+            (pathitem as TextBuffer2).Set(cache.Os());
 
             SdbItem nrec = new SdbItem();
             
-            nrec.SetItemName((pathitem as TextBuffer2).y());
+            nrec.SetItemName((pathitem as TextBuffer2).GetText());
 
             SessionHandler.CollectState<ArrayList, object>(items, nrec, 232, 141);
 
-            NotifyItem((pathitem as TextBuffer2).y());
+            NotifyItem((pathitem as TextBuffer2).GetText());
 
             // This loop has no fixed bound. It stops at the first Attribute position that does not
             // exist, so it assumes the positions have no gaps.
             for (int j = 1; ; j++)
             {
-            (xpath as TextBuffer2).L("../Attribute[");
+            (xpath as TextBuffer2).Set("../Attribute[");
             (xpath as TextBuffer2).v(j);
-            (xpath as TextBuffer2).o("]");
+            (xpath as TextBuffer2).Append("]");
 
             // wt checks that the path exists without moving the cursor, so the break leaves the
             // cursor at the item's Name node.
-            if (cache.wt((xpath as TextBuffer2).y()) == false)            {
+            if (cache.wt((xpath as TextBuffer2).GetText()) == false)            {
                 break;
             }
 
             TextBuffer2 pathname = new TextBuffer2();
             TextBuffer2 pathval = new TextBuffer2();
 
-            (xpath as TextBuffer2).o("/Name");
-            cache.wf((xpath as TextBuffer2).y());
+            (xpath as TextBuffer2).Append("/Name");
+            cache.wf((xpath as TextBuffer2).GetText());
 
-            ((TextBuffer2)pathname).L(cache.Os());
+            ((TextBuffer2)pathname).Set(cache.Os());
 
             // The path is relative to the Name node just entered, so this step relies on the wf
             // call just above.
             cache.wf("../Value");
 
-            (pathval as TextBuffer2).L(cache.Os());
+            (pathval as TextBuffer2).Set(cache.Os());
 
-            NotifyAttribute((pathitem as TextBuffer2).y(), (pathname as TextBuffer2).y(), (pathval as TextBuffer2).y());
+            NotifyAttribute((pathitem as TextBuffer2).GetText(), (pathname as TextBuffer2).GetText(), (pathval as TextBuffer2).GetText());
 
             // Goes back up to the Attribute node so that the next "../Attribute[j]" path is
             // resolved from a sibling level.
@@ -668,8 +668,8 @@ namespace QuadeRix {
             SdbItem rec = (SdbItem)items.GetLast();
             rec.AppendAttribute();
             
-            ((SdbItem)rec).SetCurrentName((pathname as TextBuffer2).y());
-            (rec as SdbItem).SetCurrentValue((pathval as TextBuffer2).y());
+            ((SdbItem)rec).SetCurrentName((pathname as TextBuffer2).GetText());
+            (rec as SdbItem).SetCurrentValue((pathval as TextBuffer2).GetText());
             }
             }
             
@@ -699,29 +699,29 @@ namespace QuadeRix {
             object bu = new TextBuffer2();
             object m = new TextBuffer2();
             
-            ((TextBuffer2)m).L("/");
-            (m as TextBuffer2).o(action);
-            (m as TextBuffer2).o("/ResponseMetadata/RequestId");
+            ((TextBuffer2)m).Set("/");
+            (m as TextBuffer2).Append(action);
+            (m as TextBuffer2).Append("/ResponseMetadata/RequestId");
             // When the response has no RequestId, the box usage is not read at all.
-            if (cache.wt((m as TextBuffer2).y()) == true)
+            if (cache.wt((m as TextBuffer2).GetText()) == true)
             {
-            cache.wf((m as TextBuffer2).y());
-            (rid as TextBuffer2).L(cache.Os());
+            cache.wf((m as TextBuffer2).GetText());
+            (rid as TextBuffer2).Set(cache.Os());
 
-            (m as TextBuffer2).L("/");
-            ((TextBuffer2)m).o(action);
-            ((TextBuffer2)m).o("/ResponseMetadata/BoxUsage");
-            if (cache.wt((m as TextBuffer2).y()) == true)
+            (m as TextBuffer2).Set("/");
+            ((TextBuffer2)m).Append(action);
+            ((TextBuffer2)m).Append("/ResponseMetadata/BoxUsage");
+            if (cache.wt((m as TextBuffer2).GetText()) == true)
             {
-            cache.wf((m as TextBuffer2).y());
-            ((TextBuffer2)bu).L(cache.Os());
+            cache.wf((m as TextBuffer2).GetText());
+            ((TextBuffer2)bu).Set(cache.Os());
             }
             
             // Listeners are told only when both the request id and the box usage were found and
             // are not empty.
             if (((TextBuffer2)rid).dn("") == false && (bu as TextBuffer2).dn("") == false)
             {
-            NotifyResponseMetadata((rid as TextBuffer2).y(), (bu as TextBuffer2).y());
+            NotifyResponseMetadata((rid as TextBuffer2).GetText(), (bu as TextBuffer2).GetText());
             }
             }
              
@@ -729,7 +729,7 @@ namespace QuadeRix {
         }
 
         private void UpdateUrl() {
-            if (region.j() == 0)
+            if (region.GetLength() == 0)
             {
             IndexOfUrl(settings.IsOptional ? HttpsUrl : HttpUrl);
             }
@@ -737,11 +737,11 @@ namespace QuadeRix {
             {
             TextBuffer2 t = new TextBuffer2();
 
-            ((TextBuffer2)t).L(settings.IsOptional ? "https://sdb." : "http://sdb.");
-            ((TextBuffer2)t).o(region.y());
-            ((TextBuffer2)t).o(".amazonaws.com/");
+            ((TextBuffer2)t).Set(settings.IsOptional ? "https://sdb." : "http://sdb.");
+            ((TextBuffer2)t).Append(region.GetText());
+            ((TextBuffer2)t).Append(".amazonaws.com/");
 
-            IndexOfUrl((t as TextBuffer2).y());
+            IndexOfUrl((t as TextBuffer2).GetText());
             }
         }
 		
@@ -767,7 +767,7 @@ namespace QuadeRix {
             else
             if (option.Is("Region") == true)            {
                 if (option.IsValueRequest() == true)                {
-                return region.y();
+                return region.GetText();
                 }
                 
                 SetRegion2(option.AsRawText());

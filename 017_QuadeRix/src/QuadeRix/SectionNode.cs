@@ -9,13 +9,13 @@ namespace QuadeRix
 
         public SectionNode(string id)
         {
-            this.id.L(id);
+            this.id.Set(id);
         }
 
         /// <summary>The id the node is kept under.</summary>
         public string GetId()
         {
-            return (string)this.id.y();
+            return (string)this.id.GetText();
         }
     }
 }

@@ -68,36 +68,36 @@ namespace QuadeRix
 
         public string GetText()
         {
-            return (string)this.TextBuffer.y();
+            return (string)this.TextBuffer.GetText();
         }
 
         public void SetText(string value)
         {
-            this.TextBuffer.L(value);
+            this.TextBuffer.Set(value);
         }
 
         public byte[] FinishHash()
         {
             // The stored value counts as raw only when its length equals the digest size in bytes,
             // e.g. 32 bytes for a 256-bit hash.
-            bool sizeMismatch = this.hashValue.j() != this.GetHashSize() / 8;
+            bool sizeMismatch = this.hashValue.GetLength() != this.GetHashSize() / 8;
             if (this.status.IsFinal || sizeMismatch)
             {
                 var copy = new TextBuffer2();
-                copy.F(this.hashValue.A(), this.hashValue.j());
+                copy.F(this.hashValue.ToArray(), this.hashValue.GetLength());
                 // When IsFinal is set and the value is raw, it is rewritten in encoded form.
                 if (this.status.IsFinal && !sizeMismatch)
                 {
-                    this.hashValue.L();
-                    CryptoHelpers.WriteDigestValue((byte[])copy.A(), copy.j(), this.hashValue);
+                    this.hashValue.Reset();
+                    CryptoHelpers.WriteDigestValue((byte[])copy.ToArray(), copy.GetLength(), this.hashValue);
                 }
                 else if (!this.status.IsFinal && sizeMismatch)
                 {
-                    this.hashValue.L();
-                    CryptoHelpers.WriteAsciiHash(copy.y(), this.hashValue);
+                    this.hashValue.Reset();
+                    CryptoHelpers.WriteAsciiHash(copy.GetText(), this.hashValue);
                 }
             }
-            return (byte[])this.hashValue.A();
+            return (byte[])this.hashValue.ToArray();
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace QuadeRix
             this.hmacKey.P(value);
         }
 
-        public byte[] GetInput() => (byte[])this.hmacKey.A();
+        public byte[] GetInput() => (byte[])this.hmacKey.ToArray();
 
         public void SetReady(bool value)
         {
@@ -143,7 +143,7 @@ namespace QuadeRix
         {
             byte[] buffer = new byte[262144];
             int num = 0;
-            this.hashValue.L();
+            this.hashValue.Reset();
             this.OpenInput();
             try
             {
@@ -177,7 +177,7 @@ namespace QuadeRix
         public byte[] ProcessBlock(byte[] data, bool isFinal)
         {
             int num = data.Length;
-            this.hashValue.L();
+            this.hashValue.Reset();
             try
             {
                 // A finished run (4 or 3) is reinitialized here so the next call starts a fresh
@@ -203,7 +203,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    CryptoHelper.SetHashKey(this.keyedHash, (byte[])this.hmacKey.A());
+                    CryptoHelper.SetHashKey(this.keyedHash, (byte[])this.hmacKey.ToArray());
                 }
                 catch (CryptographicException ex)
                 {
@@ -254,7 +254,7 @@ namespace QuadeRix
                     throw new ConnectionException(0, ConnectionException.GetExceptionText(ex));
                 }
             }
-            return this.hashValue.A() as byte[];
+            return this.hashValue.ToArray() as byte[];
         }
 
         public void GetTimeoutValue()
@@ -320,10 +320,10 @@ namespace QuadeRix
             {
                 throw new ConnectionException(101, "Initialization error");
             }
-            this.hmacKey.L();
+            this.hmacKey.Reset();
             this.KeyBuffer.y();
-            this.TextBuffer.L();
-            this.hashValue.L();
+            this.TextBuffer.Reset();
+            this.hashValue.Reset();
             this.CloseInput();
             this.status.Start = this.status.End = 0L;
             // Forces state 0 because CreateAlgorithm has already run for SHA-1.
@@ -445,11 +445,11 @@ namespace QuadeRix
             if (this.InputSource == null)
             {
                 this.closeInput = true;
-                if (this.TextBuffer.j() > 0)
+                if (this.TextBuffer.GetLength() > 0)
                 {
                     try
                     {
-                        this.InputSource = new FileReadStream(this.TextBuffer.y());
+                        this.InputSource = new FileReadStream(this.TextBuffer.GetText());
                     }
                     catch (FileNotFoundException ex)
                     {

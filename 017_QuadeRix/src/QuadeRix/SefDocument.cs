@@ -36,12 +36,12 @@ internal sealed class SefDocument : EdiNodeBase
 	}
 	public string GetName()
 	{
-		object aa = this.name.y();
+		object aa = this.name.GetText();
 		return aa as string;
 	}
 	public void SetName(string aa)
 	{
-		this.name.L(aa);
+		this.name.Set(aa);
 	}
 	public int GetFrameworkLabel()
 	{
@@ -75,7 +75,7 @@ internal sealed class SefDocument : EdiNodeBase
 	}
 	public string GetValue()
 	{
-		System.IComparable aa = this.store.version.y();
+		System.IComparable aa = this.store.version.GetText();
 		return (string)(object)aa;
 	}
 	/// <summary>
@@ -88,14 +88,14 @@ internal sealed class SefDocument : EdiNodeBase
 		object ac = new StringList();
 		object ad = new TextBuffer2();
 		EdiHelpers.SplitElements(aa, ' ', (StringList)ac);
-		this.store.version.L(((StringList)ac).G(0));
-		((TextBuffer2)ad).L((ac as StringList).G(1));
+		this.store.version.Set(((StringList)ac).G(0));
+		((TextBuffer2)ad).Set((ac as StringList).G(1));
 		bool ae = !(this.store.statusCode == 0);
 		if (!ae)
 		{
 			((TextBuffer2)ad).H(0, 2);
 		}
-		this.store.version.o((ad as TextBuffer2).y());
+		this.store.version.Append((ad as TextBuffer2).GetText());
 	}
 	public System.Collections.Hashtable GetSections()
 	{

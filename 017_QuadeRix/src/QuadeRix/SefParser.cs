@@ -136,7 +136,7 @@ internal sealed class SefParser : EdiNodeBase
 			aa = EncodeStream.GetStringLength<string>(z, 534, 545);
 		}
 		ac = new TextBuffer2();
-		(ac as TextBuffer2).L(EncodingHelper.Substring(z, 1, aa));
+		(ac as TextBuffer2).Set(EncodingHelper.Substring(z, 1, aa));
 		(ac as TextBuffer2).D();
 		ae = !(ac as TextBuffer2).dn("INI");
 		if (!ae)

@@ -23,14 +23,14 @@ namespace QuadeRix
 			position = 0;
 			if (owner != null)
 			{
-				text.L(owner.GetTag());
+				text.Set(owner.GetTag());
 			}
 			else
 			{
-				text.L();
+				text.Reset();
 			}
 			items.Clear();
-			buffer.L();
+			buffer.Reset();
 		}
 
 		public ElementList GetLookupText()
@@ -95,22 +95,22 @@ namespace QuadeRix
 
 		public string GetTextBuffer()
 		{
-			return text.y();
+			return text.GetText();
 		}
 
 		public void SetTextBuffer(string value)
 		{
-			text.L(value);
+			text.Set(value);
 		}
 
 		public string GetAltText()
 		{
-			return buffer.y();
+			return buffer.GetText();
 		}
 
 		public void SetAltText(string value)
 		{
-			buffer.L(value);
+			buffer.Set(value);
 		}
 
 		public RecordCursor FindField(string name)
@@ -158,7 +158,7 @@ namespace QuadeRix
 			if (index >= 0 && index < GetFieldCount())
 			{
 				RecordCursor field = (RecordCursor) GetField(index);
-				output.o(field.GetCurrentAsString());
+				output.Append(field.GetCurrentAsString());
 			}
 			else
 			{
@@ -169,7 +169,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 value = new TextBuffer2();
 			value.v(number);
-			SetFieldText(index, value.y());
+			SetFieldText(index, value.GetText());
 		}
 		public void SetFieldText(int index, string value)
 		{
@@ -205,7 +205,7 @@ namespace QuadeRix
 			if (index >= 0 && index < GetFieldCount())
 			{
 				RecordCursor field = GetField(index);
-				output.o(field.GetValueAt(componentIndex));
+				output.Append(field.GetValueAt(componentIndex));
 			}
 			else
 			{
@@ -261,7 +261,7 @@ namespace QuadeRix
                 TextBuffer2 name;
                 name = new TextBuffer2();
 				EdiHelpers.AppendTwoDigitField(GetTextBuffer(), GetFieldCount() + 1, name);
-				field.SetBuffer(name.y());
+				field.SetBuffer(name.GetText());
 			}
 			items.Add(field);
 		}
@@ -293,7 +293,7 @@ namespace QuadeRix
 				// The field is written out with the delimiters, and the formatted text then
 				// becomes the field's own current value.
 				field.WriteTo(delimiters, output);
-				field.SetCurrentValue(output.y());
+				field.SetCurrentValue(output.GetText());
 			}
 		}
 		public void ResetFields()
@@ -334,7 +334,7 @@ namespace QuadeRix
 		public void Format(EdiDelimiters delimiters, TextBuffer2 output)
 		{
 			RecordCursor field;
-			output.o(GetTextBuffer());
+			output.Append(GetTextBuffer());
 			int index;
 			for (index = 0; index < GetFieldCount(); index += 1)
 			{
@@ -342,11 +342,11 @@ namespace QuadeRix
 				// separator is set, which means nonzero.
 				if (index != 0 || delimiters.GetSubSeparator() == 0)
 				{
-					output.z(delimiters.GetComponentSeparator());
+					output.Append(delimiters.GetComponentSeparator());
 				}
 				else
 				{
-					output.z(delimiters.GetSubSeparator());
+					output.Append(delimiters.GetSubSeparator());
 				}
 				field = GetField(index);
 				if (field != null)
@@ -360,7 +360,7 @@ namespace QuadeRix
 						field.WriteTo(delimiters, output);
 						if (repeat < field.GetFrameworkLabel() - 1)
 						{
-							output.z(delimiters.GetSegmentTerminator());
+							output.Append(delimiters.GetSegmentTerminator());
 						}
 					}
 				}
@@ -369,7 +369,7 @@ namespace QuadeRix
             // A zero terminator means none is written at the end.
             if (terminator != 0)
             {
-                output.z(terminator);
+                output.Append(terminator);
             }
 		}
 
@@ -397,10 +397,10 @@ namespace QuadeRix
 				if (!element.IsEmpty())
 				{
 					message = new TextBuffer2();
-					message.L("Data Element ");
-					message.o(element.GetName());
-					message.o(" is required, but it's missing.");
-					sink.ReportError(10, message.y(), GetPosition(), GetTextBuffer(), "000", "8", "1", GetFieldCount() + 1);
+					message.Set("Data Element ");
+					message.Append(element.GetName());
+					message.Append(" is required, but it's missing.");
+					sink.ReportError(10, message.GetText(), GetPosition(), GetTextBuffer(), "000", "8", "1", GetFieldCount() + 1);
 				}
 			}
 
@@ -425,10 +425,10 @@ namespace QuadeRix
 				if (!element.IsEmpty())
 				{
 					TextBuffer2 message = new TextBuffer2();
-					message.L("Data Element ");
-					message.o(element.GetName());
-					message.o(" is required, but it's missing.");
-					sink.ReportError(10, message.y(), GetPosition(), GetTextBuffer(), "000", "8", "1", GetFieldCount() + 1);
+					message.Set("Data Element ");
+					message.Append(element.GetName());
+					message.Append(" is required, but it's missing.");
+					sink.ReportError(10, message.GetText(), GetPosition(), GetTextBuffer(), "000", "8", "1", GetFieldCount() + 1);
 				}
 			}
 		}
@@ -484,13 +484,13 @@ namespace QuadeRix
 				}
 				else
 				{
-					message.L();
-					message.L("Component at");
+					message.Reset();
+					message.Set("Component at");
 					// The component index in this message is 0-based, unlike fieldNumber, and no
 					// space separates it from the preceding word.
 					message.v(index);
-					message.o(" is not required, but is present.");
-					sink.ReportError(0, message.y(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", "13", fieldNumber);
+					message.Append(" is not required, but is present.");
+					sink.ReportError(0, message.GetText(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", "13", fieldNumber);
 				}
 			}
 			if (composite.GetChildCount() > values.GetCount())
@@ -498,11 +498,11 @@ namespace QuadeRix
 				component = (SchemaFacet) composite.GetChild(values.GetCount());
 				if (!component.IsEmpty())
 				{
-					message.L();
-					message.L("Component");
-					message.o(component.GetName());
-					message.o(" is required, but it's missing.");
-					sink.ReportError(13, message.y(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", "1", fieldNumber);
+					message.Reset();
+					message.Set("Component");
+					message.Append(component.GetName());
+					message.Append(" is required, but it's missing.");
+					sink.ReportError(13, message.GetText(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", "1", fieldNumber);
 				}
 			}
 		}
@@ -515,45 +515,45 @@ namespace QuadeRix
 			}
 			message = new TextBuffer2();
 			valueBuffer = new TextBuffer2();
-			valueBuffer.L(value);
+			valueBuffer.Set(value);
 			if (!IsLengthInRange(valueBuffer, facet.GetItemCount(), facet.GetFlagIndex(), facet.IsEmpty()))
 			{
-				message.L("Value for field ");
-				message.o(facet.GetName());
-				message.o(" has length (");
-				message.v(valueBuffer.j());
-				message.o(") outside of range [");
+				message.Set("Value for field ");
+				message.Append(facet.GetName());
+				message.Append(" has length (");
+				message.v(valueBuffer.GetLength());
+				message.Append(") outside of range [");
 				message.v(facet.GetItemCount());
-				message.o(",");
+				message.Append(",");
 				message.v(facet.GetFlagIndex());
-				message.o("].");
+				message.Append("].");
 				// Subcode 4 marks a value that is too short and 5 one that is too long.
-				sink.ReportError(11, message.y(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", valueBuffer.j() < facet.GetItemCount() ? "4" : "5", fieldNumber);
+				sink.ReportError(11, message.GetText(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", valueBuffer.GetLength() < facet.GetItemCount() ? "4" : "5", fieldNumber);
 			}
 			if (!facet.ContainsItem(value))
 			{
-				message.L();
-				message.L("Value for field ");
-				message.o(facet.GetName());
-				message.o(" has value (");
-				message.o(value);
-				message.o(") not included in enumeration.");
-				sink.ReportError(12, message.y(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", "7", fieldNumber);
+				message.Reset();
+				message.Set("Value for field ");
+				message.Append(facet.GetName());
+				message.Append(" has value (");
+				message.Append(value);
+				message.Append(") not included in enumeration.");
+				sink.ReportError(12, message.GetText(), segment.GetPosition(), segment.GetTextBuffer(), "000", "8", "7", fieldNumber);
 			}
 		}
 		private static bool IsLengthInRange(TextBuffer2 value, int minLength, int maxLength, bool optional)
 		{
 			// An optional element with an empty value passes before any length check.
-			if (value.j() <= 0 && optional)
+			if (value.GetLength() <= 0 && optional)
 			{
 				return true;
 			}
-			if (value.j() < minLength)
+			if (value.GetLength() < minLength)
 			{
 				return false;
 			}
 			// A max length of zero or less means no upper limit.
-			if (maxLength > 0 && value.j() > maxLength)
+			if (maxLength > 0 && value.GetLength() > maxLength)
 			{
 				return false;
 			}

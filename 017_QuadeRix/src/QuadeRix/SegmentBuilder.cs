@@ -108,22 +108,22 @@ namespace QuadeRix
 
 		public string ElementName()
 		{
-			return connection.d.y();
+			return connection.d.GetText();
 		}
 
 		public void ElementName(string value)
 		{
-			connection.d.L(value);
+			connection.d.Set(value);
 		}
 
 		public string GetLookupText()
 		{
-			return Current.y();
+			return Current.GetText();
 		}
 
 		public void ValueText(string value)
 		{
-			Current.L(value);
+			Current.Set(value);
 		}
 
 		public void RegisterMessage(MessageNode message)

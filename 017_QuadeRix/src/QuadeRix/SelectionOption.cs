@@ -80,8 +80,8 @@ namespace QuadeRix
             // The option goes in the base Sequence field, so GetOption and SetOption read and
             // write the same value.
             base.Sequence = option;
-            this.lowValue.L(low);
-            this.highValue.L(high);
+            this.lowValue.Set(low);
+            this.highValue.Set(high);
         }
         #endregion
 
@@ -104,11 +104,11 @@ namespace QuadeRix
             // Reached only with 0 or 1, so the else branch always means include.
             if (sign == SignExclude)
             {
-                index = sys_dependent_obj.L("E");
+                index = sys_dependent_obj.Set("E");
             }
             else
             {
-                index = sys_dependent_obj.L("I");
+                index = sys_dependent_obj.Set("I");
             }
             return index;
         }
@@ -127,34 +127,34 @@ namespace QuadeRix
             switch (option)
             {
 	            case Equal:
-	                index = sys_dependent_obj.L(EqualCode);
+	                index = sys_dependent_obj.Set(EqualCode);
 	                break;
 	            case NotEqual:
-	                index = sys_dependent_obj.L(NotEqualCode);
+	                index = sys_dependent_obj.Set(NotEqualCode);
 	                break;
 	            case GreaterThan:
-	                index = sys_dependent_obj.L(GreaterCode);
+	                index = sys_dependent_obj.Set(GreaterCode);
 	                break;
 	            case LessThan:
-	                index = sys_dependent_obj.L(LessCode);
+	                index = sys_dependent_obj.Set(LessCode);
 	                break;
 	            case GreaterOrEqual:
-	                index = sys_dependent_obj.L(GreaterOrEqualCode);
+	                index = sys_dependent_obj.Set(GreaterOrEqualCode);
 	                break;
 	            case LessOrEqual:
-	                index = sys_dependent_obj.L(LessOrEqualCode);
+	                index = sys_dependent_obj.Set(LessOrEqualCode);
 	                break;
 	            case Between:
-	                index = sys_dependent_obj.L(BetweenCode);
+	                index = sys_dependent_obj.Set(BetweenCode);
 	                break;
 	            case NotBetween:
-	                index = sys_dependent_obj.L(NotBetweenCode);
+	                index = sys_dependent_obj.Set(NotBetweenCode);
 	                break;
 	            case ContainsPattern:
-	                index = sys_dependent_obj.L(ContainsPatternCode);
+	                index = sys_dependent_obj.Set(ContainsPatternCode);
 	                break;
 	            case NotPattern:
-	                index = sys_dependent_obj.L(NotPatternCode);
+	                index = sys_dependent_obj.Set(NotPatternCode);
 	                break;
 	            default:
 	                throw new ConnectionException(InvalidOptionError, "Invalid option value.");
@@ -172,30 +172,30 @@ namespace QuadeRix
         {
             this.index = 0;
             base.Sequence = 0;
-            this.lowValue.L();
-            this.highValue.L();
+            this.lowValue.Reset();
+            this.highValue.Reset();
         }
         /// <summary>
         /// Returns the low value, or null when the stored value is not a string.
         /// </summary>
         public string GetOsMajorVersion()
         {
-            System.Collections.IEnumerable lowText = lowValue.y();
+            System.Collections.IEnumerable lowText = lowValue.GetText();
             return lowText as string;
         }
         public void SetLowValue(string low)
         {
-            this.lowValue.L(low);
+            this.lowValue.Set(low);
         }
         public string GetHighValue()
         {
-            System.Collections.IEnumerable highText = this.highValue.y();
+            System.Collections.IEnumerable highText = this.highValue.GetText();
             return highText as string;
         }
 
         public void SetHighValue(string high)
         {
-            this.highValue.L(high);
+            this.highValue.Set(high);
         }
         public int GetIndex()
         {

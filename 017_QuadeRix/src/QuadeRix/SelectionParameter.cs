@@ -62,9 +62,9 @@ namespace QuadeRix
             this.data.M = 0;
             this.index = 0;
             this.mode = 0;
-            this.data.k.L();
-            this.selectValue.L();
-            this.data.kpn.L();
+            this.data.k.Reset();
+            this.selectValue.Reset();
+            this.data.kpn.Reset();
             // Empties the items list so a new parameter starts with no elements.
             ListClearer.ClearList<System.Collections.ArrayList>(this.items,'Ô','\x0087');
         }
@@ -84,11 +84,11 @@ namespace QuadeRix
 
             if (kind == SelectKind)
             {
-                returnValue = sys_dependent_obj.L("S");
+                returnValue = sys_dependent_obj.Set("S");
             } 
             else
             {
-                returnValue = sys_dependent_obj.L("P");
+                returnValue = sys_dependent_obj.Set("P");
             }
             return returnValue;
         }
@@ -101,7 +101,7 @@ namespace QuadeRix
         //
         public void SetName(string value)
         {
-            this.data.k.L(value);
+            this.data.k.Set(value);
         }
 
         //
@@ -110,7 +110,7 @@ namespace QuadeRix
         public string GetFrameworkLabel()
         {
             // Reads the name stored by SetName; yields null when the value is not a string.
-            System.IConvertible nameText = this.data.k.y();
+            System.IConvertible nameText = this.data.k.GetText();
             return nameText as string;
         }
 
@@ -119,7 +119,7 @@ namespace QuadeRix
         //
         public void SetSelectValue(string value)
         {
-            this.selectValue.L(value);
+            this.selectValue.Set(value);
         }
 
         //
@@ -129,7 +129,7 @@ namespace QuadeRix
         {
             // Reads the value stored by SetSelectValue; yields null when the value is not a
             // string.
-            System.Collections.IEnumerable selectText = this.selectValue.y();
+            System.Collections.IEnumerable selectText = this.selectValue.GetText();
             return selectText as string;
         }
 
@@ -189,7 +189,7 @@ namespace QuadeRix
         //
         public void SetTitle(string title)
         {
-            this.data.kpn.L(title);
+            this.data.kpn.Set(title);
         }
 
         //
@@ -198,7 +198,7 @@ namespace QuadeRix
         public string GetLookupText()
         {
             // Reads the title stored by SetTitle; yields null when the value is not a string.
-            System.IEquatable<string> titleText = this.data.kpn.y();
+            System.IEquatable<string> titleText = this.data.kpn.GetText();
             return titleText as string;
         }
         //

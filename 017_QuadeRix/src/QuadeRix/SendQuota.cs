@@ -17,9 +17,9 @@ namespace QuadeRix
 		/// </summary>
 		public SendQuota(string p_maxSendRate, string p_max24HourSend, string p_sentLast24Hours)
 		{
-			this.max24HourSend.L(p_max24HourSend);
-			this.maxSendRate.L(p_maxSendRate);
-			this.sentLast24Hours.L(p_sentLast24Hours);
+			this.max24HourSend.Set(p_max24HourSend);
+			this.maxSendRate.Set(p_maxSendRate);
+			this.sentLast24Hours.Set(p_sentLast24Hours);
 		}
 
 		public SendQuota()
@@ -29,44 +29,44 @@ namespace QuadeRix
 
 		public void Reset()
 		{
-			max24HourSend.L();
-			maxSendRate.L();
-			sentLast24Hours.L();
+			max24HourSend.Reset();
+			maxSendRate.Reset();
+			sentLast24Hours.Reset();
 		}
 
 		public string GetMax24HourSend()
 		{
-			return max24HourSend.y();
+			return max24HourSend.GetText();
 		}
 
 		public string GetMaxSendRate()
 		{
-			return maxSendRate.y();
+			return maxSendRate.GetText();
 		}
 
 		public string GetSentLast24Hours()
 		{
-			return sentLast24Hours.y();
+			return sentLast24Hours.GetText();
 		}
 
 		public void SetMax24HourSend(string p_value)
 		{
-			max24HourSend.L(p_value);
+			max24HourSend.Set(p_value);
 		}
 
 		public void SetMaxSendRate(string p_value)
 		{
-			maxSendRate.L(p_value);
+			maxSendRate.Set(p_value);
 		}
 
 		public void SetSentLast24Hours(string p_value)
 		{
-			sentLast24Hours.L(p_value);
+			sentLast24Hours.Set(p_value);
 		}
 
 		public object Clone()
 		{
-			return (new SendQuota(this.maxSendRate.y(), max24HourSend.y(), this.sentLast24Hours.y()));
+			return (new SendQuota(this.maxSendRate.GetText(), max24HourSend.GetText(), this.sentLast24Hours.GetText()));
 		}
 	}
 }

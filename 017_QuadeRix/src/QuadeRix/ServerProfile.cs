@@ -39,14 +39,14 @@ internal sealed class ServerProfile  :  ICloneable {
     fields.Quinary = new TextBuffer2();
     counter = new TextBuffer2();
     fields.Senary = new TextBuffer2();
-    fields.Primary.L(name);
-    fields.Secondary.L(address);
-    counter.L(counterText);
-    fields.Tertiary.L(region);
-    fields.Quaternary.L(zone);
-    notes.L(notesText);
-    fields.Quinary.L(label);
-    fields.Senary.L(extra);
+    fields.Primary.Set(name);
+    fields.Secondary.Set(address);
+    counter.Set(counterText);
+    fields.Tertiary.Set(region);
+    fields.Quaternary.Set(zone);
+    notes.Set(notesText);
+    fields.Quinary.Set(label);
+    fields.Senary.Set(extra);
   }
 
   /// <summary>
@@ -63,27 +63,27 @@ internal sealed class ServerProfile  :  ICloneable {
     fields.Quinary = new TextBuffer2();
     counter = new TextBuffer2();
     fields.Senary = new TextBuffer2();
-    fields.Primary.L(name);
-    fields.Secondary.L(address);
+    fields.Primary.Set(name);
+    fields.Secondary.Set(address);
     // The clear comes before v in the shown code, here and in ResetCount; keep that order when
     // changing either.
-    counter.L();
+    counter.Reset();
     counter.v(count);
-    fields.Tertiary.L(region);
-    fields.Quaternary.L(zone);
-    notes.L(notesText);
-    fields.Quinary.L(label);
-    fields.Senary.L(extra);
+    fields.Tertiary.Set(region);
+    fields.Quaternary.Set(zone);
+    notes.Set(notesText);
+    fields.Quinary.Set(label);
+    fields.Senary.Set(extra);
   }
 
 
   // Methods
   public string GetName() {
-    return (fields.Primary.y() as string);
+    return (fields.Primary.GetText() as string);
   }
 
   public string GetAddress() {
-    return (fields.Secondary.y() as string);
+    return (fields.Secondary.GetText() as string);
   }
 
   /// <summary>
@@ -95,70 +95,70 @@ internal sealed class ServerProfile  :  ICloneable {
   }
 
   public string GetRegion() {
-    return (fields.Tertiary.y() as string);
+    return (fields.Tertiary.GetText() as string);
   }
 
   public string GetZone() {
-    return (fields.Quaternary.y() as string);
+    return (fields.Quaternary.GetText() as string);
   }
 
   public string GetNotes() {
-    return (string) notes.y();
+    return (string) notes.GetText();
   }
 
   public string GetLabel() {
-    return (string) fields.Quinary.y();
+    return (string) fields.Quinary.GetText();
   }
 
   /// <summary>
   /// Uses an as-cast, so it gives null rather than throwing when the buffer does not hold a string.
   /// </summary>
   public string GetCounterText() {
-    return (counter.y() as string);
+    return (counter.GetText() as string);
   }
 
   public string GetExtra() {
-    return (string) fields.Senary.y();
+    return (string) fields.Senary.GetText();
   }
 
   public void SetName(string value) {
-    fields.Primary.L(value);
+    fields.Primary.Set(value);
   }
 
   public void SetAddress(string value) {
-    fields.Secondary.L(value);
+    fields.Secondary.Set(value);
   }
 
   /// <summary>
   /// Returns the length of the text v leaves, not the stored count.
   /// </summary>
   public int ResetCount(int value) {
-    counter.L();
-    return counter.v(value).j();
+    counter.Reset();
+    return counter.v(value).GetLength();
   }
 
   public int AssignCounter(string value) {
-    return counter.L(value);
+    return counter.Set(value);
   }
 
   public void SetRegion(string value) {
-    fields.Tertiary.L(value);
+    fields.Tertiary.Set(value);
   }
 
   public void SetZone(string value) {
-    fields.Quaternary.L(value);
+    fields.Quaternary.Set(value);
   }
 
   public void SetNotes(string value) {
-    notes.L(value);
+    notes.Set(value);
   }
 
   public void SetLabel(string value) {
-    fields.Quinary.L(value);
+    fields.Quinary.Set(value);
   }
 
   public void SetExtra(string value) {
-    fields.Senary.L(value);
+    fields.Senary.Set(value);
   }
 
   public object Clone() {

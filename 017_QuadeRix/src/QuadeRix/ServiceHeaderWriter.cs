@@ -174,16 +174,16 @@ namespace QuadeRix
 			// DOCTYPE.
 			if (base.hasSignature)
 			{
-				root.o("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
+				root.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n");
 				if (this.GetVersion() == 1)
 				{
-					root.o("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeader_MS_V02_00.dtd\">\r\n");
+					root.Append("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeader_MS_V02_00.dtd\">\r\n");
 				}
 				else
 				{
 					if (this.GetVersion() == 0)
 					{
-						root.o("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeaderPartMessageGuideline.dtd\">\r\n");
+						root.Append("<!DOCTYPE ServiceHeader SYSTEM \"ServiceHeaderPartMessageGuideline.dtd\">\r\n");
 					}
 				}
 			}
@@ -202,7 +202,7 @@ namespace QuadeRix
 			}
 			this.WriteEndTagIndented(root, "ProcessControl", 1);
 			this.WriteEndTagIndented(root, "ServiceHeader", 0);
-			object content = root.y();
+			object content = root.GetText();
 			return content as string;
 		}
 		/// <summary>
@@ -253,7 +253,7 @@ namespace QuadeRix
 				this.WriteStartElement(root, "ActionIdentity", depth++, true);
 				this.WriteElement(root, "GlobalBusinessActionCode", this.state.ActionCode, depth);
 				this.WriteElement(root, "InstanceIdentifier", this.state.HeaderInstanceId, depth);
-				asd = this.actionVersion.j() <= 0;
+				asd = this.actionVersion.GetLength() <= 0;
 				if (!asd)
 				{
 					this.WriteElement(root, "VersionIdentifier", this.actionVersion, depth);
@@ -278,7 +278,7 @@ namespace QuadeRix
 				this.WriteStartElement(root, "ActionIdentity", depth++, true);
 				this.WriteElement(root, "GlobalBusinessActionCode", this.state.ResponseActionCode, depth);
 				this.WriteElement(root, "InstanceIdentifier", this.trackingId, depth);
-				asd = this.responseVersion.j() <= 0;
+				asd = this.responseVersion.GetLength() <= 0;
 				if (!asd)
 				{
 					this.WriteElement(root, "VersionIdentifier", this.responseVersion, depth);
@@ -348,12 +348,12 @@ namespace QuadeRix
 				this.WriteStartElement(messageRoot, "ActionControl", 5, true);
 				this.WriteStartElement(messageRoot, "ActionIdentity", 6, true);
 				this.WriteElement(messageRoot, "GlobalBusinessActionCode", this.state.ResponseActionCode, 7);
-				asd = this.responseMessageStandard.j() <= 0;
+				asd = this.responseMessageStandard.GetLength() <= 0;
 				if (!asd)
 				{
-					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.FreeFormText.y(), this.responseMessageStandard, 7);
+					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.FreeFormText.GetText(), this.responseMessageStandard, 7);
 				}
-				asd = this.responseVersion.j() <= 0;
+				asd = this.responseVersion.GetLength() <= 0;
 				if (!asd)
 				{
 					this.WriteNestedElement(messageRoot, "standardVersion", "VersionIdentifier", this.responseVersion, 7);
@@ -370,23 +370,23 @@ namespace QuadeRix
 				this.WriteStartElement(messageRoot, "Attachment", 5, true);
 				// A single scratch buffer is reused for each attachment field. Each L call
 				// replaces its content before the value is written.
-				subElement.L(attachment.GetMessageText());
-				asd = subElement.j() <= 0;
+				subElement.Set(attachment.GetMessageText());
+				asd = subElement.GetLength() <= 0;
 				if (!asd)
 				{
-					this.WriteNestedBlock(messageRoot, "description", "FreeFormText", this.state.FreeFormText.y(), subElement, 6);
+					this.WriteNestedBlock(messageRoot, "description", "FreeFormText", this.state.FreeFormText.GetText(), subElement, 6);
 				}
-				subElement.L(attachment.GetContentName());
+				subElement.Set(attachment.GetContentName());
 				this.WriteElement(messageRoot, "GlobalMimeTypeQualifierCode", subElement, 6);
-				subElement.L(attachment.GetDisplayName());
+				subElement.Set(attachment.GetDisplayName());
 				// The URI is always written with a "cid:" prefix. A display name that already
 				// starts with it is kept as is, and any other name gets the prefix added, so
 				// "part1" becomes "cid:part1".
 				asd = subElement.dE("cid:");
 				if (!asd)
 				{
-					subElement.L("cid:");
-					subElement.o(attachment.GetDisplayName());
+					subElement.Set("cid:");
+					subElement.Append(attachment.GetDisplayName());
 				}
 				this.WriteElement(messageRoot, "UniversalResourceIdentifier", subElement, 6);
 				this.WriteEndTagIndented(messageRoot, "Attachment", 5);
@@ -394,7 +394,7 @@ namespace QuadeRix
 			// The count is recorded as the number actually written. OnBeforeBuild later compares
 			// the list size against it to detect changes made after this write.
 			this.attachmentCount = this.itemList.GetCount();
-			subElement.L("");
+			subElement.Set("");
 			subElement.v(this.attachmentCount);
 			// numberOfAttachments sits at level 5 inside Manifest, after the Attachment elements.
 			// Reading checks it against the number of attachments it parsed.
@@ -405,12 +405,12 @@ namespace QuadeRix
 			{
 				this.WriteStartElement(messageRoot, "ActionIdentity", 6, true);
 				this.WriteElement(messageRoot, "GlobalBusinessActionCode", this.state.ActionCode, 7);
-				asd = this.state.ActionMessageStandard.j() <= 0;
+				asd = this.state.ActionMessageStandard.GetLength() <= 0;
 				if (!asd)
 				{
-					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.FreeFormText.y(), this.state.ActionMessageStandard, 7);
+					this.WriteNestedBlock(messageRoot, "messageStandard", "FreeFormText", this.state.FreeFormText.GetText(), this.state.ActionMessageStandard, 7);
 				}
-				asd = this.actionVersion.j() <= 0;
+				asd = this.actionVersion.GetLength() <= 0;
 				if (!asd)
 				{
 					this.WriteNestedElement(messageRoot, "standardVersion", "VersionIdentifier", this.actionVersion, 7);
@@ -445,7 +445,7 @@ namespace QuadeRix
 					this.WriteElementValue(messageRoot, "GlobalUsageCode", "Production", 2);
 					break;
 			}
-			asd = this.state.PartnerDefinedPayloadId.j() <= 0;
+			asd = this.state.PartnerDefinedPayloadId.GetLength() <= 0;
 			if (!asd)
 			{
 				this.WriteNestedElement(messageRoot, "partnerDefinedPIPPayloadBindingId", "ProprietaryReferenceIdentifier", this.state.PartnerDefinedPayloadId, 2);
@@ -471,13 +471,13 @@ namespace QuadeRix
 			// again for the closing tag so the two tags match.
 			this.WriteStartElement(messageRoot, this.knownPartner ? "KnownInitiatingPartner" : "UnknownInitiatingPartner", 2, true);
 			this.WriteStartElement(messageRoot, "PartnerIdentification", 3, true);
-			asd = this.commentStore.j() <= 0;
+			asd = this.commentStore.GetLength() <= 0;
 			if (!asd)
 			{
-				this.WriteNestedBlock(messageRoot, "domain", "FreeFormText", this.state.FreeFormText.y(), this.commentStore, 4);
+				this.WriteNestedBlock(messageRoot, "domain", "FreeFormText", this.state.FreeFormText.GetText(), this.commentStore, 4);
 			}
 			this.WriteElement(messageRoot, "GlobalBusinessIdentifier", this.partnerIdentifier, 4);
-			asd = this.signatureStore.j() <= 0;
+			asd = this.signatureStore.GetLength() <= 0;
 			if (!asd)
 			{
 				this.WriteNestedElement(messageRoot, "locationID", "Value", this.signatureStore, 4);
@@ -687,10 +687,10 @@ namespace QuadeRix
 				else
 				{
 					attachment = new AttachmentMessage();
-					attachment.SetHeader(mimeType.y());
+					attachment.SetHeader(mimeType.GetText());
 				}
-				attachment.SetBoundary(uri.y());
-				attachment.SetMessageText(description.y());
+				attachment.SetBoundary(uri.GetText());
+				attachment.SetMessageText(description.GetText());
 				this.itemList.AddItem(attachment);
 			}
 			TextBuffer2 countText = new TextBuffer2();
@@ -782,7 +782,7 @@ namespace QuadeRix
 						TextBuffer2 value = new TextBuffer2();
 						this.SetFieldValue(code, "QualityOfServiceClassificationCode", true);
 						this.SetRequiredField(value, "../Value", "../..", true);
-						this.qualityElements.AddItem(new ConnectionSettings(code.y(), value.y()));
+						this.qualityElements.AddItem(new ConnectionSettings(code.GetText(), value.GetText()));
 						pathParts[1] = this.qualityElements.GetCount() + 1;
 						asd = !this.RequireField(MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(pathParts, 1013, '\u03B6'), false);
 					}
@@ -817,7 +817,7 @@ namespace QuadeRix
 					{
 						// When a known partner has no domain element, the domain defaults to
 						// "DUNS".
-						this.commentStore.L("DUNS");
+						this.commentStore.Set("DUNS");
 					}
 					this.SetRequiredField(this.partnerIdentifier, "GlobalBusinessIdentifier", "..", true);
 					asd = !this.RequireField("locationID", false);
@@ -841,27 +841,27 @@ namespace QuadeRix
 		}
 		public string GetHeaderInstanceId()
 		{
-			object value = this.state.HeaderInstanceId.y();
+			object value = this.state.HeaderInstanceId.GetText();
 			return value as string;
 		}
 		public string GetActivityIdentifier()
 		{
-			object value = this.activityId.y();
+			object value = this.activityId.GetText();
 			return value as string;
 		}
 		public string GetFreeFormText()
 		{
-			object value = this.state.FreeFormText.y();
+			object value = this.state.FreeFormText.GetText();
 			return (string)value;
 		}
 		public string GetSignatureAlgorithm()
 		{
-			object value = this.fromRole.y();
+			object value = this.fromRole.GetText();
 			return value as string;
 		}
 		public string GetSigningCertificate()
 		{
-			object value = this.fromService.y();
+			object value = this.fromService.GetText();
 			return (string)value;
 		}
 		public bool HasXmlDeclaration()
@@ -876,32 +876,32 @@ namespace QuadeRix
 		}
 		public string GetResponseActionCode()
 		{
-			object value = this.state.ResponseActionCode.y();
+			object value = this.state.ResponseActionCode.GetText();
 			return value as string;
 		}
 		public string GetMessageStandardText()
 		{
-			object value = this.responseMessageStandard.y();
+			object value = this.responseMessageStandard.GetText();
 			return value as string;
 		}
 		public string GetStandardVersion()
 		{
-			object value = this.responseVersion.y();
+			object value = this.responseVersion.GetText();
 			return value as string;
 		}
 		public string GetTrackingId()
 		{
-			object value = this.trackingId.y();
+			object value = this.trackingId.GetText();
 			return value as string;
 		}
 		public string GetToRoleCode()
 		{
-			object value = this.extraStore.y();
+			object value = this.extraStore.GetText();
 			return value as string;
 		}
 		public string GetToServiceCode()
 		{
-			object value = this.toService.y();
+			object value = this.toService.GetText();
 			return (string)value;
 		}
 		public bool HasAction()
@@ -911,17 +911,17 @@ namespace QuadeRix
 		}
 		public string GetActionCode()
 		{
-			object value = this.state.ActionCode.y();
+			object value = this.state.ActionCode.GetText();
 			return (string)value;
 		}
 		public string GetActionMessageStandard()
 		{
-			object value = this.state.ActionMessageStandard.y();
+			object value = this.state.ActionMessageStandard.GetText();
 			return value as string;
 		}
 		public string GetActionVersion()
 		{
-			object value = this.actionVersion.y();
+			object value = this.actionVersion.GetText();
 			return (string)value;
 		}
 		public bool HasSignal()
@@ -931,12 +931,12 @@ namespace QuadeRix
 		}
 		public string GetSignalCode()
 		{
-			object value = base.headerStore.y();
+			object value = base.headerStore.GetText();
 			return (string)value;
 		}
 		public string GetSignalVersion()
 		{
-			object value = this.signalVersion.y();
+			object value = this.signalVersion.GetText();
 			return value as string;
 		}
 		public int GetUsageMode()
@@ -946,27 +946,27 @@ namespace QuadeRix
 		}
 		public string GetPartnerDefinedPayloadId()
 		{
-			object value = this.state.PartnerDefinedPayloadId.y();
+			object value = this.state.PartnerDefinedPayloadId.GetText();
 			return value as string;
 		}
 		public string GetPipCode()
 		{
-			object value = this.state.PipCode.y();
+			object value = this.state.PipCode.GetText();
 			return value as string;
 		}
 		public string GetPipInstanceId()
 		{
-			object value = this.pipInstanceId.y();
+			object value = this.pipInstanceId.GetText();
 			return value as string;
 		}
 		public string GetPipVersion()
 		{
-			object value = this.footerStore.y();
+			object value = this.footerStore.GetText();
 			return value as string;
 		}
 		public string GetProcessCode()
 		{
-			object value = this.processCode.y();
+			object value = this.processCode.GetText();
 			return (string)value;
 		}
 		public ElementList GetQualityElements()
@@ -981,22 +981,22 @@ namespace QuadeRix
 		}
 		public string GetPartnerDomain()
 		{
-			object value = this.commentStore.y();
+			object value = this.commentStore.GetText();
 			return value as string;
 		}
 		public string GetPartnerIdentifier()
 		{
-			object value = this.partnerIdentifier.y();
+			object value = this.partnerIdentifier.GetText();
 			return (string)value;
 		}
 		public string GetLocationId()
 		{
-			object value = this.signatureStore.y();
+			object value = this.signatureStore.GetText();
 			return value as string;
 		}
 		public string GetUniformResourceLocator()
 		{
-			object value = this.state.UniformResourceLocator.y();
+			object value = this.state.UniformResourceLocator.GetText();
 			return value as string;
 		}
 		public ElementList GetAttachments()
@@ -1006,32 +1006,32 @@ namespace QuadeRix
 		}
 		public string GetFromPartnerId()
 		{
-			object value = this.correlationStore.y();
+			object value = this.correlationStore.GetText();
 			return (string)value;
 		}
 		public string GetFromPartnerClassification()
 		{
-			object value = this.certificateStore.y();
+			object value = this.certificateStore.GetText();
 			return value as string;
 		}
 		public string GetToPartnerId()
 		{
-			object value = this.toPartnerId.y();
+			object value = this.toPartnerId.GetText();
 			return value as string;
 		}
 		public string GetToPartnerClassification()
 		{
-			object value = this.keyStore.y();
+			object value = this.keyStore.GetText();
 			return value as string;
 		}
 		public string GetGlobalTransactionCode()
 		{
-			object value = this.state.GlobalTransactionCode.y();
+			object value = this.state.GlobalTransactionCode.GetText();
 			return value as string;
 		}
 		public string GetTransactionInstanceId()
 		{
-			object value = this.digestStore.y();
+			object value = this.digestStore.GetText();
 			return value as string;
 		}
 		public void GetAttributeValueByName(string value)

@@ -105,7 +105,7 @@ namespace QuadeRix
 		/// </summary>
 		public string ResetRequest()
 		{
-			return nextToken.y();
+			return nextToken.GetText();
 		}
 		public string SendGetRequest()
 		{
@@ -170,12 +170,12 @@ namespace QuadeRix
 		/// <summary>True while a list call left a token for a further page.</summary>
 		public bool HasMoreResults()
 		{
-			return nextToken.j() > 0;
+			return nextToken.GetLength() > 0;
 		}
 
 		public void SetNextToken(string value)
 		{
-			nextToken.L(value);
+			nextToken.Set(value);
 		}
 		public void SetIdentity(string value)
 		{
@@ -258,17 +258,17 @@ namespace QuadeRix
 			TextBuffer2 key = new TextBuffer2();
 			TextBuffer2 signature = new TextBuffer2();
 			RequestSigner.SetUnixTimestamp(date, 0);
-			key.L(GetSecretKey());
+			key.Set(GetSecretKey());
 			signer.y(key, date, "SHA-256", signature);
 			TextBuffer2 header = new TextBuffer2();
-			header.L("X-Amzn-Authorization: AWS3-HTTPS AWSAccessKeyId=");
-			header.o(GetAccessKeyId());
-			header.o(", Algorithm=HmacSHA256, Signature=");
-			header.o(signature.y());
-			header.o(SessionBase.NewLine);
-			header.o("Date: ");
-			header.o(date.y());
-			this.ApplyHeaders(header.y());
+			header.Set("X-Amzn-Authorization: AWS3-HTTPS AWSAccessKeyId=");
+			header.Append(GetAccessKeyId());
+			header.Append(", Algorithm=HmacSHA256, Signature=");
+			header.Append(signature.GetText());
+			header.Append(SessionBase.NewLine);
+			header.Append("Date: ");
+			header.Append(date.GetText());
+			this.ApplyHeaders(header.GetText());
 		}
 
 		/// <summary>
@@ -278,12 +278,12 @@ namespace QuadeRix
 		private void BuildRawMessage()
 		{
 			TextBuffer2 message = new TextBuffer2();
-			state.thirdSecret.L();
+			state.thirdSecret.Reset();
 			state.keyData.SendSoml();
-			message.o(((SmtpSession)state.keyData).GetHeaders());
-			message.o(SessionBase.NewLine);
+			message.Append(((SmtpSession)state.keyData).GetHeaders());
+			message.Append(SessionBase.NewLine);
 			message.b(state.keyData.GetBodyBytes());
-			state.thirdSecret.ND(message.A(), message.j());
+			state.thirdSecret.ND(message.ToArray(), message.GetLength());
 		}
 
 		/// <summary>
@@ -325,11 +325,11 @@ namespace QuadeRix
 		/// </summary>
 		private void ClearResults()
 		{
-			state.firstSecret.L();
+			state.firstSecret.Reset();
 			sendQuota.Reset();
 			ListClearer.ClearList<ArrayList>(sendStatistics, '\u0017', 'D');
-			ResponseBuffer.L();
-			state.secondSecret.L();
+			ResponseBuffer.Reset();
+			state.secondSecret.Reset();
 		}
 
 		/// <summary>
@@ -349,7 +349,7 @@ namespace QuadeRix
 			if (p_identityType == IdentityTypeEmail)
 			{
 				TextBuffer2 address = new TextBuffer2();
-				address.L(p_identity);
+				address.Set(p_identity);
 				if (address.dj('@') < 0)
 				{
 					throw new ConnectionException(InvalidIdentityError, "Invalid Email address.");
@@ -373,18 +373,18 @@ namespace QuadeRix
 			{
 				case ActionSendRawEmail:
 					this.BuildRawMessage();
-					AppendQueryPair("RawMessage.Data", state.thirdSecret.y(), query);
+					AppendQueryPair("RawMessage.Data", state.thirdSecret.GetText(), query);
 					AppendTimestamp(query);
 					break;
 				case ActionDeleteIdentity:
-					AppendQueryPair("Identity", state.fourthSecret.y(), query);
+					AppendQueryPair("Identity", state.fourthSecret.GetText(), query);
 					AppendTimestamp(query);
 					AppendQueryPair("Version", base.GetApiVersion(), query);
 					break;
 				// An empty nextToken means the first page, so earlier list results are dropped;
 				// with a token, new results are added to the existing list.
 				case ActionListIdentities:
-					if (nextToken.j() == 0)
+					if (nextToken.GetLength() == 0)
 					{
 						ListClearer.ClearList<ArrayList>(state.keyBlob, '`', '3');
 					}
@@ -394,29 +394,29 @@ namespace QuadeRix
 						AppendQueryPair("IdentityType", ByteLength == IdentityTypeEmail ? "EmailAddress" : "Domain", query);
 					}
 					this.AppendIntQueryPair("MaxItems", TotalBytes, query);
-					AppendQueryPair("NextToken", nextToken.y(), query);
+					AppendQueryPair("NextToken", nextToken.GetText(), query);
 					AppendTimestamp(query);
 					AppendQueryPair("Version", base.GetApiVersion(), query);
 					break;
 				case ActionVerifyEmailIdentity:
-					AppendQueryPair("EmailAddress", state.fourthSecret.y(), query);
+					AppendQueryPair("EmailAddress", state.fourthSecret.GetText(), query);
 					AppendTimestamp(query);
 					AppendQueryPair("Version", base.GetApiVersion(), query);
 					break;
 				case ActionVerifyDomainIdentity:
-					AppendQueryPair("Domain", state.fourthSecret.y(), query);
+					AppendQueryPair("Domain", state.fourthSecret.GetText(), query);
 					AppendTimestamp(query);
 					AppendQueryPair("Version", base.GetApiVersion(), query);
 					break;
 				case ActionSetNotificationTopic:
-					AppendQueryPair("Identity", state.fourthSecret.y(), query);
-					AppendQueryPair("SnsTopic", snsTopic.y(), query);
+					AppendQueryPair("Identity", state.fourthSecret.GetText(), query);
+					AppendQueryPair("SnsTopic", snsTopic.GetText(), query);
 					AppendQueryPair("NotificationType", ChunkSize == NotificationTypeBounce ? "Bounce" : "Complaint", query);
 					AppendTimestamp(query);
 					break;
 				case ActionSetFeedbackForwarding:
 					AppendQueryPair("ForwardingEnabled", state.isOpen ? "true" : "false", query);
-					AppendQueryPair("Identity", state.fourthSecret.y(), query);
+					AppendQueryPair("Identity", state.fourthSecret.GetText(), query);
 					AppendTimestamp(query);
 					AppendQueryPair("Version", base.GetApiVersion(), query);
 					break;
@@ -426,9 +426,9 @@ namespace QuadeRix
 					ListClearer.ClearList<ArrayList>(state.keyBlob, 'ô', '§');
 					for (int index = 0; index < identities.S(); index++)
 					{
-						value.L("Identities.member.");
+						value.Set("Identities.member.");
 						value.v(index + 1);
-						AppendQueryPair(value.y(), identities.G(index), query);
+						AppendQueryPair(value.GetText(), identities.G(index), query);
 					}
 					AppendTimestamp(query);
 					AppendQueryPair("Version", base.GetApiVersion(), query);
@@ -440,7 +440,7 @@ namespace QuadeRix
 					AppendTimestamp(query);
 					break;
 			}
-			SetRequestPostData(query.A());
+			SetRequestPostData(query.ToArray());
 			// Signing runs after SetRequestPostData sets the body and just before the send, so the timestamp is
 			// fresh.
 			this.SignRequestHeaders();
@@ -478,11 +478,11 @@ namespace QuadeRix
 				case ActionGetSendQuota:
 					sendQuota.Reset();
 					this.AppendParamValue("/GetSendQuotaResponse/GetSendQuotaResult/SentLast24Hours", value);
-					sendQuota.SetSentLast24Hours(value.y());
+					sendQuota.SetSentLast24Hours(value.GetText());
 					this.AppendParamValue("/GetSendQuotaResponse/GetSendQuotaResult/Max24HourSend", value);
-					sendQuota.SetMax24HourSend(value.y());
+					sendQuota.SetMax24HourSend(value.GetText());
 					this.AppendParamValue("/GetSendQuotaResponse/GetSendQuotaResult/MaxSendRate", value);
-					sendQuota.SetMaxSendRate(value.y());
+					sendQuota.SetMaxSendRate(value.GetText());
 					this.AppendParamValue("/GetSendQuotaResponse/ResponseMetadata/RequestId", state.firstSecret);
 					break;
 				case ActionGetSendStatistics:
@@ -495,7 +495,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 text = new TextBuffer2();
 			text.v(p_tagValue);
-			AppendQueryPair(p_tagName, text.y(), p_tmpSB);
+			AppendQueryPair(p_tagName, text.GetText(), p_tmpSB);
 		}
 
 		/// <summary>
@@ -539,7 +539,7 @@ namespace QuadeRix
 				dataPoint.SetModified(complaints.ii());
 				dataPoint.SetAccessed(deliveryAttempts.ii());
 				dataPoint.SetVersion(rejects.ii());
-				dataPoint.SetKeyText(timestamp.y());
+				dataPoint.SetKeyText(timestamp.GetText());
 				SessionHandler.CollectState<ArrayList, object>(sendStatistics, dataPoint, 119, 18);
 			}
 			this.AppendParamValue("/GetSendStatisticsResponse/ResponseMetadata/RequestId", state.firstSecret);
@@ -573,10 +573,10 @@ namespace QuadeRix
 					this.AppendIndexedParam(entryPath, index, "value/VerificationStatus", firstValue);
 					this.AppendIndexedParam(entryPath, index, "value/VerificationToken", secondValue);
 					IdentityAttributes attributes = new IdentityAttributes();
-					attributes.SetIdentity(key.y());
+					attributes.SetIdentity(key.GetText());
 					attributes.SetAttributeType(ByteOffset);
-					attributes.SetVerificationToken(firstValue.y());
-					attributes.SetVerificationStatus(secondValue.y());
+					attributes.SetVerificationToken(firstValue.GetText());
+					attributes.SetVerificationStatus(secondValue.GetText());
 					SessionHandler.CollectState<ArrayList, object>(state.keyBlob, attributes, 1002, 911);
 				}
 				this.AppendParamValue("/GetIdentityVerificationAttributesResponse/ResponseMetadata/RequestId", state.firstSecret);
@@ -597,10 +597,10 @@ namespace QuadeRix
 					this.AppendIndexedParam(entryPath, index, "value/BounceTopic", firstValue);
 					this.AppendIndexedParam(entryPath, index, "value/ComplaintTopic", secondValue);
 					IdentityAttributes attributes = new IdentityAttributes();
-					attributes.SetIdentity(key.y());
+					attributes.SetIdentity(key.GetText());
 					attributes.SetAttributeType(ByteOffset);
-					attributes.SetSnsTopic(firstValue.y());
-					attributes.SetBounceTopic(secondValue.y());
+					attributes.SetSnsTopic(firstValue.GetText());
+					attributes.SetBounceTopic(secondValue.GetText());
 					attributes.SetForwardingEnabled(forwarding.dv("true"));
 					SessionHandler.CollectState<ArrayList, object>(state.keyBlob, attributes, 809, 844);
 				}
@@ -623,14 +623,14 @@ namespace QuadeRix
 			{
 				this.AppendIndexedParam(memberPath, index, "", identity);
 				IdentityAttributes attributes = new IdentityAttributes();
-				attributes.SetIdentity(identity.y());
+				attributes.SetIdentity(identity.GetText());
 				attributes.SetAttributeType(AttributeNone);
 				SessionHandler.CollectState<ArrayList, object>(state.keyBlob, attributes, 610, 519);
-				this.RaiseIdentity(identity.y());
+				this.RaiseIdentity(identity.GetText());
 			}
 			this.AppendParamValue("/ListIdentitiesResponse/ListIdentitiesResult/NextToken", nextToken);
 			this.AppendParamValue("/ListIdentitiesResponse/ResponseMetadata/RequestId", state.firstSecret);
-			this.state.isClosed = nextToken.j() > 0;
+			this.state.isClosed = nextToken.GetLength() > 0;
 		}
 
 		public void SetSourceIdentity(string value)
@@ -642,7 +642,7 @@ namespace QuadeRix
 		{
 			action = ActionDeleteIdentity;
 			ValidateIdentity(p_identity, IdentityTypeAll);
-			state.fourthSecret.L(p_identity);
+			state.fourthSecret.Set(p_identity);
 			this.ExecuteAction();
 		}
 
@@ -684,18 +684,18 @@ namespace QuadeRix
 		public void ResetState()
 		{
 			state.keyData.SetUseTempFile(false);
-			nextToken.L();
+			nextToken.Reset();
 			sendQuota.Reset();
 
 			ListClearer.ClearList<ArrayList>(sendStatistics, 'ɮ', 'Ƚ');
 
 			ListClearer.ClearList<ArrayList>(state.keyBlob, 'Ή', 'Ϛ');
-			ResponseBuffer.L();
-			state.firstSecret.L();
+			ResponseBuffer.Reset();
+			state.firstSecret.Reset();
 			identities.w();
-			state.secondSecret.L();
-			state.fourthSecret.L();
-			snsTopic.L();
+			state.secondSecret.Reset();
+			state.fourthSecret.Reset();
+			snsTopic.Reset();
 			ChunkSize = NotificationTypeBounce;
 			ByteOffset = AttributeNotification;
 			this.ByteLength = IdentityTypeEmail;
@@ -731,7 +731,7 @@ namespace QuadeRix
 			// Stored in isOpen because ExecuteAction reads the forwarding flag from there.
 			this.state.isOpen = p_feedbackForwardingEnabled;
 			ValidateIdentity(p_identityToMonitor, IdentityTypeAll);
-			state.fourthSecret.L(p_identityToMonitor);
+			state.fourthSecret.Set(p_identityToMonitor);
 			this.ExecuteAction();
 		}
 
@@ -744,8 +744,8 @@ namespace QuadeRix
 			action = ActionSetNotificationTopic;
 			ChunkSize = p_notificationType;
 			ValidateIdentity(p_identityToMonitor, IdentityTypeAll);
-			state.fourthSecret.L(p_identityToMonitor);
-			snsTopic.L(p_topic);
+			state.fourthSecret.Set(p_identityToMonitor);
+			snsTopic.Set(p_topic);
 			this.ExecuteAction();
 		}
 
@@ -765,7 +765,7 @@ namespace QuadeRix
 		{
 			action = ActionVerifyEmailIdentity;
 			ValidateIdentity(p_emailAddress, IdentityTypeAll);
-			state.fourthSecret.L(p_emailAddress);
+			state.fourthSecret.Set(p_emailAddress);
 			this.ExecuteAction();
 		}
 
@@ -784,10 +784,10 @@ namespace QuadeRix
 			string var_token = "";
 			action = ActionVerifyDomainIdentity;
 			ValidateIdentity(p_domain, IdentityTypeAll);
-			ResponseBuffer.L();
-			state.fourthSecret.L(p_domain);
+			ResponseBuffer.Reset();
+			state.fourthSecret.Set(p_domain);
 			this.ExecuteAction();
-			var_token = ResponseBuffer.y();
+			var_token = ResponseBuffer.GetText();
 			return var_token;
 		}
 
@@ -868,7 +868,7 @@ namespace QuadeRix
 		{
 			if (attributes.Is("RequestId") && attributes.IsValueRequest())
 			{
-				return state.firstSecret.y();
+				return state.firstSecret.GetText();
 			}
 			if (attributes.Is("MaxListIdentityResults"))
 			{
@@ -885,7 +885,7 @@ namespace QuadeRix
 			}
 			if (attributes.Is("MessageId") && attributes.IsValueRequest())
 			{
-				return state.secondSecret.y();
+				return state.secondSecret.GetText();
 			}
 			if (attributes.Is("IsPaged") && attributes.IsValueRequest())
 			{

@@ -30,10 +30,10 @@ namespace QuadeRix
 
 		private void Reset()
 		{
-			nameText.L();
-			descriptionText.L();
+			nameText.Reset();
+			descriptionText.Reset();
 			// The comment field is reset to "CHAR", not cleared.
-			commentText.L("CHAR");
+			commentText.Set("CHAR");
 			templateState.IsActive = false;
 			status = 0;
 			templateState.RetryCount = 0;
@@ -41,35 +41,35 @@ namespace QuadeRix
 
 		public string GetName()
 		{
-			string result = nameText.y();
+			string result = nameText.GetText();
 			return result;
 		}
 
 		public void SetName(string value)
 		{
-			nameText.L(value);
+			nameText.Set(value);
 		}
 
 		public string GetDescription()
 		{
-			string result = descriptionText.y();
+			string result = descriptionText.GetText();
 			return result;
 		}
 
 		public void SetDescription(string value)
 		{
-			descriptionText.L(value);
+			descriptionText.Set(value);
 		}
 
 		public string GetComment()
 		{
-			string result = commentText.y();
+			string result = commentText.GetText();
 			return result;
 		}
 
 		public void SetComment(string value)
 		{
-			commentText.L(value);
+			commentText.Set(value);
 		}
 
 		public bool IsEnabled()

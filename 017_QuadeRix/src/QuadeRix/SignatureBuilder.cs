@@ -38,11 +38,11 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 	/// </summary>
 	public void ResetState(bool keepKeyInfo)
 	{
-		SignatureId.L();
-		CanonicalizationMethod.L(C14nName);
-		SignatureMethod.L(RsaSha1Name);
-		SignatureValue.L();
-		SignatureXml.L();
+		SignatureId.Reset();
+		CanonicalizationMethod.Set(C14nName);
+		SignatureMethod.Set(RsaSha1Name);
+		SignatureValue.Reset();
+		SignatureXml.Reset();
 		ListClearer.ClearList<System.Collections.ArrayList>(References, 'ĭ', 'ž');
 		if (keepKeyInfo)
 		{
@@ -60,9 +60,9 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 	{
 		XmlParser parser = new XmlParser(null, new object());
 		SetDefaultNamespace("Parsing signature element:");
-		SetDefaultNamespace(SignatureXml.y());
+		SetDefaultNamespace(SignatureXml.GetText());
 		parser.SetBuildDom(true);
-		parser.AppendXPath(SignatureXml.y());
+		parser.AppendXPath(SignatureXml.GetText());
 		AppendOptionalValue(parser, "/Signature", "id", SignatureId);
 		AppendOptionalValue(parser, "/Signature/SignedInfo/CanonicalizationMethod", "Algorithm", CanonicalizationMethod);
 		AppendOptionalValue(parser, "/Signature/SignedInfo/SignatureMethod", "Algorithm", SignatureMethod);
@@ -70,15 +70,15 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 		ParseReferences(parser);
 		// Each method name is normalized from its own buffer back into the same buffer, so this
 		// has to follow the raw reads above.
-		AppendC14nVariantName(CanonicalizationMethod.y(), CanonicalizationMethod);
-		AppendSignatureMethodName(SignatureMethod.y(), SignatureMethod);
+		AppendC14nVariantName(CanonicalizationMethod.GetText(), CanonicalizationMethod);
+		AppendSignatureMethodName(SignatureMethod.GetText(), SignatureMethod);
 		SetDefaultNamespace("Finished parsing signature element:");
-		SetDefaultNamespace(FormatWithDelimiter("SignatureId            =", SignatureId.y()));
-		SetDefaultNamespace(FormatWithDelimiter("CanonicalizationMethod =", CanonicalizationMethod.y()));
-		SetDefaultNamespace(FormatWithDelimiter("SignatureMethod        =", SignatureMethod.y()));
-		SetDefaultNamespace(FormatWithDelimiter("SignatureValue         =", SignatureValue.y()));
+		SetDefaultNamespace(FormatWithDelimiter("SignatureId            =", SignatureId.GetText()));
+		SetDefaultNamespace(FormatWithDelimiter("CanonicalizationMethod =", CanonicalizationMethod.GetText()));
+		SetDefaultNamespace(FormatWithDelimiter("SignatureMethod        =", SignatureMethod.GetText()));
+		SetDefaultNamespace(FormatWithDelimiter("SignatureValue         =", SignatureValue.GetText()));
 		ReportReferences();
-		Writer.ParseKeyInfo(transform, parser, SignatureXml.y(), "/Signature", certificate, !ContainsText(SignatureMethod.y(), XmlCryptoAlgorithms.HmacSha1Name));
+		Writer.ParseKeyInfo(transform, parser, SignatureXml.GetText(), "/Signature", certificate, !ContainsText(SignatureMethod.GetText(), XmlCryptoAlgorithms.HmacSha1Name));
 	}
 
 	/// <summary>
@@ -93,17 +93,17 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 		TextBuffer2 c14nUri = new TextBuffer2();
 		TextBuffer2 signatureMethodUri = new TextBuffer2();
 		TextBuffer2 keyInfo = new TextBuffer2();
-		if (SignatureId.j() > 0)
+		if (SignatureId.GetLength() > 0)
 		{
-			idAttribute.L(FormatWithOneArg("Id=\"{0}\"", SignatureId.y()));
+			idAttribute.Set(FormatWithOneArg("Id=\"{0}\"", SignatureId.GetText()));
 		}
-		AppendC14nAlgorithmUri(CanonicalizationMethod.y(), c14nUri);
-		AppendSignatureAlgorithmUri(SignatureMethod.y(), signatureMethodUri);
-		Writer.WriteKeyInfo(keyInfo, SignatureValue.j() > 0);
-		xml.o(FormatWithTwoArgs("<ds:Signature {0}xmlns:ds=\"{1}\">", idAttribute.y(), "http://www.w3.org/2000/09/xmldsig#"));
-		xml.o("<ds:SignedInfo>");
-		xml.o(FormatWithOneArg("<ds:CanonicalizationMethod Algorithm=\"{0}\"></ds:CanonicalizationMethod>", c14nUri.y()));
-		xml.o(FormatWithOneArg("<ds:SignatureMethod Algorithm=\"{0}\"></ds:SignatureMethod>", signatureMethodUri.y()));
+		AppendC14nAlgorithmUri(CanonicalizationMethod.GetText(), c14nUri);
+		AppendSignatureAlgorithmUri(SignatureMethod.GetText(), signatureMethodUri);
+		Writer.WriteKeyInfo(keyInfo, SignatureValue.GetLength() > 0);
+		xml.Append(FormatWithTwoArgs("<ds:Signature {0}xmlns:ds=\"{1}\">", idAttribute.GetText(), "http://www.w3.org/2000/09/xmldsig#"));
+		xml.Append("<ds:SignedInfo>");
+		xml.Append(FormatWithOneArg("<ds:CanonicalizationMethod Algorithm=\"{0}\"></ds:CanonicalizationMethod>", c14nUri.GetText()));
+		xml.Append(FormatWithOneArg("<ds:SignatureMethod Algorithm=\"{0}\"></ds:SignatureMethod>", signatureMethodUri.GetText()));
 		for (int i = 0; i < References.GetCount(); i++)
 		{
 			SignedInfoBuilder reference = (SignedInfoBuilder)References.GetItem(i);
@@ -116,7 +116,7 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 			{
 				TextBuffer2 transformName = new TextBuffer2();
 				AppendTransformName(transforms.G(j), transformName);
-				transforms.H(j, transformName.y());
+				transforms.H(j, transformName.GetText());
 			}
 			AppendDigestUri(reference.GetDigestMethod(), digestUri);
 			// When AddSignedElementId returns a positive result, the name becomes the URI, with a
@@ -126,52 +126,52 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 			{
 				if (reference.IsEnabled())
 				{
-					xml.o(FormatWithOneArg("<ds:Reference URI=\"{0}\">", reference.GetNameValue()));
+					xml.Append(FormatWithOneArg("<ds:Reference URI=\"{0}\">", reference.GetNameValue()));
 				}
 				else
 				{
-					xml.o(FormatWithOneArg("<ds:Reference URI=\"#{0}\">", reference.GetNameValue()));
+					xml.Append(FormatWithOneArg("<ds:Reference URI=\"#{0}\">", reference.GetNameValue()));
 				}
 			}
 			else
 			{
-				xml.o("<ds:Reference URI=\"\">");
+				xml.Append("<ds:Reference URI=\"\">");
 			}
-			xml.o("<ds:Transforms>");
+			xml.Append("<ds:Transforms>");
 			// The enveloped-signature transform is always written first. Any enveloped entry in
 			// the reference's own list is skipped below so it does not appear twice.
-			xml.o(FormatWithOneArg("<ds:Transform Algorithm=\"{0}\"></ds:Transform>", EnvelopedSignatureUri));
+			xml.Append(FormatWithOneArg("<ds:Transform Algorithm=\"{0}\"></ds:Transform>", EnvelopedSignatureUri));
 			for (int k = 0; k < transforms.S(); k++)
 			{
 				if (!ContainsText(transforms.G(k), EnvelopedSignatureUri))
 				{
-					xml.o(FormatWithOneArg("<ds:Transform Algorithm=\"{0}\">", transforms.G(k)));
+					xml.Append(FormatWithOneArg("<ds:Transform Algorithm=\"{0}\">", transforms.G(k)));
 					// Prefix list k only belongs to transform k when both lists have the same
 					// count. Otherwise no InclusiveNamespaces element is written for any
 					// transform.
 					if (transforms.S() == prefixLists.S())
 					{
 						TextBuffer2 prefixList = new TextBuffer2();
-						prefixList.L(prefixLists.G(k));
+						prefixList.Set(prefixLists.G(k));
 						prefixList.X();
-						if (prefixList.j() > 0)
+						if (prefixList.GetLength() > 0)
 						{
-							xml.o(FormatWithOneArg("<ec:InclusiveNamespaces xmlns:ec=\"http://www.w3.org/2001/10/xml-exc-c14n#\" PrefixList=\"{0}\"/>", prefixLists.G(k)));
+							xml.Append(FormatWithOneArg("<ec:InclusiveNamespaces xmlns:ec=\"http://www.w3.org/2001/10/xml-exc-c14n#\" PrefixList=\"{0}\"/>", prefixLists.G(k)));
 						}
 					}
-					xml.o("</ds:Transform>");
+					xml.Append("</ds:Transform>");
 				}
 			}
-			xml.o("</ds:Transforms>");
-			xml.o(FormatWithOneArg("<ds:DigestMethod Algorithm=\"{0}\"></ds:DigestMethod>", digestUri.y()));
-			xml.o(FormatWithOneArg("<ds:DigestValue>{0}</ds:DigestValue>", reference.GetKeyInfoValue()));
-			xml.o("</ds:Reference>");
+			xml.Append("</ds:Transforms>");
+			xml.Append(FormatWithOneArg("<ds:DigestMethod Algorithm=\"{0}\"></ds:DigestMethod>", digestUri.GetText()));
+			xml.Append(FormatWithOneArg("<ds:DigestValue>{0}</ds:DigestValue>", reference.GetKeyInfoValue()));
+			xml.Append("</ds:Reference>");
 		}
-		xml.o("</ds:SignedInfo>");
-		xml.o(FormatWithOneArg("<ds:SignatureValue>{0}</ds:SignatureValue>", SignatureValue.y()));
-		xml.o(keyInfo.y());
-		xml.o("</ds:Signature>");
-		SignatureXml.L(xml.y());
+		xml.Append("</ds:SignedInfo>");
+		xml.Append(FormatWithOneArg("<ds:SignatureValue>{0}</ds:SignatureValue>", SignatureValue.GetText()));
+		xml.Append(keyInfo.GetText());
+		xml.Append("</ds:Signature>");
+		SignatureXml.Set(xml.GetText());
 	}
 
 	public void ReportReferences()
@@ -223,63 +223,63 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 			// Index i counts all SignedInfo children, not only the Reference ones. With
 			// CanonicalizationMethod and SignatureMethod first, the first Reference is i = 2,
 			// giving "/Signature/SignedInfo/[3]".
-			referencePath.L(BuildIndexedPath(text, "/", i));
-			AppendOptionalValue(parser, referencePath.y(), "URI", uri);
-			AppendOptionalValue(parser, FormatWithDelimiter(referencePath.y(), "/DigestMethod"), "Algorithm", digestMethod);
-			AppendCheckedValue(parser, FormatWithDelimiter(referencePath.y(), "/DigestValue"), digestValue);
+			referencePath.Set(BuildIndexedPath(text, "/", i));
+			AppendOptionalValue(parser, referencePath.GetText(), "URI", uri);
+			AppendOptionalValue(parser, FormatWithDelimiter(referencePath.GetText(), "/DigestMethod"), "Algorithm", digestMethod);
+			AppendCheckedValue(parser, FormatWithDelimiter(referencePath.GetText(), "/DigestValue"), digestValue);
 			// The digest method is normalized only after its raw Algorithm value has been read.
-			AppendDigestMethodName(digestMethod.y(), digestMethod);
-			string text2 = FormatWithDelimiter(referencePath.y(), "/Transforms");
+			AppendDigestMethodName(digestMethod.GetText(), digestMethod);
+			string text2 = FormatWithDelimiter(referencePath.GetText(), "/Transforms");
 			if (parser.ExistsNode(text2))
 			{
 				parser.ValidateXPath(text2);
 				int transformCount = parser.GetNodeIndex();
 				for (int j = 0; j < transformCount; j++)
 				{
-					parser.ValidateXPath(FormatWithDelimiter(referencePath.y(), "/Transforms"));
+					parser.ValidateXPath(FormatWithDelimiter(referencePath.GetText(), "/Transforms"));
 					if (!ContainsText(GetLocalName(parser, j), "Transform"))
 					{
 						continue;
 					}
 					TextBuffer2 transformPath = new TextBuffer2();
-					transformPath.L(BuildIndexedPath(referencePath.y(), "/Transforms/", j));
-					parser.ValidateXPath(transformPath.y());
-					AppendOptionalValue(parser, transformPath.y(), "Algorithm", algorithm);
-					AppendCanonicalMethod(algorithm.y(), algorithm);
+					transformPath.Set(BuildIndexedPath(referencePath.GetText(), "/Transforms/", j));
+					parser.ValidateXPath(transformPath.GetText());
+					AppendOptionalValue(parser, transformPath.GetText(), "Algorithm", algorithm);
+					AppendCanonicalMethod(algorithm.GetText(), algorithm);
 					// Both strings get a comma together, so transform k and prefix list k keep the
 					// same position. Every Transform appends to prefixLists, even one without a
 					// PrefixList.
 					if (j > 0)
 					{
-						transforms.o(",");
-						prefixLists.o(",");
+						transforms.Append(",");
+						prefixLists.Append(",");
 					}
-					transforms.o(algorithm.y());
+					transforms.Append(algorithm.GetText());
 					// The PrefixList is read from the InclusiveNamespaces child of this Transform.
-					transformPath.o("/InclusiveNamespaces");
-					prefixList.L();
-					AppendOptionalValue(parser, transformPath.y(), "PrefixList", prefixList);
-					prefixLists.o(prefixList.y());
+					transformPath.Append("/InclusiveNamespaces");
+					prefixList.Reset();
+					AppendOptionalValue(parser, transformPath.GetText(), "PrefixList", prefixList);
+					prefixLists.Append(prefixList.GetText());
 				}
 			}
-			reference.SetNameValue(uri.y());
-			reference.SetDigestMethod(digestMethod.y());
-			reference.SetKeyInfoValue(digestValue.y());
-			reference.SetCanonicalizationMethod(transforms.y());
-			reference.SetSignatureIdValue(prefixLists.y());
+			reference.SetNameValue(uri.GetText());
+			reference.SetDigestMethod(digestMethod.GetText());
+			reference.SetKeyInfoValue(digestValue.GetText());
+			reference.SetCanonicalizationMethod(transforms.GetText());
+			reference.SetSignatureIdValue(prefixLists.GetText());
 			SessionHandler.CollectState<System.Collections.ArrayList, object>(References, reference, 543, 634);
 		}
 	}
 
 	private string GetLocalName(XmlParser parser, int index)
 	{
-		secondaryBuffer.L(((XmlNode)parser.Ql().k(index)).GetPrefix());
-		int colon = secondaryBuffer.dq(":");
+		secondaryBuffer.Set(((XmlNode)parser.Ql().k(index)).GetPrefix());
+		int colon = secondaryBuffer.IndexOf(":");
 		if (colon >= 0)
 		{
 			secondaryBuffer.db(colon + 1);
 		}
-		return secondaryBuffer.y();
+		return secondaryBuffer.GetText();
 	}
 
 	/// <summary>
@@ -288,11 +288,11 @@ internal sealed class SignatureBuilder : XmlCryptoAlgorithms
 	/// </summary>
 	private string BuildIndexedPath(string path, string separator, int index)
 	{
-		secondaryBuffer.L(path);
-		secondaryBuffer.o(separator);
-		secondaryBuffer.o("[");
+		secondaryBuffer.Set(path);
+		secondaryBuffer.Append(separator);
+		secondaryBuffer.Append("[");
 		secondaryBuffer.v(index + 1);
-		secondaryBuffer.o("]");
-		return secondaryBuffer.y();
+		secondaryBuffer.Append("]");
+		return secondaryBuffer.GetText();
 	}
 }

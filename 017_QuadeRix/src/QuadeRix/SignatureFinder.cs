@@ -17,7 +17,7 @@ internal sealed class SignatureFinder : XmlStackWriter
 	public void FindSignatureElements(StringList result)
 	{
 		AppendXPath("Finding all signature elements.");
-		current.L();
+		current.Reset();
 		signatures.w();
 		// isClosed marks "currently capturing a Signature". It is cleared so that an earlier run
 		// cannot leave capture switched on.
@@ -44,13 +44,13 @@ internal sealed class SignatureFinder : XmlStackWriter
 		if (nodeType == 2 && CheckNamespace(qualifiedName, "Signature", "http://www.w3.org/2000/09/xmldsig#"))
 		{
 			isClosed = false;
-			current.o(text);
-			signatures.q(current.y());
-			current.L();
+			current.Append(text);
+			signatures.q(current.GetText());
+			current.Reset();
 		}
 		else if (isClosed)
 		{
-			current.o(text);
+			current.Append(text);
 		}
 		else
 		{
@@ -64,9 +64,9 @@ internal sealed class SignatureFinder : XmlStackWriter
 			TextBuffer2 startTag = new TextBuffer2();
 			SetDefaultNamespace("Found Signature element, starting to normalize");
 			BuildStartTag(qualifiedName, startTag);
-			current.o(startTag.y());
+			current.Append(startTag.GetText());
 			SetDefaultNamespace("Normalize succeeded.");
-			SetCulture(FormatWithOneArg("Signature value with ancestor namespace: {0}", startTag.y()));
+			SetCulture(FormatWithOneArg("Signature value with ancestor namespace: {0}", startTag.GetText()));
 		}
 	}
 
@@ -93,10 +93,10 @@ internal sealed class SignatureFinder : XmlStackWriter
 		TextBuffer2 value = new TextBuffer2();
 		for (int j = 0; j < valueNames.S(); j++)
 		{
-			value.L();
+			value.Reset();
 			if (scope.TryGetReverse(valueNames.G(j), value))
 			{
-				valueItems.q(value.y());
+				valueItems.q(value.GetText());
 			}
 			else
 			{
@@ -105,22 +105,22 @@ internal sealed class SignatureFinder : XmlStackWriter
 		}
 		for (int k = 0; k < keyNames.S(); k++)
 		{
-			value.L();
+			value.Reset();
 			if (scope.TryGetValue(keyNames.G(k), value))
 			{
-				keyItems.q(value.y());
+				keyItems.q(value.GetText());
 			}
 			else
 			{
 				keyItems.q("");
 			}
 		}
-		output.o("<");
-		output.o(elementName);
+		output.Append("<");
+		output.Append(elementName);
 		AppendAttributes(keyNames, keyItems, output);
 		AppendAttributes(attributeNames, attributeValues, output);
 		AppendAttributes(valueNames, valueItems, output);
-		output.o(">");
+		output.Append(">");
 	}
 
 	private void AppendAttributes(StringList names, StringList values, TextBuffer2 output)
@@ -129,11 +129,11 @@ internal sealed class SignatureFinder : XmlStackWriter
 		{
 			if (!ContainsText(names.G(i), ""))
 			{
-				output.o(" ");
-				output.o(names.G(i));
-				output.o("=\"");
-				output.o(values.G(i));
-				output.o("\"");
+				output.Append(" ");
+				output.Append(names.G(i));
+				output.Append("=\"");
+				output.Append(values.G(i));
+				output.Append("\"");
 			}
 		}
 	}

@@ -131,60 +131,60 @@ namespace QuadeRix
 
 		protected internal int ApplyResult(HeaderCollection result)
 		{
-			((TransferConnection)this).SetTargetFilePath(result.y());
+			((TransferConnection)this).SetTargetFilePath(result.GetText());
 			return 0;
 		}
 
 		protected internal string GetUrl()
 		{
-			return base.SecondaryChannel.y();
+			return base.SecondaryChannel.GetText();
 		}
 
 		protected internal string GetApiVersion()
 		{
-			return base.PrimaryChannel.y();
+			return base.PrimaryChannel.GetText();
 		}
 
 		public string GetAccessKeyId()
 		{
-			return accessKeyId.y();
+			return accessKeyId.GetText();
 		}
 
 		public string GetSecretKey()
 		{
-			return secretKey.y();
+			return secretKey.GetText();
 		}
 
 		protected internal int IndexOfApiVersion(string value)
 		{
-			return base.PrimaryChannel.L(value);
+			return base.PrimaryChannel.Set(value);
 		}
 
 		protected internal int IndexOfUrl(string value)
 		{
-			return base.SecondaryChannel.L(value);
+			return base.SecondaryChannel.Set(value);
 		}
 
 		protected internal int IndexOfAction(string value)
 		{
-			return base.MessageChannel.L(value);
+			return base.MessageChannel.Set(value);
 		}
 
 		protected internal int IndexOfEndpoint(string value)
 		{
-			return base.ReplyChannel.L(value);
+			return base.ReplyChannel.Set(value);
 		}
 
 		public int SetSecretKey(string value)
 		{
-			secretKey.L(value);
+			secretKey.Set(value);
 			secretKey.b();
 			return 0;
 		}
 
 		public int SetAccessKeyId(string value)
 		{
-			accessKeyId.L(value);
+			accessKeyId.Set(value);
 			accessKeyId.b();
 			return 0;
 		}
@@ -196,8 +196,8 @@ namespace QuadeRix
 		protected internal int AddSignatureParameters()
 		{
 			signer.ResetAll();
-			signer.AddPair("AWSAccessKeyId", accessKeyId.y());
-			signer.AddPair("Version", base.PrimaryChannel.y());
+			signer.AddPair("AWSAccessKeyId", accessKeyId.GetText());
+			signer.AddPair("Version", base.PrimaryChannel.GetText());
 			signer.AddPair("SignatureVersion", "2");
 			signer.AddPair("SignatureMethod", "HmacSHA1");
 			signer.AddTimestamp();
@@ -237,14 +237,14 @@ namespace QuadeRix
 		{
 			if (((SessionBase)this).AddSignedElementId(value) != 0)
 			{
-				if (output.j() > 0)
+				if (output.GetLength() > 0)
 				{
-					output.o("&");
+					output.Append("&");
 				}
 				if (((SessionBase)this).AddSignedElementId(name) > 0)
 				{
-					output.o(name);
-					output.z('=');
+					output.Append(name);
+					output.Append('=');
 					EncodeUnreserved(value, output);
 				}
 			}
@@ -254,15 +254,15 @@ namespace QuadeRix
 		{
 			TextBuffer2 timestamp = new TextBuffer2();
 			RequestSigner.SetIsoTimestamp(timestamp);
-			AppendQueryPair("Timestamp", timestamp.y(), output);
+			AppendQueryPair("Timestamp", timestamp.GetText(), output);
 		}
 
 		protected internal void AppendParameter(string path, string name, TextBuffer2 value)
 		{
 			TextBuffer2 fullPath = new TextBuffer2();
-			fullPath.o(path);
-			fullPath.o(name);
-			AppendParamValue(fullPath.y(), value);
+			fullPath.Append(path);
+			fullPath.Append(name);
+			AppendParamValue(fullPath.GetText(), value);
 		}
 
 		/// <summary>
@@ -272,20 +272,20 @@ namespace QuadeRix
 		/// </summary>
 		protected internal void AppendParamValue(string path, TextBuffer2 value)
 		{
-			value.L();
+			value.Reset();
 			if (state.IsJson)
 			{
 				if (base.Transport.AddSignedElementId(path))
 				{
 					base.Transport.ValidatePath(path);
-					value.L(base.Transport.GetSelectedTypeName());
+					value.Set(base.Transport.GetSelectedTypeName());
 					if (value.dn("null"))
 					{
-						value.L();
+						value.Reset();
 					}
 					if (value.dE("\"") && value.dy("\""))
 					{
-						value.H(1, value.j() - 1);
+						value.H(1, value.GetLength() - 1);
 					}
 				}
 			}
@@ -294,7 +294,7 @@ namespace QuadeRix
 				if (cache.ExistsNode(path))
 				{
 					cache.ValidateXPath(path);
-					value.L(cache.GetNodeTextCache());
+					value.Set(cache.GetNodeTextCache());
 				}
 			}
 		}
@@ -304,12 +304,12 @@ namespace QuadeRix
 			TextBuffer2 fullPath = new TextBuffer2();
 			// Paths are 1-based, so index 0 gives "path[1]/name".
 			index++;
-			fullPath.L(path);
-			fullPath.o("[");
+			fullPath.Set(path);
+			fullPath.Append("[");
 			fullPath.v(index);
-			fullPath.o("]/");
-			fullPath.o(name);
-			AppendParamValue(fullPath.y(), value);
+			fullPath.Append("]/");
+			fullPath.Append(name);
+			AppendParamValue(fullPath.GetText(), value);
 		}
 
 		protected internal int CountParams(string path)
@@ -359,35 +359,35 @@ namespace QuadeRix
 			try
 			{
 				TextBuffer2 requestUrl = new TextBuffer2();
-				requestUrl.o(url != null && ((SessionBase)this).AddSignedElementId(url) > 0 ? url : base.SecondaryChannel.y());
+				requestUrl.Append(url != null && ((SessionBase)this).AddSignedElementId(url) > 0 ? url : base.SecondaryChannel.GetText());
 				if (sign)
 				{
 					// The "?" is appended before signing because SignRequest adds the signed query
 					// after it.
-					requestUrl.o("?");
-					signer.SignRequest(base.SecondaryChannel.y(), requestUrl, method);
+					requestUrl.Append("?");
+					signer.SignRequest(base.SecondaryChannel.GetText(), requestUrl, method);
 				}
 				TextBuffer2 verb = new TextBuffer2();
-				verb.L(method);
+				verb.Set(method);
 				if (verb.dn("GET"))
 				{
-					DoGet(requestUrl.y());
+					DoGet(requestUrl.GetText());
 				}
 				else if (verb.dn("POST"))
 				{
-					DoPost(requestUrl.y());
+					DoPost(requestUrl.GetText());
 				}
 				else if (verb.dn("PUT"))
 				{
-					DoPut(requestUrl.y());
+					DoPut(requestUrl.GetText());
 				}
 				else if (verb.dn("DELETE"))
 				{
-					((ISoapClientEngine)this).DoDelete(requestUrl.y());
+					((ISoapClientEngine)this).DoDelete(requestUrl.GetText());
 				}
 				else if (verb.dn("HEAD"))
 				{
-					DoHead(requestUrl.y());
+					DoHead(requestUrl.GetText());
 				}
 			}
 			catch (ConnectionException ex)
@@ -395,44 +395,44 @@ namespace QuadeRix
 				TextBuffer2 response = new TextBuffer2();
 				TextBuffer2 message = new TextBuffer2();
 				response.P(GetReceivedBytes());
-				if (response.j() != 0)
+				if (response.GetLength() != 0)
 				{
 					state.IsJson = IsJsonContent();
 					if (state.IsJson)
 					{
-						base.Transport.WriteString(response.y());
+						base.Transport.WriteString(response.GetText());
 						TextBuffer2 part = new TextBuffer2();
-						AppendParamValue(base.MessageChannel.y(), part);
-						if (part.j() > 0)
+						AppendParamValue(base.MessageChannel.GetText(), part);
+						if (part.GetLength() > 0)
 						{
-							message.L(part.y());
-							message.z(':');
+							message.Set(part.GetText());
+							message.Append(':');
 						}
-						part.L();
-						AppendParamValue(base.ReplyChannel.y(), part);
-						message.o(part.y());
+						part.Reset();
+						AppendParamValue(base.ReplyChannel.GetText(), part);
+						message.Append(part.GetText());
 					}
 					else
 					{
-						cache.AppendXPath(response.y());
-						if (cache.ExistsNode(base.MessageChannel.y()))
+						cache.AppendXPath(response.GetText());
+						if (cache.ExistsNode(base.MessageChannel.GetText()))
 						{
-							cache.ValidateXPath(base.MessageChannel.y());
-							message.L(cache.GetNodeTextCache());
-							message.z(':');
+							cache.ValidateXPath(base.MessageChannel.GetText());
+							message.Set(cache.GetNodeTextCache());
+							message.Append(':');
 						}
-						if (cache.ExistsNode(base.ReplyChannel.y()))
+						if (cache.ExistsNode(base.ReplyChannel.GetText()))
 						{
-							cache.ValidateXPath(base.ReplyChannel.y());
-							message.o(cache.GetNodeTextCache());
+							cache.ValidateXPath(base.ReplyChannel.GetText());
+							message.Append(cache.GetNodeTextCache());
 						}
 					}
 				}
-				if (message.j() == 0)
+				if (message.GetLength() == 0)
 				{
 					throw ex;
 				}
-				throw new ConnectionException(601, message.y());
+				throw new ConnectionException(601, message.GetText());
 			}
 			state.IsJson = IsJsonContent();
 			if (state.IsJson)
@@ -454,7 +454,7 @@ namespace QuadeRix
 
 		protected internal int ParseResponseStream(TextBuffer2 text)
 		{
-			SetRequestPostData(EncodingHelper.EncodePlatformText(text.y()));
+			SetRequestPostData(EncodingHelper.EncodePlatformText(text.GetText()));
 			return 0;
 		}
 
@@ -497,7 +497,7 @@ namespace QuadeRix
 					throw new ConnectionException(601, "This component only supports GETs. You cannot use this method to PUT custom requests containing RequestData.");
 				}
 				ParseResponseText(requestData);
-				if (!(HttpMethod.j() != 0 && DispatchMethod(HttpMethod, url)))
+				if (!(HttpMethod.GetLength() != 0 && DispatchMethod(HttpMethod, url)))
 				{
 					DoPut(url);
 				}
@@ -505,8 +505,8 @@ namespace QuadeRix
 			else
 			{
 				TextBuffer2 target = new TextBuffer2();
-				target.L(url);
-				if (target.dq("Signature=") == -1 && GetOnly)
+				target.Set(url);
+				if (target.IndexOf("Signature=") == -1 && GetOnly)
 				{
 					if (SigningVersion.dn("4"))
 					{
@@ -514,7 +514,7 @@ namespace QuadeRix
 					}
 					return SendSignedV2(url);
 				}
-				if (!(HttpMethod.j() != 0 && DispatchMethod(HttpMethod, url)))
+				if (!(HttpMethod.GetLength() != 0 && DispatchMethod(HttpMethod, url)))
 				{
 					DoGet(url);
 				}
@@ -531,17 +531,17 @@ namespace QuadeRix
 			AddSignatureParameters();
 			TextBuffer2 baseUrl = new TextBuffer2();
 			TextBuffer2 query = new TextBuffer2();
-			baseUrl.L(url);
-			query.L(url);
-			int queryStart = baseUrl.dq("?");
+			baseUrl.Set(url);
+			query.Set(url);
+			int queryStart = baseUrl.IndexOf("?");
 			if (queryStart > -1)
 			{
 				query.db(queryStart + 1);
 				baseUrl.H(0, queryStart);
 			}
 			QueryTokenizer pairs = new QueryTokenizer();
-			IndexOfUrl(baseUrl.y());
-			pairs.lK(query.y(), "&");
+			IndexOfUrl(baseUrl.GetText());
+			pairs.lK(query.GetText(), "&");
 			while (pairs.v())
 			{
 				QueryTokenizer pair = new QueryTokenizer();
@@ -571,61 +571,61 @@ namespace QuadeRix
 			TextBuffer2 baseUrl = new TextBuffer2();
 			TextBuffer2 query = new TextBuffer2();
 			TextBuffer2 path = new TextBuffer2();
-			baseUrl.L(url);
-			int index = baseUrl.dq("?");
+			baseUrl.Set(url);
+			int index = baseUrl.IndexOf("?");
 			// A "?" at the very end of the URL is left in place; only a non-empty query is split
 			// off.
-			if (index > -1 && index + 1 < baseUrl.j())
+			if (index > -1 && index + 1 < baseUrl.GetLength())
 			{
-				query.L(baseUrl.bv(index + 1));
+				query.Set(baseUrl.bv(index + 1));
 				baseUrl.H(0, index);
 			}
-			if (query.j() > 0)
+			if (query.GetLength() > 0)
 			{
-				ParseQueryString(query.y());
+				ParseQueryString(query.GetText());
 			}
-			index = baseUrl.dq("://");
+			index = baseUrl.IndexOf("://");
 			if (index > 0)
 			{
 				int hostStart = index + 3;
-				path.L(baseUrl.bv(hostStart));
-				index = path.dq("/");
+				path.Set(baseUrl.bv(hostStart));
+				index = path.IndexOf("/");
 				// A path of just "/" leaves the path empty and the URL unchanged.
-				if (index > 0 && index + 1 < path.j())
+				if (index > 0 && index + 1 < path.GetLength())
 				{
 					path.db(index + 1);
-					SetPath(path.y());
+					SetPath(path.GetText());
 					baseUrl.H(0, hostStart + index + 1);
 				}
 			}
-			IndexOfUrl(baseUrl.y());
+			IndexOfUrl(baseUrl.GetText());
 			TextBuffer2 payload = new TextBuffer2();
 			TextBuffer2 payloadHash = new TextBuffer2();
 			TextBuffer2 versionHeader = new TextBuffer2();
 			TextBuffer2 customHeaders = new TextBuffer2();
-			versionHeader.o("x-amz-");
-			versionHeader.o(GetServiceName());
-			versionHeader.o("-version");
-			AddHeader(versionHeader.y(), GetApiVersion());
+			versionHeader.Append("x-amz-");
+			versionHeader.Append(GetServiceName());
+			versionHeader.Append("-version");
+			AddHeader(versionHeader.GetText(), GetApiVersion());
 			// The payload here is always empty, so the hash is the SHA-256 of empty input, written
 			// as hex.
 			HashSha256(payload, payloadHash);
-			AddHeader("x-amz-content-sha256", payloadHash.y());
+			AddHeader("x-amz-content-sha256", payloadHash.GetText());
 			// The custom headers are read and then cleared through SetExtraHeaders(""), so they are sent once,
 			// as signed headers, and not also as raw text.
-			customHeaders.L(GetExtraHeaders());
+			customHeaders.Set(GetExtraHeaders());
 			SetExtraHeaders("");
-			if (customHeaders.j() > 0)
+			if (customHeaders.GetLength() > 0)
 			{
 				StringList names = new StringList();
 				StringList values = new StringList();
-				SplitHeaders(customHeaders.y(), names, values);
+				SplitHeaders(customHeaders.GetText(), names, values);
 				for (int i = 0; i < names.S(); i++)
 				{
 					AddHeader(names.G(i), values.G(i));
 				}
 			}
-			ApplySigV4Headers(payloadHash.y());
+			ApplySigV4Headers(payloadHash.GetText());
 			BuildQueryUrl();
 			return EncodingHelper.DecodeAsciiText(GetReceivedBytes());
 		}
@@ -660,8 +660,8 @@ namespace QuadeRix
 			SplitByDelimiter(text, SessionBase.NewLine, lines);
 			for (int i = 0; i < lines.S(); i++)
 			{
-				name.L(lines.G(i));
-				value.L(lines.G(i));
+				name.Set(lines.G(i));
+				value.Set(lines.G(i));
 				int colon = name.dj(':');
 				if (colon != -1)
 				{
@@ -670,8 +670,8 @@ namespace QuadeRix
 					name.X();
 					value.X();
 				}
-				names.q(name.y());
-				values.q(value.y());
+				names.q(name.GetText());
+				values.q(value.GetText());
 			}
 			return 0;
 		}
@@ -761,9 +761,9 @@ namespace QuadeRix
 			{
 				if (option.IsValueRequest())
 				{
-					return base.PrimaryChannel.y();
+					return base.PrimaryChannel.GetText();
 				}
-				base.PrimaryChannel.L(option.AsString());
+				base.PrimaryChannel.Set(option.AsString());
 				return "";
 			}
 			else if (option.Is("SentHeaders"))
@@ -782,9 +782,9 @@ namespace QuadeRix
 			{
 				if (option.IsValueRequest())
 				{
-					return HttpMethod.y();
+					return HttpMethod.GetText();
 				}
-				HttpMethod.L(option.AsString());
+				HttpMethod.Set(option.AsString());
 				return "";
 			}
 			else if (option.Is("FullRequest"))
@@ -826,9 +826,9 @@ namespace QuadeRix
 			{
 				if (option.IsValueRequest())
 				{
-					return SigningVersion.y();
+					return SigningVersion.GetText();
 				}
-				SigningVersion.L(option.AsRawText());
+				SigningVersion.Set(option.AsRawText());
 				return "";
 			}
 			else if (option.Is("Region"))
@@ -850,22 +850,22 @@ namespace QuadeRix
 
 		public string GetServiceName()
 		{
-			return state.ServiceName.y();
+			return state.ServiceName.GetText();
 		}
 
 		public string GetRegion()
 		{
-			return state.Region.y();
+			return state.Region.GetText();
 		}
 
 		public string GetPath()
 		{
-			return ErrorChannel.y();
+			return ErrorChannel.GetText();
 		}
 
 		public string GetHttpMethod()
 		{
-			return base.CloseChannel.y();
+			return base.CloseChannel.GetText();
 		}
 
 		public void SetSecure(bool secure)
@@ -879,25 +879,25 @@ namespace QuadeRix
 
 		public void SetServiceName(string value)
 		{
-			state.ServiceName.L(value);
+			state.ServiceName.Set(value);
 			state.ServiceName.z();
 			UpdateEndpoint();
 		}
 
 		public void SetRegion(string value)
 		{
-			state.Region.L(value);
+			state.Region.Set(value);
 			UpdateEndpoint();
 		}
 
 		public void SetPath(string value)
 		{
-			ErrorChannel.L(value);
+			ErrorChannel.Set(value);
 		}
 
 		public void SetHttpMethod(string value)
 		{
-			base.CloseChannel.L(value);
+			base.CloseChannel.Set(value);
 		}
 
 		/// <summary>
@@ -907,23 +907,23 @@ namespace QuadeRix
 		public void BuildQueryUrl()
 		{
 			TextBuffer2 url = new TextBuffer2();
-			url.o(this.GetUrl());
-			url.o(GetPath());
+			url.Append(this.GetUrl());
+			url.Append(GetPath());
 			if (state.ParameterNames.S() > 0)
 			{
-				url.o("?");
+				url.Append("?");
 				for (int i = 0; i < state.ParameterNames.S(); i++)
 				{
 					if (i > 0)
 					{
-						url.o("&");
+						url.Append("&");
 					}
-					url.o(state.ParameterNames.G(i));
-					url.o("=");
-					url.o(queryValues.G(i));
+					url.Append(state.ParameterNames.G(i));
+					url.Append("=");
+					url.Append(queryValues.G(i));
 				}
 			}
-			ExecuteRequest(GetHttpMethod(), false, false, url.y());
+			ExecuteRequest(GetHttpMethod(), false, false, url.GetText());
 		}
 
 		private bool HasHeader(string name)
@@ -948,12 +948,12 @@ namespace QuadeRix
 		private void UpdateEndpoint()
 		{
 			TextBuffer2 url = new TextBuffer2();
-			url.o(base.GetSslEnabled() ? "https://" : "http://");
-			url.o(state.ServiceName.y());
-			url.o(".");
-			url.o(state.Region.y());
-			url.o(".amazonaws.com/");
-			IndexOfUrl(url.y());
+			url.Append(base.GetSslEnabled() ? "https://" : "http://");
+			url.Append(state.ServiceName.GetText());
+			url.Append(".");
+			url.Append(state.Region.GetText());
+			url.Append(".amazonaws.com/");
+			IndexOfUrl(url.GetText());
 		}
 
 		/// <summary>
@@ -963,22 +963,22 @@ namespace QuadeRix
 		protected internal void AppendHost(TextBuffer2 output)
 		{
 			TextBuffer2 url = new TextBuffer2();
-			url.L(this.GetUrl());
-			int start = url.dq("://");
+			url.Set(this.GetUrl());
+			int start = url.IndexOf("://");
 			if (start > 0)
 			{
 				start += 3;
-				int end = url.L("/", start);
+				int end = url.IndexOf("/", start);
 				if (end < 0)
 				{
-					end = url.j();
+					end = url.GetLength();
 				}
 				url.H(start, end);
-				output.o(url.y());
+				output.Append(url.GetText());
 			}
 			else
 			{
-				output.o(url.y());
+				output.Append(url.GetText());
 			}
 		}
 
@@ -1000,16 +1000,16 @@ namespace QuadeRix
 			{
 				for (int j = i + 1; j < state.ParameterNames.S(); j++)
 				{
-					firstName.L(state.ParameterNames.G(i));
-					firstValue.L(queryValues.G(i));
-					secondName.L(state.ParameterNames.G(j));
-					secondValue.L(queryValues.G(j));
-					if (RequestSigner.CompareStrings2(firstName.y(), secondName.y()) > 0)
+					firstName.Set(state.ParameterNames.G(i));
+					firstValue.Set(queryValues.G(i));
+					secondName.Set(state.ParameterNames.G(j));
+					secondValue.Set(queryValues.G(j));
+					if (RequestSigner.CompareStrings2(firstName.GetText(), secondName.GetText()) > 0)
 					{
-						state.ParameterNames.H(i, secondName.y());
-						state.ParameterNames.H(j, firstName.y());
-						queryValues.H(i, secondValue.y());
-						queryValues.H(j, firstValue.y());
+						state.ParameterNames.H(i, secondName.GetText());
+						state.ParameterNames.H(j, firstName.GetText());
+						queryValues.H(i, secondValue.GetText());
+						queryValues.H(j, firstValue.GetText());
 					}
 				}
 			}
@@ -1017,13 +1017,13 @@ namespace QuadeRix
 			{
 				if (i > 0)
 				{
-					output.o("&");
+					output.Append("&");
 				}
-				output.o(state.ParameterNames.G(i));
-				output.o("=");
-				output.o(queryValues.G(i));
+				output.Append(state.ParameterNames.G(i));
+				output.Append("=");
+				output.Append(queryValues.G(i));
 			}
-			output.o("\n");
+			output.Append("\n");
 		}
 
 		/// <summary>
@@ -1040,16 +1040,16 @@ namespace QuadeRix
 			{
 				for (int j = i + 1; j < names.S(); j++)
 				{
-					firstName.L(names.G(i));
-					secondName.L(names.G(j));
-					firstValue.L(values.G(i));
-					secondValue.L(values.G(j));
-					if (RequestSigner.CompareStrings2(firstName.y(), secondName.y()) > 0)
+					firstName.Set(names.G(i));
+					secondName.Set(names.G(j));
+					firstValue.Set(values.G(i));
+					secondValue.Set(values.G(j));
+					if (RequestSigner.CompareStrings2(firstName.GetText(), secondName.GetText()) > 0)
 					{
-						names.H(i, secondName.y());
-						names.H(j, firstName.y());
-						values.H(i, secondValue.y());
-						values.H(j, firstValue.y());
+						names.H(i, secondName.GetText());
+						names.H(j, firstName.GetText());
+						values.H(i, secondValue.GetText());
+						values.H(j, firstValue.GetText());
 					}
 				}
 			}
@@ -1061,9 +1061,9 @@ namespace QuadeRix
 			{
 				if (i > 0)
 				{
-					output.o(";");
+					output.Append(";");
 				}
-				output.o(names.G(i));
+				output.Append(names.G(i));
 			}
 		}
 
@@ -1071,10 +1071,10 @@ namespace QuadeRix
 		{
 			for (int i = 0; i < names.S(); i++)
 			{
-				output.o(names.G(i));
-				output.o(":");
-				output.o(values.G(i));
-				output.o("\n");
+				output.Append(names.G(i));
+				output.Append(":");
+				output.Append(values.G(i));
+				output.Append("\n");
 			}
 		}
 
@@ -1130,31 +1130,31 @@ namespace QuadeRix
 				FieldValue item = (FieldValue)items.GetItem(i);
 				TextBuffer2 key = new TextBuffer2();
 				int baseLength = -1;
-				key.L(prefix);
-				key.o(".");
+				key.Set(prefix);
+				key.Append(".");
 				key.v(i + 1);
 				if (!nameOnly)
 				{
-					key.o(".");
-					baseLength = key.j();
-					key.o("Name");
+					key.Append(".");
+					baseLength = key.GetLength();
+					key.Append("Name");
 				}
-				AddStringParam(key.y(), item.GetName(), "");
+				AddStringParam(key.GetText(), item.GetName(), "");
 				if (!nameOnly)
 				{
 					key.bt(baseLength);
 					if (item.GetDataType() == 2)
 					{
-						key.o("Value.BinaryValue");
+						key.Append("Value.BinaryValue");
 					}
 					else
 					{
-						key.o("Value.StringValue");
+						key.Append("Value.StringValue");
 					}
-					AddStringParam(key.y(), item.GetValueText(), "");
+					AddStringParam(key.GetText(), item.GetValueText(), "");
 					key.bt(baseLength);
-					key.o("Value.DataType");
-					AddStringParam(key.y(), FieldValue.GetTypeName(item.GetDataType()), "");
+					key.Append("Value.DataType");
+					AddStringParam(key.GetText(), FieldValue.GetTypeName(item.GetDataType()), "");
 				}
 			}
 			return 0;
@@ -1169,18 +1169,18 @@ namespace QuadeRix
 		{
 			TextBuffer2 prefix = new TextBuffer2();
 			TextBuffer2 headers = new TextBuffer2();
-			prefix.L(name);
-			prefix.o(": ");
-			headers.L(GetResponseHeaderText());
-			int start = headers.dq(prefix.y());
+			prefix.Set(name);
+			prefix.Append(": ");
+			headers.Set(GetResponseHeaderText());
+			int start = headers.IndexOf(prefix.GetText());
 			if (start >= 0)
 			{
-				start += prefix.j();
-				int end = headers.L(SessionBase.NewLine, start);
+				start += prefix.GetLength();
+				int end = headers.IndexOf(SessionBase.NewLine, start);
 				if (end > start)
 				{
 					headers.H(start, end);
-					value.L(headers.y());
+					value.Set(headers.GetText());
 				}
 			}
 		}
@@ -1202,100 +1202,100 @@ namespace QuadeRix
 			// The Date and x-amz-date headers are added before the header list is copied below, so
 			// both of them become signed headers.
 			RequestSigner.SetAmzDate(date, amzDate);
-			this.AddHeader("Date", date.y());
-			this.AddHeader("x-amz-date", amzDate.y());
-			versionHeader.L("x-amz-");
-			versionHeader.o(GetServiceName());
-			versionHeader.o("-version");
+			this.AddHeader("Date", date.GetText());
+			this.AddHeader("x-amz-date", amzDate.GetText());
+			versionHeader.Set("x-amz-");
+			versionHeader.Append(GetServiceName());
+			versionHeader.Append("-version");
 			// The version header may already be present from SendSignedV4. This check keeps it
 			// from being added twice, since a duplicate would show up twice in the signed header
 			// list.
-			if (!HasHeader(versionHeader.y()))
+			if (!HasHeader(versionHeader.GetText()))
 			{
-				this.AddHeader(versionHeader.y(), GetApiVersion());
+				this.AddHeader(versionHeader.GetText(), GetApiVersion());
 			}
 			StringList headerNames = new StringList();
 			StringList headerValues = new StringList();
 			TextBuffer2 headerName = new TextBuffer2();
 			for (int i = 0; i < base.Requests.S(); i++)
 			{
-				headerName.L(base.Requests.G(i));
+				headerName.Set(base.Requests.G(i));
 				// Header names are passed through z() before they are sorted and joined into
 				// SignedHeaders. The "host" entry below is added directly in lowercase.
 				headerName.z();
-				headerNames.q(headerName.y());
+				headerNames.q(headerName.GetText());
 				headerValues.q(Batches.G(i));
 			}
 			AppendHost(host);
 			headerNames.q("host");
-			headerValues.q(host.y());
+			headerValues.q(host.GetText());
 			SortHeaders(headerNames, headerValues);
 			AppendSignedHeaders(signedHeaders, headerNames);
 			TextBuffer2 canonical = new TextBuffer2();
 			TextBuffer2 path = new TextBuffer2();
-			canonical.o(GetHttpMethod());
-			canonical.o("\n/");
-			path.L(GetPath());
+			canonical.Append(GetHttpMethod());
+			canonical.Append("\n/");
+			path.Set(GetPath());
 			// A "%2F" in the path is turned back into "/" before it goes into the canonical
 			// request, so encoded slashes are signed as path separators.
 			path.NX("%2F", "/");
-			canonical.o(path.y());
-			canonical.o("\n");
+			canonical.Append(path.GetText());
+			canonical.Append("\n");
 			this.AppendCanonicalQuery(canonical);
 			AppendCanonicalHeaders(canonical, headerNames, headerValues);
-			canonical.o("\n");
-			canonical.o(signedHeaders.y());
-			canonical.o("\n");
-			canonical.o(payloadHash);
+			canonical.Append("\n");
+			canonical.Append(signedHeaders.GetText());
+			canonical.Append("\n");
+			canonical.Append(payloadHash);
 			TextBuffer2 stringToSign = new TextBuffer2();
-			stringToSign.o("AWS4-HMAC-SHA256\n");
-			stringToSign.o(amzDate.y());
-			stringToSign.o("\n");
+			stringToSign.Append("AWS4-HMAC-SHA256\n");
+			stringToSign.Append(amzDate.GetText());
+			stringToSign.Append("\n");
 			TextBuffer2 scope = new TextBuffer2();
 			TextBuffer2 day = new TextBuffer2();
-			day.L(amzDate.y());
+			day.Set(amzDate.GetText());
 			// The first eight characters of the amz date form the day part of the credential
 			// scope. For example, "20240101T120000Z" gives "20240101".
 			day.H(0, 8);
-			scope.L(day.y());
-			scope.o("/");
-			scope.o(GetRegion());
-			scope.o("/");
-			scope.o(GetServiceName());
-			scope.o("/aws4_request");
-			stringToSign.o(scope.y());
-			stringToSign.o("\n");
+			scope.Set(day.GetText());
+			scope.Append("/");
+			scope.Append(GetRegion());
+			scope.Append("/");
+			scope.Append(GetServiceName());
+			scope.Append("/aws4_request");
+			stringToSign.Append(scope.GetText());
+			stringToSign.Append("\n");
 			TextBuffer2 canonicalHash = new TextBuffer2();
 			HashSha256(canonical, canonicalHash);
-			stringToSign.o(canonicalHash.y());
+			stringToSign.Append(canonicalHash.GetText());
 			// The signing key is derived as a chain: HMAC("AWS4"+secret, day), then region, then
 			// service, then "aws4_request". Each step's output becomes the key for the next step.
 			// The last HMAC is taken over the string to sign and is hex-encoded to give the
 			// signature.
 			TextBuffer2 key = new TextBuffer2();
 			TextBuffer2 mac = new TextBuffer2();
-			key.o("AWS4");
-			key.o(GetSecretKey());
-			ComputeHmac(key, day.y(), mac);
-			key.k(mac.y(), mac.j());
+			key.Append("AWS4");
+			key.Append(GetSecretKey());
+			ComputeHmac(key, day.GetText(), mac);
+			key.k(mac.GetText(), mac.GetLength());
 			ComputeHmac(key, GetRegion(), mac);
-			key.k(mac.y(), mac.j());
+			key.k(mac.GetText(), mac.GetLength());
 			ComputeHmac(key, GetServiceName(), mac);
-			key.k(mac.y(), mac.j());
+			key.k(mac.GetText(), mac.GetLength());
 			ComputeHmac(key, "aws4_request", mac);
-			key.k(mac.y(), mac.j());
-			ComputeHmac(key, stringToSign.y(), mac);
+			key.k(mac.GetText(), mac.GetLength());
+			ComputeHmac(key, stringToSign.GetText(), mac);
 			TextBuffer2 signature = new TextBuffer2();
 			this.EncodeHex(mac, signature);
-			authorization.L("AWS4-HMAC-SHA256 Credential=");
-			authorization.o(GetAccessKeyId());
-			authorization.o("/");
-			authorization.o(scope.y());
-			authorization.o(",SignedHeaders=");
-			authorization.o(signedHeaders.y());
-			authorization.o(",Signature=");
-			authorization.o(signature.y());
-			this.AddHeader("Authorization", authorization.y());
+			authorization.Set("AWS4-HMAC-SHA256 Credential=");
+			authorization.Append(GetAccessKeyId());
+			authorization.Append("/");
+			authorization.Append(scope.GetText());
+			authorization.Append(",SignedHeaders=");
+			authorization.Append(signedHeaders.GetText());
+			authorization.Append(",Signature=");
+			authorization.Append(signature.GetText());
+			this.AddHeader("Authorization", authorization.GetText());
 		}
 
 		protected internal void ComputeHmac(TextBuffer2 key, string data, TextBuffer2 output)
@@ -1304,9 +1304,9 @@ namespace QuadeRix
 			// whole into the next call.
 			TextBuffer2 keyCopy = new TextBuffer2();
 			TextBuffer2 message = new TextBuffer2();
-			keyCopy.k(key.y(), key.j());
-			message.L(data);
-			output.L();
+			keyCopy.k(key.GetText(), key.GetLength());
+			message.Set(data);
+			output.Reset();
 			signer.TryComputeHmac(keyCopy, message, "SHA-256", output, false);
 		}
 
@@ -1321,7 +1321,7 @@ namespace QuadeRix
 		/// </summary>
 		protected internal void ComputeHash(TextBuffer2 input, string algorithm, int format, TextBuffer2 output)
 		{
-			byte[] data = EncodingHelper.EncodePlatformText(input.y());
+			byte[] data = EncodingHelper.EncodePlatformText(input.GetText());
 			byte[] hash = new byte[0];
 			try
 			{
@@ -1331,7 +1331,7 @@ namespace QuadeRix
 			{
 				throw new ConnectionException(601, TransferPump.ReplaceText<string, string, string>("Error when using hashing data with hash method '", algorithm, "'.", '\u0300', '\u034B'));
 			}
-			output.L();
+			output.Reset();
 			if (format == 0)
 			{
 				output.P(hash);
@@ -1350,16 +1350,16 @@ namespace QuadeRix
 
 		protected internal void EncodeHex(TextBuffer2 input, TextBuffer2 output)
 		{
-			byte[] data = EncodingHelper.EncodePlatformText(input.y());
+			byte[] data = EncodingHelper.EncodePlatformText(input.GetText());
 			byte[] encoded = MultiFormatCodec.EncodeBytesToHex(data, false);
-			output.o(EncodingHelper.DecodeWithCharset(encoded, "US-ASCII"));
+			output.Append(EncodingHelper.DecodeWithCharset(encoded, "US-ASCII"));
 		}
 
 		protected internal void EncodeLatin1(TextBuffer2 input, TextBuffer2 output)
 		{
-			byte[] data = EncodingHelper.EncodePlatformText(input.y());
+			byte[] data = EncodingHelper.EncodePlatformText(input.GetText());
 			byte[] decoded = MultiFormatCodec.DecodeHexBytes(data);
-			output.o(EncodingHelper.DecodeWithCharset(decoded, "ISO-8859-1"));
+			output.Append(EncodingHelper.DecodeWithCharset(decoded, "ISO-8859-1"));
 		}
 
 		protected internal void JoinList(StringList items, string separator, TextBuffer2 output)
@@ -1368,9 +1368,9 @@ namespace QuadeRix
 			{
 				if (i > 0)
 				{
-					output.o(separator);
+					output.Append(separator);
 				}
-				output.o(items.G(i));
+				output.Append(items.G(i));
 			}
 		}
 
@@ -1385,26 +1385,26 @@ namespace QuadeRix
 			{
 				if (output.dy(separator))
 				{
-					output.H(0, output.j() - length);
+					output.H(0, output.GetLength() - length);
 				}
 				if (value.dE(separator))
 				{
 					value.db(length);
 				}
-				output.o(separator);
-				output.o(value.y());
+				output.Append(separator);
+				output.Append(value.GetText());
 			}
 			else
 			{
-				output.o(value.y());
+				output.Append(value.GetText());
 			}
 		}
 
 		protected internal string EncodeValue(string value)
 		{
-			state.ValueBuffer.L();
+			state.ValueBuffer.Reset();
 			EncodeUnreserved(value, state.ValueBuffer);
-			return state.ValueBuffer.y();
+			return state.ValueBuffer.GetText();
 		}
 
 		protected internal override void WriteAuthHeaders(TextBuffer3 output)

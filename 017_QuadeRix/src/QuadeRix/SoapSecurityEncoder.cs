@@ -143,7 +143,7 @@ namespace QuadeRix
 				boundary = "MIMEBoundary_" + Guid.NewGuid().ToString("N");
 			if (startId.Length == 0)
 				startId = "soappart-" + Guid.NewGuid().ToString("N") + "@as4";
-			headers.o("MIME-Version: 1.0\r\nContent-Type: multipart/related; boundary=\"" + boundary + "\"; type=\"" + SoapMediaType() + "\"; start=\"<" + startId + ">\"");
+			headers.Append("MIME-Version: 1.0\r\nContent-Type: multipart/related; boundary=\"" + boundary + "\"; type=\"" + SoapMediaType() + "\"; start=\"<" + startId + ">\"");
 		}
 
 		/// <summary>Takes the Content-Type (boundary, start part) from a block of HTTP or MIME headers.</summary>
@@ -348,7 +348,7 @@ namespace QuadeRix
 				part.SetTransformMode(MimeAttachment.ModeContentSignature);
 				if (!part.ComputeDigest(digest, false))
 					throw new ConnectionException(1207, "Could not compute the digest of part " + part.GetContentId());
-				references.Add(XmlSecurityHelper.BuildReferenceXml("cid:" + part.GetContentId(), MimeAttachment.ContentSignatureTransform, "", DigestUri(hashName), Convert.ToBase64String(digest.A())));
+				references.Add(XmlSecurityHelper.BuildReferenceXml("cid:" + part.GetContentId(), MimeAttachment.ContentSignatureTransform, "", DigestUri(hashName), Convert.ToBase64String(digest.ToArray())));
 			}
 			string tokenId = "X509-" + Guid.NewGuid().ToString("N");
 			string keyInfo = "<ds:KeyInfo><wsse:SecurityTokenReference><wsse:Reference URI=\"#" + tokenId + "\" ValueType=\"" + X509Type + "\"/></wsse:SecurityTokenReference></ds:KeyInfo>";
@@ -603,7 +603,7 @@ namespace QuadeRix
 					TextBuffer2 digest = new TextBuffer2();
 					if (!part.ComputeDigest(digest, false))
 						throw new ConnectionException(1207, "Could not compute the digest of " + uri);
-					actual = Convert.ToBase64String(digest.A());
+					actual = Convert.ToBase64String(digest.ToArray());
 				}
 				if (actual != expected)
 					throw new ConnectionException(1207, "Digest mismatch for " + uri);

@@ -36,12 +36,12 @@ internal sealed class QueueOptions : System.ICloneable {
 		state.Footer = new TextBuffer2();
 		state.Extra = new TextBuffer2();
 		state.Tail = new TextBuffer2();
-		state.Header.L("");
-		state.Body.L("");
-		state.Trailer.L("");
-		state.Footer.L("");
-		state.Extra.L("");
-		state.Tail.L("");
+		state.Header.Set("");
+		state.Body.Set("");
+		state.Trailer.Set("");
+		state.Footer.Set("");
+		state.Extra.Set("");
+		state.Tail.Set("");
 		state.Length = 0;
 		state.IsChunked = false;
 		state.IsFinal = false;
@@ -55,39 +55,39 @@ internal sealed class QueueOptions : System.ICloneable {
 		state.Footer = new TextBuffer2();
 		state.Extra = new TextBuffer2();
 		state.Tail = new TextBuffer2();
-		state.Header.L(name);
-		state.Body.L(url);
-		state.Trailer.L(arn);
-		state.Footer.L(region);
-		state.Extra.L(label);
-		state.Tail.L(tag);
+		state.Header.Set(name);
+		state.Body.Set(url);
+		state.Trailer.Set(arn);
+		state.Footer.Set(region);
+		state.Extra.Set(label);
+		state.Tail.Set(tag);
 		state.Length = timeout;
 		state.IsChunked = enabled;
 		state.IsFinal = hidden;
 	}
 
 	public string GetLabel () {
-		return state.Extra.y() as string;
+		return state.Extra.GetText() as string;
 	}
 
 	public string GetTag () {
-		return (string)state.Tail.y();
+		return (string)state.Tail.GetText();
 	}
 
 	public string GetRegion () {
-		return state.Footer.y() as string;
+		return state.Footer.GetText() as string;
 	}
 
 	public string GetArn () {
-		return state.Trailer.y() as string;
+		return state.Trailer.GetText() as string;
 	}
 
 	public string GetName () {
-		return state.Header.y() as string;
+		return state.Header.GetText() as string;
 	}
 
 	public string GetUrl () {
-		return state.Body.y() as string;
+		return state.Body.GetText() as string;
 	}
 
 	public int GetTimeout () {
@@ -103,27 +103,27 @@ internal sealed class QueueOptions : System.ICloneable {
 	}
 
 	public void SetLabel (string value) {
-		state.Extra.L(value);
+		state.Extra.Set(value);
 	}
 
 	public void SetTag (string value) {
-		state.Tail.L(value);
+		state.Tail.Set(value);
 	}
 
 	public void SetRegion (string value) {
-		state.Footer.L(value);
+		state.Footer.Set(value);
 	}
 
 	public void SetArn (string value) {
-		state.Trailer.L(value);
+		state.Trailer.Set(value);
 	}
 
 	public void SetName (string value) {
-		state.Header.L(value);
+		state.Header.Set(value);
 	}
 
 	public void SetUrl (string value) {
-		state.Body.L(value);
+		state.Body.Set(value);
 	}
 
 	public void SetTimeout (int value) {
@@ -142,7 +142,7 @@ internal sealed class QueueOptions : System.ICloneable {
 	/// Builds a new instance from the current values, so the copy gets its own buffers.
 	/// </summary>
 	public object Clone () {
-		return new QueueOptions(state.Header.y(), state.Body.y(), state.Trailer.y(), state.Footer.y(), state.Length, state.IsChunked, state.Extra.y(), state.Tail.y(), state.IsFinal);
+		return new QueueOptions(state.Header.GetText(), state.Body.GetText(), state.Trailer.GetText(), state.Footer.GetText(), state.Length, state.IsChunked, state.Extra.GetText(), state.Tail.GetText(), state.IsFinal);
 	}
 }
 
@@ -168,12 +168,12 @@ internal sealed class ReceiveMdnSettings : System.ICloneable {
 		details.V = new TextBuffer2();
 		details.E = new TextBuffer2();
 		disposition = new TextBuffer2();
-		messageId.L("");
-		originator.L("");
-		details.k.L("");
-		details.V.L("");
-		details.E.L("");
-		disposition.L("");
+		messageId.Set("");
+		originator.Set("");
+		details.k.Set("");
+		details.V.Set("");
+		details.E.Set("");
+		disposition.Set("");
 		details.p = 0;
 		details.j = 0;
 		retryCount = 0;
@@ -187,12 +187,12 @@ internal sealed class ReceiveMdnSettings : System.ICloneable {
 		details.V = new TextBuffer2();
 		details.E = new TextBuffer2();
 		disposition = new TextBuffer2();
-		messageId.L(messageIdValue);
-		originator.L(originatorValue);
-		details.k.L(recipient);
-		details.V.L(subject);
-		details.E.L(address);
-		disposition.L(dispositionValue);
+		messageId.Set(messageIdValue);
+		originator.Set(originatorValue);
+		details.k.Set(recipient);
+		details.V.Set(subject);
+		details.E.Set(address);
+		disposition.Set(dispositionValue);
 		details.p = timeoutSeconds;
 		details.j = port;
 		retryCount = retries;
@@ -200,27 +200,27 @@ internal sealed class ReceiveMdnSettings : System.ICloneable {
 	}
 
 	public string GetMessageId () {
-		return messageId.y() as string;
+		return messageId.GetText() as string;
 	}
 
 	public string GetAddress () {
-		return (string)details.E.y();
+		return (string)details.E.GetText();
 	}
 
 	public string GetRecipient () {
-		return (string)details.k.y();
+		return (string)details.k.GetText();
 	}
 
 	public string GetDisposition () {
-		return (string)disposition.y();
+		return (string)disposition.GetText();
 	}
 
 	public string GetOriginator () {
-		return (string)originator.y();
+		return (string)originator.GetText();
 	}
 
 	public string GetSubject () {
-		return details.V.y() as string;
+		return details.V.GetText() as string;
 	}
 
 	public int GetPort () {
@@ -240,27 +240,27 @@ internal sealed class ReceiveMdnSettings : System.ICloneable {
 	}
 
 	public void SetMessageId (string value) {
-		messageId.L(value);
+		messageId.Set(value);
 	}
 
 	public void SetAddress (string value) {
-		details.E.L(value);
+		details.E.Set(value);
 	}
 
 	public void SetRecipient (string value) {
-		details.k.L(value);
+		details.k.Set(value);
 	}
 
 	public void SetDisposition (string value) {
-		disposition.L(value);
+		disposition.Set(value);
 	}
 
 	public void SetOriginator (string value) {
-		originator.L(value);
+		originator.Set(value);
 	}
 
 	public void SetSubject (string value) {
-		details.V.L(value);
+		details.V.Set(value);
 	}
 
 	public void SetPort (int value) {
@@ -283,7 +283,7 @@ internal sealed class ReceiveMdnSettings : System.ICloneable {
 	/// Builds a new instance from the current values, so the copy gets its own buffers.
 	/// </summary>
 	public object Clone () {
-		return new ReceiveMdnSettings(messageId.y(), originator.y(), details.k.y(), details.V.y(), details.E.y(), disposition.y(), details.p, details.j, retryCount, details.q);
+		return new ReceiveMdnSettings(messageId.GetText(), originator.GetText(), details.k.GetText(), details.V.GetText(), details.E.GetText(), disposition.GetText(), details.p, details.j, retryCount, details.q);
 	}
 }
 
@@ -326,7 +326,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		((ProxyClient)this).hasListener = true;
 		// The signing version must be set before GetAccessKeyId runs, because PrepareRequest
 		// inside it branches on this value.
-		SigningVersion.L("4");
+		SigningVersion.Set("4");
 		// A ConnectionException during the initial reset is swallowed, so construction always
 		// completes.
 		try
@@ -347,11 +347,11 @@ internal sealed class SqsClient : SignedQueryRequest {
 	}
 
 	public int SetQueueNamePrefix (string prefix) {
-		return settings.CipherData.L(prefix);
+		return settings.CipherData.Set(prefix);
 	}
 
 	public int IndexOfAction (string value) {
-		return buffer.L(value);
+		return buffer.Set(value);
 	}
 
 	public int SetVisibilityTimeout (int timeout) {
@@ -372,21 +372,21 @@ internal sealed class SqsClient : SignedQueryRequest {
 		settings.IsOaep = useHttps;
 		if (settings.IsOaep)
 		{
-			settings.KeyValue.L("https://queue.amazonaws.com/");
+			settings.KeyValue.Set("https://queue.amazonaws.com/");
 		}
 		else
 		{
-			settings.KeyValue.L("http://queue.amazonaws.com/");
+			settings.KeyValue.Set("http://queue.amazonaws.com/");
 		}
 		return 0;
 	}
 
 	public string ResetRequest () {
-		return settings.CipherData.y() as string;
+		return settings.CipherData.GetText() as string;
 	}
 
 	public string GetBuffer () {
-		return (string)buffer.y();
+		return (string)buffer.GetText();
 	}
 
 	public int GetPath () {
@@ -412,9 +412,9 @@ internal sealed class SqsClient : SignedQueryRequest {
 	/// </summary>
 	public int GetAccessKeyId () {
 		ListClearer.ClearList<ArrayList>(messageAttributes, '\u027B', '\u0228');
-		settings.KeyValue.L("http://queue.amazonaws.com/");
+		settings.KeyValue.Set("http://queue.amazonaws.com/");
 		IndexOfApiVersion("2009-02-01");
-		IndexOfUrl(settings.KeyValue.y());
+		IndexOfUrl(settings.KeyValue.GetText());
 		base.IndexOfAction("/ErrorResponse/Error/Code");
 		IndexOfEndpoint("/ErrorResponse/Error/Message");
 		SetServiceName("sqs");
@@ -437,36 +437,36 @@ internal sealed class SqsClient : SignedQueryRequest {
 	private int SendAction (string queuePath) {
 		TextBuffer2 url = new TextBuffer2();
 		TextBuffer2 path = new TextBuffer2();
-		url.L(settings.KeyValue.y());
+		url.Set(settings.KeyValue.GetText());
 		// A trailing slash is guaranteed so the queue path appended or set afterwards joins the
 		// endpoint as one segment.
 		if (!url.dy("/"))
 		{
-			url.o("/");
+			url.Append("/");
 		}
 		if (queuePath != null)
 		{
-			path.L(queuePath);
+			path.Set(queuePath);
 		}
 		// Signing version "4" sets the path, region and headers separately before building the
 		// query URL. Any other version appends the path to the endpoint and sends a plain GET.
 		if (SigningVersion.dn("4"))
 		{
-			SetPath(path.y());
-			IndexOfUrl(url.y());
+			SetPath(path.GetText());
+			IndexOfUrl(url.GetText());
 			ResolveRegion();
 			UseGetMethod();
 			AddVersionHeader();
 			// The payload hash must be computed before ApplySigV4Headers, because that call reads
 			// the hash back from settings.Nonce.
 			AddPayloadHashHeader();
-			ApplySigV4Headers(settings.Nonce.y());
+			ApplySigV4Headers(settings.Nonce.GetText());
 			BuildQueryUrl();
 		}
 		else
 		{
-			url.b(path.A());
-			IndexOfUrl(url.y());
+			url.b(path.ToArray());
+			IndexOfUrl(url.GetText());
 			SendGetRequest();
 		}
 		return 0;
@@ -531,25 +531,25 @@ internal sealed class SqsClient : SignedQueryRequest {
 		TextBuffer2 header = new TextBuffer2();
 		ClearParams();
 		// With service name "sqs" this builds the header name "x-amz-sqs-version".
-		header.o("x-amz-");
-		header.o(base.GetServiceName());
-		header.o("-version");
-		AddHeader(header.y(), base.GetApiVersion());
+		header.Append("x-amz-");
+		header.Append(base.GetServiceName());
+		header.Append("-version");
+		AddHeader(header.GetText(), base.GetApiVersion());
 	}
 
 	private void AddPayloadHashHeader () {
 		TextBuffer2 payload = new TextBuffer2();
 		// settings.Nonce is emptied and then refilled with the SHA-256 of the payload. It holds
 		// that value until the next request.
-		settings.Nonce.L();
+		settings.Nonce.Reset();
 		ParseResponseStream(payload);
 		HashSha256(payload, settings.Nonce);
-		AddHeader("x-amz-content-sha256", settings.Nonce.y());
+		AddHeader("x-amz-content-sha256", settings.Nonce.GetText());
 	}
 
 	private void ResolveRegion () {
 		TextBuffer2 host = new TextBuffer2();
-		host.P(settings.KeyValue.A());
+		host.P(settings.KeyValue.ToArray());
 		host.z();
 		// The legacy host and the named regional hosts each map to a fixed region. For any other
 		// host, "us-east-1" is used only when the check on the current region returns 0; otherwise
@@ -614,9 +614,9 @@ internal sealed class SqsClient : SignedQueryRequest {
 		ListClearer.ClearList<ArrayList>(settings.KeyCertificate, '\u0246', '\u0215');
 		AddParameter("Action", "ListQueues");
 		// An empty prefix leaves QueueNamePrefix out, so all queues are listed.
-		if (settings.CipherData.j() > 0)
+		if (settings.CipherData.GetLength() > 0)
 		{
-			AddParameter("QueueNamePrefix", settings.CipherData.y());
+			AddParameter("QueueNamePrefix", settings.CipherData.GetText());
 		}
 		SendAction(null);
 		cache.wf("/ListQueuesResponse/ListQueuesResult");
@@ -629,17 +629,17 @@ internal sealed class SqsClient : SignedQueryRequest {
 			TextBuffer2 url = new TextBuffer2();
 			TextBuffer2 name = new TextBuffer2();
 			QueueAttribute queue = new QueueAttribute();
-			path.L("/ListQueuesResponse/ListQueuesResult/[");
+			path.Set("/ListQueuesResponse/ListQueuesResult/[");
 			path.v(index);
-			path.o("]");
-			cache.wf(path.y());
-			url.L(cache.Os());
-			name.L(url.y());
+			path.Append("]");
+			cache.wf(path.GetText());
+			url.Set(cache.Os());
+			name.Set(url.GetText());
 			// The name is the text after the position Nb returns; the +1 drops the slash itself.
 			name.db(url.Nb('/', 8) + 1);
-			FireQueue(name.y(), url.y());
-			queue.SetName(name.y());
-			queue.SetValue(url.y());
+			FireQueue(name.GetText(), url.GetText());
+			queue.SetName(name.GetText());
+			queue.SetValue(url.GetText());
 			SessionHandler.CollectState<ArrayList, object>(settings.KeyCertificate, queue, 638, 539);
 			index++;
 		}
@@ -656,15 +656,15 @@ internal sealed class SqsClient : SignedQueryRequest {
 		{
 			TextBuffer2 timeout = new TextBuffer2();
 			timeout.v(visibilityTimeout);
-			AddParameter("DefaultVisibilityTimeout", timeout.y());
+			AddParameter("DefaultVisibilityTimeout", timeout.GetText());
 		}
 		SendAction(null);
 		cache.wf("/CreateQueueResponse/CreateQueueResult/QueueUrl");
-		settings.DigestData.L(cache.Os());
+		settings.DigestData.Set(cache.Os());
 		// The queue URL is cut the same way as in the listing, so the returned value is the name
 		// part, not the full URL.
 		settings.DigestData.db(settings.DigestData.Nb('/', 8) + 1);
-		return (string)settings.DigestData.y();
+		return (string)settings.DigestData.GetText();
 	}
 
 	/// <summary>
@@ -678,9 +678,9 @@ internal sealed class SqsClient : SignedQueryRequest {
 		SendAction(null);
 		cache.wf("/GetQueueUrlResponse/GetQueueUrlResult/QueueUrl");
 		TextBuffer2 queue = new TextBuffer2();
-		queue.L(cache.Os());
+		queue.Set(cache.Os());
 		queue.db(queue.Nb('/', 8) + 1);
-		return (string)queue.y();
+		return (string)queue.GetText();
 	}
 
 	public string SendMessage (string queuePath, string body) {
@@ -691,8 +691,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		AddAttributeList("MessageAttribute", messageAttributes, false);
 		SendAction(queuePath);
 		cache.wf("/SendMessageResponse/SendMessageResult/MessageId");
-		settings.EncryptionMethod.L(cache.Os());
-		return settings.EncryptionMethod.y() as string;
+		settings.EncryptionMethod.Set(cache.Os());
+		return settings.EncryptionMethod.GetText() as string;
 	}
 
 	public string ChangeMessageVisibility (string queuePath, string receiptHandle, int timeout) {
@@ -702,8 +702,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		AddParameter("ReceiptHandle", receiptHandle);
 		SendAction(queuePath);
 		cache.wf("/ChangeMessageVisibilityResponse/ResponseMetadata/RequestId");
-		requestId.L(cache.Os());
-		return requestId.y() as string;
+		requestId.Set(cache.Os());
+		return requestId.GetText() as string;
 	}
 
 	public string AddStringParam (string queuePath, string attributeName, string attributeValue) {
@@ -714,8 +714,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		AddParameter("Attribute.1.Value", attributeValue);
 		SendAction(queuePath);
 		cache.wf("/SetQueueAttributesResponse/ResponseMetadata/RequestId");
-		requestId.L(cache.Os());
-		return requestId.y() as string;
+		requestId.Set(cache.Os());
+		return requestId.GetText() as string;
 	}
 
 	public string GetQueueAttributes (string queuePath) {
@@ -724,7 +724,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		AddParameter("AttributeName", "All");
 		SendAction(queuePath);
 		cache.wf("/GetQueueAttributesResponse/ResponseMetadata/RequestId");
-		requestId.L(cache.Os());
+		requestId.Set(cache.Os());
 		cache.wf("/GetQueueAttributesResponse/GetQueueAttributesResult");
 		int count = cache.Od();
 		int index = 1;
@@ -750,7 +750,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 			ArgumentItems.AddItem(attribute);
 			index++;
 		}
-		return (string)requestId.y();
+		return (string)requestId.GetText();
 	}
 
 	public string AddPermission (string queuePath, string label, string accountId, string actionName) {
@@ -762,8 +762,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		AddParameter("ActionName.1", actionName);
 		SendAction(queuePath);
 		cache.wf("/AddPermissionResponse/ResponseMetadata/RequestId");
-		requestId.L(cache.Os());
-		return (string)requestId.y();
+		requestId.Set(cache.Os());
+		return (string)requestId.GetText();
 	}
 
 	public string RemovePermission (string queuePath, string label) {
@@ -772,8 +772,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		AddParameter("Label", label);
 		SendAction(queuePath);
 		cache.wf("/RemovePermissionResponse/ResponseMetadata/RequestId");
-		requestId.L(cache.Os());
-		return requestId.y() as string;
+		requestId.Set(cache.Os());
+		return requestId.GetText() as string;
 	}
 
 	public int ReceiveMessage (string queuePath) {
@@ -783,7 +783,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		ListClearer.ClearList<ArrayList>(messages, '\u02A8', '\u02FB');
 		AddParameter("Action", "ReceiveMessage");
 		maxMessages.v(settings.KeySize);
-		AddParameter("MaxNumberOfMessages", maxMessages.y());
+		AddParameter("MaxNumberOfMessages", maxMessages.GetText());
 		// namesOnly is true here, so only attribute names are sent, selecting which attributes the
 		// service returns.
 		AddAttributeList("MessageAttributeName", messageAttributes, true);
@@ -792,7 +792,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		{
 			TextBuffer2 timeout = new TextBuffer2();
 			timeout.v(visibilityTimeout);
-			AddParameter("VisibilityTimeout", timeout.y());
+			AddParameter("VisibilityTimeout", timeout.GetText());
 		}
 		SendAction(queuePath);
 		cache.wf("/ReceiveMessageResponse/ReceiveMessageResult");
@@ -806,41 +806,41 @@ internal sealed class SqsClient : SignedQueryRequest {
 			TextBuffer2 md5 = new TextBuffer2();
 			TextBuffer2 path = new TextBuffer2();
 			SqsMessage message = new SqsMessage();
-			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.Set("/ReceiveMessageResponse/ReceiveMessageResult/[");
 			path.v(index);
-			path.o("]/MessageId");
-			cache.wf(path.y());
-			messageId.L(cache.Os());
-			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.Append("]/MessageId");
+			cache.wf(path.GetText());
+			messageId.Set(cache.Os());
+			path.Set("/ReceiveMessageResponse/ReceiveMessageResult/[");
 			path.v(index);
-			path.o("]/ReceiptHandle");
-			cache.wf(path.y());
-			receiptHandle.L(cache.Os());
-			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.Append("]/ReceiptHandle");
+			cache.wf(path.GetText());
+			receiptHandle.Set(cache.Os());
+			path.Set("/ReceiveMessageResponse/ReceiveMessageResult/[");
 			path.v(index);
-			path.o("]/Body");
-			cache.wf(path.y());
-			body.L(cache.Os());
-			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.Append("]/Body");
+			cache.wf(path.GetText());
+			body.Set(cache.Os());
+			path.Set("/ReceiveMessageResponse/ReceiveMessageResult/[");
 			path.v(index);
-			path.o("]/MD5OfBody");
-			cache.wf(path.y());
-			md5.L(cache.Os());
-			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.Append("]/MD5OfBody");
+			cache.wf(path.GetText());
+			md5.Set(cache.Os());
+			path.Set("/ReceiveMessageResponse/ReceiveMessageResult/[");
 			path.v(index);
-			path.o("]/MessageAttribute");
+			path.Append("]/MessageAttribute");
 			// Attributes are walked by 1-based index until no element exists at the next index, so
 			// a message without MessageAttribute skips this block entirely.
-			if (cache.wt(path.y()))
+			if (cache.wt(path.GetText()))
 			{
 				int attributeIndex = 1;
-				path.o("[");
+				path.Append("[");
 				// prefixLength marks the path just after "[", so each pass cuts back to it and
 				// appends the next index. For example, ".../MessageAttribute[" plus 2 plus "]".
-				int prefixLength = path.j();
+				int prefixLength = path.GetLength();
 				path.v(attributeIndex);
-				path.o("]");
-				while (cache.wt(path.y()))
+				path.Append("]");
+				while (cache.wt(path.GetText()))
 				{
 					TextBuffer2 name = new TextBuffer2();
 					TextBuffer2 dataType = new TextBuffer2();
@@ -848,52 +848,52 @@ internal sealed class SqsClient : SignedQueryRequest {
 					// baseLength marks ".../MessageAttribute[n]", so each child path (Name,
 					// Value/DataType, value) is built from the same base rather than stacked on
 					// the previous one.
-					int baseLength = path.j();
-					path.o("/Name");
-					cache.wf(path.y());
-					name.L(cache.Os());
+					int baseLength = path.GetLength();
+					path.Append("/Name");
+					cache.wf(path.GetText());
+					name.Set(cache.Os());
 					path.bt(baseLength);
-					path.o("/Value/DataType");
-					cache.wf(path.y());
-					dataType.L(cache.Os());
+					path.Append("/Value/DataType");
+					cache.wf(path.GetText());
+					dataType.Set(cache.Os());
 					// A type index of 2 selects the BinaryValue element; every other data type is
 					// read from StringValue.
 					path.bt(baseLength);
-					int typeIndex = FieldValue.GetTypeIndex(dataType.y());
+					int typeIndex = FieldValue.GetTypeIndex(dataType.GetText());
 					if (typeIndex == 2)
 					{
-						path.o("/Value/BinaryValue");
+						path.Append("/Value/BinaryValue");
 					}
 					else
 					{
-						path.o("/Value/StringValue");
+						path.Append("/Value/StringValue");
 					}
-					cache.wf(path.y());
-					value.L(cache.Os());
+					cache.wf(path.GetText());
+					value.Set(cache.Os());
 					// Only attributes already present in messageAttributes by name receive the
 					// returned type and value. Names the response carries that are not in the list
 					// are dropped, and with duplicate names only the first match is updated.
 					for (int i = 0; i < messageAttributes.GetCount(); i++)
 					{
 						FieldValue attribute = (FieldValue)messageAttributes.GetItem(i);
-						if (((SessionBase)this).CompareOrdinal(attribute.GetName(), name.y()) == 0)
+						if (((SessionBase)this).CompareOrdinal(attribute.GetName(), name.GetText()) == 0)
 						{
 							attribute.SetDataType(typeIndex);
-							attribute.SetValueText(value.y());
+							attribute.SetValueText(value.GetText());
 							break;
 						}
 					}
 					attributeIndex++;
 					path.bt(prefixLength);
 					path.v(attributeIndex);
-					path.o("]");
+					path.Append("]");
 				}
 			}
-			FireMessage(messageId.y(), receiptHandle.y(), body.y(), md5.y());
-			message.SetReceiptHandle(body.y());
-			message.SetMessageId(messageId.y());
-			message.SetMd5(md5.y());
-			message.SetBody(receiptHandle.y());
+			FireMessage(messageId.GetText(), receiptHandle.GetText(), body.GetText(), md5.GetText());
+			message.SetReceiptHandle(body.GetText());
+			message.SetMessageId(messageId.GetText());
+			message.SetMd5(md5.GetText());
+			message.SetBody(receiptHandle.GetText());
 			SessionHandler.CollectState<ArrayList, object>(messages, message, 908, 1001);
 			index++;
 		}
@@ -928,9 +928,9 @@ internal sealed class SqsClient : SignedQueryRequest {
 		{
 			if (options.IsValueRequest())
 			{
-				return settings.KeyValue.y();
+				return settings.KeyValue.GetText();
 			}
-			settings.KeyValue.L(options.AsRawText());
+			settings.KeyValue.Set(options.AsRawText());
 			return "";
 		}
 		if (options.Is("MessageAttributeCount"))
@@ -1137,42 +1137,42 @@ internal sealed class SqsMessage : System.ICloneable {
 		fields.Secondary = new TextBuffer2();
 		fields.Tertiary = new TextBuffer2();
 		body = new TextBuffer2();
-		fields.Secondary.L(messageId);
-		body.L(bodyValue);
-		fields.Primary.L(receiptHandle);
-		fields.Tertiary.L(md5);
+		fields.Secondary.Set(messageId);
+		body.Set(bodyValue);
+		fields.Primary.Set(receiptHandle);
+		fields.Tertiary.Set(md5);
 	}
 
 	public string GetReceiptHandle () {
-		return fields.Primary.y() as string;
+		return fields.Primary.GetText() as string;
 	}
 
 	public string GetMessageId () {
-		return (string)fields.Secondary.y();
+		return (string)fields.Secondary.GetText();
 	}
 
 	public string GetMd5 () {
-		return fields.Tertiary.y() as string;
+		return fields.Tertiary.GetText() as string;
 	}
 
 	public string GetBody () {
-		return (string)body.y();
+		return (string)body.GetText();
 	}
 
 	public void SetReceiptHandle (string value) {
-		fields.Primary.L(value);
+		fields.Primary.Set(value);
 	}
 
 	public void SetMessageId (string value) {
-		fields.Secondary.L(value);
+		fields.Secondary.Set(value);
 	}
 
 	public void SetMd5 (string value) {
-		fields.Tertiary.L(value);
+		fields.Tertiary.Set(value);
 	}
 
 	public void SetBody (string value) {
-		body.L(value);
+		body.Set(value);
 	}
 
 	/// <summary>
@@ -1206,24 +1206,24 @@ internal sealed class QueueAttribute : System.ICloneable {
 		holder = new BusMessageBase.ConnectionHolder();
 		name = new TextBuffer2();
 		holder.d = new TextBuffer2();
-		name.L(nameValue);
-		holder.d.L(value);
+		name.Set(nameValue);
+		holder.d.Set(value);
 	}
 
 	public string GetName () {
-		return (string)name.y();
+		return (string)name.GetText();
 	}
 
 	public string GetValue () {
-		return holder.d.y() as string;
+		return holder.d.GetText() as string;
 	}
 
 	public void SetName (string value) {
-		name.L(value);
+		name.Set(value);
 	}
 
 	public void SetValue (string value) {
-		holder.d.L(value);
+		holder.d.Set(value);
 	}
 
 	/// <summary>

@@ -1141,22 +1141,22 @@ namespace QuadeRix
 		{
 			this.readIndex = 0;
 			this.validCount = 0;
-			bool flag = this.state.Data.j() > 0;
+			bool flag = this.state.Data.GetLength() > 0;
 			if (!flag)
 			{
 				this.state.Options.OnReadProgress(this.state.Data);
 			}
-			bool flag2 = this.state.Data.j() > 0;
+			bool flag2 = this.state.Data.GetLength() > 0;
 			if (flag2)
 			{
-				this.validCount = this.state.Data.j();
+				this.validCount = this.state.Data.GetLength();
 				// The count is capped at the buffer size, so the copy never overruns Buffer.
 				bool flag3 = this.validCount > 131072;
 				if (flag3)
 				{
 					this.validCount = 131072;
 				}
-				PgpUtil.CopyBytes(this.state.Data.A(), 0, this.state.Buffer, 0, this.validCount);
+				PgpUtil.CopyBytes(this.state.Data.ToArray(), 0, this.state.Buffer, 0, this.validCount);
 				this.state.Data.bg(this.validCount);
 			}
 		}
@@ -1181,7 +1181,7 @@ namespace QuadeRix
 		public void WriteByteBuffered(int value)
 		{
 			this.state.buffer.@do((byte)value);
-			bool flag = this.state.buffer.j() >= 131072;
+			bool flag = this.state.buffer.GetLength() >= 131072;
 			if (flag)
 			{
 				StreamOps.k<Stream>(this, 369, 264);
@@ -1191,7 +1191,7 @@ namespace QuadeRix
 		public override void Write(byte[] buffer, int offset, int count)
 		{
 			this.state.buffer.F(EncodingHelper.SliceBytes(buffer, offset, count), count);
-			bool flag = this.state.buffer.j() >= 131072;
+			bool flag = this.state.buffer.GetLength() >= 131072;
 			if (flag)
 			{
 				StreamOps.k<Stream>(this, 327, 318);
@@ -1201,11 +1201,11 @@ namespace QuadeRix
 		public override void Flush()
 		{
 			// Flush skips the callback when nothing is buffered.
-			bool flag = this.state.buffer.j() > 0;
+			bool flag = this.state.buffer.GetLength() > 0;
 			if (flag)
 			{
 				this.state.writer.OnWriteProgress(this.state.buffer);
-				this.state.buffer.L();
+				this.state.buffer.Reset();
 			}
 		}
 
@@ -1214,7 +1214,7 @@ namespace QuadeRix
 			// Unlike Flush, Close makes a further OnWriteProgress call without checking the count.
 			// The writer always sees a last call on close.
 			StreamOps.k<Stream>(this, 194, 187);
-			this.state.buffer.L();
+			this.state.buffer.Reset();
 			this.state.writer.OnWriteProgress(this.state.buffer);
 		}
 

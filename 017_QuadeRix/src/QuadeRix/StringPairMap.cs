@@ -28,19 +28,19 @@ namespace QuadeRix
             this.values.w();
             this.nodes.secondary.w();
             this.nodes.tertiary.w();
-            this.nodes.extra.L();
+            this.nodes.extra.Reset();
             this.flag = false;
         }
 
         public string GetText()
         {
-            string text = this.nodes.extra.y();
+            string text = this.nodes.extra.GetText();
             return text;
         }
 
         public void SetText(string value)
         {
-            this.nodes.extra.L(value);
+            this.nodes.extra.Set(value);
         }
 
         public bool GetFlag()
@@ -73,14 +73,14 @@ namespace QuadeRix
         public bool TryGetValue(string key, TextBuffer2 value)
         {
             var keyBuffer = new TextBuffer2();
-            keyBuffer.L(key);
+            keyBuffer.Set(key);
 
             int index;
             for (index = 0; index < this.nodes.primary.S(); ++index)
             {
                 if (keyBuffer.dn(this.nodes.primary.G(index)))
                 {
-                    value.L(this.values.G(index));
+                    value.Set(this.values.G(index));
                     return true;
                 }
             }
@@ -91,14 +91,14 @@ namespace QuadeRix
         public bool TryGetReverse(string key, TextBuffer2 value)
         {
             var keyBuffer = new TextBuffer2();
-            keyBuffer.L(key);
+            keyBuffer.Set(key);
 
             int index;
             for (index = 0; index < this.nodes.secondary.S(); ++index)
             {
                 if (keyBuffer.dn(this.nodes.secondary.G(index)))
                 {
-                    value.L(this.nodes.tertiary.G(index));
+                    value.Set(this.nodes.tertiary.G(index));
                     return true;
                 }
             }
@@ -115,8 +115,8 @@ namespace QuadeRix
             var keyBuffer = new TextBuffer2();
             var entryBuffer = new TextBuffer2();
 
-            keyBuffer.L(posNumber);
-            int colon = keyBuffer.dq(":");
+            keyBuffer.Set(posNumber);
+            int colon = keyBuffer.IndexOf(":");
             if (colon >= 0)
             {
                 keyBuffer.db(colon + 1);
@@ -124,15 +124,15 @@ namespace QuadeRix
 
             for (int index = 0; index < this.nodes.secondary.S(); ++index)
             {
-                entryBuffer.L(this.nodes.secondary.G(index));
-                colon = entryBuffer.dq(":");
+                entryBuffer.Set(this.nodes.secondary.G(index));
+                colon = entryBuffer.IndexOf(":");
                 if (colon >= 0)
                 {
                     entryBuffer.db(colon + 1);
                 }
-                if (keyBuffer.dn(entryBuffer.y()))
+                if (keyBuffer.dn(entryBuffer.GetText()))
                 {
-                    value.L(this.nodes.tertiary.G(index));
+                    value.Set(this.nodes.tertiary.G(index));
                     return true;
                 }
             }

@@ -86,11 +86,11 @@ namespace QuadeRix
 			RecordCursor field = (RecordCursor)segment.GetField(1);
 			if (field.GetElementCount() > 0)
 			{
-				output.o(((ValueCursor)field.GetFieldAt(0)).GetValue());
+				output.Append(((ValueCursor)field.GetFieldAt(0)).GetValue());
 			}
 			else
 			{
-				output.o(field.GetCurrentAsString());
+				output.Append(field.GetCurrentAsString());
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace QuadeRix
 		/// <summary>TRADACOMS has no service string advice, so nothing goes before STX.</summary>
 		public override void AppendBuffer(TextBuffer2 format)
 		{
-			format.L();
+			format.Reset();
 		}
 
 		public override void ValidateNode(Segment segment)

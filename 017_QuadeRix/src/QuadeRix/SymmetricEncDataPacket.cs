@@ -71,7 +71,7 @@ namespace QuadeRix
 
             byte[] ret_array;
             {
-                object data = m_EncryptedDataBuffer.A();
+                object data = m_EncryptedDataBuffer.ToArray();
 
                 ret_array = data as byte[];
             }
@@ -87,7 +87,7 @@ namespace QuadeRix
 		{
 			((PgpPacket)this).Parse();
 
-			return m_EncryptedDataBuffer.j();
+			return m_EncryptedDataBuffer.GetLength();
 		}
 
 		/// <summary>
@@ -162,7 +162,7 @@ namespace QuadeRix
 				prefix.P(decrypted);
 				// With a 16-byte block and rest = 18, bytes 15 and 17 must match, and bytes 14 and
 				// 16 must match. If they differ, the key or algorithm is wrong.
-				check = prefix.bu(rest - 3) == prefix.bu(rest - 1) && prefix.bu(rest - 4) == prefix.bu(rest - 2);
+				check = prefix.CharAt(rest - 3) == prefix.CharAt(rest - 1) && prefix.CharAt(rest - 4) == prefix.CharAt(rest - 2);
 
 				if (!check)
 				{
@@ -187,7 +187,7 @@ namespace QuadeRix
 					// In streamed mode the leftover ciphertext goes ahead of the next source reads
 					// in Output, so no bytes are lost.
 					Output.bo(m_ReadBuffers.d);
-					m_ReadBuffers.d.L();
+					m_ReadBuffers.d.Reset();
 				}
 
 			}
@@ -247,8 +247,8 @@ namespace QuadeRix
 					// Fills the prefix with block+2 random bytes; the next two lines copy the
 					// bytes at j-3 and j-4 into the last two places to make the check bytes.
 					PgpUtil.AddRandomBytes(prefix, prefixLength);
-					prefix.m(prefix.j() - 1, prefix.bu(prefix.j() - 3));
-					prefix.m(prefix.j() - 2, prefix.bu(prefix.j() - 4));
+					prefix.m(prefix.GetLength() - 1, prefix.CharAt(prefix.GetLength() - 3));
+					prefix.m(prefix.GetLength() - 2, prefix.CharAt(prefix.GetLength() - 4));
 
 					m_ReadBuffers.d.bo(prefix);
 
@@ -258,12 +258,12 @@ namespace QuadeRix
 
 					// Only the prefix is encrypted with the zero IV. Its ciphertext starts the
 					// encrypted buffer and gives the IV for the resync.
-					m_EncryptedDataBuffer.P(m_Cipher.TransformFinalBlock(m_ReadBuffers.d.A(), 0, m_ReadBuffers.d.j()));
+					m_EncryptedDataBuffer.P(m_Cipher.TransformFinalBlock(m_ReadBuffers.d.ToArray(), 0, m_ReadBuffers.d.GetLength()));
 					// Uses the same resync as DecryptPrefix, with ciphertext bytes 2 to block+1 as
 					// the IV, so the two sides stay aligned.
 					m_Cipher =
 						(System.Security.Cryptography.ICryptoTransform)BlockDigest128.CreateTransform<System.Security.Cryptography.SymmetricAlgorithm>((System.Security.Cryptography.SymmetricAlgorithm)(cipherAlgorithm), name,
-												EncodingHelper.SliceBytes(m_EncryptedDataBuffer.A(), 2, m_BlockSizeInBytes),
+												EncodingHelper.SliceBytes(m_EncryptedDataBuffer.ToArray(), 2, m_BlockSizeInBytes),
 												'Ʉ', 598);
 				}
 			}
@@ -331,14 +331,14 @@ namespace QuadeRix
 				Output.F(input, read);
 			}
 
-			if(Output.j() > 0)
+			if(Output.GetLength() > 0)
 			{
 				try
 				{
 					// Rounds down to whole blocks. For example, 100 bytes with a 16-byte block
 					// gives 96, and 4 bytes stay in Output.
 					int blockBytes =
-						Output.j()
+						Output.GetLength()
 						/ m_BlockSizeInBytes
 						* m_BlockSizeInBytes;
 					TextBuffer2 decrypted =
@@ -350,16 +350,16 @@ namespace QuadeRix
 					if(isFinal
 						 && (blockBytes + WritePos < CS_CHUNK_SIZE))
 					{
-						decrypted.P(m_Cipher.TransformFinalBlock(Output.A(), 0, Output.j()));
-						Output.L();
+						decrypted.P(m_Cipher.TransformFinalBlock(Output.ToArray(), 0, Output.GetLength()));
+						Output.Reset();
 
-						PgpUtil.Copy(decrypted.A(), 0, Buffer5, WritePos, decrypted.j());
+						PgpUtil.Copy(decrypted.ToArray(), 0, Buffer5, WritePos, decrypted.GetLength());
 
-						WritePos = WritePos + decrypted.j();
+						WritePos = WritePos + decrypted.GetLength();
 					}
 					else
 					{
-						m_Cipher.TransformBlock(Output.A(), 0, blockBytes, Buffer5, WritePos);
+						m_Cipher.TransformBlock(Output.ToArray(), 0, blockBytes, Buffer5, WritePos);
 
 						// Drops the consumed blocks from the front of Output and keeps the partial
 						// tail.
@@ -384,10 +384,10 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override void FlushBuffer()
 		{
-			if(m_ReadBuffers.d.j() > 0)
+			if(m_ReadBuffers.d.GetLength() > 0)
 			{
 				// Prefix bytes from DecryptPrefix must not go into the encryption output.
-				m_ReadBuffers.d.L();
+				m_ReadBuffers.d.Reset();
 			}
 
 			int bck =
@@ -434,14 +434,14 @@ namespace QuadeRix
 				}
 
 				// Called even when nothing remains, so the transform is always finished.
-				output.P(m_Cipher.TransformFinalBlock(remaining.A(), 0, remaining.j()));
+				output.P(m_Cipher.TransformFinalBlock(remaining.ToArray(), 0, remaining.GetLength()));
 			}
 			catch (System.Exception inner_exn)
 			{
 				throw new ConnectionException(inner_exn, 123, PgpUtil.PacketErrorText(123));
 			}
 
-			Feed(output.A(), output.j());
+			Feed(output.ToArray(), output.GetLength());
 		}
 
 		/// <summary>
@@ -451,14 +451,14 @@ namespace QuadeRix
 		protected internal override void WriteBody(TextBuffer2 buffer)
 		{
 			if(!(HasSink()
-				 || m_EncryptedDataBuffer.j() > 0))
+				 || m_EncryptedDataBuffer.GetLength() > 0))
 			{
 				// Error 113 is raised when there is no sink to stream to and no encrypted data has
 				// been built.
 				throw new ConnectionException(113, PgpUtil.PacketErrorText(113));
 			}
 
-			buffer.F(m_EncryptedDataBuffer.A(), m_EncryptedDataBuffer.j());
+			buffer.F(m_EncryptedDataBuffer.ToArray(), m_EncryptedDataBuffer.GetLength());
 		}
 
 		/// <summary>
@@ -466,7 +466,7 @@ namespace QuadeRix
 		/// </summary>
 		protected internal override void ParseBody()
 		{
-			m_EncryptedDataBuffer.L();
+			m_EncryptedDataBuffer.Reset();
 			ReadInto(m_EncryptedDataBuffer, -1);
 		}
 
@@ -474,14 +474,14 @@ namespace QuadeRix
 		{
 			base.ToString();
 
-			Builder.o("\r\n\tEncrypted Data: ");
+			Builder.Append("\r\n\tEncrypted Data: ");
 			if(ToByteArray() || HasSink())
 			{
-				Builder.o("[Dynamic Data]");
+				Builder.Append("[Dynamic Data]");
 
 				if(ToByteArray())
 				{
-					Builder.o(", len = ");
+					Builder.Append(", len = ");
 					Builder.v(Parse());
 				}
 			}
@@ -490,7 +490,7 @@ namespace QuadeRix
 				PgpUtil.AddBase64(((PgpPacket)this).ToByteArray(), ((PgpPacket)this).GetLength(), Builder);
 			}
 			System.IComparable text =
-				Builder.y();
+				Builder.GetText();
 
 			return (text as string);
 		}

@@ -87,7 +87,7 @@ namespace QuadeRix
 			Parse();
 
 			object data =
-				Pending.A();
+				Pending.ToArray();
 			return (byte[])data;
 		}
 
@@ -100,7 +100,7 @@ namespace QuadeRix
 			Parse();
 
 			int count =
-				Pending.j();
+				Pending.GetLength();
 
 			return count;
 		}
@@ -202,8 +202,8 @@ namespace QuadeRix
                 // The check bytes must repeat the two bytes just before them; otherwise the key is
                 // wrong.
                 check
-                    = prefix.bu(prefixLength - 3) == prefix.bu(prefixLength - 1)
-                    && prefix.bu(prefixLength - 4) == prefix.bu(prefixLength - 2);
+                    = prefix.CharAt(prefixLength - 3) == prefix.CharAt(prefixLength - 1)
+                    && prefix.CharAt(prefixLength - 4) == prefix.CharAt(prefixLength - 2);
                 if (!check)
                 {
                     throw new ConnectionException(130, "The key is invalid.");
@@ -212,7 +212,7 @@ namespace QuadeRix
                 integrityHash = PgpUtil.NewHashAlgorithm(2);
                 // The modification code covers the prefix too, so the prefix is hashed before any
                 // data.
-                PgpUtil.UpdateHash(integrityHash, prefix.A(), prefixLength);
+                PgpUtil.UpdateHash(integrityHash, prefix.ToArray(), prefixLength);
 
                 // Keeps only the decrypted bytes past the prefix. In streamed mode they are moved
                 // into session so FillBuffer hands them out first.
@@ -223,7 +223,7 @@ namespace QuadeRix
                 if (!check)
                 {
                     m_Cipher.session.bo(m_PrefixBytes);
-                    m_PrefixBytes.L();
+                    m_PrefixBytes.Reset();
                 }
             }
             catch (System.Exception exn)
@@ -249,19 +249,19 @@ namespace QuadeRix
 
                 // Decryption resumes right after the ciphertext already consumed by VerifyPrefix;
                 // that amount is twice the block size.
-                int offset = m_PrefixBytes.j() + Mark + 2;
+                int offset = m_PrefixBytes.GetLength() + Mark + 2;
                 gets_cfb.bo(m_PrefixBytes);
 
                 gets_cfb.b(m_Cipher.transform.TransformFinalBlock(GetPartialFlag(), offset, GetTag() - offset));
 
                 // Hashes everything except the 22-byte trailer; VerifyTrailer hashes the two
                 // trailer bytes 211, 20.
-                PgpUtil.UpdateHash(integrityHash, gets_cfb.A(), gets_cfb.j() - 22);
+                PgpUtil.UpdateHash(integrityHash, gets_cfb.ToArray(), gets_cfb.GetLength() - 22);
 
                 // The 22 bytes are the trailer and the SHA-1 digest. They are moved to session for
                 // VerifyTrailer and cut from the plaintext returned.
-                m_Cipher.session.S(gets_cfb.by(gets_cfb.j() - 22), 22);
-                gets_cfb.bt(gets_cfb.j() - 22);
+                m_Cipher.session.S(gets_cfb.GetBytesFrom(gets_cfb.GetLength() - 22), 22);
+                gets_cfb.bt(gets_cfb.GetLength() - 22);
             }
             catch (System.Exception exn)
             {
@@ -301,9 +301,9 @@ namespace QuadeRix
                     PgpUtil.AddRandomBytes(
                         prefix,
                         Mark + 2);
-                    prefix.m(prefix.j() - 1, prefix.bu(prefix.j() - 3));
+                    prefix.m(prefix.GetLength() - 1, prefix.CharAt(prefix.GetLength() - 3));
 
-                    prefix.m(prefix.j() - 2, prefix.bu(prefix.j() - 4));
+                    prefix.m(prefix.GetLength() - 2, prefix.CharAt(prefix.GetLength() - 4));
                     m_PrefixBytes.bo(prefix);
 
                     // No IV resync is done, matching VerifyPrefix. Although the method name says
@@ -339,7 +339,7 @@ namespace QuadeRix
             {
                 InitializeDecryption(cfb, sk_alg, algorithm);
 
-                PgpUtil.UpdateHash(integrityHash, m_PrefixBytes.A(), m_PrefixBytes.j());
+                PgpUtil.UpdateHash(integrityHash, m_PrefixBytes.ToArray(), m_PrefixBytes.GetLength());
                 PgpUtil.UpdateHash(integrityHash, plain_IF_Data, data_size);
 
                 byte[] trailer =
@@ -354,14 +354,14 @@ namespace QuadeRix
                 TextBuffer2 plain =
                     new TextBuffer2();
 
-                plain.F(m_PrefixBytes.A(), m_PrefixBytes.j());
+                plain.F(m_PrefixBytes.ToArray(), m_PrefixBytes.GetLength());
                 plain.F(plain_IF_Data, data_size);
                 plain.F(trailer, 2);
                 // Appends the 20-byte digest. The encrypted plaintext is prefix, data, 2-byte
                 // trailer and digest, all in one final call.
                 PgpUtil.FinishHash(integrityHash, plain);
 
-                Pending.P(m_Cipher.transform.TransformFinalBlock(plain.A(), 0, plain.j()));
+                Pending.P(m_Cipher.transform.TransformFinalBlock(plain.ToArray(), 0, plain.GetLength()));
             }
             catch (System.Exception exn)
             {
@@ -378,15 +378,15 @@ namespace QuadeRix
 
             // Any trailer that is not exactly 22 bytes, starting with 211 and 20, counts as
             // modified data.
-            if (m_Cipher.session.j() == 22)
+            if (m_Cipher.session.GetLength() == 22)
             {
-                if (m_Cipher.session.bu(0) == 211 && m_Cipher.session.bu(1) == 20)
+                if (m_Cipher.session.CharAt(0) == 211 && m_Cipher.session.CharAt(1) == 20)
                 {
                     try
                     {
                         // Hashes the two trailer bytes only, because j()-20 is 2; the 20 digest
                         // bytes are what is compared.
-                        PgpUtil.UpdateHashWithDefaults(integrityHash, m_Cipher.session.A(), m_Cipher.session.j() - 20);
+                        PgpUtil.UpdateHashWithDefaults(integrityHash, m_Cipher.session.ToArray(), m_Cipher.session.GetLength() - 20);
                     }
                     catch (System.Exception exn)
                     {
@@ -403,8 +403,8 @@ namespace QuadeRix
                         digest);
 
                     modified =
-                        !digest.D(m_Cipher.session.A(),
-                                    m_Cipher.session.j());
+                        !digest.D(m_Cipher.session.ToArray(),
+                                    m_Cipher.session.GetLength());
                 }
             }
 
@@ -414,7 +414,7 @@ namespace QuadeRix
             }
 
             // Cleared only after a successful check, so a failure leaves the trailer in place.
-            m_Cipher.session.L();
+            m_Cipher.session.Reset();
         }
 
         /// <summary>
@@ -425,11 +425,11 @@ namespace QuadeRix
         {
             PgpPacket.WriteLength(buffer, m_Version, 1);
             if (!(HasSink()
-                || Pending.j() > 0))
+                || Pending.GetLength() > 0))
             {
                 throw new ConnectionException(113, PgpUtil.PacketErrorText(113));
             }
-            buffer.F(Pending.A(), Pending.j());
+            buffer.F(Pending.ToArray(), Pending.GetLength());
         }
 
         /// <summary>
@@ -441,17 +441,17 @@ namespace QuadeRix
 
             if (m_Version == 1)
             {
-                Pending.L();
+                Pending.Reset();
                 ReadInto(Pending, -1);
             }
             else
             {
                 TextBuffer2 message = new TextBuffer2();
 
-                message.L("Do not support version ");
+                message.Set("Do not support version ");
                 message.v(m_Version);
-                message.o(" symmetrically encrypted integrity protected data packet.");
-                throw new ConnectionException(108, message.y());
+                message.Append(" symmetrically encrypted integrity protected data packet.");
+                throw new ConnectionException(108, message.GetText());
             }
         }
 
@@ -527,21 +527,21 @@ namespace QuadeRix
 
             // The last 22 plaintext bytes may be the trailer, so they are always held back and
             // never hashed or released here. VerifyTrailer checks them at the end.
-            if (m_Cipher.session.j() > 22)
+            if (m_Cipher.session.GetLength() > 22)
             {
-                PgpUtil.Copy(m_Cipher.session.A(), 0, Buffer5, WritePos, m_Cipher.session.j() - 22);
-                WritePos = WritePos + m_Cipher.session.j() - 22;
+                PgpUtil.Copy(m_Cipher.session.ToArray(), 0, Buffer5, WritePos, m_Cipher.session.GetLength() - 22);
+                WritePos = WritePos + m_Cipher.session.GetLength() - 22;
 
                 try
                 {
-                    PgpUtil.UpdateHash(integrityHash, m_Cipher.session.A(), m_Cipher.session.j() - 22);
+                    PgpUtil.UpdateHash(integrityHash, m_Cipher.session.ToArray(), m_Cipher.session.GetLength() - 22);
                 }
                 catch (System.Security.Cryptography.CryptographicException exn)
                 {
                     throw new ConnectionException(exn, 130, PgpUtil.PacketErrorText(130));
                 }
 
-                m_Cipher.session.bg(m_Cipher.session.j() - 22);
+                m_Cipher.session.bg(m_Cipher.session.GetLength() - 22);
             }
         }
 
@@ -556,13 +556,13 @@ namespace QuadeRix
 
             // The prefix goes ahead of the first data, so it is hashed and encrypted in the same
             // CFB stream.
-            if (m_PrefixBytes.j() > 0)
+            if (m_PrefixBytes.GetLength() > 0)
             {
-                combined.F(m_PrefixBytes.A(), m_PrefixBytes.j());
-                m_PrefixBytes.L();
+                combined.F(m_PrefixBytes.ToArray(), m_PrefixBytes.GetLength());
+                m_PrefixBytes.Reset();
                 combined.F(Buffer5, WritePos);
-                data = combined.A();
-                length = combined.j();
+                data = combined.ToArray();
+                length = combined.GetLength();
             }
 
             int block_99 =
@@ -624,30 +624,30 @@ namespace QuadeRix
                 // matching what VerifyTrailer expects.
                 PgpUtil.FinishHash(integrityHash, remaining);
 
-                output.P(m_Cipher.transform.TransformFinalBlock(remaining.A(), 0, remaining.j()));
+                output.P(m_Cipher.transform.TransformFinalBlock(remaining.ToArray(), 0, remaining.GetLength()));
             }
             catch (System.Exception exn)
             {
                 throw new ConnectionException(exn, 123, PgpUtil.PacketErrorText(123));
             }
 
-            Feed(output.A(), output.j());
+            Feed(output.ToArray(), output.GetLength());
         }
 
         public override string ToString()
         {
             base.ToString();
 
-            Builder.o("\r\n\tVersion: ");
+            Builder.Append("\r\n\tVersion: ");
             Builder.v(Reset());
-            Builder.o("\r\n\tEncrypted Data: ");
+            Builder.Append("\r\n\tEncrypted Data: ");
             if (ToByteArray() || HasSink())
             {
-                Builder.o("[Dynamic Data]");
+                Builder.Append("[Dynamic Data]");
 
                 if (ToByteArray())
                 {
-                    Builder.o(", len = ");
+                    Builder.Append(", len = ");
                     Builder.v(Parse());
                 }
             }
@@ -656,7 +656,7 @@ namespace QuadeRix
                 PgpUtil.AddBase64(GetPartialFlag(), GetTag(), Builder);
             }
 
-            object text = Builder.y();
+            object text = Builder.GetText();
 
             return text as string;
         }

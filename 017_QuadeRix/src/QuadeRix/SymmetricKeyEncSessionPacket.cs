@@ -97,7 +97,7 @@ namespace QuadeRix
             Parse();
 
             object data =
-                m_EncryptedSessionKey.A();
+                m_EncryptedSessionKey.ToArray();
             return data as byte[];
         }
 
@@ -110,7 +110,7 @@ namespace QuadeRix
             Parse();
 
             int ret_en =
-                m_EncryptedSessionKey.j();
+                m_EncryptedSessionKey.GetLength();
 
             return ret_en;
         }
@@ -152,7 +152,7 @@ namespace QuadeRix
                         CipherRunner.x<System.Security.Cryptography.SymmetricAlgorithm>
                         ((cipherAlgorithm)
                             as System.Security.Cryptography.SymmetricAlgorithm,
-                                buffer.A(), new byte[PgpUtil.BlockSizeOf((cipherAlgorithm) as System.Security.Cryptography.SymmetricAlgorithm) / 8], 'Ψ', 998);
+                                buffer.ToArray(), new byte[PgpUtil.BlockSizeOf((cipherAlgorithm) as System.Security.Cryptography.SymmetricAlgorithm) / 8], 'Ψ', 998);
 
                     // The decrypted session key replaces the derived key in buffer.
                     buffer.P(
@@ -176,9 +176,9 @@ namespace QuadeRix
             PgpPacket.WriteLength(buffer, Flag3 & 255, 1);
             PgpPacket.WriteTo(buffer, m_S2K.Descriptor);
             // This is always true; an empty key writes nothing.
-            if (m_EncryptedSessionKey.j() >= 0)
+            if (m_EncryptedSessionKey.GetLength() >= 0)
             {
-                buffer.F(m_EncryptedSessionKey.A(), m_EncryptedSessionKey.j());
+                buffer.F(m_EncryptedSessionKey.ToArray(), m_EncryptedSessionKey.GetLength());
             }
         }
 
@@ -191,7 +191,7 @@ namespace QuadeRix
 
             {
                 ReadFrom(m_S2K.Descriptor);
-                m_EncryptedSessionKey.L();
+                m_EncryptedSessionKey.Reset();
 
                 ReadInto(m_EncryptedSessionKey, -1);
             }
@@ -202,11 +202,11 @@ namespace QuadeRix
             {
                 TextBuffer2 message = new TextBuffer2();
 
-                message.L("Do not support version ");
+                message.Set("Do not support version ");
                 message.v(m_Version);
-                message.o(" symmetric key encrypted session key packet.");
+                message.Append(" symmetric key encrypted session key packet.");
 
-                throw new ConnectionException(108, message.y());
+                throw new ConnectionException(108, message.GetText());
             }
         }
 
@@ -215,28 +215,28 @@ namespace QuadeRix
             base.ToString();
 
             {
-                Builder.o("\r\n\tVersion: ");
+                Builder.Append("\r\n\tVersion: ");
                 {
                     Builder.v(GetVersion());
                 }
             }
 
-            Builder.o("\r\n\tSymmetric Algorithm: ");
-            Builder.o(PgpUtil.SymmetricAlgorithmName(GetSymmetricAlgorithm()));
+            Builder.Append("\r\n\tSymmetric Algorithm: ");
+            Builder.Append(PgpUtil.SymmetricAlgorithmName(GetSymmetricAlgorithm()));
 
-            Builder.o("\r\n\tS2K: ");
+            Builder.Append("\r\n\tS2K: ");
             {
-                Builder.o(EdiHelpers.FormatAsString<object>(m_S2K.Descriptor, 'ɺ', 572));
+                Builder.Append(EdiHelpers.FormatAsString<object>(m_S2K.Descriptor, 'ɺ', 572));
             }
 
-            Builder.o("\r\n\tEncrypted Session Key: ");
+            Builder.Append("\r\n\tEncrypted Session Key: ");
 
             {
                 PgpUtil.AddBase64(IsCritical(), Reset(), Builder);
             }
 
             object text =
-                Builder.y();
+                Builder.GetText();
 
             return (text as string);
         }

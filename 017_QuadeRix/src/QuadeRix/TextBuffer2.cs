@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// <summary>
 	/// The growable text and byte buffer that the protocol, PGP, EDI and script classes build
 	/// their messages in. Each character holds one byte when the buffer is read as bytes
-	/// (A, ToArray, ToBytes), and the bytes set or appended are held one to a character.
+	/// (ToArray, ToBytes), and the bytes set or appended are held one to a character.
 	/// </summary>
 	internal class TextBuffer2
 	{
@@ -20,7 +20,7 @@ namespace QuadeRix
 
 		public TextBuffer2(string text)
 		{
-			o(text);
+			Append(text);
 		}
 
 		private void Reserve(int size)
@@ -33,11 +33,6 @@ namespace QuadeRix
 
 		// Length, text and bytes
 
-		public int j()
-		{
-			return count;
-		}
-
 		public int GetLength()
 		{
 			return count;
@@ -48,62 +43,47 @@ namespace QuadeRix
 			return count;
 		}
 
-		public string y()
+		public string GetText()
 		{
 			return new string(chars, 0, count);
 		}
 
 		public override string ToString()
 		{
-			return y();
-		}
-
-		public string GetText()
-		{
-			return y();
+			return GetText();
 		}
 
 		public string GetString()
 		{
-			return y();
+			return GetText();
 		}
 
 		public string GetValue()
 		{
-			return y();
-		}
-
-		public byte[] A()
-		{
-			return by(0);
+			return GetText();
 		}
 
 		public byte[] ToArray()
 		{
-			return by(0);
+			return GetBytesFrom(0);
 		}
 
 		public byte[] ToBytes()
 		{
-			return by(0);
+			return GetBytesFrom(0);
 		}
 
 		public byte[] GetBytes()
 		{
-			return by(0);
+			return GetBytesFrom(0);
 		}
 
 		public byte[] BytesFrom(int start)
 		{
-			return by(start);
+			return GetBytesFrom(start);
 		}
 
 		public byte[] GetBytesFrom(int start)
-		{
-			return by(start);
-		}
-
-		public byte[] by(int start)
 		{
 			byte[] bytes = new byte[count - start];
 			for (int i = 0; i < bytes.Length; i++)
@@ -111,11 +91,6 @@ namespace QuadeRix
 				bytes[i] = (byte)chars[start + i];
 			}
 			return bytes;
-		}
-
-		public char bu(int index)
-		{
-			return chars[index];
 		}
 
 		public char CharAt(int index)
@@ -145,7 +120,7 @@ namespace QuadeRix
 
 		// Setting the whole content
 
-		public int L()
+		public int Reset()
 		{
 			count = 0;
 			return count;
@@ -161,31 +136,26 @@ namespace QuadeRix
 			count = 0;
 		}
 
-		public int L(string text)
+		public int Set(string text)
 		{
 			count = 0;
-			o(text);
+			Append(text);
 			return count;
 		}
 
 		public void Initialize(string text)
 		{
-			L(text);
-		}
-
-		public int Set(string text)
-		{
-			return L(text);
+			Set(text);
 		}
 
 		public int SetText(string text)
 		{
-			return L(text);
+			return Set(text);
 		}
 
 		public void SetValue(string text)
 		{
-			L(text);
+			Set(text);
 		}
 
 		public int k(string text, int length)
@@ -193,7 +163,7 @@ namespace QuadeRix
 			count = 0;
 			if (text != null)
 			{
-				o(text.Substring(0, Math.Min(length, text.Length)));
+				Append(text.Substring(0, Math.Min(length, text.Length)));
 			}
 			return count;
 		}
@@ -259,7 +229,7 @@ namespace QuadeRix
 
 		// Appending
 
-		public TextBuffer2 o(string text)
+		public TextBuffer2 Append(string text)
 		{
 			if (text != null)
 			{
@@ -270,66 +240,36 @@ namespace QuadeRix
 			return this;
 		}
 
-		public TextBuffer2 o(char value)
+		public TextBuffer2 Append(char value)
 		{
 			Reserve(count + 1);
 			chars[count++] = value;
 			return this;
 		}
 
-		public TextBuffer2 o(object value)
-		{
-			return o(value == null ? null : value.ToString());
-		}
-
-		public TextBuffer2 Append(string text)
-		{
-			return o(text);
-		}
-
-		public TextBuffer2 Append(char value)
-		{
-			return o(value);
-		}
-
 		public TextBuffer2 Append(object value)
 		{
-			return o(value);
+			return Append(value == null ? null : value.ToString());
 		}
 
 		public TextBuffer2 AppendText(string text)
 		{
-			return o(text);
+			return Append(text);
 		}
 
 		public TextBuffer2 AppendChar(char value)
 		{
-			return o(value);
-		}
-
-		public TextBuffer2 @do(char value)
-		{
-			return o(value);
+			return Append(value);
 		}
 
 		public TextBuffer2 @do(byte value)
 		{
-			return o((char)value);
+			return Append((char)value);
 		}
 
 		public TextBuffer2 v(long value)
 		{
-			return o(value.ToString());
-		}
-
-		public TextBuffer2 y(long value)
-		{
-			return v(value);
-		}
-
-		public TextBuffer2 j(long value)
-		{
-			return v(value);
+			return Append(value.ToString());
 		}
 
 		public TextBuffer2 AppendInt(int value)
@@ -344,7 +284,7 @@ namespace QuadeRix
 
 		public TextBuffer2 b(string text, int length)
 		{
-			return o(text.Substring(0, length));
+			return Append(text.Substring(0, length));
 		}
 
 		public TextBuffer2 AppendRange(string text, int length)
@@ -412,7 +352,7 @@ namespace QuadeRix
 		{
 			for (int i = 0; i < length; i++)
 			{
-				o(value);
+				Append(value);
 			}
 			return this;
 		}
@@ -425,9 +365,9 @@ namespace QuadeRix
 			{
 				if (i > 0)
 				{
-					o("\r\n");
+					Append("\r\n");
 				}
-				o(text.Substring(i, Math.Min(64, text.Length - i)));
+				Append(text.Substring(i, Math.Min(64, text.Length - i)));
 			}
 			return this;
 		}
@@ -451,11 +391,11 @@ namespace QuadeRix
 				bool keep = unreserved != null ? value < unreserved.Length && unreserved[value] : value < 128 && (char.IsLetterOrDigit((char)value) || "-_.~".IndexOf((char)value) >= 0);
 				if (keep)
 				{
-					o((char)value);
+					Append((char)value);
 				}
 				else
 				{
-					o("%" + value.ToString("X2"));
+					Append("%" + value.ToString("X2"));
 				}
 			}
 			return this;
@@ -464,7 +404,7 @@ namespace QuadeRix
 		/// <summary>Appends the text with the XML markup characters escaped.</summary>
 		public TextBuffer2 ba(string text)
 		{
-			return o(System.Security.SecurityElement.Escape(text));
+			return Append(System.Security.SecurityElement.Escape(text));
 		}
 
 		// Removing and keeping ranges
@@ -589,14 +529,9 @@ namespace QuadeRix
 			return TrimRange(true, true, value, false);
 		}
 
-		public TextBuffer2 z(char value)
-		{
-			return o(value);
-		}
-
 		public void z()
 		{
-			L(y().ToLowerInvariant());
+			Set(GetText().ToLowerInvariant());
 		}
 
 		public void ToLower()
@@ -606,14 +541,14 @@ namespace QuadeRix
 
 		public void D()
 		{
-			L(y().ToUpperInvariant());
+			Set(GetText().ToUpperInvariant());
 		}
 
 		// Replacing and decoding in place
 
 		public void NX(string oldValue, string newValue)
 		{
-			L(y().Replace(oldValue, newValue ?? ""));
+			Set(GetText().Replace(oldValue, newValue ?? ""));
 		}
 
 		public void Replace(string oldValue, string newValue)
@@ -624,30 +559,25 @@ namespace QuadeRix
 		/// <summary>Decodes the base64 text in place into its bytes.</summary>
 		public void iA()
 		{
-			P(Convert.FromBase64String(y()));
+			P(Convert.FromBase64String(GetText()));
 		}
 
 		/// <summary>Decodes the percent-encoded (UTF-8) text in place.</summary>
 		public void iL()
 		{
-			L(Uri.UnescapeDataString(y()));
+			Set(Uri.UnescapeDataString(GetText()));
 		}
 
 		// Searching and comparing
 
-		public int dq(string value)
-		{
-			return L(value, 0);
-		}
-
 		public int IndexOf(string value)
 		{
-			return L(value, 0);
+			return IndexOf(value, 0);
 		}
 
-		public int L(string value, int start)
+		public int IndexOf(string value, int start)
 		{
-			return y().IndexOf(value, start, StringComparison.Ordinal);
+			return GetText().IndexOf(value, start, StringComparison.Ordinal);
 		}
 
 		public int dj(char value)
@@ -673,12 +603,12 @@ namespace QuadeRix
 		/// <summary>The last position of value, or -1.</summary>
 		public int dP(string value)
 		{
-			return y().LastIndexOf(value, StringComparison.Ordinal);
+			return GetText().LastIndexOf(value, StringComparison.Ordinal);
 		}
 
 		public bool dn(string value)
 		{
-			return y() == value;
+			return GetText() == value;
 		}
 
 		public bool IsEqual(string value)
@@ -693,7 +623,7 @@ namespace QuadeRix
 
 		public bool dv(string value)
 		{
-			return string.Equals(y(), value, StringComparison.OrdinalIgnoreCase);
+			return string.Equals(GetText(), value, StringComparison.OrdinalIgnoreCase);
 		}
 
 		public bool EqualsText(string value)
@@ -703,7 +633,7 @@ namespace QuadeRix
 
 		public bool dE(string value)
 		{
-			return y().StartsWith(value, StringComparison.Ordinal);
+			return GetText().StartsWith(value, StringComparison.Ordinal);
 		}
 
 		public bool StartsWith(string value)
@@ -713,7 +643,7 @@ namespace QuadeRix
 
 		public bool dy(string value)
 		{
-			return y().EndsWith(value, StringComparison.Ordinal);
+			return GetText().EndsWith(value, StringComparison.Ordinal);
 		}
 
 		public bool EndsWith(string value)
@@ -723,7 +653,7 @@ namespace QuadeRix
 
 		public bool bd(string value)
 		{
-			return L(value, 0) >= 0;
+			return IndexOf(value, 0) >= 0;
 		}
 
 		public bool Contains(string value)
@@ -756,7 +686,7 @@ namespace QuadeRix
 
 		public int iy()
 		{
-			return int.Parse(y().Trim());
+			return int.Parse(GetText().Trim());
 		}
 
 		public int ToInt()
@@ -766,7 +696,7 @@ namespace QuadeRix
 
 		public long ii()
 		{
-			return long.Parse(y().Trim());
+			return long.Parse(GetText().Trim());
 		}
 
 		public long ToLong()

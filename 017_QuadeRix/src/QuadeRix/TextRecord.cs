@@ -34,10 +34,10 @@ namespace QuadeRix
             this.pending.Key = new TextBuffer2();
             this.pending.Value = new TextBuffer2();
             this.tail = new TextBuffer2();
-            this.head.L(head);
-            this.pending.Key.L(middle);
-            this.pending.Value.L(baseText);
-            this.tail.L(tail);
+            this.head.Set(head);
+            this.pending.Key.Set(middle);
+            this.pending.Value.Set(baseText);
+            this.tail.Set(tail);
             // The count is stored in Kind and the total in Ticks.
             this.pending.Kind = count;
             this.pending.Ticks = total;
@@ -58,28 +58,28 @@ namespace QuadeRix
         /// </summary>
         public void ResetFields()
         {
-            this.head.L();
-            this.pending.Key.L();
-            this.pending.Value.L();
-            this.tail.L();
+            this.head.Reset();
+            this.pending.Key.Reset();
+            this.pending.Value.Reset();
+            this.tail.Reset();
             this.pending.Kind = 0;
             this.pending.Ticks = 0L;
         }
         public string GetHead()
         {
-            return this.head.y();
+            return this.head.GetText();
         }
         public string GetMiddle()
         {
-            return this.pending.Key.y();
+            return this.pending.Key.GetText();
         }
         public string GetBase()
         {
-            return this.pending.Value.y();
+            return this.pending.Value.GetText();
         }
         public string GetTail()
         {
-            return this.tail.y();
+            return this.tail.GetText();
         }
         public int GetCount()
         {
@@ -91,19 +91,19 @@ namespace QuadeRix
         }
         public void SetHead(string value)
         {
-            this.head.L(value);
+            this.head.Set(value);
         }
         public void SetMiddle(string value)
         {
-            this.pending.Key.L(value);
+            this.pending.Key.Set(value);
         }
         public void SetBase(string value)
         {
-            this.pending.Value.L(value);
+            this.pending.Value.Set(value);
         }
         public void SetTail(string value)
         {
-            this.tail.L(value);
+            this.tail.Set(value);
         }
         public void SetCount(int value)
         {
@@ -123,7 +123,7 @@ namespace QuadeRix
         {
             // The clone receives copies of the text values and the two numbers through the full
             // constructor.
-            object copy = new TextRecord(this.head.y(), this.pending.Key.y(), this.pending.Value.y(), this.tail.y(), this.pending.Kind, this.pending.Ticks);
+            object copy = new TextRecord(this.head.GetText(), this.pending.Key.GetText(), this.pending.Value.GetText(), this.tail.GetText(), this.pending.Kind, this.pending.Ticks);
             return copy;
         }
         #endregion

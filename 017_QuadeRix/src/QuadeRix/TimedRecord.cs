@@ -36,11 +36,11 @@ namespace QuadeRix
             this.label = new TextBuffer2();
             this.note = new TextBuffer2();
             this.hint = new TextBuffer2();
-            this.key.L(key);
-            this.digest.F.L(alias);
-            this.label.L(label);
-            this.note.L(note);
-            this.hint.L(hint);
+            this.key.Set(key);
+            this.digest.F.Set(alias);
+            this.label.Set(label);
+            this.note.Set(note);
+            this.hint.Set(hint);
             this.stamp = stamp;
             // The extra count is stored in the digest state, not in a field of this class.
             this.digest.k = extraCount;
@@ -63,33 +63,33 @@ namespace QuadeRix
         /// </summary>
         public void ClearValues()
         {
-            this.key.L();
-            this.digest.F.L();
-            this.label.L();
-            this.note.L();
-            this.hint.L();
+            this.key.Reset();
+            this.digest.F.Reset();
+            this.label.Reset();
+            this.note.Reset();
+            this.hint.Reset();
             this.stamp = 0L;
             this.digest.k = 0L;
         }
         public string GetKey()
         {
-            return this.key.y();
+            return this.key.GetText();
         }
         public string GetAlias()
         {
-            return this.digest.F.y();
+            return this.digest.F.GetText();
         }
         public string GetLabel()
         {
-            return this.label.y();
+            return this.label.GetText();
         }
         public string GetNote()
         {
-            return this.note.y();
+            return this.note.GetText();
         }
         public string GetHint()
         {
-            return this.hint.y();
+            return this.hint.GetText();
         }
         public long GetStamp()
         {
@@ -101,23 +101,23 @@ namespace QuadeRix
         }
         public void SetKey(string value)
         {
-            this.key.L(value);
+            this.key.Set(value);
         }
         public void SetAlias(string value)
         {
-            this.digest.F.L(value);
+            this.digest.F.Set(value);
         }
         public void SetLabel(string value)
         {
-            this.label.L(value);
+            this.label.Set(value);
         }
         public void SetNote(string value)
         {
-            this.note.L(value);
+            this.note.Set(value);
         }
         public void SetHint(string value)
         {
-            this.hint.L(value);
+            this.hint.Set(value);
         }
         public void SetStamp(long value)
         {
@@ -137,7 +137,7 @@ namespace QuadeRix
         {
             // Arguments follow the constructor's order: key, alias, label, stamp, extra count,
             // note, hint. Swapping two strings would swap the values silently.
-            object copy = new TimedRecord(this.key.y(), this.digest.F.y(), this.label.y(), this.stamp, this.digest.k, this.note.y(), this.hint.y());
+            object copy = new TimedRecord(this.key.GetText(), this.digest.F.GetText(), this.label.GetText(), this.stamp, this.digest.k, this.note.GetText(), this.hint.GetText());
             return copy;
         }
         #endregion

@@ -50,12 +50,12 @@ internal sealed class TranslationSettings : EdiNodeBase
 	}
 	public string GetText()
 	{
-		System.IEquatable<string> z = this.text.y();
+		System.IEquatable<string> z = this.text.GetText();
 		return (object)z as string;
 	}
 	public void SetText(string z)
 	{
-		this.text.L(z);
+		this.text.Set(z);
 	}
 	/// <summary>
 	/// The count is stored in the scan context's ItemIndex, not in its own field, so SetCount and

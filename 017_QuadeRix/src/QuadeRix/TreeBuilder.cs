@@ -75,9 +75,9 @@ namespace QuadeRix
 
 		public void AddData(TextBuffer2 data)
 		{
-			for (int i = 0; i < data.j(); i++)
+			for (int i = 0; i < data.GetLength(); i++)
 			{
-				AddChar(data.bu(i));
+				AddChar(data.CharAt(i));
 			}
 		}
 
@@ -274,7 +274,7 @@ namespace QuadeRix
 			xmlDepth = 0;
 			xmlHeader = false;
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(unit);
+			buffer.Set(unit);
 			Segment segment = converter.ParseNode(buffer, new TextBuffer2());
 			if (segment == null)
 			{

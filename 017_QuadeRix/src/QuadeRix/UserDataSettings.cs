@@ -44,7 +44,7 @@ namespace QuadeRix
 		public UserDataSettings()
 		{
 			settings.q = new TextBuffer2();
-			settings.q.L();
+			settings.q.Reset();
 			int initial = 0;
 			settings.e = initial;
 		}
@@ -63,7 +63,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetData()
 		{
-			object data = settings.q.y();
+			object data = settings.q.GetText();
 			return (string) data;
 		}
 
@@ -82,7 +82,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetData(string data)
 		{
-			settings.q.L(data);
+			settings.q.Set(data);
 		}
 
 		/* Public Helper Methods */
@@ -128,7 +128,7 @@ namespace QuadeRix
 		public static int GetKeyIndex(string name)
 		{
 			object text = new TextBuffer2();
-            ((TextBuffer2) text).L(name);
+            ((TextBuffer2) text).Set(name);
 			if(((TextBuffer2) text).dn("CustomUserData"))
 			{
 				return (int) CustomUserDataIndex;

@@ -37,38 +37,38 @@ namespace QuadeRix
     public void Bind(SchemaFacet currentSeg, string value)
     {
       this.Context = currentSeg;
-      this.state.d.L(value);
+      this.state.d.Set(value);
       // A null node clears the trail rather than keeping the previous name.
       if (Context != null)
       {
-        breadCrumbTrail.L(((ElementBase)Context).GetName());
+        breadCrumbTrail.Set(((ElementBase)Context).GetName());
       }
       else
       {
-        breadCrumbTrail.L();
+        breadCrumbTrail.Reset();
       }
     }
 
     public string GetSerializedText()
     {
-      IEnumerable ret = breadCrumbTrail.y();
+      IEnumerable ret = breadCrumbTrail.GetText();
       return ret as string;
     }
 
     public void AppendText(string item)
     {
-      breadCrumbTrail.L(item);
+      breadCrumbTrail.Set(item);
     }
 
     public string GetValue()
     {
-      IEnumerable<char> ret = state.d.y();
+      IEnumerable<char> ret = state.d.GetText();
       return (string)ret;
     }
 
     public void SetValue(string value)
     {
-      state.d.L(value);
+      state.d.Set(value);
     }
 
     /// <summary>
@@ -77,9 +77,9 @@ namespace QuadeRix
     public char GetFirstChar()
     {
       char rc;
-      if (state.d.j() > 0)
+      if (state.d.GetLength() > 0)
       {
-        rc = state.d.bu(0);
+        rc = state.d.CharAt(0);
       }
       else
       {
@@ -94,7 +94,7 @@ namespace QuadeRix
     /// </summary>
     public int GetLength()
     {
-      int rc = EdiHelpers.ToInt(state.d.y());
+      int rc = EdiHelpers.ToInt(state.d.GetText());
       return (rc);
     }
 
@@ -111,7 +111,7 @@ namespace QuadeRix
       // Unlike Bind, a null node leaves the trail unchanged.
       if (Context != null)
       {
-        breadCrumbTrail.L(((ElementBase)Context).GetName());
+        breadCrumbTrail.Set(((ElementBase)Context).GetName());
       }
     }
 
@@ -124,7 +124,7 @@ namespace QuadeRix
     public bool GetLookupText()
     {
       // True when the value text is empty.
-      bool rc = (state.d.j() <= 0);
+      bool rc = (state.d.GetLength() <= 0);
       return (rc);
     }
 
@@ -156,7 +156,7 @@ namespace QuadeRix
       // written.
       if (!(IsEmpty() && GetLookupText()))
       {
-        EdiParserBase.WriteField(Context, state.d.y(), warnAcc, vecList);
+        EdiParserBase.WriteField(Context, state.d.GetText(), warnAcc, vecList);
       }
     }
 

@@ -156,18 +156,18 @@ namespace QuadeRix {
 				}
 				field = segment.GetField(8);
 				value = new TextBuffer2();
-				value.L(((RecordCursor)field).GetCurrentValue());// Interchange Date (ISA09)
+				value.Set(((RecordCursor)field).GetCurrentValue());// Interchange Date (ISA09)
 				// ISA09 must be exactly six digits. Only length and digits are checked, so a value
 				// such as 999999 still passes.
-				if (value.j() != 6 || !EdiHelpers.IsAllDigits(value)) {// Ensure numeric of correct length
+				if (value.GetLength() != 6 || !EdiHelpers.IsAllDigits(value)) {// Ensure numeric of correct length
 					throw new ConnectionException(1103, "ISA09 contains invalid date. TBD.");
 				}
 				
 				field = segment.GetField(9);
-				value.L(((RecordCursor)field).GetCurrentValue());// Interchange Time (ISA10)
+				value.Set(((RecordCursor)field).GetCurrentValue());// Interchange Time (ISA10)
 				// ISA10 must be exactly four digits. Only length and digits are checked, so a
 				// value such as 9999 passes.
-				if (value.j() != 4 || !EdiHelpers.IsAllDigits(value)) {// Ensure numeric of correct length
+				if (value.GetLength() != 4 || !EdiHelpers.IsAllDigits(value)) {// Ensure numeric of correct length
 					throw new ConnectionException(1104, "ISA10 contains invalid time. TBD.");
 				}
 				}
@@ -213,11 +213,11 @@ namespace QuadeRix {
 				}
 			// Position 3 is the character that directly follows the three letters ISA, which is
 			// the separator used between elements throughout the header.
-			elementSeparator = data.bu(3);
+			elementSeparator = data.CharAt(3);
 			delimiters = new EdiDelimiters();
 			// The last character of the raw ISA is taken as the terminator. A trailing CR or LF is
 			// cleared to '\0' so that a line break is not treated as a delimiter.
-			terminator = data.bu(data.j() - 1);
+			terminator = data.CharAt(data.GetLength() - 1);
 			if (terminator == '\r' || terminator == '\n') {
 				terminator = '\0';
 				}
@@ -248,8 +248,8 @@ namespace QuadeRix {
 				// buffer.
 				field = isa.GetField(isa.GetFieldCount() - 1);// ISA16
 				componentSeparator = new TextBuffer2();
-				componentSeparator.L(((RecordCursor)field).GetCurrentValue());
-				delimiters.SetElementSeparator(componentSeparator.bu(0));
+				componentSeparator.Set(((RecordCursor)field).GetCurrentValue());
+				delimiters.SetElementSeparator(componentSeparator.CharAt(0));
 				field = isa.GetField(11);// ISA12 (Interchange Version)
 				SetBufferText(((RecordCursor)field).GetCurrentValue());
 				// The default is 401, so a version that cannot be parsed still takes the pre-404
@@ -285,7 +285,7 @@ namespace QuadeRix {
 			SegmentRef schema;
 			
 			buffer = new TextBuffer2();
-			buffer.L(name);
+			buffer.Set(name);
 			if (buffer.dn("ISA")) {
 				schema = isaSchema;
 				}
@@ -307,7 +307,7 @@ namespace QuadeRix {
 		}
 		
 		public override void AppendBuffer(TextBuffer2 data) {
-			data.L();
+			data.Reset();
 		}
 		
 		public override void ValidateNode(Segment segment) {

@@ -170,239 +170,239 @@ namespace QuadeRix
 		{
 			if (this.ContainsText(value, EnvelopedSignatureUri))
 			{
-				output.L(EnvelopedName);
+				output.Set(EnvelopedName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2000/09/xmldsig#base64"))
 			{
-				output.L(Base64Name);
+				output.Set(Base64Name);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/TR/2001/REC-xml-c14n-20010315"))
 			{
-				output.L(C14nName);
+				output.Set(C14nName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments"))
 			{
-				output.L(C14nCommentsName);
+				output.Set(C14nCommentsName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2006/12/xml-c14n11"))
 			{
-				output.L(C14n11Name);
+				output.Set(C14n11Name);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2006/12/xml-c14n11#WithComments"))
 			{
-				output.L(C14n11CommentsName);
+				output.Set(C14n11CommentsName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2001/10/xml-exc-c14n#"))
 			{
-				output.L(ExcC14nName);
+				output.Set(ExcC14nName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2001/10/xml-exc-c14n#WithComments"))
 			{
-				output.L(ExcC14nCommentsName);
+				output.Set(ExcC14nCommentsName);
 			}
 			else
 			{
-				output.L(value);
+				output.Set(value);
 			}
 		}
 		public void AppendDigestMethodName(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, Sha1DigestUri))
 			{
-				output.L(Sha1Name);
+				output.Set(Sha1Name);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2001/04/xmlenc#sha256"))
 			{
-				output.L(Sha256Name);
+				output.Set(Sha256Name);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2001/04/xmlenc#sha512"))
 			{
-				output.L(Sha512Name);
+				output.Set(Sha512Name);
 			}
 		}
 		public void AppendC14nVariantName(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, "http://www.w3.org/TR/2001/REC-xml-c14n-20010315"))
 			{
-				output.L(C14nName);
+				output.Set(C14nName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments"))
 			{
-				output.L(C14nCommentsName);
+				output.Set(C14nCommentsName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2006/12/xml-c14n11"))
 			{
-				output.L(C14n11Name);
+				output.Set(C14n11Name);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2006/12/xml-c14n11#WithComments"))
 			{
-				output.L(C14n11CommentsName);
+				output.Set(C14n11CommentsName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2001/10/xml-exc-c14n#"))
 			{
-				output.L(ExcC14nName);
+				output.Set(ExcC14nName);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2001/10/xml-exc-c14n#WithComments"))
 			{
-				output.L(ExcC14nCommentsName);
+				output.Set(ExcC14nCommentsName);
 			}
 		}
 		public void AppendSignatureMethodName(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, "http://www.w3.org/2000/09/xmldsig#rsa-sha1"))
 			{
-				output.L(RsaSha1Name);
+				output.Set(RsaSha1Name);
 			}
 			else if (this.ContainsText(value, RsaSha256Uri))
 			{
-				output.L(RsaSha256Name);
+				output.Set(RsaSha256Name);
 			}
 			else if (this.ContainsText(value, "http://www.w3.org/2000/09/xmldsig#dsa-sha1"))
 			{
-				output.L(DsaSha1Name);
+				output.Set(DsaSha1Name);
 			}
 			else if (this.ContainsText(value, HmacSha1Uri))
 			{
-				output.L(HmacSha1Name);
+				output.Set(HmacSha1Name);
 			}
 		}
 		public void AppendTransformName(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, EnvelopedName))
 			{
-				output.L(EnvelopedSignatureUri);
+				output.Set(EnvelopedSignatureUri);
 			}
 			else if (this.ContainsText(value, Base64Name))
 			{
-				output.L("http://www.w3.org/2000/09/xmldsig#base64");
+				output.Set("http://www.w3.org/2000/09/xmldsig#base64");
 			}
 			else if (this.ContainsText(value, C14nName))
 			{
-				output.L("http://www.w3.org/TR/2001/REC-xml-c14n-20010315");
+				output.Set("http://www.w3.org/TR/2001/REC-xml-c14n-20010315");
 			}
 			else if (this.ContainsText(value, C14nCommentsName))
 			{
-				output.L("http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments");
+				output.Set("http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments");
 			}
 			else if (this.ContainsText(value, C14n11Name))
 			{
-				output.L("http://www.w3.org/2006/12/xml-c14n11");
+				output.Set("http://www.w3.org/2006/12/xml-c14n11");
 			}
 			else if (this.ContainsText(value, C14n11CommentsName))
 			{
-				output.L("http://www.w3.org/2006/12/xml-c14n11#WithComments");
+				output.Set("http://www.w3.org/2006/12/xml-c14n11#WithComments");
 			}
 			else if (this.ContainsText(value, ExcC14nName))
 			{
-				output.L("http://www.w3.org/2001/10/xml-exc-c14n#");
+				output.Set("http://www.w3.org/2001/10/xml-exc-c14n#");
 			}
 			else if (this.ContainsText(value, ExcC14nCommentsName))
 			{
-				output.L("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
+				output.Set("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
 			}
 			else
 			{
-				output.L(value);
+				output.Set(value);
 			}
 		}
 		public void AppendDigestUri(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, Sha1Name))
 			{
-				output.L(Sha1DigestUri);
+				output.Set(Sha1DigestUri);
 			}
 			else if (this.ContainsText(value, Sha224Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmldsig-more#sha224");
+				output.Set("http://www.w3.org/2001/04/xmldsig-more#sha224");
 			}
 			else if (this.ContainsText(value, Sha256Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmlenc#sha256");
+				output.Set("http://www.w3.org/2001/04/xmlenc#sha256");
 			}
 			else if (this.ContainsText(value, Sha384Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmldsig-more#sha384");
+				output.Set("http://www.w3.org/2001/04/xmldsig-more#sha384");
 			}
 			else if (this.ContainsText(value, Sha512Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmlenc#sha512");
+				output.Set("http://www.w3.org/2001/04/xmlenc#sha512");
 			}
 			else if (this.ContainsText(value, Md5Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmldsig-more#md5");
+				output.Set("http://www.w3.org/2001/04/xmldsig-more#md5");
 			}
 		}
 		public void AppendDigestAlgorithmUri(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, Sha1Name))
 			{
-				output.L("http://www.w3.org/2000/09/xmldsig#sha1");
+				output.Set("http://www.w3.org/2000/09/xmldsig#sha1");
 			}
 			else if (this.ContainsText(value, Sha224Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmldsig-more#sha224");
+				output.Set("http://www.w3.org/2001/04/xmldsig-more#sha224");
 			}
 			else if (this.ContainsText(value, Sha256Name))
 			{
-				output.L(RsaSha256Uri);
+				output.Set(RsaSha256Uri);
 			}
 			else if (this.ContainsText(value, Sha384Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmldsig-more#sha384");
+				output.Set("http://www.w3.org/2001/04/xmldsig-more#sha384");
 			}
 			else if (this.ContainsText(value, Sha512Name))
 			{
-				output.L(RsaSha512Uri);
+				output.Set(RsaSha512Uri);
 			}
 			else if (this.ContainsText(value, Md5Name))
 			{
-				output.L("http://www.w3.org/2001/04/xmldsig-more#md5");
+				output.Set("http://www.w3.org/2001/04/xmldsig-more#md5");
 			}
 		}
 		public void AppendC14nAlgorithmUri(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, C14nName))
 			{
-				output.L("http://www.w3.org/TR/2001/REC-xml-c14n-20010315");
+				output.Set("http://www.w3.org/TR/2001/REC-xml-c14n-20010315");
 			}
 			else if (this.ContainsText(value, C14nCommentsName))
 			{
-				output.L("http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments");
+				output.Set("http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments");
 			}
 			else if (this.ContainsText(value, C14n11Name))
 			{
-				output.L("http://www.w3.org/2006/12/xml-c14n11");
+				output.Set("http://www.w3.org/2006/12/xml-c14n11");
 			}
 			else if (this.ContainsText(value, C14n11CommentsName))
 			{
-				output.L("http://www.w3.org/2006/12/xml-c14n11#WithComments");
+				output.Set("http://www.w3.org/2006/12/xml-c14n11#WithComments");
 			}
 			else if (this.ContainsText(value, ExcC14nName))
 			{
-				output.L("http://www.w3.org/2001/10/xml-exc-c14n#");
+				output.Set("http://www.w3.org/2001/10/xml-exc-c14n#");
 			}
 			else if (this.ContainsText(value, ExcC14nCommentsName))
 			{
-				output.L("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
+				output.Set("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
 			}
 		}
 		public void AppendSignatureAlgorithmUri(string value, TextBuffer2 output)
 		{
 			if (this.ContainsText(value, RsaSha1Name))
 			{
-				output.L("http://www.w3.org/2000/09/xmldsig#rsa-sha1");
+				output.Set("http://www.w3.org/2000/09/xmldsig#rsa-sha1");
 			}
 			else if (this.ContainsText(value, RsaSha256Name))
 			{
-				output.L(RsaSha256Uri);
+				output.Set(RsaSha256Uri);
 			}
 			else if (this.ContainsText(value, DsaSha1Name))
 			{
-				output.L("http://www.w3.org/2000/09/xmldsig#dsa-sha1");
+				output.Set("http://www.w3.org/2000/09/xmldsig#dsa-sha1");
 			}
 			else if (this.ContainsText(value, HmacSha1Name))
 			{
-				output.L(HmacSha1Uri);
+				output.Set(HmacSha1Uri);
 			}
 		}
 		public int AddSignedElementId(string value)
@@ -442,31 +442,31 @@ namespace QuadeRix
 		{
 			if (mode == 0)
 			{
-				output.L(C14nName);
+				output.Set(C14nName);
 			}
 			else if (mode == 1)
 			{
-				output.L(C14nCommentsName);
+				output.Set(C14nCommentsName);
 			}
 			else if (mode == 2)
 			{
-				output.L(C14n11Name);
+				output.Set(C14n11Name);
 			}
 			else if (mode == 3)
 			{
-				output.L(C14n11CommentsName);
+				output.Set(C14n11CommentsName);
 			}
 			else if (mode == 4)
 			{
-				output.L(ExcC14nName);
+				output.Set(ExcC14nName);
 			}
 			else if (mode == 5)
 			{
-				output.L(ExcC14nCommentsName);
+				output.Set(ExcC14nCommentsName);
 			}
 			else
 			{
-				output.L(C14nName);
+				output.Set(C14nName);
 			}
 		}
 		public string GetCipherAlgorithmName(string value)
@@ -510,23 +510,23 @@ namespace QuadeRix
 		{
 			if (this.ContainsText(value, TripleDesName))
 			{
-				output.L(TripleDesCbcUri);
+				output.Set(TripleDesCbcUri);
 			}
 			else if (this.ContainsText(value, Aes128Name))
 			{
-				output.L(Aes128CbcUri);
+				output.Set(Aes128CbcUri);
 			}
 			else if (this.ContainsText(value, Aes192Name))
 			{
-				output.L(Aes192CbcUri);
+				output.Set(Aes192CbcUri);
 			}
 			else if (this.ContainsText(value, Aes256Name))
 			{
-				output.L(Aes256CbcUri);
+				output.Set(Aes256CbcUri);
 			}
 			else if (this.ContainsText(value, DesName))
 			{
-				output.L(DesCbcUri);
+				output.Set(DesCbcUri);
 			}
 		}
 		public int GetElementKindIndex(string value)
@@ -550,11 +550,11 @@ namespace QuadeRix
 		{
 			if (kind == 0)
 			{
-				output.L(ElementTypeUri);
+				output.Set(ElementTypeUri);
 			}
 			else if (kind == 1)
 			{
-				output.L(ContentTypeUri);
+				output.Set(ContentTypeUri);
 			}
 		}
 		public int GetDigestIndex(string value)
@@ -592,9 +592,9 @@ namespace QuadeRix
 		}
 		public void SplitPrefixedName(string qualifiedName, TextBuffer2 prefix, TextBuffer2 localName)
 		{
-			localName.L(qualifiedName);
-			prefix.L(qualifiedName);
-			int num = localName.dq(":");
+			localName.Set(qualifiedName);
+			prefix.Set(qualifiedName);
+			int num = localName.IndexOf(":");
 			if (num > 0)
 			{
 				localName.db(num + 1);
@@ -603,11 +603,11 @@ namespace QuadeRix
 			else if (num == 0)
 			{
 				localName.db(1);
-				prefix.L();
+				prefix.Reset();
 			}
 			else
 			{
-				prefix.L();
+				prefix.Reset();
 			}
 		}
 		public void CopyTokensUntilEnd(string text, string delimiters, StringList tokens)
@@ -618,11 +618,11 @@ namespace QuadeRix
 			tokenizer.lK(text, delimiters);
 			while (tokenizer.v())
 			{
-				buffer.L(tokenizer.r());
+				buffer.Set(tokenizer.r());
 				buffer.X();
-				if (buffer.j() > 0)
+				if (buffer.GetLength() > 0)
 				{
-					tokens.q(buffer.y());
+					tokens.q(buffer.GetText());
 				}
 			}
 		}
@@ -635,105 +635,105 @@ namespace QuadeRix
 			tokenizer.H(false);
 			while (tokenizer.v())
 			{
-				buffer.L(tokenizer.r());
+				buffer.Set(tokenizer.r());
 				buffer.X();
-				tokens.q(buffer.y());
+				tokens.q(buffer.GetText());
 			}
 		}
 		public void JoinTokens(StringList tokens, string separator, TextBuffer2 output)
 		{
-			output.L();
+			output.Reset();
 			for (int num = 0; num < tokens.S(); num++)
 			{
 				if (num > 0)
 				{
-					output.o(separator);
+					output.Append(separator);
 				}
-				output.o(tokens.G(num));
+				output.Append(tokens.G(num));
 			}
 		}
 		public bool ContainsText(string text, string value)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(text);
+			buffer.Set(text);
 			bool result = buffer.dv(value);
 			return result;
 		}
 		public bool ContainsAnyText(string text, string value)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.L(text);
+			buffer.Set(text);
 			bool result = buffer.dn(value);
 			return result;
 		}
 		public bool MatchesPattern(string text, string pattern)
 		{
-			this.formatBuffer.L(text);
+			this.formatBuffer.Set(text);
 			bool result = this.formatBuffer.dE(pattern);
 			return result;
 		}
 		public string FormatWithOneArg(string format, string arg0)
 		{
-			this.formatBuffer.L(format);
+			this.formatBuffer.Set(format);
 			this.formatBuffer.NX("{0}", arg0);
-			return (string)this.formatBuffer.y();
+			return (string)this.formatBuffer.GetText();
 		}
 		public string FormatWithTwoArgs(string format, string arg0, string arg1)
 		{
-			this.formatBuffer.L(format);
+			this.formatBuffer.Set(format);
 			this.formatBuffer.NX("{0}", arg0);
 			this.formatBuffer.NX("{1}", arg1);
-			return (string)this.formatBuffer.y();
+			return (string)this.formatBuffer.GetText();
 		}
 		public string FormatWithThreeArgs(string format, string arg0, string arg1, int arg2)
 		{
 			TextBuffer2 number = new TextBuffer2();
 			number.v(arg2);
-			this.formatBuffer.L(format);
+			this.formatBuffer.Set(format);
 			this.formatBuffer.NX("{0}", arg0);
 			this.formatBuffer.NX("{1}", arg1);
-			this.formatBuffer.NX("{2}", number.y());
-			return this.formatBuffer.y() as string;
+			this.formatBuffer.NX("{2}", number.GetText());
+			return this.formatBuffer.GetText() as string;
 		}
 		public string FormatWithDelimiter(string text, string suffix)
 		{
-			this.formatBuffer.L(text);
-			this.formatBuffer.o(suffix);
-			return (string)this.formatBuffer.y();
+			this.formatBuffer.Set(text);
+			this.formatBuffer.Append(suffix);
+			return (string)this.formatBuffer.GetText();
 		}
 		public string SubstringFrom(string text, int start)
 		{
-			this.formatBuffer.L(text);
+			this.formatBuffer.Set(text);
 			string result;
-			bool flag = start >= this.formatBuffer.j();
+			bool flag = start >= this.formatBuffer.GetLength();
 			if (flag)
 			{
-				this.formatBuffer.L();
-				result = (string)this.formatBuffer.y();
+				this.formatBuffer.Reset();
+				result = (string)this.formatBuffer.GetText();
 			}
 			else
 			{
 				this.formatBuffer.db(start);
-				result = (string)this.formatBuffer.y();
+				result = (string)this.formatBuffer.GetText();
 			}
 			return result;
 		}
 		public string SubstringRange(string text, int start, int end)
 		{
-			this.formatBuffer.L(text);
+			this.formatBuffer.Set(text);
 			this.formatBuffer.H(start, end);
-			return this.formatBuffer.y() as string;
+			return this.formatBuffer.GetText() as string;
 		}
 		public string FormatIntegerArg(string format, int value)
 		{
 			TextBuffer2 number = new TextBuffer2();
 			number.v(value);
-			return (string)this.FormatWithOneArg(format, number.y());
+			return (string)this.FormatWithOneArg(format, number.GetText());
 		}
 		public int IndexOfText(string text, string value, int startIndex)
 		{
-			this.formatBuffer.L(text);
-			return this.formatBuffer.L(value, startIndex);
+			this.formatBuffer.Set(text);
+			return this.formatBuffer.IndexOf(value, startIndex);
 		}
 		public IStreamPosition GetTarget()
 		{
@@ -852,7 +852,7 @@ namespace QuadeRix
 			if (flag)
 			{
 				parser.ValidateXPath(xpath);
-				output.L(parser.GetAttributeValueNs(attribute, true));
+				output.Set(parser.GetAttributeValueNs(attribute, true));
 			}
 		}
 		public void AppendCheckedValue(XmlParser parser, string xpath, TextBuffer2 output)
@@ -861,7 +861,7 @@ namespace QuadeRix
 			if (flag)
 			{
 				parser.ValidateXPath(xpath);
-				output.L(parser.GetNodeTextCache());
+				output.Set(parser.GetNodeTextCache());
 			}
 		}
 		public void AppendCheckedOutput(XmlParser parser, string xpath, TextBuffer2 output)
@@ -870,7 +870,7 @@ namespace QuadeRix
 			if (flag)
 			{
 				parser.ValidateXPath(xpath);
-				output.L(parser.GetNodeInner());
+				output.Set(parser.GetNodeInner());
 			}
 		}
 		public void SkipOrAdvance(ByteBuffer buffer, int value)
@@ -895,7 +895,7 @@ namespace QuadeRix
 			FileWrapper tempFile = FileWrapper.CreateFromDefault("ipw", "tmp");
 			string value = (string)tempFile.GetPathOrFallback();
 			tempFile.TryRemove();
-			output.L(value);
+			output.Set(value);
 		}
 		public void TryDeleteFile(string path)
 		{

@@ -22,7 +22,7 @@ namespace QuadeRix
             isFirst = false;
             inEncryptedData = false;
             decryptState.IsActive = false;
-            decryptState.Context.L();
+            decryptState.Context.Reset();
             SetDefaultNamespace("Starting to decrypt EncryptedData content.");
             GetSignatureAlgorithm();
             SetDefaultNamespace("EncryptedData content decrypted.");
@@ -31,9 +31,9 @@ namespace QuadeRix
 
         private void TraceDecryptedXml()
         {
-            decryptState.Context.L();
+            decryptState.Context.Reset();
             SetCulture("Decrypted XML:");
-            SetCulture(decryptState.Context.y());
+            SetCulture(decryptState.Context.GetText());
         }
 
         protected internal override void HandleNode(int kind, string value, string qualifiedName, string localName, string namespaceUri)
@@ -98,29 +98,29 @@ namespace QuadeRix
         private void StartEncryptedData()
         {
             TextBuffer2 id = new TextBuffer2();
-            id.L(GetAttributeValueByName("Id"));
-            EncryptedDataWriter encryptedData = FindEncryptedData(id.y());
-            EncryptedDataWriter encryptedKey = FindEncryptedKey(encryptedData.Id.y());
-            string cipherAlgorithm = GetCipherAlgorithmName(encryptedData.EncryptionAlgorithm.y());
+            id.Set(GetAttributeValueByName("Id"));
+            EncryptedDataWriter encryptedData = FindEncryptedData(id.GetText());
+            EncryptedDataWriter encryptedKey = FindEncryptedKey(encryptedData.Id.GetText());
+            string cipherAlgorithm = GetCipherAlgorithmName(encryptedData.EncryptionAlgorithm.GetText());
             TextBuffer2 digestMethod = new TextBuffer2();
             if (encryptedKey != null)
             {
-                AppendDigestMethodName(encryptedKey.DigestAlgorithm.y(), digestMethod);
+                AppendDigestMethodName(encryptedKey.DigestAlgorithm.GetText(), digestMethod);
             }
 
             SetDefaultNamespace(FormatWithOneArg("Algorithm: {0}", cipherAlgorithm));
-            SetDefaultNamespace(FormatWithOneArg("DigestMethod Algorithm: {0}", digestMethod.y()));
+            SetDefaultNamespace(FormatWithOneArg("DigestMethod Algorithm: {0}", digestMethod.GetText()));
             attributeList.SetAlgorithmUri(cipherAlgorithm);
             if (encryptedKey != null)
             {
-                attributeList.SetDigestMethod(encryptedKey.KeyInfo.KeyName.y());
+                attributeList.SetDigestMethod(encryptedKey.KeyInfo.KeyName.GetText());
             }
-            else if (encryptedData.KeyInfo.KeyName.j() > 0)
+            else if (encryptedData.KeyInfo.KeyName.GetLength() > 0)
             {
-                attributeList.SetDigestMethod(encryptedData.KeyInfo.KeyName.y());
+                attributeList.SetDigestMethod(encryptedData.KeyInfo.KeyName.GetText());
             }
 
-            attributeList.SetKeyParameters(encryptedData.Id.y(), GetElementKindIndex(encryptedData.Type.y()), encryptedData.MimeType.y());
+            attributeList.SetKeyParameters(encryptedData.Id.GetText(), GetElementKindIndex(encryptedData.Type.GetText()), encryptedData.MimeType.GetText());
             if (encryptedKey == null)
             {
                 decryptor.Decrypt(this, decryptState.Target, cipherAlgorithm);
@@ -130,9 +130,9 @@ namespace QuadeRix
                 ByteBuffer symmetricKey = new ByteBuffer();
                 ByteBuffer cipherValue = new ByteBuffer();
                 bool useOaep = false;
-                cipherValue.c(encryptedKey.CipherValue.y());
+                cipherValue.c(encryptedKey.CipherValue.GetText());
                 cipherValue.c();
-                if (CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.EncryptionAlgorithm.y()) == 0 || CompareOrdinal(RsaOaepUri, encryptedKey.EncryptionAlgorithm.y()) == 0)
+                if (CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.EncryptionAlgorithm.GetText()) == 0 || CompareOrdinal(RsaOaepUri, encryptedKey.EncryptionAlgorithm.GetText()) == 0)
                 {
                     SetDefaultNamespace("Using OAEP.");
                     useOaep = true;
@@ -143,7 +143,7 @@ namespace QuadeRix
                 rsa.SetUseOaep(useOaep);
                 if (useOaep)
                 {
-                    if (CompareOrdinal(RsaOaepUri, encryptedKey.EncryptionAlgorithm.y()) == 0)
+                    if (CompareOrdinal(RsaOaepUri, encryptedKey.EncryptionAlgorithm.GetText()) == 0)
                     {
                         rsa.SetCulture(XmlCryptoAlgorithms.Sha256Name);
                     }
@@ -154,9 +154,9 @@ namespace QuadeRix
                 }
 
                 rsa.SetData(cipherValue.o());
-                if (digestMethod.j() > 0)
+                if (digestMethod.GetLength() > 0)
                 {
-                    rsa.SetHashAlgorithmId(GetDigestIndex(digestMethod.y()));
+                    rsa.SetHashAlgorithmId(GetDigestIndex(digestMethod.GetText()));
                 }
 
                 rsa.SetCertificate(decryptState.Scope);
@@ -182,7 +182,7 @@ namespace QuadeRix
             for (int index = 0; index < decryptState.Source.GetCount(); index++)
             {
                 EncryptedDataWriter encryptedData = (EncryptedDataWriter)decryptState.Source.GetItem(index);
-                if (((SessionBase)this).AddSignedElementId(id) > 0 && CompareOrdinal(id, encryptedData.Id.y()) == 0)
+                if (((SessionBase)this).AddSignedElementId(id) > 0 && CompareOrdinal(id, encryptedData.Id.GetText()) == 0)
                 {
                     lineNumber = index;
                     return encryptedData;
@@ -233,7 +233,7 @@ namespace QuadeRix
         {
             if (GetTarget() != null && GetTarget().GetLogLevel() == 3)
             {
-                decryptState.Context.o(text);
+                decryptState.Context.Append(text);
             }
 
             attributeList.WriteNodeText(kind, text);

@@ -40,8 +40,8 @@ namespace QuadeRix {
             keyXPaths.w();
             encryptedKeys.w();
             this.state.Output.c(count);
-            this.Buffer.L();
-            this.Output.L();
+            this.Buffer.Reset();
+            this.Output.Reset();
             // Every flag starts at 0. Only the closing of a matched element in HandleNode sets its
             // flag to 1.
             for (int index = 0; index < this.state.Output.S(); index++) {
@@ -53,17 +53,17 @@ namespace QuadeRix {
             TextBuffer2 xPaths = new TextBuffer2();
             for (int index = 0; index < this.KeyInfo.GetCount(); index++) {
                 XmlElementRecord element = (XmlElementRecord)this.KeyInfo.GetItem(index);
-                if (xPaths.j() > 0) {
-                    xPaths.o(",");
+                if (xPaths.GetLength() > 0) {
+                    xPaths.Append(",");
                 }
-                xPaths.o(element.GetXPath());
+                xPaths.Append(element.GetXPath());
             }
             // With no listed elements the whole document is selected through "/". Offset then
             // stays -1, and the EncryptedData element carries an empty Id.
             if (this.KeyInfo.GetCount() == 0) {
-                xPaths.o("/");
+                xPaths.Append("/");
             }
-            this.ReadFile(xPaths.y());
+            this.ReadFile(xPaths.GetText());
             ((XmlStackWriter)this).SetMode(2);
             // Progress is reported at 0 before the parse and at 100 after it.
             this.ResetRange(0, 0);
@@ -75,8 +75,8 @@ namespace QuadeRix {
 
         private void LogOutput() {
             this.SetCulture("EncryptedData XML:");
-            this.SetCulture(this.Output.y());
-            this.Output.L();
+            this.SetCulture(this.Output.GetText());
+            this.Output.Reset();
         }
 
         private int FindElementIndex(string xPath) {
@@ -154,14 +154,14 @@ namespace QuadeRix {
             // Closed selected paths pile up in Buffer until they cover every comma-separated part
             // of the element's XPath. Only then does the EncryptedData element close.
             if (nodeType == 2 && isElement) {
-                if (this.Buffer.j() > 0) {
-                    this.Buffer.o(",");
+                if (this.Buffer.GetLength() > 0) {
+                    this.Buffer.Append(",");
                 }
-                this.Buffer.o(xPath);
+                this.Buffer.Append(xPath);
                 if (this.IsElementComplete()) {
                     // Buffer is cleared before the next element so that its paths do not mix with
                     // paths already closed.
-                    this.Buffer.L();
+                    this.Buffer.Reset();
                     if (this.Offset != -1) {
                         this.state.Output.P(this.Offset, 1);
                     }
@@ -203,7 +203,7 @@ namespace QuadeRix {
             TextBuffer2 buffer = new TextBuffer2();
             key.y();
             CryptoHelpers.AppendInt(buffer, keySize);
-            key.n(buffer.A(), buffer.j());
+            key.n(buffer.ToArray(), buffer.GetLength());
         }
 
         /// <summary>
@@ -222,11 +222,11 @@ namespace QuadeRix {
             TextBuffer2 keyXml = new TextBuffer2();
             this.Info.Reset();
             if (this.Offset == -1) {
-                this.Info.Id.L("");
+                this.Info.Id.Set("");
             }
             else {
-                this.Info.Id.L(record.GetElementValue());
-                this.Info.MimeType.L(record.GetData());
+                this.Info.Id.Set(record.GetElementValue());
+                this.Info.MimeType.Set(record.GetData());
             }
             ByteBuffer symmetricKey = null;
             ByteBuffer generatedKey = new ByteBuffer();
@@ -254,13 +254,13 @@ namespace QuadeRix {
                 ByteBuffer encrypted = new ByteBuffer();
                 encrypted.j(rsa.GetOutputBuffer());
                 // The wrapped key bytes are turned into text for the CipherValue element.
-                cipherValue.L(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(encrypted.o(), false)));
+                cipherValue.Set(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(encrypted.o(), false)));
                 this.SetDefaultNamespace("SymmetricKey encrypted.");
-                this.SetCulture(this.FormatWithOneArg("Cipher value: ", cipherValue.y()));
+                this.SetCulture(this.FormatWithOneArg("Cipher value: ", cipherValue.GetText()));
                 EncryptedDataWriter encryptedKey = new EncryptedDataWriter();
                 encryptedKey.IsEncryptedKey = true;
                 if (((SessionBase)this).AddSignedElementId(this.Inner.GetDefaultName()) > 0) {
-                    encryptedKey.KeyInfo.KeyName.L(this.Inner.GetDefaultName());
+                    encryptedKey.KeyInfo.KeyName.Set(this.Inner.GetDefaultName());
                 }
                 if (this.Offset != -1 && ((SessionBase)this).AddSignedElementId(record.GetElementValue()) > 0) {
                     encryptedKey.DataReferences.q(record.GetElementValue());
@@ -268,19 +268,19 @@ namespace QuadeRix {
                 // The algorithm URI written here must match the padding set on the RSA processor
                 // above, OAEP with MGF1 or PKCS#1 v1.5. Otherwise a recipient would unwrap the key
                 // with the wrong scheme.
-                encryptedKey.EncryptionAlgorithm.L(this.Inner.IsEnabled() ? RsaOaepMgf1pUri : RsaPkcs1Uri);
-                encryptedKey.CipherValue.L(cipherValue.y());
+                encryptedKey.EncryptionAlgorithm.Set(this.Inner.IsEnabled() ? RsaOaepMgf1pUri : RsaPkcs1Uri);
+                encryptedKey.CipherValue.Set(cipherValue.GetText());
                 encryptedKey.WriteTo(keyXml);
                 this.SetDefaultNamespace("EncryptedKey element generated.");
-                this.SetCulture(this.FormatWithOneArg("EncryptedKey element: ", keyXml.y()));
+                this.SetCulture(this.FormatWithOneArg("EncryptedKey element: ", keyXml.GetText()));
                 // With no EncryptedKeyXPath the EncryptedKey is embedded in this element's
                 // KeyInfo. Otherwise it is queued together with its XPath, and
                 // EncryptedKeyInserter places it later.
                 if (((SessionBase)this).AddSignedElementId(this.Inner.GetDescription()) == 0) {
-                    this.Info.KeyInfo.Suffix.L(keyXml.y());
+                    this.Info.KeyInfo.Suffix.Set(keyXml.GetText());
                 }
                 else {
-                    this.Header.q(keyXml.y());
+                    this.Header.q(keyXml.GetText());
                     this.Body.q(this.Inner.GetDescription());
                 }
             }
@@ -293,7 +293,7 @@ namespace QuadeRix {
                 }
                 symmetricKey = this.state.Item;
                 if (((SessionBase)this).AddSignedElementId(this.Inner.GetDefaultName()) > 0) {
-                    this.Info.KeyInfo.KeyName.L(this.Inner.GetDefaultName());
+                    this.Info.KeyInfo.KeyName.Set(this.Inner.GetDefaultName());
                 }
             }
             this.AppendCipherUri(algorithm, this.Info.EncryptionAlgorithm);
@@ -303,7 +303,7 @@ namespace QuadeRix {
             this.Info.IsEncryptedKey = false;
             TextBuffer2 startXml = new TextBuffer2();
             this.Info.ReadTemporaryText(startXml);
-            this.WriteNodeText(0, startXml.y());
+            this.WriteNodeText(0, startXml.GetText());
             // The start XML must be written before the encryptor begins, because ciphertext is
             // written after it inside the EncryptedData element.
             this.encryptor.Encrypt(this, symmetricKey, algorithm);
@@ -319,7 +319,7 @@ namespace QuadeRix {
             // tags.
             this.encryptor.Finish();
             this.Info.WriteEnd(endXml);
-            this.WriteNodeText(0, endXml.y());
+            this.WriteNodeText(0, endXml.GetText());
         }
 
         /// <summary>
@@ -335,7 +335,7 @@ namespace QuadeRix {
             StringList elementPaths = new StringList();
             StringList matched = new StringList();
             XmlElementRecord element = (XmlElementRecord)this.KeyInfo.GetItem(this.Offset);
-            this.CopyTokensUntilEnd(this.Buffer.y(), ",", closedPaths);
+            this.CopyTokensUntilEnd(this.Buffer.GetText(), ",", closedPaths);
             this.CopyTokensUntilEnd(element.GetXPath(), ",", elementPaths);
             // A difference in count fails at once, so duplicate or extra closed paths never count
             // as complete.
@@ -380,7 +380,7 @@ namespace QuadeRix {
         /// </summary>
         protected internal override void WriteNodeText(int kind, string text) {
             if (this.GetTarget() != null && this.GetTarget().GetLogLevel() == 3) {
-                this.Output.o(text);
+                this.Output.Append(text);
             }
             base.WriteNodeText(kind, text);
         }
@@ -410,15 +410,15 @@ namespace QuadeRix {
             // The queued XPaths are joined with commas to form the selection. Index i of
             // pathSegments matches index i of encryptedKeys.
             for (int index = 0; index < this.pathSegments.S(); index++) {
-                if (joined.j() > 0) {
-                    joined.o(",");
+                if (joined.GetLength() > 0) {
+                    joined.Append(",");
                 }
-                joined.o(this.pathSegments.G(index));
+                joined.Append(this.pathSegments.G(index));
             }
-            this.ReadFile(joined.y());
+            this.ReadFile(joined.GetText());
             this.SetMode(2);
-            this.output.L();
-            this.SetDefaultNamespace(this.FormatWithOneArg("Starting to insert EncryptedKeys. XPaths: {0}.", joined.y()));
+            this.output.Reset();
+            this.SetDefaultNamespace(this.FormatWithOneArg("Starting to insert EncryptedKeys. XPaths: {0}.", joined.GetText()));
             this.ResetRange(0, 0);
             this.GetSignatureAlgorithm();
             this.ResetRange(100, 0);
@@ -428,8 +428,8 @@ namespace QuadeRix {
 
         private void LogOutput() {
             this.SetCulture("Encrypted XML with encrypted keys:");
-            this.SetCulture(this.output.y());
-            this.output.L();
+            this.SetCulture(this.output.GetText());
+            this.output.Reset();
         }
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace QuadeRix {
 
         protected internal override void WriteNodeText(int kind, string text) {
             if (this.GetTarget() != null && this.GetTarget().GetLogLevel() == 3) {
-                this.output.o(text);
+                this.output.Append(text);
             }
             this.holder.Client.WriteNodeText(kind, text);
         }
@@ -585,11 +585,11 @@ namespace QuadeRix {
         }
 
         public override string GetKeyName() {
-            return this.Data.y();
+            return this.Data.GetText();
         }
 
         public override void SetAlgorithmUri(string algorithm) {
-            this.Data.L(algorithm);
+            this.Data.Set(algorithm);
         }
 
         public override void SetPadding(bool useOaep) {
@@ -601,19 +601,19 @@ namespace QuadeRix {
         }
 
         public override void SetDigestMethod(string keyName) {
-            this.handlers.OnResponse.L(keyName);
+            this.handlers.OnResponse.Set(keyName);
         }
 
         public override string GetDefaultName() {
-            return this.handlers.OnResponse.y();
+            return this.handlers.OnResponse.GetText();
         }
 
         public override void SetOutputName(string xPath) {
-            this.encryptedKeyXPath.L(xPath);
+            this.encryptedKeyXPath.Set(xPath);
         }
 
         public override string GetDescription() {
-            return this.encryptedKeyXPath.y();
+            return this.encryptedKeyXPath.GetText();
         }
 
         /// <summary>
@@ -633,8 +633,8 @@ namespace QuadeRix {
             }
             finally {
                 this.AppendXPath("Finished encrypting XML.");
-                this.CloseConnection(this.Pending.y());
-                this.Pending.L();
+                this.CloseConnection(this.Pending.GetText());
+                this.Pending.Reset();
             }
         }
 
@@ -649,7 +649,7 @@ namespace QuadeRix {
                 if (this.inputTarget != null || this.ReadFromProgressEvent) {
                     TextBuffer2 input = new TextBuffer2();
                     this.ReadTemporaryText(input);
-                    this.SetElementBuffer(input.y());
+                    this.SetElementBuffer(input.GetText());
                 }
                 this.ResetRangeWide(0, 100, 0, 0);
                 this.ParseEncryptedElements();
@@ -707,7 +707,7 @@ namespace QuadeRix {
             // After a reset, Triple DES is the default algorithm and no certificate context is
             // set.
             this.Context2 = null;
-            this.Data.L(TripleDesName);
+            this.Data.Set(TripleDesName);
             this.encryptedKeys.w();
             this.Input.w();
             this.Tail.w();
@@ -717,9 +717,9 @@ namespace QuadeRix {
             ListClearer.ClearList<System.Collections.ArrayList>(this.Certificate, '\u0193', '\u01C0');
             ListClearer.ClearList<System.Collections.ArrayList>(this.handlers.OnComplete, '\u0017', 'D');
             this.handlers.OnRequest.y();
-            this.handlers.OnResponse.L();
-            this.encryptedKeyXPath.L();
-            this.Pending.L();
+            this.handlers.OnResponse.Reset();
+            this.encryptedKeyXPath.Reset();
+            this.Pending.Reset();
             ((XmlStackWriter)this).SetMode(2);
         }
 
@@ -777,7 +777,7 @@ namespace QuadeRix {
             this.SetRangeEnd(70);
             ((XmlCryptoAlgorithms)writer).SetTarget(this.GetTarget());
             writer.CopyFrom(this);
-            writer.SetSecondBuffer(this.Pending.y());
+            writer.SetSecondBuffer(this.Pending.GetText());
             writer.Generate(this, this.handlers.OnProgress, this.handlers.OnRequest, this.recipientCert, this.Temp, this.Tail);
         }
 
@@ -787,7 +787,7 @@ namespace QuadeRix {
             this.SetRangeEnd(95);
             this.SetIsInitialized(true);
             ((XmlCryptoAlgorithms)inserter).SetTarget(this.GetTarget());
-            inserter.SetFirstBuffer(this.Pending.y());
+            inserter.SetFirstBuffer(this.Pending.GetText());
             inserter.Generate(this, this.Temp, this.Tail);
         }
 
@@ -824,10 +824,10 @@ namespace QuadeRix {
             }
             else if (option.Is("EncryptedKeyXPath")) {
                 if (option.IsValueRequest()) {
-                    result = this.encryptedKeyXPath.y();
+                    result = this.encryptedKeyXPath.GetText();
                     return result as string;
                 }
-                this.encryptedKeyXPath.L(option.AsString());
+                this.encryptedKeyXPath.Set(option.AsString());
             }
             else {
                 result = base.ApplyConfigProperty(option);
@@ -859,8 +859,8 @@ namespace QuadeRix {
             this.elementValue = new TextBuffer2();
             this.dataHolder.d = new TextBuffer2();
             this.depth = depth;
-            this.xPath.L(xPath);
-            this.elementValue.L(elementValue);
+            this.xPath.Set(xPath);
+            this.elementValue.Set(elementValue);
         }
 
         public XmlElementRecord(string elementValue, string xPath, int depth, string data) {
@@ -869,9 +869,9 @@ namespace QuadeRix {
             this.elementValue = new TextBuffer2();
             this.dataHolder.d = new TextBuffer2();
             this.depth = depth;
-            this.xPath.L(xPath);
-            this.elementValue.L(elementValue);
-            this.dataHolder.d.L(data);
+            this.xPath.Set(xPath);
+            this.elementValue.Set(elementValue);
+            this.dataHolder.d.Set(data);
         }
 
         public XmlElementRecord() {
@@ -887,9 +887,9 @@ namespace QuadeRix {
         /// </summary>
         public void Reset() {
             this.depth = 0;
-            this.xPath.L("/");
-            this.elementValue.L();
-            this.dataHolder.d.L();
+            this.xPath.Set("/");
+            this.elementValue.Reset();
+            this.dataHolder.d.Reset();
         }
 
         public int GetDepth() {
@@ -897,7 +897,7 @@ namespace QuadeRix {
         }
 
         public string GetXPath() {
-            return this.xPath.y();
+            return this.xPath.GetText();
         }
 
         public void SetDepth(int value) {
@@ -905,27 +905,27 @@ namespace QuadeRix {
         }
 
         public void SetXPath(string value) {
-            this.xPath.L(value);
+            this.xPath.Set(value);
         }
 
         public string GetElementValue() {
-            return this.elementValue.y();
+            return this.elementValue.GetText();
         }
 
         public void SetElementValue(string value) {
-            this.elementValue.L(value);
+            this.elementValue.Set(value);
         }
 
         public string GetData() {
-            return this.dataHolder.d.y();
+            return this.dataHolder.d.GetText();
         }
 
         public void SetData(string value) {
-            this.dataHolder.d.L(value);
+            this.dataHolder.d.Set(value);
         }
 
         public object Clone() {
-            object copy = new XmlElementRecord(this.elementValue.y(), this.xPath.y(), this.depth, this.dataHolder.d.y());
+            object copy = new XmlElementRecord(this.elementValue.GetText(), this.xPath.GetText(), this.depth, this.dataHolder.d.GetText());
             return copy;
         }
 
@@ -963,7 +963,7 @@ namespace QuadeRix {
             pipe.SetTarget(this.GetTarget());
             pipe.AddTransform(canonicalizationMethod, "SignedInfo", transformFlag, transformOption, "");
             pipe.SetFirstInput(xml, true);
-            canonicalXml.L(pipe.GetOutput());
+            canonicalXml.Set(pipe.GetOutput());
             // SHA-256 is checked before SHA-1, so a name containing both picks SHA-256.
             if (this.ContainsText(signatureMethod, RsaSha256Name)) {
                 rsa.SetHashAlgorithmId(2);
@@ -984,18 +984,18 @@ namespace QuadeRix {
                 throw new ConnectionException(StatusCode602,
                                               this.FormatWithOneArg("Signature algorithm '{0}' is not supported.", signatureMethod));
             }
-            byte[] data = EncodingHelper.EncodeAsciiText(canonicalXml.y());
+            byte[] data = EncodingHelper.EncodeAsciiText(canonicalXml.GetText());
             if (method == RsaMethod) {
                 rsa.SetCertificate(certificate);
                 rsa.SetData(data);
                 rsa.Sign();
-                signatureValue.L(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(rsa.GetSignature(), false)));
+                signatureValue.Set(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(rsa.GetSignature(), false)));
             }
             else if (method == DsaMethod) {
                 dsa.SetCertificate(certificate);
                 dsa.SetInputData(data);
                 dsa.Sign();
-                signatureValue.L(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(dsa.GetSignature(), false)));
+                signatureValue.Set(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(dsa.GetSignature(), false)));
             }
             else if (method == HmacMethod) {
                 hmac.SetReady(false);
@@ -1006,9 +1006,9 @@ namespace QuadeRix {
                     hmac.SetInput(hmacKey.o());
                 }
                 hmac.GetSigningCertificate();
-                signatureValue.L(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(hmac.FinishHash(), false)));
+                signatureValue.Set(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(hmac.FinishHash(), false)));
             }
-            this.SetDefaultNamespace(this.FormatWithOneArg("Signature value: {0}", signatureValue.y()));
+            this.SetDefaultNamespace(this.FormatWithOneArg("Signature value: {0}", signatureValue.GetText()));
         }
 
         public SignatureValueCalculator() {

@@ -70,27 +70,27 @@ namespace QuadeRix
 
         public string GetFirstBuffer()
         {
-            return writerState.inputPath.y();
+            return writerState.inputPath.GetText();
         }
 
         public string GetSecondBuffer()
         {
-            return writerState.outputPath.y();
+            return writerState.outputPath.GetText();
         }
 
         public string GetSigningCertificate()
         {
-            return contentText.y();
+            return contentText.GetText();
         }
 
         public string GetTertiaryBuffer()
         {
-            return writerState.u.y();
+            return writerState.u.GetText();
         }
 
         public string GetElementText()
         {
-            return elementBuffer.y();
+            return elementBuffer.GetText();
         }
 
         public int GenerateKeyParameters()
@@ -125,27 +125,27 @@ namespace QuadeRix
 
         public void SetFirstBuffer(string value)
         {
-            writerState.inputPath.L(value);
+            writerState.inputPath.Set(value);
         }
 
         public void SetSecondBuffer(string value)
         {
-            writerState.outputPath.L(value);
+            writerState.outputPath.Set(value);
         }
 
         public void SetContentText(string value)
         {
-            contentText.L(value);
+            contentText.Set(value);
         }
 
         public void SetTertiaryBuffer(string value)
         {
-            writerState.u.L(value);
+            writerState.u.Set(value);
         }
 
         public void SetElementBuffer(string value)
         {
-            elementBuffer.L(value);
+            elementBuffer.Set(value);
         }
 
         public void SetDepth(int value)
@@ -207,17 +207,17 @@ namespace QuadeRix
             {
                 ReadFromTarget();
             }
-            else if (elementBuffer.j() > 0)
+            else if (elementBuffer.GetLength() > 0)
             {
-                ParseFile(elementBuffer.y());
+                ParseFile(elementBuffer.GetText());
             }
-            else if (writerState.inputPath.j() > 0)
+            else if (writerState.inputPath.GetLength() > 0)
             {
-                ParseFile(writerState.inputPath.y());
+                ParseFile(writerState.inputPath.GetText());
             }
-            else if (contentText.j() > 0)
+            else if (contentText.GetLength() > 0)
             {
-                ParseText(contentText.y(), contentText.j(), true);
+                ParseText(contentText.GetText(), contentText.GetLength(), true);
             }
         }
 
@@ -307,11 +307,11 @@ namespace QuadeRix
 
         private void WriteInputCopy(string text, bool finish)
         {
-            if (!isStrict && elementBuffer.j() <= 0)
+            if (!isStrict && elementBuffer.GetLength() <= 0)
             {
                 return;
             }
-            string fileName = elementBuffer.j() > 0 ? elementBuffer.y() : writerState.inputPath.y();
+            string fileName = elementBuffer.GetLength() > 0 ? elementBuffer.GetText() : writerState.inputPath.GetText();
             if (((SessionBase)this).AddSignedElementId(fileName) > 0)
             {
                 try
@@ -349,7 +349,7 @@ namespace QuadeRix
             }
             else
             {
-                contentText.o(text);
+                contentText.Append(text);
             }
         }
 
@@ -492,7 +492,7 @@ namespace QuadeRix
                     }
                     if (writerState.K)
                     {
-                        writerState.u.o(text);
+                        writerState.u.Append(text);
                     }
                     return;
                 }
@@ -504,9 +504,9 @@ namespace QuadeRix
                     source.AppendText(text);
                     source.ReportPercent(-1, 2, done);
                 }
-                if (writerState.outputPath.j() > 0)
+                if (writerState.outputPath.GetLength() > 0)
                 {
-                    if (writerState.outputFile == null && !this.IsAppendMode() && new FileWrapper(writerState.outputPath.y()).Exists())
+                    if (writerState.outputFile == null && !this.IsAppendMode() && new FileWrapper(writerState.outputPath.GetText()).Exists())
                     {
                         throw new ConnectionException(111, "OutputFile already exists and Overwrite is False.");
                     }
@@ -514,7 +514,7 @@ namespace QuadeRix
                     {
                         if (writerState.outputFile == null)
                         {
-                            writerState.outputFile = (StreamWrapper)new FileWriteStream(writerState.outputPath.y());
+                            writerState.outputFile = (StreamWrapper)new FileWriteStream(writerState.outputPath.GetText());
                         }
                         writerState.outputFile.Write(EncodingHelper.EncodeAsciiText(text));
                         writerState.outputFile.Close();
@@ -522,16 +522,16 @@ namespace QuadeRix
                     catch (Exception ex)
                     {
                         this.ReleaseOutput();
-                        throw new ConnectionException(607, FormatWithTwoArgs("Failed to write XML to file \"{0}\": {1}.", writerState.outputPath.y(), ConnectionException.GetExceptionText(ex)));
+                        throw new ConnectionException(607, FormatWithTwoArgs("Failed to write XML to file \"{0}\": {1}.", writerState.outputPath.GetText(), ConnectionException.GetExceptionText(ex)));
                     }
                     if (writerState.K)
                     {
-                        writerState.u.o(text);
+                        writerState.u.Append(text);
                     }
                 }
                 else
                 {
-                    writerState.u.o(text);
+                    writerState.u.Append(text);
                 }
             }
             if (listener != null)

@@ -1161,11 +1161,11 @@ namespace QuadeRix
 		{
 			try
 			{
-				result.L();
+				result.Reset();
 				if (this.ExistsNode(xpath))
 				{
 					this.ValidateXPath(xpath);
-					result.L(this.GetAttributeValueByName(name));
+					result.Set(this.GetAttributeValueByName(name));
 				}
 			}
 			catch (Exception)
@@ -1177,11 +1177,11 @@ namespace QuadeRix
 		{
 			try
 			{
-				result.L();
+				result.Reset();
 				if (this.ExistsNode(xpath))
 				{
 					this.ValidateXPath(xpath);
-					result.L(this.GetNodeTextCache());
+					result.Set(this.GetNodeTextCache());
 				}
 			}
 			catch (Exception)

@@ -42,22 +42,22 @@ namespace QuadeRix
 
         public string GetTimeoutValue()
         {
-            outputBuffer.L();
+            outputBuffer.Reset();
             for (int index = 0; index < stackState.WriteHandle.GetCount(); index++)
             {
                 ProfileResolver resolver = (ProfileResolver)stackState.WriteHandle.GetItem(index);
-                if (outputBuffer.j() > 0)
+                if (outputBuffer.GetLength() > 0)
                 {
-                    outputBuffer.o(",");
+                    outputBuffer.Append(",");
                 }
-                outputBuffer.o(resolver.GetPath());
+                outputBuffer.Append(resolver.GetPath());
             }
-            return outputBuffer.y();
+            return outputBuffer.GetText();
         }
 
         public string GenerateKeyParameters()
         {
-            return stackState.State.y();
+            return stackState.State.GetText();
         }
 
         public int GetCharCount()
@@ -90,42 +90,42 @@ namespace QuadeRix
 
         public string AddSignedElementId(string prefix)
         {
-            outputBuffer.L();
+            outputBuffer.Reset();
             if (stackState.ReadHandle.GetCount() > 0)
             {
                 StringPairMap current = PeekElement();
                 current.TryGetReverse(prefix, outputBuffer);
             }
-            return outputBuffer.y();
+            return outputBuffer.GetText();
         }
 
         public string GetAttributeValueNs(string prefix, bool includeCurrent)
         {
-            outputBuffer.L();
+            outputBuffer.Reset();
             int start = includeCurrent ? stackState.ReadHandle.GetCount() - 1 : stackState.ReadHandle.GetCount() - 2;
             for (int index = start; index >= 0; index--)
             {
                 StringPairMap scope = (StringPairMap)stackState.ReadHandle.GetItem(index);
                 if (scope.TryGetValue(prefix, outputBuffer))
                 {
-                    return outputBuffer.y();
+                    return outputBuffer.GetText();
                 }
             }
-            return outputBuffer.y();
+            return outputBuffer.GetText();
         }
 
         public string FindPrefixAt(string prefix, int level)
         {
-            outputBuffer.L();
+            outputBuffer.Reset();
             for (int index = level; index >= 0; index--)
             {
                 StringPairMap scope = (StringPairMap)stackState.ReadHandle.GetItem(index);
                 if (scope.TryGetValue(prefix, outputBuffer))
                 {
-                    return outputBuffer.y();
+                    return outputBuffer.GetText();
                 }
             }
-            return outputBuffer.y();
+            return outputBuffer.GetText();
         }
 
         public void ApplyAttributes(StringList target)
@@ -161,16 +161,16 @@ namespace QuadeRix
             TextBuffer2 local = new TextBuffer2();
             TextBuffer2 prefix = new TextBuffer2();
             SplitPrefixedName(qualifiedName, prefix, local);
-            if (prefix.j() > 0)
+            if (prefix.GetLength() > 0)
             {
-                lookup.L("");
-                lookup.o(prefix.y());
+                lookup.Set("");
+                lookup.Append(prefix.GetText());
             }
             else
             {
-                lookup.L("");
+                lookup.Set("");
             }
-            return local.dn(localName) && ContainsAnyText(GetAttributeValueNs(lookup.y(), true), namespaceUri);
+            return local.dn(localName) && ContainsAnyText(GetAttributeValueNs(lookup.GetText(), true), namespaceUri);
         }
 
         public override void ResetParser()
@@ -189,13 +189,13 @@ namespace QuadeRix
                 string prefix = entry.GetPrefix();
                 string key = (string)entry.GetKey();
                 string content = entry.GetContent();
-                name.L(prefix);
-                if (name.j() > 0)
+                name.Set(prefix);
+                if (name.GetLength() > 0)
                 {
-                    name.o(":");
+                    name.Append(":");
                 }
-                name.o(key);
-                names.q(name.y());
+                name.Append(key);
+                names.q(name.GetText());
                 values.q(content);
             }
         }
@@ -229,7 +229,7 @@ namespace QuadeRix
                 ProfileResolver resolver = (ProfileResolver)stackState.WriteHandle.GetItem(index);
                 resolver.Process(parent, scope);
             }
-            if (stackState.State.j() > 0)
+            if (stackState.State.GetLength() > 0)
             {
                 return false;
             }
@@ -238,7 +238,7 @@ namespace QuadeRix
                 ProfileResolver resolver = (ProfileResolver)stackState.WriteHandle.GetItem(index);
                 if (resolver.Evaluate(scope))
                 {
-                    stackState.State.L(resolver.GetPath());
+                    stackState.State.Set(resolver.GetPath());
                     return true;
                 }
             }
@@ -254,9 +254,9 @@ namespace QuadeRix
                     case 2:
                         return false;
                     case 1:
-                        return stackState.State.j() > 0;
+                        return stackState.State.GetLength() > 0;
                     case 0:
-                        return stackState.State.j() == 0;
+                        return stackState.State.GetLength() == 0;
                 }
             }
             return false;
@@ -288,7 +288,7 @@ namespace QuadeRix
                 StringPairMap current = PeekElement();
                 if (current.GetFlag())
                 {
-                    stackState.State.L();
+                    stackState.State.Reset();
                 }
                 stackState.ReadHandle.RemoveAtIndex(stackState.ReadHandle.GetCount() - 1);
             }

@@ -1133,15 +1133,15 @@ namespace QuadeRix {
 			} else if (EncodingHelper.EqualsIgnoreCaseText(method, "SASL/X-FACEBOOK-PLATFORM")) {
 				SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='X-FACEBOOK-PLATFORM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
 				TextBuffer2 query = new TextBuffer2();
-				query.L(EncodingHelper.EncodeNumberToByteString(1, ProgressHandlerRef.GetNodeTextCache()));
+				query.Set(EncodingHelper.EncodeNumberToByteString(1, ProgressHandlerRef.GetNodeTextCache()));
 				query.bb('&');
-				query.z('&');
-				query.o("access_token=");
-				query.o(EncodingHelper.DecodeNumberText(3, Alias));
-				query.z('&');
-				query.o("api_key=");
-				query.o(EncodingHelper.DecodeNumberText(3, Label));
-				SendAndWaitAny(TransferPump.ReplaceText<string, string, string>("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>", EncodingHelper.DecodeNumberText(1, query.y()), "</response>", '͟', '͔'), SaslResultElements, SaslResultNamespaces, false);
+				query.Append('&');
+				query.Append("access_token=");
+				query.Append(EncodingHelper.DecodeNumberText(3, Alias));
+				query.Append('&');
+				query.Append("api_key=");
+				query.Append(EncodingHelper.DecodeNumberText(3, Label));
+				SendAndWaitAny(TransferPump.ReplaceText<string, string, string>("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>", EncodingHelper.DecodeNumberText(1, query.GetText()), "</response>", '͟', '͔'), SaslResultElements, SaslResultNamespaces, false);
 			} else if (EncodingHelper.EqualsIgnoreCaseText(method, "SASL/X-MESSENGER-OAUTH2")) {
 				SendAndWaitAny(TransferPump.ReplaceText<string, string, string>("<auth xmlns=\"urn:ietf:params:xml:ns:xmpp-sasl\" mechanism=\"X-MESSENGER-OAUTH2\">", Alias, "</auth>", 'ɧ', 'ɬ'), SaslResultElements, SaslResultNamespaces, false);
 			} else if (EncodingHelper.EqualsIgnoreCaseText(method, "SASL/EXTERNAL")) {

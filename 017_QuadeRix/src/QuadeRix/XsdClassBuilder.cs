@@ -40,7 +40,7 @@ namespace QuadeRix
         {
             state.Channel = new TextBuffer2();
             rootElementName = new TextBuffer2();
-            state.Channel.L("Loop");
+            state.Channel.Set("Loop");
         }
 
         /// <summary>
@@ -49,28 +49,28 @@ namespace QuadeRix
         /// </summary>
         public void ResetLoopState()
         {
-            state.Channel.L("Loop");
-            rootElementName.L();
+            state.Channel.Set("Loop");
+            rootElementName.Reset();
         }
 
         public string GetLoopValue()
         {
-            return state.Channel.y();
+            return state.Channel.GetText();
         }
 
         public void SetLoopValue(string value)
         {
-            state.Channel.L(value);
+            state.Channel.Set(value);
         }
 
         public string GetRawValue()
         {
-            return rootElementName.y();
+            return rootElementName.GetText();
         }
 
         public void SetRawValue(string value)
         {
-            rootElementName.L(value);
+            rootElementName.Set(value);
         }
 
         /// <summary>
@@ -140,20 +140,20 @@ namespace QuadeRix
             string reference = GetAttribute(node, RefAttribute);
             TextBuffer2 xpath = new TextBuffer2();
             TextBuffer2 notes = new TextBuffer2();
-            xpath.L("/schema/element[@name='");
-            xpath.o(reference);
-            xpath.o("']");
-            state.Info2.ValidateXPath(xpath.y());
+            xpath.Set("/schema/element[@name='");
+            xpath.Append(reference);
+            xpath.Append("']");
+            state.Info2.ValidateXPath(xpath.GetText());
             XmlNode target = state.Info2.currentNode;
             ValidationSegment element = AddElement(parent, target);
             element.SetMinOccurs(GetMinOccurs(node));
             element.SetMaxOccurs(GetMaxOccurs(node));
-            notes.L(GetNotes(node));
+            notes.Set(GetNotes(node));
             // Notes are applied only when non-empty, so a reference without notes keeps the notes
             // of the element it points to.
-            if (notes.j() > 0)
+            if (notes.GetLength() > 0)
             {
-                element.SetNotes(notes.y());
+                element.SetNotes(notes.GetText());
             }
         }
 
@@ -177,11 +177,11 @@ namespace QuadeRix
         {
             ChildElementDefinition loop = new ChildElementDefinition();
             TextBuffer2 notes = new TextBuffer2();
-            notes.L(GetNotes(node));
+            notes.Set(GetNotes(node));
             loop.SetName(GetAttribute(node, NameAttribute));
             loop.SetMinOccurs(GetMinOccurs(node));
             loop.SetMaxOccurs(GetMaxOccurs(node));
-            loop.SetNotes(notes.y());
+            loop.SetNotes(notes.GetText());
             AddChildElements(loop, node);
             parent.AddChild(loop);
             return loop;
@@ -255,7 +255,7 @@ namespace QuadeRix
         private int GetRuleMode(string designator)
         {
             TextBuffer2 text = new TextBuffer2();
-            text.L(designator);
+            text.Set(designator);
             int mode;
             // X12 designators are compared by dn while EDIFACT notes use dE; the first matching
             // branch wins, so the order decides which mode a designator that matches several names
@@ -339,12 +339,12 @@ namespace QuadeRix
             string typeName = GetAttribute(node, TypeAttribute);
             ElementBase element;
             TextBuffer2 xpath = new TextBuffer2();
-            xpath.L("/schema/complexType[@name='");
-            xpath.o(typeName);
-            xpath.o("']");
+            xpath.Set("/schema/complexType[@name='");
+            xpath.Append(typeName);
+            xpath.Append("']");
             // A named complexType is tried first; only when none exists is a simpleType of that
             // name required, and ValidateXPath is expected to fail when neither exists.
-            if (state.Info2.TryParseXPath(xpath.y()))
+            if (state.Info2.TryParseXPath(xpath.GetText()))
             {
                 SequenceElement composite = BuildCompositeElement(state.Info2.currentNode);
                 AddCompositeRules(composite, node);
@@ -352,10 +352,10 @@ namespace QuadeRix
             }
             else
             {
-                xpath.L("/schema/simpleType[@name='");
-                xpath.o(typeName);
-                xpath.o("']");
-                state.Info2.ValidateXPath(xpath.y());
+                xpath.Set("/schema/simpleType[@name='");
+                xpath.Append(typeName);
+                xpath.Append("']");
+                state.Info2.ValidateXPath(xpath.GetText());
                 SchemaFacet simple = BuildSimpleElement(state.Info2.currentNode, null);
                 // For a named simple type, the data type comes from the type name itself and
                 // overrides the one derived from its restriction base.
@@ -366,10 +366,10 @@ namespace QuadeRix
             element.SetMinOccurs(GetMinOccurs(node));
             element.SetMaxOccurs(GetMaxOccurs(node));
             TextBuffer2 notes = new TextBuffer2();
-            notes.L(GetNotes(node));
-            if (notes.j() > 0)
+            notes.Set(GetNotes(node));
+            if (notes.GetLength() > 0)
             {
-                element.SetValue(notes.y());
+                element.SetValue(notes.GetText());
             }
             return element;
         }
@@ -392,10 +392,10 @@ namespace QuadeRix
             element.SetMinOccurs(GetMinOccurs(node));
             element.SetMaxOccurs(GetMaxOccurs(node));
             TextBuffer2 notes = new TextBuffer2();
-            notes.L(GetNotes(node));
+            notes.Set(GetNotes(node));
             // Unlike the typed and referenced paths, inline elements always have their notes set,
             // even when empty.
-            element.SetValue(notes.y());
+            element.SetValue(notes.GetText());
             return element;
         }
 
@@ -403,10 +403,10 @@ namespace QuadeRix
         {
             string reference = GetAttribute(node, RefAttribute);
             TextBuffer2 xpath = new TextBuffer2();
-            xpath.L("/schema/element[@name='");
-            xpath.o(reference);
-            xpath.o("']");
-            state.Info2.ValidateXPath(xpath.y());
+            xpath.Set("/schema/element[@name='");
+            xpath.Append(reference);
+            xpath.Append("']");
+            state.Info2.ValidateXPath(xpath.GetText());
             XmlNode target = state.Info2.currentNode;
             // Recurses through BuildElement, so a ref target may itself be typed, inline or
             // another reference.
@@ -414,10 +414,10 @@ namespace QuadeRix
             element.SetMinOccurs(GetMinOccurs(node));
             element.SetMaxOccurs(GetMaxOccurs(node));
             TextBuffer2 notes = new TextBuffer2();
-            notes.L(GetNotes(node));
-            if (notes.j() > 0)
+            notes.Set(GetNotes(node));
+            if (notes.GetLength() > 0)
             {
-                element.SetValue(notes.y());
+                element.SetValue(notes.GetText());
             }
             return element;
         }
@@ -530,20 +530,20 @@ namespace QuadeRix
         private bool IsLoop(string name)
         {
             TextBuffer2 text = new TextBuffer2();
-            text.L(name);
-            return text.dq(state.Channel.y()) >= 0;
+            text.Set(name);
+            return text.IndexOf(state.Channel.GetText()) >= 0;
         }
 
         private string GetSegmentTag(string name)
         {
             TextBuffer2 text = new TextBuffer2();
-            text.L(name);
+            text.Set(name);
             int index = text.dj('_');
             if (index > 0)
             {
                 text.H(0, index);
             }
-            return text.y();
+            return text.GetText();
         }
 
         /// <summary>
@@ -552,8 +552,8 @@ namespace QuadeRix
         private int GetMinOccurs(XmlNode node)
         {
             TextBuffer2 text = new TextBuffer2();
-            text.L(GetAttribute(node, "minOccurs"));
-            if (text.j() == 0)
+            text.Set(GetAttribute(node, "minOccurs"));
+            if (text.GetLength() == 0)
             {
                 return 1;
             }
@@ -567,8 +567,8 @@ namespace QuadeRix
         private int GetMaxOccurs(XmlNode node)
         {
             TextBuffer2 text = new TextBuffer2();
-            text.L(GetAttribute(node, MaxOccursAttribute));
-            if (text.j() == 0)
+            text.Set(GetAttribute(node, MaxOccursAttribute));
+            if (text.GetLength() == 0)
             {
                 return 1;
             }
@@ -588,7 +588,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    xpath = TransferPump.ReplaceText<string, string, string>("/schema/element[@name='", rootElementName.y(), "']", '\u00FB', '\u00F0');
+                    xpath = TransferPump.ReplaceText<string, string, string>("/schema/element[@name='", rootElementName.GetText(), "']", '\u00FB', '\u00F0');
                     state.Info2.ValidateXPath(xpath);
                 }
                 catch (Exception)
@@ -657,37 +657,37 @@ namespace QuadeRix
         private int GetDataType(string typeName)
         {
             TextBuffer2 text = new TextBuffer2();
-            text.L(typeName);
+            text.Set(typeName);
             int dataType;
             // Substring match tested in order, so "ID" is checked before the single letters it
             // contains, and "AN" before "A". Any name holding an "A" (including "DT" never reached
             // after it) maps to 2, so "DT", "TM", "N" and "R" apply only to names without an
             // earlier match; no match gives 0.
-            if (text.dq("ID") >= 0)
+            if (text.IndexOf("ID") >= 0)
             {
                 dataType = 1;
             }
-            else if (text.dq("AN") >= 0)
+            else if (text.IndexOf("AN") >= 0)
             {
                 dataType = 3;
             }
-            else if (text.dq("A") >= 0)
+            else if (text.IndexOf("A") >= 0)
             {
                 dataType = 2;
             }
-            else if (text.dq("DT") >= 0)
+            else if (text.IndexOf("DT") >= 0)
             {
                 dataType = 5;
             }
-            else if (text.dq("TM") >= 0)
+            else if (text.IndexOf("TM") >= 0)
             {
                 dataType = 6;
             }
-            else if (text.dq("N") >= 0)
+            else if (text.IndexOf("N") >= 0)
             {
                 dataType = 4;
             }
-            else if (text.dq("R") >= 0)
+            else if (text.IndexOf("R") >= 0)
             {
                 dataType = 7;
             }
