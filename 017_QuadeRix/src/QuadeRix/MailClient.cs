@@ -55,19 +55,19 @@ namespace QuadeRix
 				processor = new PgpVerifyProcessor(this, this);
 				// 0 is UserPasswordAuth, the default scheme.
 				processor.SetPhase(0 /* UserPasswordAuth */);
-				processor.Pf(false);
+				processor.SetAutoDecodeParts(false);
 				// The default mailbox is "Inbox". SetMailbox replaces it.
-				processor.Pl("Inbox");
-				processor.PU("");
-				processor.Pw("");
-				processor.Pv(false);
-				processor.Pm("");
-				processor.PN("");
+				processor.SetMailbox("Inbox");
+				processor.SetMailServer("");
+				processor.SetMessageSet("");
+				processor.SetOverwrite(false);
+				processor.SetPassword("");
+				processor.SetSortCriteria("");
 				// 3 maps to "NONE" in the SSL start mode names, so new clients start in that mode.
 				processor.GetRecipient(3);
 				// The default timeout is 60. GetTimeout reads it back through GetTimeoutSeconds.
 				processor.SetTimeout(60);
-				processor.PB("");
+				processor.SetUser("");
 			}
 			catch (ConnectionException)
 			{
@@ -203,7 +203,7 @@ namespace QuadeRix
 
 		public bool GetDecodeFlag()
 		{
-			bool value = processor.DV();
+			bool value = processor.GetAutoDecodeParts();
 			return value;
 		}
 
@@ -211,7 +211,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Pf(decodeFlag);
+				processor.SetAutoDecodeParts(decodeFlag);
 			}
 			catch (ConnectionException e)
 			{
@@ -223,7 +223,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.c(option);
+				processor.SendCustomCommand(option);
 			}
 			catch (ConnectionException e)
 			{
@@ -251,7 +251,7 @@ namespace QuadeRix
 
 		public long GetCounter()
 		{
-			long num = processor.sI();
+			long num = processor.GetEndByte();
 			return num;
 		}
 
@@ -466,7 +466,7 @@ namespace QuadeRix
 
 		public bool IsConnected()
 		{
-			bool value = processor.pt();
+			bool value = processor.IsIdle();
 			return value;
 		}
 
@@ -746,7 +746,7 @@ namespace QuadeRix
 
 		public string GetCurrentFolder()
 		{
-			string value = processor.sk();
+			string value = processor.GetMailbox();
 			return value;
 		}
 
@@ -757,7 +757,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Pl(mailbox);
+				processor.SetMailbox(mailbox);
 			}
 			catch (ConnectionException e)
 			{
@@ -767,40 +767,40 @@ namespace QuadeRix
 
 		public string GetStatusText()
 		{
-			string value = processor.st();
+			string value = processor.GetMailboxFlags();
 			return value;
 		}
 
 		/// <summary>
-		/// Keyed values are read-only here. Nothing in this class adds to or removes from DD().
+		/// Keyed values are read-only here. Nothing in this class adds to or removes from GetMailboxList().
 		/// </summary>
 		public int GetKeyedValueCount()
 		{
-			int value = processor.DD().Count;
+			int value = processor.GetMailboxList().Count;
 			return value;
 		}
 
 		public string GetKeyedValueThird(int index)
 		{
-			string value = ((KeyedValue)processor.DD()[index]).GetThirdValue();
+			string value = ((KeyedValue)processor.GetMailboxList()[index]).GetThirdValue();
 			return value;
 		}
 
 		public string GetKeyedValueFirst(int index)
 		{
-			string value = ((KeyedValue)processor.DD()[index]).GetFirstValue();
+			string value = ((KeyedValue)processor.GetMailboxList()[index]).GetFirstValue();
 			return value;
 		}
 
 		public string GetKeyedValueSecond(int index)
 		{
-			string value = ((KeyedValue)processor.DD()[index]).GetSecondValue();
+			string value = ((KeyedValue)processor.GetMailboxList()[index]).GetSecondValue();
 			return value;
 		}
 
 		public int GetMessageKind()
 		{
-			int value = processor.Dq();
+			int value = processor.GetMailPort();
 			return value;
 		}
 
@@ -808,7 +808,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Po(messageKind);
+				processor.SetMailPort(messageKind);
 			}
 			catch (ConnectionException e)
 			{
@@ -818,7 +818,7 @@ namespace QuadeRix
 
 		public string GetMessagePath()
 		{
-			string value = processor.Dn();
+			string value = processor.GetMailServer();
 			return value;
 		}
 
@@ -826,7 +826,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.PU(path);
+				processor.SetMailServer(path);
 			}
 			catch (ConnectionException e)
 			{
@@ -836,7 +836,7 @@ namespace QuadeRix
 
 		public byte[] GetMessageData()
 		{
-			byte[] value = processor.pO();
+			byte[] value = processor.GetMessageBytes();
 			return value;
 		}
 
@@ -848,7 +848,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.gg(data);
+				processor.SetMessageBytes(data);
 			}
 			catch (ConnectionException e)
 			{
@@ -863,7 +863,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.gg(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
+				processor.SetMessageBytes(EncodingHelper.SliceBytes(value, valueOffset, valueLength));
 			}
 			catch (ConnectionException e)
 			{
@@ -879,7 +879,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.gg(EncodingHelper.EncodeDefault(data));
+				processor.SetMessageBytes(EncodingHelper.EncodeDefault(data));
 			}
 			catch (ConnectionException e)
 			{
@@ -889,37 +889,37 @@ namespace QuadeRix
 
 		public string GetMessageContentType()
 		{
-			string value = processor.Dm();
+			string value = processor.GetMessageContentEncoding();
 			return value;
 		}
 
 		public string GetMessageEncoding()
 		{
-			string text = processor.DJ();
+			string text = processor.GetMessageContentType();
 			return text;
 		}
 
 		public int GetMessageSize()
 		{
-			int value = processor.DG();
+			int value = processor.GetMessageCount();
 			return value;
 		}
 
 		public string GetMessageDescription()
 		{
-			var value = processor.DW();
+			var value = processor.GetMessageDate();
 			return value as string;
 		}
 
 		public string GetMessageId()
 		{
-			string value = processor.DX();
+			string value = processor.GetMessageInternalDate();
 			return value;
 		}
 
 		public string GetMessageFileName()
 		{
-			string value = processor.DA();
+			string value = processor.GetMessageFlags();
 			return value;
 		}
 
@@ -927,7 +927,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.PR(fileName);
+				processor.SetMessageFlags(fileName);
 			}
 			catch (ConnectionException e)
 			{
@@ -937,7 +937,7 @@ namespace QuadeRix
 
 		public string GetMessageHeaders()
 		{
-			string text = processor.Dr();
+			string text = processor.GetMessageFrom();
 			return text;
 		}
 
@@ -947,12 +947,12 @@ namespace QuadeRix
 		/// </summary>
 		public void RemoveTextItem(int index)
 		{
-			processor.Du().RemoveAt(index);
+			processor.GetMessageHeaders().RemoveAt(index);
 		}
 
 		public void ClearTextItems()
 		{
-			processor.Du().Clear();
+			processor.GetMessageHeaders().Clear();
 		}
 
 		/// <summary>
@@ -961,23 +961,23 @@ namespace QuadeRix
 		/// </summary>
 		public void AddTextItem()
 		{
-			processor.Du().Add(new TextAccumulator2());
+			processor.GetMessageHeaders().Add(new TextAccumulator2());
 		}
 
 		public void AddTextItem(string name, string value)
 		{
-			processor.Du().Add(new TextAccumulator2(name, value));
+			processor.GetMessageHeaders().Add(new TextAccumulator2(name, value));
 		}
 
 		public int GetTextItemCount()
 		{
-			int value = processor.Du().Count;
+			int value = processor.GetMessageHeaders().Count;
 			return value;
 		}
 
 		public string GetTextItemLabel(int index)
 		{
-			string value = ((TextAccumulator2)processor.Du()[index]).GetFrameworkLabel();
+			string value = ((TextAccumulator2)processor.GetMessageHeaders()[index]).GetFrameworkLabel();
 			return value;
 		}
 
@@ -985,7 +985,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((TextAccumulator2)processor.Du()[index]).SetText(val);
+				((TextAccumulator2)processor.GetMessageHeaders()[index]).SetText(val);
 			}
 			catch (ConnectionException e)
 			{
@@ -995,7 +995,7 @@ namespace QuadeRix
 
 		public string GetTextItemBuffer(int index)
 		{
-			string value = ((TextAccumulator2)processor.Du()[index]).GetBuffer();
+			string value = ((TextAccumulator2)processor.GetMessageHeaders()[index]).GetBuffer();
 			return value;
 		}
 
@@ -1003,7 +1003,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((TextAccumulator2)processor.Du()[index]).SetBuffer(val);
+				((TextAccumulator2)processor.GetMessageHeaders()[index]).SetBuffer(val);
 			}
 			catch (ConnectionException e)
 			{
@@ -1013,7 +1013,7 @@ namespace QuadeRix
 
 		public string GetMessageDate()
 		{
-			string value = processor.De();
+			string value = processor.GetMessageHeadersString();
 			return value;
 		}
 
@@ -1021,7 +1021,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.PT(date);
+				processor.SetMessageHeadersString(date);
 			}
 			catch (ConnectionException e)
 			{
@@ -1031,7 +1031,7 @@ namespace QuadeRix
 
 		public string GetMessageFlags()
 		{
-			string value = processor.DB();
+			string value = processor.GetMessageId();
 			return value;
 		}
 
@@ -1040,55 +1040,55 @@ namespace QuadeRix
 		/// </summary>
 		public int GetEntryCount()
 		{
-			int value = processor.sV().Count;
+			int value = processor.GetMessageInfoList().Count;
 			return value;
 		}
 
 		public string GetEntryOwner(int index)
 		{
-			string value = ((RecordEntry)processor.sV()[index]).GetOwner();
+			string value = ((RecordEntry)processor.GetMessageInfoList()[index]).GetOwner();
 			return value;
 		}
 
 		public string GetEntryLabel(int index)
 		{
-			string value = ((RecordEntry)processor.sV()[index]).GetLabel();
+			string value = ((RecordEntry)processor.GetMessageInfoList()[index]).GetLabel();
 			return value;
 		}
 
 		public string GetEntryKind(int index)
 		{
-			var value = ((RecordEntry)processor.sV()[index]).GetKind();
+			var value = ((RecordEntry)processor.GetMessageInfoList()[index]).GetKind();
 			return value as string;
 		}
 
 		public string GetEntryName(int index)
 		{
-			string value = ((RecordEntry)processor.sV()[index]).GetName();
+			string value = ((RecordEntry)processor.GetMessageInfoList()[index]).GetName();
 			return value;
 		}
 
 		public long GetEntrySize(int index)
 		{
-			long value = ((RecordEntry)processor.sV()[index]).GetSize();
+			long value = ((RecordEntry)processor.GetMessageInfoList()[index]).GetSize();
 			return value;
 		}
 
 		public string GetEntryPath(int index)
 		{
-			string value = ((RecordEntry)processor.sV()[index]).GetPath();
+			string value = ((RecordEntry)processor.GetMessageInfoList()[index]).GetPath();
 			return value;
 		}
 
 		public string GetMessageFrom()
 		{
-			string text = processor.Df();
+			string text = processor.GetMessageInReplyTo();
 			return text;
 		}
 
 		public string GetMessageInReplyTo()
 		{
-			string value = processor.DI();
+			string value = processor.GetMessageUid();
 			return value;
 		}
 
@@ -1097,61 +1097,61 @@ namespace QuadeRix
 		/// </summary>
 		public int GetRecordCount()
 		{
-			int value = processor.Dc().Count;
+			int value = processor.GetMessagePartList().Count;
 			return value;
 		}
 
 		public string GetRecordQuery(int index)
 		{
-			string value = ((DataRecord)processor.Dc()[index]).GetQuery();
+			string value = ((DataRecord)processor.GetMessagePartList()[index]).GetQuery();
 			return value;
 		}
 
 		public string GetRecordHost(int index)
 		{
-			string text = ((DataRecord)processor.Dc()[index]).GetHost();
+			string text = ((DataRecord)processor.GetMessagePartList()[index]).GetHost();
 			return text;
 		}
 
 		public string GetRecordPath(int index)
 		{
-			string text = ((DataRecord)processor.Dc()[index]).GetPath();
+			string text = ((DataRecord)processor.GetMessagePartList()[index]).GetPath();
 			return text;
 		}
 
 		public string GetRecordUrl(int index)
 		{
-			string text = ((DataRecord)processor.Dc()[index]).GetUrl();
+			string text = ((DataRecord)processor.GetMessagePartList()[index]).GetUrl();
 			return text;
 		}
 
 		public string GetRecordLabel(int index)
 		{
-			string value = ((DataRecord)processor.Dc()[index]).GetFrameworkLabel();
+			string value = ((DataRecord)processor.GetMessagePartList()[index]).GetFrameworkLabel();
 			return value;
 		}
 
 		public string GetRecordSubject(int index)
 		{
-			string value = ((DataRecord)processor.Dc()[index]).GetSubject();
+			string value = ((DataRecord)processor.GetMessagePartList()[index]).GetSubject();
 			return value;
 		}
 
 		public string GetRecordLookupText(int index)
 		{
-			string value = ((DataRecord)processor.Dc()[index]).GetLookupText();
+			string value = ((DataRecord)processor.GetMessagePartList()[index]).GetLookupText();
 			return value;
 		}
 
 		public string GetRecordPassword(int index)
 		{
-			string value = ((DataRecord)processor.Dc()[index]).GetPassword();
+			string value = ((DataRecord)processor.GetMessagePartList()[index]).GetPassword();
 			return value;
 		}
 
 		public long GetRecordPort(int index)
 		{
-			long value = ((DataRecord)processor.Dc()[index]).GetPort();
+			long value = ((DataRecord)processor.GetMessagePartList()[index]).GetPort();
 			return value;
 		}
 
@@ -1161,13 +1161,13 @@ namespace QuadeRix
 		/// </summary>
 		public int GetDisplayTextCount()
 		{
-			int value = processor.sL().Count;
+			int value = processor.GetRecipients().Count;
 			return value;
 		}
 
 		public string GetDisplayFragment(int index)
 		{
-			var value = ((DisplayText)processor.sL()[index]).GetFragment();
+			var value = ((DisplayText)processor.GetRecipients()[index]).GetFragment();
 			return value as string;
 		}
 
@@ -1175,7 +1175,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((DisplayText)processor.sL()[index]).SetFragment(val);
+				((DisplayText)processor.GetRecipients()[index]).SetFragment(val);
 			}
 			catch (ConnectionException e)
 			{
@@ -1185,7 +1185,7 @@ namespace QuadeRix
 
 		public string GetDisplayValue(int index)
 		{
-			string value = ((DisplayText)processor.sL()[index]).GetValue();
+			string value = ((DisplayText)processor.GetRecipients()[index]).GetValue();
 			return value;
 		}
 
@@ -1193,7 +1193,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((DisplayText)processor.sL()[index]).SetValue(val);
+				((DisplayText)processor.GetRecipients()[index]).SetValue(val);
 			}
 			catch (ConnectionException e)
 			{
@@ -1203,7 +1203,7 @@ namespace QuadeRix
 
 		public string GetDisplaySeparator(int index)
 		{
-			string text = ((DisplayText)processor.sL()[index]).GetSeparator();
+			string text = ((DisplayText)processor.GetRecipients()[index]).GetSeparator();
 			return text;
 		}
 
@@ -1211,7 +1211,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((DisplayText)processor.sL()[index]).SetSeparator(val);
+				((DisplayText)processor.GetRecipients()[index]).SetSeparator(val);
 			}
 			catch (ConnectionException e)
 			{
@@ -1221,7 +1221,7 @@ namespace QuadeRix
 
 		public int GetDisplayCount(int index)
 		{
-			int value = ((DisplayText)processor.sL()[index]).GetCount();
+			int value = ((DisplayText)processor.GetRecipients()[index]).GetCount();
 			return value;
 		}
 
@@ -1229,7 +1229,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((DisplayText)processor.sL()[index]).SetCount(val);
+				((DisplayText)processor.GetRecipients()[index]).SetCount(val);
 			}
 			catch (ConnectionException e)
 			{
@@ -1239,19 +1239,19 @@ namespace QuadeRix
 
 		public string GetMessageReplyTo()
 		{
-			string value = processor.Dk();
+			string value = processor.GetMessageReplyTo();
 			return value;
 		}
 
 		public string GetMessageSubject()
 		{
-			string value = processor.Dt();
+			string value = processor.GetMessageSender();
 			return value;
 		}
 
 		public string GetToText()
 		{
-			string value = processor.DL();
+			string value = processor.GetMessageSet();
 			return value;
 		}
 
@@ -1262,7 +1262,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Pw(to);
+				processor.SetMessageSet(to);
 			}
 			catch (ConnectionException e)
 			{
@@ -1272,19 +1272,19 @@ namespace QuadeRix
 
 		public long GetMessageUid()
 		{
-			long value = processor.DO();
+			long value = processor.GetMessageSize();
 			return value;
 		}
 
 		public string GetMessageUniqueId()
 		{
-			string value = processor.DY();
+			string value = processor.GetMessageSubject();
 			return value;
 		}
 
 		public string GetUri()
 		{
-			string value = processor.Dh();
+			string value = processor.GetMessageText();
 			return value;
 		}
 
@@ -1292,7 +1292,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Ps(uri);
+				processor.SetMessageText(uri);
 			}
 			catch (ConnectionException e)
 			{
@@ -1302,7 +1302,7 @@ namespace QuadeRix
 
 		public bool GetUsedFlag()
 		{
-			bool value = processor.pc();
+			bool value = processor.GetOverwrite();
 			return value;
 		}
 
@@ -1310,7 +1310,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Pv(used);
+				processor.SetOverwrite(used);
 			}
 			catch (ConnectionException e)
 			{
@@ -1320,7 +1320,7 @@ namespace QuadeRix
 
 		public string GetUserId()
 		{
-			var text = processor.pD();
+			var text = processor.GetPassword();
 			return text as string;
 		}
 
@@ -1331,7 +1331,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Pm(userId);
+				processor.SetPassword(userId);
 			}
 			catch (ConnectionException e)
 			{
@@ -1341,7 +1341,7 @@ namespace QuadeRix
 
 		public bool GetVisibleFlag()
 		{
-			bool value = processor.su();
+			bool value = processor.IsPeekMode();
 			return value;
 		}
 
@@ -1362,7 +1362,7 @@ namespace QuadeRix
 
 		public int GetMessageCount()
 		{
-			int value = processor.pp();
+			int value = processor.GetRecentMessageCount();
 			return value;
 		}
 
@@ -1590,7 +1590,7 @@ namespace QuadeRix
 
 		public string GetMessageText()
 		{
-			string value = processor.pq();
+			string value = processor.GetSortCriteria();
 			return value;
 		}
 
@@ -1598,7 +1598,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.PN(searchText);
+				processor.SetSortCriteria(searchText);
 			}
 			catch (ConnectionException e)
 			{
@@ -3213,7 +3213,7 @@ namespace QuadeRix
 
 		public long GetMaxSize()
 		{
-			long value = processor.sf();
+			long value = processor.GetStartByte();
 			return value;
 		}
 
@@ -3252,7 +3252,7 @@ namespace QuadeRix
 
 		public bool GetUpdateFlag()
 		{
-			bool value = processor.pn();
+			bool value = processor.GetUidMode();
 			return value;
 		}
 
@@ -3260,7 +3260,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.Py(updateFlag);
+				processor.SetUidMode(updateFlag);
 			}
 			catch (ConnectionException e)
 			{
@@ -3270,13 +3270,13 @@ namespace QuadeRix
 
 		public string GetLastReply()
 		{
-			string value = processor.pm();
+			string value = processor.GetUidValidity();
 			return value;
 		}
 
 		public string GetStartPath()
 		{
-			string text = processor.pJ();
+			string text = processor.GetUser();
 			return text;
 		}
 
@@ -3287,7 +3287,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.PB(startPath);
+				processor.SetUser(startPath);
 			}
 			catch (ConnectionException e)
 			{
@@ -3511,7 +3511,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sc();
+				processor.Expunge();
 			}
 			catch (ConnectionException e)
 			{
@@ -3523,7 +3523,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.ss();
+				processor.FetchMessageHeaders();
 			}
 			catch (ConnectionException e)
 			{
@@ -3535,7 +3535,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sD();
+				processor.FetchMessageInfo();
 			}
 			catch (ConnectionException e)
 			{
@@ -3571,7 +3571,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sp();
+				processor.FetchMessageText();
 			}
 			catch (ConnectionException e)
 			{
@@ -3607,7 +3607,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sq();
+				processor.ListMailboxes();
 			}
 			catch (ConnectionException e)
 			{
@@ -3619,7 +3619,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sn();
+				processor.ListSubscribedMailboxes();
 			}
 			catch (ConnectionException e)
 			{
@@ -3636,7 +3636,7 @@ namespace QuadeRix
 
 			try
 			{
-				result = processor.A(name) as string;
+				result = processor.FormatLocalDate(name) as string;
 			}
 			catch (ConnectionException e)
 			{
@@ -3649,7 +3649,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sm();
+				processor.MoveToMailbox();
 			}
 			catch (ConnectionException e)
 			{
@@ -3661,7 +3661,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sJ();
+				processor.Noop();
 			}
 			catch (ConnectionException e)
 			{
@@ -3673,7 +3673,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.X(path);
+				processor.RenameMailbox(path);
 			}
 			catch (ConnectionException e)
 			{
@@ -3685,7 +3685,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sG();
+				processor.SetFlags();
 			}
 			catch (ConnectionException e)
 			{
@@ -3697,7 +3697,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.o(text);
+				processor.Search(text);
 			}
 			catch (ConnectionException e)
 			{
@@ -3709,7 +3709,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sW();
+				processor.Select();
 			}
 			catch (ConnectionException e)
 			{
@@ -3737,7 +3737,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.T((StreamWrapper)stream);
+				processor.SetMessageStream((StreamWrapper)stream);
 			}
 			catch (ConnectionException e)
 			{
@@ -3749,7 +3749,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sX();
+				processor.StartIdle();
 			}
 			catch (ConnectionException e)
 			{
@@ -3761,7 +3761,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sA();
+				processor.SendNoop();
 			}
 			catch (ConnectionException e)
 			{
@@ -3773,7 +3773,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.sr();
+				processor.Subscribe();
 			}
 			catch (ConnectionException e)
 			{

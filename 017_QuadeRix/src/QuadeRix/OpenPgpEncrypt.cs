@@ -667,154 +667,84 @@ namespace QuadeRix
 		public void SetPrivateKeyStore(CertificateRecord certificate) { SetSslCertificate(certificate); }
 		public CertificateRecord GetSigningKeyStore() { return GetServerCertificate(); }
 
-		// The IMAP settings, lists and actions under the names MailClientWrapper (first) and
-		// MailClient (second) call them; both wrappers take them in the same order as ImapClient.
+		// The IMAP settings, lists and actions under the names MailClientWrapper calls them
+		// (MailClient calls ImapClient's own); in the same order as ImapClient.
 		public void SetEnabled(bool value) { SetAutoDecodeParts(value); }
-		public bool DV() { return GetAutoDecodeParts(); }
-		public void Pf(bool value) { SetAutoDecodeParts(value); }
 		public void SetServerName(string command) { SendCustomCommand(command); }
-		public void c(string command) { SendCustomCommand(command); }
 		public bool IsAuthenticated() { return IsSessionConnected(); }
 		public void SetTraceEnabled(bool value) { ToggleConnection(value); }
 		public long GetMaxMessageSize() { return GetEndByte(); }
 		public void SetMaxMessageSize(long value) { SetEndByte(value); }
-		public long sI() { return GetEndByte(); }
-		public bool pt() { return IsIdle(); }
 		public string GetReplyTo() { return GetMailbox(); }
-		public string sk() { return GetMailbox(); }
 		public void SetFolderName(string value) { SetMailbox(value); }
-		public void Pl(string value) { SetMailbox(value); }
 		public string GetFromAddress() { return GetMailboxFlags(); }
-		public string st() { return GetMailboxFlags(); }
-		public ElementList DD() { return GetMailboxList(); }
 		public int GetLineCount() { return GetMailPort(); }
-		public int Dq() { return GetMailPort(); }
 		public void SetLineLimit(int value) { SetMailPort(value); }
-		public void Po(int value) { SetMailPort(value); }
 		public string GetBody() { return GetMailServer(); }
-		public string Dn() { return GetMailServer(); }
 		public void SetSubjectLine(string value) { SetMailServer(value); }
-		public void PU(string value) { SetMailServer(value); }
 		public byte[] GetData() { return GetMessageBytes(); }
-		public byte[] pO() { return GetMessageBytes(); }
 		public void SetData(byte[] value) { SetMessageBytes(value); }
-		public void gg(byte[] value) { SetMessageBytes(value); }
 		public string GetAuthor() { return GetMessageContentEncoding(); }
-		public string Dm() { return GetMessageContentEncoding(); }
 		public string GetCategory() { return GetMessageContentType(); }
-		public string DJ() { return GetMessageContentType(); }
 		public int GetPriority() { return GetMessageCount(); }
-		public int DG() { return GetMessageCount(); }
 		public string GetTitle() { return GetMessageDate(); }
-		public string DW() { return GetMessageDate(); }
 		public string GetDescription() { return GetMessageInternalDate(); }
-		public string DX() { return GetMessageInternalDate(); }
 		public string GetKeywords() { return GetMessageFlags(); }
-		public string DA() { return GetMessageFlags(); }
 		public void SetKeywords(string value) { SetMessageFlags(value); }
-		public void PR(string value) { SetMessageFlags(value); }
 		public string GetComments() { return GetMessageFrom(); }
-		public string Dr() { return GetMessageFrom(); }
 		public ElementList GetAddresses() { return GetMessageHeaders(); }
-		public ElementList Du() { return GetMessageHeaders(); }
 		public string GetHostName() { return GetMessageHeadersString(); }
-		public string De() { return GetMessageHeadersString(); }
 		public void SetHostName(string value) { SetMessageHeadersString(value); }
-		public void PT(string value) { SetMessageHeadersString(value); }
 		public string GetSender() { return GetMessageId(); }
-		public string DB() { return GetMessageId(); }
 		public ElementList GetHeaders() { return GetMessageInfoList(); }
-		public ElementList sV() { return GetMessageInfoList(); }
 		public string GetSenderName() { return GetMessageInReplyTo(); }
-		public string Df() { return GetMessageInReplyTo(); }
 		public string GetSenderAddress() { return GetMessageUid(); }
-		public string DI() { return GetMessageUid(); }
 		public ElementList GetParts() { return GetMessagePartList(); }
-		public ElementList Dc() { return GetMessagePartList(); }
 		public ElementList GetBodies() { return GetRecipients(); }
-		public ElementList sL() { return GetRecipients(); }
 		public string GetCharset() { return GetMessageReplyTo(); }
-		public string Dk() { return GetMessageReplyTo(); }
 		public string GetEncoding() { return GetMessageSender(); }
-		public string Dt() { return GetMessageSender(); }
 		public string GetContentType() { return GetMessageSet(); }
-		public string DL() { return GetMessageSet(); }
 		public void SetMimeType(string value) { SetMessageSet(value); }
-		public void Pw(string value) { SetMessageSet(value); }
 		public long GetLargeSize() { return GetMessageSize(); }
-		public long DO() { return GetMessageSize(); }
 		public string GetCompanyName() { return GetMessageSubject(); }
-		public string DY() { return GetMessageSubject(); }
 		public string GetLocation() { return GetMessageText(); }
-		public string Dh() { return GetMessageText(); }
 		public void SetLocation(string value) { SetMessageText(value); }
-		public void Ps(string value) { SetMessageText(value); }
 		public bool IsHtml() { return GetOverwrite(); }
-		public bool pc() { return GetOverwrite(); }
 		public void SetHtml(bool value) { SetOverwrite(value); }
-		public void Pv(bool value) { SetOverwrite(value); }
 		public string GetDisplayName() { return GetPassword(); }
-		public string pD() { return GetPassword(); }
 		public void SetDisplayName(string value) { SetPassword(value); }
-		public void Pm(string value) { SetPassword(value); }
 		public bool IsSigned() { return IsPeekMode(); }
-		public bool su() { return IsPeekMode(); }
 		public int GetFlags() { return GetRecentMessageCount(); }
-		public int pp() { return GetRecentMessageCount(); }
 		public string GetVersion() { return GetSortCriteria(); }
-		public string pq() { return GetSortCriteria(); }
 		public void SetVersion(string value) { SetSortCriteria(value); }
-		public void PN(string value) { SetSortCriteria(value); }
 		public int GetSecurityMode() { return GetStartMode(); }
 		public long GetSequenceNumber() { return GetStartByte(); }
-		public long sf() { return GetStartByte(); }
 		public void SetSequenceNumber(long value) { SetStartByte(value); }
 		public int GetRetryCount() { return GetTimeoutSeconds(); }
 		public bool IsPipelined() { return GetUidMode(); }
-		public bool pn() { return GetUidMode(); }
 		public void SetPipelined(bool value) { SetUidMode(value); }
-		public void Py(bool value) { SetUidMode(value); }
 		public string GetServerGreeting() { return GetUidValidity(); }
-		public string pm() { return GetUidValidity(); }
 		public string GetCapabilities() { return GetUser(); }
-		public string pJ() { return GetUser(); }
 		public void SetFolderPath(string value) { SetUser(value); }
-		public void PB(string value) { SetUser(value); }
 		public void Idle() { WaitShort(); }
-		public void sc() { Expunge(); }
-		public void ss() { FetchMessageHeaders(); }
-		public void sD() { FetchMessageInfo(); }
 		public void DeleteFolder(string partId) { FetchPartHeaders(partId); }
 		public void Append() { FetchMessageText(); }
-		public void sp() { FetchMessageText(); }
 		public void GetStatus() { ListMailboxes(); }
-		public void sq() { ListMailboxes(); }
 		public void GetNamespace() { ListSubscribedMailboxes(); }
-		public void sn() { ListSubscribedMailboxes(); }
 		public string GetFolderInfo(string date) { return FormatLocalDate(date); }
-		public string A(string date) { return FormatLocalDate(date); }
 		public void GetCapability() { MoveToMailbox(); }
-		public void sm() { MoveToMailbox(); }
 		public void StartTls() { Noop(); }
-		public void sJ() { Noop(); }
 		public void Login(string newName) { RenameMailbox(newName); }
-		public void X(string newName) { RenameMailbox(newName); }
 		public void Unselect() { SetFlags(); }
-		public void sG() { SetFlags(); }
 		public void Authenticate(string criteria) { Search(criteria); }
-		public void o(string criteria) { Search(criteria); }
 		public void GetServerId() { Select(); }
-		public void sW() { Select(); }
 		public void UploadStream(StreamWrapper value) { SetMessageStream(value); }
-		public void T(StreamWrapper value) { SetMessageStream(value); }
-		public void L(byte[] data, bool resetCharset) { SetMessageBytes(data, resetCharset); }
 		// IDLE starts as an action of its own; any action sent while it runs ends it (DONE).
 		public void EnableExtension() { DoAction(ActionIdle); }
-		public void sX() { DoAction(ActionIdle); }
+		public void StartIdle() { DoAction(ActionIdle); }
 		public void MoveMessage() { DoAction(ActionNoop); }
-		public void sA() { DoAction(ActionNoop); }
+		public void SendNoop() { DoAction(ActionNoop); }
 		public void GetRecentMessages() { Subscribe(); }
-		public void sr() { Subscribe(); }
 		internal sealed class ProcessorContext
 		{
 			internal Ec2Client Context;
@@ -930,13 +860,13 @@ namespace QuadeRix
 		private void ProcessMessage()
 		{
 			System.Object obj = new TextBuffer2();
-			Verifier.SetHeaders(Du());
-			Verifier.SetBody(pO());
+			Verifier.SetHeaders(GetMessageHeaders());
+			Verifier.SetBody(GetMessageBytes());
 			Verifier.GetHashAlgorithm();
 			if (PgpMessageTools.ContainsSignature(Verifier))
 			{
 				PgpMessageTools.WriteEncodedMessage(Verifier, Host, ClearSignature, timeoutWaiter.GetValue(), Message, (obj as TextBuffer2));
-				L((obj as TextBuffer2).ToArray(), false);
+				SetMessageBytes((obj as TextBuffer2).ToArray(), false);
 			}
 			else
 			{
