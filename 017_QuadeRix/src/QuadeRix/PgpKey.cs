@@ -770,56 +770,56 @@ namespace QuadeRix
                 QuadeRix.PgpKey2 uidEntry = userIds.GetItem(i) as QuadeRix.PgpKey2;
                 object uidValue = uidEntry.GetUserId();
                 string uidText = uidValue as string;
-                if (uidEntry.y())
+                if (uidEntry.HasSignature())
                 {
                     user_id.Reset();
                     this.WriteHash(user_id);
                     fpr.Reset();
                     this.WriteFingerprint(fpr);
                     sign_time.Reset();
-                    QuadeRix.PgpUtil.AddFormattedDate(uidEntry.X(), "dd-MMM-yyyy HH:mm:ss", sign_time);
-                    this.monitor.SendRequest(uidText, user_id.GetText(), fpr.GetText(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.GetOsMajorVersion()), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.b()), sign_time.GetText(), 19, 2);
+                    QuadeRix.PgpUtil.AddFormattedDate(uidEntry.GetCreationTime(), "dd-MMM-yyyy HH:mm:ss", sign_time);
+                    this.monitor.SendRequest(uidText, user_id.GetText(), fpr.GetText(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.GetOsMajorVersion()), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.GetHashAlgorithm()), sign_time.GetText(), 19, 2);
                 }
 
                 for (int j = 0; j < uidEntry.GetLookupText(); j++)
                 {
-                    if (uidEntry.F(j) == 0)
+                    if (uidEntry.GetCertificationTrust(j) == 0)
                     {
-                        object tmp = this.monitor.Lookup(uidEntry.L(j));
+                        object tmp = this.monitor.Lookup(uidEntry.GetCertificationKeyId(j));
                         if (!(tmp is PgpKey) && this.keyring != null)
                         {
-                            tmp = this.LookupKey(uidEntry.L(j));
+                            tmp = this.LookupKey(uidEntry.GetCertificationKeyId(j));
                         }
 
                         if ((tmp as PgpKey) == null)
                         {
-                            uidEntry.c(j, 3);
+                            uidEntry.SetCertificationTrust(j, 3);
                         }
                         else
                         {
-                            object cert = uidEntry.y(j);
+                            object cert = uidEntry.GetCertification(j);
                             object pvtKey = uidEntry.GetFrameworkLabel();
                             if (this.GetPublicPacket().VerifyCertificate((tmp as PgpKey).GetPublicPacket(), cert as QuadeRix.PgpVerifierKey, pvtKey as QuadeRix.PgpPacket))
                             {
-                                uidEntry.c(j, 2);
+                                uidEntry.SetCertificationTrust(j, 2);
                             }
                             else
                             {
-                                uidEntry.c(j, 1);
+                                uidEntry.SetCertificationTrust(j, 1);
                             }
 
                             fpr.Reset();
                             (tmp as PgpKey).WriteFingerprint(fpr);
-                            uidEntry.k(j, fpr.GetText());
+                            uidEntry.SetCertificationText(j, fpr.GetText());
                         }
                     }
 
                     sign_time.Reset();
-                    QuadeRix.PgpUtil.AddFormattedDate(uidEntry.q(j), "dd-MMM-yyyy HH:mm:ss", sign_time);
+                    QuadeRix.PgpUtil.AddFormattedDate(uidEntry.GetCertificationTime(j), "dd-MMM-yyyy HH:mm:ss", sign_time);
                     this.monitor.SendRequest(
-                                uidText, uidEntry.L(j), uidEntry.I(j),
-                                QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.wj(j)), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.ww(j)),
-                                sign_time.GetText(), uidEntry.c(j), uidEntry.F(j)
+                                uidText, uidEntry.GetCertificationKeyId(j), uidEntry.GetCertificationText(j),
+                                QuadeRix.PgpUtil.PublicKeyAlgorithmName(uidEntry.GetCertificationPublicKeyAlgorithm(j)), QuadeRix.PgpUtil.HashAlgorithmName(uidEntry.GetCertificationHashAlgorithm(j)),
+                                sign_time.GetText(), uidEntry.GetCertificationType(j), uidEntry.GetCertificationTrust(j)
                             );
                 }
             }

@@ -89,7 +89,7 @@ namespace QuadeRix
 			if (m_parsedTags.m_SecretPacket.GetKeyVersion() == 4)
 			{
 				user = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-				PgpUtil.AddExpiration(user.D(), m_parsedTags.m_SecretPacket.GetCreationTime(), strTimeMsg);
+				PgpUtil.AddExpiration(user.GetKeyExpirationTime(), m_parsedTags.m_SecretPacket.GetCreationTime(), strTimeMsg);
 			}
 			else if (m_parsedTags.m_SecretPacket.GetKeyVersion() == 3)
 			{
@@ -200,7 +200,7 @@ namespace QuadeRix
         public int GetSubkeyFlags()
         {
 			var ds1 = ((PgpKey2) m_parsedTags.m_UserIds.GetItem(0));
-			int nAlgAll = ds1.S();
+			int nAlgAll = ds1.GetKeyFlags();
 
 			// Flags of the first user id are ORed with each subkey's flags. For example, 2 | 12
 			// gives 14.
@@ -219,7 +219,7 @@ namespace QuadeRix
 		public int GetUserIdFlags()
 		{
 			var ds1 = ((PgpKey2) m_parsedTags.m_UserIds.GetItem(0));
-			int nType = ds1.v();
+			int nType = ds1.GetOsMajorVersion();
 			return nType;
 		}
 
@@ -240,7 +240,7 @@ namespace QuadeRix
 		public void WriteUserIdComment(TextBuffer2 pName)
 		{
             var ds1 = ((PgpKey2)m_parsedTags.m_UserIds.GetItem(0));
-            ds1.w(pName);
+            ds1.GetPreferredSymmetricAlgorithms(pName);
 		}
 
 		/// <summary>
@@ -250,7 +250,7 @@ namespace QuadeRix
 		public void WriteUserIdTrust(TextBuffer2 pComment)
 		{
             var ds1 = ((PgpKey2)m_parsedTags.m_UserIds.GetItem(0));
-            ds1.v(pComment);
+            ds1.GetPreferredHashAlgorithms(pComment);
         }
 
 		/// <summary>
@@ -260,7 +260,7 @@ namespace QuadeRix
 		public void WriteUserIdAttributes(TextBuffer2 pEmail)
 		{
             var ds1 = ((PgpKey2)m_parsedTags.m_UserIds.GetItem(0));
-            ds1.D(pEmail);
+            ds1.GetPreferredCompressionAlgorithms(pEmail);
         }
 
 		/// <summary>
@@ -476,7 +476,7 @@ namespace QuadeRix
             }
 
 			var pId = ((PgpKey2) m_parsedTags.m_UserIds.GetItem(0));
-			AddUserId(pKeyDesc, (SecretKeyPacket) vkm.m_parsedTags.m_SecretPacket, pEmail, GetSubkeyFlags(), pType, pId.D());
+			AddUserId(pKeyDesc, (SecretKeyPacket) vkm.m_parsedTags.m_SecretPacket, pEmail, GetSubkeyFlags(), pType, pId.GetKeyExpirationTime());
 			BuildUserIdText(true);
 		}
 
@@ -506,7 +506,7 @@ namespace QuadeRix
 			for (nLen = 0; nLen < m_parsedTags.m_UserIds.GetCount(); nLen++)
 			{
 				var ds1 = ((PgpKey2) m_parsedTags.m_UserIds.GetItem(nLen));
-				ds1.b(pSecretKey, pEmail, pKeyType);
+				ds1.SignUserId(pSecretKey, pEmail, pKeyType);
 			}
 
 			for (nLen = 0; nLen < m_SubKeys.GetCount(); nLen++)
@@ -720,7 +720,7 @@ namespace QuadeRix
 				pSig.SetHashAlgorithm(pType);
 				pSig.SetPublicKeyAlgorithm((int)pSecKey.GetAlgorithmId());
 				pSig.CertifyBound(pSecKey, m_parsedTags.m_SecretPacket, pEmail, (PgpPacket)pUser.GetFrameworkLabel());
-				pUser.F(pSig, 2);
+				pUser.AddCertification(pSig, 2);
 			}
 		}
 
@@ -781,7 +781,7 @@ namespace QuadeRix
 
 			for (i = 0; i < m_parsedTags.m_UserIds.GetCount(); i++)
 			{
-				((PgpKey2) m_parsedTags.m_UserIds.GetItem(i)).wu(m_parsedTags.m_SecretPacket);
+				((PgpKey2) m_parsedTags.m_UserIds.GetItem(i)).VerifySignature(m_parsedTags.m_SecretPacket);
 			}
 
 			for (i = 0; i < m_SubKeys.GetCount(); i++)
@@ -1107,7 +1107,7 @@ namespace QuadeRix
             pHashKeyDesc.y(pKeyDesc);
 
 			var pPktKeyInfo = new PgpKey2();
-			pPktKeyInfo.j(pHashKeyDesc);
+			pPktKeyInfo.SetUserIdPacket(pHashKeyDesc);
 
 			var pPkt = new PgpVerifierKey();
             pPkt.SetSignatureType(19);
@@ -1118,7 +1118,7 @@ namespace QuadeRix
 			pPkt.SetPublicKeyAlgorithm((int)key.GetAlgorithmId());
 
 			pPkt.Certify(key, pEmail, (PgpPacket)pHashKeyDesc);
-			pPktKeyInfo.b(pPkt, 2);
+			pPktKeyInfo.SetSignature(pPkt, 2);
 
 			SessionHandler.CollectState(m_parsedTags.m_UserIds, pPktKeyInfo, 257, 356);
         }
@@ -1173,7 +1173,7 @@ namespace QuadeRix
 				pSub.dn("*"))
 			{
 				pMaint = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-				if (IsUsable((int)m_parsedTags.m_SecretPacket.GetAlgorithmId(), pMaint.r() ? pMaint.S() : -1, bRequireEnc, bRequireSign))
+				if (IsUsable((int)m_parsedTags.m_SecretPacket.GetAlgorithmId(), pMaint.HasSignature() ? pMaint.GetKeyFlags() : -1, bRequireEnc, bRequireSign))
 				{
 					return m_parsedTags.m_SecretPacket;
 				}
@@ -1200,7 +1200,7 @@ namespace QuadeRix
 				if (nMatch == 0)
 				{
 					pMaint = (PgpKey2) m_parsedTags.m_UserIds.GetItem(0);
-					if (IsUsable((int)m_parsedTags.m_SecretPacket.GetAlgorithmId(), pMaint.r() ? pMaint.S() : -1, bRequireEnc, bRequireSign))
+					if (IsUsable((int)m_parsedTags.m_SecretPacket.GetAlgorithmId(), pMaint.HasSignature() ? pMaint.GetKeyFlags() : -1, bRequireEnc, bRequireSign))
 					{
 						return m_parsedTags.m_SecretPacket;
 					}
@@ -1300,7 +1300,7 @@ namespace QuadeRix
 			for (int i = 0; i < m_parsedTags.m_UserIds.GetCount(); i++)
 			{
 				pUserId = (PgpKey2) m_parsedTags.m_UserIds.GetItem(i);
-				if (pPrimaryKeyUserId == null || pUserId.o(pPrimaryKeyUserId))
+				if (pPrimaryKeyUserId == null || pUserId.IsNewerThan(pPrimaryKeyUserId))
 				{
 				    pPrimaryKeyUserId = pUserId;
 				}
@@ -1448,9 +1448,9 @@ namespace QuadeRix
                 // The first 8 bytes of the signature's issuer are compared with this key's id.
                 // Self-signatures go through b(), and signatures by other keys go through F().
                 if (pUserId.D(pSignature.GetIssuerKeyId(), 8))
-                    pLastUserIdPacket.b(pSignature, 0);
+                    pLastUserIdPacket.SetSignature(pSignature, 0);
                 else
-					pLastUserIdPacket.F(pSignature, 0);
+					pLastUserIdPacket.AddCertification(pSignature, 0);
 			}
 		}
 
@@ -1571,7 +1571,7 @@ namespace QuadeRix
 							if (pKatan.GetTag() == 13)
 							{
 								var pUserId = new PgpKey2();
-								pUserId.j((KeyMaterial)pKatan);
+								pUserId.SetUserIdPacket((KeyMaterial)pKatan);
 								SessionHandler.CollectState(pKey.m_parsedTags.m_UserIds, pUserId, 111, 10);
 								nStage = STATE_USERIDSIG;
 							}
@@ -1740,7 +1740,7 @@ namespace QuadeRix
 			{
 				var pUserId = ((PgpKey2) pKey.m_parsedTags.m_UserIds.GetItem(j));
 				SessionHandler.CollectState(pKeys, pUserId.GetFrameworkLabel(), 547, 582);
-				pUserId.E(pKeys);
+				pUserId.CollectSignatures(pKeys);
 			}
 			for (int j = 0 ; j < pKey.m_parsedTags.m_Signatures.GetCount() ; j++)
 			{

@@ -641,35 +641,6 @@ namespace QuadeRix
         /// buffer are copied too. The clone therefore does not share signature packets with this
         /// user ID.
         /// </summary>
-        // The members under the names PgpKey3 and PgpKey call.
-        public void j(KeyMaterial packet) { SetUserIdPacket(packet); }
-        public void b(PgpVerifierKey signature, int status) { SetSignature(signature, status); }
-        public void F(PgpVerifierKey signature, int status) { AddCertification(signature, status); }
-        public void E(ElementList list) { CollectSignatures(list); }
-        public bool o(PgpKey2 other) { return IsNewerThan(other); }
-        public void wu(KeyPacketBase key) { VerifySignature(key); }
-        public void b(SecretKeyPacket secretKey, string passphrase, int flags) { SignUserId(secretKey, passphrase, flags); }
-        public int D() { return GetKeyExpirationTime(); }
-        public int S() { return GetKeyFlags(); }
-        public bool r() { return HasSignature(); }
-        public bool y() { return HasSignature(); }
-        public int v() { return GetOsMajorVersion(); }
-        public int b() { return GetHashAlgorithm(); }
-        public long X() { return GetCreationTime(); }
-        public void w(TextBuffer2 buffer) { GetPreferredSymmetricAlgorithms(buffer); }
-        public void v(TextBuffer2 buffer) { GetPreferredHashAlgorithms(buffer); }
-        public void D(TextBuffer2 buffer) { GetPreferredCompressionAlgorithms(buffer); }
-        public object y(int index) { return GetCertification(index); }
-        public int c(int index) { return GetCertificationType(index); }
-        public int F(int index) { return GetCertificationTrust(index); }
-        public void c(int index, int value) { SetCertificationTrust(index, value); }
-        public string L(int index) { return GetCertificationKeyId(index); }
-        public string I(int index) { return GetCertificationText(index); }
-        public void k(int index, string value) { SetCertificationText(index, value); }
-        public long q(int index) { return GetCertificationTime(index); }
-        public int wj(int index) { return GetCertificationPublicKeyAlgorithm(index); }
-        public int ww(int index) { return GetCertificationHashAlgorithm(index); }
-
         public override object Clone()
         {
             EdiNodeBase clone = new PgpKey2();
