@@ -690,15 +690,15 @@ namespace QuadeRix
                 fpr.Reset();
                 user_id.Reset();
 
-                QuadeRix.PgpUtil.AddKeyFlags(sig.L(), user_id);
+                QuadeRix.PgpUtil.AddKeyFlags(sig.GetLookupText(), user_id);
                 QuadeRix.PgpUtil.AddFormattedDate(sigCreatedTime, "dd-MMM-yyyy HH:mm:ss", sign_time);
                 QuadeRix.PgpUtil.AddExpiration(sig.GetLookupText(), sigCreatedTime, fpr);
                 this.monitor.Configure(
-                            sig.o(),
-                            sig.F(),
-                            QuadeRix.PgpUtil.PublicKeyAlgorithmName(sig.y()),
-                            sig.q(), sig.L(), user_id.GetText(), sign_time.GetText(), fpr.GetText(),
-                            sig.v()
+                            sig.GetKeyId(),
+                            sig.GetFingerprint(),
+                            QuadeRix.PgpUtil.PublicKeyAlgorithmName(sig.GetKeyAlgorithm()),
+                            sig.GetKeyVersion(), sig.GetLookupText(), user_id.GetText(), sign_time.GetText(), fpr.GetText(),
+                            sig.IsRevoked()
                         );
             }
         }

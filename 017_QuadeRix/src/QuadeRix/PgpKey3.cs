@@ -207,7 +207,7 @@ namespace QuadeRix
 			for (int i = 0; i < m_SubKeys.GetCount(); i++)
 			{
                 var t = ((PgpSubkey) m_SubKeys.GetItem(i));
-				nAlgAll |= t.L();
+				nAlgAll |= t.GetLookupText();
 			}
 			return nAlgAll;
         }
@@ -384,7 +384,7 @@ namespace QuadeRix
 				{
 					var pNewPacket2 = (PgpSubkey) m_SubKeys.GetItem(i);
 					var pSubKey = new PgpSubkey();
-					pNewPacket2.q(pSubKey, true);
+					pNewPacket2.CopyTo(pSubKey, true);
 					SessionHandler.CollectState(pDest.m_SubKeys, pSubKey, 418, 455);
 				}
 
@@ -511,7 +511,7 @@ namespace QuadeRix
 
 			for (nLen = 0; nLen < m_SubKeys.GetCount(); nLen++)
 			{
-				((PgpSubkey) m_SubKeys.GetItem(nLen)).H(pSecretKey, pEmail, pKeyType);
+				((PgpSubkey) m_SubKeys.GetItem(nLen)).Sign(pSecretKey, pEmail, pKeyType);
 			}
 		}
 
@@ -786,7 +786,7 @@ namespace QuadeRix
 
 			for (i = 0; i < m_SubKeys.GetCount(); i++)
 			{
-				((PgpSubkey) m_SubKeys.GetItem(i)).c(m_parsedTags.m_SecretPacket);
+				((PgpSubkey) m_SubKeys.GetItem(i)).VerifyBinding(m_parsedTags.m_SecretPacket);
 			}
 		}
 
@@ -860,7 +860,7 @@ namespace QuadeRix
 			if (bSub)
 			{
 				var secKey = (PgpSubkey) m_SubKeys.GetItem(nKeyId - 1);
-				secKey.n(pSig);
+				secKey.AddSignature(pSig);
 			}
 			else
 			{
@@ -894,7 +894,7 @@ namespace QuadeRix
 			// needs v() to be true on that subkey. Otherwise an exception is thrown.
 			if (nKeyId >= 0 && (bIsSub || HasRevocationSignature()))
 			{
-				bValid = !bIsSub || pSubKey.v();
+				bValid = !bIsSub || pSubKey.IsRevoked();
 			}
 			else
 			{
@@ -1067,7 +1067,7 @@ namespace QuadeRix
 
 			for (int nLen = 0; nLen < pCpyMyOfflineSig.GetCount(); nLen++)
 			{
-                ((PgpSubkey)pCpyMyOfflineSig.GetItem(nLen)).w((PgpSubkey)pCpyOfflineSig.GetItem(nLen));
+                ((PgpSubkey)pCpyMyOfflineSig.GetItem(nLen)).CopySignaturesTo((PgpSubkey)pCpyOfflineSig.GetItem(nLen));
             }
         }
 
@@ -1183,7 +1183,7 @@ namespace QuadeRix
 					pCom = (PgpSubkey) m_SubKeys.GetItem(i);
 					// Subkeys for which v() is true are skipped. Their flags are used only when
 					// GetOsMajorVersion() reports that the subkey has flags.
-					if (!pCom.v() && IsUsable(pCom.y(), pCom.GetOsMajorVersion() ? pCom.L() : -1, bRequireEnc, bRequireSign))
+					if (!pCom.IsRevoked() && IsUsable(pCom.GetKeyAlgorithm(), pCom.GetOsMajorVersion() ? pCom.GetLookupText() : -1, bRequireEnc, bRequireSign))
 					{
 						return pCom.GetSubkeyPacket() as KeyPacketBase;
 					}
@@ -1208,7 +1208,7 @@ namespace QuadeRix
 				else if (nMatch > 0)
 				{
 					pCom = (PgpSubkey) m_SubKeys.GetItem(nMatch - 1);
-					if (!pCom.v() && IsUsable(pCom.y(), pCom.GetOsMajorVersion() ? pCom.L() : -1, bRequireEnc, bRequireSign))
+					if (!pCom.IsRevoked() && IsUsable(pCom.GetKeyAlgorithm(), pCom.GetOsMajorVersion() ? pCom.GetLookupText() : -1, bRequireEnc, bRequireSign))
 					{
 						return pCom.GetSubkeyPacket() as KeyPacketBase;
 					}
@@ -1259,7 +1259,7 @@ namespace QuadeRix
             pSig.SetKeyExpiration(dHashType);
             pSig.SetPublicKeyAlgorithm((int)key.GetAlgorithmId());
             pSig.Certify(key, pEmail, (PgpPacket)pSubKey.GetSubkeyPacket());
-            pSubKey.y(pSig);
+            pSubKey.SetBindingSignature(pSig);
 
 			SessionHandler.CollectState(m_SubKeys, pSubKey, 419, 454);
         }
@@ -1389,8 +1389,8 @@ namespace QuadeRix
 			{
 				var pSubKey = (PgpSubkey) m_SubKeys.GetItem(i);
 
-				uids.Set(pSubKey.F());
-				reason.Set(pSubKey.o());
+				uids.Set(pSubKey.GetFingerprint());
+				reason.Set(pSubKey.GetKeyId());
 
 				if (uids.dy(filter) || reason.dy(filter))
 				{
@@ -1422,9 +1422,9 @@ namespace QuadeRix
 				var pLastSubKeyPacket = ((PgpSubkey)m_SubKeys.GetItem(m_SubKeys.GetCount() - 1));
 
                 if (pSignature.GetSignatureType() == 24 || pSignature.GetSignatureType() == 25)
-					pLastSubKeyPacket.y(pSignature);
+					pLastSubKeyPacket.SetBindingSignature(pSignature);
 				else
-                    pLastSubKeyPacket.n(pSignature);
+                    pLastSubKeyPacket.AddSignature(pSignature);
 			}
 		}
 
@@ -1630,7 +1630,7 @@ namespace QuadeRix
 							if (pKatan.GetTag() == 14 || pKatan.GetTag() == 7)
 							{
 								var pSecKey = new PgpSubkey();
-								pSecKey.H((KeyPacketBase)pKatan);
+								pSecKey.SetKeyPacket((KeyPacketBase)pKatan);
 								SessionHandler.CollectState(pKey.m_SubKeys, pSecKey, 645, 736);
 							}
 							else if (pKatan.GetTag() == 2)
@@ -1752,7 +1752,7 @@ namespace QuadeRix
 			{
 				var pSecKey = ((PgpSubkey) pKey.m_SubKeys.GetItem(j));
 				SessionHandler.CollectState(pKeys, pSecKey.GetSubkeyPacket(), 932, 961);
-                pSecKey.L(pKeys);
+                pSecKey.CollectSignatures(pKeys);
             }
 		}
 
@@ -1803,7 +1803,7 @@ namespace QuadeRix
 				pSecKey.SetKeyParameters(bMasterBi);
 				((KeyPacketBase)pSecKey).SetAlgorithmId((byte)16);
                 pSecKey.EncryptSecretData(pPass);
-				pSubKey.H((KeyPacketBase)pSecKey);
+				pSubKey.SetKeyPacket((KeyPacketBase)pSecKey);
 
 				key.AddSubkey(pSubKey, (SecretKeyPacket)key.m_parsedTags.m_SecretPacket, pPass, setType & 12, nHashAlg, nRevokeType);
 			}

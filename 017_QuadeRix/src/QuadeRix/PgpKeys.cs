@@ -879,22 +879,6 @@ namespace QuadeRix
             }
         }
 
-        // The members under the names PgpKey3 and PgpKey call.
-        public void H(KeyPacketBase packet) { SetKeyPacket(packet); }
-        public void H(SecretKeyPacket secretKey, string passphrase, int flags) { Sign(secretKey, passphrase, flags); }
-        public void y(PgpVerifierKey signature) { SetBindingSignature(signature); }
-        public void n(PgpVerifierKey signature) { AddSignature(signature); }
-        public void L(ElementList list) { CollectSignatures(list); }
-        public void w(PgpSubkey target) { CopySignaturesTo(target); }
-        public void q(PgpSubkey target, bool withSignatures) { CopyTo(target, withSignatures); }
-        public void c(KeyPacketBase key) { VerifyBinding(key); }
-        public bool v() { return IsRevoked(); }
-        public int y() { return GetKeyAlgorithm(); }
-        public int L() { return GetLookupText(); }
-        public int q() { return GetKeyVersion(); }
-        public string o() { return GetKeyId(); }
-        public string F() { return GetFingerprint(); }
-
         public override object Clone()
         {
             EdiNodeBase clone = new PgpSubkey();
