@@ -1604,13 +1604,13 @@ namespace QuadeRix
 							if (pKatan.GetTag() == 17)
 							{
 								var pCmm = new PgpUserId();
-								pCmm.A((AttributeData)pKatan);
+								pCmm.SetUserIdPacket((AttributeData)pKatan);
 								SessionHandler.CollectState(pKey.m_parsedTags.m_Signatures, pCmm, 323, 294);
 							}
 							else if (pKatan.GetTag() == 2)
 							{
 								var pRev = (PgpUserId) pKey.m_parsedTags.m_Signatures.GetItem(pKey.m_parsedTags.m_Signatures.GetCount() - 1);
-								pRev.v((PgpVerifierKey)pKatan);
+								pRev.AddSignature((PgpVerifierKey)pKatan);
 							}
 							else if (pKatan.GetTag() == 13)
 							{
@@ -1746,7 +1746,7 @@ namespace QuadeRix
 			{
                 var pSig = (PgpUserId) pKey.m_parsedTags.m_Signatures.GetItem(j);
 				SessionHandler.CollectState(pKeys, pSig.GetUserIdPacket(), 960, 933);
-                pSig.m(pKeys);
+                pSig.CollectSignatures(pKeys);
 			}
 			for (int j = 0 ; j < pKey.m_SubKeys.GetCount() ; j++)
 			{

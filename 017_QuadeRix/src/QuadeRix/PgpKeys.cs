@@ -973,11 +973,6 @@ namespace QuadeRix
         /// The signature packets are copied, so the clone and the original do not share signature
         /// packets.
         /// </summary>
-        // The members under the names PgpKey3 calls.
-        public void A(AttributeData packet) { SetUserIdPacket(packet); }
-        public void v(PgpVerifierKey signature) { AddSignature(signature); }
-        public void m(ElementList list) { CollectSignatures(list); }
-
         public override object Clone()
         {
             object clone = new PgpUserId();
