@@ -724,16 +724,16 @@ namespace QuadeRix
                 user_id.Reset();
 
                 QuadeRix.PgpRevocation userIdKey = revocations.GetItem(i) as QuadeRix.PgpRevocation;
-                object rg = this.monitor.Lookup(userIdKey.b());
+                object rg = this.monitor.Lookup(userIdKey.GetIssuerKeyId());
                 if (!(rg is PgpKey) && this.keyring != null)
                 {
-                    rg = this.LookupKey(userIdKey.b());
+                    rg = this.LookupKey(userIdKey.GetIssuerKeyId());
                 }
 
                 if ((rg as PgpKey) == null)
                 {
-                    user_id.Set(userIdKey.b());
-                    userIdKey.o(3);
+                    user_id.Set(userIdKey.GetIssuerKeyId());
+                    userIdKey.SetRevocationState(3);
                 }
                 else
                 {
@@ -741,26 +741,26 @@ namespace QuadeRix
                     (rg as PgpKey).WriteKeyId(user_id);
                     if (userIdKey.GetRevocationState() != 2 && userIdKey.GetRevocationState() != 4)
                     {
-                        object cert = userIdKey.G();
+                        object cert = userIdKey.GetSignature();
                         object pvtKey = userIdKey.GetRevocationKey();
                         if (this.GetPublicPacket().VerifyCertificate((rg as PgpKey).GetPublicPacket(), cert as QuadeRix.PgpVerifierKey, pvtKey as QuadeRix.PgpPacket))
                         {
-                            userIdKey.o(2);
+                            userIdKey.SetRevocationState(2);
                         }
                         else
                         {
-                            userIdKey.o(1);
+                            userIdKey.SetRevocationState(1);
                         }
                     }
                 }
 
                 sign_time.Reset();
-                QuadeRix.PgpUtil.AddFormattedDate(userIdKey.E(), "dd-MMM-yyyy HH:mm:ss", sign_time);
+                QuadeRix.PgpUtil.AddFormattedDate(userIdKey.GetCreationTime(), "dd-MMM-yyyy HH:mm:ss", sign_time);
 
                 this.WriteFingerprint(fpr);
                 this.monitor.SendRequest(
-                            fpr.GetText(), user_id.GetText(), fpr.GetText(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(userIdKey.I()),
-                            QuadeRix.PgpUtil.HashAlgorithmName(userIdKey.F()), sign_time.GetText(), userIdKey.L(), userIdKey.GetRevocationState()
+                            fpr.GetText(), user_id.GetText(), fpr.GetText(), QuadeRix.PgpUtil.PublicKeyAlgorithmName(userIdKey.GetPublicKeyAlgorithm()),
+                            QuadeRix.PgpUtil.HashAlgorithmName(userIdKey.GetHashAlgorithm()), sign_time.GetText(), userIdKey.GetSignatureType(), userIdKey.GetRevocationState()
                         );
             }
 

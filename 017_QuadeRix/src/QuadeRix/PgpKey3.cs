@@ -133,7 +133,7 @@ namespace QuadeRix
 			if (IsPublicUnrevoked())
 			{
                 var t = ((PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(FindRevocationIndex()));
-                pFP.Set(t.b());
+                pFP.Set(t.GetIssuerKeyId());
 			}
 			else
 			{
@@ -272,7 +272,7 @@ namespace QuadeRix
 			for (int i = 0; i < m_parsedTags.m_OfflineSignatures.GetCount() ; i++)
 			{
 				var ds1 = ((PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(i));
-				if (ds1.X())
+				if (ds1.IsKeyRevocation())
 				{
 					continue;
 				}
@@ -329,7 +329,7 @@ namespace QuadeRix
 			if (HasRevocationSignature())
 			{
 				var ds1 = ((PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(FindRevocationIndex()));
-				ds1.L(pReason);
+				ds1.GetRevocationReason(pReason);
 			}
 		}
 
@@ -776,7 +776,7 @@ namespace QuadeRix
 
 			for (i = 0; i < m_parsedTags.m_OfflineSignatures.GetCount(); i++)
 			{
-				((PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(i)).S(m_parsedTags.m_SecretPacket);
+				((PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(i)).Verify(m_parsedTags.m_SecretPacket);
 			}
 
 			for (i = 0; i < m_parsedTags.m_UserIds.GetCount(); i++)
@@ -865,8 +865,8 @@ namespace QuadeRix
 			else
 			{
 				var pPacker = new PgpRevocation();
-                pPacker.q(vkm.m_parsedTags.m_SecretPacket, pSig);
-				pPacker.o(2);
+                pPacker.Initialize(vkm.m_parsedTags.m_SecretPacket, pSig);
+				pPacker.SetRevocationState(2);
 				SessionHandler.CollectState(m_parsedTags.m_OfflineSignatures, pPacker, 276, 369);
 			}
         }
@@ -913,7 +913,7 @@ namespace QuadeRix
 				// its signature is written, giving a standalone certificate. Otherwise the whole
 				// key ring is written.
 				var pSig = (PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(m_parsedTags.m_OfflineSignatures.GetCount() - 1);
-				bWriteKey = !HasRevocationFor(pSig.b());
+				bWriteKey = !HasRevocationFor(pSig.GetIssuerKeyId());
 			}
 
 			if (bWriteKey)
@@ -924,7 +924,7 @@ namespace QuadeRix
 			{
 				var pSig = (PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(m_parsedTags.m_OfflineSignatures.GetCount() - 1);
                 var tmp = new ElementList();
-                SessionHandler.CollectState(tmp, pSig.G(), 150, 243);
+                SessionHandler.CollectState(tmp, pSig.GetSignature(), 150, 243);
                 KeyRingIo.m(tmp, pDefaultReason);
             }
         }
@@ -979,8 +979,8 @@ namespace QuadeRix
 			pSig.Certify(pSecKey, email, (PgpPacket)m_parsedTags.m_SecretPacket);
 
 			var pPacket = new PgpRevocation();
-			pPacket.q(m_parsedTags.m_SecretPacket, pSig);
-			pPacket.o(2);
+			pPacket.Initialize(m_parsedTags.m_SecretPacket, pSig);
+			pPacket.SetRevocationState(2);
 
 			SessionHandler.CollectState(m_parsedTags.m_OfflineSignatures, pPacket, 449, 420);
 		}
@@ -1036,13 +1036,13 @@ namespace QuadeRix
 			{
 				var pSigPacket = new KeyPacketBase();
 				pSigPacket.Feed(m_parsedTags.m_SecretPacket.ToByteArray(), m_parsedTags.m_SecretPacket.GetPublicLength());
-				pSig.q(pSigPacket, pOsig.G());
+				pSig.Initialize(pSigPacket, pOsig.GetSignature());
 			}
 			else
 			{
-				pSig.q(m_parsedTags.m_SecretPacket, pOsig.G());
+				pSig.Initialize(m_parsedTags.m_SecretPacket, pOsig.GetSignature());
 			}
-            pSig.S(m_parsedTags.m_SecretPacket);
+            pSig.Verify(m_parsedTags.m_SecretPacket);
 		}
 
         /// <summary>
@@ -1080,7 +1080,7 @@ namespace QuadeRix
             for (int i = 0; i < m_parsedTags.m_OfflineSignatures.GetCount(); i++)
             {
                 var pRev = ((PgpRevocation)m_parsedTags.m_OfflineSignatures.GetItem(i));
-                if (pRev.X())
+                if (pRev.IsKeyRevocation())
                 {
                     return i;
                 }
@@ -1235,7 +1235,7 @@ namespace QuadeRix
 				else
 				{
 					var pRevoker = (PgpRevocation) m_parsedTags.m_OfflineSignatures.GetItem(FindRevocationIndex());
-					bRevoked = !pRevoker.n(lTime);
+					bRevoked = !pRevoker.IsCreatedAfter(lTime);
 				}
 
 				if (bRevoked)
@@ -1547,7 +1547,7 @@ namespace QuadeRix
 							if (pKatan.GetTag() == 2)
 							{
 								var pRevocation = new PgpRevocation();
-								pRevocation.q(pKey.m_parsedTags.m_SecretPacket, (PgpVerifierKey)pKatan);
+								pRevocation.Initialize(pKey.m_parsedTags.m_SecretPacket, (PgpVerifierKey)pKatan);
 								SessionHandler.CollectState(pKey.m_parsedTags.m_OfflineSignatures, pRevocation, 868, 769);
 								if (nStage == STATE_REVOCATION)
 								{
@@ -1730,7 +1730,7 @@ namespace QuadeRix
 			for (int j = 0 ; j < pKey.m_parsedTags.m_OfflineSignatures.GetCount() ; j++)
 			{
                 var pSig = ((PgpRevocation) pKey.m_parsedTags.m_OfflineSignatures.GetItem(j));
-				SessionHandler.CollectState(pKeys, pSig.G(), 883, 790);
+				SessionHandler.CollectState(pKeys, pSig.GetSignature(), 883, 790);
 			}
 			if (bMakeFirstPrimary && pKey.m_parsedTags.m_UserIds.GetCount() <= 0)
 			{

@@ -1155,20 +1155,6 @@ namespace QuadeRix
         /// <summary>
         /// The status is copied after Initialize, because Initialize resets it to 1.
         /// </summary>
-        // The members under the names PgpKey3 and PgpKey call.
-        public void q(KeyPacketBase key, PgpVerifierKey source) { Initialize(key, source); }
-        public PgpVerifierKey G() { return GetSignature(); }
-        public void S(KeyPacketBase key) { Verify(key); }
-        public void o(int value) { SetRevocationState(value); }
-        public bool X() { return IsKeyRevocation(); }
-        public bool n(long time) { return IsCreatedAfter(time); }
-        public string b() { return GetIssuerKeyId(); }
-        public long E() { return GetCreationTime(); }
-        public int F() { return GetHashAlgorithm(); }
-        public int I() { return GetPublicKeyAlgorithm(); }
-        public int L() { return GetSignatureType(); }
-        public void L(TextBuffer2 buffer) { GetRevocationReason(buffer); }
-
         public override object Clone()
         {
             EdiNodeBase clone = new PgpRevocation();
