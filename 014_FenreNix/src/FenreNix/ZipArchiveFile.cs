@@ -935,7 +935,7 @@ namespace FenreNix
                         ((TarEntry)entries.ValueAt(index)).GetGroupId(),
                         ((TarEntry)entries.ValueAt(index)).GetContent());
                     ((TarEntry)archive.Entries.ValueAt(index)).SetDataOffset(written.GetTimeoutTicks());
-                    // When sm is false, the written entry becomes the table entry. Its new
+                    // When Aborted is false, the written entry becomes the table entry. Its new
                     // position is advanced by the compressed data, the local header (30 bytes,
                     // name and extra, plus 20 when IsEncrypted is true), FileSize and
                     // GetWorkerCount.
