@@ -591,7 +591,7 @@ namespace QuadeRix {
         public int ReadNextByte() {
             BuildHeaders();
             int result;
-            // Header bytes are served first; positions 0 to headerBytes.j()-1 come from the built
+            // Header bytes are served first; positions 0 to headerBytes.GetLength()-1 come from the built
             // header block, and every later position comes from the encoded content stream.
             if (readPosition >= 0L && readPosition < headerBytes.GetLength()) {
                 result = headerBytes.ToArray()[(int)readPosition];

@@ -384,7 +384,7 @@ namespace QuadeRix
                 {
                     try
                     {
-                        // Hashes the two trailer bytes only, because j()-20 is 2; the 20 digest
+                        // Hashes the two trailer bytes only, because GetLength()-20 is 2; the 20 digest
                         // bytes are what is compared.
                         PgpUtil.UpdateHashWithDefaults(integrityHash, m_Cipher.session.ToArray(), m_Cipher.session.GetLength() - 20);
                     }
