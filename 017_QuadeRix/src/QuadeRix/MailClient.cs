@@ -3761,7 +3761,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.SendNoop();
+				processor.Noop();
 			}
 			catch (ConnectionException e)
 			{

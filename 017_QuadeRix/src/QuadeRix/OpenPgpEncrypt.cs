@@ -743,7 +743,6 @@ namespace QuadeRix
 		public void EnableExtension() { DoAction(ActionIdle); }
 		public void StartIdle() { DoAction(ActionIdle); }
 		public void MoveMessage() { DoAction(ActionNoop); }
-		public void SendNoop() { DoAction(ActionNoop); }
 		public void GetRecentMessages() { Subscribe(); }
 		internal sealed class ProcessorContext
 		{
