@@ -668,7 +668,7 @@ namespace QuadeRix
 		public CertificateRecord GetSigningKeyStore() { return GetServerCertificate(); }
 
 		// The IMAP settings, lists and actions under the names MailClientWrapper calls them
-		// (MailClient calls ImapClient's own); in the same order as ImapClient.
+		// (MailClient calls ImapClient's own, and StartIdle); in the same order as ImapClient.
 		public void SetEnabled(bool value) { SetAutoDecodeParts(value); }
 		public void SetServerName(string command) { SendCustomCommand(command); }
 		public bool IsAuthenticated() { return IsSessionConnected(); }
