@@ -1406,7 +1406,7 @@ namespace QuadeRix
 		/// </summary>
 		private void AttachSubkeySignature(PgpVerifierKey pSignature)
 		{
-			// Types 24 and 25 go through y() on the last subkey, and types 40 and 32 through n().
+			// Types 24 and 25 go through SetBindingSignature on the last subkey, and types 40 and 32 through AddSignature.
 			// Other signature types in the subkey section are dropped without an error.
 			if (pSignature.GetSignatureType() == 24 ||
 				pSignature.GetSignatureType() == 25 ||
