@@ -891,7 +891,7 @@ namespace QuadeRix
 			}
 
 			// A primary-key certificate needs an existing revocation mark. A subkey certificate
-			// needs v() to be true on that subkey. Otherwise an exception is thrown.
+			// needs IsRevoked() to be true on that subkey. Otherwise an exception is thrown.
 			if (nKeyId >= 0 && (bIsSub || HasRevocationSignature()))
 			{
 				bValid = !bIsSub || pSubKey.IsRevoked();
@@ -1181,7 +1181,7 @@ namespace QuadeRix
 				for (int i = 0; i < m_SubKeys.GetCount(); i++)
 				{
 					pCom = (PgpSubkey) m_SubKeys.GetItem(i);
-					// Subkeys for which v() is true are skipped. Their flags are used only when
+					// Subkeys for which IsRevoked() is true are skipped. Their flags are used only when
 					// GetOsMajorVersion() reports that the subkey has flags.
 					if (!pCom.IsRevoked() && IsUsable(pCom.GetKeyAlgorithm(), pCom.GetOsMajorVersion() ? pCom.GetLookupText() : -1, bRequireEnc, bRequireSign))
 					{
