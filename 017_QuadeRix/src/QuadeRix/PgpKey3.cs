@@ -1446,7 +1446,7 @@ namespace QuadeRix
                 var pUserId = new TextBuffer2();
                 m_parsedTags.m_SecretPacket.WriteKeyId(pUserId);
                 // The first 8 bytes of the signature's issuer are compared with this key's id.
-                // Self-signatures go through b(), and signatures by other keys go through F().
+                // Self-signatures go through SetSignature, and signatures by other keys go through AddCertification.
                 if (pUserId.D(pSignature.GetIssuerKeyId(), 8))
                     pLastUserIdPacket.SetSignature(pSignature, 0);
                 else
