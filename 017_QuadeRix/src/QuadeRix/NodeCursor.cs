@@ -152,7 +152,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Reports through y(sink, ...) only for a child that is not y() and was never counted at
+		/// Reports through ReportMissing(sink, ...) only for a child that is not optional (IsOptional()) and was never counted at
 		/// this position, which means a required entry that never occurred.
 		/// </summary>
 		public void ApplyOrSkip(IDetailSink sink, int code, Segment current)

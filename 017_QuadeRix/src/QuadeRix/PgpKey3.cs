@@ -188,7 +188,7 @@ namespace QuadeRix
         /// <returns>The key length.</returns>
         public int GetKeyByteSize()
         {
-			// y() is multiplied by 8, so the result is in bits. For example, 256 gives 2048.
+			// GetKeySize() is multiplied by 8, so the result is in bits. For example, 256 gives 2048.
 			int nLen = m_parsedTags.m_SecretPacket.GetKeySize() * 8;
 			return nLen;
         }
@@ -968,7 +968,7 @@ namespace QuadeRix
 			var user = new TextBuffer2();
 			PgpUtil.AddBase64Decoded(revokeAlg, user);
 			// Type 31 is a signature on the key packet itself. It carries the revoker's id
-			// converted by PgpUtil.z, and a sensitivity flag.
+			// converted by PgpUtil.AddBase64Decoded, and a sensitivity flag.
 			pSig.SetSignatureType(31);
 			pSig.UseSignatureType(31);
 			pSig.SetHashAlgorithm(algorithmAuth);

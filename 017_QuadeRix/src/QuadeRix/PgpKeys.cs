@@ -386,7 +386,7 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Like the other getters, this one reads yx() only when KeyRingIo.H is false for the
+        /// Like the other getters, this one reads IsPrimaryUserId() only when KeyRingIo.H is false for the
         /// signature. Otherwise it returns false.
         /// </summary>
         public bool IsSignatureFlagSet()
@@ -490,7 +490,7 @@ namespace QuadeRix
 
         public long GetCreationTime()
         {
-            // Falls back to PgpUtil.j() when there is no self-signature.
+            // Falls back to PgpUtil.UnixTimeNow() when there is no self-signature.
             long value = !KeyRingIo.H(this.signature) ? this.signature.GetCreationTime() : PgpUtil.UnixTimeNow();
             return value;
         }
