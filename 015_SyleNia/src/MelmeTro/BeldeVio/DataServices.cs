@@ -337,6 +337,19 @@ namespace MelmeTro.BeldeVio
 			return quoted;
 		}
 
+		private string KnownName(string name)
+		{
+			for (int j = 0; j < this.state.k.y.f(); j++)
+			{
+				shared30f.Ilf column = (shared30f.Ilf)this.state.k.y.Lt(j);
+				if (shared30f.mK.ys(name.Trim(), column.C) || shared30f.mK.ys(name.Trim(), column.H))
+				{
+					return name;
+				}
+			}
+			throw new RSBException("rsb:dataservices", "Unknown property: " + name);
+		}
+
 		private string GetKeyValue(String path, String key)
 		{
 			Array array = shared30f.nu.g(path, "/", true, false);
@@ -994,6 +1007,13 @@ namespace MelmeTro.BeldeVio
 				parameters.xh("orderby", orderBy);
 				if (!shared30f.WG.P(orderBy))
 				{
+					foreach (string term in orderBy.Split(' ', ','))
+					{
+						if (term != "" && !shared30f.mK.ys(term, "asc") && !shared30f.mK.ys(term, "desc"))
+						{
+							this.KnownName(term);
+						}
+					}
 					string[] terms = shared30f.IQY.yk(shared30f.Inv.t<string>(orderBy, 546, 547), true, ' ') as string[];
 					string column = terms[0];
 					if (this.useAliases || !shared30f.Ps.H<Hashtable, object>(this.state.u, shared30f.Inv.t<string>(column, 10, 11), '˴', 'ˣ'))
