@@ -895,7 +895,7 @@ namespace MelmeTro.BeldeVio
 
 					if (this.useAliases || !shared30f.Ps.H<Hashtable, object>(this.state.u, shared30f.Inv.t<string>(fields[i], 387, 386), 'ɰ', 'ɧ'))
 					{
-						query.tI(fields[i]);
+						query.tI(fields[i].Trim().StartsWith("'") ? fields[i] : this.KnownName(fields[i]));
 					}
 					else
 					{
