@@ -1303,7 +1303,7 @@ namespace MelmeTro.BeldeVio
 						{
 							if (inFunction)
 							{
-								condition.tI(token);
+								condition.tI(this.KnownName(token));
 								mode = expectOperator;
 							}
 							else if (shared30f.mK.ys(token, "substringof"))
@@ -1326,7 +1326,7 @@ namespace MelmeTro.BeldeVio
 							}
 							else
 							{
-								condition.tI(token);
+								condition.tI(this.KnownName(token));
 								mode = expectOperator;
 							}
 						}
