@@ -184,8 +184,8 @@ namespace QuadeRix
 							}
 							string paramIndex = propertiesParamCount.ToString();
 							propertiesQuery.Append(" SELECT @groupid, @prop").Append(paramIndex).Append(", @val").Append(paramIndex);
-							AddPropertyParam("prop" + paramIndex, propName == null ? null : propName.Replace("'", "''"));
-							AddPropertyParam("val" + paramIndex, TransferPump.ReplaceText<string, string, string>(value, "'", "''", '\u01b8', '\u01b4'));
+							AddPropertyParam("prop" + paramIndex, propName);
+							AddPropertyParam("val" + paramIndex, value);
 							propertiesParamCount++;
 						}
 						target.SetAttr(name, value, j);
