@@ -90,7 +90,8 @@ namespace ZipOpsc
         {
             byte[] saltValue = null;
             // The old salt is reused only when requested and only if its length matches this
-            // strength; otherwise a fresh random salt is drawn.
+            // strength; otherwise a fresh random salt is drawn. The request holds for this one
+            // call, so the next entry draws a fresh salt.
             if ((reuseSalt && (salt.Length == strength.SaltSize())))
             {
                 saltValue = salt;
@@ -99,6 +100,7 @@ namespace ZipOpsc
             {
                 saltValue = FenreNix.CryptoHelper.GetRandomBytes(strength.SaltSize());
             }
+            reuseSalt = false;
             DeriveKeys(password, saltValue, strength);
         }
     }

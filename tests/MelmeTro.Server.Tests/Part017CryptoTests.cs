@@ -254,5 +254,22 @@ namespace MelmeTro.Server.Tests
         {
             Assert.Equal("1234567", ListingPatternParser.b("1,234,567", ",", ""));
         }
+
+        // With salt reuse on, the next AES zip entry still gets a fresh salt; a salt handed in is used.
+        [Fact]
+        public void ZipAesKeysGiveEachEntryItsOwnSalt()
+        {
+            CryptoSessionKeys keys = new CryptoSessionKeys();
+            keys.SetReuseSalt(true);
+            byte[] password = Encoding.ASCII.GetBytes("secret");
+            keys.DeriveKeysWithSalt(password, new AesKeySettings(3));
+            byte[] first = keys.GetSalt();
+            keys.DeriveKeysWithSalt(password, new AesKeySettings(3));
+            Assert.NotEqual(first, keys.GetSalt());
+            keys.salt = first;
+            keys.SetReuseSalt(true);
+            keys.DeriveKeysWithSalt(password, new AesKeySettings(3));
+            Assert.Equal(first, keys.GetSalt());
+        }
 }
 }

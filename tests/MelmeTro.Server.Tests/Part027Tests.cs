@@ -126,5 +126,22 @@ namespace MelmeTro.Server.Tests
 
             Assert.Throws<IOException>(() => new AesCtrTransform(key).TransformRange(new byte[20], 0, 20));
         }
+
+        // With salt reuse on, the next entry still gets a fresh salt; a salt handed in is used.
+        [Fact]
+        public void AesKeyMaterialGivesEachEntryItsOwnSalt()
+        {
+            AesKeyMaterial keys = new AesKeyMaterial();
+            keys.SetReuseSalt(true);
+            byte[] password = Encoding.ASCII.GetBytes("secret");
+            keys.Initialize(password, new AesStrength(3));
+            byte[] first = keys.GetSalt();
+            keys.Initialize(password, new AesStrength(3));
+            Assert.NotEqual(first, keys.GetSalt());
+            keys.salt = first;
+            keys.SetReuseSalt(true);
+            keys.Initialize(password, new AesStrength(3));
+            Assert.Equal(first, keys.GetSalt());
+        }
     }
 }

@@ -64,7 +64,8 @@ namespace FormulaEngine
 		public void DeriveKeysForSalt(byte[] password, AesStrength strength)
 		{
 			byte[] salt = null;
-			// With caching on, the salt reused is the one stored in CachedPassword.
+			// With caching on, the salt stored in CachedPassword is used for this one derivation
+			// only; caching is then turned off, so the next entry gets a fresh salt.
 			if (CacheEnabled && CachedPassword.Length == strength.SaltSize())
 			{
 				salt = CachedPassword;
@@ -73,6 +74,7 @@ namespace FormulaEngine
 			{
 				salt = CryptoHelper.GenerateRandomBytes(strength.SaltSize());
 			}
+			CacheEnabled = false;
 			this.DeriveKeys(password, salt, strength);
 		}
 	}

@@ -102,8 +102,9 @@ namespace QuadeRix
 			byte[] newSalt = null;
 			// The stored salt is reused only when reuse is on and its length matches the current
 			// IV length. Otherwise a fresh random salt of IV length is made, which forces new
-			// keys.
+			// keys. Reuse holds for this one call, so the next entry gets a fresh salt.
 			newSalt = ((!reuseSalt || salt.Length != settings.GetIvLength()) ? CryptoHelper.GenerateRandomBytes(settings.GetIvLength()) : salt);
+			reuseSalt = false;
 			DeriveKeys(password, newSalt, settings);
 		}
 	}

@@ -294,8 +294,8 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 					if (base.CryptoKeys == null)
 					{
 						base.CryptoKeys = new CryptoSessionKeys();
-						// The salt is reused only for entries without a data descriptor, unless a
-						// password hash supplies one below.
+						// Reuse lasts for one derivation, so only a salt that a password hash supplies
+						// below is used again; every other entry gets a fresh salt.
 						base.CryptoKeys.SetReuseSalt(!entry.HasDataDescriptor());
 					}
 					if (entry.GetPasswordHash() != null && entry.GetPasswordHash().Length > 0)
