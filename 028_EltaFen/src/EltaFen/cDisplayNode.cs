@@ -320,7 +320,7 @@ namespace EltaFen
 
                         char[] separators = new char[1];
                         separators[0] = ',';
-                        result = EventDispatcher.JoinPair<string, string>(current, ValueConverter.g(value, separators, '/'), 753, 693);
+                        result = EventDispatcher.JoinPair<string, string>(current, ValueConverter.Q(ValueConverter.g(value, separators, '/')), 753, 693);
                     }
                 }
             }
