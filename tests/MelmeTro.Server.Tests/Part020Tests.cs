@@ -50,6 +50,16 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("new YAHOO.widget.Editor('editor'", html);
         }
 
+        // The button's label and link go into quoted script text and its id into an attribute.
+        [Fact]
+        public void ButtonEscapesItsLabelLinkAndId()
+        {
+            string html = new yuibutton().Format(new[] { "" }, new[] { "b'1", "Tom's <b>", "", "a.rst?x='1'" });
+            Assert.Contains("label: 'Tom\\u0027s \\u003cb\\u003e',", html);
+            Assert.Contains("href: 'a.rst?x=\\u00271\\u0027',", html);
+            Assert.Contains("<div id='b&#39;1Holder'>", html);
+        }
+
         [Fact]
         public void StringFormattersEscapeForTheirTargets()
         {

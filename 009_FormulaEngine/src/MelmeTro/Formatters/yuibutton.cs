@@ -50,25 +50,25 @@ namespace MelmeTro.Formatters
 			mydata.Append("</div>\r\n");
 			mydata.Append("<script>\r\n");
 			mydata.Append("    YAHOO.util.Event.onDOMReady(function(){\r\n");
-			mydata.Append("        var " + name + "Button = new YAHOO.widget.Button({\r\n");
+			mydata.Append("        var " + System.Web.HttpUtility.JavaScriptStringEncode(name) + "Button = new YAHOO.widget.Button({\r\n");
 			mydata.Append("            type: '" + buttonType + "',\r\n");
-			mydata.Append("            label: '" + label + "',\r\n");
-			mydata.Append("            id: '" + name + "',\r\n");
-			mydata.Append("            name: '" + name + "',\r\n");
+			mydata.Append("            label: '" + System.Web.HttpUtility.JavaScriptStringEncode(label) + "',\r\n");
+			mydata.Append("            id: '" + System.Web.HttpUtility.JavaScriptStringEncode(name) + "',\r\n");
+			mydata.Append("            name: '" + System.Web.HttpUtility.JavaScriptStringEncode(name) + "',\r\n");
 			if (buttonType.ToLower().Equals("link")) {
-				mydata.Append(" href: '" + hrefLink + "',\r\n");
+				mydata.Append(" href: '" + System.Web.HttpUtility.JavaScriptStringEncode(hrefLink) + "',\r\n");
 			} else 
             {
-				mydata.Append(" value: '" + name + "value',\r\n");
+				mydata.Append(" value: '" + System.Web.HttpUtility.JavaScriptStringEncode(name) + "value',\r\n");
 			}
-			mydata.Append("container: '" + name + "Holder'\r\n");
+			mydata.Append("container: '" + System.Web.HttpUtility.JavaScriptStringEncode(name) + "Holder'\r\n");
 			mydata.Append("});\r\n");
 			if (!GeneralHelper.IsNullOrEmpty(callback)) {
-				mydata.Append(name + "Button.on('click', '" + callback + "');\r\n");
+				mydata.Append(System.Web.HttpUtility.JavaScriptStringEncode(name) + "Button.on('click', '" + System.Web.HttpUtility.JavaScriptStringEncode(callback) + "');\r\n");
 			}
 			mydata.Append("});\r\n");
 			mydata.Append("</script>\r\n");
-			mydata.Append("<div id='" + name + "Holder'></div>\r\n");
+			mydata.Append("<div id='" + System.Web.HttpUtility.HtmlAttributeEncode(name) + "Holder'></div>\r\n");
 			return myContent + mydata.Text();
 		}
 	}

@@ -69,22 +69,22 @@ namespace MelmeTro.Formatters
             htmlout.Append("<script>\r\n");
 
             htmlout.Append("    YAHOO.util.Event.onDOMReady(function(){\r\n");
-            htmlout.Append("        var " + id + "Button = new YAHOO.widget.Button({\r\n");
+            htmlout.Append("        var " + Formattersu.FormatterUtil.JavaScriptEncode(id, false) + "Button = new YAHOO.widget.Button({\r\n");
             htmlout.Append("            type: '"+type+"',\r\n");
-            htmlout.Append("            label: '" + label + "',\r\n");
-            htmlout.Append("            id: '" + id + "',\r\n");
-            htmlout.Append("            name: '" + id + "',\r\n");
+            htmlout.Append("            label: '" + Formattersu.FormatterUtil.JavaScriptEncode(label, false) + "',\r\n");
+            htmlout.Append("            id: '" + Formattersu.FormatterUtil.JavaScriptEncode(id, false) + "',\r\n");
+            htmlout.Append("            name: '" + Formattersu.FormatterUtil.JavaScriptEncode(id, false) + "',\r\n");
 
             if (type.ToLower() == "link")
             {
-                htmlout.Append(" href: '" + href + "',\r\n");
+                htmlout.Append(" href: '" + Formattersu.FormatterUtil.JavaScriptEncode(href, false) + "',\r\n");
             }
             else
             {
-                htmlout.Append(" value: '" + id + "value',\r\n");
+                htmlout.Append(" value: '" + Formattersu.FormatterUtil.JavaScriptEncode(id, false) + "value',\r\n");
             }
 
-            htmlout.Append("container: '" + id + "Holder'\r\n");
+            htmlout.Append("container: '" + Formattersu.FormatterUtil.JavaScriptEncode(id, false) + "Holder'\r\n");
 
 
             htmlout.Append("});\r\n");
@@ -93,7 +93,7 @@ namespace MelmeTro.Formatters
 
             if (!String.IsNullOrEmpty(callback))
             {
-                htmlout.Append(id + "Button.on('click', '" + callback + "');\r\n");
+                htmlout.Append(Formattersu.FormatterUtil.JavaScriptEncode(id, false) + "Button.on('click', '" + Formattersu.FormatterUtil.JavaScriptEncode(callback, false) + "');\r\n");
             }
 
             // end of button registration
@@ -101,7 +101,7 @@ namespace MelmeTro.Formatters
             htmlout.Append("});\r\n");
             htmlout.Append("</script>\r\n");
 
-            htmlout.Append("<div id='"+id+"Holder'></div>\r\n");
+            htmlout.Append("<div id='"+HttpUtility.HtmlAttributeEncode(id)+"Holder'></div>\r\n");
 
 
             template += htmlout.ToString();
