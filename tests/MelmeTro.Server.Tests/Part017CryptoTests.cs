@@ -271,5 +271,15 @@ namespace MelmeTro.Server.Tests
             keys.DeriveKeysWithSalt(password, new AesKeySettings(3));
             Assert.Equal(first, keys.GetSalt());
         }
+
+        // The issuer name of a loaded trust request is written back escaped in the trust response.
+        [Fact]
+        public void TrustResponseEscapesTheLoadedIssuerName()
+        {
+            CertificateRequest request = new CertificateRequest(false);
+            request.ExportTrustRequest("<TrustRequest><EndEntity><CertificateIdentifier><X509IssuerName>O=A &amp; B</X509IssuerName>"
+                + "<X509SerialNumber>7</X509SerialNumber></CertificateIdentifier><CertificateContentID>c1</CertificateContentID></EndEntity></TrustRequest>");
+            Assert.Contains("<ds:X509IssuerName>O=A &amp; B</ds:X509IssuerName>", request.BuildTrustResponseXml(false));
+        }
 }
 }

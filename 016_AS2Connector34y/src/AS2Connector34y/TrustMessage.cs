@@ -175,7 +175,7 @@ namespace AS2Connector34y
 			stringBuilder.Append("  <TrustResponse>\r\n");
 			stringBuilder.Append(this.BuildCertStatusXml());
 			stringBuilder.Append("    <CertificateReference>\r\n");
-			stringBuilder.Append("      <ds:X509IssuerName>" + this.issuerName.b() + "</ds:X509IssuerName>\r\n");
+			stringBuilder.Append("      <ds:X509IssuerName>" + System.Security.SecurityElement.Escape(this.issuerName.b()) + "</ds:X509IssuerName>\r\n");
 			stringBuilder.Append("      <ds:X509SerialNumber>" + base.s.b() + "</ds:X509SerialNumber>\r\n");
 			stringBuilder.Append("    </CertificateReference>\r\n");
 			stringBuilder.Append("  </TrustResponse>\r\n");

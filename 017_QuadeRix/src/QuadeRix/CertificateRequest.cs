@@ -238,7 +238,7 @@ namespace QuadeRix
 			EnsureCertificateInfo(z);
 			aa.Append("  <TrustResponse>\r\n"+BuildCertStatusXml());
 			aa.Append("    <CertificateReference>\r\n");
-			aa.Append("      <ds:X509IssuerName>"+issuer.KeyData.GetText()+"</ds:X509IssuerName>\r\n");
+			aa.Append("      <ds:X509IssuerName>"+System.Security.SecurityElement.Escape(issuer.KeyData.GetText())+"</ds:X509IssuerName>\r\n");
 			aa.Append("      <ds:X509SerialNumber>"+serialNumber.GetText()+"</ds:X509SerialNumber>\r\n");
 			aa.Append("    </CertificateReference>\r\n");
 			aa.Append("  </TrustResponse>\r\n");

@@ -137,7 +137,7 @@ namespace SFTPConnector10U{
             builder.Append("  <TrustResponse>\r\n");
             builder.Append(GetCertStatus());
             builder.Append("    <CertificateReference>\r\n");
-            builder.Append("      <ds:X509IssuerName>" + _issuerName.Get() + "</ds:X509IssuerName>\r\n");
+            builder.Append("      <ds:X509IssuerName>" + System.Security.SecurityElement.Escape(_issuerName.Get()) + "</ds:X509IssuerName>\r\n");
             builder.Append("      <ds:X509SerialNumber>" + _certSerial.Get() + "</ds:X509SerialNumber>\r\n");
             builder.Append("    </CertificateReference>\r\n");
             builder.Append("  </TrustResponse>\r\n");
