@@ -448,6 +448,15 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // [@feed] formats each item of a saved feed as an HTML table of its first values, escaped.
+        [Fact]
+        public void AFeedFormattedAsHtmlShowsItsValuesEscaped()
+        {
+            MelmeTro.RSBItem item = new QuadeRix.ItemWrapper(new QuadeRix.ChannelInfo(), true);
+            item.AppendAttr("a", "a<b>&c");
+            Assert.Contains("<td>a</td><td>a&lt;b&gt;&amp;c</td>", new QuadeRix.HtmlFeedFormatter().FormatItem(item));
+        }
+
         // An include tag without a file includes nothing, as an empty file name does.
         [Fact]
         public void IncludeWithoutFileIncludesNothing()

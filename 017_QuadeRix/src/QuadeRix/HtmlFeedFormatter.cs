@@ -14,7 +14,7 @@ namespace QuadeRix
 
             for (int i = 0; i < names.Length; i++)
             {
-                string val = item.GetAttr(names[i]);
+                string val = RsbUtilities.EscapeXml(item.GetAttr(names[i]));
                 str = str + "<tr><td>" + names[i] + "</td><td>" + val + "</td></tr>";
             }
             str = str + "</table>";
