@@ -230,6 +230,15 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("[{\"name\":\"a\",\"size\":12},{\"name\":\"b\\\"\",\"size\":3}]", output.Replace("\n", "").Replace("\t", ""));
         }
 
+        // Title and link are escaped text in the item's XML.
+        [Fact]
+        public void MediaRssFeedFormatterEscapesTitleAndLink()
+        {
+            string output = new mrss().FormatItem(Item("rss:title", "a<b>&c", "rss:link", "http://x/?a=1&b=2"));
+            Assert.Contains("<title>a&lt;b&gt;&amp;c</title>", output);
+            Assert.Contains("<link>http://x/?a=1&amp;b=2</link>", output);
+        }
+
         // The documented default true creates the dataset, so the map gets the items.
         [Fact]
         public void MapFeedFormatterCreatesTheDatasetWhenAskedTo()

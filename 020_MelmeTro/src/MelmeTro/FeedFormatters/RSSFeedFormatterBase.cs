@@ -206,7 +206,7 @@ namespace MelmeTro.FeedFormatters
 				tmp = tmp + ">";
 				if (escapeValue)
 				{
-					tmp = tmp + value;
+					tmp = tmp + SecurityElement.Escape(value);
 				}
 				else
 				{
