@@ -916,5 +916,21 @@ namespace MelmeTro.Server.Tests
                 Call("portDeletePort", "portid", port);
             }
         }
+
+        // rsbListConnectors reads an info file in the application's folder, and refuses one
+        // outside it.
+        [Fact]
+        public void ListConnectorsReadsAnInfoFileOnlyInTheAppFolder()
+        {
+            string info = "<rsb:connector xmlns:rsb=\"http://www.vendor.example/ns?BeldeVio/v2/\" company=\"Demo\" library=\"Demo.dll\"><rsb:operation name=\"MelmeTro.DemoOps.Ping\" shortname=\"demoPing\" modname=\"Demo.dll\"/></rsb:connector>";
+            string inside = Path.Combine(root, unique + ".info"), outside = Path.Combine(Path.GetTempPath(), unique + ".info");
+            File.WriteAllText(inside, info);
+            File.WriteAllText(outside, info);
+            Assert.Equal("Demo", Call("rsbListConnectors", "info_file", inside).Items.Single()["rsb:company"]);
+            Feed refused = Call("rsbListConnectors", "info_file", outside);
+            File.Delete(outside);
+            Assert.Empty(refused.Items);
+            Assert.Contains("within the application folder", refused.ErrorMessage);
+        }
     }
 }

@@ -34,6 +34,9 @@ namespace MelmeTro.BeldeVio
 			string libraryName = opName;
 			string connectorInfo = context.GetInput("info_xml");
 			string connectorInfoFile = context.MapPath(context.GetInput("info_file"));
+			// The info file is read only from the application's folder, as in ListConnectors.
+			if (!String.IsNullOrEmpty(connectorInfoFile) && !ListConnectors.IsWithinBaseDir(connection.Format.D, connectorInfoFile))
+				throw new RSBException("getinfo:info_file", "The info file must be within the application folder.");
 
             //Adding "input", "output", "namespace based on the attribute value.
             if (type.ToLower() == "input")
