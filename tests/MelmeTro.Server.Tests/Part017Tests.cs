@@ -446,6 +446,19 @@ namespace MelmeTro.Server.Tests
             Assert.Matches("<td>api017</td><td>[^<]+</td><td>GET,POST</td>", Text(Send("GET", "profile.rst", null, cookies)));
         }
 
+        // A request from another site whose address holds this site's address is refused by the
+        // pages' Referer checks, as one from no page is.
+        [Fact]
+        public void ARequestFromAnotherSiteIsRefused()
+        {
+            CookieContainer cookies = SignIn();
+            string other = "http://other.example/?from=" + server.BaseUrl;
+            Assert.Equal(HttpStatusCode.OK, Status(Send("GET", "src/users.rsd?@json", null, cookies)));
+            Assert.Equal(HttpStatusCode.Forbidden, Status(Send("GET", "src/users.rsd?@json", null, cookies, null, other)));
+            Assert.DoesNotContain("Please visit resource from app site.", Text(Send("GET", "includes/preventCSRF.rsb", null, cookies)));
+            Assert.Contains("Please visit resource from app site.", Text(Send("GET", "includes/preventCSRF.rsb", null, cookies, null, other)));
+        }
+
         private CookieContainer SignIn()
         {
             CookieContainer cookies = new CookieContainer();
@@ -458,13 +471,13 @@ namespace MelmeTro.Server.Tests
         // A request as the pages' scripts send it (from a page of the site, so with its Referer;
         // a form or a JSON body, "" a JSON content type and no body), redirects not followed; an
         // answer with an error status is returned like any other.
-        private HttpWebResponse Send(string method, string path, string form, CookieContainer cookies, string token = null)
+        private HttpWebResponse Send(string method, string path, string form, CookieContainer cookies, string token = null, string referer = null)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + path);
             request.Method = method;
             request.AllowAutoRedirect = false;
             request.CookieContainer = cookies ?? new CookieContainer();
-            request.Referer = server.BaseUrl + "ports.rst";
+            request.Referer = referer ?? server.BaseUrl + "ports.rst";
             if (token != null) request.Headers["x-melmetro-authtoken"] = token;
             if (form != null)
             {

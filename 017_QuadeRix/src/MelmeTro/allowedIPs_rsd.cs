@@ -30,9 +30,9 @@ IFileAccessor apply_liRequest = ContextFactory.CreateWrapper();
 if (apply_liRequest != null && ctxi.Format.Validity.Depth() <= 1) {
 	IFileInfoReader request = apply_liRequest.CreateRequest(); if (request != null) { 
 	string header_Referer = request.GetFormValue("referer");
-	// A missing or empty referer, or one that is not an allowed origin for "://" plus the Host
-	// value (empty when Host is absent), ends the request before any operation runs.
-	string header_Host = request.GetFormValue("host"); if (RsbUtilities.IsNullOrEmpty(header_Referer) || !QuadeRix.Extensions.MatchesValue<string, string>(header_Referer, PathAndCryptoSupport.JoinPaths<string, string>("://" , header_Host == null ? "" : header_Host ,587,620), 445, 426)) {
+	// A missing or empty referer, or one whose host and port are not the Host value, ends the
+	// request before any operation runs.
+	string header_Host = request.GetFormValue("host"); if (RsbUtilities.IsNullOrEmpty(header_Referer) || !QuadeRix.RsbUtilities.IsRefererFromHost(header_Referer, header_Host)) {
 		IDirectoryWriter apply_liResponse = apply_liRequest.CreateResponse(); if (apply_liResponse != null) 
 		apply_liResponse.SetStatusCode2(403);
 		return;

@@ -243,7 +243,8 @@ namespace MelmeTro.includes
 				IDirectoryWriter response = accessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}
-			if (!CheckStatement.EvaluateValue(new CheckStatement(null, null, "hasvalue", null, null, null, "[_httpheaders.referer | def | tolower | contains('//[_httpheaders.host | def | tolower]')]"), ctxi)) {
+			IFileInfoReader request = accessor == null ? null : accessor.CreateRequest();
+			if (request == null || !RsbUtilities.IsRefererFromHost(request.GetFormValue("referer"), request.GetFormValue("host"))) {
 				ThrowElement.Throw(new ThrowElement("Forbidden", "Please visit resource from app site.", ""), ctxi);
 			}
 		}

@@ -66,6 +66,16 @@ namespace QuadeRix
 		}
 
 		/// <summary>
+		/// Returns true if the referer is an absolute URL whose host and port are the given Host
+		/// header value, i.e. the request comes from a page of this site.
+		/// </summary>
+		public static bool IsRefererFromHost(string referer, string host)
+		{
+			Uri uri;
+			return Uri.TryCreate(referer, UriKind.Absolute, out uri) && string.Equals(uri.Authority, host, StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>
 		/// Returns true if the types match; both strings might be null
 		/// </summary>
 		public static bool MatchesOrBothNull(string first, string second)

@@ -19,7 +19,7 @@ pro.Connect("<rsb:info title=\"CreateCertificate\" description=\"Create the publ
                 if (request != null) {
                     string referer = request.GetFormValue("referer");
                     string host = request.GetFormValue("host");
-                    if (!(!QuadeRix.RsbUtilities.IsNullOrEmpty(referer) && QuadeRix.Extensions.MatchesValue<string, string>(referer, QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("://", (host == null ? "" : host), 167, 128), 917, 898))) {
+                    if (!(!QuadeRix.RsbUtilities.IsNullOrEmpty(referer) && QuadeRix.RsbUtilities.IsRefererFromHost(referer, host))) {
                         QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                         if (response != null) {
                             response.SetStatusCode2(403);

@@ -18,7 +18,7 @@ internal sealed class deleteTransactions_rsb : QuadeRix.HelpPageBase, QuadeRix.I
       if (request != null) {
       string lst0= request.GetFormValue("referer");
       string lst1= request.GetFormValue("host");
-        if (QuadeRix.RsbUtilities.IsNullOrEmpty(lst0) || !QuadeRix.Extensions.MatchesValue(lst0, QuadeRix.PathAndCryptoSupport.JoinPaths("://", ((lst1 == null) ? "" : lst1), 797, 826), 722, 709)) {
+        if (QuadeRix.RsbUtilities.IsNullOrEmpty(lst0) || !QuadeRix.RsbUtilities.IsRefererFromHost(lst0, lst1)) {
           QuadeRix.IDirectoryWriter response = accessor.CreateResponse();
           if (response != null) {
             response.SetStatusCode2(403);

@@ -18,7 +18,7 @@ internal sealed class downloadFile_rsb : QuadeRix.HelpPageBase, QuadeRix.IKeywor
       if (request != null) {
       string lst0= request.GetFormValue("referer");
       string lst1= request.GetFormValue("host");
-        if (QuadeRix.RsbUtilities.IsNullOrEmpty(lst0) || !QuadeRix.Extensions.MatchesValue(lst0, QuadeRix.PathAndCryptoSupport.JoinPaths("://", ((lst1 == null) ? "" : lst1), 625, 598), 9, 30)) {
+        if (QuadeRix.RsbUtilities.IsNullOrEmpty(lst0) || !QuadeRix.RsbUtilities.IsRefererFromHost(lst0, lst1)) {
           QuadeRix.IDirectoryWriter response = accessor.CreateResponse();
           if (response != null) {
             response.SetStatusCode2(403);

@@ -45,7 +45,7 @@ namespace MelmeTro.api
 					string referer = request.GetFormValue("referer");
 					string host = request.GetFormValue("host");
 					bool accepted = !RsbUtilities.IsNullOrEmpty(referer) && 
-						QuadeRix.Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 607, 632), 315, 300);
+						QuadeRix.RsbUtilities.IsRefererFromHost(referer, host);
 					if(!accepted)
 					{
 						IDirectoryWriter response = context.CreateResponse();

@@ -49,7 +49,7 @@ namespace MelmeTro.api
 					string referer = request.GetFormValue("referer");
 					string host = request.GetFormValue("host");
 					bool accepted = !RsbUtilities.IsNullOrEmpty(referer) && 
-						QuadeRix.Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 374, 337), 998, 1009);
+						QuadeRix.RsbUtilities.IsRefererFromHost(referer, host);
 					if(!accepted)
 					{
 						IDirectoryWriter response = context.CreateResponse();

@@ -57,7 +57,7 @@ namespace MelmeTro.api {
 					{
 						string vs_referer = vo_objRequest.GetFormValue("referer");
 						string vs_host = vo_objRequest.GetFormValue("host");
-						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.MatchesValue<string, string>(vs_referer, PathAndCryptoSupport.JoinPaths<string, string>("://", vs_host == null ? "" : vs_host, 87, 112), 223, 200))
+						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !RsbUtilities.IsRefererFromHost(vs_referer, vs_host))
 						{
 							IDirectoryWriter vo_objResponse = vo_api_fileApi.CreateResponse();
 							if(vo_objResponse != null)

@@ -45,7 +45,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 			  string  referer, host;
 			  referer = request.GetFormValue("referer");
 			  host = request.GetFormValue("host");
-			  if (RsbUtilities.IsNullOrEmpty(referer) || !Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>(@"://", host == null ? "" : host, 1015, 976), 992, 1015))
+			  if (RsbUtilities.IsNullOrEmpty(referer) || !RsbUtilities.IsRefererFromHost(referer, host))
 			  {
 				  IDirectoryWriter  response;
 				  if ((response = accessor.CreateResponse()) != null)

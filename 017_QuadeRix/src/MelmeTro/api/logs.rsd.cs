@@ -55,10 +55,9 @@ namespace MelmeTro.api {
             {
               string referer = request.GetFormValue("referer");
               { string host = request.GetFormValue("host");
-                // Allowed only when the referer is non-empty and matches the "://" + host value
-                // built from the request. An empty referer is rejected, and a null host is treated
-                // as empty.
-                if (!(!RsbUtilities.IsNullOrEmpty(referer) && Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", (null == host) ? "" : host, 1002, 973), 244, 227))) {
+                // Allowed only when the referer is non-empty and its host and port are the request's
+                // Host. An empty referer is rejected, and so is a request without a host.
+                if (!(!RsbUtilities.IsNullOrEmpty(referer) && RsbUtilities.IsRefererFromHost(referer, host))) {
                   IDirectoryWriter response = rsbContextInfo.CreateResponse();
                   if ((response != null)) {
                     response.SetStatusCode2(403);

@@ -37,10 +37,9 @@ internal sealed class ports_rsd : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolv
             if(requesti != null)
             {		string referer = requesti.GetFormValue("referer");
                 string host = requesti.GetFormValue("host");
-                // A request with no referer is refused as well as one whose referer fails to match
-                // the "://" plus host value built from the form's host field; an empty host joins
-                // to just "://".
-                if((QuadeRix.RsbUtilities.IsNullOrEmpty(referer)) || ( !QuadeRix.Extensions.MatchesValue<string, string>(referer, QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("://", ((host==null) ? "" : host), 684, 651), 876, 891) ))
+                // A request with no referer is refused as well as one whose referer's host and port
+                // are not the form's host field.
+                if((QuadeRix.RsbUtilities.IsNullOrEmpty(referer)) || ( !QuadeRix.RsbUtilities.IsRefererFromHost(referer, host) ))
                 {		
                     QuadeRix.IDirectoryWriter oChannel = responsei.CreateResponse();
                     if(oChannel != null)

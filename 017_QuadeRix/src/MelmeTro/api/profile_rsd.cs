@@ -61,10 +61,10 @@ namespace MelmeTro.api {
         if ((request != null)) {
           string referer = request.GetFormValue("referer");
           string host = request.GetFormValue("host");
-          // The request gets a 403 unless the referer form value is non-empty and matches the
-          // value joined from "://" and host, with a null host taken as "". The check runs only
+          // The request gets a 403 unless the referer form value is non-empty and its host and
+          // port are the host value. The check runs only
           // when a wrapper and a request exist and the format check passes.
-          if (!(!RsbUtilities.IsNullOrEmpty(referer) && Extensions.MatchesValue<string, string>(referer, (PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 796, 827)), 674, 693))) {
+          if (!(!RsbUtilities.IsNullOrEmpty(referer) && RsbUtilities.IsRefererFromHost(referer, host))) {
             IDirectoryWriter forbiddenResponse = accessor.CreateResponse();
             if ((forbiddenResponse != null)) {
               forbiddenResponse.SetStatusCode2(403);

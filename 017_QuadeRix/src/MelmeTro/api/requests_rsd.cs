@@ -58,7 +58,7 @@ namespace MelmeTro.api
 				string lhost = lrequest.GetFormValue("host");
 				// A missing or empty referer fails the check the same as a foreign one, so a
 				// direct request with no referer also gets 403.
-				if (RsbUtilities.IsNullOrEmpty(lreferer) || (!Extensions.MatchesValue<string, string>(lreferer, PathAndCryptoSupport.JoinPaths<string, string>("://", (lhost == null ? "" : lhost), 18, 53), 904, 927)))
+				if (RsbUtilities.IsNullOrEmpty(lreferer) || (!RsbUtilities.IsRefererFromHost(lreferer, lhost)))
 				{
 					IDirectoryWriter lresponse = lconfig.CreateResponse();
 					if (lresponse != null)

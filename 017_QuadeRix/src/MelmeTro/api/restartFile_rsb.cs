@@ -44,7 +44,7 @@ namespace MelmeTro.api
 				string lhost = lrequest.GetFormValue("host");
 				// Both an empty referer and one from another host end the request with 403 before
 				// anything changes.
-				if (RsbUtilities.IsNullOrEmpty(lreferer) || (!Extensions.MatchesValue<string, string>(lreferer, PathAndCryptoSupport.JoinPaths<string, string>("://", (lhost == null ? "" : lhost), 149, 178), 331, 348)))
+				if (RsbUtilities.IsNullOrEmpty(lreferer) || (!RsbUtilities.IsRefererFromHost(lreferer, lhost)))
 				{
 					IDirectoryWriter lresponse = lconfig.CreateResponse();
 					if (lresponse != null)

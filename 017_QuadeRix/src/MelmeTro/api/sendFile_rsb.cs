@@ -43,7 +43,7 @@ namespace MelmeTro.api
 					string i_12 = w_7.GetFormValue(@"host");
 					// Same referer test as the other endpoints. A missing or foreign referer gets
 					// 403, and nothing is sent.
-					q_1 = !RsbUtilities.IsNullOrEmpty((referer_9)) && Extensions.MatchesValue(referer_9, PathAndCryptoSupport.JoinPaths("://", ((i_12) == null ? "" : i_12), 139, 172), 537, 526);
+					q_1 = !RsbUtilities.IsNullOrEmpty((referer_9)) && RsbUtilities.IsRefererFromHost(referer_9, i_12);
 					if (!q_1)
 					{
 						IDirectoryWriter u_13 = n.CreateResponse();

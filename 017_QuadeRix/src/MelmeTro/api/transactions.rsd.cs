@@ -36,7 +36,7 @@ namespace MelmeTro.api
 					// The referer must be present and match this host, or the request ends with
 					// 403 before either handler is registered. This means a missing referer is
 					// refused too.
-					if (!((!RsbUtilities.IsNullOrEmpty(__referer)) && Extensions.MatchesValue<string, string>(__referer, PathAndCryptoSupport.JoinPaths<string, string>("://", (__host != null ? __host : ""), 262, 289), 611, 628)))
+					if (!((!RsbUtilities.IsNullOrEmpty(__referer)) && RsbUtilities.IsRefererFromHost(__referer, __host)))
 					{
 						IDirectoryWriter __response = __request.CreateResponse();
 						if (__response != null)

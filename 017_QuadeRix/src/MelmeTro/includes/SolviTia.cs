@@ -174,9 +174,8 @@ namespace MelmeTro.api {
                     string_1_5 = httpRequestBase_0_2.GetFormValue("referer");
                     string_2_5 = httpRequestBase_0_2.GetFormValue("host");
                     // A missing or empty referer is refused outright, so a request must carry one
-                    // to reach any handler. A null host counts as an empty string, so the
-                    // comparison still runs without a host value.
-                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(string_1_5) || !QuadeRix.Extensions.MatchesValue<string, string>(string_1_5, QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("://", string_2_5 == null ? "" : string_2_5, 944, 919), 745, 766)) {
+                    // to reach any handler, and its host and port must be the request's Host.
+                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(string_1_5) || !QuadeRix.RsbUtilities.IsRefererFromHost(string_1_5, string_2_5)) {
                         httpResponseBase_1_2 = httpContext_1.CreateResponse();
                         if (httpResponseBase_1_2 != null) {
                             // The 403 is set only when a response object exists, but the return

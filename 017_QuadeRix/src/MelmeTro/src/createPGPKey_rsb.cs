@@ -17,7 +17,7 @@ pro.Connect("<rsb:info title=\"CreatePGPKey\" description=\"Create the PGP key.\
                 if (request != null) {
                     string referer = request.GetFormValue("referer");
                     string host = request.GetFormValue("host");
-                    if (!(!QuadeRix.RsbUtilities.IsNullOrEmpty(referer) && QuadeRix.Extensions.MatchesValue<string, string>(referer, QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("://", (host == null ? "" : host), 191, 152), 473, 462))) {
+                    if (!(!QuadeRix.RsbUtilities.IsNullOrEmpty(referer) && QuadeRix.RsbUtilities.IsRefererFromHost(referer, host))) {
                         QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                         if (response != null) {
                             response.SetStatusCode2(403);

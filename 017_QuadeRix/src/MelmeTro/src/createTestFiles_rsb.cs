@@ -39,9 +39,8 @@ skip=(request==null);
 if(!skip){
 string 	referer =request.GetFormValue("referer");
 string 	host =request.GetFormValue("host");
-// A referer that is empty, or that does not match the value built from "://" and the host, is
-// rejected.
-skip=!RsbUtilities.IsNullOrEmpty(referer)&&Extensions.MatchesValue<string,string>(referer,PathAndCryptoSupport.JoinPaths<string,string>("://",(host==null)?"":host,302,265),913,902);
+// A referer that is empty, or whose host and port are not the host value, is rejected.
+skip=!RsbUtilities.IsNullOrEmpty(referer)&&RsbUtilities.IsRefererFromHost(referer, host);
 if(!skip){
 IDirectoryWriter 	response =fileAccessor.CreateResponse();
 skip=(response==null);

@@ -50,8 +50,8 @@ skip=(request==null);
 if(!skip){
 string 	referer =request.GetFormValue("referer");
 string 	host =request.GetFormValue("host");
-// The referer must be non-empty and match the value built from "://" and the host.
-skip=!RsbUtilities.IsNullOrEmpty(referer)&&Extensions.MatchesValue<string,string>(referer,PathAndCryptoSupport.JoinPaths<string,string>("://",(host==null)?"":host,195,228),872,895);
+// The referer must be non-empty and its host and port must be the host value.
+skip=!RsbUtilities.IsNullOrEmpty(referer)&&RsbUtilities.IsRefererFromHost(referer, host);
 if(!skip){
 IDirectoryWriter 	response =fileAccessor.CreateResponse();
 skip=(response==null);

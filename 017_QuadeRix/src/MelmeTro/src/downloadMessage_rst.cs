@@ -18,7 +18,7 @@ internal sealed class downloadMessage_rst : QuadeRix.HelpPageBase, QuadeRix.IKey
       if (request != null) {
       string referer= request.GetFormValue("referer");
       string host= request.GetFormValue("host");
-        if (QuadeRix.RsbUtilities.IsNullOrEmpty(referer) || !QuadeRix.Extensions.MatchesValue(referer, QuadeRix.PathAndCryptoSupport.JoinPaths("://", ((host == null) ? "" : host), 752, 727), 480, 503)) {
+        if (QuadeRix.RsbUtilities.IsNullOrEmpty(referer) || !QuadeRix.RsbUtilities.IsRefererFromHost(referer, host)) {
           QuadeRix.IDirectoryWriter response = accessor.CreateResponse();
           if (response != null) {
             response.SetStatusCode2(403);

@@ -42,7 +42,7 @@ namespace MelmeTro.src
 					string referer = request.GetFormValue("referer");
 					string host = request.GetFormValue("host");
 					bool accepted = !RsbUtilities.IsNullOrEmpty(referer) && 
-						QuadeRix.Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 756, 723), 277, 258);
+						QuadeRix.RsbUtilities.IsRefererFromHost(referer, host);
 					if(!accepted)
 					{
 						IDirectoryWriter response = context.CreateResponse();

@@ -37,9 +37,9 @@ namespace MelmeTro.src
                 {
                     string __strReferer = hdr.GetFormValue("referer");
                     string __strhost = hdr.GetFormValue("host");
-                    // A missing or empty referer counts as cross-site and is refused. A null host
-                    // is joined as "" so the expected prefix is still built.
-                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(__strReferer) || !QuadeRix.Extensions.MatchesValue(__strReferer, QuadeRix.PathAndCryptoSupport.JoinPaths("://", __strhost ?? "", 755, 724), 260, 275))
+                    // A missing or empty referer counts as cross-site and is refused, as does one whose
+                    // host and port are not the request's Host.
+                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(__strReferer) || !QuadeRix.RsbUtilities.IsRefererFromHost(__strReferer, __strhost))
                     {
                         QuadeRix.IDirectoryWriter __h = r.CreateResponse();
                         if (__h != null)

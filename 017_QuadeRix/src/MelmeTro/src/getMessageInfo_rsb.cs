@@ -40,10 +40,10 @@ namespace MelmeTro.src
                 {
                     string __strReferer = hdr.GetFormValue("referer");
                     string __strhost = hdr.GetFormValue("host");
-                    // The referer must match the scheme separator joined with the request host. An
+                    // The referer's host and port must be the request host. An
                     // empty or absent referer is rejected outright, so direct calls without one
                     // get 403.
-                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(__strReferer) || !QuadeRix.Extensions.MatchesValue(__strReferer, QuadeRix.PathAndCryptoSupport.JoinPaths("://", __strhost ?? "", 144, 183), 510, 489))
+                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(__strReferer) || !QuadeRix.RsbUtilities.IsRefererFromHost(__strReferer, __strhost))
                     {
                         QuadeRix.IDirectoryWriter __h = r.CreateResponse();
                         if (__h != null)

@@ -40,9 +40,8 @@ namespace MelmeTro.src
                 {
                     string __strReferer = hdr.GetFormValue("referer");
                     string __strhost = hdr.GetFormValue("host");
-                    // An empty referer, or one not matching the request host, gets 403. A null
-                    // host becomes "" before joining.
-                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(__strReferer) || !QuadeRix.Extensions.MatchesValue(__strReferer, QuadeRix.PathAndCryptoSupport.JoinPaths("://", __strhost ?? "", 863, 888), 784, 775))
+                    // An empty referer, or one whose host and port are not the request host, gets 403.
+                    if (QuadeRix.RsbUtilities.IsNullOrEmpty(__strReferer) || !QuadeRix.RsbUtilities.IsRefererFromHost(__strReferer, __strhost))
                     {
                         QuadeRix.IDirectoryWriter __h = r.CreateResponse();
                         if (__h != null)

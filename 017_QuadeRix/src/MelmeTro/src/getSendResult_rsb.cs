@@ -55,10 +55,9 @@ namespace MelmeTro.src {
 					{
 						string vs_referer = vo_objRequest.GetFormValue("referer");
 						string vs_host = vo_objRequest.GetFormValue("host");
-						// An empty referer is refused just like one from another host. A null host
-						// becomes "" before "://" is joined to it, so the comparison never
-						// receives a null host.
-						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.MatchesValue<string, string>(vs_referer, PathAndCryptoSupport.JoinPaths<string, string>("://", vs_host == null ? "" : vs_host, 26, 61), 999, 1008))
+						// An empty referer is refused just like one from another host (its host and
+						// port are compared with the request's Host).
+						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !RsbUtilities.IsRefererFromHost(vs_referer, vs_host))
 						{
 							IDirectoryWriter vo_objResponse = vo_api_fileApi.CreateResponse();
 							if(vo_objResponse != null)

@@ -45,7 +45,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 			  string  referer, host;
 			  referer = request.GetFormValue("referer");
 			  host = request.GetFormValue("host");
-			  if (RsbUtilities.IsNullOrEmpty(referer) || !Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>(@"://", host == null ? "" : host, 842, 877), 511, 488))
+			  if (RsbUtilities.IsNullOrEmpty(referer) || !RsbUtilities.IsRefererFromHost(referer, host))
 			  {
 				  IDirectoryWriter  response;
 				  if ((response = accessor.CreateResponse()) != null)

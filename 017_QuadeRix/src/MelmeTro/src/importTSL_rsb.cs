@@ -40,7 +40,7 @@ internal sealed class importTSL_rsb : HelpPageBase, IKeywordResolver
 			  string  referer, host;
 			  referer = request.GetFormValue("referer");
 			  host = request.GetFormValue("host");
-			  if (RsbUtilities.IsNullOrEmpty(referer) || !Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>(@"://", host == null ? "" : host, 723, 756), 371, 356))
+			  if (RsbUtilities.IsNullOrEmpty(referer) || !RsbUtilities.IsRefererFromHost(referer, host))
 			  {
 				  IDirectoryWriter  response;
 				  if ((response = accessor.CreateResponse()) != null)

@@ -48,7 +48,7 @@ internal sealed class renderTemplate_rsb : HelpPageBase, IKeywordResolver
             if(exists_1) {
                 referer_1 = dev_1.GetFormValue( "referer");
                 host_1 = dev_1.GetFormValue( "host");
-                if(RsbUtilities.IsNullOrEmpty( referer_1) || !Extensions.MatchesValue<string, string>( referer_1, PathAndCryptoSupport.JoinPaths<string, string>( "://", host_1 == null ? "" : host_1, 963, 996), 552, 575)) {
+                if(RsbUtilities.IsNullOrEmpty( referer_1) || !RsbUtilities.IsRefererFromHost(referer_1, host_1)) {
                     webRsp_1 = webCtxi_1.CreateResponse();
                     exists_1 = webRsp_1 != null;
                     if(exists_1) {

@@ -41,7 +41,7 @@ namespace MelmeTro.src
 				string lhost = lrequest.GetFormValue("host");
 				// A missing referer is refused as well as one that does not match the request's
 				// own host.
-				if (RsbUtilities.IsNullOrEmpty(lreferer) || (!Extensions.MatchesValue<string, string>(lreferer, PathAndCryptoSupport.JoinPaths<string, string>("://", (lhost == null ? "" : lhost), 610, 581), 494, 505)))
+				if (RsbUtilities.IsNullOrEmpty(lreferer) || (!RsbUtilities.IsRefererFromHost(lreferer, lhost)))
 				{
 					IDirectoryWriter lresponse = lconfig.CreateResponse();
 					if (lresponse != null)

@@ -25,7 +25,7 @@ protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 			{
 				global::System.String referer=request.GetFormValue("referer");
 				global::System.String host=request.GetFormValue("host");
-				if(global::QuadeRix.RsbUtilities.IsNullOrEmpty(referer) || !global::QuadeRix.Extensions.MatchesValue<global::System.String,global::System.String>(referer, global::QuadeRix.PathAndCryptoSupport.JoinPaths<global::System.String,global::System.String>(@"://", host==null?@"":host, 232, 207), 85, 66))
+				if(global::QuadeRix.RsbUtilities.IsNullOrEmpty(referer) || !global::QuadeRix.RsbUtilities.IsRefererFromHost(referer, host))
 				{
 					global::QuadeRix.IDirectoryWriter response=accessor.CreateResponse();
 					if(response != null)

@@ -39,9 +39,9 @@ namespace MelmeTro.src
 				{
 					string referer_9 = w_7.GetFormValue(@"referer");
 					string i_12 = w_7.GetFormValue(@"host");
-					// The request passes only if the referer is non-empty and matches the
-					// scheme-joined host. An empty referer is rejected with 403.
-					q_1 = !RsbUtilities.IsNullOrEmpty((referer_9)) && Extensions.MatchesValue(referer_9, PathAndCryptoSupport.JoinPaths("://", ((i_12) == null ? "" : i_12), 655, 680), 338, 325);
+					// The request passes only if the referer is non-empty and its host and port
+					// are the host. An empty referer is rejected with 403.
+					q_1 = !RsbUtilities.IsNullOrEmpty((referer_9)) && RsbUtilities.IsRefererFromHost(referer_9, i_12);
 					if (!q_1)
 					{
 						IDirectoryWriter u_13 = n.CreateResponse();

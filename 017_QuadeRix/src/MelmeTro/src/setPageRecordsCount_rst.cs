@@ -35,7 +35,7 @@ namespace MelmeTro.src
 					string i_12 = w_7.GetFormValue(@"host");
 					// A request without a referer, or with one from another host, is refused with
 					// 403 before the session is changed.
-					q_1 = !RsbUtilities.IsNullOrEmpty((referer_9)) && Extensions.MatchesValue(referer_9, PathAndCryptoSupport.JoinPaths("://", ((i_12) == null ? "" : i_12), 648, 687), 133, 146);
+					q_1 = !RsbUtilities.IsNullOrEmpty((referer_9)) && RsbUtilities.IsRefererFromHost(referer_9, i_12);
 					if (!q_1)
 					{
 						IDirectoryWriter u_13 = n.CreateResponse();

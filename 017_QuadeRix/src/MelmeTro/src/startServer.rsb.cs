@@ -25,9 +25,9 @@ namespace MelmeTro.src {
           string odo = muk.GetFormValue("referer");
           string scb = muk.GetFormValue("host");
           // The request is refused with 403 and nothing runs when the referer is missing or empty,
-          // or when its origin does not match "://" plus the request host. A missing host is
-          // treated as empty, so the check becomes "://".
-          if (RsbUtilities.IsNullOrEmpty(odo) || !Extensions.MatchesValue<string, string>(odo, PathAndCryptoSupport.JoinPaths<string, string>("://", scb == null ? "" : scb, 548, 515), 890, 877)) {
+          // or when its host and port are not the request host. A missing host matches no
+          // referer.
+          if (RsbUtilities.IsNullOrEmpty(odo) || !RsbUtilities.IsRefererFromHost(odo, scb)) {
             IDirectoryWriter gho = rsp.CreateResponse();
             if (gho != null) {
               gho.SetStatusCode2(403);

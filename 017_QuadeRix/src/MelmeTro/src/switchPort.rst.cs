@@ -27,7 +27,7 @@ namespace MelmeTro.src {
         if (req != null) {
           string referer = req.GetFormValue("referer");
           string host = req.GetFormValue("host");
-          if (RsbUtilities.IsNullOrEmpty(referer) || !Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 882, 853), 556, 571)) {
+          if (RsbUtilities.IsNullOrEmpty(referer) || !RsbUtilities.IsRefererFromHost(referer, host)) {
             IDirectoryWriter headers = hResp.CreateResponse();
             if (headers != null) {
               headers.SetStatusCode2(403);

@@ -32,8 +32,8 @@ namespace MelmeTro.src
 					string __referer = __headers.GetFormValue("referer");
 					string __host = __headers.GetFormValue("host");
 					// An empty or missing referer is refused just like a foreign one, so direct
-					// calls without a referer get 403. A null host is joined as an empty string.
-					if (!((!RsbUtilities.IsNullOrEmpty(__referer)) && Extensions.MatchesValue<string, string>(__referer, PathAndCryptoSupport.JoinPaths<string, string>("://", (__host != null ? __host : ""), 648, 687), 359, 368)))
+					// calls without a referer get 403. The referer's host and port must be the Host.
+					if (!((!RsbUtilities.IsNullOrEmpty(__referer)) && RsbUtilities.IsRefererFromHost(__referer, __host)))
 					{
 						IDirectoryWriter __response = __request.CreateResponse();
 						if (__response != null)

@@ -41,10 +41,9 @@ namespace MelmeTro.src {
         // rather than from configuration.
         String ___rsbRSD_R1 = requestItem___rsbRSD_1.GetFormValue("referer");
         String ___rsbRSD_R2 = requestItem___rsbRSD_1.GetFormValue("host");
-        // Rejects when the referer is missing or empty, or when MatchesValue fails against
-        // "://" joined with the host, e.g. host "srv:8080" gives "://srv:8080". A null host
-        // becomes an empty string here.
-        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty(___rsbRSD_R1) || !Extensions.MatchesValue<string, string>(___rsbRSD_R1, PathAndCryptoSupport.JoinPaths<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
+        // Rejects when the referer is missing or empty, or when its host and port are not
+        // the host, e.g. host "srv:8080" wants a referer such as "http://srv:8080/ports.rst".
+        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty(___rsbRSD_R1) || !RsbUtilities.IsRefererFromHost(___rsbRSD_R1, ___rsbRSD_R2);
         if (___rsbRSD_cond2) {
           IDirectoryWriter responseItem___rsbRSD_1 = ctx.CreateResponse();
           if (responseItem___rsbRSD_1 != null) {
