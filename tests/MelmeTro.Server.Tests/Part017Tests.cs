@@ -459,6 +459,18 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("Please visit resource from app site.", Text(Send("GET", "includes/preventCSRF.rsb", null, cookies, null, other)));
         }
 
+        // view.rst sends a file of the profile's data folder under the given name, quoted in
+        // Content-Disposition, less its line breaks and quotes.
+        [Fact]
+        public void ViewSendsAFileUnderItsNameQuoted()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(server.Www), "data", "view017.txt");
+            File.WriteAllText(file, "v");
+            HttpWebResponse response = Send("GET", "src/view.rst?file=" + Uri.EscapeDataString(file) + "&fileName=my%20%22report%22%0D%0A.txt", null, SignIn());
+            Assert.Equal("inline; filename=\"my report.txt\"", response.Headers["Content-Disposition"]);
+            Assert.Equal("v", Text(response));
+        }
+
         private CookieContainer SignIn()
         {
             CookieContainer cookies = new CookieContainer();

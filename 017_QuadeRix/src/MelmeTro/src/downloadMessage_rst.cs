@@ -46,7 +46,7 @@ internal sealed class downloadMessage_rst : QuadeRix.HelpPageBase, QuadeRix.IKey
           QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Pragma", "no-cache", null, null), ctxi_1);
           QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Connection", "close", null, null), ctxi_1);
           QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Content-Type", "application/force-download; charset=utf-8", null, null), ctxi_1);
-          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Content-Disposition", "inline; filename=[fileName | def('download') | urldecode]", null, null), ctxi_1);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Content-Disposition", "inline; filename=\"[fileName | def('download') | urldecode | replace('0D','','true') | replace('0A','','true') | replace('\"','')]\"", null, null), ctxi_1);
           QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_response.writefile", "[contentfile]", null, null), ctxi_1);
         }
         else {

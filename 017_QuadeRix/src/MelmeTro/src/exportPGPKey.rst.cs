@@ -44,7 +44,7 @@ namespace MelmeTro.src
 			SetTag.Execute(new SetTag(null,"_httpheaders.Pragma","no-cache",null,null),ctxi);
 			SetTag.Execute(new SetTag(null,"_httpheaders.Connection","close",null,null),ctxi);
 			SetTag.Execute(new SetTag(null,"_httpheaders.Content-Type","application/force-download; charset=utf-8",null,null),ctxi);
-			SetTag.Execute(new SetTag(null,"_httpheaders.Content-Disposition","inline; filename=[fileName | urldecode]",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"_httpheaders.Content-Disposition","inline; filename=\"[fileName | urldecode | replace('0D','','true') | replace('0A','','true') | replace('\"','')]\"",null,null),ctxi);
 			if(publicKeyCallback == null)
 			{
 				publicKeyCallback = new ItemCallback(WritePublicKey);

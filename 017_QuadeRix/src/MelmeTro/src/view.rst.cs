@@ -78,8 +78,9 @@ namespace MelmeTro.src {
         // Headers are set before writefile so they go out with the file body; the no-cache and
         // close headers stop reuse of the response.
         SetTag.Execute(new SetTag(null, "_httpheaders.Content-Type", "application/force-download; charset=utf-8", null, null), ctxi);
-        // The file name is URL-decoded before it goes into Content-Disposition.
-        SetTag.Execute(new SetTag(null, "_httpheaders.Content-Disposition", "inline; filename=[fileName | urldecode]", null, null), ctxi);
+        // The file name is URL-decoded, and its line breaks and quotes are dropped, before it goes
+        // quoted into Content-Disposition.
+        SetTag.Execute(new SetTag(null, "_httpheaders.Content-Disposition", "inline; filename=\"[fileName | urldecode | replace('0D','','true') | replace('0A','','true') | replace('\"','')]\"", null, null), ctxi);
         SetTag.Execute(new SetTag(null, "_response.writefile", "[file]", null, null), ctxi);
       } else {
         SetTag.Execute(new SetTag(null, "_response.statuscode", "400", null, null), ctxi);
