@@ -23,9 +23,9 @@ namespace MelmeTro.includes {
 		/// </summary>
 		protected internal override void Exec(ScriptContext ctxi) {
 			IFileAccessor page = ContextFactory.CreateWrapper();
-			// The header is set only when a page context exists and FileUnsafeChars has at most
-			// one entry. It is set before the first write, so it is in place ahead of any body
-			// output.
+			// The header is set only when a page context exists and this form is the requested page,
+			// not included in another (the page stack is at most one deep). It is set before the
+			// first write, so it is in place ahead of any body output.
 			if (!(page == null || ctxi.Format.Validity.Depth() > 1)) {
 				IDirectoryWriter header = page.CreateResponse();
 				header.SetHeader("X-Frame-Options", "SAMEORIGIN");
