@@ -100,7 +100,7 @@ namespace MelmeTro.BeldeVio
             object assembliesToList= cx.GetInput("assembly");
             this.path = cx.MapPath(cx.GetInput("info_file"));
             // The info file is read only from the application's folder, as ListFeeds keeps its path.
-            if (!String.IsNullOrEmpty(this.path) && !IsWithinBaseDir(((cx as OperationContext).GetServerContext() as ScriptContext).Format.D, this.path))
+            if (!String.IsNullOrEmpty(this.path) && !ListFeeds.IsWithinBaseDir(((cx as OperationContext).GetServerContext() as ScriptContext).Format.D, this.path))
             {
                 throw new RSBException("rsb:listconnectors", "The info file must be within the application folder.");
             }
@@ -138,16 +138,5 @@ namespace MelmeTro.BeldeVio
                 processAssembly(cx, (info as ConnectorInfo).Name, (info as ConnectorInfo).TypeName, (ConnectionSettings16)(((ConnectorCatalog)assManager).Connectors)[k2], theInfo as string);
             }
 		}
-
-        internal static bool IsWithinBaseDir (string root, string file)
-        {
-            if (String.IsNullOrEmpty (root))
-            {
-                return true;
-            }
-            char[] separators = new char[] { System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar };
-            string rootFull = System.IO.Path.GetFullPath (root).TrimEnd (separators) + System.IO.Path.DirectorySeparatorChar;
-            return System.IO.Path.GetFullPath (file).StartsWith (rootFull, StringComparison.OrdinalIgnoreCase);
-        }
 	}
 }

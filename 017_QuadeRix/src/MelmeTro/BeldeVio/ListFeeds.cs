@@ -68,7 +68,7 @@ namespace MelmeTro.BeldeVio
 			processDirectory ((string) baseDir);
             
         }
-        private static bool IsWithinBaseDir (string root, string directory)
+        internal static bool IsWithinBaseDir (string root, string directory)
         {
             if (String.IsNullOrEmpty (root))
             {

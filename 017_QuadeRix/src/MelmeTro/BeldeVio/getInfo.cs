@@ -35,7 +35,7 @@ namespace MelmeTro.BeldeVio
 			string connectorInfo = context.GetInput("info_xml");
 			string connectorInfoFile = context.MapPath(context.GetInput("info_file"));
 			// The info file is read only from the application's folder, as in ListConnectors.
-			if (!String.IsNullOrEmpty(connectorInfoFile) && !ListConnectors.IsWithinBaseDir(connection.Format.D, connectorInfoFile))
+			if (!String.IsNullOrEmpty(connectorInfoFile) && !ListFeeds.IsWithinBaseDir(connection.Format.D, connectorInfoFile))
 				throw new RSBException("getinfo:info_file", "The info file must be within the application folder.");
 
             //Adding "input", "output", "namespace based on the attribute value.

@@ -37,9 +37,10 @@ protected internal override void Exec(ScriptContext ctxi) {{
 				if((resp != null)) {
 					var referer = resp.GetFormValue("referer");
 					var host = resp.GetFormValue("host");
-					// A request passes only if its referer is not empty and its host and port are
-					// the host form value. A missing host matches no referer.
-					if(!(!RsbUtilities.IsNullOrEmpty(referer) && RsbUtilities.IsRefererFromHost(referer, host))) {
+					// A request passes only if its referer is not empty and matches "://" joined
+					// with the host form value. A missing host counts as an empty string, so the
+					// referer is then matched against "://" alone.
+					if(!(!RsbUtilities.IsNullOrEmpty(referer) && Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 576, 615), 217, 206))) {
 						var hoe = ctx.CreateResponse();
 						if((hoe != null)) {
 							// Any other request gets 403 and returns here, before config is loaded
