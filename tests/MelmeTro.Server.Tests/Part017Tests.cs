@@ -634,5 +634,20 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(2.0, QuadeRix.FunctionRegistry.RoundFunction.Evaluate(new object[] { 2.3, 0 }, false));
             Assert.Equal(-2.0, QuadeRix.FunctionRegistry.RoundFunction.Evaluate(new object[] { -2.3, 0 }, false));
         }
+
+        // An FTP port without enabled protocols offers TLS 1.1 and 1.2; a list the user set is kept.
+        [Fact]
+        public void WithoutEnabledProtocolsTls11And12AreOffered()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tls017-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "f"));
+            File.WriteAllText(Path.Combine(dir, "f", "port.cfg"), "PortType = FTP\n");
+            QuadeRix.FtpPort ftp = (QuadeRix.FtpPort)QuadeRix.Port2.GetPort(dir, "f");
+            Assert.Equal("TLSv1.1,TLSv1.2", ftp.GetValue("sslenabledprotocols"));
+            ftp.SetValue("sslenabledprotocols", "");
+            Assert.Equal("TLSv1.1,TLSv1.2", ftp.SslEnabledProtocols());
+            ftp.SetValue("sslenabledprotocols", "TLSv1.0");
+            Assert.Equal("TLSv1.0", ftp.SslEnabledProtocols());
+        }
     }
 }

@@ -95,7 +95,7 @@ namespace QuadeRix
             DefaultSettings2.Put("useremotehostaddressforpassive", "True");
             DefaultSettings2.Put("usesimpledirlist", "False");
             DefaultSettings2.Put("enablerecoverylogs", "False");
-            DefaultSettings2.Put("sslenabledprotocols", "TLSv1.0");
+            DefaultSettings2.Put("sslenabledprotocols", "TLSv1.1,TLSv1.2");
 
             ListCursor mapKeys = FileUtils.CopyMap<string, string>(PropertyNames);
             while (mapKeys.HasNext())
@@ -507,7 +507,7 @@ namespace QuadeRix
         /// <returns>The enabled SSL/TLS protocols.</returns>
         public string SslEnabledProtocols()
         {
-            return FileUtils.DefaultIfEmpty(GetValue("sslenabledprotocols"), "TLSv1.0");
+            return FileUtils.DefaultIfEmpty(GetValue("sslenabledprotocols"), "TLSv1.1,TLSv1.2");
         }
 
         /// <summary>
