@@ -635,7 +635,8 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(-2.0, QuadeRix.FunctionRegistry.RoundFunction.Evaluate(new object[] { -2.3, 0 }, false));
         }
 
-        // An FTP port without enabled protocols offers TLS 1.1 and 1.2; a list the user set is kept.
+        // An FTP port or OFTP profile without enabled protocols offers TLS 1.1 and 1.2; a list the
+        // user set is kept.
         [Fact]
         public void WithoutEnabledProtocolsTls11And12AreOffered()
         {
@@ -648,6 +649,10 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("TLSv1.1,TLSv1.2", ftp.SslEnabledProtocols());
             ftp.SetValue("sslenabledprotocols", "TLSv1.0");
             Assert.Equal("TLSv1.0", ftp.SslEnabledProtocols());
+            QuadeRix.OftpSettings oftp = new QuadeRix.OftpSettings(dir);
+            Assert.Equal("TLSv1.1,TLSv1.2", oftp.GetValue("sslenabledprotocols"));
+            oftp.SetValue("sslenabledprotocols", "");
+            Assert.Equal("TLSv1.1,TLSv1.2", oftp.SslProtocols());
         }
     }
 }

@@ -52,7 +52,7 @@ public class OftpSettings : ConnectionProfile
 		DefaultSettings3.Put("usessl", "true");
 		DefaultSettings3.Put("verifycerts", "false");
 		DefaultSettings3.Put("deleteonerror", "true");
-		DefaultSettings3.Put("sslenabledprotocols", "TLSv1.0");
+		DefaultSettings3.Put("sslenabledprotocols", "TLSv1.1,TLSv1.2");
 		DefaultSettings3.Put("logdebug", "false");
 		foreach (string er in KeyNameMap.Keys)
 		{
@@ -106,7 +106,7 @@ public class OftpSettings : ConnectionProfile
 
 	public string SslProtocols()
 	{
-		return FileUtils.DefaultIfEmpty(GetValue("sslenabledprotocols"), "TLSv1.0");
+		return FileUtils.DefaultIfEmpty(GetValue("sslenabledprotocols"), "TLSv1.1,TLSv1.2");
 	}
 
 	public string PrivateCertificate()
