@@ -654,5 +654,13 @@ namespace MelmeTro.Server.Tests
             oftp.SetValue("sslenabledprotocols", "");
             Assert.Equal("TLSv1.1,TLSv1.2", oftp.SslProtocols());
         }
+
+        // An empty SSH cipher or MAC list takes the default list, not "none".
+        [Fact]
+        public void AnEmptySshCipherOrMacListTakesTheDefaults()
+        {
+            Assert.Equal("aes256-ctr", QuadeRix.SshAlgorithmNames.FilterCipherAlgorithms(new string[0])[0]);
+            Assert.Equal("hmac-sha1", QuadeRix.SshAlgorithmNames.FilterMacAlgorithms(null)[0]);
+        }
     }
 }

@@ -652,7 +652,7 @@ namespace QuadeRix
 
 		public static string[] FilterCipherAlgorithms(string[] algorithms)
 		{
-			return FilterAlgorithms(algorithms, "cipher", SshAlgorithmNames.GetCipherAlgorithms());
+			return FilterAlgorithms(algorithms != null && algorithms.Length > 0 ? algorithms : SshAlgorithmNames.CipherAlgorithms, "cipher", SshAlgorithmNames.GetCipherAlgorithms());
 		}
 
 		public static string[] FilterKeyExchangeAlgorithms(string[] algorithms)
@@ -662,7 +662,7 @@ namespace QuadeRix
 
 		public static string[] FilterMacAlgorithms(string[] algorithms)
 		{
-			return FilterAlgorithms(algorithms, "message authentication code", SshAlgorithmNames.GetMacAlgorithms());
+			return FilterAlgorithms(algorithms != null && algorithms.Length > 0 ? algorithms : SshAlgorithmNames.MacAlgorithms, "message authentication code", SshAlgorithmNames.GetMacAlgorithms());
 		}
 
 		public static string[] FilterPublicKeyAlgorithms(string[] algorithms)

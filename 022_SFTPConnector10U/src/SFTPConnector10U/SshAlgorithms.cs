@@ -235,7 +235,7 @@ namespace SFTPConnector10U
 
         public static string[] FilterCiphers(string[] requested)
         {
-            return FilterAlgorithms(requested, "cipher", GetCipherAlgorithms());
+            return FilterAlgorithms(requested != null && requested.Length > 0 ? requested : CipherAlgorithms, "cipher", GetCipherAlgorithms());
         }
 
         public static string[] FilterKeyExchange(string[] requested)
@@ -245,7 +245,7 @@ namespace SFTPConnector10U
 
         public static string[] FilterMacs(string[] requested)
         {
-            return FilterAlgorithms(requested, "message authentication code", GetMacAlgorithms());
+            return FilterAlgorithms(requested != null && requested.Length > 0 ? requested : MacAlgorithms, "message authentication code", GetMacAlgorithms());
         }
 
         public static string[] FilterHostKeys(string[] requested)
