@@ -923,7 +923,7 @@ namespace MelmeTro.Server.Tests
         public void ListConnectorsReadsAnInfoFileOnlyInTheAppFolder()
         {
             string info = "<rsb:connector xmlns:rsb=\"http://www.vendor.example/ns?BeldeVio/v2/\" company=\"Demo\" library=\"Demo.dll\"><rsb:operation name=\"MelmeTro.DemoOps.Ping\" shortname=\"demoPing\" modname=\"Demo.dll\"/></rsb:connector>";
-            string inside = Path.Combine(root, unique + ".info"), outside = Path.Combine(Path.GetTempPath(), unique + ".info");
+            string inside = Path.Combine(RSBEngine.GetAppRoot(), unique + ".info"), outside = Path.Combine(Path.GetTempPath(), unique + ".info");
             File.WriteAllText(inside, info);
             File.WriteAllText(outside, info);
             Assert.Equal("Demo", Call("rsbListConnectors", "info_file", inside).Items.Single()["rsb:company"]);
