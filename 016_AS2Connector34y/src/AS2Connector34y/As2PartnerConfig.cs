@@ -89,7 +89,7 @@ namespace AS2Connector34y {
 			return a;
 		}
 		public string SslEnabledProtocols() {
-			string a = FileHelper.P(ReadString("a2p:sslenabledprotocols"),"TLSv1.0");
+			string a = FileHelper.P(ReadString("a2p:sslenabledprotocols"),"TLSv1.1,TLSv1.2");
 			return a;
 		}
 		public string As2Version() {

@@ -265,7 +265,8 @@ namespace AS2Connector34y
                 }
                 else
                 {
-                    context.SetOutput("sslenabledprotocols", "TLSv1.0", 0);
+                    context.SetOutput("sslenabledprotocols", "TLSv1.1", 0);
+                    context.SetOutput("sslenabledprotocols", "TLSv1.2", 1);
                 }
                 
                 context.SetOutput("ftpremotehost", connection.ResolveStoreText("RemoteHost"));
