@@ -552,7 +552,7 @@ namespace App.Metadata
 			{
 				entryBuffer.Append("<category term=\"Internal" + containerName + "Schema." + FeedTitle + "\" scheme=\"http://schemas.microsoft.com/ado/2007/08/dataservices/scheme\" />");
 			}
-			entryBuffer.Append("<link rel=\"edit\" title=\"").Append(FeedTitle).Append("\" href=\"").Append(FeedTitle).Append(KeyBuffer.GetText()).Append("\"/>");
+			entryBuffer.Append("<link rel=\"edit\" title=\"").Append(FeedTitle).Append("\" href=\"").Append(FeedTitle).Append(WebUtils.XmlEscape(KeyBuffer.GetText())).Append("\"/>");
 			entryBuffer.Append("<content type=\"application/xml\">\n").Append("\t\t<m:properties>\n");
 			ObjectEnumerator keys = PropertyMappings.GetKeyEnumerator();
 			while (keys.HasNext())
@@ -919,7 +919,7 @@ namespace App.Metadata
 			}
 			else
 			{
-				FeedBuffer.Append("\"").Append(JsonFeedWriter.UriKey).Append("\": \"").Append(uri).Append(KeyBuffer.GetText()).Append("\"");
+				FeedBuffer.Append("\"").Append(JsonFeedWriter.UriKey).Append("\": \"").Append(uri).Append(JsonFormatter.EscapeJsonString(KeyBuffer.GetText())).Append("\"");
 			}
 			flag = type != null;
 			if (!flag)

@@ -283,8 +283,8 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		TextBuilder sb = new TextBuilder();
 
 		sb.Append("\n   <Row ss:AutoFitHeight='0'>");
-		sb.Append("\n    <Cell><Data ss:Type='String'>" + one + "</Data></Cell>");
-		sb.Append("\n    <Cell><Data ss:Type='String'>" + two + "</Data></Cell>");
+		sb.Append("\n    <Cell><Data ss:Type='String'>" + RsbUtilities.EscapeXml(one) + "</Data></Cell>");
+		sb.Append("\n    <Cell><Data ss:Type='String'>" + RsbUtilities.EscapeXml(two) + "</Data></Cell>");
 		sb.Append("\n   </Row>");
 
 		return sb;
@@ -390,7 +390,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				{
 					postData = postData + "&amp;";
 				}
-				postData = postData + itemName + "=[&quot;" + itemName + (j + 1) + "&quot;,&quot;" + itemName + "&quot;]";
+				postData = postData + RsbUtilities.EscapeXml(itemName) + "=[&quot;" + RsbUtilities.EscapeXml(itemName) + (j + 1) + "&quot;,&quot;" + RsbUtilities.EscapeXml(itemName) + "&quot;]";
 				isFirst = false;
 			}
 		}
@@ -499,7 +499,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			string attributeName = (string)attrNames.GetAt(k);
 
 			params1.Append("\n    <Parameter>");
-			params1.Append("\n     <Name>" + attributeName + (k + 1) + "</Name>");
+			params1.Append("\n     <Name>" + RsbUtilities.EscapeXml(attributeName) + (k + 1) + "</Name>");
 			params1.Append("\n     <SQLType>Character</SQLType>");
 			params1.Append("\n     <ParameterType>Formula</ParameterType>");
 			params1.Append("\n     <Formula>" + safeTitle() + "!R" + (k + 2) + "C2</Formula>");
