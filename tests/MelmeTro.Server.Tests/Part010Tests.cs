@@ -98,5 +98,13 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("non-parameterized", e.Message);
             Assert.Single(Exec("sqliteQuery", "query", "SELECT name FROM people WHERE id = @id", "paramname", "id", "paramvalue", "1", "enforceparameterizedquery", "true"));
         }
+
+        [Fact]
+        public void EnforcedParameterizedQueryRefusesIsAgainstALiteralButNotIsNull()
+        {
+            RSBException e = Assert.ThrowsAny<RSBException>(() => Exec("sqliteQuery", "query", "SELECT name FROM people WHERE name IS 'Ann'", "enforceparameterizedquery", "true"));
+            Assert.Contains("non-parameterized", e.Message);
+            Assert.Empty(Exec("sqliteQuery", "query", "SELECT name FROM people WHERE name IS NULL", "enforceparameterizedquery", "true"));
+        }
     }
 }

@@ -1079,7 +1079,7 @@ namespace SqliteOpsx
 			if ((object)criteria is BinaryExpression) {
 				BinaryExpression binary = (BinaryExpression)(object)criteria;
 				if (binary != null && binary.rightToken != null && !binary.rightToken.IsNameOrParameter()) {
-					if (binary.operatorText == "IS" || (binary.operatorText == "IS NOT" && object.Equals(binary.rightToken, "NULL"))) {
+					if ((binary.operatorText == "IS" || binary.operatorText == "IS NOT") && object.Equals(binary.rightToken, "NULL")) {
 						return true;
 					}
 					if (binary.rightToken.Kind != TokenKind.Identifier) {

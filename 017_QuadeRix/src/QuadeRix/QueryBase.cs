@@ -1571,7 +1571,7 @@ namespace QuadeRix
 				BinaryCondition2 comparison = (BinaryCondition2)condition;
 				if (comparison != null && comparison.rightToken != null && !comparison.rightToken.IsParameter())
 				{
-					if (TextHelper2.Matches(comparison.operatorText, "IS", 493, 474) || (TextHelper2.Matches(comparison.operatorText, "IS NOT", 767, 712) && ConnectionFacade5.ValuesEqual(comparison.rightToken, "NULL", 774, 863)))
+					if ((TextHelper2.Matches(comparison.operatorText, "IS", 493, 474) || TextHelper2.Matches(comparison.operatorText, "IS NOT", 767, 712)) && ConnectionFacade5.ValuesEqual(comparison.rightToken, "NULL", 774, 863))
 					{
 						return true;
 					}
