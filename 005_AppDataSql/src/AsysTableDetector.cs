@@ -9,7 +9,7 @@ namespace App.Data.Sql
     /// <summary>
     /// Walks a query tree and records whether any scanned entity set maps to a table whose name
     /// begins with "asys_". Only the relational nodes overridden below with a body are descended
-    /// into. Every other node contributes nothing, so scans under limit, skip, except, apply or
+    /// into. Every other node contributes nothing, so scans under skip, except, apply or
     /// distinct inputs, or inside predicates and projections, are never reached.
     /// </summary>
     internal sealed class AsysTableDetector : System.Data.Common.CommandTrees.DbExpressionVisitor
@@ -103,12 +103,12 @@ namespace App.Data.Sql
             return table.ToLower().StartsWith("asys_");
         }
         /// <summary>
-        /// The overrides from here on are no-ops: leaf, scalar and predicate nodes cannot hold a
-        /// scan that this walk searches.
+        /// The overrides from here on, but the limit's, are no-ops: leaf, scalar and predicate nodes
+        /// cannot hold a scan that this walk searches.
         /// </summary>
         public override void Visit(System.Data.Common.CommandTrees.DbLimitExpression expression)
         {
-            
+            expression.Argument.Accept(this);
         }
         public override void Visit(System.Data.Common.CommandTrees.DbComparisonExpression expression)
         {

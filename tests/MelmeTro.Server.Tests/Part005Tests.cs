@@ -110,6 +110,16 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A scan of an asys_ table is found under a take/top limit as it is under a filter.
+        [Fact]
+        public void AsysTableDetectorFindsTheScanUnderALimit()
+        {
+            EntitySet sheet;
+            MetadataWorkspace workspace = Part003Tests.StoreModel("asys_tables", new[] { "ID", "TableName" }, out sheet);
+            DbExpression limited = sheet.Scan().Limit(DbExpression.FromInt32(1));
+            Assert.True(new AsysTableDetector().IsAsysOnlyQuery(Part003Tests.Tree<DbQueryCommandTree>(workspace, DataSpace.SSpace, limited, false)));
+        }
+
         [Fact]
         public void DataChangesParseToTheirStatements()
         {
