@@ -622,7 +622,7 @@ namespace QuadeRix
 			{
 				this.writer.Append("<entry>\n");
 			}
-			this.writer.Append("<title>").Append(this.Title).Append("</title>");
+			this.writer.Append("<title>").Append(RsbUtilities.EscapeXml(this.Title)).Append("</title>");
 			this.writer.Append("<id>").Append(TransferPump.ReplaceText<string, string, string>(RsbUtilities.EscapeXml(this.BaseUri), RsbUtilities.EscapeXml(this.SetName), EdiHelpers.FormatAsString<object>(this.KeyBuilder, 'π', 902), 'Ħ', 'ĭ')).Append("</id>");
 			condition = this.containerName == null || !(EncodeStream.GetStringLength<string>(this.containerName, 530, 549) > 0);
 			if (!condition)
