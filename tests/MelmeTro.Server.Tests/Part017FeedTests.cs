@@ -241,6 +241,45 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // The spreadsheet of @xls shows an input's value escaped in its cell.
+        [Fact]
+        public void TheSpreadsheetOfAScriptEscapesAnInputsValue()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "greet.rsb"), "<rsb:info title=\"greet\"><input name=\"name\"/><output name=\"text\"/></rsb:info>");
+                Hashtable inputs = new Hashtable();
+                inputs["@xls"] = new List<string> { "" };
+                inputs["name"] = new List<string> { "Tom & <Jerry>" };
+                Assert.Contains("<Data ss:Type='String'>Tom &amp; &lt;Jerry&gt;</Data>", Part013Tests.RunThroughEngine(Path.Combine(dir, "greet.rsb"), inputs));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // An @odata entry's title, its key value, is escaped as its id and edit link are.
+        [Fact]
+        public void AnODataEntryEscapesItsKeyInItsTitle()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "keys.rsb"), "<rsb:info title=\"keys\"><attr name=\"id\" key=\"true\"/></rsb:info><rsb:set attr=\"id\" value=\"a &lt; b\"/><rsb:push/>");
+                Hashtable inputs = new Hashtable();
+                inputs["@odata"] = new List<string> { "" };
+                Assert.Contains("<title>a &lt; b</title>", Part013Tests.RunThroughEngine(Path.Combine(dir, "keys.rsb"), inputs));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         // A '#' before the query ends the path: the path and the fragment come back apart.
         [Fact]
         public void AFragmentBeforeTheQueryEndsThePath()
@@ -277,6 +316,30 @@ namespace MelmeTro.Server.Tests
         {
             Assert.Equal("SELECT * FROM [t] WHERE ([n] IN ('O''Brien',[a],2))",
                 QuadeRix.SqlStatement.ParseText("SELECT * FROM t WHERE n IN ('O''Brien', [a], 2)").Render(QuadeRix.IdentifierQuoter.BracketQuoter));
+        }
+
+        // With EnforceParameterizedQuery, IS against a literal is refused before the connection
+        // is opened, as = is.
+        [Fact]
+        public void EnforcedParameterizedQueryRefusesIsAgainstALiteral()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part017FeedTests).Assembly.Location)))
+                {
+                    Hashtable inputs = new Hashtable();
+                    inputs["EnforceParameterizedQuery"] = new List<string> { "true" };
+                    engine.SetInput(inputs);
+                    RSBException e = Assert.ThrowsAny<RSBException>(() => new QuadeRix.BusDbConnector(8).ExecuteReader(engine.GetContext(), "SELECT name FROM people WHERE name IS 'Ann'"));
+                    Assert.Contains("non-parameterized", e.Message);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         // An EDI element's repeat added after validation made the first repeat active again
