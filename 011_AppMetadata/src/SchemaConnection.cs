@@ -552,8 +552,9 @@ namespace App.Metadata
             }
 
             // Loading into a SchemaTable makes the query aliases map onto its columns and gives
-            // missing values the SchemaTable defaults.
-            DataTable columnOutput = this.ReadRows(strColumns, "@p1", tableName, new SchemaTable());
+            // missing values the SchemaTable defaults. Its ColumnName key is dropped, as the
+            // columns of two tables can share a name.
+            DataTable columnOutput = this.ReadRows(strColumns, "@p1", tableName, new SchemaTable() { PrimaryKey = null });
 
             return columnOutput;
         }

@@ -159,6 +159,36 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // GetSchema("Columns") without a table lists the columns of every sheet, a name that two
+        // sheets share once for each (excelCreate makes one sheet; the second is added as it adds its own).
+        [Fact]
+        public void ColumnsOfAllSheetsKeepASharedColumnName()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                FormulaEngine.ExcelWorkbook workbook = new FormulaEngine.ExcelWorkbook();
+                workbook.OpenFile(file);
+                workbook.SetSheetCount(2);
+                workbook.GetSheet(1).LoadXml("<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><dimension ref=\"A1\"/><sheetData/></worksheet>");
+                workbook.GetSheet(1).SetCellValueByRef("A1", "item");
+                workbook.GetSheet(1).SetCellValueByRef("B1", "price");
+                workbook.GetSheet(1).FlushSheet();
+                workbook.Save();
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    connection.Open();
+                    DataTable columns = connection.GetSchema("Columns");
+                    Assert.Equal("Sheet1.ID,Sheet1.item,Sheet1.qty,Sheet2.ID,Sheet2.item,Sheet2.price", string.Join(",", columns.Rows.Cast<DataRow>().Select(r => r["TableName"] + "." + r["ColumnName"])));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
         // A literal with a quote in it is inserted and matched as the value it stands for.
         [Fact]
         public void LiteralWithAQuoteIsInsertedAndSelected()

@@ -609,9 +609,9 @@ namespace App.Archiving
 			if (string.IsNullOrEmpty(tableName) == false)
 				sqlQuery += " WHERE TableName=@p1";
 
-			// Filling a SchemaTable supplies its column types and defaults, and its ColumnName key
-			// will not take two rows with the same name.
-			DataTable dataTable = QueryTable(sqlQuery, "@p1", tableName, (DataTable)new SchemaTable());
+			// Filling a SchemaTable supplies its column types and defaults. Its ColumnName key is
+			// dropped, as the columns of two tables can share a name.
+			DataTable dataTable = QueryTable(sqlQuery, "@p1", tableName, (DataTable)new SchemaTable() { PrimaryKey = null });
 			return dataTable;
 		}
 
