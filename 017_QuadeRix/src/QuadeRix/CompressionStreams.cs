@@ -130,7 +130,7 @@ namespace QuadeRix
 		private string path;
 		private string label;
 		private string note;
-		private OlapCubeCommand.OlapCommandState details;
+		private OlapCubeCommand.OlapCommandState details = new OlapCubeCommand.OlapCommandState();
 
 		internal CertificateInfo2()
 		{

@@ -171,7 +171,7 @@ namespace QuadeRix
 
 			private readonly BigIntegerValue primeExponentP;
 
-			private CreateTableStatement.ColumnLayout values;
+			private CreateTableStatement.ColumnLayout values = new CreateTableStatement.ColumnLayout();
 
 			internal RsaPrivateCrtKeyInfo(RsaPrivateCrtKeySpec2 spec)
 			{
