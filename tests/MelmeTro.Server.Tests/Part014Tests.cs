@@ -327,6 +327,24 @@ namespace MelmeTro.Server.Tests
             Assert.True(false, "no certificate");
         }
 
+        // A certificate issued from a signing request by the key of a certificate in the store is
+        // signed with SHA-256 (sha256WithRSAEncryption), and a standard reader checks it with the
+        // issuer's key.
+        [Fact]
+        public void ACertificateIssuedFromARequestIsSignedWithSha256()
+        {
+            Part017CryptoTests.WithIssuerInStore("part014issuer", issuer =>
+            {
+                CertificateStore3 store = new CertificateStore3();
+                store.Emit(0, Encoding.ASCII.GetBytes("part014issuer"), "");
+                store.FetchPayload(issuer.Subject, new byte[0]);
+                Org.BouncyCastle.X509.X509Certificate issued = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(Encoding.ASCII.GetBytes(store.ComputeDigest(Part017CryptoTests.RequestPem(), 5, 30)));
+                store.Reset();
+                Assert.Equal("1.2.840.113549.1.1.11", issued.SigAlgOid);
+                issued.Verify(Org.BouncyCastle.Security.DotNetUtilities.GetRsaPublicKey((System.Security.Cryptography.RSA)issuer.PublicKey.Key));
+            });
+        }
+
         internal static X509Certificate2 SelfSignedCertificate()
         {
             Org.BouncyCastle.Security.SecureRandom random = new Org.BouncyCastle.Security.SecureRandom();

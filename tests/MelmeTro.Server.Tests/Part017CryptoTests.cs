@@ -211,6 +211,87 @@ namespace MelmeTro.Server.Tests
             Assert.Throws<CryptographicException>(() => new System.Security.Cryptography.X509Certificates.X509Certificate2(pfx, "other"));
         }
 
+        // A certificate issued from a signing request by the key of a certificate in the store is
+        // signed with SHA-256 (sha256WithRSAEncryption), and a standard reader checks it with the
+        // issuer's key.
+        [Fact]
+        public void ACertificateIssuedFromARequestIsSignedWithSha256()
+        {
+            WithIssuerInStore("part017issuer", issuer =>
+            {
+                CertificateStore5 store = new CertificateStore5();
+                store.OpenStore(0, DataCodec.EncodeDefault("part017issuer"), "");
+                store.GetCertificateInfo(issuer.Subject, new byte[0]);
+                Org.BouncyCastle.X509.X509Certificate issued = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(Encoding.ASCII.GetBytes(store.CreateCertificateRequest(RequestPem(), 5, 30)));
+                store.CloseStore();
+                Assert.Equal("1.2.840.113549.1.1.11", issued.SigAlgOid);
+                issued.Verify(Org.BouncyCastle.Security.DotNetUtilities.GetRsaPublicKey((RSA)issuer.PublicKey.Key));
+            });
+        }
+
+        // A certificate the certificate manager makes with no CertSignatureAlgorithm set is signed
+        // with SHA-256 too.
+        [Fact]
+        public void TheCertificateManagerSignsWithSha256ByDefault()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part017default" + Guid.NewGuid().ToString("N") + ".pfx");
+            System.Security.Cryptography.X509Certificates.X509Store x509 = new System.Security.Cryptography.X509Certificates.X509Store("part017default", System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
+            try
+            {
+                KeyStoreClient manager = new KeyStoreClient();
+                manager.CommitText("part017default");
+                manager.SetEntry("CN=part017 default", 1);
+                manager.MoveEntry(file, "pw");
+                Assert.Equal("1.2.840.113549.1.1.11", new System.Security.Cryptography.X509Certificates.X509Certificate2(file, "pw").SignatureAlgorithm.Value);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+                x509.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
+                x509.RemoveRange(new System.Security.Cryptography.X509Certificates.X509Certificate2Collection(x509.Certificates));
+                x509.Close();
+            }
+        }
+
+        // A signing request in PEM for a new 1024-bit key, subject CN=leaf.
+        internal static byte[] RequestPem()
+        {
+            Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 1024));
+            Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
+            byte[] request = new Org.BouncyCastle.Pkcs.Pkcs10CertificationRequest("SHA256WithRSA", new Org.BouncyCastle.Asn1.X509.X509Name("CN=leaf"), pair.Public, new Org.BouncyCastle.Asn1.DerSet(), pair.Private).GetEncoded();
+            return Encoding.ASCII.GetBytes("-----BEGIN NEW CERTIFICATE REQUEST-----\n" + Convert.ToBase64String(request) + "\n-----END NEW CERTIFICATE REQUEST-----\n");
+        }
+
+        // Runs the action with a certificate and its private key in the current user's store of that
+        // name. Mono's store keeps no key that a certificate is added with: it takes it from the key
+        // container named by the hex SHA-256 of the (SHA-256 signed) certificate's to-be-signed part.
+        internal static void WithIssuerInStore(string storeName, Action<System.Security.Cryptography.X509Certificates.X509Certificate2> action)
+        {
+            System.Security.Cryptography.X509Certificates.X509Certificate2 issuer = Part014Tests.SelfSignedCertificate();
+            CspParameters container = new CspParameters();
+            container.KeyContainerName = BitConverter.ToString(SHA256.Create().ComputeHash(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(issuer.RawData).GetTbsCertificate())).Replace("-", "");
+            RSACryptoServiceProvider key = new RSACryptoServiceProvider(container);
+            key.ImportParameters(((RSA)issuer.PrivateKey).ExportParameters(true));
+            key.PersistKeyInCsp = true;
+            System.Security.Cryptography.X509Certificates.X509Store x509 = new System.Security.Cryptography.X509Certificates.X509Store(storeName, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
+            x509.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
+            x509.Add(issuer);
+            x509.Close();
+            try
+            {
+                action(issuer);
+            }
+            finally
+            {
+                x509.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
+                x509.Remove(issuer);
+                x509.Close();
+                key.PersistKeyInCsp = false;
+                key.Clear();
+            }
+        }
+
         // MD2 and SHA-3, the hashes DefaultCryptoProvider creates by name, on the served package.
         [Fact]
         public void Md2AndSha3GiveTheirKnownAnswers()

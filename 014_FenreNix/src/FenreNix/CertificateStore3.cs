@@ -614,7 +614,7 @@ namespace FenreNix
 
             cert.Header.VersionTag.Value = version;
             ((ByteArrayPacket)cert.Header.SerialNumber).payload = new BigIntegerWrapper(1, PemConverter.Int64ToBytes(serial)).ToByteArray();
-            cert.Header.SignatureAlgorithm.Algorithm.Value = "1.2.840.113549.1.1.5";
+            cert.Header.SignatureAlgorithm.Algorithm.Value = "1.2.840.113549.1.1.11";
             cert.Header.Issuer.Name = CertificateCodec.ParseDistinguishedName(context.storeName);
             cert.Header.ValidityPeriod.NotBefore.timeText = CertificateCodec.FormatUtcTime(DateTime.Now);
             TimeValuePacket notAfter = cert.Header.ValidityPeriod.NotAfter;
@@ -622,8 +622,8 @@ namespace FenreNix
             notAfter.timeText = CertificateCodec.FormatUtcTime(now.AddDays(daysExisting));
             cert.Header.Subject = certreq.Headers.K;
             cert.Header.PublicKeyInfo.AlgorithmIdentifier.Algorithm.Value = "1.2.840.113549.1.1.1";
-            cert.Header.PublicKeyInfo.AlgorithmIdentifier = certreq.Headers.O.AlgorithmIdentifier;
-            cert.Payload.Algorithm.Value = "1.2.840.113549.1.1.5";
+            cert.Header.PublicKeyInfo.PublicKey = certreq.Headers.O.PublicKey;
+            cert.Payload.Algorithm.Value = "1.2.840.113549.1.1.11";
 
             IStateOutput privateKey = Open(certificateInfo.GetSubject(), context.location) as IStateOutput;
             IStateReader publicKey = Create(context.storeName, context.rawData) as IStateReader;
@@ -656,7 +656,7 @@ namespace FenreNix
 
             CustomRsaProvider rsa = new CustomRsaProvider();
             rsa.ImportParameters(parameters);
-            dec = rsa.SignData(cert.Header.Encode(), new Sha1Hasher());
+            dec = rsa.SignData(cert.Header.Encode(), new Sha256Hasher());
             if (dec != null && dec.Length > 0 && dec[0] != 0)
             {
                 byte[] tmp = new byte[dec.Length + 1];

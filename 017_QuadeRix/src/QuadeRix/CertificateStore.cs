@@ -33,7 +33,7 @@ internal sealed class CertificateStore: SessionBase
 			this.details.Prefix = "";
 			this.details.Suffix = "";
 			this.subject = "";
-			this.signatureAlgorithm = "SHA1";
+			this.signatureAlgorithm = "SHA256";
 			this.details.Middle = "";
 			this.details.Infix = "";
 			this.providerName = "Microsoft Base Cryptographic Provider v1.0";

@@ -678,7 +678,7 @@ namespace QuadeRix
             cert_Req.CertificateField.Version.Inner = version;
             // The int64 serial number is turned into bytes and stored as a positive integer.
             cert_Req.CertificateField.SerialNumber.Magnitude = new BigIntegerValue(1, DataCodec.ToBytesInt64(serialNumber)).ToByteArray();
-            cert_Req.CertificateField.Signature.Algorithm.Value = "1.2.840.113549.1.1.5";
+            cert_Req.CertificateField.Signature.Algorithm.Value = "1.2.840.113549.1.1.11";
             // The issuer name is built from the filter saved by GetCertificateInfo, not from the
             // request.
             cert_Req.CertificateField.Issuer.Value = CertificateCodec.ParseRdnSequence(certificateFilter);
@@ -691,7 +691,7 @@ namespace QuadeRix
             cert_Req.CertificateField.Subject = req.Algorithm.Subject;
             cert_Req.CertificateField.SubjectPublicKeyInfo.AlgorithmField.Algorithm.Value = "1.2.840.113549.1.1.1";
             cert_Req.CertificateField.SubjectPublicKeyInfo.PublicKeyBits = req.Algorithm.PublicKey.PublicKeyBits;
-            cert_Req.AlgorithmField.Algorithm.Value = "1.2.840.113549.1.1.5";
+            cert_Req.AlgorithmField.Algorithm.Value = "1.2.840.113549.1.1.11";
 
             IEntryReader privKey = (IEntryReader)GetPrivateKeyInfo(certificateInfo.GetSubject(), storePassword);
             IEntryAccessor pubKey = (IEntryAccessor)GetPublicKeyInfo(certificateFilter, keyData);
@@ -725,7 +725,7 @@ namespace QuadeRix
 
             CustomRsaProvider certProvider = new CustomRsaProvider();
             certProvider.ImportParameters(rsa2);
-            byte[] signature = certProvider.ComputeSignature(cert_Req.CertificateField.Encode2(), new Sha1HashAlgorithm());
+            byte[] signature = certProvider.ComputeSignature(cert_Req.CertificateField.Encode2(), new Sha256HashAlgorithm());
             // A zero byte is put in front, as in ExportPublicKey, so the value starts with a BIT
             // STRING unused-bits count of 0. A 128-byte signature becomes 129 bytes.
             if (signature != null && signature.Length > 0)

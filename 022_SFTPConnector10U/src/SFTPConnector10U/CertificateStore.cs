@@ -744,7 +744,7 @@ namespace SFTPConnector10U
 			CertificateList certificate = new CertificateList();
 			certificate.Certificates.F.j = version;
 			certificate.Certificates.aht.Content = new BigNumber(1, PemCodec.Int64ToBytes(serialNumber)).f();
-			certificate.Certificates.R.V.ObjectIdentifier = "1.2.840.113549.1.1.5";
+			certificate.Certificates.R.V.ObjectIdentifier = "1.2.840.113549.1.1.11";
 			certificate.Certificates.N.ObjectIdentifier = KeyCodec.t(this.settings.Prefix);
 			certificate.Certificates.ahu.M.TimeText = KeyCodec.r(HmacMd5Hash.ComputeTimestamp(7, 100));
 			AsnUtcTimeElement notAfter = certificate.Certificates.ahu.w;
@@ -753,7 +753,7 @@ namespace SFTPConnector10U
 			certificate.Certificates.ahv = csr.Primary.S;
 			certificate.Certificates.ahw.AlgorithmId.V.ObjectIdentifier = "1.2.840.113549.1.1.1";
 			certificate.Certificates.ahw.KeyBits = csr.Primary.t.KeyBits;
-			certificate.Crls.V.ObjectIdentifier = "1.2.840.113549.1.1.5";
+			certificate.Crls.V.ObjectIdentifier = "1.2.840.113549.1.1.11";
 			AsnConstructedElement attributes = csr.Primary.x;
 			bool flag = attributes != null && attributes.ChildCount() > 0;
 			if (flag)
@@ -826,7 +826,7 @@ namespace SFTPConnector10U
 				}
 				PaddedRsa rsa = new PaddedRsa();
 				rsa.ImportParameters(rsaparameters);
-				byte[] array = rsa.SignData(certificate.Certificates.GetValueBytes(), new Sha1Hasher());
+				byte[] array = rsa.SignData(certificate.Certificates.GetValueBytes(), new Sha256Hasher());
 				bool flag9 = array != null && array.Length > 0 && array[0] != 0;
 				if (flag9)
 				{
