@@ -257,7 +257,8 @@ namespace App.Operations
 				string query = CacheDatabase.su(MetaTableName, null);
 				database.PrepareStatement(query);
 				database.ExecuteReader();
-								
+				if (database.Next() == true)
+				{
 					// Assemble hash from the column.		
 					int columnCount = database.GetColumnCount();
 					for (int column = 0; column < columnCount; column++)
@@ -266,6 +267,7 @@ namespace App.Operations
 						if (value != null)
 							metadata.so(database.GetColumnName(column), value);
 					}
+				}
 			}
 			catch(System.Exception ex)
 			{				

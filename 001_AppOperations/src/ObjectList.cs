@@ -210,7 +210,7 @@ namespace App.Operations
 				if (index > 0)
 					builder.Append(", ");
 				
-				builder.Append(this[index].ToString());			
+				builder.Append(this[index]);			
 			}
 			builder.Append(']');
 			string text = builder.ToString();
@@ -346,7 +346,7 @@ namespace App.Operations
 				if (index > 0)
 					builder.Append(", ");
 				
-				builder.Append(this[index].ToString());			
+				builder.Append(this[index]);			
 			}
 			builder.Append(']');
 			string text = builder.ToString();

@@ -1579,7 +1579,7 @@ internal sealed class OperationService : ServiceBase
 
     namespaceCount = 0;
 
-    for (int i=0; i>=0 && i<namespacePrefixes.ItemCount(); i--)
+    for (int i=namespacePrefixes.ItemCount()-1; i>=0 && i<namespacePrefixes.ItemCount(); i--)
     {
       String prefix = (String)(namespacePrefixes.GetAt(i));
       String nsUri = (String)(namespaceUris.GetAt(i));

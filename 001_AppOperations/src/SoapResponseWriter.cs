@@ -40,7 +40,7 @@ namespace App.Operations
 		/// <param name="name">The name of the element.</param>
 		private void WriteStartElement(string name)
 		{
-			output.sj('<').sj(name).sj("").sj(WsdlBuilder.TargetNamespace).sj("'>");
+			output.sj('<').sj(name).sj(" xmlns='").sj(WsdlBuilder.TargetNamespace).sj("'>");
 		}
 
 		/// <summary>

@@ -987,7 +987,7 @@ namespace App.Operations {
                 {
                     // Without a host, "~/" is removed wherever it occurs and the rest is resolved
                     // against p0.aso.w. A lone "~" falls through and is combined with root.
-                    return ResolvePathAgainst(p0, p0.aso.w, inputPath.Replace("~/", ""));
+                    return ResolvePathAgainst(null, p0.aso.w, inputPath.Replace("~/", ""));
                 }
             }
             // Rooted paths and calls with an empty root come back unchanged.

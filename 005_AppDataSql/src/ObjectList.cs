@@ -42,8 +42,7 @@ namespace App.Data.Sql {
             builder.Append('[');
             for (int index = 0; index<Count; index++) {
                 if (index > 0) builder.Append(", ");
-                // Throws on a null element.
-                builder.Append(this[index].ToString());
+                builder.Append(this[index]);
             }
             builder.Append(']');
             String text;

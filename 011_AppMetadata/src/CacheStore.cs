@@ -185,13 +185,16 @@ namespace App.Metadata
                 string sql = DbHelper.ut(MetaTableName, null);
                 db.PrepareStatement(sql);
                 db.ExecuteReader();
-                int columnCount = db.GetColumnCount();
-                for (int i = 0; i < columnCount; i++)
+                if (db.Next())
                 {
-                    string value = db.GetString(i);
-                    if (value != null)
+                    int columnCount = db.GetColumnCount();
+                    for (int i = 0; i < columnCount; i++)
                     {
-                        meta.SetAttribute(db.GetColumnName(i), value);
+                        string value = db.GetString(i);
+                        if (value != null)
+                        {
+                            meta.SetAttribute(db.GetColumnName(i), value);
+                        }
                     }
                 }
             }

@@ -607,7 +607,7 @@ namespace App.Metadata
                     buffer.Append(", ");
                 }
 
-                buffer.Append(this[i].ToString());
+                buffer.Append(this[i] == null ? "null" : this[i].ToString());
             }
             buffer.Append(']');
             string result = buffer.ToString();

@@ -19,7 +19,7 @@ namespace App.Metadata
         MelmeTro.RSBException error = null;
         private void OpenElement(String name)
         {
-            buffer.uk('<').uk(name).uk("").uk(WsdlBuilder.TargetNamespaceUri).uk("'>");
+            buffer.uk('<').uk(name).uk(" xmlns='").uk(WsdlBuilder.TargetNamespaceUri).uk("'>");
         }
 
         /**

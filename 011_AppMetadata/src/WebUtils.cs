@@ -1006,7 +1006,7 @@ namespace App.Metadata
 				{
 					// Without an application context, "~/" is dropped and the rest is resolved
 					// against the output Format as the base path.
-					return MapContextPath(ctx,ctx.outputOptions.Format,p.Replace("~/",""));
+					return MapContextPath(null,ctx.outputOptions.Format,p.Replace("~/",""));
 
 				}
 			}

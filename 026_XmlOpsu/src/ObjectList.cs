@@ -114,7 +114,7 @@ namespace XmlOpsu {
                 if (!first) {
                     SubstringRange.x(builder, ", ", 98, 54);
                 }
-                SubstringRange.x(builder, HmacSha384.ObjectToString(BribeNexSSLException.w(this, index, 22, 27), 897, 975), 988, 904);
+                SubstringRange.x(builder, System.Convert.ToString(BribeNexSSLException.w(this, index, 22, 27)), 988, 904);
                 index++;
             }
             builder.Append(']');

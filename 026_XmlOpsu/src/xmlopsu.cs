@@ -333,7 +333,7 @@ namespace XmlOpsu {
 		public override string ToString()
 		{
 			StringBuilder sb = new StringBuilder();
-			sb.Append('['); for (int i = 0; i < Count; i++) {if (i > 0) {SubstringRange.x(sb, ", ", 62, 106);} SubstringRange.x(sb, HmacSha384.ObjectToString(nsoftware.BribeNexSSL.BribeNexSSLException.w(this, i, 304, 317), 665, 727), 308, 352);}
+			sb.Append('['); for (int i = 0; i < Count; i++) {if (i > 0) {SubstringRange.x(sb, ", ", 62, 106);} SubstringRange.x(sb, Convert.ToString(nsoftware.BribeNexSSL.BribeNexSSLException.w(this, i, 304, 317)), 308, 352);}
 			sb.Append(']');
 			return sb.ToString();
 		}

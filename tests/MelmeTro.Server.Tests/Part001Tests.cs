@@ -32,5 +32,18 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // A list grown by TrimTo holds nulls, which its text shows as empty entries.
+        [Fact]
+        public void AListHoldingNullsIsWrittenAsText()
+        {
+            App.Operations.ObjectList list = new App.Operations.ObjectList();
+            list.Add("a");
+            list.TrimTo(2);
+            Assert.Equal("[a, ]", list.ToString());
+            App.Operations.TypedList<string> typed = new App.Operations.TypedList<string>();
+            typed.Append(null);
+            Assert.Equal("[]", typed.ToString());
+        }
     }
 }

@@ -166,5 +166,15 @@ namespace MelmeTro.Server.Tests
             Assert.StartsWith("Malformed SQL Statement: Unrecognized keyword: SELEKT", e.Message);
             Assert.ThrowsAny<Exception>(() => CommandNode.Parse("INSERT INTO t (a, b) VALUES (1, 2, 3)"));
         }
+
+        // A null entry of a list is written as an empty entry of its text.
+        [Fact]
+        public void AListHoldingANullIsWrittenAsText()
+        {
+            ObjectList list = new ObjectList();
+            list.AddItem("a");
+            list.AddItem(null);
+            Assert.Equal("[a, ]", list.ToString());
+        }
     }
 }

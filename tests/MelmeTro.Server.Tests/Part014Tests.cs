@@ -382,6 +382,19 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("84983E441C3BD26EBAAE4AA1F95129E5E54670F1", Hex(pieces.Hash));
         }
 
+        // Lists grown by TrimTo hold nulls, which their text shows as empty entries.
+        [Fact]
+        public void AListHoldingNullsIsWrittenAsText()
+        {
+            TrackedArrayList list = new TrackedArrayList();
+            list.Add("a");
+            list.TrimTo(2);
+            Assert.Equal("[a, ]", list.ToString());
+            TypedArrayList<string> typed = new TypedArrayList<string>();
+            typed.TrimTo(1);
+            Assert.Equal("[]", typed.ToString());
+        }
+
         // The client and the server side of a Diffie-Hellman exchange over the 2048-bit group
         // reach the same secret, g^(xy) mod p.
         [Fact]

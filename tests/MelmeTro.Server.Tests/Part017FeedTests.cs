@@ -529,5 +529,38 @@ namespace MelmeTro.Server.Tests
             try { Assert.Contains("AB", Part013Tests.RunThroughEngine(script, new Hashtable())); }
             finally { File.Delete(script); }
         }
+
+        // Lists grown with nulls (TruncateAt, TrimTo) write a null as an empty entry of their text.
+        [Fact]
+        public void AListHoldingNullsIsWrittenAsText()
+        {
+            QuadeRix.UntypedList list = new QuadeRix.UntypedList();
+            list.Push("a");
+            list.TruncateAt(2);
+            Assert.Equal("[a, ]", list.ToString());
+            QuadeRix.TypedList<string> typed = new QuadeRix.TypedList<string>();
+            typed.TruncateAt(1);
+            Assert.Equal("[]", typed.ToString());
+            QuadeRix.ElementList elements = new QuadeRix.ElementList();
+            elements.TrimTo(1);
+            Assert.Equal("[]", elements.ToString());
+        }
+
+        // melmetro.exe, with no web host, looks for an include whose file starts with '~' but not
+        // with "~/" under its root folder as written, and reports the missing file.
+        [Fact]
+        public void IncludeOfATildePathWithoutASlashReportsTheMissingFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017inc-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "t.rsb"), "<rsb:include file=\"~\\x.rsb\"/>");
+                string stdout, stderr;
+                Part028Tests.RunConsole(dir, out stdout, out stderr, "t.rsb", "@json");
+                Assert.Contains("Could not include file", stdout);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }

@@ -142,5 +142,15 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("no XML markup", Call("xmlListChildren", "text", "just text", "item", "/").Error.GetMessage());
             Assert.Contains("'document' or 'text'", Call("xmlListAttributes", "item", "/a").Error.GetMessage());
         }
+
+        // A null entry of a list is written as an empty entry of its text.
+        [Fact]
+        public void AListHoldingANullIsWrittenAsText()
+        {
+            XmlOpsu.ObjectList2 list = new XmlOpsu.ObjectList2();
+            list.AppendItem("a");
+            list.AppendItem(null);
+            Assert.Equal("[a, ]", list.ToString());
+        }
     }
 }

@@ -1057,7 +1057,7 @@ namespace FormulaEngine
                 // option B. A lone "~" is left as it is.
                 if (context != null && path.Length > 1)
                 {
-                    return ResolveRelativePath(context, context.OutputOptions.B, path.Replace("~/", ""));
+                    return ResolveRelativePath(null, context.OutputOptions.B, path.Replace("~/", ""));
                 }
             }
 

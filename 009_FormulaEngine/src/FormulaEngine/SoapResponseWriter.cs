@@ -19,7 +19,7 @@ namespace FormulaEngine
 
 		private void WriteStartElement(String name)
 		{
-			buffer.Append('<').Append(name).Append("").Append(WsdlBuilder.TargetNamespace).Append("'>");
+			buffer.Append('<').Append(name).Append(" xmlns='").Append(WsdlBuilder.TargetNamespace).Append("'>");
 		}
 
 		private void WriteEnvelopeStart(FeedContext context)

@@ -211,14 +211,17 @@ namespace FormulaEngine
 
 				db.ExecuteReader();
 
-				int columnCount = db.GetColumnCount();
-				for (int i = 0; i < columnCount; i++)
+				if (db.Next())
 				{
-					String value = db.GetString(i);
-
-					if (value != null)
+					int columnCount = db.GetColumnCount();
+					for (int i = 0; i < columnCount; i++)
 					{
-						item.SetAttr(db.GetColumnName(i), value);
+						String value = db.GetString(i);
+
+						if (value != null)
+						{
+							item.SetAttr(db.GetColumnName(i), value);
+						}
 					}
 				}
 			}

@@ -119,7 +119,7 @@ namespace FenreNix
             System.Text.StringBuilder sb=new System.Text.StringBuilder();
             ThreadSignaling.D<System.Text.StringBuilder>(sb,'[','͕','͙');for(int i=0; i < Count; i++)
             {
-                BitInput.a<string,System.Text.StringBuilder>(sb,(i > 0?", ":"") + DeflaterEngine.E<object>(Ob.K<System.Collections.ArrayList>(this,i,658,644),'ı',337),34,60);
+                BitInput.a<string,System.Text.StringBuilder>(sb,(i > 0?", ":"") + Convert.ToString(Ob.K<System.Collections.ArrayList>(this,i,658,644)),34,60);
             }
             sb.Append(']');
             return(string)(object)sb.ToString();
@@ -254,7 +254,7 @@ namespace FenreNix
             System.Text.StringBuilder sb=new System.Text.StringBuilder();
             ThreadSignaling.D<System.Text.StringBuilder>(sb,'[','ǀ','ǌ');for(int i=0; i < base.Count; i++)
             {
-                BitInput.a<string,System.Text.StringBuilder>(sb,(i > 0?", ":"") + DeflaterEngine.E<object>(Ob.K<System.Collections.ArrayList>(this,i,1012,994),'Ǽ',412),979,973);
+                BitInput.a<string,System.Text.StringBuilder>(sb,(i > 0?", ":"") + Convert.ToString(Ob.K<System.Collections.ArrayList>(this,i,1012,994)),979,973);
             }
             sb.Append(']');
             return(string)(object)sb.ToString();

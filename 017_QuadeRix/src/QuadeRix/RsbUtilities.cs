@@ -1383,7 +1383,7 @@ namespace QuadeRix
 							return context.Format.D;
 						}
 
-						return RsbUtilities.ResolvePath(context, context.Format.D, TransferPump.ReplaceText<string, string, string>(path, "~/", "", '^', 'R'));
+						return RsbUtilities.ResolvePath((ScriptContext)null, context.Format.D, TransferPump.ReplaceText<string, string, string>(path, "~/", "", '^', 'R'));
 					}
 
 				}

@@ -118,7 +118,7 @@ namespace QuadeRix
 				{
 					ExcelSession.AppendText<StringBuilder, string>(a, ", ", 576, 568);
 				}
-				ExcelSession.AppendText<StringBuilder, string>(a, EdiHelpers.FormatAsString<object>(ListItemGetter.GetItem<ArrayList>(this, d, 'Ő', 353), 'ɒ', 532), 1017, 897);
+				ExcelSession.AppendText<StringBuilder, string>(a, Convert.ToString(ListItemGetter.GetItem<ArrayList>(this, d, 'Ő', 353)), 1017, 897);
 			}
 			a.Append(']');
 			object f = a.ToString();
@@ -243,7 +243,7 @@ namespace QuadeRix
 				{
 					ExcelSession.AppendText<StringBuilder, string>(q, ", ", 135, 255);
 				}
-				ExcelSession.AppendText<StringBuilder, string>(q, EdiHelpers.FormatAsString<object>(ListItemGetter.GetItem<ArrayList>(this, a, 'ŉ', 376), 'ŋ', 269), 533, 621);
+				ExcelSession.AppendText<StringBuilder, string>(q, Convert.ToString(ListItemGetter.GetItem<ArrayList>(this, a, 'ŉ', 376)), 533, 621);
 			}
 			q.Append(']');
 			object f = q.ToString();

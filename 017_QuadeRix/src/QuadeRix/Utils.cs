@@ -132,7 +132,7 @@ namespace QuadeRix
                 {
                     ExcelSession.N<StringBuilder, string>(sb, ", ", 171, 211);
                 }
-                ExcelSession.N<StringBuilder, string>(sb, EdiHelpers.FormatAsString<object>(ListItemGetter.x<ArrayList>(this, i, '̼', 781), 'ϱ', 951), 448, 440);
+                ExcelSession.N<StringBuilder, string>(sb, Convert.ToString(ListItemGetter.x<ArrayList>(this, i, '̼', 781)), 448, 440);
             }
             sb.Append(']');
             return sb.ToString();

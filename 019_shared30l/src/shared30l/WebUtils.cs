@@ -1031,7 +1031,7 @@ namespace shared30l {
         }
 
         if (session != null) {
-          return ResolvePath (session, session.settings.O, path.Replace ("~/", ""));
+          return ResolvePath ((QuerySession) null, session.settings.O, path.Replace ("~/", ""));
         }
       }
 

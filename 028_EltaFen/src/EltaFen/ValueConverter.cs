@@ -1073,7 +1073,7 @@ namespace EltaFen {
                         if ((w.Length <= 1)) {
                             return f.Options.Context;
                         }
-                        return CombinePath(f, f.Options.Context, w.Replace("~/", ""));
+                        return CombinePath(null, f.Options.Context, w.Replace("~/", ""));
                     }
                 }
                 if ((!Path.IsPathRooted(w) 

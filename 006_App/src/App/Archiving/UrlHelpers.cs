@@ -1123,7 +1123,7 @@ namespace App.Archiving {
                     }
                     else if (u != null && p.Length > 1)
                     {
-                        return UrlHelpers.ResolveUrlPath(u, u.Response.h, p.Replace("~/", ""));
+                        return UrlHelpers.ResolveUrlPath(null, u.Response.h, p.Replace("~/", ""));
                     }
                 }
                 if (!System.IO.Path.IsPathRooted(p) && !UrlHelpers.IsEmpty(basePath))
