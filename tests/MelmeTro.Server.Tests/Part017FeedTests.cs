@@ -558,7 +558,7 @@ namespace MelmeTro.Server.Tests
                 File.WriteAllText(Path.Combine(dir, "t.rsb"), "<rsb:include file=\"~\\x.rsb\"/>");
                 string stdout, stderr;
                 Part028Tests.RunConsole(dir, out stdout, out stderr, "t.rsb", "@json");
-                Assert.Contains("Could not include file", stdout);
+                Assert.Contains("x.rsb' does not exist", stdout);
             }
             finally { Directory.Delete(dir, true); }
         }
