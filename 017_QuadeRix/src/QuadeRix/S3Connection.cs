@@ -89,7 +89,7 @@ namespace QuadeRix
 
 		private IValueWriter listener;
 		internal TextBuffer2 uriEncoder;
-		private Days360Function.Days360State state;
+		private Days360Function.Days360State state = new Days360Function.Days360State();
 
 		public S3Connection(object owner, object config) : base(owner, config)
 		{
@@ -3843,55 +3843,56 @@ namespace QuadeRix
 		private void ApplyRegionEndpoint(TextBuffer2 region)
 		{
 			/*
-			Points the endpoint URL at the host of the given region.
+			Points the endpoint URL at the host of the given region, keeping HTTPS when it is on.
 			*/
+			string scheme = state.IsEnd ? "https://" : "http://";
 			if (IsSigV4())
 			{
 				if (region.GetLength() > 0)
 				{
 					if (region.dv("EU") || region.dv("eu-west-1"))
 					{
-						url.Set("http://s3-eu-west-1.amazonaws.com");
+						url.Set(scheme + "s3-eu-west-1.amazonaws.com");
 					}
 					else if (region.dv("us-west-1"))
 					{
-						url.Set("http://s3-us-west-1.amazonaws.com");
+						url.Set(scheme + "s3-us-west-1.amazonaws.com");
 					}
 					else if (region.dv("us-west-2"))
 					{
-						url.Set("http://s3-us-west-2.amazonaws.com");
+						url.Set(scheme + "s3-us-west-2.amazonaws.com");
 					}
 					else if (region.dv("eu-central-1"))
 					{
-						url.Set("http://s3.eu-central-1.amazonaws.com");
+						url.Set(scheme + "s3.eu-central-1.amazonaws.com");
 					}
 					else if (region.dv("ap-southeast-1"))
 					{
-						url.Set("http://s3-ap-southeast-1.amazonaws.com");
+						url.Set(scheme + "s3-ap-southeast-1.amazonaws.com");
 					}
 					else if (region.dv("ap-southeast-2"))
 					{
-						url.Set("http://s3-ap-southeast-2.amazonaws.com");
+						url.Set(scheme + "s3-ap-southeast-2.amazonaws.com");
 					}
 					else if (region.dv("ap-northeast-1"))
 					{
-						url.Set("http://s3-ap-northeast-1.amazonaws.com");
+						url.Set(scheme + "s3-ap-northeast-1.amazonaws.com");
 					}
 					else if (region.dv("ap-northeast-2"))
 					{
-						url.Set("http://s3.ap-northeast-2.amazonaws.com");
+						url.Set(scheme + "s3.ap-northeast-2.amazonaws.com");
 					}
 					else if (region.dv("sa-east-1"))
 					{
-						url.Set("http://s3-sa-east-1.amazonaws.com");
+						url.Set(scheme + "s3-sa-east-1.amazonaws.com");
 					}
 					else if (region.dv("cn-north-1"))
 					{
-						url.Set("http://s3-cn-north-1.amazonaws.com");
+						url.Set(scheme + "s3-cn-north-1.amazonaws.com");
 					}
 					else
 					{
-						url.Set("");
+						url.Set(scheme + "s3.");
 						url.b(region.ToArray());
 						url.Append(".amazonaws.com");
 					}
