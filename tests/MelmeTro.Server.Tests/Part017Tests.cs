@@ -595,6 +595,56 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // An S3 connection with HTTPS on keeps it when a region is set, for a listed region and
+        // for one the list lacks (its endpoint is s3.<region>.amazonaws.com).
+        [Fact]
+        public void AnS3RegionKeepsHttps()
+        {
+            QuadeRix.CloudConnection s3 = new QuadeRix.CloudConnection();
+            s3.SetFlagKs(true);
+            s3.ResolveHost("Region=us-west-2");
+            Assert.Equal("https://s3-us-west-2.amazonaws.com", s3.ResolveHost("Url"));
+            s3.ResolveHost("Region=us-east-2");
+            Assert.Equal("https://s3.us-east-2.amazonaws.com", s3.ResolveHost("Url"));
+        }
+
+        // A folder that the file service makes on S3 or Azure storage is a private bucket or
+        // container: the request asks for no public access.
+        [Fact]
+        public void FoldersMadeOnS3AndAzureStorageArePrivate()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = new System.Collections.Generic.List<string>();
+            Thread service = new Thread(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        StreamReader reader = new StreamReader(client.GetStream());
+                        string head = "";
+                        for (string line; !string.IsNullOrEmpty(line = reader.ReadLine());) head += line + "\n";
+                        requests.Add(head);
+                        byte[] ok = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        client.GetStream().Write(ok, 0, ok.Length);
+                    }
+            }) { IsBackground = true };
+            service.Start();
+            string host = "://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            QuadeRix.RoutingFileService files = new QuadeRix.RoutingFileService(null);
+            try
+            {
+                files.CreateDir("s3" + host + "/box/?ContentType=text/plain&AccessKey=a&SecretKey=b");
+                files.CreateDir("mscs" + host + "/acct/box?ContentType=text/plain&SharedKey=c2VjcmV0");
+            }
+            finally
+            {
+                listener.Stop();
+            }
+            Assert.Contains("x-amz-acl: private\n", requests[0]);
+            Assert.Contains("x-ms-prop-publicaccess: false\n", requests[1]);
+        }
+
         // An EDI segment definition, read as MessageParser reads a .segment include, keeps an
         // unnamed composite with its data elements under its segment.
         [Fact]

@@ -378,7 +378,7 @@ namespace FormulaEngine
 			{
 				request.Method = "PUT";
 				// This header starts with "x-amz-", so it is included in the signature.
-				this.request.Headers["x-amz-acl"] = "public-read";
+				this.request.Headers["x-amz-acl"] = "private";
 				this.request.ContentLength = 0L;
 				this.SendRequest();
 				this.response.Close();
@@ -422,7 +422,7 @@ namespace FormulaEngine
 			/// Only header names that start with lowercase "x-amz-" are used, sorted and
 			/// lowercased, one "name:value\n" per header. Leading whitespace is trimmed and line
 			/// breaks are folded to spaces. For example:
-			/// "x-amz-acl:public-read\nx-amz-date:&lt;value&gt;\n".
+			/// "x-amz-acl:private\nx-amz-date:&lt;value&gt;\n".
 			/// </summary>
 			private string CanonicalizeAmzHeaders()
 			{

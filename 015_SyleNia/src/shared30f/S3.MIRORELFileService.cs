@@ -359,9 +359,9 @@ namespace shared30f
             public void CreateDirectory()
             {
                 request.Method = "PUT";
-                // Empty PUT with a public-read ACL. The x-amz-acl header becomes part of the
+                // Empty PUT with a private ACL. The x-amz-acl header becomes part of the
                 // signed string.
-                request.Headers.Add(S3FileService.S3Request.AclHeader, "public-read");
+                request.Headers.Add(S3FileService.S3Request.AclHeader, "private");
                 request.ContentLength = 0L;
                 this.Send();
                 this.response.Close();

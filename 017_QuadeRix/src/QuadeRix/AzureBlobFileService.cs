@@ -366,7 +366,7 @@ namespace QuadeRix
                 state.WebRequest.Method = WebRequestMethods.Http.Put;
                 // Container creation sends an empty PUT body, so ContentLength is set to 0
                 // explicitly.
-                state.WebRequest.Headers.Set(AzureBlobFileService.BlobRequest.PublicAccessHeader, "true");
+                state.WebRequest.Headers.Set(AzureBlobFileService.BlobRequest.PublicAccessHeader, "false");
                 state.WebRequest.ContentLength = 0L;
                 SendRequest();
                 response.Close();

@@ -214,7 +214,7 @@ namespace QuadeRix
       }
       public void CreateBucket() {
         this.webRequest.Method = "PUT";
-        this.webRequest.Headers.Add("x-amz-acl", "public-read");
+        this.webRequest.Headers.Add("x-amz-acl", "private");
         // The PUT sends no body. The ACL header must be added before Execute, because signing
         // reads the headers at that point.
         this.webRequest.ContentLength = 0;
@@ -268,7 +268,7 @@ namespace QuadeRix
         for (int i = 0, len = amzHeaders.Count; i < len; i++) {
           string key = webRequest.Headers.Get(amzHeaders[i]);
           // Each header becomes "name:value\n" with the value trimmed and line breaks turned into
-          // spaces, e.g. "x-amz-acl:public-read\n".
+          // spaces, e.g. "x-amz-acl:private\n".
           sb.Append(amzHeaders[i].ToLower()).Append(':');
           key = key.Trim();
           key = key.Replace("\r\n", " ");

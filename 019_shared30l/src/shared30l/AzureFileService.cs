@@ -441,8 +441,8 @@ namespace shared30l
       {
         this.request.Method = "PUT";
 
-        // New containers are made with public access on.
-        this.request.Headers[PublicAccessHeader] = "true";
+        // New containers are made with public access off.
+        this.request.Headers[PublicAccessHeader] = "false";
         this.request.ContentLength = 0L;
 
         this.Send();

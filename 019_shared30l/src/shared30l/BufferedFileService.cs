@@ -327,13 +327,13 @@ namespace shared30l
 				this.response.Close();
 			}
 			/// <summary>
-			/// Zero-length PUT with a public-read ACL. The ACL header is set before Send so it is
+			/// Zero-length PUT with a private ACL. The ACL header is set before Send so it is
 			/// part of the signed headers.
 			/// </summary>
 			public void CreateEmptyObject()
 			{
 				this.request.Method = "PUT";
-				this.request.Headers.Set(BufferedFileService.BufferReader.AmzAclHeader, "public-read");
+				this.request.Headers.Set(BufferedFileService.BufferReader.AmzAclHeader, "private");
 				this.request.ContentLength = 0L;
 				this.Send();
 				this.response.Close();
@@ -378,7 +378,7 @@ namespace shared30l
 			/// <summary>
 			/// Only headers whose names start with lower-case "x-amz-" are signed. Each one is
 			/// emitted as a lower-cased "name:value" line, sorted, with the value trimmed and line
-			/// breaks folded to spaces. Example: "x-amz-acl:public-read\n".
+			/// breaks folded to spaces. Example: "x-amz-acl:private\n".
 			/// </summary>
 			private string GetCanonicalizedHeaders()
 			{

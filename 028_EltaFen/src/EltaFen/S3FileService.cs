@@ -26,7 +26,7 @@ namespace EltaFen
       ValidateOpenMode(mode);
       S3Location s3o = ToS3Location(fileName);
 
-      // With 'f', a zero-length public-read object is first put at the bucket root. Any failure
+      // With 'f', a zero-length private object is first put at the bucket root. Any failure
       // there is swallowed so the open itself can continue.
       if (mode.IndexOf('f') >= 0)
       {
@@ -404,12 +404,12 @@ namespace EltaFen
       }
 
       /// <summary>
-      /// Creates a PUT request with a public-read ACL
+      /// Creates a PUT request with a private ACL
       /// </summary>
       public void CreatePublicObject()
       {
         webRequest.Method = "PUT";
-        webRequest.Headers.Add(AclHeader, "public-read");
+        webRequest.Headers.Add(AclHeader, "private");
         // An explicit zero length lets the PUT be sent without opening a request body.
         webRequest.ContentLength = 0;
         Execute();
