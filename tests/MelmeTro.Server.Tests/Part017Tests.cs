@@ -634,8 +634,8 @@ namespace MelmeTro.Server.Tests
             QuadeRix.RoutingFileService files = new QuadeRix.RoutingFileService(null);
             try
             {
-                files.CreateDir("s3" + host + "/box/?ContentType=text/plain&AccessKey=a&SecretKey=b");
-                files.CreateDir("mscs" + host + "/acct/box?ContentType=text/plain&SharedKey=c2VjcmV0");
+                files.CreateDir("s3" + host + "/box/?AccessKey=a&SecretKey=b");
+                files.CreateDir("mscs" + host + "/acct/box?SharedKey=c2VjcmV0");
             }
             finally
             {

@@ -288,7 +288,7 @@ namespace QuadeRix
             }
             private void LoadConnectionProperties(Uri uri)
             {
-                IEnumerator enumerator = ParamEntry.ParseParams(uri.Query, '&').GetEnumerator();
+                IEnumerator enumerator = ParamEntry.ParseParams(uri.Query.TrimStart('?'), '&').GetEnumerator();
                 while (((IEnumerator)enumerator).MoveNext())
                 {
                     ParamEntry pair = (ParamEntry)enumerator.Current;

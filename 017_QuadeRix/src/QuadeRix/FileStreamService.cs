@@ -131,7 +131,7 @@ namespace QuadeRix
       }
       private void parseQuery(Uri url)
       {
-        foreach (ParamEntry data in ParamEntry.ParseParams(url.Query, '&'))
+        foreach (ParamEntry data in ParamEntry.ParseParams(url.Query.TrimStart('?'), '&'))
         {
           if (data.MatchesName("ContentType"))
           {
