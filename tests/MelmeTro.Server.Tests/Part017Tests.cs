@@ -705,6 +705,23 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("TLSv1.1,TLSv1.2", oftp.SslProtocols());
         }
 
+        // The "*" cipher suite list neither offers nor takes RC4, DES or MD5 suites; one named
+        // outright still is.
+        [Fact]
+        public void TheWildcardSuiteListLeavesOutRc4DesAndMd5()
+        {
+            int[] offered = QuadeRix.CipherSuite.ResolveSuiteList("*", 771, false);
+            Assert.Contains(47, offered);
+            Assert.DoesNotContain(4, offered);
+            Assert.DoesNotContain(5, offered);
+            Assert.DoesNotContain(9, offered);
+            Assert.Null(QuadeRix.CipherSuite.SelectSuite(new[] { 24, 26 }, null, "*", false, false));
+            Assert.Equal(new[] { 5 }, QuadeRix.CipherSuite.ResolveSuiteList("TLS_RSA_WITH_RC4_128_SHA", 771, false));
+            Assert.Equal("TLS_DH_anon_WITH_RC4_128_MD5", QuadeRix.CipherSuite.SelectSuite(new[] { 24 }, null, "TLS_DH_anon_WITH_RC4_128_MD5", false, false).ToString());
+            Assert.Null(QuadeRix.CipherSuite2.SelectSuites(new[] { 26 }, null, "*", false));
+            Assert.Equal("TLS_DH_ANON_WITH_DES_CBC_SHA", QuadeRix.CipherSuite2.SelectSuites(new[] { 26 }, null, "TLS_DH_ANON_WITH_DES_CBC_SHA", false).ToString());
+        }
+
         // An empty SSH cipher or MAC list takes the default list, not "none".
         [Fact]
         public void AnEmptySshCipherOrMacListTakesTheDefaults()

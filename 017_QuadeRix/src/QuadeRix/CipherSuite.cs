@@ -58,7 +58,7 @@ namespace QuadeRix
 		private byte[] macKey;
 		private SymmetricAlgorithm cipher;
 		private ICryptoTransform decryptor;
-		private MelmeTro.help.mft.pg_startoftppartner_rst.TransformState state;
+		private MelmeTro.help.mft.pg_startoftppartner_rst.TransformState state = new MelmeTro.help.mft.pg_startoftppartner_rst.TransformState();
 	
 		#endregion
 	
@@ -258,6 +258,11 @@ namespace QuadeRix
 		    return this.exchangeKind == ExchangeAnonymous || this.exchangeKind == ExchangePsk;
 		}
 	
+	    public bool IsBroken()
+		{
+		    return this.GetHashName() == "MD5" || this.algorithmName == "RC4" || this.algorithmName == "DES";
+		}
+	
 	    public bool RequiresRsa()
 		{
 		    return this.exchangeKind == ExchangeRsa || this.exchangeKind == ExchangeDhe || this.exchangeKind == ExchangeDhAnon || this.exchangeKind == ExchangeFixed || this.exchangeKind == ExchangeExport;
@@ -325,7 +330,7 @@ namespace QuadeRix
 			    for (int index = 0; index < CipherSuite.suiteList.GetCount(); index++)
 			    {
 				    CipherSuite suite = (CipherSuite) CipherSuite.suiteList.GetItem(index);
-				    if (suite.IsVersionSupported(version))
+				    if (suite.IsVersionSupported(version) && (allowExport || !suite.IsBroken()))
 				    {
 					    SessionHandler.CollectState<ArrayList, object>(suites, suite, 592, 565);
 				    }
@@ -375,6 +380,10 @@ namespace QuadeRix
 				    continue;
 				}
 			    if (!anyName && !suite.MatchesName(names))
+				{
+				    continue;
+				}
+			    if (anyName && !allowExport && suite.IsBroken())
 				{
 				    continue;
 				}

@@ -289,6 +289,9 @@ namespace QuadeRix {
 				if (!matchAll && !suite.MatchesName(text)) {
 					continue;
 				}
+				if (matchAll && suite.keyLength <= 8) {
+					continue;
+				}
 				if (suite.IsAnonymous() && !excludeAnonymous) {
 					SessionHandler.CollectState(candidates, suite, 425, 460);
 				} else if (publicKey != null) {
