@@ -608,7 +608,8 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("https://s3.us-east-2.amazonaws.com", s3.ResolveHost("Url"));
         }
 
-        // A folder that the file service makes on S3 or Azure storage is a private bucket or
+        // A folder that the file service makes on S3 or Azure storage, its keys first on the URL's
+        // query, is a private bucket or
         // container: the request asks for no public access.
         [Fact]
         public void FoldersMadeOnS3AndAzureStorageArePrivate()
