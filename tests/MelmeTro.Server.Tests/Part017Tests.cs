@@ -609,8 +609,7 @@ namespace MelmeTro.Server.Tests
         }
 
         // A folder that the file service makes on S3 or Azure storage, its keys first on the URL's
-        // query, is a private bucket or
-        // container: the request asks for no public access.
+        // query, is a private bucket or container: the request asks for no public access.
         [Fact]
         public void FoldersMadeOnS3AndAzureStorageArePrivate()
         {
