@@ -864,7 +864,7 @@ internal sealed class OperationService : ServiceBase
         {
           lin.g = value;
         }
-        else if (name.StartsWith("xs:type"))
+        else if ((name.StartsWith("type")) && ns.Equals("xs"))
         {
           lin.L = value;
         }

@@ -764,7 +764,7 @@ public void OnElement(string name, string elname, string path, bool isFileBased)
                  ai.aie = v.ToLower().Equals("true") ? true : false;
             } else if(nm.StartsWith("def")) {
                  ai.q = value;
-            } else if(nm.StartsWith("xs:type")) {
+            } else if(nm.StartsWith("type") && nspace.Equals("xs")) {
                  ai.J = value;
             } else if(nm.StartsWith("value")) {
                  string strvals = value;

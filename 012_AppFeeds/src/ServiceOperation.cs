@@ -641,7 +641,7 @@ namespace App.Feeds {
                     } else if (name.StartsWith("def"))
                     {
                         definition.DefaultValue = value;
-                    } else if (name.StartsWith("xs:type"))
+                    } else if (name.StartsWith("type") && prefix.Equals("xs"))
                     {
                         definition.DataType = value;
                     } else if (name.StartsWith("value"))

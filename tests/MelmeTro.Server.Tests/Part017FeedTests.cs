@@ -241,6 +241,31 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // The info of a script lists the xs:type of an input and an output and their other:
+        // attributes, each on its own item only.
+        [Fact]
+        public void AScriptsInfoListsTheXsTypeAndOtherAttributesOfItsInputsAndOutputs()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "typed.rsb"), "<rsb:info title=\"typed\"><input name=\"count\" xs:type=\"int\" other:hint=\"a number\"/><output name=\"text\" xs:type=\"string\"/></rsb:info>");
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                inputs["name"] = new List<string> { Path.Combine(dir, "typed.rsb") };
+                string json = Part013Tests.RunThroughEngine("rsbGetInfo", inputs);
+                Assert.Contains("\"info:datatype\":\"int\"", json);
+                Assert.Contains("\"info:datatype\":\"string\"", json);
+                Assert.Contains("\"other:hint\":\"a number\"", json);
+                Assert.DoesNotContain("\"info:type\":\"output\",\"other:hint\"", json);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         // The spreadsheet of @xls shows an input's value escaped in its cell.
         [Fact]
         public void TheSpreadsheetOfAScriptEscapesAnInputsValue()

@@ -448,6 +448,7 @@ namespace FormulaEngine {
           int index = 0;
           while ((index < this.dataAttributes.CountItems())) {
             output.ClearAttr("info:*");
+            output.ClearAttr("other:*");
             ProviderState attribute = (ProviderState)this.dataAttributes.GetObject(index);
 
             if ((RequestHelpers.EqualsIgnoreCase(attribute.Name, this.filterPattern) == false)) {
@@ -492,6 +493,7 @@ namespace FormulaEngine {
           int index = 0;
           while ((index < this.inputAttributes.CountItems())) {
             output.ClearAttr("info:*");
+            output.ClearAttr("other:*");
             ProviderState attribute = (ProviderState)this.inputAttributes.GetObject(index);
 
             if ((!(RequestHelpers.EqualsIgnoreCase(attribute.Name, this.filterPattern) == true && !dataNames.Contains(attribute.Name)))) {
@@ -534,6 +536,7 @@ namespace FormulaEngine {
             int index = 0;
             while ((index < this.namespacePrefixes.CountItems())) {
               output.ClearAttr("info:*");
+              output.ClearAttr("other:*");
               string prefix = (string)this.namespacePrefixes.GetObject(index);
               string uri = (string)this.namespaceUris.GetObject(index);
               output.SetAttr("info:prefix", prefix);
@@ -548,6 +551,7 @@ namespace FormulaEngine {
             int index = 0;
             while ((index < this.outputAttributes.CountItems())) {
               output.ClearAttr("info:*");
+              output.ClearAttr("other:*");
               ProviderState attribute = (ProviderState)this.outputAttributes.GetObject(index);
 
               if ((RequestHelpers.EqualsIgnoreCase(attribute.Name, this.filterPattern) == false)) {
@@ -731,7 +735,7 @@ namespace FormulaEngine {
           else if ((name.StartsWith("def"))) {
             attribute.DefaultValue = value;
           }
-          else if ((name.StartsWith("xs:type"))) {
+          else if ((name.StartsWith("type") && prefix.Equals("xs"))) {
             attribute.DataType = value;
           }
           else if ((name.StartsWith("value"))) {

@@ -742,6 +742,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				for (int count = 0; count < Attributes.CountItems(); count++)
 				{
 					formatItem.RemoveAttribute("info:*");
+					formatItem.RemoveAttribute("other:*");
 					ConnectionOptions di = (ConnectionOptions)Attributes.GetAt(count);
 					if (!RsbUtilities.EqualsInvariant(di.domain, NamePattern))
 					{
@@ -792,6 +793,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				for (int count = 0; count < Inputs.CountItems(); count++)
 				{
 					formatItem.RemoveAttribute("info:*");
+					formatItem.RemoveAttribute("other:*");
 					ConnectionOptions di = (ConnectionOptions)Inputs.GetAt(count);
 					if (!RsbUtilities.EqualsInvariant(di.domain, NamePattern) || NameTextHolder.ContainsValue<object, ArrayList>(rsbAttrSeq, di.domain, '˞', 733))
 					{
@@ -839,6 +841,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 					for (int count = 0; count < Prefixes.CountItems(); count++)
 					{
 						formatItem.RemoveAttribute("info:*");
+						formatItem.RemoveAttribute("other:*");
 						string di = (string)Prefixes.GetAt(count);
 						string att = (string)NamespaceUris.GetAt(count);
 
@@ -854,6 +857,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 					for (int count = 0; count < Outputs.CountItems(); count++)
 					{
 						formatItem.RemoveAttribute("info:*");
+						formatItem.RemoveAttribute("other:*");
 						ConnectionOptions di = (ConnectionOptions)Outputs.GetAt(count);
 						if (!RsbUtilities.EqualsInvariant(di.domain, NamePattern))
 						{
@@ -1054,7 +1058,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				ServerEntry pair = (ServerEntry)node.Namespaces.GetAt(i);
 				string pname = TransferEventsBase.EncodeValue<string>(pair.GetKey(), 'Ǳ', 490);
 				string sValue = pair.GetExtra() as string;
-				string name2 = TransferEventsBase.EncodeValue<string>(pair.GetAddress(), 'ć', 284);
+				string name2 = TransferEventsBase.EncodeValue<string>(pair.Namespace, 'ć', 284);
 				if (TextHelper2.Matches<string, string>(name2, "other", 151, 160))
 				{
 					knowl_input.retryPolicy.b(pname, sValue);
@@ -1139,7 +1143,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			{
 				ServerEntry pair = (ServerEntry)node.Namespaces.GetAt(i);
 				string pname = TransferEventsBase.EncodeValue<string>(pair.GetKey(), 'ȧ', 572);
-				string name2 = TransferEventsBase.EncodeValue<string>(pair.GetAddress(), 'Ʒ', 428);
+				string name2 = TransferEventsBase.EncodeValue<string>(pair.Namespace, 'Ʒ', 428);
 				string sValue = pair.GetExtra() as string;
 
 				if (TextHelper2.Matches<string, string>(name2, "other", 222, 233))
@@ -1257,7 +1261,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			{
 				ServerEntry pair = (ServerEntry)node.Namespaces.GetAt(i);
 				string lowername = pair.GetKey().ToLower();
-				string name2 = pair.GetAddress().ToLower();
+				string name2 = pair.Namespace.ToLower();
 				string sValue = pair.GetExtra() as string;
 				if (name2.Equals("other"))
 				{

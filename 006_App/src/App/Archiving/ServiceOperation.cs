@@ -823,7 +823,7 @@ namespace App.Archiving
                                     }
                                     else
                                     {
-                                        if (attrName.StartsWith("xs:type"))
+                                        if (attrName.StartsWith("type") && attrPrefix.Equals("xs"))
                                         {
                                             column.T = attrValue;
                                         }
