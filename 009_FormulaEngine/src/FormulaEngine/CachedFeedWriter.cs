@@ -229,7 +229,7 @@ namespace FormulaEngine
                 cacheFile = new FileEntry2(CacheFileName);
                 if (cacheFile.ExistsOnDisk())
                 {
-                    CachedDate = new System.DateTime(cacheFile.GetLastWriteUnixMillis()).ToString("r");
+                    CachedDate = new System.DateTime(UnixTime.FromUnixMillis(cacheFile.GetLastWriteUnixMillis())).ToString("r");
                     try
                     {
                         output = context.CreateItem();
