@@ -222,9 +222,10 @@ namespace FormulaEngine
 
         /// <summary>
         /// When the last step left extra bytes, meaning buffers[1] is SECBUFFER_EXTRA (5), those
-        /// bytes are the tail of the input in buffers[0]. They are copied to destination at offset,
-        /// and offset advances past them. For example, with 300 bytes of input and 40 extra bytes,
-        /// the copy starts at input + 260.
+        /// bytes are the tail of the input in buffers[0]. destination is the input array the last
+        /// step read from offset on; the extra bytes are moved to offset, and offset advances past
+        /// them. For example, with 300 bytes of input and 40 extra bytes, the copy starts at
+        /// input + 260.
         /// </summary>
         internal static unsafe void CopyExtraData(byte[] destination, SecBuffer[] buffers, ref int offset)
         {
@@ -235,10 +236,9 @@ namespace FormulaEngine
                 if (buffers[1].BufferType == 5u && buffers[1].cbBuffer > 0)
                 {
                     byte* target = destinationPointer + offset;
-                    // buffers[0] must still point into the pinned input array used by the last
-                    // step. Reading from it after that array has moved or been reused gives wrong
-                    // bytes.
-                    byte* source = buffers[0].pvBuffer + buffers[0].cbBuffer - buffers[1].cbBuffer;
+                    // The pointer in buffers[0] was only valid while the last step pinned the
+                    // input, so the extra bytes are read from destination, pinned here.
+                    byte* source = target + buffers[0].cbBuffer - buffers[1].cbBuffer;
                     PlatformInterop.MoveMemory(target, source, buffers[1].cbBuffer);
                     offset = offset + buffers[1].cbBuffer;
                 }
