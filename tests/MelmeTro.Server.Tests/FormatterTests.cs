@@ -18,5 +18,13 @@ namespace MelmeTro.Server.Tests
         {
             Assert.Equal("" + System.Math.Atan2(-1, -1), new Atn2Function().Format(new[] { "-1", "-1" }));
         }
+
+        [Fact]
+        public void DatePartsGiveMicrosecondsAndNanoseconds()
+        {
+            Assert.Equal("123456", new datename().Format(new[] { "microsecond", "2024-01-31 10:20:30.1234567" }));
+            Assert.Equal("123456700", new datename().Format(new[] { "ns", "2024-01-31 10:20:30.1234567" }));
+            Assert.Equal("123456", new datepart().Format(new[] { "mcs", "2024-01-31 10:20:30.1234567" }));
+        }
     }
 }

@@ -50,6 +50,26 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(4.25, System.Math.Round((double)values[6], 2));
         }
 
+        // WEEKDAY's return type 2 numbers Monday 1 through Sunday 7; 7 Jan 2024 is a Sunday.
+        [Fact]
+        public void WeekdayTypeTwoGivesSevenForSunday()
+        {
+            object[] values = Evaluate("WEEKDAY(DATE(2024,1,7),2)", "WEEKDAY(DATE(2024,1,8),2)");
+            Assert.Equal(7.0, System.Convert.ToDouble(values[0]));
+            Assert.Equal(1.0, System.Convert.ToDouble(values[1]));
+        }
+
+        // Serial 1 is 1 Jan 1900, serial 45292 is 1 Jan 2024, and 1904 serial 0 is 1 Jan 1904.
+        [Fact]
+        public void SerialNumbersReadAsTheirExcelDates()
+        {
+            object[] values = Evaluate("DAY(1)", "MONTH(1)", "DAY(45292)");
+            Assert.Equal(1.0, System.Convert.ToDouble(values[0]));
+            Assert.Equal(1.0, System.Convert.ToDouble(values[1]));
+            Assert.Equal(1.0, System.Convert.ToDouble(values[2]));
+            Assert.Equal(new System.DateTime(1904, 1, 1), DateHelper.FromSerialDate(0, true));
+        }
+
         // A sum range wider than the tested range is cut to the tested range's width, so each
         // tested cell pairs with the cell in the sum range's first column on its row.
         [Fact]

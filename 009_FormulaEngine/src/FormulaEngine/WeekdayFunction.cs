@@ -39,11 +39,11 @@ namespace FormulaEngine
                 case 1:
                 case 11:
                     break;
-                // Types 2 and 3 subtract and wrap when below zero, so zero is a possible result
-                // for these types.
+                // Type 2 wraps at zero or less, so Sunday is 7; type 3 wraps below zero, so
+                // Monday is 0.
                 case 2:
                     dayOfWeek -= 1;
-                    if (dayOfWeek < 0)
+                    if (dayOfWeek <= 0)
                         dayOfWeek += 7;
                     break;
                 case 3:

@@ -158,10 +158,10 @@ internal sealed class DateHelper
 		{
 			serial += 1462.0;
 		}
-		// Serial 60 is the nonexistent 29 Feb 1900; OLE Automation dates have no such day, so from
-		// 60 on the serial is one higher than the OA value. Example: serial 61 is 1 Mar 1900,
-		// which is OA 62 minus one... the shift keeps both scales aligned after the phantom day.
-		if (serial >= 60.0)
+		// Serial 60 is the nonexistent 29 Feb 1900; OLE Automation dates count 30 Dec 1899 as 0,
+		// so below 60 the serial is one lower than the OA value and from 61 on they agree.
+		// Example: serial 1 is 1 Jan 1900, OA 2; serial 61 is 1 Mar 1900, OA 61.
+		if (serial < 60.0)
 		{
 			serial += 1.0;
 		}

@@ -128,11 +128,11 @@ namespace MelmeTro.Formatters {
                 break;
             case 11:
                 //microsecond ---------------------------------------------
-                result = tmpDatetime.Format("");
+                result = "" + (tmpDatetime.GetTicks() % 10000000 / 10);
                 break;
             case 12:
                 //nanosecond ---------------------------------------------
-                result = tmpDatetime.Format("");
+                result = "" + (tmpDatetime.GetTicks() % 10000000 * 100);
                 break;
             case 13:
                 //tzoffset ---------------------------------------------
