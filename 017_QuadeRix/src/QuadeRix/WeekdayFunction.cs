@@ -41,8 +41,8 @@ namespace QuadeRix
 
             day = ExcelDate.Default.DayOfYear();
 
-            // Codes 1 and 11 keep the value unchanged; codes 2 and 3 subtract 1 or 2 and wrap
-            // negatives by adding 7.
+            // Codes 1 and 11 keep the value unchanged; code 2 subtracts 1 and wraps zero to 7,
+            // code 3 subtracts 2 and wraps negatives by adding 7.
             switch (returnType[0])
             {
                 case 1:
@@ -50,7 +50,7 @@ namespace QuadeRix
                     break;
                 case 2:
                     day--;
-                    if (day < 0)
+                    if (day <= 0)
                     {
                         day += 7;
                     }
