@@ -171,7 +171,7 @@ namespace SyleNia
 		/// end is clamped to items.Length. A separator goes before every item except index 0.
 		/// </summary>
 		public static string JoinRange(string separator, string[] items, int start, int end)
-		{ string result;if(null == items) {result = EmptyString;} else {end = Math.Min(end, items.Length);StringBuilderWrapper builder = new StringBuilderWrapper();for(int index = start; index < end; index++) {if(0 != index) {builder.AppendString(separator);}builder.AppendString(items[index]);}result = builder.ToString();}return result; }
+		{ string result;if(null == items) {result = EmptyString;} else {end = Math.Min(end, items.Length);StringBuilderWrapper builder = new StringBuilderWrapper();for(int index = start; index < end; index++) {if(start != index) {builder.AppendString(separator);}builder.AppendString(items[index]);}result = builder.ToString();}return result; }
 		/// <summary>
 		/// Each delimiter char ends a part, and the text after the last delimiter is added only if
 		/// it is non-empty, so "a," yields just "a". Empty parts between delimiters are kept only
