@@ -880,7 +880,7 @@ namespace App.Metadata
   
       builder = new TextBuilder();
         
-      builder.uk("");
+      builder.uk("xmlns");
   
       if(prefix.Equals("xmlns") == false)
       {

@@ -610,7 +610,7 @@ namespace HttpOpsl
 		public override string ToString()
 		{
 			object builder = (object)new TextBuilder2();
-			((TextBuilder2)builder).Append("");
+			((TextBuilder2)builder).Append("xmlns");
 			System.IEquatable<string> result;
 			if (!this.prefix.Equals("xmlns"))
 			{

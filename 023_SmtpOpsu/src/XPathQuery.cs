@@ -112,7 +112,7 @@ namespace SmtpOpsu {
 
 					public override string ToString() {
 						TextBuilder builder = new TextBuilder();
-						builder.Append("");
+						builder.Append("xmlns");
 						if (!names.Password.Equals("xmlns"))
 							builder.Append(":" + names.Password);
 						builder.Append("=\"" + names.HashName + "\"");

@@ -587,5 +587,25 @@ namespace MelmeTro.Server.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        // A namespace declaration is written as xmlns (the default one) or xmlns:prefix, as the
+        // Atom feed and entry writers and the WebDAV request bodies put it.
+        [Fact]
+        public void ANamespaceDeclarationIsWrittenWithXmlns()
+        {
+            Assert.Equal("xmlns=\"DAV:\"", new QuadeRix.XmlAttribute("DAV:", "xmlns").ToString());
+            Assert.Equal("xmlns:a=\"urn:x\"", new QuadeRix.XmlAttribute("urn:x", "a").ToString());
+            Assert.Equal("xmlns:a=\"urn:x\"", new SmtpOpsu.NamespaceNode("urn:x", "a").ToString());
+            QuadeRix.AtomEntry2 entry = new QuadeRix.AtomEntry2("t");
+            QuadeRix.ElementList decls = new QuadeRix.ElementList();
+            decls.Add(new QuadeRix.XmlAttribute("urn:x", "a"));
+            entry.SetNamespaceDecls(decls);
+            QuadeRix.ByteBuffer5 buffer = new QuadeRix.ByteBuffer5();
+            entry.WriteEntry(buffer);
+            Assert.Contains("<entry xmlns:a=\"urn:x\">", buffer.DecodeAll());
+            QuadeRix.AtomFeed feed = new QuadeRix.AtomFeed(new object(), new object());
+            feed.SetDocument(new QuadeRix.AtomFeed2());
+            Assert.Contains("<feed xmlns=\"http://www.w3.org/2005/Atom\">", System.Text.Encoding.UTF8.GetString(feed.GetBytes()));
+        }
     }
 }

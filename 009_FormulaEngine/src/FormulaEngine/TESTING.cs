@@ -620,7 +620,7 @@ namespace FormulaEngine
         public override string ToString()
         {
             TextBuilder2 builder = new TextBuilder2();
-            builder.AppendText("");
+            builder.AppendText("xmlns");
             if (!this.prefix.Equals("xmlns"))
             {
                 builder.AppendText(":" + this.prefix);

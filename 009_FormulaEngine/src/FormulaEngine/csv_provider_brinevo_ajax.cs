@@ -669,7 +669,7 @@ namespace FormulaEngine {
         public override string ToString()
         {
             TextBuilder builder = new TextBuilder();
-            builder.Append("");
+            builder.Append("xmlns");
             if (!this.prefix.Equals("xmlns"))
             {
                 builder.Append(":" + this.prefix);

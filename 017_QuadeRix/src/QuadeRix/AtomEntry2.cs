@@ -678,7 +678,7 @@ namespace QuadeRix
             for (int index = 0; index < this.namespaceDecls.GetCount(); index++)
             {
                 XmlAttribute decl = (XmlAttribute)this.namespaceDecls.GetItem(index);
-                buffer.AppendText(" ");
+                buffer.AppendText(" xmlns");
                 if (decl.GetName() != "xmlns")
                 {
                     buffer.AppendText(":");

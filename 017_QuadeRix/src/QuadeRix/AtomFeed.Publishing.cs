@@ -16,7 +16,7 @@ namespace QuadeRix
             for (int i = 0; i < context.Left.GetCount(); i++)
             {
                 XmlAttribute attribute = (XmlAttribute)context.Left.GetItem(i);
-                buffer.AppendText("");
+                buffer.AppendText(" " + XmlnsPrefix);
                 if (!TextHelper2.Matches<string, string>(attribute.GetName(), XmlnsPrefix, 165, 146))
                 {
                     buffer.AppendText(":");

@@ -634,7 +634,7 @@ namespace QuadeRix
         public override string ToString()
             {
             TextBuffer3 str = new TextBuffer3();
-            str.AppendString("");
+            str.AppendString("xmlns");
             if (!TextHelper2.Matches<string, string>(name, "xmlns", 13, 58))
                 str.AppendString(":" + name);
             str.AppendString("=\"" + valueHolder.Value + "\"");

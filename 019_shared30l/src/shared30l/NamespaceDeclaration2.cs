@@ -93,7 +93,7 @@ internal sealed class NamespaceDeclaration2 : CertificateBase {
     ///
     public override string ToString() {
         OutputBuffer a = new OutputBuffer();
-        a.nq("");
+        a.nq("xmlns");
         if (prefix != "xmlns") {
             a.nq(":" + prefix);
         }

@@ -422,7 +422,7 @@ namespace SFTPConnector10U {
 
         public override string ToString() {
             TextBuffer sb=new TextBuffer();
-            sb.Append("");
+            sb.Append("xmlns");
             if (Mode!="xmlns") {
                 sb.Append(":" + (Mode));
             }
