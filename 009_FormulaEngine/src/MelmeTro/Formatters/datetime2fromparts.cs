@@ -86,7 +86,7 @@ namespace MelmeTro.Formatters {
             string fractionStr = "" + fractions;
             if (precision > fractionStr.Length) {
                 for (int i = precision - fractionStr.Length; i > 0; i--) {
-                    fractionStr += "0";
+                    fractionStr = "0" + fractionStr;
                 }
             } else {
                 if (precision <= 0) {
