@@ -18,12 +18,12 @@ namespace MelmeTro.Formatters {
             if (param.Length != 1)
                 throw new RSBException("EXP", "Formatter accepts 1 valued parameter.");
 
-            float[] val = new float[1];
+            double[] val = new double[1];
 
-            if (!FormulaEngine.NumericHelper.TryParseFloat(param[0], val))
+            if (!FormulaEngine.NumericHelper.TryParseDouble(param[0], val))
                 FormulaEngine.NumericHelper.ThrowCastToFloat("EXP", param[0]);
 
-            string result = "" + Math.Pow(Math.E, (double)val[0]);
+            string result = "" + Math.Pow(Math.E, val[0]);
 
             return result;
         }
