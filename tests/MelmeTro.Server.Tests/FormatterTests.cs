@@ -26,5 +26,17 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("123456700", new datename().Format(new[] { "ns", "2024-01-31 10:20:30.1234567" }));
             Assert.Equal("123456", new datepart().Format(new[] { "mcs", "2024-01-31 10:20:30.1234567" }));
         }
+
+        [Fact]
+        public void Datetime2FromPartsScalesTheFractionToThePrecision()
+        {
+            Assert.Equal("2010-12-31 23:59:59.05", new datetime2fromparts().Format(new[] { "2010", "12", "31", "23", "59", "59", "5", "2" }));
+        }
+
+        [Fact]
+        public void ExpOfLogGivesTheNumberBack()
+        {
+            Assert.Equal("20", new exp().Format(new[] { "" + System.Math.Log(20) }));
+        }
     }
 }
