@@ -6,12 +6,12 @@ namespace App.Metadata
 	{
         public override object Evaluate(object[] args, ScanOptions options)
 		{
-			// A string operand means a text comparison through culture-sensitive CompareTo.
+			// A string operand means a text comparison through culture-sensitive Compare that ignores case.
 			if (args[0] is string || args[1] is string)
 			{
 				string left = StringUtil.ToText(args[0]);
                 string right = StringUtil.ToText(args[1]);
-				return (left.CompareTo(right) == 0);
+				return (string.Compare(left, right, true) == 0);
 			}
 			double[] dbl1 = new double[1];
             double[] dbl2 = new double[2];

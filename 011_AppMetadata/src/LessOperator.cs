@@ -12,7 +12,7 @@ namespace App.Metadata
 			{
 				string left = StringUtil.ToText(args[0]);
                 string right = StringUtil.ToText(args[1]);
-				return (left.CompareTo(right) < 0);
+				return (string.Compare(left, right, true) < 0);
 			}
 			double[] dbl1 = new double[1];
             double[] dbl2 = new double[1];

@@ -7,12 +7,12 @@ namespace App.Metadata
         public override object Evaluate(object[] args, ScanOptions options)
 		{
 			// A string operand means a text comparison, so equality follows culture-sensitive
-			// CompareTo.
+			// Compare that ignores case.
 			if (args[0] is string || args[1] is string)
 			{
                 string left = StringUtil.ToText(args[0]);
                 string right = StringUtil.ToText(args[1]);
-				return (!(left.CompareTo(right) == 0));
+				return (!(string.Compare(left, right, true) == 0));
 			}
 			double[] leftNumber = new double[1];
 			double[] rightNumber = new double[2];

@@ -59,6 +59,14 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(1.0, System.Convert.ToDouble(values[1]));
         }
 
+        // Texts are compared as Excel compares them, ignoring letter case: "abc" = "ABC" is true.
+        [Fact]
+        public void TextComparisonsIgnoreLetterCase()
+        {
+            object[] values = Evaluate("\"abc\"=\"ABC\"", "\"abc\"<>\"ABC\"", "\"ABC\"<=\"abc\"", "\"abc\">\"ABC\"");
+            Assert.Equal(new object[] { true, false, true, false }, values);
+        }
+
         // Serial 1 is 1 Jan 1900, serial 45292 is 1 Jan 2024, and 1904 serial 0 is 1 Jan 1904.
         [Fact]
         public void SerialNumbersReadAsTheirExcelDates()

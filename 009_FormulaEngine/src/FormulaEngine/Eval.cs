@@ -95,13 +95,13 @@ namespace FormulaEngine
 			// strings compare as text, everything else as numbers
 			double[] left;
 			double[] right;
-			// If either side is a string, both sides are compared as text with String.CompareTo,
-			// which is culture-sensitive and not ordinal.
+			// If either side is a string, both sides are compared as text with String.Compare,
+			// which is culture-sensitive, not ordinal, and ignores letter case.
 			if (args[0] is string || args[1] is string)
 			{
 				string leftText = FormulaUtil.ToText(args[0]);
 				string rightText = FormulaUtil.ToText(args[1]);
-				return (leftText.CompareTo(rightText) > 0);
+				return (string.Compare(leftText, rightText, true) > 0);
 		}
 			left = new double[1];
 			right = new double[1];

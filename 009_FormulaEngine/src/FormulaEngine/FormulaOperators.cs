@@ -47,9 +47,9 @@ namespace FormulaEngine
             {
                 leftText = FormulaUtil.ToText(args[0]);
                 rightText = FormulaUtil.ToText(args[1]);
-                // String.CompareTo uses the current culture, so the order of text can depend on
-                // the culture the program runs under.
-                result = leftText.CompareTo(rightText) >= 0;
+                // String.Compare uses the current culture, so the order of text can depend on
+                // the culture the program runs under; letter case is ignored, as in Excel.
+                result = string.Compare(leftText, rightText, true) >= 0;
             }
             else
             {
@@ -266,7 +266,7 @@ namespace FormulaEngine
             {
                 leftText = FormulaUtil.ToText(args[0]);
                 rightText = FormulaUtil.ToText(args[1]);
-                result = leftText.CompareTo(rightText) < 0;
+                result = string.Compare(leftText, rightText, true) < 0;
             }
             else
             {
@@ -309,7 +309,7 @@ namespace FormulaEngine
             {
                 leftText = FormulaUtil.ToText(args[0]);
                 rightText = FormulaUtil.ToText(args[1]);
-                result = leftText.CompareTo(rightText) <= 0;
+                result = string.Compare(leftText, rightText, true) <= 0;
             }
             else
             {
@@ -400,7 +400,7 @@ namespace FormulaEngine
     }
     /// <summary>
     /// Inequality follows the same text-or-number split as the other comparisons. In the text path
-    /// it is true whenever CompareTo does not report equal text.
+    /// it is true whenever a comparison that ignores letter case does not report equal text.
     /// </summary>
     internal sealed class NotEqualOperator : BinaryOperator
     {
@@ -414,7 +414,7 @@ namespace FormulaEngine
             {
                 leftText = FormulaUtil.ToText(args[0]);
                 rightText = FormulaUtil.ToText(args[1]);
-                result = !(leftText.CompareTo(rightText) == 0);
+                result = !(string.Compare(leftText, rightText, true) == 0);
             }
             else
             {
@@ -444,8 +444,8 @@ namespace FormulaEngine
         }
     }
     /// <summary>
-    /// In the text path, equality means CompareTo returns 0. Because that comparison depends on the
-    /// culture, this is not the same as checking the characters one by one.
+    /// In the text path, equality means a culture comparison that ignores letter case returns 0, so
+    /// "a" = "A" is true, as in Excel; this is not the same as checking the characters one by one.
     /// </summary>
     internal sealed class EqualOperator : BinaryOperator
     {
@@ -459,7 +459,7 @@ namespace FormulaEngine
             {
                 leftText = FormulaUtil.ToText(args[0]);
                 rightText = FormulaUtil.ToText(args[1]);
-                result = leftText.CompareTo(rightText) == 0;
+                result = string.Compare(leftText, rightText, true) == 0;
             }
             else
             {
