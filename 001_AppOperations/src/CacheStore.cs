@@ -189,26 +189,20 @@ namespace App.Operations
 			try
 			{
 				string query = CacheDatabase.su(tableName != null && tableName.Length > 0 ? tableName : DataTableName, null);
-				bool namespacesLoaded = false;
+				// Check if we have a namespace table defined and if so
+				// import its values, before the rows take the statement.
+				if (CacheDatabase.sI(database, NamespaceTableName))
+				{
+					// We have a namespace table! Let's retrieve it.
+					// and import it into the hash.
+					LoadNamespaces(database, context.nj(), ItemType);
+				}
 				database.PrepareStatement(query);
 				database.ExecuteReader();
 				// Loop through quering each row.				
 				while (database.Next() == true)
 				{
 					Feed item = context.nj();
-					
-					// Check if we have a namespace table defined and if so
-					// import its values.
-					if (!namespacesLoaded)
-					{
-						namespacesLoaded = true;
-						if (CacheDatabase.sI(database, NamespaceTableName))
-						{
-							// We have a namespace table! Let's retrieve it.
-							// and import it into the hash.
-							LoadNamespaces(database, item, ItemType);
-						}			
-					}
 					
 					// Assemble hash from the column.					
 					int columnCount = database.GetColumnCount();

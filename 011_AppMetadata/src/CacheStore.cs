@@ -130,22 +130,16 @@ namespace App.Metadata
             try
             {
                 string sql = DbHelper.ut(table != null && table.Length > 0 ? table : DataTableName, null);
-                bool namespacesRead = false;
+                if (DbHelper.uS(db, NamespaceTableName))
+                {
+                    ReadNamespaces(db, context.PeekOutput(), ItemType);
+                }
+
                 db.PrepareStatement(sql);
                 db.ExecuteReader();
                 while (db.Next())
                 {
                     RsbItem item = context.PeekOutput();
-                    if (!namespacesRead)
-                    {
-                        if (DbHelper.uS(db, NamespaceTableName))
-                        {
-                            ReadNamespaces(db, item, ItemType);
-                        }
-
-                        namespacesRead = true;
-                    }
-
                     int columnCount = db.GetColumnCount();
                     for (int i = 0; i < columnCount; i++)
                     {

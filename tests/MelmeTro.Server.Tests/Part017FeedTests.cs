@@ -469,6 +469,35 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void ASqliteCacheGivesItsMetaAndEveryRow()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string db = Path.Combine(dir, "cache.db");
+                Engine.Call("sqliteNonQuery", "database", db, "query", "CREATE TABLE meta (title TEXT)");
+                Engine.Call("sqliteNonQuery", "database", db, "query", "INSERT INTO meta VALUES ('cached')");
+                Engine.Call("sqliteNonQuery", "database", db, "query", "CREATE TABLE data (name TEXT)");
+                Engine.Call("sqliteNonQuery", "database", db, "query", "INSERT INTO data VALUES ('one'), ('two'), ('three')");
+                Engine.Call("sqliteNonQuery", "database", db, "query", "CREATE TABLE namespace (type TEXT, prefix TEXT, xnamespace TEXT)");
+                string script = Path.Combine(dir, "cached.rsb");
+                File.WriteAllText(script, "<rsb:script xmlns:rsb=\"http://www.rssbus.com/ns/rsbscript/2\"><rsb:cache file=\"" + db + "\" duration=\"10\" format=\"sqlite\"/><rsb:set attr=\"name\" value=\"fresh\"/><rsb:push/></rsb:script>");
+                File.SetLastWriteTimeUtc(script, System.DateTime.UtcNow.AddMinutes(-5));
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                string json = Part013Tests.RunThroughEngine(script, inputs);
+                Assert.Contains("\"name\":\"one\"", json);
+                Assert.Contains("\"name\":\"three\"", json);
+                Assert.DoesNotContain("fresh", json);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void AFeedFileKeepsACharacterThatStraddlesTwoReadChunks()
         {
             string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());

@@ -148,7 +148,10 @@ namespace FormulaEngine
 				String sql = SqlHelper.BuildSelect((tableName != null && 
 					tableName.Length > 0) ? tableName : DataTableName, null);
 
-				bool namespacesLoaded = false;
+				if (SqlHelper.TableExists(db, NamespaceTableName))
+				{
+					LoadNamespaces(db, context.CurrentOutput(), ItemType);
+				}
 
 				db.PrepareStatement(sql);
 
@@ -157,16 +160,6 @@ namespace FormulaEngine
 				while (db.Next())
 				{
 					AttributeItem item = context.CurrentOutput();
-
-					if (!namespacesLoaded)
-					{
-						if (SqlHelper.TableExists(db, NamespaceTableName))
-						{
-							LoadNamespaces(db, item, ItemType);
-						}
-
-						namespacesLoaded = true;
-					}
 
 					int columnCount = db.GetColumnCount();
 					for (int i = 0; i < columnCount; i++)

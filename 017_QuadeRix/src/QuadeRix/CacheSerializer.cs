@@ -738,28 +738,24 @@ namespace QuadeRix
       
       /// <summary>
       /// One extra item from the context is reused for every row. The item namespaces are applied
-      /// only on the first row. Null fields are skipped. The item is cleared after each
-      /// notification, so the next row does not inherit stale attributes.
+      /// once, before the rows are read, as the database runs one statement at a time. Null
+      /// fields are skipped. The item is cleared after each notification, so the next row does
+      /// not inherit stale attributes.
       /// </summary>
       private static void ReadData(SqlDatabase db, ScriptContext context, string table)
       {
          try
          {
             string query = DatabaseHelper.BuildSelect(table != null && table.Length > 0 ? table : DataTable, null);
-            bool namespacesRead = false;
+            if (DatabaseHelper.TableExists(db, NamespaceTable))
+            {
+               ReadNamespaces(db, context.PeekExtraItem(), ItemType);
+            }
             db.PrepareCommand(query);
             db.ExecuteQuery();
             while (db.HasRows())
             {
                ChannelInfo item = context.PeekExtraItem();
-               if (!namespacesRead)
-               {
-                  if (DatabaseHelper.TableExists(db, NamespaceTable))
-                  {
-                     ReadNamespaces(db, item, ItemType);
-                  }
-                  namespacesRead = true;
-               }
                int count = db.FieldCount();
                for (int i = 0; i < count; i++)
                {
@@ -800,13 +796,16 @@ namespace QuadeRix
             string query = DatabaseHelper.BuildSelect(MetaTable, null);
             db.PrepareCommand(query);
             db.ExecuteQuery();
-            int count = db.FieldCount();
-            for (int i = 0; i < count; i++)
+            if (db.HasRows())
             {
-               string value = db.GetText(i);
-               if (value != null)
+               int count = db.FieldCount();
+               for (int i = 0; i < count; i++)
                {
-                  meta.WriteAttr(db.GetString(i), value);
+                  string value = db.GetText(i);
+                  if (value != null)
+                  {
+                     meta.WriteAttr(db.GetString(i), value);
+                  }
                }
             }
          }

@@ -117,18 +117,13 @@ namespace EltaFen
       try
       {
         string query = (string)DatabaseHelper.Q((table != null && table.Length > 0) ? table : DataTable, null);
-        bool namespacesRead = false;
+        if (DatabaseHelper.k(db, NamespaceTable))
+          ReadNamespaces(db, (FeedData)context.PopScope(), ItemType);
         db.s(query);
         db.G();
         while (db.X())
         {
           FeedData item = (FeedData)context.PopScope();
-          if (!namespacesRead)
-          {
-            if (DatabaseHelper.k(db, NamespaceTable))
-              ReadNamespaces(db, item, ItemType);
-            namespacesRead = true;
-          }
 
           int count = db.s();
           for (int i = 0; i < count; i++)
@@ -168,13 +163,16 @@ namespace EltaFen
         db.s(query);
         db.G();
 
-        int count = db.s();
-
-        for (int i = 0; i < count; i++)
+        if (db.X())
         {
-          string value = db.R(i) as string;
-          if (value != null)
-            meta.yO(db.H(i), value);
+          int count = db.s();
+
+          for (int i = 0; i < count; i++)
+          {
+            string value = db.R(i) as string;
+            if (value != null)
+              meta.yO(db.H(i), value);
+          }
         }
       }
       catch (Exception ex)
