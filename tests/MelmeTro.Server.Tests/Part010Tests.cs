@@ -85,6 +85,17 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void ExecuteQueryWithoutAContextGivesAReaderOfTheRows()
+        {
+            SqliteOpsx.SqliteDatabase crud = new MelmeTro.SqliteOps.SqliteDbCrud(4);
+            crud.SetCredentials(null, "Version=3,uri=file:" + database, null, null);
+            SqliteOpsx.SqliteCommandBase reader = crud.ExecuteQuery("SELECT name FROM people ORDER BY id");
+            Assert.True(reader.Read());
+            Assert.Equal("Ann", reader.GetColumnValue(0));
+            reader.Close();
+        }
+
+        [Fact]
         public void ABadStatementGivesItsError()
         {
             Exception e = Assert.ThrowsAny<Exception>(() => Exec("sqliteQuery", "query", "SELEC name FROM people"));

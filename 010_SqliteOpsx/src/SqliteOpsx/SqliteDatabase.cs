@@ -249,7 +249,11 @@ namespace SqliteOpsx
 			} catch (Exception ex) {
 				throw new SqliteUtilityException("query: " + query + ": " + GetErrorMessage(ex));
 			} finally {
-				this.ReleaseConnection();
+				// Without a context the open reader goes back to the caller, so its connection
+				// stays open until the next call on this instance releases it.
+				if (context != null) {
+					this.ReleaseConnection();
+				}
 			}
 		}
 

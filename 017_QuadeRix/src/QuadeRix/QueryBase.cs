@@ -513,7 +513,12 @@ namespace QuadeRix
 			}
 			finally
 			{
-				ReleaseConnection();
+				// Without a context the open reader goes back to the caller, so its connection
+				// stays open until the next call on this instance releases it.
+				if (context != null)
+				{
+					ReleaseConnection();
+				}
 			}
 		}
 
