@@ -505,13 +505,13 @@ namespace App.Metadata
 		/// </summary>
 		private void ExtractEntries(bool q, string u)
 		{
+			if (base.IsProcessing())
+			{
+				ThrowError(125, "Component is busy.");
+			}
 			try
 			{
 				aborted = false;
-				if (base.IsProcessing())
-				{
-					ThrowError(125, "Component is busy.");
-				}
 				// The entry list is read only when it has not been loaded yet (state 1 means it is
 				// loaded).
 				if (state != 1)

@@ -435,13 +435,13 @@ namespace ZipOpsc
 		private void RunCore(bool filtered, String filter)
 		{
 			int index;
+			if (base.IsBusy())
+			{
+				Fail(125, "Component is busy.");
+			}
 			try
 			{
 				kb = false;
-				if (base.IsBusy())
-				{
-					Fail(125, "Component is busy.");
-				}
 				// Any state other than 1 means an earlier run was left open, so it is finished
 				// before a new one begins.
 				if (jy != 1)

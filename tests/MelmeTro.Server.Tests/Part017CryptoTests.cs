@@ -353,6 +353,59 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(first, keys.GetSalt());
         }
 
+        // An extraction started from a handler while one runs is refused as busy; the running one
+        // keeps its entry list and delivers every entry.
+        [Fact]
+        public void AnExtractionStartedWhileOneRunsIsRefusedAndTheFirstCarriesOn()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "busyzip-" + Guid.NewGuid().ToString("N") + ".zip");
+            using (var zip = new System.IO.Compression.ZipArchive(System.IO.File.Create(path), System.IO.Compression.ZipArchiveMode.Create))
+            {
+                foreach (string name in new[] { "a.txt", "b.txt" })
+                    using (System.IO.StreamWriter writer = new System.IO.StreamWriter(zip.CreateEntry(name).Open())) writer.Write("text of " + name);
+            }
+            try
+            {
+                QuadeRix.ZipArchiver archiver = new QuadeRix.ZipArchiver(null, new object());
+                archiver.SetStreamingEnabled(true);
+                archiver.SetWriteToFile(false);
+                ReenteringSink sink = new ReenteringSink { Archiver = archiver };
+                archiver.Listener = sink;
+                archiver.SetArchivePath(path);
+                archiver.ExtractMatching("*");
+                Assert.Contains("busy", sink.Refusal);
+                Assert.Equal("text of a.txttext of b.txt", sink.Text.ToString());
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
+        private sealed class ReenteringSink : QuadeRix.IListSink
+        {
+            public QuadeRix.ZipArchiver Archiver;
+            public string Refusal;
+            public readonly System.Text.StringBuilder Text = new System.Text.StringBuilder();
+
+            public void OnBlockStart(int index, bool[] flags)
+            {
+                if (Refusal != null) return;
+                try { Archiver.ExtractMatching("*"); }
+                catch (Exception e) { Refusal = e.Message; }
+            }
+
+            public void ReportProgress(byte[] data, string name, long offset, int length)
+            {
+                if (data != null) Text.Append(System.Text.Encoding.ASCII.GetString(data));
+            }
+
+            public void OnFilesListed(int code, string[] files) { }
+            public void OnEntries(string[] names, bool[] flags) { }
+            public void OnFileStart(string name, int index, int count, string text, bool[] flags) { }
+            public void OnEnd(int code) { }
+        }
+
         // The issuer name of a loaded trust request is written back escaped in the trust response.
         [Fact]
         public void TrustResponseEscapesTheLoadedIssuerName()

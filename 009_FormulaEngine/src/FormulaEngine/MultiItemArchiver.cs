@@ -430,13 +430,13 @@ namespace FormulaEngine
 
         private void RunOperation(bool selective, string filter)
         {
+            if (base.IsBusy())
+            {
+                this.ThrowError(125, "Component is busy.");
+            }
             try
             {
                 AbortRequested = false;
-                if (base.IsBusy())
-                {
-                    this.ThrowError(125, "Component is busy.");
-                }
                 // Items are scanned only when no earlier scan left state 1.
                 if (OperationState != 1)
                 {

@@ -491,11 +491,11 @@ namespace FenreNix
 
 		private void processArchive(bool extract, string filter)
 		{
+			if (base.EnsureMasterThread())
+				ThrowError(125, "Component is busy.");
 			try
 			{
 				Aborted = false;
-				if (base.EnsureMasterThread())
-					ThrowError(125, "Component is busy.");
 				// The archive is opened only if the component is not already in state 1.
 				if (State != 1)
 					Open();

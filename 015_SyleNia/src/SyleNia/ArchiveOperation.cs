@@ -442,11 +442,11 @@ namespace SyleNia {
             int index;
             object error;
 
+            if (base.N()) {
+                Q(125, "Component is busy.");
+            }
             try {
                 op = false;
-                if (base.N()) {
-                    Q(125, "Component is busy.");
-                }
                 // Entries are prepared only if the component is not already in state 1.
                 if (base.o != 1) {
                     PrepareEntries();

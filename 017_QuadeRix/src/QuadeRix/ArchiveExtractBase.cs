@@ -500,13 +500,13 @@ namespace QuadeRix
 
 		private void Run(bool selectedOnly, string pattern)
 		{
+			if (H())
+			{
+				base.q(125, "Component is busy.");
+			}
 			try
 			{
 				i = false;
-				if (H())
-				{
-					base.q(125, "Component is busy.");
-				}
 				if (B != 1)
 				{
 					PrepareRun();

@@ -469,12 +469,11 @@ namespace QuadeRix {
     }
 
     private void RunExtraction(bool filtered, string patterns) {
+      if (base.IsDeliveryMode()) {
+        ThrowError(125, "Component is busy.");
+      }
       try {
         HasFailed = false;
-
-        if (base.IsDeliveryMode()) {
-          ThrowError(125, "Component is busy.");
-        }
 
         // State 1 means idle. Any other state is reset first so a new run does not inherit a
         // half-finished one.

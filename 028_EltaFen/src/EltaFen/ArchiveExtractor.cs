@@ -516,13 +516,13 @@ namespace EltaFen
 
         private void RunExtraction(bool selectedOnly, string filter)
         {
+            if (base.PopMasterThread())
+            {
+                ThrowError(125, "Component is busy.");
+            }
             try
             {
                 base.Done = false;
-                if (base.PopMasterThread())
-                {
-                    ThrowError(125, "Component is busy.");
-                }
                 // Any state other than idle (1) is reset before a new run starts.
                 if (State != 1)
                 {

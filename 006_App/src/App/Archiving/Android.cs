@@ -1333,13 +1333,13 @@ namespace App.Archiving
 
 		private void RunExtraction(bool filtered, string pattern)
 		{
+			if (base.IsBusy())
+			{
+				this.ThrowError(125, "Component is busy.");
+			}
 			try
 			{
 				Aborted = false;
-				if (base.IsBusy())
-				{
-					this.ThrowError(125, "Component is busy.");
-				}
 
 				// Entries are rescanned unless a previous run left State at 1.
 				if (State != 1)
