@@ -100,8 +100,8 @@ namespace App.Metadata
                 if (firstBlock != null && firstDone == false)
                 {
                     firstBlock.M(context);
-                    firstDone = true;
                 }
+                firstDone = true;
 
                 ObjectList tmp_loops = node.GetChildren();
                 ObjectEnumerator children = tmp_loops.CreateEnumerator();
@@ -379,8 +379,7 @@ namespace App.Metadata
                 sourceItem = null;
             }
 
-            // The last block runs only when the first block ran; with no first block, firstDone
-            // stays false and the last block is skipped.
+            // The last block runs only when at least one iteration ran.
             if (lastBlock != null && firstDone == true)
                 lastBlock.M(context);
         }

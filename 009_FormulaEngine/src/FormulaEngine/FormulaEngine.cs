@@ -530,8 +530,8 @@ namespace FormulaEngine {
             try {
                 if (firstHandler != null && !firstExecuted) {
                     firstHandler.Execute(context);
-                    firstExecuted = true;
                 }
+                firstExecuted = true;
                 ObjectList3 children = node.GetChildren();
                 for (ArrayListCursor cursor = children.CreateCursor();cursor.IsAtEnd();) {
                     XmlNode child = (XmlNode)cursor.NextItem();
@@ -771,8 +771,7 @@ namespace FormulaEngine {
                 context.TryPopInput();
                 sourceItem = null;
             }
-            // The last handler runs only if the first handler actually ran, and that happens only
-            // when at least one iteration ran.
+            // The last handler runs only when at least one iteration ran.
             if (lastHandler != null && firstExecuted) {
                 lastHandler.Execute(context);
             }

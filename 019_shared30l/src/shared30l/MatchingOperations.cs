@@ -723,8 +723,8 @@ namespace shared30l
 				bool skip = firstNode == null || firstProcessed;
 				if (!skip) {
 					firstNode.Process (session);
-					firstProcessed = true;
 				}
+				firstProcessed = true;
 
 				StringList children = node.ToList ();
 				AttributeEnumerator iterator = children.nt ();
@@ -1049,7 +1049,7 @@ namespace shared30l
 				sourceItem = null;
 			}
 
-			// The last tag runs only if the first tag ran during this call.
+			// The last tag runs only if an iteration ran during this call.
 			skip = lastTag == null || !firstProcessed;
 			if (!skip) {
 				lastTag.Process (session);
