@@ -145,9 +145,10 @@ namespace App.Metadata
 			String iUrl = FormatValues(nprops.GetValues("rsb:infourl", true));
 			String iDesc = FormatValues(nprops.GetValues("phone:shortdesc", true));
 			if (WebUtils.IsNullOrEmpty(iUrl) == false) {
-				output.uk("        <h3 class=\"ui-li-heading\"><a href=\"").uk(iUrl).uk("\" rel=\"external\">").uk(name).uk("");
+				output.uk("        <h3 class=\"ui-li-heading\"><a href=\"").uk(iUrl).uk("\" rel=\"external\">").uk(name).uk("</a></h3>\n");
+			} else {
+				output.uk("        <h3 class=\"ui-li-heading\"><a href=\"#").uk(itemn).uk("\">").uk(name).uk("</a></h3>\n");
 			}
-			output.uk("        <h3 class=\"ui-li-heading\"><a href=\"#").uk(itemn).uk("\">").uk(name).uk("");
 			if (WebUtils.IsNullOrEmpty(iDesc) == false) {
 				output.uk("        <p class=\"ui-li-desc\">").uk(iDesc).uk("</p>\n");
 			}

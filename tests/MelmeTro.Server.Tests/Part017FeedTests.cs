@@ -199,6 +199,28 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // In the mobile (@phone) output an item with an info URL gets one heading, the external link.
+        [Fact]
+        public void AMobileItemWithAnInfoUrlHasOneHeading()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string script = Path.Combine(dir, "phone.rsb");
+                File.WriteAllText(script, "<rsb:set attr=\"rss:title\" value=\"Pear\"/><rsb:set attr=\"rsb:infourl\" value=\"http://example.com/pear\"/><rsb:push/>");
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "phone" };
+                string html = Part013Tests.RunThroughEngine(script, inputs);
+                Assert.Contains("rel=\"external\"", html);
+                Assert.Equal(1, html.Split(new[] { "ui-li-heading" }, System.StringSplitOptions.None).Length - 1);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         [Fact]
         public void EnumOverTheAboutItemListsOnlyTheNamesThatMatchThePattern()
         {

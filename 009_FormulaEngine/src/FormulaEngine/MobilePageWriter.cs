@@ -79,9 +79,10 @@ internal sealed class MobilePageWriter : FeedWriterBase, IFeedHost {
 		this.page.Append("      <li>\n");
 		string infoUrl = JoinEscaped(item.FindValues("rsb:infourl", true));
 		if (!RequestHelpers.IsEmpty(infoUrl)) {
-			this.page.Append("        <h3 class=\"ui-li-heading\"><a href=\"").Append(infoUrl).Append("\" rel=\"external\">").Append(title).Append("");
+			this.page.Append("        <h3 class=\"ui-li-heading\"><a href=\"").Append(infoUrl).Append("\" rel=\"external\">").Append(title).Append("</a></h3>\n");
+		} else {
+			this.page.Append("        <h3 class=\"ui-li-heading\"><a href=\"#").Append(itemId).Append("\">").Append(title).Append("</a></h3>\n");
 		}
-		this.page.Append("        <h3 class=\"ui-li-heading\"><a href=\"#").Append(itemId).Append("\">").Append(title).Append("");
 
 
 		string shortDescription = JoinEscaped(item.FindValues("phone:shortdesc", true));

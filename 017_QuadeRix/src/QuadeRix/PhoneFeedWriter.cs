@@ -77,8 +77,8 @@ namespace QuadeRix
 			string link = GetString(item.GetChildren("rsb:infourl", true));
 			if(!RsbUtilities.IsNullOrEmpty(link))
 				items.Append("        <h3 class=\"ui-li-heading\"><a href=\"").Append(link).Append("\" rel=\"external\">").Append(caption).Append("</a></h3>\n");
-
-			items.Append("        <h3 class=\"ui-li-heading\"><a href=\"#").Append(id).Append("\">").Append(caption as string).Append("</a></h3>\n");
+			else
+				items.Append("        <h3 class=\"ui-li-heading\"><a href=\"#").Append(id).Append("\">").Append(caption as string).Append("</a></h3>\n");
 			
 			object description = GetString(item.GetChildren("phone:shortdesc", true));
 			if(!RsbUtilities.IsNullOrEmpty(description as string))

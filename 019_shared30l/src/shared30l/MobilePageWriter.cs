@@ -35,9 +35,10 @@ namespace shared30l
             listBuffer.nq("      <li>\n");
             string infoUrl = JoinValues(item.GetValues("rsb:infourl", true));
             if (!WebUtils.IsEmpty(infoUrl)) {
-                listBuffer.nq("        <h3 class=\"ui-li-heading\"><a href=\"" + infoUrl + "\" rel=\"external\">" + title + "");
+                listBuffer.nq("        <h3 class=\"ui-li-heading\"><a href=\"" + infoUrl + "\" rel=\"external\">" + title + "</a></h3>\n");
+            } else {
+                listBuffer.nq("        <h3 class=\"ui-li-heading\"><a href=\"#" + id + "\">" + title + "</a></h3>\n");
             }
-            listBuffer.nq("        <h3 class=\"ui-li-heading\"><a href=\"#" + id + "\">" + title + "");
             string shortDescription = JoinValues(item.GetValues("phone:shortdesc", true));
             if (!WebUtils.IsEmpty(shortDescription)) {
                 listBuffer.nq("        <p class=\"ui-li-desc\">" + shortDescription + "</p>\n");

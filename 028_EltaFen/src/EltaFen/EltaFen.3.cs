@@ -88,9 +88,10 @@ public void WriteHeader(BusContext context) {
 		state.rows.Append( "      <li>\n");
 		infoUrl =  FormatValues(item.GetElements("rsb:infourl", true) as ObjectList);
 		if(!ValueConverter.b( (string) infoUrl as string)) {
-		state.rows.Append( "        <h3 class=\"ui-li-heading\"><a href=\"").Append( (  string) infoUrl as string).Append( "\" rel=\"external\">").Append( (  string) title as string).Append( "");
+		state.rows.Append( "        <h3 class=\"ui-li-heading\"><a href=\"").Append( (  string) infoUrl as string).Append( "\" rel=\"external\">").Append( (  string) title as string).Append( "</a></h3>\n");
+		} else {
+		state.rows.Append( "        <h3 class=\"ui-li-heading\"><a href=\"#").Append( (  string) id as string).Append( "\">").Append( (  string)  title).Append( "</a></h3>\n");
 		}
-		state.rows.Append( "        <h3 class=\"ui-li-heading\"><a href=\"#").Append( (  string) id as string).Append( "\">").Append( (  string)  title).Append( "");
 		shortDesc =  FormatValues(item.GetElements("phone:shortdesc", true) as ObjectList);
 		if(!ValueConverter.b( (string) shortDesc as string)) { 
 		state.rows.Append( "        <p class=\"ui-li-desc\">").Append( (  string)   shortDesc as string).Append( "</p>\n");
