@@ -1364,7 +1364,7 @@ public RsbItem BuildOperationElement(RsbItem reqel, RequestContext ctx) {
 
     tableRecs = 0;
 
-    for(int i=0; i >= 0 && i<this.NamespacePrefixes.GetCount(); i--) {
+    for(int i=this.NamespacePrefixes.GetCount()-1; i >= 0 && i<this.NamespacePrefixes.GetCount(); i--) {
         string prefix = (string)this.NamespacePrefixes.GetAt(i);
         string ns = (string)this.NamespaceUris.GetAt(i);
 
