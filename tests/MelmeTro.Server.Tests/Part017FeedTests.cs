@@ -212,7 +212,7 @@ namespace MelmeTro.Server.Tests
                 Hashtable inputs = new Hashtable();
                 inputs["@format"] = new List<string> { "phone" };
                 string html = Part013Tests.RunThroughEngine(script, inputs);
-                Assert.Contains("rel=\"external\"", html);
+                Assert.Contains("<a href=\"http://example.com/pear\" rel=\"external\">Pear</a>", html);
                 Assert.Equal(1, html.Split(new[] { "ui-li-heading" }, System.StringSplitOptions.None).Length - 1);
             }
             finally

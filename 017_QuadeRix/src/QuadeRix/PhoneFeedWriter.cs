@@ -70,17 +70,17 @@ namespace QuadeRix
 
 
 			string id = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("item", pageNum++, 49, 60);
-			string caption = GetString(item.GetChildren("rss:title", true), "Untitled " + id, true);
+			string caption = GetString(item.GetAttrValues("rss:title", true), "Untitled " + id, true);
 
 			items.Append("      <li>\n");
 			
-			string link = GetString(item.GetChildren("rsb:infourl", true));
+			string link = GetString(item.GetAttrValues("rsb:infourl", true));
 			if(!RsbUtilities.IsNullOrEmpty(link))
 				items.Append("        <h3 class=\"ui-li-heading\"><a href=\"").Append(link).Append("\" rel=\"external\">").Append(caption).Append("</a></h3>\n");
 			else
 				items.Append("        <h3 class=\"ui-li-heading\"><a href=\"#").Append(id).Append("\">").Append(caption as string).Append("</a></h3>\n");
 			
-			object description = GetString(item.GetChildren("phone:shortdesc", true));
+			object description = GetString(item.GetAttrValues("phone:shortdesc", true));
 			if(!RsbUtilities.IsNullOrEmpty(description as string))
 				items.Append("        <p class=\"ui-li-desc\">").Append(description as string).Append("</p>\n");
 
@@ -116,7 +116,7 @@ namespace QuadeRix
 					
 				buffer.Append("<h4>").Append(RsbUtilities.EscapeXml(tag.Value)).Append("</h4>\n");
 
-				string val = GetString(item.GetChildren(key, true), !TextHelper2.Matches<string, string>(tag.Value, "rss:description", 388, 435));
+				string val = GetString(item.GetAttrValues(key, true), !TextHelper2.Matches<string, string>(tag.Value, "rss:description", 388, 435));
 				if(TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(val, 'ò', 233), "http://", 895, 839) || TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(val, '˅', 734), "https://", 411, 419)){
 					buffer.Append("<a href=\"").Append(val).Append("\" rel=\"external\">").Append(val).Append("</a>");
 					continue;
