@@ -333,7 +333,7 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void ACertificateIssuedFromARequestIsSignedWithSha256()
         {
-            Part017CryptoTests.WithIssuerInStore("part014issuer", issuer =>
+            lock (Part017CryptoTests.CertificateStores) Part017CryptoTests.WithIssuerInStore("part014issuer", issuer =>
             {
                 CertificateStore3 store = new CertificateStore3();
                 store.Emit(0, Encoding.ASCII.GetBytes("part014issuer"), "");

@@ -217,7 +217,7 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void ACertificateIssuedFromARequestIsSignedWithSha256()
         {
-            WithIssuerInStore("part017issuer", issuer =>
+            lock (CertificateStores) WithIssuerInStore("part017issuer", issuer =>
             {
                 CertificateStore5 store = new CertificateStore5();
                 store.OpenStore(0, DataCodec.EncodeDefault("part017issuer"), "");
@@ -266,6 +266,10 @@ namespace MelmeTro.Server.Tests
         // Runs the action with a certificate and its private key in the current user's store of that
         // name. Mono's store keeps no key that a certificate is added with: it takes it from the key
         // container named by the hex SHA-256 of the (SHA-256 signed) certificate's to-be-signed part.
+        // The issuers these tests store and the certificates the port operations make are not made
+        // at the same time: under Mono one can leave the other's stored issuer without its key.
+        internal static readonly object CertificateStores = new object();
+
         internal static void WithIssuerInStore(string storeName, Action<System.Security.Cryptography.X509Certificates.X509Certificate2> action)
         {
             System.Security.Cryptography.X509Certificates.X509Certificate2 issuer = Part014Tests.SelfSignedCertificate();

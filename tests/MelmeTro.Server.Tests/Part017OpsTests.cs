@@ -344,6 +344,7 @@ namespace MelmeTro.Server.Tests
             string file = Path.Combine(Path.GetTempPath(), "cert" + unique);
             try
             {
+                lock (Part017CryptoTests.CertificateStores)
                 foreach (string n in new[] { "1", "2" })
                 {
                     Assert.Null(Call("portCreateCertificate", "filename", file + n, "password", "secret1", "commonname", "Part017 " + unique).ErrorMessage);
